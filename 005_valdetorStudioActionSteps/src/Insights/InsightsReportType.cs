@@ -1,0 +1,10 @@
+namespace valdetor.Studio.ActionSteps.Insights;
+
+/// <summary>
+/// Selects the audience a report is written for.
+/// </summary>
+public enum InsightsReportType
+{
+    User,
+    Developer
+}

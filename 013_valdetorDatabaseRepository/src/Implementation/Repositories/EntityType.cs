@@ -1,0 +1,16 @@
+using valdetor.DatabaseRepository.Models;
+
+namespace valdetor.DatabaseRepository.Implementation.Repositories;
+
+/// <summary>
+/// Entity type for catalog lookup rows: Dashboard = 1, Analysis = 2.
+/// </summary>
+public enum EntityType
+{
+	/// <summary>
+	/// These numbers are stored in catalog rows, so changing them would break the mapping of
+	/// existing rows.
+	/// </summary>
+	Dashboard = 1,
+	Analysis = 2
+}

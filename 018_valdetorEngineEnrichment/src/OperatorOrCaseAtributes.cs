@@ -1,0 +1,104 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using valdetor.Engine.EnrichmentAPI;
+using valdetor.Engine.Helpers;
+using valdetor.Engine.Model;
+using valdetor.Engine.Model.Super;
+using Newtonsoft.Json;
+
+namespace valdetor.Engine.Enrichment
+{
+	/// <summary>
+	/// Adds a case-level yes/no attribute that is true when any selected yes/no case attribute is
+	/// true.
+	/// </summary>
+	public class OperatorOrCaseAtributes : IEnrichmentOperator
+	{
+		public string[] AttributeNames { get; set; }
+
+		public string NewAttributeName { get; set; }
+
+		[JsonIgnore]
+		public string OperatorName => GetType().Name;
+
+		public SuperLog Execute(SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings)
+		{
+			if (AttributeNames == null)
+			{
+				throw new EnrichmentErrorException("AttributeNames == null");
+			}
+			if (NewAttributeName == null)
+			{
+				throw new EnrichmentErrorException("NewAttributeName == null");
+			}
+			List<string> list = new List<string>();
+			TypeEnum typeEnum = TypeEnum.Boolean;
+			foreach (string value in AttributeNames)
+			{
+				// Names that are missing or not Boolean are skipped silently rather than failing
+				// the run.
+				if (log.CaseTable.HasColumn(value) && log.CaseTable.GetColumn(value).DataType == TypeEnum.Boolean)
+				{
+					list.Add(value);
+				}
+			}
+			// With no usable source column, no new column is added and the log comes back
+			// unchanged.
+			if (!list.Any())
+			{
+				return log;
+			}
+			log.CaseTable.AddColumnLater(NewAttributeName, typeEnum, false, SuperColumnType.DerivedAttribute, AttributeNames, null, NewAttributeName);
+			foreach (SuperCaseRow row in log.CaseView.Rows)
+			{
+				// The flag stays true only while every source value on the row is null; such rows
+				// keep no value in the new column.
+				bool flag = true;
+				bool value2 = false;
+				foreach (string item in list)
+				{
+					if (row.GetValue(item) != null)
+					{
+						flag = false;
+						if ((bool)row.GetValue(item))
+						{
+							value2 = true;
+						}
+					}
+				}
+				// One non-null false gives false, one true anywhere gives true, so null counts as
+				// unknown rather than false.
+				if (!flag)
+				{
+					row.SetValue(NewAttributeName, value2);
+				}
+			}
+			return log;
+		}
+
+		public bool IsAlreadyCalculated(SuperLog log)
+		{
+			if (NewAttributeName == null)
+				throw new ArgumentNullException("NewAttributeName");
+
+			// This looks in the event table, whereas Execute adds the column to the case table.
+			return log.EventTable.HasColumn(NewAttributeName);
+		}
+
+		public void LoadSettingsFromText(string text)
+		{
+			OperatorOrCaseAtributes operatorOrCaseAtributes = JsonConvert.DeserializeObject<OperatorOrCaseAtributes>(text);
+			if (operatorOrCaseAtributes != null)
+			{
+				AttributeNames = operatorOrCaseAtributes.AttributeNames;
+				NewAttributeName = operatorOrCaseAtributes.NewAttributeName;
+			}
+		}
+
+		public string SaveSettingsToString()
+		{
+			return ValdetorJson.SerializeObject(this);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace valdetor.Engine.FilterAndCalculator.Calculator.Hospital.BedStatus
+{
+    /// <summary>
+    /// Value equality compares all five strings, including colour and size.
+    /// </summary>
+    public record BedStatusItem(string BedName, string BedStatus, string BedType, string hexColor, string size);
+}

@@ -1,0 +1,29 @@
+namespace valdetor.Engine.FilterAndCalculator.Calculator.Maps
+{
+	/// <summary>
+	/// Enum MapLevelEnum
+	/// </summary>
+	public enum MapLevelEnum
+	{
+		/// <summary>
+		/// The raw
+		/// </summary>
+		Raw = 1,
+		/// <summary>
+		/// The unique
+		/// </summary>
+		Unique = 2,
+		/// <summary>
+		/// The country
+		/// </summary>
+		Country = 3,
+		/// <summary>
+		/// The state
+		/// </summary>
+		State = 4,
+		/// <summary>
+		/// The city
+		/// </summary>
+		City = 5,
+	}
+}

@@ -1,0 +1,16 @@
+namespace valdetor.Engine.Model.Super
+{
+    /// <summary>
+    /// How several event values collapse into one per case; All keeps them all.
+    /// </summary>
+    public enum EventSelectionType
+    {
+        First = 1,
+        Last = 2,
+        Sum = 3,
+        Average = 4,
+        Min = 5,
+        Max = 6,
+        All = 7
+    }
+}

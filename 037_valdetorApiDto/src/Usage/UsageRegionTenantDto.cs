@@ -1,0 +1,19 @@
+using System;
+
+namespace valdetor.Api.Dto.Usage;
+
+/// <summary>
+/// The region-targeted tenant-creation success response per
+/// 001-admin-region-accounting-spec.md Section 7.2.6.1 (spec-specified shape).
+/// </summary>
+public sealed record UsageRegionTenantDto
+{
+    /// <summary>The created tenant.</summary>
+    public required Guid TenantId { get; init; }
+
+    /// <summary>The partition region the tenant resides in.</summary>
+    public required string Region { get; init; }
+
+    /// <summary>"PooledWithMain" or "RequiresOwnedTenant".</summary>
+    public required string Outcome { get; init; }
+}

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+
+namespace valdetor.Api.Dto.Usage;
+
+/// <summary>
+/// A request to create a tenant in a region of a partitioned system, optionally with the first
+/// administrator invite per 001-admin-region-accounting-spec.md Section 7.2.6.1 (spec-specified
+/// shape).
+/// </summary>
+public sealed record UsageRegionTenantRequestDto
+{
+    /// <summary>
+    /// Nullable with no required modifier, so a request body may omit the tenant name; this record
+    /// enforces no presence or format, leaving any check to whatever handles the request.
+    /// </summary>
+    public string? TenantName { get; init; }
+
+    /// <summary>
+    /// Whether the tenant's agent runs on its own licensed provider per CM 001 Section 7.2.1.
+    /// </summary>
+    public bool? AgentRunsOnOwnProvider { get; init; }
+
+    /// <summary>Per-tenant email language (ISO 639-1 code e.g. "en", "fr"); null when unset.</summary>
+    public string? EmailLanguage { get; init; }
+
+    /// <summary>The first administrator invite; null or empty creates the tenant without one.</summary>
+    public IReadOnlyList<UsageRegionAdministratorDto>? Administrators { get; init; }
+}

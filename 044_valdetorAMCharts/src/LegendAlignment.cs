@@ -1,0 +1,12 @@
+namespace valdetor.AMCharts
+{
+    /// <summary>
+    /// Alignment of the legend within its position along the chart edge.
+    /// </summary>
+    public enum LegendAlignment
+    {
+        Left,
+        Center,
+        Right
+    }
+}

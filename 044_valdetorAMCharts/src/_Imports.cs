@@ -1,0 +1,6 @@
+namespace valdetor.AMCharts
+{
+    public partial class _Imports
+    {
+    }
+}

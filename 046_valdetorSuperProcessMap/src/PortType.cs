@@ -1,0 +1,7 @@
+namespace valdetor.Super.ProcessMap;
+
+public enum PortType
+{
+    InPort,
+    OutPort
+}

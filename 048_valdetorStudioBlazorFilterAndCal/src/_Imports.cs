@@ -1,0 +1,10 @@
+using Microsoft.AspNetCore.Components;
+
+namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents;
+
+/// <summary>
+/// Empty component; it declares no members and renders nothing itself.
+/// </summary>
+public class _Imports : ComponentBase
+{
+}

@@ -1,0 +1,48 @@
+using System;
+using valdetor.DataDesigner.Blazor.Models;
+
+namespace valdetor.DataDesigner.Blazor.Components.Pages
+{
+    /// <summary>
+    /// Static bridge for dialog state set by components that don't own dialogs
+    /// (e.g., MddViewer template cards) and consumed by MddLayout which does.
+    /// The layout subscribes to OnChanged and opens the matching dialog.
+    /// </summary>
+    public static class MddDialogState
+    {
+        /// <summary>Set true to request the Create From Template dialog to open.</summary>
+        public static bool ShowTemplate { get; set; }
+
+        /// <summary>Pre-selected template name passed to the dialog (e.g., "Python Taxi Trips").</summary>
+        public static string TemplateName { get; set; }
+
+        /// <summary>Set true to request the New File dialog to open (e.g., from a viewer call-to-action card).</summary>
+        public static bool ShowNewFile { get; set; }
+
+        /// <summary>Pre-selected category passed to the New File dialog.</summary>
+        public static string NewFileCategory { get; set; }
+
+        /// <summary>Subscribed by the layout to apply dialog-open state on change.</summary>
+        public static Action OnChanged { get; set; }
+
+        /// <summary>Request the layout to open the Create From Template dialog.</summary>
+        public static void RequestCreateFromTemplate(string templateName = null)
+        {
+            // The flag and name are set before OnChanged fires, so the layout sees them when it
+            // handles the change.
+            ShowTemplate = true;
+            TemplateName = templateName;
+            OnChanged?.Invoke();
+        }
+
+        /// <summary>Request the layout to open the New File dialog for the given category.</summary>
+        public static void RequestNewFile(string category = null)
+        {
+            // The category may be null, which means no category is pre-selected. Subscribers read
+            // the static values right after they are set here.
+            ShowNewFile = true;
+            NewFileCategory = category;
+            OnChanged?.Invoke();
+        }
+    }
+}

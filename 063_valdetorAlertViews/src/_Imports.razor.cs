@@ -1,0 +1,11 @@
+using Microsoft.AspNetCore.Components;
+
+namespace valdetor.AlertViews
+{
+    /// <summary>
+    /// Has no members or rendering logic of its own.
+    /// </summary>
+    public class _Imports : ComponentBase
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace valdetor.Authorization;
+
+using Microsoft.AspNetCore.Authentication;
+
+public class ValdetorUIAuthenticationOptions : AuthenticationSchemeOptions
+{
+}

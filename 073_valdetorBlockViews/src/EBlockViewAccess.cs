@@ -1,0 +1,18 @@
+using System;
+
+namespace valdetor.BlockViews
+{
+    [Flags]
+    public enum EBlockViewAccess 
+    {
+        /// <summary>
+        /// Each level includes all lower-numbered roles: Administrator is 1, ITAdmin 3, Analyst 11,
+        /// User 27, so All equals User.
+        /// </summary>
+        All = Administrator | ITAdmin | Analyst | User,
+        Administrator = (int)EBlockUserRoles.Administrator,
+        ITAdmin = Administrator | (int)EBlockUserRoles.ITAdmin,
+        Analyst = ITAdmin | (int)EBlockUserRoles.Analyst,
+        User = Analyst | (int)EBlockUserRoles.User
+    }
+}

@@ -1,0 +1,11 @@
+namespace valdetor.BlockViews
+{
+    /// <summary>
+    /// Print is 0 and is the default value.
+    /// </summary>
+    public enum EBlockViewMode
+    {
+        Print,
+        Notebook,
+    }
+}

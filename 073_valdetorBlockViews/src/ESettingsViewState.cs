@@ -1,0 +1,11 @@
+namespace valdetor.BlockViews
+{
+    /// <summary>
+    /// Add is 0 and is the default value.
+    /// </summary>
+    public enum ESettingsViewState
+    {
+        Add,
+        Edit
+    }
+}

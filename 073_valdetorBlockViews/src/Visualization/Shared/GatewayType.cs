@@ -1,0 +1,18 @@
+namespace valdetor.BlockViews.Visualization.Shared
+{
+	/// <summary>
+	/// Types of gateways in BPMN-style models.
+	/// </summary>
+	public enum GatewayType
+	{
+		/// <summary>
+		/// Exclusive gateway (XOR) - represents a choice between mutually exclusive paths.
+		/// </summary>
+		XOr,
+
+		/// <summary>
+		/// Parallel gateway (AND) - represents a split or join of parallel paths.
+		/// </summary>
+		And
+	}
+}

@@ -1,0 +1,11 @@
+using Microsoft.AspNetCore.Components;
+
+namespace valdetor.Email.TemplateGenerator
+{
+    /// <summary>
+    /// Gives Razor templates in this namespace the component usings.
+    /// </summary>
+    public class _Imports : ComponentBase
+    {
+    }
+}

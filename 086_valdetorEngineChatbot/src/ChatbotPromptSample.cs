@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+using System.Net.Http;
+
+namespace valdetor.Engine.Chatbot
+{
+    /// <summary>
+    /// addedCount is how many entries were added to PromptSampleList by the call.
+    /// </summary>
+    public delegate void AddMoreSamplesDelegate(List<ChatbotPromptSample> PromptSampleList, int addedCount);
+
+}

@@ -1,0 +1,9 @@
+namespace valdetor.FilterViews
+{
+    /// <summary>
+    /// An empty component class under the _Imports name. It has no members and renders nothing.
+    /// </summary>
+    public class _Imports : Microsoft.AspNetCore.Components.ComponentBase
+    {
+    }
+}

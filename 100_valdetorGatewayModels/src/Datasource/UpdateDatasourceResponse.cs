@@ -1,0 +1,9 @@
+namespace valdetor.Gateway.Models.Datasource
+{
+    public class UpdateDatasourceResponse
+    {
+        public bool IsSuccess { get; set; }
+        public string Message { get; set; }
+        public Datasource Datasource { get; set; }
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using valdetor.Engine.Model.Super;
+using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Filter;
+
+namespace valdetor.SemanticKernel.ProcessMining.Context;
+
+/// <summary>
+/// Shared state for one loaded event log and its stack of analysis steps.
+/// </summary>
+public interface IProcessMiningContext
+{
+    SuperLog Log { get; }
+    SuperCaseView ActiveCaseView { get; }
+    string DatasetName { get; }
+    bool IsLogLoaded { get; }
+    ValdetorNotebook Notebook { get; }
+    int CaseCount { get; }
+    int EventCount { get; }
+    /// <summary>
+    /// Counts before any block in the stack is applied, for comparison with CaseCount and
+    /// EventCount.
+    /// </summary>
+    int OriginalCaseCount { get; }
+    int OriginalEventCount { get; }
+    IReadOnlyList<NotebookBlock> BlockStack { get; }
+
+    void AddBlock(NotebookBlock block);
+    bool RemoveBlock(string blockId);
+    bool RemoveBlockByPosition(int position);
+    NotebookBlock GetBlockById(string blockId);
+    NotebookBlock GetBlockByPosition(int position);
+    /// <summary>
+    /// Null arguments leave that part of the block unchanged.
+    /// </summary>
+    Task<BlockUpdateResult> UpdateBlockAsync(string blockId, string newTitle = null, string newSettings = null, bool? isDisabled = null);
+    void ClearAllBlocks();
+    Task<BlockAddResult> AddFilterBlockAsync(IFilter filter, string title, string settingsJson);
+    /// <summary>
+    /// Takes the calculator as object, so callers pass any calculator type.
+    /// </summary>
+    Task<BlockAddResult> AddCalculatorBlockAsync(object calculator, string title, string settingsJson);
+
+    event EventHandler<ContextChangedEventArgs> ContextChanged;
+
+    /// <summary>
+    /// Sets the log and dataset name that the other members report on.
+    /// </summary>
+    void Initialize(SuperLog log, string datasetName);
+    string GetStateSummary();
+}

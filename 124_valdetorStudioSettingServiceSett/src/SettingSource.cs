@@ -1,0 +1,22 @@
+namespace valdetor.Studio.SettingService.Settings;
+
+/// <summary>
+/// Source of a setting value in the resolution chain
+/// </summary>
+public enum SettingSource
+{
+    /// <summary>
+    /// Value comes from tenant-specific override
+    /// </summary>
+    TenantOverride = 0,
+
+    /// <summary>
+    /// Value comes from server-level default
+    /// </summary>
+    ServerDefault = 1,
+
+    /// <summary>
+    /// Value comes from hardcoded default constant
+    /// </summary>
+    HardcodedDefault = 2,
+}

@@ -1,0 +1,3 @@
+namespace valdetor.Studio.Shared.Pages.Admin.Assistants
+{
+}

@@ -1,0 +1,22 @@
+using valdetor.Engine.Project;
+using valdetor.Studio.Shared.Components.SeriesConfiguration;
+using valdetor.Studio.Shared.Services;
+using valdetor.Studio.Shared.Services.CovenantDictionary;
+
+namespace valdetor.Studio.Shared.Pages.Dataset.Wizard
+{
+    /// <summary>
+    /// Wizard Display Mode
+    /// </summary>
+    public enum ConfigurationWizardMode
+    {
+        /// <summary>
+        /// Select sections
+        /// </summary>
+        ChoiceScreen,
+        /// <summary>
+        /// Setting up sections
+        /// </summary>
+        FullSetupMode
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+
+namespace valdetor.Studio.Website.Components
+{
+    /// <summary>
+    /// Renders nothing; Blazor's _Imports holds directives shared by this folder's components.
+    /// </summary>
+    public class _Imports : ComponentBase
+    {
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+        }
+    }
+}

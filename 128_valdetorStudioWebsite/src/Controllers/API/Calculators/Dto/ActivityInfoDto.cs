@@ -1,0 +1,19 @@
+using System.ComponentModel.DataAnnotations;
+using valdetor.Engine.Automation;
+
+namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;
+
+/// <summary>
+/// Request body for an activity-info block. It takes no settings beyond the optional title,
+/// description and insert position.
+/// </summary>
+public sealed class ActivityInfoDto
+{
+    [StringLength(255)]
+    public string? BlockTitle { get; init; }
+
+    [StringLength(1000)]
+    public string? BlockDescription { get; init; }
+
+    public Guid? InsertAfterBlockId { get; init; }
+}

@@ -1,0 +1,28 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;
+
+/// <summary>
+/// Request body for a duplicate-cases block.
+/// </summary>
+public sealed class DuplicateCasesDto
+{
+    /// <summary>
+    /// Nullable and unbounded; null is passed through as-is.
+    /// </summary>
+    public string[]? ColumnNames { get; init; }
+
+    /// <summary>
+    /// Accepted range is 1 to 100000; the default is 1000.
+    /// </summary>
+    [Range(1, 100000)]
+    public int MaxRows { get; init; } = 1000;
+
+    [StringLength(255)]
+    public string? BlockTitle { get; init; }
+
+    [StringLength(1000)]
+    public string? BlockDescription { get; init; }
+
+    public Guid? InsertAfterBlockId { get; init; }
+}

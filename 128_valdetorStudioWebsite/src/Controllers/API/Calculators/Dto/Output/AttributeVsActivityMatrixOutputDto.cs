@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+
+namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto.Output;
+
+/// <summary>
+/// Output DTO carrying the materialized Attribute-Value vs Activity Matrix.
+/// </summary>
+public sealed class AttributeVsActivityMatrixOutputDto : CalculatorOutputResponseBase
+{
+    /// <summary>
+    /// Ordered schema for the report table.
+    /// </summary>
+    public TableColumnDto[] Columns { get; init; } = Array.Empty<TableColumnDto>();
+
+    /// <summary>
+    /// Row values parallel to <see cref="Columns"/>.
+    /// </summary>
+    public IDictionary<string, object>[] Rows { get; init; } = Array.Empty<IDictionary<string, object>>();
+}

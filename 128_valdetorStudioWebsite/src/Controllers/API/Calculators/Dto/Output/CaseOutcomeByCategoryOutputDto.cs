@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+
+namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto.Output;
+
+/// <summary>
+/// Output DTO carrying the materialized Case Outcome by Category result table
+/// (CaseOutcomeByCategory calculator).
+/// </summary>
+public sealed class CaseOutcomeByCategoryOutputDto : CalculatorOutputResponseBase
+{
+    /// <summary>
+    /// The configured attribute column name (echoed back for display).
+    /// </summary>
+    public string AttributeName { get; init; } = string.Empty;
+
+    /// <summary>
+    /// Ordered schema for the report table.
+    /// </summary>
+    public TableColumnDto[] Columns { get; init; } = Array.Empty<TableColumnDto>();
+
+    /// <summary>
+    /// Row values parallel to <see cref="Columns"/>.
+    /// </summary>
+    public IDictionary<string, object>[] Rows { get; init; } = Array.Empty<IDictionary<string, object>>();
+}

@@ -1,0 +1,73 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.Text.Json.Serialization;
+using valdetor.Engine.Model.Super;
+
+namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;
+
+/// <summary>
+/// Input DTO for creating a Time From Activity To Activity calculator block.
+/// </summary>
+public sealed class TimeFromActivityToActivityDto
+{
+    /// <summary>
+    /// Number of slowest cases to report.
+    /// </summary>
+    [Range(0, int.MaxValue)]
+    public int SlowestCount { get; init; }
+
+    /// <summary>
+    /// Whether the working calendar is used for durations.
+    /// </summary>
+    public bool? UseWorkingCalendar { get; init; }
+
+    /// <summary>
+    /// Optional block title.
+    /// </summary>
+    [StringLength(255)]
+    public string? BlockTitle { get; init; }
+
+    /// <summary>
+    /// Optional block description.
+    /// </summary>
+    [StringLength(1000)]
+    public string? BlockDescription { get; init; }
+
+    /// <summary>
+    /// Optional block the new block is inserted after.
+    /// </summary>
+    public Guid? InsertAfterBlockId { get; init; }
+
+    /// <summary>
+    /// The event column the activity values are read from.
+    /// </summary>
+    [Required]
+    [StringLength(255, MinimumLength = 1)]
+    public string ColumnName { get; init; } = string.Empty;
+
+    /// <summary>
+    /// The start activity value.
+    /// </summary>
+    [Required]
+    [StringLength(255, MinimumLength = 1)]
+    public string FromEventValue { get; init; } = string.Empty;
+
+    /// <summary>
+    /// The end activity value.
+    /// </summary>
+    [Required]
+    [StringLength(255, MinimumLength = 1)]
+    public string ToEventValue { get; init; } = string.Empty;
+
+    /// <summary>
+    /// Which occurrence of the start activity is used.
+    /// </summary>
+    [JsonConverter(typeof(JsonStringEnumConverter))]
+    public EventSelectionType FromSelectionType { get; init; } = EventSelectionType.First;
+
+    /// <summary>
+    /// Which occurrence of the end activity is used.
+    /// </summary>
+    [JsonConverter(typeof(JsonStringEnumConverter))]
+    public EventSelectionType ToSelectionType { get; init; } = EventSelectionType.Last;
+}

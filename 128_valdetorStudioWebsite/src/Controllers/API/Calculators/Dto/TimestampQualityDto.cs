@@ -1,0 +1,27 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;
+
+/// <summary>
+/// Input DTO for creating a Timestamp Quality calculator block.
+/// </summary>
+public sealed class TimestampQualityDto
+{
+    /// <summary>
+    /// Optional block title.
+    /// </summary>
+    [StringLength(255)]
+    public string? BlockTitle { get; init; }
+
+    /// <summary>
+    /// Optional block description.
+    /// </summary>
+    [StringLength(1000)]
+    public string? BlockDescription { get; init; }
+
+    /// <summary>
+    /// Optional block the new block is inserted after.
+    /// </summary>
+    public Guid? InsertAfterBlockId { get; init; }
+}

@@ -1,0 +1,12 @@
+using Microsoft.Data.SqlClient;
+
+namespace galviZa.Configuration
+{
+    /// <summary>
+    /// Holds the engine version text as a settable property.
+    /// </summary>
+    public class SqlVersion
+    {
+        public string EngineVersion { get; set; }
+    }
+}
