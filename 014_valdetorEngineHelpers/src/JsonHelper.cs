@@ -1,5 +1,4 @@
 using System;
-using valdetor.Engine.Dynamics;
 using System.Data.SqlTypes;
 using Microsoft.CSharp.RuntimeBinder;
 using valdetor.Engine.Model;

@@ -1,4 +1,3 @@
-using Accord.Math;
 using Accord.Statistics.Filters;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System;
 using System.Data.Common;
-using valdetor.Types.Instances;
 
 namespace valdetor.Types.Formatters.Boolean
 {

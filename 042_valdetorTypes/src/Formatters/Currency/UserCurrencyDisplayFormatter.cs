@@ -1,4 +1,3 @@
-using valdetor.Types.Instances;
 
 namespace valdetor.Types.Formatters.Currency
 {
