@@ -109,9 +109,9 @@ namespace valdetor.Engine.SuperMath
 
 			foreach (var currentValue in valueArray)
 			{
-				// MaxValue is exclusive: a value equal to it counts as too high, so in FullRange
-				// mode the data maximum always lands in TooHighCount.
-				if (currentValue >= histogramBins.MaxValue)
+				// MaxValue is exclusive: a value equal to it counts as too high, except in FullRange
+				// mode, where the range ends at the data maximum and that value goes in the last bin.
+				if ((currentValue > histogramBins.MaxValue) || ((currentValue == histogramBins.MaxValue) && (calculationMode != CalculationModeEnum.FullRange)))
 				{
 					histogramBins.TooHighCount += 1;
 				}
@@ -125,6 +125,11 @@ namespace valdetor.Engine.SuperMath
 					// width 5 and value 23 give bin 2. A zero BinWidth (all values equal) makes
 					// this NaN or infinity, and the cast result then fails the range checks.
 					int binIndex = (int)((currentValue - histogramBins.MinValue) / histogramBins.BinWidth);
+					if (binIndex == histogramBins.NumberOfBins)
+					{
+						binIndex = histogramBins.NumberOfBins - 1;
+					}
+
 					if (binIndex < 0)
 					{
 						throw new ApplicationException($"binIndex < 0 - {binIndex}");
@@ -271,12 +276,9 @@ namespace valdetor.Engine.SuperMath
 			{
 				return;
 			}
-			// Truncation goes toward zero, so a negative minimum rounds up. For example, -7 with
-			// width 5 becomes -5, which can put values below the new Min.
-			var newMinValue = (int)histogramBins.MinValue;
 			// Min moves down to a multiple of the integer width. For example, Min 13 and width 5
-			// become 10.
-			newMinValue = newMinValue - (newMinValue % (int)histogramBins.BinWidth);
+			// become 10, and -7 becomes -10.
+			var newMinValue = (int)(Math.Floor(histogramBins.MinValue / histogramBins.BinWidth) * histogramBins.BinWidth);
 			histogramBins.MinValue = newMinValue;
 		}
 

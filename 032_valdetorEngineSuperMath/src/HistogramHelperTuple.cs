@@ -30,7 +30,8 @@ namespace valdetor.Engine.SuperMath
 
 			foreach (var currentValue in tupleArray)
 			{
-				if (currentValue.XValue >= histogramBins.MaxValue)
+				// As in HistogramHelper, FullRange keeps the data maximum in the last bin.
+				if ((currentValue.XValue > histogramBins.MaxValue) || ((currentValue.XValue == histogramBins.MaxValue) && (calculationMode != CalculationModeEnum.FullRange)))
 				{
 					histogramBins.TooHighList.Add(currentValue.YValue);
 				}
@@ -223,9 +224,8 @@ namespace valdetor.Engine.SuperMath
 			{
 				return;
 			}
-			// Truncation goes toward zero, so a negative minimum rounds up.
-			var newMinValue = (int)histogramBins.MinValue;
-			newMinValue = newMinValue - (newMinValue % (int)histogramBins.BinWidth);
+			// Min moves down to a multiple of the integer width (13 gives 10 and -7 gives -10 for width 5).
+			var newMinValue = (int)(Math.Floor(histogramBins.MinValue / histogramBins.BinWidth) * histogramBins.BinWidth);
 			histogramBins.MinValue = newMinValue;
 		}
 
