@@ -2,7 +2,6 @@ using System;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Model.Common;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.SuperMath.Builder;
 using valdetor.Engine.Types;
 using Newtonsoft.Json;
 using valdetor.Engine.Model;

@@ -13,7 +13,6 @@ using valdetor.Engine.FilterAndCalculator.Filter.Time;
 using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.FilterAndCalculator.Filter.Advanced;
 using valdetor.Engine.FilterAndCalculator.BlockProperty;
-using valdetor.Engine.SuperMath.Scalar;
 using valdetor.Engine.Model;
 using valdetor.Engine.Blocks.Scalar;
 using valdetor.SemanticKernel.ProcessMining.Context;

@@ -1,4 +1,3 @@
-using valdetor.Engine.Algorithm.MiningJobs;
 using valdetor.Engine.FilterAndCalculator.Block;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Helpers;

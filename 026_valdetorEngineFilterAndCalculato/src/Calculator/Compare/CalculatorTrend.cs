@@ -5,7 +5,6 @@ using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
-using valdetor.Types.Response;
 using Newtonsoft.Json;
 using System;
 using System.Data;

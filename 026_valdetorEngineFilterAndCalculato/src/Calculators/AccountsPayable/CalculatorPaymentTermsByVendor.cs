@@ -5,7 +5,6 @@ using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Standards.AccountsPayable;
-using valdetor.Engine.SuperMath.Filter;
 using valdetor.Types;
 using valdetor.SuperLogging;
 using valdetor.Engine.SuperMath;

@@ -4,7 +4,6 @@ using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Helpers.LLM;
-using valdetor.Engine.Helpers.Time;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;

@@ -3,7 +3,6 @@ using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.ProcessMap;
-using valdetor.Types.Settings;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;

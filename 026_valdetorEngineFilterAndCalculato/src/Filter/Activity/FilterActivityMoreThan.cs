@@ -9,7 +9,6 @@ using System.Linq;
 using valdetor.SuperLogging;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel;
-using valdetor.Types.Helpers.CalculatorResult;
 using System.Data;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Helpers;

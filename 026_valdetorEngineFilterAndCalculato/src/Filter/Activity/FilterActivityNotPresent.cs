@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using valdetor.SuperLogging;
 using System.ComponentModel.DataAnnotations;
-using valdetor.Types.Helpers.CalculatorResult;
 using System.Data;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Helpers;

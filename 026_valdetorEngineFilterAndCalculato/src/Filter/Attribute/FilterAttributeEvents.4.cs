@@ -7,8 +7,6 @@ using System.Runtime.CompilerServices;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Model;
 using valdetor.Types;
-using valdetor.Types.Filter;
-using valdetor.Types.Super;
 // ReSharper disable RedundantAnonymousTypePropertyName
 
 namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute

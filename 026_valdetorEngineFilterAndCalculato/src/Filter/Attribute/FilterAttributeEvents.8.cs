@@ -9,7 +9,6 @@ using valdetor.Engine.Model.Super;
 using valdetor.Engine.Reporting;
 using valdetor.Engine.Reporting.Column;
 using valdetor.Engine.Reporting.Table;
-using valdetor.Engine.SuperMath.Interpreter.Expressions;
 
 namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 {

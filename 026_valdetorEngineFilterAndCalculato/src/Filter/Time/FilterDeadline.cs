@@ -6,7 +6,6 @@ using valdetor.Engine.Model;
 using valdetor.Engine.Model.English;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.FilterAndCalculator.Helpers;
-using valdetor.Types.Enum;
 using valdetor.Types.Helpers;
 
 namespace valdetor.Engine.FilterAndCalculator.Filter.Time

@@ -13,7 +13,6 @@ using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
-using valdetor.Types.Validation;
 
 namespace valdetor.CalculatorViews.Advanced.ValueOverTime
 {

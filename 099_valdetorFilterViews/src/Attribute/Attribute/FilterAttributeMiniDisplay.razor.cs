@@ -4,7 +4,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.SuperMath.FilterFunction;
 using valdetor.Shared.Events;
 using System;
 using System.Collections.Generic;

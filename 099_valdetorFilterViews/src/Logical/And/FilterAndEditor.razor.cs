@@ -11,7 +11,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Logical;
 using valdetor.Engine.Model.Super;
-using Reflect = valdetor.Engine.Helpers.Reflection;
 
 namespace valdetor.FilterViews.Logical.And
 {

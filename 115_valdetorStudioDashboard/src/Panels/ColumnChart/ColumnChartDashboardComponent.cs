@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.Engine.Blocks;
 using valdetor.Studio.Blazor.SimpleComponents.Error;
 using valdetor.Studio.Blazor.SimpleComponents.Status;
-using valdetor.Types.Model;
 using System.Linq;
 using valdetor.AMCharts.Components;
 using valdetor.SuperCharts;

@@ -22,7 +22,6 @@ using global::valdetor.Studio.Shared.Resources;
 using global::valdetor.Studio.Types;
 using global::valdetor.Studio.Types.ApplicationState;
 using global::valdetor.SuperLogging;
-using global::valdetor.Types.Api.ViewModel;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
