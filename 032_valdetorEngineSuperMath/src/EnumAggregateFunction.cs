@@ -3,47 +3,49 @@ namespace valdetor.Engine.SuperMath
 	/// <summary>
 	/// How a group of values is aggregated into one value. The callers spell several functions in more
 	/// than one way (Average, AVERAGE, Avg, Mean ...); those spellings are the same value.
+	/// Within a value the spellings stand in the order that makes ToString() give the main one
+	/// (Days, Average ...), which is what the text shown to users and saved settings carry.
 	/// </summary>
 	public enum EnumAggregateFunction
 	{
-		None = 0,
 		NotDefined = None,
 		UnDefined = None,
 		Undefined = None,
+		None = 0,
 		Unknown = None,
 
 		/// <summary>The number of values.</summary>
-		Count = 1,
 		COUNT = Count,
 		count = Count,
+		Count = 1,
 		CountAll = Count,
 
 		/// <summary>The number of cases.</summary>
-		CaseCount = 2,
 		CASE_COUNT = CaseCount,
 		CountCaseId = CaseCount,
+		CaseCount = 2,
 
 		/// <summary>The number of events.</summary>
-		EventCount = 3,
 		EVENT_COUNT = EventCount,
 		CountEvents = EventCount,
 		CountEvent = EventCount,
+		EventCount = 3,
 
 		/// <summary>The number of distinct values.</summary>
-		CountDistinct = 4,
 		Count_Distinct = CountDistinct,
 		DistinctCount = CountDistinct,
 		CountUnique = CountDistinct,
+		CountDistinct = 4,
 
-		Average = 5,
 		AVERAGE = Average,
 		Avg = Average,
 		avg = Average,
+		Average = 5,
 		Mean = Average,
 		MEAN = Average,
 
-		Median = 6,
 		MEDIAN = Median,
+		Median = 6,
 		Med = Median,
 		Media = Median,
 		median = Median,
@@ -54,27 +56,27 @@ namespace valdetor.Engine.SuperMath
 		Maximum = Max,
 		max = Max,
 
-		Min = 8,
 		MIN = Min,
 		MINIMUM = Min,
 		Minimum = Min,
+		Min = 8,
 
-		Sum = 9,
 		SUM = Sum,
 		sum = Sum,
 		Total = Sum,
+		Sum = 9,
 
 		/// <summary>The number of empty values.</summary>
-		CountOfEmptyValues = 10,
 		NoneCount = CountOfEmptyValues,
+		CountOfEmptyValues = 10,
 
 		/// <summary>The number of values that are not empty.</summary>
-		CountOfNotEmptyValues = 11,
 		NotNoneCount = CountOfNotEmptyValues,
+		CountOfNotEmptyValues = 11,
 
 		/// <summary>The share of the cases, in percent.</summary>
-		CasePercent = 12,
 		PercentCases = CasePercent,
+		CasePercent = 12,
 
 		/// <summary>The number of rows, empty or not.</summary>
 		RowCount = 13,

@@ -4,63 +4,65 @@ namespace valdetor.Engine.SuperMath
 	/// The unit a duration (TimeSpan) is expressed in when it is turned into a number, or how it is kept.
 	/// The callers spell several units in more than one way (Day, Days, days ...); those spellings are
 	/// the same value, so a unit set under one spelling is read the same under another.
+	/// Within a value the spellings stand in the order that makes ToString() give the main one
+	/// (Days, Average ...), which is what the text shown to users and saved settings carry.
 	/// </summary>
 	public enum TimeSpanDurationTypeEnum
 	{
 		/// <summary>No unit chosen.</summary>
-		None = 0,
 		NotSet = None,
+		None = 0,
 
-		Seconds = 1,
 		Second = Seconds,
 		seconds = Seconds,
+		Seconds = 1,
 		SECOND = Seconds,
 		TIMESPANDURATIONTYPE_TOTALSECONDS = Seconds,
 
-		Minutes = 2,
 		Minute = Minutes,
 		minutes = Minutes,
 		TotalMinutes = Minutes,
+		Minutes = 2,
 
-		Hours = 3,
 		Hour = Hours,
 		hours = Hours,
+		Hours = 3,
 		TotalHours = Hours,
 
-		Days = 4,
 		Day = Days,
+		Days = 4,
 		days = Days,
 
-		Weeks = 5,
 		Week = Weeks,
+		Weeks = 5,
 		weeks = Weeks,
 
 		/// <summary>A month as a twelfth of a year.</summary>
-		Months = 6,
 		Month = Months,
+		Months = 6,
 		months = Months,
 		CalendarMonths = Months,
 
-		Years = 7,
 		Year = Years,
 		years = Years,
+		Years = 7,
 
 		Milliseconds = 8,
 		Millisecond = Milliseconds,
 
 		/// <summary>The duration is kept as a TimeSpan, not turned into a number.</summary>
-		TimeSpan = 9,
 		duration = TimeSpan,
 		Duration = TimeSpan,
 		Time = TimeSpan,
+		TimeSpan = 9,
 		TimeDays = TimeSpan,
 		Raw = TimeSpan,
 		Standard = TimeSpan,
 
 		/// <summary>The unit is picked from the values themselves.</summary>
-		Automatic = 10,
 		Auto = Automatic,
 		Default = Automatic,
+		Automatic = 10,
 
 		/// <summary>The value is a point in time, not a duration.</summary>
 		DateTime = 11,

@@ -95,5 +95,7 @@ public class SuperMathTests
         Assert.Equal(new[] { 3.0, 45.0 }, DurationHelper.ConvertToValues(values, TimeSpanDurationTypeEnum.Day));
         Assert.Equal(new[] { 0.1, 1.5 }, DurationHelper.ConvertToValues(values, TimeSpanDurationTypeEnum.months));
         Assert.Null(DurationHelper.ConvertToValues(values, TimeSpanDurationTypeEnum.Automatic));
+        Assert.Equal("Days", TimeSpanDurationTypeEnum.days.ToString());
+        Assert.Equal("Average", EnumAggregateFunction.MEAN.ToString());
     }
 }
