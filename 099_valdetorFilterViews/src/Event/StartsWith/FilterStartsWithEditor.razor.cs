@@ -14,7 +14,6 @@ using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Extensions;
 using valdetor.Super.Components.Checklist;
-using valdetor.SuperLogging.Base;
 using valdetor.Studio.Blazor.FilterAndCalculatorComponents.ChecklistItem;
 
 namespace valdetor.FilterViews.Event.StartsWith
