@@ -1,4 +1,3 @@
-using valdetor.Studio.Helpers.Database;
 
 namespace valdetor.Studio.Helpers
 {

@@ -11,6 +11,12 @@ public class TblEnrichment
 
     public Guid TenantId { get; set; }
 
+    /// <summary>The project the enrichment belongs to; null for one made before projects held enrichments.</summary>
+    public Guid? ProjectId { get; set; }
+
+    /// <summary>Set when the enrichment was deleted in the cloud; such enrichments are not listed.</summary>
+    public bool DeletedInCloud { get; set; }
+
     public string Name { get; set; }
 
     public string Description { get; set; }

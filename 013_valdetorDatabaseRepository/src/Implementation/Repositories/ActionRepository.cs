@@ -386,7 +386,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                     DateCreated = x.DateCreated,
                     LastRunTime = x.LastRunTime,
                     NextRunTime = x.NextRunTime,
-                }).Select (x => ( x.ActionId, x.Name, x.Disabled, x.LastRunResult, x.Steps, x.Triggers, x.CreatedBy, (x.DateCreated, x.LastRunTime, x.NextRunTime))).ToList();
+                }).AsEnumerable().Select (x => ( x.ActionId, x.Name, x.Disabled, x.LastRunResult, x.Steps, x.Triggers, x.CreatedBy, (x.DateCreated, x.LastRunTime, x.NextRunTime))).ToList();
         }
 
         public TblAction[] GetPendingExecutionActions()
@@ -588,6 +588,62 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
             {
                 WriteNameAndOnlyTrigger(actionId, actionName, trigger, nextRunTime, modifiedBy);
             });
+        }
+
+        /// <summary>
+        /// One attempt of SetNameAndOnlyTrigger: in one transaction, writes the name, next run
+        /// time and modifier on the action row and replaces all its triggers with the given one,
+        /// straight in the database; tracked copies are then set back to Unchanged.
+        /// </summary>
+        private void WriteNameAndOnlyTrigger(Guid actionId, string actionName, TblActionTrigger trigger,
+            DateTime? nextRunTime, Guid modifiedBy)
+        {
+            using var transaction = Context.Database.BeginTransaction();
+
+            var now = DateTime.UtcNow;
+            var updated = Context.TblActions
+                .Where(a => a.ActionId == actionId)
+                .ExecuteUpdate(s => s
+                    .SetProperty(a => a.ActionName, actionName)
+                    .SetProperty(a => a.NextRunTime, nextRunTime)
+                    .SetProperty(a => a.ModifiedBy, modifiedBy)
+                    .SetProperty(a => a.DateModified, now));
+
+            if (updated == 0)
+            {
+                throw new ArgumentException($"Couldn't find an action with id '{actionId}'");
+            }
+
+            Context.TblActionTriggers.Where(t => t.ActionId == actionId).ExecuteDelete();
+
+            var row = new TblActionTrigger
+            {
+                ActionTriggerId = trigger.ActionTriggerId == Guid.Empty ? Guid.NewGuid() : trigger.ActionTriggerId,
+                ActionId = actionId,
+                ActionTriggerType = trigger.ActionTriggerType,
+                StartDate = trigger.StartDate,
+                Settings = trigger.Settings,
+                Frequency = trigger.Frequency,
+                EventName = trigger.EventName,
+                NextRunTime = nextRunTime,
+                DateCreated = now,
+                CreatedBy = modifiedBy,
+            };
+
+            // The old triggers are gone from the database, so their tracked copies are dropped
+            // before the new row is added under its (possibly same) key.
+            foreach (var entry in Context.ChangeTracker.Entries<TblActionTrigger>().Where(e => e.Entity.ActionId == actionId).ToList())
+            {
+                entry.State = EntityState.Detached;
+            }
+            ResetTrackerStateAfterDirectUpdate(actionId);
+
+            Context.TblActionTriggers.Add(row);
+            Context.SaveChanges();
+
+            transaction.Commit();
+
+            ResetTrackerStateAfterDirectUpdate(actionId);
         }
     }
 }

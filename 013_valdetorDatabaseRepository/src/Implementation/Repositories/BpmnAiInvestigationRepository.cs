@@ -503,5 +503,18 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 return null;
             }
         }
-    }
+    
+        /// <summary>
+        /// Stamps the new drawing on the cost events of the job that have none yet, so their cost
+        /// is reported against the drawing they produced.
+        /// </summary>
+        private async Task StampDrawingOnCostRowsAsync(Guid bpmnAiInvestigationId, Guid bpmnDiagramId)
+        {
+            await Context.TblCentralCostEvents
+                .Where(tbl_central_cost_event => tbl_central_cost_event.JobId == bpmnAiInvestigationId
+                    && tbl_central_cost_event.DrawingId == null)
+                .ExecuteUpdateAsync(setters => setters
+                    .SetProperty(tbl_central_cost_event => tbl_central_cost_event.DrawingId, (Guid?)bpmnDiagramId));
+        }
+}
 }

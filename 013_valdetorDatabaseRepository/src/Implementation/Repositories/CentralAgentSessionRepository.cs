@@ -164,7 +164,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 						&& s.State != TblCentralAgentSession.State_ShuttingDown)
 					.ExecuteUpdateAsync(setters => setters
 						.SetProperty(s => s.NotificationPending, (byte)0)
-						.SetProperty(s => s.DateNotificationSent, (DateTime?)null));
+						.SetProperty(s => s.NotificationSentAt, (DateTime?)null));
 				// More than one row can match when another row's SessionKey equals this Guid's
 				// text, so the count may exceed one; any nonzero count counts as claimed.
 				return claimed > 0;
@@ -198,7 +198,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 						|| (s.SessionKey != null && s.SessionKey.ToLower() == keyLower))
 					.ExecuteUpdateAsync(setters => setters
 						.SetProperty(s => s.NotificationPending, (byte)0)
-						.SetProperty(s => s.DateNotificationSent, (DateTime?)null));
+						.SetProperty(s => s.NotificationSentAt, (DateTime?)null));
 				return cleared > 0;
 			}
 			catch (Exception ex)

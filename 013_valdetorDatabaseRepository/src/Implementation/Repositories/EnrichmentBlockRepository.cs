@@ -345,5 +345,15 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
 			return 10000;
 		}
-	}
+	
+		/// <summary>
+		/// The isolation level of the operator-settings transaction. The first transaction only
+		/// takes the exclusive lock (read committed is enough, the lock serializes writers); the
+		/// one that then reads, merges and writes without such a lock is serializable.
+		/// </summary>
+		private static System.Data.IsolationLevel GetSerializingIsolationLevel(bool updated)
+		{
+			return updated ? System.Data.IsolationLevel.Serializable : System.Data.IsolationLevel.ReadCommitted;
+		}
+}
 }

@@ -105,8 +105,8 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
             enrichmentNotebookRepository.CopyEnrichmentNotebooks(
                 sourceEnrichmentId: sourceEnrichmentId,
                 targetEnrichmentId: tblEnrichment.EnrichmentId,
-                userId: userId,
-                createNotebookCopies: true
+                createdBy: userId,
+                includeEngineGenerated: true
             );
 
             return tblEnrichment;

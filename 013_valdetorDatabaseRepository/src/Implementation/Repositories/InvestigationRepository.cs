@@ -49,6 +49,20 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
             return null;
         }
 
+        /// <summary>
+        /// The investigation whose notebook holds the block, or null when the block (or its
+        /// notebook) is not found.
+        /// </summary>
+        public TblInvestigation FindByBlock(Guid blockId)
+        {
+            var notebookId = Context.TblBlocks
+                .Where(block => block.BlockId == blockId)
+                .Select(block => (Guid?)block.NotebookId)
+                .FirstOrDefault();
+
+            return notebookId == null ? null : FindFromNotebook(notebookId.Value);
+        }
+
         internal TblInvestigation Get(Guid investigationId)
         {
             return Context.TblInvestigations
@@ -415,7 +429,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 }
                 // Now the rest
                 sourceInvestigationNotebooks = sourceInvestigationNotebooks.Where(n => !n.Name.Equals("~~MAIN~~", StringComparison.InvariantCultureIgnoreCase))
-                    .OrderBy(n => n.NotebookOrder);
+                    .OrderBy(n => n.NotebookOrder).ToArray();
                 foreach (var notebook in sourceInvestigationNotebooks)
                 {
                     notebookRepo.CopyNoteBook(notebook, investigation.InvestigationId, createdBy, investigation.ProjectId, guidMapList);
@@ -467,13 +481,13 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                             if (matchingGroup != null)
                             {
                                 // Add Existing Group
-                                entityGroupRepo.Add(matchingGroup.GroupId, newInvestigation.InvestigationId, CoreEntityTypes.Investigation);
+                                entityGroupRepo.Add(matchingGroup.GroupId, newInvestigation.InvestigationId, (int)valdetor.Engine.Blocks.EntityTypeEnum.Investigation);
                             }
                             else
                             {
                                 // Copy Group
                                 var newGroup = groupRepo.AddGroup(proj.TenantId, group.Name, group.Description, false, newInvestigation.CreatedBy, group.ValdetorOnly);
-                                entityGroupRepo.Add(newGroup.GroupId, newInvestigation.InvestigationId, CoreEntityTypes.Investigation);
+                                entityGroupRepo.Add(newGroup.GroupId, newInvestigation.InvestigationId, (int)valdetor.Engine.Blocks.EntityTypeEnum.Investigation);
                             }
                         }
                     }

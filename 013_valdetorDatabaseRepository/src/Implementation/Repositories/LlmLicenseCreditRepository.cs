@@ -557,12 +557,12 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 {
                     Entry = joined.tbl_saas_llm_license_entry,
                     joined.tbl_central_cost_event.ValdetorModel,
-                    joined.tbl_central_cost_event.ProviderModel,
+                    ProviderModel = joined.tbl_central_cost_event.ModelId,
                     joined.tbl_central_cost_event.InputTokens,
                     joined.tbl_central_cost_event.OutputTokens,
                     joined.tbl_central_cost_event.Outcome,
                     joined.tbl_central_cost_event.DurationMs,
-                    joined.tbl_central_cost_event.Estimated,
+                    Estimated = joined.tbl_central_cost_event.UsageEstimated,
                 })
                 .ToListAsync();
 
@@ -1623,7 +1623,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         /// The unmetered LLM service cost events that finished within a time
         /// window.
         /// </summary>
-        public async Task<List<LlmLicenseRequestCostRow>> LoadRequestCostWindowAsync(
+        public async Task<List<LlmServiceRequestCostRow>> LoadRequestCostWindowAsync(
             DateTime fromUtc,
             DateTime toUtc)
         {
@@ -1634,7 +1634,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                     && e.CallerKind == "llm_service"
                     && e.AttemptFinishedAt >= fromUtc
                     && e.AttemptFinishedAt < toUtc)
-                .Select(e => new LlmLicenseRequestCostRow
+                .Select(e => new LlmServiceRequestCostRow
                 {
                     CallerKind = e.CallerKind,
                     Tool = e.Tool ?? "search_events",

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using valdetor.DatabaseRepository.Helpers;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Roles;
 using System;
@@ -394,14 +393,14 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                             if (existingGroup != null)
                             {
                                 // Add the group to the new notebook
-                                entityGroupRepository.Add(existingGroup.GroupId, newNotebook.NotebookId, TblEntityGroup.EntityDefinition.Notebook);
+                                entityGroupRepository.Add(existingGroup.GroupId, newNotebook.NotebookId, (int)valdetor.Engine.Blocks.EntityTypeEnum.Notebook);
                             }
                             else
                             {
                                 // Create the new group
                                 var newGroup = groupRepository.AddGroup(targetProject.TenantId, group.Name, group.Description, false, newNotebook.CreatedBy, group.ValdetorOnly);
 
-                                entityGroupRepository.Add(newGroup.GroupId, newNotebook.NotebookId, TblEntityGroup.EntityDefinition.Notebook);
+                                entityGroupRepository.Add(newGroup.GroupId, newNotebook.NotebookId, (int)valdetor.Engine.Blocks.EntityTypeEnum.Notebook);
                             }
                         }
                     }

@@ -1,5 +1,4 @@
 using valdetor.DatabaseRepository.Models;
-using valdetor.DatabaseRepository.Models.Extensions;
 using System;
 using System.Linq;
 

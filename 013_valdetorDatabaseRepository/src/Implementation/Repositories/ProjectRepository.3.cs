@@ -1,5 +1,3 @@
-using valdetor.DatabaseRepository.Implementation.DB;
-using valdetor.DatabaseRepository.Implementation.Repositories.Base;
 using valdetor.DatabaseRepository.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;

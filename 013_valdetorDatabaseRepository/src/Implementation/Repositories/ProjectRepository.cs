@@ -12,7 +12,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories;
 /// <summary>
 /// Repository class for the TblProject class
 /// </summary>
-public class ProjectRepository : RepositoryPermissioned<TblProject>
+public partial class ProjectRepository : RepositoryPermissioned<TblProject>
 {
 	/// <summary>
 	/// Initializes a new instance of the <see cref="ProjectRepository"/> class.

@@ -1,5 +1,4 @@
 using valdetor.DatabaseRepository.Models;
-using MMI.EF.Repository;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -8,7 +7,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 {
 	public class RecommendationRepository : RepositoryPermissioned<TblRecommendation>
 	{
-		public RecommendationRepository(ValdetorContext context, MMI.EF.Permission.PermissionProfile permissions)
+		public RecommendationRepository(ValdetorContext context, PermissionProfile permissions)
 			: base(context, permissions)
 		{
 		}

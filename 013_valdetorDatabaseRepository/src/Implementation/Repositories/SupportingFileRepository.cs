@@ -37,7 +37,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories {
 		public async Task<long> SumBytesByTenantAsync(Guid tenantId) {
 			var sum = await Context.TblSupportingFiles
 				.Where(tbl_supporting_file => tbl_supporting_file.TenantId == tenantId)
-				.SumAsync(tbl_supporting_file => tbl_supporting_file.ByteSize);
+				.SumAsync(tbl_supporting_file => (long?)tbl_supporting_file.ByteSize);
 			// The sum is nullable, so a tenant with no files, or only null sizes, gives 0 rather
 			// than null.
 			return sum.GetValueOrDefault();

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using valdetor.DatabaseRepository.Models;
-using valdetor.DatabaseRepository.Roles;
+using valdetor.Roles;
 using Serilog;
 
 namespace valdetor.DatabaseRepository.Implementation.Repositories;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using valdetor.DatabaseRepository.Models;
-using valdetor.DatabaseRepository.Roles;
+using valdetor.Roles;
 using valdetor.Helpers;
 using Microsoft.EntityFrameworkCore;
 

@@ -23,5 +23,9 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 		int? CacheWriteTokens,
 		decimal PricedCostUsd,
 		decimal ChargedCostUsd,
-		string FeatureKind);
+		string FeatureKind)
+	{
+		/// <summary>What is still owed: the priced cost less what was already charged.</summary>
+		public decimal OwedUsd => PricedCostUsd - ChargedCostUsd;
+	}
 }

@@ -34,7 +34,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         {
             // The rows come back ordered by EventId, and the filtered result later keeps that
             // order.
-            var costs = await Context.VwCentralCostEvents
+            var costs = await Context.VwCentralCostEventPriceds
                 .AsNoTracking ()
                 .Where (cost => cost.EstimatedCostUsd != null && cost.EstimatedCostUsd > 0 && cost.TokensReported == true)
                 .Where (cost => cost.MetersUsage || Context.TblSaasUsageEntries.AsNoTracking ().Any (entry => entry.CostEventId == cost.EventId))
@@ -377,7 +377,7 @@ UPDATE tbl_saas_usage_region_spool
                 .ConfigureAwait (false);
             List<UsageRegionAdministrator> administrators = await TenantAdministratorUsers (tenantId)
                 .Where (tbl_user => !tbl_user.IsServiceAccount)
-                .Select (tbl_user => new UsageRegionAdministrator (tbl_user.UserId, tbl_user.Email))
+                .Select (tbl_user => new UsageRegionAdministrator (tbl_user.Emails, tbl_user.DisplayName))
                 .ToListAsync ().ConfigureAwait (false);
             // When the tenant is unknown, its id string is used as the display name, and the
             // administrators list may still be filled.

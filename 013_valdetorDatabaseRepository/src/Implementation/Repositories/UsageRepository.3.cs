@@ -165,7 +165,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			// The saved entities are detached so later reads on this repository return fresh
 			// instances.
 			DetachRegistryEntities();
-			return (changed ? UsageRegionRegistration.Updated : UsageRegionRegistration.AlreadyRegistered, !hasAccount);
+			return (changed ? UsageRegionRegistration.Updated : UsageRegionRegistration.Unchanged, !hasAccount);
 		}
 
 		/// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using valdetor.DatabaseRepository.Models;
-using valdetor.Roles.Repositories.Models;
 using Serilog;
 
 namespace valdetor.DatabaseRepository.Implementation.Repositories

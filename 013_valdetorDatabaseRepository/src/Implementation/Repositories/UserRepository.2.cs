@@ -1,5 +1,3 @@
-using valdetor.DatabaseRepository.Implementation.Repositories.Shared.Exceptions;
-using valdetor.DatabaseRepository.Interface;
 using valdetor.DatabaseRepository.Models;
 using Microsoft.EntityFrameworkCore;
 using valdetor.Roles;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using valdetor.DatabaseRepository.Exceptions;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Roles;
 using valdetor.SuperLogging;
