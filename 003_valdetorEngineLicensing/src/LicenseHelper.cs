@@ -52,7 +52,7 @@ namespace valdetor.Engine.Licensing
 			}
 
 			// Configure with the specified product code
-			var configuration = new Configuration(
+			var configuration = new LicenseSpring.Configuration(
 				companyId: "YOUR_COMPANY_ID",
 				publicKey: "YOUR_PUBLIC_KEY", 
 				productCode: productCode,

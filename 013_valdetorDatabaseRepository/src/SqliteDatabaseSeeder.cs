@@ -20,6 +20,15 @@ namespace valdetor.DatabaseRepository
         private static readonly Guid DesktopUserAdb2cKey = DesktopSeedIdentity.UserAdb2cKey;
         private const string DefaultDesktopEmail = DesktopSeedIdentity.UserEmail;
 
+        /// <summary>
+        /// Seeds with no tenant settings of the Desktop tenant's own: each of its settings then
+        /// reads the server's value or the default.
+        /// </summary>
+        public static void SeedData(string connectionString)
+        {
+            SeedData(connectionString, _ => Array.Empty<TblTenantSetting>());
+        }
+
         public static void SeedData(
             string connectionString,
             Func<Guid, IEnumerable<TblTenantSetting>> newTenantSettings)

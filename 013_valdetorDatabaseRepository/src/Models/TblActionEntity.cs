@@ -19,4 +19,6 @@ public class TblActionEntity
     public Guid? CreatedBy { get; set; }
 
     public virtual TblAction Action { get; set; }
+
+    public virtual TblUser CreatedByNavigation { get; set; }
 }

@@ -27,4 +27,8 @@ public class TblActionStep
     public Guid? ModifiedBy { get; set; }
 
     public virtual TblAction Action { get; set; }
+
+    public virtual TblUser CreatedByNavigation { get; set; }
+
+    public virtual TblUser ModifiedByNavigation { get; set; }
 }

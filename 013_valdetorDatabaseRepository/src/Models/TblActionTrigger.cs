@@ -31,4 +31,8 @@ public class TblActionTrigger
     public Guid? ModifiedBy { get; set; }
 
     public virtual TblAction Action { get; set; }
+
+    public virtual TblUser CreatedByNavigation { get; set; }
+
+    public virtual TblUser ModifiedByNavigation { get; set; }
 }

@@ -18,5 +18,10 @@ public class TblAiReport
 
     public DateTime? DateModified { get; set; }
 
+    /// <summary>The agent artifact holding the report's content, when it has one.</summary>
+    public Guid? ArtifactId { get; set; }
+
     public virtual TblAiInvestigation AiInvestigation { get; set; }
+
+    public virtual TblAgentArtifact Artifact { get; set; }
 }

@@ -95,5 +95,7 @@ public partial class ValdetorContext : DbContext
             entity.Property(e => e.TaskDefinition).HasMaxLength(512).HasColumnName("task_definition");
             entity.Property(e => e.TenantId).HasColumnName("tenant_id");
         });
+
+        ApplySchemaConventions(modelBuilder);
     }
 }

@@ -1,0 +1,159 @@
+using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Licensing;
+using valdetor.SecretsVault;
+
+namespace valdetor.Tests.Database;
+
+public class DatabaseRepositoryTests : IDisposable
+{
+    private const int UserRoleId = 1;
+
+    private readonly SqliteTestDatabase db = new();
+
+    public void Dispose() => db.Dispose();
+
+    private Task<TblTenant> AddTenantAsync(string name) =>
+        db.AsSystem().Tenants.AddTenantAsync(name, name, "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false);
+
+    [Fact]
+    public async Task TenantUserWithRoleAndProject_AreReadBack()
+    {
+        var tenant = await AddTenantAsync("Acme");
+        var user = db.AsSystem().Users.AddUser(Guid.NewGuid(), UserRoleId, "Ann", "ann@example.test");
+        var project = db.AsSystem().Projects.AddProject(tenant.TenantId, "Process", "first project");
+
+        var read = db.AsSystem();
+        Assert.Equal("acme", read.Tenants.GetTenantById(tenant.TenantId).Name);
+        Assert.Equal("USER", read.GetUserAndRole(user.UserId).Role.NormalizedName);
+        Assert.Equal("Process", read.Projects.GetById(project.ProjectId).Name);
+        Assert.Equal(tenant.TenantId, read.Projects.GetById(project.ProjectId).TenantId);
+    }
+
+    [Fact]
+    public async Task RolePermissions_AdministratorMayCreateUserMayNot()
+    {
+        var user = db.AsSystem().Users.AddUser(Guid.NewGuid(), UserRoleId, "Ann", "ann@example.test");
+
+        Assert.Throws<AccessViolationException>(() => db.AsUser(user.UserId).Users.AddUser(Guid.NewGuid(), UserRoleId, "Bob", "bob@example.test"));
+        await Assert.ThrowsAsync<AccessViolationException>(() => db.AsUser(user.UserId).Tenants.AddTenantAsync(
+            "other", "other", "", new byte[16], new byte[32], false, false, false, false, false, 1, 1, false));
+
+        // The seeded Desktop user is a tenant administrator.
+        var added = db.AsUser(DesktopSeedIdentity.UserId).Users.AddUser(Guid.NewGuid(), UserRoleId, "Bob", "bob@example.test");
+        Assert.NotNull(db.AsSystem().GetUserAndRole(added.UserId));
+    }
+
+    [Fact]
+    public void DisabledAdministrator_IsRefused()
+    {
+        var admin = db.AsSystem().GetUserAndRole(DesktopSeedIdentity.UserId);
+        admin.Disabled = true;
+        db.AsSystem().Users.UpdateUser(admin);
+
+        Assert.Throws<AccessViolationException>(() => db.AsUser(DesktopSeedIdentity.UserId).Users.AddUser(Guid.NewGuid(), UserRoleId, "Bob", "bob@example.test"));
+    }
+
+    [Fact]
+    public async Task ProjectPermission_DecidesWhichProjectsAUserSees()
+    {
+        var tenant = await AddTenantAsync("Acme");
+        var user = db.AsSystem().Users.AddUser(Guid.NewGuid(), UserRoleId, "Ann", "ann@example.test");
+        var project = db.AsSystem().Projects.AddProject(tenant.TenantId, "Process", "");
+
+        Assert.Empty(db.AsUser(user.UserId).Projects.GetMyTenantProjects(tenant.TenantId));
+
+        db.AsSystem().ProjectPermissions.AddPermission(project.ProjectId, user.UserId, false);
+
+        var seen = Assert.Single(db.AsUser(user.UserId).Projects.GetMyTenantProjects(tenant.TenantId));
+        Assert.Equal(project.ProjectId, seen.ProjectId);
+    }
+
+    [Fact]
+    public async Task TenantSetting_IsSavedAndReadBack()
+    {
+        var tenant = await AddTenantAsync("Acme");
+
+        await db.AsSystem().TenantSettings.AddTenantSettingAsync(new TblTenantSetting
+        {
+            TenantId = tenant.TenantId,
+            SettingKey = "TimeZone",
+            SettingValue = "Europe/Oslo",
+        });
+
+        var read = await db.AsSystem().TenantSettings.GetTenantSettingAsync(tenant.TenantId, "TimeZone");
+        Assert.Equal("Europe/Oslo", read.SettingValue);
+        Assert.Null(await db.AsSystem().TenantSettings.GetTenantSettingAsync(tenant.TenantId, "Missing"));
+    }
+
+    [Fact]
+    public void Secret_IsSavedAndReadBack_AndAnExistingOneIsKept()
+    {
+        var writer = new SqliteSecretsHelper(db.ConnectionString);
+        writer.LoadAll();
+        writer.AddOrUpdateSecret("StorageLocationType", "FileStorage");
+        writer.AddSecretIfNotExists("LocalStorageDirectory", "/data/a");
+        writer.AddSecretIfNotExists("LocalStorageDirectory", "/data/b");
+        writer.AddOrUpdateSecret("StorageLocationType", "AzureBlobStorage");
+
+        var reader = new SqliteSecretsHelper(db.ConnectionString);
+        reader.LoadAll();
+        Assert.Equal("AzureBlobStorage", reader.GetSecretValue("storagelocationtype"));
+        Assert.Equal("/data/a", reader.GetSecretValue("LocalStorageDirectory"));
+        Assert.Null(reader.GetSecretValue("Missing"));
+        Assert.Throws<InvalidOperationException>(() => reader.AddSecret("LocalStorageDirectory", "/data/c"));
+    }
+
+    [Fact]
+    public async Task Action_WithStepsAndTrigger_IsSavedQueuedAndReadBack()
+    {
+        var tenant = await AddTenantAsync("Acme");
+        var project = db.AsSystem().Projects.AddProject(tenant.TenantId, "Process", "");
+        var action = new TblAction { ActionId = Guid.NewGuid(), ProjectId = project.ProjectId, ActionName = "Nightly", MaxRunTime = 60 };
+        action.TblActionSteps.Add(new TblActionStep { ActionStepId = Guid.NewGuid(), ActionStepNumber = 2, ActionStepType = "Email" });
+        action.TblActionSteps.Add(new TblActionStep { ActionStepId = Guid.NewGuid(), ActionStepNumber = 1, ActionStepType = "Notebook" });
+        action.TblActionTriggers.Add(new TblActionTrigger { ActionTriggerId = Guid.NewGuid(), ActionTriggerType = "Day", StartDate = new DateOnly(2026, 1, 1), Frequency = "1" });
+
+        var actionId = db.AsSystem().Actions.Add(action);
+        var queued = db.AsSystem().ActionExecutionQueues.AddToExecutionQueue(action);
+
+        var read = db.AsSystem().Actions.Find(actionId, trackEntity: false);
+        Assert.Equal("Nightly", read.ActionName);
+        Assert.Equal(new[] { 1, 2 }, read.TblActionSteps.Select(s => s.ActionStepNumber).OrderBy(n => n));
+        Assert.Equal("Day", Assert.Single(read.TblActionTriggers).ActionTriggerType);
+        var waiting = Assert.Single(db.AsSystem().ActionExecutionQueues.GetByAction(actionId));
+        Assert.Equal(queued.ActionExecutionId, waiting.ActionExecutionId);
+        Assert.Null(waiting.Status);
+    }
+
+    [Fact]
+    public void LicenceLookup_FindsNoLicence()
+    {
+        Assert.Null(LicenseManagementHelper.GetLicenseInfo("ABCD-EFGH-IJKL-MNOP"));
+    }
+
+    [Fact]
+    public void MissingRows_GiveWhatTheirMethodsSay()
+    {
+        var missing = Guid.NewGuid();
+        var database = db.AsSystem();
+
+        Assert.Null(database.Projects.GetById(missing));
+        Assert.Null(database.GetUserAndRole(missing));
+        Assert.Null(database.ActionExecutionQueues.GetByExecutionId(missing));
+        Assert.Throws<ArgumentException>(() => database.ActionExecutionQueues.Get(missing));
+        Assert.False(database.EasyValdetors.DeleteByDatasetId(missing));
+        Assert.Null(database.DatasetSelectors.GetSelector(missing));
+    }
+
+    [Fact]
+    public void Seeder_RunTwice_AddsNothingTheSecondTime()
+    {
+        SqliteDatabaseSeeder.SeedData(db.ConnectionString);
+
+        var database = db.AsSystem();
+        Assert.Single(database.Tenants.GetAllTenants(), t => t.Name == DesktopSeedIdentity.TenantName);
+        Assert.Equal("ADMINISTRATOR", database.GetUserAndRole(DesktopSeedIdentity.UserId).Role.NormalizedName);
+    }
+}
