@@ -44,7 +44,7 @@ public class VaultHelper
         }
         else
         {
-            ValdetorStorageHelper.Initialize(StorageLocationType.FileSystem, localDirectory);
+            ValdetorStorageHelper.Initialize(StorageLocationType.FileStorage, localDirectory);
             Log.Information($"ValdetorStorageHelper initialized: "+localDirectory);
         }
     }

@@ -19,4 +19,13 @@ public enum SettingSource
     /// Value comes from hardcoded default constant
     /// </summary>
     HardcodedDefault = 2,
+
+    /// <summary>The name the settings helpers use for <see cref="TenantOverride"/>.</summary>
+    Tenant = TenantOverride,
+
+    /// <summary>The name the settings helpers use for <see cref="ServerDefault"/>.</summary>
+    Server = ServerDefault,
+
+    /// <summary>The name the settings helpers use for <see cref="HardcodedDefault"/>.</summary>
+    Default = HardcodedDefault,
 }

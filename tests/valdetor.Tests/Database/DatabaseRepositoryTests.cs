@@ -88,8 +88,10 @@ public class DatabaseRepositoryTests : IDisposable
     }
 
     [Fact]
-    public void Secret_IsSavedAndReadBack_AndAnExistingOneIsKept()
+    public void Secret_WrittenAtDesktopStart_IsReadThroughTheVault()
     {
+        // As the web site's Desktop start does: secrets into the SQLite vault, then the vault
+        // opened by name from its saved settings.
         var writer = new SqliteSecretsHelper(db.ConnectionString);
         writer.LoadAll();
         writer.AddOrUpdateSecret("StorageLocationType", "FileStorage");
@@ -97,12 +99,24 @@ public class DatabaseRepositoryTests : IDisposable
         writer.AddSecretIfNotExists("LocalStorageDirectory", "/data/b");
         writer.AddOrUpdateSecret("StorageLocationType", "AzureBlobStorage");
 
-        var reader = new SqliteSecretsHelper(db.ConnectionString);
-        reader.LoadAll();
-        Assert.Equal("AzureBlobStorage", reader.GetSecretValue("storagelocationtype"));
-        Assert.Equal("/data/a", reader.GetSecretValue("LocalStorageDirectory"));
-        Assert.Null(reader.GetSecretValue("Missing"));
-        Assert.Throws<InvalidOperationException>(() => reader.AddSecret("LocalStorageDirectory", "/data/c"));
+        var vaultName = $"test-{Guid.NewGuid():N}";
+        VaultSettingsHelper.Save(new VaultSettingsData { DatabaseProvider = "Sqlite", SqliteConnectionString = db.ConnectionString }, vaultName);
+        try
+        {
+            var vault = ValdetorSecrets.Instance;
+            vault.Initialize(vaultName);
+
+            Assert.True(vault.IsSqlite);
+            Assert.Equal(db.ConnectionString, vault.SqlConnectionString);
+            Assert.Equal("AzureBlobStorage", vault.GetSecretValue("storagelocationtype"));
+            Assert.Equal("/data/a", vault.GetSecretValue("LocalStorageDirectory"));
+            Assert.Null(vault.GetSecretValue("Missing"));
+            Assert.Throws<InvalidOperationException>(() => vault.AddSecret("LocalStorageDirectory", "/data/c"));
+        }
+        finally
+        {
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "valdetor", "vaults", vaultName + ".json"));
+        }
     }
 
     [Fact]
