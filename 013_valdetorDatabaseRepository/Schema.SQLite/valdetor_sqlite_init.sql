@@ -1109,9 +1109,10 @@ CREATE TABLE "AspNetRoleClaims" (
 
 CREATE TABLE "AspNetUsers" (
     "Id" TEXT NOT NULL CONSTRAINT "PK_AspNetUsers" PRIMARY KEY,
-    "ValdetorUserId" TEXT NULL,
+    "ValdetorUserId" TEXT NOT NULL,
     "FirstName" TEXT NOT NULL,
     "LastName" TEXT NOT NULL,
+    "Company" TEXT NOT NULL,
     "UserName" TEXT NOT NULL,
     "NormalizedUserName" TEXT NOT NULL,
     "Email" TEXT NOT NULL,

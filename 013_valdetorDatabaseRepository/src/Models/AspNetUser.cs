@@ -8,11 +8,13 @@ public class AspNetUser
 {
     public Guid Id { get; set; }
 
-    public Guid? ValdetorUserId { get; set; }
+    public Guid ValdetorUserId { get; set; }
 
     public string FirstName { get; set; }
 
     public string LastName { get; set; }
+
+    public string Company { get; set; }
 
     public string UserName { get; set; }
 
