@@ -142,7 +142,11 @@ CREATE TABLE "tbl_alert_actionlog" (
     "local_time" TEXT NULL,
     "error" INTEGER NOT NULL,
     "error_message" TEXT NULL,
-    "notes" TEXT NULL
+    "notes" TEXT NULL,
+    "valdetor_only" INTEGER NOT NULL,
+    "next_runtime" TEXT NULL,
+    "alert_job_disabled" INTEGER NOT NULL,
+    "timezone_name" TEXT NULL
 );
 
 

@@ -27,4 +27,12 @@ public class TblAlertActionlog
     public string ErrorMessage { get; set; }
 
     public string Notes { get; set; }
+
+    public bool ValdetorOnly { get; set; }
+
+    public DateTime? NextRuntime { get; set; }
+
+    public bool AlertJobDisabled { get; set; }
+
+    public string TimezoneName { get; set; }
 }
