@@ -28,7 +28,6 @@ using valdetor.AutomatedActions.Base;
 using valdetor.Authorization;
 using valdetor.Blazor.Configuration;
 using valdetor.DatabaseRepository;
-using valdetor.DatabaseRepository.Helpers;
 using valdetor.DatabaseRepository.Implementation.Repositories;
 using valdetor.DatabaseRepository.Models;
 using valdetor.DatasetPipelines.Blocks;
