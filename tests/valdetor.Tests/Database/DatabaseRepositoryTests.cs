@@ -142,6 +142,27 @@ public class DatabaseRepositoryTests : IDisposable
     }
 
     [Fact]
+    public async Task SetNameAndOnlyTrigger_LeavesTheNewNameAndOneTrigger()
+    {
+        var tenant = await AddTenantAsync("Acme");
+        var project = db.AsSystem().Projects.AddProject(tenant.TenantId, "Process", "");
+        var action = new TblAction { ActionId = Guid.NewGuid(), ProjectId = project.ProjectId, ActionName = "Old" };
+        action.TblActionTriggers.Add(new TblActionTrigger { ActionTriggerId = Guid.NewGuid(), ActionTriggerType = "Day", StartDate = new DateOnly(2026, 1, 1) });
+        action.TblActionTriggers.Add(new TblActionTrigger { ActionTriggerId = Guid.NewGuid(), ActionTriggerType = "Week", StartDate = new DateOnly(2026, 1, 1) });
+        var actions = db.AsSystem().Actions;
+        actions.Add(action);
+
+        var next = new DateTime(2026, 2, 1, 6, 0, 0, DateTimeKind.Utc);
+        actions.SetNameAndOnlyTrigger(action.ActionId, "New", new TblActionTrigger { ActionTriggerType = "Month", StartDate = new DateOnly(2026, 2, 1) }, next, DesktopSeedIdentity.UserId);
+
+        var read = db.AsSystem().Actions.Find(action.ActionId, trackEntity: false);
+        Assert.Equal("New", read.ActionName);
+        Assert.Equal(next, read.NextRunTime);
+        Assert.Equal("Month", Assert.Single(read.TblActionTriggers).ActionTriggerType);
+        Assert.Throws<ArgumentException>(() => actions.SetNameAndOnlyTrigger(Guid.NewGuid(), "X", new TblActionTrigger { ActionTriggerType = "Day" }, null, DesktopSeedIdentity.UserId));
+    }
+
+    [Fact]
     public void LicenceLookup_FindsNoLicence()
     {
         Assert.Null(LicenseManagementHelper.GetLicenseInfo("ABCD-EFGH-IJKL-MNOP"));
