@@ -219,7 +219,8 @@ namespace valdetor.Engine.Llm
 
                 // Frequency penalty, presence penalty and JSON mode are left unset, so the
                 // capability adapter may strip those options for Claude models.
-                case ModelFamily.Claude:
+                case ModelFamily.Claude3_5:
+                case ModelFamily.Claude3:
                     return new ModelCapabilities
                     {
                         SupportsTemperature = true,

@@ -2,18 +2,8 @@ using System.Collections.Generic;
 
 namespace valdetor.Engine.Llm.Models
 {
-	public class LLMModel
+	public partial class LLMModel
 	{
-		public string ModelId { get; set; } = string.Empty;
-
-		public string DisplayName { get; set; } = string.Empty;
-
-		public string ProviderId { get; set; } = string.Empty;
-
-		public string ProviderModelName { get; set; } = string.Empty;
-
-		public ModelFamily ModelFamily { get; set; } = ModelFamily.Custom;
-
 		public bool SupportsSystemMessages { get; set; } = true;
 
 		public bool SupportsTemperature { get; set; } = true;
@@ -33,13 +23,6 @@ namespace valdetor.Engine.Llm.Models
 		public bool SupportsFunctionCalling { get; set; } = true;
 
 		public bool SupportsVision { get; set; } = false;
-
-		/// <summary>
-		/// When set, this object replaces all the flat Supports* properties above.
-		/// </summary>
-		public ModelCapabilities Capabilities { get; set; }
-
-		public Dictionary<string, object> Metadata { get; set; } = new Dictionary<string, object>();
 
 		public bool Enabled { get; set; } = true;
 

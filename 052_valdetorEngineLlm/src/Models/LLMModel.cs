@@ -5,7 +5,7 @@ namespace valdetor.Engine.Llm.Models
 	/// <summary>
 	/// Represents a specific LLM model configuration.
 	/// </summary>
-	public class LLMModel
+	public partial class LLMModel
 	{
 		public string ModelId { get; set; } = string.Empty;
 		public string DisplayName { get; set; } = string.Empty;

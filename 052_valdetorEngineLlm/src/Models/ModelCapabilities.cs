@@ -3,7 +3,7 @@ namespace valdetor.Engine.Llm.Models
 	/// <summary>
 	/// Represents the capabilities and limitations of an LLM model.
 	/// </summary>
-	public class ModelCapabilities
+	public partial class ModelCapabilities
 	{
 		public bool SupportsTemperature { get; set; }
 		public bool SupportsTopP { get; set; }

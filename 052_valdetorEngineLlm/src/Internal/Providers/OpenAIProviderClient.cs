@@ -1,3 +1,4 @@
+#pragma warning disable OPENAI001 // reasoning-effort options are marked for evaluation in the OpenAI package
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
