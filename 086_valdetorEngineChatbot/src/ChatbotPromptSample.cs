@@ -9,4 +9,13 @@ namespace valdetor.Engine.Chatbot
     /// </summary>
     public delegate void AddMoreSamplesDelegate(List<ChatbotPromptSample> PromptSampleList, int addedCount);
 
+    /// <summary>
+    /// One sample prompt that the chatbot recommends to the user.
+    /// </summary>
+    public class ChatbotPromptSample
+    {
+        [JsonProperty("prompt")]
+        public string? Prompt { get; set; }
+    }
+
 }

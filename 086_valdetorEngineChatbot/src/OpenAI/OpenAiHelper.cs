@@ -9,7 +9,10 @@ namespace valdetor.Engine.Chatbot.OpenAI
 {
     public class OpenAiHelper
     {
-        private readonly string BaseUrl = "https://api.openai.com/";
+        /// <summary>
+        /// Endpoint of the OpenAI-compatible service; a setting, static like OpenAPIKey.
+        /// </summary>
+        public static string BaseUrl { get; set; } = "https://api.openai.com/";
 
         /// <summary>
         /// Static and shared by every instance; a null key is still sent as "Bearer " and the
