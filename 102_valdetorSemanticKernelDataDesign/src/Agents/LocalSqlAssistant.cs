@@ -8,7 +8,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.SemanticKernel;
 using Microsoft.SemanticKernel.ChatCompletion;
 using valdetor.SemanticKernel.DataDesigner.Context;
-using valdetor.SemanticKernel.DataDesigner.Core;
+using valdetor.SemanticKernel.ProcessMining.Agents;
 
 namespace valdetor.SemanticKernel.DataDesigner.Agents;
 
