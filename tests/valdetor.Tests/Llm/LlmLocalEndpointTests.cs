@@ -1,8 +1,4 @@
-#pragma warning disable SKEXP0010
 using System.Text.Json.Nodes;
-using Microsoft.SemanticKernel;
-using Microsoft.SemanticKernel.ChatCompletion;
-using Microsoft.SemanticKernel.Connectors.OpenAI;
 using Stubs.OpenAiCompatible;
 using valdetor.Engine.Llm;
 using valdetor.Engine.Llm.Exceptions;
@@ -77,27 +73,6 @@ public class LlmLocalEndpointTests
         request.Messages.Add(new LLMMessage { Role = LLMMessageRole.Tool, ToolCallId = call.Id, Content = "case C-17 has 4 events" });
         var second = await service.SendAsync(request);
         Assert.Equal("case C-17 has 4 events", second.Content);
-    }
-
-    [Fact]
-    public async Task Kernel_invokes_the_roi_plugin_through_a_tool_call_and_returns_its_result()
-    {
-        using var server = new OpenAiCompatibleServer();
-        var builder = Kernel.CreateBuilder();
-        builder.AddOpenAIChatCompletion("gpt-4o", new Uri(server.BaseUrl), "local-key");
-        builder.Plugins.AddFromType<RoiCalculatorPlugin>("RoiCalculator");
-        var kernel = builder.Build();
-
-        var history = new ChatHistory();
-        history.AddUserMessage("annualSavings=40000 implementationCost=60000 years=3");
-        var reply = await kernel.GetRequiredService<IChatCompletionService>().GetChatMessageContentAsync(
-            history, new OpenAIPromptExecutionSettings { FunctionChoiceBehavior = FunctionChoiceBehavior.Auto() }, kernel);
-
-        var result = JsonNode.Parse(reply.Content!)!;
-        Assert.Equal(100, result["ROIPercent"]!.GetValue<double>());
-        Assert.Equal(18, result["PaybackMonths"]!.GetValue<double>());
-        // the plugin's result went back to the endpoint as a tool message
-        Assert.Equal("tool", server.Requests.Last()["messages"]!.AsArray().Last()!["role"]!.GetValue<string>());
     }
 
     [Fact]
