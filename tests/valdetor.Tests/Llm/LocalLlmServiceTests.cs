@@ -1,0 +1,30 @@
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.SemanticKernel.ChatCompletion;
+using valdetor.LocalLlm;
+
+namespace valdetor.Tests.Llm;
+
+public class LocalLlmServiceTests
+{
+    [Fact]
+    public async Task Without_a_model_file_nothing_loads_and_no_reply_is_made_up()
+    {
+        var config = new LocalLlmConfig { ModelDirectory = Path.Combine(Path.GetTempPath(), "h8-no-model") };
+        using var service = new LocalLlmService(config, NullLogger<LocalLlmService>.Instance);
+
+        Assert.Throws<FileNotFoundException>(service.LoadModel);
+        var status = service.GetStatus();
+        Assert.False(status.IsModelAvailable);
+        Assert.False(status.IsModelLoaded);
+        var history = new ChatHistory();
+        history.AddUserMessage("list the tables");
+        await Assert.ThrowsAsync<InvalidOperationException>(() => service.GetChatMessageContentsAsync(history));
+    }
+
+    [Fact]
+    public void Memory_check_needs_eight_gigabytes_free()
+    {
+        Assert.False(new MemoryStats { AvailableBytes = MemoryStats.RequiredBytesForModel - 1 }.HasEnoughForModel);
+        Assert.True(new MemoryStats { AvailableBytes = MemoryStats.RequiredBytesForModel }.HasEnoughForModel);
+    }
+}
