@@ -7,7 +7,7 @@ namespace valdetor.Studio.ErrorHandling
     /// <summary>
     /// Holds no members; it exists only to carry the namespace imports.
     /// </summary>
-    public class _Imports : ComponentBase
+    public partial class _Imports
     {
     }
 }
