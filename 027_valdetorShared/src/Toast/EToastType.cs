@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace valdetor.Super.Components.Toast;
 
 public enum EToastType
@@ -7,8 +9,12 @@ public enum EToastType
     Warning,
     Error,
 
-    // Other spellings the callers use for the same kinds.
+    // Other spellings the callers use for the same kinds; the display names keep the title the
+    // same whichever name the value is printed with.
+    [Display(Name = nameof(Information))]
     Info = Information,
+    [Display(Name = nameof(Success))]
     success = Success,
+    [Display(Name = nameof(Error))]
     Danger = Error
 }
