@@ -25,7 +25,7 @@ namespace valdetor.SuperWriter
 		/// would be misaligned. Only the exact non-nullable types listed are matched, so passing
 		/// typeof(int?) throws.
 		/// </summary>
-		public object ReadUsingNull(Type dataType)
+		public dynamic ReadUsingNull(Type dataType)
 		{
 			if (dataType == typeof(string))
 				return Reader.ReadBoolean() ? null : Reader.ReadString();

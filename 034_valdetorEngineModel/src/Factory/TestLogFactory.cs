@@ -27,11 +27,11 @@ namespace valdetor.Engine.Model.Factory
         {
             var log = new SuperLog();
 
-            log.CaseTable.AddColumn(_caseIdColumnName, Types.TypeEnum.String, false);
+            log.CaseTable.AddColumn(_caseIdColumnName, TypeEnum.String, false);
             log.CaseTable.FinishTableSetup(numberOfCases);
 
-            log.EventTable.AddColumn(_activityColumnName, Types.TypeEnum.String, false);
-            log.EventTable.AddColumn(_activityTimeColumnName, Types.TypeEnum.DateTime, false);
+            log.EventTable.AddColumn(_activityColumnName, TypeEnum.String, false);
+            log.EventTable.AddColumn(_activityTimeColumnName, TypeEnum.DateTime, false);
             // Sized for the maximum events per case; AddRandomEvents always adds fewer, at least
             // one and at most numberOfEventsPerCase - 1.
             log.EventTable.FinishTableSetup(numberOfCases * numberOfEventsPerCase);
@@ -76,28 +76,28 @@ namespace valdetor.Engine.Model.Factory
                 case 0:
                 case 1:
                 case 2:
-                    AddRandomAttribute(log, Types.TypeEnum.String, Types.DisplayFormatEnum.ShowStringFull,
+                    AddRandomAttribute(log, TypeEnum.String, Types.DisplayFormatEnum.ShowStringFull,
                         attributeIndex);
                     break;
                 case 3:
-                    AddRandomAttribute(log, Types.TypeEnum.Boolean, Types.DisplayFormatEnum.BooleanTrueFalse,
+                    AddRandomAttribute(log, TypeEnum.Boolean, Types.DisplayFormatEnum.BooleanTrueFalse,
                         attributeIndex);
                     break;
                 case 4:
-                    AddRandomAttribute(log, Types.TypeEnum.DateTime, Types.DisplayFormatEnum.ShowDateTimeYMDHMS,
+                    AddRandomAttribute(log, TypeEnum.DateTime, Types.DisplayFormatEnum.ShowDateTimeYMDHMS,
                         attributeIndex);
                     break;
 
                 case 5:
-                    AddRandomAttribute(log, Types.TypeEnum.TimeSpan, Types.DisplayFormatEnum.ShowTimeSpanFull,
+                    AddRandomAttribute(log, TypeEnum.TimeSpan, Types.DisplayFormatEnum.ShowTimeSpanFull,
                         attributeIndex);
                     break;
                 case 6:
-                    AddRandomAttribute(log, Types.TypeEnum.Int32, Types.DisplayFormatEnum.ShowInt32Unformatted,
+                    AddRandomAttribute(log, TypeEnum.Int32, Types.DisplayFormatEnum.ShowInt32Unformatted,
                         attributeIndex);
                     break;
                 case 7:
-                    AddRandomAttribute(log, Types.TypeEnum.Single, Types.DisplayFormatEnum.ShowNumberAsDecimal,
+                    AddRandomAttribute(log, TypeEnum.Single, Types.DisplayFormatEnum.ShowNumberAsDecimal,
                         attributeIndex);
                     break;
             }

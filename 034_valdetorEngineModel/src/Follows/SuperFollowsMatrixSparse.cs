@@ -64,7 +64,7 @@ namespace valdetor.Engine.Model.Follows
             _startNodes.Clear();
             _endNodes.Clear();
 
-            var allActivities = caseView.GetAllActivities(includeCount: false);
+            var allActivities = caseView.GetAllActivities(false);
             // Activities are sorted by name, so matrix indexes are stable for a given activity
             // set. For example, {C, A, B} gives A=0, B=1, C=2, or A=1, B=2, C=3 when start and end
             // markers are used.

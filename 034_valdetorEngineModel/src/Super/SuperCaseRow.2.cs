@@ -33,7 +33,7 @@ namespace valdetor.Engine.Model.Super
 
                 // For an untyped column the raw value is assigned through dynamic, so its runtime
                 // type has to convert to int.
-                if (caseIdColumn.DataType == TypeEnum.Undefined)
+                if (caseIdColumn.DataType == TypeEnum.Unknown)
                 {
                     _internalCaseId = (dynamic)GetRawValue(log.CaseTable.CaseIdColumnName);
                 }
@@ -68,7 +68,7 @@ namespace valdetor.Engine.Model.Super
 
             return CaseIdString == other.CaseIdString;
         }
-        public override object GetValue(string columnName)
+        public override dynamic GetValue(string columnName)
         {
             if (columnName == null)
             {

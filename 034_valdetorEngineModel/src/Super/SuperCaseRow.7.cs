@@ -1,4 +1,3 @@
-using valdetor.Engine.Types.Tools;
 using System;
 using System.Linq;
 using System.Runtime;

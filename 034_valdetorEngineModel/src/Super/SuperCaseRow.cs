@@ -843,7 +843,7 @@ public sealed partial class SuperCaseRow : SuperRow, IEquatable<SuperCaseRow>
 	/// <summary>
 	/// The name of this variant
 	/// </summary>
-	public string? VariantName => CalculateVariantName();
+	public string? VariantName => CalculateVariantName() as string;
 
 	/// <summary>
 	/// The full activity string values for this variant.

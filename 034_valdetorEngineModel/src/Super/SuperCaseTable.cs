@@ -1,5 +1,4 @@
 using valdetor.Engine.Types;
-using valdetor.SuperMath;
 using valdetor.SuperLogging;
 using valdetor.SuperWriter;
 using System;

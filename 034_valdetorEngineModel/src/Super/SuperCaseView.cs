@@ -267,7 +267,7 @@ namespace valdetor.Engine.Model.Super
             int[] activityStringIds = activityColumn?.GetStringArray();
             
             // Check if we can use fast path (column is string type and has string ID array)
-            if (activityColumn != null && activityStringIds != null && activityColumn.DataType == SuperColumn.DataTypeString)
+            if (activityColumn != null && activityStringIds != null && activityColumn.DataType == TypeEnum.String)
             {
                 // Extract unique string IDs from the column (only non -1 values are valid)
                 var uniqueActivityIds = new HashSet<int>();

@@ -96,7 +96,7 @@ namespace valdetor.Engine.Model.Super
             {
                 // Only System columns other than InternalEventIndex take part, so two copies of
                 // one event at different indices still compare equal.
-                if ((column.ColumnName != "InternalEventIndex") && (column.ColumnType == ColumnTypeEnum.System))
+                if ((column.ColumnName != "InternalEventIndex") && (column.ColumnType == SuperColumnType.Data))
                     if (GetValue(column.ColumnName) != e.GetValue(column.ColumnName))
                         return false;
             }
@@ -224,7 +224,7 @@ namespace valdetor.Engine.Model.Super
             // through and return null.
             switch (column.DataType)
             {
-                case global::valdetor.Engine.Types.TypeEnum.Int32:
+                case TypeEnum.Int32:
                     int? value = GetValue(column.ColumnName) as int?;
                     if (value != null)
                     {
@@ -232,7 +232,7 @@ namespace valdetor.Engine.Model.Super
                     }
                     break;
 
-                case global::valdetor.Engine.Types.TypeEnum.Int64:
+                case TypeEnum.Int64:
                     long? longValue = GetValue(column.ColumnName) as long?;
                     if (longValue != null)
                     {
@@ -240,7 +240,7 @@ namespace valdetor.Engine.Model.Super
                     }
                     break;
 
-                case global::valdetor.Engine.Types.TypeEnum.Single:
+                case TypeEnum.Single:
                     float? floatValue = GetValue(column.ColumnName) as float?;
                     if (floatValue != null)
                     {
@@ -248,7 +248,7 @@ namespace valdetor.Engine.Model.Super
                     }
                     break;
 
-                case global::valdetor.Engine.Types.TypeEnum.Double:
+                case TypeEnum.Double:
                     double? doubleValue = GetValue(column.ColumnName) as double?;
                     if (doubleValue != null)
                     {
@@ -256,7 +256,7 @@ namespace valdetor.Engine.Model.Super
                     }
                     break;
 
-                case global::valdetor.Engine.Types.TypeEnum.TimeSpan:
+                case TypeEnum.TimeSpan:
                     TimeSpan? timeSpanValue = GetValue(column.ColumnName) as TimeSpan?;
                     if (timeSpanValue != null)
                     {
@@ -369,7 +369,7 @@ namespace valdetor.Engine.Model.Super
             _internalCaseId = curCase.InternalCaseId;
         }
 
-        public override object? GetValue(string columnName)
+        public override dynamic GetValue(string columnName)
         {
             if (columnName == null)
             {

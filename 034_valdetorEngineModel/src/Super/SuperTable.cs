@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using valdetor.Engine.Support;
 using valdetor.Engine.Types;
 using valdetor.SuperWriter;
 
@@ -162,7 +161,7 @@ namespace valdetor.Engine.Model.Super
             };
             // Sized to the current RowCapacity and added to the lookup, so it can be read and
             // written at once.
-            column.SetArrayLength(rowCount: RowCapacity);
+            column.SetArrayLength(rows: RowCapacity);
             _columnList.Add(item: column);
             // rebuild the column lookup
             BuildColumnLookup();
@@ -295,7 +294,7 @@ namespace valdetor.Engine.Model.Super
 
             foreach (var column in _columnList)
             {
-                column.SetArrayLength(rowCount: rowCount);
+                column.SetArrayLength(rows: rowCount);
             }
 
             RowCount = 0;
@@ -313,7 +312,7 @@ namespace valdetor.Engine.Model.Super
 
             foreach (var column in _columnList)
             {
-                column.ExpandArray(newLength: rowCount);
+                column.ExpandArray(rows: rowCount);
             }
         }
 
@@ -330,7 +329,7 @@ namespace valdetor.Engine.Model.Super
 
             foreach (var column in _columnList)
             {
-                column.ShrinkArray(newLength: RowCount);
+                column.ShrinkArray(rows: RowCount);
             }
         }
 
