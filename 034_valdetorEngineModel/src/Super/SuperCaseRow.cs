@@ -529,9 +529,7 @@ public sealed partial class SuperCaseRow : SuperRow, IEquatable<SuperCaseRow>
 				var timeSpanQuery = from e in Events select new { e, sumValue = e.GetValue(column.ColumnName) as TimeSpan? } into a where a.e.Activity == activityName && a.sumValue.HasValue select a.sumValue.Value;
 				if (timeSpanQuery.Any())
 				{
-					// The TimeSpan Sum comes from an extension not defined in this file, applied
-					// to the materialised array.
-					return timeSpanQuery.ToArray().Sum();
+					return SuperStatistics.Sum(timeSpanQuery.ToArray());
 				}
 
 				return null;
