@@ -1,0 +1,110 @@
+using System.IO;
+using valdetor.Engine.Model;
+using valdetor.Engine.Model.Super;
+
+namespace valdetor.Tests.EngineModel;
+
+public class SuperLogTests
+{
+    private static readonly DateTime Day = new(2024, 3, 1);
+
+    // Rows of case id, activity and hours after Day; the events of C1 come out of time order.
+    private static SuperLog BuildLog(params (string CaseId, string Activity, int Hour)[] rows)
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+
+        var cases = new Dictionary<string, SuperCaseRow>();
+        foreach (var (caseId, activity, hour) in rows)
+        {
+            if (!cases.TryGetValue(caseId, out var caseRow))
+            {
+                caseRow = log.GetNextCase();
+                caseRow.SetValue("CaseId", caseId);
+                cases.Add(caseId, caseRow);
+            }
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", activity);
+            eventRow.SetValue("Time", Day.AddHours(hour));
+        }
+        log.FinishTables();
+        return log;
+    }
+
+    private static SuperLog ThreeCaseLog() => BuildLog(
+        ("C1", "Approve", 5), ("C1", "Create", 1), ("C1", "Pay", 9),
+        ("C2", "Create", 2), ("C2", "Approve", 3), ("C2", "Pay", 30),
+        ("C3", "Create", 4), ("C3", "Reject", 6));
+
+    [Fact]
+    public void LogBuiltFromRowsGivesItsCasesActivitiesAndVariants()
+    {
+        var log = ThreeCaseLog();
+
+        Assert.Equal(new[] { "C1", "C2", "C3" }, log.CaseView.Rows.Select(c => c.CaseIdString));
+        Assert.Equal(new[] { "Approve", "Create", "Pay", "Reject" }, log.ActivityNames.OrderBy(a => a));
+        Assert.Equal(8, log.CaseView.GetEventCount());
+        // Events are put in time order per case, whatever order they were added in.
+        Assert.Equal("Create|Approve|Pay", log.CaseView.Rows[0].VariantFullString);
+        var variants = log.CaseView.GetVariantGroups(true).OrderByDescending(v => v.CaseCount).ToArray();
+        Assert.Equal(2, variants.Length);
+        Assert.Equal(2, variants[0].CaseCount);
+        Assert.Equal("Create|Reject", variants[1].VariantFullString);
+        Assert.Equal(TimeSpan.FromHours(28), log.CaseView.Rows[1].GetCaseDuration());
+    }
+
+    [Fact]
+    public void LogWrittenWithSuperBinaryWriterReadsBackEqual()
+    {
+        var log = ThreeCaseLog();
+        log.ProcessName = "Purchase to pay";
+        log.FreezeCurrentDateTime = Day;
+
+        using var stream = new MemoryStream();
+        log.SaveToStream(stream);
+        stream.Position = 0;
+        var loaded = SuperLog.LoadFromStream(stream);
+
+        Assert.Equal(stream.Length, stream.Position);
+        Assert.Equal("Purchase to pay", loaded.ProcessName);
+        Assert.Equal(Day, loaded.GetCompanyCurrentDateTime());
+        Assert.Equal(log.CaseView.Rows.Select(c => c.CaseIdString), loaded.CaseView.Rows.Select(c => c.CaseIdString));
+        Assert.Equal(log.CaseView.Rows.Select(c => c.VariantFullString), loaded.CaseView.Rows.Select(c => c.VariantFullString));
+        Assert.Equal(log.CaseView.GetAllEvents().Select(e => e.Time), loaded.CaseView.GetAllEvents().Select(e => e.Time));
+    }
+
+    [Fact]
+    public void EventWithoutTimeIsRefusedWhenTablesAreChecked()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(1);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(1);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        var caseRow = log.GetNextCase();
+        caseRow.SetValue("CaseId", "C1");
+        log.GetNextEventRowForACase(caseRow).SetValue("Activity", "Create");
+
+        Assert.Throws<InvalidDataException>(() => log.FinishTables());
+    }
+
+    [Fact]
+    public void NewLogFromCasesKeepsOnlyThoseCasesAndTheirEvents()
+    {
+        var log = ThreeCaseLog();
+
+        var reduced = log.ReduceLogToNCases(2);
+
+        Assert.Equal(new[] { "C1", "C2" }, reduced.CaseView.Rows.Select(c => c.CaseIdString));
+        Assert.Equal(6, reduced.EventTable.RowCount);
+        Assert.Equal("Create|Approve|Pay", reduced.CaseView.Rows[1].VariantFullString);
+        Assert.Same(log, log.ReduceLogToNCases(3));
+    }
+}
