@@ -107,4 +107,15 @@ public class SuperLogTests
         Assert.Equal("Create|Approve|Pay", reduced.CaseView.Rows[1].VariantFullString);
         Assert.Same(log, log.ReduceLogToNCases(3));
     }
+
+    [Fact]
+    public void DeletedActivityLeavesTheVariantsOfItsCases()
+    {
+        var log = ThreeCaseLog();
+
+        log.DeleteActivity("Approve");
+
+        Assert.Equal(6, log.CaseView.GetEventCount());
+        Assert.Equal(new[] { "Create|Pay", "Create|Pay", "Create|Reject" }, log.CaseView.Rows.Select(c => c.VariantFullString));
+    }
 }
