@@ -1,10 +1,8 @@
 using valdetor.Engine.FilterAndCalculator.Helpers;
-using valdetor.Engine.FilterAndCalculator.Helpers.Suggestions;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.English;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Model.Super.Tables.Logs;
 using valdetor.Types;
 using Newtonsoft.Json;
 using valdetor.SuperLogging;

@@ -1,8 +1,6 @@
-using valdetor.Engine.FilterAndCalculator.Filter.Miner;
 using valdetor.Engine.FilterAndCalculator.Filter.Variant;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.ProcessMap.ProcessModel.Filter;
 using valdetor.Types;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -1,12 +1,9 @@
-using valdetor.Engine.FilterAndCalculator.Block;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Helpers;
-using valdetor.Engine.FilterAndCalculator.Model.Filter;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.English;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.ProcessMap.Renderer.MermaidRenderer;
 using valdetor.Engine.Types;
 using Newtonsoft.Json;
 using System;

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using valdetor.Engine.Model;
+using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using Newtonsoft.Json;
 using System.Linq;

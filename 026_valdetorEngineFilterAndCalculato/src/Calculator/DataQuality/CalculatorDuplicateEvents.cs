@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using valdetor.Engine.FilterAndCalculator.Calculators;
-using valdetor.Engine.FilterAndCalculator.Calculator.Analytical_Functions.Enums;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using valdetor.Engine.FilterAndCalculator.Calculators;
-using valdetor.Engine.FilterAndCalculator.Calculator.Analytical_Functions.Enums;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 

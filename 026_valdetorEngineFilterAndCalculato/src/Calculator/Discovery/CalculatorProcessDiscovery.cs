@@ -1,4 +1,3 @@
-using valdetor.Engine.Discovery.AlphaMiner;
 using valdetor.Engine.Discovery.Bpmn;
 using valdetor.Engine.Discovery.HeuristicsMiner;
 using valdetor.Engine.Discovery.InductiveMiner;

@@ -1,7 +1,4 @@
-using valdetor.Engine.Condition;
-using valdetor.Engine.Condition.Base.Condition;
 using valdetor.Engine.FilterAndCalculator.Calculators;
-using valdetor.Engine.FilterAndCalculator.Calculators.Generic;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;

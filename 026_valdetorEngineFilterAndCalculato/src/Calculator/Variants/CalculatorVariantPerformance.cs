@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using valdetor.Engine.ActionBase;
-using valdetor.Engine.Decimal;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;

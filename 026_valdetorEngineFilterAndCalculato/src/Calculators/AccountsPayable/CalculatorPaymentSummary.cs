@@ -1,15 +1,12 @@
 using System;
 using System.Linq;
 using valdetor.Engine.Standards.AccountsPayable;
-using valdetor.Engine.Standards.SimpleProcess;
 using Data = System.Data;
 using valdetor.Engine.Discovery;
-using valdetor.Engine.Discovery.StandardValues;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Types;
 using valdetor.SuperLogging;
-using valdetor.Engine.ProcessMap.Limited;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 
 namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable

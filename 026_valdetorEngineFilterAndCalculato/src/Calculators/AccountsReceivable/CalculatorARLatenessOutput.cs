@@ -1,5 +1,4 @@
 using valdetor.Engine.Discovery;
-using valdetor.Engine.Discovery.Results.Nodes;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 

@@ -6,7 +6,6 @@ using System.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using valdetor.SuperLogging;
-using valdetor.Engine.Extensions;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Standards.OrderToCash;

@@ -3,7 +3,6 @@ using System.Linq;
 using valdetor.Engine.FilterAndCalculator.Calculators.Helpers;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
-using valdetor.Engine.Invoke;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
 using valdetor.Engine.Helpers;

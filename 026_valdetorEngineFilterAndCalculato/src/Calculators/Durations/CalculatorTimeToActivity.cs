@@ -5,7 +5,6 @@ using System.Linq;
 using valdetor.Engine.Model.Calendar;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.FilterAndCalculator.Helpers;
-using valdetor.Engine.FilterAndCalculator.Models;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.English;

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using valdetor.Engine.FilterAndCalculator.Calculator;
-using valdetor.Engine.FilterAndCalculator.ReturnTypes;
 using valdetor.SuperLogging;
 using model = valdetor.Engine.Model;
 

@@ -7,7 +7,6 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
     using System.Data;
     using System.Linq;
     using valdetor.Engine.FilterAndCalculator.Calculator;
-    using valdetor.Engine.FilterAndCalculator.Calculator.Advanced.Pivot;
     using valdetor.Engine.Helpers;
     using valdetor.Engine.Model;
     using valdetor.Engine.Model.Super;

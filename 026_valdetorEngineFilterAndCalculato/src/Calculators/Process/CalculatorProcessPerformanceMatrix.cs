@@ -8,7 +8,7 @@ using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;
 using Newtonsoft.Json;
-using ValidationAndSuggestionReturn = valdetor.Engine.FilterAndCalculator.Calculator.ValidationAndSuggestionReturn;
+using ValidationAndSuggestionReturn = valdetor.Engine.FilterAndCalculator.ValidationAndSuggestionReturn;
 
 namespace valdetor.Engine.FilterAndCalculator.Calculators.Process
 {

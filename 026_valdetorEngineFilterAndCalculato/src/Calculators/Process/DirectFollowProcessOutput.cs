@@ -1,5 +1,4 @@
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Types.Super;
 
 namespace valdetor.Engine.FilterAndCalculator.Calculators.Process
 {

@@ -3,7 +3,6 @@ using System;
 using System.Data;
 using System.Linq;
 using valdetor.Engine.FilterAndCalculator.Calculator;
-using valdetor.Engine.FilterAndCalculator.ProgressEvent;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;

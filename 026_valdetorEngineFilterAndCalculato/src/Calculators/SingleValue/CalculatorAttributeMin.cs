@@ -53,7 +53,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             return "show min " + attribute;
         }
 
-        public valdetor.Engine.FilterAndCalculator.Calculator.ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
+        public valdetor.Engine.FilterAndCalculator.ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
         {
             if (string.IsNullOrEmpty(AttributeColumnName))
                 return new ValidationAndSuggestionReturn(ValidationAndSuggestionResultEnum.InvalidSettings, "AttributeColumnName cannot be empty");

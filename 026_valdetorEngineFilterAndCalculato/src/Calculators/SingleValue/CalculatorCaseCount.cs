@@ -26,7 +26,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             return retVal;
         }
 
-        public valdetor.Engine.FilterAndCalculator.Calculator.ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
+        public valdetor.Engine.FilterAndCalculator.ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
         {
             var retVal = new ValidationAndSuggestionReturn(ValidationAndSuggestionResultEnum.Success);
             // With no settings, the suggestion is always the empty string and never differs from

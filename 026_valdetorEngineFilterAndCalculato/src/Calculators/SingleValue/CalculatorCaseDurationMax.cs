@@ -26,7 +26,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             return retVal;
         }
 
-        public valdetor.Engine.FilterAndCalculator.Calculator.ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
+        public valdetor.Engine.FilterAndCalculator.ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
         {
             // Reports NotImplemented rather than Success, so callers cannot take a missing check
             // for a passed one.

@@ -25,7 +25,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             return null;
         }
 
-        public valdetor.Engine.FilterAndCalculator.Calculator.ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
+        public valdetor.Engine.FilterAndCalculator.ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
         {
             // Reports NotImplemented, and carries no suggested settings.
             return new ValidationAndSuggestionReturn(ValidationAndSuggestionResultEnum.NotImplemented);

@@ -8,7 +8,6 @@ using valdetor.Engine.Model.Super;
 using valdetor.Engine.Model.English;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.FilterAndCalculator.Helpers;
-using valdetor.Engine.Standards.Block.BlockSuggestion;
 using valdetor.SuperLogging;
 
 namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue

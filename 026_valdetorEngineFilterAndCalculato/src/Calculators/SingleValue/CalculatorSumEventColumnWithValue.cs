@@ -9,7 +9,6 @@ using valdetor.Engine.SuperMath;
 using valdetor.Engine.Model.English;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.FilterAndCalculator.Helpers;
-using valdetor.Engine.Standards.Block.BlockSuggestion;
 using valdetor.SuperLogging;
 
 namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue

@@ -1,6 +1,5 @@
 using valdetor.Engine.FilterAndCalculator;
 using valdetor.Engine.FilterAndCalculator.Calculator;
-using valdetor.Engine.FilterAndCalculator.Calculators.ChartTable;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;

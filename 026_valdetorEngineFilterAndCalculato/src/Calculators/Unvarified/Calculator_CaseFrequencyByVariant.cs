@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using valdetor.Engine.Analytics.CalculatorOutput;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;

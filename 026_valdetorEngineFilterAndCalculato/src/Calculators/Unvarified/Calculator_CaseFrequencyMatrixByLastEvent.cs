@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using valdetor.Engine.Analytics.CalculatorOutput;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
@@ -108,6 +107,14 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Unvarified
         /// Serializes the calculator settings to JSON.
         /// </summary>
         /// <returns></returns>
+        /// <summary>
+        /// Reads back the settings that SaveSettingsToString wrote.
+        /// </summary>
+        public void LoadSettingsFromText(string text)
+        {
+            Newtonsoft.Json.JsonConvert.PopulateObject(text, this);
+        }
+
         public string SaveSettingsToString()
         {
             // Serializes this instance, so public settings such as LastEventName are included in

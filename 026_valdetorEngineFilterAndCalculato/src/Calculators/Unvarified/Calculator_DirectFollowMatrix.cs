@@ -1,4 +1,3 @@
-using valdetor.Engine.Analytics.CalculatorOutput;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
@@ -97,6 +96,14 @@ public class Calculator_DirectFollowMatrix: CalculatorBase, ICalculator<DirectFo
     /// Serializes the calculator settings to JSON.
     /// </summary>
     /// <returns></returns>
+    /// <summary>
+    /// Reads back the settings that SaveSettingsToString wrote.
+    /// </summary>
+    public void LoadSettingsFromText(string text)
+    {
+        Newtonsoft.Json.JsonConvert.PopulateObject(text, this);
+    }
+
     public string SaveSettingsToString()
     {
         return ValdetorJson.SerializeObject(this);

@@ -1,8 +1,5 @@
-using valdetor.Engine.Analytics.CalculatorOutput;
-using valdetor.Engine.Analytics.Layout;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Model.LogProperties;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;
 using System.Collections.Generic;
@@ -81,6 +78,14 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Unvarified
             }
 
             return resultList.ToArray();
+        }
+
+        /// <summary>
+        /// Reads back the settings that SaveSettingsToString wrote.
+        /// </summary>
+        public void LoadSettingsFromText(string text)
+        {
+            Newtonsoft.Json.JsonConvert.PopulateObject(text, this);
         }
 
         public string SaveSettingsToString()

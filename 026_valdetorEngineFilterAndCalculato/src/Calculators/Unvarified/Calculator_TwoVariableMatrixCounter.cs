@@ -74,6 +74,14 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Unvarified
         }
 
 
+        /// <summary>
+        /// Reads back the settings that SaveSettingsToString wrote.
+        /// </summary>
+        public void LoadSettingsFromText(string text)
+        {
+            Newtonsoft.Json.JsonConvert.PopulateObject(text, this);
+        }
+
         public string SaveSettingsToString()
         {
             return ValdetorJson.SerializeObject(this);

@@ -42,6 +42,14 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Unvarified
 			return new VariantCaseInfo[0];
 		}
 
+		/// <summary>
+		/// Reads back the settings that SaveSettingsToString wrote.
+		/// </summary>
+		public void LoadSettingsFromText(string text)
+		{
+			Newtonsoft.Json.JsonConvert.PopulateObject(text, this);
+		}
+
 		public string SaveSettingsToString()
 		{
 			return ValdetorJson.SerializeObject(this);

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Engine.ProcessMap.Filter;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using System;

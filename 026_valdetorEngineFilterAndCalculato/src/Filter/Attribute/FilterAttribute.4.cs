@@ -1,5 +1,4 @@
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Python;
 using System;
 using System.Collections;
 using System.Collections.Generic;

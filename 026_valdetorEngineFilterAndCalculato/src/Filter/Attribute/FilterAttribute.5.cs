@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using valdetor.Engine.DataAggregation.Model.Instance;
 using valdetor.Engine.Model.Super;
 
 namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute

@@ -1,5 +1,4 @@
 using Microsoft.CSharp.RuntimeBinder;
-using valdetor.Engine.Filters;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.English;
 using valdetor.Engine.Model.Super;

@@ -1,7 +1,5 @@
 using System;
-using valdetor.Engine.FilterAndCalculator.Widget;
 using valdetor.Engine.Model;
-using valdetor.Engine.Database;
 using valdetor.Types;
 using valdetor.Engine.Model.Super;
 

@@ -11,15 +11,6 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 {
     public partial class FilterAttributeEvents : IFilter
     {
-        public string ColumnName { get; set; }
-
-        public object CompareValue { get; set; }
-        public object CompareArray { get; set; }
-
-        public DynamicJsonTypeEnum CompareArrayType { get; set; }
-        public DynamicJsonTypeEnum CompareValueType { get; set; }
-
-
         /// <summary>
         /// Fills suggestedOperator.CompareValue or CompareArray with corrected values from this
         /// filter's settings. It writes into suggestedOperator and reports into retVal, and does

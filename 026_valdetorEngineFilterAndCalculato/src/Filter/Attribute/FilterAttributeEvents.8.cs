@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
 using System.Linq.Expressions;
-using valdetor.Engine.FilterAndCalculator.Filter.Numeric;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Reporting;
-using valdetor.Engine.Reporting.Column;
-using valdetor.Engine.Reporting.Table;
 
 namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 {

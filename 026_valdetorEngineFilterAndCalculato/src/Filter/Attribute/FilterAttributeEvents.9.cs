@@ -1,8 +1,6 @@
 using Microsoft.CSharp.RuntimeBinder;
-using valdetor.Engine.DomainModel.PQL.Filter;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Helpers;
-using valdetor.Engine.FilterAndCalculator.Validation;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;

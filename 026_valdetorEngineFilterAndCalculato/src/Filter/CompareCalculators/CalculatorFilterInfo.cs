@@ -65,5 +65,18 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.CompareCalculators
             }
             return output;
         }
+
+        /// <summary>
+        /// The settings are those of the wrapped filter.
+        /// </summary>
+        public string SaveSettingsToString()
+        {
+            return Filter?.SaveSettingsToString();
+        }
+
+        public void LoadSettingsFromText(string text)
+        {
+            Filter?.LoadSettingsFromText(text);
+        }
     }
 }

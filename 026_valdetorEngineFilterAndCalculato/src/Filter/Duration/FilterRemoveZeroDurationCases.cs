@@ -1,4 +1,3 @@
-using valdetor.Engine.FilterAndCalculator.Interface;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using valdetor.Engine.FilterAndCalculator.Interface;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;

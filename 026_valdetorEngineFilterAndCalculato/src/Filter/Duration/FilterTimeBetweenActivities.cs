@@ -1,7 +1,6 @@
 using System.Data;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Helpers;
-using valdetor.Engine.FilterAndCalculator.Interface;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Calendar;
 using valdetor.Engine.Model.English;

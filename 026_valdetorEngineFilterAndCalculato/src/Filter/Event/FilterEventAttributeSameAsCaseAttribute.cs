@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using Newtonsoft.Json;
-using valdetor.Engine.FilterAndCalculator.UserControl;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using valdetor.Engine.FilterAndCalculator.UserControl;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;

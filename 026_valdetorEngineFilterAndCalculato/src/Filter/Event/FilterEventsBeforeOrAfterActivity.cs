@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using valdetor.Engine.FilterAndCalculator.UserControl;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using valdetor.Types;

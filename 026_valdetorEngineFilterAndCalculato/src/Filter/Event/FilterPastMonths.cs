@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using valdetor.Engine.FilterAndCalculator.Filter;
-using valdetor.Engine.FilterAndCalculator.Calculators.Event;
 using valdetor.Engine.Model.Calendar;
 using valdetor.Engine.Model.Super;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.ProcessMap.ProcessModel.Filter;
 using valdetor.SuperLogging;
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using valdetor.Engine.FilterAndCalculator.Calculators.Unvarified;
-using valdetor.Engine.FilterAndCalculator.Calculators.Unvarified.ExceptionalCasesCalculator;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;

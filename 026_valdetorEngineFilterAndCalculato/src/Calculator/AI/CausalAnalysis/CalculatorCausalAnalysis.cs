@@ -6,13 +6,11 @@ using valdetor.Engine.FilterAndCalculator.Algorithm.Causality;
 using valdetor.Engine.FilterAndCalculator.Algorithm.Causality.BitmapIndex;
 using valdetor.Engine.FilterAndCalculator.Algorithm.Causality.Binning;
 using valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection;
-using valdetor.Engine.FilterAndCalculator.Algorithm.Causality.Narrative;
 using valdetor.Engine.FilterAndCalculator.Algorithm.Causality.SubgroupDiscovery;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.Model;
-using valdetor.Engine.Model.Standards;
 using valdetor.Engine.Model.Super;
 using Newtonsoft.Json;
 

@@ -1,0 +1,94 @@
+using valdetor.Engine.FilterAndCalculator;
+using valdetor.Engine.FilterAndCalculator.Filter.Case;
+using valdetor.Engine.FilterAndCalculator.Filter.Event;
+using valdetor.Engine.FilterAndCalculator.Filter.Time;
+using valdetor.Engine.FilterAndCalculator.Filter.Variant;
+using valdetor.Engine.Model;
+using valdetor.Engine.Model.Super;
+
+namespace valdetor.Tests.FilterAndCalculator;
+
+public class FilterTests
+{
+    private static readonly DateTime Day = new(2024, 3, 1);
+
+    // Cases C1..C3 with a Region case attribute; rows are case id, activity and hours after Day.
+    private static SuperCaseView View()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.AddColumn("Region", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+
+        var regions = new Dictionary<string, string> { ["C1"] = "North-East", ["C2"] = "South", ["C3"] = "north" };
+        var rows = new (string CaseId, string Activity, int Hour)[]
+        {
+            ("C1", "Create", 1), ("C1", "Approve", 5), ("C1", "Pay", 9),
+            ("C2", "Create", 2), ("C2", "Approve", 3), ("C2", "Pay", 30),
+            ("C3", "Create", 4), ("C3", "Reject", 6),
+        };
+        var cases = new Dictionary<string, SuperCaseRow>();
+        foreach (var (caseId, activity, hour) in rows)
+        {
+            if (!cases.TryGetValue(caseId, out var caseRow))
+            {
+                caseRow = log.GetNextCase();
+                caseRow.SetValue("CaseId", caseId);
+                caseRow.SetValue("Region", regions[caseId]);
+                cases.Add(caseId, caseRow);
+            }
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", activity);
+            eventRow.SetValue("Time", Day.AddHours(hour));
+        }
+        log.FinishTables();
+        return log.CaseView;
+    }
+
+    private static string[] Ids(SuperCaseView view) => view.Rows.Select(c => c.CaseIdString).ToArray();
+
+    [Fact]
+    public void CaseAttributeFilterKeepsCasesWhoseAttributeContainsTheTextIgnoringCase()
+    {
+        var view = View();
+
+        Assert.Equal(new[] { "C1", "C3" }, Ids(new FilterCaseAttributeContain("Region", "NORTH").Filter(view)));
+        Assert.Equal(new[] { "C2" }, Ids(new FilterCaseAttributeContain("Region", "north", keepSelected: false).Filter(view)));
+    }
+
+    [Fact]
+    public void EventFilterKeepsCasesWhoseEventCountIsInRange()
+    {
+        Assert.Equal(new[] { "C1", "C2" }, Ids(new FilterEventCountPerCase(3, 3).Filter(View())));
+    }
+
+    [Fact]
+    public void TimeFilterKeepsCasesStartingAtOrAfterTheTime()
+    {
+        Assert.Equal(new[] { "C2", "C3" }, Ids(new FilterMinStartTime(Day.AddHours(2)).Filter(View())));
+    }
+
+    [Fact]
+    public void VariantFilterSelectsOrRemovesOneVariant()
+    {
+        var view = View();
+        var variant = view.Rows.Single(c => c.CaseIdString == "C3").Variant;
+
+        Assert.Equal(new[] { "C3" }, Ids(new FilterSelectedVariant { Variant = variant }.Filter(view)));
+        Assert.Equal(new[] { "C1", "C2" }, Ids(new FilterSelectedVariant { Variant = variant, RemoveFilter = true }.Filter(view)));
+    }
+
+    [Fact]
+    public void FilterWithAnInvalidSettingReturnsItsValidationMessage()
+    {
+        var result = new FilterDeadline { ActivityName = "Pay" }.ValidateAndSuggest(View());
+
+        Assert.True(result.HasError);
+        Assert.Equal(ValidationAndSuggestionResultEnum.InvalidSettings, result.ValidationAndSuggestionResult);
+        Assert.Equal("AttributeTimeName cannot be empty", result.ErrorMessage);
+    }
+}
