@@ -32,24 +32,12 @@ namespace valdetor.Engine.Model.Super
                 return;
             }
 
-            foreach (var caseRow in _cases)
+            foreach (var eventRowIndex in remove)
             {
-                var events = caseRow.Events;
-                if (!events.Any(e => remove.Contains(e.RowIndex)))
-                {
-                    continue;
-                }
-
-                var kept = events.Where(e => !remove.Contains(e.RowIndex)).ToArray();
-                foreach (var eventRow in events.Where(e => remove.Contains(e.RowIndex)))
-                {
-                    eventRow.HideThisEvent();
-                }
-                caseRow.ClearEvents();
-                caseRow.AttachEventsBatch(kept, 0, kept.Length);
+                new SuperEventRow(EventTable, eventRowIndex).HideThisEvent();
             }
 
-            GenerateCaseView(true);
+            GenerateCaseView(false);
         }
 
         /// <summary>

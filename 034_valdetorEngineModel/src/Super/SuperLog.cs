@@ -224,13 +224,9 @@ namespace valdetor.Engine.Model.Super
                 ReportPhase("finish_tables:checks", stopwatch);
             }
 
-            foreach (var caseRow in _cases)
-            {
-                SortEvents(caseRow);
-            }
-            ReportPhase("finish_tables:sort_events", stopwatch);
-
-            FinishCaseView(stopwatch);
+            GenerateCaseView(true);
+            ReportPhase("finish_tables:case_view", stopwatch);
+            FinishVariantsAndActivities(stopwatch);
         }
 
         /// <summary>
@@ -308,13 +304,13 @@ namespace valdetor.Engine.Model.Super
                 ReportPhase("finish_tables:sort_events", stopwatch);
             }
 
-            FinishCaseView(stopwatch);
+            SetCaseView();
+            ReportPhase("finish_tables:case_view", stopwatch);
+            FinishVariantsAndActivities(stopwatch);
         }
 
-        private void FinishCaseView(Stopwatch stopwatch)
+        private void FinishVariantsAndActivities(Stopwatch stopwatch)
         {
-            GenerateCaseView(true);
-            ReportPhase("finish_tables:case_view", stopwatch);
             CaseView.CalculateVariantsIfNeeded(true);
             ReportPhase("finish_tables:variants", stopwatch);
             TopUpActivityInfoList();
@@ -427,19 +423,76 @@ namespace valdetor.Engine.Model.Super
         }
 
         /// <summary>
-        /// Makes the CaseView hold every case of the log. With restart the cached values of the
-        /// cases (variants and the like) are thrown away and worked out again on use.
+        /// Makes the CaseView again from the tables: each case gets the events whose
+        /// InternalCaseId is its row, in time order, so events added with
+        /// EventTable.AddActivity come in and hidden events (id -1) drop out. With restart the
+        /// cases' conformance issues are taken again from the conformance issue table.
         /// </summary>
         public void GenerateCaseView(bool restart = true)
         {
-            if (restart)
+            var caseByRow = new SuperCaseRow[CaseTable.RowCount];
+            foreach (var caseRow in _cases)
             {
-                foreach (var caseRow in _cases)
+                if (caseRow.RowIndex >= 0 && caseRow.RowIndex < caseByRow.Length)
                 {
-                    caseRow.FinalizeAddEvents();
+                    caseByRow[caseRow.RowIndex] = caseRow;
                 }
             }
 
+            var eventLists = new List<int>[caseByRow.Length];
+            var internalCaseIds = EventTable.GetColumn(SuperEventTable.InternalCaseIdColumnName).GetIntArray();
+            for (int row = 0; row < EventTable.RowCount; row++)
+            {
+                var internalCaseId = internalCaseIds != null ? internalCaseIds[row] : EventTable.GetValue(row, SuperEventTable.InternalCaseIdColumnName) as int?;
+                if (!internalCaseId.HasValue || internalCaseId.Value < 0 || internalCaseId.Value >= caseByRow.Length)
+                {
+                    continue;
+                }
+
+                (eventLists[internalCaseId.Value] ??= new List<int>()).Add(row);
+            }
+
+            foreach (var caseRow in _cases)
+            {
+                var rows = caseRow.RowIndex < eventLists.Length ? eventLists[caseRow.RowIndex] : null;
+                var current = caseRow.EventRowIndexes;
+                if (rows == null)
+                {
+                    caseRow.ClearEvents();
+                    continue;
+                }
+
+                // Events the case already lists keep their order; events new to it follow.
+                var position = new Dictionary<int, int>(current.Length);
+                for (int i = 0; i < current.Length; i++)
+                {
+                    position[current[i]] = i;
+                }
+                var ordered = rows.OrderBy(r => position.TryGetValue(r, out var p) ? p : current.Length).ToArray();
+                if (!ordered.SequenceEqual(current))
+                {
+                    caseRow.ClearEvents();
+                    var events = ordered.Select(r => new SuperEventRow(EventTable, r, caseRow)).ToArray();
+                    caseRow.AttachEventsBatch(events, 0, events.Length);
+                }
+                else
+                {
+                    caseRow.FinalizeAddEvents();
+                }
+                SortEvents(caseRow);
+            }
+
+            if (restart)
+            {
+                RecalculateConformanceData();
+            }
+
+            SetCaseView();
+        }
+
+        private void SetCaseView()
+        {
+            _activityNames = null;
             CaseView = new SuperCaseView(CaseTable, _cases);
         }
 
@@ -484,7 +537,7 @@ namespace valdetor.Engine.Model.Super
                 var array = (sortEvents ? events.OrderBy(e => e.TimeRaw) : (IEnumerable<SuperEventRow>)events)
                     .Select(e => new SuperEventRow(EventTable, e.RowIndex, caseRow)).ToArray();
                 caseRow.AttachEventsBatch(array, 0, array.Length);
-                var original = caseIndex < _cases.Count ? _cases[caseIndex] : null;
+                var original = caseIndex < _cases.Count && _cases[caseIndex].RowIndex == caseIndex ? _cases[caseIndex] : _cases.FirstOrDefault(c => c.RowIndex == caseIndex);
                 if (original != null)
                 {
                     caseRow.AddConformanceIssueRange(original.GetConformanceIssues());
@@ -626,7 +679,9 @@ namespace valdetor.Engine.Model.Super
         /// <summary>
         /// The distinct activity names of the log.
         /// </summary>
-        public string[] ActivityNames => CaseView.GetAllActivities(false);
+        public string[] ActivityNames => _activityNames ??= CaseView.GetAllEvents().Select(e => e.Activity).Distinct().ToArray();
+
+        private string[] _activityNames;
 
         public SuperActivityInfo GetActivityInfo(string activityName)
         {
@@ -968,7 +1023,7 @@ namespace valdetor.Engine.Model.Super
             }
 
             log.RecalculateConformanceData();
-            log.GenerateCaseView(true);
+            log.SetCaseView();
             log.TopUpActivityInfoList();
             return log;
         }

@@ -118,4 +118,17 @@ public class SuperLogTests
         Assert.Equal(6, log.CaseView.GetEventCount());
         Assert.Equal(new[] { "Create|Pay", "Create|Pay", "Create|Reject" }, log.CaseView.Rows.Select(c => c.VariantFullString));
     }
+
+    [Fact]
+    public void EventAddedToTheTableJoinsItsCaseInTimeOrderWhenTheViewIsRegenerated()
+    {
+        var log = ThreeCaseLog();
+        var c3 = log.CaseView.Rows[2];
+
+        log.EventTable.AddActivity(c3, "Check", Day.AddHours(5));
+        log.GenerateCaseView(false);
+
+        Assert.Equal("Create|Check|Reject", log.CaseView.Rows[2].VariantFullString);
+        Assert.Contains("Check", log.ActivityNames);
+    }
 }
