@@ -218,7 +218,7 @@ namespace valdetor.Engine.Storage
             // Prefix matching is plain string matching, so "datasets" also matches
             // "datasets/history/..." and any blob name starting with "datasets". Unlike
             // GetContainerClient, this does not create the container.
-            var resultSegment = containerClient.GetBlobs(prefix: directory);
+            var resultSegment = containerClient.GetBlobs(BlobTraits.None, BlobStates.None, directory, default);
 
             var list = new List<string>();
             foreach (var blob in resultSegment)
