@@ -9,7 +9,6 @@ using valdetor.Engine;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.IO.Binary;
 using valdetor.Engine.IO.Csv;
-using valdetor.Engine.Model.Objects;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Tranform.Connectors;
 using valdetor.Engine.TranformData.Results;

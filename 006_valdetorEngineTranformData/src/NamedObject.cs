@@ -1,4 +1,3 @@
-using valdetor.Engine.Model.Objects;
 using System.Dynamic;
 using valdetor.Engine.Tranform.Connectors;
 using valdetor.Engine;

@@ -1,6 +1,5 @@
 using System;
 using valdetor.Engine.EnrichmentAPI;
-using valdetor.Engine.Model.Common;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath.Builder;
 using valdetor.Engine.Types;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Engine.Model.Notebook;
 using valdetor.Studio.SettingService.Settings;
 
 

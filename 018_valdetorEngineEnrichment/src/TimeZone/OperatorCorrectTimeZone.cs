@@ -2,7 +2,6 @@ using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
-using valdetor.Engine.Model.Auto;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using valdetor.SuperLogging;

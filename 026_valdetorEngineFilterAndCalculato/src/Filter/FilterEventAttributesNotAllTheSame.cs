@@ -4,7 +4,6 @@ using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.English;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Model.Super.Tables.Logs;
 using valdetor.Types;
 using Newtonsoft.Json;
 using valdetor.SuperLogging;

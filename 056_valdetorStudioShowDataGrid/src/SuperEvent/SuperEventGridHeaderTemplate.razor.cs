@@ -1,9 +1,7 @@
 using System.Text;
 using System.Threading.Tasks;
 using valdetor.Engine.Model;
-using valdetor.Engine.Model.Grid;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Model.Super.ApplicationData;
 using valdetor.Studio.ApplicationThemeManager;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -4,7 +4,6 @@ using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.FilterAndCalculator;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Model.Data;
 using valdetor.Engine.Model.Super;
 using Newtonsoft.Json;
 

@@ -4,7 +4,6 @@ using valdetor.Engine.DatasetOperatorsAPI;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Engine.Model.SuperLogOperator;
 using valdetor.Engine.Statistics;
 using valdetor.Engine.Types;
 using valdetor.Engine.Model;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Model.Procedures;
 using valdetor.Engine.Model.Super;
 using Newtonsoft.Json;
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Model.Procedures;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Model.Super.Standards;
 using valdetor.Engine.Types;
 using Newtonsoft.Json;
 

@@ -6,7 +6,6 @@ using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.FilterAndCalculator;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
-using valdetor.Engine.Model.Column;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 

@@ -1,5 +1,4 @@
 using valdetor.Engine.FilterAndCalculator.Calculators;
-using valdetor.Engine.Model.Results;
 
 namespace valdetor.Engine.FilterAndCalculator.Calculator.AccountsPayable
 {

@@ -2,7 +2,6 @@ using static System.Net.Mime.MediaTypeNames;
 using valdetor.Engine.Helpers.LLM;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Filter;
-using valdetor.Engine.Model.Filter.FilterMap;
 using valdetor.Engine.Model.Follows;
 using valdetor.Engine.SuperMath;
 

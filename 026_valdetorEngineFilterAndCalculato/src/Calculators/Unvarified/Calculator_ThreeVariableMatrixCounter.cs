@@ -2,7 +2,6 @@ using valdetor.Engine.Analytics.CalculatorOutput;
 using valdetor.Engine.Analytics.Layout;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Model.LogProperties;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;
 using System.Collections.Generic;

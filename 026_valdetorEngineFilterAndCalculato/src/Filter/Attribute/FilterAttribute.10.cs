@@ -3,11 +3,8 @@ using System.Linq;
 using valdetor.Engine.FilterAndCalculator.Enum;
 using valdetor.Engine.FilterAndCalculator.Expression;
 using valdetor.Engine.FilterAndCalculator.Filter;
-using valdetor.Engine.Model.CopyObject;
-using valdetor.Engine.Model.Logging;
 using valdetor.Engine.Model.Super;
 
-using valdetor.Engine.Model.Workspace;
 
 namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 {

@@ -3,8 +3,6 @@ using valdetor.Engine.FilterAndCalculator.Helpers;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Model.Super.ColumnFilter;
-using valdetor.Engine.Model.Super.Filter;
 using System;
 using System.Collections.Generic;
 using System.Linq;

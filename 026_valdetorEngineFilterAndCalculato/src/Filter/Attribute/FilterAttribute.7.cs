@@ -1,4 +1,3 @@
-using valdetor.Engine.Model.Standard;
 using valdetor.Engine.Model.Super;
 using System;
 using System.Collections.Generic;

@@ -2,9 +2,6 @@ using System;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.English;
-using valdetor.Engine.Model.Super.Helper;
-using valdetor.Engine.Model.Context;
-using valdetor.Engine.Model.Serializer.Json;
 using valdetor.SuperLogging;
 
 namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute

@@ -1,5 +1,4 @@
 using valdetor.Engine.FilterAndCalculator.Interfaces;
-using valdetor.Engine.Model.Result.Abstract;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Helpers;
 using valdetor.Types;

@@ -1,7 +1,6 @@
 using valdetor.Engine.FilterAndCalculator.Helpers;
 using valdetor.Engine.FilterAndCalculator.Interfaces;
 using valdetor.Engine.Model;
-using valdetor.Engine.Model.Result.Abstract;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Helpers;
 using Newtonsoft.Json;

@@ -1,6 +1,5 @@
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
-using valdetor.Engine.Model.Core;
 using valdetor.Engine.Model.Super;
 using valdetor.Types;
 using Newtonsoft.Json;

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using FluentValidation;
 using valdetor.Blazor.SimpleComponents.Inputs;
-using valdetor.Engine.Model.Dataset;
 using valdetor.Blazor.SimpleComponents.Dropdown.Text;
 
 namespace valdetor.DatasetOperatorViews.Case.ConcatenateAttributes

@@ -11,7 +11,6 @@ using valdetor.Engine.FilterAndCalculator;
 using valdetor.Engine.Llm;
 using valdetor.Engine.Llm.Models;
 using valdetor.Engine.Model;
-using valdetor.Engine.Model.Defines;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using valdetor.Shared;

@@ -2,7 +2,6 @@
 using FluentValidation;
 using valdetor.Engine.FilterAndCalculator.Calculators.Advanced;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
-using valdetor.Engine.Model.Case;
 using valdetor.Engine.SuperMath;
 
 namespace valdetor.CalculatorViews.Advanced.RateOverTime

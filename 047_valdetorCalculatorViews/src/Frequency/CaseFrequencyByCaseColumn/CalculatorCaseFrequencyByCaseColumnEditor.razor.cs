@@ -7,7 +7,6 @@ using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculators;
-using valdetor.Engine.Model.Calculator;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared;
 using Microsoft.AspNetCore.Components;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculators;
-using valdetor.Engine.Model.Calculator;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared;
 using valdetor.Super.Components.Select;

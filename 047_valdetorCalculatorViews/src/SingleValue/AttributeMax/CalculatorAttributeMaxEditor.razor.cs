@@ -13,7 +13,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.JSInterop;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
-using valdetor.Engine.Model.Unified;
 
 namespace valdetor.CalculatorViews.SingleValue.AttributeMax
 {

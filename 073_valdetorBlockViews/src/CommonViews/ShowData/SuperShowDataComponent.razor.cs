@@ -11,7 +11,6 @@ using valdetor.Engine.FilterAndCalculator.Calculator.AI;
 using valdetor.Engine.FilterAndCalculator.Calculator.Stats.Column;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
-using valdetor.Engine.Model.Context;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Enums;
 using valdetor.Shared.Events;

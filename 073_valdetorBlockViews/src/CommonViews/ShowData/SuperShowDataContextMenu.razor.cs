@@ -9,7 +9,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.AI;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
-using valdetor.Engine.Model.Context;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Events;
 using valdetor.Studio.ShowDataGrid;

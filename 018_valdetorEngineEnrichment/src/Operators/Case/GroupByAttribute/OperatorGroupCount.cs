@@ -9,7 +9,6 @@ using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using Newtonsoft.Json;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Model.Column;
 
 namespace valdetor.Engine.Enrichment.Operators.Case.GroupByAttribute
 {

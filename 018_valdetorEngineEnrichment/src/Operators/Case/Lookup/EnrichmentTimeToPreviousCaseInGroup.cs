@@ -6,7 +6,6 @@ using valdetor.Engine.FilterAndCalculator;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Calendar;
-using valdetor.Engine.Model.Column;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using Newtonsoft.Json;

@@ -12,7 +12,6 @@ using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.Model;
-using valdetor.Engine.Model.Standards;
 using valdetor.Engine.Model.Super;
 using Newtonsoft.Json;
 

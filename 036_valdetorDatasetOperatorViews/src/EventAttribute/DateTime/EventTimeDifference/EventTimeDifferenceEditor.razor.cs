@@ -5,7 +5,6 @@ using FluentValidation.Results;
 using valdetor.BlockViews;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.EnrichmentAPI;
-using valdetor.Engine.Model.Integrity;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Threading.Tasks;
