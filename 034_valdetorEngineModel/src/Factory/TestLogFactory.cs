@@ -76,28 +76,28 @@ namespace valdetor.Engine.Model.Factory
                 case 0:
                 case 1:
                 case 2:
-                    AddRandomAttribute(log, TypeEnum.String, Types.DisplayFormatEnum.ShowStringFull,
+                    AddRandomAttribute(log, TypeEnum.String, Types.DisplayFormatEnum.Text,
                         attributeIndex);
                     break;
                 case 3:
-                    AddRandomAttribute(log, TypeEnum.Boolean, Types.DisplayFormatEnum.BooleanTrueFalse,
+                    AddRandomAttribute(log, TypeEnum.Boolean, Types.DisplayFormatEnum.TrueFalse,
                         attributeIndex);
                     break;
                 case 4:
-                    AddRandomAttribute(log, TypeEnum.DateTime, Types.DisplayFormatEnum.ShowDateTimeYMDHMS,
+                    AddRandomAttribute(log, TypeEnum.DateTime, Types.DisplayFormatEnum.DateAndTime,
                         attributeIndex);
                     break;
 
                 case 5:
-                    AddRandomAttribute(log, TypeEnum.TimeSpan, Types.DisplayFormatEnum.ShowTimeSpanFull,
+                    AddRandomAttribute(log, TypeEnum.TimeSpan, Types.DisplayFormatEnum.TimeSpan,
                         attributeIndex);
                     break;
                 case 6:
-                    AddRandomAttribute(log, TypeEnum.Int32, Types.DisplayFormatEnum.ShowInt32Unformatted,
+                    AddRandomAttribute(log, TypeEnum.Int32, Types.DisplayFormatEnum.Number,
                         attributeIndex);
                     break;
                 case 7:
-                    AddRandomAttribute(log, TypeEnum.Single, Types.DisplayFormatEnum.ShowNumberAsDecimal,
+                    AddRandomAttribute(log, TypeEnum.Single, Types.DisplayFormatEnum.Number2,
                         attributeIndex);
                     break;
             }

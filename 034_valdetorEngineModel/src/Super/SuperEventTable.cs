@@ -75,9 +75,9 @@ namespace valdetor.Engine.Model.Super
                 // Calculated columns are rebuilt on every read of this property and are never
                 // stored in the raw column list, so each call returns a new list.
                 AddCalculatedColumn(columnList, "~calc~TimeOfDay", "Time of day", TypeEnum.Single, "The time of day in hours", SourceEnum.Event, DisplayFormatEnum.Time);
-                AddCalculatedColumn(columnList, "~calc~DayOfWeek", "Day of week", TypeEnum.String, "The day of the week", SourceEnum.Event, DisplayFormatEnum.String);
-                AddCalculatedColumn(columnList, "~calc~ActivityCost", "Activity Cost", TypeEnum.Single, "The estimated cost of the activity", SourceEnum.Event, DisplayFormatEnum.Cost);
-                AddCalculatedColumn(columnList, "~calc~EstimateTime", "Estimated Time", TypeEnum.TimeSpan, "The estimated time the activity takes", SourceEnum.Event, DisplayFormatEnum.TimeSpanShort);
+                AddCalculatedColumn(columnList, "~calc~DayOfWeek", "Day of week", TypeEnum.String, "The day of the week", SourceEnum.Event, DisplayFormatEnum.Text);
+                AddCalculatedColumn(columnList, "~calc~ActivityCost", "Activity Cost", TypeEnum.Single, "The estimated cost of the activity", SourceEnum.Event, DisplayFormatEnum.Currency);
+                AddCalculatedColumn(columnList, "~calc~EstimateTime", "Estimated Time", TypeEnum.TimeSpan, "The estimated time the activity takes", SourceEnum.Event, DisplayFormatEnum.TimeSpan);
                 AddCalculatedColumn(columnList, "~calc~IdleTime", "Idle Time", TypeEnum.TimeSpan, "The time from previous activity to this one", SourceEnum.Event, DisplayFormatEnum.TimeSpan);
                 AddCalculatedColumn(columnList, "~calc~IdleTimeAfter", "Idle Time After", TypeEnum.TimeSpan, "The time from this activity to the next", SourceEnum.Event, DisplayFormatEnum.TimeSpan);
                 // With a start time in the log there are separate relative start and end columns;
@@ -86,12 +86,12 @@ namespace valdetor.Engine.Model.Super
                 if (Log.HasActivityStartTime)
                 {
                     AddCalculatedColumn(columnList, "~calc~ActivityDuration", "Activity Duration", TypeEnum.TimeSpan, "The duration of the activity when there is a start and end time in log", SourceEnum.Event, DisplayFormatEnum.TimeSpan);
-                    AddCalculatedColumn(columnList, "~calc~RelativeStartTime", "Relative Start Time", TypeEnum.Single, "The relative start time of the activity in relation to the case", SourceEnum.Event, DisplayFormatEnum.Days);
-                    AddCalculatedColumn(columnList, "~calc~RelativeEndTime", "Relative End Time", TypeEnum.Single, "The relative end time of the activity in relation to the case", SourceEnum.Event, DisplayFormatEnum.Days);
+                    AddCalculatedColumn(columnList, "~calc~RelativeStartTime", "Relative Start Time", TypeEnum.Single, "The relative start time of the activity in relation to the case", SourceEnum.Event, DisplayFormatEnum.Number2);
+                    AddCalculatedColumn(columnList, "~calc~RelativeEndTime", "Relative End Time", TypeEnum.Single, "The relative end time of the activity in relation to the case", SourceEnum.Event, DisplayFormatEnum.Number2);
                 }
                 else
                 {
-                    AddCalculatedColumn(columnList, "~calc~RelativeEndTime", "Relative Time", TypeEnum.Single, "The relative end time of the activity in relation to the case", SourceEnum.Event, DisplayFormatEnum.Days);
+                    AddCalculatedColumn(columnList, "~calc~RelativeEndTime", "Relative Time", TypeEnum.Single, "The relative end time of the activity in relation to the case", SourceEnum.Event, DisplayFormatEnum.Number2);
                 }
                 return new ReadOnlyCollection<SuperColumn>(columnList);
             }

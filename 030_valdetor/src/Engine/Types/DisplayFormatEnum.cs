@@ -122,21 +122,6 @@ namespace valdetor.Engine.Types
         /// <summary>
         /// The value diaplayed as a URL.
         /// </summary>
-        Url = 80,
-
-        // Other names the engine model's files use for the formats above.
-        SingleLine = Text,
-        String = Text,
-        ShowStringFull = Text,
-        PlainNumber = Number,
-        ShowInt32Unformatted = Number,
-        ShowNumberAsDecimal = Number2,
-        Days = Number2,
-        Cost = Currency,
-        BooleanTrueFalse = TrueFalse,
-        ShowDateTimeYMDHMS = DateAndTime,
-        WordDurationFormat = TimeSpan,
-        TimeSpanShort = TimeSpan,
-        ShowTimeSpanFull = TimeSpan
+        Url = 80
     }
 }
