@@ -21,7 +21,7 @@ namespace valdetor.Engine.FilterAndCalculator
 			return ISOWeek.GetYear(time);
 		}
 
-		public static DateTime GetWeekStartDate(int year, int weekNumber)
+		public static DateTime GetWeekStartDate(this int year, int weekNumber)
 		{
 			// ISO weeks start on Monday, and week 1 may begin in the previous calendar year.
 			return ISOWeek.ToDateTime(year, weekNumber, DayOfWeek.Monday);

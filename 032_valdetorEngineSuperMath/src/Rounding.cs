@@ -27,7 +27,7 @@ namespace valdetor.Engine.SuperMath
 		/// <summary>
 		/// True when the value is a whole number.
 		/// </summary>
-		public static bool IsInt(double value)
+		public static bool IsInt(this double value)
 		{
 			return !double.IsNaN(value) && !double.IsInfinity(value) && Math.Floor(value) == value;
 		}

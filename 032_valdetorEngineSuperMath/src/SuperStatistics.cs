@@ -23,7 +23,7 @@ namespace valdetor.Engine.SuperMath
 			return result;
 		}
 
-		public static double Mean(IEnumerable<double> values)
+		public static double Mean(this IEnumerable<double> values)
 		{
 			var array = values as double[] ?? values.ToArray();
 			if (array.Length == 0)
@@ -33,12 +33,12 @@ namespace valdetor.Engine.SuperMath
 			return Sum(array) / array.Length;
 		}
 
-		public static double Mean(IEnumerable<int> values)
+		public static double Mean(this IEnumerable<int> values)
 		{
 			return Mean(values.Select(v => (double)v));
 		}
 
-		public static double Median(IEnumerable<double> values)
+		public static double Median(this IEnumerable<double> values)
 		{
 			return Percentile(values, 0.5);
 		}
@@ -81,7 +81,7 @@ namespace valdetor.Engine.SuperMath
 			return Math.Sqrt(sumOfSquares / (array.Length - 1));
 		}
 
-		public static double StandardDeviation(IEnumerable<int> values, double mean)
+		public static double StandardDeviation(this IEnumerable<int> values, double mean)
 		{
 			return StandardDeviation(values.Select(v => (double)v), mean);
 		}
@@ -187,12 +187,12 @@ namespace valdetor.Engine.SuperMath
 			return result;
 		}
 
-		public static TimeSpan Mean(IEnumerable<TimeSpan> values)
+		public static TimeSpan Mean(this IEnumerable<TimeSpan> values)
 		{
 			return FromTicks(Mean(Ticks(values)));
 		}
 
-		public static TimeSpan Median(IEnumerable<TimeSpan> values)
+		public static TimeSpan Median(this IEnumerable<TimeSpan> values)
 		{
 			return FromTicks(Median(Ticks(values)));
 		}

@@ -12,9 +12,9 @@ namespace valdetor.Engine.SuperMath
 		/// <summary>
 		/// The duration as a number in the given unit: a week is 7 days, a month a twelfth of a
 		/// 365-day year. Automatic takes the best unit for this one value; a type that is no
-		/// unit (TimeSpan, None, ...) gives total seconds.
+		/// unit (TimeSpan, None, DateTime, ...) gives null.
 		/// </summary>
-		public static double GetTimeValueByType(this TimeSpan timeSpan, TimeSpanDurationTypeEnum durationType)
+		public static double? GetTimeValueByType(this TimeSpan timeSpan, TimeSpanDurationTypeEnum durationType)
 		{
 			switch (durationType)
 			{
@@ -32,10 +32,12 @@ namespace valdetor.Engine.SuperMath
 					return timeSpan.TotalDays / (365.0 / 12);
 				case TimeSpanDurationTypeEnum.Years:
 					return timeSpan.TotalDays / 365;
+				case TimeSpanDurationTypeEnum.Seconds:
+					return timeSpan.TotalSeconds;
 				case TimeSpanDurationTypeEnum.Automatic:
 					return timeSpan.GetTimeValueByType(BestTimeSpanDurationType(new[] { timeSpan }));
 				default:
-					return timeSpan.TotalSeconds;
+					return null;
 			}
 		}
 

@@ -38,6 +38,18 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
             Result = result;
         }
 
+        public CalculatorOutputBase(string operatorName) : this()
+        {
+            OperatorName = operatorName;
+        }
+
+        /// <summary>
+        /// An output that is one value, for the single-value calculators.
+        /// </summary>
+        public CalculatorOutputBase(string operatorName, object? singleValue) : this(operatorName, singleValue, null)
+        {
+        }
+
         public CalculatorOutputBase(string operatorName, object? singleValue, DataTable? table)
         {
             // This overload always starts at Success; a null table leaves Tables null, so

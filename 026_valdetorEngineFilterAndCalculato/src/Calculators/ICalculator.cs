@@ -7,7 +7,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 	/// Delegate CalculateProgressChangedEventHandler
 	/// </summary>
 	/// <param name="percent">The percent.</param>
-	public delegate void CalculateProgressChangedEventHandler (int percent);
+	public delegate void CalculateProgressChangedEventHandler (int percentComplete);
 
 	/// <summary>
 	/// Describes an object which can perform a calculation on a case view.

@@ -82,7 +82,7 @@ namespace valdetor.Engine.FilterAndCalculator.Helpers
 				})
 				.ToArray();
 
-			return (histogramData.CalculateHistogram(NumberOfBins, CalculationMode, MinValue, MaxValue), histogramData);
+			return (HistogramHelperTuple.CalculateHistogram(histogramData, NumberOfBins, CalculationMode, MinValue, MaxValue, EnumAggregateFunction.COUNT), histogramData);
 		}
 
 		private double? CalculateDuration(SuperEventRow event1, SuperEventRow event2, bool allowNegative)

@@ -208,7 +208,7 @@ public static class NameSuggestionHelper
 
     private static bool TryGetBestMatch(string name, string[] validNames, [NotNullWhen(true)] out string bestMatch)
     {
-        StringScore bestScore = StringHelper.GetBestScore(name, validNames);
+        StringScore bestScore = valdetor.Engine.Helpers.StringHelper.GetBestScore(name, validNames);
         // GetBestScore may return null, which counts as no match.
         if (bestScore != null && IsGoodScore(bestScore.Score))
         {
@@ -266,7 +266,7 @@ public static class NameSuggestionHelper
         {
             if (column.ColumnName != null)
             {
-                double score = StringHelper.CalculateFuzzyMatchScore(name, column.ColumnName);
+                double score = valdetor.Engine.Helpers.StringHelper.CalculateFuzzyMatchScore(name, column.ColumnName);
                 if (score < bestScore)
                 {
                     bestScore = score;
@@ -275,7 +275,7 @@ public static class NameSuggestionHelper
 
                 if (column.DisplayName != null && column.ColumnName != column.DisplayName)
                 {
-                    double displayScore = StringHelper.CalculateFuzzyMatchScore(name, column.DisplayName);
+                    double displayScore = valdetor.Engine.Helpers.StringHelper.CalculateFuzzyMatchScore(name, column.DisplayName);
                     if (displayScore < bestScore)
                     {
                         bestScore = displayScore;

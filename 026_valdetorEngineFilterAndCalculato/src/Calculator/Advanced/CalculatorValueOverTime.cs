@@ -285,13 +285,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                    SuperStatistics.Mean(intList));
                 AddStatsValue(statsTable,
                   MedianColumnName,
-                  SuperStatistics.Median(intList));
+                  SuperStatistics.Median(intList.Select(i => (double)i)));
                 AddStatsValue(statsTable,
                   StdevColumnName,
-                  SuperStatistics.StandardDeviation(intList));
+                  SuperStatistics.StandardDeviation(intList.Select(i => (double)i)));
                 AddStatsValue(statsTable,
                   MaxColumnName,
-                  SuperStatistics.Max(intList));
+                  SuperStatistics.Max(intList.Select(i => (double)i)));
                 AddStatsValue(statsTable,
                  SampleCountColumnName,
                  intList.Count);

@@ -447,7 +447,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                 return null;
             }
 
-            return c.GetEventValue(dateColumn.ColumnName, DateActivityName, ActivitySelectionType);
+            return c.GetEventValue(dateColumn.ColumnName, DateActivityName, ActivitySelectionType) as DateTime?;
         }
 
         /// <summary>

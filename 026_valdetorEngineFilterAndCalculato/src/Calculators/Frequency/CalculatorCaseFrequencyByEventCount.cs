@@ -41,7 +41,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Frequency
         {
             // Value is the event count, Count the number of cases with it. The query is lazy and
             // runs again for the sum and the ordering.
-            var dictionary = caseView.Rows.GroupBy(c => c.EventCount).Select(grp => new ci<int, int>(grp.Key, grp.Count()));
+            var dictionary = caseView.Rows.GroupBy(c => c.EventCount).Select(grp => new { Value = grp.Key, Count = grp.Count() });
 
             var log = caseView.CaseTable.Log;
 

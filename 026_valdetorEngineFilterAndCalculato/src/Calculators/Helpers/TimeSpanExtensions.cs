@@ -87,7 +87,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Helpers
         /// we use the static FromSeconds method.It converts seconds into a TimeSpan precision where 1 tick 
         /// unit of TimeSpan = 100 nanoseconds.It rounds the seconds and manipulates the ticks.
         /// </summary>
-        public static TimeSpan SecondsToTimespanSafe (double seconds)
+        public static TimeSpan SecondsToTimespanSafe (this double seconds)
         {
             // NaN or infinity would make FromSeconds throw, so they map to zero.
             if (double.IsNaN(seconds) || double.IsInfinity(seconds))

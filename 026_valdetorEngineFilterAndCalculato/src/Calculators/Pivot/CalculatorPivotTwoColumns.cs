@@ -460,7 +460,7 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 			{
 				// A total of zero gives infinity or NaN rather than an exception, because this is
 				// floating-point division.
-				layer.GroupPercentage = (layer.Value / total);
+				layer.GroupPercentage = (Convert.ToDouble(layer.Value) / total);
 			}
 		}
 
@@ -725,7 +725,7 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 		ArgumentNullException.ThrowIfNull(output.PivotArray, nameof(output.PivotArray));
 		foreach (var layerValue in output.PivotArray)
 		{
-			double total = layerValue.Value;
+			double total = Convert.ToDouble(layerValue.Value);
 
 			if (layerValue.SubLayers != null)
 			{
@@ -757,7 +757,7 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 							{
 								if (subLayer.Value != null)
 								{
-									subLayer.GroupPercentage = (subLayer.Value / total);
+									subLayer.GroupPercentage = (Convert.ToDouble(subLayer.Value) / total);
 								}
 							}
 							break;
@@ -823,7 +823,7 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 				}
 				category.Children = subCategories.ToArray();
 
-				category.Value = pivotLayer.Value;
+				category.Value = Convert.ToDouble(pivotLayer.Value);
 			}
 			tree.Add(category);
 		}

@@ -1,3 +1,4 @@
+using valdetor.Types;
 using System;
 using System.Diagnostics;
 using System.Threading;

@@ -71,7 +71,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Advanced
             if (array.Length == 0)
                 return sourceView;
 
-            var mean = SuperStatistics.Mean(array);
+            var mean = SuperStatistics.Mean(array.Select(v => (double)v));
             // Both thresholds are multiples of the mean daily event count. With a mean of 200 and
             // a StartFactor of 0.1, the first day with more than 20 events becomes the start.
             var startThreshold = mean * StartFactor;

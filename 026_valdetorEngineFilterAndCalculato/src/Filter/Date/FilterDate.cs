@@ -910,7 +910,7 @@ public class FilterDate : IFilter
 		// which keeps a case ending at 15:00 on the end day.
 		if ( timeVariable.Time != null ) return timeVariable.Time.Value.Date;
 
-		if ( timeVariable.Variable == TimeVariableEnum.None )
+		if ( timeVariable.Variable == TimeVariableEnum.NotUsed )
 			return null;
 
 		// Relative selections are measured from the log's GetCompanyCurrentDate.

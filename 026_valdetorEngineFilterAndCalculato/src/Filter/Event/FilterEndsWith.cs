@@ -200,7 +200,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
         /// <returns></returns>
         public string SaveSettingsToString()
         {
-            return this.SerializeObject();
+            return ValdetorJson.SerializeObject(this);
         }
 
         /// <summary>
