@@ -398,8 +398,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
             sb.AppendLine();
 
             var json = LlmDataTableHelper.CreateJsonFromTable(result2.GetFirstTable(),
-                title: $"This is the duration histogram ({result2.XDurationType}):", 0,
-                columnsToBeAdded: new[] { "FromValue", "ToValue", "Count" });
+                description: $"This is the duration histogram ({result2.XDurationType}):", 0,
+                columnsNameToUse: new[] { "FromValue", "ToValue", "Count" });
             sb.AppendLine(json);
             return sb;
         }
@@ -523,9 +523,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
                     var message = $"The process has {variants.Length} variants in {totalCases} cases.";
                     if (rows < variants.Length)
                         message += $"I only have capacity to work with the top {rows} variants";
-                    var json = LlmDataTableHelper.CreateJsonFromTable(table, title: message,
-                        columnsToBeAdded: new[] { "Variant", "Percent", "Mean Duration" },
-                        completeValue: TimeSpanDurationTypeEnum.Hours);
+                    var json = LlmDataTableHelper.CreateJsonFromTable(table, description: message,
+                        columnsNameToUse: new[] { "Variant", "Percent", "Mean Duration" },
+                        durationTypeEnum: TimeSpanDurationTypeEnum.Hours);
 
                     sb.AppendLine(json);
                 }
@@ -573,7 +573,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
                           Level 2 Data:
 
                           """);
-            sb.AppendLine(LlmDataTableHelper.CreateJsonFromTable(dataTable, title: $"These are the Activities:", 0,
+            sb.AppendLine(LlmDataTableHelper.CreateJsonFromTable(dataTable, description: $"These are the Activities:", 0,
                 new[] { activityColumnName, "CaseCount", "CasePercent" }));
 
             var attributeColumns = new DataTable();

@@ -31,6 +31,18 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Automation
             };
         }
         /// <summary>
+        /// The calculator reads only the cases and events of the view, so any view will do;
+        /// a missing view is an error.
+        /// </summary>
+        public CalculatorResult IsCaseViewValid(SuperCaseView caseView)
+        {
+            var result = new CalculatorResult(caseView != null);
+            if (caseView == null)
+                result.MessageList.Add("No case view to calculate on.");
+            return result;
+        }
+
+        /// <summary>
         /// Returns the automation score per activity based on the CaseView
         /// </summary>
         /// 

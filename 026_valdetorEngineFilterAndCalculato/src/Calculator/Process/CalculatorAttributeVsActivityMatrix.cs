@@ -52,6 +52,18 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Process
 		}
 
 		/// <summary>
+		/// The calculator reads only the cases and events of the view, so any view will do;
+		/// a missing view is an error.
+		/// </summary>
+		public CalculatorResult IsCaseViewValid(SuperCaseView caseView)
+		{
+			var result = new CalculatorResult(caseView != null);
+			if (caseView == null)
+				result.MessageList.Add("No case view to calculate on.");
+			return result;
+		}
+
+		/// <summary>
 		/// The function that will perform the actual calculation. All calculation are passed a case view that
 		/// they will run over. The outputs from the calculation are returned in a CalculatorOutputBase (or class inheriting from it)
 		/// </summary>

@@ -43,6 +43,18 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Variants
         }
 
 		/// <summary>
+		/// The calculator reads only the cases and events of the view, so any view will do;
+		/// a missing view is an error.
+		/// </summary>
+		public CalculatorResult IsCaseViewValid(SuperCaseView caseView)
+		{
+			var result = new CalculatorResult(caseView != null);
+			if (caseView == null)
+				result.MessageList.Add("No case view to calculate on.");
+			return result;
+		}
+
+		/// <summary>
 		/// This calculator will group all Variants together and calculate a performance for each of them.
 		/// The performance data will be returned in a DataTable. This datatable will be Filtered and sorted 
 		/// by the parameters that are set.

@@ -22,6 +22,34 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Hospital.BedStatus
         public string Zone { get; set; }
 
 
+        #region NLG
+
+        public string ToEnglish(SuperCaseView caseView)
+        {
+            return $"show the bed status of zone {Zone}";
+        }
+
+        /// <summary>
+        /// Zone is the only setting and must be set.
+        /// </summary>
+        public ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
+        {
+            if (string.IsNullOrEmpty(Zone))
+                return new ValidationAndSuggestionReturn(ValidationAndSuggestionResultEnum.InvalidSettings, "Zone cannot be empty");
+
+            return new ValidationAndSuggestionReturn(ValidationAndSuggestionResultEnum.Success);
+        }
+
+        /// <summary>
+        /// The output does not depend on the case view, so every view is valid.
+        /// </summary>
+        public CalculatorResult IsCaseViewValid(SuperCaseView caseView)
+        {
+            return new CalculatorResult(BlockResultTypeEnum.Success);
+        }
+
+        #endregion
+
         #region calculate logic
 
         /// <summary>

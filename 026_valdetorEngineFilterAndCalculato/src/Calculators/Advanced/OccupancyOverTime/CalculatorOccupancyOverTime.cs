@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.Helpers;
+using valdetor.Engine.FilterAndCalculator.Calculators.Durations.MultiStep;
 using valdetor.Engine.Model.Super;
 using valdetor.SuperLogging;
 using System;

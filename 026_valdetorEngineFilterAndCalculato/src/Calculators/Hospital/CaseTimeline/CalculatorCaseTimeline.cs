@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using valdetor.Engine.Helpers;
+using valdetor.Engine.FilterAndCalculator.Calculators.Durations.MultiStep;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using valdetor.SuperLogging;
