@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.Blazor.SimpleComponents.Dropdown.Generic;
-using valdetor.Super.Components.Button.Extensions;
+using valdetor.Super.Components.Extensions;
 using valdetor.Super.Components.Selector;
 
 namespace valdetor.Blazor.SimpleComponents.Dropdown.Enum
