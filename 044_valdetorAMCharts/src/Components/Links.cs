@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using valdetor.AMCharts.Serialization;
 
 namespace valdetor.AMCharts.Components
 {

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Components.Forms;
-using valdetor.AMCharts.Serialization;
 using Newtonsoft.Json;
 
 namespace valdetor.AMCharts.Components

@@ -3,23 +3,6 @@ using System.Collections.Generic;
 namespace valdetor.AMCharts.Services;
 
 /// <summary>
-/// Supported chart types for Insights export.
-/// </summary>
-public enum InsightsChartType
-{
-    /// <summary>Vertical bar chart for categorical counts.</summary>
-    ColumnChart,
-    /// <summary>Horizontal bar chart for categorical counts.</summary>
-    BarChart,
-    /// <summary>Line chart for trends over time.</summary>
-    LineChart,
-    /// <summary>Pie/donut chart for proportions.</summary>
-    PieChart,
-    /// <summary>Histogram with binned distribution.</summary>
-    Histogram
-}
-
-/// <summary>
 /// Configuration for generating an Insights chart.
 /// </summary>
 public class InsightsChartConfig
