@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
-using valdetor.Super.ProcessMap.Models;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

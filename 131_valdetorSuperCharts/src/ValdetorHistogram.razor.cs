@@ -393,14 +393,14 @@ namespace valdetor.SuperCharts
             CategoryAxisType = GetAxisType(CategoryColumn.DataType);
             xAxis.Type = CategoryAxisType;
 
-            xAxis.DataFields = CategoryAxisType == $"{AxisType.Date}" ? new DataFields { DateY = CategoryColumn.ColumnName } : new DataFields { Category = CategoryColumn.ColumnName };
+            xAxis.DataFields = CategoryAxisType == $"{AxisType.DateAxis}" ? new DataFields { DateY = CategoryColumn.ColumnName } : new DataFields { Category = CategoryColumn.ColumnName };
 
             XAxes.Add(xAxis);
         }
 
         private void SetValueAxis()
         {
-            ValueAxisType = (string)$"{AxisType.Value}";
+            ValueAxisType = (string)$"{AxisType.ValueAxis}";
             YAxes = new List<Axis>
             {
                 new Axis
@@ -425,18 +425,18 @@ namespace valdetor.SuperCharts
             Series series = new Series
             {
                 Name = ValueColumn.Caption,
-                Type = (string)$"{SeriesType.Column}",
+                Type = (string)$"{SeriesType.ColumnSeries}",
                 Columns = new Columns { 
                     Template = new Template { 
                         Column = new Column { 
                             CornerRadiusTopLeft = 5, 
                             CornerRadiusTopRight = 5
                         },
-                        Type = (string)$"{TemplateType.Series}",
-                        TooltipText = CategoryAxisType == $"{AxisType.Date}" ? "{Label}\n{valueY}" : "{Label}\n{valueY}"
+                        Type = (string)$"{TemplateType.Column}",
+                        TooltipText = CategoryAxisType == $"{AxisType.DateAxis}" ? "{Label}\n{valueY}" : "{Label}\n{valueY}"
                     }
                 },
-                DataFields = CategoryAxisType == $"{AxisType.Date}" 
+                DataFields = CategoryAxisType == $"{AxisType.DateAxis}" 
                     ? new DataFields { ValueY = ValueColumn.ColumnName, DateX = CategoryColumn.ColumnName } 
                     : new DataFields { ValueY = ValueColumn.ColumnName, CategoryX = CategoryColumn.ColumnName }
             };
@@ -450,8 +450,8 @@ namespace valdetor.SuperCharts
 
         private string GetAxisType(Type columnType)
         {
-            return columnType == typeof(string) ? $"{AxisType.Category}" : 
-                (columnType == typeof(DateTime) || columnType == typeof(DateTimeOffset) ? $"{AxisType.Date}" : $"{AxisType.Category}");
+            return columnType == typeof(string) ? $"{AxisType.CategoryAxis}" : 
+                (columnType == typeof(DateTime) || columnType == typeof(DateTimeOffset) ? $"{AxisType.DateAxis}" : $"{AxisType.CategoryAxis}");
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

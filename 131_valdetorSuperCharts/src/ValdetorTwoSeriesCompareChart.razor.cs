@@ -297,7 +297,7 @@ namespace valdetor.SuperCharts
                 var axis = new Axis()
                 {
                     Type = CategoryAxisType,
-                    DataFields = CategoryAxisType == $"{AxisType.Date}" ?
+                    DataFields = CategoryAxisType == $"{AxisType.DateAxis}" ?
                         new DataFields() { DateY = this.CategoryColumn.ColumnName } :
                         new DataFields() { Category = this.CategoryColumn.ColumnName },
                     Renderer = new Renderer()
@@ -328,7 +328,7 @@ namespace valdetor.SuperCharts
                 {
                     Min = 0,
                     Type = CategoryAxisType,
-                    DataFields = CategoryAxisType == $"{AxisType.Date}" ?
+                    DataFields = CategoryAxisType == $"{AxisType.DateAxis}" ?
                         new DataFields() { DateX = this.CategoryColumn.ColumnName } :
                         new DataFields() { Category = this.CategoryColumn.ColumnName },
                     Renderer = new Renderer()
@@ -351,7 +351,7 @@ namespace valdetor.SuperCharts
         /// </summary>
         private void SetValueAxis(bool isHorizontal = false)
         {
-            this.ValueAxisType = $"{AxisType.Value}";
+            this.ValueAxisType = $"{AxisType.ValueAxis}";
             if (!isHorizontal)
             {
                 this.XAxes = new List<Axis>()
@@ -386,10 +386,10 @@ namespace valdetor.SuperCharts
             var series = new Series()
             {
                 Name = columnSettings.Item1.Caption,
-                Type = $"{SeriesType.Line}",
+                Type = $"{SeriesType.LineSeries}",
                 Stroke = string.IsNullOrEmpty(columnSettings.Item3) ? null : columnSettings.Item3,
                 StrokeWidth = 2,
-                DataFields = CategoryAxisType == $"{AxisType.Date}" ?
+                DataFields = CategoryAxisType == $"{AxisType.DateAxis}" ?
                         new DataFields() { ValueY = columnSettings.Item1.ColumnName, DateX = this.CategoryColumn.ColumnName } :
                         new DataFields() { ValueY = columnSettings.Item1.ColumnName, CategoryX = this.CategoryColumn.ColumnName }
             };
@@ -408,7 +408,7 @@ namespace valdetor.SuperCharts
             {
                 Stacked = columnSettings.Item2 == ValdetorChartType.StackedColumn,
                 Name = columnSettings.Item1.Caption,
-                Type = $"{SeriesType.Column}",
+                Type = $"{SeriesType.ColumnSeries}",
                 Columns = new Columns()
                 {
                     Template = new Template()
@@ -421,12 +421,12 @@ namespace valdetor.SuperCharts
                             CornerRadiusBottomRight = 5
                         },
                         Type = $"{TemplateType.Column}",
-                        TooltipText = CategoryAxisType == $"{AxisType.Date}" ? "{name}\n{dateX}\n{valueY}" : "{name}\n{categoryX}\n{valueY}",
+                        TooltipText = CategoryAxisType == $"{AxisType.DateAxis}" ? "{name}\n{dateX}\n{valueY}" : "{name}\n{categoryX}\n{valueY}",
                         Fill = string.IsNullOrEmpty(columnSettings.Item3) ? null : columnSettings.Item3,
                         Stroke = string.IsNullOrEmpty(columnSettings.Item3) ? null : columnSettings.Item3
                     }
                 },
-                DataFields = CategoryAxisType == $"{AxisType.Date}" ?
+                DataFields = CategoryAxisType == $"{AxisType.DateAxis}" ?
                         new DataFields() { ValueY = columnSettings.Item1.ColumnName, DateX = this.CategoryColumn.ColumnName } :
                         new DataFields() { ValueY = columnSettings.Item1.ColumnName, CategoryX = this.CategoryColumn.ColumnName }
             };
@@ -467,13 +467,13 @@ namespace valdetor.SuperCharts
             if (columnType != null)
             {
                 if (columnType == typeof(DateTime))
-                    return $"{AxisType.Date}";
+                    return $"{AxisType.DateAxis}";
                 if (columnType == typeof(DateTimeOffset))
-                    return $"{AxisType.Date}";
+                    return $"{AxisType.DateAxis}";
                 if (columnType == typeof(TimeSpan))
-                    return $"{AxisType.Duration}";
+                    return $"{AxisType.DurationAxis}";
             }
-            return $"{AxisType.Category}";
+            return $"{AxisType.CategoryAxis}";
         }
     }
 }

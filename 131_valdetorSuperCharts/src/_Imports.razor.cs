@@ -6,9 +6,9 @@ namespace valdetor.SuperCharts
     /// <summary>
     /// Empty component carrying the shared using directives.
     /// </summary>
-    public class _Imports : ComponentBase
+    public partial class _Imports
     {
-        protected override void BuildRenderTree(RenderTreeBuilder builder)
+        protected void BuildRenderTree(RenderTreeBuilder builder)
         {
         }
     }

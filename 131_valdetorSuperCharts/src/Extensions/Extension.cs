@@ -26,24 +26,24 @@ namespace valdetor.SuperCharts.Extensions
             switch (timeUnit)
             {
                 case TimeUnit.Milliseconds:
-                    return AMCharts.TimeUnit.millisecond;
+                    return AMCharts.TimeUnit.Millisecond;
                 case TimeUnit.Seconds:
-                    return AMCharts.TimeUnit.second;
+                    return AMCharts.TimeUnit.Second;
                 case TimeUnit.Minutes:
-                    return AMCharts.TimeUnit.minute;
+                    return AMCharts.TimeUnit.Minute;
                 case TimeUnit.Hours:
-                    return AMCharts.TimeUnit.hour;
+                    return AMCharts.TimeUnit.Hour;
                 case TimeUnit.Days:
-                    return AMCharts.TimeUnit.day;
+                    return AMCharts.TimeUnit.Day;
                 case TimeUnit.Weeks:
-                    return AMCharts.TimeUnit.week;
+                    return AMCharts.TimeUnit.Week;
                 case TimeUnit.Months:
-                    return AMCharts.TimeUnit.month;
+                    return AMCharts.TimeUnit.Month;
                 case TimeUnit.Years:
-                    return AMCharts.TimeUnit.year;
+                    return AMCharts.TimeUnit.Year;
             }
 
-            return AMCharts.TimeUnit.millisecond;
+            return AMCharts.TimeUnit.Millisecond;
         }
 
         /// <summary>
