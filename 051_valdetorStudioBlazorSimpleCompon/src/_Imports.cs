@@ -15,9 +15,9 @@ namespace valdetor.Studio.Blazor.SimpleComponents
     /// Renders nothing; the type exists only to carry the shared using directives for the component
     /// folder.
     /// </summary>
-    public class _Imports : ComponentBase
+    public partial class _Imports
     {
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
         }
     }

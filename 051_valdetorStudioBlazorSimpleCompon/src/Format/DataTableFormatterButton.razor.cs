@@ -7,9 +7,9 @@ namespace valdetor.Studio.Blazor.SimpleComponents.Format
 {
     public partial class DataTableFormatterButton
     {
-        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.EventCallback<List<Types.Formatters.DataTableColumnFormatSettings>> OnSubmit { get; set; }
+        [Microsoft.AspNetCore.Components.Parameter] public Microsoft.AspNetCore.Components.EventCallback<List<valdetor.Types.Formatters.DataTableColumnFormatSettings>> OnSubmit { get; set; }
 
-        [Microsoft.AspNetCore.Components.Parameter] public List<Types.Formatters.DataTableColumnFormatSettings> ExistingDisplaySettings { get; set; }
+        [Microsoft.AspNetCore.Components.Parameter] public List<valdetor.Types.Formatters.DataTableColumnFormatSettings> ExistingDisplaySettings { get; set; }
 
         [Microsoft.AspNetCore.Components.Parameter] public System.Data.DataTable Table { get; set; }
 

@@ -1,11 +1,9 @@
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components;
-using valdetor.Blazor.SimpleComponents.Button;
 using valdetor.Blazor.SimpleComponents.Label;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using valdetor.Blazor.SimpleComponents.Combobox;
 
 namespace valdetor.Blazor.SimpleComponents.Inputs
 {

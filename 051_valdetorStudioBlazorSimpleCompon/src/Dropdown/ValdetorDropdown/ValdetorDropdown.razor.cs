@@ -1,7 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 
-namespace valdetor.Studio.Blazor.SimpleComponents.Dropdown.ValdetorDropdown;
+namespace valdetor.Studio.Blazor.SimpleComponents.Dropdown;
 
 public partial class ValdetorDropdown<T>
 {
