@@ -10,7 +10,7 @@ namespace valdetor.AMCharts
         {
             // Lazy defers the module import until the first Prompt call.
             moduleTask = new Lazy<Task<IJSObjectReference>>(() => jsRuntime.InvokeAsync<IJSObjectReference>(
-               "import", "./_content/valdetor.AMCharts/js/index.js").AsTask());
+               "import", "./_content/valdetor/AMCharts/js/index.js").AsTask());
         }
 
         public async ValueTask<string> Prompt(string message)

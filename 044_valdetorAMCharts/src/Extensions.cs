@@ -26,7 +26,7 @@ namespace valdetor.AMCharts
             }
 
             // For composite Razor Class Libraries (RCLs), the path is /_content/{AssemblyName}/js/{ComponentName}.js
-            var modulePath = new StringBuilder("./_content/valdetor.AMCharts/js/"); // add: _content
+            var modulePath = new StringBuilder("./_content/valdetor/AMCharts/js/"); // add: _content
             // Strips the assembly name and its trailing dot, then turns namespace dots into
             // folders: valdetor.AMCharts.Components.Chart becomes Components/Chart. The full name
             // must begin with the assembly name followed by a dot.

@@ -20,7 +20,7 @@ public class PanZoomJsInterop : IAsyncDisposable
     {
         // Lazy keeps the first task, so a load that ended in null or an exception is reused as is
         // by every later call and never retried.
-        moduleTask = new(() => LoadModuleWithRetry(jsRuntime, "./_content/valdetor.Super.ProcessMap/js/superpanzoom.js", 3));
+        moduleTask = new(() => LoadModuleWithRetry(jsRuntime, "./_content/valdetor/Super.ProcessMap/js/superpanzoom.js", 3));
     }
 
     /// <summary>

@@ -17,7 +17,7 @@ public class ProcessEdgeInterop : IAsyncDisposable
     public ProcessEdgeInterop(IJSRuntime jsRuntime, Func<Exception, Task> triggerException)
     {
         moduleTask = new(() => jsRuntime.InvokeAsync<IJSObjectReference>(
-                "import", "./_content/valdetor.Super.ProcessMap/js/processEdge.js").AsTask());
+                "import", "./_content/valdetor/Super.ProcessMap/js/processEdge.js").AsTask());
 
         TriggerException = triggerException;
     }

@@ -13,7 +13,7 @@ public class ZoomJsInterop : IAsyncDisposable
         // Lazy imports the script module once, on the first ZoomFit; later calls await the same
         // task.
         this.moduleTask = new (() => jsRuntime.InvokeAsync<IJSObjectReference>(
-            "import", "./_content/valdetor.Super.ProcessMap/js/superzoom.js").AsTask());
+            "import", "./_content/valdetor/Super.ProcessMap/js/superzoom.js").AsTask());
     }
 
     public async ValueTask<double> ZoomFit(string elementID, int margin = 10)

@@ -27,7 +27,7 @@ public class GridStackInterop : IAsyncDisposable
         // once per instance. The version query gives each product version its own URL.
         moduleTask = new Lazy<Task<IJSObjectReference>>(() =>
             jsRuntime.InvokeAsync<IJSObjectReference>("import",
-                $"{navigator.BaseUri}_content/valdetor.Blazor.Gridstack/js/Grid/GridStackGrid.js?v={productVersion}").AsTask());
+                $"{navigator.BaseUri}_content/valdetor/Blazor.Gridstack/js/Grid/GridStackGrid.js?v={productVersion}").AsTask());
     }
 
     /// <summary>

@@ -192,7 +192,7 @@ namespace valdetor.Super.Components.Dialog
                     // The import is read from Module only here, so an instance that is shown
                     // several times still imports and moves the element only once.
                     Module = await JSRuntime.InvokeAsync<IJSObjectReference>(
-                      "import", "./_content/valdetor.Super.Components/js/components.js");
+                      "import", "./_content/valdetor/Super.Components/js/components.js");
                     if (Module != null)
                     {
                         await Module.InvokeVoidAsync("DialogToDocumentBody", DialogElement);

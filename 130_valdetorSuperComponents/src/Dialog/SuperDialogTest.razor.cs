@@ -98,7 +98,7 @@ public partial class SuperDialogTest : ComponentBase
         {
             try
             {
-                Module = await JSRuntime.InvokeAsync<IJSObjectReference>("import", "./_content/valdetor.Super.Components/js/components.js");
+                Module = await JSRuntime.InvokeAsync<IJSObjectReference>("import", "./_content/valdetor/Super.Components/js/components.js");
 
                 if (Module != null)
                 {

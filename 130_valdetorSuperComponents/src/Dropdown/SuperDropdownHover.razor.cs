@@ -33,7 +33,7 @@ namespace valdetor.Super.Components.Dropdown
         /// script module is loaded at most once per instance. Nothing in this class reads it.
         /// </summary>
         private Task<IJSObjectReference> JSModule => _jsModule ??= JSRuntime.InvokeAsync<IJSObjectReference>(
-            "import", "./_content/valdetor.Super.Components/js/components.js").AsTask();
+            "import", "./_content/valdetor/Super.Components/js/components.js").AsTask();
 
         protected override void OnInitialized()
         {

@@ -53,7 +53,7 @@ namespace valdetor.Super.Components.Select
         /// </summary>
         private Task<IJSObjectReference> JSModule =>
            _jsModule ??= JSRuntime.InvokeAsync<IJSObjectReference>(
-               "import", "./_content/valdetor.Super.Components/js/components.js").AsTask();
+               "import", "./_content/valdetor/Super.Components/js/components.js").AsTask();
 
         private Selectize? Selectize { get; set; }
 

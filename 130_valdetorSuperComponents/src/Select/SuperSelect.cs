@@ -76,7 +76,7 @@ namespace valdetor.Super.Components.Select
             {
                 // The import runs once and its task is cached, so later callers share one module
                 // load.
-                return _jsModule ??= JSRuntime.InvokeAsync<IJSObjectReference>("import", "./_content/valdetor.Super.Components/js/components.js").AsTask();
+                return _jsModule ??= JSRuntime.InvokeAsync<IJSObjectReference>("import", "./_content/valdetor/Super.Components/js/components.js").AsTask();
             }
         }
 

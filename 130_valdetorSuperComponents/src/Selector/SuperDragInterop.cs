@@ -22,7 +22,7 @@ namespace valdetor.Super.Components.Selector
             // Lazy defers the import until first use. BaseUri makes the script path independent of
             // the current page route.
             moduleTask = new (() => jsRuntime.InvokeAsync<IJSObjectReference>(
-                "import", superDropdownSelector.Navigator.BaseUri + "_content/valdetor.Super.Components/js/sortable.js").AsTask());
+                "import", superDropdownSelector.Navigator.BaseUri + "_content/valdetor/Super.Components/js/sortable.js").AsTask());
         }
 
         public async ValueTask InitDraggable(string elementId)

@@ -25,7 +25,7 @@ namespace valdetor.Super.Components.Selector
             // Lazy defers the script import until the first call, and every later call awaits the
             // same task, so the module is imported at most once per instance.
             moduleTask = new Lazy<Task<IJSObjectReference>>(() => jsRuntime.InvokeAsync<IJSObjectReference>(
-              "import", "" + selectorInstance.Navigator.BaseUri + "_content/valdetor.Super.Components/js/superdropdownselector.js").AsTask());
+              "import", "" + selectorInstance.Navigator.BaseUri + "_content/valdetor/Super.Components/js/superdropdownselector.js").AsTask());
         }
 
         public async ValueTask Position()

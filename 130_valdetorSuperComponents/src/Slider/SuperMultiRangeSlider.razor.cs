@@ -114,7 +114,7 @@ namespace valdetor.Super.Components.Slider
             if (firstRender)
             {
                 Module = await JSRuntime!.InvokeAsync<IJSObjectReference>(
-                       "import", "./_content/valdetor.Super.Components/js/rangeslider.js");
+                       "import", "./_content/valdetor/Super.Components/js/rangeslider.js");
             }
         }
 

@@ -18,7 +18,7 @@ public class ValdetorInputMentionInterop : IAsyncDisposable
         JsRuntime = jsRuntime;
         moduleTask = new Lazy<Task<IJSObjectReference>>(() =>
             jsRuntime.InvokeAsync<IJSObjectReference>("import", 
-                $"{navigationManager.BaseUri}_content/valdetor.Blazor.SimpleComponents/js/valdetorinputmention.js").AsTask());
+                $"{navigationManager.BaseUri}_content/valdetor/Blazor.SimpleComponents/js/valdetorinputmention.js").AsTask());
     }
 
     /// <summary>

@@ -11,7 +11,7 @@ namespace valdetor.Blazor.Gridstack
     {
       // The type argument T does not affect the path, so every component imports this same script
       // from the package's static content.
-      var jsInTree = new StringBuilder($"./_content/valdetor.Blazor.Gridstack/js/Grid/GridStackGrid.js");
+      var jsInTree = new StringBuilder($"./_content/valdetor/Blazor.Gridstack/js/Grid/GridStackGrid.js");
 
       // The "import" call loads an ES module and returns a reference to it, which the caller owns
       // and must dispose.

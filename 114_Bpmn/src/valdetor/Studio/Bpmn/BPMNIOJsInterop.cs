@@ -13,7 +13,7 @@ public class BPMNIOJsInterop(IJSRuntime jsRuntime) : IAsyncDisposable {
 	/// string keeps a stale cached script from being served after the module changes.
 	/// </summary>
 	private readonly Lazy<Task<IJSObjectReference>> moduleTask = new(() => jsRuntime.InvokeAsync<IJSObjectReference>(
-	"import", "./_content/valdetor.Studio.Bpmn/js/valdetorBpmn.js?version=20241114").AsTask());
+	"import", "./_content/valdetor/Studio.Bpmn/js/valdetorBpmn.js?version=20241114").AsTask());
 
 	public async ValueTask LoadModelerDiagram(string bpmnXML, string containerId, bool autoLayout = false) {
 	var module = await moduleTask.Value;

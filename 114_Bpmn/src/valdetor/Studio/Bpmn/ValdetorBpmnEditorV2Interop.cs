@@ -13,7 +13,7 @@ public class ValdetorBpmnEditorV2Interop(IJSRuntime jsRuntime) : IAsyncDisposabl
 	/// live side by side.
 	/// </summary>
 	private readonly Lazy<Task<IJSObjectReference>> _moduleTask = new(() => jsRuntime.InvokeAsync<IJSObjectReference>(
-		"import", "./_content/valdetor.Studio.Bpmn/js/valdetorBpmnEditorV2.js?version=20260428a").AsTask());
+		"import", "./_content/valdetor/Studio.Bpmn/js/valdetorBpmnEditorV2.js?version=20260428a").AsTask());
 
 	/// <summary>Editor configuration passed to the JS module.</summary>
 	public sealed record EditorOptions(

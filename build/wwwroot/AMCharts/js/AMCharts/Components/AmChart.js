@@ -1,0 +1,95 @@
+// Interop module of the AmChart and AmWorldMap components (valdetor.AMCharts).
+// Needs amCharts 4 (npm @amcharts/amcharts4: am4core, am4charts, am4maps; @amcharts/amcharts4-geodata)
+// loaded by the host page as globals.
+const charts = new Map();
+
+function parse(config) {
+    return typeof config === "string" ? JSON.parse(config) : config;
+}
+
+function create(container, config, chartClass, dotNetRef, onHit) {
+    disposeChart(container);
+    const chart = am4core.createFromConfig(parse(config), container, chartClass);
+    charts.set(container, chart);
+    if (dotNetRef) {
+        chart.series.each(series => onHit(series, dotNetRef));
+    }
+    return chart;
+}
+
+function reportItem(series, dotNetRef) {
+    const template = series.columns ? series.columns.template : (series.slices ? series.slices.template : series.bullets.template);
+    template.events.on("hit", ev => {
+        const context = ev.target.dataItem ? ev.target.dataItem.dataContext : null;
+        dotNetRef.invokeMethodAsync("OnChartDataSelected", JSON.stringify(context ?? null));
+    });
+}
+
+export function createXYChart(container, config, dotNetRef) {
+    create(container, config, am4charts.XYChart, dotNetRef, reportItem);
+}
+
+export function createPieChart(container, config, dotNetRef) {
+    create(container, config, am4charts.PieChart, dotNetRef, reportItem);
+}
+
+export function createTreeMap(container, config, dotNetRef) {
+    create(container, config, am4charts.TreeMap, dotNetRef, (series, ref) => {
+        series.columns.template.events.on("hit", ev => {
+            const item = ev.target.dataItem;
+            const parent = item && item.parent ? item.parent.dataContext : null;
+            ref.invokeMethodAsync("OnTreeMapDataSelected", JSON.stringify(item ? item.dataContext : null),
+                parent ? JSON.stringify(parent) : null);
+        });
+    });
+}
+
+export function createValdetorWorldMapMulti(chartId, container, config) {
+    const chart = create(container, config, am4maps.MapChart, null, null);
+    chart.id = chartId;
+}
+
+export function updateRawData(container, json) {
+    const chart = charts.get(container);
+    if (chart) {
+        chart.data = parse(json);
+    }
+}
+
+export function updateSeriesColor(container, seriesId, color) {
+    const chart = charts.get(container);
+    const series = chart ? chart.map.getKey(seriesId) : null;
+    if (series) {
+        series.fill = am4core.color(color);
+        series.stroke = am4core.color(color);
+    }
+}
+
+export function updateAxisRangeColor(container, axisId, rangeId, color) {
+    const chart = charts.get(container);
+    const axis = chart ? chart.map.getKey(axisId) : null;
+    if (!axis) {
+        return;
+    }
+    axis.axisRanges.each(range => {
+        if (range.id === rangeId) {
+            range.axisFill.fill = am4core.color(color);
+        }
+    });
+}
+
+export function toggleSeriesVisiblity(container, seriesId, visible) {
+    const chart = charts.get(container);
+    const series = chart ? chart.map.getKey(seriesId) : null;
+    if (series) {
+        visible ? series.show() : series.hide();
+    }
+}
+
+export function disposeChart(container) {
+    const chart = charts.get(container);
+    if (chart) {
+        chart.dispose();
+        charts.delete(container);
+    }
+}

@@ -1,0 +1,48 @@
+// Interop module of the Super components (valdetor.Super.Components): dialog, dropdown and select.
+// searchSelect needs jQuery with selectize (npm @selectize/selectize) loaded by the host page.
+
+export function DialogToDocumentBody(element) {
+    if (element && element.parentElement !== document.body) {
+        document.body.appendChild(element);
+    }
+}
+
+export function OpenSuperDialog(element) {
+    DialogToDocumentBody(element);
+    if (element) {
+        element.hidden = false;
+    }
+}
+
+export function searchSelect(selector, fields, values, dotNetRef, addBlankOption, blankOptionLabel, maxItems) {
+    const [labelField, valueField, sortField, searchField] = fields;
+    const $select = jQuery(selector).selectize({
+        labelField: labelField,
+        valueField: valueField,
+        sortField: sortField || undefined,
+        searchField: [searchField],
+        maxItems: maxItems === undefined ? 1 : maxItems,
+        items: values || [],
+        load: (query, callback) => {
+            dotNetRef.invokeMethodAsync("LoadData", query)
+                .then(json => {
+                    const options = JSON.parse(json || "[]");
+                    if (addBlankOption) {
+                        const blank = {};
+                        blank[labelField] = blankOptionLabel || "";
+                        blank[valueField] = "";
+                        options.unshift(blank);
+                    }
+                    callback(options);
+                })
+                .catch(() => callback());
+        },
+        onChange: value => dotNetRef.invokeMethodAsync("OnChange", value)
+    });
+    const control = $select[0].selectize;
+    return {
+        destroy: () => control.destroy(),
+        disable: () => control.disable(),
+        enable: () => control.enable()
+    };
+}
