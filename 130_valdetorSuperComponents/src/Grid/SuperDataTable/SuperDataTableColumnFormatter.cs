@@ -1,6 +1,5 @@
 using static System.Runtime.InteropServices.JavaScript.JSType;
 using valdetor.Types.Formatters;
-using valdetor.Types.Types;
 
 namespace valdetor.Super.Components.Grid.SuperDataTable
 {

@@ -46,3 +46,12 @@ export function searchSelect(selector, fields, values, dotNetRef, addBlankOption
         enable: () => control.enable()
     };
 }
+
+export function downloadFile(fileName, base64) {
+    const link = document.createElement("a");
+    link.href = "data:application/octet-stream;base64," + base64;
+    link.download = fileName;
+    document.body.appendChild(link);
+    link.click();
+    link.remove();
+}
