@@ -58,7 +58,7 @@ public class SettingInheritanceIndicator : ComponentBase
 
         // Only a custom override can be reverted, so the button exists only in this branch, and
         // then only if ShowRevertButton is set (true by default).
-        if (Source == SettingSource.Custom)
+        if (Source == SettingSource.TenantOverride)
         {
             builder.AddMarkupContent(4, "<span class=\"tw-px-2 tw-py-1 tw-text-xs tw-font-medium tw-bg-blue-100 tw-text-blue-800 tw-rounded\">Custom Override</span>");
             if (ShowRevertButton)
@@ -70,7 +70,7 @@ public class SettingInheritanceIndicator : ComponentBase
                 builder.CloseElement();
             }
         }
-        else if (Source == SettingSource.Inherited)
+        else if (Source == SettingSource.ServerDefault)
         {
             builder.AddMarkupContent(9, "<span class=\"tw-px-2 tw-py-1 tw-text-xs tw-font-medium tw-bg-green-100 tw-text-green-800 tw-rounded\">Inherited from Server</span>");
             // The server value note is omitted entirely when there is no inherited value to show.
@@ -108,8 +108,8 @@ public class SettingInheritanceIndicator : ComponentBase
     {
         return Source switch
         {
-            SettingSource.Custom => "tw-bg-blue-50 tw-border tw-border-blue-200",
-            SettingSource.Inherited => "tw-bg-green-50 tw-border tw-border-green-200",
+            SettingSource.TenantOverride => "tw-bg-blue-50 tw-border tw-border-blue-200",
+            SettingSource.ServerDefault => "tw-bg-green-50 tw-border tw-border-green-200",
             _ => "tw-bg-gray-50 tw-border tw-border-gray-200"
         };
     }
