@@ -1,0 +1,49 @@
+using Bunit;
+using valdetor.Super.Components.Selector;
+
+namespace valdetor.Tests.Components;
+
+public class SuperDropdownSelectorTests : BunitContext
+{
+    private static readonly SuperSelectorDataItem Beta = new(Guid.NewGuid(), "Beta", 2);
+    private static readonly SuperSelectorDataItem Alpha = new(Guid.NewGuid(), "Alpha", 1);
+    private static readonly SuperSelectorDataItem Gamma = new(Guid.NewGuid(), "Gamma", 3);
+
+    public SuperDropdownSelectorTests()
+    {
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    [Fact]
+    public void Open_list_is_sorted_and_a_pick_in_single_mode_replaces_the_selection_and_closes()
+    {
+        List<SuperSelectorDataItem>? changed = null;
+        var cut = Render<SuperDropdownSelector>(p => p
+            .Add(x => x.Items, new List<SuperSelectorDataItem> { Beta, Alpha, Gamma })
+            .Add(x => x.SelectedItems, new List<SuperSelectorDataItem> { Beta })
+            .Add(x => x.OnSelectedItemsChanged, (List<SuperSelectorDataItem> s) => changed = s));
+
+        cut.Find($"#{cut.Instance.SelectorId}").Click();
+        var options = cut.FindAll($"#{cut.Instance.ListId} .tw-select-none");
+        Assert.Equal(new[] { "Alpha", "Beta", "Gamma" }, options.Select(o => o.TextContent.Trim()));
+
+        options[2].Click();
+        Assert.Equal(new[] { Gamma }, changed);
+        Assert.False(cut.Instance.IsOpen);
+    }
+
+    [Fact]
+    public async Task Multiple_mode_adds_pasted_names_and_keeps_the_earlier_picks_first()
+    {
+        List<SuperSelectorDataItem>? changed = null;
+        var cut = Render<SuperDropdownSelector>(p => p
+            .Add(x => x.Multiple, true)
+            .Add(x => x.Items, new List<SuperSelectorDataItem> { Beta, Alpha, Gamma })
+            .Add(x => x.SelectedItems, new List<SuperSelectorDataItem> { Beta })
+            .Add(x => x.SelectedItemsChanged, (List<SuperSelectorDataItem> s) => changed = s));
+
+        await cut.InvokeAsync(() => cut.Instance.PasteSelection("gamma\nUnknown\r\nbeta;Alpha"));
+
+        Assert.Equal(new[] { Beta, Gamma, Alpha }, changed);
+    }
+}
