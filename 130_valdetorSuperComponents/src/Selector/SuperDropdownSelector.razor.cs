@@ -16,7 +16,7 @@ namespace valdetor.Super.Components.Selector
     /// reordered. Every change of the selection raises SelectedItemsChanged and
     /// OnSelectedItemsChanged with the new list.
     /// </summary>
-    public class SuperDropdownSelector : ComponentBase, IAsyncDisposable
+    public partial class SuperDropdownSelector : ComponentBase, IAsyncDisposable
     {
         [Inject]
         public required IJSRuntime JSRuntime { get; set; }
