@@ -1513,7 +1513,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
             builder.AddComponentParameter(128, "EnableSort", true);
             builder.AddComponentParameter(129, "EnableFooter", true);
             builder.AddComponentParameter(130, "EnableExport", true);
-            builder.AddComponentParameter(131, "SelectionMode", GridSelectionMode.Single);
+            builder.AddComponentParameter(131, "SelectionMode", GridSelectionMode.Cell);
             builder.AddComponentParameter(132, "OnDataSelected", EventCallback.Factory.Create<GridSelectionResult>(this, HandleOnLinkClicked));
             builder.CloseComponent();
             BuildAxisTitle(builder);

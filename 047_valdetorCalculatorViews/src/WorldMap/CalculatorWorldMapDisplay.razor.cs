@@ -490,7 +490,7 @@ namespace valdetor.CalculatorViews.WorldMap
                         builder.AddComponentParameter(32, "EnableSort", true);
                         builder.AddComponentParameter(33, "EnableFooter", true);
                         builder.AddComponentParameter(34, "EnableExport", true);
-                        builder.AddComponentParameter(35, "SelectionMode", GridSelectionMode.Single);
+                        builder.AddComponentParameter(35, "SelectionMode", GridSelectionMode.Cell);
                         builder.AddComponentParameter(36, "OnDataSelected", EventCallback.Factory.Create<GridSelectionResult>(this, HandleOnLinkClicked));
                         builder.CloseComponent();
                     }

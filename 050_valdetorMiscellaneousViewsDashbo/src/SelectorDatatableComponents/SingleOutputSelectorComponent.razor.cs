@@ -470,8 +470,8 @@ namespace valdetor.MiscellaneousViews.Dashboard.SelectorDatatableComponents
             builder.OpenComponent<SuperDataGrid<DataRow>>(54);
             // The grid takes an ICollection, so the list is passed through a cast.
             builder.AddComponentParameter(55, "Items", (ICollection<DataRow>)TableList);
-            builder.AddComponentParameter(56, "GridSelectionMode", ESuperDataGridSelectionMode.Single);
-            builder.AddComponentParameter(57, "GridDataType", ESuperDataGridType.Default);
+            builder.AddComponentParameter(56, "GridSelectionMode", ESuperDataGridSelectionMode.Cell);
+            builder.AddComponentParameter(57, "GridDataType", ESuperDataGridType.Table);
             builder.AddComponentParameter(58, "AllowSorting", true);
             builder.AddComponentParameter(59, "AllowColumnSelection", false);
             builder.AddComponentParameter(60, "AllowFiltering", true);

@@ -188,7 +188,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             AllCaseRows = CurrentCaseView.Rows;
             if (CurrentSortedResult != null)
             {
-                if (CurrentSortedResult.SortOrder == GridSortOrder.ASC)
+                if (CurrentSortedResult.SortOrder == GridSortOrder.Ascending)
                 {
                     CaseRows = AllCaseRows.OrderBy(x => x.GetValue(CurrentSortedResult.Column.ColumnName)).Take(500000).ToList();
                 }
@@ -214,7 +214,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
                 // rebuilt and OnDataSorted is not raised.
                 if (sortResult.Column != null)
                 {
-                    if (sortResult.SortOrder == GridSortOrder.ASC)
+                    if (sortResult.SortOrder == GridSortOrder.Ascending)
                     {
                         var orederedCases = CurrentCaseView.Rows.OrderBy(x => x.GetValue(sortResult.Column.ColumnName));
                         // Replace CurrentCaseView with the sorted rows so the export button, which
@@ -301,7 +301,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             {
                 CurrentSortedResult = new SuperGridSortResult()
                 {
-                    SortOrder = GridSortOrder.ASC,
+                    SortOrder = GridSortOrder.Ascending,
                     Column = DefaultColumns?.FirstOrDefault()
                 };
             }
@@ -309,7 +309,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             {
                 CurrentSortedResult = new SuperGridSortResult()
                 {
-                    SortOrder = GridSortOrder.ASC,
+                    SortOrder = GridSortOrder.Ascending,
                     Column = ValidColumns?.FirstOrDefault()
                 };
             }

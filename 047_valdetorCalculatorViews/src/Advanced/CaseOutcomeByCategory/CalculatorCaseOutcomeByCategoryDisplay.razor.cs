@@ -335,7 +335,7 @@ namespace valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory
             builder.AddComponentParameter(11, "EnableExport", true);
             builder.AddComponentParameter(12, "SortOption", this.SortOption);
             builder.AddComponentParameter(13, "LinkedColumnStyles", this.ValidLinkColumns);
-            builder.AddComponentParameter(14, "SelectionMode", GridSelectionMode.Single);
+            builder.AddComponentParameter(14, "SelectionMode", GridSelectionMode.Cell);
             // Single selection means each click yields one cell, which is treated as a link click.
             builder.AddComponentParameter(15, "OnDataSelected", EventCallback.Factory.Create<GridSelectionResult>(this, new Action<GridSelectionResult>(HandleOnLinkClicked)));
             builder.CloseComponent();

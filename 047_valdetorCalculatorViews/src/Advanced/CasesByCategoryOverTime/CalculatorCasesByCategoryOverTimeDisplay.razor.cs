@@ -697,7 +697,7 @@ namespace valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime
                             builder.AddComponentParameter(46, "EnableSearch", true);
                             builder.AddComponentParameter(47, "EnableSort", true);
                             builder.AddComponentParameter(48, "EnableFooter", true);
-                            builder.AddComponentParameter(49, "SelectionMode", GridSelectionMode.Single);
+                            builder.AddComponentParameter(49, "SelectionMode", GridSelectionMode.Cell);
                             builder.AddComponentParameter(50, "OnDataSelected",
                                 EventCallback.Factory.Create<GridSelectionResult>(this, new Action<GridSelectionResult>(HandleOnLinkClicked)));
                             builder.CloseComponent();

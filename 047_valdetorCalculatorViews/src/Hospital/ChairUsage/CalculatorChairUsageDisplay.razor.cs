@@ -797,7 +797,7 @@ namespace valdetor.CalculatorViews.Hospital.ChairUsage
                 // Both spellings of the object columns are hidden so the raw case objects never
                 // show as grid text.
                 builder.AddComponentParameter(236, "HiddenColumns", new List<string>() { "Caseview", "CaseView", "caserow", "CaseRow" });
-                builder.AddComponentParameter(237, "SelectionMode", GridSelectionMode.Single);
+                builder.AddComponentParameter(237, "SelectionMode", GridSelectionMode.Cell);
                 builder.AddComponentParameter(238, "OnDataSelected", EventCallback.Factory.Create<GridSelectionResult>(this, HandleOnLinkClicked));
                 builder.CloseComponent();
             }

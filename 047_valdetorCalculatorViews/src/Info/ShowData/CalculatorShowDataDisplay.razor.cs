@@ -472,7 +472,7 @@ namespace valdetor.CalculatorViews.Info.ShowData
                     builder.AddComponentParameter(23, "HiddenColumns", new List<string> { "Caseview", "CaseView", "caserow" });
                     builder.AddComponentParameter(24, "ColumnFormatters", ColumnFormatters);
                     builder.AddComponentParameter(25, "LinkedColumnStyles", ValidLinkColumns);
-                    builder.AddComponentParameter(26, "SelectionMode", GridSelectionMode.Single);
+                    builder.AddComponentParameter(26, "SelectionMode", GridSelectionMode.Cell);
                     builder.AddComponentParameter(27, "OnDataSelected", EventCallback.Factory.Create<GridSelectionResult>(this, HandleOnLinkClicked));
                     builder.AddComponentParameter(28, "OnExportDatatable", EventCallback.Factory.Create<DataTable>(this, HandleExportCustomTable));
                     builder.AddComponentParameter(29, "OnExportException", EventCallback.Factory.Create<Exception>(this, HandleExportException));

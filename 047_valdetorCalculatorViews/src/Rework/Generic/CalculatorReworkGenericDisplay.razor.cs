@@ -103,7 +103,7 @@ namespace valdetor.CalculatorViews.Rework.Generic
             if (SortOption != null)
             {
                 SortOption.Column = column;
-                SortOption.SortOrder = isAsc ? GridSortOrder.Asc : GridSortOrder.Desc;
+                SortOption.SortOrder = isAsc ? GridSortOrder.Ascending : GridSortOrder.Descending;
             }
         }
 
@@ -155,7 +155,7 @@ namespace valdetor.CalculatorViews.Rework.Generic
             {
                 if (args != null)
                 {
-                    SetSortOption(args.Column, args.SortOrder == GridSortOrder.Asc);
+                    SetSortOption(args.Column, args.SortOrder == GridSortOrder.Ascending);
                 }
             }
             catch (Exception ex)

@@ -198,7 +198,7 @@ public class CaseFrequencyByVariantGrid : ComponentBase
             builder.AddComponentParameter(6, "EnableFooter", true);
             builder.AddComponentParameter(7, "ColumnFormatters", ColumnFormatters);
             builder.AddComponentParameter(8, "LinkedColumnStyles", ValidLinkColumns);
-            builder.AddComponentParameter(9, "SelectionMode", GridSelectionMode.Single);
+            builder.AddComponentParameter(9, "SelectionMode", GridSelectionMode.Cell);
             builder.AddComponentParameter(10, "OnDataSelected", EventCallback.Factory.Create<GridSelectionResult>(this, HandleOnVariantClick));
             builder.CloseComponent();
             builder.CloseElement();

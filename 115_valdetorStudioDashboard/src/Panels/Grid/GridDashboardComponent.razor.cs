@@ -144,8 +144,8 @@ namespace valdetor.Studio.Dashboard.Panels.Grid
                 if (GridSort != null)
                 {
                     GridSort.SortOrder = (Options.SortedAscending) ?
-                        valdetor.Super.Components.Grid.SuperDataTable.GridSortOrder.AscendingOrder :
-                        valdetor.Super.Components.Grid.SuperDataTable.GridSortOrder.DescendingOrder;
+                        valdetor.Super.Components.Grid.SuperDataTable.GridSortOrder.Ascending :
+                        valdetor.Super.Components.Grid.SuperDataTable.GridSortOrder.Descending;
                 }
             }
         }

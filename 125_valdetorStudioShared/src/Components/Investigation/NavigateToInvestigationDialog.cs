@@ -87,7 +87,7 @@ namespace valdetor.Studio.Shared.Components.Investigation
                     // the grid gets the same instance, not a copy.
                     body.AddComponentParameter(14, "Items", (ICollection<ValdetorInvestigation>)Investigations);
                     body.AddComponentParameter(15, "GridSelectionMode", ESuperDataGridSelectionMode.None);
-                    body.AddComponentParameter(16, "GridDataType", ESuperDataGridType.Local);
+                    body.AddComponentParameter(16, "GridDataType", ESuperDataGridType.Object);
                     body.AddComponentParameter(17, "AllowSorting", true);
                     body.AddAttribute(18, "ChildContent", (RenderFragment)(columns =>
                     {

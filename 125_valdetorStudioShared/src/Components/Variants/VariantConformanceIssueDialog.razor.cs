@@ -58,7 +58,7 @@ namespace valdetor.Studio.Shared.Components.Variants
                 body.AddComponentParameter(13, "Items", (ICollection<SuperConformanceIssue>)ConformanceIssues);
                 body.AddComponentParameter(14, "GridSelectionMode", ESuperDataGridSelectionMode.None);
                 // Local mode means sorting and filtering run in memory over Items.
-                body.AddComponentParameter(15, "GridDataType", ESuperDataGridType.Local);
+                body.AddComponentParameter(15, "GridDataType", ESuperDataGridType.Object);
                 body.AddComponentParameter(16, "AllowSorting", true);
                 body.AddComponentParameter(17, "AllowFiltering", true);
                 body.AddComponentParameter(18, "AllowColumnSelection", false);

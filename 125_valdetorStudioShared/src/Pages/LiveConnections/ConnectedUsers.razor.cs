@@ -577,7 +577,7 @@ namespace valdetor.Studio.Shared.Pages.LiveConnections {
             // The null-forgiving operator relies on the caller's null check on ActiveSessions.
             builder.AddAttribute(34, "Items", (ICollection<ServerSession>)ActiveSessions!);
             builder.AddAttribute(35, "GridSelectionMode", ESuperDataGridSelectionMode.None);
-            builder.AddAttribute(36, "GridDataType", ESuperDataGridType.Local);
+            builder.AddAttribute(36, "GridDataType", ESuperDataGridType.Object);
             builder.AddAttribute(37, "AllowSorting", true);
             builder.AddAttribute(38, "ChildContent", (RenderFragment)(grid =>
             {
@@ -633,7 +633,7 @@ namespace valdetor.Studio.Shared.Pages.LiveConnections {
             // Only reached when ApiSessions is non-null and non-empty.
             builder.AddAttribute(74, "Items", (ICollection<ApiSession>)ApiSessions!);
             builder.AddAttribute(75, "GridSelectionMode", ESuperDataGridSelectionMode.None);
-            builder.AddAttribute(76, "GridDataType", ESuperDataGridType.Local);
+            builder.AddAttribute(76, "GridDataType", ESuperDataGridType.Object);
             builder.AddAttribute(77, "AllowSorting", true);
             builder.AddAttribute(78, "ChildContent", (RenderFragment)(grid =>
             {
@@ -666,7 +666,7 @@ namespace valdetor.Studio.Shared.Pages.LiveConnections {
             // Only reached when LoadedProjects is non-null.
             builder.AddAttribute(114, "Items", (ICollection<ValdetorProject>)LoadedProjects!);
             builder.AddAttribute(115, "GridSelectionMode", ESuperDataGridSelectionMode.None);
-            builder.AddAttribute(116, "GridDataType", ESuperDataGridType.Local);
+            builder.AddAttribute(116, "GridDataType", ESuperDataGridType.Object);
             builder.AddAttribute(117, "AllowSorting", true);
             builder.AddAttribute(118, "ChildContent", (RenderFragment)(grid =>
             {

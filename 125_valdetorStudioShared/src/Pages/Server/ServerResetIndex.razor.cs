@@ -322,7 +322,7 @@ namespace valdetor.Studio.Shared.Pages.Server
                 // The grid receives the same list instance.
                 builder.AddComponentParameter(21, "Items", (ICollection<ServerSession>)ActiveSessions);
                 builder.AddComponentParameter(22, "GridSelectionMode", ESuperDataGridSelectionMode.None);
-                builder.AddComponentParameter(23, "GridDataType", ESuperDataGridType.InMemory);
+                builder.AddComponentParameter(23, "GridDataType", ESuperDataGridType.Object);
                 builder.AddComponentParameter(24, "AllowSorting", true);
                 builder.AddAttribute(25, "ChildContent", (RenderFragment)BuildSessionColumns);
                 builder.CloseComponent();

@@ -234,7 +234,7 @@ public class ActionsTriggerComponent : BaseActionComponent
         // through as null.
         builder.AddComponentParameter(23, "Items", (ICollection<ActionTriggerDto>?)TriggerData);
         builder.AddComponentParameter(24, "GridSelectionMode", ESuperDataGridSelectionMode.None);
-        builder.AddComponentParameter(25, "GridDataType", ESuperDataGridType.Local);
+        builder.AddComponentParameter(25, "GridDataType", ESuperDataGridType.Object);
         builder.AddComponentParameter(26, "AllowSorting", true);
         builder.AddAttribute(27, "ChildContent", (RenderFragment)BuildGridColumns);
         builder.CloseComponent();

@@ -260,8 +260,8 @@ public class ActionAuditLogs : ComponentBase
             {
             builder.OpenComponent<SuperDataGrid<TblActionlog>>(55);
             builder.AddComponentParameter(56, "Items", (ICollection<TblActionlog>)Logs);
-            builder.AddComponentParameter(57, "GridSelectionMode", ESuperDataGridSelectionMode.Multiple);
-            builder.AddComponentParameter(58, "GridDataType", ESuperDataGridType.Virtualized);
+            builder.AddComponentParameter(57, "GridSelectionMode", ESuperDataGridSelectionMode.Row);
+            builder.AddComponentParameter(58, "GridDataType", ESuperDataGridType.Object);
             builder.AddComponentParameter(59, "OnRowClicked", EventCallback.Factory.Create<RowSelectionResult<TblActionlog>>(this, HandleRowSelection));
             builder.AddComponentParameter(60, "OnCellClicked", EventCallback.Factory.Create<CellSelectionResult<TblActionlog>>(this, HandleCellSelection));
             builder.AddComponentParameter(61, "OnSortColumnClicked", EventCallback.Factory.Create<(string, ESuperDataGridSortOrder, Guid)>(this, HandleSortColumn));

@@ -146,7 +146,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetSelection
                 builder.AddComponentParameter(2, "EnableFooter", true);
                 builder.AddComponentParameter(3, "EnableSearch", true);
                 builder.AddComponentParameter(4, "OnDataSelected", EventCallback.Factory.Create<GridSelectionResult>(this, HandleDatasetItemClick));
-                builder.AddComponentParameter(5, "SelectionMode", GridSelectionMode.Single);
+                builder.AddComponentParameter(5, "SelectionMode", GridSelectionMode.Cell);
                 builder.CloseComponent();
             }
         }
