@@ -9,7 +9,8 @@ using Microsoft.AspNetCore.Components.Web.Virtualization;
 
 namespace valdetor.Super.Components.Grid
 {
-	public class SuperDataGrid<TRowData> : ComponentBase
+	[CascadingTypeParameter(nameof(TItem))]
+	public class SuperDataGrid<TItem> : ComponentBase
 	{
 		/// <summary>
 		/// Captures any additional HTML attributes passed to the grid.
@@ -24,12 +25,12 @@ namespace valdetor.Super.Components.Grid
 		/// - Example: <SuperDataGrid Items="@Items" />
 		/// </summary>
 		[Parameter]
-		public ICollection<TRowData> Items { get; set; }
+		public ICollection<TItem> Items { get; set; }
 
 		/// <summary>
 		/// The displayed Items in the grid after sorting and filtering has been applied.
 		/// </summary>
-		public ICollection<TRowData> CurrentItems { get; set; }
+		public ICollection<TItem> CurrentItems { get; set; }
 
 		/// <summary>
 		/// The content of the data grid, which typically includes SuperDataGridColumn components.
@@ -45,7 +46,7 @@ namespace valdetor.Super.Components.Grid
 		/// - Example: <SuperDataGrid Items="@Items" RowClass="@((item, index) => index % 2 == 0 ? "tw-bg-gray-100" : "tw-bg-white")" />
 		/// </summary>
 		[Parameter]
-		public Func<TRowData, int, string> RowClass { get; set; }
+		public Func<TItem, int, string> RowClass { get; set; }
 
 		/// <summary>
 		/// Event callback triggered when a cell is clicked in the data grid.
@@ -55,7 +56,7 @@ namespace valdetor.Super.Components.Grid
 		///				 </SuperDataGrid>
 		/// </summary>
 		[Parameter]
-		public EventCallback<CellSelectionResult<TRowData>> OnCellClicked { get; set; }
+		public EventCallback<CellSelectionResult<TItem>> OnCellClicked { get; set; }
 
 		/// <summary>
 		/// Event callback triggered when a row is clicked in the data grid.
@@ -65,7 +66,7 @@ namespace valdetor.Super.Components.Grid
 		///				 </SuperDataGrid>
 		/// </summary>
 		[Parameter]
-		public EventCallback<RowSelectionResult<TRowData>> OnRowClicked { get; set; }
+		public EventCallback<RowSelectionResult<TItem>> OnRowClicked { get; set; }
 
 		/// <summary>
 		/// Event callback triggered when a column is clicked in the data grid.
@@ -170,12 +171,12 @@ namespace valdetor.Super.Components.Grid
 		[Parameter]
 		public string FontTextSizeClass { get; set; } = "tw-text-xs";
 
-		private SuperDataGridCellTemplate<TRowData> CurrentCell { get; set; }
-		private List<SuperDataGridColumn<TRowData>> Columns { get; set; }
+		private SuperDataGridCellTemplate<TItem> CurrentCell { get; set; }
+		private List<SuperDataGridColumn<TItem>> Columns { get; set; }
 
 		protected override void OnInitialized()
 		{
-			Columns = new List<SuperDataGridColumn<TRowData>>();
+			Columns = new List<SuperDataGridColumn<TItem>>();
 			// CurrentItems starts as the same collection as Items. Filtering always rebuilds it
 			// from Items, while sorting works on whatever CurrentItems holds at that moment.
 			CurrentItems = Items;
@@ -193,7 +194,7 @@ namespace valdetor.Super.Components.Grid
 		/// This is typically called by nested column components.
 		/// </summary>
 		/// <param name="column">The column to add to the grid</param>
-		internal void AddColumn(SuperDataGridColumn<TRowData> column)
+		internal void AddColumn(SuperDataGridColumn<TItem> column)
 		{
 			// Columns register themselves here while ChildContent renders, so on the first render
 			// the list is still empty when the header and body are built.
@@ -215,7 +216,7 @@ namespace valdetor.Super.Components.Grid
 		/// </summary>
 		/// <param name="cellSelectionResult">Contains the selected cell's data and information</param>
 		/// <returns>A task representing the asynchronous operation</returns>
-		public async Task HandleCellClicked(CellSelectionResult<TRowData> cellSelectionResult)
+		public async Task HandleCellClicked(CellSelectionResult<TItem> cellSelectionResult)
 		{
 			// The two mode checks are independent. In Column or None mode, neither callback fires.
 			if (GridSelectionMode == ESuperDataGridSelectionMode.Cell)
@@ -226,7 +227,7 @@ namespace valdetor.Super.Components.Grid
 			if (GridSelectionMode == ESuperDataGridSelectionMode.Row)
 			{
 				// A row click carries only the row data, taken from the clicked cell.
-				await OnRowClicked.InvokeAsync(new RowSelectionResult<TRowData> { RowData = cellSelectionResult.RowData });
+				await OnRowClicked.InvokeAsync(new RowSelectionResult<TItem> { RowData = cellSelectionResult.RowData });
 			}
 		}
 
@@ -236,7 +237,7 @@ namespace valdetor.Super.Components.Grid
 		/// </summary>
 		/// <param name="selectedCell">The newly selected cell template</param>
 		/// <returns>A task representing the asynchronous operation</returns>
-		public async Task HandleOnSelectCell(SuperDataGridCellTemplate<TRowData> selectedCell)
+		public async Task HandleOnSelectCell(SuperDataGridCellTemplate<TItem> selectedCell)
 		{
 			if (CurrentCell != null)
 			{
@@ -346,7 +347,7 @@ namespace valdetor.Super.Components.Grid
 			var filteredCols = Columns?.Where(x => x.IsFiltered);
 			// A new list is built from Items so that filtering never changes the parent's
 			// collection. It also lets removed filters bring rows back.
-			var tempList = new List<TRowData>(Items);
+			var tempList = new List<TItem>(Items);
 			foreach (var item in filteredCols)
 			{
 				tempList = ReflectionFilter(tempList, item.ColumnPropertyName, item.SelectedValues, GridDataType).ToList();
@@ -378,7 +379,7 @@ namespace valdetor.Super.Components.Grid
 			switch (dataGridType)
 			{
 				case ESuperDataGridType.Table:
-					// Table mode treats every item as a DataRow, so the cast throws if TRowData is
+					// Table mode treats every item as a DataRow, so the cast throws if TItem is
 					// anything else. A row is kept when its field value equals any selected value
 					// under object.Equals. For example, with values {1, 2}, only rows whose field
 					// is 1 or 2 remain.
@@ -480,7 +481,7 @@ namespace valdetor.Super.Components.Grid
 		{
 			// IsFixed tells child components that the grid instance never changes, so they are not
 			// re-notified on every render.
-			builder.OpenComponent<CascadingValue<SuperDataGrid<TRowData>>>(0);
+			builder.OpenComponent<CascadingValue<SuperDataGrid<TItem>>>(0);
 			builder.AddComponentParameter(1, "IsFixed", true);
 			builder.AddComponentParameter(2, "Value", this);
 			builder.AddComponentParameter(3, "ChildContent", (RenderFragment)(content =>
@@ -506,7 +507,7 @@ namespace valdetor.Super.Components.Grid
 					content.AddAttribute(15, "style", "box-shadow: inset 0px 0px #000, 0 1px #dbdff1; ");
 					foreach (var col in Columns)
 					{
-						content.OpenComponent<SuperDataGridHeaderTemplate<TRowData>>(16);
+						content.OpenComponent<SuperDataGridHeaderTemplate<TItem>>(16);
 						content.AddComponentParameter(17, "Title", col.GetHeaderTitle());
 						content.AddComponentParameter(18, "FieldTitle", col.GetHeaderFieldTitle());
 						// The callbacks are bound to this grid, so sort, select and filter actions
@@ -529,12 +530,12 @@ namespace valdetor.Super.Components.Grid
 					// Without items, the body stays an empty tbody while the header still shows.
 					if (CurrentItems != null)
 					{
-						content.OpenComponent<Virtualize<TRowData>>(30);
+						content.OpenComponent<Virtualize<TItem>>(30);
 						content.AddComponentParameter(31, "Items", CurrentItems);
 						// Virtualize renders only the rows in view plus 3 rows on each side, which
 						// is how rows load as they scroll into view.
 						content.AddComponentParameter(32, "OverscanCount", 3);
-						content.AddComponentParameter(33, "ChildContent", (RenderFragment<TRowData>)(item => row =>
+						content.AddComponentParameter(33, "ChildContent", (RenderFragment<TItem>)(item => row =>
 						{
 							row.OpenElement(34, "tr");
 							row.AddAttribute(35, "class", "tw-group");
@@ -544,7 +545,7 @@ namespace valdetor.Super.Components.Grid
 							row.SetKey(item.GetHashCode());
 							foreach (var col in Columns)
 							{
-								row.OpenComponent<SuperDataGridCellTemplate<TRowData>>(36);
+								row.OpenComponent<SuperDataGridCellTemplate<TItem>>(36);
 								// Each cell gets the grid's current settings on every render, so
 								// changing the parameters on the grid reaches cells that are
 								// already shown.

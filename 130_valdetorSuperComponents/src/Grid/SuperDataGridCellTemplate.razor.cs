@@ -11,28 +11,28 @@ namespace valdetor.Super.Components.Grid
     /// One td of a SuperDataGrid row: the column's ChildContent for the row, or else its value
     /// through the DisplayFormatter. A click reports the cell to the grid when cell selection is on.
     /// </summary>
-    public class SuperDataGridCellTemplate<TRowData> : ComponentBase
+    public class SuperDataGridCellTemplate<TItem> : ComponentBase
     {
         [CascadingParameter]
-        public SuperDataGrid<TRowData> Grid { get; set; }
+        public SuperDataGrid<TItem> Grid { get; set; }
 
         [Parameter]
         public ESuperDataGridSelectionMode GridSelectionMode { get; set; }
 
         [Parameter]
-        public Func<TRowData, object> CompiledExpression { get; set; }
+        public Func<TItem, object> CompiledExpression { get; set; }
 
         [Parameter]
-        public Func<TRowData, object> CompiledValueExpression { get; set; }
+        public Func<TItem, object> CompiledValueExpression { get; set; }
 
         [Parameter]
-        public RenderFragment<TRowData> ChildContent { get; set; }
+        public RenderFragment<TItem> ChildContent { get; set; }
 
         [Parameter]
-        public TRowData RowData { get; set; }
+        public TItem RowData { get; set; }
 
         [Parameter]
-        public SuperDataGridColumn<TRowData> Column { get; set; }
+        public SuperDataGridColumn<TItem> Column { get; set; }
 
         [Parameter]
         public IDisplayFormatter DisplayFormatter { get; set; }
@@ -65,8 +65,8 @@ namespace valdetor.Super.Components.Grid
             var value = CompiledValueExpression?.Invoke(RowData);
             var columnName = Column?.GetHeaderFieldTitle();
             var result = value != null
-                ? new CellSelectionResult<TRowData>(RowData, value, columnName)
-                : new CellSelectionResult<TRowData> { RowData = RowData, ColumnName = columnName };
+                ? new CellSelectionResult<TItem>(RowData, value, columnName)
+                : new CellSelectionResult<TItem> { RowData = RowData, ColumnName = columnName };
 
             IsSelected = HighlightSelected;
             if (Grid != null)

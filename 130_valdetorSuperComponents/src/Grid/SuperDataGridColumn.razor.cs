@@ -10,22 +10,22 @@ namespace valdetor.Super.Components.Grid
     /// Declares one column of a SuperDataGrid. It renders nothing itself: on initialisation it
     /// registers with the grid it sits in, which then draws its header and cells.
     /// </summary>
-    public class SuperDataGridColumn<TRowData> : ComponentBase
+    public class SuperDataGridColumn<TItem> : ComponentBase
     {
         [CascadingParameter]
-        public SuperDataGrid<TRowData> Grid { get; set; }
+        public SuperDataGrid<TItem> Grid { get; set; }
 
         /// <summary>
         /// The value shown in the cell when there is no ChildContent, e.g. x => x.Name.
         /// </summary>
         [Parameter]
-        public Expression<Func<TRowData, object>> Expression { get; set; }
+        public Expression<Func<TItem, object>> Expression { get; set; }
 
         /// <summary>
         /// The value used for filtering; defaults to Expression.
         /// </summary>
         [Parameter]
-        public Expression<Func<TRowData, object>> FieldExpression { get; set; }
+        public Expression<Func<TItem, object>> FieldExpression { get; set; }
 
         [Parameter]
         public string Title { get; set; }
@@ -37,7 +37,7 @@ namespace valdetor.Super.Components.Grid
         public string ColumnName { get; set; }
 
         [Parameter]
-        public RenderFragment<TRowData> ChildContent { get; set; }
+        public RenderFragment<TItem> ChildContent { get; set; }
 
         [Parameter]
         public IDisplayFormatter DisplayFormatter { get; set; }
@@ -63,8 +63,8 @@ namespace valdetor.Super.Components.Grid
 
         public List<GridCellItem> SelectedValues { get; set; } = new List<GridCellItem>();
 
-        internal Func<TRowData, object> compiledExpression;
-        internal Func<TRowData, object> compiledValueExpression;
+        internal Func<TItem, object> compiledExpression;
+        internal Func<TItem, object> compiledValueExpression;
 
         protected override void OnInitialized()
         {
@@ -87,12 +87,12 @@ namespace valdetor.Super.Components.Grid
         /// <summary>
         /// The value of this column for one row, through FieldExpression or Expression.
         /// </summary>
-        public object GetValue(TRowData row)
+        public object GetValue(TItem row)
         {
             return compiledValueExpression == null ? null : compiledValueExpression(row);
         }
 
-        private static string MemberName(Expression<Func<TRowData, object>> expression)
+        private static string MemberName(Expression<Func<TItem, object>> expression)
         {
             var body = expression?.Body;
             if (body is UnaryExpression unary)

@@ -13,10 +13,10 @@ namespace valdetor.Super.Components.Grid
     /// The filter drop-down of a grid column: one checkbox for each distinct value the column has
     /// in the grid's items, with Apply, Reset and Cancel.
     /// </summary>
-    public class SuperDataGridColumnFilterList<TRowData> : ComponentBase
+    public class SuperDataGridColumnFilterList<TItem> : ComponentBase
     {
         [Parameter]
-        public SuperDataGridColumn<TRowData> Column { get; set; }
+        public SuperDataGridColumn<TItem> Column { get; set; }
 
         [Parameter]
         public IDisplayFormatter DisplayFormatter { get; set; }
@@ -48,7 +48,7 @@ namespace valdetor.Super.Components.Grid
         /// </summary>
         public void RefreshList()
         {
-            var items = Column?.Grid?.Items ?? (ICollection<TRowData>)Array.Empty<TRowData>();
+            var items = Column?.Grid?.Items ?? (ICollection<TItem>)Array.Empty<TItem>();
             var selected = Column?.SelectedValues ?? new List<GridCellItem>();
             Values = items
                 .Select(row => Column.GetValue(row))
