@@ -37,23 +37,29 @@ public class SuperDialogTests : BunitContext
     }
 
     [Fact]
-    public void Confirmation_dialog_yes_raises_OnConfirmClick_and_no_raises_OnCancelClick()
+    public void Confirmation_dialog_disables_both_buttons_while_confirming_and_drops_cancel_meanwhile()
     {
         var confirmed = 0;
         var cancelled = 0;
+        var release = new TaskCompletionSource();
         var cut = Render<SuperConfirmationDialog>(p => p
             .Add(x => x.IsDialogShown, true)
             .Add(x => x.Title, "Delete?")
-            .Add(x => x.OnConfirmClick, () => confirmed++)
+            .Add(x => x.OnConfirmClick, async () => { confirmed++; await release.Task; })
             .Add(x => x.OnCancelClick, () => cancelled++));
 
         var buttons = cut.FindAll("button");
         Assert.Equal(new[] { "Cancel", "Submit" }, buttons.Select(b => b.TextContent.Trim()));
         buttons[1].Click();
-        cut.WaitForAssertion(() => Assert.Equal(1, confirmed));
-        // Both buttons are disabled while the confirm handler runs and enabled again after it.
-        cut.WaitForAssertion(() => Assert.False(cut.FindAll("button")[0].HasAttribute("disabled")));
+        // The handler is entered only after the disabled state has rendered.
+        Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref confirmed) == 1, 5000));
+        cut.WaitForAssertion(() => Assert.All(cut.FindAll("button"), b => Assert.True(b.HasAttribute("disabled"))));
         cut.FindAll("button")[0].Click();
-        Assert.Equal(1, cancelled);
+        Assert.Equal(0, cancelled);
+
+        release.SetResult();
+        cut.WaitForAssertion(() => Assert.All(cut.FindAll("button"), b => Assert.False(b.HasAttribute("disabled"))));
+        cut.FindAll("button")[0].Click();
+        cut.WaitForAssertion(() => Assert.Equal(1, cancelled));
     }
 }
