@@ -44,9 +44,32 @@ export function createTreeMap(container, config, dotNetRef) {
     });
 }
 
-export function createValdetorWorldMapMulti(chartId, container, config) {
-    const chart = create(container, config, am4maps.MapChart, null, null);
+// World map with one marker per location; the outline comes from @amcharts/amcharts4-geodata
+// (its am4geodata_<mapName> global, worldLow when no name is given).
+export function createValdetorWorldMapMulti(chartId, container, mapName, locations, tooltipField, headerColor, textColor, backgroundColor) {
+    disposeChart(container);
+    const chart = am4core.create(container, am4maps.MapChart);
     chart.id = chartId;
+    chart.geodata = window["am4geodata_" + (mapName || "worldLow")];
+    chart.projection = new am4maps.projections.Miller();
+    if (backgroundColor) {
+        chart.background.fill = am4core.color(backgroundColor);
+    }
+    const polygons = chart.series.push(new am4maps.MapPolygonSeries());
+    polygons.useGeodata = true;
+    if (textColor) {
+        polygons.mapPolygons.template.fill = am4core.color(textColor);
+        polygons.mapPolygons.template.fillOpacity = 0.2;
+    }
+    const markers = chart.series.push(new am4maps.MapImageSeries());
+    markers.data = (locations || []).map(l => Object.assign({}, l, { latitude: l.latitude, longitude: l.longitude }));
+    markers.mapImages.template.propertyFields.latitude = "latitude";
+    markers.mapImages.template.propertyFields.longitude = "longitude";
+    markers.mapImages.template.tooltipText = "{" + (tooltipField || "name") + "}";
+    const circle = markers.mapImages.template.createChild(am4core.Circle);
+    circle.radius = 5;
+    circle.fill = am4core.color(headerColor || "#5A5A89");
+    charts.set(container, chart);
 }
 
 export function updateRawData(container, json) {
