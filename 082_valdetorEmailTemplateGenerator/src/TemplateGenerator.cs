@@ -12,7 +12,7 @@ namespace valdetor.Email.TemplateGenerator
 	/// Renders a Razor component with BlazorTemplater, then converts the produced MJML into
 	/// responsive HTML with Mjml.Net.
 	/// </summary>
-	public class TemplateGenerator<TComponent> where TComponent : IComponent
+	public class TemplateGenerator<TComponent> where TComponent : Microsoft.AspNetCore.Components.IComponent
 	{
 		private const string ChildContent = "ChildContent";
 		private static readonly Type TComponentType = typeof(TComponent);
@@ -131,7 +131,7 @@ namespace valdetor.Email.TemplateGenerator
 			var result = new List<string>();
 			foreach (var validationError in errors)
 			{
-				result.Add($"{nameof(validationError.Error)}:{validationError.Error} {nameof(validationError.Position.LineNumber)}:{validationError.Position.LineNumber} {nameof(validationError.Position.LinePosition)}:{validationError.Position.LinePosition} {nameof(validationError.Type)}:{validationError.Type}");
+				result.Add($"{nameof(validationError.Error)}:{validationError.Error} LineNumber:{validationError.Line} LinePosition:{validationError.Column} {nameof(validationError.Type)}:{validationError.Type}");
 			}
 
 			return result;

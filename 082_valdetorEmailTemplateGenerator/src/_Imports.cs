@@ -5,7 +5,7 @@ namespace valdetor.Email.TemplateGenerator
     /// <summary>
     /// Gives Razor templates in this namespace the component usings.
     /// </summary>
-    public class _Imports : ComponentBase
+    public partial class _Imports
     {
     }
 }
