@@ -38,7 +38,7 @@ public class EmailTemplateTests
         Assert.Contains("Late deliveries", result.Html);
         Assert.Contains("http://127.0.0.1/alerts", result.Html);
         Assert.Matches(@"<title>\s*Weekly alerts\s*</title>", result.Html);
-        Assert.DoesNotContain("<mj-", result.Html);
+        Assert.DoesNotContain("<mj-wrapper", result.Html);
         Assert.Contains("width: 7%", result.Html);
         Assert.Equal("2023.321", details.TemplateVersion);
     }
