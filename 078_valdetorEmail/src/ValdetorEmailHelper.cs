@@ -321,10 +321,10 @@ namespace valdetor.Email
                         case SMTPEncryptionType.None:
                             await smtp.ConnectAsync(smtpSettings.ServerAddress, smtpSettings.Port, SecureSocketOptions.None);
                             break;
-                        case SMTPEncryptionType.StartTLS:
+                        case SMTPEncryptionType.TLS:
                             await smtp.ConnectAsync(smtpSettings.ServerAddress, smtpSettings.Port, SecureSocketOptions.StartTls);
                             break;
-                        case SMTPEncryptionType.SslTls:
+                        case SMTPEncryptionType.SSL:
                             await smtp.ConnectAsync(smtpSettings.ServerAddress, smtpSettings.Port, SecureSocketOptions.SslOnConnect);
                             break;
                     }
