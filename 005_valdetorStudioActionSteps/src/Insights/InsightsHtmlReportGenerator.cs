@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Playwright;
-using valdetor.Studio.ActionSteps.Insights.Llm;
 using Serilog;
 
 namespace valdetor.Studio.ActionSteps.Insights

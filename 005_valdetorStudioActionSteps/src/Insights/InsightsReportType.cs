@@ -6,5 +6,6 @@ namespace valdetor.Studio.ActionSteps.Insights;
 public enum InsightsReportType
 {
     User,
-    Developer
+    Developer,
+    BaseKnowledge
 }

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using valdetor.Engine.Actions;
-using valdetor.Studio.Types.MessageProcessor;
 using Serilog;
 
 namespace valdetor.Studio.ActionSteps.Insights

@@ -1,4 +1,3 @@
-using valdetor.Engine.Llm.Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
