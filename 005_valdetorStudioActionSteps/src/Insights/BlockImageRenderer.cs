@@ -60,10 +60,7 @@ namespace valdetor.Studio.ActionSteps.Insights
             {
                 Log.Information("[BlockImageRenderer] Initializing Playwright with DeviceScaleFactor={ScaleFactor}...", _deviceScaleFactor);
                 _playwright = await Playwright.CreateAsync();
-                _browser = await _playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions
-                {
-                    Headless = true
-                });
+                _browser = await _playwright.Chromium.LaunchAsync(PlaywrightLaunch.HeadlessOptions());
                 // Scale factor is set once on the shared context, so every page screenshot is
                 // produced at that pixel density.
                 _context = await _browser.NewContextAsync(new BrowserNewContextOptions

@@ -3946,10 +3946,7 @@ namespace valdetor.Studio.ActionSteps.Insights
                 {
                     // The browser is launched headless because this runs server-side with no
                     // display.
-                    browser = await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions
-                    {
-                        Headless = true
-                    });
+                    browser = await playwright.Chromium.LaunchAsync(PlaywrightLaunch.HeadlessOptions());
                 }
                 catch (PlaywrightException ex) when (
                     ex.Message.Contains("Executable doesn't exist") ||
@@ -3968,10 +3965,7 @@ namespace valdetor.Studio.ActionSteps.Insights
                     Log.Information("[InsightsHtmlReportGenerator] Chromium installed successfully, retrying launch...");
 
                     // Retry launching after installation
-                    browser = await playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions
-                    {
-                        Headless = true
-                    });
+                    browser = await playwright.Chromium.LaunchAsync(PlaywrightLaunch.HeadlessOptions());
                 }
 
                 // The 1200-pixel-wide viewport is wide enough for the desktop grid layout, so the
