@@ -217,5 +217,15 @@ namespace valdetor.Email.ActionSteps
             // SendIfNoAlertsTriggered is included alongside the public properties.
             return JsonConvert.SerializeObject(this);
         }
+
+        public override string GetActionStepTypeName()
+        {
+            return "AlertEmailActionStep";
+        }
+
+        public override Type GetActionStepType()
+        {
+            return typeof(AlertEmailActionStep);
+        }
     }
 }
