@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 
 namespace valdetor.Studio.ActionSteps.Insights
 {
@@ -11,13 +10,6 @@ namespace valdetor.Studio.ActionSteps.Insights
     /// </summary>
     public class InsightsSectionResult
     {
-        private static readonly JsonSerializerOptions JsonOptions = new()
-        {
-            PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
-            PropertyNameCaseInsensitive = true,
-            Converters = { new JsonStringEnumConverter() }
-        };
-
         public InsightsSectionType SectionType { get; set; }
 
         public string SectionName { get; set; } = string.Empty;
@@ -61,10 +53,8 @@ namespace valdetor.Studio.ActionSteps.Insights
 
         public void SetBlockImages(SectionCharts? images) => BlockImagesJson = images?.ToJson();
 
-        public string ToJson() => JsonSerializer.Serialize(this, JsonOptions);
-
         /// <summary>
-        /// Null for blank or unreadable JSON.
+        /// Reads a result as the report step stores it (Newtonsoft.Json); null for blank or unreadable JSON.
         /// </summary>
         public static InsightsSectionResult? FromJson(string? json)
         {
@@ -75,9 +65,9 @@ namespace valdetor.Studio.ActionSteps.Insights
 
             try
             {
-                return JsonSerializer.Deserialize<InsightsSectionResult>(json, JsonOptions);
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<InsightsSectionResult>(json);
             }
-            catch (JsonException)
+            catch (Newtonsoft.Json.JsonException)
             {
                 return null;
             }

@@ -81,7 +81,7 @@ public class InsightsReportTests
         section.SetNarrative(new SectionNarrative { Summary = "Three cases over thirty days." });
         section.SetCharts(new SectionCharts { ChartImages = { new InsightsChartImage { ChartId = "c1" } } });
 
-        var back = InsightsSectionResult.FromJson(section.ToJson())!;
+        var back = InsightsSectionResult.FromJson(Newtonsoft.Json.JsonConvert.SerializeObject(section))!;
 
         Assert.Equal(InsightsSectionStatus.Complete, back.Status);
         Assert.Equal("Three cases over thirty days.", back.GetNarrative()!.Summary);
