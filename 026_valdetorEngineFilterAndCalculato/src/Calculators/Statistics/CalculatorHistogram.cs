@@ -773,7 +773,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Statistics
 		/// </summary>
 		private static double TimespanToDouble(TimeSpan timespanValue, TimeSpanDurationTypeEnum durationType)
 		{
-			var retVal = timespanValue.GetTimeValueByType(durationType);
+			double? retVal = timespanValue.GetTimeValueByType(durationType);
 			if (retVal.HasValue)
 			{
 				return retVal.Value;
