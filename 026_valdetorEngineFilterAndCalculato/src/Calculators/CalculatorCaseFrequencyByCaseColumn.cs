@@ -64,14 +64,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 			// TimeSpan; the four listed types throw.
 			switch (column.DataType)
 			{
-				case Model.TypeEnum.Decimal:
-				case Model.TypeEnum.NA:
-				case Model.TypeEnum.LongText:
-				case Model.TypeEnum.Integer:
+				case Model.TypeEnum.Double:
+				case Model.TypeEnum.Unknown:
+				case Model.TypeEnum.Int32:
 					throw new ArgumentException( "Calculator_Frequency - Not a valid column type: " + column.ColumnName + ", Source: " + column.Source );
-				case Model.TypeEnum.Text:
+				case Model.TypeEnum.String:
 				case Model.TypeEnum.DateTime:
-				case Model.TypeEnum.Bool:
+				case Model.TypeEnum.Boolean:
 				default:
 					// Each group key is formatted with "{0}", so a null value becomes an empty
 					// string and merges with empty text.
@@ -147,7 +146,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 		{
 			// The case id column is excluded, since every case has its own id and each group would
 			// hold one case.
-			return caseView.CaseTable.ColumnList.Where( column => (column.DataType == Model.TypeEnum.Text || column.DataType == Model.TypeEnum.Bool || column.DataType == Model.TypeEnum.DateTime || column.DataType == Model.TypeEnum.TimeSpan) 
+			return caseView.CaseTable.ColumnList.Where( column => (column.DataType == Model.TypeEnum.String || column.DataType == Model.TypeEnum.Boolean || column.DataType == Model.TypeEnum.DateTime || column.DataType == Model.TypeEnum.TimeSpan) 
             && column.Hidden == false
             && column.ColumnName != caseView.CaseTable.Log.CaseTable.CaseIdColumnName).Select( column => column.ColumnName).ToArray();
 		}

@@ -132,8 +132,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 			// Only Text and Bool event columns are offered, although Calculate accepts any column
 			// name.
 			return caseView.CaseTable.Log.EventTable.ColumnList
-				.Where( column => (column.DataType == Model.TypeEnum.Text
-					|| column.DataType == Model.TypeEnum.Bool)
+				.Where( column => (column.DataType == Model.TypeEnum.String
+					|| column.DataType == Model.TypeEnum.Boolean)
 					&& column.Hidden == false )
 				.Select( column => column.ColumnName )
 				.ToArray();

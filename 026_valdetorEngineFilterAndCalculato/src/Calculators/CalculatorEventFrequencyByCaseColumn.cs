@@ -56,14 +56,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 
 			switch (column.DataType)
 			{
-				case Model.TypeEnum.Decimal:
-				case Model.TypeEnum.NA:
-				case Model.TypeEnum.LongText:
-				case Model.TypeEnum.Integer:
+				case Model.TypeEnum.Double:
+				case Model.TypeEnum.Unknown:
+				case Model.TypeEnum.Int32:
 					throw new ArgumentException( "Calculator_Frequency - Not a valid column type: " + column.ColumnName + ", Source: " + column.Source );
-				case Model.TypeEnum.Text:
+				case Model.TypeEnum.String:
 				case Model.TypeEnum.DateTime:
-				case Model.TypeEnum.Bool:
+				case Model.TypeEnum.Boolean:
 				default:
 					// The query is not materialized, so it is enumerated twice: once for the sum
 					// and once for the rows.
@@ -129,7 +128,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 		public static string[] GetValidCaseColumns( SuperCaseView caseView)
 		{
 			// The case id column is excluded because each id would form a single-case group.
-			return caseView.CaseTable.ColumnList.Where( column => (column.DataType == Model.TypeEnum.Text || column.DataType == Model.TypeEnum.Bool || column.DataType == Model.TypeEnum.DateTime || column.DataType == Model.TypeEnum.TimeSpan) 
+			return caseView.CaseTable.ColumnList.Where( column => (column.DataType == Model.TypeEnum.String || column.DataType == Model.TypeEnum.Boolean || column.DataType == Model.TypeEnum.DateTime || column.DataType == Model.TypeEnum.TimeSpan) 
             && column.ColumnName != caseView.CaseTable.Log.CaseTable.CaseIdColumnName
             && column.Hidden == false).Select( column => column.ColumnName).ToArray();
 		}

@@ -62,14 +62,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 
 			switch (column.DataType)
 			{
-				case Model.TypeEnum.Decimal:
-				case Model.TypeEnum.NA:
-				case Model.TypeEnum.LongText:
-				case Model.TypeEnum.Integer:
+				case Model.TypeEnum.Double:
+				case Model.TypeEnum.Unknown:
+				case Model.TypeEnum.Int32:
 					throw new ArgumentException( "Calculator_Frequency - Not a valid column type: " + column.ColumnName + ", Source: " + column.Source );
-				case Model.TypeEnum.Text:
+				case Model.TypeEnum.String:
 				case Model.TypeEnum.DateTime:
-				case Model.TypeEnum.Bool:
+				case Model.TypeEnum.Boolean:
 				default:
 					var values = caseView.GetAllEvents()
 						.GroupBy( e => e.GetValue( EventColumnName ) )
@@ -139,8 +138,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 		/// <returns>An array of valid event column names.</returns>
 		public static string[] GetValidEventColumns( SuperCaseView caseView )
 		{
-			return caseView.CaseTable.Log.EventTable.ColumnList.Where( column => (column.DataType == Model.TypeEnum.Text 
-			|| column.DataType == Model.TypeEnum.Bool
+			return caseView.CaseTable.Log.EventTable.ColumnList.Where( column => (column.DataType == Model.TypeEnum.String 
+			|| column.DataType == Model.TypeEnum.Boolean
 			|| column.DataType == Model.TypeEnum.DateTime
 			|| column.DataType == Model.TypeEnum.TimeSpan)
             && column.Hidden == false).Select( column => column.ColumnName ).ToArray();

@@ -51,7 +51,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 			// error result.
 			switch (column.DataType)
 			{
-				case TypeEnum.Bool:
+				case TypeEnum.Boolean:
 				case TypeEnum.String:
 				case TypeEnum.Int64:
 				case TypeEnum.DateTime:
@@ -287,7 +287,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
 			// Lists the visible columns of the types Calculate accepts, leaving out the case id
 			// column.
 			return caseView.CaseTable.ColumnList.Where(column => ((column.DataType == TypeEnum.String ||
-												  column.DataType == TypeEnum.Bool ||
+												  column.DataType == TypeEnum.Boolean ||
 												  column.DataType == TypeEnum.Int64 ||
 												  column.DataType == TypeEnum.DateTime) &&
 												 column.Hidden == false)

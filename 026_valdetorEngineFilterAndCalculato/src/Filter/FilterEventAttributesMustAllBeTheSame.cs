@@ -66,14 +66,14 @@ namespace valdetor.Engine.FilterAndCalculator.Filter
 			return caseView.CaseTable.Log.EventTable.ColumnList
 				.Where(column =>
 				(
-					column.DataType == TypeEnum.Int
+					column.DataType == TypeEnum.Int32
 					|| column.DataType == TypeEnum.Double
 					|| column.DataType == TypeEnum.String
-					|| column.DataType == TypeEnum.Time
-					|| column.DataType == TypeEnum.UInt
-					|| column.DataType == TypeEnum.Date
+					|| column.DataType == TypeEnum.TimeSpan
+					|| column.DataType == TypeEnum.Int32
+					|| column.DataType == TypeEnum.DateTime
 					|| column.DataType == TypeEnum.Boolean
-					|| column.DataType == TypeEnum.Long
+					|| column.DataType == TypeEnum.Int64
 				) &&
 				!column.Hidden)
 				.Select(column => column.ColumnName)

@@ -131,14 +131,14 @@ namespace valdetor.Engine.FilterAndCalculator.Filter
         {
             return
                 caseView.CaseTable.Log.EventTable.ColumnList
-                    .Where(column => (column.DataType == TypeEnum.TextType ||
-                    column.DataType == TypeEnum.DateTimeType ||
-                    column.DataType == TypeEnum.BooleanType ||
-                    column.DataType == TypeEnum.RealType ||
-                    column.DataType == TypeEnum.CurrencyType ||
-                    column.DataType == TypeEnum.NumericType ||
-                    column.DataType == TypeEnum.SmallIntegerType ||
-                    column.DataType == TypeEnum.IntegerType) && !column.Hidden).ToArray();
+                    .Where(column => (column.DataType == TypeEnum.String ||
+                    column.DataType == TypeEnum.DateTime ||
+                    column.DataType == TypeEnum.Boolean ||
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.Int32 ||
+                    column.DataType == TypeEnum.Int32) && !column.Hidden).ToArray();
         }
         public string SaveSettingsToString()
         {

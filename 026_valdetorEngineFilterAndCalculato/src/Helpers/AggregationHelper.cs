@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
 

@@ -716,7 +716,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
             return caseView.Log.GetAllColumns()
                 .Where(column =>
                     column.ColumnName != caseView.Log.CaseTable.CaseIdColumnName &&
-                    (column.DataType == TypeEnum.Text || column.DataType == TypeEnum.BoundedText || column.DataType == TypeEnum.Id) &&
+                    (column.DataType == TypeEnum.String || column.DataType == TypeEnum.String || column.DataType == TypeEnum.Guid) &&
                     !column.Hidden)
                 .ToArray();
         }
@@ -764,7 +764,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
             // Add suitable columns in the case table.
             var caseColumns = caseView.CaseTable.ColumnList.Where(column =>
                 column.ColumnName != caseView.Log.CaseTable.CaseIdColumnName &&
-                (column.DataType == TypeEnum.Text || column.DataType == TypeEnum.Id) &&
+                (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Guid) &&
                 column.ColumnType == SuperColumnType.CaseTableColumn &&
                 column.ColumnName != caseView.CaseTable.CaseIdColumnName &&
                 !column.Hidden);
@@ -778,7 +778,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
                 var eventColumns = caseView.Log.EventTable.ColumnList.Where(column =>
                     column.ColumnName != caseView.Log.EventTable.ActivityColumnName &&
                     column.ColumnName != caseView.Log.EventTable.ResourceColumnName &&
-                    (column.DataType == TypeEnum.Text || column.DataType == TypeEnum.Id) &&
+                    (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Guid) &&
                     column.ColumnType == SuperColumnType.CaseTableColumn &&
                     !column.Hidden);
 

@@ -226,8 +226,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
 
             if (column.Hidden || column.ColumnName == caseView.Log.CaseTable.CaseIdColumnName ||
                 column.ColumnName == caseView.Log.EventTable.ActivityColumnName ||
-                column.DataType == TypeEnum.Duration || column.DataType == TypeEnum.DateTime ||
-                column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Binary)
+                column.DataType == TypeEnum.TimeSpan || column.DataType == TypeEnum.DateTime ||
+                column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Unknown)
                 return;
 
             if (column.ColumnName is not null)

@@ -36,10 +36,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
 			}
 			switch (column.DataType)
 			{
-				case TypeEnum.Int:
-				case TypeEnum.Float:
-				case TypeEnum.Time:
-				case TypeEnum.Timespan:
+				case TypeEnum.Int32:
+				case TypeEnum.Single:
+				case TypeEnum.TimeSpan:
 					throw new ArgumentException ($"Calculator_Frequency - Not a valid column type: {column.ColumnName}, Source: {column.Source}");
 
 				default:

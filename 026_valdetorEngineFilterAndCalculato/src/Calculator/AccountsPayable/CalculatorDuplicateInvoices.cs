@@ -283,15 +283,15 @@ public class CalculatorDuplicateInvoices : CalculatorBase, ICalculator<Calculato
 			case "VendorColumnName":
 				return
 					caseView.CaseTable.ColumnList.Where(column =>
-						column.DataType == TypeEnum.StringType &&
+						column.DataType == TypeEnum.String &&
 						column.Hidden == false).ToArray();
 			// Amounts may be float or integer attributes, which matches the conversion to double
 			// in FillData.
 			case "InvoiceAmountColumnName":
 				return
 					caseView.CaseTable.ColumnList.Where(column =>
-						(column.DataType == TypeEnum.FloatType ||
-						 column.DataType == TypeEnum.IntegerType) &&
+						(column.DataType == TypeEnum.Single ||
+						 column.DataType == TypeEnum.Int32) &&
 						column.Hidden == false).ToArray();
 			// Both date settings accept only visible DateTime attributes. FillData also only reads
 			// due dates stored as DateTime.
@@ -299,7 +299,7 @@ public class CalculatorDuplicateInvoices : CalculatorBase, ICalculator<Calculato
 			case "DueDateColumnName":
 				return
 					caseView.CaseTable.ColumnList.Where(column =>
-						column.DataType == TypeEnum.DateTimeType &&
+						column.DataType == TypeEnum.DateTime &&
 						column.Hidden == false).ToArray();
 		}
 

@@ -137,11 +137,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 
                 switch (valueColumn.DataType)
                 {
-                    case TypeEnum.Integer:
-                    case TypeEnum.Long:
+                    case TypeEnum.Int32:
+                    case TypeEnum.Int64:
                     case TypeEnum.Double:
                     case TypeEnum.TimeSpan:
-                    case TypeEnum.Money:
                         //All of these are OK
                         break;
                     default:
@@ -1126,7 +1125,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             var result = caseView.Log.GetAllColumns().Where(column =>
                     (column.DataType == TypeEnum.String ||
                      column.DataType == TypeEnum.Boolean ||
-                     column.DataType == TypeEnum.Integer ||
+                     column.DataType == TypeEnum.Int32 ||
                      column.DataType == TypeEnum.Double) && !column.Hidden &&
                     (column.ColumnName != caseView.CaseTable.Log.CaseTable.CaseIdColumnName))
                 .Select(column => column.ColumnName).ToArray();
@@ -1137,10 +1136,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
         {
             // Value columns are read from the case table only, matching the types accepted in
             // IsCaseViewValid.
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Integer
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int32
                                                                   || column.DataType == TypeEnum.Double ||
-                                                                  column.DataType == TypeEnum.Long
-                                                                  || column.DataType == TypeEnum.Money ||
+                                                                  column.DataType == TypeEnum.Int64
+                                                                  || column.DataType == TypeEnum.Double ||
                                                                   column.DataType == TypeEnum.TimeSpan) &&
                                                                  !column.Hidden).Select(column => column.ColumnName)
                 .ToArray();

@@ -480,12 +480,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 			// Eligible columns are visible scalar-typed columns other than the case id.
 			// Suggestions are matched against this set.
 			return caseView.CaseTable.ColumnList.Where( column => ( ( column.DataType == TypeEnum.String ||
-			column.DataType == TypeEnum.Date ||
+			column.DataType == TypeEnum.DateTime ||
 			column.DataType == TypeEnum.Double ||
-			column.DataType == TypeEnum.Duration ||
-			column.DataType == TypeEnum.Int ||
-			column.DataType == TypeEnum.Numeric ||
-			column.DataType == TypeEnum.DateTimeOffset ) &&
+			column.DataType == TypeEnum.TimeSpan ||
+			column.DataType == TypeEnum.Int32 ||
+			column.DataType == TypeEnum.Double ||
+			column.DataType == TypeEnum.DateTime ) &&
 			column.Hidden == false &&
 			column.ColumnName != caseView.CaseTable.CaseIdColumnName ) ).ToArray();
 			}

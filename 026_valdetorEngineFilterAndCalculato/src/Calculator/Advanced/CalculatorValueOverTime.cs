@@ -1,6 +1,7 @@
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Helpers;
+using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
 using valdetor.Types;
@@ -116,9 +117,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                 ArgumentNullException.ThrowIfNull(valueColumn, nameof(valueColumn));
                 switch (valueColumn.DataType)
                 {
-                    case TypeEnum.Integer:
-                    case TypeEnum.Long:
-                    case TypeEnum.Float:
+                    case TypeEnum.Int32:
+                    case TypeEnum.Int64:
+                    case TypeEnum.Single:
                     case TypeEnum.Double:
                     case TypeEnum.TimeSpan:
                         break;
@@ -767,10 +768,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
         {
             return caseView.CaseTable.ColumnList
                 .Where(column =>
-                    (column.DataType == TypeEnum.Integer ||
+                    (column.DataType == TypeEnum.Int32 ||
                      column.DataType == TypeEnum.Double ||
-                     column.DataType == TypeEnum.Long ||
-                     column.DataType == TypeEnum.Float ||
+                     column.DataType == TypeEnum.Int64 ||
+                     column.DataType == TypeEnum.Single ||
                      column.DataType == TypeEnum.TimeSpan) &&
                     !column.Hidden)
                 .Select(column => column.ColumnName)
@@ -781,10 +782,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
         {
             return caseView.CaseTable.ColumnList
                 .Where(column =>
-                    (column.DataType == TypeEnum.Integer ||
+                    (column.DataType == TypeEnum.Int32 ||
                      column.DataType == TypeEnum.Double ||
-                     column.DataType == TypeEnum.Long ||
-                     column.DataType == TypeEnum.Float ||
+                     column.DataType == TypeEnum.Int64 ||
+                     column.DataType == TypeEnum.Single ||
                      column.DataType == TypeEnum.TimeSpan) &&
                     !column.Hidden)
                 .ToArray();

@@ -67,7 +67,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 
 			switch (DataType)
 			{
-				case TypeEnum.Text:
+				case TypeEnum.String:
 					result = TextComparison.SimilarityCheck(compareValue, rowValue, 3);
 					break;
 
@@ -94,13 +94,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 					}
 					break;
 
-				case TypeEnum.Int:
+				case TypeEnum.Int32:
 					break;
 
-				case TypeEnum.Long:
+				case TypeEnum.Int64:
 					break;
 
-				case TypeEnum.Bool:
+				case TypeEnum.Boolean:
 					break;
 			}
 
@@ -113,7 +113,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 
 			switch (DataType)
 			{
-				case TypeEnum.Text:
+				case TypeEnum.String:
 					// Text match ignores case.
 					if (string.Compare(compareValue, rowValue, true) == 0)
 					{
@@ -121,9 +121,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 					}
 					return 0;
 
-				case TypeEnum.Bool:
-				case TypeEnum.Int:
-				case TypeEnum.Long:
+				case TypeEnum.Boolean:
+				case TypeEnum.Int32:
+				case TypeEnum.Int64:
 				case TypeEnum.Double:
 				case TypeEnum.DateTime:
 					// Equality is resolved at run time on the dynamic values, so it follows the

@@ -342,11 +342,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Compare
         public static string[] GetValidValueColumns(SuperCaseView caseView)
         {
             return caseView.Log.GetAllColumns().Where(column =>
-                (column.DataType == TypeEnum.Decimal ||
-                 column.DataType == TypeEnum.Integer ||
-                 column.DataType == TypeEnum.Duration ||
-                 column.DataType == TypeEnum.TruncatedDuration ||
-                 column.DataType == TypeEnum.Currency)
+                (column.DataType == TypeEnum.Double ||
+                 column.DataType == TypeEnum.Int32 ||
+                 column.DataType == TypeEnum.TimeSpan ||
+                 column.DataType == TypeEnum.TimeSpan ||
+                 column.DataType == TypeEnum.Double)
                 && column.Hidden == false)
                 .Select(column => column.ColumnName).ToArray();
         }
@@ -354,11 +354,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Compare
         public static SuperColumn[] GetValidValueSuperColumns(SuperCaseView caseView)
         {
             return caseView.Log.GetAllColumns().Where(column =>
-                (column.DataType == TypeEnum.Decimal ||
-                 column.DataType == TypeEnum.Integer ||
-                 column.DataType == TypeEnum.Duration ||
-                 column.DataType == TypeEnum.TruncatedDuration ||
-                 column.DataType == TypeEnum.Currency)
+                (column.DataType == TypeEnum.Double ||
+                 column.DataType == TypeEnum.Int32 ||
+                 column.DataType == TypeEnum.TimeSpan ||
+                 column.DataType == TypeEnum.TimeSpan ||
+                 column.DataType == TypeEnum.Double)
                 && column.Hidden == false).ToArray();
         }
 

@@ -141,9 +141,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Maps
             switch (valueColumn.DataType)
             {
                 case TypeEnum.Double:
-                case TypeEnum.Decimal:
-                case TypeEnum.Integer:
-                case TypeEnum.Int16:
+                case TypeEnum.Int32:
                     // The value is read as dynamic so that any of the four numeric column types
                     // can be cast to double.
                     dynamic value = caseRow.GetValue(valueColumn.ColumnName);
@@ -499,12 +497,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Maps
         /// </summary>
         public static string[] GetValidGPSColumns(SuperCaseView caseView)
         {
-            return (from column in ((SuperTable)caseView.CaseTable).ColumnList where (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Decimal) && !column.Hidden select column.ColumnName).ToArray<string>();
+            return (from column in ((SuperTable)caseView.CaseTable).ColumnList where (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double) && !column.Hidden select column.ColumnName).ToArray<string>();
         }
 
         public static SuperColumn[] GetValidGPSSuperColumns(SuperCaseView caseView)
         {
-            return (from column in ((SuperTable)caseView.CaseTable).ColumnList where (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Decimal) && !column.Hidden select column).ToArray<SuperColumn>();
+            return (from column in ((SuperTable)caseView.CaseTable).ColumnList where (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double) && !column.Hidden select column).ToArray<SuperColumn>();
         }
 
         /// <summary>
@@ -513,14 +511,14 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Maps
         /// </summary>
         public static string[] GetValidValueColumns(SuperCaseView caseView)
         {
-            return (from column in ((SuperTable)caseView.CaseTable).ColumnList where (column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Int16 || column.DataType == TypeEnum.Double 
-                || column.DataType == TypeEnum.Decimal || column.DataType == TypeEnum.TimeSpan) && !column.Hidden select column.ColumnName).ToArray<string>();
+            return (from column in ((SuperTable)caseView.CaseTable).ColumnList where (column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double 
+                || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.TimeSpan) && !column.Hidden select column.ColumnName).ToArray<string>();
         }
 
         public static SuperColumn[] GetValidValueSuperColumns(SuperCaseView caseView)
         {
-            return (from column in ((SuperTable)caseView.CaseTable).ColumnList where (column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Int16 || column.DataType == TypeEnum.Double
-                || column.DataType == TypeEnum.Decimal || column.DataType == TypeEnum.TimeSpan) && !column.Hidden select column).ToArray<SuperColumn>();
+            return (from column in ((SuperTable)caseView.CaseTable).ColumnList where (column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double
+                || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.TimeSpan) && !column.Hidden select column).ToArray<SuperColumn>();
         }
 
         public CalculatorResult IsCaseViewValid(SuperCaseView caseView)

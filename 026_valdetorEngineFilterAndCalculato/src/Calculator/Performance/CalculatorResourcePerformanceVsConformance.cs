@@ -232,7 +232,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
 
 			// Numbers become strings through interpolation, which formats them with the current
 			// culture. For example, 1.5 may group as "1,5" under some cultures.
-			if (dataType == TypeEnum.Number)
+			if (dataType == TypeEnum.Double)
 				return $"{eventRow.GetValue(this.ResourceColumnName)}";
 
 			return null;
@@ -243,7 +243,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
 		{
 			if (dataType == TypeEnum.String)
 				return caseRow.GetValue (this.ResourceColumnName) as string;
-			if (dataType == TypeEnum.Number)
+			if (dataType == TypeEnum.Double)
 				return $"{caseRow.GetValue(this.ResourceColumnName)}";
 
 			return null;
@@ -437,7 +437,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
 		{
 			// Only String and Number columns are offered, because GetValue turns every other type
 			// into a null group.
-			return caseView.CaseTable.ColumnList.Where(column => !column.Hidden && (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Number)).ToArray();
+			return caseView.CaseTable.ColumnList.Where(column => !column.Hidden && (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Double)).ToArray();
 		}
 
 		/// <summary>

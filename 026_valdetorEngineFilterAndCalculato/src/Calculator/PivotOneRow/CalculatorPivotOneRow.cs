@@ -573,8 +573,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.PivotOneRow
             return caseView.Log.GetAllColumns().Where(
                 column => (column.DataType == TypeEnum.String ||
                            column.DataType == TypeEnum.Boolean ||
-                           column.DataType == TypeEnum.Date ||
-                           column.DataType == TypeEnum.Int)
+                           column.DataType == TypeEnum.DateTime ||
+                           column.DataType == TypeEnum.Int32)
                           && column.Hidden == false).ToArray();
         }
 
@@ -597,8 +597,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.PivotOneRow
                     // Numeric-like functions accept time spans, dates and numbers, excluding
                     // hidden columns.
                     return caseView.Log.GetAllColumns().Where(
-                            column => (column.DataType == TypeEnum.TimeSpan || column.DataType == TypeEnum.Long ||
-                                       column.DataType == TypeEnum.Date || column.DataType == TypeEnum.Int ||
+                            column => (column.DataType == TypeEnum.TimeSpan || column.DataType == TypeEnum.Int64 ||
+                                       column.DataType == TypeEnum.DateTime || column.DataType == TypeEnum.Int32 ||
                                        column.DataType == TypeEnum.Double)
                                       && column.Hidden == false)
                         .ToArray();

@@ -77,7 +77,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Resource
             // A DateTime work column passes this check, but later each non-null value is cast
             // straight to double.
             var column = caseView.CaseTable.GetColumn(WorkAttribute);
-            if (column.DataType != TypeEnum.Integer && column.DataType != TypeEnum.Decimal &&
+            if (column.DataType != TypeEnum.Int32 && column.DataType != TypeEnum.Double &&
                 column.DataType != TypeEnum.DateTime && column.DataType != TypeEnum.Double)
             {
                 return ReturnEmptyTable();
@@ -346,8 +346,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Resource
         public string[] GetValidWorkAttributes(SuperCaseView caseView)
         {
             return caseView.CaseTable.ColumnList
-                .Where(column => (column.DataType == TypeEnum.DateTime || column.DataType == TypeEnum.Integer ||
-                                  column.DataType == TypeEnum.Decimal || column.DataType == TypeEnum.Double) && !column.Hidden)
+                .Where(column => (column.DataType == TypeEnum.DateTime || column.DataType == TypeEnum.Int32 ||
+                                  column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double) && !column.Hidden)
                 .Select(column => column.ColumnName)
                 .ToArray();
         }

@@ -162,10 +162,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Sales
             // double.
             switch (valueColumn.DataType)
             {
-                case TypeEnum.TypeInt:
-                case TypeEnum.TypeDouble:
-                case TypeEnum.TypeCurrency:
-                case TypeEnum.TypeQuantity:
+                case TypeEnum.Int32:
+                case TypeEnum.Double:
                     break;
 
                 default:

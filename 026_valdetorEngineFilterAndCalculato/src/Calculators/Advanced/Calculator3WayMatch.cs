@@ -364,15 +364,15 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                     {
                         retVal.Add(column.ColumnName);
                     }
-                    else if (column.DataType == TypeEnum.Int)
+                    else if (column.DataType == TypeEnum.Int32)
                     {
                         retVal.Add(column.ColumnName);
                     }
-                    else if (column.DataType == TypeEnum.Long)
+                    else if (column.DataType == TypeEnum.Int64)
                     {
                         retVal.Add(column.ColumnName);
                     }
-                    else if (column.DataType == TypeEnum.Float)
+                    else if (column.DataType == TypeEnum.Single)
                     {
                         retVal.Add(column.ColumnName);
                     }
@@ -395,15 +395,15 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                     {
                         retVal.Add(column.ColumnName);
                     }
-                    else if (column.DataType == TypeEnum.Int)
+                    else if (column.DataType == TypeEnum.Int32)
                     {
                         retVal.Add(column.ColumnName);
                     }
-                    else if (column.DataType == TypeEnum.Long)
+                    else if (column.DataType == TypeEnum.Int64)
                     {
                         retVal.Add(column.ColumnName);
                     }
-                    else if (column.DataType == TypeEnum.Float)
+                    else if (column.DataType == TypeEnum.Single)
                     {
                         retVal.Add(column.ColumnName);
                     }

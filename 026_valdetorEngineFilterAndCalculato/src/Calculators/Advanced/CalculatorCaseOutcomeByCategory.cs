@@ -307,10 +307,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
         {
             // Only visible text, integer, double and boolean columns can be categories. The case
             // ID column is excluded.
-            return caseView.Log.GetAllColumns().Where(column => ((column.DataType == TypeEnum.Text)
-                                                                 || (column.DataType == TypeEnum.Int)
+            return caseView.Log.GetAllColumns().Where(column => ((column.DataType == TypeEnum.String)
+                                                                 || (column.DataType == TypeEnum.Int32)
                                                                  || (column.DataType == TypeEnum.Double)
-                                                                 || (column.DataType == TypeEnum.Bool))
+                                                                 || (column.DataType == TypeEnum.Boolean))
                                                                 && column.Hidden == false
                                                                 && column.ColumnName != caseView.CaseTable.Log.CaseTable.CaseIdColumnName).ToArray();
         }

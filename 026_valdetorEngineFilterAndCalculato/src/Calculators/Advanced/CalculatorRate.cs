@@ -251,7 +251,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                     IEnumerable<double> values;
 
                     // Durations are summed in hours, e.g. 90 minutes counts as 1.5.
-                    if (valueColumn.DataType == TypeEnum.DateTimeDuration)
+                    if (valueColumn.DataType == TypeEnum.TimeSpan)
                     {
                         // Handle TimeSpan duration fields - convert to hours
                         values = superCases
@@ -365,11 +365,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
         {
             // Only numeric and duration columns that are not hidden are offered as value columns.
             return caseView.CaseTable.ColumnList.Where(column =>
-                (column.DataType == TypeEnum.Integer ||
-                 column.DataType == TypeEnum.BigInteger ||
+                (column.DataType == TypeEnum.Int32 ||
+                 column.DataType == TypeEnum.Int64 ||
                  column.DataType == TypeEnum.Double ||
-                 column.DataType == TypeEnum.Money ||
-                 column.DataType == TypeEnum.DateTimeDuration) &&
+                 column.DataType == TypeEnum.Double ||
+                 column.DataType == TypeEnum.TimeSpan) &&
                 !(column.Hidden)
             ).ToArray();
         }

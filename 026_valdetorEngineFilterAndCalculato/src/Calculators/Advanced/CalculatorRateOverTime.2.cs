@@ -907,7 +907,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
         /// </summary>
         public static string[] GetValidValueColumns(SuperCaseView caseView)
         {
-            var validColumns = (from column in caseView.Log.GetAllColumns() where (column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Real || column.DataType == TypeEnum.Currency || column.DataType == TypeEnum.Percent || column.DataType == TypeEnum.TimeSpan) && !column.Hidden select column.ColumnName).ToArray();
+            var validColumns = (from column in caseView.Log.GetAllColumns() where (column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.TimeSpan) && !column.Hidden select column.ColumnName).ToArray();
             return validColumns;
         }
 
@@ -915,7 +915,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
         {
             // Keep this filter identical to GetValidValueColumns so that names and columns stay
             // consistent.
-            var validColumns = (from column in caseView.Log.GetAllColumns() where (column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Real || column.DataType == TypeEnum.Currency || column.DataType == TypeEnum.Percent || column.DataType == TypeEnum.TimeSpan) && !column.Hidden select column).ToArray();
+            var validColumns = (from column in caseView.Log.GetAllColumns() where (column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.TimeSpan) && !column.Hidden select column).ToArray();
             return validColumns;
         }
 

@@ -190,7 +190,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
             {
                 // The same filter appears in GetValidAttributeSuperColumns; change both together
                 // so the names and the columns stay in step.
-                if (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Date || column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Double)
+                if (column.DataType == TypeEnum.String || column.DataType == TypeEnum.DateTime || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double)
                 {
                     if (!column.Hidden && column.ColumnName != caseView.CaseTable.Log.CaseTable.CaseIdColumnName)
                         return true;
@@ -204,7 +204,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
         {
             return caseView.Log.GetAllColumns().Where(column =>
             {
-                if (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Date || column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Double)
+                if (column.DataType == TypeEnum.String || column.DataType == TypeEnum.DateTime || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double)
                 {
                     if (!column.Hidden && column.ColumnName != caseView.CaseTable.Log.CaseTable.CaseIdColumnName)
                         return true;

@@ -152,7 +152,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Frequency
             // Only visible Number and Text columns are offered, the same kinds this calculator
             // groups on.
             return caseView.CaseTable.Log.EventTable.ColumnList
-                .Where(column => (column.DataType == model.TypeEnum.Number || column.DataType == model.TypeEnum.Text)
+                .Where(column => (column.DataType == model.TypeEnum.Double || column.DataType == model.TypeEnum.String)
                                  && !column.Hidden)
                 .Select(column => column.ColumnName)
                 .ToArray();

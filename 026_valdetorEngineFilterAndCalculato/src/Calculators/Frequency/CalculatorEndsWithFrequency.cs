@@ -101,7 +101,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Frequency
 		/// </summary>
 		public static string[] GetValidEventColumns(model.Super.SuperCaseView caseView)
 		{
-			return caseView.CaseTable.Log.EventTable.ColumnList.Where(column => (column.DataType == model.TypeEnum.Number || column.DataType == model.TypeEnum.Text || column.DataType == model.TypeEnum.DateAndTime || column.DataType == model.TypeEnum.TrueFalse) && !column.Hidden).Select(column => column.ColumnName).ToArray();
+			return caseView.CaseTable.Log.EventTable.ColumnList.Where(column => (column.DataType == model.TypeEnum.Double || column.DataType == model.TypeEnum.String || column.DataType == model.TypeEnum.DateTime || column.DataType == model.TypeEnum.Boolean) && !column.Hidden).Select(column => column.ColumnName).ToArray();
 		}
     }
 }

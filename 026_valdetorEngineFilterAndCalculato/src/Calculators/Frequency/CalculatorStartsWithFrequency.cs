@@ -145,7 +145,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Frequency
             // Only visible event columns of type string, int, double or boolean are offered as
             // choices.
             return caseView.CaseTable.Log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.String ||
-                column.DataType == TypeEnum.Int ||
+                column.DataType == TypeEnum.Int32 ||
                 column.DataType == TypeEnum.Double ||
                 column.DataType == TypeEnum.Boolean) && !column.Hidden)
                 .Select(column => column.ColumnName).ToArray();

@@ -102,7 +102,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
         /// </summary>
         public CalculatorResult IsCaseViewValid(SuperCaseView caseView)
         {
-            var result = new CalculatorResult(valdetor.Engine.Model.BlockResultTypeEnum.Success);
+            var result = new CalculatorResult(BlockResultTypeEnum.Success);
 
             if (!caseView.Log.HasColumn(CategoryColumnName))
             {
@@ -118,9 +118,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
             // Accepted category types must stay in step with GetValidCategoryColumns.
             switch (column.DataType)
             {
-                case TypeEnum.Bool: break;
+                case TypeEnum.Boolean: break;
                 case TypeEnum.DateTime: break;
-                case TypeEnum.Int: break;
+                case TypeEnum.Int32: break;
                 case TypeEnum.String: break;
                 default: return result.AddErrorMessage($"CalculatorPivotOneColumn - Not a valid category column type: {column.ColumnName}, Source: {column.Source}");
             }
@@ -149,13 +149,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
                 // Accepted value types must stay in step with GetValidValueColumns.
                 switch (valueColumn.DataType)
                 {
-                    case TypeEnum.Bool: break;
+                    case TypeEnum.Boolean: break;
                     case TypeEnum.DateTime: return result.AddErrorMessage($"CalculatorPivotOneColumn - Not a valid value column type: {valueColumn.ColumnName}, Source: {valueColumn.Source}");
                     case TypeEnum.Double: break;
-                    case TypeEnum.Int: break;
+                    case TypeEnum.Int32: break;
                     case TypeEnum.String: return result.AddErrorMessage($"CalculatorPivotOneColumn - Not a valid value column type: {valueColumn.ColumnName}, Source: {valueColumn.Source}");
                     case TypeEnum.TimeSpan: break;
-                    case TypeEnum.Date: break;
                     default: return result.AddErrorMessage($"CalculatorPivotOneColumn - Not a valid value column type: {valueColumn.ColumnName}, Source: {valueColumn.Source}");
                 }
             }
@@ -928,10 +927,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
         {
             return caseView.Log.GetAllColumns().Where( column =>
             {
-                if (column.DataType == TypeEnum.Bool ||
+                if (column.DataType == TypeEnum.Boolean ||
                     column.DataType == TypeEnum.DateTime ||
                     column.DataType == TypeEnum.String ||
-                    column.DataType == TypeEnum.Int)
+                    column.DataType == TypeEnum.Int32)
                 {
                     if (!column.Hidden)
                     {
@@ -951,7 +950,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
         {
             return caseView.Log.GetAllColumns().Where( column =>
             {
-                return ((column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int  || column.DataType == TypeEnum.TimeSpan || column.DataType == TypeEnum.Bool || column.DataType == TypeEnum.Date)
+                return ((column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32  || column.DataType == TypeEnum.TimeSpan || column.DataType == TypeEnum.Boolean || column.DataType == TypeEnum.DateTime)
                         && (column.Hidden == false));
             }).Select(column => column.ColumnName).ToArray();
         }

@@ -212,7 +212,6 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
             {
                 case TypeEnum.Int64:
                 case TypeEnum.Double:
-                case TypeEnum.Money:
                 case TypeEnum.DateTime:
                 case TypeEnum.TimeSpan:
                     break;
@@ -740,7 +739,6 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 						case TypeEnum.DateTime:
 						case TypeEnum.Int64:
 						case TypeEnum.Double:
-                        case TypeEnum.Money:
 
 							foreach (var subLayer in layerValue.SubLayers)
 							{
@@ -1305,7 +1303,7 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 			if (column.DataType == TypeEnum.Int64 ||
 				column.DataType == TypeEnum.DateTime ||
 				column.DataType == TypeEnum.Double ||
-				column.DataType == TypeEnum.Money ||
+				column.DataType == TypeEnum.Double ||
 				column.DataType == TypeEnum.TimeSpan)
 			{
 				if (!column.Hidden)

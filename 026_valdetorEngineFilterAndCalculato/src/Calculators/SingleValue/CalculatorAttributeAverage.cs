@@ -134,10 +134,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                 // of throwing.
                 case TypeEnum.String:
                 case TypeEnum.Boolean:
-                case TypeEnum.Datetime:
-                case TypeEnum.Integer:
-                case TypeEnum.Real:
-                case TypeEnum.Timespan:
+                case TypeEnum.DateTime:
+                case TypeEnum.Int32:
+                case TypeEnum.Double:
+                case TypeEnum.TimeSpan:
                     {
                         break;
                     }
@@ -157,7 +157,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             object mean = 0;
             if (attributeColumn.Source == SourceEnum.Case)
             {
-                if (attributeColumn.DataType == TypeEnum.Timespan)
+                if (attributeColumn.DataType == TypeEnum.TimeSpan)
                 {
                     var rows = caseView.Rows;
                     var traceTimes = new List<TimeSpan>(rows.Count);
@@ -194,7 +194,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             {
                 // Every non-case source is treated as event-level and read from all events of the
                 // view.
-                if (attributeColumn.DataType == TypeEnum.Timespan)
+                if (attributeColumn.DataType == TypeEnum.TimeSpan)
                 {
                     var events = caseView.GetAllEvents();
                     var traceTimes = new List<TimeSpan>(events.Length);
@@ -265,20 +265,20 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         /// </summary>
         public static string[] GetValidColumns(SuperCaseView caseView)
         {
-            return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Timespan
-                || column.DataType == TypeEnum.Integer
-                || column.DataType == TypeEnum.Real
-                || column.DataType == TypeEnum.Datetime
+            return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.TimeSpan
+                || column.DataType == TypeEnum.Int32
+                || column.DataType == TypeEnum.Double
+                || column.DataType == TypeEnum.DateTime
                 || column.DataType == TypeEnum.Boolean)
                 && column.Hidden == false).Select(column => column.ColumnName).ToArray();
         }
 
         public static SuperColumn[] GetValidSuperColumns(SuperCaseView caseView)
         {
-            return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Timespan
-                || column.DataType == TypeEnum.Integer
-                || column.DataType == TypeEnum.Real
-                || column.DataType == TypeEnum.Datetime
+            return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.TimeSpan
+                || column.DataType == TypeEnum.Int32
+                || column.DataType == TypeEnum.Double
+                || column.DataType == TypeEnum.DateTime
                 || column.DataType == TypeEnum.Boolean)
                 && column.Hidden == false).ToArray();
         }

@@ -178,10 +178,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             switch (column.DataType)
             {
                 // Numeric types
-                case TypeEnum.Int:
+                case TypeEnum.Int32:
                 case TypeEnum.Double:
-                case TypeEnum.Money:
-                case TypeEnum.Rate:
                     if (column.Source == SourceEnum.Case)
                     {
                         double? maxValue = null;
@@ -254,7 +252,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                     }
                     break;
                 // Date/DateTime types
-                case TypeEnum.Date:
+                case TypeEnum.DateTime:
                     if (column.Source == SourceEnum.Case)
                     {
                         DateTime? maxValue = null;
@@ -326,7 +324,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                     }
                     break;
                 // TimeSpan type
-                case TypeEnum.Duration:
+                case TypeEnum.TimeSpan:
                     if (column.Source == SourceEnum.Case)
                     {
                         TimeSpan? maxValue = null;
@@ -444,12 +442,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         public static string[] GetValidColumns(SuperCaseView caseView)
         {
             return caseView.Log.GetAllColumns().
-                Where(column => (column.DataType == TypeEnum.Int ||
-                    column.DataType == TypeEnum.Date ||
+                Where(column => (column.DataType == TypeEnum.Int32 ||
+                    column.DataType == TypeEnum.DateTime ||
                     column.DataType == TypeEnum.Double ||
-                    column.DataType == TypeEnum.Money ||
-                    column.DataType == TypeEnum.Rate ||
-                    column.DataType == TypeEnum.Duration) &&
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.TimeSpan) &&
                     column.Hidden == false).
                 Select(column => column.ColumnName).ToArray();
         }
@@ -462,12 +460,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         public static SuperColumn[] GetValidSuperColumns(SuperCaseView caseView)
         {
             return caseView.Log.GetAllColumns().
-                Where(column => (column.DataType == TypeEnum.Int ||
-                    column.DataType == TypeEnum.Date ||
+                Where(column => (column.DataType == TypeEnum.Int32 ||
+                    column.DataType == TypeEnum.DateTime ||
                     column.DataType == TypeEnum.Double ||
-                    column.DataType == TypeEnum.Money ||
-                    column.DataType == TypeEnum.Rate ||
-                    column.DataType == TypeEnum.Duration) &&
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.TimeSpan) &&
                     column.Hidden == false).ToArray();
         }
     }

@@ -54,11 +54,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             }
             switch (column.DataType)
             {
-                case valdetor.Engine.Model.TypeEnum.Int:
+                case valdetor.Engine.Model.TypeEnum.Int32:
                 case valdetor.Engine.Model.TypeEnum.Double:
-                case valdetor.Engine.Model.TypeEnum.Money:
-                case valdetor.Engine.Model.TypeEnum.Rate:
-                case valdetor.Engine.Model.TypeEnum.Duration:
+                case valdetor.Engine.Model.TypeEnum.TimeSpan:
                 {
                     break;
                 }
@@ -173,7 +171,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             ArgumentNullException.ThrowIfNull(column, nameof(column));
             if (column.Source == SourceEnum.Case)
             {
-                if (column.DataType == TypeEnum.Duration)
+                if (column.DataType == TypeEnum.TimeSpan)
                 {
                     // The null-coalesce is only for the type checker; validation has already
                     // rejected an empty name.
@@ -203,7 +201,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             }
             else
             {
-                if (column.DataType == TypeEnum.Duration)
+                if (column.DataType == TypeEnum.TimeSpan)
                 {
                     var caseEvents = caseView.GetAllEvents();
                     var values = new List<TimeSpan>(caseEvents.Length);
@@ -275,11 +273,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         public static string[] GetValidColumns(SuperCaseView caseView)
         {
             return caseView.Log.GetAllColumns().
-                Where(column => (column.DataType == TypeEnum.Int ||
+                Where(column => (column.DataType == TypeEnum.Int32 ||
                     column.DataType == TypeEnum.Double ||
-                    column.DataType == TypeEnum.Money ||
-                    column.DataType == TypeEnum.Rate ||
-                    column.DataType == TypeEnum.Duration) &&
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.TimeSpan) &&
                     column.Hidden == false).
                 Select(column => column.ColumnName).ToArray();
         }
@@ -292,11 +290,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         public static SuperColumn[] GetValidSuperColumns(SuperCaseView caseView)
         {
             return caseView.Log.GetAllColumns().
-                Where(column => (column.DataType == TypeEnum.Int ||
+                Where(column => (column.DataType == TypeEnum.Int32 ||
                     column.DataType == TypeEnum.Double ||
-                    column.DataType == TypeEnum.Money ||
-                    column.DataType == TypeEnum.Rate ||
-                    column.DataType == TypeEnum.Duration) &&
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.Double ||
+                    column.DataType == TypeEnum.TimeSpan) &&
                     column.Hidden == false).ToArray();
         }
     }

@@ -114,10 +114,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
 
             switch (column.DataType)
             {
-                case valdetor.Engine.Model.TypeEnum.Integer:
-                case valdetor.Engine.Model.TypeEnum.Long:
-                case valdetor.Engine.Model.TypeEnum.Real:
-                case valdetor.Engine.Model.TypeEnum.Money:
+                case valdetor.Engine.Model.TypeEnum.Int32:
+                case valdetor.Engine.Model.TypeEnum.Int64:
+                case valdetor.Engine.Model.TypeEnum.Double:
                     // Case columns are scanned over caseView.Rows, one row per case; any other
                     // source is scanned over every event from GetAllEvents.
                     if (column.Source == valdetor.Engine.Model.Super.SourceEnum.Case)
@@ -256,7 +255,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                     }
                     break;
 
-                case valdetor.Engine.Model.TypeEnum.Duration:
+                case valdetor.Engine.Model.TypeEnum.TimeSpan:
                     if (column.Source == valdetor.Engine.Model.Super.SourceEnum.Case)
                     {
                         TimeSpan? min = null;
@@ -368,9 +367,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         {
             // These are the same six types the Calculate switch handles, minus hidden columns;
             // adding a type here without a switch case would make it return 0.
-            return caseView.Log.GetAllColumns().Where(column => (column.DataType == valdetor.Engine.Model.TypeEnum.Integer || column.DataType == valdetor.Engine.Model.TypeEnum.Duration || 
-              column.DataType == valdetor.Engine.Model.TypeEnum.Money || column.DataType == valdetor.Engine.Model.TypeEnum.Long || column.DataType == valdetor.Engine.Model.TypeEnum.DateTime || 
-              column.DataType == valdetor.Engine.Model.TypeEnum.Real) && !column.Hidden).ToArray();
+            return caseView.Log.GetAllColumns().Where(column => (column.DataType == valdetor.Engine.Model.TypeEnum.Int32 || column.DataType == valdetor.Engine.Model.TypeEnum.TimeSpan || 
+              column.DataType == valdetor.Engine.Model.TypeEnum.Double || column.DataType == valdetor.Engine.Model.TypeEnum.Int64 || column.DataType == valdetor.Engine.Model.TypeEnum.DateTime || 
+              column.DataType == valdetor.Engine.Model.TypeEnum.Double) && !column.Hidden).ToArray();
         }
     }
 }

@@ -125,10 +125,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                     // Non-numeric types fall through the switch and leave the total at 0.
                     switch (column.DataType)
                     {
-                        case TypeEnum.Integer:
-                        case TypeEnum.Decimal:
+                        case TypeEnum.Int32:
                         case TypeEnum.Double:
-                        case TypeEnum.Long:
+                        case TypeEnum.Int64:
                             double total = 0;
                             var cases = caseView.Rows;
                             for (int i = 0; i < cases.Count; i++)
@@ -148,10 +147,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                 {
                     switch (column.DataType)
                     {
-                        case TypeEnum.Integer:
-                        case TypeEnum.Decimal:
+                        case TypeEnum.Int32:
                         case TypeEnum.Double:
-                        case TypeEnum.Long:
+                        case TypeEnum.Int64:
                             double total = 0;
                             var events = caseView.GetAllEvents();
                             foreach (var row in events)
@@ -196,7 +194,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         {
             // Lists visible numeric columns of the whole log; TimeSpan columns are not included
             // here.
-            return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Decimal || column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Long) && !column.Hidden).Select(column => column.ColumnName ?? string.Empty).ToArray();
+            return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64) && !column.Hidden).Select(column => column.ColumnName ?? string.Empty).ToArray();
         }
     }
 }

@@ -168,10 +168,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             // Any other data type leaves the total at 0.
             switch (column.DataType)
             {
-                case TypeEnum.Integer:
-                case TypeEnum.Decimal:
+                case TypeEnum.Int32:
                 case TypeEnum.Double:
-                case TypeEnum.Long:
+                case TypeEnum.Int64:
                     var events = caseView.GetAllEvents();
                     // Activity is compared by exact equality, so a null ActivityValue matches only
                     // events whose activity is null.
@@ -258,7 +257,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         public static string[] GetValidEventColumns(SuperCaseView caseView)
         {
             return caseView.CaseTable.Log.EventTable.ColumnList
-                .Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Decimal || column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Long || column.DataType == TypeEnum.TimeSpan) && !column.Hidden)
+                .Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.TimeSpan) && !column.Hidden)
                 .Select(column => column.ColumnName)
                 .ToArray();
         }
@@ -266,7 +265,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         public static SuperColumn[] GetValidEventSuperColumns(SuperCaseView caseView)
         {
             return caseView.CaseTable.Log.EventTable.ColumnList
-                .Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Decimal || column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Long || column.DataType == TypeEnum.TimeSpan) && !column.Hidden)
+                .Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.TimeSpan) && !column.Hidden)
                 .ToArray();
         }
 

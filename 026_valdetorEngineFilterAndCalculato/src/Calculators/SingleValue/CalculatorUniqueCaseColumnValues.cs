@@ -294,7 +294,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         public static SuperColumn[] GetValidColumns (SuperCaseView caseView) =>
              caseView.Log.GetAllColumns().Where(column => ((column.DataType == TypeEnum.String ||
                                                 column.DataType == TypeEnum.DateTime ||
-                                                column.DataType == TypeEnum.Integer ||
+                                                column.DataType == TypeEnum.Int32 ||
                                                 column.DataType == TypeEnum.Boolean) &&
                                                !column.Hidden ))
             .ToArray ();

@@ -103,7 +103,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
         public static string [] GetValidEventColumns (SuperCaseView caseView) =>
             caseView.CaseTable.Log.EventTable.ColumnList.Where (column => ((column.DataType == TypeEnum.String ||
                                                 column.DataType == TypeEnum.DateTime ||
-                                                column.DataType == TypeEnum.Integer ||
+                                                column.DataType == TypeEnum.Int32 ||
                                                 column.DataType == TypeEnum.Boolean) &&
                                                !column.Hidden))
             .Select (column => column.ColumnName)

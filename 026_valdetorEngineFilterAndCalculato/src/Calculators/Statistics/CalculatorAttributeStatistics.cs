@@ -100,9 +100,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Statistics
             }
             switch (column.DataType)
             {
-                case TypeEnum.Integer:
-                case TypeEnum.SmallInteger:
-                case TypeEnum.Money:
+                case TypeEnum.Int32:
                 case TypeEnum.Double:
                     // Case-level columns take one value per case row and event-level columns one
                     // value per event; rows with no value are dropped rather than counted as zero.
@@ -281,7 +279,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Statistics
         {
             // These are the same data types that Calculate handles; hidden columns are excluded so
             // they cannot be chosen.
-            return caseView.Log.GetAllColumns().Where(column => ((column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Money || column.DataType == TypeEnum.SmallInteger || column.DataType == TypeEnum.TimeSpan) && !column.Hidden)).Select (column => column.ColumnName).ToArray();
+            return caseView.Log.GetAllColumns().Where(column => ((column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.TimeSpan) && !column.Hidden)).Select (column => column.ColumnName).ToArray();
         }
     }
 }

@@ -208,11 +208,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Statistics
 
 			switch (column.DataType)
 			{
-				case TypeEnum.Int:
+				case TypeEnum.Int32:
 				case TypeEnum.Double:
-				case TypeEnum.Long:
+				case TypeEnum.Int64:
 				case TypeEnum.TimeSpan:
-				case TypeEnum.Nullable:
+				case TypeEnum.Unknown:
 					break;
 				default:
 					retVal.AddErrorMessage($"Not a valid column type: {column.ColumnName}, DataType: {column.DataType}");
@@ -260,11 +260,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Statistics
 
 						switch (valueColumn.DataType)
 						{
-							case TypeEnum.Int:
+							case TypeEnum.Int32:
 							case TypeEnum.Double:
-							case TypeEnum.Long:
+							case TypeEnum.Int64:
 							case TypeEnum.TimeSpan:
-							case TypeEnum.Nullable:
+							case TypeEnum.Unknown:
 								break;
 							default:
 								retVal.AddErrorMessage($"Not a valid value column type: {valueColumn.ColumnName}, DataType: {valueColumn.DataType}");
@@ -354,11 +354,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Statistics
 
 				switch (column.DataType)
 				{
-					case TypeEnum.Int:
+					case TypeEnum.Int32:
 					case TypeEnum.Double:
-					case TypeEnum.Long:
+					case TypeEnum.Int64:
 					case TypeEnum.TimeSpan:
-					case TypeEnum.Nullable:
+					case TypeEnum.Unknown:
 						if (column.Source == SourceEnum.Case)
 						{
 							// A null array means outputResult already holds the warning or error

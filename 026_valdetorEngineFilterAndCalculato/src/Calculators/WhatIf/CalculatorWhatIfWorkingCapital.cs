@@ -440,17 +440,17 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
         {
             // Timeliness is read with an int cast in the calculation, so only integer and long
             // columns are offered.
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Long) && !column.Hidden).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64) && !column.Hidden).ToArray();
         }
 
         public static SuperColumn[] GetValidDateAttributes(SuperCaseView caseView)
         {
-            return caseView.CaseTable.ColumnList.Where(column => column.DataType == TypeEnum.Date && !column.Hidden).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => column.DataType == TypeEnum.DateTime && !column.Hidden).ToArray();
         }
 
         public static SuperColumn[] GetValidTotalAmountValueBaseAttribute(SuperCaseView caseView)
         {
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Money || column.DataType == TypeEnum.Double) && !column.Hidden).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double) && !column.Hidden).ToArray();
         }
 
         public void SetDefaultValues(SuperCaseView caseView)

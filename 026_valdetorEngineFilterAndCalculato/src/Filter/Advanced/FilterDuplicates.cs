@@ -453,8 +453,8 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Advanced
         public static string[] GetValidColumns(SuperCaseView caseView)
         {
 
-            var columns = caseView.CaseTable.ColumnList.Where(column => ((column.DataType == TypeEnum.Bool || column.DataType == TypeEnum.DateTimeOffset || column.DataType == TypeEnum.Integer
-                    || column.DataType == TypeEnum.Numeric || column.DataType == TypeEnum.Duration || column.DataType == TypeEnum.Time || column.DataType == TypeEnum.String) && column.Hidden == false) &&
+            var columns = caseView.CaseTable.ColumnList.Where(column => ((column.DataType == TypeEnum.Boolean || column.DataType == TypeEnum.DateTime || column.DataType == TypeEnum.Int32
+                    || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.TimeSpan || column.DataType == TypeEnum.TimeSpan || column.DataType == TypeEnum.String) && column.Hidden == false) &&
                   column.ColumnName != caseView.CaseTable.CaseIdColumnName).Select(column => column.ColumnName).ToArray();
 
             return columns;

@@ -30,7 +30,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                 return;//because json already stored value with right type
             // CompareValue is checked before CompareArray, so when both are set only CompareValue
             // is corrected and suggestedOperator keeps whatever CompareArray it already had.
-            if (CompareValueType != DynamicJsonTypeEnum.Null && CompareValue != null)
+            if (CompareValueType != DynamicJsonTypeEnum.Unknown && CompareValue != null)
             {
                 // Partial-match methods such as Contains need not equal an existing value, so an
                 // unmatched value is not an error and is left unchanged.
@@ -82,7 +82,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                     }
                 }
             }
-            else if (CompareArrayType != DynamicJsonTypeEnum.Null && CompareArray != null)
+            else if (CompareArrayType != DynamicJsonTypeEnum.Unknown && CompareArray != null)
             {
                 var inputCompareArray = CompareArray as string[];
                 // An array that does not convert to strings, or one that is empty, counts as

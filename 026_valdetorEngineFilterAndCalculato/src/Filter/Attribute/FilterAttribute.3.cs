@@ -38,7 +38,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 						throw new ArgumentException($"CompareArray.GetType() is wrong: {CompareArray.GetType()}, should have been: string[]");
 					}
 					break;
-				case Model.TypeEnum.Long:
+				case Model.TypeEnum.Int64:
 					// Whole-number lists must be nullable arrays: a long[] without nulls still
 					// fails this check, as does int?[] for a Long column.
 					if (CompareArray.GetType() != typeof(long?[]))
@@ -46,7 +46,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 						throw new ArgumentException($"CompareArray.GetType() is wrong: {CompareArray.GetType()}, should have been: Int64?[]");
 					}
 					break;
-				case Model.TypeEnum.Integer:
+				case Model.TypeEnum.Int32:
 					if (CompareArray.GetType() != typeof(int?[]))
 					{
 						throw new ArgumentException($"CompareArray.GetType() is wrong: {CompareArray.GetType()}, should have been: Int32?[]");
@@ -56,11 +56,9 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 				// and Integer columns.
 				case Model.TypeEnum.DateTime:
 				case Model.TypeEnum.Boolean:
-				case Model.TypeEnum.Decimal:
-				case Model.TypeEnum.Money:
 				case Model.TypeEnum.Double:
-				case Model.TypeEnum.Time:
-				case Model.TypeEnum.Object:
+				case Model.TypeEnum.TimeSpan:
+				case Model.TypeEnum.Unknown:
 					throw new ArgumentNullException($"Multi select is only allowed with string and int datatypes");
 			}
 			if (CompareArray == null)
@@ -94,17 +92,15 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 				case Model.TypeEnum.String:
 					rv = EventCompareText(caseView);
 					break;
-				case Model.TypeEnum.Long:
+				case Model.TypeEnum.Int64:
 				case Model.TypeEnum.Double:
-				case Model.TypeEnum.Decimal:
-				case Model.TypeEnum.Money:
-				case Model.TypeEnum.Time:
+				case Model.TypeEnum.TimeSpan:
 					rv = EventCompareNumber(caseView);
 					break;
 				case Model.TypeEnum.DateTime:
 					rv = EventCompareDateTime(caseView);
 					break;
-				case Model.TypeEnum.Integer:
+				case Model.TypeEnum.Int32:
 					rv = EventCompareNumber(caseView);
 					break;
 				// Boolean goes through number comparison, like Integer, so a boolean attribute is
@@ -138,17 +134,15 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 				case Model.TypeEnum.String:
 					rv = CaseCompareText(caseView);
 					break;
-				case Model.TypeEnum.Long:
+				case Model.TypeEnum.Int64:
 				case Model.TypeEnum.Double:
-				case Model.TypeEnum.Decimal:
-				case Model.TypeEnum.Money:
-				case Model.TypeEnum.Time:
+				case Model.TypeEnum.TimeSpan:
 					rv = CaseCompareNumber(caseView);
 					break;
 				case Model.TypeEnum.DateTime:
 					rv = CaseCompareDateTime(caseView);
 					break;
-				case Model.TypeEnum.Integer:
+				case Model.TypeEnum.Int32:
 					rv = CaseCompareNumber(caseView);
 					break;
 				case Model.TypeEnum.Boolean:

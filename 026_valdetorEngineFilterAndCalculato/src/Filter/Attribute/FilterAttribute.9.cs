@@ -99,15 +99,15 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 
 		private static bool IsValidType( TypeEnum typeEnum )
 		{
-			if ( typeEnum == TypeEnum.Int
+			if ( typeEnum == TypeEnum.Int32
 					|| typeEnum == TypeEnum.Double
 					|| typeEnum == TypeEnum.String
-					|| typeEnum == TypeEnum.Long
+					|| typeEnum == TypeEnum.Int64
 					|| typeEnum == TypeEnum.DateTime
-					|| typeEnum == TypeEnum.Duration
-					|| typeEnum == TypeEnum.TimeOfDay
+					|| typeEnum == TypeEnum.TimeSpan
+					|| typeEnum == TypeEnum.TimeSpan
 					|| typeEnum == TypeEnum.Boolean
-					|| typeEnum == TypeEnum.DateOnly )
+					|| typeEnum == TypeEnum.DateTime )
 			{
 				return true;
 			}
@@ -125,13 +125,13 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 			// never listed as choices.
 			return caseView.Log.GetAllColumns().Where( column => ( column.Hidden == false )
 				&& ( column.DataType == TypeEnum.String
-				|| column.DataType == TypeEnum.Int
+				|| column.DataType == TypeEnum.Int32
 				|| column.DataType == TypeEnum.Double
-				|| column.DataType == TypeEnum.TimeOfDay
+				|| column.DataType == TypeEnum.TimeSpan
 				|| column.DataType == TypeEnum.DateTime
-				|| column.DataType == TypeEnum.Duration
-				|| column.DataType == TypeEnum.Long
-				|| column.DataType == TypeEnum.DateOnly ) ).OrderBy( p => p.DisplayName ).ToArray();
+				|| column.DataType == TypeEnum.TimeSpan
+				|| column.DataType == TypeEnum.Int64
+				|| column.DataType == TypeEnum.DateTime ) ).OrderBy( p => p.DisplayName ).ToArray();
 		}
 
 		/// <summary>
@@ -167,8 +167,8 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 					results.Add( CompareMethodEnum.IsOneOf );
 					results.Add( CompareMethodEnum.Contains );
 					break;
-				case TypeEnum.Int:
-				case TypeEnum.Long:
+				case TypeEnum.Int32:
+				case TypeEnum.Int64:
 					results.Add( CompareMethodEnum.Equal );
 					results.Add( CompareMethodEnum.GreaterThan );
 					results.Add( CompareMethodEnum.GreaterThanOrEqual );
@@ -180,8 +180,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 					results.Add( CompareMethodEnum.Between );
 					break;
 				case TypeEnum.Double:
-				case TypeEnum.Duration:
-				case TypeEnum.DateOnly:
+				case TypeEnum.TimeSpan:
 					results.Add( CompareMethodEnum.Equal );
 					results.Add( CompareMethodEnum.GreaterThan );
 					results.Add( CompareMethodEnum.GreaterThanOrEqual );
@@ -201,10 +200,6 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 					results.Add( CompareMethodEnum.DayLessThan );
 					results.Add( CompareMethodEnum.DayLessThanOrEqual );
 					results.Add( CompareMethodEnum.Between );
-					break;
-				// Time of day and boolean columns only allow exact equality.
-				case TypeEnum.TimeOfDay:
-					results.Add( CompareMethodEnum.Equal );
 					break;
 				case TypeEnum.Boolean:
 					results.Add( CompareMethodEnum.Equal );

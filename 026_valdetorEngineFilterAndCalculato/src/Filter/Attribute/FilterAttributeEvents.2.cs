@@ -31,7 +31,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 
             // Suggestions are only made for string values or arrays of strings; other types pass
             // through unchanged.
-            if (CompareValueType != DynamicJsonTypeEnum.DynamicString && CompareArrayType != DynamicJsonTypeEnum.DynamicChildrenString)
+            if (CompareValueType != DynamicJsonTypeEnum.String && CompareArrayType != DynamicJsonTypeEnum.StringArray)
                 return;
 
             // A single value takes precedence: when both CompareValue and CompareArray are set,

@@ -67,11 +67,8 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                         break;
                     case TypeEnum.DateTime:
                     case TypeEnum.Boolean:
-                    case TypeEnum.Real:
-                    case TypeEnum.Long:
                     case TypeEnum.Double:
-                    case TypeEnum.Duration:
-                    case TypeEnum.Decimal:
+                    case TypeEnum.TimeSpan:
                         // Any data type in this list ends the filter here, so IsOneOf only runs on
                         // String, Int32 and Int64 columns.
                         throw new ArgumentNullException("Multi select is only allowed with string and int datatypes");
@@ -172,10 +169,8 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                 case TypeEnum.Int64:
                     rows = EventCompareNumber(caseView);
                     break;
-                case TypeEnum.Duration:
+                case TypeEnum.TimeSpan:
                 case TypeEnum.Double:
-                case TypeEnum.Real:
-                case TypeEnum.Decimal:
                     rows = EventCompareNumber(caseView);
                     break;
                 case TypeEnum.Boolean:
@@ -213,10 +208,8 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                 case TypeEnum.Int64:
                     rows = CaseCompareNumber(caseView);
                     break;
-                case TypeEnum.Duration:
+                case TypeEnum.TimeSpan:
                 case TypeEnum.Double:
-                case TypeEnum.Real:
-                case TypeEnum.Decimal:
                     rows = CaseCompareNumber(caseView);
                     break;
                 case TypeEnum.Boolean:

@@ -37,7 +37,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 
                         var column = caseView.CaseTable.GetColumn(ColumnName);
 
-                        if (column.DataType == Model.TypeEnum.IntType)
+                        if (column.DataType == Model.TypeEnum.Int32)
                         {
                             // The array's element type must match the column type: an int column
                             // needs int?[] and a long column needs long?[], otherwise the cast
@@ -55,7 +55,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 
                             newCaseview = caseView.GetAllEvents().Where(e => uniqueLowerList.Contains(e.Case.GetValue(ColumnName)));
                         }
-                        else if (column.DataType == Model.TypeEnum.LongType)
+                        else if (column.DataType == Model.TypeEnum.Int64)
                         {
                             var lowerListLong = CompareArray as long?[];
 

@@ -69,21 +69,21 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
         {
             if (typeEnum == TypeEnum.String)
                 return true;
-            if (typeEnum == TypeEnum.Integer)
+            if (typeEnum == TypeEnum.Int32)
                 return true;
             if (typeEnum == TypeEnum.Double)
                 return true;
             if (typeEnum == TypeEnum.DateTime)
                 return true;
-            if (typeEnum == TypeEnum.Long)
+            if (typeEnum == TypeEnum.Int64)
                 return true;
             if (typeEnum == TypeEnum.TimeSpan)
                 return true;
             if (typeEnum == TypeEnum.Boolean)
                 return true;
-            if (typeEnum == TypeEnum.Object)
+            if (typeEnum == TypeEnum.Unknown)
                 return true;
-            if (typeEnum == TypeEnum.Decimal)
+            if (typeEnum == TypeEnum.Double)
                 return true;
             return false;
         }
@@ -106,11 +106,11 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
             return caseView.Log.GetAllColumns().Where((column) => ((column.Hidden == false) &&
                 ((column.DataType == TypeEnum.String) ||
                 (column.DataType == TypeEnum.Boolean) ||
-                (column.DataType == TypeEnum.Integer) ||
-                (column.DataType == TypeEnum.Long) ||
+                (column.DataType == TypeEnum.Int32) ||
+                (column.DataType == TypeEnum.Int64) ||
                 (column.DataType == TypeEnum.TimeSpan) ||
                 (column.DataType == TypeEnum.Double) ||
-                (column.DataType == TypeEnum.Decimal) ||
+                (column.DataType == TypeEnum.Double) ||
                 (column.DataType == TypeEnum.DateTime)))).OrderBy((p) => p.DisplayName).ToArray();
         }
 
@@ -142,8 +142,8 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                     results.Add( CompareMethodEnum.EndsWith);
                     results.Add( CompareMethodEnum.Contains);
                     break;
-                case TypeEnum.Integer:
-                case TypeEnum.Long:
+                case TypeEnum.Int32:
+                case TypeEnum.Int64:
                     results.Add( CompareMethodEnum.Equal);
                     results.Add( CompareMethodEnum.GreaterThan);
                     results.Add( CompareMethodEnum.GreaterThanOrEqual);
@@ -152,7 +152,6 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                     break;
                 case TypeEnum.Double:
                 case TypeEnum.TimeSpan:
-                case TypeEnum.Decimal:
                     results.Add( CompareMethodEnum.Equal);
                     results.Add( CompareMethodEnum.GreaterThan);
                     results.Add( CompareMethodEnum.GreaterThanOrEqual);
@@ -176,7 +175,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                 case TypeEnum.Boolean:
                     results.Add( CompareMethodEnum.Equal);
                     break;
-                case TypeEnum.Object:
+                case TypeEnum.Unknown:
                     results.Add( CompareMethodEnum.Equal);
                     break;
             }

@@ -233,13 +233,13 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Calculation
             {
                 switch (OperatorationType)
                 {
-                    case OperatorationTypeEnum.Plus:
+                    case OperatorationTypeEnum.Add:
                         difference = operator1Value.Value + operator2Value.Value - resultValue.Value;
                         break;
-                    case OperatorationTypeEnum.Minus:
+                    case OperatorationTypeEnum.Subtract:
                         difference = operator1Value.Value - operator2Value.Value - resultValue.Value;
                         break;
-                    case OperatorationTypeEnum.Multi:
+                    case OperatorationTypeEnum.Multiply:
                         difference = operator1Value.Value * operator2Value.Value - resultValue.Value;
                         break;
                     case OperatorationTypeEnum.Divide:
@@ -285,7 +285,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Calculation
             return caseView.CaseTable.ColumnList.Where(column =>
             (
                     column.DataType == TypeEnum.DateTime ||
-                    column.DataType == TypeEnum.Decimal ||
+                    column.DataType == TypeEnum.Double ||
                     column.DataType == TypeEnum.Double ||
                     column.DataType == TypeEnum.Int64)
                 && !column.Hidden).ToArray();
@@ -302,7 +302,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Calculation
             return caseView.Log.EventTable.ColumnList.Where(column =>
             (
                     column.DataType == TypeEnum.DateTime ||
-                    column.DataType == TypeEnum.Decimal ||
+                    column.DataType == TypeEnum.Double ||
                     column.DataType == TypeEnum.Double ||
                     column.DataType == TypeEnum.Int64)
                 && !column.Hidden).ToArray();

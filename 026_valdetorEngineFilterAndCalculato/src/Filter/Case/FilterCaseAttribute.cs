@@ -43,7 +43,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Case
             // Only string, bool, unique-identifier and integer columns are offered. The log's case
             // id column and hidden columns are left out.
             return caseView.CaseTable.ColumnList
-                .Where(column => ((column.DataType == TypeEnum.String) || (column.DataType == TypeEnum.Bool) || (column.DataType == TypeEnum.UniqueIdentifier) || (column.DataType == TypeEnum.Integer)) && 
+                .Where(column => ((column.DataType == TypeEnum.String) || (column.DataType == TypeEnum.Boolean) || (column.DataType == TypeEnum.Guid) || (column.DataType == TypeEnum.Int32)) && 
                 (column.ColumnName != caseView.CaseTable.Log.CaseTable.CaseIdColumnName) && (!column.Hidden))
                 .Select(column => column.ColumnName)
                 .ToArray();

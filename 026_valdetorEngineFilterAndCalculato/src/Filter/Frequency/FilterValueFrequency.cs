@@ -181,7 +181,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Frequency
 		{
 			// Only visible integer, string and boolean columns are offered, and the case id column
 			// is excluded.
-			return caseView.CaseTable.ColumnList.Where(column => ((column.DataType == Model.TypeEnum.INTEGER) || (column.DataType == Model.TypeEnum.STRING) || (column.DataType == Model.TypeEnum.BOOLEAN))
+			return caseView.CaseTable.ColumnList.Where(column => ((column.DataType == Model.TypeEnum.Int32) || (column.DataType == Model.TypeEnum.String) || (column.DataType == Model.TypeEnum.Boolean))
 				&& (column.Hidden == false) && (column.ColumnName != caseView.CaseTable.CaseIdColumnName)).ToArray();
 		}
 

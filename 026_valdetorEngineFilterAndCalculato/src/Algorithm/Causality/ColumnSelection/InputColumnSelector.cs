@@ -199,7 +199,7 @@ public sealed class InputColumnSelector
 
         // This check must stay ahead of IsSupportedType. Time is not a supported type, so moving
         // it later would report these columns as UnsupportedType instead of RawTimestamp.
-        if (metadata.DataType == TypeEnum.Time)
+        if (metadata.DataType == TypeEnum.TimeSpan)
         {
             return new ColumnExclusion
             {
@@ -249,15 +249,15 @@ public sealed class InputColumnSelector
         // Categorical candidates are bounded by the cardinality threshold; for numeric
         // types NaN is treated as null.
         var isCategoricalCandidate = column.DataType == TypeEnum.String
-            || column.DataType == TypeEnum.Decimal
-            || column.DataType == TypeEnum.Number
+            || column.DataType == TypeEnum.Double
+            || column.DataType == TypeEnum.Double
             || column.DataType == TypeEnum.Boolean;
         // Currency and Duration are numeric but not categorical candidates, so no cardinality
         // screen ever applies to them.
-        var isNumeric = column.DataType == TypeEnum.Decimal
-            || column.DataType == TypeEnum.Number
-            || column.DataType == TypeEnum.Currency
-            || column.DataType == TypeEnum.Duration;
+        var isNumeric = column.DataType == TypeEnum.Double
+            || column.DataType == TypeEnum.Double
+            || column.DataType == TypeEnum.Double
+            || column.DataType == TypeEnum.TimeSpan;
 
         // With sampleIndices the analysis rows are the sampled rows. Otherwise they are every row
         // in the view.
@@ -309,7 +309,7 @@ public sealed class InputColumnSelector
             var sourceRowIndex = sampleIndices?[row] ?? row;
             // The cast throws InvalidCastException if the view holds a row that is not a SuperRow.
             var raw = ((SuperRow)caseView.Rows[sourceRowIndex]).GetValue(columnName);
-            var key = NormaliseValueKey(raw, isNumeric);
+            string? key = NormaliseValueKey(raw, isNumeric);
 
             if (key == null)
             {
@@ -423,10 +423,10 @@ public sealed class InputColumnSelector
     private static bool IsSupportedType(TypeEnum type)
     {
         return type == TypeEnum.String
-            || type == TypeEnum.Decimal
-            || type == TypeEnum.Number
-            || type == TypeEnum.Currency
-            || type == TypeEnum.Duration
+            || type == TypeEnum.Double
+            || type == TypeEnum.Double
+            || type == TypeEnum.Double
+            || type == TypeEnum.TimeSpan
             || type == TypeEnum.Boolean;
     }
 

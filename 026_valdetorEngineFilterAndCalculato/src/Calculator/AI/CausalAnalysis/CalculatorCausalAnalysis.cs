@@ -280,7 +280,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI.CausalAnalysis
 
                 // Categorical: String, Bool and integer columns
                 if (col.DataType == TypeEnum.String
-                    || col.DataType == TypeEnum.Bool
+                    || col.DataType == TypeEnum.Boolean
                     || IsDiscreteInt(col))
                 {
                     var categoricalValues = ExtractStringValues(beforeCaseView, colName, sampleIndices);
@@ -291,9 +291,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI.CausalAnalysis
                 }
                 // Numeric: Double, Int, Long, Date -> MDL binning
                 else if (col.DataType == TypeEnum.Double
-                    || col.DataType == TypeEnum.Int
-                    || col.DataType == TypeEnum.Long
-                    || col.DataType == TypeEnum.Date)
+                    || col.DataType == TypeEnum.Int32
+                    || col.DataType == TypeEnum.Int64
+                    || col.DataType == TypeEnum.DateTime)
                 {
                     var numericValues = ExtractNumericValues(beforeCaseView, colName, sampleIndices);
                     // Bind bins INSIDE the sample -- when we've sub-sampled,
@@ -532,11 +532,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI.CausalAnalysis
 
                 var dt = col.DataType;
                 if (dt == TypeEnum.String
-                    || dt == TypeEnum.Bool
-                    || dt == TypeEnum.Int
+                    || dt == TypeEnum.Boolean
+                    || dt == TypeEnum.Int32
                     || dt == TypeEnum.Double
-                    || dt == TypeEnum.Long
-                    || dt == TypeEnum.Date)
+                    || dt == TypeEnum.Int64
+                    || dt == TypeEnum.DateTime)
                 {
                     if (col.ColumnName is not null)
                         eligible.Add(col.ColumnName);
@@ -552,8 +552,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI.CausalAnalysis
         /// </summary>
         private static bool IsDiscreteInt(SuperColumn column)
         {
-            return column.DataType == TypeEnum.Int
-                || column.DataType == TypeEnum.Long;
+            return column.DataType == TypeEnum.Int32
+                || column.DataType == TypeEnum.Int64;
         }
 
         /// <summary>

@@ -163,10 +163,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Hospital.ChairUsage
             }
 
             if (slotColumn.DataType != TypeEnum.TimeSpan
-                && slotColumn.DataType != TypeEnum.Number
-                && slotColumn.DataType != TypeEnum.Integer
                 && slotColumn.DataType != TypeEnum.Double
-                && slotColumn.DataType != TypeEnum.Long
+                && slotColumn.DataType != TypeEnum.Int32
+                && slotColumn.DataType != TypeEnum.Double
+                && slotColumn.DataType != TypeEnum.Int64
                 && slotColumn.DataType != TypeEnum.TimeSpan)
             {
                 throw new ArgumentException("Column " + ScheduledTimeColumnName + " is not of type TimeSpan or Number");
@@ -512,10 +512,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Hospital.ChairUsage
             // although Calculate itself does not check Hidden.
             return caseView.CaseTable.ColumnList.Where(column => !column.Hidden
             && (column.DataType == TypeEnum.TimeSpan
-            || column.DataType == TypeEnum.Number
-            || column.DataType == TypeEnum.Integer
             || column.DataType == TypeEnum.Double
-            || column.DataType == TypeEnum.Long))
+            || column.DataType == TypeEnum.Int32
+            || column.DataType == TypeEnum.Double
+            || column.DataType == TypeEnum.Int64))
                 .ToArray();
         }
 
