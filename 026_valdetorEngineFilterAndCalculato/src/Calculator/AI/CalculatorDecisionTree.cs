@@ -765,7 +765,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
             var caseColumns = caseView.CaseTable.ColumnList.Where(column =>
                 column.ColumnName != caseView.Log.CaseTable.CaseIdColumnName &&
                 (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Guid) &&
-                column.ColumnType == SuperColumnType.CaseTableColumn &&
+                column.ColumnType == SuperColumnType.Data &&
                 column.ColumnName != caseView.CaseTable.CaseIdColumnName &&
                 !column.Hidden);
 
@@ -779,7 +779,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
                     column.ColumnName != caseView.Log.EventTable.ActivityColumnName &&
                     column.ColumnName != caseView.Log.EventTable.ResourceColumnName &&
                     (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Guid) &&
-                    column.ColumnType == SuperColumnType.CaseTableColumn &&
+                    column.ColumnType == SuperColumnType.Data &&
                     !column.Hidden);
 
                 columns.AddRange(eventColumns.ToArray());

@@ -36,7 +36,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Compare
 
         public TimeSpanDurationTypeEnum TimespanAggregateDurationType { get; set; } = TimeSpanDurationTypeEnum.TotalHours;
 
-        public EventSelectionType ActivitySelection { get; set; } = EventSelectionType.AllEvents;
+        public EventSelectionType ActivitySelection { get; set; } = EventSelectionType.All;
 
         public string ValueActivityName { get; set; }
 

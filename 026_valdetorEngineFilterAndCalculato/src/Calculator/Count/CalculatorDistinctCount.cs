@@ -69,7 +69,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Count
 
             // Any source other than CaseAttribute is read from events, so event attributes count
             // values across every event of every case.
-            if (column.Source == SourceEnum.CaseAttribute)
+            if (column.Source == SourceEnum.Case)
             {
                 // Nulls are dropped before grouping, so missing values never form their own group.
                 // For example, values A, A, B and null give a count of 2.

@@ -54,7 +54,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Info
 
             // Case columns come from the view's own case table, while the event columns below come
             // from the log's event table.
-            var stringAttributes = caseView.CaseTable.ColumnList.Where(c => c.DataType == TypeEnum.String && c.ColumnType == SuperColumnType.ColumnData).Select(p => p.ColumnName).ToList();
+            var stringAttributes = caseView.CaseTable.ColumnList.Where(c => c.DataType == TypeEnum.String && c.ColumnType == SuperColumnType.Data).Select(p => p.ColumnName).ToList();
             foreach (var attribute in stringAttributes)
             {
                 var caseRows = new List<SuperCaseRow>();
@@ -85,7 +85,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Info
                 resultTable.Rows.Add(newRow);
             }
 
-            var eventAttributes = caseView.Log.EventTable.ColumnList.Where(c => c.DataType == TypeEnum.String && c.ColumnType == SuperColumnType.ColumnData).Select(p => p.ColumnName).ToList();
+            var eventAttributes = caseView.Log.EventTable.ColumnList.Where(c => c.DataType == TypeEnum.String && c.ColumnType == SuperColumnType.Data).Select(p => p.ColumnName).ToList();
 
             foreach (var attribute in eventAttributes)
             {

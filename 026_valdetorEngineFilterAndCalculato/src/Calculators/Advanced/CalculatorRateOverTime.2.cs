@@ -435,7 +435,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
         /// </summary>
         private DateTime? GetSelectedTime(SuperCaseRow c, SuperColumn dateColumn)
         {
-            if (dateColumn.Source == SourceEnum.CaseInformation)
+            if (dateColumn.Source == SourceEnum.Case)
             {
                 // Case-level dates are read by DateAttributeName, while event-level dates below
                 // are read by the column's ColumnName.
@@ -471,7 +471,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
 
                 IEnumerable<double> values;
 
-                if (valueColumn.Source == SourceEnum.CaseInformation)
+                if (valueColumn.Source == SourceEnum.Case)
                 {
                     if (valueColumn.DataType == TypeEnum.TimeSpan)
                     {
@@ -799,7 +799,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
 
             // Event-level dates need an activity name plus First or Last, because GetEventValue
             // reads exactly one event per case.
-            if (dateColumn.Source == SourceEnum.Activities)
+            if (dateColumn.Source == SourceEnum.Event)
             {
                 if (string.IsNullOrEmpty(DateActivityName))
                 {

@@ -63,7 +63,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                     // An attribute column takes its value from the event's case row, so every
                     // event in a case falls in that case's category; events with no case are
                     // dropped first.
-                    if (column.Source == SourceEnum.Attribute)
+                    if (column.Source == SourceEnum.Case)
                     {
                         string attrName = AttributeName ?? string.Empty;
                         // Events without an ActivityDuration are skipped. A category whose events
