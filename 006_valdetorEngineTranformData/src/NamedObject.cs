@@ -1,4 +1,3 @@
-using valdetor.Engine.Model.Objects;
 using System.Dynamic;
 using valdetor.Engine.Tranform.Connectors;
 using valdetor.Engine;
@@ -7,7 +6,6 @@ using valdetor.Engine.Helpers;
 using Newtonsoft.Json;
 using valdetor.Engine.TranformData.Results;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.IO.Binary;
 using valdetor.Engine.IO.Csv;
 
 namespace valdetor.Engine.TranformData
