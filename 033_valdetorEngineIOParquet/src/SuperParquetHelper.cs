@@ -3,6 +3,7 @@ using valdetor.Engine.Model.Super;
 using Parquet;
 using Parquet.Data;
 using Parquet.Schema;
+using valdetor.Engine.Parquet;
 
 namespace valdetor.Engine.IO.Parquet
 {
@@ -77,7 +78,7 @@ namespace valdetor.Engine.IO.Parquet
 			var schema = new ParquetSchema(fieldList);
 			using (var fs = System.IO.File.Create(caseFilename))
 			{
-				using (var writer = await ParquetWriter.CreateAsync(schema, fs))
+				await using (var writer = await ParquetWriter.CreateAsync(schema, fs))
 				{
 					// All columns go into a single row group, so every column array must hold one
 					// entry per case row, in the same row order.
@@ -91,8 +92,7 @@ namespace valdetor.Engine.IO.Parquet
 							var superColumn = log.GetColumn(field.Name);
 							ArgumentNullException.ThrowIfNull(superColumn, nameof(superColumn));
 							var asArray = GetCaseColumnArray(caseView, superColumn);
-							DataColumn targetColumn = new(field, asArray);
-							await groupWriter.WriteColumnAsync(targetColumn);
+							await ParquetColumnIO.WriteColumnAsync(groupWriter, field, asArray);
 						}
 					}
 				}
@@ -130,7 +130,7 @@ namespace valdetor.Engine.IO.Parquet
 				var eventRows = caseView.GetAllEvents();
 				using (var fs = System.IO.File.Create(eventFilename))
 				{
-					using (var writer = await ParquetWriter.CreateAsync(schema, fs))
+					await using (var writer = await ParquetWriter.CreateAsync(schema, fs))
 					{
 						using (ParquetRowGroupWriter groupWriter = writer.CreateRowGroup())
 						{
@@ -143,8 +143,7 @@ namespace valdetor.Engine.IO.Parquet
 									// Values 0..n-1; for 3 events the column holds 0, 1, 2, the
 									// keys used in EventRowDictionary.
 									var eventindexArray = Enumerable.Range(0, eventRows.Length).ToArray();
-									DataColumn eventIndexColumn = new(field, eventindexArray);
-									await groupWriter.WriteColumnAsync(eventIndexColumn);
+									await ParquetColumnIO.WriteColumnAsync(groupWriter, field, eventindexArray);
 								}
 								else
 								{
@@ -153,8 +152,7 @@ namespace valdetor.Engine.IO.Parquet
 									// Case-level columns such as the case id are repeated on each
 									// event row of that case.
 									var asArray = GetEventColumnArray(eventRows, superColumn);
-									DataColumn targetColumn = new(field, asArray);
-									await groupWriter.WriteColumnAsync(targetColumn);
+									await ParquetColumnIO.WriteColumnAsync(groupWriter, field, asArray);
 								}
 							}
 							// Built only after all columns are written, so a failure leaves the

@@ -91,7 +91,7 @@ namespace valdetor.Engine.Parquet
             await CheckNotEncryptedAsync( parquetStream );
             EmitProfile( profile, "check_not_encrypted" );
 
-            using ParquetReader reader =
+            await using ParquetReader reader =
                 await ParquetReader.CreateAsync( parquetStream, null, true );
             EmitProfile( profile, "parquet_open" );
 
@@ -207,7 +207,7 @@ namespace valdetor.Engine.Parquet
                 {
                     foreach ( DataField field in dataFields )
                     {
-                        DataColumn column = await rowGroup.ReadColumnAsync( field );
+                        Array columnValues = await ParquetColumnIO.ReadColumnAsync( rowGroup, field );
                         if ( columnData.TryGetValue( field.Name, out Array? existing ) )
                         {
                             // Each row group after the first reallocates the merged array and
@@ -215,14 +215,14 @@ namespace valdetor.Engine.Parquet
                             // copies make arrays of 2,000 and then 3,000 elements. The element
                             // type of the first fragment is kept, so a nullable column stays
                             // int?[] and a required one stays int[].
-                            Array combined = Array.CreateInstance( existing.GetType().GetElementType()!, existing.Length + column.Data.Length );
+                            Array combined = Array.CreateInstance( existing.GetType().GetElementType()!, existing.Length + columnValues.Length );
                             Array.Copy( existing, 0, combined, 0, existing.Length );
-                            Array.Copy( column.Data, 0, combined, existing.Length, column.Data.Length );
+                            Array.Copy( columnValues, 0, combined, existing.Length, columnValues.Length );
                             columnData[ field.Name ] = combined;
                         }
                         else
                         {
-                            columnData[ field.Name ] = column.Data;
+                            columnData[ field.Name ] = columnValues;
                         }
                     }
                     // Row counts are summed as int, so the loader assumes the file holds fewer
@@ -424,7 +424,7 @@ namespace valdetor.Engine.Parquet
         {
             Type clr = field.ClrType;
 
-            if ( clr == typeof( string ) )
+            if ( clr == typeof( string ) || clr == typeof( ReadOnlyMemory<char> ) )
                 return TypeEnum.String;
             if ( clr == typeof( int ) || clr == typeof( int? ) )
                 return TypeEnum.Int32;

@@ -15,7 +15,6 @@ using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.IO.Binary;
-using DataColumn = Parquet.Data.DataColumn;
 
 namespace valdetor.Engine.Parquet
 {
@@ -189,7 +188,7 @@ namespace valdetor.Engine.Parquet
             // metadata, which must be set before any row group is created.
             var payloadSha256 = ComputePayloadSha256(rows, fieldOrder);
 
-            using var writer = await global::Parquet.ParquetWriter.CreateAsync(schema, output);
+            await using var writer = await global::Parquet.ParquetWriter.CreateAsync(schema, output);
             // CustomMetadata is assigned before CreateRowGroup so it is included in the footer
             // written when the writer is disposed.
             writer.CustomMetadata = BuildCustomMetadata(plan, log, enrichment, rows, payloadSha256);
@@ -221,7 +220,7 @@ namespace valdetor.Engine.Parquet
 
                 // The array element type must match the DataField's generic type exactly (for
                 // example int?[] for DataField<int?>), otherwise the library rejects the column.
-                await rowGroup.WriteColumnAsync(new DataColumn(field, arr));
+                await ParquetColumnIO.WriteColumnAsync(rowGroup, field, arr);
             }
         }
 
