@@ -5,7 +5,6 @@ using valdetor.Engine.Types;
 using valdetor.Engine.Model.Super;
 using System.Text;
 using NReco.Csv;
-using Helpers;
 using System.Globalization;
 using System.Threading;
 using System.Dynamic;

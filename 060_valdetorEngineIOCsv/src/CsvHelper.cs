@@ -244,7 +244,7 @@ namespace valdetor.Engine.IO.Csv
         /// reference. Any other encoding, including a UTF-8 instance built separately, falls back
         /// to BOM detection with the reader's default.
         /// </summary>
-        public static StreamReader GetStreamReader(string filename, Encoding fileEncoding)
+        public static StreamReader GetStreamReader(string filename, Encoding fileEncoding = null)
         {
             if (fileEncoding != null)
             {
