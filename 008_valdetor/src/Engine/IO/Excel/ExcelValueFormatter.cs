@@ -17,10 +17,10 @@ namespace valdetor.Engine.IO.Excel
         /// </summary>
         /// <param name="displayFormat">The column or field display format selected in the dashboard.</param>
         /// <returns>
-        /// A tuple containing (formatCode, numFmtId). Both are null/0 when the display format has no direct Excel equivalent
+        /// A tuple containing (formatString, formatID). Both are null/0 when the display format has no direct Excel equivalent
         /// and the caller should fall back to its legacy behaviour.
         /// </returns>
-        public static (string formatCode, int numFmtId) MapDisplayFormatter(DisplayFormat? displayFormat)
+        public static (string formatString, int formatID) MapDisplayFormatter(DisplayFormat? displayFormat)
         {
             // No selected format gives the same (null, 0) as an unmapped one.
             if (displayFormat == null)
@@ -28,53 +28,45 @@ namespace valdetor.Engine.IO.Excel
 
             switch (displayFormat.Value)
             {
-                case DisplayFormat.Automatic:
-                case DisplayFormat.Undefined:
+                case DisplayFormat.AutoByDataType:
                 case DisplayFormat.Text:
-                case DisplayFormat.TextWrap:
-                case DisplayFormat.HyperlinkToCase:
-                case DisplayFormat.HyperlinkToCase1:
                     // No meaningful number format for these, let the caller decide.
                     return (null, 0);
 
-                // Ids 201 to 212 stay clear of the ids below 164 that the spreadsheet format
+                // Ids 201 to 211 stay clear of the ids below 164 that the spreadsheet format
                 // reserves for built-in number formats. Each display format keeps its own id.
-                case DisplayFormat.Number0Decimals:
+                case DisplayFormat.Number:
                     return ("0", 201);
 
-                case DisplayFormat.Number1Decimal:
+                case DisplayFormat.Number1:
                     return ("0.0", 202);
 
-                case DisplayFormat.Number2Decimals:
+                case DisplayFormat.Number2:
                     return ("0.00", 203);
 
-                case DisplayFormat.Number3Decimals:
+                case DisplayFormat.Number3:
                     return ("0.000", 204);
 
-                case DisplayFormat.Number4Decimals:
+                case DisplayFormat.Number4:
                     return ("0.0000", 205);
 
-                case DisplayFormat.Number5Decimals:
+                case DisplayFormat.Number5:
                     return ("0.00000", 206);
 
-                case DisplayFormat.Percentage0Decimals:
+                case DisplayFormat.Percentage:
                     return ("0.00%", 207);
 
-                case DisplayFormat.DateTime:
+                case DisplayFormat.DateAndTime:
                     return ("yyyy-mm-dd h:mm", 208);
 
-                case DisplayFormat.Date:
+                case DisplayFormat.ShortDate:
                     return ("yyyy-mm-dd", 209);
 
-                case DisplayFormat.DateTimeWithWeekDay:
+                case DisplayFormat.LongDate:
                     return ("dddd, mmmm dd, yyyy", 210);
 
                 case DisplayFormat.Time:
                     return ("h:mm:ss AM/PM", 211);
-
-                // Shares the Time code but keeps a separate id, 212.
-                case DisplayFormat.TimeLong:
-                    return ("h:mm:ss AM/PM", 212);
             }
 
             // Unknown DisplayFormat value: caller's legacy path is the safest bet.
