@@ -14,7 +14,7 @@ namespace valdetor.Engine.IO.Csv
       // We have made an initial check and believe this may be a log, now we need to turn it into a log.
       SuperLog superLog = new SuperLog { UseDateOnlySorting = useDateOnlySorting };
 
-      var caseCount = this.GetCaseRowCount(typedLogTable, caseIdColumnName);
+      var caseCount = GetCaseRowCount(typedLogTable, caseIdColumnName);
 
       var logTableView = new SuperTableView(typedLogTable);
 
