@@ -13,7 +13,6 @@ using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.SolutionIO.Enums;
 using valdetor.SolutionIO.Helpers;
-using valdetor.SolutionIO.SolutionModel;
 using valdetor.SuperLogging;
 using Serilog;
 

@@ -15,7 +15,6 @@ using valdetor.Engine.Types;
 using valdetor.SolutionIO.Helpers;
 using valdetor.SolutionIO.Enums;
 using valdetor.SuperLogging;
-using valdetor.Engine.Project.HelperMethods;
 using System.Reflection;
 
 namespace valdetor.SolutionIO

@@ -1,10 +1,8 @@
 using valdetor.DatabaseRepository.Implementation;
-using valdetor.DatabaseRepository.Interfaces;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Blocks.Factory;
 using valdetor.Engine.ConfigurationLanguage;
 using valdetor.Engine.ConfigurationLanguage.Configuration;
-using valdetor.Studio.UserFavorites.Interface;
 using System;
 using System.Collections.Generic;
 using ConfigurationDataset = valdetor.Engine.ConfigurationLanguage.Configuration.DatasetConfiguration;

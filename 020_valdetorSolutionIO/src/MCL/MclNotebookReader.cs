@@ -5,8 +5,6 @@ using valdetor.Engine.Blocks.Factory;
 using valdetor.Engine.ConfigurationLanguage;
 using valdetor.Engine.ConfigurationLanguage.Configuration;
 using valdetor.Engine.ConfigurationLanguage.Utility;
-using valdetor.Engine.Controllers.Project;
-using valdetor.Engine.Controllers.User;
 using Newtonsoft.Json;
 
 namespace valdetor.SolutionIO.MCL;
