@@ -210,19 +210,19 @@ namespace valdetor.Engine.IO.Parquet
 						// type, so mismatched values are written as nulls rather than failing.
 						return eventRows.Select(row =>
 						row.Case.GetValue(superColumn.ColumnName) as string).ToArray();
-					case TypeEnum.Int:
+					case TypeEnum.Int32:
 						return eventRows.Select(row =>
 						row.Case.GetValue(superColumn.ColumnName) as int?).ToArray();
 					case TypeEnum.DateTime:
 						return eventRows.Select(row =>
 						row.Case.GetValue(superColumn.ColumnName) as DateTime?).ToArray();
-					case TypeEnum.Bool:
+					case TypeEnum.Boolean:
 						return eventRows.Select(row =>
 						row.Case.GetValue(superColumn.ColumnName) as bool?).ToArray();
-					case TypeEnum.Float:
+					case TypeEnum.Single:
 						return eventRows.Select(row =>
 						row.Case.GetValue(superColumn.ColumnName) as float?).ToArray();
-					case TypeEnum.Long:
+					case TypeEnum.Int64:
 						return eventRows.Select(row =>
 						row.Case.GetValue(superColumn.ColumnName) as long?).ToArray();
 					case TypeEnum.Double:
@@ -242,19 +242,19 @@ namespace valdetor.Engine.IO.Parquet
 					case TypeEnum.String:
 						return eventRows.Select(row =>
 						row.GetValue(superColumn.ColumnName) as string).ToArray();
-					case TypeEnum.Int:
+					case TypeEnum.Int32:
 						return eventRows.Select(row =>
 						row.GetValue(superColumn.ColumnName) as int?).ToArray();
 					case TypeEnum.DateTime:
 						return eventRows.Select(row =>
 						row.GetValue(superColumn.ColumnName) as DateTime?).ToArray();
-					case TypeEnum.Bool:
+					case TypeEnum.Boolean:
 						return eventRows.Select(row =>
 						row.GetValue(superColumn.ColumnName) as bool?).ToArray();
-					case TypeEnum.Float:
+					case TypeEnum.Single:
 						return eventRows.Select(row =>
 						row.GetValue(superColumn.ColumnName) as float?).ToArray();
-					case TypeEnum.Long:
+					case TypeEnum.Int64:
 						return eventRows.Select(row =>
 						row.GetValue(superColumn.ColumnName) as long?).ToArray();
 					case TypeEnum.Double:
@@ -285,19 +285,19 @@ namespace valdetor.Engine.IO.Parquet
 					// same order to keep rows aligned.
 					return caseView.Rows.Select(row =>
 					row.GetValue(superColumn.ColumnName) as string).ToArray();
-				case TypeEnum.Int:
+				case TypeEnum.Int32:
 					return caseView.Rows.Select(row =>
 					row.GetValue(superColumn.ColumnName) as int?).ToArray();
 				case TypeEnum.DateTime:
 					return caseView.Rows.Select(row =>
 					row.GetValue(superColumn.ColumnName) as DateTime?).ToArray();
-				case TypeEnum.Bool:
+				case TypeEnum.Boolean:
 					return caseView.Rows.Select(row =>
 					row.GetValue(superColumn.ColumnName) as bool?).ToArray();
-				case TypeEnum.Float:
+				case TypeEnum.Single:
 					return caseView.Rows.Select(row =>
 					row.GetValue(superColumn.ColumnName) as float?).ToArray();
-				case TypeEnum.Long:
+				case TypeEnum.Int64:
 					return caseView.Rows.Select(row =>
 					row.GetValue(superColumn.ColumnName) as long?).ToArray();
 				case TypeEnum.Double:

@@ -245,7 +245,7 @@ public static class EnrichmentMetadataSerializer
             {
                 // Only derived Bool columns count as duration results; every other column type is
                 // ignored.
-                if (col.DataType != valdetor.Engine.Model.TypeEnum.Bool)
+                if (col.DataType != valdetor.Engine.Model.TypeEnum.Boolean)
                 {
                     continue;
                 }

@@ -609,9 +609,9 @@ namespace valdetor.Engine.Parquet
         private static Array CreateTypedArray(TypeEnum type, int length) => type switch
         {
             TypeEnum.String => new string?[length],
-            TypeEnum.Integer => new int?[length],
-            TypeEnum.Long => new long?[length],
-            TypeEnum.Float => new float?[length],
+            TypeEnum.Int32 => new int?[length],
+            TypeEnum.Int64 => new long?[length],
+            TypeEnum.Single => new float?[length],
             TypeEnum.Double => new double?[length],
             TypeEnum.Boolean => new bool?[length],
             TypeEnum.DateTime => new DateTime?[length],
@@ -629,13 +629,13 @@ namespace valdetor.Engine.Parquet
                 case TypeEnum.String:
                     ((string?[])arr)[index] = value?.ToString();
                     break;
-                case TypeEnum.Integer:
+                case TypeEnum.Int32:
                     ((int?[])arr)[index] = value as int?;
                     break;
-                case TypeEnum.Long:
+                case TypeEnum.Int64:
                     ((long?[])arr)[index] = value as long?;
                     break;
-                case TypeEnum.Float:
+                case TypeEnum.Single:
                     ((float?[])arr)[index] = value as float?;
                     break;
                 case TypeEnum.Double:
@@ -756,9 +756,9 @@ namespace valdetor.Engine.Parquet
         private static DataField MapColumnToField(string name, TypeEnum type) => type switch
         {
             TypeEnum.String => new DataField<string>(name),
-            TypeEnum.Integer => new DataField<int?>(name),
-            TypeEnum.Long => new DataField<long?>(name),
-            TypeEnum.Float => new DataField<float?>(name),
+            TypeEnum.Int32 => new DataField<int?>(name),
+            TypeEnum.Int64 => new DataField<long?>(name),
+            TypeEnum.Single => new DataField<float?>(name),
             TypeEnum.Double => new DataField<double?>(name),
             TypeEnum.Boolean => new DataField<bool?>(name),
             TypeEnum.DateTime => new DataField<DateTime?>(name),

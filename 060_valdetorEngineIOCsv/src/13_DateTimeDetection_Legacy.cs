@@ -68,7 +68,7 @@ namespace valdetor.Engine.IO.Csv
             ColumnInfo columnInfo = new ColumnInfo()
             {
                 ColumnName = column.ColumnName,
-                DetectedColumnType = TypeEnum.TypeUnknown
+                DetectedColumnType = TypeEnum.Unknown
             };
 
             // This check does not trim, so a column of whitespace-only cells goes on to the type

@@ -97,7 +97,7 @@ namespace valdetor.Engine.IO.Csv
 
         public static Type ConvertToType(TypeEnum csvType)
         {
-            // Colapsed and any unknown value map to string, so a new enum member falls back to
+            // Any other value maps to string, so a new enum member falls back to
             // string until it is added here.
             switch (csvType)
             {
@@ -107,20 +107,19 @@ namespace valdetor.Engine.IO.Csv
                 case TypeEnum.DateTime:
                     return typeof(DateTime);
 
-                case TypeEnum.Float:
+                case TypeEnum.Single:
                     return typeof(float);
 
                 case TypeEnum.Double:
                     return typeof(double);
 
-                case TypeEnum.Long:
+                case TypeEnum.Int64:
                     return typeof(long);
 
-                case TypeEnum.Int:
+                case TypeEnum.Int32:
                     return typeof(int);
 
                 case TypeEnum.String:
-                case TypeEnum.Colapsed:
                 default:
                     return typeof(string);
             }

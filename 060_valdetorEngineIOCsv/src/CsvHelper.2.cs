@@ -101,7 +101,7 @@ namespace valdetor.Engine.IO.Csv
 
       switch (columnInfo.DesiredColumnType)
       {
-        case TypeEnum.Bool:
+        case TypeEnum.Boolean:
           // Failed boolean parsing returns null without increasing ErrorCount, unlike the other
           // typed cases.
           return ConvertFromTextToBoolean(textValue);
@@ -111,7 +111,7 @@ namespace valdetor.Engine.IO.Csv
             return dateResult;
           columnInfo.ErrorCount++;
           return null;
-        case TypeEnum.Float:
+        case TypeEnum.Single:
           var floatResult = DataTypeDetectorV2.ConvertToFloat(textValue, cultureInfo);
           if (floatResult != null)
             return floatResult;
@@ -123,13 +123,13 @@ namespace valdetor.Engine.IO.Csv
             return doubleResult;
           columnInfo.ErrorCount++;
           return null;
-        case TypeEnum.Integer:
+        case TypeEnum.Int32:
           var intResult = DataTypeDetectorV2.ConvertToInteger(textValue, cultureInfo);
           if (intResult != null)
             return intResult;
           columnInfo.ErrorCount++;
           return null;
-        case TypeEnum.Long:
+        case TypeEnum.Int64:
           var longResult = DataTypeDetectorV2.ConvertToLong(textValue, cultureInfo);
           if (longResult != null)
             return longResult;

@@ -241,7 +241,7 @@ namespace valdetor.Engine.IO.Csv
         {
             // Only these seven types can be converted to. Any other value is rejected before
             // anything is changed.
-            if (newType is not (TypeEnum.Integer or TypeEnum.Double or TypeEnum.DateTime or TypeEnum.String or TypeEnum.Boolean or TypeEnum.TimeSpan or TypeEnum.Long))
+            if (newType is not (TypeEnum.Int32 or TypeEnum.Double or TypeEnum.DateTime or TypeEnum.String or TypeEnum.Boolean or TypeEnum.TimeSpan or TypeEnum.Int64))
                 throw new ArgumentException("This is not a supported column type");
             if (convertionResult.TypedLogTable == null)
                 throw new ArgumentException("convertionResult.TypedLogTable == null");
@@ -319,7 +319,7 @@ namespace valdetor.Engine.IO.Csv
 
             var dt = colInfo.DetectedColumnType;
             // Only text and whole-number columns can be anonymized.
-            if (dt != TypeEnum.String && dt != TypeEnum.Integer && dt != TypeEnum.Long)
+            if (dt != TypeEnum.String && dt != TypeEnum.Int32 && dt != TypeEnum.Int64)
                 return result.AddErrorMessage("Data type cannot be anonymized");
 
             // Change the input dataset to strings.
@@ -366,7 +366,7 @@ namespace valdetor.Engine.IO.Csv
         {
             // Only these seven types can be converted to. Any other value is rejected before
             // anything is changed.
-            if (newType is not (TypeEnum.Integer or TypeEnum.Double or TypeEnum.DateTime or TypeEnum.String or TypeEnum.Boolean or TypeEnum.TimeSpan or TypeEnum.Long))
+            if (newType is not (TypeEnum.Int32 or TypeEnum.Double or TypeEnum.DateTime or TypeEnum.String or TypeEnum.Boolean or TypeEnum.TimeSpan or TypeEnum.Int64))
                 throw new ArgumentException("This is not a supported column type");
             if (detectColumnsResult.TypedLogTable == null)
                 throw new ArgumentException("TypedLogTable == null");
@@ -447,7 +447,7 @@ namespace valdetor.Engine.IO.Csv
 
             var dt = colInfo.DetectedColumnType;
             // Only text and whole-number columns can be anonymized.
-            if (dt != TypeEnum.String && dt != TypeEnum.Integer && dt != TypeEnum.Long)
+            if (dt != TypeEnum.String && dt != TypeEnum.Int32 && dt != TypeEnum.Int64)
                 return result.AddErrorMessage("Data type cannot be anonymized");
 
             // Change the input dataset to strings.

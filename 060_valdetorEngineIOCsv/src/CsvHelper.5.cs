@@ -151,7 +151,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = TypeEnum.String,
                         Hidden = false,
-                        Source = SourceEnum.CaseData
+                        Source = SourceEnum.Case
                     });
                 }
                 else if (p.ColumnName == timestampColumnName || p.ColumnName == startTimeColumnName)
@@ -161,7 +161,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = TypeEnum.DateTime,
                         Hidden = false,
-                        Source = SourceEnum.EventData
+                        Source = SourceEnum.Event
                     });
                 }
                 else if (p.ColumnName == activityColumnName || p.ColumnName == resourceColumnName)
@@ -171,7 +171,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = TypeEnum.String,
                         Hidden = false,
-                        Source = SourceEnum.EventData
+                        Source = SourceEnum.Event
                     });
                 }
                 else if (p.ColumnName == expectedOrderColumnName)
@@ -181,7 +181,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = TypeHelper.GetTypeEnum(p.DataType),
                         Hidden = false,
-                        Source = SourceEnum.EventData
+                        Source = SourceEnum.Event
                     });
                 }
                 else if (IsCaseColumn(csvData, p.ColumnName, caseIdColumnName, caseRowCount))
@@ -195,7 +195,7 @@ namespace valdetor.Engine.IO.Csv
                             ColumnName = p.ColumnName,
                             DataType = TypeEnum.String,
                             Hidden = false,
-                            Source = SourceEnum.CaseData
+                            Source = SourceEnum.Case
                         });
                     }
                     else
@@ -205,7 +205,7 @@ namespace valdetor.Engine.IO.Csv
                             ColumnName = p.ColumnName,
                             DataType = TypeHelper.GetTypeEnum(p.DataType),
                             Hidden = false,
-                            Source = SourceEnum.CaseData
+                            Source = SourceEnum.Case
                         });
                     }
                 }
@@ -216,7 +216,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = TypeHelper.GetTypeEnum(p.DataType),
                         Hidden = false,
-                        Source = SourceEnum.EventData
+                        Source = SourceEnum.Event
                     });
                 }
 
@@ -250,7 +250,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = TypeEnum.String,
                         Hidden = false,
-                        Source = SourceEnum.CaseData
+                        Source = SourceEnum.Case
                     });
                 }
                 else if (p.ColumnName == timestampColumnName || p.ColumnName == startTimeColumnName)
@@ -260,7 +260,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = TypeEnum.DateTime,
                         Hidden = false,
-                        Source = SourceEnum.EventData
+                        Source = SourceEnum.Event
                     });
                 }
                 else if (p.ColumnName == activityColumnName || p.ColumnName == resourceColumnName)
@@ -270,7 +270,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = TypeEnum.String,
                         Hidden = false,
-                        Source = SourceEnum.EventData
+                        Source = SourceEnum.Event
                     });
                 }
                 else if (p.ColumnName == expectedOrderColumnName)
@@ -280,7 +280,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = p.DataType,
                         Hidden = false,
-                        Source = SourceEnum.EventData
+                        Source = SourceEnum.Event
                     });
                 }
                 else if (IsCaseColumn(view, p.ColumnName, caseIdColumnName, caseRowCount))
@@ -290,7 +290,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = p.DataType,
                         Hidden = false,
-                        Source = SourceEnum.CaseData
+                        Source = SourceEnum.Case
                     });
                 }
                 else
@@ -300,7 +300,7 @@ namespace valdetor.Engine.IO.Csv
                         ColumnName = p.ColumnName,
                         DataType = p.DataType,
                         Hidden = false,
-                        Source = SourceEnum.EventData
+                        Source = SourceEnum.Event
                     });
                 }
 

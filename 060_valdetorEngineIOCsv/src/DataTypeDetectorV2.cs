@@ -69,7 +69,7 @@ namespace valdetor.Engine.IO.Csv
             ColumnInfo columnInfo = new ColumnInfo()
             {
                 ColumnName = column.ColumnName,
-                DetectedColumnType = TypeEnum.TypeUnknown,
+                DetectedColumnType = TypeEnum.Unknown,
                 RowCount = testIndexes.Length
             };
 
