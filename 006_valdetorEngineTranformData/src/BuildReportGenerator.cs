@@ -7,7 +7,6 @@ using System.Linq;
 using System.Text;
 using valdetor.Engine;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.IO.Binary;
 using valdetor.Engine.IO.Csv;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Tranform.Connectors;

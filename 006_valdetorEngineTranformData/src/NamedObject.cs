@@ -6,7 +6,6 @@ using valdetor.Engine.Helpers;
 using Newtonsoft.Json;
 using valdetor.Engine.TranformData.Results;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.IO.Binary;
 using valdetor.Engine.IO.Csv;
 
 namespace valdetor.Engine.TranformData
