@@ -211,6 +211,24 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
         }
 
         /// <summary>
+        /// The settings Calculate needs: a time column of the case table, and a medium threshold
+        /// below the high one.
+        /// </summary>
+        public ValidationAndSuggestionReturn ValidateAndSuggest(SuperCaseView caseView)
+        {
+            if (string.IsNullOrEmpty(TimeColumnName))
+                return new ValidationAndSuggestionReturn(ValidationAndSuggestionResultEnum.InvalidSettings, "TimeColumnName cannot be empty");
+
+            if (caseView != null && !caseView.CaseTable.HasColumn(TimeColumnName))
+                return new ValidationAndSuggestionReturn(ValidationAndSuggestionResultEnum.InvalidSettings, $"The column {TimeColumnName} does not exist in the case table");
+
+            if (MediumThreshold >= HighThreshold)
+                return new ValidationAndSuggestionReturn(ValidationAndSuggestionResultEnum.InvalidSettings, "MediumThreshold must be below HighThreshold");
+
+            return new ValidationAndSuggestionReturn(ValidationAndSuggestionResultEnum.Success);
+        }
+
+        /// <summary>
         /// Always reports success. Missing columns are reported instead by exceptions thrown from
         /// Calculate.
         /// </summary>
@@ -227,7 +245,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
         /// <returns></returns>
         public static SuperColumn[] GetValidTimeColumns (SuperCaseView caseView)
         {
-            return caseView.CaseTable.ColumnList.Where(column => column.DataType == TypeEnum.Time && !column.Hidden).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => column.DataType == TypeEnum.TimeSpan && !column.Hidden).ToArray();
         }
 
         /// <summary>
