@@ -1,0 +1,77 @@
+using System.Xml.Linq;
+using valdetor.Engine.Discovery.AlphaMiner;
+using valdetor.Engine.Discovery.InductiveMiner;
+
+namespace valdetor.Tests.Discovery;
+
+public class DiscoveryTests
+{
+    private static readonly XNamespace Bpmn = "http://www.omg.org/spec/BPMN/20100524/MODEL";
+    private static readonly XNamespace BpmnDi = "http://www.omg.org/spec/BPMN/20100524/DI";
+
+    private static ArrayLog<string> Log(params string[] traces) =>
+        new(traces.Select(t => t.Select(c => c.ToString()).ToArray()));
+
+    private static ProcessTreeBaseNode Mine(ArrayLog<string> log) =>
+        new FrameworkAlgorithm(log, BPrimeAlgorithm.Calculate).Calculate();
+
+    [Fact]
+    public void InductiveMinerFindsSequenceChoiceAndParallel()
+    {
+        Assert.Equal("Seq(a,XOr(b,c),d)", Mine(Log("abd", "acd")).ToString());
+
+        var tree = (OperatorNode)Mine(Log("abcd", "acbd"));
+        Assert.Equal(ProcessOperatorEnum.Seq, tree.Operator);
+        var middle = (OperatorNode)tree.Operands.ElementAt(1);
+        Assert.Equal(ProcessOperatorEnum.Parallel, middle.Operator);
+        Assert.Equal(new[] { "b", "c" }, middle.Operands.Select(o => o.ToString()).Order());
+    }
+
+    [Fact]
+    public void AlphaMinerFindsTheMaximalPlaces()
+    {
+        var result = AlphaMinerAlgorithm.Discover(Log("abcd", "acbd", "aed"));
+
+        Assert.Equal(new[] { "a", "b", "c", "d", "e" }, result.Activities.Order());
+        Assert.Equal(new[] { "a" }, result.StartActivities);
+        Assert.Equal(new[] { "d" }, result.EndActivities);
+        Assert.Equal(
+            new[] { "p({a},{b,e})", "p({a},{c,e})", "p({b,e},{d})", "p({c,e},{d})" },
+            result.Places.Select(p => p.Name).Order());
+    }
+
+    [Fact]
+    public void AlphaMinerMakesNoPlaceBetweenParallelActivities()
+    {
+        var result = AlphaMinerAlgorithm.Discover(Log("ab", "ba"));
+
+        Assert.Empty(result.Places);
+    }
+
+    [Fact]
+    public void DiscoveredModelSerialisesAsBpmn20()
+    {
+        var xml = Mine(Log("abd", "acd")).ToSuperBpmn().ToBpmn20("Orders").ToXmlString();
+
+        var doc = XDocument.Parse(xml);
+        Assert.Equal(Bpmn + "definitions", doc.Root!.Name);
+        var process = doc.Root.Element(Bpmn + "process")!;
+        Assert.Equal(new[] { "a", "b", "c", "d" }, process.Elements(Bpmn + "task").Select(t => (string)t.Attribute("name")!).Order());
+        Assert.Single(process.Elements(Bpmn + "startEvent"));
+        Assert.Single(process.Elements(Bpmn + "endEvent"));
+        Assert.Equal(2, process.Elements(Bpmn + "exclusiveGateway").Count());
+
+        var ids = process.Elements().Select(e => (string?)e.Attribute("id")).ToHashSet();
+        var flows = process.Elements(Bpmn + "sequenceFlow").ToList();
+        Assert.NotEmpty(flows);
+        Assert.All(flows, f => Assert.Contains((string)f.Attribute("sourceRef")!, ids));
+        Assert.All(flows, f => Assert.Contains((string)f.Attribute("targetRef")!, ids));
+
+        var participant = doc.Root.Element(Bpmn + "collaboration")!.Element(Bpmn + "participant")!;
+        Assert.Equal("Orders", (string)participant.Attribute("name")!);
+        Assert.Equal((string)process.Attribute("id")!, (string)participant.Attribute("processRef")!);
+        var plane = doc.Root.Element(BpmnDi + "BPMNDiagram")!.Element(BpmnDi + "BPMNPlane")!;
+        Assert.Equal(flows.Count, plane.Elements(BpmnDi + "BPMNEdge").Count());
+        Assert.Equal(process.Elements().Count() - flows.Count + 1, plane.Elements(BpmnDi + "BPMNShape").Count());
+    }
+}
