@@ -896,8 +896,6 @@ public class ValdetorOracleOdbcConnector : ValdetorTransformConnectorBase, ITran
 /// </summary>
 public interface ITransformConnectorCopilot
 {
-	public CopilotRunResult CreateCopilotExploratoryBaseknowledge(string workingDir);
-
 	public CopilotRunResult CreateCopilotTableInfo(string filePath, string tableName);
 
 }
