@@ -1,7 +1,6 @@
 using System.Linq;
 using valdetor.Engine.Model;
 using valdetor.Engine.Types;
-using valdetor.Engine.Types.Names;
 
 namespace valdetor.Engine.Standards.AccountsPayable
 {

@@ -1,5 +1,4 @@
 using System;
-using valdetor.Engine.ProcessDefinition;
 
 namespace valdetor.Engine.Standards.Manufacturing
 {

@@ -1,4 +1,3 @@
-using valdetor.Engine.ProcessDefinition;
 
 namespace valdetor.Engine.Standards.ValdetorDataExtractions
 {

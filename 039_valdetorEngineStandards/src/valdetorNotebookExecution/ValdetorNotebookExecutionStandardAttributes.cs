@@ -1,6 +1,5 @@
 using System;
 using valdetor.Engine.Model;
-using valdetor.Engine.ProcessDefinition;
 using valdetor.Engine.Types;
 using System.Linq;
 
