@@ -1,6 +1,5 @@
 namespace valdetor.Engine.Blocks
 {
-    using valdetor.Engine.Blocks.Execution;
     using valdetor.Engine.FilterAndCalculator;
     using valdetor.Engine.Helpers;
     using valdetor.Engine.Model.Super;

@@ -1,5 +1,4 @@
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Engine.FilterAndCalculator.Calculator.Case;
 using valdetor.Engine.FilterAndCalculator.Calculator.Database;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.Model.Super;

@@ -2,8 +2,6 @@ using valdetor.Engine.Blocks.Selectors;
 using valdetor.Engine.FilterAndCalculator;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
-using valdetor.Engine.Model.Block;
-using valdetor.Engine.Model.Notebook;
 using Newtonsoft.Json;
 using valdetor.SuperLogging;
 using System;

@@ -1,4 +1,3 @@
-using valdetor.Engine.Model.Block;
 
 namespace valdetor.Engine.Blocks
 {

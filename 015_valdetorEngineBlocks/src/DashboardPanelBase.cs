@@ -1,6 +1,5 @@
 using valdetor.Engine.FilterAndCalculator;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Model.Dasboard;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

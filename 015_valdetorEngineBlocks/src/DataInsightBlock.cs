@@ -1,5 +1,4 @@
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Engine.Model.Block;
 using Newtonsoft.Json;
 using valdetor.Engine.Helpers;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Types.Enums;
 using valdetor.SuperLogging;
 using Newtonsoft.Json;
 
