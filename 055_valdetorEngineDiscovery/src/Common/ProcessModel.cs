@@ -47,6 +47,16 @@ namespace valdetor.Engine.Discovery.Common
         public string BpmnXml { get; set; }
 
         /// <summary>
+        /// Gets or sets whether building the process tree failed.
+        /// </summary>
+        public bool ProcessTreeGenerationFailed { get; set; }
+
+        /// <summary>
+        /// Gets or sets why building the process tree failed.
+        /// </summary>
+        public string ProcessTreeGenerationError { get; set; }
+
+        /// <summary>
         /// Gets or sets the algorithm used to discover this model.
         /// </summary>
         public DiscoveryAlgorithm Algorithm { get; set; }
