@@ -10,7 +10,7 @@ namespace valdetor.Engine.Discovery.AlphaMiner
     /// place for every maximal pair (A,B) with a→b for all a in A, b in B and A, B each free of
     /// mutual following.
     /// </summary>
-    public static class AlphaMinerAlgorithm
+    public static partial class AlphaMinerAlgorithm
     {
         public static AlphaResult Discover(ILog<string> log)
         {
