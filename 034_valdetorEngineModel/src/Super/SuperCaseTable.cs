@@ -1,5 +1,4 @@
 using valdetor.Engine.Types;
-using valdetor.SuperMath;
 using valdetor.SuperLogging;
 using valdetor.SuperWriter;
 using System;
@@ -126,33 +125,33 @@ namespace valdetor.Engine.Model.Super
             // The order of these calls fixes the order of calculated columns in ColumnList. Adding
             // a name twice makes the lookup loop below throw on the duplicate key.
             this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStart", "Case Start", TypeEnum.DateTime, "Time of the first activity in the case", SourceEnum.Case, DisplayFormatEnum.DateAndTime);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartYear", "Case Start Year", TypeEnum.Int32, "Year of the first activity in the case", SourceEnum.Case, DisplayFormatEnum.PlainNumber);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartYear", "Case Start Year", TypeEnum.Int32, "Year of the first activity in the case", SourceEnum.Case, DisplayFormatEnum.Number);
             this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseEnd", "Case End", TypeEnum.DateTime, "Time of the last activity in the case", SourceEnum.Case, DisplayFormatEnum.DateAndTime);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseDuration", "Case Duration", TypeEnum.TimeSpan, "Duration between the first and the last activity in the case", SourceEnum.Case, DisplayFormatEnum.WordDurationFormat);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~NumberOfActivities", "Number of Events", TypeEnum.Int32, "Number of activities in the case", SourceEnum.Case, DisplayFormatEnum.PlainNumber);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~NumberOfDistinctActivities", "Number of Activities", TypeEnum.Int32, @"Number of distinct activities in the case (repeated activities are not counted)", SourceEnum.Case, DisplayFormatEnum.PlainNumber);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ActivitiesUsed", "Activities Used", TypeEnum.String, "Alphabetically sorted list of activities in the case.", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~NumberOfResources", "Number of Resources", TypeEnum.Int32, @"Number of resources in the case. (Note: only when resource information is available)", SourceEnum.Case, DisplayFormatEnum.PlainNumber);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~FirstResource", "First Resource", TypeEnum.String, "First resource active in the case", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~LastResource", "Last Resource", TypeEnum.String, "Last resource active in the case", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartMonth", "Case Start Month", TypeEnum.String, "Case Start Month", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartMonthNumber", "Case Start Month Number", TypeEnum.Int32, "Case Start Month Number", SourceEnum.Case, DisplayFormatEnum.PlainNumber);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartDayNumber", "Case Start Day", TypeEnum.Int32, "Case Start Day", SourceEnum.Case, DisplayFormatEnum.PlainNumber);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartQuarter", "Case Start Quarter", TypeEnum.String, "Case Start Quarter", SourceEnum.Case, DisplayFormatEnum.PlainNumber);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseDuration", "Case Duration", TypeEnum.TimeSpan, "Duration between the first and the last activity in the case", SourceEnum.Case, DisplayFormatEnum.TimeSpan);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~NumberOfActivities", "Number of Events", TypeEnum.Int32, "Number of activities in the case", SourceEnum.Case, DisplayFormatEnum.Number);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~NumberOfDistinctActivities", "Number of Activities", TypeEnum.Int32, @"Number of distinct activities in the case (repeated activities are not counted)", SourceEnum.Case, DisplayFormatEnum.Number);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ActivitiesUsed", "Activities Used", TypeEnum.String, "Alphabetically sorted list of activities in the case.", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~NumberOfResources", "Number of Resources", TypeEnum.Int32, @"Number of resources in the case. (Note: only when resource information is available)", SourceEnum.Case, DisplayFormatEnum.Number);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~FirstResource", "First Resource", TypeEnum.String, "First resource active in the case", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~LastResource", "Last Resource", TypeEnum.String, "Last resource active in the case", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartMonth", "Case Start Month", TypeEnum.String, "Case Start Month", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartMonthNumber", "Case Start Month Number", TypeEnum.Int32, "Case Start Month Number", SourceEnum.Case, DisplayFormatEnum.Number);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartDayNumber", "Case Start Day", TypeEnum.Int32, "Case Start Day", SourceEnum.Case, DisplayFormatEnum.Number);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseStartQuarter", "Case Start Quarter", TypeEnum.String, "Case Start Quarter", SourceEnum.Case, DisplayFormatEnum.Number);
             this.AddCalculatedColumn(this._calculatedColumnList, "~calc~CaseWithRepetition", "Case With Repetition", TypeEnum.Boolean, "Case With Repetition", SourceEnum.Case, DisplayFormatEnum.YesNo);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~StartActivity", "Case Start Activity", TypeEnum.String, "The first activity in the case", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~EndActivity", "Case End Activity", TypeEnum.String, "The last activity in the case", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~Variant", "Variant", TypeEnum.String, "Variant with full activity names", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantName", "Variant Name", TypeEnum.String, @"Variant name specified by user", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantGroupName", "Variant GroupName", TypeEnum.String, @"Variant group name specified by user", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantDeviationNote", "Variant Deviation Note", TypeEnum.String, @"Deviation note explaining why this variant is non-conformant", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantColapsed", "Variant Colapsed", TypeEnum.String, "Variant with full activity names, repeats removed", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantRLE", "Variant RLE", TypeEnum.String, "Run-length encoded variant limited to 50 segments", SourceEnum.Case, DisplayFormatEnum.SingleLine);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~StartActivity", "Case Start Activity", TypeEnum.String, "The first activity in the case", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~EndActivity", "Case End Activity", TypeEnum.String, "The last activity in the case", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~Variant", "Variant", TypeEnum.String, "Variant with full activity names", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantName", "Variant Name", TypeEnum.String, @"Variant name specified by user", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantGroupName", "Variant GroupName", TypeEnum.String, @"Variant group name specified by user", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantDeviationNote", "Variant Deviation Note", TypeEnum.String, @"Deviation note explaining why this variant is non-conformant", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantColapsed", "Variant Colapsed", TypeEnum.String, "Variant with full activity names, repeats removed", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~VariantRLE", "Variant RLE", TypeEnum.String, "Run-length encoded variant limited to 50 segments", SourceEnum.Case, DisplayFormatEnum.Text);
             this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ConformanceIssue", "Conformance Issue", TypeEnum.Boolean, "Is this a conformance issue", SourceEnum.Case, DisplayFormatEnum.YesNo);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ConformanceIssueCount", "Conformance Issue Count", TypeEnum.Int32, "Count of conformance issues", SourceEnum.Case, DisplayFormatEnum.PlainNumber);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ConformanceIssueSeverity", "ConformanceIssueSeverity", TypeEnum.String, @"Max severity of the conformance issues for the case", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ConformanceVariant", "ConformanceVariance", TypeEnum.String, "Shows all the conformance issues as a DNA string", SourceEnum.Case, DisplayFormatEnum.SingleLine);
-            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ConformanceVariantGroup", "ConformanceVarianceGroup", TypeEnum.String, "Shows all the conformance issues as a group DNA string", SourceEnum.Case, DisplayFormatEnum.SingleLine);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ConformanceIssueCount", "Conformance Issue Count", TypeEnum.Int32, "Count of conformance issues", SourceEnum.Case, DisplayFormatEnum.Number);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ConformanceIssueSeverity", "ConformanceIssueSeverity", TypeEnum.String, @"Max severity of the conformance issues for the case", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ConformanceVariant", "ConformanceVariance", TypeEnum.String, "Shows all the conformance issues as a DNA string", SourceEnum.Case, DisplayFormatEnum.Text);
+            this.AddCalculatedColumn(this._calculatedColumnList, "~calc~ConformanceVariantGroup", "ConformanceVarianceGroup", TypeEnum.String, "Shows all the conformance issues as a group DNA string", SourceEnum.Case, DisplayFormatEnum.Text);
             this.AddCalculatedColumn(this._calculatedColumnList, "~calc~LongDuration", "Long Duration", TypeEnum.Boolean, "Is this case duration above average plus 1 stdev", SourceEnum.Case, DisplayFormatEnum.YesNo);
 
             // Fills the lookup only after every calculated column has been added to the list; a
