@@ -110,7 +110,7 @@ namespace valdetor.Installer
             var containerClient = blobServiceClient.GetBlobContainerClient(containerName);
 
             // List blobs in the specified directory
-            await foreach (var blobItem in containerClient.GetBlobsByHierarchyAsync(delimiter: "/", prefix: directoryPath.TrimEnd('/') + "/"))
+            await foreach (var blobItem in containerClient.GetBlobsByHierarchyAsync(BlobTraits.None, BlobStates.None, "/", directoryPath.TrimEnd('/') + "/", default))
             {
                 if (blobItem.IsBlob)
                 {
@@ -161,7 +161,7 @@ namespace valdetor.Installer
             var containerClient = blobServiceClient.GetBlobContainerClient(containerName);
 
             // List blobs in the specified directory
-            await foreach (var blobItem in containerClient.GetBlobsByHierarchyAsync(prefix: directoryPath))
+            await foreach (var blobItem in containerClient.GetBlobsByHierarchyAsync(BlobTraits.None, BlobStates.None, null, directoryPath, default))
             {
                 if (blobItem.IsBlob)
                 {

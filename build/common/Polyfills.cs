@@ -1,0 +1,155 @@
+// The .NET APIs the shared parts call that netstandard2.0 lacks, for the netstandard2.0 build only
+// (the net10.0 build has them). C# 14 extension members, so the callers' code stays as written.
+#if NETSTANDARD2_0
+using System.IO.Compression;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+
+namespace System
+{
+	internal static class NetStandardPolyfills
+	{
+		extension(ArgumentNullException)
+		{
+			public static void ThrowIfNull(object? argument, [CallerArgumentExpression("argument")] string? paramName = null)
+			{
+				if (argument is null) throw new ArgumentNullException(paramName);
+			}
+		}
+
+		extension(ArgumentException)
+		{
+			public static void ThrowIfNullOrWhiteSpace(string? argument, [CallerArgumentExpression("argument")] string? paramName = null)
+			{
+				if (argument is null) throw new ArgumentNullException(paramName);
+				if (string.IsNullOrWhiteSpace(argument)) throw new ArgumentException("The value cannot be an empty string or composed entirely of whitespace.", paramName);
+			}
+		}
+
+		extension(char)
+		{
+			public static bool IsAsciiHexDigit(char c) => (c >= '0' && c <= '9') || (c >= 'a' && c <= 'f') || (c >= 'A' && c <= 'F');
+		}
+
+		extension(string s)
+		{
+			public bool StartsWith(char value) => s.Length > 0 && s[0] == value;
+		}
+
+		extension(Convert)
+		{
+			public static string ToHexString(byte[] bytes) => BitConverter.ToString(bytes).Replace("-", "");
+		}
+
+		extension(File)
+		{
+			public static void Move(string sourceFileName, string destFileName, bool overwrite)
+			{
+				if (overwrite && File.Exists(destFileName)) File.Delete(destFileName);
+				File.Move(sourceFileName, destFileName);
+			}
+
+			public static Task WriteAllTextAsync(string path, string? contents, CancellationToken cancellationToken = default)
+				=> Task.Run(() => File.WriteAllText(path, contents), cancellationToken);
+		}
+
+		extension(ZipFile)
+		{
+			public static void ExtractToDirectory(string sourceArchiveFileName, string destinationDirectoryName, bool overwriteFiles)
+			{
+				if (!overwriteFiles) { ZipFile.ExtractToDirectory(sourceArchiveFileName, destinationDirectoryName); return; }
+				using var archive = ZipFile.OpenRead(sourceArchiveFileName);
+				var root = Path.GetFullPath(destinationDirectoryName);
+				foreach (var entry in archive.Entries)
+				{
+					var target = Path.GetFullPath(Path.Combine(root, entry.FullName));
+					if (!target.StartsWith(root, StringComparison.Ordinal)) throw new IOException($"Entry '{entry.FullName}' is outside the target directory.");
+					if (entry.Name.Length == 0) { Directory.CreateDirectory(target); continue; }
+					Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+					entry.ExtractToFile(target, true);
+				}
+			}
+		}
+
+		extension(SHA256)
+		{
+			public static async Task<byte[]> HashDataAsync(Stream source, CancellationToken cancellationToken = default)
+			{
+				using var sha = SHA256.Create();
+				var buffer = new byte[81920];
+				int read;
+				while ((read = await source.ReadAsync(buffer, 0, buffer.Length, cancellationToken).ConfigureAwait(false)) > 0)
+					sha.TransformBlock(buffer, 0, read, null, 0);
+				sha.TransformFinalBlock(buffer, 0, 0);
+				return sha.Hash!;
+			}
+		}
+
+		extension(Stream stream)
+		{
+			public ValueTask DisposeAsync() { stream.Dispose(); return default; }
+		}
+
+		extension(GC)
+		{
+			public static GCMemoryInfo GetGCMemoryInfo() => GCMemoryInfo.Read();
+		}
+	}
+
+	/// <summary>The machine's memory: GlobalMemoryStatusEx on Windows, /proc/meminfo elsewhere.</summary>
+	internal readonly struct GCMemoryInfo
+	{
+		public long TotalAvailableMemoryBytes { get; }
+		public long MemoryLoadBytes { get; }
+
+		GCMemoryInfo(long total, long used) { TotalAvailableMemoryBytes = total; MemoryLoadBytes = used; }
+
+		[StructLayout(LayoutKind.Sequential)]
+		struct MemoryStatusEx
+		{
+			public uint Length, MemoryLoad;
+			public ulong TotalPhys, AvailPhys, TotalPageFile, AvailPageFile, TotalVirtual, AvailVirtual, AvailExtendedVirtual;
+		}
+
+		[DllImport("kernel32.dll", SetLastError = true)]
+		static extern bool GlobalMemoryStatusEx(ref MemoryStatusEx buffer);
+
+		internal static GCMemoryInfo Read()
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+			{
+				var status = new MemoryStatusEx { Length = (uint)Marshal.SizeOf(typeof(MemoryStatusEx)) };
+				if (GlobalMemoryStatusEx(ref status))
+					return new GCMemoryInfo((long)status.TotalPhys, (long)(status.TotalPhys - status.AvailPhys));
+			}
+			else if (File.Exists("/proc/meminfo"))
+			{
+				long Kb(string key) => File.ReadLines("/proc/meminfo").Where(l => l.StartsWith(key + ":"))
+					.Select(l => long.Parse(l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]) * 1024).FirstOrDefault();
+				var total = Kb("MemTotal");
+				return new GCMemoryInfo(total, total - Kb("MemAvailable"));
+			}
+			return default;
+		}
+	}
+}
+
+namespace System.Collections.Generic
+{
+	/// <summary>
+	/// netstandard2.0 has no IReadOnlySet; this read-only view over a HashSet stands for it, and a HashSet
+	/// converts to it, as it does to the interface on .NET 5+.
+	/// </summary>
+	public sealed class IReadOnlySet<T> : IReadOnlyCollection<T>
+	{
+		readonly HashSet<T> _set;
+		IReadOnlySet(HashSet<T> set) { _set = set; }
+		public static implicit operator IReadOnlySet<T>(HashSet<T> set) => new IReadOnlySet<T>(set);
+		public int Count => _set.Count;
+		public bool Contains(T item) => _set.Contains(item);
+		public IEnumerator<T> GetEnumerator() => _set.GetEnumerator();
+		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+	}
+}
+#endif
