@@ -250,7 +250,7 @@ namespace valdetor.Studio.Types
         public static async Task<string> Sha256OfAsync(string path, CancellationToken cancellationToken)
         {
             // Other readers may open the file, but no writer, while it is hashed.
-            await using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+            using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
             var hash = await SHA256.HashDataAsync(stream, cancellationToken);
             return Convert.ToHexString(hash).ToLowerInvariant();
         }

@@ -8,8 +8,11 @@ using System.Security.Cryptography;
 
 namespace System
 {
-	internal static class NetStandardPolyfills
+	public static class NetStandardPolyfills
 	{
+		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<System.Diagnostics.ProcessStartInfo, ArgumentListCollection> ArgumentLists =
+			new System.Runtime.CompilerServices.ConditionalWeakTable<System.Diagnostics.ProcessStartInfo, ArgumentListCollection>();
+
 		extension(ArgumentNullException)
 		{
 			public static void ThrowIfNull(object? argument, [CallerArgumentExpression("argument")] string? paramName = null)
@@ -86,9 +89,10 @@ namespace System
 			}
 		}
 
-		extension(Stream stream)
+		extension(System.Diagnostics.ProcessStartInfo startInfo)
 		{
-			public ValueTask DisposeAsync() { stream.Dispose(); return default; }
+			/// <summary>The argument list; each change rewrites Arguments, quoted as the Windows command line parser reads it.</summary>
+			public System.Collections.ObjectModel.Collection<string> ArgumentList => ArgumentLists.GetValue(startInfo, s => new ArgumentListCollection(s));
 		}
 
 		extension(GC)
@@ -97,8 +101,34 @@ namespace System
 		}
 	}
 
+	public sealed class ArgumentListCollection : System.Collections.ObjectModel.Collection<string>
+	{
+		readonly System.Diagnostics.ProcessStartInfo _startInfo;
+		internal ArgumentListCollection(System.Diagnostics.ProcessStartInfo startInfo) { _startInfo = startInfo; }
+		protected override void InsertItem(int index, string item) { base.InsertItem(index, item); Write(); }
+		protected override void SetItem(int index, string item) { base.SetItem(index, item); Write(); }
+		protected override void RemoveItem(int index) { base.RemoveItem(index); Write(); }
+		protected override void ClearItems() { base.ClearItems(); Write(); }
+		void Write() => _startInfo.Arguments = string.Join(" ", this.Select(Quote));
+
+		static string Quote(string arg)
+		{
+			if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '\n', '"' }) < 0) return arg;
+			var sb = new System.Text.StringBuilder("\"");
+			for (var i = 0; i < arg.Length; i++)
+			{
+				var slashes = 0;
+				while (i < arg.Length && arg[i] == '\\') { slashes++; i++; }
+				if (i == arg.Length) { sb.Append('\\', slashes * 2); break; }
+				if (arg[i] == '"') sb.Append('\\', slashes * 2 + 1).Append('"');
+				else sb.Append('\\', slashes).Append(arg[i]);
+			}
+			return sb.Append('"').ToString();
+		}
+	}
+
 	/// <summary>The machine's memory: GlobalMemoryStatusEx on Windows, /proc/meminfo elsewhere.</summary>
-	internal readonly struct GCMemoryInfo
+	public readonly struct GCMemoryInfo
 	{
 		public long TotalAvailableMemoryBytes { get; }
 		public long MemoryLoadBytes { get; }

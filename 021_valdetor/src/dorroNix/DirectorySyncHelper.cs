@@ -26,9 +26,9 @@ namespace dorroNix
         /// Runs a one-off helper. Progress may be null, but syncErrors must not be, since copy
         /// failures are added to it.
         /// </summary>
-        public static async Task SyncDirectories(string sourceDirectory, string destinationDirectory, IEnumerable<string> excludedDirs, IEnumerable<string> excludedFiles, IProgress<string> progress, DirectorySyncErrors syncErrors)
+        public static async Task SyncDirectories(string sourceDirectory, string destinationDirectory, IEnumerable<string> excludedFolders = null, IEnumerable<string> excludedFiles = null, IProgress<string> progress = null, DirectorySyncErrors syncErrors = null)
         {
-            var instance = new DirectorySyncHelper(sourceDirectory, destinationDirectory, excludedDirs, excludedFiles);
+            var instance = new DirectorySyncHelper(sourceDirectory, destinationDirectory, excludedFolders ?? Array.Empty<string>(), excludedFiles ?? Array.Empty<string>());
             await instance.SyncronizeAsync(progress, syncErrors);
         }
 

@@ -49,10 +49,10 @@ namespace Microsoft.Web.Administration
 		public void Dispose() { }
 	}
 
-	public abstract class ElementBase
+	public abstract class ConfigurationElement
 	{
 		internal readonly XElement Element;
-		protected ElementBase(XElement element) { Element = element; }
+		protected ConfigurationElement(XElement element) { Element = element; }
 		protected string Get(string name) => (string)Element.Attribute(name);
 		protected void Set(string name, object value) => Element.SetAttributeValue(name, value);
 		protected XElement Child(string name) => Element.Element(name) ?? ServerManager.Add(Element, name);
@@ -60,11 +60,11 @@ namespace Microsoft.Web.Administration
 		protected static TimeSpan ParseTime(string value, TimeSpan fallback) => TimeSpan.TryParse(value, out var t) ? t : fallback;
 	}
 
-	public abstract class ElementList<T> : IEnumerable<T> where T : ElementBase
+	public abstract class ConfigurationElementCollectionBase<T> : IEnumerable<T> where T : ConfigurationElement
 	{
 		protected readonly XElement Parent;
 		readonly string _tag;
-		protected ElementList(XElement parent, string tag) { Parent = parent; _tag = tag; }
+		protected ConfigurationElementCollectionBase(XElement parent, string tag) { Parent = parent; _tag = tag; }
 		protected abstract T Wrap(XElement e);
 		protected IEnumerable<T> Items => Parent.Elements(_tag).Select(Wrap);
 		protected T AddNew(Action<XElement> fill) { var e = new XElement(_tag); fill(e); Parent.Add(e); return Wrap(e); }
@@ -80,7 +80,7 @@ namespace Microsoft.Web.Administration
 			new InvalidOperationException($"Cannot change the state of {what}: the IIS service (W3SVC) does not run on this machine.");
 	}
 
-	public class SiteCollection : ElementList<Site>
+	public class SiteCollection : ConfigurationElementCollectionBase<Site>
 	{
 		internal SiteCollection(XElement sites) : base(sites, "site") { }
 		protected override Site Wrap(XElement e) => new Site(e, Parent);
@@ -99,7 +99,7 @@ namespace Microsoft.Web.Administration
 		}
 	}
 
-	public class Site : ElementBase
+	public class Site : ConfigurationElement
 	{
 		readonly XElement _sites;
 		internal Site(XElement e, XElement sites) : base(e) { _sites = sites; }
@@ -113,20 +113,20 @@ namespace Microsoft.Web.Administration
 		public ObjectState Stop() => throw ServiceState.NoService($"site '{Name}'");
 	}
 
-	public class ApplicationDefaults : ElementBase
+	public class ApplicationDefaults : ConfigurationElement
 	{
 		internal ApplicationDefaults(XElement e) : base(e) { }
 		public string ApplicationPoolName { get => Get("applicationPool"); set => Set("applicationPool", value); }
 	}
 
-	public class ApplicationCollection : ElementList<Application>
+	public class ApplicationCollection : ConfigurationElementCollectionBase<Application>
 	{
 		internal ApplicationCollection(XElement site) : base(site, "application") { }
 		protected override Application Wrap(XElement e) => new Application(e);
 		public Application this[string path] => Items.FirstOrDefault(a => a.Path == path);
 	}
 
-	public class Application : ElementBase
+	public class Application : ConfigurationElement
 	{
 		internal Application(XElement e) : base(e) { }
 		public string Path { get => Get("path"); set => Set("path", value); }
@@ -134,21 +134,21 @@ namespace Microsoft.Web.Administration
 		public VirtualDirectoryCollection VirtualDirectories => new VirtualDirectoryCollection(Element);
 	}
 
-	public class VirtualDirectoryCollection : ElementList<VirtualDirectory>
+	public class VirtualDirectoryCollection : ConfigurationElementCollectionBase<VirtualDirectory>
 	{
 		internal VirtualDirectoryCollection(XElement app) : base(app, "virtualDirectory") { }
 		protected override VirtualDirectory Wrap(XElement e) => new VirtualDirectory(e);
 		public VirtualDirectory this[string path] => Items.FirstOrDefault(v => v.Path == path);
 	}
 
-	public class VirtualDirectory : ElementBase
+	public class VirtualDirectory : ConfigurationElement
 	{
 		internal VirtualDirectory(XElement e) : base(e) { }
 		public string Path { get => Get("path"); set => Set("path", value); }
 		public string PhysicalPath { get => Get("physicalPath"); set => Set("physicalPath", value); }
 	}
 
-	public class BindingCollection : ElementList<Binding>
+	public class BindingCollection : ConfigurationElementCollectionBase<Binding>
 	{
 		internal BindingCollection(XElement bindings) : base(bindings, "binding") { }
 		protected override Binding Wrap(XElement e) => new Binding(e);
@@ -165,7 +165,7 @@ namespace Microsoft.Web.Administration
 			});
 	}
 
-	public class Binding : ElementBase
+	public class Binding : ConfigurationElement
 	{
 		internal Binding(XElement e) : base(e) { }
 		public string Protocol { get => Get("protocol"); set => Set("protocol", value); }
@@ -184,7 +184,7 @@ namespace Microsoft.Web.Administration
 		}
 	}
 
-	public class ApplicationPoolCollection : ElementList<ApplicationPool>
+	public class ApplicationPoolCollection : ConfigurationElementCollectionBase<ApplicationPool>
 	{
 		internal ApplicationPoolCollection(XElement pools) : base(pools, "add") { }
 		protected override ApplicationPool Wrap(XElement e) => new ApplicationPool(e);
@@ -192,7 +192,7 @@ namespace Microsoft.Web.Administration
 		public ApplicationPool Add(string name) => AddNew(e => e.SetAttributeValue("name", name));
 	}
 
-	public class ApplicationPool : ElementBase
+	public class ApplicationPool : ConfigurationElement
 	{
 		internal ApplicationPool(XElement e) : base(e) { }
 		public string Name { get => Get("name"); set => Set("name", value); }
@@ -208,7 +208,7 @@ namespace Microsoft.Web.Administration
 		public ObjectState Recycle() => throw ServiceState.NoService($"application pool '{Name}'");
 	}
 
-	public class ProcessModel : ElementBase
+	public class ProcessModel : ConfigurationElement
 	{
 		internal ProcessModel(XElement e) : base(e) { }
 		public ProcessModelIdentityType IdentityType { get => ParseEnum(Get("identityType"), ProcessModelIdentityType.ApplicationPoolIdentity); set => Set("identityType", value); }
@@ -217,13 +217,13 @@ namespace Microsoft.Web.Administration
 		public TimeSpan IdleTimeout { get => ParseTime(Get("idleTimeout"), TimeSpan.FromMinutes(20)); set => Set("idleTimeout", value.ToString()); }
 	}
 
-	public class Recycling : ElementBase
+	public class Recycling : ConfigurationElement
 	{
 		internal Recycling(XElement e) : base(e) { }
 		public PeriodicRestart PeriodicRestart => new PeriodicRestart(Element.Element("periodicRestart") ?? ServerManager.Add(Element, "periodicRestart"));
 	}
 
-	public class PeriodicRestart : ElementBase
+	public class PeriodicRestart : ConfigurationElement
 	{
 		internal PeriodicRestart(XElement e) : base(e) { }
 		public TimeSpan Time { get => ParseTime(Get("time"), TimeSpan.FromHours(29)); set => Set("time", value.ToString()); }

@@ -11,7 +11,7 @@ namespace valdetor.Installer
         /// Returns the process id of a running service, read from "sc queryex"; zero when the
         /// service has no process or the query cannot be run.
         /// </summary>
-        private static int GetServiceProcessId(string serviceName)
+        public static int GetServiceProcessId(string serviceName)
         {
             try
             {
