@@ -6,8 +6,9 @@ namespace valdetor.Studio.Types;
 /// </summary>
 public enum DockerDesktopState
 {
-    NotInstalled,
+    Missing,
     NotRunning,
     Running,
-    NeedsReopen
+    NeedsReopen,
+    Unknown
 }
