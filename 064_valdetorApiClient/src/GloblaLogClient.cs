@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using RestSharp;
 using valdetor.Api.Dto;
 using valdetor.Api.Dto.GlobalLog;
+using valdetor.Engine.StudioApi;
 using valdetor.SuperLogging;
 
 namespace valdetor.Api.Client;

@@ -2,6 +2,7 @@ using LicenseSpring;
 using valdetor.SuperLogging;
 using Newtonsoft.Json;
 using valdetor.Engine.Licensing;
+using valdetor.Authorization;
 
 namespace valdetor.Engine.StudioApi;
 

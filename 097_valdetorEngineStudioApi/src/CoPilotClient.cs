@@ -1,5 +1,6 @@
 using RestSharp;
 using valdetor.Engine.StudioApi.Models.Copilot;
+using valdetor.Api.Client.Models;
 using valdetor.SuperLogging;
 using Newtonsoft.Json;
 using valdetor.Engine.Helpers;

@@ -1,6 +1,7 @@
 using System;
 using valdetor.Engine.Licensing;
 using valdetor.Engine.StudioApi.Models.Copilot;
+using valdetor.Api.Client.Models;
 using RestSharp;
 using RestSharp.Authenticators;
 
@@ -13,9 +14,9 @@ namespace valdetor.Engine.StudioApi
     public class ValdetorApiClient
     {
         /// <summary>
-        /// The configured ApiBaseUrl wins; the fallback is used only while it is null.
+        /// The configured ApiBaseUrl (the one startup sets) wins; the fallback is used only while it is null.
         /// </summary>
-        protected static string BaseUrl => CyraNexStaticInfo.ApiBaseUrl ?? "https://api.process-platform.example/";
+        protected static string BaseUrl => valdetor.Studio.Types.CyraNexStaticInfo.ApiBaseUrl ?? "https://api.process-platform.example/";
 
         public ValdetorApiClient()
         {

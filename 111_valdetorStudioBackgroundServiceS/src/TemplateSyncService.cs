@@ -200,7 +200,7 @@ for (int index = 0; index < templatesToInsert.Count; index++)
 		/// <summary>
 		/// Downloads a complete template from the server and inserts it into the local database.
 		/// </summary>
-		private async Task<bool> DownloadAndInsertTemplate(Api.Dto.ValdetorGlobalTemplateInfo serverTemplate)
+		private async Task<bool> DownloadAndInsertTemplate(valdetor.Api.Dto.ValdetorGlobalTemplateInfo serverTemplate)
 		{
 			// Failures return false rather than throwing, so one bad template does not stop the
 			// caller's loop.
@@ -275,7 +275,7 @@ for (int index = 0; index < templatesToInsert.Count; index++)
 		/// <summary>
 		/// Downloads and updates an existing local template with server data.
 		/// </summary>
-		private async Task<bool> DownloadAndUpdateTemplate(Api.Dto.ValdetorGlobalTemplateInfo serverTemplate)
+		private async Task<bool> DownloadAndUpdateTemplate(valdetor.Api.Dto.ValdetorGlobalTemplateInfo serverTemplate)
 		{
 			try
 			{

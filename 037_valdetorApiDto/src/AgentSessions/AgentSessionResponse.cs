@@ -1,4 +1,3 @@
-using valdetor.Data.Entity;
 using System;
 
 namespace valdetor.Api.Dto.AgentSessions

@@ -119,7 +119,7 @@ public class BlobService : IBlobService
 
         // With "/" as delimiter only direct children of the prefix are walked; entries for virtual
         // subfolders have a null Blob, so Blob.Name would fail on them.
-        var pages = containerClient.GetBlobsByHierarchyAsync(BlobTraits.None, BlobStates.None, "/", directory);
+        var pages = containerClient.GetBlobsByHierarchyAsync(BlobTraits.None, BlobStates.None, "/", directory, default);
 
         await foreach (var blobhierarchyItem in pages) items.Add(blobhierarchyItem.Blob.Name);
 
@@ -280,7 +280,7 @@ public class BlobService : IBlobService
             };
 
             await blobClient.UploadAsync(filePath, new BlobHttpHeaders { ContentType = filePath.GetContentType() },
-                default, progressHandler);
+                default, progressHandler: progressHandler);
         }
     }
 
@@ -308,7 +308,7 @@ public class BlobService : IBlobService
             };
 
             await blobClient.UploadAsync(stream, new BlobHttpHeaders { ContentType = fileName.GetContentType() },
-                default, progressHandler);
+                default, progressHandler: progressHandler);
         }
     }
 

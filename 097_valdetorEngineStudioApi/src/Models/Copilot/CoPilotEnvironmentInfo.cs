@@ -1,4 +1,4 @@
-namespace valdetor.Engine.StudioApi.Models.Copilot
+namespace valdetor.Api.Client.Models
 {
 	/// <summary>
 	/// These snake_case fields match the same-named fields in CoPilotRunRequest, and each defaults
