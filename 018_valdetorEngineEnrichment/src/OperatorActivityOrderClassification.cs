@@ -3,10 +3,10 @@ using Newtonsoft.Json;
 using System.Linq;
 using Serilog;
 using valdetor.Engine.EnrichmentAPI;
-using Super = valdetor.Engine.Model.Super;
 using types = valdetor.Engine.Model;
 
 namespace valdetor.Engine.Enrichment;
+using Super = valdetor.Engine.Model.Super;
 
 /// <summary>
 /// Marks events whose order within a case cannot be trusted, per event and per case; runs every

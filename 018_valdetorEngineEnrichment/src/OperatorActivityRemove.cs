@@ -3,11 +3,11 @@ using System.Linq;
 using Newtonsoft.Json;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.EnrichmentAPI;
-using Super = valdetor.Engine.Model.Super;
 
 using valdetor.SuperLogging;
 
 namespace valdetor.Engine.Enrichment;
+using Super = valdetor.Engine.Model.Super;
 
 /// <summary>
 /// Drops every event of one activity from all cases and rebuilds the case view.

@@ -1,11 +1,11 @@
 using System;
 using Newtonsoft.Json;
 using valdetor.Engine.EnrichmentAPI;
-using Super = valdetor.Engine.Model.Super;
 
 using Serilog;
 
 namespace valdetor.Engine.Enrichment;
+using Super = valdetor.Engine.Model.Super;
 
 /// <summary>
 /// Hides each event that equals any earlier event in the same case, keeping only the first

@@ -6,10 +6,10 @@ using System.Linq;
 using Serilog;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.EnrichmentAPI;
-using Super = valdetor.Engine.Model.Super;
 using types = valdetor.Engine.Model;
 
 namespace valdetor.Engine.Enrichment;
+using Super = valdetor.Engine.Model.Super;
 
 /// <summary>
 /// Merges repeated events of one activity into the first of them, hiding the rest and storing how
