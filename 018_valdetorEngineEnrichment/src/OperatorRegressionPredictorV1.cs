@@ -6,7 +6,6 @@ using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Standards.Attribute.Model.Calculator;
 using valdetor.Engine.SuperMath;
 using valdetor.Engine.Types;
 using valdetor.SuperLogging;

@@ -1,7 +1,6 @@
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Standards.OrderToCash;
-using valdetor.Engine.Standards.Procure;
 using System;
 using System.Linq;
 

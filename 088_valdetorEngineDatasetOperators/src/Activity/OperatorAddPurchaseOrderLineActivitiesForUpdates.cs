@@ -3,7 +3,6 @@ using valdetor.Engine.Enrichment;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Standards.Activity.Table;
 using valdetor.Engine.Standards.ProcureToPay;
 using System.Linq;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using valdetor.Engine.DatasetOperatorsAPI;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Engine.Statistics;
 using valdetor.Engine.Types;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;

@@ -1,9 +1,7 @@
 using System;
-using valdetor.Engine.DatasetOperatorsAPI;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Engine.Statistics;
 using valdetor.Engine.Types;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;

@@ -1,6 +1,5 @@
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Infrastructure;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;

@@ -1,7 +1,6 @@
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Infrastructure;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;

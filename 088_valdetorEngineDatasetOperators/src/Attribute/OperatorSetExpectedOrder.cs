@@ -1,4 +1,3 @@
-using valdetor.Engine.DatasetOperatorAddString;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;

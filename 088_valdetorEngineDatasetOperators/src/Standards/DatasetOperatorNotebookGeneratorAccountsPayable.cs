@@ -1,7 +1,6 @@
 using valdetor.Engine.DatasetOperators.Activity;
 using valdetor.Engine.DatasetOperators.Attribute;
 using valdetor.Engine.EnrichmentAPI;
-using valdetor.Engine.FilterAndCalculator.Operators;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
 using valdetor.Engine.Types;

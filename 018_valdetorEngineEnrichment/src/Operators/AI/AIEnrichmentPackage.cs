@@ -1,4 +1,3 @@
-using valdetor.Engine.Discovery.Python;
 using valdetor.Engine.Python;
 
 

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using valdetor.Engine.DatasetOperators.ProcessPerformance;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
