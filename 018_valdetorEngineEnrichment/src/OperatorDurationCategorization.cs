@@ -60,7 +60,7 @@ namespace valdetor.Engine.Enrichment
 
             SuperColumn? column = log.GetColumn(AttributeName);
             ArgumentNullException.ThrowIfNull(column, "column");
-            if (column.DataType != valdetor_type.TimeSpan)
+            if (column.DataType != TypeEnum.TimeSpan)
                 return log;
 
             // All three thresholds at zero means none were given, and they are then derived from
@@ -75,9 +75,9 @@ namespace valdetor.Engine.Enrichment
             // The result column goes into the same table as the source, case or event, so each row
             // can hold its own category.
             if (column.Source == SourceEnum.Case)
-                log.CaseTable.AddColumnLater(NewAttributeName, valdetor_type.String, false, SuperColumnType.AttributeMustBeOneOfValueList, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.AttributeMustBeOneOfValueList, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
             else
-                log.EventTable.AddColumnLater(NewAttributeName, valdetor_type.String, false, SuperColumnType.AttributeMustBeOneOfValueList, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.AttributeMustBeOneOfValueList, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
 
             ExecuteTimeSpan(log, column);
 
@@ -154,7 +154,7 @@ namespace valdetor.Engine.Enrichment
             var column = log.GetColumn(attributeName);
             if (column != null)
             {
-                if (column.DataType != valdetor_type.TimeSpan)
+                if (column.DataType != TypeEnum.TimeSpan)
                     throw new ArgumentException("Column: " + attributeName + " is not a TimeSpan column");
             }
 
@@ -187,9 +187,9 @@ namespace valdetor.Engine.Enrichment
                 // The 20th, 80th and 90th percentiles become the Fast, Normal and Slow bounds.
                 // About 20% of the values fall in Fast, 60% in Normal, 10% in Slow and 10% in
                 // Extreme.
-                var fastValue = validDurations.Percentile(0.2);
-                var normalValue = validDurations.Percentile(0.8);
-                var slowValue = validDurations.Percentile(0.9);
+                var fastValue = SuperStatistics.Percentile(validDurations, 0.2);
+                var normalValue = SuperStatistics.Percentile(validDurations, 0.8);
+                var slowValue = SuperStatistics.Percentile(validDurations, 0.9);
 
                 // If any percentile has no value, all three thresholds stay at zero. Then every
                 // non-negative duration above zero is Extreme, and the next run tries to derive
@@ -205,7 +205,7 @@ namespace valdetor.Engine.Enrichment
             return (fast, normal, slow);
         }
 
-        public static SuperColumn[] GetValidColumns(SuperLog log) => (from column in log.GetAllColumns() where column.Hidden == false && column.DataType == valdetor_type.TimeSpan select column).ToArray();
+        public static SuperColumn[] GetValidColumns(SuperLog log) => (from column in log.GetAllColumns() where column.Hidden == false && column.DataType == TypeEnum.TimeSpan select column).ToArray();
 
         public void LoadSettingsFromText(string text)
         {

@@ -245,7 +245,7 @@ namespace valdetor.Engine.Enrichment.AutoML
             }
 
             // Note for even temporal distribution
-            if (stats.TemporalBias == TemporalDistribution.Even)
+            if (stats.TemporalBias == TemporalDistribution.EvenlyDistributed)
             {
                 reasons.Add("Evenly distributed over time - suitable for walk-forward validation.");
             }

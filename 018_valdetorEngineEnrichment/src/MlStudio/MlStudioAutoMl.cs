@@ -664,7 +664,7 @@ namespace valdetor.Engine.Enrichment.MlStudio
 							Capacity = iters * leaves,
 							Factory = (ctx, view, n) => ctx.MulticlassClassification.Trainers.OneVersusAll(
 								ctx.BinaryClassification.Trainers.LightGbm("MultiLabel", "Features", null, leaves, 5, lr, n),
-								"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCountPerClass: 1000000000,
+								"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCount: 1000000000,
 								useProbabilities: true).Fit(view),
 						});
 
@@ -679,7 +679,7 @@ namespace valdetor.Engine.Enrichment.MlStudio
 							Capacity = iters * leaves,
 							Factory = (ctx, view, n) => ctx.MulticlassClassification.Trainers.OneVersusAll(
 								ctx.BinaryClassification.Trainers.FastTree("MultiLabel", "Features", null, leaves, n, 5, lr),
-								"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCountPerClass: 1000000000,
+								"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCount: 1000000000,
 								useProbabilities: true).Fit(view),
 						});
 
@@ -693,7 +693,7 @@ namespace valdetor.Engine.Enrichment.MlStudio
 						Capacity = iters * leaves,
 						Factory = (ctx, view, n) => ctx.MulticlassClassification.Trainers.OneVersusAll(
 							ctx.BinaryClassification.Trainers.FastForest("MultiLabel", "Features", null, leaves, n, 5),
-							"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCountPerClass: 1000000000,
+							"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCount: 1000000000,
 							useProbabilities: true).Fit(view),
 					});
 
@@ -718,11 +718,11 @@ namespace valdetor.Engine.Enrichment.MlStudio
 				Grid("SdcaMaximumEntropy", hasIterKnob: true, sdca, cap: 4, seed, salt: 5),
 				SingleHyper("OvA(SgdCalibrated)", hasIterKnob: true, "default", (ctx, view, n) => ctx.MulticlassClassification.Trainers.OneVersusAll(
 					ctx.BinaryClassification.Trainers.SgdCalibrated("MultiLabel", "Features", null, n, 0.01, 1e-6f),
-					"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCountPerClass: 1000000000,
+					"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCount: 1000000000,
 					useProbabilities: true).Fit(view)),
 				SingleHyper("OvA(AveragedPerceptron)", hasIterKnob: true, "default", (ctx, view, n) => ctx.MulticlassClassification.Trainers.OneVersusAll(
 					ctx.BinaryClassification.Trainers.AveragedPerceptron("MultiLabel", "Features", learningRate: 1f, l2Regularization: 0f, numberOfIterations: n),
-					"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCountPerClass: 1000000000,
+					"MultiLabel", imputeMissingLabelsAsNegative: false, maximumCalibrationExampleCount: 1000000000,
 					useProbabilities: true).Fit(view)),
 				Grid("LbfgsMaximumEntropy", hasIterKnob: false, maxent, cap: 4, seed, salt: 6),
 				SingleHyper("NaiveBayes", hasIterKnob: false, "default", (ctx, view, _) => ctx.MulticlassClassification.Trainers.NaiveBayes("MultiLabel", "Features").Fit(view)),
@@ -1402,11 +1402,11 @@ namespace valdetor.Engine.Enrichment.MlStudio
 					score = CrossValidateConfig(featureSet.Views.Eval, featureSet.SubDataset, featureSet.SubTrain, featureSet.SubTest, hyper.Factory, iterations, guaranteed);
 					configSeconds = (DateTime.UtcNow - scoringStart).TotalSeconds;
 					// On cancellation, a cell that already has a score from another setting stays
-					// Done; otherwise it goes back to Pending, so it does not stay stuck in
+					// Done; otherwise it goes back to NotRun, so it does not stay stuck in
 					// Training.
 					if (_ct.IsCancellationRequested)
 					{
-						cell.Status = cell.HasScore ? MlStudioCellStatus.Done : MlStudioCellStatus.Pending;
+						cell.Status = cell.HasScore ? MlStudioCellStatus.Done : MlStudioCellStatus.NotRun;
 						return;
 					}
 				}
@@ -1419,7 +1419,7 @@ namespace valdetor.Engine.Enrichment.MlStudio
 
 				if (score == null)
 				{
-					cell.Status = cell.HasScore ? MlStudioCellStatus.Done : MlStudioCellStatus.Pending;
+					cell.Status = cell.HasScore ? MlStudioCellStatus.Done : MlStudioCellStatus.NotRun;
 					return;
 				}
 

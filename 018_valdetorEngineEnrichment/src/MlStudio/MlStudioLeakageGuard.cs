@@ -640,7 +640,7 @@ namespace valdetor.Engine.Enrichment.MlStudio
         private static int[] ClassificationTarget(MlStudioDataset dataset, int[] rows, out int classCount, out string description)
         {
             description = "'" + dataset.TargetName + "'";
-            return dataset.Task != MlStudioTaskType.BinaryClassification
+            return dataset.Task != MlStudioTaskType.Binary
                 ? ClassIds(dataset, rows, out classCount)
                 : BinaryClasses(dataset, rows, out classCount, out description);
         }
