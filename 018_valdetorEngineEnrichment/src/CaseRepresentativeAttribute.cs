@@ -154,7 +154,7 @@ namespace valdetor.Engine.Enrichment
 						return result6;
 					}
 					break;
-				case TypeEnum.Float:
+				case TypeEnum.Single:
 					if (float.TryParse($"{newValue}", out var result5))
 					{
 						return result5;

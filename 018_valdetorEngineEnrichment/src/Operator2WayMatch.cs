@@ -90,7 +90,7 @@ namespace valdetor.Engine.Enrichment
             // existing column instead of failing on a duplicate name.
             if ( ! log.CaseTable.HasColumn(NewAttributeName))
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.Bool, false, valdetor.Engine.Model.SuperColumnType.Calculated, null, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Both);
+                log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.Boolean, false, valdetor.Engine.Model.SuperColumnType.Calculated, null, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Both);
             }
 
             // A null difference name turns off the difference column entirely; only the boolean
@@ -180,7 +180,7 @@ namespace valdetor.Engine.Enrichment
         {
             // Only visible numeric event columns are offered, matching what the value comparison
             // can handle.
-            return log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int || column.DataType == TypeEnum.Long || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Float) && ! column.Hidden).Select(column => column.ColumnName).ToArray();
+            return log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Single) && ! column.Hidden).Select(column => column.ColumnName).ToArray();
         }
 
 

@@ -34,7 +34,7 @@ public class OperatorActivityOrderClassification : IEnrichmentOperator
         
         // add attributes to casetable
         log.CaseTable.AddColumnLater(uncertainEventOrderColumnName, types.TypeEnum.Boolean, false, types.SuperColumnType.CustomColumn, null, null, uncertainEventOrderColumnName, Types.DisplayFormatEnum.BooleanDefault2);
-        log.CaseTable.AddColumnLater(uncertainEventOrderCountColumnName, types.TypeEnum.Integer, false, types.SuperColumnType.CustomColumn, null, null, uncertainEventOrderCountColumnName, Types.DisplayFormatEnum.IntegerDefault);
+        log.CaseTable.AddColumnLater(uncertainEventOrderCountColumnName, types.TypeEnum.Int32, false, types.SuperColumnType.CustomColumn, null, null, uncertainEventOrderCountColumnName, Types.DisplayFormatEnum.IntegerDefault);
         log.CaseTable.AddColumnLater(uncertainEventOrderCategoryColumnName, types.TypeEnum.String, false, types.SuperColumnType.CustomColumn, null, null, uncertainEventOrderCategoryColumnName, Types.DisplayFormatEnum.AttributeDefault);
         
         // Reset every event first so flags from an earlier run do not survive; the category column

@@ -72,13 +72,13 @@ namespace valdetor.Engine.Enrichment
 
             // The result is a whole number unless any source column is floating point, in which
             // case the whole sum becomes floating point.
-            TypeEnum resultType = TypeEnum.Long;
+            TypeEnum resultType = TypeEnum.Int64;
             foreach (string columnName in AttributeNames)
             {
                 SuperColumn superColumn = log.CaseTable.GetColumn(columnName);
                 // A name not present in the case table gives a column that is dereferenced here,
                 // so every listed attribute must exist.
-                if (superColumn.DataType == TypeEnum.Double || superColumn.DataType == TypeEnum.Float)
+                if (superColumn.DataType == TypeEnum.Double || superColumn.DataType == TypeEnum.Single)
                 {
                     resultType = TypeEnum.Double;
                 }
@@ -99,7 +99,7 @@ namespace valdetor.Engine.Enrichment
                 caseView = FilterList.Execute(log.CaseView);
             }
 
-            if (resultType == TypeEnum.Long)
+            if (resultType == TypeEnum.Int64)
             {
                 // now we do the calculations
                 foreach (var caseRow in caseView.Rows)
@@ -150,7 +150,7 @@ namespace valdetor.Engine.Enrichment
         /// <returns></returns>
         public static string[] GetValidAttributeNames(SuperCaseView caseView)
         {
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Float || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int || column.DataType == TypeEnum.Long) && !column.Hidden).Select(column => column.ColumnName).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Single || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64) && !column.Hidden).Select(column => column.ColumnName).ToArray();
         }
 
         /// <summary>

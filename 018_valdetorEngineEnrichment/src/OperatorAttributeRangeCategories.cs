@@ -52,7 +52,7 @@ namespace valdetor.Engine.Enrichment
             // Only numeric and duration columns can be banded. Any other type leaves the log
             // unchanged, without an error.
             if (column.DataType == TypeEnum.Double ||
-                column.DataType == TypeEnum.Decimal ||
+                column.DataType == TypeEnum.Double ||
                 column.DataType == TypeEnum.Int32 ||
                 column.DataType == TypeEnum.Int64 ||
                 column.DataType == TypeEnum.TimeSpan)
@@ -79,7 +79,6 @@ namespace valdetor.Engine.Enrichment
             switch (column.DataType)
             {
                 case TypeEnum.Double:
-                case TypeEnum.Decimal:
                 case TypeEnum.Int32:
                 case TypeEnum.Int64:
                     ExecuteDouble(log, column);
@@ -243,7 +242,7 @@ namespace valdetor.Engine.Enrichment
         {
             return log.GetAllColumns().Where(column => !column.Hidden &&
                  (column.DataType == TypeEnum.Double ||
-                 column.DataType == TypeEnum.Decimal ||
+                 column.DataType == TypeEnum.Double ||
                  column.DataType == TypeEnum.Int32 ||
                  column.DataType == TypeEnum.Int64 ||
                 column.DataType == TypeEnum.TimeSpan)).ToArray();

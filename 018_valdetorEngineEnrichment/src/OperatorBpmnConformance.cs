@@ -321,7 +321,7 @@ namespace valdetor.Engine.Enrichment
             {
                 log.CaseTable.AddColumnLater(
                     ConformanceStatusColumnName,
-                    Engine.Model.TypeEnum.StringType,
+                    Engine.Model.TypeEnum.String,
                     false,
                     SuperColumnType.EnrichedByOperator,
                     null, null,
@@ -333,7 +333,7 @@ namespace valdetor.Engine.Enrichment
             {
                 log.CaseTable.AddColumnLater(
                     DeviationsColumnName,
-                    Engine.Model.TypeEnum.StringType,
+                    Engine.Model.TypeEnum.String,
                     false,
                     SuperColumnType.EnrichedByOperator,
                     null, null,

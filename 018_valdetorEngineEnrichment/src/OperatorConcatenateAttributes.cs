@@ -195,8 +195,8 @@ namespace valdetor.Engine.Enrichment
             // attributes by name.
             return ((SuperTable)caseView.CaseTable).ColumnList.Where(column =>
                 (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Boolean ||
-                column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Money ||
-                column.DataType == TypeEnum.Decimal || column.DataType == TypeEnum.Double) &&
+                column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double ||
+                column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double) &&
                 column.Hidden == false).ToArray();
         }
 

@@ -53,7 +53,7 @@ namespace valdetor.Engine.Enrichment
             // case set to false, so a later hit only has to switch it to true.
             if (log.CaseTable.HasColumn(RuleGroupName) == false)
             {
-                log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Bool, false, SuperColumnType.CalculatedColumn, null, null,
+                log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null,
                     RuleGroupName, DisplayFormatEnum.CheckMark);
 
                 foreach (var c in log.CaseView.Rows)
@@ -70,7 +70,7 @@ namespace valdetor.Engine.Enrichment
                 string columnName = RuleGroupName + ": " + activityName;
                 if (log.CaseTable.HasColumn(columnName) == false)
                 {
-                    log.CaseTable.AddColumnLater(columnName, TypeEnum.Bool, false, SuperColumnType.CalculatedColumn, null, null,
+                    log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null,
                         columnName, DisplayFormatEnum.CheckMark);
 
                     foreach (var c in log.CaseView.Rows)

@@ -49,7 +49,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (log.CaseTable.HasColumn(RuleName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleName, TypeEnum.Bool, false, SuperColumnType.CalculatedColumn, null, null, RuleName, DisplayFormatEnum.CheckMark);
+                    log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null, RuleName, DisplayFormatEnum.CheckMark);
 
                     foreach (var c in log.CaseView.Rows)
                     {
@@ -62,7 +62,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (log.CaseTable.HasColumn(RuleGroupName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Bool, false, SuperColumnType.CalculatedColumn, null, null, RuleGroupName, DisplayFormatEnum.CheckMark);
+                    log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null, RuleGroupName, DisplayFormatEnum.CheckMark);
 
                     foreach (var c in log.CaseView.Rows)
                     {

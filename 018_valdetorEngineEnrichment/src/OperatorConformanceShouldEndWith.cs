@@ -56,7 +56,7 @@ namespace valdetor.Engine.Enrichment
 
             if (log.CaseTable.HasColumn(RuleName) == false)
             {
-                log.CaseTable.AddColumnLater(RuleName, TypeEnum.Bool, false, SuperColumnType.CalculatedColumn, null, null, RuleName, DisplayFormatEnum.CheckMark);
+                log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null, RuleName, DisplayFormatEnum.CheckMark);
                 foreach (var c in log.CaseView.Rows)
                 {
                     c.SetValue(RuleName, false);

@@ -49,7 +49,7 @@ namespace valdetor.Engine.Enrichment
 
 			if (!log.EventTable.HasColumn(DefaultExpectedOrderColumnName))
 			{
-				log.EventTable.AddColumnLater(DefaultExpectedOrderColumnName, TypeEnum.Int, false, SuperColumnType.CalculatedValue, null, null, DefaultExpectedOrderColumnName, Types.DisplayFormatEnum.IntegerFormat);
+				log.EventTable.AddColumnLater(DefaultExpectedOrderColumnName, TypeEnum.Int32, false, SuperColumnType.CalculatedValue, null, null, DefaultExpectedOrderColumnName, Types.DisplayFormatEnum.IntegerFormat);
 			}
 
 			log.EventTable.ExpectedOrderColumnName = DefaultExpectedOrderColumnName;

@@ -157,7 +157,7 @@ namespace valdetor.Engine.Enrichment
 
             // The two activity names are recorded as the source of the new attribute, and a
             // sentinel name is recorded as it stands.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Duration, false, SuperColumnType.ActivityDuration,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.ActivityDuration,
                 new string[] { "ActivityTime" }, new string[] { FirstActivityName, SecondActivityName }, NewAttributeName,
                 DisplayFormatEnum.Clock);
 
@@ -214,7 +214,7 @@ namespace valdetor.Engine.Enrichment
 
             // Build array of source attributes for lineage tracking
             var allActivityNames = FirstActivityNames.Concat(SecondActivityNames).ToArray();
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Duration, false, SuperColumnType.ActivityDuration,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.ActivityDuration,
                 new string[] { "ActivityTime" }, allActivityNames, NewAttributeName,
                 DisplayFormatEnum.Clock);
 
@@ -492,7 +492,7 @@ namespace valdetor.Engine.Enrichment
             var list = new List<TimeSpan>();
             var list2 = new List<SuperCaseRow>();
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Duration, false, SuperColumnType.ActivityDuration,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.ActivityDuration,
                 new string[] { "ActivityTime" }, new string[] { FirstActivityName, SecondActivityName }, NewAttributeName,
                 DisplayFormatEnum.Clock);
 

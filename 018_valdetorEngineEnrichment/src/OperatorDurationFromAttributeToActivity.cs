@@ -140,11 +140,11 @@ namespace valdetor.Engine.Enrichment
             }
             else if (AllowFractionalPeriods)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Float, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.FloatValue);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.FloatValue);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.INT32, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var row in filteredCaseView.Rows)

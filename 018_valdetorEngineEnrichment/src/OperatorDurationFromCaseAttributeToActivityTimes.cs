@@ -131,11 +131,11 @@ namespace valdetor.Engine.Enrichment
             }
             else if (AllowFractionalPeriods)
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Float, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.FloatValue);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.FloatValue);
             }
             else
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.INT32, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var row in filteredCaseView.Rows)

@@ -72,14 +72,14 @@ namespace valdetor.Engine.Enrichment
                             {
                                 if (this.CreateGroupCountAttribute)
                                 {
-                                    log.CaseTable.AddColumnLater(groupsColumnName, TypeEnum.Int, false,
+                                    log.CaseTable.AddColumnLater(groupsColumnName, TypeEnum.Int32, false,
                                         SuperColumnType.CaseAttribute, null, null,
                                         groupsColumnName, DisplayFormatEnum.Numeric);
                                 }
 
                                 if (this.CreateBoolChangeAttribute)
                                 {
-                                    log.CaseTable.AddColumnLater(boolColumnName, TypeEnum.Bool, false,
+                                    log.CaseTable.AddColumnLater(boolColumnName, TypeEnum.Boolean, false,
                                         SuperColumnType.CaseAttribute, null, null,
                                         boolColumnName, DisplayFormatEnum.Logical);
                                 }
@@ -124,7 +124,7 @@ namespace valdetor.Engine.Enrichment
                         // left alone even when the group and bool columns are rebuilt.
                         if (CreateChangesCountAttribute && !log.CaseTable.HasColumn(changesColumnName))
                         {
-                            log.CaseTable.AddColumnLater(changesColumnName, TypeEnum.Int, false,
+                            log.CaseTable.AddColumnLater(changesColumnName, TypeEnum.Int32, false,
                                 SuperColumnType.CaseAttribute, null, null,
                                 changesColumnName, DisplayFormatEnum.Numeric);
 

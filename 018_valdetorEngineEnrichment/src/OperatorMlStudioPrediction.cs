@@ -306,7 +306,7 @@ namespace valdetor.Engine.Enrichment
                 // An existing column is reused as is, even if it was created with a different
                 // type.
                 log.CaseTable.AddColumnLater(outputColumn,
-                    isRegression ? TypeEnum.Real : TypeEnum.Discrete,
+                    isRegression ? TypeEnum.Double : TypeEnum.String,
                     false,
                     SuperColumnType.DateColumn,
                     null,
@@ -318,7 +318,7 @@ namespace valdetor.Engine.Enrichment
             if (!isRegression && !log.CaseTable.HasColumn(confidenceColumn))
             {
                 log.CaseTable.AddColumnLater(confidenceColumn,
-                    TypeEnum.Real,
+                    TypeEnum.Double,
                     false,
                     SuperColumnType.DateColumn,
                     null,

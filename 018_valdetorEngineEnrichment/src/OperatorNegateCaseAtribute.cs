@@ -67,8 +67,8 @@ namespace valdetor.Engine.Enrichment
                 return log; 
             }
 
-            var dataType = TypeEnum.boolean;
-            if (log.CaseTable.GetColumn(AttributeName).DataType != TypeEnum.boolean)
+            var dataType = TypeEnum.Boolean;
+            if (log.CaseTable.GetColumn(AttributeName).DataType != TypeEnum.Boolean)
             {
                 return log;
             }

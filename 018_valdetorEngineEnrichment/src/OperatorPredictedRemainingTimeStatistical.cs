@@ -74,7 +74,7 @@ namespace valdetor.Engine.Enrichment
             {
                 log.CaseTable.AddColumnLater(
                     NewAttributeName,
-                    TypeEnum.Time,
+                    TypeEnum.TimeSpan,
                     false,
                     SuperColumnType.ADDED_BY_ENRICHMENT,
                     new[] { "ActivityTime" },  // SourceMetrics

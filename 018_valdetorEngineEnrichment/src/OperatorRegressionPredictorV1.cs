@@ -72,12 +72,12 @@ namespace valdetor.Engine.Enrichment
             }
             if (!log.CaseTable.HasColumn(NewAttributeName))
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Real, false, SuperColumnType.CalculatedColumn, InputAttributeNames, null, NewAttributeName, DisplayFormatEnum.NumberCustom);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.CalculatedColumn, InputAttributeNames, null, NewAttributeName, DisplayFormatEnum.NumberCustom);
             }
             var confidenceColumnName = NewAttributeName + " - Confidence";
             if (!log.CaseTable.HasColumn(confidenceColumnName))
             {
-                log.CaseTable.AddColumnLater(confidenceColumnName, TypeEnum.Real, false, SuperColumnType.CalculatedColumn, InputAttributeNames, null, confidenceColumnName, DisplayFormatEnum.NumberCustom);
+                log.CaseTable.AddColumnLater(confidenceColumnName, TypeEnum.Double, false, SuperColumnType.CalculatedColumn, InputAttributeNames, null, confidenceColumnName, DisplayFormatEnum.NumberCustom);
             }
             // A text column is always added so a prediction that used no model can save the algorithm name.
             var algorithmColumnName = NewAttributeName + " - Algorithm";
@@ -426,7 +426,7 @@ namespace valdetor.Engine.Enrichment
         /// </summary>
         public static string[] GetValidDependantAttributeName(SuperCaseView caseView)
         {
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Real || column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.Byte || column.DataType == TypeEnum.Long) && !column.Hidden).Select(column => column.ColumnName).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64) && !column.Hidden).Select(column => column.ColumnName).ToArray();
         }
 
         public static EnumAggregateFunction[] GetValidAggregateFunction(SuperCaseView caseView)

@@ -96,21 +96,21 @@ namespace valdetor.Engine.Enrichment
             // Defaults to Int when both columns are whole numbers; any floating-point column makes
             // the result Double, and two dates or two durations give a Time result. Mixed date and
             // number pairs fall back to Int.
-            TypeEnum resultType = TypeEnum.Int;
+            TypeEnum resultType = TypeEnum.Int32;
             // Both columns must exist; their types are read before any row is touched.
             SuperColumn column1 = log.CaseTable.GetColumn(ColumnName);
             SuperColumn column2 = log.CaseTable.GetColumn(MinusColumnName);
-            if (column1.DataType == TypeEnum.Double || column1.DataType == TypeEnum.Float || column2.DataType == TypeEnum.Double || column2.DataType == TypeEnum.Float)
+            if (column1.DataType == TypeEnum.Double || column1.DataType == TypeEnum.Single || column2.DataType == TypeEnum.Double || column2.DataType == TypeEnum.Single)
             {
                 resultType = TypeEnum.Double;
             }
-            else if (column1.DataType == TypeEnum.Date && column2.DataType == TypeEnum.Date)
+            else if (column1.DataType == TypeEnum.DateTime && column2.DataType == TypeEnum.DateTime)
             {
-                resultType = TypeEnum.Time;
+                resultType = TypeEnum.TimeSpan;
             }
-            else if (column1.DataType == TypeEnum.Time && column2.DataType == TypeEnum.Time)
+            else if (column1.DataType == TypeEnum.TimeSpan && column2.DataType == TypeEnum.TimeSpan)
             {
-                resultType = TypeEnum.Time;
+                resultType = TypeEnum.TimeSpan;
             }
             
 
@@ -131,7 +131,7 @@ namespace valdetor.Engine.Enrichment
 
 
             // now we do the calculations
-            if (resultType == TypeEnum.Int)
+            if (resultType == TypeEnum.Int32)
             {
                 foreach (var caseRow in caseView.Rows)
                 {
@@ -153,11 +153,11 @@ namespace valdetor.Engine.Enrichment
                     }
                 }
             }
-            else if (resultType == TypeEnum.Time)
+            else if (resultType == TypeEnum.TimeSpan)
             {
                 // Two dates subtract to a duration, for example the 5th minus the 2nd gives three
                 // days.
-                if ((column1.DataType == TypeEnum.Date) && (column2.DataType == TypeEnum.Date))
+                if ((column1.DataType == TypeEnum.DateTime) && (column2.DataType == TypeEnum.DateTime))
                 {
                     foreach (var caseRow in caseView.Rows)
                     {
@@ -177,7 +177,7 @@ namespace valdetor.Engine.Enrichment
                         }
                     }
                 }
-                else if ((column1.DataType == TypeEnum.Time) && (column2.DataType == TypeEnum.Time))
+                else if ((column1.DataType == TypeEnum.TimeSpan) && (column2.DataType == TypeEnum.TimeSpan))
                 {
                     foreach (var caseRow in caseView.Rows)
                     {
@@ -236,7 +236,7 @@ namespace valdetor.Engine.Enrichment
         {
             // Dates and times are offered as well as numbers, because this operator can subtract
             // them into durations.
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Float || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int || column.DataType == TypeEnum.Long || column.DataType == TypeEnum.Time || column.DataType == TypeEnum.Date) && !column.Hidden).Select(column => column.ColumnName).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Single || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.TimeSpan || column.DataType == TypeEnum.DateTime) && !column.Hidden).Select(column => column.ColumnName).ToArray();
         }
 
         /// <summary>

@@ -135,15 +135,15 @@ namespace valdetor.Engine.Enrichment
             {
                 // The activity name is recorded as the dependency of the new column, in the slot
                 // after the attribute dependencies, which stay null here.
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.duration, false, SuperColumnType.CustomColumn, null, [ActivityName], NewAttributeName, DisplayFormatEnum.TimeSpan_CompleteWithMilliseconds);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.CustomColumn, null, [ActivityName], NewAttributeName, DisplayFormatEnum.TimeSpan_CompleteWithMilliseconds);
             }
             else if (AllowFractionalPeriods)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.float32, false, SuperColumnType.CustomColumn, null, [ActivityName], NewAttributeName, DisplayFormatEnum.NumberWithDecimalTwoDigits);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.CustomColumn, null, [ActivityName], NewAttributeName, DisplayFormatEnum.NumberWithDecimalTwoDigits);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.int32, false, SuperColumnType.CustomColumn, null, [ActivityName], NewAttributeName, DisplayFormatEnum.NumberWithSeparator);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.CustomColumn, null, [ActivityName], NewAttributeName, DisplayFormatEnum.NumberWithSeparator);
             }
 
             // Every case row gets a value or an explicit null, so a rerun overwrites stale values
@@ -439,15 +439,15 @@ namespace valdetor.Engine.Enrichment
             {
                 // Here the source attribute is passed as the attribute dependency and the activity
                 // slot is null, the reverse of the activity-based operator.
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.duration, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.TimeSpan_CompleteWithMilliseconds);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.TimeSpan_CompleteWithMilliseconds);
             }
             else if (AllowFractionalPeriods)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.float32, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.NumberWithDecimalTwoDigits);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.NumberWithDecimalTwoDigits);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.int32, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.NumberWithSeparator);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.NumberWithSeparator);
             }
 
             foreach (var caseRow in log.CaseView.Rows)
@@ -546,7 +546,7 @@ namespace valdetor.Engine.Enrichment
         {
             // Only visible dateTime columns are offered, since Execute only uses values that cast
             // to DateTime.
-            return caseView.CaseTable.ColumnList.Where(column => column.DataType == TypeEnum.dateTime && !column.Hidden).Select(column => column.ColumnName).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => column.DataType == TypeEnum.DateTime && !column.Hidden).Select(column => column.ColumnName).ToArray();
         }
 
         /// <summary>
@@ -657,7 +657,7 @@ namespace valdetor.Engine.Enrichment
             if (string.IsNullOrEmpty(NewAttributeName)) { return log; }
 
             // The result column is added with no source dependencies, unlike the other operators.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.dateTime, false, SuperColumnType.CustomColumn, null, null, NewAttributeName, DisplayFormatEnum.DateShort);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.DateTime, false, SuperColumnType.CustomColumn, null, null, NewAttributeName, DisplayFormatEnum.DateShort);
 
             foreach (var caseRow in log.CaseView.Rows)
             {
@@ -687,7 +687,7 @@ namespace valdetor.Engine.Enrichment
         /// <param name="caseView">The case view</param>
         public static string[] GetValidAttributeName(SuperCaseView caseView)
         {
-            return caseView.CaseTable.ColumnList.Where(column => column.DataType == TypeEnum.dateTime && !column.Hidden).Select(column => column.ColumnName).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => column.DataType == TypeEnum.DateTime && !column.Hidden).Select(column => column.ColumnName).ToArray();
         }
 
         /// <summary>
@@ -699,7 +699,7 @@ namespace valdetor.Engine.Enrichment
         {
             // Only numeric, visible columns are offered, because Execute passes the value straight
             // to AddDays.
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.float64 || column.DataType == TypeEnum.float32 || column.DataType == TypeEnum.int32 || column.DataType == TypeEnum.int64) && !column.Hidden).Select(column => column.ColumnName).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Single || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64) && !column.Hidden).Select(column => column.ColumnName).ToArray();
         }
 
         /// <summary>

@@ -236,7 +236,7 @@ namespace valdetor.Engine.Enrichment
             {
                 log.CaseTable.AddColumnLater(
                     IsAnomalyColumnName,
-                    TypeEnum.Bool,
+                    TypeEnum.Boolean,
                     false,
                     SuperColumnType.CalculatedAttributeColumn,
                     null,

@@ -146,7 +146,7 @@ namespace valdetor.Engine.Enrichment
 					continue;
 
 				// Only string types
-				if (column.DataType != valdetor.Engine.Model.TypeEnum.STRING)
+				if (column.DataType != valdetor.Engine.Model.TypeEnum.String)
 					continue;
 
 				// Check if it's likely an ID column
@@ -190,7 +190,7 @@ namespace valdetor.Engine.Enrichment
 					continue;
 
 				var isNumeric = IsNumericType(column.DataType);
-				var isCategorical = column.DataType == valdetor.Engine.Model.TypeEnum.STRING;
+				var isCategorical = column.DataType == valdetor.Engine.Model.TypeEnum.String;
 				var isLikelyId = IsLikelyIdColumn(columnName);
 				// This walks every case row for each column, so the cost grows with columns times
 				// cases.
@@ -283,10 +283,10 @@ namespace valdetor.Engine.Enrichment
 		/// </summary>
 		private static bool IsNumericType(valdetor.Engine.Model.TypeEnum dataType)
 		{
-			return dataType == valdetor.Engine.Model.TypeEnum.INTEGER ||
-				dataType == valdetor.Engine.Model.TypeEnum.BIGINT ||
-				dataType == valdetor.Engine.Model.TypeEnum.LONGINTEGER ||
-				dataType == valdetor.Engine.Model.TypeEnum.DOUBLE;
+			return dataType == valdetor.Engine.Model.TypeEnum.Int32 ||
+				dataType == valdetor.Engine.Model.TypeEnum.Int64 ||
+				dataType == valdetor.Engine.Model.TypeEnum.Int64 ||
+				dataType == valdetor.Engine.Model.TypeEnum.Double;
 		}
 
 		/// <summary>
@@ -360,8 +360,8 @@ namespace valdetor.Engine.Enrichment
 					continue;
 
 				// Check for string or boolean type
-				if (column.DataType != valdetor.Engine.Model.TypeEnum.STRING &&
-					column.DataType != valdetor.Engine.Model.TypeEnum.BOOLEAN)
+				if (column.DataType != valdetor.Engine.Model.TypeEnum.String &&
+					column.DataType != valdetor.Engine.Model.TypeEnum.Boolean)
 					continue;
 
 				var lowerName = columnName.ToLowerInvariant();

@@ -89,7 +89,7 @@ namespace valdetor.Engine.Enrichment
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
                 log.CaseTable.AddColumnLater(NewAttributeName,
-                                                    TypeEnum.Timespan,
+                                                    TypeEnum.TimeSpan,
                                                     false,
                                                     SuperColumnType.DurationAttributeColumn,
                                                     new string[] { AttributeNameFirst, AttributeNameLast },
@@ -102,7 +102,7 @@ namespace valdetor.Engine.Enrichment
                 if (AllowFractionalPeriods)
                 {
                     log.CaseTable.AddColumnLater(NewAttributeName,
-                                                    TypeEnum.Number,
+                                                    TypeEnum.Double,
                                                     false,
                                                     SuperColumnType.DurationAttributeColumn,
                                                     new string[] { AttributeNameFirst, AttributeNameLast },
@@ -114,7 +114,7 @@ namespace valdetor.Engine.Enrichment
                 {
                     // we should round to an integer
                     log.CaseTable.AddColumnLater(NewAttributeName,
-                                                    TypeEnum.Integer,
+                                                    TypeEnum.Int32,
                                                     false,
                                                     SuperColumnType.DurationAttributeColumn,
                                                     new string[] { AttributeNameFirst, AttributeNameLast },

@@ -73,7 +73,7 @@ namespace valdetor.Engine.Enrichment
                 return;
             }
 
-            if (column.DataType == Engine.Model.TypeEnum.StringType)
+            if (column.DataType == Engine.Model.TypeEnum.String)
             {
                 if (column.Source == SourceEnum.Case)
                 {

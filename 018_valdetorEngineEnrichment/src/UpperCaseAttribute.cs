@@ -53,7 +53,7 @@ namespace valdetor.Engine.Enrichment
             var column = log.GetColumn(AttributeName);
             // Only string columns are converted. Any other data type is left alone without raising
             // an error.
-            if (column != null && column.DataType == TypeEnum.StringType)
+            if (column != null && column.DataType == TypeEnum.String)
             {
                 foreach (var row in log.CaseView.Rows)
                 {
@@ -79,7 +79,7 @@ namespace valdetor.Engine.Enrichment
         /// </summary>
         public static string[] GetValidAttributeName(SuperCaseView caseView)
         {
-            return caseView.CaseTable.ColumnList.Where(column => column.DataType == Engine.Model.TypeEnum.StringType && column.Hidden == false).Select(column => column.ColumnName).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => column.DataType == Engine.Model.TypeEnum.String && column.Hidden == false).Select(column => column.ColumnName).ToArray();
         }
 
         /// <summary>

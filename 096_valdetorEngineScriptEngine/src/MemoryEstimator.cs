@@ -77,12 +77,12 @@ namespace valdetor.Engine.ScriptEngine
                 case TypeEnum.Boolean: size = sizeof(Int32); break;
                 case TypeEnum.DateTime: size = sizeof(Int64); break;
                 case TypeEnum.Double: size = sizeof(Double) + sizeof(Int32); break;
-                case TypeEnum.Float: size = sizeof(Byte) + sizeof(Int32); break;
-                case TypeEnum.Integer: size = sizeof(Int64); break;
-                case TypeEnum.Long: size = sizeof(Int64) + sizeof(Int32); break;
+                case TypeEnum.Single: size = sizeof(Byte) + sizeof(Int32); break;
+                case TypeEnum.Int32: size = sizeof(Int64); break;
+                case TypeEnum.Int64: size = sizeof(Int64) + sizeof(Int32); break;
                 case TypeEnum.String: size = sizeof(Int64) + sizeof(Int32); break;
 
-                case TypeEnum.Time: size = sizeof(Int64) + sizeof(Int32); break;
+                case TypeEnum.TimeSpan: size = sizeof(Int64) + sizeof(Int32); break;
                 default:
                     throw (new ArgumentException("Unknown data type"));
             }

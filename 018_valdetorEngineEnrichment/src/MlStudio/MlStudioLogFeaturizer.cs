@@ -131,11 +131,11 @@ namespace valdetor.Engine.Enrichment.MlStudio
             // seconds.
             return dataType switch
             {
-                TypeEnum.INT => true,
-                TypeEnum.SINGLE => true,
-                TypeEnum.DOUBLE => true,
-                TypeEnum.LONG => true,
-                TypeEnum.DURATION => true,
+                TypeEnum.Int32 => true,
+                TypeEnum.Single => true,
+                TypeEnum.Double => true,
+                TypeEnum.Int64 => true,
+                TypeEnum.TimeSpan => true,
                 _ => false
             };
         }
@@ -147,8 +147,7 @@ namespace valdetor.Engine.Enrichment.MlStudio
         {
             return dataType switch
             {
-                TypeEnum.STRING => true,
-                TypeEnum.ENUM => true,
+                TypeEnum.String => true,
                 _ => false
             };
         }
@@ -324,23 +323,23 @@ namespace valdetor.Engine.Enrichment.MlStudio
 
             // The stored value must match the declared dtype exactly. For example, a long in an
             // INT column yields NaN, not a widened number.
-            if (dataType == TypeEnum.INT && value is int intValue)
+            if (dataType == TypeEnum.Int32 && value is int intValue)
             {
                 return intValue;
             }
-            if (dataType == TypeEnum.LONG && value is long longValue)
+            if (dataType == TypeEnum.Int64 && value is long longValue)
             {
                 return longValue;
             }
-            if (dataType == TypeEnum.SINGLE && value is float floatValue)
+            if (dataType == TypeEnum.Single && value is float floatValue)
             {
                 return floatValue;
             }
-            if (dataType == TypeEnum.DOUBLE && value is double doubleValue)
+            if (dataType == TypeEnum.Double && value is double doubleValue)
             {
                 return doubleValue;
             }
-            if (dataType == TypeEnum.DURATION && value is TimeSpan spanValue)
+            if (dataType == TypeEnum.TimeSpan && value is TimeSpan spanValue)
             {
                 // Fractional seconds are kept. For example, 1 minute 30.5 seconds gives 90.5.
                 return spanValue.TotalSeconds;

@@ -49,8 +49,8 @@ namespace valdetor.Engine.Enrichment.TimeZone
 			}
 
 			// Only source date columns are shifted; calculated ones are left as they are.
-			var caseColumnList = log.CaseTable.ColumnList.Where(p => p.DataType == TypeEnum.Date && !p.IsCalculated);
-			var eventColumnList = log.EventTable.ColumnList.Where(p => p.DataType == TypeEnum.Date && !p.IsCalculated);
+			var caseColumnList = log.CaseTable.ColumnList.Where(p => p.DataType == TypeEnum.DateTime && !p.IsCalculated);
+			var eventColumnList = log.EventTable.ColumnList.Where(p => p.DataType == TypeEnum.DateTime && !p.IsCalculated);
 			foreach (var caseRow in log.CaseView.Rows)
 			{
 				foreach (var caseColumn in caseColumnList)

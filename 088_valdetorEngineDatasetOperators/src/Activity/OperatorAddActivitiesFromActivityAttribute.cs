@@ -56,7 +56,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
             ArgumentNullException.ThrowIfNull(attributeColumn, nameof(attributeColumn));
 
             // we only operate on date type columns
-            if (attributeColumn.DataType != Model.TypeEnum.Date)
+            if (attributeColumn.DataType != Model.TypeEnum.DateTime)
             {
                 return log;
             }

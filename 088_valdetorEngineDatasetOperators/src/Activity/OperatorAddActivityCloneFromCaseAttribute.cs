@@ -86,7 +86,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
 
 			ArgumentNullException.ThrowIfNull(attributeColumn, nameof (attributeColumn));
 
-			if (attributeColumn.DataType != TypeEnum.Date)
+			if (attributeColumn.DataType != TypeEnum.DateTime)
 				return log;
 			if (attributeColumn.Source != SourceEnum.Attribute)
 				return log;

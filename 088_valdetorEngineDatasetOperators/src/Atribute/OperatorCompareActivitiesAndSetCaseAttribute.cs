@@ -49,7 +49,7 @@ namespace valdetor.Engine.DatasetOperators.Atribute
             // The new column is described by its own name; NewAttributeDescription is not used
             // here.
             log.CaseTable.AddColumnLater(NewAttributeName,
-                typeEnum: TypeEnum.Bool,
+                typeEnum: TypeEnum.Boolean,
                 hideInOutput: false,
                 columnType: SuperColumnType.Calculated,
                 inputColumnList: new string[] { AttributeName },

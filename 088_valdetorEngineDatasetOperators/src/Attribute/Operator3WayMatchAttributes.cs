@@ -207,9 +207,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         private static dynamic CastToType(double value, TypeEnum dataType) =>
             dataType switch
             {
-                TypeEnum.Integer => (int)value,
+                TypeEnum.Int32 => (int)value,
                 TypeEnum.Single => (float)value,
-                TypeEnum.Long => (long)value,
+                TypeEnum.Int64 => (long)value,
                 TypeEnum.Double => value,
                 _ => null,
             };

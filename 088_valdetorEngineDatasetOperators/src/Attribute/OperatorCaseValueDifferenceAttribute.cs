@@ -32,7 +32,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             var dataType = valueColumn.DataType;
             // Only the four numeric types pass; any other type stops the operator with an
             // exception rather than writing a column.
-            if (dataType != TypeEnum.Integer && dataType != TypeEnum.Float && dataType != TypeEnum.Long && dataType != TypeEnum.Double)
+            if (dataType != TypeEnum.Int32 && dataType != TypeEnum.Single && dataType != TypeEnum.Int64 && dataType != TypeEnum.Double)
             {
                 throw new ArgumentException($"OperatorCaseValueDifferenceAttribute - Not a valid data type: {valueColumn.DataType}");
             }
@@ -70,9 +70,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         {
             return dataType switch
             {
-                TypeEnum.Integer => (int)value,
-                TypeEnum.Float => (float)value,
-                TypeEnum.Long => (long)value,
+                TypeEnum.Int32 => (int)value,
+                TypeEnum.Single => (float)value,
+                TypeEnum.Int64 => (long)value,
                 TypeEnum.Double => value,
                 _ => null
             };

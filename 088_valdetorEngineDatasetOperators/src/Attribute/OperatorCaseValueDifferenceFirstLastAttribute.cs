@@ -30,7 +30,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             var valueColumn = log.EventTable.GetColumn(ValueAttributeName);
             var dataType = valueColumn.DataType;
             // Any non-numeric type ends the run without adding the column.
-            if (dataType != TypeEnum.Integer && dataType != TypeEnum.Float && dataType != TypeEnum.Long && dataType != TypeEnum.Double)
+            if (dataType != TypeEnum.Int32 && dataType != TypeEnum.Single && dataType != TypeEnum.Int64 && dataType != TypeEnum.Double)
             {
                 Log.Error($"OperatorCaseValueDifferenceAttribute - Not a valid data type: {valueColumn.DataType}");
                 return log;
@@ -66,9 +66,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         {
             return dataType switch
             {
-                TypeEnum.Integer => (int)value,
-                TypeEnum.Float => (float)value,
-                TypeEnum.Long => (long)value,
+                TypeEnum.Int32 => (int)value,
+                TypeEnum.Single => (float)value,
+                TypeEnum.Int64 => (long)value,
                 TypeEnum.Double => value,
                 _ => null
             };

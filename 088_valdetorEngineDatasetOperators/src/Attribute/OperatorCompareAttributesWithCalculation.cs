@@ -69,7 +69,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             {
                 var newColumn = log.CaseTable.AddColumnLater(
                     columnName: NewAttributeName,
-                    dataType: TypeEnum.Float,
+                    dataType: TypeEnum.Single,
                     columnType: SuperColumnType.CalculatedCaseColumn,
                     activities: null,
                     throwExceptionIfColumnAlreadyExists: false,
@@ -84,7 +84,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             {
                 var newColumn = log.EventTable.AddColumnLater(
                     columnName: NewAttributeName,
-                    dataType: TypeEnum.Float,
+                    dataType: TypeEnum.Single,
                     columnType: SuperColumnType.CalculatedCaseColumn,
                     activities: null,
                     throwExceptionIfColumnAlreadyExists: false,

@@ -46,7 +46,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             log.EventTable.AddColumnLater(
                 columnName: NewAttributeName,
-                dataType: TypeEnum.Float,
+                dataType: TypeEnum.Single,
                 columnType: SuperColumnType.CalculatedCaseColumn,
                 activities: null,
                 throwExceptionIfColumnAlreadyExists: false,

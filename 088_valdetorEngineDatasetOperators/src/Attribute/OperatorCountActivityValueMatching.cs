@@ -36,7 +36,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (!log.GetColumn(ColumnName).IsNumeric()) return log;
 
             // The source column and activity are passed along with the new column as its inputs.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Integer, false, SuperColumnType.Enrichment,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Enrichment,
                 new[] {ColumnName}, new[] {ActivityName}, NewAttributeName, DisplayFormatEnum.Default);
 
             foreach (var c in log.CaseView.Rows)

@@ -27,7 +27,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // Unlike the other operators, this one adds the column without checking that
             // POColumnName exists.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Integer, false, SuperColumnType.Enrichment,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Enrichment,
                 null, null, NewAttributeName, DisplayFormatEnum.Default);
 
             // Cases with a null PO value are left out of the grouping, so they are never assigned

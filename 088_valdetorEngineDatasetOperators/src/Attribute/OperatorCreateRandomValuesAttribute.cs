@@ -64,7 +64,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                     // The value is zero-padded to five digits, for example 42 becomes "String
                     // 00042".
                     return $"String {generator.Next(1, maxInt):00000}";
-                case TypeEnum.Integer:
+                case TypeEnum.Int32:
                     return generator.Next(1, maxInt);
                 case TypeEnum.DateTime:
                     // Dates fall between 1 and 2399 hours before the current local time, which is
@@ -72,17 +72,17 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                     return DateTime.Now - TimeSpan.FromHours(generator.Next(1, 2400));
                 case TypeEnum.Boolean:
                     return generator.NextDouble() > 0.5;
-                case TypeEnum.Decimal:
+                case TypeEnum.Single:
                     // Decimal columns receive a float here, not a System.Decimal.
                     return (float) (maxInt * generator.NextDouble());
-                case TypeEnum.Integer64:
+                case TypeEnum.Int64:
                     // Integer64 values stay within the Int32 range 1 to 9999.
                     return generator.Next(1, maxInt);
-                case TypeEnum.Real:
+                case TypeEnum.Double:
                     return maxInt * generator.NextDouble();
-                case TypeEnum.GUID:
+                case TypeEnum.Guid:
                     return Guid.NewGuid();
-                case TypeEnum.Timespan:
+                case TypeEnum.TimeSpan:
                     return TimeSpan.FromSeconds(generator.Next(1, maxInt));
                 default:
                     return null;

@@ -44,7 +44,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // is not checked.
             bool isNumeric = column1.DataType == column2.DataType;
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Logical, false, SuperColumnType.EnrichmentOperation, [ColumnName1, ColumnName2],
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.EnrichmentOperation, [ColumnName1, ColumnName2],
                 null, NewAttributeName, Types.DisplayFormatEnum.Logical);
 
             // Every case gets a value: null when either attribute is missing, false when the types

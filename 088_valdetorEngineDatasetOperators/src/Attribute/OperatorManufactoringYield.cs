@@ -32,7 +32,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         public SuperLog Execute(Model.Super.SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings)
         {
             log.CaseTable.AddColumnLater(NewAttributeName,
-                                TypeEnum.Decimal,
+                                TypeEnum.Double,
                                 false,
                                 SuperColumnType.CaseAttribute,
                                 new string[] { OrderedAttributeName },

@@ -69,10 +69,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                     // type, get no category.
                     switch (column.DataType)
                     {
-                        case TypeEnum.Integer:
+                        case TypeEnum.Int32:
                         case TypeEnum.Double:
-                        case TypeEnum.Long:
-                        case TypeEnum.Decimal:
+                        case TypeEnum.Int64:
                             days = (double)value;
                             break;
                         case TypeEnum.DateTime:

@@ -69,7 +69,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             else
             {
-                log.EventTable.AddColumnLater("ExpectedOrder", TypeEnum.Integer, false, SuperColumnType.CalculatedColumn, null, null, "ExpectedOrder", DisplayFormatEnum.Integer);
+                log.EventTable.AddColumnLater("ExpectedOrder", TypeEnum.Int32, false, SuperColumnType.CalculatedColumn, null, null, "ExpectedOrder", DisplayFormatEnum.Integer);
             }
             // The name is set on the table before the loop, which reads it back for every event.
             log.EventTable.ExpectedOrderColumnName = "ExpectedOrder";

@@ -25,7 +25,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
 		public SuperLog Execute(SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings)
 		{
-			TypeEnum dataType = TypeEnum.IntegerType;
+			TypeEnum dataType = TypeEnum.Int32;
 
 			var column = log.CaseTable.GetColumn(ColumnName);
 			// The event column whose values are summed over MinusActivityName's events before
@@ -34,20 +34,20 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
 			// A float or double on either side makes the result a float, and the float check runs
 			// first, so a date column against a float event column still takes the float path.
-			if (column.DataType == TypeEnum.FloatType || column.DataType == TypeEnum.DoubleType || p.DataType == TypeEnum.FloatType || p.DataType == TypeEnum.DoubleType)
+			if (column.DataType == TypeEnum.Single || column.DataType == TypeEnum.Double || p.DataType == TypeEnum.Single || p.DataType == TypeEnum.Double)
 			{
-				dataType = TypeEnum.FloatType;
+				dataType = TypeEnum.Single;
 			}
-			else if (column.DataType == TypeEnum.DateType || column.DataType == TypeEnum.TimeSpanType)
+			else if (column.DataType == TypeEnum.DateTime || column.DataType == TypeEnum.TimeSpan)
 			{
 				// A date or time span case column gives a time span result. Example: a case date
 				// of 10:00 minus a summed value of 08:30 gives 1:30.
-				dataType = TypeEnum.TimeSpanType;
+				dataType = TypeEnum.TimeSpan;
 			}
 
 			log.CaseTable.AddColumnLater(NewAttributeName, dataType, false, SuperColumnType.CustomColumn, new[] { ColumnName, MinusColumnName }, null, NewAttributeName, column.DisplayFormat);
 
-			if (dataType == TypeEnum.IntegerType)
+			if (dataType == TypeEnum.Int32)
 			{
 				foreach (var c in log.CaseView.Rows)
 				{
@@ -71,7 +71,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 					}
 				}
 			}
-			else if (dataType == TypeEnum.TimeSpanType)
+			else if (dataType == TypeEnum.TimeSpan)
 			{
 				foreach (var c in log.CaseView.Rows)
 				{

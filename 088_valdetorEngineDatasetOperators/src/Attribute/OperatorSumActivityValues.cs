@@ -36,20 +36,20 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
 		public SuperLog Execute(SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings)
 		{
-			TypeEnum dataType = TypeEnum.IntegerType;
+			TypeEnum dataType = TypeEnum.Int32;
 
 			var column = log.EventTable.GetColumn(ColumnName);
 
 			// Only float and double columns take the float path. Every other type is cast to long,
 			// so values that cannot be cast that way fail.
-			if (column.DataType == TypeEnum.FloatType || column.DataType == TypeEnum.DoubleType)
+			if (column.DataType == TypeEnum.Single || column.DataType == TypeEnum.Double)
 			{
-				dataType = TypeEnum.FloatType;
+				dataType = TypeEnum.Single;
 			}
 
 			log.CaseTable.AddColumnLater(NewAttributeName, dataType, false, SuperColumnType.CustomColumn, new[] { ColumnName }, new[] { ActivityName }, NewAttributeName, Types.DisplayFormatEnum.DecimalNumber_0_0);
 
-			if (dataType == TypeEnum.IntegerType)
+			if (dataType == TypeEnum.Int32)
 			{
 				foreach (var i in log.CaseView.Rows)
 				{

@@ -59,12 +59,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             else if (AllowFractionalPeriods)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Float, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
                     null, NewAttributeName, DisplayFormatEnum.Float2Decimal);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Integer, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
                     null, NewAttributeName, DisplayFormatEnum.Float0Decimal);
             }
 

@@ -47,7 +47,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             else
             {
                 // All numeric durations are stored as Float, shown with no decimals.
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Float, false, SuperColumnType.Calculated, new[] { ActivityAttributeNameFirst, ActivityAttributeNameLast },
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, new[] { ActivityAttributeNameFirst, ActivityAttributeNameLast },
                     null, NewAttributeName, DisplayFormatEnum.Float0Decimal);
             }
 

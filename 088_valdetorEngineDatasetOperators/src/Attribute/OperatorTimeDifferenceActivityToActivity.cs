@@ -42,7 +42,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Float, false, SuperColumnType.Calculated, null,
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, null,
                     null, NewAttributeName, DisplayFormatEnum.Float0Decimal);
             }
 

@@ -47,7 +47,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Float, false, SuperColumnType.Calculated, new[] { AttributeName },
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, new[] { AttributeName },
                     null, NewAttributeName, DisplayFormatEnum.Float2Decimal);
             }
 

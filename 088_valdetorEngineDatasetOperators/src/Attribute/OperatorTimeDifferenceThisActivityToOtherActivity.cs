@@ -47,7 +47,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             else
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Float, false, SuperColumnType.Calculated, null,
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, null,
                     null, NewAttributeName, DisplayFormatEnum.Float0Decimal);
             }
 

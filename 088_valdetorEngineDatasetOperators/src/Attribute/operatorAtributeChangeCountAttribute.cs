@@ -56,10 +56,10 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The event flag column is created as well as the case count column, and both list the
             // attribute and activity as their source.
-            log.EventTable.AddColumnLater(NewEventAttributeName, TypeEnum.Bool, false, SuperColumnType.DerivedAttribute, new string[] { AttributeName },
+            log.EventTable.AddColumnLater(NewEventAttributeName, TypeEnum.Boolean, false, SuperColumnType.DerivedAttribute, new string[] { AttributeName },
                 new string[] { Activity }, NewEventAttributeName, DisplayFormatEnum.BooleanYesNo);
 
-            log.CaseTable.AddColumnLater(NewCaseAttributeName, TypeEnum.Integer, false, SuperColumnType.DerivedAttribute, new string[] { AttributeName },
+            log.CaseTable.AddColumnLater(NewCaseAttributeName, TypeEnum.Int32, false, SuperColumnType.DerivedAttribute, new string[] { AttributeName },
                 new string[] { Activity }, NewCaseAttributeName, DisplayFormatEnum.AutomaticInteger);
 
             foreach (var caseRow in log.CaseView.Rows)

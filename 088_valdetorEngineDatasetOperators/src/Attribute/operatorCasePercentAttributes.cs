@@ -42,10 +42,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // Only the numerator's type is checked; the denominator is checked only for existence.
             switch (numeratorColumn.DataType)
             {
-                case TypeEnum.Integer:
-                case TypeEnum.Float:
+                case TypeEnum.Int32:
+                case TypeEnum.Single:
                 case TypeEnum.Double:
-                case TypeEnum.Decimal:
                     break;
 
                 default:
@@ -54,7 +53,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             var sourceColumns = new string[] { NumeratorColumnName, DenominatorColumnName };
 
-            var newPercentColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Decimal, false, SuperColumnType.DerivedAttribute, sourceColumns, null, NewAttributeName, DisplayFormatEnum.Decimal);
+            var newPercentColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.DerivedAttribute, sourceColumns, null, NewAttributeName, DisplayFormatEnum.Decimal);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -167,7 +167,7 @@ public class OperatorAICasePrediction : IEnrichmentOperator
                                     caseRow.SetValue(NewPredictionColumn.ColumnName, predictionValue);
                                 }
                                 break;
-                            case TypeEnum.Int:
+                            case TypeEnum.Int32:
                                 // Values that fail to parse leave that case's cell unset and stop
                                 // nothing.
                                 if (int.TryParse(predictionValue, out var intValue))
@@ -175,19 +175,19 @@ public class OperatorAICasePrediction : IEnrichmentOperator
                                     caseRow.SetValue(NewPredictionColumn.ColumnName, intValue);
                                 }
                                 break;
-                            case TypeEnum.Float:
+                            case TypeEnum.Single:
                                 if (float.TryParse(predictionValue, out var floatValue))
                                 {
                                     caseRow.SetValue(NewPredictionColumn.ColumnName, floatValue);
                                 }
                                 break;
-                            case TypeEnum.Long:
+                            case TypeEnum.Int64:
                                 if (long.TryParse(predictionValue, out var longValue))
                                 {
                                     caseRow.SetValue(NewPredictionColumn.ColumnName, longValue);
                                 }
                                 break;
-                            case TypeEnum.Timespan:
+                            case TypeEnum.TimeSpan:
                                 // The value is read as whole seconds, so "90" becomes 00:01:30;
                                 // fractional text such as "1.5" fails to parse and is dropped.
                                 if (long.TryParse(predictionValue, out var timespanValue))
@@ -472,15 +472,15 @@ if __name__ == ""__main__"":
             case TypeEnum.String:
                 randomValues = "['Random1', 'Random2', 'Random3']";
                 break;
-            case TypeEnum.Int:
-            case TypeEnum.Long:
-            case TypeEnum.Timespan:
+            case TypeEnum.Int32:
+            case TypeEnum.Int64:
+            case TypeEnum.TimeSpan:
                 randomValues = "[0, 1, 2]";
                 break;
             case TypeEnum.Boolean:
                 randomValues = "[True, False]";
                 break;
-            case TypeEnum.Float:
+            case TypeEnum.Single:
             case TypeEnum.Double:
                 randomValues = "[0.3, 1.3, 2.3]";
                 break;
@@ -599,8 +599,8 @@ if __name__ == ""__main__"":
                 {
                     if (column.DataType == TypeEnum.String
                         || column.DataType == TypeEnum.Boolean
-                        || column.DataType == TypeEnum.Int
-                        || column.DataType == TypeEnum.Long)
+                        || column.DataType == TypeEnum.Int32
+                        || column.DataType == TypeEnum.Int64)
                     {
                         if (column.ColumnName != caseView.CaseTable.CaseIdColumnName)
                         {
@@ -618,11 +618,11 @@ if __name__ == ""__main__"":
             {
                 if (!column.Hidden)
                 {
-                    if (column.DataType == TypeEnum.Int
-                        || column.DataType == TypeEnum.Long
-                        || column.DataType == TypeEnum.Float
+                    if (column.DataType == TypeEnum.Int32
+                        || column.DataType == TypeEnum.Int64
+                        || column.DataType == TypeEnum.Single
                         || column.DataType == TypeEnum.Double
-                        || column.DataType == TypeEnum.Timespan)
+                        || column.DataType == TypeEnum.TimeSpan)
                     {
                         if (column.ColumnName != caseView.CaseTable.CaseIdColumnName)
                         {

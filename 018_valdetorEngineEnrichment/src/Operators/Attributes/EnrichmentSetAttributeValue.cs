@@ -165,7 +165,7 @@ namespace valdetor.Engine.Enrichment.Operators.Attributes
                             // is Bool
                              column.DataType == TypeEnum.Boolean ||
                             // is float
-                             column.DataType == TypeEnum.Float ||
+                             column.DataType == TypeEnum.Single ||
                              column.DataType == TypeEnum.TimeSpan) &&
                              //isHidden == false
                              (column.Hidden == false)))

@@ -67,9 +67,9 @@ namespace valdetor.Engine.Enrichment.Operators.Lookup
                 return log;
 
             // add check to make sure it is numeric
-            if (numericAttribute.DataType != TypeEnum.Long &&
+            if (numericAttribute.DataType != TypeEnum.Int64 &&
                 numericAttribute.DataType != TypeEnum.Double &&
-                numericAttribute.DataType != TypeEnum.Integer &&
+                numericAttribute.DataType != TypeEnum.Int32 &&
                 numericAttribute.DataType != TypeEnum.DateTime)
                 {
                 return log;
@@ -85,7 +85,7 @@ namespace valdetor.Engine.Enrichment.Operators.Lookup
             // An existing column with this name is reused, so running the operator again
             // overwrites labels only on cases that match the current filter.
             if (!log.CaseTable.HasColumn(NewAttributeName))
-                log.CaseTable.AddColumnLater (NewAttributeName, TypeEnum.Text, calculationNeeded: false, columnType: SuperColumnType.CalculatedColumn, referencedColumns: null, parameters: null, label: NewAttributeName, displayFormat: DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater (NewAttributeName, TypeEnum.String, calculationNeeded: false, columnType: SuperColumnType.CalculatedColumn, referencedColumns: null, parameters: null, label: NewAttributeName, displayFormat: DisplayFormatEnum.Text);
 
             foreach(var caseRow in filteredCaseView.Rows)
             { 
@@ -177,7 +177,7 @@ namespace valdetor.Engine.Enrichment.Operators.Lookup
         public static string[] GetValidAttributeName(SuperCaseView caseView)
         {
             return caseView.CaseTable.ColumnList.Where(column => 
-                                            (column.DataType == TypeEnum.Long || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Integer || column.DataType == TypeEnum.DateTime) &&
+                                            (column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.DateTime) &&
                                             column.Hidden == false).Select(column => column.ColumnName).ToArray();
         }
 

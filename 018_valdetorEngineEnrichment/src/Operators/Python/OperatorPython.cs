@@ -455,10 +455,10 @@ if 'event_table' in locals() and not event_table.empty:
                 case TypeEnum.String:
                     return "object";
 
-                case TypeEnum.Integer:
+                case TypeEnum.Int32:
                     return "int32";
 
-                case TypeEnum.Long:
+                case TypeEnum.Int64:
                     return "int64";
 
                 case TypeEnum.DateTime:
@@ -467,14 +467,11 @@ if 'event_table' in locals() and not event_table.empty:
                 case TypeEnum.Boolean:
                     return "bool";
 
-                case TypeEnum.Float:
+                case TypeEnum.Single:
                     return "float32";
 
                 case TypeEnum.Double:
                     return "float64";
-
-                case TypeEnum.Money:
-                    return "double";
 
                 default:
                     return "any";

@@ -125,7 +125,7 @@ namespace valdetor.Engine.Enrichment.Operators.Python
             // Float columns are exported as float. ConvertToSuperValue throws
             // NotSupportedException for Float, so such a column can be written out but not passed
             // back as a changed column.
-            if (column.DataType == TypeEnum.Float)
+            if (column.DataType == TypeEnum.Single)
             {
                 return typeof(float);
             }
@@ -548,16 +548,16 @@ namespace valdetor.Engine.Enrichment.Operators.Python
                     // cannot be turned into the column type.
                     return Convert.ToString(tableValue);
 
-                case TypeEnum.Integer:
+                case TypeEnum.Int32:
                     return Convert.ToInt32(tableValue);
 
-                case TypeEnum.Long:
+                case TypeEnum.Int64:
                     return Convert.ToInt64(tableValue);
 
                 case TypeEnum.Boolean:
                     return Convert.ToBoolean(tableValue);
 
-                case TypeEnum.SingleNumber:
+                case TypeEnum.Single:
                     // NaN is treated as a missing value, so a NaN written by the script clears the
                     // cell.
                     var value = Convert.ToSingle(tableValue);
@@ -567,7 +567,7 @@ namespace valdetor.Engine.Enrichment.Operators.Python
                     }
                     return value;
 
-                case TypeEnum.DoubleNumber:
+                case TypeEnum.Double:
                     var value2 = Convert.ToDouble(tableValue);
                     if (double.IsNaN(value2))
                     {
@@ -595,9 +595,6 @@ namespace valdetor.Engine.Enrichment.Operators.Python
                         }
                     }
                     break;
-
-                case TypeEnum.Float:
-                    throw new NotSupportedException();
             }
 
             return null;

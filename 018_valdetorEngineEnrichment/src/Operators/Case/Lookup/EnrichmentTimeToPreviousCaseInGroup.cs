@@ -68,7 +68,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Lookup
             if (!log.CaseTable.HasColumn(this.NewAttributeName))
             {
                 log.CaseTable.AddColumnLater (NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.CalculatedColumn, null, null, NewAttributeName, DisplayFormatEnum.CaseDuration);
-                log.CaseTable.AddColumnLater(CaseIdAttribute, TypeEnum.Text, false, SuperColumnType.CalculatedColumn, null, null, CaseIdAttribute, DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater(CaseIdAttribute, TypeEnum.String, false, SuperColumnType.CalculatedColumn, null, null, CaseIdAttribute, DisplayFormatEnum.Text);
             }
 
             var viewToUse = log.CaseView;

@@ -96,7 +96,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Lookup
                             combinedValue.Append(" | ");
                         combinedValue.Append($"{value}");
                     }
-                    else if (column.DataType == TypeEnum.Bool && value == true)
+                    else if (column.DataType == TypeEnum.Boolean && value == true)
                     {
                         if (combinedValue.Length > 0)
                             combinedValue.Append(" | ");
@@ -150,7 +150,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Lookup
 
         public static string[] GetValidAttributeNames(SuperCaseView caseView)
         {
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Bool) && !column.Hidden).Select(column => column.ColumnName).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Boolean) && !column.Hidden).Select(column => column.ColumnName).ToArray();
         }
     }
 }

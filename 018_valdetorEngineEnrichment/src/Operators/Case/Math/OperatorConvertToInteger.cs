@@ -59,14 +59,14 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
 
                 if (sourceEnum == SourceEnum.Case)
                 {
-                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Integer, false, SuperColumnType.NormalColumn, new[]
+                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.NormalColumn, new[]
                         {
                         AttributeName
                     }, null, NewAttributeName, DisplayFormatEnum.IntegerNumber);
                 }
                 else
                 {
-                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Integer, false, SuperColumnType.NormalColumn, new[]
+                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.NormalColumn, new[]
                         {
                         AttributeName
                     }, null, NewAttributeName, DisplayFormatEnum.IntegerNumber);
@@ -114,7 +114,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
         /// </summary>
         public static SuperColumn[] GetValidAttributeName(SuperCaseView caseView)
         {
-            return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Decimal || column.DataType == TypeEnum.Double) && column.Hidden == false).ToArray();
+            return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Double) && column.Hidden == false).ToArray();
         }
 
 

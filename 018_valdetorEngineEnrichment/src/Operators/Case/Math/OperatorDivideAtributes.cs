@@ -82,10 +82,9 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
             // further down.
             switch (numerator.DataType)
             {
-                case TypeEnum.Decimal:
                 case TypeEnum.Double:
-                case TypeEnum.Integer:
-                case TypeEnum.Long:
+                case TypeEnum.Int32:
+                case TypeEnum.Int64:
                 case TypeEnum.TimeSpan:
                     break;
 
@@ -193,21 +192,21 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
         public static SuperColumn[] GetValidAttributes(SuperCaseView caseView, SourceEnum? sourceEnum = null)
         {
             if (sourceEnum == null)
-                return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Decimal ||
+                return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Double ||
                                                                     column.DataType == TypeEnum.Double ||
-                                                                    column.DataType == TypeEnum.Integer ||
-                                                                    column.DataType == TypeEnum.Long) && column.Hidden == false).ToArray();
+                                                                    column.DataType == TypeEnum.Int32 ||
+                                                                    column.DataType == TypeEnum.Int64) && column.Hidden == false).ToArray();
 
             if (sourceEnum == SourceEnum.Event)
-                return caseView.Log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.Decimal ||
+                return caseView.Log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.Double ||
                                                                            column.DataType == TypeEnum.Double ||
-                                                                           column.DataType == TypeEnum.Integer ||
-                                                                           column.DataType == TypeEnum.Long) && column.Hidden == false).ToArray();
+                                                                           column.DataType == TypeEnum.Int32 ||
+                                                                           column.DataType == TypeEnum.Int64) && column.Hidden == false).ToArray();
 
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Decimal ||
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Double ||
                                                                   column.DataType == TypeEnum.Double ||
-                                                                  column.DataType == TypeEnum.Integer ||
-                                                                  column.DataType == TypeEnum.Long) && column.Hidden == false).ToArray();
+                                                                  column.DataType == TypeEnum.Int32 ||
+                                                                  column.DataType == TypeEnum.Int64) && column.Hidden == false).ToArray();
         }
 
         /// <summary>

@@ -76,14 +76,14 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
                 if (attributeSource == SourceEnum.Case)
                 {
                     log.CaseTable.AddColumnLater(NewAttributeName,
-                        TypeEnum.Double64, false, SuperColumnType.GeneratedColumn, AttributeNames,
+                        TypeEnum.Double, false, SuperColumnType.GeneratedColumn, AttributeNames,
                         null, NewAttributeName,
                         DisplayFormatEnum.SixDigitNoComma);
                 }
                 else
                 {
                     log.EventTable.AddColumnLater(NewAttributeName,
-                        TypeEnum.Double64, false, SuperColumnType.GeneratedColumn, AttributeNames,
+                        TypeEnum.Double, false, SuperColumnType.GeneratedColumn, AttributeNames,
                         null, NewAttributeName,
                         DisplayFormatEnum.SixDigitNoComma);
                 }
@@ -153,20 +153,20 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
             if (sourceEnum == null)
                 return
                     caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Int64 ||
-                                                              column.DataType == TypeEnum.Double64 ||
-                                                              column.DataType == TypeEnum.Text ||
+                                                              column.DataType == TypeEnum.Double ||
+                                                              column.DataType == TypeEnum.String ||
                                                               column.DataType == TypeEnum.Int32 ) && !column.Hidden).ToArray();
 
                 
             if (sourceEnum == SourceEnum.Event)
                 return caseView.Log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int64 ||
-                                                                       column.DataType == TypeEnum.Double64 ||
-                                                                       column.DataType == TypeEnum.Text ||
+                                                                       column.DataType == TypeEnum.Double ||
+                                                                       column.DataType == TypeEnum.String ||
                                                                        column.DataType == TypeEnum.Int32 ) && !column.Hidden).ToArray();
 
             return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int64 ||
-                                                              column.DataType == TypeEnum.Double64 ||
-                                                              column.DataType == TypeEnum.Text ||
+                                                              column.DataType == TypeEnum.Double ||
+                                                              column.DataType == TypeEnum.String ||
                                                               column.DataType == TypeEnum.Int32 ) && !column.Hidden).ToArray();
         }
 

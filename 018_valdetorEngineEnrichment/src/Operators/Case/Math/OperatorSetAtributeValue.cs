@@ -51,12 +51,12 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
             // With no source given, columns come from every table of the log. Event gives only the
             // event table, and any other value gives the case table.
             if (sourceEnum == null)
-                return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Long || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int || column.DataType == TypeEnum.Decimal) && column.Hidden == false).ToArray();
+                return caseView.Log.GetAllColumns().Where(column => (column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double) && column.Hidden == false).ToArray();
 
             if (sourceEnum == SourceEnum.Event)
-                return caseView.Log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.Long || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int || column.DataType == TypeEnum.Decimal) && column.Hidden == false).ToArray();
+                return caseView.Log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double) && column.Hidden == false).ToArray();
 
-            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Long || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int || column.DataType == TypeEnum.Decimal) && column.Hidden == false).ToArray();
+            return caseView.CaseTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Double) && column.Hidden == false).ToArray();
         }
 
         public bool IsAlreadyCalculated(SuperLog log)

@@ -106,7 +106,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
         case EnumAggregateFunction.NotNoneCount:
         case EnumAggregateFunction.DistinctCount:
         case EnumAggregateFunction.NoneCount:
-          resultDataType = TypeEnum.Int;
+          resultDataType = TypeEnum.Int32;
           displayFormat = DisplayFormatEnum.Integer;
           break;
 
@@ -115,9 +115,9 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
         case EnumAggregateFunction.Mean:
           // Timespan sums, medians and means stay TimeSpan values; every other type is aggregated
           // as double.
-          if (valueColumn.DataType == TypeEnum.Timespan)
+          if (valueColumn.DataType == TypeEnum.TimeSpan)
           {
-            resultDataType = TypeEnum.Timespan;
+            resultDataType = TypeEnum.TimeSpan;
             displayFormat = DisplayFormatEnum.DurationStandard;
           }
           else
@@ -229,7 +229,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
           return values.Count(v => v == null);
 
         case EnumAggregateFunction.Sum:
-          if (this.ValueColumnDataType == TypeEnum.Timespan)
+          if (this.ValueColumnDataType == TypeEnum.TimeSpan)
           {
             return SuperStatistics.Sum(GetTimeSpanValues(values));
           }
@@ -239,7 +239,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
           }
 
         case EnumAggregateFunction.Mean:
-          if (this.ValueColumnDataType == TypeEnum.Timespan)
+          if (this.ValueColumnDataType == TypeEnum.TimeSpan)
           {
             return SuperStatistics.Mean(GetTimeSpanValues(values));
           }
@@ -249,7 +249,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
           }
 
         case EnumAggregateFunction.Median:
-          if (this.ValueColumnDataType == TypeEnum.Timespan)
+          if (this.ValueColumnDataType == TypeEnum.TimeSpan)
           {
             return SuperStatistics.Median(GetTimeSpanValues(values));
           }
@@ -286,8 +286,8 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
       // Sum, Mean and Median see no values.
       switch (this.ValueColumnDataType)
       {
-        case TypeEnum.Int:
-        case TypeEnum.Duration:
+        case TypeEnum.Int32:
+        case TypeEnum.TimeSpan:
           foreach (dynamic value in values)
           {
             if (value != null)
@@ -299,7 +299,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
           }
 
           break;
-        case TypeEnum.Long:
+        case TypeEnum.Int64:
           foreach (dynamic value in values)
           {
             if (value != null)
@@ -336,12 +336,12 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
       // value column.
       return caseView.CaseTable.ColumnList.Where(column =>
         (column.DataType == TypeEnum.String
-        || column.DataType == TypeEnum.Date
-        || column.DataType == TypeEnum.Long
+        || column.DataType == TypeEnum.DateTime
+        || column.DataType == TypeEnum.Int64
         || column.DataType == TypeEnum.Boolean
-        || column.DataType == TypeEnum.Duration
+        || column.DataType == TypeEnum.TimeSpan
         || column.DataType == TypeEnum.Double
-        || column.DataType == TypeEnum.Int)
+        || column.DataType == TypeEnum.Int32)
         && (column.Hidden == false)).ToArray();
     }
 

@@ -48,8 +48,8 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
             TypeEnum columnType = TypeEnum.Int32;
 
             var column = log.EventTable.GetColumn(EventAttributeName);
-            if (column.DataType == TypeEnum.Double64 || column.DataType == TypeEnum.Int64)
-                columnType = TypeEnum.Double64;
+            if (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int64)
+                columnType = TypeEnum.Double;
 
             log.CaseTable.AddColumnLater(NewAttributeName, columnType, false, SuperColumnType.GeneratedColumn, new[] { EventAttributeName },
                 null, NewAttributeName,
@@ -89,7 +89,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
 
         public static string[] GetValidEventAttributeName(SuperCaseView caseView)
         {
-           return caseView.Log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.Double64 || column.DataType == TypeEnum.Text || column.DataType == TypeEnum.Int32  ) && !column.Hidden).Select(column => column.ColumnName ).ToArray();
+           return caseView.Log.EventTable.ColumnList.Where(column => (column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.String || column.DataType == TypeEnum.Int32  ) && !column.Hidden).Select(column => column.ColumnName ).ToArray();
         }
 
         public bool IsAlreadyCalculated(SuperLog log)

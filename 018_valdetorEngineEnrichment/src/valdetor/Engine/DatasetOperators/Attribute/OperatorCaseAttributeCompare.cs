@@ -142,7 +142,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                     // is the same value here only because Execute passes CompareValue in.
                     return string.Format("{0}", CompareValue);
 
-                case TypeEnum.Integer:
+                case TypeEnum.Int32:
                     if (int.TryParse(CompareValue, out int intValue))
                     {
                         return intValue;
@@ -163,7 +163,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                     }
                     break;
 
-                case TypeEnum.Float:
+                case TypeEnum.Single:
                     if (float.TryParse(CompareValue, out float floatValue))
                     {
                         return floatValue;
@@ -193,7 +193,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                     }
                     break;
 
-                case TypeEnum.Duration:
+                case TypeEnum.TimeSpan:
                     if (TimeSpan.TryParse(CompareValue, out TimeSpan timespanValue))
                     {
                         return timespanValue;
