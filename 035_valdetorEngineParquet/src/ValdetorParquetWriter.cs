@@ -15,7 +15,6 @@ using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.IO.Binary;
-using DataColumn = Parquet.Data.DataColumn;
 
 namespace valdetor.Engine.Parquet
 {
@@ -189,7 +188,7 @@ namespace valdetor.Engine.Parquet
             // metadata, which must be set before any row group is created.
             var payloadSha256 = ComputePayloadSha256(rows, fieldOrder);
 
-            using var writer = await global::Parquet.ParquetWriter.CreateAsync(schema, output);
+            await using var writer = await global::Parquet.ParquetWriter.CreateAsync(schema, output);
             // CustomMetadata is assigned before CreateRowGroup so it is included in the footer
             // written when the writer is disposed.
             writer.CustomMetadata = BuildCustomMetadata(plan, log, enrichment, rows, payloadSha256);
@@ -221,7 +220,7 @@ namespace valdetor.Engine.Parquet
 
                 // The array element type must match the DataField's generic type exactly (for
                 // example int?[] for DataField<int?>), otherwise the library rejects the column.
-                await rowGroup.WriteColumnAsync(new DataColumn(field, arr));
+                await ParquetColumnIO.WriteColumnAsync(rowGroup, field, arr);
             }
         }
 
@@ -610,9 +609,9 @@ namespace valdetor.Engine.Parquet
         private static Array CreateTypedArray(TypeEnum type, int length) => type switch
         {
             TypeEnum.String => new string?[length],
-            TypeEnum.Integer => new int?[length],
-            TypeEnum.Long => new long?[length],
-            TypeEnum.Float => new float?[length],
+            TypeEnum.Int32 => new int?[length],
+            TypeEnum.Int64 => new long?[length],
+            TypeEnum.Single => new float?[length],
             TypeEnum.Double => new double?[length],
             TypeEnum.Boolean => new bool?[length],
             TypeEnum.DateTime => new DateTime?[length],
@@ -630,13 +629,13 @@ namespace valdetor.Engine.Parquet
                 case TypeEnum.String:
                     ((string?[])arr)[index] = value?.ToString();
                     break;
-                case TypeEnum.Integer:
+                case TypeEnum.Int32:
                     ((int?[])arr)[index] = value as int?;
                     break;
-                case TypeEnum.Long:
+                case TypeEnum.Int64:
                     ((long?[])arr)[index] = value as long?;
                     break;
-                case TypeEnum.Float:
+                case TypeEnum.Single:
                     ((float?[])arr)[index] = value as float?;
                     break;
                 case TypeEnum.Double:
@@ -757,9 +756,9 @@ namespace valdetor.Engine.Parquet
         private static DataField MapColumnToField(string name, TypeEnum type) => type switch
         {
             TypeEnum.String => new DataField<string>(name),
-            TypeEnum.Integer => new DataField<int?>(name),
-            TypeEnum.Long => new DataField<long?>(name),
-            TypeEnum.Float => new DataField<float?>(name),
+            TypeEnum.Int32 => new DataField<int?>(name),
+            TypeEnum.Int64 => new DataField<long?>(name),
+            TypeEnum.Single => new DataField<float?>(name),
             TypeEnum.Double => new DataField<double?>(name),
             TypeEnum.Boolean => new DataField<bool?>(name),
             TypeEnum.DateTime => new DataField<DateTime?>(name),
