@@ -6,10 +6,10 @@ using System.Linq;
 using Serilog;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.EnrichmentAPI;
-using Super = valdetor.Engine.Model.Super;
 using types = valdetor.Engine.Model;
 
 namespace valdetor.Engine.Enrichment;
+using Super = valdetor.Engine.Model.Super;
 
 /// <summary>
 /// Merges repeated events of one activity into the first of them, hiding the rest and storing how
@@ -36,7 +36,7 @@ public class OperatorActivityStutterRemoval : IEnrichmentOperator
         if (!log.HasColumn (CountColumnName))
         {
             // Column is added only if absent, so a rerun reuses the existing count column.
-            log.EventTable.AddColumnLater (CountColumnName, types.TypeEnum.Integer, false, types.SuperColumnType.CustomColumn, null, new string [] { ActivityName }, CountColumnName, Types.DisplayFormatEnum.IntegerDefault);
+            log.EventTable.AddColumnLater (CountColumnName, types.TypeEnum.Int32, false, types.SuperColumnType.CustomColumn, null, new string [] { ActivityName }, CountColumnName, Types.DisplayFormatEnum.IntegerDefault);
         }
         foreach (var caseRow in log.CaseView.Rows)
         {

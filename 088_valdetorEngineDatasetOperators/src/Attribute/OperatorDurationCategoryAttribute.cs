@@ -1,10 +1,8 @@
 using System;
 using System.Linq;
-using valdetor.Engine.DatasetOperatorsAPI;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Engine.Statistics;
 using valdetor.Engine.Types;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
@@ -56,7 +54,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The column has the object type because the values written to it are the strings Long
             // and Short.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Object, false, SuperColumnType.Attribute, new string[] { "ActivityTime" }, null, NewAttributeName, DisplayFormatEnum.String);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Unknown, false, SuperColumnType.Attribute, new string[] { "ActivityTime" }, null, NewAttributeName, DisplayFormatEnum.String);
 
             foreach (var sCase in log.CaseView.Rows)
             {
