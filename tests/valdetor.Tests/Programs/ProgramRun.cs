@@ -1,0 +1,121 @@
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Text;
+using valdetor.SecretsVault;
+using valdetor.Tests.Database;
+
+namespace valdetor.Tests.Programs;
+
+/// <summary>
+/// One console program (galreRex, jalleTia, solvoVex) started as its user starts it: from a folder
+/// holding its appsettings.json, with the vault "Enterprise" saved (under XDG_DATA_HOME) to point at a
+/// SQLite database made from the shipped schema, whose secret vault holds the program's secrets.
+/// </summary>
+public sealed class ProgramRun : IDisposable
+{
+    private readonly string folder = Path.Combine(Path.GetTempPath(), $"valdetor-program-{Guid.NewGuid():N}");
+    private readonly string program;
+
+    public ProgramRun(string part, string program, string vaultName = "Enterprise")
+    {
+        this.program = Path.Combine(RepositoryRoot(), part, "bin", Configuration(), "net10.0", program + ".dll");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "appsettings.json"), $"{{ \"ValdetorVaultName\": \"{vaultName}\" }}");
+
+        var vaults = Path.Combine(folder, "data", "valdetor", "vaults");
+        Directory.CreateDirectory(vaults);
+        File.WriteAllText(Path.Combine(vaults, "Enterprise.json"),
+            $"{{ \"DatabaseProvider\": \"Sqlite\", \"SqliteConnectionString\": \"{Database.ConnectionString.Replace("\\", "\\\\")}\" }}");
+
+        Secrets = new SqliteSecretsHelper(Database.ConnectionString);
+        Secrets.LoadAll();
+        Secrets.AddOrUpdateSecret("StorageLocationType", "FileStorage");
+        Secrets.AddOrUpdateSecret("LocalStorageDirectory", Path.Combine(folder, "storage"));
+        Secrets.AddOrUpdateSecret("CyraNexBaseUrl", "http://127.0.0.1:4330/");
+        Secrets.AddOrUpdateSecret("CyraNexApiUrl", "http://127.0.0.1:4330/api");
+        Secrets.AddOrUpdateSecret("ApiBaseUrl", "http://127.0.0.1:4330/");
+    }
+
+    public SqliteTestDatabase Database { get; } = new();
+
+    public SqliteSecretsHelper Secrets { get; }
+
+    public StringBuilder Output { get; } = new();
+
+    /// <summary>Starts the program with these arguments; the caller waits for it or stops it.</summary>
+    public Process Start(params string[] arguments)
+    {
+        var start = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
+        start.ArgumentList.Add(program);
+        foreach (var argument in arguments)
+        {
+            start.ArgumentList.Add(argument);
+        }
+        start.Environment["XDG_DATA_HOME"] = Path.Combine(folder, "data");
+
+        var process = Process.Start(start)!;
+        process.OutputDataReceived += (_, e) => { lock (Output) { Output.AppendLine(e.Data); } };
+        process.ErrorDataReceived += (_, e) => { lock (Output) { Output.AppendLine(e.Data); } };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        return process;
+    }
+
+    /// <summary>Runs the program to its end and gives what it wrote.</summary>
+    public string Run(params string[] arguments)
+    {
+        using var process = Start(arguments);
+        Assert.True(process.WaitForExit(TimeSpan.FromMinutes(2)), "the program did not end: " + Text());
+        process.WaitForExit();
+        return Text();
+    }
+
+    /// <summary>Waits until the program has written the text, at most the given time.</summary>
+    public bool WaitFor(string text, TimeSpan timeout)
+    {
+        var watch = Stopwatch.StartNew();
+        while (watch.Elapsed < timeout)
+        {
+            if (Text().Contains(text))
+            {
+                return true;
+            }
+            Thread.Sleep(200);
+        }
+        return false;
+    }
+
+    public string Text()
+    {
+        lock (Output)
+        {
+            return Output.ToString();
+        }
+    }
+
+    /// <summary>What Ctrl+C sends to a program in the foreground.</summary>
+    public static void Interrupt(Process process) => Assert.Equal(0, kill(process.Id, 2));
+
+    [DllImport("libc", SetLastError = true)]
+    private static extern int kill(int pid, int signal);
+
+    private static string Configuration() => new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+
+    private static string RepositoryRoot()
+    {
+        for (var directory = new DirectoryInfo(AppContext.BaseDirectory); directory != null; directory = directory.Parent)
+        {
+            if (File.Exists(Path.Combine(directory.FullName, "valdetor.sln")))
+            {
+                return directory.FullName;
+            }
+        }
+        throw new DirectoryNotFoundException("valdetor.sln was not found above the test's folder.");
+    }
+
+    public void Dispose()
+    {
+        Database.Dispose();
+        Directory.Delete(folder, recursive: true);
+    }
+}
