@@ -76,7 +76,7 @@ public class ConsoleProgramTests
         using var run = new ProgramRun("138_solvoVex", "solvoVex");
         run.Secrets.AddOrUpdateSecret("Enterprise:OfflineMode", "true");
 
-        using var process = run.Start("--console");
+        var process = run.Start("--console");
         Assert.True(run.WaitFor("SERVICE STARTED SUCCESSFULLY", TimeSpan.FromMinutes(1)), run.Text());
         ProgramRun.Interrupt(process);
 

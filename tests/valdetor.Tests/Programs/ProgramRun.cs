@@ -7,20 +7,33 @@ using valdetor.Tests.Database;
 namespace valdetor.Tests.Programs;
 
 /// <summary>
-/// One console program (galreRex, jalleTia, solvoVex) started as its user starts it: from a folder
-/// holding its appsettings.json, with the vault "Enterprise" saved (under XDG_DATA_HOME) to point at a
-/// SQLite database made from the shipped schema, whose secret vault holds the program's secrets.
+/// One console program (galreRex, jalleTia, solvoVex) started as its user starts it: its built
+/// output (hard-linked into a folder of its own, where its appsettings.json names the vault), with
+/// the vault "Enterprise" saved (under XDG_DATA_HOME) to point at a SQLite database made from the
+/// shipped schema, whose secret vault holds the program's secrets.
 /// </summary>
 public sealed class ProgramRun : IDisposable
 {
     private readonly string folder = Path.Combine(Path.GetTempPath(), $"valdetor-program-{Guid.NewGuid():N}");
     private readonly string program;
 
+    private readonly List<Process> started = new();
+
+    private string application => Path.Combine(folder, "app");
+
     public ProgramRun(string part, string program, string vaultName = "Enterprise")
     {
-        this.program = Path.Combine(RepositoryRoot(), part, "bin", Configuration(), "net10.0", program + ".dll");
+        // The programs read appsettings.json beside their own assembly (AppContext.BaseDirectory).
+        var output = Path.Combine(RepositoryRoot(), part, "bin", Configuration(), "net10.0");
         Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "appsettings.json"), $"{{ \"ValdetorVaultName\": \"{vaultName}\" }}");
+        using (var copy = Process.Start("cp", new[] { "-al", output, application }))
+        {
+            copy.WaitForExit();
+            Assert.Equal(0, copy.ExitCode);
+        }
+        File.Delete(Path.Combine(application, "appsettings.json"));
+        File.WriteAllText(Path.Combine(application, "appsettings.json"), $"{{ \"ValdetorVaultName\": \"{vaultName}\" }}");
+        this.program = Path.Combine(application, program + ".dll");
 
         var vaults = Path.Combine(folder, "data", "valdetor", "vaults");
         Directory.CreateDirectory(vaults);
@@ -42,10 +55,10 @@ public sealed class ProgramRun : IDisposable
 
     public StringBuilder Output { get; } = new();
 
-    /// <summary>Starts the program with these arguments; the caller waits for it or stops it.</summary>
+    /// <summary>Starts the program with these arguments; one still running at dispose is killed.</summary>
     public Process Start(params string[] arguments)
     {
-        var start = new ProcessStartInfo("dotnet") { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
+        var start = new ProcessStartInfo("dotnet") { WorkingDirectory = application, RedirectStandardOutput = true, RedirectStandardError = true };
         start.ArgumentList.Add(program);
         foreach (var argument in arguments)
         {
@@ -54,6 +67,7 @@ public sealed class ProgramRun : IDisposable
         start.Environment["XDG_DATA_HOME"] = Path.Combine(folder, "data");
 
         var process = Process.Start(start)!;
+        started.Add(process);
         process.OutputDataReceived += (_, e) => { lock (Output) { Output.AppendLine(e.Data); } };
         process.ErrorDataReceived += (_, e) => { lock (Output) { Output.AppendLine(e.Data); } };
         process.BeginOutputReadLine();
@@ -64,8 +78,12 @@ public sealed class ProgramRun : IDisposable
     /// <summary>Runs the program to its end and gives what it wrote.</summary>
     public string Run(params string[] arguments)
     {
-        using var process = Start(arguments);
-        Assert.True(process.WaitForExit(TimeSpan.FromMinutes(2)), "the program did not end: " + Text());
+        var process = Start(arguments);
+        if (!process.WaitForExit(TimeSpan.FromMinutes(2)))
+        {
+            process.Kill(entireProcessTree: true);
+            Assert.Fail("the program did not end: " + Text());
+        }
         process.WaitForExit();
         return Text();
     }
@@ -115,6 +133,15 @@ public sealed class ProgramRun : IDisposable
 
     public void Dispose()
     {
+        foreach (var process in started)
+        {
+            if (!process.HasExited)
+            {
+                process.Kill(entireProcessTree: true);
+                process.WaitForExit();
+            }
+            process.Dispose();
+        }
         Database.Dispose();
         Directory.Delete(folder, recursive: true);
     }
