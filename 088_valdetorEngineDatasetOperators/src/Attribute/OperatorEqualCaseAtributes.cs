@@ -1,9 +1,7 @@
 using System;
-using valdetor.Engine.DatasetOperatorsAPI;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Engine.Statistics;
 using valdetor.Engine.Types;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
@@ -65,7 +63,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             // The column is added only after the calculated-source check, so a skipped run never
             // leaves behind an empty Bool column.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Bool, false, SuperColumnType.Attribute, new string[] {ColumnName1, ColumnName2 }, null, NewAttributeName, DisplayFormatEnum.Comparison);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Attribute, new string[] {ColumnName1, ColumnName2 }, null, NewAttributeName, DisplayFormatEnum.Comparison);
 
             // The type check is done once for each column pair rather than once for each case.
             // When the types differ, every case with two non-null values gets false.
