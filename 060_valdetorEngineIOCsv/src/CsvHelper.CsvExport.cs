@@ -95,5 +95,27 @@ namespace valdetor.Engine.IO.Csv
                 }
             }
         }
+
+        /// <summary>
+        /// Writes a table as CSV: a header row of the column names, then one record per row, values
+        /// written as <see cref="ToCsvFileString"/> does.
+        /// </summary>
+        public static void WriteTableToCsvFile(System.Data.DataTable table, string filename)
+        {
+            using (var writer = new StreamWriter(filename, false, new UTF8Encoding(false)))
+            {
+                var csvWriter = new CsvWriter(writer);
+                foreach (System.Data.DataColumn column in table.Columns)
+                    csvWriter.WriteField(column.ColumnName);
+                csvWriter.NextRecord();
+
+                foreach (System.Data.DataRow row in table.Rows)
+                {
+                    foreach (System.Data.DataColumn column in table.Columns)
+                        csvWriter.WriteField(ToCsvFileString(row[column]));
+                    csvWriter.NextRecord();
+                }
+            }
+        }
     }
 }
