@@ -23,6 +23,12 @@ namespace System
 
 		extension(ArgumentException)
 		{
+			public static void ThrowIfNullOrEmpty(string? argument, [CallerArgumentExpression("argument")] string? paramName = null)
+			{
+				if (argument is null) throw new ArgumentNullException(paramName);
+				if (argument.Length == 0) throw new ArgumentException("The value cannot be an empty string.", paramName);
+			}
+
 			public static void ThrowIfNullOrWhiteSpace(string? argument, [CallerArgumentExpression("argument")] string? paramName = null)
 			{
 				if (argument is null) throw new ArgumentNullException(paramName);
@@ -38,6 +44,98 @@ namespace System
 		extension(string s)
 		{
 			public bool StartsWith(char value) => s.Length > 0 && s[0] == value;
+
+			public string[] Split(char separator, StringSplitOptions options) => s.Split(new[] { separator }, options);
+
+			public string Replace(string oldValue, string? newValue, StringComparison comparisonType)
+			{
+				if (comparisonType == StringComparison.Ordinal) return s.Replace(oldValue, newValue);
+				if (oldValue is null) throw new ArgumentNullException(nameof(oldValue));
+				if (oldValue.Length == 0) throw new ArgumentException("The string to replace cannot be empty.", nameof(oldValue));
+				var sb = new System.Text.StringBuilder();
+				int start = 0, at;
+				while ((at = s.IndexOf(oldValue, start, comparisonType)) >= 0)
+				{
+					sb.Append(s, start, at - start).Append(newValue);
+					start = at + oldValue.Length;
+				}
+				return sb.Append(s, start, s.Length - start).ToString();
+			}
+		}
+
+		extension(Math)
+		{
+			public static int Clamp(int value, int min, int max)
+			{
+				if (min > max) throw new ArgumentException($"'{min}' cannot be greater than {max}.");
+				return value < min ? min : value > max ? max : value;
+			}
+		}
+
+		extension(Environment)
+		{
+			/// <summary>The program's file: on .NET Framework and Mono the entry assembly is the .exe that was started.</summary>
+			public static string? ProcessPath
+			{
+				get
+				{
+					var entry = System.Reflection.Assembly.GetEntryAssembly()?.Location;
+					if (!string.IsNullOrEmpty(entry) && entry!.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)) return entry;
+					using var self = System.Diagnostics.Process.GetCurrentProcess();
+					return self.MainModule?.FileName;
+				}
+			}
+
+			public static int ProcessId
+			{
+				get
+				{
+					using var self = System.Diagnostics.Process.GetCurrentProcess();
+					return self.Id;
+				}
+			}
+		}
+
+		extension(Path)
+		{
+			public static string TrimEndingDirectorySeparator(string path)
+			{
+				if (path is null) return path!;
+				var root = Path.GetPathRoot(path) ?? "";
+				return path.Length > root.Length && (path[path.Length - 1] == Path.DirectorySeparatorChar || path[path.Length - 1] == Path.AltDirectorySeparatorChar)
+					? path.Substring(0, path.Length - 1) : path;
+			}
+
+			public static string GetRelativePath(string relativeTo, string path)
+			{
+				var from = Path.TrimEndingDirectorySeparator(Path.GetFullPath(relativeTo));
+				var to = Path.GetFullPath(path);
+				var comparison = Path.DirectorySeparatorChar == '\\' ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+				if (!string.Equals(Path.GetPathRoot(from), Path.GetPathRoot(to), comparison)) return to;
+				var fromParts = from.Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
+				var toParts = Path.TrimEndingDirectorySeparator(to).Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
+				var common = 0;
+				while (common < fromParts.Length && common < toParts.Length && string.Equals(fromParts[common], toParts[common], comparison)) common++;
+				var parts = Enumerable.Repeat("..", fromParts.Length - common).Concat(toParts.Skip(common)).ToList();
+				return parts.Count == 0 ? "." : string.Join(Path.DirectorySeparatorChar.ToString(), parts);
+			}
+		}
+
+		extension(System.Diagnostics.Process process)
+		{
+			public Task WaitForExitAsync(CancellationToken cancellationToken = default)
+			{
+				var exited = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+				process.EnableRaisingEvents = true;
+				process.Exited += (_, _) => exited.TrySetResult(true);
+				if (process.HasExited) exited.TrySetResult(true);
+				if (cancellationToken.CanBeCanceled)
+				{
+					var registration = cancellationToken.Register(() => exited.TrySetCanceled(cancellationToken));
+					exited.Task.ContinueWith(_ => registration.Dispose(), TaskScheduler.Default);
+				}
+				return exited.Task;
+			}
 		}
 
 		extension(Convert)
@@ -52,6 +150,9 @@ namespace System
 				if (overwrite && File.Exists(destFileName)) File.Delete(destFileName);
 				File.Move(sourceFileName, destFileName);
 			}
+
+			public static Task<string> ReadAllTextAsync(string path, CancellationToken cancellationToken = default)
+				=> Task.Run(() => File.ReadAllText(path), cancellationToken);
 
 			public static Task WriteAllTextAsync(string path, string? contents, CancellationToken cancellationToken = default)
 				=> Task.Run(() => File.WriteAllText(path, contents), cancellationToken);
@@ -77,6 +178,12 @@ namespace System
 
 		extension(SHA256)
 		{
+			public static byte[] HashData(byte[] source)
+			{
+				using var sha = SHA256.Create();
+				return sha.ComputeHash(source);
+			}
+
 			public static async Task<byte[]> HashDataAsync(Stream source, CancellationToken cancellationToken = default)
 			{
 				using var sha = SHA256.Create();
@@ -167,6 +274,16 @@ namespace System
 
 namespace System.Collections.Generic
 {
+	/// <summary>netstandard2.0's KeyValuePair has no Deconstruct; this lets <c>var (key, value) = pair</c> compile.</summary>
+	public static class KeyValuePairPolyfills
+	{
+		public static void Deconstruct<TKey, TValue>(this KeyValuePair<TKey, TValue> pair, out TKey key, out TValue value)
+		{
+			key = pair.Key;
+			value = pair.Value;
+		}
+	}
+
 	/// <summary>
 	/// netstandard2.0 has no IReadOnlySet; this read-only view over a HashSet stands for it, and a HashSet
 	/// converts to it, as it does to the interface on .NET 5+.
