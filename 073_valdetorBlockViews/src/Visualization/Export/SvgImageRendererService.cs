@@ -98,8 +98,8 @@ namespace valdetor.BlockViews.Visualization.Export
             // This always uses the natural size. The Width and Height from ExportOptions apply
             // only through VisualizationExporter.Export.
             var dims = exportable.GetNaturalDimensions();
-            var svgContent = exportable.RenderToSvgString(dims.width, dims.height);
-            return RenderSvgToPng(svgContent, dims.width, dims.height, scale, backgroundColor);
+            var svgContent = exportable.RenderToSvgString(dims.Width, dims.Height);
+            return RenderSvgToPng(svgContent, dims.Width, dims.Height, scale, backgroundColor);
         }
 
         /// <summary>
@@ -108,8 +108,8 @@ namespace valdetor.BlockViews.Visualization.Export
         public byte[] RenderToJpeg(ISvgExportable exportable, float scale = DefaultScale, int quality = 90, string backgroundColor = "#FFFFFF")
         {
             var dims = exportable.GetNaturalDimensions();
-            var svgContent = exportable.RenderToSvgString(dims.width, dims.height);
-            return RenderSvgToJpeg(svgContent, dims.width, dims.height, scale, quality, backgroundColor);
+            var svgContent = exportable.RenderToSvgString(dims.Width, dims.Height);
+            return RenderSvgToJpeg(svgContent, dims.Width, dims.Height, scale, quality, backgroundColor);
         }
 
         /// <summary>
