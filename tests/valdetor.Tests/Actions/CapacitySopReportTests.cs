@@ -10,11 +10,13 @@ public class CapacitySopReportTests
     private static readonly DateTime Day = new(2024, 3, 1); // a Friday
 
     // Rows of case id, case attribute Room, activity, resource and minutes after 08:00 of Day.
-    private static SuperLog BuildLog(params (string CaseId, string Room, string Activity, string Resource, int Minute)[] rows)
+    private static SuperLog BuildLog(params (string CaseId, string Room, string Activity, string Resource, int Minute)[] rows) => BuildLog("Room", rows);
+
+    private static SuperLog BuildLog(string caseColumn, params (string CaseId, string Room, string Activity, string Resource, int Minute)[] rows)
     {
         var log = new SuperLog();
         log.CaseTable.AddColumn("CaseId", TypeEnum.String);
-        log.CaseTable.AddColumn("Room", TypeEnum.String);
+        log.CaseTable.AddColumn(caseColumn, TypeEnum.String);
         log.CaseTable.AddColumn("Variant", TypeEnum.String);
         log.CaseTable.FinishTableSetup(2);
         log.EventTable.AddColumn("Activity", TypeEnum.String);
@@ -30,7 +32,7 @@ public class CapacitySopReportTests
             {
                 caseRow = log.GetNextCase();
                 caseRow.SetValue("CaseId", caseId);
-                caseRow.SetValue("Room", room);
+                caseRow.SetValue(caseColumn, room);
                 cases.Add(caseId, caseRow);
             }
             var eventRow = log.GetNextEventRowForACase(caseRow);
@@ -136,5 +138,29 @@ public class CapacitySopReportTests
         Assert.Equal(new[] { "Create", "Approve", "Pay" }, flow.HappyPathActivities);
         Assert.Equal(2.0 / 3, flow.HappyPathPercentage, 6);
         Assert.Equal(new[] { 2, 1 }, flow.TopVariants.Select(v => v.CaseCount));
+    }
+
+    [Fact]
+    public void ProcedureReportFollowsTheTheatreJourneyPerProcedure()
+    {
+        // Five HIP cases with surgeries of 60 to 100 minutes and one KNEE case of 50 minutes.
+        var rows = new List<(string, string, string, string, int)>();
+        for (int i = 0; i < 6; i++)
+        {
+            var (id, code, surgery) = i < 5 ? ($"H{i}", "HIP", 60 + 10 * i) : ("K1", "KNEE", 50);
+            int t = 0;
+            foreach (var (activity, gap) in new[] { ("Check-in", 0), ("Anaesthesia Start", 20), ("In Room", 10), ("Surgery Start", 10),
+                ("Surgery End", surgery), ("Anaesthesia End", 10), ("Out of Room", 10), ("PACU In", 5), ("PACU Out", 60) })
+                rows.Add((id, code, activity, "", t += gap));
+        }
+        var output = new ProcedureReportComputer().Compute(BuildLog("STANDARD_PROCEDURE_CODE", rows.ToArray()).CaseView);
+
+        Assert.Equal((6, 1, "HIP", 5), (output.TotalCases, output.ProcedureTypeCount, output.MostCommonProcedure, output.MostCommonProcedureCount));
+        Assert.Equal(75, output.AvgCaseDurationMinutes, 6);
+        Assert.Equal(new double[] { 20, 10, 10, 80, 10, 10, 5, 60 }, output.TimeBreakdown.Single().StepMedians);
+
+        var html = new ProcedureReportHtmlGenerator().GenerateHtml(output, "Procedures");
+        Assert.Contains("Time Breakdown by Step", html);
+        Assert.Contains("8. Recovery", html);
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Text.Json;
 using System.Web;
-using valdetor.Studio.ActionSteps.AIReports.Shared;
 
 namespace valdetor.Studio.ActionSteps.AIReports.CapacityReport
 {
