@@ -145,9 +145,10 @@ namespace valdetor.Engine.Model.Super
 
         /// <summary>
         /// The calculated, derived and conformance flags all read ColumnType, so at most one of
-        /// them is true at a time.
+        /// them is true at a time. Only the log's own "~calc~" columns are worked out on read and
+        /// hold no values; a Calculated column an operator adds with AddColumnLater stores its values.
         /// </summary>
-        public bool IsCalculated => ColumnType == SuperColumnType.Calculated;
+        public bool IsCalculated => ColumnType == SuperColumnType.Calculated && ColumnName != null && ColumnName.StartsWith("~calc~", StringComparison.Ordinal);
 
         public bool IsDerived => ColumnType == SuperColumnType.Derived;
 

@@ -202,6 +202,7 @@ namespace valdetor.Engine.Model.Super
             var stopwatch = Stopwatch.StartNew();
             CheckSpecialColumns();
             SetColumnSources();
+            AdoptCasesAddedToCaseView();
             ReportPhase("finish_tables:sources", stopwatch);
 
             if (runChecks)
@@ -307,6 +308,24 @@ namespace valdetor.Engine.Model.Super
             SetCaseView();
             ReportPhase("finish_tables:case_view", stopwatch);
             FinishVariantsAndActivities(stopwatch);
+        }
+
+        /// <summary>
+        /// Cases the importers made themselves and added with CaseView.Rows.Add join the log; each
+        /// one's events, whatever internal case id they were given, are tied to the case's row.
+        /// </summary>
+        private void AdoptCasesAddedToCaseView()
+        {
+            var known = new HashSet<SuperCaseRow>(_cases, ReferenceEqualityComparer.Instance);
+            foreach (var caseRow in CaseView.Rows.Where(c => !known.Contains(c)).ToArray())
+            {
+                caseRow.SetCachedInternalCaseId(caseRow.RowIndex);
+                foreach (var eventRow in caseRow.Events)
+                {
+                    eventRow.SetInternalCaseId(caseRow.RowIndex);
+                }
+                _cases.Add(caseRow);
+            }
         }
 
         private void FinishVariantsAndActivities(Stopwatch stopwatch)
@@ -496,8 +515,20 @@ namespace valdetor.Engine.Model.Super
             CaseView = new SuperCaseView(CaseTable, _cases);
         }
 
+        /// <summary>
+        /// Like GenerateCaseView, but the cases' own event lists stand: event rows that no case
+        /// lists any more (dropped from a case with ClearEvents/AddEventRange) are hidden first.
+        /// </summary>
         public void ReGenerateCaseView()
         {
+            var listed = new HashSet<int>(_cases.SelectMany(c => c.EventRowIndexes));
+            for (int row = 0; row < EventTable.RowCount; row++)
+            {
+                if (!listed.Contains(row))
+                {
+                    new SuperEventRow(EventTable, row).HideThisEvent();
+                }
+            }
             GenerateCaseView(true);
         }
 
