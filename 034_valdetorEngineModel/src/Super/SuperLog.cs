@@ -443,37 +443,40 @@ namespace valdetor.Engine.Model.Super
 
         /// <summary>
         /// Makes the CaseView again from the tables: each case gets the events whose
-        /// InternalCaseId is its row, in time order, so events added with
+        /// InternalCaseId is the case's, in time order, so events added with
         /// EventTable.AddActivity come in and hidden events (id -1) drop out. With restart the
         /// cases' conformance issues are taken again from the conformance issue table.
         /// </summary>
         public void GenerateCaseView(bool restart = true)
         {
-            var caseByRow = new SuperCaseRow[CaseTable.RowCount];
+            // Events carry their case's InternalCaseId: the row index for cases made here, the
+            // case id's string index for cases the Parquet reader makes.
+            var caseById = new Dictionary<int, SuperCaseRow>();
             foreach (var caseRow in _cases)
             {
-                if (caseRow.RowIndex >= 0 && caseRow.RowIndex < caseByRow.Length)
-                {
-                    caseByRow[caseRow.RowIndex] = caseRow;
-                }
+                caseById[caseRow.InternalCaseId] = caseRow;
             }
 
-            var eventLists = new List<int>[caseByRow.Length];
+            var eventLists = new Dictionary<int, List<int>>();
             var internalCaseIds = EventTable.GetColumn(SuperEventTable.InternalCaseIdColumnName).GetIntArray();
             for (int row = 0; row < EventTable.RowCount; row++)
             {
                 var internalCaseId = internalCaseIds != null ? internalCaseIds[row] : EventTable.GetValue(row, SuperEventTable.InternalCaseIdColumnName) as int?;
-                if (!internalCaseId.HasValue || internalCaseId.Value < 0 || internalCaseId.Value >= caseByRow.Length)
+                if (!internalCaseId.HasValue || internalCaseId.Value < 0 || !caseById.ContainsKey(internalCaseId.Value))
                 {
                     continue;
                 }
 
-                (eventLists[internalCaseId.Value] ??= new List<int>()).Add(row);
+                if (!eventLists.TryGetValue(internalCaseId.Value, out var list))
+                {
+                    eventLists.Add(internalCaseId.Value, list = new List<int>());
+                }
+                list.Add(row);
             }
 
             foreach (var caseRow in _cases)
             {
-                var rows = caseRow.RowIndex < eventLists.Length ? eventLists[caseRow.RowIndex] : null;
+                var rows = eventLists.GetValueOrDefault(caseRow.InternalCaseId);
                 var current = caseRow.EventRowIndexes;
                 if (rows == null)
                 {

@@ -63,4 +63,39 @@ public class SuperLogOperatorTests
         Assert.Equal(4, log.CaseView.GetEventCount());
         Assert.DoesNotContain("Approve", log.ActivityNames);
     }
+
+    [Fact]
+    public void EventAddedToACaseWhoseIdIsItsStringIndexJoinsThatCase()
+    {
+        // As the Parquet reader builds a log: each case's InternalCaseId is its case id's string index.
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(4);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        log.StringCache.FindIndexOrAdd("padding");
+        var cases = new[] { "C1", "C2" }.Select((id, i) =>
+        {
+            var c = new SuperCaseRow(log.CaseTable, log.CaseTable.GetNextRowIndex());
+            c.SetValue("CaseId", id);
+            c.SetCachedInternalCaseId(log.StringCache.FindIndexOrAdd(id));
+            return c;
+        }).ToArray();
+        var events = cases.Select((c, i) =>
+        {
+            var e = new SuperEventRow(log.EventTable, log.EventTable.GetNextRowIndex(), c);
+            e.SetValue("Activity", "Create");
+            e.SetValue("Time", new DateTime(2024, 3, 1 + i));
+            e.SetInternalCaseId(c.InternalCaseId);
+            return e;
+        }).ToArray();
+        log.FinishTables(events, cases, true, true, true);
+
+        log.EventTable.AddActivity(log.CaseView.Rows[0], "Pay", new DateTime(2024, 3, 5));
+        log.GenerateCaseView(false);
+
+        Assert.Equal(new[] { "Create|Pay", "Create" }, log.CaseView.Rows.Select(c => c.VariantFullString));
+    }
 }
