@@ -202,6 +202,7 @@ namespace valdetor.Engine.Model.Super
             var stopwatch = Stopwatch.StartNew();
             CheckSpecialColumns();
             SetColumnSources();
+            AdoptCasesAddedToCaseView();
             ReportPhase("finish_tables:sources", stopwatch);
 
             if (runChecks)
@@ -307,6 +308,24 @@ namespace valdetor.Engine.Model.Super
             SetCaseView();
             ReportPhase("finish_tables:case_view", stopwatch);
             FinishVariantsAndActivities(stopwatch);
+        }
+
+        /// <summary>
+        /// Cases the importers made themselves and added with CaseView.Rows.Add join the log; each
+        /// one's events, whatever internal case id they were given, are tied to the case's row.
+        /// </summary>
+        private void AdoptCasesAddedToCaseView()
+        {
+            var known = new HashSet<SuperCaseRow>(_cases, ReferenceEqualityComparer.Instance);
+            foreach (var caseRow in CaseView.Rows.Where(c => !known.Contains(c)).ToArray())
+            {
+                caseRow.SetCachedInternalCaseId(caseRow.RowIndex);
+                foreach (var eventRow in caseRow.Events)
+                {
+                    eventRow.SetInternalCaseId(caseRow.RowIndex);
+                }
+                _cases.Add(caseRow);
+            }
         }
 
         private void FinishVariantsAndActivities(Stopwatch stopwatch)
@@ -424,37 +443,40 @@ namespace valdetor.Engine.Model.Super
 
         /// <summary>
         /// Makes the CaseView again from the tables: each case gets the events whose
-        /// InternalCaseId is its row, in time order, so events added with
+        /// InternalCaseId is the case's, in time order, so events added with
         /// EventTable.AddActivity come in and hidden events (id -1) drop out. With restart the
         /// cases' conformance issues are taken again from the conformance issue table.
         /// </summary>
         public void GenerateCaseView(bool restart = true)
         {
-            var caseByRow = new SuperCaseRow[CaseTable.RowCount];
+            // Events carry their case's InternalCaseId: the row index for cases made here, the
+            // case id's string index for cases the Parquet reader makes.
+            var caseById = new Dictionary<int, SuperCaseRow>();
             foreach (var caseRow in _cases)
             {
-                if (caseRow.RowIndex >= 0 && caseRow.RowIndex < caseByRow.Length)
-                {
-                    caseByRow[caseRow.RowIndex] = caseRow;
-                }
+                caseById[caseRow.InternalCaseId] = caseRow;
             }
 
-            var eventLists = new List<int>[caseByRow.Length];
+            var eventLists = new Dictionary<int, List<int>>();
             var internalCaseIds = EventTable.GetColumn(SuperEventTable.InternalCaseIdColumnName).GetIntArray();
             for (int row = 0; row < EventTable.RowCount; row++)
             {
                 var internalCaseId = internalCaseIds != null ? internalCaseIds[row] : EventTable.GetValue(row, SuperEventTable.InternalCaseIdColumnName) as int?;
-                if (!internalCaseId.HasValue || internalCaseId.Value < 0 || internalCaseId.Value >= caseByRow.Length)
+                if (!internalCaseId.HasValue || internalCaseId.Value < 0 || !caseById.ContainsKey(internalCaseId.Value))
                 {
                     continue;
                 }
 
-                (eventLists[internalCaseId.Value] ??= new List<int>()).Add(row);
+                if (!eventLists.TryGetValue(internalCaseId.Value, out var list))
+                {
+                    eventLists.Add(internalCaseId.Value, list = new List<int>());
+                }
+                list.Add(row);
             }
 
             foreach (var caseRow in _cases)
             {
-                var rows = caseRow.RowIndex < eventLists.Length ? eventLists[caseRow.RowIndex] : null;
+                var rows = eventLists.GetValueOrDefault(caseRow.InternalCaseId);
                 var current = caseRow.EventRowIndexes;
                 if (rows == null)
                 {
@@ -496,8 +518,20 @@ namespace valdetor.Engine.Model.Super
             CaseView = new SuperCaseView(CaseTable, _cases);
         }
 
+        /// <summary>
+        /// Like GenerateCaseView, but the cases' own event lists stand: event rows that no case
+        /// lists any more (dropped from a case with ClearEvents/AddEventRange) are hidden first.
+        /// </summary>
         public void ReGenerateCaseView()
         {
+            var listed = new HashSet<int>(_cases.SelectMany(c => c.EventRowIndexes));
+            for (int row = 0; row < EventTable.RowCount; row++)
+            {
+                if (!listed.Contains(row))
+                {
+                    new SuperEventRow(EventTable, row).HideThisEvent();
+                }
+            }
             GenerateCaseView(true);
         }
 
