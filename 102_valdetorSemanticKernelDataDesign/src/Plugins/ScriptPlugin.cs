@@ -654,7 +654,7 @@ public class ScriptPlugin
                     var repository = new EtlDatasourceRepository(database);
                     var connectionInfo = repository.GetConnectionInfo(project.DataSourceName);
                     connectionString = connectionInfo.connectionString;
-                    dataSourceType = connectionInfo.dataSourceType;
+                    dataSourceType = connectionInfo.connectorType;
                 }
                 catch (Exception ex)
                 {
@@ -843,7 +843,7 @@ public class ScriptPlugin
                 var repository = new EtlDatasourceRepository(database);
                 var connectionInfo = repository.GetConnectionInfo(project.DataSourceName);
                 connectionString = connectionInfo.connectionString;
-                dataSourceType = connectionInfo.dataSourceType;
+                dataSourceType = connectionInfo.connectorType;
             }
 
             // Create a transform project helper
