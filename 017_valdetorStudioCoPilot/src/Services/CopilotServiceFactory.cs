@@ -280,7 +280,7 @@ namespace valdetor.Studio.CoPilot.Services
                 llmConfig.Providers.Add(new LLMProvider
                 {
                     ProviderId = providerId,
-                    Type = ProviderType.MindziProxy,
+                    Type = ProviderType.ValdetorProxy,
                     ApiKey = license.Key(),
                     BaseUrl = LlmProxyConfiguration.ProxyApiUrl
                 });
@@ -355,18 +355,18 @@ namespace valdetor.Studio.CoPilot.Services
         {
             // Null or empty family strings map to Other instead of throwing.
             if (string.IsNullOrEmpty(familyString))
-                return LLMModelFamily.Other;
+                return LLMModelFamily.Custom;
 
             // Matching is case-insensitive and exact. For example, "GPT4o" gives GPT4o, but
             // "gpt-4o" or "claude3.5-sonnet" fall through to Other.
             return familyString.ToLowerInvariant() switch
             {
                 "gpt5" => LLMModelFamily.GPT5,
-                "gpt4.1" => LLMModelFamily.GPT4_1,
+                "gpt4.1" => LLMModelFamily.GPT41,
                 "gpt4o" => LLMModelFamily.GPT4o,
-                "claude3.5" => LLMModelFamily.Claude35Sonnet,
-                "claude3" => LLMModelFamily.Claude3Opus,
-                _ => LLMModelFamily.Other
+                "claude3.5" => LLMModelFamily.Claude3_5,
+                "claude3" => LLMModelFamily.Claude3,
+                _ => LLMModelFamily.Custom
             };
         }
     }

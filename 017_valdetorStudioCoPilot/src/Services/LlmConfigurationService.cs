@@ -397,8 +397,8 @@ namespace valdetor.Studio.CoPilot.Services
             return providerType.ToUpperInvariant() switch
             {
                 "OPENAI" => LLMProviderType.OpenAI,
-                "AZUREOPENAI" => LLMProviderType.Azure,
-                "AZURE" => LLMProviderType.Azure,
+                "AZUREOPENAI" => LLMProviderType.AzureOpenAI,
+                "AZURE" => LLMProviderType.AzureOpenAI,
                 "LMSTUDIO" => LLMProviderType.OpenAI,
                 "ANTHROPIC" => LLMProviderType.Anthropic,
                 "OPENROUTER" => LLMProviderType.OpenAI,  // OpenRouter uses OpenAI-compatible API

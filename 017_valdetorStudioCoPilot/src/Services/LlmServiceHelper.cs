@@ -345,7 +345,7 @@ namespace valdetor.Studio.CoPilot.Services
                 config.Providers.Add(new LLMProvider
                 {
                     ProviderId = providerId,
-                    Type = ProviderType.Custom,
+                    Type = ProviderType.ValdetorProxy,
                     ApiKey = license.Key(),
                     BaseUrl = LlmProxyConfiguration.ProxyApiUrl
                 });
