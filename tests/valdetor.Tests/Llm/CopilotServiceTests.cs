@@ -1,3 +1,5 @@
+using System.Xml.Linq;
+using Microsoft.Extensions.Logging.Abstractions;
 using Stubs.OpenAiCompatible;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Llm.Models;
@@ -61,6 +63,44 @@ public class CopilotServiceTests : IDisposable
         Assert.Equal(CopilotErrorType.LicenseRequired, result.ErrorType);
         Assert.Null(result.Service);
         Assert.Empty(_server.Requests);
+    }
+
+    private BpmnGenerationService Bpmn() =>
+        new(CopilotServiceFactory.CreateForConsoleApp(_db.AsSystem()), NullLogger<BpmnGenerationService>.Instance);
+
+    [Fact]
+    public async Task Bpmn_reply_of_the_model_gets_a_diagram_layout()
+    {
+        // The stand-in answers with the user's text, so the description plays the model's BPMN reply.
+        const string process = """
+            ```xml
+            <?xml version="1.0" encoding="UTF-8"?>
+            <definitions xmlns="http://www.omg.org/spec/BPMN/20100524/MODEL" id="d1">
+              <process id="p1">
+                <startEvent id="s"/><task id="a" name="Order"/><task id="b" name="Ship"/><endEvent id="e"/>
+                <sequenceFlow id="f1" sourceRef="s" targetRef="a"/><sequenceFlow id="f2" sourceRef="a" targetRef="b"/>
+                <sequenceFlow id="f3" sourceRef="b" targetRef="e"/>
+              </process>
+            </definitions>
+            ```
+            """;
+        var result = await Bpmn().GenerateAsync(new BpmnGenerationRequest { TenantId = await TenantAsync(withModel: true), Description = process });
+
+        Assert.True(result.Success, result.ErrorMessage);
+        XNamespace di = "http://www.omg.org/spec/BPMN/20100524/DI", dc = "http://www.omg.org/spec/DD/20100524/DC";
+        var doc = XDocument.Parse(result.Xml!);
+        var x = doc.Descendants(di + "BPMNShape").ToDictionary(e => (string)e.Attribute("bpmnElement")!, e => (double)e.Element(dc + "Bounds")!.Attribute("x")!);
+        Assert.True(x["s"] < x["a"] && x["a"] < x["b"] && x["b"] < x["e"]);
+        Assert.Equal(3, doc.Descendants(di + "BPMNEdge").Count());
+    }
+
+    [Fact]
+    public async Task A_reply_that_is_neither_xml_nor_questions_fails()
+    {
+        var result = await Bpmn().GenerateAsync(new BpmnGenerationRequest { TenantId = await TenantAsync(withModel: true), Description = "an order process" });
+
+        Assert.False(result.Success);
+        Assert.StartsWith("AI call failed:", result.ErrorMessage);
     }
 
     public void Dispose()
