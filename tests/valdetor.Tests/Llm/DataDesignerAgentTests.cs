@@ -36,7 +36,7 @@ public class DataDesignerAgentTests : IDisposable
             AgentMode.Database,
             () => new ValdetorDataDesignerDatabase(Path.Combine(_dir, "tenant.db")),
             _log.Add)
-        { AutonomousMode = true, CustomSystemPrompt = "You answer questions about the connected database." };
+        { AutonomousMode = true };
 
     [Fact]
     public async Task Database_agent_answers_with_a_query_run_on_the_connected_schema()
@@ -53,6 +53,9 @@ public class DataDesignerAgentTests : IDisposable
         Assert.Contains("Bert", result.Response);
         Assert.True(result.TotalTokens > 0);
         Assert.Equal(2, history.Count);
+        var system = _server.Requests[0]["messages"]![0]!["content"]!.GetValue<string>();
+        Assert.Contains("## Database Assistant", system);
+        Assert.Contains("Data source: shop", system);
         Assert.Contains(_log, e => e.Category == "Tool Call" && e.Message.StartsWith("Query.run_query(query=SELECT name"));
     }
 

@@ -20,6 +20,7 @@ public class WorkflowDefinitionTests
         var review = workflows[4];
         Assert.Equal(DataDesign.GateType.UserLead, review.CurrentGate!.Type);
         Assert.Equal(new[] { "query" }, review.CurrentGate.RequiredFields);
+        Assert.Contains("## Current Gate: Read the query", DataDesign.QueryReviewWorkflow.GetSystemPrompt(review, "ctx", "SELECT 1", "activity"));
         Assert.Equal("business-case-builder", PiInfo.BusinessCaseBuilderWorkflow.Create().Id);
     }
 }
