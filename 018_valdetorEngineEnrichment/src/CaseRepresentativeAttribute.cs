@@ -54,10 +54,10 @@ namespace valdetor.Engine.Enrichment
 			{
 				throw new ArgumentException("Column: " + EventColumnName + " is not a valid event column");
 			}
-			SuperColumnType type = SuperColumnType.NoType;
+			SuperColumnType type = SuperColumnType.Data;
 			if (DerivedAttribute)
 			{
-				type = SuperColumnType.DerivedAttribute;
+				type = SuperColumnType.Derived;
 			}
 			SuperColumn superColumn2;
 			// An existing case column is reused, so a rerun writes over its values and keeps its

@@ -40,7 +40,7 @@ namespace valdetor.Engine.Enrichment
                 // this throws.
                 SuperColumn column = log.GetColumn(CopyActivityAttribute);
                 System.ArgumentNullException.ThrowIfNull(column);
-                log.EventTable.AddColumnLater(NewEventAttributeName, column.DataType, false, SuperColumnType.USER_CREATED, new string[] { NewEventAttributeName }, new string[] { ActivityName }, NewEventAttributeName, Types.DisplayFormatEnum.TEXT);
+                log.EventTable.AddColumnLater(NewEventAttributeName, column.DataType, false, SuperColumnType.Derived, new string[] { NewEventAttributeName }, new string[] { ActivityName }, NewEventAttributeName, Types.DisplayFormatEnum.Text);
             }
 
             foreach (var caseRow in log.CaseView.Rows)

@@ -30,7 +30,7 @@ namespace valdetor.Engine.Enrichment
                 throw new System.ArgumentNullException(nameof(ActivityName));
 
             if (!log.HasColumn(columnName))
-                log.EventTable.AddColumnLater(columnName, TypeEnum.Int32, false, SuperColumnType.USER_CREATED, new string[] { columnName }, new string[] { ActivityName }, columnDisplayName, Types.DisplayFormatEnum.TEXT);
+                log.EventTable.AddColumnLater(columnName, TypeEnum.Int32, false, SuperColumnType.Derived, new string[] { columnName }, new string[] { ActivityName }, columnDisplayName, Types.DisplayFormatEnum.Text);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -29,13 +29,13 @@ public class OperatorActivityOrderClassification : IEnrichmentOperator
 
     public Super.SuperLog Execute (Super.SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings)
     {
-        log.EventTable.AddColumnLater(orderUncertaintyColumnName, types.TypeEnum.Boolean, false, types.SuperColumnType.CustomColumn, null, null, orderUncertaintyColumnName, Types.DisplayFormatEnum.BooleanDefault2);
-        log.EventTable.AddColumnLater(orderUncertaintyCategoryColumnName, types.TypeEnum.String, false, types.SuperColumnType.CustomColumn, null, null, orderUncertaintyCategoryColumnName, Types.DisplayFormatEnum.AttributeDefault);
+        log.EventTable.AddColumnLater(orderUncertaintyColumnName, types.TypeEnum.Boolean, false, types.SuperColumnType.Derived, null, null, orderUncertaintyColumnName, Types.DisplayFormatEnum.TrueFalse);
+        log.EventTable.AddColumnLater(orderUncertaintyCategoryColumnName, types.TypeEnum.String, false, types.SuperColumnType.Derived, null, null, orderUncertaintyCategoryColumnName, Types.DisplayFormatEnum.Unknown);
         
         // add attributes to casetable
-        log.CaseTable.AddColumnLater(uncertainEventOrderColumnName, types.TypeEnum.Boolean, false, types.SuperColumnType.CustomColumn, null, null, uncertainEventOrderColumnName, Types.DisplayFormatEnum.BooleanDefault2);
-        log.CaseTable.AddColumnLater(uncertainEventOrderCountColumnName, types.TypeEnum.Int32, false, types.SuperColumnType.CustomColumn, null, null, uncertainEventOrderCountColumnName, Types.DisplayFormatEnum.IntegerDefault);
-        log.CaseTable.AddColumnLater(uncertainEventOrderCategoryColumnName, types.TypeEnum.String, false, types.SuperColumnType.CustomColumn, null, null, uncertainEventOrderCategoryColumnName, Types.DisplayFormatEnum.AttributeDefault);
+        log.CaseTable.AddColumnLater(uncertainEventOrderColumnName, types.TypeEnum.Boolean, false, types.SuperColumnType.Derived, null, null, uncertainEventOrderColumnName, Types.DisplayFormatEnum.TrueFalse);
+        log.CaseTable.AddColumnLater(uncertainEventOrderCountColumnName, types.TypeEnum.Int32, false, types.SuperColumnType.Derived, null, null, uncertainEventOrderCountColumnName, Types.DisplayFormatEnum.Number);
+        log.CaseTable.AddColumnLater(uncertainEventOrderCategoryColumnName, types.TypeEnum.String, false, types.SuperColumnType.Derived, null, null, uncertainEventOrderCategoryColumnName, Types.DisplayFormatEnum.Unknown);
         
         // Reset every event first so flags from an earlier run do not survive; the category column
         // is not reset here.

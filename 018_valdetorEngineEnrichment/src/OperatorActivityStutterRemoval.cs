@@ -36,7 +36,7 @@ public class OperatorActivityStutterRemoval : IEnrichmentOperator
         if (!log.HasColumn (CountColumnName))
         {
             // Column is added only if absent, so a rerun reuses the existing count column.
-            log.EventTable.AddColumnLater (CountColumnName, types.TypeEnum.Int32, false, types.SuperColumnType.CustomColumn, null, new string [] { ActivityName }, CountColumnName, Types.DisplayFormatEnum.IntegerDefault);
+            log.EventTable.AddColumnLater (CountColumnName, types.TypeEnum.Int32, false, types.SuperColumnType.Derived, null, new string [] { ActivityName }, CountColumnName, Types.DisplayFormatEnum.Number);
         }
         foreach (var caseRow in log.CaseView.Rows)
         {

@@ -97,14 +97,14 @@ namespace valdetor.Engine.Enrichment
                 if (!((SuperTable)log.CaseTable).HasColumn(NewAttributeName))
                 {
 
-                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.TaskGenerated, AttributeNames, null, NewAttributeName, DisplayFormatEnum.IntegerType);
+                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Derived, AttributeNames, null, NewAttributeName, DisplayFormatEnum.Number);
                 }
             }
             else
             {
                 if (!((SuperTable)log.EventTable).HasColumn(NewAttributeName))
                 {
-                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.TaskGenerated, AttributeNames, null, NewAttributeName, DisplayFormatEnum.IntegerType);
+                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Derived, AttributeNames, null, NewAttributeName, DisplayFormatEnum.Number);
                 }
             }
             // Modification for a filter on the calculation

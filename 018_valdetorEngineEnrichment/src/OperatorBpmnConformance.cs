@@ -298,21 +298,21 @@ namespace valdetor.Engine.Enrichment
             {
                 log.CaseTable.AddColumnLater(
                     IsConformingColumnName,
-                    Engine.Model.TypeEnum.BooleanType,
+                    Engine.Model.TypeEnum.Boolean,
                     false,
-                    SuperColumnType.EnrichedByOperator,
+                    SuperColumnType.Derived,
                     null, null,
                     IsConformingDisplayName,
-                    Types.DisplayFormatEnum.Default_True_False);
+                    Types.DisplayFormatEnum.TrueFalse);
             }
 
             if (!log.CaseTable.HasColumn(FitnessScoreColumnName))
             {
                 log.CaseTable.AddColumnLater(
                     FitnessScoreColumnName,
-                    Engine.Model.TypeEnum.RealType,
+                    Engine.Model.TypeEnum.Double,
                     false,
-                    SuperColumnType.EnrichedByOperator,
+                    SuperColumnType.Derived,
                     null, null,
                     FitnessScoreDisplayName);
             }
@@ -323,10 +323,10 @@ namespace valdetor.Engine.Enrichment
                     ConformanceStatusColumnName,
                     Engine.Model.TypeEnum.String,
                     false,
-                    SuperColumnType.EnrichedByOperator,
+                    SuperColumnType.Derived,
                     null, null,
                     ConformanceStatusDisplayName,
-                    Types.DisplayFormatEnum.LargeString);
+                    Types.DisplayFormatEnum.Text);
             }
 
             if (!log.CaseTable.HasColumn(DeviationsColumnName))
@@ -335,10 +335,10 @@ namespace valdetor.Engine.Enrichment
                     DeviationsColumnName,
                     Engine.Model.TypeEnum.String,
                     false,
-                    SuperColumnType.EnrichedByOperator,
+                    SuperColumnType.Derived,
                     null, null,
                     DeviationsDisplayName,
-                    Types.DisplayFormatEnum.LargeString);
+                    Types.DisplayFormatEnum.Text);
             }
         }
 

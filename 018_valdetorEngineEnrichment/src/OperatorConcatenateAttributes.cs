@@ -91,13 +91,13 @@ namespace valdetor.Engine.Enrichment
                 // An existing column of that name is reused whatever its table or type, and its
                 // values get overwritten.
                 if (!log.HasColumn(NewAttributeName))
-                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.TaskGenerated, AttributeNames, null, NewAttributeName, DisplayFormatEnum.StringType);
+                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived, AttributeNames, null, NewAttributeName, DisplayFormatEnum.Text);
 
             }
             else
             {
                 if (!log.HasColumn(NewAttributeName))
-                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.TaskGenerated, AttributeNames, null, NewAttributeName, DisplayFormatEnum.StringType);
+                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived, AttributeNames, null, NewAttributeName, DisplayFormatEnum.Text);
             }
 
             // Modification for a filter on the calculation

@@ -29,7 +29,7 @@ namespace valdetor.Engine.Enrichment
         /// <summary>
         /// The conformance issue severity
         /// </summary>
-        public Engine.Types.SeverityEnum Severity { get; set; } = SeverityEnum.Warning;
+        public Engine.Types.SeverityEnum Severity { get; set; } = SeverityEnum.Medium;
 
         public global::valdetor.Engine.FilterAndCalculator.Filter.FollowMethodEnum FollowMethod { get; set; } = global::valdetor.Engine.FilterAndCalculator.Filter.FollowMethodEnum.DirectlyFollowing;
 
@@ -76,7 +76,7 @@ namespace valdetor.Engine.Enrichment
                 // remain.
                 if (log.CaseTable.HasColumn(RuleName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleName, Engine.Model.TypeEnum.BooleanType, false, Engine.Model.SuperColumnType.EnrichedByConformance, null, null, RuleName, valdetor.Engine.Types.DisplayFormatEnum.Default_True_False);
+                    log.CaseTable.AddColumnLater(RuleName, Engine.Model.TypeEnum.Boolean, false, Engine.Model.SuperColumnType.EnrichedByConformance, null, null, RuleName, valdetor.Engine.Types.DisplayFormatEnum.TrueFalse);
                     foreach (var row in log.CaseView.Rows)
                     {
                         row.SetValue(RuleName, false);
@@ -88,7 +88,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (log.CaseTable.HasColumn(RuleGroupName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleGroupName, Engine.Model.TypeEnum.BooleanType, false, Engine.Model.SuperColumnType.EnrichedByConformance, null, null, RuleGroupName, valdetor.Engine.Types.DisplayFormatEnum.Default_True_False);
+                    log.CaseTable.AddColumnLater(RuleGroupName, Engine.Model.TypeEnum.Boolean, false, Engine.Model.SuperColumnType.EnrichedByConformance, null, null, RuleGroupName, valdetor.Engine.Types.DisplayFormatEnum.TrueFalse);
                     foreach (var row in log.CaseView.Rows)
                     {
                         row.SetValue(RuleGroupName, false);

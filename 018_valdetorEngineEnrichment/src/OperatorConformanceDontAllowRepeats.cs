@@ -18,7 +18,7 @@ namespace valdetor.Engine.Enrichment
     /// </summary>
     public class OperatorConformanceDontAllowRepeats: IEnrichmentOperator
     {
-        public SeverityEnum Severity { get; set; } = SeverityEnum.Critical;
+        public SeverityEnum Severity { get; set; } = SeverityEnum.High;
 
         public string RuleGroupName { get; set; } = "Repeated activity ";
 
@@ -53,8 +53,8 @@ namespace valdetor.Engine.Enrichment
             // case set to false, so a later hit only has to switch it to true.
             if (log.CaseTable.HasColumn(RuleGroupName) == false)
             {
-                log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null,
-                    RuleGroupName, DisplayFormatEnum.CheckMark);
+                log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null,
+                    RuleGroupName, DisplayFormatEnum.YesNo);
 
                 foreach (var c in log.CaseView.Rows)
                 {
@@ -70,8 +70,8 @@ namespace valdetor.Engine.Enrichment
                 string columnName = RuleGroupName + ": " + activityName;
                 if (log.CaseTable.HasColumn(columnName) == false)
                 {
-                    log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null,
-                        columnName, DisplayFormatEnum.CheckMark);
+                    log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null,
+                        columnName, DisplayFormatEnum.YesNo);
 
                     foreach (var c in log.CaseView.Rows)
                     {

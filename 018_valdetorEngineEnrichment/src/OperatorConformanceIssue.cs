@@ -26,7 +26,7 @@ namespace valdetor.Engine.Enrichment
 
         public string FilterListSettings { get; set; }
 
-        public SeverityEnum Severity { get; set; } = SeverityEnum.Critical;
+        public SeverityEnum Severity { get; set; } = SeverityEnum.High;
 
         public bool ControlFlowIssue { get; set; }
 
@@ -49,7 +49,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (log.CaseTable.HasColumn(RuleName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null, RuleName, DisplayFormatEnum.CheckMark);
+                    log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleName, DisplayFormatEnum.YesNo);
 
                     foreach (var c in log.CaseView.Rows)
                     {
@@ -62,7 +62,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (log.CaseTable.HasColumn(RuleGroupName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null, RuleGroupName, DisplayFormatEnum.CheckMark);
+                    log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleGroupName, DisplayFormatEnum.YesNo);
 
                     foreach (var c in log.CaseView.Rows)
                     {

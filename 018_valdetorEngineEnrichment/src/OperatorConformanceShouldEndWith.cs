@@ -21,7 +21,7 @@ namespace valdetor.Engine.Enrichment
 
         public string RuleName { get; set; } = "Wrong end";
 
-        public SeverityEnum Severity { get; set; } = SeverityEnum.Critical;
+        public SeverityEnum Severity { get; set; } = SeverityEnum.High;
 
         public string[] ColumnValues { get; set; }
 
@@ -56,7 +56,7 @@ namespace valdetor.Engine.Enrichment
 
             if (log.CaseTable.HasColumn(RuleName) == false)
             {
-                log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.CalculatedColumn, null, null, RuleName, DisplayFormatEnum.CheckMark);
+                log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleName, DisplayFormatEnum.YesNo);
                 foreach (var c in log.CaseView.Rows)
                 {
                     c.SetValue(RuleName, false);

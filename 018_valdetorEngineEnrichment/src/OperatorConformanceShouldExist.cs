@@ -19,7 +19,7 @@ namespace valdetor.Engine.Enrichment
 
 		public string[] ActivityNames { get; set; } = null;
 
-		public SeverityEnum Severity { get; set; } = SeverityEnum.Warning;
+		public SeverityEnum Severity { get; set; } = SeverityEnum.Medium;
 
 		[JsonIgnore]
 		public string OperatorName => GetType().Name;
@@ -39,7 +39,7 @@ namespace valdetor.Engine.Enrichment
 			// start false for every case.
 			if (!log.CaseTable.HasColumn(RuleGroupName))
 			{
-				log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.CalculatedCalc, null, null, RuleGroupName, DisplayFormatEnum.BooleanFormat);
+				log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleGroupName, DisplayFormatEnum.TrueFalse);
 				foreach (var caseRow in log.CaseView.Rows)
 				{
 					caseRow.SetValue(RuleGroupName, false);
@@ -52,7 +52,7 @@ namespace valdetor.Engine.Enrichment
 				var columnName = RuleGroupName + ": " + activity;
 				if (!log.CaseTable.HasColumn(columnName))
 				{
-					log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.CalculatedCalc, null, null, columnName, DisplayFormatEnum.BooleanFormat);
+					log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, columnName, DisplayFormatEnum.TrueFalse);
 					foreach (var caseRow in log.CaseView.Rows)
 					{
 						caseRow.SetValue(columnName, false);
@@ -70,7 +70,7 @@ namespace valdetor.Engine.Enrichment
 						RuleGroupName = RuleGroupName,
 						RuleName = columnName,
 						Severity = Severity,
-						Source = ConformanceIssueSourceEnum.Source
+						Source = ConformanceIssueSourceEnum.Rule
 					};
 					conformanceIssue = log.ConformanceIssueList.Add(conformanceIssue);
 				}

@@ -39,7 +39,7 @@ namespace valdetor.Engine.Enrichment
 			// same group name stay true.
 			if (!log.CaseTable.HasColumn(RuleGroupName))
 			{
-				log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.CalculatedCalc, null, null, RuleGroupName, DisplayFormatEnum.BooleanFormat);
+				log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleGroupName, DisplayFormatEnum.TrueFalse);
 				foreach (var caseRow in log.CaseView.Rows)
 				{
 					caseRow.SetValue(RuleGroupName, false);
@@ -50,7 +50,7 @@ namespace valdetor.Engine.Enrichment
 				var columnName = RuleGroupName + ": " + activity;
 				if (!log.CaseTable.HasColumn(columnName))
 				{
-					log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.CalculatedCalc, null, null, columnName, DisplayFormatEnum.BooleanFormat);
+					log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, columnName, DisplayFormatEnum.TrueFalse);
 					foreach (var caseRow in log.CaseView.Rows)
 					{
 						caseRow.SetValue(columnName, false);
@@ -66,7 +66,7 @@ namespace valdetor.Engine.Enrichment
 						RuleGroupName = RuleGroupName,
 						RuleName = columnName,
 						Severity = Severity,
-						Source = ConformanceIssueSourceEnum.Source
+						Source = ConformanceIssueSourceEnum.Rule
 					};
 					conformanceIssue = log.ConformanceIssueList.Add(conformanceIssue);
 				}
@@ -98,7 +98,7 @@ namespace valdetor.Engine.Enrichment
 					info = new SuperActivityInfo() { ActivityName = activity };
 					log.ActivityInfoList.AddInfo(info);
 				}
-				info.ConformanceSource = ConformanceIssueSourceEnum.Source;
+				info.ConformanceSource = ConformanceIssueSourceEnum.Rule;
 				// Severity only rises; a lower setting here never downgrades a higher one already
 				// recorded.
 				info.UpdateRuleSeverityIfHigher(Severity);

@@ -19,7 +19,7 @@ namespace valdetor.Engine.Enrichment
 
 		public string[] ColumnValues { get; set; } = null;
 
-		public SeverityEnum Severity { get; set; } = SeverityEnum.Warning;
+		public SeverityEnum Severity { get; set; } = SeverityEnum.Medium;
 
 		[JsonIgnore]
 		public string OperatorName => GetType().Name;
@@ -44,7 +44,7 @@ namespace valdetor.Engine.Enrichment
 
 			if (!log.CaseTable.HasColumn(RuleName))
 			{
-				log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.CalculatedCalc, null, null, RuleName, DisplayFormatEnum.BooleanFormat);
+				log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleName, DisplayFormatEnum.TrueFalse);
 				foreach (var caseRow in log.CaseView.Rows)
 				{
 					caseRow.SetValue(RuleName, false);
@@ -57,7 +57,7 @@ namespace valdetor.Engine.Enrichment
 			{
 				conformanceIssue = new SuperConformanceIssue()
 				{
-					Source = ConformanceIssueSourceEnum.Source,
+					Source = ConformanceIssueSourceEnum.Rule,
 					Severity = Severity,
 					RuleName = RuleName,
 					RuleGroupName = RuleName
@@ -83,7 +83,7 @@ namespace valdetor.Engine.Enrichment
 						ActivityName1 = "Start",
 						ActivityName2 = activity,
 						ConformanceIssueSeverity = Severity,
-						ConformanceSource = ConformanceIssueSourceEnum.Source
+						ConformanceSource = ConformanceIssueSourceEnum.Rule
 					};
 					log.EdgeInfoList.AddEdgeInfo(edgeInfo);
 				}

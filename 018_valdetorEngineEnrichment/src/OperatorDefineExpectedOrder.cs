@@ -49,7 +49,7 @@ namespace valdetor.Engine.Enrichment
 
 			if (!log.EventTable.HasColumn(DefaultExpectedOrderColumnName))
 			{
-				log.EventTable.AddColumnLater(DefaultExpectedOrderColumnName, TypeEnum.Int32, false, SuperColumnType.CalculatedValue, null, null, DefaultExpectedOrderColumnName, Types.DisplayFormatEnum.IntegerFormat);
+				log.EventTable.AddColumnLater(DefaultExpectedOrderColumnName, TypeEnum.Int32, false, SuperColumnType.Calculated, null, null, DefaultExpectedOrderColumnName, Types.DisplayFormatEnum.Number);
 			}
 
 			log.EventTable.ExpectedOrderColumnName = DefaultExpectedOrderColumnName;
@@ -149,7 +149,7 @@ namespace valdetor.Engine.Enrichment
 			}
 
 			var column = log.EventTable.GetColumn(DefaultExpectedOrderColumnName);
-			return column != null && column.ColumnType == SuperColumnType.DataSourceValue;
+			return column != null && column.ColumnType == SuperColumnType.Data;
 		}
 
 		public void LoadSettingsFromText(string text)

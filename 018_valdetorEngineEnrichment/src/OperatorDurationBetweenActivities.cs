@@ -157,9 +157,9 @@ namespace valdetor.Engine.Enrichment
 
             // The two activity names are recorded as the source of the new attribute, and a
             // sentinel name is recorded as it stands.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.ActivityDuration,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated,
                 new string[] { "ActivityTime" }, new string[] { FirstActivityName, SecondActivityName }, NewAttributeName,
-                DisplayFormatEnum.Clock);
+                DisplayFormatEnum.TimeSpan);
 
             foreach (var caseRow in log.CaseView.Rows)
             {
@@ -199,11 +199,11 @@ namespace valdetor.Engine.Enrichment
             }
 
             // Default to First if not set
-            var firstOrLast = FirstActivityFirstOrLast == FirstOrLastEnum.None
+            var firstOrLast = FirstActivityFirstOrLast == default(FirstOrLastEnum)
                 ? FirstOrLastEnum.First
                 : FirstActivityFirstOrLast;
 
-            var secondOrLast = SecondActivityFirstOrLast == FirstOrLastEnum.None
+            var secondOrLast = SecondActivityFirstOrLast == default(FirstOrLastEnum)
                 ? FirstOrLastEnum.Last
                 : SecondActivityFirstOrLast;
 
@@ -214,9 +214,9 @@ namespace valdetor.Engine.Enrichment
 
             // Build array of source attributes for lineage tracking
             var allActivityNames = FirstActivityNames.Concat(SecondActivityNames).ToArray();
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.ActivityDuration,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated,
                 new string[] { "ActivityTime" }, allActivityNames, NewAttributeName,
-                DisplayFormatEnum.Clock);
+                DisplayFormatEnum.TimeSpan);
 
             foreach (var caseRow in log.CaseView.Rows)
             {
@@ -492,16 +492,16 @@ namespace valdetor.Engine.Enrichment
             var list = new List<TimeSpan>();
             var list2 = new List<SuperCaseRow>();
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.ActivityDuration,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated,
                 new string[] { "ActivityTime" }, new string[] { FirstActivityName, SecondActivityName }, NewAttributeName,
-                DisplayFormatEnum.Clock);
+                DisplayFormatEnum.TimeSpan);
 
             // The category attribute name comes from the duration name, so a duration attribute
             // "Lead" gives "Lead - Category".
             var newCategoryColumnName = NewAttributeName + " - Category";
-            log.CaseTable.AddColumnLater(newCategoryColumnName, TypeEnum.String, false, SuperColumnType.ActivityDuration,
+            log.CaseTable.AddColumnLater(newCategoryColumnName, TypeEnum.String, false, SuperColumnType.Calculated,
                 new string[] { "ActivityTime" }, new string[] { FirstActivityName, SecondActivityName }, newCategoryColumnName,
-                DisplayFormatEnum.Clock);
+                DisplayFormatEnum.TimeSpan);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -75,9 +75,9 @@ namespace valdetor.Engine.Enrichment
             // The result column goes into the same table as the source, case or event, so each row
             // can hold its own category.
             if (column.Source == SourceEnum.Case)
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.AttributeMustBeOneOfValueList, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.ConformanceIssue, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
             else
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.AttributeMustBeOneOfValueList, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.ConformanceIssue, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
 
             ExecuteTimeSpan(log, column);
 
@@ -187,9 +187,9 @@ namespace valdetor.Engine.Enrichment
                 // The 20th, 80th and 90th percentiles become the Fast, Normal and Slow bounds.
                 // About 20% of the values fall in Fast, 60% in Normal, 10% in Slow and 10% in
                 // Extreme.
-                var fastValue = SuperStatistics.Percentile(validDurations, 0.2);
-                var normalValue = SuperStatistics.Percentile(validDurations, 0.8);
-                var slowValue = SuperStatistics.Percentile(validDurations, 0.9);
+                var fastValue = (TimeSpan?)SuperStatistics.Percentile(validDurations, 0.2);
+                var normalValue = (TimeSpan?)SuperStatistics.Percentile(validDurations, 0.8);
+                var slowValue = (TimeSpan?)SuperStatistics.Percentile(validDurations, 0.9);
 
                 // If any percentile has no value, all three thresholds stay at zero. Then every
                 // non-negative duration above zero is Extreme, and the next run tries to derive

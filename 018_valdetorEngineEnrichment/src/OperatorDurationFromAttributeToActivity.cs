@@ -136,15 +136,15 @@ namespace valdetor.Engine.Enrichment
             {
                 // Only the TimeSpan column records the activity as a dependency; the numeric
                 // columns list the attribute alone.
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, Model.SuperColumnType.EnrichmentColumn, new string[] { AttributeName }, new string[] { ActivityName }, NewAttributeName, DisplayFormatEnum.TimeSpan);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, Model.SuperColumnType.Derived, new string[] { AttributeName }, new string[] { ActivityName }, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else if (AllowFractionalPeriods)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.FloatValue);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.Calculated, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number2);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.Calculated, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var row in filteredCaseView.Rows)

@@ -127,15 +127,15 @@ namespace valdetor.Engine.Enrichment
             // what GetDurationValue returns.
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, Model.SuperColumnType.EnrichmentColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.TimeSpan);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, Model.SuperColumnType.Derived, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else if (AllowFractionalPeriods)
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.FloatValue);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.Calculated, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number2);
             }
             else
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.CalculatorColumn, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.Calculated, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var row in filteredCaseView.Rows)

@@ -73,15 +73,15 @@ namespace valdetor.Engine.Enrichment
                                 if (this.CreateGroupCountAttribute)
                                 {
                                     log.CaseTable.AddColumnLater(groupsColumnName, TypeEnum.Int32, false,
-                                        SuperColumnType.CaseAttribute, null, null,
-                                        groupsColumnName, DisplayFormatEnum.Numeric);
+                                        SuperColumnType.Data, null, null,
+                                        groupsColumnName, DisplayFormatEnum.Number);
                                 }
 
                                 if (this.CreateBoolChangeAttribute)
                                 {
                                     log.CaseTable.AddColumnLater(boolColumnName, TypeEnum.Boolean, false,
-                                        SuperColumnType.CaseAttribute, null, null,
-                                        boolColumnName, DisplayFormatEnum.Logical);
+                                        SuperColumnType.Data, null, null,
+                                        boolColumnName, DisplayFormatEnum.TrueFalse);
                                 }
 
                                 foreach (var row in log.CaseView.Rows)
@@ -125,8 +125,8 @@ namespace valdetor.Engine.Enrichment
                         if (CreateChangesCountAttribute && !log.CaseTable.HasColumn(changesColumnName))
                         {
                             log.CaseTable.AddColumnLater(changesColumnName, TypeEnum.Int32, false,
-                                SuperColumnType.CaseAttribute, null, null,
-                                changesColumnName, DisplayFormatEnum.Numeric);
+                                SuperColumnType.Data, null, null,
+                                changesColumnName, DisplayFormatEnum.Number);
 
                             foreach (var row in log.CaseView.Rows)
                             {

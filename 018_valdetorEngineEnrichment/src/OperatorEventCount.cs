@@ -51,8 +51,8 @@ namespace valdetor.Engine.Enrichment
             // The column is added for all cases, but only filtered cases get a value. Cases that
             // do not match get no value here.
             log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false,
-                SuperColumnType.CaseAttribute, null, null,
-                NewAttributeName, DisplayFormatEnum.Numeric);
+                SuperColumnType.Data, null, null,
+                NewAttributeName, DisplayFormatEnum.Number);
 
             foreach (SuperCaseRow caseRow in cases.Rows)
             {

@@ -78,7 +78,7 @@ namespace valdetor.Engine.Enrichment
             // Create the new cases attribute we are going to create
             if (!log.HasColumn(NewAttributeName))
             {
-                var newColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, Hidden, SuperColumnType.CalculatedAttribute, null, null,
+                var newColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, Hidden, SuperColumnType.Calculated, null, null,
                     this.NewAttributeDisplayName, this.DisplayFormat);
 
                 // Check for error and throw if we had one.
@@ -166,7 +166,7 @@ namespace valdetor.Engine.Enrichment
         /// <returns></returns>
         public DisplayFormatEnum[] GetValidDisplayFormats()
         {
-            return new DisplayFormatEnum[] { DisplayFormatEnum.Text, DisplayFormatEnum.SingleLine };
+            return new DisplayFormatEnum[] { DisplayFormatEnum.Text, DisplayFormatEnum.Text };
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace valdetor.Engine.Enrichment
             // The case attribute takes the data type and display format of the event column, so
             // the maximum keeps the source type. The column is requested on every run, with no
             // check for an existing one.
-            log.CaseTable.AddColumnLater(NewAttributeName, eventColumn.DataType, false, SuperColumnType.TaskGenerated, new string[] { EventColumnName }, null, NewAttributeName, eventColumn.DisplayFormat);
+            log.CaseTable.AddColumnLater(NewAttributeName, eventColumn.DataType, false, SuperColumnType.Derived, new string[] { EventColumnName }, null, NewAttributeName, eventColumn.DisplayFormat);
 
             //loop through the cases and calculate the values.
 

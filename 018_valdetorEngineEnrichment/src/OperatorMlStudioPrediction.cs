@@ -308,10 +308,10 @@ namespace valdetor.Engine.Enrichment
                 log.CaseTable.AddColumnLater(outputColumn,
                     isRegression ? TypeEnum.Double : TypeEnum.String,
                     false,
-                    SuperColumnType.DateColumn,
+                    SuperColumnType.Data,
                     null,
                     null, outputColumn,
-                    isRegression ? DisplayFormatEnum.RealDisplayDefault : DisplayFormatEnum.SeriesEventCount);
+                    isRegression ? DisplayFormatEnum.Unknown : DisplayFormatEnum.Unknown);
             }
 
             // Classification alone gets a confidence column, always Real.
@@ -320,10 +320,10 @@ namespace valdetor.Engine.Enrichment
                 log.CaseTable.AddColumnLater(confidenceColumn,
                     TypeEnum.Double,
                     false,
-                    SuperColumnType.DateColumn,
+                    SuperColumnType.Data,
                     null,
                     null, confidenceColumn,
-                    DisplayFormatEnum.ManualChange);
+                    DisplayFormatEnum.Unknown);
             }
         }
 

@@ -77,7 +77,7 @@ namespace valdetor.Engine.Enrichment
             // refills the existing column.
             if (!log.CaseTable.HasColumn(NewAttributeName))
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, dataType, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.TrueOrFalse);
+                log.CaseTable.AddColumnLater(NewAttributeName, dataType, false, SuperColumnType.Derived, [AttributeName], null, NewAttributeName, DisplayFormatEnum.TrueFalse);
             }
 
             foreach (var row in log.CaseView.Rows)

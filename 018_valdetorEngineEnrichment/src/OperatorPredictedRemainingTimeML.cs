@@ -180,10 +180,10 @@ namespace valdetor.Engine.Enrichment
                     NewAttributeName,
                     TypeEnum.TimeSpan,
                     isFunctionOfCase: false,
-                    superColumnType: SuperColumnType.CalculationColumn,
+                    superColumnType: SuperColumnType.Calculated,
                     requiredColumns: new[] { "ActivityTime" },
                     displayName: "Predicted Remaining Time",
-                    displayType: Types.DisplayFormatEnum.Duration);
+                    displayType: Types.DisplayFormatEnum.TimeSpan);
             }
 
             if (!log.CaseTable.HasColumn(PredictedEndTimeAttributeName))
@@ -192,10 +192,10 @@ namespace valdetor.Engine.Enrichment
                     PredictedEndTimeAttributeName,
                     TypeEnum.DateTime,
                     isFunctionOfCase: false,
-                    superColumnType: SuperColumnType.CalculationColumn,
+                    superColumnType: SuperColumnType.Calculated,
                     requiredColumns: new[] { "ActivityTime" },
                     displayName: "Predicted End Time",
-                    displayType: Types.DisplayFormatEnum.DateTime);
+                    displayType: Types.DisplayFormatEnum.DateAndTime);
             }
 
             if (IncludeConfidence && !log.CaseTable.HasColumn(ConfidenceAttributeName))
@@ -204,7 +204,7 @@ namespace valdetor.Engine.Enrichment
                     ConfidenceAttributeName,
                     TypeEnum.Double,
                     isFunctionOfCase: false,
-                    superColumnType: SuperColumnType.CalculationColumn,
+                    superColumnType: SuperColumnType.Calculated,
                     requiredColumns: null,
                     displayName: "Prediction Confidence (R-squared)",
                     displayType: Types.DisplayFormatEnum.Percentage);
@@ -825,7 +825,7 @@ namespace valdetor.Engine.Enrichment
                     likelihoodAttrName,
                     TypeEnum.Double,
                     isFunctionOfCase: false,
-                    superColumnType: SuperColumnType.CalculationColumn,
+                    superColumnType: SuperColumnType.Calculated,
                     requiredColumns: null,
                     displayName: $"Probability of '{TargetActivityName}' occurring",
                     displayType: Types.DisplayFormatEnum.Percentage);
@@ -837,10 +837,10 @@ namespace valdetor.Engine.Enrichment
                     timeAttrName,
                     TypeEnum.Double,
                     isFunctionOfCase: false,
-                    superColumnType: SuperColumnType.CalculationColumn,
+                    superColumnType: SuperColumnType.Calculated,
                     requiredColumns: null,
                     displayName: $"Predicted hours until '{TargetActivityName}'",
-                    displayType: Types.DisplayFormatEnum.TwoDecimalDouble);
+                    displayType: Types.DisplayFormatEnum.Number2);
             }
 
             // Load classifier model

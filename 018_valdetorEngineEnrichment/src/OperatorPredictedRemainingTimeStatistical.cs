@@ -76,11 +76,11 @@ namespace valdetor.Engine.Enrichment
                     NewAttributeName,
                     TypeEnum.TimeSpan,
                     false,
-                    SuperColumnType.ADDED_BY_ENRICHMENT,
+                    SuperColumnType.Derived,
                     new[] { "ActivityTime" },  // SourceMetrics
                     null,  // SourceComplexMetrics
                     "Predicted Remaining Time",  // Description
-                    DisplayFormatEnum.Duration);  // Format
+                    DisplayFormatEnum.TimeSpan);  // Format
             }
 
             if (IncludeConfidence && !log.CaseTable.HasColumn(ConfidenceAttributeName))
@@ -89,11 +89,11 @@ namespace valdetor.Engine.Enrichment
                     ConfidenceAttributeName,
                     TypeEnum.Double,
                     false,
-                    SuperColumnType.UTILITY,
+                    SuperColumnType.Data,
                     null,  // SourceMetrics
                     null,  // SourceComplexMetrics
                     "Prediction Confidence",  // Description
-                    DisplayFormatEnum.Percent);  // Format
+                    DisplayFormatEnum.Percentage);  // Format
             }
 
             // Get completed cases for training

@@ -135,15 +135,15 @@ namespace valdetor.Engine.Enrichment
             {
                 // The activity name is recorded as the dependency of the new column, in the slot
                 // after the attribute dependencies, which stay null here.
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.CustomColumn, null, [ActivityName], NewAttributeName, DisplayFormatEnum.TimeSpan_CompleteWithMilliseconds);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, null, [ActivityName], NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else if (AllowFractionalPeriods)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.CustomColumn, null, [ActivityName], NewAttributeName, DisplayFormatEnum.NumberWithDecimalTwoDigits);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, null, [ActivityName], NewAttributeName, DisplayFormatEnum.Number2);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.CustomColumn, null, [ActivityName], NewAttributeName, DisplayFormatEnum.NumberWithSeparator);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Derived, null, [ActivityName], NewAttributeName, DisplayFormatEnum.Number);
             }
 
             // Every case row gets a value or an explicit null, so a rerun overwrites stale values
@@ -153,7 +153,7 @@ namespace valdetor.Engine.Enrichment
                 DateTime? dateTo = null;
                 // Any selection other than firstEvent, including lastEvent, uses the latest
                 // occurrence of the activity.
-                if (EventSelection == EventSelectionType.firstEvent)
+                if (EventSelection == EventSelectionType.First)
                 {
                     dateTo = caseRow.GetFirstActivityTime(ActivityName);
                 }
@@ -299,8 +299,8 @@ namespace valdetor.Engine.Enrichment
         {
             var result = new List<EventSelectionType>
             {
-                EventSelectionType.firstEvent,
-                EventSelectionType.lastEvent
+                EventSelectionType.First,
+                EventSelectionType.Last
             };
             return result.ToArray();
         }
@@ -439,15 +439,15 @@ namespace valdetor.Engine.Enrichment
             {
                 // Here the source attribute is passed as the attribute dependency and the activity
                 // slot is null, the reverse of the activity-based operator.
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.TimeSpan_CompleteWithMilliseconds);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, [AttributeName], null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else if (AllowFractionalPeriods)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.NumberWithDecimalTwoDigits);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, [AttributeName], null, NewAttributeName, DisplayFormatEnum.Number2);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.CustomColumn, [AttributeName], null, NewAttributeName, DisplayFormatEnum.NumberWithSeparator);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Derived, [AttributeName], null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var caseRow in log.CaseView.Rows)
@@ -657,7 +657,7 @@ namespace valdetor.Engine.Enrichment
             if (string.IsNullOrEmpty(NewAttributeName)) { return log; }
 
             // The result column is added with no source dependencies, unlike the other operators.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.DateTime, false, SuperColumnType.CustomColumn, null, null, NewAttributeName, DisplayFormatEnum.DateShort);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.DateTime, false, SuperColumnType.Derived, null, null, NewAttributeName, DisplayFormatEnum.ShortDate);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -91,10 +91,10 @@ namespace valdetor.Engine.Enrichment
                 log.CaseTable.AddColumnLater(NewAttributeName,
                                                     TypeEnum.TimeSpan,
                                                     false,
-                                                    SuperColumnType.DurationAttributeColumn,
+                                                    SuperColumnType.Calculated,
                                                     new string[] { AttributeNameFirst, AttributeNameLast },
                                              null,
-                                                    NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.DHMS);
+                                                    NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.TimeSpan);
             }
             else
             {
@@ -104,11 +104,11 @@ namespace valdetor.Engine.Enrichment
                     log.CaseTable.AddColumnLater(NewAttributeName,
                                                     TypeEnum.Double,
                                                     false,
-                                                    SuperColumnType.DurationAttributeColumn,
+                                                    SuperColumnType.Calculated,
                                                     new string[] { AttributeNameFirst, AttributeNameLast },
                                                     null,
                                                     NewAttributeName,
-                                                    valdetor.Engine.Types.DisplayFormatEnum.Decimal);
+                                                    valdetor.Engine.Types.DisplayFormatEnum.Number2);
                 }
                 else
                 {
@@ -116,11 +116,11 @@ namespace valdetor.Engine.Enrichment
                     log.CaseTable.AddColumnLater(NewAttributeName,
                                                     TypeEnum.Int32,
                                                     false,
-                                                    SuperColumnType.DurationAttributeColumn,
+                                                    SuperColumnType.Calculated,
                                                     new string[] { AttributeNameFirst, AttributeNameLast },
                                                     null,
                                                     NewAttributeName,
-                                                    valdetor.Engine.Types.DisplayFormatEnum.Integer);
+                                                    valdetor.Engine.Types.DisplayFormatEnum.Number);
                 }
             }
 

@@ -7,6 +7,7 @@ namespace valdetor.Engine.Model
     {
         NoSorting = 0,
         InsertDateEventsBefore = 2,
-        InsertDateEventsBeforeOld = 4
+        InsertDateEventsBeforeOld = 4,
+        ActivityThenOriginalSourceTime = 5
     }
 }

@@ -85,7 +85,7 @@ namespace valdetor.Engine.ScriptEngine
                 foreach ( var column in log.CaseTable.ColumnList )
                     {
                     // Values are written only for attribute columns unless showAll is set.
-                    if ( showAll || column.ColumnType == SuperColumnType.AttributeColumn )
+                    if ( showAll || column.ColumnType == SuperColumnType.Data )
                         {
                         Console.Write( string.Format( "{0},", caseRow.GetValue( column.ColumnName ) ) );
                         }
@@ -93,7 +93,7 @@ namespace valdetor.Engine.ScriptEngine
 
                 foreach ( var column in log.EventTable.ColumnList )
                     {
-                    if ( showAll || column.ColumnType == SuperColumnType.AttributeColumn )
+                    if ( showAll || column.ColumnType == SuperColumnType.Data )
                         {
                         Console.Write( string.Format( "{0},", eventRow.GetValue( column.ColumnName ) ) );
                         }
@@ -113,14 +113,14 @@ namespace valdetor.Engine.ScriptEngine
                 {
                 // Only attribute and utility columns appear, both in the header and in the values
                 // below.
-                if ( column.ColumnType == SuperColumnType.AttributeColumn || column.ColumnType == SuperColumnType.UtilityColumn )
+                if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
                     {
                     Console.Write( column.DisplayName + " (" + column.ColumnName + ")," );
                     }
                 }
             foreach ( var column in log.EventTable.ColumnList )
                 {
-                if ( column.ColumnType == SuperColumnType.AttributeColumn || column.ColumnType == SuperColumnType.UtilityColumn )
+                if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
                     {
                     Console.Write( column.DisplayName + " (" + column.ColumnName + ")," );
                     }
@@ -134,7 +134,7 @@ namespace valdetor.Engine.ScriptEngine
                     {
                     foreach ( var column in log.CaseTable.ColumnList )
                         {
-                        if ( column.ColumnType == SuperColumnType.AttributeColumn || column.ColumnType == SuperColumnType.UtilityColumn )
+                        if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
                             {
                             Console.Write( string.Format( "{0},", caseRow.GetValue( column.ColumnName ) ) );
                             }
@@ -142,7 +142,7 @@ namespace valdetor.Engine.ScriptEngine
 
                     foreach ( var column in log.EventTable.ColumnList )
                         {
-                        if ( column.ColumnType == SuperColumnType.AttributeColumn || column.ColumnType == SuperColumnType.UtilityColumn )
+                        if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
                             {
                             Console.Write( string.Format( "{0},", eventRow.GetValue( column.ColumnName ) ) );
                             }
@@ -179,7 +179,7 @@ namespace valdetor.Engine.ScriptEngine
                     {
                     // Only attribute and utility columns appear in the rows, while the header
                     // above lists every case column.
-                    if ( column.ColumnType == SuperColumnType.AttributeColumn || column.ColumnType == SuperColumnType.UtilityColumn )
+                    if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
                         {
                         Console.Write( string.Format( "{0},", caseRow.GetValue( column.ColumnName ) ) );
                         }
@@ -404,13 +404,13 @@ namespace valdetor.Engine.ScriptEngine
             Console.WriteLine();
             Console.WriteLine( "--- Case Columns ---" );
             // Case columns are filtered only by type; event columns are also filtered by Hidden.
-            foreach ( var column in log.CaseTable.ColumnList.Where( p => p.ColumnType == SuperColumnType.AttributeColumn ) )
+            foreach ( var column in log.CaseTable.ColumnList.Where( p => p.ColumnType == SuperColumnType.Data ) )
                 {
                 Console.WriteLine( $"{column.DisplayName} [{column.ColumnName}]({column.Source})-({column.DataType})-(ColumnType={column.ColumnType})--(DisplayFormat={column.DisplayFormat})" );
                 }
 
             Console.WriteLine( "--- Event Columns ---" );
-            foreach ( var column in log.EventTable.ColumnList.Where( p => !p.Hidden && p.ColumnType == SuperColumnType.AttributeColumn ) )
+            foreach ( var column in log.EventTable.ColumnList.Where( p => !p.Hidden && p.ColumnType == SuperColumnType.Data ) )
                 {
                 Console.WriteLine( $"{column.DisplayName} [{column.ColumnName}]({column.Source})-({column.DataType})-(ColumnType={column.ColumnType})--(DisplayFormat={column.DisplayFormat})" );
                 }

@@ -70,7 +70,7 @@ public class SuperLogMerger
 			firstLog.EventTable.ExpectedOrderColumnName);
 
 		// Records which log each merged case came from, alongside the prefixed case id.
-		mergedLog.CaseTable.AddColumnLater("Prefix", TypeEnum.String, false, SuperColumnType.Attribute, null, null, "Company Prefix", DisplayFormatEnum.Text);
+		mergedLog.CaseTable.AddColumnLater("Prefix", TypeEnum.String, false, SuperColumnType.Data, null, null, "Company Prefix", DisplayFormatEnum.Text);
 
 		foreach (LogWithPrefix logWithPrefix in logList)
 		{

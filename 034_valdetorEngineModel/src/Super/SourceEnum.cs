@@ -6,6 +6,21 @@ namespace valdetor.Engine.Model.Super
     public enum SourceEnum
     {
         Case = 1,
-        Event = 2
+        Event = 2,
+
+        /// <summary>
+        /// Comes from an aggregation over the events of a case.
+        /// </summary>
+        Aggregation = 3,
+
+        /// <summary>
+        /// Comes from a view over the log.
+        /// </summary>
+        View = 4,
+
+        /// <summary>
+        /// Calculated from other columns.
+        /// </summary>
+        Calculated = 5
     }
 }

@@ -85,7 +85,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             DataType = TypeEnum.DateTime,
             Type = AttributeType.EventAttribute,
 			IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.DateTime
+            DisplayFormat = DisplayFormatEnum.DateAndTime
 		};
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             DataType = TypeEnum.DateTime,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Date
+            DisplayFormat = DisplayFormatEnum.ShortDate
         };
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
 			DataType = TypeEnum.DateTime,
 			Type = AttributeType.Both,
 			IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Date
+            DisplayFormat = DisplayFormatEnum.ShortDate
         };
 
 
@@ -229,7 +229,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             DisplayName = "Discount Rate",
             Type = AttributeType.Both,
             DataType = TypeEnum.Double,
-            DisplayFormat = DisplayFormatEnum.Percent
+            DisplayFormat = DisplayFormatEnum.Percentage
         };
         
         public static readonly ValdetorAttribute CashDiscountAmount = new ValdetorAttribute
@@ -247,7 +247,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             DisplayName = "Discount Date",
             Type = AttributeType.Both,
             DataType = TypeEnum.DateTime,
-            DisplayFormat = DisplayFormatEnum.Date
+            DisplayFormat = DisplayFormatEnum.ShortDate
         };
         
 		public static readonly ValdetorAttribute PurchaseOrderId = new ValdetorAttribute
@@ -374,7 +374,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.DateTime,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Date
+            DisplayFormat = DisplayFormatEnum.ShortDate
         };
 
 		public static readonly ValdetorAttribute InvoicePostedDate = new ValdetorAttribute
@@ -384,7 +384,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
 			Type = AttributeType.CaseAttribute,
 			DataType = TypeEnum.DateTime,
 			IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Date
+            DisplayFormat = DisplayFormatEnum.ShortDate
         };
 
         public static readonly ValdetorAttribute PaymentCategory = new ValdetorAttribute
@@ -421,7 +421,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.Both,
             DataType = TypeEnum.Double,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.CurrencyPrecise
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
 		/// <summary>
@@ -434,7 +434,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
 			Type = AttributeType.CaseAttribute,
 			DataType = TypeEnum.Boolean,
 			IsDerived = true,
-			DisplayFormat = DisplayFormatEnum.WhiteCheck
+			DisplayFormat = DisplayFormatEnum.YesNo
 		};
 		
         public static readonly ValdetorAttribute LostDiscountValue = new ValdetorAttribute
@@ -458,7 +458,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
 			Type = AttributeType.CaseAttribute,
 			DataType = TypeEnum.TimeSpan,
 			IsDerived = true,
-			DisplayFormat = DisplayFormatEnum.DurationConcise
+			DisplayFormat = DisplayFormatEnum.TimeSpan
 		};
 
         
@@ -469,7 +469,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
 			Type = AttributeType.CaseAttribute,
 			DataType = TypeEnum.TimeSpan,
 			IsDerived = true,
-			DisplayFormat = DisplayFormatEnum.DurationConcise
+			DisplayFormat = DisplayFormatEnum.TimeSpan
 		};
         
         public static readonly ValdetorAttribute PostInvoiceToPayInvoice = new ValdetorAttribute
@@ -479,7 +479,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
 			Type = AttributeType.CaseAttribute,
 			DataType = TypeEnum.TimeSpan,
 			IsDerived = true,
-			DisplayFormat = DisplayFormatEnum.DurationConcise
+			DisplayFormat = DisplayFormatEnum.TimeSpan
 		};
         
         public static readonly ValdetorAttribute VendorInvoiceToPostInvoice = new ValdetorAttribute
@@ -489,7 +489,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
 			Type = AttributeType.CaseAttribute,
 			DataType = TypeEnum.TimeSpan,
 			IsDerived = true,
-			DisplayFormat = DisplayFormatEnum.DurationConcise
+			DisplayFormat = DisplayFormatEnum.TimeSpan
 		};
 
 		public static readonly ValdetorAttribute VendorInvoiceToPayInvoice = new ValdetorAttribute
@@ -499,7 +499,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
 			Type = AttributeType.CaseAttribute,
 			DataType = TypeEnum.TimeSpan,
 			IsDerived = true,
-			DisplayFormat = DisplayFormatEnum.DurationConcise
+			DisplayFormat = DisplayFormatEnum.TimeSpan
 		};
 
 		/// <summary>
@@ -537,7 +537,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.Double,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.CurrencyPrecise
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         public static readonly ValdetorAttribute DaysSincePosting = new ValdetorAttribute
@@ -577,7 +577,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.Double,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.CurrencyPrecise
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         public static readonly ValdetorAttribute DifferencePostToPaid = new ValdetorAttribute
@@ -607,7 +607,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.Boolean,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.WhiteCheck
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute NumberOfChanges = new ValdetorAttribute
@@ -627,7 +627,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.Boolean,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.WhiteCheck
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         
@@ -638,7 +638,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.Boolean,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.WhiteCheck
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute FullyPaid = new ValdetorAttribute
@@ -648,7 +648,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.Boolean,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.WhiteCheck
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute FullyPaidDate = new ValdetorAttribute
@@ -658,7 +658,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.DateTime,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Date
+            DisplayFormat = DisplayFormatEnum.ShortDate
         };
 
         public static readonly ValdetorAttribute PostedToDueDate = new ValdetorAttribute
@@ -701,7 +701,7 @@ namespace valdetor.Engine.Standards.AccountsPayable
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
             DataType = TypeEnum.Boolean,
-            DisplayFormat = DisplayFormatEnum.WhiteCheck
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute OverdueCategory = new ValdetorAttribute

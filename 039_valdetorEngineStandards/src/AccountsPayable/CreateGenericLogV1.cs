@@ -121,23 +121,23 @@ namespace valdetor.Engine.Standards.AccountsPayable
 		private static SuperLog CreateLog( Int32 caseRowCount, Int32 eventRowCount )
 		{
 			var log = new SuperLog( );
-            log.CaseTable.AddColumn( AccountsPayableStandardAttributes.InvoiceId.Name, TypeEnum.StringType, false );
+            log.CaseTable.AddColumn( AccountsPayableStandardAttributes.InvoiceId.Name, TypeEnum.String, false );
             log.CaseTable.FinishTableSetup( caseRowCount );
 
-            log.EventTable.AddColumn( ActivityNameGeneric, TypeEnum.StringType, false );
-            log.EventTable.AddColumn( ActivityTimeGeneric, TypeEnum.DateTimeType, false );
-            log.EventTable.AddColumn( ExpectedOrderGeneric, TypeEnum.IntegerType, false );
-            log.EventTable.AddColumn( ResourceGeneric, TypeEnum.StringType, false );
-            log.EventTable.AddColumn( StringName1, TypeEnum.StringType, false );
-            log.EventTable.AddColumn( DateTime1, TypeEnum.DateTimeType, false );
-            log.EventTable.AddColumn( Single1, TypeEnum.SingleType, false );
-            log.EventTable.AddColumn( Double1, TypeEnum.DoubleType, false );
-            log.EventTable.AddColumn( Integer1, TypeEnum.IntegerType, false );
-            log.EventTable.AddColumn( Long1, TypeEnum.LongType, false );
+            log.EventTable.AddColumn( ActivityNameGeneric, TypeEnum.String, false );
+            log.EventTable.AddColumn( ActivityTimeGeneric, TypeEnum.DateTime, false );
+            log.EventTable.AddColumn( ExpectedOrderGeneric, TypeEnum.Int32, false );
+            log.EventTable.AddColumn( ResourceGeneric, TypeEnum.String, false );
+            log.EventTable.AddColumn( StringName1, TypeEnum.String, false );
+            log.EventTable.AddColumn( DateTime1, TypeEnum.DateTime, false );
+            log.EventTable.AddColumn( Single1, TypeEnum.Single, false );
+            log.EventTable.AddColumn( Double1, TypeEnum.Double, false );
+            log.EventTable.AddColumn( Integer1, TypeEnum.Int32, false );
+            log.EventTable.AddColumn( Long1, TypeEnum.Int64, false );
             // These two columns keep their payables standard names, unlike the generic columns
             // above.
-            log.EventTable.AddColumn( AccountsPayableStandardAttributes.CashDiscountAmount.Name, TypeEnum.SingleType, false );
-            log.EventTable.AddColumn( AccountsPayableStandardAttributes.DiscountDate.Name, TypeEnum.DateTimeType, false );
+            log.EventTable.AddColumn( AccountsPayableStandardAttributes.CashDiscountAmount.Name, TypeEnum.Single, false );
+            log.EventTable.AddColumn( AccountsPayableStandardAttributes.DiscountDate.Name, TypeEnum.DateTime, false );
 
             log.EventTable.FinishTableSetup( eventRowCount );
 

@@ -18,7 +18,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "InvoiceId",
 			DisplayName = "Invoice Id",
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			IsMandatory = true,
 			DisplayFormat = DisplayFormatEnum.Text,
 			Type = AttributeType.CaseAttribute
@@ -32,7 +32,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "ActivityName",
 			DisplayName = "Activity Name",
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			Type = AttributeType.EventAttribute,
 			IsMandatory = true,
 			DisplayFormat = DisplayFormatEnum.Text
@@ -45,10 +45,10 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "ActivityTime",
 			DisplayName = "Activity Time",
-			DataType = TypeEnum.DATE,
+			DataType = TypeEnum.DateTime,
 			Type = AttributeType.EventAttribute,
 			IsMandatory = true,
-			DisplayFormat = DisplayFormatEnum.DateTimeLocal
+			DisplayFormat = DisplayFormatEnum.DateAndTime
 		};
 
 		/// <summary>
@@ -58,7 +58,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "Customer",
 			DisplayName = "Customer",
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			Type = AttributeType.Both,
 			IsMandatory = true,
 			DisplayFormat = DisplayFormatEnum.Text
@@ -71,9 +71,9 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "DueDate",
 			DisplayName = "Due Date",
-			DataType = TypeEnum.DATE,
+			DataType = TypeEnum.DateTime,
 			Type = AttributeType.Both,
-			DisplayFormat = DisplayFormatEnum.DateLocal,
+			DisplayFormat = DisplayFormatEnum.ShortDate,
 			IsMandatory = true
 		};
 
@@ -81,7 +81,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "TotalAmountValue",
 			DisplayName = "Total Amount Value",
-			DataType = TypeEnum.NUMBER,
+			DataType = TypeEnum.Double,
 			Type = AttributeType.Both,
 			IsMandatory = true,
 			DisplayFormat = DisplayFormatEnum.Number
@@ -91,7 +91,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "InvoiceNumber",
 			DisplayName = "Invoice Number",
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			Type = AttributeType.Both,
 			IsMandatory = true,
 			DisplayFormat = DisplayFormatEnum.Text
@@ -104,10 +104,10 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "InvoiceDocumentDate",
 			DisplayName = "Invoice Document Date",
-			DataType = TypeEnum.DATE,
+			DataType = TypeEnum.DateTime,
 			Type = AttributeType.Both,
 			IsMandatory = true,
-			DisplayFormat = DisplayFormatEnum.DateLocal
+			DisplayFormat = DisplayFormatEnum.ShortDate
 		};
         #endregion
 
@@ -119,7 +119,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "SystemNameVersion",
 			Type = AttributeType.EventAttribute,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			IsHidden = true,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
@@ -128,7 +128,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "ExtractionVersion",
 			Type = AttributeType.EventAttribute,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			IsHidden = false,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
@@ -137,7 +137,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "ProcessName",
 			Type = AttributeType.EventAttribute,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			IsHidden = true,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
@@ -149,7 +149,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		{
 			Name = "Resource",
 			DisplayName = "Resource",
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			Type = AttributeType.EventAttribute,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
@@ -159,7 +159,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "PaymentTerms",
 			DisplayName = "Payment Terms",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -168,7 +168,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "Currency",
 			DisplayName = "Currency",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -180,8 +180,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "DiscountRate",
 			DisplayName = "Early Payment Discount Rate",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.NUMBER,
-			DisplayFormat = DisplayFormatEnum.NumberPercent
+			DataType = TypeEnum.Double,
+			DisplayFormat = DisplayFormatEnum.Percentage
 		};
 
 		public static readonly ValdetorAttribute CashDiscountAmount = new ValdetorAttribute()
@@ -189,7 +189,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "CashDiscountAmount",
 			DisplayName = "Early Payment Discount Amount",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.NUMBER,
+			DataType = TypeEnum.Double,
 			DisplayFormat = DisplayFormatEnum.Number
 		};
 
@@ -198,8 +198,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "DiscountDate",
 			DisplayName = "Early Payment Discount Date",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.DATE,
-			DisplayFormat = DisplayFormatEnum.DateLocal
+			DataType = TypeEnum.DateTime,
+			DisplayFormat = DisplayFormatEnum.ShortDate
 		};
 
 		public static readonly ValdetorAttribute Department = new ValdetorAttribute()
@@ -207,7 +207,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "Department",
 			DisplayName = "Department",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -216,7 +216,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "CustomerRegion",
 			DisplayName = "Customer Region",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -225,7 +225,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "CustomerCountry",
 			DisplayName = "Customer Country",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -234,7 +234,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "CustomerState",
 			DisplayName = "Customer State",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -243,7 +243,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "CustomerCity",
 			DisplayName = "Customer City",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -252,7 +252,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "CompanyRegion",
 			DisplayName = "Company Region",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -261,7 +261,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "CompanyCountry",
 			DisplayName = "Company Country",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -270,7 +270,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "Company",
 			DisplayName = "Company",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -279,7 +279,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "Tax",
 			DisplayName = "Tax",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.NUMBER,
+			DataType = TypeEnum.Double,
 			DisplayFormat = DisplayFormatEnum.Number
 		};
 
@@ -288,7 +288,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "Freight",
 			DisplayName = "Freight",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.NUMBER,
+			DataType = TypeEnum.Double,
 			DisplayFormat = DisplayFormatEnum.Number
 		};
 
@@ -297,8 +297,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "FullyPaid",
 			DisplayName = "Fully Paid",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.BOOLEAN,
-			DisplayFormat = DisplayFormatEnum.Boolean
+			DataType = TypeEnum.Boolean,
+			DisplayFormat = DisplayFormatEnum.TrueFalse
 		};
 
 		public static readonly ValdetorAttribute Refund = new ValdetorAttribute()
@@ -306,8 +306,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "Refund",
 			DisplayName = "Refund",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.BOOLEAN,
-			DisplayFormat = DisplayFormatEnum.Boolean
+			DataType = TypeEnum.Boolean,
+			DisplayFormat = DisplayFormatEnum.TrueFalse
 		};
 
 		public static readonly ValdetorAttribute IsCancelled = new ValdetorAttribute()
@@ -315,8 +315,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "IsCancelled",
 			DisplayName = "Cancelled",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.BOOLEAN,
-			DisplayFormat = DisplayFormatEnum.Boolean
+			DataType = TypeEnum.Boolean,
+			DisplayFormat = DisplayFormatEnum.TrueFalse
 		};
 
 		public static readonly ValdetorAttribute IsDeleted = new ValdetorAttribute()
@@ -324,8 +324,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Name = "IsDeleted",
 			DisplayName = "Deleted",
 			Type = AttributeType.Both,
-			DataType = TypeEnum.BOOLEAN,
-			DisplayFormat = DisplayFormatEnum.Boolean
+			DataType = TypeEnum.Boolean,
+			DisplayFormat = DisplayFormatEnum.TrueFalse
 		};
 
 		#endregion
@@ -342,8 +342,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Type = AttributeType.EventAttribute,
 			IsHidden = false,
 			IsDerived = true,
-			DataType = TypeEnum.INTEGER,
-			DisplayFormat = DisplayFormatEnum.Integer,
+			DataType = TypeEnum.Int32,
+			DisplayFormat = DisplayFormatEnum.Number,
 			RequiredAttributes = new  string[] { },
 			RequiredActivities = new string[]{ }
 		};
@@ -361,8 +361,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Payment Timeliness",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.INTEGER,
-			DisplayFormat = DisplayFormatEnum.Integer
+			DataType = TypeEnum.Int32,
+			DisplayFormat = DisplayFormatEnum.Number
 		};
 
 		/// <summary>
@@ -375,8 +375,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Total Value in Base Currency",
 			Type = AttributeType.Both,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
-			DisplayFormat = DisplayFormatEnum.NumberCurrency
+			DataType = TypeEnum.Double,
+			DisplayFormat = DisplayFormatEnum.Currency
 		};
 
 		public static readonly ValdetorAttribute CashDiscountAmountBase = new ValdetorAttribute()
@@ -385,8 +385,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Early Payment Discount Amount Base",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
-			DisplayFormat = DisplayFormatEnum.NumberCurrency
+			DataType = TypeEnum.Double,
+			DisplayFormat = DisplayFormatEnum.Currency
 		};
 
 		public static readonly ValdetorAttribute InvoiceCreateDate = new ValdetorAttribute()
@@ -395,8 +395,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Invoice Creation Date",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.DATE,
-			DisplayFormat = DisplayFormatEnum.DateLocal
+			DataType = TypeEnum.DateTime,
+			DisplayFormat = DisplayFormatEnum.ShortDate
 		};
 
 		/// <summary>
@@ -408,7 +408,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Invoice Paid Date",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.DATE
+			DataType = TypeEnum.DateTime
 		};
 
 		public static readonly ValdetorAttribute IsDiscountUsed = new ValdetorAttribute()
@@ -417,8 +417,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Is Discount Used",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.BOOLEAN,
-			DisplayFormat = DisplayFormatEnum.Boolean
+			DataType = TypeEnum.Boolean,
+			DisplayFormat = DisplayFormatEnum.TrueFalse
 		};
 
 		public static readonly ValdetorAttribute UsedDiscountValue = new ValdetorAttribute()
@@ -427,7 +427,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Used Discount Value",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
+			DataType = TypeEnum.Double,
 			DisplayFormat = DisplayFormatEnum.Number
 		};
 
@@ -437,8 +437,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Used Discount Value Base",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
-			DisplayFormat = DisplayFormatEnum.NumberCurrency
+			DataType = TypeEnum.Double,
+			DisplayFormat = DisplayFormatEnum.Currency
 		};
 
 		public static readonly ValdetorAttribute IsDiscountOffered = new ValdetorAttribute()
@@ -447,8 +447,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Is Discount Offered",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.BOOLEAN,
-			DisplayFormat = DisplayFormatEnum.Boolean
+			DataType = TypeEnum.Boolean,
+			DisplayFormat = DisplayFormatEnum.TrueFalse
 		};
 
 		/// <summary>
@@ -461,8 +461,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Duration: Created to Paid",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.TIMESPAN,
-			DisplayFormat = DisplayFormatEnum.NumberDuration
+			DataType = TypeEnum.TimeSpan,
+			DisplayFormat = DisplayFormatEnum.TimeSpan
 		};
 		public static readonly ValdetorAttribute CreateInvoiceToSendInvoice = new ValdetorAttribute()
 		{
@@ -470,8 +470,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Duration: Created to Sent",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.TIMESPAN,
-			DisplayFormat = DisplayFormatEnum.NumberDuration
+			DataType = TypeEnum.TimeSpan,
+			DisplayFormat = DisplayFormatEnum.TimeSpan
 		};
 
 		public static readonly ValdetorAttribute SendInvoiceToInvoicePaid = new ValdetorAttribute()
@@ -480,8 +480,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Duration: Send Invoice to Paid",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.TIMESPAN,
-			DisplayFormat = DisplayFormatEnum.NumberDuration
+			DataType = TypeEnum.TimeSpan,
+			DisplayFormat = DisplayFormatEnum.TimeSpan
 		};
 
 		public static readonly ValdetorAttribute InvoiceDateToInvoicePaid = new ValdetorAttribute()
@@ -490,8 +490,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Duration: Invoice Date To Paid",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.TIMESPAN,
-			DisplayFormat = DisplayFormatEnum.Duration
+			DataType = TypeEnum.TimeSpan,
+			DisplayFormat = DisplayFormatEnum.TimeSpan
 		};
 
 		public static readonly ValdetorAttribute PaymentCategory = new ValdetorAttribute()
@@ -500,7 +500,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Payment Category",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -510,8 +510,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Payment Percent",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
-			DisplayFormat = DisplayFormatEnum.NumberPercent
+			DataType = TypeEnum.Double,
+			DisplayFormat = DisplayFormatEnum.Percentage
 		};
 
 		public static readonly ValdetorAttribute PaymentDifference = new ValdetorAttribute()
@@ -520,7 +520,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Payment Difference",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
+			DataType = TypeEnum.Double,
 			DisplayFormat = DisplayFormatEnum.Number
 		};
 
@@ -530,8 +530,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Payment Difference Base",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
-			DisplayFormat = DisplayFormatEnum.NumberCurrency
+			DataType = TypeEnum.Double,
+			DisplayFormat = DisplayFormatEnum.Currency
 		};
 
 		public static readonly ValdetorAttribute WorkingCapitalImpact = new ValdetorAttribute()
@@ -540,8 +540,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Impact on Working Capital",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
-			DisplayFormat = DisplayFormatEnum.NumberCurrency
+			DataType = TypeEnum.Double,
+			DisplayFormat = DisplayFormatEnum.Currency
 		};
 
 		public static readonly ValdetorAttribute InvoiceCreatedBy = new ValdetorAttribute()
@@ -550,7 +550,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Invoice Created By",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -560,7 +560,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Invoice Sent By",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -570,8 +570,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Invoice Age",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.INTEGER,
-			DisplayFormat = DisplayFormatEnum.Integer
+			DataType = TypeEnum.Int32,
+			DisplayFormat = DisplayFormatEnum.Number
 		};
 
 		public static readonly ValdetorAttribute DaysTillDueDate = new ValdetorAttribute()
@@ -580,8 +580,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Days Till Due Date",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.INTEGER,
-			DisplayFormat = DisplayFormatEnum.Integer
+			DataType = TypeEnum.Int32,
+			DisplayFormat = DisplayFormatEnum.Number
 		};
 
 		public static readonly ValdetorAttribute NumberOfChanges = new ValdetorAttribute()
@@ -590,8 +590,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Number of Changes",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.INTEGER,
-			DisplayFormat = DisplayFormatEnum.Integer
+			DataType = TypeEnum.Int32,
+			DisplayFormat = DisplayFormatEnum.Number
 		};
 
 		/// <summary>
@@ -603,8 +603,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Days from Invoice Date to Due Date",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.INTEGER,
-			DisplayFormat = DisplayFormatEnum.DateLocal
+			DataType = TypeEnum.Int32,
+			DisplayFormat = DisplayFormatEnum.ShortDate
 		};
 
 		public static readonly ValdetorAttribute TotalPaidAmount = new ValdetorAttribute()
@@ -613,7 +613,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Total Amount Paid",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
+			DataType = TypeEnum.Double,
 			DisplayFormat = DisplayFormatEnum.Number
 		};
 
@@ -623,8 +623,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Total Amount Paid in Base Currency",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
-			DisplayFormat = DisplayFormatEnum.NumberCurrency
+			DataType = TypeEnum.Double,
+			DisplayFormat = DisplayFormatEnum.Currency
 		};
 
 		public static readonly ValdetorAttribute DifferenceInvoiceToPaid = new ValdetorAttribute()
@@ -633,7 +633,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Difference between Paid and Invoice Amount",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
+			DataType = TypeEnum.Double,
 			DisplayFormat = DisplayFormatEnum.Number
 		};
 
@@ -643,8 +643,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Difference between Paid and Invoice Amount in Base Currency",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.NUMBER,
-			DisplayFormat = DisplayFormatEnum.NumberCurrency
+			DataType = TypeEnum.Double,
+			DisplayFormat = DisplayFormatEnum.Currency
 		};
 
 		public static readonly ValdetorAttribute TouchlessInvoice = new ValdetorAttribute()
@@ -653,8 +653,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Touchless Invoice",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.BOOLEAN,
-			DisplayFormat = DisplayFormatEnum.Boolean
+			DataType = TypeEnum.Boolean,
+			DisplayFormat = DisplayFormatEnum.TrueFalse
 		};
 
 		public static readonly ValdetorAttribute KilledInvoice = new ValdetorAttribute()
@@ -663,8 +663,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Killed Invoice",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.BOOLEAN,
-			DisplayFormat = DisplayFormatEnum.Boolean
+			DataType = TypeEnum.Boolean,
+			DisplayFormat = DisplayFormatEnum.TrueFalse
 		};
 
 		public static readonly ValdetorAttribute OverdueCategory = new ValdetorAttribute()
@@ -674,7 +674,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Overdue Category",
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 
@@ -688,7 +688,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			DisplayName = "Change Time Category",
 			Type = AttributeType.EventAttribute,
 			IsDerived = true,
-			DataType = TypeEnum.TEXT,
+			DataType = TypeEnum.String,
 			DisplayFormat = DisplayFormatEnum.Text
 		};
 		#endregion

@@ -20,7 +20,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ActivityName = new ValdetorAttribute()
@@ -30,7 +30,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.DateTime,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.DateTime
+            DisplayFormat = DisplayFormatEnum.DateAndTime
         };
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute TenantName = new ValdetorAttribute()
@@ -68,7 +68,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -79,10 +79,10 @@ namespace valdetor.Engine.Standards.CyraNexSessions
         {
             Name = "DurationMilliseconds",
             DisplayName = "Duration in Milliseconds",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute EntityType = new ValdetorAttribute()
@@ -92,7 +92,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute EntityName = new ValdetorAttribute()
@@ -102,7 +102,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ParentEntityName = new ValdetorAttribute()
@@ -112,7 +112,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ApplicationLayer = new ValdetorAttribute()
@@ -122,7 +122,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ApplicationSource = new ValdetorAttribute()
@@ -132,7 +132,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute Outcome = new ValdetorAttribute()
@@ -156,7 +156,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ActivityDetails = new ValdetorAttribute()
@@ -166,7 +166,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ErrorMessage = new ValdetorAttribute()
@@ -176,17 +176,17 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ProcessId = new ValdetorAttribute()
         {
             Name = "ProcessId",
             DisplayName = "Process Id",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute ServerProcessName = new ValdetorAttribute()
@@ -196,17 +196,17 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute PrivateMemorySizeMb = new ValdetorAttribute()
         {
             Name = "PrivateMemorySizeMb",
             DisplayName = "Memory Size",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute InstanceId = new ValdetorAttribute()
@@ -216,37 +216,37 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ActionlogId = new ValdetorAttribute()
         {
             Name = "ActionlogId",
             DisplayName = "Actionlog Id",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute CaseCount = new ValdetorAttribute()
         {
             Name = "CaseCount",
             DisplayName = "Case Count",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute EventCount = new ValdetorAttribute()
         {
             Name = "EventCount",
             DisplayName = "Event Count",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         /// <summary>
@@ -259,7 +259,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.String,
             IsHidden = false,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -271,9 +271,9 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             Name = "NumberOfErrors",
             DisplayName = "Total Errors",
             Type = AttributeType.CaseAttribute,
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute Duration100KCases = new ValdetorAttribute()
@@ -283,7 +283,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.Double,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DurationTimeInMill
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace valdetor.Engine.Standards.CyraNexSessions
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.Double,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DurationTimeInMill
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
         };
 
         /// <summary>
@@ -79,11 +79,11 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
         };
 
         /// <summary>
-        /// ActivityTime uses DisplayFormatEnum.DateTime, unlike the other date fields here, which
+        /// ActivityTime uses DisplayFormatEnum.DateAndTime, unlike the other date fields here, which
         /// use DateOnly, so the time of day is shown only for this field.
         /// </summary>
         public readonly static ValdetorAttribute ActivityTime = new ValdetorAttribute()
@@ -93,7 +93,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.DateTime,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.DateTime,
+            DisplayFormat = DisplayFormatEnum.DateAndTime,
         };
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
         };
 
         public readonly static ValdetorAttribute ItemName = new ValdetorAttribute()
@@ -117,7 +117,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
         };
 
         /// <summary>
@@ -128,20 +128,20 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "ItemCost",
             DisplayName = "Item Cost",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Money2,
+            DisplayFormat = DisplayFormatEnum.Currency,
         };
 
         public readonly static ValdetorAttribute TotalLineValue = new ValdetorAttribute()
         {
             Name = "TotalLineValue",
             DisplayName = "Total Line Value",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Money2,
+            DisplayFormat = DisplayFormatEnum.Currency,
         };
 
         /// <summary>
@@ -152,10 +152,10 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "Quantity",
             DisplayName = "Quantity",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         /// <summary>
@@ -169,7 +169,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.DateTime,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.DateOnly,
+            DisplayFormat = DisplayFormatEnum.ShortDate,
         };
 
         public readonly static ValdetorAttribute Customer = new ValdetorAttribute()
@@ -179,7 +179,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
         };
 
         /// <summary>
@@ -193,7 +193,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.DateTime,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.DateOnly,
+            DisplayFormat = DisplayFormatEnum.ShortDate,
         };
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "System",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -216,7 +216,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Extraction Version",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -226,7 +226,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Process Name",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -236,7 +236,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Resource",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -269,7 +269,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Payment Terms",
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -279,7 +279,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Currency",
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -289,7 +289,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Packing Slip Id",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -299,7 +299,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Payment Method",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
         public readonly static ValdetorAttribute InvoiceId = new ValdetorAttribute()
@@ -308,7 +308,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Invoice Id",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -318,7 +318,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Payment Id",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
         /// <summary>
@@ -342,9 +342,9 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "OrderLineDiscount",
             DisplayName = "Order Line Discount",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -354,7 +354,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Company",
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -364,7 +364,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Department",
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -374,7 +374,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Customer Location",
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -384,7 +384,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Warehouse",
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -394,7 +394,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Location In Warehouse",
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -404,7 +404,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Item Type",
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -414,7 +414,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Invoice Number",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -426,9 +426,9 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "Tax",
             DisplayName = "Tax",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.Money2,
+            DisplayFormat = DisplayFormatEnum.Currency,
             IsMandatory = false,
         };
 
@@ -436,9 +436,9 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "Freight",
             DisplayName = "Freight",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.Money2,
+            DisplayFormat = DisplayFormatEnum.Currency,
             IsMandatory = false,
         };
 
@@ -452,7 +452,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "InvoiceType",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -465,7 +465,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "DeliveryCity",
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -479,7 +479,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Requested Delivery Date",
             DataType = TypeEnum.DateTime,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.DateOnly,
+            DisplayFormat = DisplayFormatEnum.ShortDate,
             IsMandatory = false,
         };
 
@@ -489,7 +489,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Estimated Shipping Date",
             DataType = TypeEnum.DateTime,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.DateOnly,
+            DisplayFormat = DisplayFormatEnum.ShortDate,
             IsMandatory = false,
         };
 
@@ -499,7 +499,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Estimated Delivery Date",
             DataType = TypeEnum.DateTime,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.DateOnly,
+            DisplayFormat = DisplayFormatEnum.ShortDate,
             IsMandatory = false,
         };
 
@@ -509,7 +509,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Expected Delivery Date",
             DataType = TypeEnum.DateTime,
             Type = AttributeType.Both,
-            DisplayFormat = DisplayFormatEnum.DateOnly,
+            DisplayFormat = DisplayFormatEnum.ShortDate,
             IsMandatory = false,
         };
 
@@ -519,7 +519,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DisplayName = "Delivery Provider",
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
             IsMandatory = false,
         };
 
@@ -544,7 +544,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsDerived = false,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
         };
 
         /// <summary>
@@ -556,10 +556,10 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "ExpectedOrder",
             DisplayName = "Expected Order",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.EventAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         /// <summary>
@@ -570,20 +570,20 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "ItemCostBase",
             DisplayName = "Item Cost Base",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Money2,
+            DisplayFormat = DisplayFormatEnum.Currency,
         };
 
         public readonly static ValdetorAttribute TotalLineValueBase = new ValdetorAttribute()
         {
             Name = "TotalLineValueBase",
             DisplayName = "Total Line Value Base",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Money2,
+            DisplayFormat = DisplayFormatEnum.Currency,
         };
 
         public readonly static ValdetorAttribute ShipmentCategory = new ValdetorAttribute()
@@ -593,7 +593,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
         };
 
         /// <summary>
@@ -604,80 +604,80 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "ExpectedDeliveryDateChanges",
             DisplayName = "Expected Delivery Date Changes",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         public readonly static ValdetorAttribute EstimatedDeliveryDateChanges = new ValdetorAttribute()
         {
             Name = "EstimatedDeliveryDateChanges",
             DisplayName = "Estimated Delivery Date Changes",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         public readonly static ValdetorAttribute EstimatedShippingDateChanges = new ValdetorAttribute()
         {
             Name = "EstimatedShippingDateChanges",
             DisplayName = "Estimated Shipping Date Changes",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         public readonly static ValdetorAttribute RequestedDeliveryDateChanges = new ValdetorAttribute()
         {
             Name = "RequestedDeliveryDateChanges",
             DisplayName = "Requested Delivery Date Changes",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         public readonly static ValdetorAttribute PriceChanges = new ValdetorAttribute()
         {
             Name = "PriceChanges",
             DisplayName = "Price Changes",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         public readonly static ValdetorAttribute QuantityChanges = new ValdetorAttribute()
         {
             Name = "QuantityChanges",
             DisplayName = "Quantity Changes",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         public readonly static ValdetorAttribute ItemChanges = new ValdetorAttribute()
         {
             Name = "ItemChanges",
             DisplayName = "Item Changes",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         public readonly static ValdetorAttribute CurrencyChanges = new ValdetorAttribute()
         {
             Name = "CurrencyChanges",
             DisplayName = "Currency Changes",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         /// <summary>
@@ -687,10 +687,10 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "TotalChanges",
             DisplayName = "Total Changes",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         /// <summary>
@@ -714,10 +714,10 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "PriceDifference",
             DisplayName = "Price Difference",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         /// <summary>
@@ -728,10 +728,10 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "QuantityDifference",
             DisplayName = "Quantity Difference",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
         };
 
         public readonly static ValdetorAttribute IsRejectedSOLine = new ValdetorAttribute()
@@ -751,7 +751,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.IdFormat,
+            DisplayFormat = DisplayFormatEnum.Text,
         };
 
         /// <summary>
@@ -766,7 +766,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DateOnly,
+            DisplayFormat = DisplayFormatEnum.ShortDate,
         };
 
         public readonly static ValdetorAttribute FullyInvoicedDate = new ValdetorAttribute()
@@ -776,7 +776,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DateOnly,
+            DisplayFormat = DisplayFormatEnum.ShortDate,
         };
 
         public readonly static ValdetorAttribute FullyClearedDate = new ValdetorAttribute()
@@ -786,7 +786,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DateOnly,
+            DisplayFormat = DisplayFormatEnum.ShortDate,
         };
 
         /// <summary>
@@ -811,10 +811,10 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "ShipmentTimeliness",
             DisplayName = "Shipment Timeliness",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Duration,
+            DisplayFormat = DisplayFormatEnum.TimeSpan,
         };
 
         /// <summary>
@@ -827,7 +827,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Duration,
+            DisplayFormat = DisplayFormatEnum.TimeSpan,
         };
 
         /// <summary>
@@ -842,7 +842,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Duration,
+            DisplayFormat = DisplayFormatEnum.TimeSpan,
         };
 
         public readonly static ValdetorAttribute FullyShippedToFullyInvoiced = new ValdetorAttribute()
@@ -852,7 +852,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Duration,
+            DisplayFormat = DisplayFormatEnum.TimeSpan,
         };
 
         public readonly static ValdetorAttribute FullyInvoicedToFullyCleared = new ValdetorAttribute()
@@ -862,7 +862,7 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Duration,
+            DisplayFormat = DisplayFormatEnum.TimeSpan,
         };
 
 
@@ -873,17 +873,17 @@ namespace valdetor.Engine.Standards.OrderToCash
             DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Duration,
+            DisplayFormat = DisplayFormatEnum.TimeSpan,
         };
 
         public readonly static ValdetorAttribute NumberOfInvoices = new ValdetorAttribute()
         {
             Name = "NumberOfInvoices",
             DisplayName = "Number Of Invoices",
-            DataType = TypeEnum.Long,
+            DataType = TypeEnum.Int64,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         /// <summary>
@@ -894,10 +894,10 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "ShippedPercent",
             DisplayName = "Shipped Percent",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Percent,
+            DisplayFormat = DisplayFormatEnum.Percentage,
         };
 
         /// <summary>
@@ -907,10 +907,10 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "ShippedQuantity",
             DisplayName = "Shipped Quantity",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
 
         public readonly static ValdetorAttribute SalesOrderInvoiced = new ValdetorAttribute()
@@ -941,10 +941,10 @@ namespace valdetor.Engine.Standards.OrderToCash
         {
             Name = "PaymentTimeliness",
             DisplayName = "Payment Timeliness",
-            DataType = TypeEnum.Decimal,
+            DataType = TypeEnum.Double,
             Type = AttributeType.EventAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Number0,
+            DisplayFormat = DisplayFormatEnum.Number,
         };
     }
 }

@@ -25,9 +25,9 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = PO_Line_ID,
             DisplayName = "Purchase Order Line ID",
             Type = AttributeType.CaseAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public const string ActivityName_Name = "ActivityName";
@@ -36,9 +36,9 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = ActivityName_Name,
             DisplayName = "Activity Name",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public const string ActivityTime_Name = "ActivityTime";
@@ -47,9 +47,9 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = ActivityTime_Name,
             DisplayName = "Activity Time",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.LongDateAndTime
+            DisplayFormat = DisplayFormatEnum.DateAndTime
         };
 
         /// <summary>
@@ -62,10 +62,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = PurchaseOrder_ID,
             DisplayName = "Purchase Order ID",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public const string Item_Name = "ItemName";
@@ -74,10 +74,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = Item_Name,
             DisplayName = "Item Name",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         
@@ -91,10 +91,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = Item_Cost,
             DisplayName = "Item Cost",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         /// <summary>
@@ -107,11 +107,11 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = TotalLineValue_Name,
             DisplayName = "Total Line Value",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             IsDerived = false,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         /// <summary>
@@ -124,10 +124,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = Quantity_Name,
             DisplayName = "Item Quantity",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public const string Vendor_Name = "Vendor";
@@ -136,10 +136,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = Vendor_Name,
             DisplayName = "Vendor",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -152,10 +152,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = InvoiceDocumentDate_Name,
             DisplayName = "Invoice Document Date",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.LongDateEnglish
+            DisplayFormat = DisplayFormatEnum.LongDate
         };
 
         public const string PurchaseOrderCreatedBy_Name = "PurchaseOrderCreatedBy";
@@ -164,10 +164,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = PurchaseOrderCreatedBy_Name,
             DisplayName = "Purchase Order Created By",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -179,10 +179,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "SystemNameVersion",
             DisplayName = "System Name Version",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsHidden = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -193,10 +193,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "ExtractionVersion",
             DisplayName = "Extraction Version",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsHidden = false,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -208,10 +208,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = Process_Name,
             DisplayName = "Process Name",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsHidden = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -223,9 +223,9 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = Resource_Name,
             DisplayName = "Resource",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         #endregion
@@ -242,10 +242,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = PaymentTerms_Name,
             DisplayName = "Payment Terms",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public const string Currency_Name = "Currency";
@@ -254,10 +254,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = Currency_Name,
             DisplayName = "Currency",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -269,10 +269,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "PackingSlipId",
             DisplayName = "Packing Slip Id",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = false,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public const string ExpectedDeliveryDate_Name = "ExpectedDeliveryDate";
@@ -281,10 +281,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = ExpectedDeliveryDate_Name,
             DisplayName = "Expected Delivery Date",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             IsMandatory = false,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.LongDateEnglish
+            DisplayFormat = DisplayFormatEnum.LongDate
         };
 
         public static readonly ValdetorAttribute InvoiceId = new ValdetorAttribute()
@@ -292,10 +292,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "InvoiceId",
             DisplayName = "Invoice Id",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = false,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
 
@@ -310,7 +310,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             DataType = TypeEnum.Boolean,
             IsMandatory = false,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute PurchaseOrderStatus = new ValdetorAttribute()
@@ -318,10 +318,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "PurchaseOrderStatus",
             DisplayName = "Purchase Order Status",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = false,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public const string Document_Status = "DocumentStatus";
@@ -330,10 +330,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = Document_Status,
             DisplayName = "Document Status",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = false,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute Department = new ValdetorAttribute()
@@ -341,10 +341,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "Department",
             DisplayName = "Department",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute VendorRegion = new ValdetorAttribute()
@@ -352,10 +352,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "VendorRegion",
             DisplayName = "Vendor Region",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute Region = new ValdetorAttribute()
@@ -363,10 +363,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "Region",
             DisplayName = "Region",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ItemType = new ValdetorAttribute()
@@ -374,10 +374,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "ItemType",
             DisplayName = "Item Type",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute Company = new ValdetorAttribute()
@@ -385,10 +385,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "Company",
             DisplayName = "Company",
             Type = AttributeType.Both,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -399,10 +399,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "Tax",
             DisplayName = "Tax",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             IsMandatory = false,
             IsCaseRepresentative = false,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         public static readonly ValdetorAttribute Freight = new ValdetorAttribute()
@@ -410,10 +410,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "Freight",
             DisplayName = "Freight",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             IsMandatory = false,
             IsCaseRepresentative = false,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         public static readonly ValdetorAttribute MiscCharges = new ValdetorAttribute()
@@ -421,10 +421,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "MiscCharges",
             DisplayName = "Misc Charges",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             IsMandatory = false,
             IsCaseRepresentative = false,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         public static readonly ValdetorAttribute ReceiptId = new ValdetorAttribute()
@@ -432,10 +432,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "ReceiptId",
             DisplayName = "Receipt Id",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = false,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         #endregion
@@ -450,13 +450,13 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "ExpectedOrder",
             DisplayName= "Expected Order",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.EventAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsHidden =  false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         /// <summary>
@@ -467,12 +467,12 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "ItemCostBase",
             DisplayName = "Item Cost in Base Currency",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.Both,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglishBlue
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         #endregion
@@ -487,72 +487,72 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "PriceChanges",
             DisplayName = "Price Changes",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public static readonly ValdetorAttribute QuantityChanges = new ValdetorAttribute()
         {
             Name = "QuantityChanges",
             DisplayName = "Quantity Changes",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public static readonly ValdetorAttribute ItemChanges = new ValdetorAttribute()
         {
             Name = "ItemChanges",
             DisplayName = "Item Name Changes",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public static readonly ValdetorAttribute CurrencyChanges = new ValdetorAttribute()
         {
             Name = "CurrencyChanges",
             DisplayName = "Currency Changes",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public static readonly ValdetorAttribute ExpectedDeliveryDateChanges = new ValdetorAttribute()
         {
             Name = "ExpectedDeliveryDateChanges",
             DisplayName = "Expected Delivery Date Changes",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public static readonly ValdetorAttribute TotalChanges= new ValdetorAttribute()
         {
             Name = "TotalChanges",
             DisplayName = "Total Changes",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public static readonly ValdetorAttribute IsCancelled = new ValdetorAttribute()
@@ -564,19 +564,19 @@ namespace valdetor.Engine.Standards.ProcureToPay
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute PurchaseOrderLineCreatedBy = new ValdetorAttribute()
         {
             Name = "PurchaseOrderLineCreatedBy",
             DisplayName = "PO Line Created By",
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute IsFullyReceived = new ValdetorAttribute()
@@ -588,7 +588,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute IsFullyEntered = new ValdetorAttribute()
@@ -600,7 +600,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute IsFullyPosted = new ValdetorAttribute()
@@ -612,7 +612,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute IsFullyInvoiced = new ValdetorAttribute()
@@ -624,7 +624,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
 
@@ -632,48 +632,48 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "FullyReceivedDate",
             DisplayName = "Date Fully Received",
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.LongDateEnglish
+            DisplayFormat = DisplayFormatEnum.LongDate
         };
 
         public static readonly ValdetorAttribute FullyEnteredDate = new ValdetorAttribute()
         {
             Name = "FullyEnteredDate",
             DisplayName = "Date Fully Entered",
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.LongDateEnglish
+            DisplayFormat = DisplayFormatEnum.LongDate
         };
 
         public static readonly ValdetorAttribute FullyPostedDate = new ValdetorAttribute()
         {
             Name = "FullyPostedDate",
             DisplayName = "Date Fully Posted",
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.LongDateEnglish
+            DisplayFormat = DisplayFormatEnum.LongDate
         };
 
         public static readonly ValdetorAttribute FullyInvoicedDate = new ValdetorAttribute()
         {
             Name = "FullyInvoicedDate",
             DisplayName = "Date Fully Invoiced",
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.LongDateEnglish
+            DisplayFormat = DisplayFormatEnum.LongDate
         };
 
         /// <summary>
@@ -684,12 +684,12 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "DeliveryTimeliness",
             DisplayName = "Delivery Timeliness",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         /// <summary>
@@ -700,36 +700,36 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "3WayMatchTypePrice",
             DisplayName = "3-Way Match Category - Price",
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ThreeWayMatchTypeQuantity = new ValdetorAttribute()
         {
             Name = "3WayMatchTypeQuantity",
             DisplayName = "3-Way Match Category - Quantity",
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ThreeWayMatchPriceDifference = new ValdetorAttribute()
         {
             Name = "3WayMatchPriceDifference",
             DisplayName = "3-Way Match – Price Difference",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         /// <summary>
@@ -740,12 +740,12 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "3WayMatchQuantityDifference",
             DisplayName = "3-Way Match – Quantity Difference",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         /// <summary>
@@ -755,120 +755,120 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "CreatedToFullyInvoiced",
             DisplayName = "Duration: Created to Fully Invoiced",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute CreatedToFullyCleared = new ValdetorAttribute()
         {
             Name = "CreatedToFullyCleared",
             DisplayName = "Duration: Created to Fully Cleared",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute CreatedToFullyReceived = new ValdetorAttribute()
         {
             Name = "CreatedToFullyReceived",
             DisplayName = "Duration: Created to Fully Received",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute FullyInvoicedToFullyReceived = new ValdetorAttribute()
         {
             Name = "FullyInvoicedToFullyReceived",
             DisplayName = "Duration: Fully Invoiced to Fully Received",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute FullyInvoicedToFullyPosted = new ValdetorAttribute()
         {
             Name = "FullyInvoicedToFullyPosted",
             DisplayName = "Duration: Fully Invoiced to Fully Posted",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute FullyReceivedToFullyPosted = new ValdetorAttribute()
         {
             Name = "FullyReceivedToFullyPosted",
             DisplayName = "Duration: Fully Received to Fully Posted",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute FullyPostedToFullyCleared = new ValdetorAttribute()
         {
             Name = "FullyPostedToFullyCleared",
             DisplayName = "Duration: Fully Posted to Fully Cleared",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute FullyReceivedToFullyCleared = new ValdetorAttribute()
         {
             Name = "FullyReceivedToFullyCleared",
             DisplayName = "Duration: Fully Received to Fully Cleared",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute NumberOfInvoices = new ValdetorAttribute()
         {
             Name = "NumberOfInvoices",
             DisplayName = "Number Of Invoices",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public static readonly ValdetorAttribute MaverickBuyingCategory = new ValdetorAttribute()
         {
             Name = "MaverickBuyingCategory",
             DisplayName = "Maverick Buying Category",
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -878,24 +878,24 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "ReceivedPercent",
             DisplayName = "Percent Received",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Percent
+            DisplayFormat = DisplayFormatEnum.Percentage
         };
 
         public static readonly ValdetorAttribute ReceivedQuantity = new ValdetorAttribute()
         {
             Name = "ReceivedQuantity",
             DisplayName = "Quantity Received",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public static readonly ValdetorAttribute InvoicePosted = new ValdetorAttribute()
@@ -907,19 +907,19 @@ namespace valdetor.Engine.Standards.ProcureToPay
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute TotalLineValueBase = new ValdetorAttribute()
         {
             Name = "TotalLineValueBase",
             DisplayName = "Total Line Value Base",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglishBlue
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         public static readonly ValdetorAttribute TouchlessPOLine = new ValdetorAttribute()
@@ -931,7 +931,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute IsFullyCleared = new ValdetorAttribute()
@@ -943,19 +943,19 @@ namespace valdetor.Engine.Standards.ProcureToPay
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute FullyClearedDate = new ValdetorAttribute()
         {
             Name = "FullyClearedDate",
             DisplayName = "Fully Cleared Date",
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.LongDateEnglish
+            DisplayFormat = DisplayFormatEnum.LongDate
         };
 
         #endregion
@@ -971,7 +971,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute ChangeCategory = new ValdetorAttribute()
@@ -979,11 +979,11 @@ namespace valdetor.Engine.Standards.ProcureToPay
             Name = "ChangeCategory",
             DisplayName = "Change Time Category",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Text,
+            DataType = TypeEnum.String,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Formatted
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -993,30 +993,30 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "RequestedToConfirmed",
             DisplayName = "Duration: Requested to Confirmed",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute CreatedToConfirmedFirst = new ValdetorAttribute()
         {
             Name = "CreatedToConfirmedFirst",
             DisplayName = "Duration: Created to First Confirmation",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute CreatedToConfirmedLast = new ValdetorAttribute()
         {
             Name = "CreatedToConfirmedLast",
             DisplayName = "Duration: Created to Last Confirmation",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute IsRefused = new ValdetorAttribute()
@@ -1026,7 +1026,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             DataType = TypeEnum.Boolean,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute IsReceiptCancelled = new ValdetorAttribute()
@@ -1036,65 +1036,65 @@ namespace valdetor.Engine.Standards.ProcureToPay
             DataType = TypeEnum.Boolean,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.YesNoSpelled
+            DisplayFormat = DisplayFormatEnum.YesNo
         };
 
         public static readonly ValdetorAttribute TotalLineValueDifference = new ValdetorAttribute()
         {
             Name = "TotalLineValueDifference",
             DisplayName = "Total Line Value Difference",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.EventAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.MoneyEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         public static readonly ValdetorAttribute ExpectedLeadTime= new ValdetorAttribute()
         {
             Name = "ExpectedLeadTime",
             DisplayName = "Expected Lead Time",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute ExpectedLeadTimeFirst = new ValdetorAttribute()
         {
             Name = "ExpectedLeadTimeFirst",
             DisplayName = "ExpectedLeadTimeFirst",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute ExpectedLeadTimeLast= new ValdetorAttribute()
         {
             Name = "ExpectedLeadTimeLast",
             DisplayName = "ExpectedLeadTimeLast",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute DaysToExpectedDeliveryChange = new ValdetorAttribute()
         {
             Name = "DaysToExpectedDeliveryChange",
             DisplayName = "Days To Expected Delivery Change",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.EventAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         /// <summary>
@@ -1104,12 +1104,12 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "PercentDaysToExpectedDeliveryChange",
             DisplayName = "Percent Days To Expected Delivery Change",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.EventAttribute,
             IsMandatory = false,
             IsCaseRepresentative = false,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Integer
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         /// <summary>
@@ -1120,70 +1120,70 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "ExpectedDeliveryDateFirst",
             DisplayName = "ExpectedDeliveryDateFirst",
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute ExpectedDeliveryDateLast = new ValdetorAttribute()
         {
             Name = "ExpectedDeliveryDateLast",
             DisplayName = "ExpectedDeliveryDateLast",
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute ExpectedDeliveryDateDifference= new ValdetorAttribute()
         {
             Name = "ExpectedDeliveryDateDifference",
             DisplayName = "ExpectedDeliveryDateDifference",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute DeliveryTimelinessFirst= new ValdetorAttribute()
         {
             Name = "DeliveryTimelinessFirst",
             DisplayName = "DeliveryTimelinessFirst",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute DeliveryTimelinessLast= new ValdetorAttribute()
         {
             Name = "DeliveryTimelinessLast",
             DisplayName = "DeliveryTimelinessLast",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute DaysToExpectedDeliveryChangeFirst= new ValdetorAttribute()
         {
             Name = "DaysToExpectedDeliveryChangeFirst",
             DisplayName = "DaysToExpectedDeliveryChangeFirst",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute DaysToExpectedDeliveryChangeLast= new ValdetorAttribute()
         {
             Name = "DaysToExpectedDeliveryChangeLast",
             DisplayName = "DaysToExpectedDeliveryChangeLast",
-            DataType = TypeEnum.Duration,
+            DataType = TypeEnum.TimeSpan,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         /// <summary>
@@ -1194,60 +1194,60 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "PercentDaysToExpectedDeliveryChangeFirst",
             DisplayName = "ExpectedDeliveryChange First %",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute PercentDaysToExpectedDeliveryChangeLast= new ValdetorAttribute()
         {
             Name = "PercentDaysToExpectedDeliveryChangeLast",
             DisplayName = "ExpectedDeliveryChange Last %",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Time1
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute DeliveryTimelinessPercentOfActualFirst= new ValdetorAttribute()
         {
             Name = "DeliveryTimelinessPercentOfActualFirst",
             DisplayName = "DeliveryTimelinessPercentOfActualFirst",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Percent
+            DisplayFormat = DisplayFormatEnum.Percentage
         };
 
         public static readonly ValdetorAttribute DeliveryTimelinessPercentOfActualLast= new ValdetorAttribute()
         {
             Name = "DeliveryTimelinessPercentOfActualLast",
             DisplayName = "DeliveryTimelinessPercentOfActualLast",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Percent
+            DisplayFormat = DisplayFormatEnum.Percentage
         };
 
         public static readonly ValdetorAttribute DeliveryTimelinessPercentOfExpectedFirst= new ValdetorAttribute()
         {
             Name = "DeliveryTimelinessPercentOfExpectedFirst",
             DisplayName = "DeliveryTimelinessPercentOfExpectedFirst",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Percent
+            DisplayFormat = DisplayFormatEnum.Percentage
         };
 
         public static readonly ValdetorAttribute DeliveryTimelinessPercentOfExpectedLast= new ValdetorAttribute()
         {
             Name = "DeliveryTimelinessPercentOfExpectedLast",
             DisplayName = "DeliveryTimelinessPercentOfExpectedLast",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.Percent
+            DisplayFormat = DisplayFormatEnum.Percentage
         };
 
         #endregion
@@ -1264,10 +1264,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "POLineCreatedDate",
             DisplayName = "PO Line Created Date",
-            DataType = TypeEnum.Date,
+            DataType = TypeEnum.DateTime,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.LongDateEnglish,
+            DisplayFormat = DisplayFormatEnum.LongDate,
             RequiredActivities = new string[] { ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name }
         };
 
@@ -1279,40 +1279,40 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "ValueDiffPO_EnterInvoice",
             DisplayName = "Value Difference PO to EnterInvoice",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.MoneyQualifierEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         public static readonly ValdetorAttribute ValueDiffPO_PostInvoice = new ValdetorAttribute()
         {
             Name = "ValueDiffPO_PostInvoice",
             DisplayName = "Value Difference PO to PostInvoice",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.MoneyQualifierEnglish
+            DisplayFormat = DisplayFormatEnum.Currency
         };
 
         public static readonly ValdetorAttribute QuantityDiffPO_EnterInvoice = new ValdetorAttribute()
         {
             Name = "QuantityDiffPO_EnterInvoice",
             DisplayName = "Quantity Difference PO to EnterInvoice",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         public static readonly ValdetorAttribute QuantityDiffPO_PostInvoice = new ValdetorAttribute()
         {
             Name = "QuantityDiffPO_PostInvoice",
             DisplayName = "Quantity Difference PO to PostInvoice",
-            DataType = TypeEnum.Money,
+            DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
         /// <summary>
@@ -1322,10 +1322,10 @@ namespace valdetor.Engine.Standards.ProcureToPay
         {
             Name = "NumberOfLinesInPO",
             DisplayName = "Number Of Lines in Purchase Order",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DecimalNumber
+            DisplayFormat = DisplayFormatEnum.Number2
         };
 
 

@@ -132,7 +132,7 @@ namespace valdetor.Engine.Standards.Procurement
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.String,
             IsHidden = false,
-            DisplayFormat = DisplayFormatEnum.Full,
+            DisplayFormat = DisplayFormatEnum.Unknown,
         };
         #endregion
 

@@ -16,7 +16,7 @@ namespace valdetor.Engine.Standards.ServiceTickets
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.String,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.TextCenter
+            DisplayFormat = DisplayFormatEnum.Text
         };
 
         public static readonly ValdetorAttribute ActivityName = new ValdetorAttribute
@@ -26,7 +26,7 @@ namespace valdetor.Engine.Standards.ServiceTickets
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.String,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.TextCenter
+            DisplayFormat = DisplayFormatEnum.Text
         };
 
         public static readonly ValdetorAttribute ActivityTime = new ValdetorAttribute
@@ -36,7 +36,7 @@ namespace valdetor.Engine.Standards.ServiceTickets
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.DateTime,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.TextRight
+            DisplayFormat = DisplayFormatEnum.Text
         };
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace valdetor.Engine.Standards.ServiceTickets
             DataType = TypeEnum.String,
             IsMandatory = false,
             IsHidden = true,
-            DisplayFormat = DisplayFormatEnum.TextCenter
+            DisplayFormat = DisplayFormatEnum.Text
         };
 
         public static readonly ValdetorAttribute ExtractionVersion = new ValdetorAttribute
@@ -62,7 +62,7 @@ namespace valdetor.Engine.Standards.ServiceTickets
             DataType = TypeEnum.String,
             IsMandatory = false,
             IsHidden = false,
-            DisplayFormat = DisplayFormatEnum.TextCenter
+            DisplayFormat = DisplayFormatEnum.Text
         };
 
         public static readonly ValdetorAttribute ProcessName = new ValdetorAttribute
@@ -73,7 +73,7 @@ namespace valdetor.Engine.Standards.ServiceTickets
             DataType = TypeEnum.String,
             IsMandatory = false,
             IsHidden = true,
-            DisplayFormat = DisplayFormatEnum.TextCenter
+            DisplayFormat = DisplayFormatEnum.Text
         };
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute JobId = new ValdetorAttribute()
@@ -30,7 +30,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ActivityName = new ValdetorAttribute()
@@ -40,7 +40,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.DateTime
+            DisplayFormat = DisplayFormatEnum.DateAndTime
         };
 
         /// <summary>
@@ -68,7 +68,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             Type = AttributeType.Both,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute JobName = new ValdetorAttribute()
@@ -79,7 +79,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             Type = AttributeType.Both,
             IsMandatory = true,
             IsCaseRepresentative = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ActivityEndTime = new ValdetorAttribute()
@@ -89,7 +89,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DataType = TypeEnum.DateTime,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.DateTime
+            DisplayFormat = DisplayFormatEnum.DateAndTime
         };
 
         public static readonly ValdetorAttribute Source = new ValdetorAttribute()
@@ -99,7 +99,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute Notes = new ValdetorAttribute()
@@ -109,7 +109,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute Result = new ValdetorAttribute()
@@ -119,7 +119,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ActivityId = new ValdetorAttribute()
@@ -129,7 +129,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.String,
             IsHidden = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ExtractionVersion = new ValdetorAttribute()
@@ -150,7 +150,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.String,
             IsHidden = false,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ProcessName = new ValdetorAttribute()
@@ -159,7 +159,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.String,
             IsHidden = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -172,7 +172,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DisplayName = "Job Command",
             Type = AttributeType.Both,
             DataType = TypeEnum.String,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute SoftwareVersion = new ValdetorAttribute()
@@ -181,7 +181,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DisplayName = "Software Version",
             Type = AttributeType.Both,
             DataType = TypeEnum.String,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ScheduleFrequency = new ValdetorAttribute()
@@ -190,7 +190,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DisplayName = "Schedule Frequency",
             Type = AttributeType.Both,
             DataType = TypeEnum.String,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute EarliestDate = new ValdetorAttribute()
@@ -199,7 +199,7 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             DisplayName = "Earliest Date",
             Type = AttributeType.Both,
             DataType = TypeEnum.DateTime,
-            DisplayFormat = DisplayFormatEnum.DateTime
+            DisplayFormat = DisplayFormatEnum.DateAndTime
         };
 
         /// <summary>
@@ -211,9 +211,9 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             Name = "MaxExecutionDuration",
             DisplayName = "Max Execution Duration",
             Type = AttributeType.CaseAttribute,
-            DataType = TypeEnum.Timestamp,
+            DataType = TypeEnum.DateTime,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DurationTimeWithMill
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute NumberOfErrors = new ValdetorAttribute()
@@ -221,9 +221,9 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             Name = "NumberOfErrors",
             DisplayName = "Total Errors",
             Type = AttributeType.CaseAttribute,
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute NumberOfExecutions = new ValdetorAttribute()
@@ -231,9 +231,9 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             Name = "NumberOfExecutions",
             DisplayName = "Total Executions",
             Type = AttributeType.CaseAttribute,
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         /// <summary>
@@ -245,9 +245,9 @@ namespace valdetor.Engine.Standards.ValdetorDataExtractions
             Name = "ExecutionDuration",
             DisplayName = "Execution Duration",
             Type = AttributeType.EventAttribute,
-            DataType = TypeEnum.Timestamp,
+            DataType = TypeEnum.DateTime,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DurationTimeWithMill
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         /// <summary>

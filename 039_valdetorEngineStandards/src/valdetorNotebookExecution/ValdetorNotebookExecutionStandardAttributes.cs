@@ -21,7 +21,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.CaseAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -35,7 +35,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ActivityTime = new ValdetorAttribute()
@@ -45,7 +45,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.DateTime,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.Double,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute EntityType = new ValdetorAttribute()
@@ -85,7 +85,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute EntityName = new ValdetorAttribute()
@@ -95,7 +95,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ParentEntityName = new ValdetorAttribute()
@@ -105,27 +105,27 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute CaseCount = new ValdetorAttribute()
         {
             Name = "CaseCount",
             DisplayName = "Case Count",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute EventCount = new ValdetorAttribute()
         {
             Name = "EventCount",
             DisplayName = "Event Count",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.NumberOnly
+            DisplayFormat = DisplayFormatEnum.Number
         };
 
         public static readonly ValdetorAttribute ApplicationLayer = new ValdetorAttribute()
@@ -135,7 +135,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ApplicationSource = new ValdetorAttribute()
@@ -145,7 +145,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute Outcome = new ValdetorAttribute()
@@ -169,7 +169,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ActivityDetails = new ValdetorAttribute()
@@ -179,7 +179,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ErrorMessage = new ValdetorAttribute()
@@ -189,7 +189,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -200,10 +200,10 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
         {
             Name = "ProcessId",
             DisplayName = "Process Id",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ServerProcessName = new ValdetorAttribute()
@@ -213,17 +213,17 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute PrivateMemorySizeMb = new ValdetorAttribute()
         {
             Name = "PrivateMemorySizeMb",
             DisplayName = "Memory Size",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.Both,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute InstanceId = new ValdetorAttribute()
@@ -233,17 +233,17 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             DataType = TypeEnum.String,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         public static readonly ValdetorAttribute ActionlogId = new ValdetorAttribute()
         {
             Name = "ActionlogId",
             DisplayName = "Actionlog Id",
-            DataType = TypeEnum.Integer,
+            DataType = TypeEnum.Int32,
             Type = AttributeType.EventAttribute,
             IsMandatory = true,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>
@@ -257,7 +257,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.Double,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DurationTimeInMill
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         /// <summary>
@@ -271,7 +271,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.Double,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DurationTimeInMill
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         public static readonly ValdetorAttribute MaxDuration100KCases = new ValdetorAttribute()
@@ -281,7 +281,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             Type = AttributeType.CaseAttribute,
             DataType = TypeEnum.Double,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.DurationTimeInMill
+            DisplayFormat = DisplayFormatEnum.TimeSpan
         };
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace valdetor.Engine.Standards.valdetorNotebookExecution
             Type = AttributeType.EventAttribute,
             DataType = TypeEnum.String,
             IsHidden = false,
-            DisplayFormat = DisplayFormatEnum.Default
+            DisplayFormat = DisplayFormatEnum.Unknown
         };
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
 
 			if (attributeColumn.DataType != TypeEnum.DateTime)
 				return log;
-			if (attributeColumn.Source != SourceEnum.Attribute)
+			if (attributeColumn.Source != SourceEnum.Case)
 				return log;
 
 			// Reserves one row for every case, because any case may hold a date; cases with no

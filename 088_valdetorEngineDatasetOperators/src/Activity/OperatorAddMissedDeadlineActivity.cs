@@ -183,12 +183,12 @@ namespace valdetor.Engine.DatasetOperators.Activity
             {
                 //deadline date will be taken from the first event on this case, which has this attribute set
                 return caseRow.GetFirstOrLastActivityNotNull(DeadlineActivityAttributeName,
-                    EventSelectionType.FirstEvent, DesiredDeadlineActivityName);
+                    EventSelectionType.First, DesiredDeadlineActivityName);
             }
             else
             {
                 return caseRow.GetFirstOrLastActivityNotNull(DeadlineActivityAttributeName,
-                    EventSelectionType.LastEvent, DesiredDeadlineActivityName);
+                    EventSelectionType.Last, DesiredDeadlineActivityName);
             }
         }
 
@@ -199,9 +199,9 @@ namespace valdetor.Engine.DatasetOperators.Activity
         private static SuperEventRow GetEventRow(SuperCaseRow caseRow, string activityName, FirstOrLastEnum firstOrLast)
         {
             if (firstOrLast == FirstOrLastEnum.First)
-                return caseRow.GetFirstOrLastEvent(activityName, EventSelectionType.FirstEvent);
+                return caseRow.GetFirstOrLastEvent(activityName, EventSelectionType.First);
             else
-                return caseRow.GetFirstOrLastEvent(activityName, EventSelectionType.LastEvent);
+                return caseRow.GetFirstOrLastEvent(activityName, EventSelectionType.Last);
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace valdetor.Engine.DatasetOperators.Atribute
                 columnType: SuperColumnType.Calculated,
                 inputColumnList: new string[] { AttributeName },
                 description: NewAttributeName,
-                displayFormat: DisplayFormatEnum.TypeDefault);
+                displayFormat: DisplayFormatEnum.Unknown);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

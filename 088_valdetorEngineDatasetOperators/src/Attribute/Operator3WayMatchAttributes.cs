@@ -64,23 +64,23 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // All five output columns are registered before the case loop, because the SetValue
             // calls below write to them by name. The numeric columns take the data type of the
             // source value column.
-            var newAttribute1Column = log.CaseTable.AddColumnLater(NewAttributeName1, valueCaseColumn.DataType, false, SuperColumnType.Enrichment, new string[] { ValueAttributeName }, null, NewAttributeName1, DisplayFormatEnum.Duration);
+            var newAttribute1Column = log.CaseTable.AddColumnLater(NewAttributeName1, valueCaseColumn.DataType, false, SuperColumnType.Derived, new string[] { ValueAttributeName }, null, NewAttributeName1, DisplayFormatEnum.TimeSpan);
             ArgumentNullException.ThrowIfNull(newAttribute1Column, "NewAttributeName1Column");
             newAttribute1Column.Description = NewAttributeDescription1;
 
-            var newAttribute2Column = log.CaseTable.AddColumnLater(NewAttributeName2, valueCaseColumn.DataType, false, SuperColumnType.Enrichment, new string[] { ValueAttributeName }, null, NewAttributeName2, DisplayFormatEnum.Duration);
+            var newAttribute2Column = log.CaseTable.AddColumnLater(NewAttributeName2, valueCaseColumn.DataType, false, SuperColumnType.Derived, new string[] { ValueAttributeName }, null, NewAttributeName2, DisplayFormatEnum.TimeSpan);
             ArgumentNullException.ThrowIfNull(newAttribute2Column, "NewAttributeName2Column");
             newAttribute2Column.Description = NewAttributeDescription2;
 
-            var newAttribute3Column = log.CaseTable.AddColumnLater(NewAttributeName3, valueCaseColumn.DataType, false, SuperColumnType.Enrichment, new string[] { ValueAttributeName }, null, NewAttributeName3, DisplayFormatEnum.Duration);
+            var newAttribute3Column = log.CaseTable.AddColumnLater(NewAttributeName3, valueCaseColumn.DataType, false, SuperColumnType.Derived, new string[] { ValueAttributeName }, null, NewAttributeName3, DisplayFormatEnum.TimeSpan);
             ArgumentNullException.ThrowIfNull(newAttribute3Column, "NewAttributeName3Column");
             newAttribute3Column.Description = NewAttributeDescription3;
 
-            var newAttributeColumnAll = log.CaseTable.AddColumnLater(NewAttributeNameAll, valueCaseColumn.DataType, false, SuperColumnType.Enrichment, new string[] { ValueAttributeName }, null, NewAttributeNameAll, DisplayFormatEnum.Duration);
+            var newAttributeColumnAll = log.CaseTable.AddColumnLater(NewAttributeNameAll, valueCaseColumn.DataType, false, SuperColumnType.Derived, new string[] { ValueAttributeName }, null, NewAttributeNameAll, DisplayFormatEnum.TimeSpan);
             ArgumentNullException.ThrowIfNull(newAttributeColumnAll, "NewAttributeNameAllColumn");
             newAttributeColumnAll.Description = NewAttributeDescriptionAll;
 
-            var newAttributeBool = log.CaseTable.AddColumnLater(NewAttributeNameBool, TypeEnum.Boolean, false, SuperColumnType.Enrichment, new string[] { ValueAttributeName }, null, NewAttributeNameBool, DisplayFormatEnum.Min60);
+            var newAttributeBool = log.CaseTable.AddColumnLater(NewAttributeNameBool, TypeEnum.Boolean, false, SuperColumnType.Derived, new string[] { ValueAttributeName }, null, NewAttributeNameBool, DisplayFormatEnum.TimeSpanMinutes);
             ArgumentNullException.ThrowIfNull(newAttributeBool, "NewAttributeNameBoolColumn");
             newAttributeBool.Description = NewAttributeDescriptionBool;
 

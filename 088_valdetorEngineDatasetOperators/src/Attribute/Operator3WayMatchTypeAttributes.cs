@@ -88,28 +88,28 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 ActivityReceive,
                 ActivityInvoice
             };
-            log.CaseTable.AddColumnLater(NewAttributeNamePriceType, TypeEnum.String, false, SuperColumnType.CalculatedColumn
+            log.CaseTable.AddColumnLater(NewAttributeNamePriceType, TypeEnum.String, false, SuperColumnType.Calculated
                   , new string[] { ValueAttributeName }
                   , TargetColumes
-                  , NewAttributeNamePriceType, DisplayFormatEnum.None);
+                  , NewAttributeNamePriceType, DisplayFormatEnum.Unknown);
 
-            log.CaseTable.AddColumnLater(NewAttributeNamePriceDifference, TypeEnum.Double, false, SuperColumnType.CalculatedColumn
+            log.CaseTable.AddColumnLater(NewAttributeNamePriceDifference, TypeEnum.Double, false, SuperColumnType.Calculated
                   , new string[] { ValueAttributeName }
                   , TargetColumes
-                  , NewAttributeNamePriceDifference, DisplayFormatEnum.None);
+                  , NewAttributeNamePriceDifference, DisplayFormatEnum.Unknown);
 
             // Checked only here, after two columns have already been queued, so a missing quantity
             // type name fails with the price columns pending.
             if (NewAttributeNameQuantityType == null)
                 throw new ArgumentNullException(nameof(NewAttributeNameQuantityType));
-            log.CaseTable.AddColumnLater(NewAttributeNameQuantityType, TypeEnum.String, false, SuperColumnType.CalculatedColumn
+            log.CaseTable.AddColumnLater(NewAttributeNameQuantityType, TypeEnum.String, false, SuperColumnType.Calculated
                     , new string[] { QuantityAttributeName }
                     , TargetColumes
-                    , NewAttributeNameQuantityType, DisplayFormatEnum.None);
-            log.CaseTable.AddColumnLater(NewAttributeNameQuantityDifference, TypeEnum.Double, false, SuperColumnType.CalculatedColumn
+                    , NewAttributeNameQuantityType, DisplayFormatEnum.Unknown);
+            log.CaseTable.AddColumnLater(NewAttributeNameQuantityDifference, TypeEnum.Double, false, SuperColumnType.Calculated
                  , new string[] { QuantityAttributeName }
                  , TargetColumes
-                 , NewAttributeNameQuantityDifference, DisplayFormatEnum.None);
+                 , NewAttributeNameQuantityDifference, DisplayFormatEnum.Unknown);
 
             // Price and quantity are evaluated independently, so a case can match on one and
             // mismatch on the other.

@@ -39,10 +39,10 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (NewAttributeName == null)
                 throw new ArgumentNullException(nameof(NewAttributeName));
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.CalculatedColumn
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Calculated
                   , new string[] { ActivityAttributeName }
                   , null
-                  , NewAttributeName, DisplayFormatEnum.IntegerNumber);
+                  , NewAttributeName, DisplayFormatEnum.Number);
             foreach (var caseRow in log.CaseView.Rows)
             {
                 // Events with a null attribute value are excluded, so they do not count as a

@@ -42,7 +42,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 .AddColumnLater(
                     columnName: NewAttributeName,
                     dataType: valueColumn.DataType,
-                    columnType: SuperColumnType.CalculatedCaseColumn,
+                    columnType: SuperColumnType.Calculated,
                     activities: Activities,
                     throwExceptionIfColumnAlreadyExists: false,
                     eventAttributeNames: new[] { ValueAttributeName },

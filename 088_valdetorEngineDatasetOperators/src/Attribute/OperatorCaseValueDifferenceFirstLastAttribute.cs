@@ -41,7 +41,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 .AddColumnLater(
                     columnName: NewAttributeName,
                     dataType: valueColumn.DataType,
-                    columnType: SuperColumnType.CalculatedCaseColumn,
+                    columnType: SuperColumnType.Calculated,
                     activities: null,
                     throwExceptionIfColumnAlreadyExists: false,
                     eventAttributeNames: new[] { ValueAttributeName },

@@ -70,12 +70,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 var newColumn = log.CaseTable.AddColumnLater(
                     columnName: NewAttributeName,
                     dataType: TypeEnum.Single,
-                    columnType: SuperColumnType.CalculatedCaseColumn,
+                    columnType: SuperColumnType.Calculated,
                     activities: null,
                     throwExceptionIfColumnAlreadyExists: false,
                     eventAttributeNames: [Operator1ColumnName, Operator2ColumnName, ResultColumnName],
                     displayColumnName: NewAttributeName,
-                    displayFormat: DisplayFormatEnum.Decimal2);
+                    displayFormat: DisplayFormatEnum.Number2);
                 // CaseOperation iterates only CaseView rows, so cases filtered out of the view get
                 // no value.
                 this.CaseOperation(log, operator1Column, operator2Column, resultColumn);
@@ -85,12 +85,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 var newColumn = log.EventTable.AddColumnLater(
                     columnName: NewAttributeName,
                     dataType: TypeEnum.Single,
-                    columnType: SuperColumnType.CalculatedCaseColumn,
+                    columnType: SuperColumnType.Calculated,
                     activities: null,
                     throwExceptionIfColumnAlreadyExists: false,
                     eventAttributeNames: [Operator1ColumnName, Operator2ColumnName, ResultColumnName],
                     displayColumnName: NewAttributeName,
-                    displayFormat: DisplayFormatEnum.Decimal2);
+                    displayFormat: DisplayFormatEnum.Number2);
                 this.EventOperation(log, operator1Column, operator2Column, resultColumn);
             }
 
@@ -155,12 +155,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 }
                 switch (this.OperatorationType)
                 {
-                    case OperatorationTypeEnum.Plus:
+                    case OperatorationTypeEnum.Add:
                         var plusResult = operator1Value.Value + operator2Value.Value;
                         difference = plusResult - resultValue.Value;
                         break;
 
-                    case OperatorationTypeEnum.Minus:
+                    case OperatorationTypeEnum.Subtract:
                         var minusResult = operator1Value.Value - operator2Value.Value;
                         difference = minusResult - resultValue.Value;
                         break;

@@ -38,7 +38,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             var newColumn = log.CaseTable.AddColumnLater(
                 columnName: NewAttributeName,
                 dataType: TypeEnum.String,
-                columnType: SuperColumnType.CalculatedCaseColumn,
+                columnType: SuperColumnType.Calculated,
                 activities: null,
                 throwExceptionIfColumnAlreadyExists: false,
                 eventAttributeNames: new[] { ActivityAttributeName },

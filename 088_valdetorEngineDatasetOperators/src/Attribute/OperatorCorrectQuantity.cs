@@ -47,12 +47,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             log.EventTable.AddColumnLater(
                 columnName: NewAttributeName,
                 dataType: TypeEnum.Single,
-                columnType: SuperColumnType.CalculatedCaseColumn,
+                columnType: SuperColumnType.Calculated,
                 activities: null,
                 throwExceptionIfColumnAlreadyExists: false,
                 eventAttributeNames: null,
                 displayColumnName: NewAttributeName,
-                displayFormat: DisplayFormatEnum.Decimal2);
+                displayFormat: DisplayFormatEnum.Number2);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -36,8 +36,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (!log.GetColumn(ColumnName).IsNumeric()) return log;
 
             // The source column and activity are passed along with the new column as its inputs.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Enrichment,
-                new[] {ColumnName}, new[] {ActivityName}, NewAttributeName, DisplayFormatEnum.Default);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Derived,
+                new[] {ColumnName}, new[] {ActivityName}, NewAttributeName, DisplayFormatEnum.Unknown);
 
             foreach (var c in log.CaseView.Rows)
             {

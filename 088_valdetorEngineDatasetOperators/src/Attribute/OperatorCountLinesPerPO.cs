@@ -27,8 +27,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // Unlike the other operators, this one adds the column without checking that
             // POColumnName exists.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Enrichment,
-                null, null, NewAttributeName, DisplayFormatEnum.Default);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Derived,
+                null, null, NewAttributeName, DisplayFormatEnum.Unknown);
 
             // Cases with a null PO value are left out of the grouping, so they are never assigned
             // a count. Grouping uses the value's own equality, so values must match exactly.

@@ -19,9 +19,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         public SuperLog Execute(SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings)
         {
             // Any Type other than Case is treated as an event attribute.
-            if (NewAttribute.Type == AttributeType.Case)
+            if (NewAttribute.Type == AttributeType.CaseAttribute)
             {
-                log.CaseTable.AddColumnLater(NewAttribute.Name, NewAttribute.DataType, false, SuperColumnType.Enrichment,
+                log.CaseTable.AddColumnLater(NewAttribute.Name, NewAttribute.DataType, false, SuperColumnType.Derived,
                     null, null, NewAttribute.DisplayName, NewAttribute.DisplayFormat);
                 foreach (var c in log.CaseView.Rows)
                 {
@@ -34,7 +34,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             else // Event Attribute
             {
-                log.EventTable.AddColumnLater(NewAttribute.Name, NewAttribute.DataType, false, SuperColumnType.Enrichment,
+                log.EventTable.AddColumnLater(NewAttribute.Name, NewAttribute.DataType, false, SuperColumnType.Derived,
                     null, null, NewAttribute.DisplayName, NewAttribute.DisplayFormat);
                 foreach (var c in log.CaseView.GetAllEvents())
                 {

@@ -73,7 +73,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             var cases = from c in log.CaseView.Rows where c.Events.Where(p => p.Activity == DeadlineActivityName).Any() select c;
             // The column is registered before the loop, so each SetValue below writes into a
             // column that is already declared as a double attribute.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Attribute, new string[] {DeadlineActivityAttributeName }, new string[] {DeadlineActivityName, ExecutionActivityName }, NewAttributeName, DisplayFormatEnum.Difference);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Data, new string[] {DeadlineActivityAttributeName }, new string[] {DeadlineActivityName, ExecutionActivityName }, NewAttributeName, DisplayFormatEnum.Unknown);
 
             foreach (var sCase in cases)
             {

@@ -54,7 +54,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The column has the object type because the values written to it are the strings Long
             // and Short.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Unknown, false, SuperColumnType.Attribute, new string[] { "ActivityTime" }, null, NewAttributeName, DisplayFormatEnum.String);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Unknown, false, SuperColumnType.Data, new string[] { "ActivityTime" }, null, NewAttributeName, DisplayFormatEnum.Text);
 
             foreach (var sCase in log.CaseView.Rows)
             {

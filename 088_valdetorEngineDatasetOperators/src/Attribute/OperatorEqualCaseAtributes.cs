@@ -63,7 +63,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             // The column is added only after the calculated-source check, so a skipped run never
             // leaves behind an empty Bool column.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Attribute, new string[] {ColumnName1, ColumnName2 }, null, NewAttributeName, DisplayFormatEnum.Comparison);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Data, new string[] {ColumnName1, ColumnName2 }, null, NewAttributeName, DisplayFormatEnum.Unknown);
 
             // The type check is done once for each column pair rather than once for each case.
             // When the types differ, every case with two non-null values gets false.

@@ -69,11 +69,11 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // stored as a double.
             if (DurationType == TimeSpanDurationTypeEnum.TimeDays)
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Attribute, new string[] { CaseAttributeName }, null, NewAttributeName, DisplayFormatEnum.Duration);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Data, new string[] { CaseAttributeName }, null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Attribute, new string[] { CaseAttributeName }, null, NewAttributeName, DisplayFormatEnum.Difference);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Data, new string[] { CaseAttributeName }, null, NewAttributeName, DisplayFormatEnum.Unknown);
             }
 
             foreach (var sCase in log.CaseView.Rows)

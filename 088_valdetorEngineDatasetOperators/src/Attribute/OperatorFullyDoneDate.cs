@@ -46,8 +46,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (!log.EventTable.GetColumn(ActivityAttributeToSum).IsNumeric())
                 return log;
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.DateTime, false, SuperColumnType.EnrichmentOperation,
-                [ExpectedCaseAttributeName, ActivityAttributeToSum], null, NewAttributeName, Types.DisplayFormatEnum.DateTime);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.DateTime, false, SuperColumnType.Derived,
+                [ExpectedCaseAttributeName, ActivityAttributeToSum], null, NewAttributeName, Types.DisplayFormatEnum.DateAndTime);
 
             foreach (var row in log.CaseView.Rows)
             {

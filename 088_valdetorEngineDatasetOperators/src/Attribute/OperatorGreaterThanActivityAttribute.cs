@@ -42,7 +42,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (log.EventTable.ColumnList.Where(p => p.ColumnName == ActivityAttributeName).FirstOrDefault() == null)
                 throw new ArgumentException(ActivityAttributeName + " is no a valid Activity attribute");
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.EnrichmentOperation, [ActivityAttributeName],
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived, [ActivityAttributeName],
                 null, NewAttributeName, Types.DisplayFormatEnum.Text);
 
             foreach (var row in log.CaseView.Rows)

@@ -44,8 +44,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // is not checked.
             bool isNumeric = column1.DataType == column2.DataType;
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.EnrichmentOperation, [ColumnName1, ColumnName2],
-                null, NewAttributeName, Types.DisplayFormatEnum.Logical);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, [ColumnName1, ColumnName2],
+                null, NewAttributeName, Types.DisplayFormatEnum.TrueFalse);
 
             // Every case gets a value: null when either attribute is missing, false when the types
             // differ, otherwise the strict comparison result.

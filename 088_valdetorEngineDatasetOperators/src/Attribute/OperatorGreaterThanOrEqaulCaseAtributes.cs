@@ -47,11 +47,11 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             log.CaseTable.AddColumnLater(NewAttributeName,
                                     TypeEnum.Boolean,
                                     false,
-                                    SuperColumnType.CaseAttribute,
+                                    SuperColumnType.Data,
                                     new string[] { ColumnName1, ColumnName2 },
                                     null,
                                     NewAttributeName,
-                                    DisplayFormatEnum.SpaceSeparatedWords);
+                                    DisplayFormatEnum.Text);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

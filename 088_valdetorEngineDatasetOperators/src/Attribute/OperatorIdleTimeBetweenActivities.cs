@@ -33,7 +33,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             log.EventTable.AddColumnLater(NewAttributeName,
                                     TypeEnum.TimeSpan,
                                     false,
-                                    SuperColumnType.CaseAttribute,
+                                    SuperColumnType.Data,
                                     new string[] { "ActivityTime" },
                                     null,
                                     NewAttributeName,

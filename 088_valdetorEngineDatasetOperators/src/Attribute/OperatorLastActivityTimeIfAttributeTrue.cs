@@ -43,7 +43,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             log.CaseTable.AddColumnLater(NewAttributeName,
                                     TypeEnum.DateTime,
                                     false,
-                                    SuperColumnType.CaseAttribute,
+                                    SuperColumnType.Data,
                                     new string[] { AttributeName },
                                     null,
                                     NewAttributeName,

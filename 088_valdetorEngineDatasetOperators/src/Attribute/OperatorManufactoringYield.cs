@@ -34,19 +34,19 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             log.CaseTable.AddColumnLater(NewAttributeName,
                                 TypeEnum.Double,
                                 false,
-                                SuperColumnType.CaseAttribute,
+                                SuperColumnType.Data,
                                 new string[] { OrderedAttributeName },
                                 null,
                                 NewAttributeName,
-                                DisplayFormatEnum.DecimalTwoPlaces);
+                                DisplayFormatEnum.Number2);
 
             foreach (var caseRow in log.CaseView.Rows)
             {
                 object orderedValue = caseRow.GetValue(OrderedAttributeName);
                 // Rejections are summed over all events of the case, while the ordered quantity
                 // comes from the case itself.
-                object rejectedValue1 = caseRow.AggregateEventValues(RejectedAttribute1, EventSelectionType.SumAll);
-                object rejectedValue2 = caseRow.AggregateEventValues(RejectedAttribute2, EventSelectionType.SumAll);
+                object rejectedValue1 = caseRow.AggregateEventValues(RejectedAttribute1, EventSelectionType.Sum);
+                object rejectedValue2 = caseRow.AggregateEventValues(RejectedAttribute2, EventSelectionType.Sum);
 
                 if (orderedValue == null)
                 {

@@ -34,11 +34,11 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             log.CaseTable.AddColumnLater(NewAttributeName,
                                         TypeEnum.String,
                                         false,
-                                        SuperColumnType.CaseAttribute,
+                                        SuperColumnType.Data,
                                         new string[] { "ActivityTime" },
                                         null,
                                         NewAttributeName,
-                                        DisplayFormatEnum.NoFormat);
+                                        DisplayFormatEnum.Unknown);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -39,7 +39,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             log.CaseTable.AddColumnLater(NewAttributeName,
                                     activityColumn.DataType,
                                     false,
-                                    SuperColumnType.CaseAttribute,
+                                    SuperColumnType.Data,
                                     new string[] { ActivityAttributeName },
                                     null,
                                     NewAttributeName,

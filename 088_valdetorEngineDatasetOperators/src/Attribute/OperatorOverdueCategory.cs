@@ -52,7 +52,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 columnName: NewAttributeName,
                 dataType: TypeEnum.String,
                 calculated: false,
-                columnType: SuperColumnType.CaseAttribute,
+                columnType: SuperColumnType.Data,
                 displayName: NewDisplayName,
                 displayFormat: DisplayFormatEnum.Text);
 

@@ -28,8 +28,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         {
             // The new column lists the three source columns as its inputs, so it is registered as
             // calculated from them.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.CALCULATED_COLUMN,
-                new[] { this.DueDateAttributeName, PaidDateAttributeName, this.PaymentTimelinessAttributeName }, null, NewAttributeName, DisplayFormatEnum.Standard);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Calculated,
+                new[] { this.DueDateAttributeName, PaidDateAttributeName, this.PaymentTimelinessAttributeName }, null, NewAttributeName, DisplayFormatEnum.Unknown);
             foreach (var caseRow in log.CaseView.Rows)
             {
                 var category = CalculatePaymentCategory(caseRow);

@@ -64,12 +64,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 var column = log.EventTable.GetColumn("ExpectedOrder");
                 if (column != null)
                 {
-                    column.ColumnType = SuperColumnType.CalculatedColumn;
+                    column.ColumnType = SuperColumnType.Calculated;
                 }
             }
             else
             {
-                log.EventTable.AddColumnLater("ExpectedOrder", TypeEnum.Int32, false, SuperColumnType.CalculatedColumn, null, null, "ExpectedOrder", DisplayFormatEnum.Integer);
+                log.EventTable.AddColumnLater("ExpectedOrder", TypeEnum.Int32, false, SuperColumnType.Calculated, null, null, "ExpectedOrder", DisplayFormatEnum.Number);
             }
             // The name is set on the table before the loop, which reads it back for every event.
             log.EventTable.ExpectedOrderColumnName = "ExpectedOrder";

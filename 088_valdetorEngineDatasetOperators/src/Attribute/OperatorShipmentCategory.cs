@@ -34,7 +34,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 				return log;
 			}
 
-			log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.CustomColumn, new[] { "ActivityTime" }, null, NewAttributeName, Types.DisplayFormatEnum.String);
+			log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived, new[] { "ActivityTime" }, null, NewAttributeName, Types.DisplayFormatEnum.Text);
 
 			foreach (var c in log.CaseView.Rows)
 			{

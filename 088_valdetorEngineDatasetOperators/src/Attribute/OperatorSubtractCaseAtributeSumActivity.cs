@@ -45,7 +45,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 				dataType = TypeEnum.TimeSpan;
 			}
 
-			log.CaseTable.AddColumnLater(NewAttributeName, dataType, false, SuperColumnType.CustomColumn, new[] { ColumnName, MinusColumnName }, null, NewAttributeName, column.DisplayFormat);
+			log.CaseTable.AddColumnLater(NewAttributeName, dataType, false, SuperColumnType.Derived, new[] { ColumnName, MinusColumnName }, null, NewAttributeName, column.DisplayFormat);
 
 			if (dataType == TypeEnum.Int32)
 			{

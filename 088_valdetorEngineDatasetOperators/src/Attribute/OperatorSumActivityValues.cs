@@ -47,7 +47,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 				dataType = TypeEnum.Single;
 			}
 
-			log.CaseTable.AddColumnLater(NewAttributeName, dataType, false, SuperColumnType.CustomColumn, new[] { ColumnName }, new[] { ActivityName }, NewAttributeName, Types.DisplayFormatEnum.DecimalNumber_0_0);
+			log.CaseTable.AddColumnLater(NewAttributeName, dataType, false, SuperColumnType.Derived, new[] { ColumnName }, new[] { ActivityName }, NewAttributeName, Types.DisplayFormatEnum.Number1);
 
 			if (dataType == TypeEnum.Int32)
 			{

@@ -55,17 +55,17 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
                 log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
-                    null, NewAttributeName, DisplayFormatEnum.TimeSpaneDurationHoursMinuteSeconds);
+                    null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else if (AllowFractionalPeriods)
             {
                 log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
-                    null, NewAttributeName, DisplayFormatEnum.Float2Decimal);
+                    null, NewAttributeName, DisplayFormatEnum.Number2);
             }
             else
             {
                 log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
-                    null, NewAttributeName, DisplayFormatEnum.Float0Decimal);
+                    null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var row in log.CaseView.Rows)

@@ -42,13 +42,13 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
                 log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, new[] {ActivityAttributeNameFirst, ActivityAttributeNameLast},
-                    null, NewAttributeName, DisplayFormatEnum.TimeSpaneDurationHoursMinuteSeconds);
+                    null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else
             {
                 // All numeric durations are stored as Float, shown with no decimals.
                 log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, new[] { ActivityAttributeNameFirst, ActivityAttributeNameLast },
-                    null, NewAttributeName, DisplayFormatEnum.Float0Decimal);
+                    null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (SuperCaseRow caseData in log.CaseView.Rows)

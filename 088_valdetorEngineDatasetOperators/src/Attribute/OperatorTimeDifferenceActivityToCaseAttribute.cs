@@ -43,12 +43,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
                 log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, new []{AttributeName},
-                    null, NewAttributeName, DisplayFormatEnum.TimeSpaneDurationHoursMinuteSeconds);
+                    null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else
             {
                 log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, new[] { AttributeName },
-                    null, NewAttributeName, DisplayFormatEnum.Float2Decimal);
+                    null, NewAttributeName, DisplayFormatEnum.Number2);
             }
 
             foreach (var row in log.CaseView.Rows)

@@ -43,12 +43,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
                 log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, null,
-                    null, NewAttributeName, DisplayFormatEnum.TimeSpaneDurationHoursMinuteSeconds);
+                    null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else
             {
                 log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, null,
-                    null, NewAttributeName, DisplayFormatEnum.Float0Decimal);
+                    null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var row in log.CaseView.Rows)

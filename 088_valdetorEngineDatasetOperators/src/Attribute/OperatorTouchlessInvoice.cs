@@ -24,7 +24,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public SuperLog Execute(SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings)
         {
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.UserLater, null, new string[] { ActivityName }, NewAttributeName, DisplayFormatEnum.TypeD);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, new string[] { ActivityName }, NewAttributeName, DisplayFormatEnum.Unknown);
 
             foreach (var row in log.CaseView.Rows)
             {

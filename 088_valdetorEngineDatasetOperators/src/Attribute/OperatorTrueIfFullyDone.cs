@@ -43,7 +43,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             {
                 return log;
             }
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.UserLater, new string[] { ExpectedCaseAttributeName, ActivityAttributeToSum }, null, NewAttributeName, DisplayFormatEnum.TypeD);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, new string[] { ExpectedCaseAttributeName, ActivityAttributeToSum }, null, NewAttributeName, DisplayFormatEnum.Unknown);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

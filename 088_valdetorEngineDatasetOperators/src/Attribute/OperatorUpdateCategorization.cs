@@ -49,7 +49,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 dependent.Add(attribute);
             }
 
-            log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.UserLater, new string[] { IsChangeAttributeName }, dependent.ToArray(), NewAttributeName, DisplayFormatEnum.TypeA);
+            log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived, new string[] { IsChangeAttributeName }, dependent.ToArray(), NewAttributeName, DisplayFormatEnum.Unknown);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

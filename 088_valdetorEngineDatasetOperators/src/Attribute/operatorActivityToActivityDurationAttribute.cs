@@ -41,7 +41,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The column is registered with the two activity names as its source, so the same
             // attribute name always refers to this pair.
-            var newAttributeNameColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.DerivedAttribute, new string[] { "ActivityTime" }, new string[] { ActivityFirst, ActivityLast }, NewAttributeName, DisplayFormatEnum.Duration);
+            var newAttributeNameColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, new string[] { "ActivityTime" }, new string[] { ActivityFirst, ActivityLast }, NewAttributeName, DisplayFormatEnum.TimeSpan);
 
             ArgumentNullException.ThrowIfNull(newAttributeNameColumn, "NewAttributeNameColumn");
 

@@ -56,11 +56,11 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The event flag column is created as well as the case count column, and both list the
             // attribute and activity as their source.
-            log.EventTable.AddColumnLater(NewEventAttributeName, TypeEnum.Boolean, false, SuperColumnType.DerivedAttribute, new string[] { AttributeName },
-                new string[] { Activity }, NewEventAttributeName, DisplayFormatEnum.BooleanYesNo);
+            log.EventTable.AddColumnLater(NewEventAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, new string[] { AttributeName },
+                new string[] { Activity }, NewEventAttributeName, DisplayFormatEnum.YesNo);
 
-            log.CaseTable.AddColumnLater(NewCaseAttributeName, TypeEnum.Int32, false, SuperColumnType.DerivedAttribute, new string[] { AttributeName },
-                new string[] { Activity }, NewCaseAttributeName, DisplayFormatEnum.AutomaticInteger);
+            log.CaseTable.AddColumnLater(NewCaseAttributeName, TypeEnum.Int32, false, SuperColumnType.Derived, new string[] { AttributeName },
+                new string[] { Activity }, NewCaseAttributeName, DisplayFormatEnum.Number);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -53,7 +53,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             var sourceColumns = new string[] { NumeratorColumnName, DenominatorColumnName };
 
-            var newPercentColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.DerivedAttribute, sourceColumns, null, NewAttributeName, DisplayFormatEnum.Decimal);
+            var newPercentColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Derived, sourceColumns, null, NewAttributeName, DisplayFormatEnum.Number2);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -566,11 +566,11 @@ namespace valdetor.Engine.DatasetOperators.Standards
             bool selectLast = false)
         {
             //Mandatory Case Representative Attributes
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Customer, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.DueDate, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.TotalAmountValue, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.InvoiceNumber, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.InvoiceDocumentDate, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Customer, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.DueDate, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.TotalAmountValue, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.InvoiceNumber, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.InvoiceDocumentDate, standardActivities, EventSelectionType.Last, selectLast);
         }
 
         /// <summary>
@@ -588,30 +588,30 @@ namespace valdetor.Engine.DatasetOperators.Standards
         {
             //Recomended Case Representative Attributes
             //Overriding selectLast = true for ExtractionVersion
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.ExtractionVersion, standardActivities, type: EventSelectionType.Last, selectLast: true);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.PaymentTerms, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Currency, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.DiscountRate, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CashDiscountAmount, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.DiscountDate, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.ExtractionVersion, standardActivities, EventSelectionType.Last, true);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.PaymentTerms, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Currency, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.DiscountRate, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CashDiscountAmount, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.DiscountDate, standardActivities, EventSelectionType.Last, selectLast);
 
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Department, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Department, standardActivities, EventSelectionType.Last, selectLast);
 
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CustomerRegion, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CustomerCountry, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CustomerState, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CustomerCity, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CustomerRegion, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CustomerCountry, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CustomerState, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CustomerCity, standardActivities, EventSelectionType.Last, selectLast);
 
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CompanyRegion, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CompanyCountry, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Company, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CompanyRegion, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.CompanyCountry, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Company, standardActivities, EventSelectionType.Last, selectLast);
 
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Tax, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Freight, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Tax, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Freight, standardActivities, EventSelectionType.Last, selectLast);
 
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Refund, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.IsCancelled, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.IsDeleted, standardActivities, type: EventSelectionType.Last, selectLast: selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.Refund, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.IsCancelled, standardActivities, EventSelectionType.Last, selectLast);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.IsDeleted, standardActivities, EventSelectionType.Last, selectLast);
         }
 
         private static void SetCaseRepresentativePaymentAttributes(
@@ -620,7 +620,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             string[] standardActivities)
         {
             //Overriding selectLast = true for these attributes
-            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.FullyPaid, standardActivities, type: EventSelectionType.Last, selectLast: true);
+            datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsReceivableStandardAttributes.FullyPaid, standardActivities, EventSelectionType.Last, true);
 
 
         }

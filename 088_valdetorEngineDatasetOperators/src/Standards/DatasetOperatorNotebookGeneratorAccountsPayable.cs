@@ -79,13 +79,13 @@ namespace valdetor.Engine.DatasetOperators.Standards
 		private static void SetCaseRepresentativeMandatoryAttributes ( SuperLog log, ValdetorEnrichmentNotebook datasetOperatorNotebook, string [ ] standardActivities, bool selectLast = false )
 		{
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.Vendor, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.DueDate, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.TotalAmountValue, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
             if ( log.CaseView.DoesActivityExist ( AccountsPayableStandardActivities.VendorInvoice.Name ) && ! log.HasColumn ( AccountsPayableStandardAttributes.InvoiceDocumentDate.Name ) )
             {
@@ -94,7 +94,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
                     EventColumnName = AccountsPayableStandardAttributes.ActivityTime.Name,
                     NewAttributeName = AccountsPayableStandardAttributes.InvoiceDocumentDate.Name,
                     CaseRepresentativeActivityNames = new string[] { AccountsPayableStandardActivities.VendorInvoice.Name },
-                    CaseRepresentativeEventSelection = EventSelectionType.AllActivitiesWithAttribute
+                    CaseRepresentativeEventSelection = EventSelectionType.All
                 } );
             }
             else
@@ -103,7 +103,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 				// date column already exists; the attribute is then gathered from the enter, post
 				// and update invoice activities like the other mandatory fields.
 				datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.InvoiceDocumentDate, standardActivities,
-					 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+					 EventSelectionType.First, selectLast );
 			}
         }
 
@@ -122,49 +122,49 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			// a case reports the newest extraction even when selectLast is false for the other
 			// attributes.
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.ExtractionVersion, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, true );
+				 EventSelectionType.First, true );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.Currency, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.PaymentTerms, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.DiscountRate, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.CashDiscountAmount, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.DiscountDate, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.PurchaseOrderId, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.NumberOfLines, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.VendorCategory, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.Department, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.NumberOfDepartments, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.Departments, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
 			datasetOperatorNotebook.RenameAndCreateCaseAttribute ( log, AccountsPayableStandardAttributes.InvoiceNumber, standardActivities,
-				 EventSelectionType.OnlySelectedEventsWithAttribute, selectLast );
+				 EventSelectionType.First, selectLast );
 
             // Fully paid is read from the payment activities, taking the last one. When this fills
             // the attribute, the paid-amount comparison added later in AddDerivedAttributes is
             // skipped.
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(log, AccountsPayableStandardAttributes.FullyPaid, paymentsActivities,
-                 EventSelectionType.OnlySelectedEventsWithAttribute, true );
+                 EventSelectionType.First, true );
 
 			// The Closed attribute is only renamed when a Closed column exists, and the last
 			// matching event wins. It is stored under a different attribute name from its source
@@ -172,7 +172,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			if ( log.HasColumn( "Closed") )
 			{
 				datasetOperatorNotebook.RenameAndCreateCaseAttribute( log, "Closed", "Closed_Activity", standardActivities,
-					 EventSelectionType.OnlySelectedEventsWithAttribute, true );
+					 EventSelectionType.First, true );
 			}
 		}
 
@@ -194,7 +194,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 					EventColumnName = AccountsPayableStandardAttributes.Resource.Name,
 					NewAttributeName = AccountsPayableStandardAttributes.InvoiceEnteredBy.Name,
 					CaseRepresentativeActivityNames = new string [ ] { AccountsPayableStandardActivities.EnterInvoice.Name },
-					CaseRepresentativeEventSelection = EventSelectionType.AllActivitiesWithAttribute,
+					CaseRepresentativeEventSelection = EventSelectionType.All,
 					DerivedAttribute = true
 				} );
 
@@ -203,7 +203,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 					EventColumnName = AccountsPayableStandardAttributes.Resource.Name,
 					NewAttributeName = AccountsPayableStandardAttributes.InvoicePostedBy.Name,
 					CaseRepresentativeActivityNames = new string [ ] { AccountsPayableStandardActivities.PostInvoice.Name },
-					CaseRepresentativeEventSelection = EventSelectionType.OnlySelectedEventsWithAttribute,
+					CaseRepresentativeEventSelection = EventSelectionType.First,
 					DerivedAttribute = true
 				} );
 
@@ -212,7 +212,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 					EventColumnName = AccountsPayableStandardAttributes.Resource.Name,
 					NewAttributeName = AccountsPayableStandardAttributes.InvoicePaidBy.Name,
 					CaseRepresentativeActivityNames = new string [ ] { AccountsPayableStandardActivities.PayInvoice.Name },
-					CaseRepresentativeEventSelection = EventSelectionType.OnlySelectedEventsWithAttribute,
+					CaseRepresentativeEventSelection = EventSelectionType.First,
 					DerivedAttribute = true
 				} );
 			}

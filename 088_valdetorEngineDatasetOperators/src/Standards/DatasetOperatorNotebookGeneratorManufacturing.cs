@@ -29,8 +29,8 @@ namespace valdetor.Engine.DatasetOperators.Standards
             // Setup events are skipped when lifting PartName and OrderedQuantity, so only the
             // first non-Setup event supplies each case value.
             var excludedActivities = new string[] { "Setup" };
-            retValue.RenameAndCreateCaseAttribute(log, "PartName", "PartName_Activity", excludedActivities, EventSelectionType.OnlyFirst, true);
-            retValue.RenameAndCreateCaseAttribute(log, "OrderedQuantity", "OrderedQuantity_Activity", excludedActivities, EventSelectionType.OnlyFirst, true);
+            retValue.RenameAndCreateCaseAttribute(log, "PartName", "PartName_Activity", excludedActivities, EventSelectionType.First, true);
+            retValue.RenameAndCreateCaseAttribute(log, "OrderedQuantity", "OrderedQuantity_Activity", excludedActivities, EventSelectionType.First, true);
 
             // The AddNewOperatorIfNotAlreadyThere calls take the log, unlike the two plain
             // AddNewOperator calls above.

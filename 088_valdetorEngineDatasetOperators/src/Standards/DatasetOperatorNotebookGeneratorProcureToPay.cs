@@ -57,7 +57,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             });
 
             // These are the events whose values are copied to the case. Every case attribute below
-            // takes the value from the last such event (EventSelectionType.last), so an update
+            // takes the value from the last such event (EventSelectionType.Last), so an update
             // outranks the line creation that came before it.
             var option1Activities = new string[]
             {
@@ -113,9 +113,9 @@ namespace valdetor.Engine.DatasetOperators.Standards
             datasetOperatorNotebook.AddNewOperator(new OperatorAddMissedDeadlineActivity()
             {
                 DeadlineActivityAttributeName = ProcureToPayStandardAttributes.ExpectedDeliveryDate.EventName,
-                DeadlineActivityFirstOrLast = FirstOrLastEnum.last,
+                DeadlineActivityFirstOrLast = FirstOrLastEnum.Last,
                 ExecutionActivityName = ProcureToPayStandardActivities.ReceivePurchaseOrderLine.Name,
-                ExecutionActivityFirstOrLast = FirstOrLastEnum.last,
+                ExecutionActivityFirstOrLast = FirstOrLastEnum.Last,
                 NewActivityName = ProcureToPayStandardActivities.MissedDeliveryDateLine.Name,
                 NewActivityDisplayName = ProcureToPayStandardActivities.MissedDeliveryDateLine.DisplayName,
                 NewExpectedOrder = ProcureToPayStandardActivities.MissedDeliveryDateLine.ExpectedOrder,
@@ -301,7 +301,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
                 {
                     ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name
                 },
-                CaseRepresentativeEventSelection = EventSelectionType.first,
+                CaseRepresentativeEventSelection = EventSelectionType.First,
                 SelectLatestEventIfSpecificsAreNull = false,
                 DerivedAttribute = true
             });
@@ -424,7 +424,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             datasetOperatorNotebook.AddNewOperator(new OperatorTimeDifferenceActivityToCaseAttribute()
             {
                 ActivityName = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-                ActivityFirstOrLast = EventSelectionType.first,
+                ActivityFirstOrLast = EventSelectionType.First,
                 AttributeName = ProcureToPayStandardAttributes.FullyInvoicedDate.Name,
                 NewAttributeName = ProcureToPayStandardAttributes.CreatedToFullyInvoiced.Name,
                 DurationType = TimeSpanDurationTypeEnum.Days
@@ -433,7 +433,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             datasetOperatorNotebook.AddNewOperator(new OperatorTimeDifferenceActivityToCaseAttribute()
             {
                 ActivityName = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-                ActivityFirstOrLast = EventSelectionType.first,
+                ActivityFirstOrLast = EventSelectionType.First,
                 AttributeName = ProcureToPayStandardAttributes.FullyReceivedDate.Name,
                 NewAttributeName = ProcureToPayStandardAttributes.CreatedToFullyReceived.Name,
                 DurationType = TimeSpanDurationTypeEnum.Days
@@ -549,7 +549,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             datasetOperatorNotebook.AddNewOperator(new OperatorTimeDifferenceActivityToCaseAttribute()
             {
                 ActivityName = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-                ActivityFirstOrLast = EventSelectionType.first,
+                ActivityFirstOrLast = EventSelectionType.First,
                 AttributeName = ProcureToPayStandardAttributes.FullyClearedDate.Name,
                 NewAttributeName = ProcureToPayStandardAttributes.CreatedToFullyCleared.Name,
                 DurationType = TimeSpanDurationTypeEnum.Days
@@ -576,9 +576,9 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			datasetOperatorNotebook.AddNewOperator(new OperatorTimeDifferenceActivityToActivity()
             {
                 ActivityNameFirst = ProcureToPayStandardActivities.CreatePurchaseOrderRequisitionLine.Name,
-                ActivityFirstType = EventSelectionType.first,
+                ActivityFirstType = EventSelectionType.First,
                 ActivityNameSecond = ProcureToPayStandardActivities.ReceiveOrderConfirmation.Name,
-                ActivitySecondType = EventSelectionType.last,
+                ActivitySecondType = EventSelectionType.Last,
                 DurationType = TimeSpanDurationTypeEnum.Days,
                 NewAttributeName = ProcureToPayStandardAttributes.RequestedToConfirmed.Name
             });
@@ -588,9 +588,9 @@ namespace valdetor.Engine.DatasetOperators.Standards
             datasetOperatorNotebook.AddNewOperator(new OperatorTimeDifferenceActivityToActivity()
             {
                 ActivityNameFirst = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-                ActivityFirstType = EventSelectionType.first,
+                ActivityFirstType = EventSelectionType.First,
                 ActivityNameSecond = ProcureToPayStandardActivities.ConfirmPurchaseOrderLine.Name,
-                ActivitySecondType = EventSelectionType.first,
+                ActivitySecondType = EventSelectionType.First,
                 DurationType = TimeSpanDurationTypeEnum.Days,
                 NewAttributeName = ProcureToPayStandardAttributes.CreatedToConfirmedFirst.Name
             });
@@ -598,9 +598,9 @@ namespace valdetor.Engine.DatasetOperators.Standards
             datasetOperatorNotebook.AddNewOperator(new OperatorTimeDifferenceActivityToActivity()
             {
                 ActivityNameFirst = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-                ActivityFirstType = EventSelectionType.first,
+                ActivityFirstType = EventSelectionType.First,
                 ActivityNameSecond = ProcureToPayStandardActivities.ConfirmPurchaseOrderLine.Name,
-                ActivitySecondType = EventSelectionType.last,
+                ActivitySecondType = EventSelectionType.Last,
                 DurationType = TimeSpanDurationTypeEnum.Days,
                 NewAttributeName = ProcureToPayStandardAttributes.CreatedToConfirmedLast.Name
             });
@@ -623,7 +623,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             {
                 Operator1ColumnName = ProcureToPayStandardAttributes.Quantity.EventName,
                 Operator2ColumnName = ProcureToPayStandardAttributes.ItemCost.EventName,
-                OperatorationType = OperatorationTypeEnum.Multiplication,
+                OperatorationType = OperatorationTypeEnum.Multiply,
                 ResultColumnName = ProcureToPayStandardAttributes.TotalLineValue.EventName,
                 NewAttributeName = ProcureToPayStandardAttributes.TotalLineValueDifference.Name
             });
@@ -631,7 +631,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             datasetOperatorNotebook.AddNewOperator(new OperatorTimeDifferenceActivityToCaseAttribute()
 			{
 				ActivityName = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-				ActivityFirstOrLast = EventSelectionType.first,
+				ActivityFirstOrLast = EventSelectionType.First,
 				AttributeName = ProcureToPayStandardAttributes.ExpectedDeliveryDate.Name,
 				NewAttributeName = ProcureToPayStandardAttributes.ExpectedLeadTime.Name,
 				DurationType = TimeSpanDurationTypeEnum.Days
@@ -646,7 +646,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
                 ThisActivityName = ProcureToPayStandardActivities.UpdatePurchaseOrderExpectedDelivery.Name,
 				ActivityOtherAttributeName = ProcureToPayStandardAttributes.ActivityTime.Name,
                 ActivityNameOther = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-				ActivityOtherType = EventSelectionType.first,
+				ActivityOtherType = EventSelectionType.First,
                 NewAttributeName = ProcureToPayStandardAttributes.DaysToExpectedDeliveryChange.Name,
                 DurationType = TimeSpanDurationTypeEnum.Days
 			});
@@ -666,7 +666,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			datasetOperatorNotebook.AddNewOperator(new OperatorSelectSpecificActivityAttribute()
 			{
 				ActivityName = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-				ActivityFirstOrLast = FirstOrLastEnum.first,
+				ActivityFirstOrLast = FirstOrLastEnum.First,
 				ActivityAttributeName = ProcureToPayStandardAttributes.ExpectedDeliveryDate.EventName,
 				NewAttributeName = ProcureToPayStandardAttributes.ExpectedDeliveryDateFirst.Name
 			});
@@ -674,7 +674,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			datasetOperatorNotebook.AddNewOperator(new OperatorSelectSpecificActivityAttribute()
 			{
 				ActivityName = ProcureToPayStandardActivities.UpdatePurchaseOrderExpectedDelivery.Name,
-				ActivityFirstOrLast = FirstOrLastEnum.last,
+				ActivityFirstOrLast = FirstOrLastEnum.Last,
 				ActivityAttributeName = ProcureToPayStandardAttributes.ExpectedDeliveryDate.EventName,
 				NewAttributeName = ProcureToPayStandardAttributes.ExpectedDeliveryDateLast.Name
 			});
@@ -692,7 +692,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			datasetOperatorNotebook.AddNewOperator(new OperatorTimeDifferenceActivityToCaseAttribute()
 			{
 				ActivityName = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-				ActivityFirstOrLast = EventSelectionType.first,
+				ActivityFirstOrLast = EventSelectionType.First,
 				AttributeName = ProcureToPayStandardAttributes.ExpectedDeliveryDateFirst.Name,
 				NewAttributeName = ProcureToPayStandardAttributes.ExpectedLeadTimeFirst.Name,
 				DurationType = TimeSpanDurationTypeEnum.Days
@@ -701,7 +701,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             datasetOperatorNotebook.AddNewOperator(new OperatorTimeDifferenceActivityToCaseAttribute()
 			{
 				ActivityName = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
-				ActivityFirstOrLast = EventSelectionType.first,
+				ActivityFirstOrLast = EventSelectionType.First,
 				AttributeName = ProcureToPayStandardAttributes.ExpectedDeliveryDateLast.Name,
 				NewAttributeName = ProcureToPayStandardAttributes.ExpectedLeadTimeLast.Name,
 				DurationType = TimeSpanDurationTypeEnum.Days
@@ -726,7 +726,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             datasetOperatorNotebook.AddNewOperator(new OperatorSelectSpecificActivityAttribute()
 			{
 				ActivityName = ProcureToPayStandardActivities.UpdatePurchaseOrderExpectedDelivery.Name,
-				ActivityFirstOrLast = FirstOrLastEnum.first,
+				ActivityFirstOrLast = FirstOrLastEnum.First,
 				ActivityAttributeName = ProcureToPayStandardAttributes.DaysToExpectedDeliveryChange.Name,
 				NewAttributeName = ProcureToPayStandardAttributes.DaysToExpectedDeliveryChangeFirst.Name
 			});
@@ -734,7 +734,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			datasetOperatorNotebook.AddNewOperator(new OperatorSelectSpecificActivityAttribute()
 			{
 				ActivityName = ProcureToPayStandardActivities.UpdatePurchaseOrderExpectedDelivery.Name,
-				ActivityFirstOrLast = FirstOrLastEnum.last,
+				ActivityFirstOrLast = FirstOrLastEnum.Last,
 				ActivityAttributeName = ProcureToPayStandardAttributes.DaysToExpectedDeliveryChange.Name,
 				NewAttributeName = ProcureToPayStandardAttributes.DaysToExpectedDeliveryChangeLast.Name
 			});
@@ -788,7 +788,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			datasetOperatorNotebook.AddNewOperator(new OperatorSelectSpecificActivityAttributeDate()
 			{
 				ActivityAttributeName = ProcureToPayStandardAttributes.ActivityTime.Name,
-				ActivityFirstOrLast = FirstOrLastEnum.first,
+				ActivityFirstOrLast = FirstOrLastEnum.First,
 				ActivityName = ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name,
 				NewAttributeName = ProcureToPayStandardAttributes.POLineCreatedDate.Name
 			});
@@ -848,43 +848,43 @@ namespace valdetor.Engine.DatasetOperators.Standards
                 log,
                 ProcureToPayStandardAttributes.PurchaseOrderId,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.ItemName,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.ItemCost,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.TotalLineValue,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.Quantity,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.Vendor,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.PurchaseOrderCreatedBy,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
         }
 
         /// <summary>
@@ -899,61 +899,61 @@ namespace valdetor.Engine.DatasetOperators.Standards
                 log,
                 ProcureToPayStandardAttributes.ExtractionVersion,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.PaymentTerms,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.Currency,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.ExpectedDeliveryDate,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.IsDeleted,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.Department,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.VendorRegion,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.Region,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.ItemType,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             datasetOperatorNotebook.RenameAndCreateCaseAttribute(
                 log,
                 ProcureToPayStandardAttributes.Company,
                 option1Activities,
-                EventSelectionType.last);
+                EventSelectionType.Last);
 
             // ProductShipDate has no standard attribute, so it is only copied when the log has the
             // column, and its event column is kept under a separate name.
@@ -964,7 +964,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
                     "ProductShipDate",
                     "ProductShipDate_Activity",
                     option1Activities,
-                    EventSelectionType.last);
+                    EventSelectionType.Last);
             }
         }
     }

@@ -342,7 +342,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			{ 
 				Operator1ColumnName = "Quantity_Activity",
 				Operator2ColumnName = "ItemCost_Activity",
-				OperatorationType = OperatorationTypeEnum.Mulitplication,
+				OperatorationType = OperatorationTypeEnum.Multiply,
 				ResultColumnName = "TotalLineValue_Activity",
 				NewAttributeName = ProcurementStandardAttributes.TotalLineValueDifference
 			});

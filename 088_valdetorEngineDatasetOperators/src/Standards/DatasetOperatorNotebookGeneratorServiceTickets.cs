@@ -38,12 +38,12 @@ namespace valdetor.Engine.DatasetOperators.Standards
 
       datasetOperatorNotebook.AddNewOperator(new OperatorSetExpectedOrder()
       {
-        ProcessName = DatasetNames.ServiceTickets
+        ProcessName = StandardNames.ServiceTickets
       });
 
       datasetOperatorNotebook.AddNewOperator(new OperatorConvertColumnsToProperDataTypeIfPossible()
       {
-        ProcessName = DatasetNames.ProcureToPay,
+        ProcessName = StandardNames.ProcureToPay,
         StandardAttributes = new ServiceTicketsStandardAttributes()
       });
       // Hiding runs after type conversion and before display names are set, and it adds several

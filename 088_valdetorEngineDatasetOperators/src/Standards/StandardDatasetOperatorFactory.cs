@@ -26,28 +26,28 @@ namespace valdetor.Engine.DatasetOperators.Standards
     {
       switch (processName)
       {
-        case DatasetNames.AccountsPayable:
+        case StandardNames.AccountsPayable:
           return new DatasetOperatorNotebookGeneratorAccountsPayable();
 
-        case DatasetNames.ProcureToPay:
+        case StandardNames.ProcureToPay:
           return new DatasetOperatorNotebookGeneratorProcureToPay();
 
-        case DatasetNames.Procurement:
+        case StandardNames.Procurement:
           return new DatasetOperatorNotebookGeneratorProcurement();
 
-        case DatasetNames.AccountsReceivable:
+        case StandardNames.AccountsReceivable:
           return new DatasetOperatorNotebookGeneratoAccountReceivable();
 
-        case DatasetNames.OrderToCash:
+        case StandardNames.OrderToCash:
           return new DatasetOperatorNotebookGeneratorOrderToCash();
 
-        case DatasetNames.CreditApplications:
+        case StandardNames.CreditApplications:
           return new DatasetOperatorNotebookGeneratorCreditApplications();
 
-        case DatasetNames.Manufacturing:
+        case StandardNames.Manufacturing:
           return new DatasetOperatorNotebookGeneratorManufacturing();
 
-        case DatasetNames.ServiceTickets:
+        case StandardNames.ServiceTickets:
           return new DatasetOperatorNotebookGeneratorServiceTickets();
       }
 

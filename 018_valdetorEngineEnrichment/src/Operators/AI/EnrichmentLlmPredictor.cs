@@ -100,14 +100,14 @@ namespace valdetor.Engine.Enrichment.Operators.AI
             // Columns are added only when missing, so a rerun writes into the existing columns.
             if (!log.CaseTable.HasColumn(NewAttributeName))
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.String, false, valdetor.Engine.Model.SuperColumnType.UserAddedValueType, null, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.String, false, valdetor.Engine.Model.SuperColumnType.Derived, null, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Text);
             }
 
             // Add companion column for the intrinsic explanation of each prediction.
             var explainColumnName = NewAttributeName + "_why";
             if (!log.CaseTable.HasColumn(explainColumnName))
             {
-                log.CaseTable.AddColumnLater(explainColumnName, valdetor.Engine.Model.TypeEnum.String, false, valdetor.Engine.Model.SuperColumnType.UserAddedValueType, null, null, explainColumnName, valdetor.Engine.Types.DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater(explainColumnName, valdetor.Engine.Model.TypeEnum.String, false, valdetor.Engine.Model.SuperColumnType.Derived, null, null, explainColumnName, valdetor.Engine.Types.DisplayFormatEnum.Text);
             }
 
             SuperCaseView caseView = log.CaseView;

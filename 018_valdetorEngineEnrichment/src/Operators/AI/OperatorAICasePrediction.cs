@@ -89,7 +89,7 @@ public class OperatorAICasePrediction : IEnrichmentOperator
     {
         ArgumentNullException.ThrowIfNull(NewPredictionColumn, nameof(NewPredictionColumn));
         ArgumentNullException.ThrowIfNull(DockerImage, nameof(DockerImage));
-        var format = DisplayFormatEnum.Default;
+        var format = DisplayFormatEnum.Unknown;
         if (NewPredictionColumn.Format != null)
         {
             format = NewPredictionColumn.Format.Value;
@@ -103,7 +103,7 @@ public class OperatorAICasePrediction : IEnrichmentOperator
         }
         // The prediction column is registered before any script runs, so it exists even when no
         // prediction file comes back and its cells stay unset.
-        log.CaseTable!.AddColumnLater(NewPredictionColumn.ColumnName, NewPredictionColumn.DataType, false, SuperColumnType.Attribute, format: format, displayName: displayName);
+        log.CaseTable!.AddColumnLater(NewPredictionColumn.ColumnName, NewPredictionColumn.DataType, false, SuperColumnType.Data, format: format, displayName: displayName);
 
         _InfoTextBuilder.AppendLine("Creating AI Case Prediction package");
         var package = CreatePackage(log.CaseView, NewPredictionColumn.DataType, enrichmentBlockId, executionSettings);
@@ -565,7 +565,7 @@ if __name__ == ""__main__"":
         var columns = caseView.Log.GetAllColumns()
             .Where(column => !column.Hidden)
             .Where(column => column.ColumnName != caseView.CaseTable.CaseIdColumnName)
-            .Where(column => column.Source == SourceEnum.Property)
+            .Where(column => column.Source == SourceEnum.Case)
             .OrderBy(p => p.DisplayName).ToArray();
         return columns;
     }
@@ -575,7 +575,7 @@ if __name__ == ""__main__"":
         var columns = caseView.Log.GetAllColumns()
             .Where(column => !column.Hidden)
             .Where(column => column.ColumnName != caseView.CaseTable.CaseIdColumnName)
-            .Where(column => column.Source == SourceEnum.Property)
+            .Where(column => column.Source == SourceEnum.Case)
             .OrderBy(p => p.DisplayName).ToArray();
         return columns;
     }
@@ -604,7 +604,7 @@ if __name__ == ""__main__"":
                     {
                         if (column.ColumnName != caseView.CaseTable.CaseIdColumnName)
                         {
-                            return column.Source == SourceEnum.Property;
+                            return column.Source == SourceEnum.Case;
                         }
                     }
                 }
@@ -626,7 +626,7 @@ if __name__ == ""__main__"":
                     {
                         if (column.ColumnName != caseView.CaseTable.CaseIdColumnName)
                         {
-                            return column.Source == SourceEnum.Property;
+                            return column.Source == SourceEnum.Case;
                         }
                     }
                 }

@@ -75,7 +75,7 @@ namespace valdetor.Engine.Enrichment.Operators.Attributes
             }
             // Event attributes are set on each event of the selected cases, case attributes on the
             // case rows themselves.
-            if (column.Source == valdetor.Engine.Model.Super.SourceEnum.EventAttribute)
+            if (column.Source == valdetor.Engine.Model.Super.SourceEnum.Event)
             {
                 foreach (var superEventRow in activeCaseView.GetAllEvents())
                 {

@@ -104,7 +104,7 @@ namespace valdetor.Engine.Enrichment.Operators.Both
                     //isHidden == false
                     (column.Hidden == false) &&
                     //ColumnType == case
-                    (column.ColumnType == SuperColumnType.CaseTableColumn))
+                    (column.ColumnType == SuperColumnType.Data))
                 .ToArray();
         }
     }

@@ -78,7 +78,7 @@ namespace valdetor.Engine.Enrichment.Operators.Misc
             var newCaseRow = log.GetNextCase();
             foreach (var column in log.CaseTable.ColumnList)
             {
-                if (column.ColumnType != SuperColumnType.BuiltInActivityCaseCount)
+                if (column.ColumnType != SuperColumnType.Calculated)
                 {
                     var value = caseRow.GetValue(column.ColumnName);
                     if (value is not null)
@@ -115,7 +115,7 @@ namespace valdetor.Engine.Enrichment.Operators.Misc
 
             foreach (var column in log.EventTable.ColumnList)
             {
-                if (column.ColumnType == SuperColumnType.BuiltInActivityCaseCount || column.Hidden)
+                if (column.ColumnType == SuperColumnType.Calculated || column.Hidden)
                 {
                     continue;
                 }

@@ -61,7 +61,7 @@ public class OperatorPerformanceActivityAsCaseCategory : IEnrichmentOperator
 
 		// need to create the attribute if it does not exist
 		if (!log.CaseTable.HasColumn(columnName))
-			log.CaseTable.AddColumnLater(columnName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.AttributeColumn, label: columnName);
+			log.CaseTable.AddColumnLater(columnName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.Data, label: columnName);
 
 		// move across all of the cases
 		foreach (var c in cases.Rows)
@@ -155,9 +155,9 @@ public class OperatorPerformanceActivityAsCaseCategory : IEnrichmentOperator
 				.Where(p => p >= TimeSpan.Zero)
 				.ToArray();
 
-			var fast = SuperStatistics.Percentile(positiveDuration, 0.20);
-			var normal = SuperStatistics.Percentile(positiveDuration, 0.80);
-			var slow = SuperStatistics.Percentile(positiveDuration, 0.90);
+			var fast = (TimeSpan?)SuperStatistics.Percentile(positiveDuration, 0.20);
+			var normal = (TimeSpan?)SuperStatistics.Percentile(positiveDuration, 0.80);
+			var slow = (TimeSpan?)SuperStatistics.Percentile(positiveDuration, 0.90);
 
 			// If any percentile is missing, all three stay zero. Execute then sees zero again,
 			// recomputes on every run, and every duration of zero or more is labelled Fast.

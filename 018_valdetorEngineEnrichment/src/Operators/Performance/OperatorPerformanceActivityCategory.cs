@@ -62,7 +62,7 @@ public class OperatorPerformanceActivityCategory : IEnrichmentOperator
 
 		// need to create the attribute if it does not exist
 		if (!log.EventTable.HasColumn(columnName))
-			log.EventTable.AddColumnLater(columnName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.AttributeColumn, label: columnName);
+			log.EventTable.AddColumnLater(columnName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.Data, label: columnName);
 
 		// move across all of the cases
 		foreach (var c in cases.GetAllEvents())
@@ -120,9 +120,9 @@ public class OperatorPerformanceActivityCategory : IEnrichmentOperator
 				.Where(p => p >= TimeSpan.Zero)
 				.ToArray();
 
-			var fast = SuperStatistics.Percentile(positiveDuration, 0.20);
-			var normal = SuperStatistics.Percentile(positiveDuration, 0.80);
-			var slow = SuperStatistics.Percentile(positiveDuration, 0.90);
+			var fast = (TimeSpan?)SuperStatistics.Percentile(positiveDuration, 0.20);
+			var normal = (TimeSpan?)SuperStatistics.Percentile(positiveDuration, 0.80);
+			var slow = (TimeSpan?)SuperStatistics.Percentile(positiveDuration, 0.90);
 
 			// All three percentiles must exist. Otherwise the zeros are returned and recalculated
 			// on the next Execute.

@@ -70,7 +70,7 @@ public class OperatorPerformanceFilterCategory : IEnrichmentOperator
 
 		// need to create the column if it does not exist
 		if (!log.CaseTable.HasColumn(NewAttributeName))
-			log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.AttributeColumn, label: NewAttributeName);
+			log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.Data, label: NewAttributeName);
 
 		// move across all of the cases
 		foreach (var c in cases.Rows)
@@ -156,9 +156,9 @@ public class OperatorPerformanceFilterCategory : IEnrichmentOperator
 				.Where(p => p >= TimeSpan.Zero)
 				.ToArray();
 
-			var fast = SuperStatistics.Percentile(positiveDuration, 0.20);
-			var normal = SuperStatistics.Percentile(positiveDuration, 0.80);
-			var slow = SuperStatistics.Percentile(positiveDuration, 0.90);
+			var fast = (TimeSpan?)SuperStatistics.Percentile(positiveDuration, 0.20);
+			var normal = (TimeSpan?)SuperStatistics.Percentile(positiveDuration, 0.80);
+			var slow = (TimeSpan?)SuperStatistics.Percentile(positiveDuration, 0.90);
 
 			// All three percentiles must exist. Otherwise the zeros are returned and recalculated
 			// on the next Execute.

@@ -397,7 +397,7 @@ if 'event_table' in locals() and not event_table.empty:
             {
                 // PlainText is used when no format is given, and the column name is used when no
                 // display name is given.
-                var format = DisplayFormatEnum.PlainText;
+                var format = DisplayFormatEnum.Text;
                 if (newColumnInfo.Format.HasValue)
                     format = newColumnInfo.Format.Value;
 
@@ -409,11 +409,11 @@ if 'event_table' in locals() and not event_table.empty:
 
                 if (newColumnInfo.Source == SourceEnum.Case)
                     log.CaseTable.AddColumnLater(newColumnInfo.ColumnName, newColumnInfo.DataType, false,
-                        SuperColumnType.CalculatedValue,
+                        SuperColumnType.Calculated,
                         null, null, displayName, format);
                 else
                     log.EventTable.AddColumnLater(newColumnInfo.ColumnName, newColumnInfo.DataType, false,
-                        SuperColumnType.CalculatedValue,
+                        SuperColumnType.Calculated,
                         null, null, displayName, format);
             }
         }

@@ -285,7 +285,7 @@ namespace valdetor.Engine.Enrichment.Operators.Python
                         continue;
                     }
 
-                    if ((columnForMine.ColumnType != SuperColumnType.DisplayColumn) && (columnForMine.ColumnType != SuperColumnType.MetricColumn))
+                    if ((columnForMine.ColumnType != SuperColumnType.Data) && (columnForMine.ColumnType != SuperColumnType.Calculated))
                     {
                         continue;
                     }
@@ -492,7 +492,7 @@ namespace valdetor.Engine.Enrichment.Operators.Python
                         continue;
                     }
 
-                    if ((columnForMine.ColumnType != SuperColumnType.DisplayColumn) && (columnForMine.ColumnType != SuperColumnType.MetricColumn))
+                    if ((columnForMine.ColumnType != SuperColumnType.Data) && (columnForMine.ColumnType != SuperColumnType.Calculated))
                     {
                         // we can't update connection columns.
                         continue;

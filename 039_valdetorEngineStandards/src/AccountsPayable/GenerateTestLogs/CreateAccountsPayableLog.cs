@@ -105,22 +105,22 @@ namespace valdetor.Engine.Standards.AccountsPayable.GenerateTestLogs
 		private static SuperLog CreateLog( Int32 caseRowCount, Int32 eventRowCount )
 		{
 			var log = new SuperLog( );
-			log.CaseTable.AddColumn( AccountsPayableStandardAttributes.InvoiceId.Name, TypeEnum.StringType, false );
+			log.CaseTable.AddColumn( AccountsPayableStandardAttributes.InvoiceId.Name, TypeEnum.String, false );
 			log.CaseTable.FinishTableSetup( caseRowCount );
 
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.ActivityName.Name, TypeEnum.StringType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.ActivityTime.Name, TypeEnum.DateTimeType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.ExpectedOrder.Name, TypeEnum.IntegerType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.Resource.Name, TypeEnum.StringType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.Vendor.Name, TypeEnum.StringType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.DueDate.Name, TypeEnum.DateTimeType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.TotalAmountValue.Name, TypeEnum.SingleType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.Currency.Name, TypeEnum.StringType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.PaymentTerms.Name, TypeEnum.StringType, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.ActivityName.Name, TypeEnum.String, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.ActivityTime.Name, TypeEnum.DateTime, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.ExpectedOrder.Name, TypeEnum.Int32, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.Resource.Name, TypeEnum.String, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.Vendor.Name, TypeEnum.String, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.DueDate.Name, TypeEnum.DateTime, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.TotalAmountValue.Name, TypeEnum.Single, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.Currency.Name, TypeEnum.String, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.PaymentTerms.Name, TypeEnum.String, false );
 			// The discount columns exist but always receive null from CreateLog.
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.DiscountRate.Name, TypeEnum.SingleType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.CashDiscountAmount.Name, TypeEnum.SingleType, false );
-			log.EventTable.AddColumn( AccountsPayableStandardAttributes.DiscountDate.Name, TypeEnum.DateTimeType, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.DiscountRate.Name, TypeEnum.Single, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.CashDiscountAmount.Name, TypeEnum.Single, false );
+			log.EventTable.AddColumn( AccountsPayableStandardAttributes.DiscountDate.Name, TypeEnum.DateTime, false );
 
 			log.EventTable.FinishTableSetup( eventRowCount );
 

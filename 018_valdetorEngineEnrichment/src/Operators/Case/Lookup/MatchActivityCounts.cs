@@ -45,7 +45,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Lookup
             // The column is added only once, so running the operator again overwrites values in
             // place instead of failing on a duplicate name.
             if (!log.CaseTable.HasColumn(NewAttributeName))
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.CaseInformationTable, null, null, NewAttributeName, DisplayFormatEnum.YesNo);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Data, null, null, NewAttributeName, DisplayFormatEnum.YesNo);
             
             var caseView = log.CaseView;
             // An empty filter list means every case in the log is processed.

@@ -48,7 +48,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Lookup
 
             // Added only when absent, so a rerun writes into the existing column.
             if (!log.CaseTable.HasColumn(NewAttributeName))
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.CaseInformationTable, null, null, NewAttributeName, DisplayFormatEnum.YesNo);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Data, null, null, NewAttributeName, DisplayFormatEnum.YesNo);
 
             var caseView = log.CaseView;
             if (FilterList.List.Count > 0)

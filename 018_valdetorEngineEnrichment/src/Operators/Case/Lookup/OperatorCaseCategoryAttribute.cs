@@ -53,7 +53,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Lookup
             // The column is added only when missing, so a second run overwrites the earlier labels
             // instead of failing on a duplicate name.
             if (!log.CaseTable.HasColumn(NewAttributeName))
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.CategoryData, null, null, NewAttributeName, DisplayFormatEnum.None);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Data, null, null, NewAttributeName, DisplayFormatEnum.Unknown);
 
             var view = log.CaseView;
             // An empty filter list means every case in the case view is labelled.

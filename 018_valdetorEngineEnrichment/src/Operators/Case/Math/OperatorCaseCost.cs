@@ -23,7 +23,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
             if (string.IsNullOrWhiteSpace(NewAttributeName))
                 throw new EnrichmentErrorException("NewAttributeName is null or empty");
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.NormalColumn, null, null, NewAttributeName, DisplayFormatEnum.Currency);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Data, null, null, NewAttributeName, DisplayFormatEnum.Currency);
 
             // A case whose activities have no estimated cost is left without a value rather than
             // given zero. Example: activity costs 12.5, none and 7.5 give 20; all none gives no

@@ -59,17 +59,17 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
 
                 if (sourceEnum == SourceEnum.Case)
                 {
-                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.NormalColumn, new[]
+                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Data, new[]
                         {
                         AttributeName
-                    }, null, NewAttributeName, DisplayFormatEnum.IntegerNumber);
+                    }, null, NewAttributeName, DisplayFormatEnum.Number);
                 }
                 else
                 {
-                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.NormalColumn, new[]
+                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Data, new[]
                         {
                         AttributeName
-                    }, null, NewAttributeName, DisplayFormatEnum.IntegerNumber);
+                    }, null, NewAttributeName, DisplayFormatEnum.Number);
                 }
             }
 

@@ -107,7 +107,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
             {
                 //Adds a new column if one does not exist
                 if (!log.HasColumn(NewAttributeName))
-                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.NormalColumn, sourceColumns, null, NewAttributeName, DisplayFormatEnum.IntegerNumber);
+                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Data, sourceColumns, null, NewAttributeName, DisplayFormatEnum.Number);
 
                 // Example: case attribute 10 divided by event attributes 2 and 5 gives 5 and 2 on
                 // those events.
@@ -143,7 +143,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
             {
                 //Adds a new column if one does not exist
                 if (!log.HasColumn(NewAttributeName))
-                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.NormalColumn, sourceColumns, null, NewAttributeName, DisplayFormatEnum.IntegerNumber);
+                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Data, sourceColumns, null, NewAttributeName, DisplayFormatEnum.Number);
 
                 // Both sides are case attributes here, so one result is stored per case.
                 foreach (var row in caseView.Rows)

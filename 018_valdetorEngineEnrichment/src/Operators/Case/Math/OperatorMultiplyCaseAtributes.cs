@@ -76,16 +76,16 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
                 if (attributeSource == SourceEnum.Case)
                 {
                     log.CaseTable.AddColumnLater(NewAttributeName,
-                        TypeEnum.Double, false, SuperColumnType.GeneratedColumn, AttributeNames,
+                        TypeEnum.Double, false, SuperColumnType.Derived, AttributeNames,
                         null, NewAttributeName,
-                        DisplayFormatEnum.SixDigitNoComma);
+                        DisplayFormatEnum.Text);
                 }
                 else
                 {
                     log.EventTable.AddColumnLater(NewAttributeName,
-                        TypeEnum.Double, false, SuperColumnType.GeneratedColumn, AttributeNames,
+                        TypeEnum.Double, false, SuperColumnType.Derived, AttributeNames,
                         null, NewAttributeName,
-                        DisplayFormatEnum.SixDigitNoComma);
+                        DisplayFormatEnum.Text);
                 }
             }
 

@@ -107,7 +107,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
         case EnumAggregateFunction.DistinctCount:
         case EnumAggregateFunction.NoneCount:
           resultDataType = TypeEnum.Int32;
-          displayFormat = DisplayFormatEnum.Integer;
+          displayFormat = DisplayFormatEnum.Number;
           break;
 
         case EnumAggregateFunction.Sum:
@@ -118,12 +118,12 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
           if (valueColumn.DataType == TypeEnum.TimeSpan)
           {
             resultDataType = TypeEnum.TimeSpan;
-            displayFormat = DisplayFormatEnum.DurationStandard;
+            displayFormat = DisplayFormatEnum.TimeSpan;
           }
           else
           {
             resultDataType = TypeEnum.Double;
-            displayFormat = DisplayFormatEnum.Integer;
+            displayFormat = DisplayFormatEnum.Number;
           }
 
           break;
@@ -153,7 +153,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
       // resultDataType.
       if (log.CaseTable.HasColumn(this.NewAttributeName) == false)
       {
-        var outputAttribute = log.CaseTable.AddColumnLater(this.NewAttributeName, resultDataType, false, SuperColumnType.CalculatedColumn, new string[] { this.ValueColumnName }, null, this.NewAttributeName, displayFormat);
+        var outputAttribute = log.CaseTable.AddColumnLater(this.NewAttributeName, resultDataType, false, SuperColumnType.Calculated, new string[] { this.ValueColumnName }, null, this.NewAttributeName, displayFormat);
         if (outputAttribute != null)
         {
           // Overrides the displayFormat chosen by the switch with the value column's own format,

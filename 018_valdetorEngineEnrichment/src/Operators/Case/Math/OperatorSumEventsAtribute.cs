@@ -51,9 +51,9 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
             if (column.DataType == TypeEnum.Double || column.DataType == TypeEnum.Int64)
                 columnType = TypeEnum.Double;
 
-            log.CaseTable.AddColumnLater(NewAttributeName, columnType, false, SuperColumnType.GeneratedColumn, new[] { EventAttributeName },
+            log.CaseTable.AddColumnLater(NewAttributeName, columnType, false, SuperColumnType.Derived, new[] { EventAttributeName },
                 null, NewAttributeName,
-                DisplayFormatEnum.SixDigitNoComma);
+                DisplayFormatEnum.Text);
 
             var filteredCaseView = log.CaseView;
 

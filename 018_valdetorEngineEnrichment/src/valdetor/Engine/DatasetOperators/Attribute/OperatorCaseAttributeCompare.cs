@@ -63,7 +63,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The column is registered as a calculated Boolean field that depends on ColumnName,
             // with false as the default value.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.CalculatedField, new[] { ColumnName }, null, NewAttributeName, DisplayFormatEnum.String);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.CalculatedField, new[] { ColumnName }, null, NewAttributeName, DisplayFormatEnum.Text);
 
             var errors = 0;
 

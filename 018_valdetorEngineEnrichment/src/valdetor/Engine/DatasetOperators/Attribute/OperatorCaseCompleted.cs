@@ -32,7 +32,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // flags and never reset cases to false.
             if (!log.CaseTable.HasColumn(CaseCompletedName))
             {
-                log.CaseTable.AddColumnLater(CaseCompletedName, Model.TypeEnum.Boolean, false, Model.SuperColumnType.DatasetSpecific, displayName: CaseCompletedDisplayName);
+                log.CaseTable.AddColumnLater(CaseCompletedName, Model.TypeEnum.Boolean, false, Model.SuperColumnType.Data, displayName: CaseCompletedDisplayName);
 
                 foreach (var caseRow in log.CaseView.Rows)
                 {

@@ -84,7 +84,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                             valdetor.SuperLogging.Log.Information("OperatorCaseGroup.Execute: Adding Boolean column to EventTable");
                             // The column is registered with AddColumnLater, yet SetValue on it
                             // follows straight away, so this order must be kept.
-                            log.EventTable.AddColumnLater(NewAttributepName, TypeEnum.Boolean, false, SuperColumnType.USER_CREATED, null, null, NewAttributepName, Types.DisplayFormatEnum.BOOL);
+                            log.EventTable.AddColumnLater(NewAttributepName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, NewAttributepName, Types.DisplayFormatEnum.TrueFalse);
                             // Set default value of false for all events
                             valdetor.SuperLogging.Log.Information($"OperatorCaseGroup.Execute: Setting default value (false) on {log.CaseView.GetAllEvents().Length} events");
                             // Every event gets false first so that events outside the filter read
@@ -100,7 +100,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                         else
                         {
                             valdetor.SuperLogging.Log.Information("OperatorCaseGroup.Execute: Adding String column to EventTable");
-                            log.EventTable.AddColumnLater(NewAttributepName, TypeEnum.String, false, SuperColumnType.USER_CREATED, null, null, NewAttributepName, Types.DisplayFormatEnum.BOOL);
+                            log.EventTable.AddColumnLater(NewAttributepName, TypeEnum.String, false, SuperColumnType.Derived, null, null, NewAttributepName, Types.DisplayFormatEnum.TrueFalse);
                         }
                     }
                     valdetor.SuperLogging.Log.Information($"OperatorCaseGroup.Execute: Executing filter with {FilterList.List.Count} filters");
@@ -137,7 +137,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                             valdetor.SuperLogging.Log.Information("OperatorCaseGroup.Execute: Adding Boolean column to CaseTable");
                             // Defaults are written on CaseView.Rows here, one value per case,
                             // unlike the per-event loop in the event branch.
-                            log.CaseTable.AddColumnLater(NewAttributepName, TypeEnum.Boolean, false, SuperColumnType.USER_CREATED, null, null, NewAttributepName, Types.DisplayFormatEnum.BOOL);
+                            log.CaseTable.AddColumnLater(NewAttributepName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, NewAttributepName, Types.DisplayFormatEnum.TrueFalse);
                             // Set default value of false for all cases
                             valdetor.SuperLogging.Log.Information($"OperatorCaseGroup.Execute: Setting default value (false) on {log.CaseView.Rows.Count} cases");
                             foreach (var caseRow in log.CaseView.Rows)
@@ -148,7 +148,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                         else
                         {
                             valdetor.SuperLogging.Log.Information("OperatorCaseGroup.Execute: Adding String column to CaseTable");
-                            log.CaseTable.AddColumnLater(NewAttributepName, TypeEnum.String, false, SuperColumnType.USER_CREATED, null, null, NewAttributepName, Types.DisplayFormatEnum.BOOL);
+                            log.CaseTable.AddColumnLater(NewAttributepName, TypeEnum.String, false, SuperColumnType.Derived, null, null, NewAttributepName, Types.DisplayFormatEnum.TrueFalse);
                         }
                     }
                     valdetor.SuperLogging.Log.Information($"OperatorCaseGroup.Execute: Executing filter with {FilterList.List.Count} filters");
