@@ -11,7 +11,7 @@ namespace valdetor.Engine.Enrichment
     /// </summary>
     public static class DatasetOperatorNotebookExtensions
     {
-        public static void RenameAndCreateCaseAttribute(this ValdetorEnrichmentNotebook notebook, SuperLog log, string caseColumnName, string eventColumnName, string[] caseRepresentativeActivityNames, EventSelectionType caseRepresentativeEventSelection, bool selectLatestEventIfSpecificsAreNull)
+        public static void RenameAndCreateCaseAttribute(this ValdetorEnrichmentNotebook notebook, SuperLog log, string caseColumnName, string eventColumnName, string[] caseRepresentativeActivityNames, EventSelectionType caseRepresentativeEventSelection, bool selectLatestEventIfSpecificsAreNull = false)
         {
             // Only acts when the case name is still used by an event column and the event name is
             // free, so repeated calls do not queue duplicates.
@@ -70,7 +70,7 @@ namespace valdetor.Engine.Enrichment
             });
         }
 
-        public static void RenameAndCreateCaseAttribute(this ValdetorEnrichmentNotebook notebook, SuperLog log, ValdetorAttribute attribute, string[] caseRepresentativeActivityNames, EventSelectionType caseRepresentativeEventSelection, bool selectLatestEventIfSpecificsAreNull)
+        public static void RenameAndCreateCaseAttribute(this ValdetorEnrichmentNotebook notebook, SuperLog log, ValdetorAttribute attribute, string[] caseRepresentativeActivityNames, EventSelectionType caseRepresentativeEventSelection, bool selectLatestEventIfSpecificsAreNull = false)
         {
             RenameAndCreateCaseAttribute(notebook, log, attribute.Name, attribute.EventName, caseRepresentativeActivityNames, caseRepresentativeEventSelection, selectLatestEventIfSpecificsAreNull);
         }

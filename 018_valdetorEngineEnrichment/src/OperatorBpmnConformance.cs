@@ -308,13 +308,7 @@ namespace valdetor.Engine.Enrichment
 
             if (!log.CaseTable.HasColumn(FitnessScoreColumnName))
             {
-                log.CaseTable.AddColumnLater(
-                    FitnessScoreColumnName,
-                    Engine.Model.TypeEnum.Double,
-                    false,
-                    SuperColumnType.Derived,
-                    null, null,
-                    FitnessScoreDisplayName);
+                log.CaseTable.AddColumnLater(FitnessScoreColumnName, Engine.Model.TypeEnum.Double, false, SuperColumnType.Derived, null, null, FitnessScoreDisplayName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
             }
 
             if (!log.CaseTable.HasColumn(ConformanceStatusColumnName))

@@ -49,7 +49,7 @@ namespace valdetor.Engine.Enrichment
 
             // The activity names are passed as the column's value list, and the column is added
             // for the whole case table even when filters narrow the rows.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Data, null, ActivityNames, NewAttributeName, display: DisplayFormatEnum.Unknown);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Data, null, ActivityNames, NewAttributeName, DisplayFormatEnum.Unknown);
 
             foreach (var superCaseRow in caseView.Rows)
             {

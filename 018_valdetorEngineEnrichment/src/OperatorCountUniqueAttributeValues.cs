@@ -54,7 +54,7 @@ namespace valdetor.Engine.Enrichment
 
             // The column gets no value list, unlike the activity count, because the counted values
             // are not known ahead.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Data, null, null, NewAttributeName, display: DisplayFormatEnum.Unknown);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Data, null, null, NewAttributeName, DisplayFormatEnum.Unknown);
 
             // Every case in the log is counted; FilterList is not applied in this step, even when
             // it holds filters.

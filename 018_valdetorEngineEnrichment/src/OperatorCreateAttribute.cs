@@ -43,12 +43,12 @@ namespace valdetor.Engine.Enrichment
                 // If the column already exists it is left untouched whatever its type, so a rerun
                 // does not fail. The column is only queued for adding, and no values are filled.
                 if (!log.CaseTable.HasColumn(NewAttributeName))
-                    log.CaseTable.AddColumnLater(NewAttributeName, DataType.Value, false, SuperColumnType.Dynamic, null, null, NewAttributeName);
+                    log.CaseTable.AddColumnLater(NewAttributeName, DataType.Value, false, SuperColumnType.Data, null, null, NewAttributeName, DisplayFormatEnum.Unknown);
             }
             else
             {
                 if (!log.EventTable.HasColumn(NewAttributeName))
-                    log.EventTable.AddColumnLater(NewAttributeName, DataType.Value, false, SuperColumnType.Dynamic, null, null, NewAttributeName);
+                    log.EventTable.AddColumnLater(NewAttributeName, DataType.Value, false, SuperColumnType.Data, null, null, NewAttributeName, DisplayFormatEnum.Unknown);
             }
 
             return log;

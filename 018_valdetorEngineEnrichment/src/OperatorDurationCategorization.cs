@@ -75,9 +75,9 @@ namespace valdetor.Engine.Enrichment
             // The result column goes into the same table as the source, case or event, so each row
             // can hold its own category.
             if (column.Source == SourceEnum.Case)
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.ConformanceIssue, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.ConformanceIssue, null, null, NewAttributeName, DisplayFormatEnum.Text);
             else
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.ConformanceIssue, null, null, NewAttributeName, display: DisplayFormatEnum.Text);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.ConformanceIssue, null, null, NewAttributeName, DisplayFormatEnum.Text);
 
             ExecuteTimeSpan(log, column);
 

@@ -49,7 +49,7 @@ namespace valdetor.Engine.Enrichment
 			{
 				return log;
 			}
-			log.CaseTable.AddColumnLater(NewAttributeName, typeEnum, false, SuperColumnType.Derived, AttributeNames, null, NewAttributeName);
+			log.CaseTable.AddColumnLater(NewAttributeName, typeEnum, false, SuperColumnType.Derived, AttributeNames, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 			foreach (SuperCaseRow row in log.CaseView.Rows)
 			{
 				// The flag stays true only while every source value on the row is null; such rows

@@ -28,11 +28,11 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 
             // Only these three activities are checked here; InvoiceDate is also flagged
             // IsMandatory but is calculated, so it is not looked for in the log.
-            resultDescription.CheckForMandatoryActivity(name: AccountsReceivableStandardActivities.CreateInvoice.Name, caseView: caseView);
+            resultDescription.CheckForMandatoryActivity(activity: AccountsReceivableStandardActivities.CreateInvoice.Name, caseView: caseView);
 	        // SendInvoice is checked as mandatory here even though its definition leaves
 	        // IsMandatory unset.
-	        resultDescription.CheckForMandatoryActivity(name: AccountsReceivableStandardActivities.SendInvoice.Name, caseView: caseView);
-	        resultDescription.CheckForMandatoryActivity(name: AccountsReceivableStandardActivities.InvoicePaid.Name, caseView: caseView);
+	        resultDescription.CheckForMandatoryActivity(activity: AccountsReceivableStandardActivities.SendInvoice.Name, caseView: caseView);
+	        resultDescription.CheckForMandatoryActivity(activity: AccountsReceivableStandardActivities.InvoicePaid.Name, caseView: caseView);
 
             return resultDescription;
 		}
@@ -55,8 +55,8 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 
 			// InvoiceId is a case attribute and ActivityName an event attribute, so each is
 			// checked only in that table.
-			result.CheckColumnName(caseTable, AccountsReceivableStandardAttributes.InvoiceId);
-			result.CheckColumnName(eventTable, AccountsReceivableStandardAttributes.ActivityName);
+			result.CheckColumnName(caseTable, AccountsReceivableStandardAttributes.InvoiceId.Name);
+			result.CheckColumnName(eventTable, AccountsReceivableStandardAttributes.ActivityName.Name);
 
 
 			return result;

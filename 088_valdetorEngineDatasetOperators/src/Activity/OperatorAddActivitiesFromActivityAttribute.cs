@@ -127,7 +127,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
             log.EventTable.ShrinkRowCapacity();
             // The case view is rebuilt so the new rows join their cases; it is built from the
             // event table, so new rows do not show in it before this call.
-            log.GenerateCaseView(createActivityTable: false);
+            log.GenerateCaseView(false);
             return log;
         }
 

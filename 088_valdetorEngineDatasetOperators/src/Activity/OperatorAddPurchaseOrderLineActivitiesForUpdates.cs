@@ -35,7 +35,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
         return log;
       }
       //create space for up to all events. Some will not be added
-      log.EventTable.ExpandRowCapacity(log.EventTable.RowCapacity + rowCapacityNeeded);
+      log.EventTable.ExpandRowCapacity((int)(log.EventTable.RowCapacity + rowCapacityNeeded));
 
       var anyCaseProcessed = false;
       // Only cases holding at least one update event are visited, so reaching the loop body means
@@ -136,7 +136,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
       //If the table is empty, sometimes it will not remove all events correctly, for some reason. If we never got to 
       //adding a single event shrink this back to 0 so it is returned to an empty case table.
       log.EventTable.ShrinkRowCapacity();
-      log.GenerateCaseView(performCalculations: false);
+      log.GenerateCaseView(false);
       return log;
     }
 

@@ -39,15 +39,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // Add new column to the CaseTable
             var newColumn = log.CaseTable
-                .AddColumnLater(
-                    columnName: NewAttributeName,
-                    dataType: valueColumn.DataType,
-                    columnType: SuperColumnType.Calculated,
-                    activities: Activities,
-                    throwExceptionIfColumnAlreadyExists: false,
-                    eventAttributeNames: new[] { ValueAttributeName },
-                    displayColumnName: NewAttributeName,
-                    displayFormat: valueColumn.DisplayFormat);
+                .AddColumnLater(NewAttributeName, valueColumn.DataType, false, SuperColumnType.Calculated, new[] { ValueAttributeName }, Activities, NewAttributeName, valueColumn.DisplayFormat);
             newColumn.Description = NewAttributeDescription;
 
             // Iterate through CaseView rows

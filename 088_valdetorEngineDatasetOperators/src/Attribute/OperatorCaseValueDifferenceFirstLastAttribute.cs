@@ -38,15 +38,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // Add new column to the CaseTable
             var newColumn = log.CaseTable
-                .AddColumnLater(
-                    columnName: NewAttributeName,
-                    dataType: valueColumn.DataType,
-                    columnType: SuperColumnType.Calculated,
-                    activities: null,
-                    throwExceptionIfColumnAlreadyExists: false,
-                    eventAttributeNames: new[] { ValueAttributeName },
-                    displayColumnName: NewAttributeName,
-                    displayFormat: valueColumn.DisplayFormat);
+                .AddColumnLater(NewAttributeName, valueColumn.DataType, false, SuperColumnType.Calculated, new[] { ValueAttributeName }, null, NewAttributeName, valueColumn.DisplayFormat);
             newColumn.Description = NewAttributeDescription;
 
             // Iterate through CaseView rows

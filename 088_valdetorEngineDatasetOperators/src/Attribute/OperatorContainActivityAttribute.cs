@@ -5,6 +5,7 @@ using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using Newtonsoft.Json;
+using valdetor.Engine.Types;
 
 namespace valdetor.Engine.DatasetOperators.Attribute
 {
@@ -35,21 +36,13 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 throw new ArgumentException(this.ActivityAttributeName + " is no a valid Activity attribute");
             }
 
-            var newColumn = log.CaseTable.AddColumnLater(
-                columnName: NewAttributeName,
-                dataType: TypeEnum.String,
-                columnType: SuperColumnType.Calculated,
-                activities: null,
-                throwExceptionIfColumnAlreadyExists: false,
-                eventAttributeNames: new[] { ActivityAttributeName },
-                displayColumnName: NewAttributeName,
-                displayFormat: DisplayFormatEnum.Text);
+            var newColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Calculated, new[] { ActivityAttributeName }, null, NewAttributeName, DisplayFormatEnum.Text);
 
             foreach (var caseRow in log.CaseView.Rows)
             {
                 // Any non-null match counts as containing the activity; whether it is the first or
                 // last match does not affect the result.
-                var eventActivity = caseRow.GetFirstOrLastActivity(this.ActivityAttributeName, this.ActivityAttributeValue);
+                var eventActivity = caseRow.GetFirstOrLastActivity(this.ActivityAttributeName, this.ActivityAttributeValue, EventSelectionType.First);
 
                 if (eventActivity != null)
                 {

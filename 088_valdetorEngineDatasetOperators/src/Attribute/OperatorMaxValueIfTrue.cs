@@ -52,7 +52,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The new case column takes the data type and display format of the event column, so
             // the copied maximum keeps its original formatting.
-            log.CaseTable.AddColumnLater(NewAttributeName, column.DataType, calculated: false, columnType: SuperColumnType.Data, sourceColumns: new[] { EventColumnName }, displayName: NewAttributeName, displayFormat: column.DisplayFormat);
+            log.CaseTable.AddColumnLater(NewAttributeName, column.DataType, false, SuperColumnType.Data, new[] { EventColumnName }, null, NewAttributeName, column.DisplayFormat);
 
             foreach (var trace in log.CaseView.Rows)
             {

@@ -32,7 +32,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         public SuperLog Execute(SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings)
         {
             // The listed attributes are recorded as source columns of the new boolean case column.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, calculated: false, columnType: SuperColumnType.Data, sourceColumns: AttributeNames, displayName: NewAttributeName, displayFormat: DisplayFormatEnum.TrueFalse);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Data, AttributeNames, null, NewAttributeName, DisplayFormatEnum.TrueFalse);
 
             foreach (var c in log.CaseView.Rows)
             {

@@ -50,7 +50,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             // The new column is added to the event table, which is also the table
             // IsAlreadyCalculated checks.
-            log.EventTable.AddColumnLater(NewAttributeName, type, calculated: false, columnType: SuperColumnType.Data, sourceColumns: AttributeNames, displayName: NewAttributeName, displayFormat: DisplayFormatEnum.TrueFalse);
+            log.EventTable.AddColumnLater(NewAttributeName, type, false, SuperColumnType.Data, AttributeNames, null, NewAttributeName, DisplayFormatEnum.TrueFalse);
 
             foreach (var trace in log.CaseView.Rows)
             {

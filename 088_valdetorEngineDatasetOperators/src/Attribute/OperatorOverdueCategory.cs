@@ -48,13 +48,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         /// <returns>The updated log file with the new column and calculations.</returns>
         public SuperLog Execute(SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings)
         {
-            log.CaseTable.AddColumnLater(
-                columnName: NewAttributeName,
-                dataType: TypeEnum.String,
-                calculated: false,
-                columnType: SuperColumnType.Data,
-                displayName: NewDisplayName,
-                displayFormat: DisplayFormatEnum.Text);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Data, null, null, NewDisplayName, DisplayFormatEnum.Text);
 
             // The column type decides how the raw case value is converted into a number of days.
             var column = log.GetColumn(DaysTillDueDateColumnName);

@@ -103,7 +103,7 @@ public class OperatorAICasePrediction : IEnrichmentOperator
         }
         // The prediction column is registered before any script runs, so it exists even when no
         // prediction file comes back and its cells stay unset.
-        log.CaseTable!.AddColumnLater(NewPredictionColumn.ColumnName, NewPredictionColumn.DataType, false, SuperColumnType.Data, format: format, displayName: displayName);
+        log.CaseTable!.AddColumnLater(NewPredictionColumn.ColumnName, NewPredictionColumn.DataType, false, SuperColumnType.Data, null, null, displayName, format);
 
         _InfoTextBuilder.AppendLine("Creating AI Case Prediction package");
         var package = CreatePackage(log.CaseView, NewPredictionColumn.DataType, enrichmentBlockId, executionSettings);
@@ -254,7 +254,7 @@ public class OperatorAICasePrediction : IEnrichmentOperator
                 columnList.Add(PredictValueColumnName);
             }
             var trainingPath = Path.Combine(inDir, TrainingCsvFile);
-            var trainingPackageProperties = PythonPackageHelper.WriteCaseTable(caseViewForTraining, trainingPath, columnList.ToArray());
+            PythonPackageHelper.WriteCaseTable(caseViewForTraining, trainingPath, columnList.ToArray());
         }
 
         // Save the prediction file
@@ -264,7 +264,7 @@ public class OperatorAICasePrediction : IEnrichmentOperator
             caseViewForPrediction = PredictFilterList.Execute(caseView);
         }
         var predictionPath = Path.Combine(inDir, PredictionCsvFile);
-        var predictionPackageProperties = PythonPackageHelper.WriteCaseTable(caseViewForPrediction, predictionPath, originalColumnList);
+        PythonPackageHelper.WriteCaseTable(caseViewForPrediction, predictionPath, originalColumnList);
 
         // Save the python script file
         var scriptFullPath = Path.Combine(workDir, "script.py");

@@ -61,7 +61,7 @@ public class OperatorPerformanceActivityAsCaseCategory : IEnrichmentOperator
 
 		// need to create the attribute if it does not exist
 		if (!log.CaseTable.HasColumn(columnName))
-			log.CaseTable.AddColumnLater(columnName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.Data, label: columnName);
+			log.CaseTable.AddColumnLater(columnName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.Data, null, null, columnName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 
 		// move across all of the cases
 		foreach (var c in cases.Rows)

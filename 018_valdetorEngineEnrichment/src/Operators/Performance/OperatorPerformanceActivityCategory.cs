@@ -62,7 +62,7 @@ public class OperatorPerformanceActivityCategory : IEnrichmentOperator
 
 		// need to create the attribute if it does not exist
 		if (!log.EventTable.HasColumn(columnName))
-			log.EventTable.AddColumnLater(columnName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.Data, label: columnName);
+			log.EventTable.AddColumnLater(columnName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.Data, null, null, columnName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 
 		// move across all of the cases
 		foreach (var c in cases.GetAllEvents())

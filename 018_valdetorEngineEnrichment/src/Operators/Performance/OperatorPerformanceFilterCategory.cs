@@ -70,7 +70,7 @@ public class OperatorPerformanceFilterCategory : IEnrichmentOperator
 
 		// need to create the column if it does not exist
 		if (!log.CaseTable.HasColumn(NewAttributeName))
-			log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.Data, label: NewAttributeName);
+			log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.String, false, SuperColumnType.Data, null, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 
 		// move across all of the cases
 		foreach (var c in cases.Rows)

@@ -219,7 +219,7 @@ namespace valdetor.Engine.Enrichment.Operators.Python
             EnrichmentExecutionSettings executionSettings)
         {
             // create workdir
-            string executionId = executionSettings.ExecutionId;
+            string executionId = executionSettings.ExecutionId.ToString();
             string workdir = executionSettings.GetEnrichmentBlockExecutionDir(enrichmentBlockId);
             Directory.CreateDirectory(workdir);
             // New columns are registered on the log before the input files are written, so they

@@ -95,7 +95,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Attribute
                 // and overwrites the existing column instead of failing on a duplicate name.
                 if (!log.HasColumn(NewAttributeName))
                     log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated,
-                    new string[] { AttributeName, CurrencyAttributeName }, null, NewAttributeName);
+                    new string[] { AttributeName, CurrencyAttributeName }, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 
                 // Event attributes are written per event across all cases, while the else branch
                 // writes one value per case row.
@@ -128,7 +128,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Attribute
 
                 if (!log.HasColumn(NewAttributeName))
                     log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated,
-                    new string[] { AttributeName, CurrencyAttributeName }, null, NewAttributeName);
+                    new string[] { AttributeName, CurrencyAttributeName }, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 
                 foreach (SuperCaseRow superCaseRow in log.CaseView.Rows)
                 {

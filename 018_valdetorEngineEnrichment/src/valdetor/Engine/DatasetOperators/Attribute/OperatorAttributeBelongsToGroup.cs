@@ -75,7 +75,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The new column is declared here, before any row is written, with ColumnName as its
             // source column and false as its starting value.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Data, new string[] { ColumnName }, null, NewAttributeName);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Data, new string[] { ColumnName }, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 
             int count = 0;
             foreach (var c in log.CaseView.Rows)

@@ -31,7 +31,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // flags set by earlier runs; cases are never reset to false here.
             if( !log.CaseTable.HasColumn( CaseClosedName ) )
             {
-                log.CaseTable.AddColumnLater( CaseClosedName, Model.TypeEnum.Boolean, false, Model.SuperColumnType.Data, displayName: CaseClosedDisplayName ); 
+                log.CaseTable.AddColumnLater( CaseClosedName, Model.TypeEnum.Boolean, false, Model.SuperColumnType.Data, null, null, CaseClosedDisplayName, Types.DisplayFormatEnum.Unknown ); 
 
                 foreach( var caseRow in log.CaseView.Rows )
                 {

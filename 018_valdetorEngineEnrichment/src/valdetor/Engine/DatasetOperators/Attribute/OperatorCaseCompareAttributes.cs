@@ -49,7 +49,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
 
             // Called without a HasColumn check, unlike the multi-column step.
-            log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.Boolean, false, valdetor.Engine.Model.SuperColumnType.Data, displayName: NewAttributeName);
+            log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.Boolean, false, valdetor.Engine.Model.SuperColumnType.Data, null, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

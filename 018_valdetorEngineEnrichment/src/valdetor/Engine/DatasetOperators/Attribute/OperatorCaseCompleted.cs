@@ -32,7 +32,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // flags and never reset cases to false.
             if (!log.CaseTable.HasColumn(CaseCompletedName))
             {
-                log.CaseTable.AddColumnLater(CaseCompletedName, Model.TypeEnum.Boolean, false, Model.SuperColumnType.Data, displayName: CaseCompletedDisplayName);
+                log.CaseTable.AddColumnLater(CaseCompletedName, Model.TypeEnum.Boolean, false, Model.SuperColumnType.Data, null, null, CaseCompletedDisplayName, Types.DisplayFormatEnum.Unknown);
 
                 foreach (var caseRow in log.CaseView.Rows)
                 {
