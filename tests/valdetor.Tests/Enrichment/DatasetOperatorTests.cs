@@ -1,0 +1,101 @@
+using valdetor.Engine.DatasetOperators;
+using valdetor.Engine.DatasetOperators.Activity;
+using valdetor.Engine.DatasetOperators.Attribute;
+using valdetor.Engine.Enrichment;
+using valdetor.Engine.Enrichment.Operators.Case.GroupByAttribute;
+using valdetor.Engine.EnrichmentAPI;
+using valdetor.Engine.Model;
+using valdetor.Engine.Model.Super;
+using valdetor.Engine.Standards.AccountsPayable;
+using valdetor.Engine.SuperMath;
+using valdetor.Engine.Types;
+
+namespace valdetor.Tests.Enrichment;
+
+public class DatasetOperatorTests
+{
+    private static SuperLog Run(SuperLog log, IEnrichmentOperator op) => op.Execute(log, Guid.Empty, new EnrichmentExecutionSettings());
+
+    [Fact]
+    public void NotebookAddsAnAttributeAndComputesTheDurationBetweenActivities()
+    {
+        var notebook = new ValdetorEnrichmentNotebook { Name = "Durations" };
+        notebook.AddNewOperator(new OperatorCreateAttribute { NewAttributeName = "Region", Source = SourceEnum.Case, DataType = TypeEnum.String });
+        notebook.AddNewOperator(new OperatorTimeDifferenceActivityToActivity
+        {
+            ActivityNameFirst = "Create", ActivityFirstType = EventSelectionType.First,
+            ActivityNameSecond = "Pay", ActivitySecondType = EventSelectionType.Last,
+            DurationType = TimeSpanDurationTypeEnum.Hour, NewAttributeName = "CreateToPay",
+        });
+        var enrichment = new ValdetorEnrichment("Enrichment");
+        enrichment.AddNotebook(notebook);
+
+        var log = enrichment.Execute(EnrichmentNotebookTests.SmallLog(), new EnrichmentExecutionSettings());
+
+        Assert.True(enrichment.Success, enrichment.GetErrorText());
+        Assert.Equal(SourceEnum.Case, log.GetColumn("Region").Source);
+        Assert.Equal(TypeEnum.Single, log.GetColumn("CreateToPay").DataType);
+        Assert.Equal(new object[] { 7f, null }, log.CaseView.Rows.Select(c => c.GetValue("CreateToPay")));
+    }
+
+    [Fact]
+    public void AttributeOperatorTrimsTextAndBlankTextBecomesNull()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        var events = log.CaseView.GetAllEvents().ToArray();
+        events[0].SetValue("Vendor", "  ACME Corp ");
+        events[3].SetValue("Vendor", "   ");
+
+        Run(log, new OperatorTrimAllStringAttributes());
+
+        Assert.Equal("ACME Corp", events[0].GetValue("Vendor"));
+        Assert.Null(events[3].GetValue("Vendor"));
+        Assert.Equal("Create", events[0].Activity);
+    }
+
+    [Fact]
+    public void ActivityOperatorFlagsTheCasesThatContainTheActivity()
+    {
+        var log = Run(EnrichmentNotebookTests.SmallLog(), new OperatorContainsActivity { ActivityName = "Approve", NewAttributeName = "Approved" });
+
+        Assert.Equal(new object[] { true, false }, log.CaseView.Rows.Select(c => c.GetValue("Approved")));
+    }
+
+    [Fact]
+    public void CaseOperatorCountsTheCasesOfEachGroup()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Region", TypeEnum.String, false, SuperColumnType.Data, null, null, "Region", DisplayFormatEnum.Text);
+        log.CaseView.Rows[0].SetValue("Region", "North");
+        log.CaseView.Rows[1].SetValue("Region", "South");
+
+        Run(log, new OperatorGroupCount { AttributeNames = ["Region", "Missing"], NewAttributeName = "CasesInRegion" });
+        Assert.Equal(new object[] { 1L, 1L }, log.CaseView.Rows.Select(c => c.GetValue("CasesInRegion")));
+
+        log.CaseView.Rows[1].SetValue("Region", "North");
+        Run(log, new OperatorGroupCount { AttributeNames = ["Region"], NewAttributeName = "CasesInRegion2" });
+        Assert.Equal(new object[] { 2L, 2L }, log.CaseView.Rows.Select(c => c.GetValue("CasesInRegion2")));
+    }
+
+    [Fact]
+    public void CleanUpOperatorRemovesAnActivityFromEveryCase()
+    {
+        var log = Run(EnrichmentNotebookTests.SmallLog(), new OperatorRemoveActivity { ActitivityName = "Approve" });
+
+        Assert.Equal(new[] { "Create|Pay", "Create|Reject" }, log.CaseView.Rows.Select(c => c.VariantFullString));
+    }
+
+    [Fact]
+    public void AccountsPayableStandardReportsWhatTheLogLacks()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+
+        var info = new StandardAccountsPayable().CheckForStandard(log.CaseView);
+
+        Assert.False(info.StandardCheckOk);
+        Assert.Contains("Doesn't contain InvoiceId", info.Issues);
+        Assert.Contains("Doesn't contain ActivityName", info.Issues);
+        Assert.Contains("Doesn't contain activity: VendorInvoice", info.Issues);
+        Assert.DoesNotContain("Doesn't contain Vendor", info.Issues);
+    }
+}
