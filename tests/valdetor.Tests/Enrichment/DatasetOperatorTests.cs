@@ -39,6 +39,28 @@ public class DatasetOperatorTests
     }
 
     [Fact]
+    public void AttributeWithoutSourceFailsItsBlockAndTheDurationStillRuns()
+    {
+        var notebook = new ValdetorEnrichmentNotebook();
+        notebook.AddNewOperator(new OperatorCreateAttribute { NewAttributeName = "Region", DataType = TypeEnum.String });
+        notebook.AddNewOperator(new OperatorTimeDifferenceActivityToActivity
+        {
+            ActivityNameFirst = "Create", ActivityFirstType = EventSelectionType.First,
+            ActivityNameSecond = "Reject", ActivitySecondType = EventSelectionType.Last,
+            DurationType = TimeSpanDurationTypeEnum.Minute, NewAttributeName = "CreateToReject",
+        });
+        var enrichment = new ValdetorEnrichment("Enrichment");
+        enrichment.AddNotebook(notebook);
+
+        var log = enrichment.Execute(EnrichmentNotebookTests.SmallLog(), new EnrichmentExecutionSettings());
+
+        Assert.Equal(new[] { false, true }, enrichment.ExecuteResults.Select(r => r.Success));
+        Assert.Contains("Source is empty", enrichment.GetErrorText());
+        Assert.False(log.HasColumn("Region"));
+        Assert.Equal(new object[] { null, 180f }, log.CaseView.Rows.Select(c => c.GetValue("CreateToReject")));
+    }
+
+    [Fact]
     public void AttributeOperatorTrimsTextAndBlankTextBecomesNull()
     {
         var log = EnrichmentNotebookTests.SmallLog();

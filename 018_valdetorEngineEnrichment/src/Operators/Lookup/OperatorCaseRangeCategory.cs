@@ -85,7 +85,7 @@ namespace valdetor.Engine.Enrichment.Operators.Lookup
             // An existing column with this name is reused, so running the operator again
             // overwrites labels only on cases that match the current filter.
             if (!log.CaseTable.HasColumn(NewAttributeName))
-                log.CaseTable.AddColumnLater (NewAttributeName, TypeEnum.String, calculationNeeded: false, columnType: SuperColumnType.Derived, referencedColumns: null, parameters: null, label: NewAttributeName, displayFormat: DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater (NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived, null, null, NewAttributeName, DisplayFormatEnum.Text);
 
             foreach(var caseRow in filteredCaseView.Rows)
             { 
