@@ -42,13 +42,13 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         {
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, null,
-                    null, NewAttributeName, DisplayFormatEnum.TimeSpaneDurationHoursMinuteSeconds);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, null,
+                    null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, null,
-                    null, NewAttributeName, DisplayFormatEnum.Float0Decimal);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, null,
+                    null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var row in log.CaseView.Rows)

@@ -219,7 +219,7 @@ namespace valdetor.Engine.Enrichment.Operators.Python
             EnrichmentExecutionSettings executionSettings)
         {
             // create workdir
-            string executionId = executionSettings.ExecutionId;
+            string executionId = executionSettings.ExecutionId.ToString();
             string workdir = executionSettings.GetEnrichmentBlockExecutionDir(enrichmentBlockId);
             Directory.CreateDirectory(workdir);
             // New columns are registered on the log before the input files are written, so they
@@ -397,7 +397,7 @@ if 'event_table' in locals() and not event_table.empty:
             {
                 // PlainText is used when no format is given, and the column name is used when no
                 // display name is given.
-                var format = DisplayFormatEnum.PlainText;
+                var format = DisplayFormatEnum.Text;
                 if (newColumnInfo.Format.HasValue)
                     format = newColumnInfo.Format.Value;
 
@@ -409,11 +409,11 @@ if 'event_table' in locals() and not event_table.empty:
 
                 if (newColumnInfo.Source == SourceEnum.Case)
                     log.CaseTable.AddColumnLater(newColumnInfo.ColumnName, newColumnInfo.DataType, false,
-                        SuperColumnType.CalculatedValue,
+                        SuperColumnType.Derived,
                         null, null, displayName, format);
                 else
                     log.EventTable.AddColumnLater(newColumnInfo.ColumnName, newColumnInfo.DataType, false,
-                        SuperColumnType.CalculatedValue,
+                        SuperColumnType.Derived,
                         null, null, displayName, format);
             }
         }
