@@ -242,13 +242,13 @@ namespace valdetor.Installer
             // the caller's per-item try block and counted there.
             dbService.Database.CopilotAssistants.CreateAsync(
                 copilotAssistantId: offlineAssistant.CopilotAssistantId,
-                tenantId: null,  // valdetor-controlled assistants are not tenant-specific
+                projectId: null,  // valdetor-controlled assistants are not tenant-specific
                 assistantName: offlineAssistant.AssistantName,
                 description: offlineAssistant.Description,
                 model: offlineAssistant.Model,
                 temperature: offlineAssistant.Temperature,
                 systemMessage: offlineAssistant.SystemMessage,
-                visibleToUser: true,
+                isGlobal: true,
                 createdBy: "Offline Import",
                 valdetorControlled: true,
                 assistantTypename: offlineAssistant.AssistantTypename,
@@ -264,13 +264,13 @@ namespace valdetor.Installer
             // DateCreated and DateModified from the package are not passed on; only content, model
             // settings and the parent link are overwritten.
             dbService.Database.CopilotAssistants.Edit(
-                copilotId: offlineAssistant.CopilotAssistantId,
+                copilotAssistantId: offlineAssistant.CopilotAssistantId,
                 assistantName: offlineAssistant.AssistantName,
                 description: offlineAssistant.Description,
                 model: offlineAssistant.Model,
                 temperature: offlineAssistant.Temperature,
-                instructions: offlineAssistant.SystemMessage,
-                visibleToUser: true,
+                systemMessage: offlineAssistant.SystemMessage,
+                isGlobal: true,
                 valdetorControlled: true,
                 assistantTypename: offlineAssistant.AssistantTypename,
                 parentId: offlineAssistant.ParentId
