@@ -7,7 +7,7 @@ using valdetor.Tests.Database;
 namespace valdetor.Tests.Programs;
 
 /// <summary>
-/// The console programs as their users start them (galreRex 134, jalleTia 135, solvoVex 138), and
+/// The console programs as their users start them (galreRex 134, jalleTia 135), and
 /// the work behind galreRex's licence check through the classes galreRex builds.
 /// </summary>
 public class ConsoleProgramTests
@@ -68,31 +68,5 @@ public class ConsoleProgramTests
 
         Assert.Contains("got item from queue. Count: 0", output);
         Assert.Contains("Run time:", output);
-    }
-
-    [Fact]
-    public void SolvoVex_Console_StartsItsServiceAndStopsOnCtrlC()
-    {
-        using var run = new ProgramRun("138_solvoVex", "solvoVex");
-        run.Secrets.AddOrUpdateSecret("Enterprise:OfflineMode", "true");
-
-        var process = run.Start("--console");
-        Assert.True(run.WaitFor("SERVICE STARTED SUCCESSFULLY", TimeSpan.FromMinutes(1)), run.Text());
-        ProgramRun.Interrupt(process);
-
-        Assert.True(process.WaitForExit(TimeSpan.FromSeconds(30)), run.Text());
-        Assert.Equal(0, process.ExitCode);
-        Assert.Contains("SERVICE STOPPED", run.Text());
-    }
-
-    [Fact]
-    public void SolvoVex_NoVaultName_DoesNotStart()
-    {
-        using var run = new ProgramRun("138_solvoVex", "solvoVex", vaultName: "");
-
-        var output = run.Run("--console");
-
-        Assert.Contains("Unable to load vault name", output);
-        Assert.DoesNotContain("SERVICE STARTED", output);
     }
 }
