@@ -335,7 +335,7 @@ public class ActionDomainService
             );
         }
 
-        var tenant = _dbService.Database.Tenants.GetTenantByProjectId(action.ProjectId);
+        var tenant = _dbService.Database.Tenants.GetTenantFromProjectId(action.ProjectId);
         if (tenant == null)
         {
             throw new ArgumentException(
@@ -482,7 +482,7 @@ public class ActionDomainService
 
     public GetActionDto[] GetActionsForProject(Guid projectId)
     {
-        var tblTenant = _dbService.Database.Tenants.GetTenantByProjectId(projectId);
+        var tblTenant = _dbService.Database.Tenants.GetTenantFromProjectId(projectId);
         ArgumentNullException.ThrowIfNull(tblTenant);
 
         // When the tenant has no main time zone setting, times are shown in UTC. This matches the
@@ -700,7 +700,7 @@ public class ActionDomainService
     {
         // The time zone comes from the tenant's MainTimeZone setting with inheritance, so a tenant
         // without its own value uses an inherited one.
-        var tblTenant = _dbService.Database.Tenants.GetTenantByProjectId(action.ProjectId);
+        var tblTenant = _dbService.Database.Tenants.GetTenantFromProjectId(action.ProjectId);
         ArgumentNullException.ThrowIfNull(tblTenant);
 
         var timeZoneName = _dbService.Database.TenantSettings.GetSettingWithInheritance(
@@ -762,7 +762,7 @@ public class ActionDomainService
 
     private void SetTriggerNextRuntime(TblAction action, string localTimeZoneName)
     {
-        var tblTenant = _dbService.Database.Tenants.GetTenantByProjectId(action.ProjectId);
+        var tblTenant = _dbService.Database.Tenants.GetTenantFromProjectId(action.ProjectId);
         ArgumentNullException.ThrowIfNull(tblTenant);
 
         Log.Information(

@@ -49,7 +49,7 @@ namespace valdetor.AutomatedActions.Helpers
                 FrequencyType.Hourly => typeof(HourlyScheduler),
                 FrequencyType.Daily => typeof(DailyScheduler),
                 FrequencyType.Monthly => typeof(MonthlyScheduler),
-                FrequencyType.Minute => typeof(MinuteScheduler),
+                FrequencyType.Minutely => typeof(MinuteScheduler),
                 _ => throw new InvalidOperationException($"Couldn't get a scheduler type from frequency type value '{frequencyType}'"),
             };
         }
@@ -62,7 +62,7 @@ namespace valdetor.AutomatedActions.Helpers
                 ActionTriggerType.HourlyScheduler => FrequencyType.Hourly,
                 ActionTriggerType.DailyScheduler => FrequencyType.Daily,
                 ActionTriggerType.MonthlyScheduler => FrequencyType.Monthly,
-                ActionTriggerType.MinuteScheduler => FrequencyType.Minute,
+                ActionTriggerType.MinuteScheduler => FrequencyType.Minutely,
                 _ => throw new InvalidOperationException($"Couldn't get a value of type '{nameof(FrequencyType)}' from the value '{actionTriggerType}' of type '{nameof(ActionTriggerType)}'"),
             };
         }
