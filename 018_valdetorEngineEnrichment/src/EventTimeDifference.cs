@@ -45,7 +45,7 @@ namespace valdetor.Engine.Enrichment
 				return log;
 			}
 			// The two source columns are passed as dependencies of the new calculated column.
-			log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, new string[] { AttributeNameFirst, AttributeNameLast }, null, NewAttributeName, Types.DisplayFormatEnum.TimeSpan);
+			log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, new string[] { AttributeNameFirst, AttributeNameLast }, null, NewAttributeName, Types.DisplayFormatEnum.TimeSpan);
 
 			foreach (var caseRow in log.CaseView.GetAllEvents())
 			{

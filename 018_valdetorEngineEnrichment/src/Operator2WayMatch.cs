@@ -90,7 +90,7 @@ namespace valdetor.Engine.Enrichment
             // existing column instead of failing on a duplicate name.
             if ( ! log.CaseTable.HasColumn(NewAttributeName))
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.Boolean, false, valdetor.Engine.Model.SuperColumnType.Derived, null, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
+                log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.Boolean, false, valdetor.Engine.Model.SuperColumnType.Calculated, null, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
             }
 
             // A null difference name turns off the difference column entirely; only the boolean
@@ -99,7 +99,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if ( ! log.CaseTable.HasColumn(NewAttributeDifferenceName))
                 {
-                    log.CaseTable.AddColumnLater(NewAttributeDifferenceName, valdetor.Engine.Model.TypeEnum.Double, false, valdetor.Engine.Model.SuperColumnType.Derived, null, null, NewAttributeDifferenceName, valdetor.Engine.Types.DisplayFormatEnum.Number);
+                    log.CaseTable.AddColumnLater(NewAttributeDifferenceName, valdetor.Engine.Model.TypeEnum.Double, false, valdetor.Engine.Model.SuperColumnType.Calculated, null, null, NewAttributeDifferenceName, valdetor.Engine.Types.DisplayFormatEnum.Number);
                 }
             }
 

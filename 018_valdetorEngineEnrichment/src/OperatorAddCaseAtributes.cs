@@ -88,7 +88,7 @@ namespace valdetor.Engine.Enrichment
             // was derived from.
             if ( ! log.HasColumn(NewAttributeName))
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, resultType, false, Model.SuperColumnType.Derived, AttributeNames, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Number);
+                log.CaseTable.AddColumnLater(NewAttributeName, resultType, false, Model.SuperColumnType.Calculated, AttributeNames, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Number);
             }
 
             SuperCaseView caseView = log.CaseView;

@@ -70,11 +70,11 @@ namespace valdetor.Engine.Enrichment
             {
                 // The new attribute goes into the same table as the source attribute, so a case
                 // attribute yields a case label and an event attribute yields an event label.
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived, null, null, NewAttributeName, DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Calculated, null, null, NewAttributeName, DisplayFormatEnum.Text);
             }
             else
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived, null, null, NewAttributeName, DisplayFormatEnum.Text);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Calculated, null, null, NewAttributeName, DisplayFormatEnum.Text);
             }
             switch (column.DataType)
             {

@@ -53,7 +53,7 @@ namespace valdetor.Engine.Enrichment
             // case set to false, so a later hit only has to switch it to true.
             if (log.CaseTable.HasColumn(RuleGroupName) == false)
             {
-                log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null,
+                log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null,
                     RuleGroupName, DisplayFormatEnum.YesNo);
 
                 foreach (var c in log.CaseView.Rows)
@@ -70,7 +70,7 @@ namespace valdetor.Engine.Enrichment
                 string columnName = RuleGroupName + ": " + activityName;
                 if (log.CaseTable.HasColumn(columnName) == false)
                 {
-                    log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null,
+                    log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null,
                         columnName, DisplayFormatEnum.YesNo);
 
                     foreach (var c in log.CaseView.Rows)

@@ -49,7 +49,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (log.CaseTable.HasColumn(RuleName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, RuleName, DisplayFormatEnum.YesNo);
+                    log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleName, DisplayFormatEnum.YesNo);
 
                     foreach (var c in log.CaseView.Rows)
                     {
@@ -62,7 +62,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (log.CaseTable.HasColumn(RuleGroupName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, RuleGroupName, DisplayFormatEnum.YesNo);
+                    log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleGroupName, DisplayFormatEnum.YesNo);
 
                     foreach (var c in log.CaseView.Rows)
                     {

@@ -83,7 +83,7 @@ namespace valdetor.Engine.Enrichment
                     {
                         if (log.CaseTable.HasColumn(column) == false)
                         {
-                            log.CaseTable.AddColumnLater(column, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, column, DisplayFormatEnum.YesNo);
+                            log.CaseTable.AddColumnLater(column, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, column, DisplayFormatEnum.YesNo);
                             foreach (var c in log.CaseView.Rows)
                             {
                                 c.SetValue(column, false);
@@ -101,7 +101,7 @@ namespace valdetor.Engine.Enrichment
                     {
                         if (log.CaseTable.HasColumn(name) == false)
                         {
-                            log.CaseTable.AddColumnLater(name, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, name, DisplayFormatEnum.YesNo);
+                            log.CaseTable.AddColumnLater(name, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, name, DisplayFormatEnum.YesNo);
                             foreach (var c in log.CaseView.Rows)
                             {
                                 c.SetValue(name, false);

@@ -56,7 +56,7 @@ namespace valdetor.Engine.Enrichment
 
             if (log.CaseTable.HasColumn(RuleName) == false)
             {
-                log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, RuleName, DisplayFormatEnum.YesNo);
+                log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleName, DisplayFormatEnum.YesNo);
                 foreach (var c in log.CaseView.Rows)
                 {
                     c.SetValue(RuleName, false);

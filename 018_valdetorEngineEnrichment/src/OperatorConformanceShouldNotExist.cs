@@ -39,7 +39,7 @@ namespace valdetor.Engine.Enrichment
 			// same group name stay true.
 			if (!log.CaseTable.HasColumn(RuleGroupName))
 			{
-				log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, RuleGroupName, DisplayFormatEnum.TrueFalse);
+				log.CaseTable.AddColumnLater(RuleGroupName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleGroupName, DisplayFormatEnum.TrueFalse);
 				foreach (var caseRow in log.CaseView.Rows)
 				{
 					caseRow.SetValue(RuleGroupName, false);
@@ -50,7 +50,7 @@ namespace valdetor.Engine.Enrichment
 				var columnName = RuleGroupName + ": " + activity;
 				if (!log.CaseTable.HasColumn(columnName))
 				{
-					log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, columnName, DisplayFormatEnum.TrueFalse);
+					log.CaseTable.AddColumnLater(columnName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, columnName, DisplayFormatEnum.TrueFalse);
 					foreach (var caseRow in log.CaseView.Rows)
 					{
 						caseRow.SetValue(columnName, false);

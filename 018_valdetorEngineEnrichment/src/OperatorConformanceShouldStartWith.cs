@@ -44,7 +44,7 @@ namespace valdetor.Engine.Enrichment
 
 			if (!log.CaseTable.HasColumn(RuleName))
 			{
-				log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, null, RuleName, DisplayFormatEnum.TrueFalse);
+				log.CaseTable.AddColumnLater(RuleName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, null, RuleName, DisplayFormatEnum.TrueFalse);
 				foreach (var caseRow in log.CaseView.Rows)
 				{
 					caseRow.SetValue(RuleName, false);

@@ -52,7 +52,7 @@ namespace valdetor.Engine.Enrichment
                 {
                     // The new column is only added when missing, so running the step again writes
                     // into the existing column instead of creating a duplicate.
-                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived,
+                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Calculated,
                         new[] { ColumnName }, null, NewAttributeName, column.DisplayFormat);
                 }
                 foreach (var c in log.CaseView.Rows)
@@ -72,7 +72,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (!log.EventTable.HasColumn(NewAttributeName))
                 {
-                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived,
+                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Calculated,
                         new[] { ColumnName }, null, NewAttributeName, column.DisplayFormat);
                 }
                 foreach (var e in log.CaseView.GetAllEvents())

@@ -49,7 +49,7 @@ namespace valdetor.Engine.Enrichment
 
 			if (!log.EventTable.HasColumn(DefaultExpectedOrderColumnName))
 			{
-				log.EventTable.AddColumnLater(DefaultExpectedOrderColumnName, TypeEnum.Int32, false, SuperColumnType.Derived, null, null, DefaultExpectedOrderColumnName, Types.DisplayFormatEnum.Number);
+				log.EventTable.AddColumnLater(DefaultExpectedOrderColumnName, TypeEnum.Int32, false, SuperColumnType.Calculated, null, null, DefaultExpectedOrderColumnName, Types.DisplayFormatEnum.Number);
 			}
 
 			log.EventTable.ExpectedOrderColumnName = DefaultExpectedOrderColumnName;

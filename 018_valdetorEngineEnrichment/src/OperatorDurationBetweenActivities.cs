@@ -157,7 +157,7 @@ namespace valdetor.Engine.Enrichment
 
             // The two activity names are recorded as the source of the new attribute, and a
             // sentinel name is recorded as it stands.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated,
                 new string[] { "ActivityTime" }, new string[] { FirstActivityName, SecondActivityName }, NewAttributeName,
                 DisplayFormatEnum.TimeSpan);
 
@@ -214,7 +214,7 @@ namespace valdetor.Engine.Enrichment
 
             // Build array of source attributes for lineage tracking
             var allActivityNames = FirstActivityNames.Concat(SecondActivityNames).ToArray();
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated,
                 new string[] { "ActivityTime" }, allActivityNames, NewAttributeName,
                 DisplayFormatEnum.TimeSpan);
 
@@ -492,14 +492,14 @@ namespace valdetor.Engine.Enrichment
             var list = new List<TimeSpan>();
             var list2 = new List<SuperCaseRow>();
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived,
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated,
                 new string[] { "ActivityTime" }, new string[] { FirstActivityName, SecondActivityName }, NewAttributeName,
                 DisplayFormatEnum.TimeSpan);
 
             // The category attribute name comes from the duration name, so a duration attribute
             // "Lead" gives "Lead - Category".
             var newCategoryColumnName = NewAttributeName + " - Category";
-            log.CaseTable.AddColumnLater(newCategoryColumnName, TypeEnum.String, false, SuperColumnType.Derived,
+            log.CaseTable.AddColumnLater(newCategoryColumnName, TypeEnum.String, false, SuperColumnType.Calculated,
                 new string[] { "ActivityTime" }, new string[] { FirstActivityName, SecondActivityName }, newCategoryColumnName,
                 DisplayFormatEnum.TimeSpan);
 

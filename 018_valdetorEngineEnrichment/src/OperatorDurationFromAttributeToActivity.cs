@@ -140,11 +140,11 @@ namespace valdetor.Engine.Enrichment
             }
             else if (AllowFractionalPeriods)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.Derived, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number2);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.Calculated, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number2);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.Derived, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.Calculated, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var row in filteredCaseView.Rows)

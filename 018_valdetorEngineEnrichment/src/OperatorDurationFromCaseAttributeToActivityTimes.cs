@@ -131,11 +131,11 @@ namespace valdetor.Engine.Enrichment
             }
             else if (AllowFractionalPeriods)
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.Derived, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number2);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, Model.SuperColumnType.Calculated, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number2);
             }
             else
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.Derived, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, Model.SuperColumnType.Calculated, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Number);
             }
 
             foreach (var row in filteredCaseView.Rows)

@@ -78,7 +78,7 @@ namespace valdetor.Engine.Enrichment
             // Create the new cases attribute we are going to create
             if (!log.HasColumn(NewAttributeName))
             {
-                var newColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, Hidden, SuperColumnType.Derived, null, null,
+                var newColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, Hidden, SuperColumnType.Calculated, null, null,
                     this.NewAttributeDisplayName, this.DisplayFormat);
 
                 // Check for error and throw if we had one.

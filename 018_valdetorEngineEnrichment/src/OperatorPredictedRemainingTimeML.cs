@@ -176,17 +176,17 @@ namespace valdetor.Engine.Enrichment
             if (!log.CaseTable.HasColumn(NewAttributeName))
             {
                 // The column is only queued here. Rows are filled further down through SetValue.
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, new[] { "ActivityTime" }, null, "Predicted Remaining Time", Types.DisplayFormatEnum.TimeSpan);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, new[] { "ActivityTime" }, null, "Predicted Remaining Time", Types.DisplayFormatEnum.TimeSpan);
             }
 
             if (!log.CaseTable.HasColumn(PredictedEndTimeAttributeName))
             {
-                log.CaseTable.AddColumnLater(PredictedEndTimeAttributeName, TypeEnum.DateTime, false, SuperColumnType.Derived, new[] { "ActivityTime" }, null, "Predicted End Time", Types.DisplayFormatEnum.DateAndTime);
+                log.CaseTable.AddColumnLater(PredictedEndTimeAttributeName, TypeEnum.DateTime, false, SuperColumnType.Calculated, new[] { "ActivityTime" }, null, "Predicted End Time", Types.DisplayFormatEnum.DateAndTime);
             }
 
             if (IncludeConfidence && !log.CaseTable.HasColumn(ConfidenceAttributeName))
             {
-                log.CaseTable.AddColumnLater(ConfidenceAttributeName, TypeEnum.Double, false, SuperColumnType.Derived, null, null, "Prediction Confidence (R-squared)", Types.DisplayFormatEnum.Percentage);
+                log.CaseTable.AddColumnLater(ConfidenceAttributeName, TypeEnum.Double, false, SuperColumnType.Calculated, null, null, "Prediction Confidence (R-squared)", Types.DisplayFormatEnum.Percentage);
             }
 
             // ===== Activity prediction mode =====
@@ -800,12 +800,12 @@ namespace valdetor.Engine.Enrichment
             // Ensure output columns exist
             if (!log.CaseTable.HasColumn(likelihoodAttrName))
             {
-                log.CaseTable.AddColumnLater(likelihoodAttrName, TypeEnum.Double, false, SuperColumnType.Derived, null, null, $"Probability of '{TargetActivityName}' occurring", Types.DisplayFormatEnum.Percentage);
+                log.CaseTable.AddColumnLater(likelihoodAttrName, TypeEnum.Double, false, SuperColumnType.Calculated, null, null, $"Probability of '{TargetActivityName}' occurring", Types.DisplayFormatEnum.Percentage);
             }
 
             if (!log.CaseTable.HasColumn(timeAttrName))
             {
-                log.CaseTable.AddColumnLater(timeAttrName, TypeEnum.Double, false, SuperColumnType.Derived, null, null, $"Predicted hours until '{TargetActivityName}'", Types.DisplayFormatEnum.Number2);
+                log.CaseTable.AddColumnLater(timeAttrName, TypeEnum.Double, false, SuperColumnType.Calculated, null, null, $"Predicted hours until '{TargetActivityName}'", Types.DisplayFormatEnum.Number2);
             }
 
             // Load classifier model

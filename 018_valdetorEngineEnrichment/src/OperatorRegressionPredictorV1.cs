@@ -72,18 +72,18 @@ namespace valdetor.Engine.Enrichment
             }
             if (!log.CaseTable.HasColumn(NewAttributeName))
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Derived, InputAttributeNames, null, NewAttributeName, DisplayFormatEnum.Number);
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Double, false, SuperColumnType.Calculated, InputAttributeNames, null, NewAttributeName, DisplayFormatEnum.Number);
             }
             var confidenceColumnName = NewAttributeName + " - Confidence";
             if (!log.CaseTable.HasColumn(confidenceColumnName))
             {
-                log.CaseTable.AddColumnLater(confidenceColumnName, TypeEnum.Double, false, SuperColumnType.Derived, InputAttributeNames, null, confidenceColumnName, DisplayFormatEnum.Number);
+                log.CaseTable.AddColumnLater(confidenceColumnName, TypeEnum.Double, false, SuperColumnType.Calculated, InputAttributeNames, null, confidenceColumnName, DisplayFormatEnum.Number);
             }
             // A text column is always added so a prediction that used no model can save the algorithm name.
             var algorithmColumnName = NewAttributeName + " - Algorithm";
             if (!log.CaseTable.HasColumn(algorithmColumnName))
             {
-                log.CaseTable.AddColumnLater(algorithmColumnName, TypeEnum.String, false, SuperColumnType.Derived, InputAttributeNames, null, algorithmColumnName, DisplayFormatEnum.Unknown);
+                log.CaseTable.AddColumnLater(algorithmColumnName, TypeEnum.String, false, SuperColumnType.Calculated, InputAttributeNames, null, algorithmColumnName, DisplayFormatEnum.Unknown);
             }
             var caseView = log.CaseView;
             if (FilterList != null)

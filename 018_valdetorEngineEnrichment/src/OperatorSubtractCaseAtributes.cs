@@ -118,7 +118,7 @@ namespace valdetor.Engine.Enrichment
             {
                 // The display format is taken from the first column, so the difference shows like
                 // the value it was subtracted from.
-                log.CaseTable.AddColumnLater(NewAttributeName, resultType, false, Model.SuperColumnType.Derived, new string[] {ColumnName, MinusColumnName}, null, 
+                log.CaseTable.AddColumnLater(NewAttributeName, resultType, false, Model.SuperColumnType.Calculated, new string[] {ColumnName, MinusColumnName}, null, 
                     NewAttributeName, column1.DisplayFormat);
             }
 

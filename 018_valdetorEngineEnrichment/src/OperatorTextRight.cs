@@ -53,7 +53,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (!log.CaseTable.HasColumn(NewAttributeName))
                 {
-                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived,
+                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Calculated,
                         new[] { ColumnName }, null, NewAttributeName, column.DisplayFormat);
                 }
                 foreach (var c in log.CaseView.Rows)
@@ -82,7 +82,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (!log.EventTable.HasColumn(NewAttributeName))
                 {
-                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived,
+                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Calculated,
                         new[] { ColumnName }, null, NewAttributeName, column.DisplayFormat);
                 }
                 foreach (var e in log.CaseView.GetAllEvents())

@@ -78,7 +78,7 @@ public class OperatorTwoActivityChanges : IEnrichmentOperator
 				{
 					continue;
 				}
-				log.CaseTable.AddColumnLater(text, TypeEnum.String, false, SuperColumnType.Derived, null, null, text, DisplayFormatEnum.Unknown);
+				log.CaseTable.AddColumnLater(text, TypeEnum.String, false, SuperColumnType.Calculated, null, null, text, DisplayFormatEnum.Unknown);
 				foreach (SuperCaseRow row in log.CaseView.Rows)
 				{
 					dynamic eventValue = row.GetEventValue(eventColumnName, Activity1, Activity1Selection);

@@ -29,7 +29,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
 			ArgumentNullException.ThrowIfNull(NewAttributeName, nameof(NewAttributeName));
 			ArgumentNullException.ThrowIfNull(ActivityName, nameof(ActivityName));
 
-			log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, new string[] { ActivityName }, NewAttributeName, DisplayFormatEnum.YesNo);
+			log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, new string[] { ActivityName }, NewAttributeName, DisplayFormatEnum.YesNo);
 			foreach (var row in log.CaseView.Rows)
 			{
 				// Comparison is exact and case-sensitive string equality; a case with no events

@@ -29,7 +29,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
 			ArgumentNullException.ThrowIfNull(ActivityNames, nameof(ActivityNames));
 
 			// All listed activity names are passed along with the column, not just the first.
-			log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, ActivityNames, NewAttributeName, DisplayFormatEnum.YesNo);
+			log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, ActivityNames, NewAttributeName, DisplayFormatEnum.YesNo);
 			foreach (var row in log.CaseView.Rows)
 			{
 				// Duplicates in ActivityNames do not change the result; matching is exact string

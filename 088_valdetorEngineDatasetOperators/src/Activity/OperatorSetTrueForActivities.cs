@@ -29,7 +29,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
 
 			// The column goes on the event table, unlike the case-level operators, so
 			// IsAlreadyCalculated checks EventTable.
-			log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, ActivityNames, NewAttributeName, DisplayFormatEnum.YesNo);
+			log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, ActivityNames, NewAttributeName, DisplayFormatEnum.YesNo);
 			// Only events reached through CaseView rows are set, so events outside the case view
 			// are not written.
 			foreach (var logCase in log.CaseView.Rows)

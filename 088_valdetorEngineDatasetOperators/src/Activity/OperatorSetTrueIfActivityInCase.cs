@@ -28,7 +28,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
 			ArgumentNullException.ThrowIfNull(ActivityNames, nameof(ActivityNames));
 
 			// create an attribute in the case table
-			log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, null, ActivityNames, NewAttributeName, DisplayFormatEnum.YesNo);
+			log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Calculated, null, ActivityNames, NewAttributeName, DisplayFormatEnum.YesNo);
 			foreach (var logCase in log.CaseView.Rows)
 			{
 				// Starts false so a case with no events, or no matching event, is stored as false.

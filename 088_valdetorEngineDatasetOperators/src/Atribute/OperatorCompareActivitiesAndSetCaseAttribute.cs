@@ -48,7 +48,7 @@ namespace valdetor.Engine.DatasetOperators.Atribute
 
             // The new column is described by its own name; NewAttributeDescription is not used
             // here.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Unknown);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Calculated, new string[] { AttributeName }, null, NewAttributeName, DisplayFormatEnum.Unknown);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

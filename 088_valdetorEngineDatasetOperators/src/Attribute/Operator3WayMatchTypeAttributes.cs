@@ -88,12 +88,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 ActivityReceive,
                 ActivityInvoice
             };
-            log.CaseTable.AddColumnLater(NewAttributeNamePriceType, TypeEnum.String, false, SuperColumnType.Derived
+            log.CaseTable.AddColumnLater(NewAttributeNamePriceType, TypeEnum.String, false, SuperColumnType.Calculated
                   , new string[] { ValueAttributeName }
                   , TargetColumes
                   , NewAttributeNamePriceType, DisplayFormatEnum.Unknown);
 
-            log.CaseTable.AddColumnLater(NewAttributeNamePriceDifference, TypeEnum.Double, false, SuperColumnType.Derived
+            log.CaseTable.AddColumnLater(NewAttributeNamePriceDifference, TypeEnum.Double, false, SuperColumnType.Calculated
                   , new string[] { ValueAttributeName }
                   , TargetColumes
                   , NewAttributeNamePriceDifference, DisplayFormatEnum.Unknown);
@@ -102,11 +102,11 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // type name fails with the price columns pending.
             if (NewAttributeNameQuantityType == null)
                 throw new ArgumentNullException(nameof(NewAttributeNameQuantityType));
-            log.CaseTable.AddColumnLater(NewAttributeNameQuantityType, TypeEnum.String, false, SuperColumnType.Derived
+            log.CaseTable.AddColumnLater(NewAttributeNameQuantityType, TypeEnum.String, false, SuperColumnType.Calculated
                     , new string[] { QuantityAttributeName }
                     , TargetColumes
                     , NewAttributeNameQuantityType, DisplayFormatEnum.Unknown);
-            log.CaseTable.AddColumnLater(NewAttributeNameQuantityDifference, TypeEnum.Double, false, SuperColumnType.Derived
+            log.CaseTable.AddColumnLater(NewAttributeNameQuantityDifference, TypeEnum.Double, false, SuperColumnType.Calculated
                  , new string[] { QuantityAttributeName }
                  , TargetColumes
                  , NewAttributeNameQuantityDifference, DisplayFormatEnum.Unknown);

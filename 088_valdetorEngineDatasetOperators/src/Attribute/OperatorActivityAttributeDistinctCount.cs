@@ -39,7 +39,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (NewAttributeName == null)
                 throw new ArgumentNullException(nameof(NewAttributeName));
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Derived
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Calculated
                   , new string[] { ActivityAttributeName }
                   , null
                   , NewAttributeName, DisplayFormatEnum.Number);

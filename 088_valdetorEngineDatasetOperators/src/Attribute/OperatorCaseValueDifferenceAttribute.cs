@@ -39,7 +39,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // Add new column to the CaseTable
             var newColumn = log.CaseTable
-                .AddColumnLater(NewAttributeName, valueColumn.DataType, false, SuperColumnType.Derived, new[] { ValueAttributeName }, Activities, NewAttributeName, valueColumn.DisplayFormat);
+                .AddColumnLater(NewAttributeName, valueColumn.DataType, false, SuperColumnType.Calculated, new[] { ValueAttributeName }, Activities, NewAttributeName, valueColumn.DisplayFormat);
             newColumn.Description = NewAttributeDescription;
 
             // Iterate through CaseView rows

@@ -38,7 +38,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // Add new column to the CaseTable
             var newColumn = log.CaseTable
-                .AddColumnLater(NewAttributeName, valueColumn.DataType, false, SuperColumnType.Derived, new[] { ValueAttributeName }, null, NewAttributeName, valueColumn.DisplayFormat);
+                .AddColumnLater(NewAttributeName, valueColumn.DataType, false, SuperColumnType.Calculated, new[] { ValueAttributeName }, null, NewAttributeName, valueColumn.DisplayFormat);
             newColumn.Description = NewAttributeDescription;
 
             // Iterate through CaseView rows

@@ -67,14 +67,14 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // EventTable.
             if (resultColumn.Source == SourceEnum.Case)
             {
-                var newColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, [Operator1ColumnName, Operator2ColumnName, ResultColumnName], null, NewAttributeName, DisplayFormatEnum.Number2);
+                var newColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, [Operator1ColumnName, Operator2ColumnName, ResultColumnName], null, NewAttributeName, DisplayFormatEnum.Number2);
                 // CaseOperation iterates only CaseView rows, so cases filtered out of the view get
                 // no value.
                 this.CaseOperation(log, operator1Column, operator2Column, resultColumn);
             }
             else
             {
-                var newColumn = log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, [Operator1ColumnName, Operator2ColumnName, ResultColumnName], null, NewAttributeName, DisplayFormatEnum.Number2);
+                var newColumn = log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, [Operator1ColumnName, Operator2ColumnName, ResultColumnName], null, NewAttributeName, DisplayFormatEnum.Number2);
                 this.EventOperation(log, operator1Column, operator2Column, resultColumn);
             }
 

@@ -36,7 +36,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 throw new ArgumentException(this.ActivityAttributeName + " is no a valid Activity attribute");
             }
 
-            var newColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Derived, new[] { ActivityAttributeName }, null, NewAttributeName, DisplayFormatEnum.Text);
+            var newColumn = log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.String, false, SuperColumnType.Calculated, new[] { ActivityAttributeName }, null, NewAttributeName, DisplayFormatEnum.Text);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -44,7 +44,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 return log;
             }
 
-            log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, null, null, NewAttributeName, DisplayFormatEnum.Number2);
+            log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, null, null, NewAttributeName, DisplayFormatEnum.Number2);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -33,7 +33,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             if (!log.CaseTable.HasColumn(IsFullyPostedColumnName))
                 return log;
 
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, new[] { IsFullyPostedColumnName }, null, NewAttributeName, DisplayFormatEnum.YesNo);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Calculated, new[] { IsFullyPostedColumnName }, null, NewAttributeName, DisplayFormatEnum.YesNo);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -36,7 +36,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The new column takes its type and display format from AttributeSelect, and lists
             // both inputs as its sources.
-            log.CaseTable.AddColumnLater (this.NewAttributeName, columnSelect.DataType, false, SuperColumnType.Derived, new string[] { this.AttributeTrue, this.AttributeSelect }, null, this.NewAttributeName, columnSelect.DisplayFormat);
+            log.CaseTable.AddColumnLater (this.NewAttributeName, columnSelect.DataType, false, SuperColumnType.Calculated, new string[] { this.AttributeTrue, this.AttributeSelect }, null, this.NewAttributeName, columnSelect.DisplayFormat);
 
             foreach (var caseRow in log.CaseView.Rows)
             {

@@ -64,7 +64,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             var selectedColumn = log.CaseTable.GetColumn(this.Attribute.Name);
 
             // Source and display name come from the attribute's DisplayName, not its Name.
-            log.CaseTable.AddColumnLater(this.NewAttributeName, selectedColumn.DataType, false, SuperColumnType.Derived, new string[] { this.Attribute.DisplayName }, null, this.Attribute.DisplayName, this.Attribute.DisplayFormat);
+            log.CaseTable.AddColumnLater(this.NewAttributeName, selectedColumn.DataType, false, SuperColumnType.Calculated, new string[] { this.Attribute.DisplayName }, null, this.Attribute.DisplayName, this.Attribute.DisplayFormat);
 
             foreach (var caseRow in rows)
             {

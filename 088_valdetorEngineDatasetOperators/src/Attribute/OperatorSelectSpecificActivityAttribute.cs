@@ -42,7 +42,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The activity name is recorded as a source as well as the attribute, so the column
             // lists both.
-            log.CaseTable.AddColumnLater(this.NewAttributeName, selectedColumn.DataType, false, SuperColumnType.Derived, new string[] { this.ActivityAttributeName }, new string[] { this.ActivityName }, this.NewAttributeName, selectedColumn.DisplayFormat);
+            log.CaseTable.AddColumnLater(this.NewAttributeName, selectedColumn.DataType, false, SuperColumnType.Calculated, new string[] { this.ActivityAttributeName }, new string[] { this.ActivityName }, this.NewAttributeName, selectedColumn.DisplayFormat);
 
             foreach (var caseRow in cases)
             {

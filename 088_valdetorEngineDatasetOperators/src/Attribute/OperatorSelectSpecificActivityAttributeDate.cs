@@ -53,7 +53,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The case column keeps the DateTime type and display format of the event column,
             // though the time part is cut off.
-            log.CaseTable.AddColumnLater(this.NewAttributeName, column.DataType, false, SuperColumnType.Derived, new string[] { this.ActivityAttributeName }, new string[] { this.ActivityName }, this.NewAttributeName, column.DisplayFormat);
+            log.CaseTable.AddColumnLater(this.NewAttributeName, column.DataType, false, SuperColumnType.Calculated, new string[] { this.ActivityAttributeName }, new string[] { this.ActivityName }, this.NewAttributeName, column.DisplayFormat);
 
             foreach (var caseRow in cases)
             {

@@ -65,7 +65,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             var selectedColumn = log.EventTable.GetColumn(this.ActivityAttributeName);
 
-            log.CaseTable.AddColumnLater(this.NewAttributeName, selectedColumn.DataType, false, SuperColumnType.Derived, new string[] { this.ActivityAttributeName }, new string[] { this.ActivityName }, this.NewAttributeName, selectedColumn.DisplayFormat);
+            log.CaseTable.AddColumnLater(this.NewAttributeName, selectedColumn.DataType, false, SuperColumnType.Calculated, new string[] { this.ActivityAttributeName }, new string[] { this.ActivityName }, this.NewAttributeName, selectedColumn.DisplayFormat);
 
             foreach (var caseRow in cases)
             {

@@ -69,7 +69,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
             else
             {
-                log.EventTable.AddColumnLater("ExpectedOrder", TypeEnum.Int32, false, SuperColumnType.Derived, null, null, "ExpectedOrder", DisplayFormatEnum.Number);
+                log.EventTable.AddColumnLater("ExpectedOrder", TypeEnum.Int32, false, SuperColumnType.Calculated, null, null, "ExpectedOrder", DisplayFormatEnum.Number);
             }
             // The name is set on the table before the loop, which reads it back for every event.
             log.EventTable.ExpectedOrderColumnName = "ExpectedOrder";

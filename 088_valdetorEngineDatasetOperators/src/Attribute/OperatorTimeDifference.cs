@@ -54,17 +54,17 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // fractions are allowed, otherwise Integer.
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, new[] { AttributeNameFirst, AttributeNameLast },
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
                     null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else if (AllowFractionalPeriods)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, new[] { AttributeNameFirst, AttributeNameLast },
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
                     null, NewAttributeName, DisplayFormatEnum.Number2);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Derived, new[] { AttributeNameFirst, AttributeNameLast },
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Int32, false, SuperColumnType.Calculated, new[] { AttributeNameFirst, AttributeNameLast },
                     null, NewAttributeName, DisplayFormatEnum.Number);
             }
 

@@ -37,12 +37,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         {
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, null,
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, null,
                     null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, null,
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, null,
                     null, NewAttributeName, DisplayFormatEnum.Number);
             }
 

@@ -42,12 +42,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, new []{AttributeName},
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, new []{AttributeName},
                     null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else
             {
-                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, new[] { AttributeName },
+                log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, new[] { AttributeName },
                     null, NewAttributeName, DisplayFormatEnum.Number2);
             }
 

@@ -42,12 +42,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         {
             if (DurationType == TimeSpanDurationTypeEnum.TimeSpan)
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, null,
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, null,
                     null, NewAttributeName, DisplayFormatEnum.TimeSpan);
             }
             else
             {
-                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived, null,
+                log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated, null,
                     null, NewAttributeName, DisplayFormatEnum.Number);
             }
 

@@ -409,11 +409,11 @@ if 'event_table' in locals() and not event_table.empty:
 
                 if (newColumnInfo.Source == SourceEnum.Case)
                     log.CaseTable.AddColumnLater(newColumnInfo.ColumnName, newColumnInfo.DataType, false,
-                        SuperColumnType.Derived,
+                        SuperColumnType.Calculated,
                         null, null, displayName, format);
                 else
                     log.EventTable.AddColumnLater(newColumnInfo.ColumnName, newColumnInfo.DataType, false,
-                        SuperColumnType.Derived,
+                        SuperColumnType.Calculated,
                         null, null, displayName, format);
             }
         }

@@ -94,7 +94,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Attribute
                 // The output column is only added when absent, so running the step again reuses
                 // and overwrites the existing column instead of failing on a duplicate name.
                 if (!log.HasColumn(NewAttributeName))
-                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived,
+                    log.EventTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated,
                     new string[] { AttributeName, CurrencyAttributeName }, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 
                 // Event attributes are written per event across all cases, while the else branch
@@ -127,7 +127,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Attribute
                     throw new ArgumentException($"{AttributeName} is not a valid DataType: {currentColumn.DataType}");
 
                 if (!log.HasColumn(NewAttributeName))
-                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Derived,
+                    log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Single, false, SuperColumnType.Calculated,
                     new string[] { AttributeName, CurrencyAttributeName }, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 
                 foreach (SuperCaseRow superCaseRow in log.CaseView.Rows)

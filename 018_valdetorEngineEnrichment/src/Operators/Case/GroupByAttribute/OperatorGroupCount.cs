@@ -41,7 +41,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.GroupByAttribute
 
             // The column is added before the attribute names are checked. If none of the names
             // exist, every case falls into a single group and receives the total case count.
-            log.CaseTable.AddColumnLater(this.NewAttributeName, TypeEnum.Int64, false, SuperColumnType.Derived, this.AttributeNames, null, this.NewAttributeName, DisplayFormatEnum.Number);
+            log.CaseTable.AddColumnLater(this.NewAttributeName, TypeEnum.Int64, false, SuperColumnType.Calculated, this.AttributeNames, null, this.NewAttributeName, DisplayFormatEnum.Number);
 
             var validAttributeNames = new List<string>();
             if (this.AttributeNames != null)

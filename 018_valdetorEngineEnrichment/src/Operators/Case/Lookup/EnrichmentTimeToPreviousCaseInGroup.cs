@@ -67,8 +67,8 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Lookup
             // column already exists, the companion column is assumed to exist too.
             if (!log.CaseTable.HasColumn(this.NewAttributeName))
             {
-                log.CaseTable.AddColumnLater (NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Derived, null, null, NewAttributeName, DisplayFormatEnum.CaseDuration);
-                log.CaseTable.AddColumnLater(CaseIdAttribute, TypeEnum.String, false, SuperColumnType.Derived, null, null, CaseIdAttribute, DisplayFormatEnum.Text);
+                log.CaseTable.AddColumnLater (NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, null, null, NewAttributeName, DisplayFormatEnum.CaseDuration);
+                log.CaseTable.AddColumnLater(CaseIdAttribute, TypeEnum.String, false, SuperColumnType.Calculated, null, null, CaseIdAttribute, DisplayFormatEnum.Text);
             }
 
             var viewToUse = log.CaseView;

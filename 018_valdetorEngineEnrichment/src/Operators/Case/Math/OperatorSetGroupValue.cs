@@ -153,7 +153,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
       // resultDataType.
       if (log.CaseTable.HasColumn(this.NewAttributeName) == false)
       {
-        var outputAttribute = log.CaseTable.AddColumnLater(this.NewAttributeName, resultDataType, false, SuperColumnType.Derived, new string[] { this.ValueColumnName }, null, this.NewAttributeName, displayFormat);
+        var outputAttribute = log.CaseTable.AddColumnLater(this.NewAttributeName, resultDataType, false, SuperColumnType.Calculated, new string[] { this.ValueColumnName }, null, this.NewAttributeName, displayFormat);
         if (outputAttribute != null)
         {
           // Overrides the displayFormat chosen by the switch with the value column's own format,
