@@ -19,14 +19,14 @@ namespace valdetor.Engine.Helpers
 
 			switch (valuesDataType)
 			{
-				case valdetor.Engine.Model.TypeEnum.NumberInt64:
-				case valdetor.Engine.Model.TypeEnum.NumberDouble:
-				case valdetor.Engine.Model.TypeEnum.NumberDecimal:
-				case valdetor.Engine.Model.TypeEnum.PercentString:
+				case valdetor.Engine.Model.TypeEnum.Int64:
+				case valdetor.Engine.Model.TypeEnum.Double:
+				case valdetor.Engine.Model.TypeEnum.Single:
+				case valdetor.Engine.Model.TypeEnum.Int32:
 					values = dynamicValues.Where(v => v != null).Select(v => (double)v);
 					break;
 
-				case valdetor.Engine.Model.TypeEnum.Timespan:
+				case valdetor.Engine.Model.TypeEnum.TimeSpan:
 					// Timespans must be converted to a fixed unit before aggregating, so Raw and
 					// Auto are rejected here.
 					if ((durationType == TimeSpanDurationTypeEnum.Raw) || (durationType == TimeSpanDurationTypeEnum.Auto))
@@ -37,15 +37,13 @@ namespace valdetor.Engine.Helpers
 					break;
 
 				case valdetor.Engine.Model.TypeEnum.Boolean:
-				case valdetor.Engine.Model.TypeEnum.Undefined:
-				case valdetor.Engine.Model.TypeEnum.Duration:
-				case valdetor.Engine.Model.TypeEnum.Date:
+				case valdetor.Engine.Model.TypeEnum.Unknown:
 				case valdetor.Engine.Model.TypeEnum.DateTime:
 					return 0;
 			}
 
 			// values stays null only for a type not listed in the switch, which then also gives 0.
-			return values == null ? 0 : values.Aggregate(function);
+			return values == null ? 0 : SuperStatistics.Aggregate(values, function);
 		}
 
 		public static AggregationResult AggregateCases(SuperCaseView caseView, IEnumerable<SuperCaseRow> cases, AggregationSettings aggregationSettings, SuperLog log)
@@ -65,7 +63,7 @@ namespace valdetor.Engine.Helpers
 				case EnumAggregateFunction.Count:
 					{
 						returnValue.Value = cases.Count();
-						returnValue.DataType = valdetor.Engine.Model.TypeEnum.NumberInt64;
+						returnValue.DataType = valdetor.Engine.Model.TypeEnum.Int64;
 						return returnValue;
 					}
 
@@ -84,14 +82,14 @@ namespace valdetor.Engine.Helpers
 															   select e;
 
 							returnValue.Value = query.Count();
-							returnValue.DataType = valdetor.Engine.Model.TypeEnum.NumberInt64;
+							returnValue.DataType = valdetor.Engine.Model.TypeEnum.Int64;
 							return returnValue;
 						}
 						else
                         {
 							// Without an activity name every event of every selected case counts.
 							returnValue.Value = cases.SelectMany(p => p.Events).Count();
-							returnValue.DataType = valdetor.Engine.Model.TypeEnum.NumberInt64;
+							returnValue.DataType = valdetor.Engine.Model.TypeEnum.Int64;
 							return returnValue;
 						}
 					}
@@ -103,7 +101,7 @@ namespace valdetor.Engine.Helpers
 						// 180 gives 0.25; kept as a 0..1 double, not multiplied by 100. Zero rows
 						// in the view give NaN or infinity.
 						returnValue.Value = ((((double)cases.Count() / (double)caseView.Rows.Count)));
-						returnValue.DataType = valdetor.Engine.Model.TypeEnum.NumberDouble;
+						returnValue.DataType = valdetor.Engine.Model.TypeEnum.Double;
 						return returnValue;
 
 					}
@@ -128,7 +126,7 @@ namespace valdetor.Engine.Helpers
 						if (valueColumn == null)
                         {
 							returnValue.Value = "N/A";
-							returnValue.DataType = valdetor.Engine.Model.TypeEnum.Undefined;
+							returnValue.DataType = valdetor.Engine.Model.TypeEnum.Unknown;
 							return returnValue;
                         }
 
@@ -182,19 +180,19 @@ namespace valdetor.Engine.Helpers
 
 				if (aggregationSettings.AggregateFunction == EnumAggregateFunction.DistinctCountOfNotEmptyValues)
 				{
-					return (values.Distinct().Count(), valdetor.Engine.Model.TypeEnum.NumberInt64);
+					return (values.Distinct().Count(), valdetor.Engine.Model.TypeEnum.Int64);
 				}
 				else
 				{
 					if (aggregationSettings.AggregateFunction == EnumAggregateFunction.CountOfNotEmptyValues)
 					{
-						return (values.Length, valdetor.Engine.Model.TypeEnum.NumberInt64);
+						return (values.Length, valdetor.Engine.Model.TypeEnum.Int64);
 					}
 				}
 
 				// Reached only if neither counting function matched, which the condition above
 				// excludes.
-				return (null, valdetor.Engine.Model.TypeEnum.NumberInt64);
+				return (null, valdetor.Engine.Model.TypeEnum.Int64);
 			}
 
 			// Empty values are counted over the same activity selection as the non-empty ones, so
@@ -207,16 +205,16 @@ namespace valdetor.Engine.Helpers
 						 from p in events
 						 let value = p.GetValue(valueColumn.ColumnName)
 						 where value == null
-						 select value).Count(), valdetor.Engine.Model.TypeEnum.NumberInt64);
+						 select value).Count(), valdetor.Engine.Model.TypeEnum.Int64);
 			}
 
 			// Any other function falls through to a type-based aggregate over the column values.
 			switch (valueColumn.DataType)
 			{
-				case valdetor.Engine.Model.TypeEnum.NumberInt64:
-				case valdetor.Engine.Model.TypeEnum.NumberDouble:
-				case valdetor.Engine.Model.TypeEnum.NumberDecimal:
-				case valdetor.Engine.Model.TypeEnum.PercentString:
+				case valdetor.Engine.Model.TypeEnum.Int64:
+				case valdetor.Engine.Model.TypeEnum.Double:
+				case valdetor.Engine.Model.TypeEnum.Single:
+				case valdetor.Engine.Model.TypeEnum.Int32:
 					var values = from c in cases
 								 let eventValues = c.SelectEventValues(valueColumn.ColumnName, aggregationSettings.ActivitySelection, aggregationSettings.ActivityName)
 								 where eventValues != null && eventValues.Any()
@@ -225,9 +223,9 @@ namespace valdetor.Engine.Helpers
 
 					// Numeric results are always reported as NumberDouble, whatever the integer or
 					// decimal type of the column.
-					return (values.ToArray().Aggregate(aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.NumberDouble);
+					return (SuperStatistics.Aggregate(values.ToArray(), aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.Double);
 
-				case valdetor.Engine.Model.TypeEnum.Timespan:
+				case valdetor.Engine.Model.TypeEnum.TimeSpan:
 					var timespanValues = (from c in cases
 										  let eventValues = c.SelectEventTimeSpans(valueColumn.ColumnName, aggregationSettings.ActivitySelection, aggregationSettings.ActivityName)
 										  where eventValues.Any()
@@ -236,9 +234,9 @@ namespace valdetor.Engine.Helpers
 										  select value).ToArray();
 					if (timespanValues != null)
 					{
-						return (timespanValues.Aggregate(aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.Timespan);
+						return (SuperStatistics.Aggregate(timespanValues, aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.TimeSpan);
 					}
-					return (null, valdetor.Engine.Model.TypeEnum.Timespan);
+					return (null, valdetor.Engine.Model.TypeEnum.TimeSpan);
 
 				default:
 					throw new ArgumentException($"valueColumn.DataType: {valueColumn.DataType} isn't valid ");
@@ -271,13 +269,13 @@ namespace valdetor.Engine.Helpers
 
 				if (aggregationSettings.AggregateFunction == EnumAggregateFunction.DistinctCountOfNotEmptyValues)
 				{
-					return (values.Distinct().Count(), valdetor.Engine.Model.TypeEnum.NumberInt64);
+					return (values.Distinct().Count(), valdetor.Engine.Model.TypeEnum.Int64);
 				}
 				else
                 {
 					if (aggregationSettings.AggregateFunction == EnumAggregateFunction.CountOfNotEmptyValues)
 					{
-						return (values.Length, valdetor.Engine.Model.TypeEnum.NumberInt64);
+						return (values.Length, valdetor.Engine.Model.TypeEnum.Int64);
 					}
 				}
 			}
@@ -287,7 +285,7 @@ namespace valdetor.Engine.Helpers
 				return ((from c in cases
 						 let value = c.GetValue(valueCoumn.ColumnName)
 						 where value == null
-						 select c).ToArray().Length, valdetor.Engine.Model.TypeEnum.NumberInt64);
+						 select c).ToArray().Length, valdetor.Engine.Model.TypeEnum.Int64);
 			}
 
 			// here is the count of distinct values
@@ -296,33 +294,33 @@ namespace valdetor.Engine.Helpers
 				return ((from c in cases
 						 let value = c.GetValue(valueCoumn.ColumnName)
 						 where value != null
-						 select value).ToArray().Distinct().Count(), valdetor.Engine.Model.TypeEnum.NumberInt64);
+						 select value).ToArray().Distinct().Count(), valdetor.Engine.Model.TypeEnum.Int64);
 			}
 
 			switch (valueCoumn.DataType)
 			{
-				case valdetor.Engine.Model.TypeEnum.NumberInt64:
-				case valdetor.Engine.Model.TypeEnum.NumberDouble:
-				case valdetor.Engine.Model.TypeEnum.NumberDecimal:
-				case valdetor.Engine.Model.TypeEnum.PercentString:
+				case valdetor.Engine.Model.TypeEnum.Int64:
+				case valdetor.Engine.Model.TypeEnum.Double:
+				case valdetor.Engine.Model.TypeEnum.Single:
+				case valdetor.Engine.Model.TypeEnum.Int32:
 					var values = from row in cases
 								 let value = row.GetValue(valueCoumn.ColumnName)
 								 where value != null
 								 select (double)value;
 
 
-					return (values.ToArray().Aggregate(aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.NumberDouble);
+					return (SuperStatistics.Aggregate(values.ToArray(), aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.Double);
 
-				case valdetor.Engine.Model.TypeEnum.Timespan:
+				case valdetor.Engine.Model.TypeEnum.TimeSpan:
 					var timespanValues = (from row in cases
 										  let value = row.GetValue(valueCoumn.ColumnName) as TimeSpan?
 										  where value.HasValue
 										  select value.Value).ToArray();
 					if (timespanValues != null)
 					{
-						return (timespanValues.Aggregate(aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.Timespan);
+						return (SuperStatistics.Aggregate(timespanValues, aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.TimeSpan);
 					}
-					return (null, valdetor.Engine.Model.TypeEnum.Timespan);
+					return (null, valdetor.Engine.Model.TypeEnum.TimeSpan);
 
 				default:
 					throw new ArgumentException($"valueColumn.DataType: {valueCoumn.DataType} isn't valid ");
@@ -349,7 +347,7 @@ namespace valdetor.Engine.Helpers
 						// Count over events means the number of distinct cases they belong to,
 						// grouped by InternalCaseId, not the number of events.
 						returnValue.Value = events.DistinctBy(p => p.InternalCaseId).Count();
-						returnValue.DataType = valdetor.Engine.Model.TypeEnum.NumberInt64;
+						returnValue.DataType = valdetor.Engine.Model.TypeEnum.Int64;
 						return returnValue;
 					}
 
@@ -363,13 +361,13 @@ namespace valdetor.Engine.Helpers
 							query = events.Where(e => e.Activity == aggregationSettings.ActivityName);
 
 							returnValue.Value = query.Count();
-							returnValue.DataType = valdetor.Engine.Model.TypeEnum.NumberInt64;
+							returnValue.DataType = valdetor.Engine.Model.TypeEnum.Int64;
 							return returnValue;
 						}
 						else
 						{
 							returnValue.Value = query.Count();
-							returnValue.DataType = valdetor.Engine.Model.TypeEnum.NumberInt64;
+							returnValue.DataType = valdetor.Engine.Model.TypeEnum.Int64;
 							return returnValue;
 						}
 					}
@@ -382,7 +380,7 @@ namespace valdetor.Engine.Helpers
 						// 0.25. A view with zero rows gives NaN or infinity from double division.
 						var count = events.DistinctBy(p => p.InternalCaseId).Count();
 						returnValue.Value = ((((double)count / (double)caseView.Rows.Count)));
-						returnValue.DataType = valdetor.Engine.Model.TypeEnum.NumberDouble;
+						returnValue.DataType = valdetor.Engine.Model.TypeEnum.Double;
 						return returnValue;
 
 					}
@@ -409,7 +407,7 @@ namespace valdetor.Engine.Helpers
 						if (valueColumn == null)
                         {
 							returnValue.Value = "N/A";
-							returnValue.DataType = valdetor.Engine.Model.TypeEnum.Undefined;
+							returnValue.DataType = valdetor.Engine.Model.TypeEnum.Unknown;
 							return returnValue;
                         }
 
@@ -461,17 +459,17 @@ namespace valdetor.Engine.Helpers
 
 				if (aggregationSettings.AggregateFunction == EnumAggregateFunction.DistinctCountOfNotEmptyValues)
 				{
-					return (values.Distinct().Count(), valdetor.Engine.Model.TypeEnum.NumberInt64);
+					return (values.Distinct().Count(), valdetor.Engine.Model.TypeEnum.Int64);
 				}
 				else
 				{
 					if (aggregationSettings.AggregateFunction == EnumAggregateFunction.CountOfNotEmptyValues)
 					{
-						return (values.Length, valdetor.Engine.Model.TypeEnum.NumberInt64);
+						return (values.Length, valdetor.Engine.Model.TypeEnum.Int64);
 					}
 				}
 
-				return (null, valdetor.Engine.Model.TypeEnum.NumberInt64);
+				return (null, valdetor.Engine.Model.TypeEnum.Int64);
 			}
 
 			if (aggregationSettings.AggregateFunction == EnumAggregateFunction.CountOfEmptyValues)
@@ -479,32 +477,32 @@ namespace valdetor.Engine.Helpers
 				return ((from e in events
 						let value = e.GetValue(valueColumn.ColumnName)
 						where value == null
-						select value).Count(), valdetor.Engine.Model.TypeEnum.NumberInt64);
+						select value).Count(), valdetor.Engine.Model.TypeEnum.Int64);
 			}
 
 			switch (valueColumn.DataType)
 			{
-				case valdetor.Engine.Model.TypeEnum.NumberInt64:
-				case valdetor.Engine.Model.TypeEnum.NumberDouble:
-				case valdetor.Engine.Model.TypeEnum.NumberDecimal:
-				case valdetor.Engine.Model.TypeEnum.PercentString:
+				case valdetor.Engine.Model.TypeEnum.Int64:
+				case valdetor.Engine.Model.TypeEnum.Double:
+				case valdetor.Engine.Model.TypeEnum.Single:
+				case valdetor.Engine.Model.TypeEnum.Int32:
 					var values = from e in events
 								 let value = e.GetValue(valueColumn.ColumnName)
 								 where value != null
 								 select (double)value;
 
-					return (values.ToArray().Aggregate(aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.NumberDouble);
+					return (SuperStatistics.Aggregate(values.ToArray(), aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.Double);
 
-				case valdetor.Engine.Model.TypeEnum.Timespan:
+				case valdetor.Engine.Model.TypeEnum.TimeSpan:
 					var timespanValues = (from e in events
 										  let value = e.GetValue(valueColumn.ColumnName)
 										  where value != null
 										  select (TimeSpan)value).ToArray();
 					if (timespanValues != null)
 					{
-						return (timespanValues.Aggregate(aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.Timespan);
+						return (SuperStatistics.Aggregate(timespanValues, aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.TimeSpan);
 					}
-					return (null, valdetor.Engine.Model.TypeEnum.Timespan);
+					return (null, valdetor.Engine.Model.TypeEnum.TimeSpan);
 
 				default:
 					throw new ArgumentException($"valueColumn.DataType: {valueColumn.DataType} isn't valid ");
@@ -538,13 +536,13 @@ namespace valdetor.Engine.Helpers
 
 				if (aggregationSettings.AggregateFunction == EnumAggregateFunction.DistinctCountOfNotEmptyValues)
 				{
-					return (caseValues.Distinct().Count(), valdetor.Engine.Model.TypeEnum.NumberInt64);
+					return (caseValues.Distinct().Count(), valdetor.Engine.Model.TypeEnum.Int64);
 				}
 				else
 				{
 					if (aggregationSettings.AggregateFunction == EnumAggregateFunction.CountOfNotEmptyValues)
 					{
-						return (caseValues.Length, valdetor.Engine.Model.TypeEnum.NumberInt64);
+						return (caseValues.Length, valdetor.Engine.Model.TypeEnum.Int64);
 					}
 				}
 			}
@@ -556,7 +554,7 @@ namespace valdetor.Engine.Helpers
 				return ((from e in eventsIn
 						let value = e.GetValue(valueColumn.ColumnName)
 						where value == null
-						select e).Count(), valdetor.Engine.Model.TypeEnum.NumberInt64);
+						select e).Count(), valdetor.Engine.Model.TypeEnum.Int64);
 			}
 
 			// here is the count of distinct values
@@ -568,15 +566,15 @@ namespace valdetor.Engine.Helpers
 				return ((from e in eventsIn
 						let value = e.Case?.GetValue(valueColumn.ColumnName)
 						where value
-						select value.Value).ToArray().Distinct().Count(), valdetor.Engine.Model.TypeEnum.NumberInt64);
+						select value.Value).ToArray().Distinct().Count(), valdetor.Engine.Model.TypeEnum.Int64);
 			}
 
 			switch (valueColumn.DataType)
 			{
-				case valdetor.Engine.Model.TypeEnum.NumberInt64:
-				case valdetor.Engine.Model.TypeEnum.NumberDouble:
-				case valdetor.Engine.Model.TypeEnum.NumberDecimal:
-				case valdetor.Engine.Model.TypeEnum.PercentString:
+				case valdetor.Engine.Model.TypeEnum.Int64:
+				case valdetor.Engine.Model.TypeEnum.Double:
+				case valdetor.Engine.Model.TypeEnum.Single:
+				case valdetor.Engine.Model.TypeEnum.Int32:
 					// Events are first reduced to one per case by CaseIdString, so a case value is
 					// counted once even when the case has many selected events; without this, a
 					// case with 3 events would weigh three times in a sum or average.
@@ -585,9 +583,9 @@ namespace valdetor.Engine.Helpers
 								 where value != null
 								 select (double)value;
 
-					return (values.ToArray().Aggregate(aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.NumberDouble);
+					return (SuperStatistics.Aggregate(values.ToArray(), aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.Double);
 
-				case valdetor.Engine.Model.TypeEnum.Timespan:
+				case valdetor.Engine.Model.TypeEnum.TimeSpan:
 					// Same one-per-case reduction as for numbers, so each case's duration enters
 					// the aggregate once.
 					var timespanValues = (from event1 in eventsIn.DistinctBy(e => e.Case?.CaseIdString).Select(e => e.Case).ToArray()
@@ -596,9 +594,9 @@ namespace valdetor.Engine.Helpers
 										  select (TimeSpan)value).ToArray();
 					if (timespanValues != null)
 					{
-						return (timespanValues.Aggregate(aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.Timespan);
+						return (SuperStatistics.Aggregate(timespanValues, aggregationSettings.AggregateFunction), valdetor.Engine.Model.TypeEnum.TimeSpan);
 					}
-					return (null, valdetor.Engine.Model.TypeEnum.Timespan);
+					return (null, valdetor.Engine.Model.TypeEnum.TimeSpan);
 
 				default:
 					throw new ArgumentException($"valueColumn.DataType: {valueColumn.DataType} isn't valid ");

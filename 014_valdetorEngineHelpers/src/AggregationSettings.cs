@@ -21,7 +21,7 @@ namespace valdetor.Engine.Helpers
 
         public string AggregateColumnName { get; set; }
 
-        public EventSelectionType ActivitySelection { get; set; } = EventSelectionType.AnyEvent;
+        public EventSelectionType ActivitySelection { get; set; } = EventSelectionType.All;
 
         /// <summary>
         /// If ActivitySelection == SpecificEventName then than this is the name of the event to collect

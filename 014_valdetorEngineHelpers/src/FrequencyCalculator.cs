@@ -137,7 +137,7 @@ namespace valdetor.Engine.Helpers
                             CalculateCaseFrequencyString(CaseView, column, IncludeNull);
                             break;
 
-                        case TypeEnum.Integer:
+                        case TypeEnum.Int32:
                             CalculateCaseFrequencyInt(CaseView, column, IncludeNull);
                             break;
                     }
@@ -224,13 +224,10 @@ namespace valdetor.Engine.Helpers
                 case TypeEnum.String:
                     break;
 
-                case TypeEnum.Integer:
+                case TypeEnum.Int32:
                     break;
 
                 case TypeEnum.DateTime:
-                    break;
-
-                case TypeEnum.Duration:
                     break;
 
                 case TypeEnum.TimeSpan:

@@ -225,6 +225,37 @@ namespace valdetor.Engine.SuperMath
 		}
 
 		/// <summary>
+		/// Aggregates numbers with a function: the counts give how many values there are, the others
+		/// their sum, mean, median, min, max or standard deviation (NaN when there are no values).
+		/// </summary>
+		public static double Aggregate(IEnumerable<double> values, EnumAggregateFunction aggregateFunction)
+		{
+			var array = values?.ToArray() ?? Array.Empty<double>();
+
+			switch (aggregateFunction)
+			{
+				case EnumAggregateFunction.Count:
+				case EnumAggregateFunction.CaseCount:
+				case EnumAggregateFunction.EventCount:
+					return array.Length;
+				case EnumAggregateFunction.Sum:
+					return Sum(array);
+				case EnumAggregateFunction.Average:
+					return Mean(array);
+				case EnumAggregateFunction.Median:
+					return array.Length == 0 ? double.NaN : Median(array);
+				case EnumAggregateFunction.Min:
+					return Min(array);
+				case EnumAggregateFunction.Max:
+					return Max(array);
+				case EnumAggregateFunction.StandardDeviation:
+					return StandardDeviation(array);
+				default:
+					throw new ArgumentException($"aggregateFunction: {aggregateFunction} doesn't aggregate numbers");
+			}
+		}
+
+		/// <summary>
 		/// Aggregates durations with a function that yields a duration (sum, mean, median, min, max,
 		/// standard deviation). No values, or a function that yields no duration (a count), give null.
 		/// </summary>

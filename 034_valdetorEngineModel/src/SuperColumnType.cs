@@ -33,6 +33,11 @@ namespace valdetor.Engine.Model
         /// <summary>
         /// The numeric values of a case reference dynamically by finding other cases
         /// </summary>
-        Dynamic = 5
+        Dynamic = 5,
+
+        /// <summary>
+        /// A column the program adds itself rather than one read from the data
+        /// </summary>
+        System = 6
     }
 }

@@ -53,9 +53,9 @@ namespace valdetor.Engine.FilterAndCalculator.Helpers
 			}
 
 			double[] data = null;
-			// Internal columns hold per-case values. Any other source is read from events and
+			// Case columns hold per-case values. Any other source is read from events and
 			// reduced to one value per case first.
-			if (ValueColumn.Source == SourceEnum.Internal)
+			if (ValueColumn.Source == SourceEnum.Case)
 			{
 				data = GetCaseValues(caseRows, ValueColumn);
 			}

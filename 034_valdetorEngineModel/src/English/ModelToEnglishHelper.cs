@@ -17,7 +17,7 @@ namespace valdetor.Engine.Model.English
         Conversational = 2
     }
 
-    public class ModelToEnglishHelper
+    public static class ModelToEnglishHelper
     {
         /// <summary>
         /// Process-wide static setting, so changing it affects every caller in the same process at
@@ -29,7 +29,7 @@ namespace valdetor.Engine.Model.English
         /// Prefers the activity's display name from the log's activity info and falls back to the
         /// raw value; the result is trimmed and, in Precise mode, quoted if it has a space.
         /// </summary>
-        public static string ShowActivityName(SuperCaseView caseView, string activityValue)
+        public static string ShowActivityName(this SuperCaseView caseView, string activityValue)
         {
             // Throws on null or empty, so a lookup never runs for a blank activity.
             ArgumentException.ThrowIfNullOrEmpty(activityValue);
@@ -69,7 +69,7 @@ namespace valdetor.Engine.Model.English
 
 
 
-        public static string ShowAttributeName(SuperColumn column)
+        public static string ShowAttributeName(this SuperColumn column)
         {
             if (column == null)
                 return null;
@@ -97,7 +97,7 @@ namespace valdetor.Engine.Model.English
         /// <summary>
         /// Null, unsupported types and strings that trim to nothing all show as "(Blank)".
         /// </summary>
-        public static string ShowValue(object compareValue)
+        public static string ShowValue(this object compareValue)
         {
             if (compareValue == null)
                 return "(Blank)";

@@ -11,6 +11,8 @@ namespace valdetor.Engine.Model.Super
         Average = 4,
         Min = 5,
         Max = 6,
-        All = 7
+        All = 7,
+        /// <summary>Only the case attributes, no event values.</summary>
+        OnlyCases = 8
     }
 }

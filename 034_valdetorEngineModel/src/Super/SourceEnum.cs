@@ -6,6 +6,8 @@ namespace valdetor.Engine.Model.Super
     public enum SourceEnum
     {
         Case = 1,
-        Event = 2
+        Event = 2,
+        /// <summary>Both the case and the event attributes.</summary>
+        All = 3
     }
 }

@@ -74,7 +74,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.BPMN
                 // it fills WarningMessages; the other branches ignore these settings.
                 case DiscoveryAlgorithmEnum.SplitMiner:
                 {
-                    var sp = new Discovery.Bpmn.SplitMiner();
+                    var sp = new valdetor.Engine.Discovery.Bpmn.SplitMiner();
                     output.BpmnXml = sp.Run(BorderLabel, caseView, Ebsilon, Eta, IsDiagramHorizontal);
                     output.WarningMessages = sp.WarningMessages;
                     output.InfoMessages = sp.InfoMessages;
@@ -85,7 +85,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.BPMN
                 {
                     // The classic InductiveMiner is given 0 as its second argument, and it sets no
                     // messages.
-                    var tree = Discovery.InductiveMiner.InductiveMinerAlgorithm.CalculateFromCaseView(caseView, 0);
+                    var tree = valdetor.Engine.Discovery.InductiveMiner.InductiveMinerAlgorithm.CalculateFromCaseView(caseView, 0);
                     var bPMN = tree.ToSuperBpmn().ToBpmn20("");
                     output.BpmnXml = bPMN.ToXmlString();
                     Console.WriteLine(speedLogger.GetLogText("InductiveMiner"));
@@ -93,7 +93,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.BPMN
                 }
                 case DiscoveryAlgorithmEnum.InductiveMinerV2:
                 {
-                    var tree = Discovery.InductiveMinerV2.InductiveMinerV2Algorithm.CalculateFromCaseView(caseView);
+                    var tree = valdetor.Engine.Discovery.InductiveMinerV2.InductiveMinerV2Algorithm.CalculateFromCaseView(caseView);
                     var bPMN = tree.ToSuperBpmn().ToBpmn20("");
                     output.BpmnXml = bPMN.ToXmlString();
                     Console.WriteLine(speedLogger.GetLogText("InductiveMinerV2"));
@@ -103,7 +103,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.BPMN
                 // so its model is identical to InductiveMinerV2.
                 case DiscoveryAlgorithmEnum.AlphaMiner:
                 {
-                    var tree = Discovery.InductiveMinerV2.InductiveMinerV2Algorithm.CalculateFromCaseView(caseView);
+                    var tree = valdetor.Engine.Discovery.InductiveMinerV2.InductiveMinerV2Algorithm.CalculateFromCaseView(caseView);
                     var bPMN = tree.ToSuperBpmn().ToBpmn20("");
                     output.BpmnXml = bPMN.ToXmlString();
                     output.InfoMessages = new[] { "Alpha Miner: BPMN generated using Inductive Miner V2 structural discovery" };
@@ -114,7 +114,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.BPMN
                 // rather than producing a separate model.
                 case DiscoveryAlgorithmEnum.HeuristicsMiner:
                 {
-                    var tree = Discovery.InductiveMinerV2.InductiveMinerV2Algorithm.CalculateFromCaseView(caseView);
+                    var tree = valdetor.Engine.Discovery.InductiveMinerV2.InductiveMinerV2Algorithm.CalculateFromCaseView(caseView);
                     var bPMN = tree.ToSuperBpmn().ToBpmn20("");
                     output.BpmnXml = bPMN.ToXmlString();
                     output.InfoMessages = new[] { "Heuristics Miner: BPMN generated using Inductive Miner V2 structural discovery" };

@@ -31,7 +31,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Count
             // Columns are chosen by ColumnType here, while CalculatorBooleanCounts also requires
             // DataType to be Boolean, so a name is counted only when both agree.
             var booleanColumnNames = caseView.CaseTable.ColumnList
-                .Where(c => c.ColumnType == SuperColumnType.Boolean)
+                .Where(c => c.ColumnType == SuperColumnType.ConformanceIssue)
                 .Select(c => c.ColumnName);
             // Passing an empty array rather than null yields a table with no rows when there are
             // no boolean columns.

@@ -1,3 +1,4 @@
+using valdetor.Engine.Discovery.AlphaMiner;
 using valdetor.Engine.Discovery.Bpmn;
 using valdetor.Engine.Discovery.HeuristicsMiner;
 using valdetor.Engine.Discovery.InductiveMiner;
@@ -247,8 +248,8 @@ public class CalculatorProcessDiscovery : CalculatorBase, ICalculator<DiscoveryO
                 try
                 {
                     var bpmnDefinition = processTree.ToSuperBpmn().ToBpmn20(
-                        label: BorderLabel,
-                        orientation: BPMNDiagramOrientation.Horizontal);
+                        borderLabel: BorderLabel,
+                        diagramOrientation: BPMNDiagramOrientation.Horizontal);
                     output.BpmnXml = bpmnDefinition.ToXmlString();
                 }
                 catch (Exception bpmnEx)
@@ -291,8 +292,8 @@ public class CalculatorProcessDiscovery : CalculatorBase, ICalculator<DiscoveryO
                 try
                 {
                     var bpmnDefinition = processTree.ToSuperBpmn().ToBpmn20(
-                        label: BorderLabel,
-                        orientation: BPMNDiagramOrientation.Horizontal);
+                        borderLabel: BorderLabel,
+                        diagramOrientation: BPMNDiagramOrientation.Horizontal);
                     output.BpmnXml = bpmnDefinition.ToXmlString();
                 }
                 catch (Exception bpmnEx)

@@ -1,3 +1,4 @@
+using valdetor.Engine.Discovery.AlphaMiner;
 using valdetor.Engine.Discovery.HeuristicsMiner;
 using valdetor.Engine.FilterAndCalculator.Calculator.BPMN;
 using valdetor.Engine.FilterAndCalculator.Calculators;

@@ -28,6 +28,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Discovery
 		/// <summary>
 		/// Heuristics net output.
 		/// </summary>
-		HeuristicsNet = 4
+		HeuristicsNet = 4,
+
+		/// <summary>
+		/// Process tree together with its BPMN 2.0 model.
+		/// </summary>
+		Both = 5
 	}
 }

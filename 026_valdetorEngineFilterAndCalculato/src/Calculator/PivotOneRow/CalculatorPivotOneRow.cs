@@ -139,10 +139,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.PivotOneRow
                             source = column.Source;
                         else
                         {
-                            // Mixing case and event columns collapses the source to Value, so the
+                            // Mixing case and event columns collapses the source to Event, so the
                             // grouping takes the event path below. The event path reads case
                             // columns through each event's case.
-                            if (source != column.Source) source = SourceEnum.Value;
+                            if (source != column.Source) source = SourceEnum.Event;
                         }
 
                         usedCategoryColumns.Add(column);

@@ -1,4 +1,5 @@
 using valdetor.Engine.FilterAndCalculator.Calculator;
+using valdetor.Engine.FilterAndCalculator.Calculators.Advanced;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Standards.Procurement;
 using valdetor.Engine.Standards.ProcureToPay;

@@ -125,50 +125,37 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Text
 
         /// <summary>
         /// Visible text columns are always searched. A search text detected as numeric also adds
-        /// visible numeric columns, compared through their string form. Date, boolean and status
+        /// visible numeric columns, compared through their string form. Date and boolean
         /// text adds no columns.
         /// </summary>
         private static SuperColumn[] GetUsedColumns(SuperTable table, TypeEnum bestDetectedType)
         {
             List<SuperColumn> usedColumns = table.ColumnList
-                .Where(p => p.DataType == TypeEnum.TEXT && !p.Hidden)
+                .Where(p => p.DataType == TypeEnum.String && !p.Hidden)
                 .ToList();
 
             switch (bestDetectedType)
             {
-                case TypeEnum.LONG:
-                case TypeEnum.DURATION:
+                case TypeEnum.Int64:
                     var longTypeColumns =
                         table.ColumnList.Where(p =>
-                            (p.DataType == TypeEnum.LONG || p.DataType == TypeEnum.DURATION ||
-                        p.DataType == TypeEnum.TIMESPAN || p.DataType == TypeEnum.INTEGER) && !p.Hidden);
+                            (p.DataType == TypeEnum.Int64 ||
+                        p.DataType == TypeEnum.TimeSpan || p.DataType == TypeEnum.Int32) && !p.Hidden);
                     usedColumns.AddRange(longTypeColumns);
                     break;
 
-                // A SHORT search text does not match LONG or DURATION columns, while a LONG search
-                // text matches all four numeric kinds.
-                case TypeEnum.SHORT:
-                    var intTypeColumns =
-                        table.ColumnList.Where(p =>
-                            (p.DataType == TypeEnum.TIMESPAN || p.DataType == TypeEnum.INTEGER) && !p.Hidden);
-                    usedColumns.AddRange(intTypeColumns);
-                    break;
-
-                case TypeEnum.TIMESPAN:
-                case TypeEnum.INTEGER:
+                case TypeEnum.TimeSpan:
+                case TypeEnum.Int32:
                     var typeColumns =
                         table.ColumnList.Where(p =>
-                            (p.DataType == TypeEnum.TIMESPAN || p.DataType == TypeEnum.INTEGER) && !p.Hidden);
+                            (p.DataType == TypeEnum.TimeSpan || p.DataType == TypeEnum.Int32) && !p.Hidden);
                     usedColumns.AddRange(typeColumns);
                     break;
 
-                case TypeEnum.DATETIME:
+                case TypeEnum.DateTime:
                     break;
 
-                case TypeEnum.BOOLEAN:
-                    break;
-
-                case TypeEnum.STATUS:
+                case TypeEnum.Boolean:
                     break;
 
                 default:
@@ -259,7 +246,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Text
 
             string value = null;
 
-            if (column.DataType == TypeEnum.TEXT)
+            if (column.DataType == TypeEnum.String)
             {
                 value = row.GetValue(column.ColumnName) as string;
             }
