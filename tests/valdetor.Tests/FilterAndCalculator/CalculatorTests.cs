@@ -1,5 +1,3 @@
-// Waits for 004 TableIOHelper to build (it calls 060 CsvHelper.WriteTableToCsvFile, not there yet), which CalculatorOutputBase needs;
-// then rename this file to CalculatorTests.cs. All four pass with that one call bypassed.
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
 using valdetor.Engine.FilterAndCalculator.Calculators.Durations;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
