@@ -250,7 +250,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI.CausalAnalysis
             // Pre-filter candidate columns
             var columnSelector = new InputColumnSelector();
             var columnSelectionResult = columnSelector.Select(beforeCaseView, inputColumns, outcomeFlags,
-                outcomeFilterColumnNames: ExtractOutcomeColumnNames(NumberOfFilters > 0 ? null : FilterList),
+                outcomeColumnNames: ExtractOutcomeColumnNames(NumberOfFilters > 0 ? null : FilterList),
                 sampleIndices: sampleIndices);
             var includedColumns = columnSelectionResult.IncludedColumns.ToArray();
 
