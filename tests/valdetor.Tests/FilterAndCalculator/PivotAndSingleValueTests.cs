@@ -53,6 +53,15 @@ public class PivotAndSingleValueTests
     }
 
     [Fact]
+    public void PivotCalculatorRefusesToSumATextColumn()
+    {
+        var output = new CalculatorPivotOneColumn("Region", EnumAggregateFunction.SUM, "CaseId").Calculate(View());
+
+        Assert.False(output.Result.IsOk);
+        Assert.Equal(0, output.Tables[0].Rows.Count);
+    }
+
+    [Fact]
     public void SingleValueCalculatorGivesTheMedianOfACaseAttribute()
     {
         Assert.Equal(10.0, (double)new CalculatorAttributeMedian("Amount").Calculate(View()).SingleValue);
