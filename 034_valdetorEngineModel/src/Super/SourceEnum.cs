@@ -21,6 +21,9 @@ namespace valdetor.Engine.Model.Super
         /// <summary>
         /// Calculated from other columns.
         /// </summary>
-        Calculated = 5
+        Calculated = 5,
+
+        /// <summary>Both the case and the event attributes.</summary>
+        All = 6
     }
 }
