@@ -1201,10 +1201,10 @@ public class TransformProjectHelper
         }
 
         // after schema has been created we add the ScriptSource column into the eventTable
-        eventLog.EventTable.AddColumnLater("ScriptSource", Engine.Model.TypeEnum.String, false, Engine.Model.SuperColumnType.Special, null, null, "ScriptSource", Engine.Types.DisplayFormatEnum.Text);
+        eventLog.EventTable.AddColumnLater("ScriptSource", Engine.Model.TypeEnum.String, false, Engine.Model.SuperColumnType.System, null, null, "ScriptSource", Engine.Types.DisplayFormatEnum.Text);
 
         // after schema has been created we add the ScriptVersion column into the caseTable
-        eventLog.CaseTable.AddColumnLater("ScriptVersion", Engine.Model.TypeEnum.String, false, Engine.Model.SuperColumnType.Special, null, null, "ScriptVersion", Engine.Types.DisplayFormatEnum.Text);
+        eventLog.CaseTable.AddColumnLater("ScriptVersion", Engine.Model.TypeEnum.String, false, Engine.Model.SuperColumnType.System, null, null, "ScriptVersion", Engine.Types.DisplayFormatEnum.Text);
 
         var totalQueries = caseAttributeQueries.Length + activityQueries.Length;
         var caseDictionary = new Dictionary<string, valdetor.Engine.Model.Super.SuperCaseRow>();
@@ -1592,7 +1592,7 @@ public class TransformProjectHelper
         result.AppendLine();
         result.AppendLine($"Event Log Info: Case Count: {eventLog.CaseView.Rows.Count}, Event Count: {eventLog.CaseView.GetAllEvents().Length}");
 
-        List<valdetor.Engine.Model.Super.SuperColumn> caseTableColumns = eventLog.CaseTable.ColumnList.Where(c => c.ColumnType == valdetor.Engine.Model.SuperColumnType.Normal && c.Hidden == false).ToList();
+        List<valdetor.Engine.Model.Super.SuperColumn> caseTableColumns = eventLog.CaseTable.ColumnList.Where(c => c.ColumnType == valdetor.Engine.Model.SuperColumnType.Data && c.Hidden == false).ToList();
         result.AppendLine();
         result.AppendLine($"Case columns ({caseTableColumns.Count}):");
         foreach (var column in caseTableColumns)
@@ -1600,7 +1600,7 @@ public class TransformProjectHelper
             result.AppendLine($"Case column: {column.ColumnName}, Type: {column.DataType}");
         }
 
-        List<valdetor.Engine.Model.Super.SuperColumn> eventTableColumns = eventLog.EventTable.ColumnList.Where(c => c.ColumnType == valdetor.Engine.Model.SuperColumnType.Normal && c.Hidden == false).ToList();
+        List<valdetor.Engine.Model.Super.SuperColumn> eventTableColumns = eventLog.EventTable.ColumnList.Where(c => c.ColumnType == valdetor.Engine.Model.SuperColumnType.Data && c.Hidden == false).ToList();
         result.AppendLine();
         result.AppendLine($"Event columns ({eventTableColumns.Count}):");
         foreach (var column in eventTableColumns)
@@ -1670,7 +1670,7 @@ public class TransformProjectHelper
 
             // we add the eventName and eventTime columns first, so it has column index of zero and one, to speed up the lookup of the time and event name
             eventLog.EventTable.AddColumn("ActivityName", Engine.Model.TypeEnum.String, false);
-            eventLog.EventTable.AddColumn("ActivityTime", Engine.Model.TypeEnum.Time, false);
+            eventLog.EventTable.AddColumn("ActivityTime", Engine.Model.TypeEnum.DateTime, false);
 
             foreach (var column in schemaResult.ActualEventLogSchema.EventColumns)
             {
@@ -2090,14 +2090,14 @@ public class TransformProjectHelper
                 var returnObj = client.CreateFromCsv(
                     tenantId: targetDataset.TenantId.Value,
                     projectId: targetDataset.ProjectId.Value,
-                    fullPath: eventLogCsvefFilePath,
+                    filePath: eventLogCsvefFilePath,
                     datasetName: targetDataset.DatasetName,
-                    caseId: "CaseId",
-                    activityName: "ActivityName",
-                    activityTime: "ActivityTime",
-                    resource: hasResource ? "Resource" : "",
-                    startTime: hasStartTime ? "ActivityStartTime" : "",
-                    culture: "en-US"
+                    caseIdColumn: "CaseId",
+                    activityNameColumn: "ActivityName",
+                    activityTimeColumn: "ActivityTime",
+                    resourceColumn: hasResource ? "Resource" : "",
+                    startTimeColumn: hasStartTime ? "ActivityStartTime" : "",
+                    cultureInfo: "en-US"
                 );
 
                 if (returnObj.Success == false)
