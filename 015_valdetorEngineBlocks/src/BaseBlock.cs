@@ -167,7 +167,7 @@ namespace valdetor.Engine.Blocks
                     return BlockResultTypeEnum.Error;
                 if (HasWarning)
                     return BlockResultTypeEnum.Warning;
-                return BlockResultTypeEnum.OK;
+                return BlockResultTypeEnum.Success;
             }
         }
 
@@ -178,7 +178,7 @@ namespace valdetor.Engine.Blocks
         {
             get
             {
-                if (this.ExecutionResult == BlockResultTypeEnum.OK)
+                if (this.ExecutionResult == BlockResultTypeEnum.Success)
                     return true;
                 return false;
             }

@@ -138,7 +138,7 @@ namespace valdetor.Engine.Blocks
 
             // At most one message is reported. ErrorMessage wins over WarningMessage, and an OK
             // result yields none.
-            var errors = block.ExecutionResult == BlockResultTypeEnum.OK ? [] : GetErrorMsgs(block.ErrorMessage ?? block.WarningMessage);
+            var errors = block.ExecutionResult == BlockResultTypeEnum.Success ? [] : GetErrorMsgs(block.ErrorMessage ?? block.WarningMessage);
 
             // Block is the executed block saved again, so column names swapped in by refinement
             // appear in it.

@@ -10,7 +10,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
 	/// </summary>
 	public class AlertOperatorCaseCount : AlertOperatorBase
 	{
-		public CompareMethodEnum CompareMethod { get; set; } = CompareMethodEnum.GreatorThan;
+		public CompareMethodEnum CompareMethod { get; set; } = CompareMethodEnum.GreaterThan;
 
 		public int CaseCountThreshold { get; set; }
 
@@ -53,7 +53,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
 		{
 			switch(CompareMethod)
 			{
-				case CompareMethodEnum.Equals:
+				case CompareMethodEnum.Equal:
 					if (caseCount == CaseCountThreshold)
 					{
 						retVal.AlertTriggered = true;
@@ -95,7 +95,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
 
 					break;
 
-				case CompareMethodEnum.GreatorThan:
+				case CompareMethodEnum.GreaterThan:
 					if (caseCount > CaseCountThreshold)
 					{
 						retVal.AlertTriggered = true;
@@ -111,7 +111,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
 					}
 
 					break;
-				case CompareMethodEnum.GreatorThanEqualsTo:
+				case CompareMethodEnum.GreaterThanOrEqual:
 					if (caseCount >= CaseCountThreshold)
 					{
 						retVal.AlertTriggered = true;
@@ -128,7 +128,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
 
 					break;
 
-				case CompareMethodEnum.LessThanEqualsTo:
+				case CompareMethodEnum.LessThanOrEqual:
 					if (caseCount <= CaseCountThreshold)
 					{
 						retVal.AlertTriggered = true;
@@ -151,11 +151,11 @@ namespace valdetor.Engine.Blocks.AlertOperators
 		{
 			var methods = new System.Collections.Generic.List<CompareMethodEnum>
 			{
-				CompareMethodEnum.Equals,
-				CompareMethodEnum.GreatorThan,
-				CompareMethodEnum.GreatorThanEqualsTo,
+				CompareMethodEnum.Equal,
+				CompareMethodEnum.GreaterThan,
+				CompareMethodEnum.GreaterThanOrEqual,
 				CompareMethodEnum.LessThan,
-				CompareMethodEnum.LessThanEqualsTo,
+				CompareMethodEnum.LessThanOrEqual,
 				CompareMethodEnum.NotEqual
 			};
 

@@ -25,7 +25,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
         /// <summary>
         /// The comparison Method from CompareMethodEnum
         /// </summary>
-        public CompareMethodEnum CompareMethod { get; set; } = CompareMethodEnum.Greater;
+        public CompareMethodEnum CompareMethod { get; set; } = CompareMethodEnum.GreaterThan;
 
         /// <summary>
         /// The threshold to trigger the Alert
@@ -168,7 +168,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
 
                         break;
                     }
-                case CompareMethodEnum.Greater:
+                case CompareMethodEnum.GreaterThan:
                     {
                         if (value > Threshold)
                         {
@@ -178,7 +178,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
 
                         break;
                     }
-                case CompareMethodEnum.GreaterOrEqual:
+                case CompareMethodEnum.GreaterThanOrEqual:
                     {
                         if (value >= Threshold)
                         {
@@ -188,7 +188,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
 
                         break;
                     }
-                case CompareMethodEnum.Less:
+                case CompareMethodEnum.LessThan:
                     {
                         if (value < Threshold)
                         {
@@ -198,7 +198,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
 
                         break;
                     }
-                case CompareMethodEnum.LessOrEqual:
+                case CompareMethodEnum.LessThanOrEqual:
                     {
                         if (value <= Threshold)
                         {
@@ -224,7 +224,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
         {
             // NotEqual is not in this list, although CompareValue accepts it when it is loaded
             // from settings.
-            List<CompareMethodEnum> retVal = new List<CompareMethodEnum>() { CompareMethodEnum.Equal, CompareMethodEnum.Greater, CompareMethodEnum.GreaterOrEqual, CompareMethodEnum.Less, CompareMethodEnum.LessOrEqual };
+            List<CompareMethodEnum> retVal = new List<CompareMethodEnum>() { CompareMethodEnum.Equal, CompareMethodEnum.GreaterThan, CompareMethodEnum.GreaterThanOrEqual, CompareMethodEnum.LessThan, CompareMethodEnum.LessThanOrEqual };
             return retVal.ToArray();
         }
 
