@@ -1,8 +1,6 @@
 using valdetor.Engine.Blocks;
-using valdetor.Engine.BlocksMapping.Mappings.Calculations;
 using valdetor.Engine.Chatbot.OpenAI.Models;
 using valdetor.Engine.Chatbot.OpenAI.ModelsNew;
-using valdetor.Engine.Definitions.Calculations;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -75,7 +73,7 @@ namespace valdetor.Engine.Chatbot.OpenAI
             ArgumentNullException.ThrowIfNull(response.Choices);
 
             // Get the first choice from the response
-            Choice? choice = response.Choices[0];
+            ModelsNew.Choice? choice = response.Choices[0];
             ArgumentNullException.ThrowIfNull(choice);
 
             // Get the message content from the choice

@@ -1,7 +1,3 @@
-using valdetor.Engine.BlocksMapping.Mappings.Calculations;
-using valdetor.Engine.Definitions.Calculations;
-using valdetor.Engine.Definitions.Filters;
-using valdetor.Engine.ErrorHandling;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using System;
 
