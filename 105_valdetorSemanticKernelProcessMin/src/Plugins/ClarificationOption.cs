@@ -4,13 +4,6 @@ using Microsoft.SemanticKernel;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Blocks.Calculator;
-using valdetor.Engine.Blocks.Calculator.Calculator;
-using valdetor.Engine.Blocks.Withholding;
-using valdetor.Engine.Blocks.Withholding.Table;
-using valdetor.Engine.Blocks.Table.Table;
-using valdetor.Engine.Blocks.Table.Column;
-using valdetor.Engine.Blocks.Table.View;
 
 namespace valdetor.SemanticKernel.ProcessMining.Plugins;
 
