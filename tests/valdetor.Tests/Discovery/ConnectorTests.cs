@@ -32,3 +32,36 @@ public class ConnectorTests
         Assert.StartsWith("The foreign key relationships aren't available. There was an error extracting them: ", messages[2]);
     }
 }
+
+public class SqliteConnectorTests
+{
+    [Fact]
+    public void ReadsATableFromASqliteFileUpToMaxRows()
+    {
+        var file = Path.Combine(Path.GetTempPath(), $"connector-{Guid.NewGuid():N}.db");
+        try
+        {
+            using (var connection = new System.Data.SQLite.SQLiteConnection($"Data Source={file}"))
+            {
+                connection.Open();
+                using var command = new System.Data.SQLite.SQLiteCommand(
+                    "CREATE TABLE orders(id INTEGER, vendor TEXT); INSERT INTO orders VALUES (1,'Acme'),(2,'Bolt'),(3,'Core');", connection);
+                command.ExecuteNonQuery();
+            }
+
+            using var connector = new ValdetorSQLiteConnector($"Data Source={file}");
+
+            var all = connector.ExecuteToDataTable("SELECT id, vendor FROM orders ORDER BY id", 0);
+            var firstTwo = connector.ExecuteToDataTable("SELECT id, vendor FROM orders ORDER BY id", 2);
+
+            Assert.Equal(new[] { "Acme", "Bolt", "Core" }, all.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["vendor"]));
+            Assert.Equal(2, firstTwo.Rows.Count);
+            Assert.False(connector.IsOpen());
+        }
+        finally
+        {
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+        }
+    }
+}
