@@ -30,7 +30,7 @@ namespace valdetor.Engine.Algorithm.GeneticSearchExpectedOrder {
         public GeneticAlgorithmExpectedOrder(SuperLog eventLog, int populationSize, int generations, int noChangesCutOut, double crossoverRate, double mutationRate, int tournamentSize) {
             EventLog = eventLog;
             if (!EventLog.HasColumn("ExpectedOrder")) {
-                EventLog.EventTable.AddColumnLater("ExpectedOrder", Model.TypeEnum.Int64, false, default(Model.SuperColumnType), null, null, "ExpectedOrder", DisplayFormatEnum.Integer);
+                EventLog.EventTable.AddColumnLater("ExpectedOrder", Model.TypeEnum.Int64, false, default(Model.SuperColumnType), null, null, "ExpectedOrder", DisplayFormatEnum.Number);
             }
             EventLog.EventTable.ExpectedOrderColumnName = "ExpectedOrder";
 
