@@ -65,3 +65,40 @@ public class SqliteConnectorTests
         }
     }
 }
+
+public class PostgreSqlConnectorTests
+{
+    // The local PostgreSQL server that .ci/run installs and starts (README: "Build and test").
+    private const string Local = "Host=127.0.0.1;Port=5432;Database=postgres;Username=postgres;Password=postgres;Timeout=5";
+
+    [Fact]
+    public void ReadsATableFromTheLocalServerUpToMaxRows()
+    {
+        var table = $"orders_{Guid.NewGuid():N}";
+        using (var connection = new NpgsqlConnection(Local))
+        {
+            connection.Open();
+            using var create = new NpgsqlCommand($"CREATE TABLE {table}(id int, vendor text); INSERT INTO {table} VALUES (1,'Acme'),(2,'Bolt'),(3,'Core');", connection);
+            create.ExecuteNonQuery();
+        }
+
+        try
+        {
+            using var connector = new ValdetorPostgreSqlConnector(Local);
+
+            var all = connector.ExecuteToDataTable($"SELECT id, vendor FROM {table} ORDER BY id", 0);
+            var firstTwo = connector.ExecuteToDataTable($"SELECT id, vendor FROM {table} ORDER BY id", 2);
+
+            Assert.Equal(new[] { "Acme", "Bolt", "Core" }, all.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["vendor"]));
+            Assert.Equal(2, firstTwo.Rows.Count);
+            Assert.Contains(table, connector.ListTableNames());
+        }
+        finally
+        {
+            using var connection = new NpgsqlConnection(Local);
+            connection.Open();
+            using var drop = new NpgsqlCommand($"DROP TABLE {table}", connection);
+            drop.ExecuteNonQuery();
+        }
+    }
+}
