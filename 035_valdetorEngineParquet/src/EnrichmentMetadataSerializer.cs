@@ -751,7 +751,7 @@ public static class EnrichmentMetadataSerializer
                 var issueId = System.Convert.ToInt32(issueIdObj);
                 // Rows whose case index has no matching case row are dropped silently, so the
                 // entry count can be lower than the table's RowCount.
-                if (!caseIdLookup.TryGetValue(caseIndex, out var caseId))
+                if (!caseIdLookup.TryGetValue(caseIndex, out string caseId))
                 {
                     continue;
                 }

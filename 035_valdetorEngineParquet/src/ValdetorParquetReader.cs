@@ -599,7 +599,7 @@ namespace valdetor.Engine.Parquet
                     continue;
 
                 column.ColumnType = SuperColumnType.Performance;
-                column.DisplayFormat = DisplayFormatEnum.TimeSpanIso8601;
+                column.DisplayFormat = DisplayFormatEnum.TimeSpan;
 
                 // Restore the derived-activity mapping only when the writer
                 // captured one and the column doesn't carry one yet.
