@@ -1,10 +1,10 @@
 // A stand-in for the NuGet package System.Data.H2 (ADO.NET provider for the H2 database), which no registry
-// serves. Only the members the connectors call: a connection, a command and a data adapter. It speaks
+// serves. Only the members the connectors call: a connection, a command and a data adapter; their body is
+// shared with the other provider stand-ins in stubs/DbProviderStandIn. It speaks
 // no H2 protocol: Open checks that the server in the connection string can be reached and then fails, as a
 // provider does that cannot log in; commands on a closed connection fail as in any ADO.NET provider.
-using System.Data;
 using System.Data.Common;
-using System.Net.Sockets;
+using Stubs.DbProviderStandIn;
 
 namespace System.Data.H2;
 
@@ -13,81 +13,19 @@ public class H2Exception : DbException
     public H2Exception(string message, Exception? inner = null) : base(message, inner) { }
 }
 
-public class H2Connection : DbConnection
+public class H2Connection : StandInDbConnection
 {
-    private ConnectionState state = ConnectionState.Closed;
-    private string connectionString;
+    public H2Connection(string connectionString) : base(connectionString) { }
 
-    public H2Connection(string connectionString) { this.connectionString = connectionString ?? ""; }
-
-    [System.Diagnostics.CodeAnalysis.AllowNull]
-    public override string ConnectionString { get => connectionString; set => connectionString = value ?? ""; }
-    public override string Database => Setting("Database", "Initial Catalog") ?? "";
-    public override string DataSource => Setting("Data Source", "Server", "Host") ?? "";
-    public override string ServerVersion => "";
-    public override ConnectionState State => state;
-
-    private string? Setting(params string[] keys)
-    {
-        var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
-        foreach (var key in keys)
-            if (builder.TryGetValue(key, out var value) && value is not null && $"{value}" != "")
-                return $"{value}";
-        return null;
-    }
-
-    public override void Open()
-    {
-        var host = DataSource;
-        if (host == "")
-            throw new H2Exception("The connection string names no server (Data Source).");
-        var port = int.TryParse(Setting("Port"), out var p) ? p : 9092;
-        var timeout = int.TryParse(Setting("Connect Timeout", "ConnectionTimeout"), out var t) ? t : 15;
-        try
-        {
-            using var client = new TcpClient();
-            if (!client.ConnectAsync(host, port).Wait(TimeSpan.FromSeconds(timeout)))
-                throw new TimeoutException($"no answer within {timeout} s");
-        }
-        catch (Exception ex)
-        {
-            var cause = ex is AggregateException agg ? agg.GetBaseException() : ex;
-            throw new H2Exception($"Unable to connect to the H2 server {host}:{port}: {cause.Message}", cause);
-        }
-        throw new H2Exception($"The ASE server {host}:{port} was reached, but this stand-in provider cannot log in to it.");
-    }
-
-    public override void Close() => state = ConnectionState.Closed;
-    public override void ChangeDatabase(string databaseName) => throw new InvalidOperationException("The connection is not open.");
-    protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => throw new InvalidOperationException("The connection is not open.");
+    protected override string ServerName => "H2";
+    protected override int DefaultPort => 9092;
+    protected override DbException CreateException(string message, Exception? inner = null) => new H2Exception(message, inner);
     protected override DbCommand CreateDbCommand() => new H2Command("", this);
 }
 
-public class H2Command : DbCommand
+public class H2Command : StandInDbCommand
 {
-    public H2Command(string commandText, H2Connection? connection)
-    {
-        CommandText = commandText;
-        DbConnection = connection;
-    }
-
-    [System.Diagnostics.CodeAnalysis.AllowNull]
-    public override string CommandText { get; set; } = "";
-    public override int CommandTimeout { get; set; } = 30;
-    public override CommandType CommandType { get; set; } = CommandType.Text;
-    public override bool DesignTimeVisible { get; set; }
-    public override UpdateRowSource UpdatedRowSource { get; set; }
-    protected override DbConnection? DbConnection { get; set; }
-    protected override DbParameterCollection DbParameterCollection => throw new NotSupportedException("This stand-in takes no parameters.");
-    protected override DbTransaction? DbTransaction { get; set; }
-
-    private InvalidOperationException NotOpen() => new("ExecuteReader requires an open connection; the connection's current state is " + (DbConnection?.State ?? ConnectionState.Closed) + ".");
-    public override void Cancel() { }
-    public override void Prepare() => throw NotOpen();
-    protected override DbParameter CreateDbParameter() => throw new NotSupportedException("This stand-in takes no parameters.");
-    protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => throw NotOpen();
-    public override int ExecuteNonQuery() => throw NotOpen();
-    public override object? ExecuteScalar() => throw NotOpen();
+    public H2Command(string commandText, H2Connection? connection) : base(commandText, connection) { }
 }
 
 public class H2DataAdapter : DbDataAdapter
