@@ -63,6 +63,11 @@ namespace System
 			}
 		}
 
+		extension(OperatingSystem)
+		{
+			public static bool IsWindows() => RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
+		}
+
 		extension(Math)
 		{
 			public static int Clamp(int value, int min, int max)
