@@ -141,6 +141,52 @@ namespace System
 				}
 				return exited.Task;
 			}
+
+			/// <summary>Ends the process; with entireProcessTree, its child processes first (taskkill /T on Windows, their ps parent id elsewhere).</summary>
+			public void Kill(bool entireProcessTree)
+			{
+				if (entireProcessTree)
+				{
+					if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+					{
+						using var taskkill = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("taskkill", $"/PID {process.Id} /T /F") { UseShellExecute = false, CreateNoWindow = true })!;
+						taskkill.WaitForExit();
+						if (taskkill.ExitCode == 0) return;
+					}
+					else
+					{
+						foreach (var child in ChildProcessIds(process.Id))
+						{
+							try { using var c = System.Diagnostics.Process.GetProcessById(child); c.Kill(true); }
+							catch (ArgumentException) { }
+						}
+					}
+				}
+				process.Kill();
+			}
+		}
+
+		static IEnumerable<int> ChildProcessIds(int parentId)
+		{
+			var ps = new System.Diagnostics.ProcessStartInfo("ps", $"-o pid= --ppid {parentId}") { UseShellExecute = false, RedirectStandardOutput = true };
+			using var lister = System.Diagnostics.Process.Start(ps)!;
+			var output = lister.StandardOutput.ReadToEnd();
+			lister.WaitForExit();
+			return output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => int.Parse(l.Trim())).ToList();
+		}
+
+		extension(Directory)
+		{
+			public static DirectoryInfo CreateTempSubdirectory(string? prefix = null)
+			{
+				var path = Path.Combine(Path.GetTempPath(), (prefix ?? "") + Path.GetRandomFileName().Replace(".", ""));
+				return Directory.CreateDirectory(path);
+			}
+		}
+
+		extension(System.Net.Http.HttpContent content)
+		{
+			public Stream ReadAsStream() => content.ReadAsStreamAsync().GetAwaiter().GetResult();
 		}
 
 		extension(Convert)
