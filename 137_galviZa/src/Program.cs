@@ -1,3 +1,4 @@
+using daltaRex;
 using galviZa.License;
 using valdetor.SuperLogging;
 
@@ -8,7 +9,8 @@ namespace galviZa
     /// server's background jobs (ValdetorBackgroundService with ValdetorDbService) and reads the secret
     /// vault (ValdetorSecrets), which stand on the server's EF Core 10 model and build for net10.0 only.
     /// Until it builds, the windows it would open start here by argument:
-    /// --license opens the licence window (MainForm's License menu item).
+    /// --license opens the licence window (MainForm's License menu item); --docker opens the Docker setup
+    /// (136), which nothing in the first commit opens.
     /// </summary>
     internal static class Program
     {
@@ -24,8 +26,11 @@ namespace galviZa
                     case "--license":
                         Application.Run(new LicenseForm("cyraNex - desktop License"));
                         return 0;
+                    case "--docker":
+                        Application.Run(new ConfigureDockerForm());
+                        return 0;
                     default:
-                        Log.Error("galviZa: the desktop controller (MainForm) is not in this build; start a window with --license");
+                        Log.Error("galviZa: the desktop controller (MainForm) is not in this build; start a window with --license or --docker");
                         return 2;
                 }
             }
