@@ -1,0 +1,62 @@
+using System.Net;
+using System.Text;
+
+namespace valdetor.Tests.Desktop;
+
+/// <summary>galviZa (137) with the forms of 093 and 136, run with Mono under Xvfb.</summary>
+public class GalviZaTests
+{
+    /// <summary>The licence window opens and, the licence stand-in holding none, reports no licence.</summary>
+    [Fact]
+    public void LicenseWindowReportsNoLicence()
+    {
+        var exe = DesktopProgram.CopyBuild("137_galviZa", "galviZa.exe");
+
+        var output = DesktopProgram.Run(exe, "--license", 8);
+
+        Assert.Contains("\"cyraNex - desktop License\"", output);
+        Assert.Contains("\"Not licensed: No license found\"", output);
+    }
+
+    /// <summary>The Docker setup, off Windows and with nothing on 127.0.0.1:2375, reports that no engine answers and cannot continue.</summary>
+    [Fact]
+    public void DockerSetupReportsThatNoEngineAnswers()
+    {
+        var exe = DesktopProgram.CopyBuild("137_galviZa", "galviZa.exe");
+
+        var output = DesktopProgram.Run(exe, "--docker", 10);
+
+        Assert.Contains("\"NoViableHost\"", output);
+        Assert.Contains("No Docker engine answers on tcp://127.0.0.1:2375", output);
+        Assert.Contains("\"Cannot continue\"", output);
+    }
+
+    /// <summary>An engine answering on 127.0.0.1:2375 (here a listener answering ping and version) is Ready, named by its version.</summary>
+    [Fact]
+    public void DockerSetupIsReadyWhenAnEngineAnswers()
+    {
+        var exe = DesktopProgram.CopyBuild("137_galviZa", "galviZa.exe");
+        using var engine = new HttpListener();
+        engine.Prefixes.Add("http://127.0.0.1:2375/");
+        engine.Start();
+        _ = Task.Run(async () =>
+        {
+            while (engine.IsListening)
+            {
+                var context = await engine.GetContextAsync();
+                var body = context.Request.Url!.AbsolutePath.EndsWith("/_ping") ? "OK"
+                    : "{\"Version\":\"27.1.2\",\"ApiVersion\":\"1.46\",\"Os\":\"linux\",\"Arch\":\"amd64\",\"KernelVersion\":\"6.1\"}";
+                var bytes = Encoding.UTF8.GetBytes(body);
+                context.Response.ContentType = body == "OK" ? "text/plain" : "application/json";
+                await context.Response.OutputStream.WriteAsync(bytes);
+                context.Response.Close();
+            }
+        });
+
+        var output = DesktopProgram.Run(exe, "--docker", 10);
+
+        Assert.Contains("\"Ready\"", output);
+        Assert.Contains("Docker (Docker Engine 27.1.2) answers on tcp://127.0.0.1:2375", output);
+        Assert.Contains("\"Re-test Docker\"", output);
+    }
+}
