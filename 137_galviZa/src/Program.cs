@@ -1,5 +1,8 @@
+using System.Text.Json;
 using daltaRex;
+using galviZa.Configuration;
 using galviZa.License;
+using valdetor.Studio.WinformConfiguration;
 using valdetor.SuperLogging;
 
 namespace galviZa
@@ -9,8 +12,10 @@ namespace galviZa
     /// server's background jobs (ValdetorBackgroundService with ValdetorDbService) and reads the secret
     /// vault (ValdetorSecrets), which stand on the server's EF Core 10 model and build for net10.0 only.
     /// Until it builds, the windows it would open start here by argument:
-    /// --license opens the licence window (MainForm's License menu item); --docker opens the Docker setup
-    /// (136), which nothing in the first commit opens.
+    /// --license opens the licence window (MainForm's License menu item); --database opens the SQLite
+    /// database configuration for the vault that appsettings.json beside the program names (the window
+    /// menu's Database item, which MainForm does not handle); --docker opens the Docker setup (136), which
+    /// nothing in the first commit opens.
     /// </summary>
     internal static class Program
     {
@@ -26,11 +31,14 @@ namespace galviZa
                     case "--license":
                         Application.Run(new LicenseForm("cyraNex - desktop License"));
                         return 0;
+                    case "--database":
+                        Application.Run(new SqliteDatabaseConfigurationForm(ReadVaultName(), ProductNameEnum.galviZa) { StartedManually = true });
+                        return 0;
                     case "--docker":
                         Application.Run(new ConfigureDockerForm());
                         return 0;
                     default:
-                        Log.Error("galviZa: the desktop controller (MainForm) is not in this build; start a window with --license or --docker");
+                        Log.Error("galviZa: the desktop controller (MainForm) is not in this build; start a window with --license, --database or --docker");
                         return 2;
                 }
             }
@@ -38,6 +46,19 @@ namespace galviZa
             {
                 Log.CloseAndFlush();
             }
+        }
+
+        /// <summary>ValdetorVaultName of appsettings.json beside the program; null when it has none.</summary>
+        private static string? ReadVaultName()
+        {
+            var settings = Path.Combine(AppContext.BaseDirectory, "appsettings.json");
+            if (!File.Exists(settings))
+            {
+                return null;
+            }
+
+            using var document = JsonDocument.Parse(File.ReadAllText(settings));
+            return document.RootElement.TryGetProperty("ValdetorVaultName", out var name) ? name.GetString() : null;
         }
     }
 }

@@ -1,17 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Linq;
-using Microsoft.EntityFrameworkCore;
 using valdetor.DatabaseRepository.Models;
 
 namespace valdetor.SecretsVault
 {
 	/// <summary>
 	/// The secrets of one database's tbl_secret_vault, loaded into a list and written through to
-	/// the table. ValdetorSecrets and SqliteSecretsHelper share it.
+	/// the table. ValdetorSecrets and SqliteSecretsHelper share it. Plain ADO.NET, so that it builds
+	/// in the common library for the desktop programs (net48) too.
 	/// </summary>
 	public class SecretStore
 	{
+		private const string Columns = "secret_name, secret_value, date_created, date_modified";
+
 		private readonly object sync = new object();
 
 		protected string ConnectionString { get; private set; }
@@ -27,31 +30,70 @@ namespace valdetor.SecretsVault
 			UseSqlite = useSqlite;
 		}
 
-		private ValdetorContext CreateContext()
+		private DbConnection CreateConnection()
 		{
 			if (string.IsNullOrEmpty(ConnectionString))
 			{
 				throw new InvalidOperationException("The secret vault has not been initialized with a database.");
 			}
 
-			var optionsBuilder = new DbContextOptionsBuilder<ValdetorContext>();
-			if (UseSqlite)
-			{
-				optionsBuilder.UseSqlite(ConnectionString);
-			}
-			else
-			{
-				optionsBuilder.UseSqlServer(ConnectionString, x => x.EnableRetryOnFailure(10));
-			}
+			DbConnection connection = UseSqlite ? new Microsoft.Data.Sqlite.SqliteConnection(ConnectionString) : CreateSqlServerConnection(ConnectionString);
+			connection.Open();
+			return connection;
+		}
 
-			return new ValdetorContext(optionsBuilder.Options);
+		// Its own method, so a program without the SQL Server client (the desktop's Mono build) only
+		// needs it when the vault names SQL Server.
+		private static DbConnection CreateSqlServerConnection(string connectionString)
+		{
+			return new Microsoft.Data.SqlClient.SqlConnection(connectionString);
+		}
+
+		private static DbCommand Command(DbConnection connection, string sql, params (string Name, object Value)[] parameters)
+		{
+			var command = connection.CreateCommand();
+			command.CommandText = sql;
+			foreach (var (name, value) in parameters)
+			{
+				var parameter = command.CreateParameter();
+				parameter.ParameterName = name;
+				parameter.Value = value ?? DBNull.Value;
+				command.Parameters.Add(parameter);
+			}
+			return command;
+		}
+
+		private static TblSecretVault Read(DbDataReader reader)
+		{
+			return new TblSecretVault
+			{
+				SecretName = reader.GetString(0),
+				SecretValue = reader.IsDBNull(1) ? null : reader.GetString(1),
+				DateCreated = reader.GetDateTime(2),
+				DateModified = reader.IsDBNull(3) ? (DateTime?)null : reader.GetDateTime(3),
+			};
+		}
+
+		private static TblSecretVault Find(DbConnection connection, string name)
+		{
+			using var command = Command(connection, $"SELECT {Columns} FROM tbl_secret_vault WHERE secret_name = @name", ("@name", name));
+			using var reader = command.ExecuteReader();
+			return reader.Read() ? Read(reader) : null;
 		}
 
 		/// <summary>Reads every secret of the table into SecretList.</summary>
 		public void LoadAll()
 		{
-			using var context = CreateContext();
-			var secrets = context.TblSecretVaults.AsNoTracking().OrderBy(s => s.SecretName).ToList();
+			var secrets = new List<TblSecretVault>();
+			using (var connection = CreateConnection())
+			using (var command = Command(connection, $"SELECT {Columns} FROM tbl_secret_vault ORDER BY secret_name"))
+			using (var reader = command.ExecuteReader())
+			{
+				while (reader.Read())
+				{
+					secrets.Add(Read(reader));
+				}
+			}
 			lock (sync)
 			{
 				SecretList = secrets;
@@ -81,15 +123,18 @@ namespace valdetor.SecretsVault
 				throw new ArgumentNullException(nameof(name));
 			}
 
-			using var context = CreateContext();
-			if (context.TblSecretVaults.Any(s => s.SecretName == name))
+			using var connection = CreateConnection();
+			if (Find(connection, name) != null)
 			{
 				throw new InvalidOperationException($"The secret '{name}' already exists.");
 			}
 
 			var secret = new TblSecretVault { SecretName = name, SecretValue = value, DateCreated = DateTime.UtcNow };
-			context.TblSecretVaults.Add(secret);
-			context.SaveChanges();
+			using (var insert = Command(connection, "INSERT INTO tbl_secret_vault (secret_name, secret_value, date_created) VALUES (@name, @value, @created)",
+				("@name", secret.SecretName), ("@value", secret.SecretValue), ("@created", secret.DateCreated)))
+			{
+				insert.ExecuteNonQuery();
+			}
 			lock (sync)
 			{
 				SecretList.Add(secret);
@@ -99,13 +144,17 @@ namespace valdetor.SecretsVault
 		/// <summary>Changes the value of a secret; throws when there is none of that name.</summary>
 		public void UpdateSecret(string name, string value)
 		{
-			using var context = CreateContext();
-			var secret = context.TblSecretVaults.FirstOrDefault(s => s.SecretName == name)
+			using var connection = CreateConnection();
+			var secret = Find(connection, name)
 				?? throw new KeyNotFoundException($"The secret '{name}' does not exist.");
 
 			secret.SecretValue = value;
 			secret.DateModified = DateTime.UtcNow;
-			context.SaveChanges();
+			using (var update = Command(connection, "UPDATE tbl_secret_vault SET secret_value = @value, date_modified = @modified WHERE secret_name = @name",
+				("@value", secret.SecretValue), ("@modified", secret.DateModified), ("@name", secret.SecretName)))
+			{
+				update.ExecuteNonQuery();
+			}
 			lock (sync)
 			{
 				SecretList.RemoveAll(s => string.Equals(s.SecretName, name, StringComparison.OrdinalIgnoreCase));
@@ -116,8 +165,8 @@ namespace valdetor.SecretsVault
 		/// <summary>Deletes a secret; false when there was none of that name.</summary>
 		public bool DeleteSecret(string name)
 		{
-			using var context = CreateContext();
-			var secret = context.TblSecretVaults.FirstOrDefault(s => s.SecretName == name);
+			using var connection = CreateConnection();
+			var secret = Find(connection, name);
 			lock (sync)
 			{
 				SecretList.RemoveAll(s => string.Equals(s.SecretName, name, StringComparison.OrdinalIgnoreCase));
@@ -128,8 +177,10 @@ namespace valdetor.SecretsVault
 				return false;
 			}
 
-			context.TblSecretVaults.Remove(secret);
-			context.SaveChanges();
+			using (var delete = Command(connection, "DELETE FROM tbl_secret_vault WHERE secret_name = @name", ("@name", secret.SecretName)))
+			{
+				delete.ExecuteNonQuery();
+			}
 			return true;
 		}
 	}

@@ -1,5 +1,7 @@
 using System.Net;
 using System.Text;
+using Microsoft.Data.Sqlite;
+using valdetor.Tests.Database;
 
 namespace valdetor.Tests.Desktop;
 
@@ -58,5 +60,53 @@ public class GalviZaTests
         Assert.Contains("\"Ready\"", output);
         Assert.Contains("Docker (Docker Engine 27.1.2) answers on tcp://127.0.0.1:2375", output);
         Assert.Contains("\"Re-test Docker\"", output);
+    }
+
+    /// <summary>A copy of galviZa whose vault (named in appsettings.json) points at the given SQLite file.</summary>
+    private static string CopyWithVault(string databasePath)
+    {
+        var exe = DesktopProgram.CopyBuild("137_galviZa", "galviZa.exe");
+        var folder = Path.GetDirectoryName(exe)!;
+        File.WriteAllText(Path.Combine(folder, "appsettings.json"), "{ \"ValdetorVaultName\": \"Desk\" }");
+        var vaults = Path.Combine(folder, "home", ".local", "share", "valdetor", "vaults");
+        Directory.CreateDirectory(vaults);
+        File.WriteAllText(Path.Combine(vaults, "Desk.json"),
+            $"{{ \"DatabaseProvider\": \"Sqlite\", \"SqliteConnectionString\": \"Data Source={databasePath}\" }}");
+        return exe;
+    }
+
+    /// <summary>The database configuration tests the vault's SQLite database: it connects, finds the tables and reads the schema version.</summary>
+    [Fact]
+    public void DatabaseConfigurationFindsTheSqliteDatabaseAndItsVersion()
+    {
+        using var database = new SqliteTestDatabase();
+        using (var connection = new SqliteConnection(database.ConnectionString))
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "INSERT INTO tbl_version (version) VALUES (9041)";
+            command.ExecuteNonQuery();
+        }
+        var exe = CopyWithVault(new SqliteConnectionStringBuilder(database.ConnectionString).DataSource);
+
+        var output = DesktopProgram.Run(exe, "--database", 10);
+
+        Assert.Contains("\"valdetor Studio SQLite Database Configuration\"", output);
+        Assert.Contains("Database found. Schema version: 9041", output);
+        Assert.Contains("SQLite version: 3.", output);
+    }
+
+    /// <summary>A file that opens as SQLite but lacks the vault's tables is offered Create, not Update.</summary>
+    [Fact]
+    public void DatabaseConfigurationOffersCreateForADatabaseWithoutTables()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"galviza-empty-{Guid.NewGuid():N}.db");
+        File.WriteAllBytes(path, Array.Empty<byte>());
+        var exe = CopyWithVault(path);
+
+        var output = DesktopProgram.Run(exe, "--database", 10);
+
+        Assert.Contains("Database file exists but has no tables", output);
+        File.Delete(path);
     }
 }
