@@ -2,6 +2,7 @@ using System.Text.Json;
 using daltaRex;
 using galviZa.Configuration;
 using galviZa.License;
+using galviZa.Troubleshooting;
 using valdetor.Studio.WinformConfiguration;
 using valdetor.SuperLogging;
 
@@ -12,7 +13,8 @@ namespace galviZa
     /// server's background jobs (ValdetorBackgroundService with ValdetorDbService) and reads the secret
     /// vault (ValdetorSecrets), which stand on the server's EF Core 10 model and build for net10.0 only.
     /// Until it builds, the windows it would open start here by argument:
-    /// --license opens the licence window (MainForm's License menu item); --database opens the SQLite
+    /// --license opens the licence window (MainForm's License menu item); --info the troubleshooting window
+    /// (its Troubleshoot item); --database opens the SQLite
     /// database configuration for the vault that appsettings.json beside the program names (the window
     /// menu's Database item, which MainForm does not handle); --docker opens the Docker setup (136), which
     /// nothing in the first commit opens.
@@ -31,6 +33,9 @@ namespace galviZa
                     case "--license":
                         Application.Run(new LicenseForm("cyraNex - desktop License"));
                         return 0;
+                    case "--info":
+                        Application.Run(new ApplicationInformation(ReadVaultName()));
+                        return 0;
                     case "--database":
                         Application.Run(new SqliteDatabaseConfigurationForm(ReadVaultName(), ProductNameEnum.galviZa) { StartedManually = true });
                         return 0;
@@ -38,7 +43,7 @@ namespace galviZa
                         Application.Run(new ConfigureDockerForm());
                         return 0;
                     default:
-                        Log.Error("galviZa: the desktop controller (MainForm) is not in this build; start a window with --license, --database or --docker");
+                        Log.Error("galviZa: the desktop controller (MainForm) is not in this build; start a window with --license, --info, --database or --docker");
                         return 2;
                 }
             }
