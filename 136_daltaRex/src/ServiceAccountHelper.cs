@@ -12,6 +12,32 @@ namespace daltaRex
     [SupportedOSPlatform("windows")]
     public static class ServiceAccountHelper
     {
+        #region Windows Service Methods
+
+        /// <summary>
+        /// Gets the account a Windows service runs as (its ObjectName in the service's registry key),
+        /// or null when the service or the value is not there.
+        /// </summary>
+        /// <param name="serviceName">Service name</param>
+        /// <returns>Account name, e.g. LocalSystem or DOMAIN\User</returns>
+        public static string GetWindowsServiceAccount(string serviceName)
+        {
+            try
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\" + serviceName))
+                {
+                    return key?.GetValue("ObjectName") as string;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Warning($"Could not read the account of service {serviceName}: {ex.Message}");
+                return null;
+            }
+        }
+
+        #endregion
+
         #region IIS App Pool Identity Methods
 
         /// <summary>
