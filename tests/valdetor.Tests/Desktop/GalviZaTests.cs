@@ -109,4 +109,20 @@ public class GalviZaTests
         Assert.Contains("Database file exists but has no tables", output);
         File.Delete(path);
     }
+
+    /// <summary>A vault with no saved settings gets the default SQLite file saved into it, and Create is offered.</summary>
+    [Fact]
+    public void DatabaseConfigurationSavesTheDefaultPathForANewVault()
+    {
+        var exe = DesktopProgram.CopyBuild("137_galviZa", "galviZa.exe");
+        var folder = Path.GetDirectoryName(exe)!;
+        File.WriteAllText(Path.Combine(folder, "appsettings.json"), "{ \"ValdetorVaultName\": \"Fresh\" }");
+
+        var output = DesktopProgram.Run(exe, "--database", 10);
+
+        Assert.Contains("Database file not found", output);
+        var saved = File.ReadAllText(Path.Combine(folder, "home", ".local", "share", "valdetor", "vaults", "Fresh.json"));
+        Assert.Contains("\"DatabaseProvider\": \"Sqlite\"", saved);
+        Assert.Contains(Path.Combine("valdetor", "galviZa", "valdetor.db"), saved);
+    }
 }
