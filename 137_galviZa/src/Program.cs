@@ -10,14 +10,12 @@ namespace galviZa
 {
     /// <summary>
     /// The start of galviZa. Its desktop controller, MainForm, is not in the net48 build: it starts the
-    /// server's background jobs (ValdetorBackgroundService with ValdetorDbService) and reads the secret
-    /// vault (ValdetorSecrets), which stand on the server's EF Core 10 model and build for net10.0 only.
-    /// Until it builds, the windows it would open start here by argument:
-    /// --license opens the licence window (MainForm's License menu item); --info the troubleshooting window
-    /// (its Troubleshoot item); --database opens the SQLite
-    /// database configuration for the vault that appsettings.json beside the program names (the window
-    /// menu's Database item, which MainForm does not handle); --docker opens the Docker setup (136), which
-    /// nothing in the first commit opens.
+    /// server's background jobs (111 ValdetorBackgroundService with 013 ValdetorDbService), which stand on
+    /// the server's EF Core 10 model and build for net10.0 only. Until it builds, the windows it would open
+    /// start here by argument: --license the licence window (its window menu's License item), --info the
+    /// troubleshooting window (its Troubleshoot item), --database the SQLite database configuration for the
+    /// vault that appsettings.json beside the program names (the Database item, which MainForm does not
+    /// handle), --docker the Docker setup of 136, which nothing in the first commit opens.
     /// </summary>
     internal static class Program
     {
