@@ -85,7 +85,9 @@ namespace valdetor.Actions
 				entityName,
 				parentEntityId,
 				parentEntityName,
-				executionId);
+				executionId,
+				0,
+				0);
 		}
 
 		/// <summary>

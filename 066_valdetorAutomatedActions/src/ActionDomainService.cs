@@ -155,10 +155,10 @@ public class ActionDomainService
         Log.Information("pendingActions.Length={PendingCount}", tblActions.Length);
 
         var pendingActionsExecuting = tblActions
-            .Where(x => x.Equals("Processing"))
+            .Where(x => x.ActionStatus == "Processing")
             .ToArray();
         var pendingActionsNotExecuting = tblActions
-            .Where(x => !x.Equals("Processing"))
+            .Where(x => x.ActionStatus != "Processing")
             .ToArray();
 
         LogCurrentActionInfo(

@@ -156,7 +156,7 @@ public class ActionRunner
     {
         Log.Information($"Starting action: {action.ActionName}({action.GetType()})");
 
-        var tblTenant = _database.Tenants.GetTenantByProjectId(action.ProjectId);
+        var tblTenant = _database.Tenants.GetTenantFromProjectId(action.ProjectId);
         ArgumentNullException.ThrowIfNull(tblTenant, nameof(tblTenant));
 
         var valdetorActionData = await PrepareValdetorActionData(action, actionExecutionId, username, password);
@@ -276,7 +276,7 @@ public class ActionRunner
 
         // A single Project entity switches to running the whole project; any Notebook entities in
         // the same list are then ignored. Entity types are compared against the enum name as text.
-        var executeAll = actionEntities.FirstOrDefault(e => e.EntityType == $"{EActionEntityType.Project}");
+        var executeAll = actionEntities.FirstOrDefault(e => e.EntityType == $"{EActionEntityType.ProjectAllNotebooks}");
         if (executeAll != null)
         {
             var projectId = executeAll.EntityId;
@@ -286,7 +286,7 @@ public class ActionRunner
 
         Log.Information($"Executing SPECIFIC notebooks mode (not 'Execute All')");
         var notebookIds = actionEntities
-            .Where(e => e.EntityType == $"{EActionEntityType.Notebook}")
+            .Where(e => e.EntityType == $"{EActionEntityType.Analysis}")
             .Select(p => p.EntityId)
             .ToArray();
 
@@ -395,7 +395,7 @@ public class ActionRunner
         ArgumentNullException.ThrowIfNull(project, $"Couldn't find project: {projectId}");
 
         // Step 2: Get tenant from project
-        var tenant = _database.Tenants.GetTenantByProjectId(projectId);
+        var tenant = _database.Tenants.GetTenantFromProjectId(projectId);
         ArgumentNullException.ThrowIfNull(tenant, $"Couldn't find tenant for project: {projectId}");
 
         // Step 3: Load all investigations from database
@@ -551,7 +551,7 @@ public class ActionRunner
 
     private async Task<ValdetorActionData> PrepareValdetorActionData(GetActionDto action, Guid actionExecutionId, string username, string password)
     {
-        var tblTenant = _database.Tenants.GetTenantByProjectId(action.ProjectId);
+        var tblTenant = _database.Tenants.GetTenantFromProjectId(action.ProjectId);
         ArgumentNullException.ThrowIfNull(tblTenant, nameof(tblTenant));
 
         // The tenant is looked up twice, first by project and then by id, and a missing one at

@@ -163,7 +163,7 @@ public class ActionStepPythonScript : ActionStepBase
 				throw new ArgumentNullException(nameof(parameterJson));
 			}
 
-			var executionParameters = System.Text.Json.JsonSerializer.Deserialize<ExecutionParameters>(parameterJson) ?? throw new ArgumentNullException(nameof(executionParameters));
+			var executionParameters = System.Text.Json.JsonSerializer.Deserialize<ExecutionParameters>(parameterJson) ?? throw new ArgumentNullException("executionParameters");
 			if (executionParameters.TenantInfo == null)
 			{
 				throw new ArgumentNullException("executionParameters.TenantInfo");

@@ -24,6 +24,11 @@ namespace valdetor.Engine.Actions.Steps
 		/// <summary>
 		/// LoggedError - an error that has a message that was reported by the user, but not included in the analysis block
 		/// </summary>
-		LoggedError = 3
+		LoggedError = 3 ,
+
+		/// <summary>
+		/// Disabled - the step does nothing and reports no error
+		/// </summary>
+		Disabled = 4
 	}
 }

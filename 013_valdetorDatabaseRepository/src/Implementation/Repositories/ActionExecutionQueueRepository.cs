@@ -18,6 +18,19 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 		}
 
         /// <summary>
+        /// Stamps DateCreated (UTC) on a new row that has none, since the queue is taken in that
+        /// order and its stale rows are found by it.
+        /// </summary>
+        public override void Add(TblActionExecutionQueue entity)
+        {
+            if (entity.DateCreated == default)
+            {
+                entity.DateCreated = DateTime.UtcNow;
+            }
+            base.Add(entity);
+        }
+
+        /// <summary>
         /// Throws when no row matches, unlike GetByExecutionId, which returns null. With
         /// trackEntity false the result is detached, so changes to it are not saved by SaveChanges.
         /// </summary>
@@ -209,6 +222,87 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
             return lockedAction;
         }
 
+        /// <summary>
+        /// Claims the oldest waiting row (Status null): sets its Status to newStatus, DateStarted
+        /// and MachineName, and returns it; null when nothing waits. The claim only succeeds while
+        /// the row is still waiting, so two runners never take the same row.
+        /// </summary>
+        public TblActionExecutionQueue PopNextQueueItem(string newStatus)
+        {
+            ArgumentException.ThrowIfNullOrEmpty(newStatus, nameof(newStatus));
+
+            while (true)
+            {
+                var nextId = Context.TblActionExecutionQueues.AsNoTracking()
+                    .Where(a => a.Status == null)
+                    .OrderBy(a => a.DateCreated)
+                    .Select(a => (Guid?)a.ActionExecutionId)
+                    .FirstOrDefault();
+
+                if (nextId == null)
+                {
+                    return null;
+                }
+
+                var now = DateTime.UtcNow;
+                var machineName = Environment.MachineName;
+                var claimed = Context.TblActionExecutionQueues
+                    .Where(a => a.ActionExecutionId == nextId.Value && a.Status == null)
+                    .ExecuteUpdate(s => s
+                        .SetProperty(a => a.Status, newStatus)
+                        .SetProperty(a => a.DateStarted, now)
+                        .SetProperty(a => a.MachineName, machineName));
+
+                if (claimed == 1)
+                {
+                    // A copy tracked from before the claim would hide the new values.
+                    var tracked = Context.ChangeTracker.Entries<TblActionExecutionQueue>()
+                        .FirstOrDefault(e => e.Entity.ActionExecutionId == nextId.Value);
+                    if (tracked != null)
+                    {
+                        tracked.Reload();
+                        return tracked.Entity;
+                    }
+                    return Context.TblActionExecutionQueues.AsNoTracking().First(a => a.ActionExecutionId == nextId.Value);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Ends rows that can no longer run: waiting (Status null) longer than queuedTimeout since
+        /// DateCreated, or "Processing" longer than processingTimeout since DateStarted. They get
+        /// Status "Cancelled", DateEnded and a note. Returns how many rows were ended.
+        /// </summary>
+        public int CleanupStaleQueueItems(TimeSpan queuedTimeout, TimeSpan processingTimeout)
+        {
+            var now = DateTime.UtcNow;
+            var queuedBefore = now - queuedTimeout;
+            var processingBefore = now - processingTimeout;
+
+            var stale = Context.TblActionExecutionQueues
+                .Where(q => (q.Status == null && q.DateCreated < queuedBefore)
+                    || (q.Status == "Processing" && q.DateStarted < processingBefore))
+                .ToList();
+
+            foreach (var queue in stale)
+            {
+                queue.Notes += queue.Status == null
+                    ? $"Cancelled: still waiting after {queuedTimeout}."
+                    : $"Cancelled: still processing after {processingTimeout}.";
+                queue.Status = Cancelled;
+                queue.DateEnded = now;
+                queue.MachineName = Environment.MachineName;
+            }
+
+            if (stale.Count > 0)
+            {
+                Context.SaveChanges();
+                Log.Information($"ActionExecutionQueueRepository::CleanupStaleQueueItems. {stale.Count} stale queue item(s) cancelled");
+            }
+
+            return stale.Count;
+        }
+
 		/// <summary>
         /// Adds an action to the execution queue
         /// </summary>
@@ -222,7 +316,8 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
             var retVal = new TblActionExecutionQueue()
             {
                 ActionId = action.ActionId,
-                ActionExecutionId = Guid.NewGuid()
+                ActionExecutionId = Guid.NewGuid(),
+                DateCreated = DateTime.UtcNow
             };
             Context.TblActionExecutionQueues.Add(retVal);
             Log.Debug($"ActionExecutionQueueRepository::AddToExecutionQueue. Action '{action.ActionId}' has been added into the execution queue with id: '{retVal.ActionExecutionId}'");
