@@ -55,7 +55,7 @@ public class ActionRunner
                 Log.Error($"{GetType().Name}::{MethodBase.GetCurrentMethod()}. Couldn't find Action with id '{actionId}'");
                 var actionNotExecuteResult = new ActionExecuteResult();
                 actionNotExecuteResult.Logger.Error($"Couldn't find Action with id '{actionId}'");
-                return actionNotExecuteResult;
+                return Failed(actionNotExecuteResult);
             }
 
             if (action.Disabled)
@@ -63,7 +63,7 @@ public class ActionRunner
                 Log.Error($"{GetType().Name}::{MethodBase.GetCurrentMethod()}. Cannot run a disabled action (id: '{actionId}')");
                 var actionNotExecuteResult = new ActionExecuteResult();
                 actionNotExecuteResult.Logger.Error($"Cannot run a disabled action (id: '{actionId}')");
-                return actionNotExecuteResult;
+                return Failed(actionNotExecuteResult);
             }
             
             // BaseApiUrl and BaseUrl are static and shared by every runner, so they must be set
@@ -74,7 +74,7 @@ public class ActionRunner
                 Log.Error($"{GetType().Name}::{MethodBase.GetCurrentMethod()}. Api URL can't be empty");
                 var actionNotExecuteResult = new ActionExecuteResult();
                 actionNotExecuteResult.Logger.Error($"Api URL can't be empty");
-                return actionNotExecuteResult;
+                return Failed(actionNotExecuteResult);
             }
 
             if (string.IsNullOrWhiteSpace(BaseUrl))
@@ -82,7 +82,7 @@ public class ActionRunner
                 Log.Error($"{GetType().Name}::{MethodBase.GetCurrentMethod()}. Base URL can't be empty");
                 var actionNotExecuteResult = new ActionExecuteResult();
                 actionNotExecuteResult.Logger.Error($"Base URL can't be empty");
-                return actionNotExecuteResult;
+                return Failed(actionNotExecuteResult);
             }            
 
             // A caller may supply the execution id in advance, for example to correlate a queued
@@ -97,6 +97,15 @@ public class ActionRunner
             await _database.ActionExecutionLogs.DeleteOlderThanLast100RowsAsync(actionId);
             await _database.ActionExecutionQueues.DeleteOlderThanLast100RowsAsync(actionId);
         }
+    }
+
+    /// <summary>
+    /// An action that could not be run fails with the error it logged, so callers see HasError and
+    /// the message in GetCombinedErrorMessage.
+    /// </summary>
+    private static ActionExecuteResult Failed(ActionExecuteResult result)
+    {
+        return result.AddStepResult(new ActionStepExecuteResult(null).AddError(result.Logger.GetCombinedErrorsAndException()));
     }
 
     private async Task<ActionExecuteResult> ExecuteInternal(GetActionDto action, string username, string password, Guid actionExecutionId)

@@ -24,6 +24,14 @@ namespace valdetor.AutomatedActions.Models
         /// <summary>
         /// Value is Minute Scheduler
         /// </summary>
-        MinuteScheduler = 5
+        MinuteScheduler = 5,
+        /// <summary>
+        /// No trigger kind chosen yet
+        /// </summary>
+        None = 6,
+        /// <summary>
+        /// A scheduled trigger whose kind was not named
+        /// </summary>
+        Scheduled = 7
     }
 }

@@ -393,8 +393,8 @@ public class AIProjectCreationService
                     // Settings. Settings is a JSON string, so these property names must match what
                     // the scheduler reads.
                     ActionTriggerId = Guid.NewGuid(),
-                    ActionTriggerType = ActionTriggerType.Daily,
-                    Frequency = nameof(ActionTriggerType.Daily),
+                    ActionTriggerType = ActionTriggerType.DailyScheduler,
+                    Frequency = nameof(valdetor.Engine.Scheduler.Models.FrequencyType.Daily),
                     StartDate = DateTime.UtcNow.Date.AddDays(1), // Tomorrow
                     Settings = JsonSerializer.Serialize(new 
                     {
@@ -411,8 +411,8 @@ public class AIProjectCreationService
                     // Because RunOnLastMonthDay is false, a project created on the 2nd first runs
                     // on the 1st of the next month.
                     ActionTriggerId = Guid.NewGuid(),
-                    ActionTriggerType = ActionTriggerType.Monthly,
-                    Frequency = nameof(ActionTriggerType.Monthly),
+                    ActionTriggerType = ActionTriggerType.MonthlyScheduler,
+                    Frequency = nameof(valdetor.Engine.Scheduler.Models.FrequencyType.Monthly),
                     StartDate = DateTime.UtcNow.Date.AddDays(1), // Tomorrow
                     Settings = JsonSerializer.Serialize(new 
                     {

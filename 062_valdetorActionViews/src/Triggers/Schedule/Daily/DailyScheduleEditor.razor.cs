@@ -30,7 +30,7 @@ namespace valdetor.ActionViews.Triggers.Schedule.Daily {
         protected override void OnInitialized()
         {
             DailyScheduler = new DailyScheduler();
-            TriggerDTO = new ActionTriggerDto() { ActionTriggerType = ActionTriggerType.OnceADay, StartDate = DateTime.UtcNow };
+            TriggerDTO = new ActionTriggerDto() { ActionTriggerType = ActionTriggerType.DailyScheduler, StartDate = DateTime.UtcNow };
             if (EditorWrapper?.ExistingActionTriggerDto != null) {
                 TriggerDTO = EditorWrapper.ExistingActionTriggerDto with { };
             }

@@ -27,7 +27,7 @@ namespace valdetor.ActionViews.Triggers.Schedule.Hourly
         protected override void OnInitialized()
         {
             HourlyScheduler = new HourlyScheduler();
-            TriggerDTO = new ActionTriggerDto() { ActionTriggerType = ActionTriggerType.Hourly, StartDate = DateTime.UtcNow };
+            TriggerDTO = new ActionTriggerDto() { ActionTriggerType = ActionTriggerType.HourlyScheduler, StartDate = DateTime.UtcNow };
             if (EditorWrapper?.ExistingActionTriggerDto != null) {
                 TriggerDTO = EditorWrapper.ExistingActionTriggerDto with { };
             }

@@ -145,7 +145,7 @@ public class ActionsTriggerComponent : BaseActionComponent
             {
                 switch (trigger.ActionTriggerType)
                 {
-                    case ActionTriggerType.Daily:
+                    case ActionTriggerType.DailyScheduler:
                         var daily = new DailyScheduler();
                         if (!string.IsNullOrWhiteSpace(trigger.Settings))
                         {
@@ -155,7 +155,7 @@ public class ActionsTriggerComponent : BaseActionComponent
                             return FormatTime(daily.TimeOfDay);
                         }
                         break;
-                    case ActionTriggerType.Monthly:
+                    case ActionTriggerType.MonthlyScheduler:
                         var monthly = new MonthlyScheduler();
                         if (!string.IsNullOrWhiteSpace(trigger.Settings))
                         {
