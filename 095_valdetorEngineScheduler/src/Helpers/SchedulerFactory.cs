@@ -40,8 +40,16 @@ namespace valdetor.Engine.Scheduler.Helpers
 			// creates a SchedulerBase wins, others are skipped.
 			foreach (var assembly in assemblies)
 			{
-				// GetTypes can throw for assemblies that fail to load, which ends the search.
-				var types = assembly.GetTypes();
+				// An assembly whose types cannot all be loaded still yields the ones that can.
+				Type[] types;
+				try
+				{
+					types = assembly.GetTypes();
+				}
+				catch (ReflectionTypeLoadException ex)
+				{
+					types = ex.Types.Where(t => t != null).ToArray()!;
+				}
 				foreach (var type in types)
 				{
 					if (type.Name == schedulerType)
