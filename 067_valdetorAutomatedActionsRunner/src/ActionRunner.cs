@@ -55,7 +55,7 @@ public class ActionRunner
                 Log.Error($"{GetType().Name}::{MethodBase.GetCurrentMethod()}. Couldn't find Action with id '{actionId}'");
                 var actionNotExecuteResult = new ActionExecuteResult();
                 actionNotExecuteResult.Logger.Error($"Couldn't find Action with id '{actionId}'");
-                return actionNotExecuteResult;
+                return Failed(actionNotExecuteResult);
             }
 
             if (action.Disabled)
@@ -63,7 +63,7 @@ public class ActionRunner
                 Log.Error($"{GetType().Name}::{MethodBase.GetCurrentMethod()}. Cannot run a disabled action (id: '{actionId}')");
                 var actionNotExecuteResult = new ActionExecuteResult();
                 actionNotExecuteResult.Logger.Error($"Cannot run a disabled action (id: '{actionId}')");
-                return actionNotExecuteResult;
+                return Failed(actionNotExecuteResult);
             }
             
             // BaseApiUrl and BaseUrl are static and shared by every runner, so they must be set
@@ -74,7 +74,7 @@ public class ActionRunner
                 Log.Error($"{GetType().Name}::{MethodBase.GetCurrentMethod()}. Api URL can't be empty");
                 var actionNotExecuteResult = new ActionExecuteResult();
                 actionNotExecuteResult.Logger.Error($"Api URL can't be empty");
-                return actionNotExecuteResult;
+                return Failed(actionNotExecuteResult);
             }
 
             if (string.IsNullOrWhiteSpace(BaseUrl))
@@ -82,7 +82,7 @@ public class ActionRunner
                 Log.Error($"{GetType().Name}::{MethodBase.GetCurrentMethod()}. Base URL can't be empty");
                 var actionNotExecuteResult = new ActionExecuteResult();
                 actionNotExecuteResult.Logger.Error($"Base URL can't be empty");
-                return actionNotExecuteResult;
+                return Failed(actionNotExecuteResult);
             }            
 
             // A caller may supply the execution id in advance, for example to correlate a queued
@@ -97,6 +97,15 @@ public class ActionRunner
             await _database.ActionExecutionLogs.DeleteOlderThanLast100RowsAsync(actionId);
             await _database.ActionExecutionQueues.DeleteOlderThanLast100RowsAsync(actionId);
         }
+    }
+
+    /// <summary>
+    /// An action that could not be run fails with the error it logged, so callers see HasError and
+    /// the message in GetCombinedErrorMessage.
+    /// </summary>
+    private static ActionExecuteResult Failed(ActionExecuteResult result)
+    {
+        return result.AddStepResult(new ActionStepExecuteResult(null).AddError(result.Logger.GetCombinedErrorsAndException()));
     }
 
     private async Task<ActionExecuteResult> ExecuteInternal(GetActionDto action, string username, string password, Guid actionExecutionId)
@@ -156,7 +165,7 @@ public class ActionRunner
     {
         Log.Information($"Starting action: {action.ActionName}({action.GetType()})");
 
-        var tblTenant = _database.Tenants.GetTenantByProjectId(action.ProjectId);
+        var tblTenant = _database.Tenants.GetTenantFromProjectId(action.ProjectId);
         ArgumentNullException.ThrowIfNull(tblTenant, nameof(tblTenant));
 
         var valdetorActionData = await PrepareValdetorActionData(action, actionExecutionId, username, password);
@@ -276,7 +285,7 @@ public class ActionRunner
 
         // A single Project entity switches to running the whole project; any Notebook entities in
         // the same list are then ignored. Entity types are compared against the enum name as text.
-        var executeAll = actionEntities.FirstOrDefault(e => e.EntityType == $"{EActionEntityType.Project}");
+        var executeAll = actionEntities.FirstOrDefault(e => e.EntityType == $"{EActionEntityType.ProjectAllNotebooks}");
         if (executeAll != null)
         {
             var projectId = executeAll.EntityId;
@@ -286,7 +295,7 @@ public class ActionRunner
 
         Log.Information($"Executing SPECIFIC notebooks mode (not 'Execute All')");
         var notebookIds = actionEntities
-            .Where(e => e.EntityType == $"{EActionEntityType.Notebook}")
+            .Where(e => e.EntityType == $"{EActionEntityType.Analysis}")
             .Select(p => p.EntityId)
             .ToArray();
 
@@ -395,7 +404,7 @@ public class ActionRunner
         ArgumentNullException.ThrowIfNull(project, $"Couldn't find project: {projectId}");
 
         // Step 2: Get tenant from project
-        var tenant = _database.Tenants.GetTenantByProjectId(projectId);
+        var tenant = _database.Tenants.GetTenantFromProjectId(projectId);
         ArgumentNullException.ThrowIfNull(tenant, $"Couldn't find tenant for project: {projectId}");
 
         // Step 3: Load all investigations from database
@@ -551,7 +560,7 @@ public class ActionRunner
 
     private async Task<ValdetorActionData> PrepareValdetorActionData(GetActionDto action, Guid actionExecutionId, string username, string password)
     {
-        var tblTenant = _database.Tenants.GetTenantByProjectId(action.ProjectId);
+        var tblTenant = _database.Tenants.GetTenantFromProjectId(action.ProjectId);
         ArgumentNullException.ThrowIfNull(tblTenant, nameof(tblTenant));
 
         // The tenant is looked up twice, first by project and then by id, and a missing one at
