@@ -308,7 +308,7 @@ namespace valdetor.Studio.ActionSteps
                     emailAddresses,
                     null,
                     executionParameters.TenantInfo?.Id,
-                    EmailType.Normal);
+                    EmailType.General);
 
                 if (emailResult.Success)
                 {

@@ -2,7 +2,6 @@ using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.Engine.Actions;
-using valdetor.Engine.Actions.Enums;
 using valdetor.Engine.Actions.Models;
 using valdetor.Engine.Actions.Package;
 using valdetor.Engine.Blocks;
@@ -1216,7 +1215,7 @@ namespace valdetor.Studio.ActionSteps
                 recipients,
                 attachments,
                 executionParameters.TenantInfo.Id,
-                valdetor.Email.EmailType.InsightReport);
+                valdetor.Email.EmailType.General);
 
             if (!emailResponse.Success)
             {

@@ -105,7 +105,7 @@ namespace valdetor.Email.ActionSteps
             // SendIfNoAlertsTriggered asks for the notice to go out anyway.
             if (NoAlertsTriggered && !SendIfNoAlertsTriggered)
             {
-                stepResult.Logger.LogRowList.Add(new LogRow { LogType = LogTypeEnum.Info, Message = "No emails sent because no alerts has been triggered" });
+                stepResult.Logger.LogRowList.Add(new LogRow { LogType = LogTypeEnum.Information, Message = "No emails sent because no alerts has been triggered" });
                 stepResult.ExecuteFinished();
                 return stepResult;
             }
@@ -114,7 +114,7 @@ namespace valdetor.Email.ActionSteps
 
             try
             {
-                var response = await ValdetorEmailHelper.SendEmail(subject: Subject, body: Body ?? "", recipients: emails, attachments: EmailAttachments, tenantId: tenantInfo.Id, EmailType.Html);
+                var response = await ValdetorEmailHelper.SendEmail(subject: Subject, content: Body ?? "", emails: emails, attachments: EmailAttachments, tenantId: tenantInfo.Id, EmailType.General);
 
                 if (!response.Success)
                 {
@@ -150,7 +150,7 @@ namespace valdetor.Email.ActionSteps
         {
             ArgumentNullException.ThrowIfNull(valdetorActiontData.NotebookList);
 
-            var alerts = AlertsGenerator.CreateAlertBody(valdetorActiontData.NotebookList, importanceScore, BaseUrl: BaseUrl, tenantInfo.Id, tenantInfo.Name);
+            var alerts = AlertsGenerator.CreateAlertBody(valdetorActiontData.NotebookList, importanceScore, baseUrl: BaseUrl, tenantInfo.Id, tenantInfo.Name);
 
             // NoAlertsTriggered is only ever set to true, never reset, so once a run finds no
             // alerts every later Execute on the same instance reports none as well.
@@ -173,14 +173,14 @@ namespace valdetor.Email.ActionSteps
 
             ArgumentNullException.ThrowIfNull(tenantInfo);
 
-            var templateGenerator = new EmailTemplateGenerator(baseUrl: BaseUrl, isValdetorSass: CyraNexStaticInfo.IsValdetorSass, productVersion: CyraNexStaticInfo.ProductVersion, tenantInfo.DisplayName, applicationColors: applicationColors);
+            var templateGenerator = new EmailTemplateGenerator(baseUrl: BaseUrl, isValdetorSass: CyraNexStaticInfo.IsValdetorSass, productVersion: CyraNexStaticInfo.ProductVersion, tenantInfo.DisplayName, colors: applicationColors);
 
             // Checked only after the NoAlertsTriggered flag is set, so a null result from
             // CreateAlertBody throws here even when SendIfNoAlertsTriggered is false and the
             // caller would have returned early.
             ArgumentNullException.ThrowIfNull(alerts);
 
-            var emailResult = templateGenerator.GenerateAlertsEmail(alertsData: alerts, title: title, subtitle: subtitle, subject: subject, body: emailBodyText);
+            var emailResult = templateGenerator.GenerateAlertsEmail(model: alerts, title: title, subtitle: subtitle, subject: subject, bodyText: emailBodyText);
 
             if (emailResult.Errors != null && emailResult.Errors.Any())
             {

@@ -418,7 +418,7 @@ public class DataGridEmailActionStep : ActionStepBase, IActionStepEmail
         {
             try
             {
-                var csvBytes = kv.Value.WriteToCsvByteArray();
+                var csvBytes = DataTableHelper.WriteToCsvByteArray(kv.Value);
                 if (csvBytes != null)
                 {
                     var attachment = new EmailAttachment()

@@ -9,7 +9,6 @@ using valdetor.Engine.Actions;
 using valdetor.Engine.Actions.Models;
 using valdetor.Email;
 using valdetor.Email.TemplateGenerator;
-using valdetor.Email.Design.Data;
 using valdetor.Studio.Helpers.TinyUrl;
 using valdetor.SuperLogging;
 using valdetor.Engine.Blocks;
@@ -20,6 +19,7 @@ using Newtonsoft.Json;
 using valdetor.Email.Alert.Dto;
 using valdetor.Email.Models;
 using valdetor.Studio.Helpers;
+using JsonSerializer = System.Text.Json.JsonSerializer;
 
 namespace valdetor.Email.ActionSteps
 {
@@ -239,7 +239,7 @@ namespace valdetor.Email.ActionSteps
             Dictionary<string, string> colorConfig = null;
             if (tenantInfo != null && tenantInfo.Id != Guid.Empty)
             {
-                var valdetorDatabaseForSettings = new ValdetorDatabase(dbConnectionString: null);
+                var valdetorDatabaseForSettings = new ValdetorDatabase(connectionString: null);
                 colorConfig = TenantSettingsHelper.LoadApplicationColorsSetting(tenantInfo.Id);
             }
 

@@ -54,10 +54,10 @@ namespace valdetor.Email.Alert.Helpers
             {
                 case Engine.Blocks.AlertOperators.AlertOperatorTypeEnum.Unknown:
                     throw new ArgumentException("AlertOperatorType is unknown");
-                case Engine.Blocks.AlertOperators.AlertOperatorTypeEnum.CaseCountCondition:
+                case Engine.Blocks.AlertOperators.AlertOperatorTypeEnum.AlertCaseCount:
                     ArgumentNullException.ThrowIfNull(alertBlock.Output.CaseView, nameof(alertBlock.Output.CaseView));
                     return alertBlock.Output.CaseView.Rows.Count;
-                case Engine.Blocks.AlertOperators.AlertOperatorTypeEnum.SingleValueCondition:
+                case Engine.Blocks.AlertOperators.AlertOperatorTypeEnum.AlertSingleValueSelector:
                     var selector = alertBlock.AlertOperator as Engine.Blocks.AlertOperators.AlertOperatorSingleValueSelector;
                     ArgumentNullException.ThrowIfNull(selector, nameof(selector));
                     // Only the first dashboard block whose id matches the selector is used.

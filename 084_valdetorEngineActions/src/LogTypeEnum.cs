@@ -9,6 +9,7 @@ namespace valdetor.Engine.Actions
 	{
 		Information = 1,
 		Error = 2,
-		Exception = 3
+		Exception = 3,
+		Warning = 4
 	}
 }

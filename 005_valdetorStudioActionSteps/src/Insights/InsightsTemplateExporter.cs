@@ -7,7 +7,6 @@ using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
 using valdetor.DatabaseRepository;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Filters;
 using valdetor.Engine.Model.Super;
 using valdetor.SolutionIO;
 using valdetor.SolutionIO.MCL;
@@ -65,7 +64,7 @@ namespace valdetor.Studio.ActionSteps.Insights
             try
             {
                 // Get all global notebook templates
-                var templates = _database.NotebookTemplates.GetTemplatesForTenant()
+                var templates = _database.NotebookTemplates.GetTemplatesForTenant(null)
                     .Where(t => t.IsGlobal)
                     .ToList();
 

@@ -14,6 +14,8 @@ public class TblAlertActionlog
 
     public string Action { get; set; }
 
+    public int? DurationMilliseconds { get; set; }
+
     public string TenantName { get; set; }
 
     public string JobName { get; set; }

@@ -362,7 +362,7 @@ namespace valdetor.Studio.ActionSteps.AIReports.Grc
                 return column.DataType switch
                 {
                     valdetor.Engine.Model.TypeEnum.DateTime => value is DateTime dateValue ? dateValue.ToString("yyyy-MM-dd HH:mm") : value.ToString(),
-                    valdetor.Engine.Model.TypeEnum.Double or valdetor.Engine.Model.TypeEnum.Currency => value is double numberValue ? numberValue.ToString("F2") : value.ToString(),
+                    valdetor.Engine.Model.TypeEnum.Double => value is double numberValue ? numberValue.ToString("F2") : value.ToString(),
                     _ => value.ToString()
                 };
             }

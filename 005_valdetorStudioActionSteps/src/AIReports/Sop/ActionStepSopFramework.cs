@@ -373,7 +373,7 @@ namespace valdetor.Studio.ActionSteps.AIReports.Sop
                 recipients,
                 attachments,
                 executionParameters.TenantInfo.Id,
-                valdetor.Email.EmailType.Application);
+                valdetor.Email.EmailType.General);
 
             if (!emailResponse.Success)
             {

@@ -138,20 +138,19 @@ namespace valdetor.BlockViews.Visualization.Export
             // Fallback based on algorithm
             switch (output.Algorithm)
             {
-                // All three inductive variants produce a process tree, which is shown as BPMN.
+                // Both inductive variants produce a process tree, which is shown as BPMN.
                 case DiscoveryAlgorithmEnum.InductiveMiner:
-                case DiscoveryAlgorithmEnum.InductiveMinerInfrequent:
-                case DiscoveryAlgorithmEnum.InductiveMinerDFC:
+                case DiscoveryAlgorithmEnum.InductiveMinerV2:
                     if (output.ProcessTree != null)
                         return CreateBpmn(output.ProcessTree);
                     break;
 
-                case DiscoveryAlgorithmEnum.Alpha:
+                case DiscoveryAlgorithmEnum.AlphaMiner:
                     if (output.AlphaResult != null)
                         return CreatePetriNet(output.AlphaResult);
                     break;
 
-                case DiscoveryAlgorithmEnum.Heuristics:
+                case DiscoveryAlgorithmEnum.HeuristicsMiner:
                     if (output.HeuristicsNet != null)
                         return CreateHeuristicsNet(output.HeuristicsNet);
                     break;

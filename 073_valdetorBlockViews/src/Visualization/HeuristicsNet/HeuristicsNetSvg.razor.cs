@@ -682,7 +682,7 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
         /// Gets the natural dimensions of the Heuristics Net graph.
         /// This allows the export system to render the graph at its optimal size.
         /// </summary>
-        public (double width, double height) GetNaturalDimensions()
+        public (double Width, double Height) GetNaturalDimensions()
         {
             return (TotalWidth, TotalHeight);
         }

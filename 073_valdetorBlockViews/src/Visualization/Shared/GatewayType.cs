@@ -8,11 +8,11 @@ namespace valdetor.BlockViews.Visualization.Shared
 		/// <summary>
 		/// Exclusive gateway (XOR) - represents a choice between mutually exclusive paths.
 		/// </summary>
-		XOr,
+		Exclusive,
 
 		/// <summary>
 		/// Parallel gateway (AND) - represents a split or join of parallel paths.
 		/// </summary>
-		And
+		Parallel
 	}
 }

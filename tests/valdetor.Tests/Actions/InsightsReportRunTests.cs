@@ -1,0 +1,76 @@
+using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Calculators.Info;
+using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
+using valdetor.Studio.ActionSteps.Insights;
+
+namespace valdetor.Tests.Actions;
+
+public class InsightsReportRunTests
+{
+    private static readonly InsightsSectionDefinition Quality = new()
+    {
+        SectionType = InsightsSectionType.EventLogQuality, Name = "EventLogQuality", DisplayName = "Event Log Quality", TemplateNames = { "Basic Statistics" }
+    };
+
+    private static InsightsNotebookResult Run(params CalculatorBlock[] blocks)
+    {
+        var investigation = new ValdetorInvestigation("Purchases", SmallLogs.ThreeCases());
+        foreach (var block in blocks)
+        {
+            investigation.AddBlock(block, false);
+        }
+        investigation.MainNotebook.ExecuteAll();
+        return new InsightsReportBuilder().ExtractNotebookResults(investigation.MainNotebook, true, "Basic Statistics", 12);
+    }
+
+    [Fact]
+    public void AnInsightsReportOnASmallLogGivesItsSectionsAndMetricsAndRendersToHtml()
+    {
+        var notebook = Run(new CalculatorBlock("Dataset Information", new CalculatorDataInformation()), new CalculatorBlock("Cases", new CalculatorCaseCount()));
+
+        var section = new InsightsReportBuilder().BuildSectionResult(Quality, Guid.NewGuid(), "Purchases - AI Insights", new() { notebook }, 40);
+        var html = new InsightsHtmlReportGenerator("Purchases", "Procurement", "http://127.0.0.1").GenerateHtmlReport(new() { section });
+
+        Assert.Equal(InsightsSectionStatus.Complete, section.Status);
+        Assert.Equal(new[] { "CalculatorDataInformation", "CalculatorCaseCount" }, notebook.BlockResults.Select(b => b.OperatorName));
+        Assert.Equal(3, section.KeyMetrics["Total Case Count"]);
+        Assert.Equal(8, section.KeyMetrics["Total Activity Count"]);
+        Assert.Equal(29 * 3600.0, section.KeyMetrics["Dataset Timespan"]);
+        Assert.Equal(3, section.KeyMetrics["Cases"]);
+        Assert.Contains("Event Log Quality", html);
+        Assert.Contains("Purchases", html);
+        Assert.Contains("Total Cases", html);
+    }
+
+    [Fact]
+    public void AFailedBlockMakesTheSectionPartialAndNamesTheNotebook()
+    {
+        var good = Run(new CalculatorBlock("Cases", new CalculatorCaseCount()));
+        var bad = Run(new CalculatorBlock { Title = "Nothing" });
+        bad.TemplateName = "Rework";
+
+        var partial = new InsightsReportBuilder().BuildSectionResult(Quality, Guid.NewGuid(), "x", new() { good, bad }, 1);
+        var failed = new InsightsReportBuilder().BuildSectionResult(Quality, Guid.NewGuid(), "x", new() { bad }, 1);
+
+        Assert.False(bad.Success);
+        Assert.Equal(InsightsSectionStatus.Partial, partial.Status);
+        Assert.StartsWith("Rework: ", partial.ErrorMessage);
+        Assert.Equal(InsightsSectionStatus.Error, failed.Status);
+        Assert.False(failed.KeyMetrics.ContainsKey("Nothing"));
+    }
+
+    [Fact]
+    public void ThePowerPointDeckHasOneSlidePerCompletedSectionPlusThree()
+    {
+        var section = new InsightsReportBuilder().BuildSectionResult(Quality, Guid.NewGuid(), "x", new() { Run(new CalculatorBlock("Cases", new CalculatorCaseCount())) }, 1);
+        var skipped = InsightsSectionResult.CreateSkipped(Quality, Guid.NewGuid(), "x", "no resource");
+
+        var bytes = new InsightsPowerPointBuilder().Build(new() { section, skipped }, null, "Purchases", new());
+
+        using var deck = DocumentFormat.OpenXml.Packaging.PresentationDocument.Open(new MemoryStream(bytes), false);
+        var slides = deck.PresentationPart!.SlideParts.Select(s => s.Slide.InnerText).ToList();
+        Assert.Equal(4, slides.Count);
+        Assert.Contains(slides, s => s.Contains("Event Log Quality"));
+        Assert.Contains(slides, s => s.Contains("1 of 2 sections complete"));
+    }
+}
