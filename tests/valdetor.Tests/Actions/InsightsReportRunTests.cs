@@ -37,9 +37,10 @@ public class InsightsReportRunTests
         Assert.Equal(8, section.KeyMetrics["Total Activity Count"]);
         Assert.Equal(29 * 3600.0, section.KeyMetrics["Dataset Timespan"]);
         Assert.Equal(3, section.KeyMetrics["Cases"]);
-        Assert.Contains("Event Log Quality", html);
-        Assert.Contains("Purchases", html);
-        Assert.Contains("Total Cases", html);
+        // The executive summary reads the section's figures: 3 cases, 8 events, mean case time (8h + 28h + 2h) / 3.
+        Assert.Matches(@">3</div>\s*<div class=""metric-label"">Total Cases<", html);
+        Assert.Contains("each case takes 12h 40m to complete", html);
+        Assert.Contains($"http://127.0.0.1/analysis/{notebook.NotebookId}/block/{notebook.BlockResults[0].BlockId}", html);
     }
 
     [Fact]
