@@ -124,6 +124,13 @@ namespace valdetor.Studio.ActionSteps.Insights
         /// Why the section is left out of this run (e.g. no resource column), when it is.
         /// </summary>
         public string? RuntimeSkipReason { get; set; }
+
+        /// <summary>
+        /// The section is left out of this run (and reported as skipped).
+        /// </summary>
+        public bool RuntimeSkipped { get; set; }
+
+        public bool ShouldProcess => !RuntimeSkipped;
     }
 
     /// <summary>
@@ -399,7 +406,8 @@ namespace valdetor.Studio.ActionSteps.Insights
     }
 
     /// <summary>
-    /// Whether a section's notebook template is in the template library.
+    /// Whether a section's notebook template is in the template library, and in a category the
+    /// report accepts.
     /// </summary>
     public class InsightsTemplateValidationResult
     {
@@ -408,5 +416,13 @@ namespace valdetor.Studio.ActionSteps.Insights
         public string TemplateName { get; set; } = string.Empty;
 
         public bool Exists { get; set; }
+
+        public bool IsValidCategory { get; set; }
+
+        public string? ActualCategory { get; set; }
+
+        public string? ErrorMessage { get; set; }
+
+        public bool IsValid => Exists && IsValidCategory;
     }
 }
