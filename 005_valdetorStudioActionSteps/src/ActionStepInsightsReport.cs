@@ -880,8 +880,8 @@ namespace valdetor.Studio.ActionSteps
                 var createdNotebook = mclReader.CreateNotebookFromMcl(
                     mclText: template.MclText,
                     investigationId: investigationId,
-                    investigationOutputBlockId: investigationOutputBlockId,
-                    notebookOrder: notebookOrder);
+                    outputBlockId: investigationOutputBlockId,
+                    newNotebookOrder: notebookOrder);
 
                 Log.Information($"[InsightsReport] Created notebook '{createdNotebook.Name}' from template '{template.Name}' (order: {notebookOrder})");
 

@@ -240,7 +240,7 @@ namespace valdetor.Studio.ActionSteps.Insights
                         template.MclText,
                         investigation.InvestigationId,
                         mainNotebookId,
-                        order: 10);
+                        newNotebookOrder: 10);
 
                     Log.Information($"[TemplateExporter] Created notebook from template: {template.Name}");
                 }
