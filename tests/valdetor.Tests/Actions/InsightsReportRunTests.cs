@@ -24,12 +24,14 @@ public class InsightsReportRunTests
     }
 
     [Fact]
-    public void AnInsightsReportOnASmallLogGivesItsSectionsAndMetricsAndRendersToHtml()
+    public async Task AnInsightsReportOnASmallLogGivesItsSectionsAndMetricsAndRendersToHtml()
     {
         var notebook = Run(new CalculatorBlock("Dataset Information", new CalculatorDataInformation()), new CalculatorBlock("Cases", new CalculatorCaseCount()));
-
         var section = new InsightsReportBuilder().BuildSectionResult(Quality, Guid.NewGuid(), "Purchases - AI Insights", new() { notebook }, 40);
-        var html = new InsightsHtmlReportGenerator("Purchases", "Procurement", "http://127.0.0.1").GenerateHtmlReport(new() { section });
+        var skipped = InsightsSectionResult.CreateSkipped(Quality, Guid.NewGuid(), "x", "no resource");
+
+        var output = await new InsightsReportGenerationService().GenerateReportAsync(new() { section, skipped },
+            new InsightsReportOptions { DatasetName = "Purchases", ProjectName = "Procurement", BaseUrl = "http://127.0.0.1", GeneratePowerPoint = true });
 
         Assert.Equal(InsightsSectionStatus.Complete, section.Status);
         Assert.Equal(new[] { "CalculatorDataInformation", "CalculatorCaseCount" }, notebook.BlockResults.Select(b => b.OperatorName));
@@ -38,9 +40,16 @@ public class InsightsReportRunTests
         Assert.Equal(29 * 3600.0, section.KeyMetrics["Dataset Timespan"]);
         Assert.Equal(3, section.KeyMetrics["Cases"]);
         // The executive summary reads the section's figures: 3 cases, 8 events, mean case time (8h + 28h + 2h) / 3.
+        var html = output.UserHtml!;
         Assert.Matches(@">3</div>\s*<div class=""metric-label"">Total Cases<", html);
         Assert.Contains("each case takes 12h 40m to complete", html);
         Assert.Contains($"http://127.0.0.1/analysis/{notebook.NotebookId}/block/{notebook.BlockResults[0].BlockId}", html);
+        // The deck: title, overview, one slide per completed section, recommendations.
+        using var deck = DocumentFormat.OpenXml.Packaging.PresentationDocument.Open(new MemoryStream(output.PowerPointBytes!), false);
+        var slides = deck.PresentationPart!.SlideParts.Select(s => s.Slide.InnerText).ToList();
+        Assert.Equal(4, slides.Count);
+        Assert.Contains(slides, s => s.StartsWith("Event Log Quality"));
+        Assert.Contains(slides, s => s.Contains("1 of 2 sections complete"));
     }
 
     [Fact]
@@ -58,20 +67,5 @@ public class InsightsReportRunTests
         Assert.StartsWith("Rework: ", partial.ErrorMessage);
         Assert.Equal(InsightsSectionStatus.Error, failed.Status);
         Assert.False(failed.KeyMetrics.ContainsKey("Nothing"));
-    }
-
-    [Fact]
-    public void ThePowerPointDeckHasOneSlidePerCompletedSectionPlusThree()
-    {
-        var section = new InsightsReportBuilder().BuildSectionResult(Quality, Guid.NewGuid(), "x", new() { Run(new CalculatorBlock("Cases", new CalculatorCaseCount())) }, 1);
-        var skipped = InsightsSectionResult.CreateSkipped(Quality, Guid.NewGuid(), "x", "no resource");
-
-        var bytes = new InsightsPowerPointBuilder().Build(new() { section, skipped }, null, "Purchases", new());
-
-        using var deck = DocumentFormat.OpenXml.Packaging.PresentationDocument.Open(new MemoryStream(bytes), false);
-        var slides = deck.PresentationPart!.SlideParts.Select(s => s.Slide.InnerText).ToList();
-        Assert.Equal(4, slides.Count);
-        Assert.Contains(slides, s => s.Contains("Event Log Quality"));
-        Assert.Contains(slides, s => s.Contains("1 of 2 sections complete"));
     }
 }
