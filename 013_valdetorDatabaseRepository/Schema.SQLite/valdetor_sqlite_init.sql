@@ -136,6 +136,7 @@ CREATE TABLE "tbl_alert_actionlog" (
     "alert_job_id" TEXT NULL,
     "alert_job_execution_id" TEXT NULL,
     "action" TEXT NULL,
+    "duration_milliseconds" INTEGER NULL,
     "tenant_name" TEXT NULL,
     "job_name" TEXT NULL,
     "time_logged" TEXT NOT NULL,

@@ -3,6 +3,9 @@ using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.AlertOperators;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
+using valdetor.Studio.EmailSender.Helpers;
+using valdetor.Studio.EmailSender.Models;
+using valdetor.Tests.Database;
 
 namespace valdetor.Tests.Actions;
 
@@ -42,5 +45,26 @@ public class AlertTests
         var both = AlertsGenerator.CreateAlertBody(new[] { RunAlert(1, 31), RunAlert(1, 101) }, 30, null, Guid.NewGuid(), "Acme");
 
         Assert.Equal(new[] { "Critical", "Normal" }, both!.Data.AlertItems.Select(a => a.Priority));
+    }
+
+    [Fact]
+    public void TheAlertJobLogKeepsTheDurationOfAnAction()
+    {
+        using var database = new SqliteTestDatabase();
+        LogHelper.Database = database.AsSystem();
+        try
+        {
+            LogHelper.LogAction("Email sent", new JobRun { AlertJobId = Guid.NewGuid(), JobName = "Weekly", TenantName = "Acme" }, 1500);
+        }
+        finally
+        {
+            LogHelper.Database = null;
+        }
+
+        using var connection = new Microsoft.Data.Sqlite.SqliteConnection(database.ConnectionString);
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT action || '/' || job_name || '/' || duration_milliseconds FROM tbl_alert_actionlog";
+        Assert.Equal("Email sent/Weekly/1500", command.ExecuteScalar());
     }
 }
