@@ -7,7 +7,6 @@ using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
 using valdetor.DatabaseRepository;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Filters;
 using valdetor.Engine.Model.Super;
 using valdetor.SolutionIO;
 using valdetor.SolutionIO.MCL;
@@ -65,7 +64,7 @@ namespace valdetor.Studio.ActionSteps.Insights
             try
             {
                 // Get all global notebook templates
-                var templates = _database.NotebookTemplates.GetTemplatesForTenant()
+                var templates = _database.NotebookTemplates.GetTemplatesForTenant(null)
                     .Where(t => t.IsGlobal)
                     .ToList();
 
@@ -241,7 +240,7 @@ namespace valdetor.Studio.ActionSteps.Insights
                         template.MclText,
                         investigation.InvestigationId,
                         mainNotebookId,
-                        order: 10);
+                        newNotebookOrder: 10);
 
                     Log.Information($"[TemplateExporter] Created notebook from template: {template.Name}");
                 }
