@@ -13,6 +13,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Primitives;
 using valdetor.Api.Dto;
 using valdetor.Authorization;
+using valdetor.DatabaseRepository.Implementation;
+using valdetor.IdentityAuthentication.Models;
 using valdetor.Blazor.Configuration;
 using valdetor.Engine.Licensing;
 using valdetor.Engine.Python;
@@ -55,7 +57,7 @@ namespace valdetor.Blazor.Configuration
                             .Enrich.FromLogContext()
                                 .Enrich.WithClientIp("x-forwarded-for")
                                 .Enrich.WithRequestHeader("User-Agent")
-                                .Enrich.WithCorrelationId(addValueIfHeaderAbsent: false, headerName: "x-correlation-id")
+                                .Enrich.WithCorrelationId(addValueIfHeaderAbsence: false, headerName: "x-correlation-id")
                                 .Enrich.WithMachineName()
                             .Enrich.FromGlobalLogContext()
                             .WriteTo.Async(logger => logger.Console(), 10000)
@@ -280,7 +282,7 @@ namespace valdetor.Blazor.Configuration
             {
                 // The environment variable overrides the vault secret when it is not blank. Only
                 // the vault value is lowercased. Any non-blank value leads to
-                // AuthenticationType.Valdetor; the value is never compared against named options.
+                // AuthenticationType.Identity; the value is never compared against named options.
                 authenticationMethod = ValdetorSecrets.Instance.GetSecretValue("AuthenticationMethod")?.ToLower();
                 string environmentAuthenticationMethod = Environment.GetEnvironmentVariable("CYRANEX_AUTHENTICATION_METHOD");
                 if (!string.IsNullOrWhiteSpace(environmentAuthenticationMethod))
@@ -295,7 +297,7 @@ namespace valdetor.Blazor.Configuration
                     Log.Error(message);
                     throw new ArgumentNullException(message);
                 }
-                CyraNexStaticInfo.AuthenticationMethod = AuthenticationType.Valdetor;
+                CyraNexStaticInfo.AuthenticationMethod = AuthenticationType.Identity;
             }
             builder.Services.AddHttpContextAccessor();
             // The UI scheme is registered for both desktop and enterprise. The switch below then
@@ -318,17 +320,46 @@ namespace valdetor.Blazor.Configuration
                     });
                     Log.Information("AuthenticationType.Desktop");
                     break;
-                case AuthenticationType.Valdetor:
-                    CyraNexStaticInfo.AuthenticationMethod = AuthenticationType.Valdetor;
+                case AuthenticationType.Identity:
+                    CyraNexStaticInfo.AuthenticationMethod = AuthenticationType.Identity;
                     ConfigureIdentity(builder.Services, cookieVersion);
                     Log.Information("AuthenticationType.Identity: Adding Identity");
                     break;
                 default:
                     // This default can only be hit if AuthenticationMethod was set to some other
-                    // value, since both branches above assign Desktop or Valdetor.
+                    // value, since both branches above assign Desktop or Identity.
                     throw new ArgumentNullException("Unable to load authentication method. Ensure AuthenticationMethod is set in vault if not desktop.");
             }
             Log.Information($"AuthenticationMethod : {CyraNexStaticInfo.AuthenticationMethod}");
+        }
+
+        /// <summary>
+        /// Registers ASP.NET Core Identity for the web site's own accounts: the Identity cookies
+        /// (named through ValdetorCookieManager with the given version prefix), UserManager and
+        /// SignInManager of ApplicationUser, stored in the valdetor database's AspNet tables.
+        /// </summary>
+        private static void ConfigureIdentity(IServiceCollection services, string cookieVersion)
+        {
+            services.AddAuthentication(options =>
+            {
+                options.DefaultScheme = IdentityConstants.ApplicationScheme;
+                options.DefaultSignInScheme = IdentityConstants.ExternalScheme;
+            })
+            .AddIdentityCookies();
+            services.ConfigureApplicationCookie(options =>
+            {
+                options.CookieManager = new ValdetorCookieManager(cookieVersion);
+                options.LoginPath = "/Account/Login";
+            });
+            services.ConfigureExternalCookie(options => options.CookieManager = new ValdetorCookieManager(cookieVersion));
+
+            services.AddDbContext<ApplicationDbContext>(options =>
+                options.UseSqlServer(ValdetorDatabase.StaticConnectionString, x => x.EnableRetryOnFailure(10)));
+            services.AddIdentityCore<ApplicationUser>()
+                .AddRoles<IdentityRole<Guid>>()
+                .AddEntityFrameworkStores<ApplicationDbContext>()
+                .AddSignInManager()
+                .AddDefaultTokenProviders();
         }
 
         public static void ConfigureLoggingParameters(WebApplication app)
