@@ -80,7 +80,7 @@ namespace valdetor.Studio.Helpers
 			{
 				if (valueType == typeof(String))
 				{
-					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.NoFormatting,
+					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.Text,
 						new DisplayFormatterOption() { Culture = uiCulture });
 				}
 				if (valueType == typeof(Boolean))
@@ -90,12 +90,12 @@ namespace valdetor.Studio.Helpers
 				}
 				if (valueType == typeof(DateTime))
 				{
-					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.LocalizedDateTime,
+					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.DateAndTime,
 						new DisplayFormatterOption() { Culture = dateCulture });
 				}
 				if (valueType == typeof(TimeSpan))
 				{
-					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.TimeHMS,
+					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.Time,
 						new DisplayFormatterOption() { Culture = uiCulture });
 				}
 				if (valueType == typeof(Int32) || valueType == typeof(Int16) || valueType == typeof(Int64)
@@ -106,7 +106,7 @@ namespace valdetor.Studio.Helpers
 				}
 			}
 			// Unsupported type, fall back to no formatting
-			return DisplayFormatterFactory.CreateFormatter(DisplayFormat.NoFormatting,
+			return DisplayFormatterFactory.CreateFormatter(DisplayFormat.Text,
 				new DisplayFormatterOption() { Culture = uiCulture });
 		}
 	}

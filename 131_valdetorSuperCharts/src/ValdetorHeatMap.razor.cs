@@ -399,7 +399,7 @@ namespace valdetor.SuperCharts
             if (value != null)
                 {
 
-                var format = this.ValueDisplayFormat.GetValueOrDefault(DisplayFormat.Default);
+                var format = this.ValueDisplayFormat.GetValueOrDefault(DisplayFormat.AutoByDataType);
                  
                 var displayValueFormatter = (IDisplayFormatter<object>)DisplayFormatterFactory.CreateFormatter(format, new DisplayFormatterOption()
                 { 
@@ -471,7 +471,7 @@ namespace valdetor.SuperCharts
 
             if (target != null)
             {
-                maxValue = ((IDisplayFormatter<object>)DisplayFormatterFactory.CreateFormatter(this.ValueDisplayFormat.GetValueOrDefault(DisplayFormat.Default), new DisplayFormatterOption()
+                maxValue = ((IDisplayFormatter<object>)DisplayFormatterFactory.CreateFormatter(this.ValueDisplayFormat.GetValueOrDefault(DisplayFormat.AutoByDataType), new DisplayFormatterOption()
                 {
                     Culture = new System.Globalization.CultureInfo(this.ComponentData.BrowserLocal)
                 }, target.GetType())).Format(target);
@@ -487,7 +487,7 @@ namespace valdetor.SuperCharts
 
             if (target != null)
             {
-                minValue = ((IDisplayFormatter<object>)DisplayFormatterFactory.CreateFormatter(this.ValueDisplayFormat.GetValueOrDefault(DisplayFormat.Default), new DisplayFormatterOption()
+                minValue = ((IDisplayFormatter<object>)DisplayFormatterFactory.CreateFormatter(this.ValueDisplayFormat.GetValueOrDefault(DisplayFormat.AutoByDataType), new DisplayFormatterOption()
                 {
                     Culture = new System.Globalization.CultureInfo(this.ComponentData.BrowserLocal)
                 }, target.GetType())).Format(target);

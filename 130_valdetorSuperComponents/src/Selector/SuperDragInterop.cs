@@ -40,7 +40,7 @@ namespace valdetor.Super.Components.Selector
         }
 
         [JSInvokable]
-        public async Task OnSortableListUpdated(SortableDragJSEvent data)
+        public async Task OnSortableListUpdated(SortableJSEvent data)
         {
             await SuperDropdownSelector.GetOrderedItems(data);
         }

@@ -11,7 +11,7 @@ namespace valdetor.Super.Components.Selector
         /// OldIndex moves to NewIndex. Indexes outside the selection, or an unmoved item, change
         /// nothing.
         /// </summary>
-        public async Task GetOrderedItems(SortableDragJSEvent data)
+        public async Task GetOrderedItems(SortableJSEvent data)
         {
             if (data == null || data.OldIndex == data.NewIndex
                 || data.OldIndex < 0 || data.OldIndex >= SelectedItems.Count

@@ -139,15 +139,15 @@ namespace valdetor.Super.Components.Grid.SuperDataTable
 				}
 				else if (valueType == typeof(bool)) // Check if value is a boolean
 				{
-					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.True_False, new DisplayFormatterOption { Culture = culture });
+					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.TrueFalse, new DisplayFormatterOption { Culture = culture });
 				}
 				else if (valueType == typeof(DateTime))
 				{
-					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.ShortDateTimeWithSeconds, new DisplayFormatterOption { Culture = culture });
+					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.DateAndTime, new DisplayFormatterOption { Culture = culture });
 				}
 				else if (valueType == typeof(TimeSpan)) // Check if value is a TimeSpan
 				{
-					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.TimeSpanPreciseSeconds, new DisplayFormatterOption { Culture = culture });
+					return DisplayFormatterFactory.CreateFormatter(DisplayFormat.TimeSeconds, new DisplayFormatterOption { Culture = culture });
 
 				}
 				else if (
@@ -162,11 +162,11 @@ namespace valdetor.Super.Components.Grid.SuperDataTable
 					// percentage; this needs Column to be set.
 					if (Column.ColumnName.Contains("percent",StringComparison.OrdinalIgnoreCase))
 					{
-                        return DisplayFormatterFactory.CreateFormatter(DisplayFormat.NormalPercent2Digit, new DisplayFormatterOption { Culture = culture });
+                        return DisplayFormatterFactory.CreateFormatter(DisplayFormat.Percentage, new DisplayFormatterOption { Culture = culture });
                     }
 					else
 					{
-                        return DisplayFormatterFactory.CreateFormatter(DisplayFormat.Number_0Decimal, new DisplayFormatterOption { Culture = culture });
+                        return DisplayFormatterFactory.CreateFormatter(DisplayFormat.Number, new DisplayFormatterOption { Culture = culture });
                     }
 				}
 			}
