@@ -88,6 +88,18 @@ namespace valdetor.Engine.Storage
         }
 
         /// <summary>
+        /// Saves the dataset's bytes as its current file and keeps the same bytes as a timestamped
+        /// version under datasets/history, where the dataset history lists and restores them.
+        /// </summary>
+        public static async Task SaveDatasetBytesWithHistoryAsync(string tenantName, Guid datasetId, byte[] data)
+        {
+            var storage = GetTenantStorage();
+
+            await storage.SaveBytesAsync(tenantName, DatasetStoragePathHelper.GetDatasetFilename(datasetId, ".mz6"), data);
+            await storage.SaveBytesAsync(tenantName, DatasetStoragePathHelper.GetDatasetHistoryFilename(datasetId, ".mz6"), data);
+        }
+
+        /// <summary>
         /// Parses the timestamp format written by GetDatasetHistoryFilename, for example
         /// "2024_03_07_09_05_01". It returns null rather than throwing on any other input,
         /// including null. The result has an unspecified DateTimeKind even though the stamp is UTC.

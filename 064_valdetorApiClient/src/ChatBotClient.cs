@@ -48,7 +48,7 @@ namespace valdetor.Api.Client
 		}
 		
 		/// <summary>
-		/// Only an empty prompt throws; every later failure comes back as a Failed BlockReturn
+		/// Only an empty prompt throws; every later failure comes back as an Error BlockReturn
 		/// carrying the full exception text.
 		/// </summary>
 		public  async Task<BlockReturn> ExecuteChatBotBlockQuery(BlockRequest blockRequest)
@@ -64,7 +64,7 @@ namespace valdetor.Api.Client
 				valdetor.SuperLogging.Log.Error(ex, $"exception happened for prompt '{blockRequest}'");
 				return new BlockReturn()
 				{
-					Status = ChatBotReturnStatus.Failed,
+					Status = ChatBotReturnStatus.Error,
 					ErrorMessage = ex.ToString()
 				};
 			}
@@ -114,20 +114,20 @@ namespace valdetor.Api.Client
 			valdetor.SuperLogging.Log.Debug($"{result}");
 			
 			// Runs before the null check below, so a null result throws here and is caught by
-			// ExecuteChatBotBlockQuery as Failed.
+			// ExecuteChatBotBlockQuery as Error.
 			db.ChatbotResults.UpdateWithCompletion(currentPromptId, result.Success, result.Content, result.GetCompletionId(), result.GetCompletionModel(), result.ErrorMessage);
 
 			if (result == null || !result.Success)
 				return new BlockReturn()
-				{ Block = null, Status = ChatBotReturnStatus.ChatBotSuccessError, ErrorMessage = result?.ErrorMessage, ChatPromptId = currentPromptId };
+				{ Block = null, Status = ChatBotReturnStatus.ExternalApiError, ErrorMessage = result?.ErrorMessage, ChatPromptId = currentPromptId };
 			
 			var blockInJson = result.GetBestBlockResponse();
 			valdetor.SuperLogging.Log.Debug($"RESULT:\n{blockInJson}");
 
 			var retData = TryGetBlockFromJsonString(blockInJson, currentPromptId, result);
 			
-			// The status is stored upper-cased, for example ChatBotSuccess becomes
-			// "CHATBOTSUCCESS".
+			// The status is stored upper-cased, for example Success becomes
+			// "SUCCESS".
 			db.ChatbotResults.UpdateWithEntityInfo(currentPromptId, blockInJson?.ToString(),retData.Status.ToString().ToUpper(), retData.Block?.BlockId, retData.ErrorMessage);
 			
 			return retData;
@@ -160,7 +160,7 @@ namespace valdetor.Api.Client
 				{
 					Block = null,
 					ErrorMessage = "Couldn't create an operator",
-					Status = ChatBotReturnStatus.InvalidJsonString,
+					Status = ChatBotReturnStatus.EntityCouldntGenerate,
 					ChatPromptId = chatPromptId
 				};
 			}
@@ -173,7 +173,7 @@ namespace valdetor.Api.Client
 				{
 					Block = null,
 					ErrorMessage = "NotAValidPrompt",
-					Status = ChatBotReturnStatus.NotAValidPrompt,
+					Status = ChatBotReturnStatus.DontUnderstand,
 					ChatPromptId = chatPromptId
 				};
 			}
@@ -189,7 +189,7 @@ namespace valdetor.Api.Client
 				{
 					Block = block.Block,
 					ErrorMessage = block.ErrorMessage,
-					Status = ChatBotReturnStatus.ChatBotSuccess,
+					Status = ChatBotReturnStatus.Success,
 					ChatPromptId = chatPromptId
 				};
 			}
@@ -199,7 +199,7 @@ namespace valdetor.Api.Client
 			{
 				Block = block.Block,
 				ErrorMessage = block.ErrorMessage,
-				Status = ChatBotReturnStatus.FailedToCreateABlockFromJsonString,
+				Status = ChatBotReturnStatus.EntityCouldntGenerate,
 				ChatPromptId = chatPromptId
 			};
 		}

@@ -8,7 +8,7 @@ namespace valdetor.Shared.Events;
 
 /// <summary>
 /// Event to show the Block Selector to return a list of blocks selected from the block type
-/// If the block type is EBlockType.Null. we are returning all the blocks.
+/// If the block type is EBlockType.UnknownBlockType. we are returning all the blocks.
 /// </summary>
 public class ShowBlockSelectorDialogEvent
 {
@@ -20,9 +20,9 @@ public class ShowBlockSelectorDialogEvent
     public ValdetorInvestigation TargetInvestigation { get; set; } = null;
 
     /// <summary>
-    /// EBlockType.Null by default, which asks for blocks of every type.
+    /// EBlockType.UnknownBlockType by default, which asks for blocks of every type.
     /// </summary>
-    public EBlockType BlockType { get; set; } = EBlockType.Null;
+    public EBlockType BlockType { get; set; } = EBlockType.UnknownBlockType;
 
     public EventCallback<(string, bool)> OnBlockSelected { get; set; }
 

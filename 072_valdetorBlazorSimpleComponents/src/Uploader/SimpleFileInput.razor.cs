@@ -341,7 +341,7 @@ namespace valdetor.Blazor.SimpleComponents.Uploader
                 ArgumentNullException.ThrowIfNull(FileUploadComponentRef, nameof(FileUploadComponentRef));
                 // Clears the previous selection before opening the dialog, so one file at a time
                 // stays tracked.
-                await FileUploadService.ClearFiles(FileUploadComponentRef);
+                await FileUploadService.ClearFiles(FileUploadComponentRef, null);
                 SelectedFiles = new List<FileDescriptor>();
                 // The same arguments are passed to UploadFilesAsync in TriggerFileUpload; keep the
                 // two calls in step.
@@ -360,7 +360,7 @@ namespace valdetor.Blazor.SimpleComponents.Uploader
             {
                 ArgumentNullException.ThrowIfNull(FileUploadComponentRef, nameof(FileUploadComponentRef));
                 ArgumentException.ThrowIfNullOrWhiteSpace(BasePath, nameof(BasePath));
-                await FileUploadService.UploadFilesAsync(FileUploadComponentRef, false, GetFileTypes(), MaxFileSize, 4000, 4, true, BasePath);
+                await FileUploadService.UploadFilesAsync(FileUploadComponentRef, false, GetFileTypes(), MaxFileSize, 4000, 4, true, BasePath, null);
             }
             catch (Exception ex)
             {
