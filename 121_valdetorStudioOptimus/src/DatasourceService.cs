@@ -74,7 +74,7 @@ public class DatasourceService : valdetor.Gateway.Models.IDatasourceService
                 CreatedBy = request.CreatedBy.ToString(),
                 DatasourceName = request.DatasourceName,
                 DatasourceSettings = request.DatasourceSettings,
-                DatasourceType = EnumHelpers.DatasourceTypeEnumHelper.ConvertToString(request.DatasourceType),
+                DatasourceType = valdetor.Gateway.Models.EnumHelpers.DatasourceTypeEnumHelper.ConvertToString(request.DatasourceType),
                 Description = request.Description,
                 LocalTimezoneId = request.LocalTimeZoneId,
                 MachineName = request.MachineName,
