@@ -1,9 +1,13 @@
+using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using valdetor.Blazor.Configuration;
 using valdetor.ComponentBus;
+using valdetor.IdentityAuthentication.Models;
 using valdetor.Shared.Services;
 using valdetor.Studio.Shared.Helpers;
 using valdetor.Studio.Types;
@@ -76,5 +80,29 @@ public class ConfigurationStartupHelperTests
         Assert.Same(first.ServiceProvider.GetRequiredService<IServerBus>(), second.ServiceProvider.GetRequiredService<IServerBus>());
         Assert.NotNull(first.ServiceProvider.GetRequiredService<MessageService>());
         Assert.NotNull(first.ServiceProvider.GetRequiredService<valdetor.Studio.Shared.Services.EasyValdetorService>());
+    }
+
+    [Fact]
+    public void An_enterprise_site_signs_in_with_identity_and_names_its_cookies_with_the_version()
+    {
+        Assert.False(CyraNexStaticInfo.IsDesktop);
+        Environment.SetEnvironmentVariable("CYRANEX_AUTHENTICATION_METHOD", "identity");
+        try
+        {
+            var builder = Builder(new());
+            ConfigurationStartupHelper.ConfigureAuthenticationMode(builder, "v2.");
+            using var app = builder.Build();
+            using var scope = app.Services.CreateScope();
+
+            Assert.Equal(AuthenticationType.Identity, CyraNexStaticInfo.AuthenticationMethod);
+            Assert.NotNull(scope.ServiceProvider.GetRequiredService<SignInManager<ApplicationUser>>());
+            var cookie = app.Services.GetRequiredService<IOptionsMonitor<CookieAuthenticationOptions>>().Get(IdentityConstants.ApplicationScheme);
+            Assert.IsType<ValdetorCookieManager>(cookie.CookieManager);
+            Assert.Equal("/Account/Login", cookie.LoginPath);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("CYRANEX_AUTHENTICATION_METHOD", null);
+        }
     }
 }
