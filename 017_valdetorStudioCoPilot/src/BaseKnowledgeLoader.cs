@@ -165,7 +165,7 @@ namespace valdetor.Studio.CoPilot
 			var cachedResults = await database.NotebookExecutions.GetBaseKnowledgeForInvestigationAsync(investigationId);
 			// ToDictionary throws on a duplicate NotebookId, which makes the whole load fail
 			// through the outer catch.
-			var cachedResultDict = cachedResults.ToDictionary(x => x.NotebookId, x => x.Results);
+			var cachedResultDict = cachedResults.ToDictionary(x => x.notebookId, x => x.baseKnowledge);
 
 			logger?.LogInformation("Found {Count} cached executions", cachedResultDict.Count);
 
@@ -346,7 +346,7 @@ namespace valdetor.Studio.CoPilot
 
 			// Get cached base knowledge for this investigation
 			var cachedResults = await database.NotebookExecutions.GetBaseKnowledgeForInvestigationAsync(investigationId);
-			var cachedResultDict = cachedResults.ToDictionary(x => x.NotebookId, x => x.Results);
+			var cachedResultDict = cachedResults.ToDictionary(x => x.notebookId, x => x.baseKnowledge);
 
 			foreach (var notebook in notebooks)
 			{

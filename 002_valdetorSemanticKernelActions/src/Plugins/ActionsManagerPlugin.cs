@@ -698,11 +698,11 @@ namespace valdetor.SemanticKernel.Actions.Plugins
             // Trigger types without a friendly label fall back to the enum member name.
             return triggerType switch
             {
-                ActionTriggerType.Minute => "Every Minute",
-                ActionTriggerType.Hour => "Hourly",
-                ActionTriggerType.Day => "Daily",
-                ActionTriggerType.Week => "Weekly",
-                ActionTriggerType.Month => "Monthly",
+                ActionTriggerType.MinuteScheduler => "Every Minute",
+                ActionTriggerType.HourlyScheduler => "Hourly",
+                ActionTriggerType.DailyScheduler => "Daily",
+                ActionTriggerType.WeeklyScheduler => "Weekly",
+                ActionTriggerType.MonthlyScheduler => "Monthly",
                 _ => triggerType.ToString()
             };
         }

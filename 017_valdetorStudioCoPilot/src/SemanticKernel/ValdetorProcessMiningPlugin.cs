@@ -956,11 +956,11 @@ namespace valdetor.Studio.CoPilot.SemanticKernel
                 // Parse filter type
                 ETimeFilterType? timeFilter = filterType.ToLower() switch
                 {
-                    "started" => ETimeFilterType.StartedBetween,
-                    "completed" => ETimeFilterType.CompletedBetween,
-                    "contained" => ETimeFilterType.ContainedWithin,
-                    "intersecting" => ETimeFilterType.IntersectsWith,
-                    "active" => ETimeFilterType.IntersectsWith,  // alias for intersecting
+                    "started" => ETimeFilterType.Started,
+                    "completed" => ETimeFilterType.Completed,
+                    "contained" => ETimeFilterType.Contained,
+                    "intersecting" => ETimeFilterType.Intersecting,
+                    "active" => ETimeFilterType.Intersecting,  // alias for intersecting
                     _ => null
                 };
 

@@ -1,0 +1,69 @@
+using Microsoft.SemanticKernel;
+using Microsoft.SemanticKernel.ChatCompletion;
+using Microsoft.SemanticKernel.Connectors.OpenAI;
+using Stubs.OpenAiCompatible;
+using valdetor.SemanticKernel.ProcessMining.Configuration;
+using valdetor.SemanticKernel.ProcessMining.Context;
+using valdetor.SemanticKernel.ProcessMining.Services;
+using valdetor.Tests.Discovery;
+
+namespace valdetor.Tests.Llm;
+
+public class ProcessMiningKernelTests
+{
+    private sealed class Calls(List<string> seen) : IFunctionInvocationFilter
+    {
+        public async Task OnFunctionInvocationAsync(FunctionInvocationContext context, Func<FunctionInvocationContext, Task> next)
+        {
+            seen.Add(context.Function.Name);
+            await next(context);
+        }
+    }
+
+    private static async Task<string> Turn(OpenAiCompatibleServer server, string function, string userText, List<string> seen)
+    {
+        var context = new ProcessMiningContext();
+        context.Initialize(ProcessMapWorkerTests.BuildLog("abc", "ac", "abbc"), "orders");
+        var kernel = new ProcessMiningKernelBuilder().BuildKernelFromPreset(
+            CopilotPresets.MinimalCopilot, context, "gpt-4o", "local-key", server.BaseUrl, new Calls(seen));
+        var history = new ChatHistory();
+        history.AddUserMessage(userText);
+        var settings = new OpenAIPromptExecutionSettings
+        {
+            FunctionChoiceBehavior = FunctionChoiceBehavior.Auto(new[] { kernel.Plugins["DataQuestions"][function] })
+        };
+        var reply = await kernel.GetRequiredService<IChatCompletionService>().GetChatMessageContentAsync(history, settings, kernel);
+        return reply.Content;
+    }
+
+    [Fact]
+    public async Task Chat_turn_calls_a_data_question_on_the_loaded_log_and_answers_with_its_result()
+    {
+        using var server = new OpenAiCompatibleServer();
+        var seen = new List<string>();
+        var answer = await Turn(server, "get_cases_with_activity", "activityName=b", seen);
+        Assert.Equal("Cases containing 'b': 2 out of 3 (66.7%)", answer);
+        Assert.Equal(new[] { "get_cases_with_activity" }, seen);
+        Assert.Equal(2, server.Requests.Count);
+        Assert.Equal("tool", server.Requests[1]["messages"]!.AsArray()[^1]!["role"]!.GetValue<string>());
+    }
+
+    [Fact]
+    public async Task Tool_call_with_an_empty_required_argument_is_refused_and_the_refusal_goes_back()
+    {
+        using var server = new OpenAiCompatibleServer();
+        var answer = await Turn(server, "analyze_causal_drivers", "outcomeColumn=Activity outcomeValue=\"\"", new List<string>());
+        Assert.Equal("Error: outcomeValue is required.", answer);
+    }
+
+    [Fact]
+    public void Preset_decides_the_plugins_and_a_compatible_provider_needs_its_url()
+    {
+        var builder = new ProcessMiningKernelBuilder();
+        var kernel = builder.BuildKernelFromPreset(CopilotPresets.DashboardCopilot, new ProcessMiningContext(), "gpt-4o", "k", "http://127.0.0.1:9/v1/");
+        Assert.Equal(new[] { "DataQuestions", "Discovery", "Help" }, kernel.Plugins.Select(p => p.Name));
+        var compatible = CopilotPresets.MinimalCopilot;
+        compatible.Provider = SemanticKernelProviderType.OpenAICompatible;
+        Assert.Throws<InvalidOperationException>(() => builder.BuildKernel(compatible, new ProcessMiningContext()));
+    }
+}
