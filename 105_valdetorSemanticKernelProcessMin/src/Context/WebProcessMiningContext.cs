@@ -352,7 +352,7 @@ public class WebProcessMiningContext : IProcessMiningContext
 
         // The block runs as it is added, so its output and error flags are available for
         // persistence and the result below.
-        _notebook.AddBlock(filterBlock, executeBlock: true);
+        _notebook.AddBlock(filterBlock, execute: true);
 
         // Persist to database via callback
         if (_persistBlockCallback != null)
@@ -424,7 +424,7 @@ public class WebProcessMiningContext : IProcessMiningContext
 
         // Calculator blocks have no FilterInstance locally, so RecalculateView skips them and they
         // never change the active view.
-        _notebook.AddBlock(calculatorBlock, executeBlock: true);
+        _notebook.AddBlock(calculatorBlock, execute: true);
 
         // Persist to database via callback
         if (_persistBlockCallback != null)

@@ -107,7 +107,7 @@ public class SimpleReworkFilter : IFilter
     {
         // Simple filter doesn't need validation
         return new Engine.FilterAndCalculator.ValidationAndSuggestionReturn(
-            Engine.FilterAndCalculator.ValidationAndSuggestionResultEnum.NoSuggestion);
+            Engine.FilterAndCalculator.ValidationAndSuggestionResultEnum.Success);
     }
 
     /// <summary>
