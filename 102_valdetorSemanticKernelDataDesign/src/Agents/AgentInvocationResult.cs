@@ -1,12 +1,17 @@
 using System.Collections.Generic;
 
-namespace valdetor.SemanticKernel.DataDesigner.Agents;
+namespace valdetor.SemanticKernel.ProcessMining.Agents;
 
 /// <summary>
 /// Result from sending a message to an agent, including the response and tool calls made.
 /// </summary>
 public class AgentInvocationResult
 {
+    /// <summary>
+    /// The agent that answered.
+    /// </summary>
+    public string AgentName { get; set; } = string.Empty;
+
     /// <summary>
     /// The text response from the AI agent.
     /// </summary>

@@ -100,7 +100,7 @@ namespace valdetor.Studio.Website.Bot
                 var result = await state.Orchestrator.InvokeAsync(
                     userMessage: message,
                     previousHistory: chatHistory,
-                    preferredAgent: AgentType.Data,
+                    preferredAgent: AgentType.DataAnalyst,
                     cancellationToken: cancellationToken);
 
                 // Store messages in history

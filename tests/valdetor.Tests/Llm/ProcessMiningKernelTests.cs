@@ -2,6 +2,7 @@ using Microsoft.SemanticKernel;
 using Microsoft.SemanticKernel.ChatCompletion;
 using Microsoft.SemanticKernel.Connectors.OpenAI;
 using Stubs.OpenAiCompatible;
+using valdetor.SemanticKernel.ProcessMining.Agents;
 using valdetor.SemanticKernel.ProcessMining.Configuration;
 using valdetor.SemanticKernel.ProcessMining.Context;
 using valdetor.SemanticKernel.ProcessMining.Services;
@@ -20,10 +21,16 @@ public class ProcessMiningKernelTests
         }
     }
 
-    private static async Task<string> Turn(OpenAiCompatibleServer server, string function, string userText, List<string> seen)
+    private static ProcessMiningContext Loaded()
     {
         var context = new ProcessMiningContext();
         context.Initialize(ProcessMapWorkerTests.BuildLog("abc", "ac", "abbc"), "orders");
+        return context;
+    }
+
+    private static async Task<string> Turn(OpenAiCompatibleServer server, string function, string userText, List<string> seen)
+    {
+        var context = Loaded();
         var kernel = new ProcessMiningKernelBuilder().BuildKernelFromPreset(
             CopilotPresets.MinimalCopilot, context, "gpt-4o", "local-key", server.BaseUrl, new Calls(seen));
         var history = new ChatHistory();
@@ -65,5 +72,32 @@ public class ProcessMiningKernelTests
         var compatible = CopilotPresets.MinimalCopilot;
         compatible.Provider = SemanticKernelProviderType.OpenAICompatible;
         Assert.Throws<InvalidOperationException>(() => builder.BuildKernel(compatible, new ProcessMiningContext()));
+    }
+
+    [Fact]
+    public async Task Orchestrator_turn_runs_the_data_analyst_tool_and_answers_with_its_result()
+    {
+        using var server = new OpenAiCompatibleServer();
+        var results = new List<string>();
+        using var orchestrator = new ProcessMiningAgentOrchestrator(Loaded(),
+            CopilotPresets.MinimalCopilot.WithLlmSettings("gpt-4o", "local-key", server.BaseUrl), onToolResult: results.Add);
+        var result = await orchestrator.InvokeAsync("how many cases", preferredAgent: AgentType.DataAnalyst);
+        Assert.True(result.Success);
+        Assert.Equal("DataAnalystAgent", result.AgentName);
+        Assert.StartsWith("DataQuestions.", Assert.Single(result.ToolCalls));
+        Assert.Equal(Assert.Single(results), result.Response);
+    }
+
+    [Fact]
+    public async Task Triage_reply_naming_no_agent_falls_back_to_the_data_analyst_and_a_named_agent_is_followed()
+    {
+        using var server = new OpenAiCompatibleServer();
+        var switches = new List<string>();
+        using var orchestrator = new ProcessMiningAgentOrchestrator(Loaded(),
+            CopilotPresets.DashboardCopilot.WithLlmSettings("gpt-4o", "local-key", server.BaseUrl), onAgentSwitch: switches.Add);
+        Assert.Equal("DataAnalystAgent", (await orchestrator.InvokeAsync("hello there")).AgentName);
+        Assert.Null(server.Requests[0]["tools"]);
+        Assert.Equal("HelpAgent", (await orchestrator.InvokeAsync("HelpAgent: what is rework")).AgentName);
+        Assert.Equal(new[] { "DataAnalystAgent", "HelpAgent" }, switches);
     }
 }
