@@ -2,10 +2,13 @@ using Microsoft.SemanticKernel;
 using Microsoft.SemanticKernel.ChatCompletion;
 using Microsoft.SemanticKernel.Connectors.OpenAI;
 using Stubs.OpenAiCompatible;
+using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Models;
 using valdetor.SemanticKernel.ProcessMining.Agents;
 using valdetor.SemanticKernel.ProcessMining.Configuration;
 using valdetor.SemanticKernel.ProcessMining.Context;
 using valdetor.SemanticKernel.ProcessMining.Services;
+using valdetor.Tests.Database;
 using valdetor.Tests.Discovery;
 
 namespace valdetor.Tests.Llm;
@@ -74,18 +77,54 @@ public class ProcessMiningKernelTests
         Assert.Throws<InvalidOperationException>(() => builder.BuildKernel(compatible, new ProcessMiningContext()));
     }
 
-    [Fact]
-    public async Task Orchestrator_turn_runs_the_data_analyst_tool_and_answers_with_its_result()
+    private static async Task<SemanticKernelConfigurationResult> TenantConfig(SqliteTestDatabase db, string? baseUrl)
     {
+        var tenant = await db.AsSystem().Tenants.AddTenantAsync("Acme", "Acme", "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false);
+        if (baseUrl != null)
+        {
+            var provider = db.AsSystem().LlmProviders.Add(new TblLlmProvider
+            {
+                LlmProviderId = Guid.NewGuid(), TenantId = tenant.TenantId, ProviderName = "Local", ProviderType = "OpenAI",
+                ApiKey = "local-key", BaseUrl = baseUrl, IsActive = true, IsDefault = true, DateCreated = DateTime.UtcNow
+            });
+            db.AsSystem().LlmModels.Add(new TblLlmModel
+            {
+                LlmModelId = Guid.NewGuid(), LlmProviderId = provider.LlmProviderId, ModelId = "gpt-4o", DisplayName = "GPT-4o",
+                ProviderModelName = "gpt-4o", IsActive = true, IsDefault = true, DateCreated = DateTime.UtcNow
+            });
+        }
+        return await new SemanticKernelConfigurationService(new ValdetorDbService(db.AsSystem())).GetConfigurationAsync(tenant.TenantId);
+    }
+
+    [Fact]
+    public async Task Tenant_settings_drive_an_orchestrator_turn_that_runs_a_data_tool_and_answers_with_its_result()
+    {
+        using var db = new SqliteTestDatabase();
         using var server = new OpenAiCompatibleServer();
+        var settings = await TenantConfig(db, server.BaseUrl);
+        Assert.True(settings.Success, settings.ErrorMessage);
+        Assert.Equal(SemanticKernelProviderType.OpenAICompatible, settings.Config!.Provider);
+        Assert.False(settings.IsCloudMode);
         var results = new List<string>();
-        using var orchestrator = new ProcessMiningAgentOrchestrator(Loaded(),
-            CopilotPresets.MinimalCopilot.WithLlmSettings("gpt-4o", "local-key", server.BaseUrl), onToolResult: results.Add);
+        settings.Config.EnableDiscovery = false;
+        using var orchestrator = new ProcessMiningAgentOrchestrator(Loaded(), settings.Config, onToolResult: results.Add);
         var result = await orchestrator.InvokeAsync("how many cases", preferredAgent: AgentType.DataAnalyst);
         Assert.True(result.Success);
         Assert.Equal("DataAnalystAgent", result.AgentName);
         Assert.StartsWith("DataQuestions.", Assert.Single(result.ToolCalls));
         Assert.Equal(Assert.Single(results), result.Response);
+        Assert.Equal("gpt-4o", server.Requests[0]["model"]!.GetValue<string>());
+    }
+
+    [Fact]
+    public async Task A_tenant_without_its_own_models_and_no_server_settings_gets_a_reason_and_no_configuration()
+    {
+        using var db = new SqliteTestDatabase();
+        var settings = await TenantConfig(db, null);
+        Assert.False(settings.Success);
+        Assert.Null(settings.Config);
+        Assert.False(string.IsNullOrEmpty(settings.ErrorMessage));
     }
 
     [Fact]
