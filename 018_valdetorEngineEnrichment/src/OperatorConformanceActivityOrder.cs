@@ -31,7 +31,7 @@ namespace valdetor.Engine.Enrichment
         /// </summary>
         public Engine.Types.SeverityEnum Severity { get; set; } = SeverityEnum.Medium;
 
-        public global::valdetor.Engine.FilterAndCalculator.Filter.FollowMethodEnum FollowMethod { get; set; } = global::valdetor.Engine.FilterAndCalculator.Filter.FollowMethodEnum.DirectlyFollowing;
+        public global::valdetor.Engine.FilterAndCalculator.Filter.FollowMethodEnum FollowMethod { get; set; } = global::valdetor.Engine.FilterAndCalculator.Filter.FollowMethodEnum.DirectlyFollows;
 
         /// <summary>
         /// The name of the enrichment operator used to execute it.
@@ -76,7 +76,7 @@ namespace valdetor.Engine.Enrichment
                 // remain.
                 if (log.CaseTable.HasColumn(RuleName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleName, Engine.Model.TypeEnum.Boolean, false, Engine.Model.SuperColumnType.EnrichedByConformance, null, null, RuleName, valdetor.Engine.Types.DisplayFormatEnum.TrueFalse);
+                    log.CaseTable.AddColumnLater(RuleName, Engine.Model.TypeEnum.Boolean, false, Engine.Model.SuperColumnType.ConformanceIssue, null, null, RuleName, valdetor.Engine.Types.DisplayFormatEnum.TrueFalse);
                     foreach (var row in log.CaseView.Rows)
                     {
                         row.SetValue(RuleName, false);
@@ -88,7 +88,7 @@ namespace valdetor.Engine.Enrichment
             {
                 if (log.CaseTable.HasColumn(RuleGroupName) == false)
                 {
-                    log.CaseTable.AddColumnLater(RuleGroupName, Engine.Model.TypeEnum.Boolean, false, Engine.Model.SuperColumnType.EnrichedByConformance, null, null, RuleGroupName, valdetor.Engine.Types.DisplayFormatEnum.TrueFalse);
+                    log.CaseTable.AddColumnLater(RuleGroupName, Engine.Model.TypeEnum.Boolean, false, Engine.Model.SuperColumnType.ConformanceIssue, null, null, RuleGroupName, valdetor.Engine.Types.DisplayFormatEnum.TrueFalse);
                     foreach (var row in log.CaseView.Rows)
                     {
                         row.SetValue(RuleGroupName, false);
@@ -120,7 +120,7 @@ namespace valdetor.Engine.Enrichment
             {
                 conformanceIssue = new SuperConformanceIssue()
                 {
-                    Source = ConformanceIssueSourceEnum.ActivityOrderRule,
+                    Source = ConformanceIssueSourceEnum.Rule,
                     Severity = Severity,
                     RuleName = RuleName,
                     RuleGroupName = RuleGroupName
@@ -167,7 +167,7 @@ namespace valdetor.Engine.Enrichment
             }
 
             edge.UpdateRuleSeverityIfHigher(Severity);
-            edge.ConformanceSource = ConformanceIssueSourceEnum.ActivityOrderRule;
+            edge.ConformanceSource = ConformanceIssueSourceEnum.Rule;
 
             // The case view is rebuilt after the new columns and issues so that later steps see
             // them.

@@ -98,7 +98,7 @@ namespace valdetor.Engine.Enrichment
                 filter.MoreThanCount = 1;
                 filter.KeepSelected = true;
 
-                CaseView result = filter.Filter(log.CaseView);
+                SuperCaseView result = filter.Filter(log.CaseView);
                 foreach (var c in result.Rows)
                 {
                     c.SetValue(columnName, true);

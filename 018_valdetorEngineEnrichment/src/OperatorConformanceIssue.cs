@@ -87,7 +87,7 @@ namespace valdetor.Engine.Enrichment
 
             // Every case kept by the configured filters counts as a hit; an empty filter list
             // decides which cases are returned.
-            CaseView result = FilterList.Execute(log.CaseView);
+            SuperCaseView result = FilterList.Execute(log.CaseView);
             foreach (var c in result.Rows)
             {
                 if (RuleName != null)

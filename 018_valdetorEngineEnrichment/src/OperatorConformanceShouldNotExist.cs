@@ -19,7 +19,7 @@ namespace valdetor.Engine.Enrichment
 
 		public string[] ActivityNames { get; set; } = null;
 
-		public SeverityEnum Severity { get; set; } = SeverityEnum.Error;
+		public SeverityEnum Severity { get; set; } = SeverityEnum.High;
 
 		[JsonIgnore]
 		public string OperatorName => GetType().Name;

@@ -1,10 +1,6 @@
 using System.IO.Compression;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Blocks.Calculators;
-using valdetor.Engine.Blocks.Dashboard;
-using valdetor.Engine.Blocks.Dashboard.PanelOptions;
 using valdetor.Engine.Blocks.Factory;
-using valdetor.Engine.Blocks.Filters;
 using valdetor.Engine.ConfigurationLanguage.Configuration;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.EnrichmentAPI;
@@ -539,7 +535,7 @@ namespace valdetor.Engine.ConfigurationLanguage
 
                     break;
 
-                case BlockTypeEnum.Alert:
+                case BlockTypeEnum.AlertBlock:
                     var alertBlock = new AlertBlock()
                     {
                         AlertOperator = BlockFactory.GenerateAlertOperator(blockConfig.OperatorTypeName),
@@ -973,7 +969,7 @@ namespace valdetor.Engine.ConfigurationLanguage
 
                     break;
 
-                case BlockTypeEnum.Alert:
+                case BlockTypeEnum.AlertBlock:
                     ArgumentNullException.ThrowIfNull(blockConfig.OperatorTypeName);
                     ArgumentNullException.ThrowIfNull(blockConfig.OperatorSettings);
 

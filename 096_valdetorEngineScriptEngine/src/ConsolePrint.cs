@@ -113,14 +113,14 @@ namespace valdetor.Engine.ScriptEngine
                 {
                 // Only attribute and utility columns appear, both in the header and in the values
                 // below.
-                if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
+                if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.System )
                     {
                     Console.Write( column.DisplayName + " (" + column.ColumnName + ")," );
                     }
                 }
             foreach ( var column in log.EventTable.ColumnList )
                 {
-                if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
+                if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.System )
                     {
                     Console.Write( column.DisplayName + " (" + column.ColumnName + ")," );
                     }
@@ -134,7 +134,7 @@ namespace valdetor.Engine.ScriptEngine
                     {
                     foreach ( var column in log.CaseTable.ColumnList )
                         {
-                        if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
+                        if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.System )
                             {
                             Console.Write( string.Format( "{0},", caseRow.GetValue( column.ColumnName ) ) );
                             }
@@ -142,7 +142,7 @@ namespace valdetor.Engine.ScriptEngine
 
                     foreach ( var column in log.EventTable.ColumnList )
                         {
-                        if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
+                        if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.System )
                             {
                             Console.Write( string.Format( "{0},", eventRow.GetValue( column.ColumnName ) ) );
                             }
@@ -179,7 +179,7 @@ namespace valdetor.Engine.ScriptEngine
                     {
                     // Only attribute and utility columns appear in the rows, while the header
                     // above lists every case column.
-                    if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.UtilityColumn )
+                    if ( column.ColumnType == SuperColumnType.Data || column.ColumnType == SuperColumnType.System )
                         {
                         Console.Write( string.Format( "{0},", caseRow.GetValue( column.ColumnName ) ) );
                         }

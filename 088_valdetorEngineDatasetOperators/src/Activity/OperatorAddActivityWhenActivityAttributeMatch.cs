@@ -3,6 +3,7 @@ using System.Linq;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.FilterAndCalculator;
+using Filter = valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model.Super;
 using Newtonsoft.Json;
@@ -112,11 +113,11 @@ namespace valdetor.Engine.DatasetOperators.Activity
             {
                 case Filter.CompareMethodEnum.Equal:
                     return columnValue == compareValue;
-                case Filter.CompareMethodEnum.Greater:
+                case Filter.CompareMethodEnum.GreaterThan:
                     return columnValue > compareValue;
                 case Filter.CompareMethodEnum.GreaterThanOrEqual:
                     return columnValue >= compareValue;
-                case Filter.CompareMethodEnum.Less:
+                case Filter.CompareMethodEnum.LessThan:
                     return columnValue < compareValue;
                 case Filter.CompareMethodEnum.LessThanOrEqual:
                     return columnValue <= compareValue;

@@ -3,6 +3,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.FilterAndCalculator;
+using Filter = valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
@@ -45,7 +46,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 // comparison.
                 var count = c.Events.Select(e => new {e, columnValue = e.GetValue(ColumnName)})
                     .Where(c => c.e.Activity == ActivityName && c.columnValue != null &&
-                                Compare(c.columnValue, CompareMethod, CompareValue)).Select(c => c.columnValue);
+                                Compare(c.columnValue, CompareMethod, Convert.ToDouble(CompareValue))).Select(c => c.columnValue);
                 // Cases with no matching event get 0 rather than null, so every case has a value.
                 if (count.Any())
                 {
@@ -72,16 +73,16 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 case Filter.CompareMethodEnum.Equal:
                     returnValue = columnValue == compareValue;
                     break;
-                case Filter.CompareMethodEnum.Greater:
+                case Filter.CompareMethodEnum.GreaterThan:
                     returnValue = columnValue > compareValue;
                     break;
-                case Filter.CompareMethodEnum.GreaterOrEqual:
+                case Filter.CompareMethodEnum.GreaterThanOrEqual:
                     returnValue = columnValue >= compareValue;
                     break;
-                case Filter.CompareMethodEnum.Less:
+                case Filter.CompareMethodEnum.LessThan:
                     returnValue = columnValue < compareValue;
                     break;
-                case Filter.CompareMethodEnum.LessOrEqual:
+                case Filter.CompareMethodEnum.LessThanOrEqual:
                     returnValue = columnValue <= compareValue;
                     break;
                 default:

@@ -61,18 +61,18 @@ namespace valdetor.Engine.Enrichment.Operators.Apps
             MakeSureColumnIsCaseColumn(log, InvoiceDateColumnName);
 
             // The match and group columns are filled by this operator. The columns marked
-            // AnalystCreatedCaseValue are hidden review fields that are left empty here for agents
+            // hidden are review fields that are left empty here for agents
             // to fill in.
-            log.CaseTable.AddColumnLater("InvDup_MatchType", TypeEnum.String,false, SuperColumnType.OperatorCreated, null,null, "InvDup_MatchType", DisplayFormatEnum.Text);
-            log.CaseTable.AddColumnLater("InvDup_GroupName", TypeEnum.String, false, SuperColumnType.OperatorCreated, null, null, "InvDup_GroupName", DisplayFormatEnum.Text);
-            log.CaseTable.AddColumnLater("InvDup_GroupCount", TypeEnum.Double, false, SuperColumnType.OperatorCreated, null, null, "InvDup_GroupCount", DisplayFormatEnum.Number);
-            log.CaseTable.AddColumnLater("InvDup_GroupValue", TypeEnum.Double, false, SuperColumnType.OperatorCreated, null, null, "InvDup_GroupValue", DisplayFormatEnum.Number);
-            log.CaseTable.AddColumnLater("InvDup_NotADuplicate", TypeEnum.Boolean, false, SuperColumnType.AnalystCreatedCaseValue, null, null, "InvDup_NotADuplicate", DisplayFormatEnum.Hidden);
-            log.CaseTable.AddColumnLater("InvDup_IsResolved", TypeEnum.Boolean, false, SuperColumnType.AnalystCreatedCaseValue, null, null, "InvDup_IsResolved", DisplayFormatEnum.Hidden);
-            log.CaseTable.AddColumnLater("InvDup_ResolvedBy", TypeEnum.String, false, SuperColumnType.AnalystCreatedCaseValue, null, null, "InvDup_ResolvedBy", DisplayFormatEnum.Hidden);
-            log.CaseTable.AddColumnLater("InvDup_ResolvedTime", TypeEnum.DateTime, false, SuperColumnType.AnalystCreatedCaseValue, null, null, "InvDup_ResolvedTime", DisplayFormatEnum.Hidden);
-            log.CaseTable.AddColumnLater("InvDup_Outcome", TypeEnum.String, false, SuperColumnType.AnalystCreatedCaseValue, null, null, "InvDup_Outcome", DisplayFormatEnum.Hidden);
-            log.CaseTable.AddColumnLater("InvDup_Comments", TypeEnum.String, false, SuperColumnType.AnalystCreatedCaseValue, null, null, "InvDup_Comments", DisplayFormatEnum.Hidden);
+            log.CaseTable.AddColumnLater("InvDup_MatchType", TypeEnum.String,false, SuperColumnType.Derived, null,null, "InvDup_MatchType", DisplayFormatEnum.Text);
+            log.CaseTable.AddColumnLater("InvDup_GroupName", TypeEnum.String, false, SuperColumnType.Derived, null, null, "InvDup_GroupName", DisplayFormatEnum.Text);
+            log.CaseTable.AddColumnLater("InvDup_GroupCount", TypeEnum.Double, false, SuperColumnType.Derived, null, null, "InvDup_GroupCount", DisplayFormatEnum.Number);
+            log.CaseTable.AddColumnLater("InvDup_GroupValue", TypeEnum.Double, false, SuperColumnType.Derived, null, null, "InvDup_GroupValue", DisplayFormatEnum.Number);
+            log.CaseTable.AddColumnLater("InvDup_NotADuplicate", TypeEnum.Boolean, true, SuperColumnType.System, null, null, "InvDup_NotADuplicate", DisplayFormatEnum.TrueFalse);
+            log.CaseTable.AddColumnLater("InvDup_IsResolved", TypeEnum.Boolean, true, SuperColumnType.System, null, null, "InvDup_IsResolved", DisplayFormatEnum.TrueFalse);
+            log.CaseTable.AddColumnLater("InvDup_ResolvedBy", TypeEnum.String, true, SuperColumnType.System, null, null, "InvDup_ResolvedBy", DisplayFormatEnum.Text);
+            log.CaseTable.AddColumnLater("InvDup_ResolvedTime", TypeEnum.DateTime, true, SuperColumnType.System, null, null, "InvDup_ResolvedTime", DisplayFormatEnum.DateAndTime);
+            log.CaseTable.AddColumnLater("InvDup_Outcome", TypeEnum.String, true, SuperColumnType.System, null, null, "InvDup_Outcome", DisplayFormatEnum.Text);
+            log.CaseTable.AddColumnLater("InvDup_Comments", TypeEnum.String, true, SuperColumnType.System, null, null, "InvDup_Comments", DisplayFormatEnum.Text);
 
             SuperCaseView filterCaseView = log.CaseView;
             // With no filters, every case in the log's case view is scanned.

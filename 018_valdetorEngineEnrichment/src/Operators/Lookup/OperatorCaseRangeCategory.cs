@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.FilterAndCalculator;
+using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
@@ -137,31 +138,31 @@ namespace valdetor.Engine.Enrichment.Operators.Lookup
         /// <summary>
         /// An unknown comparison method never matches.
         /// </summary>
-        private bool Compare(double value, double compareValue, Filter.CompareMethodEnum compareMethod)
+        private bool Compare(double value, double compareValue, CompareMethodEnum compareMethod)
         {
             switch (compareMethod)
             {
-                case Filter.CompareMethodEnum.Equal:
+                case CompareMethodEnum.Equal:
                     if (value == compareValue)
                         return true;
                     break;
-                case Filter.CompareMethodEnum.GreaterThen:
+                case CompareMethodEnum.GreaterThan:
                     if (value > compareValue)
                         return true;
                     break;
-                case Filter.CompareMethodEnum.GreaterThenOrEqual:
+                case CompareMethodEnum.GreaterThanOrEqual:
                     if (value >= compareValue)
                         return true;
                     break;
-                case Filter.CompareMethodEnum.LessThen:
+                case CompareMethodEnum.LessThan:
                     if (value < compareValue)
                         return true;
                     break;
-                case Filter.CompareMethodEnum.LessThenOrEqual:
+                case CompareMethodEnum.LessThanOrEqual:
                     if (value <= compareValue)
                         return true;
                     break;
-                case Filter.CompareMethodEnum.NotEqual:
+                case CompareMethodEnum.NotEqual:
                     if (value != compareValue)
                         return true;
                     break;

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.Helpers;
+using valdetor.Engine.Discovery.InductiveMiner;
 
 namespace valdetor.Engine.FilterAndCalculator.Calculator.BPMN
 {

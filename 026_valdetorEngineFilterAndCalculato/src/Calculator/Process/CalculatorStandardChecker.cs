@@ -80,7 +80,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Process
             foreach (var attribute in StandardAttributesHelper.GetAllAttributes(attributesType).Where(p => p.IsMandatory))
             {
                 TestIfRequiredVariablesWork_StaticVariableIssue(attribute);
-                if (attribute.Type == AttributeType.CaseAndEvent)
+                if (attribute.Type == AttributeType.Both)
                 {
                     calculatorResult.MandatoryCount += 2;
                 }
@@ -94,7 +94,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Process
             foreach (var attribute in StandardAttributesHelper.GetAllAttributes(attributesType).Where(p => p.IsDerived))
             {
                 TestIfRequiredVariablesWork_StaticVariableIssue(attribute);
-                if (attribute.Type == AttributeType.CaseAndEvent)
+                if (attribute.Type == AttributeType.Both)
                 {
                     calculatorResult.DerivedCount += 2;
                 }
@@ -110,7 +110,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Process
             foreach (var attribute in StandardAttributesHelper.GetAllAttributes(attributesType))
             {
                 TestIfRequiredVariablesWork_StaticVariableIssue(attribute);
-                if (attribute.Type == AttributeType.CaseAndEvent)
+                if (attribute.Type == AttributeType.Both)
                 {
                     totalAttributeCount += 2;
                 }
@@ -310,50 +310,50 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Process
                         issue.IssueText = "Attribute: {attribute.Name} has unknown type";
                         break;
                     
-                    case AttributeType.Case:
+                    case AttributeType.CaseAttribute:
                         // A missing column skips the type check, so one attribute gives at most
                         // one issue here.
                         if (!caseView.Log.CaseTable.HasColumn(attribute.Name))
                         {
                             issue.IssueText = "Couldn't find case attribute";
-                            issue.AttributeType = AttributeType.Case;
+                            issue.AttributeType = AttributeType.CaseAttribute;
                             issue.AttributeName = attribute.Name;
                             retVal.AttributeIssues.Add(issue);
                             continue;
                         }
                         
                         var caseColumn = caseView.Log.CaseTable.GetColumn(attribute.Name);
-                        CheckDataType(retVal, attribute, issue, AttributeType.Case, caseColumn);
+                        CheckDataType(retVal, attribute, issue, AttributeType.CaseAttribute, caseColumn);
                         break;
                     
-                    case AttributeType.Event:
+                    case AttributeType.EventAttribute:
                         if (!caseView.Log.EventTable.HasColumn(attribute.Name))
                         {
                             issue.IssueText = "Couldn't find event attribute: ";
-                            issue.AttributeType = AttributeType.Event;
+                            issue.AttributeType = AttributeType.EventAttribute;
                             issue.AttributeName = attribute.Name;
                             retVal.AttributeIssues.Add(issue);
                             continue;
                         }
                         
                         var eventColumn = caseView.Log.EventTable.GetColumn(attribute.Name);
-                        CheckDataType(retVal, attribute, issue, AttributeType.Event, eventColumn);
+                        CheckDataType(retVal, attribute, issue, AttributeType.EventAttribute, eventColumn);
                         break;
                     
                     // The case side is looked up by Name and the event side by EventName. Both
                     // sides are checked even if the first one fails.
-                    case AttributeType.CaseAndEvent:
+                    case AttributeType.Both:
                         if (!caseView.Log.CaseTable.HasColumn(attribute.Name))
                         {
                             issue.IssueText = "Couldn't find attribute: ";
-                            issue.AttributeType = AttributeType.CaseAndEvent;
+                            issue.AttributeType = AttributeType.Both;
                             issue.AttributeName = attribute.Name;
                             retVal.AttributeIssues.Add(issue);
                         }
                         else
                         {
                             var caseAttribute = caseView.Log.CaseTable.GetColumn(attribute.Name);
-                            CheckDataType(retVal, attribute, issue, AttributeType.Case, caseAttribute);
+                            CheckDataType(retVal, attribute, issue, AttributeType.CaseAttribute, caseAttribute);
                         }
                         
                         // A new issue object is used so that the event-side result does not
@@ -366,14 +366,14 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Process
                         if (!caseView.Log.EventTable.HasColumn(attribute.EventName))
                         {
                             issue.IssueText = "Couldn't find event attribute: ";
-                            issue.AttributeType = AttributeType.Event;
+                            issue.AttributeType = AttributeType.EventAttribute;
                             issue.AttributeName = attribute.EventName;
                             retVal.AttributeIssues.Add(issue);
                         }
                         else
                         {
                             var eventAttribute = caseView.Log.EventTable.GetColumn(attribute.EventName);
-                            CheckDataType(retVal, attribute, issue, AttributeType.Event, eventAttribute);
+                            CheckDataType(retVal, attribute, issue, AttributeType.EventAttribute, eventAttribute);
                         }
                         break;
                     

@@ -82,6 +82,27 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Procurement
         }
 
         /// <summary>
+        /// Sets the activity and column names for the log's process, then checks that the
+        /// quantity and value columns are on the events and that the three activities occur.
+        /// </summary>
+        public CalculatorResult IsCaseViewValid(SuperCaseView caseView)
+        {
+            var result = new CalculatorResult(true);
+            if (caseView == null)
+                return result.AddErrorMessage("caseView is null");
+            if (caseView.CaseTable.Log == null)
+                return result.AddErrorMessage("Log is null");
+
+            Initialize(caseView);
+            result.CheckForEventColumn(caseView.CaseTable.Log, _quantityColumnName);
+            result.CheckForEventColumn(caseView.CaseTable.Log, _valueColumnName);
+            result.CheckForActivity(caseView, _createActivity);
+            result.CheckForActivity(caseView, _receiveActivity);
+            result.CheckForActivity(caseView, _invoiceActivity);
+            return result;
+        }
+
+        /// <summary>
         /// ToEnglish not implemented
         /// </summary>
         /// <param name="caseView"></param>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.FilterAndCalculator;
+using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Calendar;
@@ -67,7 +68,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Lookup
             // column already exists, the companion column is assumed to exist too.
             if (!log.CaseTable.HasColumn(this.NewAttributeName))
             {
-                log.CaseTable.AddColumnLater (NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, null, null, NewAttributeName, DisplayFormatEnum.CaseDuration);
+                log.CaseTable.AddColumnLater (NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated, null, null, NewAttributeName, DisplayFormatEnum.TimeSpan);
                 log.CaseTable.AddColumnLater(CaseIdAttribute, TypeEnum.String, false, SuperColumnType.Calculated, null, null, CaseIdAttribute, DisplayFormatEnum.Text);
             }
 

@@ -1,6 +1,7 @@
 using System;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.FilterAndCalculator;
+using Filter = valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
@@ -63,7 +64,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
             // The column is registered as a calculated Boolean field that depends on ColumnName,
             // with false as the default value.
-            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.CalculatedField, new[] { ColumnName }, null, NewAttributeName, DisplayFormatEnum.Text);
+            log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.Boolean, false, SuperColumnType.Derived, new[] { ColumnName }, null, NewAttributeName, DisplayFormatEnum.Text);
 
             var errors = 0;
 
@@ -170,19 +171,10 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                     }
                     break;
 
-                case TypeEnum.LongInteger:
+                case TypeEnum.Int64:
                     if (long.TryParse(CompareValue, out long longValue))
                     {
                         return longValue;
-                    }
-                    break;
-
-                // A TimeSpan column is compared against a double, while a Duration column is
-                // parsed as a System.TimeSpan.
-                case TypeEnum.TimeSpan:
-                    if (double.TryParse(CompareValue, out double doubleValue))
-                    {
-                        return doubleValue;
                     }
                     break;
 
@@ -193,6 +185,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                     }
                     break;
 
+                // A TimeSpan column holds System.TimeSpan values, so the text is parsed as one.
                 case TypeEnum.TimeSpan:
                     if (TimeSpan.TryParse(CompareValue, out TimeSpan timespanValue))
                     {
