@@ -1,3 +1,4 @@
+using valdetor.Engine.Algorithm;
 using valdetor.Engine.Model.Follows;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
@@ -37,6 +38,12 @@ namespace valdetor.Engine.ProcessMap
 		/// The last map calculated; null until a layout is calculated.
 		/// </summary>
 		public ProcessMapLayout FinalLayout { get; private set; }
+
+		/// <summary>
+		/// How the variants are ordered before the layout: the cases of the first variant are laid out
+		/// first, so its activities and paths come first. Null keeps the view's own case order.
+		/// </summary>
+		public VariantSortMethodEnum? VariantSort { get; set; }
 
 		/// <summary>
 		/// Counts the cases and events of every activity of the view, which the sliders are measured
@@ -154,6 +161,50 @@ namespace valdetor.Engine.ProcessMap
 			return counts;
 		}
 
+		private IEnumerable<SuperCaseRow> OrderedRows(SuperCaseView view)
+		{
+			if (VariantSort == null)
+				return view.Rows;
+			var groups = VariantSort == VariantSortMethodEnum.Cluster
+				? ClusterVariants(view.GetVariantGroups(false))
+				: new SuperVariantSort().SortVariantsNew(view, VariantSort.Value);
+			return groups.SelectMany(g => g.CaseRows);
+		}
+
+		/// <summary>
+		/// Starts from the variant with the most cases, then takes each time the remaining variant whose
+		/// directly-follows pairs overlap most (Jaccard) with the one taken last, so similar variants
+		/// stand together; ties go to the variant with more cases.
+		/// </summary>
+		private static SuperVariantGroup[] ClusterVariants(SuperVariantGroup[] groups)
+		{
+			var pairs = groups.ToDictionary(g => g, g =>
+			{
+				var activities = g.SampleCase.Events.Select(e => e.Activity).ToArray();
+				return activities.Zip(activities.Skip(1), (a, b) => (a, b)).ToHashSet();
+			});
+			var remaining = groups.OrderByDescending(g => g.CaseCount).ToList();
+			var ordered = new List<SuperVariantGroup>();
+			while (remaining.Count > 0)
+			{
+				var next = remaining[0];
+				if (ordered.Count > 0)
+				{
+					var last = pairs[ordered[^1]];
+					next = remaining.OrderByDescending(g => Jaccard(last, pairs[g])).First();
+				}
+				ordered.Add(next);
+				remaining.Remove(next);
+			}
+			return ordered.ToArray();
+		}
+
+		private static double Jaccard(HashSet<(string, string)> a, HashSet<(string, string)> b)
+		{
+			int union = a.Union(b).Count();
+			return union == 0 ? 1.0 : (double)a.Intersect(b).Count() / union;
+		}
+
 		private ProcessMapLayout Build(SuperCaseView view, HashSet<string> shown, float edgeSlider)
 		{
 			var start = new ProcessMapNode(SuperFollowsMatrix.StartText, NodeTypeEnum.Start) { DisplayName = "Start" };
@@ -170,7 +221,7 @@ namespace valdetor.Engine.ProcessMap
 			}
 
 			int caseTotal = view.Rows.Count;
-			foreach (var row in view.Rows)
+			foreach (var row in OrderedRows(view))
 			{
 				var events = row.Events.Where(e => shown.Contains(e.Activity)).ToArray();
 				if (events.Length == 0)

@@ -13,7 +13,11 @@ namespace valdetor.Engine.Algorithm
         FrequencySimple = 1,
         Local_Sum_Weights = 10,
         Global_Sum_EdgeWeightSquared_Mult_Variant_Freq = 20,
-        Frequency_PlusLength = 30
+        Frequency_PlusLength = 30,
+        /// <summary>
+        /// Similar variants next to each other (ordered by the process map worker, not scored here).
+        /// </summary>
+        Cluster = 40
     }
     /// <summary>
     /// Ranks variant groups by a score, highest first. Only FrequencySimple and

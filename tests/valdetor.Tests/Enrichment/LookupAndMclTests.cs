@@ -1,0 +1,67 @@
+using valdetor.Engine.ConfigurationLanguage;
+using valdetor.Engine.ConfigurationLanguage.Configuration;
+using valdetor.Engine.Enrichment;
+using valdetor.Engine.Enrichment.Operators.Lookup;
+using valdetor.Engine.EnrichmentAPI;
+using valdetor.Engine.FilterAndCalculator.Filter;
+using valdetor.Engine.Model;
+using valdetor.Engine.Types;
+using valdetor.Types;
+
+namespace valdetor.Tests.Enrichment;
+
+public class LookupAndMclTests
+{
+    [Fact]
+    public void RangeCategoryLabelsEachCaseWithTheFirstRangeThatHoldsItsValue()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Amount", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Amount", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].SetValue("Amount", 7.0);
+        log.CaseView.Rows[1].SetValue("Amount", 500.0);
+        var op = new OperatorCaseRangeCategory
+        {
+            AttributeName = "Amount",
+            NewAttributeName = "Size",
+            CategoryList =
+            [
+                new CategoryRangeItem { Name = "Low", CompareMethod1 = CompareMethodEnum.LessThan, Value1 = 10 },
+                // 7 also lies in Mid, but Low comes first; 500 passes Mid's first bound only.
+                new CategoryRangeItem { Name = "Mid", CompareMethod1 = CompareMethodEnum.GreaterThanOrEqual, Value1 = 5, CompareMethod2 = CompareMethodEnum.LessThan, Value2 = 100 },
+                new CategoryRangeItem { Name = "High", CompareMethod1 = CompareMethodEnum.GreaterThanOrEqual, Value1 = 100 },
+            ],
+        };
+
+        op.Execute(log, Guid.Empty, new EnrichmentExecutionSettings());
+
+        Assert.Equal(new object[] { "Low", "High" }, log.CaseView.Rows.Select(c => c.GetValue("Size")));
+    }
+
+    [Fact]
+    public void EnrichmentNotebookWrittenAsMclIsReadBackAndRun()
+    {
+        var notebook = new ValdetorEnrichmentNotebook { Name = "Prepare" };
+        notebook.AddNewOperator(new OperatorRenameAtribute("Vendor", "Supplier"));
+        notebook.AddNewOperator(new OperatorRemoveActivities { RemoveActivities = ["Reject"] });
+        var mcl = MclWriter.SaveEnrichmentNotebook(notebook);
+
+        var read = Assert.Single(new MclReader().CreateEnrichmentNotebooksFromMcl(mcl));
+        var enrichment = new ValdetorEnrichment("Enrichment");
+        enrichment.AddNotebook(read);
+        var log = enrichment.Execute(EnrichmentNotebookTests.SmallLog(), new EnrichmentExecutionSettings());
+
+        Assert.Equal("Prepare", read.Name);
+        Assert.True(enrichment.Success);
+        Assert.True(log.HasColumn("Supplier"));
+        Assert.Equal(new[] { "Create|Approve|Pay", "Create" }, log.CaseView.Rows.Select(c => c.VariantFullString));
+    }
+
+    [Fact]
+    public void MclOfAnotherContentTypeIsRefusedAsAnEnrichmentNotebook()
+    {
+        var mcl = MclWriter.SaveToText(new MclConfiguration(MclContentType.Notebook));
+
+        var error = Assert.Throws<ValdetorEngineException>(() => new MclReader().CreateEnrichmentNotebooksFromMcl(mcl));
+        Assert.Contains("ContentType: Notebook", error.Message);
+    }
+}
