@@ -5,6 +5,7 @@ using valdetor.Engine.Enrichment.Operators.Lookup;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Model;
+using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using valdetor.Types;
 
@@ -63,5 +64,21 @@ public class LookupAndMclTests
 
         var error = Assert.Throws<ValdetorEngineException>(() => new MclReader().CreateEnrichmentNotebooksFromMcl(mcl));
         Assert.Contains("ContentType: Notebook", error.Message);
+    }
+}
+
+public class ConformanceOperatorTests
+{
+    [Fact]
+    public void ActivityOrderRuleFlagsTheCasesWhereTheSecondActivityDirectlyFollowsTheFirst()
+    {
+        var log = new OperatorConformanceActivityOrder { ActivityName1 = "Create", ActivityName2 = "Reject", RuleName = "Rejected at once" }
+            .Execute(EnrichmentNotebookTests.SmallLog(), Guid.Empty, new EnrichmentExecutionSettings());
+
+        Assert.Equal(new object[] { false, true }, log.CaseView.Rows.Select(c => c.GetValue("Rejected at once")));
+        Assert.Equal(new object[] { false, true }, log.CaseView.Rows.Select(c => c.GetValue("Activity Order Issue")));
+        Assert.True(log.GetColumn("Rejected at once").ConformanceIssue);
+        var issue = log.ConformanceIssueList.GetByNames("Rejected at once", "Activity Order Issue");
+        Assert.Equal((ConformanceIssueSourceEnum.Rule, SeverityEnum.Medium), (issue.Source, issue.Severity));
     }
 }
