@@ -8,7 +8,7 @@ public class ThreeWayMatchTests
 {
     // P1 matches on value and quantity; P2 is invoiced 120 for an order and receipt of 100; P3 has
     // no invoice. Events carry Quantity_Activity and TotalLineValue_Activity unless left out.
-    private static SuperCaseView View(bool withValueColumns = true)
+    internal static SuperCaseView View(bool withValueColumns = true)
     {
         var rows = new (string Case, string Activity, double Quantity, double Value)[]
         {
