@@ -29,7 +29,7 @@ namespace valdetor.SuperLogging
 		/// <returns></returns>
 		public static ActionLogItems StartLogAction(string activityName, string activityDetails, string applicationLayer,
 			string entityType, Guid? entityId, string entityName, Guid? parentEntityId, string parentEntityName,
-			Guid? executionId, int caseCount, int eventCount)
+			Guid? executionId, int caseCount = 0, int eventCount = 0)
 		{
 			var item = new ActionLogItems
 			{

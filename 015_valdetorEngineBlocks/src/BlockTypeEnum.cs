@@ -7,6 +7,10 @@ namespace valdetor.Engine.Blocks
     public enum BlockTypeEnum
     {
         /// <summary>
+        /// A plain base block, such as the output block of a main notebook
+        /// </summary>
+        BaseBlock = 0,
+        /// <summary>
         /// A Filter block
         /// </summary>
         Filter = 1,
@@ -23,5 +27,10 @@ namespace valdetor.Engine.Blocks
         /// An Alert Block
         /// </summary>
         AlertBlock = 7,
+
+        /// <summary>
+        /// A process map test calculator block
+        /// </summary>
+        ProcessMapTestCalculator = 9,
     }
 }

@@ -201,7 +201,7 @@ namespace valdetor.SolutionIO
             _database.DatasetUserActivities.AddActivity(projectId, datasetId, caseId, activityName, activityTime, attributePairs);
 
             var caseLog = caseView.Log;
-            var userTimelineEventRow = caseRow.AddNewEventRowToEnd(activityName, activityTime);
+            var userTimelineEventRow = caseRow.AddNewEventRowToEnd(activityName, activityTime, null);
 
 
             // The notes go on the new event only when the log already has that attribute column;

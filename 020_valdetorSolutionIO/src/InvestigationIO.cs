@@ -316,7 +316,7 @@ namespace valdetor.SolutionIO
             return investigation;
         }
 
-        public ValdetorInvestigation LoadInvestigation(Guid projectId, Guid investigationId, SuperLog superLog)
+        public ValdetorInvestigation LoadInvestigation(Guid projectId, Guid investigationId, SuperLog superLog = null)
         {
             var tblInvestigation = Database.Investigations.Load(projectId, investigationId);
 
@@ -656,12 +656,12 @@ namespace valdetor.SolutionIO
                                 var targetGroup = destinationTenantGroups.FirstOrDefault(x => x.Name.Equals(group.Name, StringComparison.OrdinalIgnoreCase));
                                 if (targetGroup != null)
                                 {
-                                    Database.EntityGroups.Add(targetGroup.GroupId, newTblInvestigation.InvestigationId, (int)Engine.Types.EntityTypeEnum.Investigation);
+                                    Database.EntityGroups.Add(targetGroup.GroupId, newTblInvestigation.InvestigationId, (int)EntityTypeEnum.Investigation);
                                 }
                                 else
                                 {
                                     var newGroup = Database.Groups.AddGroup(destinationTenantId, group.Name, group.Description, false, newTblInvestigation.CreatedBy, group.ValdetorOnly);
-                                    Database.EntityGroups.Add(newGroup.GroupId, newTblInvestigation.InvestigationId, (int)Engine.Types.EntityTypeEnum.Investigation);
+                                    Database.EntityGroups.Add(newGroup.GroupId, newTblInvestigation.InvestigationId, (int)EntityTypeEnum.Investigation);
                                 }
                             }
 

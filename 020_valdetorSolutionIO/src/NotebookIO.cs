@@ -907,12 +907,12 @@ namespace valdetor.SolutionIO
 
                                 if (existingTenantGroup != null)
                                 {
-                                    Database.EntityGroups.Add(existingTenantGroup.GroupId, newAnalysis.NotebookId, EntityTypeEnum.Notebook);
+                                    Database.EntityGroups.Add(existingTenantGroup.GroupId, newAnalysis.NotebookId, (int)EntityTypeEnum.Notebook);
                                 }
                                 else
                                 {
                                     var addedGroup = Database.Groups.AddGroup(project.TenantId, group.Name, group.Description, false, newAnalysis.CreatedBy, group.ValdetorOnly);
-                                    Database.EntityGroups.Add(addedGroup.GroupId, newAnalysis.NotebookId, EntityTypeEnum.Notebook);
+                                    Database.EntityGroups.Add(addedGroup.GroupId, newAnalysis.NotebookId, (int)EntityTypeEnum.Notebook);
                                 }
                             }
                         }

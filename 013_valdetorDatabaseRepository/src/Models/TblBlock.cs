@@ -4,6 +4,14 @@ namespace valdetor.DatabaseRepository.Models;
 
 public partial class TblBlock
 {
+    /// <summary>The blocktype ids, as BlockRepository numbers them.</summary>
+    public const int Filter = 1;
+    public const int Calculator = 2;
+    public const int SelectorDashBoard = 3;
+    public const int KPI = 4;
+    public const int IntelligentKPIBlock = 5;
+    public const int Alert = 7;
+
     public Guid BlockId { get; set; }
 
     public Guid NotebookId { get; set; }

@@ -15,5 +15,9 @@ namespace valdetor.Studio.DatasetPipelines
 		public SuperLog? Log { get; set; }
 		public long BinaryFilesize { get; set; }
 		public DatasetPipeline? Pipeline { get; set; }
+
+		/// <summary>The timing line of each block that ran, and the output the blocks wrote.</summary>
+		public string? EnrichmentTimingText { get; set; }
+		public string? EnrichmentOutputText { get; set; }
 	}
 }

@@ -1,7 +1,6 @@
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Blocks.Enrichment;
 using valdetor.Engine.Model;
 using valdetor.Engine.Project;
 using valdetor.Studio.Datasets;

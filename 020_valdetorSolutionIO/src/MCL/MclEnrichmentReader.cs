@@ -87,7 +87,7 @@ namespace valdetor.SolutionIO.MCL
             // The tenant is resolved from the project so the pipeline and enrichment are written
             // under the tenant that owns the target project; an unknown project stops the import
             // before anything is added.
-            var tblTenant = _database.Tenants.GetTenantByProjectId(projectId);
+            var tblTenant = _database.Tenants.GetTenantFromProjectId(projectId);
             ArgumentNullException.ThrowIfNull(tblTenant, nameof(tblTenant));
 
             // All required inputs are checked before the first record is added, so a missing value

@@ -4,7 +4,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.Factory;
 using valdetor.Engine.ConfigurationLanguage;
 using valdetor.Engine.ConfigurationLanguage.Configuration;
-using valdetor.Engine.ConfigurationLanguage.Utility;
 using Newtonsoft.Json;
 
 namespace valdetor.SolutionIO.MCL;

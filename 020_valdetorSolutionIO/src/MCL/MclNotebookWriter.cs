@@ -1,7 +1,6 @@
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.ConfigurationLanguage;
-using valdetor.Engine.ConfigurationLanguage.Utility;
 using valdetor.Engine.ConfigurationLanguage.Configuration;
 
 namespace valdetor.SolutionIO.MCL;

@@ -350,16 +350,16 @@ public class MclProjectWriter
         {
             var binaryDataset = new BinaryDataset
             (
-                binaryData: await LoadDatasetBinaryDataUnencrypted(tblDataset.ProjectId, tblDataset.DatasetId, tenantName, encryptionKey, encryptionIV),
-                datasetId: tblDataset.DatasetId,
-                datasetName: tblDataset.DatasetName,
-                datasetDescription: tblDataset.DatasetDescription,
-                source: tblDataset.Source,
-                caseIdColumnName: tblDataset.CaseIdColumnName,
-                activityColumnName: tblDataset.ActivityColumnName,
-                timeColumnName: tblDataset.TimeColumnName,
-                resourceColumnName: tblDataset.ResourceColumnName,
-                activityStartTimeColumnName: tblDataset.BeginTimeColumnName
+                BinaryData: await LoadDatasetBinaryDataUnencrypted(tblDataset.ProjectId, tblDataset.DatasetId, tenantName, encryptionKey, encryptionIV),
+                DatasetId: tblDataset.DatasetId,
+                DatasetName: tblDataset.DatasetName,
+                DatasetDescription: tblDataset.DatasetDescription,
+                Source: tblDataset.Source,
+                CaseIdColumnName: tblDataset.CaseIdColumnName,
+                ActivityColumnName: tblDataset.ActivityColumnName,
+                ActivityTimeColumnName: tblDataset.TimeColumnName,
+                ResourceColumnName: tblDataset.ResourceColumnName,
+                ActivityStartTimeColumnName: tblDataset.BeginTimeColumnName
             );
 
             binaryDatasets.Add(binaryDataset);
@@ -392,16 +392,16 @@ public class MclProjectWriter
 
             var binaryDataset = new BinaryDataset
             (
-                binaryData: datasetData,
-                datasetId: tblDataset.DatasetId,
-                datasetName: tblDataset.DatasetName,
-                datasetDescription: tblDataset.DatasetDescription,
-                source: tblDataset.Source,
-                caseIdColumnName: tblDataset.CaseIdColumnName,
-                activityColumnName: tblDataset.ActivityColumnName,
-                timeColumnName: tblDataset.TimeColumnName,
-                resourceColumnName: tblDataset.ResourceColumnName,
-                activityStartTimeColumnName: tblDataset.BeginTimeColumnName
+                BinaryData: datasetData,
+                DatasetId: tblDataset.DatasetId,
+                DatasetName: tblDataset.DatasetName,
+                DatasetDescription: tblDataset.DatasetDescription,
+                Source: tblDataset.Source,
+                CaseIdColumnName: tblDataset.CaseIdColumnName,
+                ActivityColumnName: tblDataset.ActivityColumnName,
+                ActivityTimeColumnName: tblDataset.TimeColumnName,
+                ResourceColumnName: tblDataset.ResourceColumnName,
+                ActivityStartTimeColumnName: tblDataset.BeginTimeColumnName
             );
 
             binaryDatasets.Add(binaryDataset);
@@ -433,7 +433,7 @@ public class MclProjectWriter
                 tenantName: tenantName,
                 projectId: projectId,
                 datasetId: datasetId,
-                key: key);
+                aesKey: key);
         }
         else
         {

@@ -409,7 +409,7 @@ namespace jalleTia
 		/// </summary>
 		private static readonly Lazy<Dictionary<string, System.Type>> _operatorTypeCache = new(BuildOperatorTypeCache);
 
-		private static readonly System.Type _enrichmentAssemblyAnchor = typeof( OperatorPredictedRemainingTimeML );
+		private static readonly System.Type _enrichmentAssemblyAnchor = typeof( valdetor.Engine.Enrichment.OperatorPredictedRemainingTimeML );
 
 		/// <summary>
 		/// Builds the operator type cache by scanning all loaded valdetor assemblies once.

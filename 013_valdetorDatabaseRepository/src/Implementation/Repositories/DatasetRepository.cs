@@ -420,5 +420,35 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
             Context.TblDatasetEdgeInfos.RemoveRange(Context.TblDatasetEdgeInfos.Where(d => d.DatasetId == datasetId));
             await Context.SaveChangesAsync();
         }
+
+        /// <summary>
+        /// The dataset of the investigation that holds the block (block to notebook to
+        /// investigation to dataset); null when the block is not found.
+        /// </summary>
+        public TblDataset GetByBlock(Guid blockId)
+        {
+            var dataset = from block in Context.TblBlocks
+                          join notebook in Context.TblNotebooks on block.NotebookId equals notebook.NotebookId
+                          join investigation in Context.TblInvestigations on notebook.InvestigationId equals investigation.InvestigationId
+                          join d in Context.TblDatasets on investigation.DatasetId equals d.DatasetId
+                          where block.BlockId == blockId
+                          select d;
+
+            return dataset.FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The tenant that owns the dataset's project; null when the dataset is not found.
+        /// </summary>
+        public TblTenant GetTenantFromDataset(Guid datasetId)
+        {
+            var tenant = from d in Context.TblDatasets
+                         join p in Context.TblProjects on d.ProjectId equals p.ProjectId
+                         join t in Context.TblTenants on p.TenantId equals t.TenantId
+                         where d.DatasetId == datasetId
+                         select t;
+
+            return tenant.FirstOrDefault();
+        }
     }
 }

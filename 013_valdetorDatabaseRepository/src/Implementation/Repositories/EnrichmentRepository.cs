@@ -125,5 +125,19 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
             return dataset.FirstOrDefault();
         }
+
+        /// <summary>
+        /// The dataset the enrichment's pipeline reads: the dataset of the pipeline's selector.
+        /// </summary>
+        public TblDataset GetSourceDataset(TblEnrichment tblEnrichment)
+        {
+            var dataset = from d in Context.TblDatasets
+                          join s in Context.TblDatasetSelectors on d.DatasetId equals s.DatasetId
+                          join p in Context.TblDatasetPipelines on s.DatasetSelectorId equals p.SelectorId
+                          where p.EnrichmentId == tblEnrichment.EnrichmentId
+                          select d;
+
+            return dataset.FirstOrDefault();
+        }
     }
 }

@@ -675,5 +675,21 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
             return result.ToArray();
         }
+
+        /// <summary>
+        /// The investigations whose blocks are shown on the panels of a dashboard (block to
+        /// notebook to investigation); each investigation once.
+        /// </summary>
+        public IEnumerable<TblInvestigation> FindByDashboardId(Guid dashboardId)
+        {
+            var investigations = from panel in Context.TblDashboardPanels
+                                 join block in Context.TblBlocks on panel.BlockId equals block.BlockId
+                                 join notebook in Context.TblNotebooks on block.NotebookId equals notebook.NotebookId
+                                 join investigation in Context.TblInvestigations on notebook.InvestigationId equals investigation.InvestigationId
+                                 where panel.DashboardId == dashboardId
+                                 select investigation;
+
+            return investigations.Distinct().ToArray();
+        }
     }
 }

@@ -699,5 +699,19 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			return Context.TblTenants
 				.Any(tenant => tenant.Name != "valdetor-desktop");
 		}
+
+		/// <summary>
+		/// The tenant that owns the investigation's project; null when the investigation is not found.
+		/// </summary>
+		public TblTenant FindTenantFromInvestigation(Guid investigationId)
+		{
+			var tenant = (from tn in Context.TblTenants
+						  join prj in Context.TblProjects on tn.TenantId equals prj.TenantId
+						  join inv in Context.TblInvestigations on prj.ProjectId equals inv.ProjectId
+						  where inv.InvestigationId == investigationId
+						  select tn).FirstOrDefault();
+
+			return tenant;
+		}
 	}
 }
