@@ -510,5 +510,20 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 		}
 
 		#endregion
+
+		/// <summary>
+		/// The notebooks, in investigations on the dataset, that hold a block set to generate
+		/// alarms; each notebook once.
+		/// </summary>
+		public TblNotebook[] GetNotebooksThatGenerateAlarms(Guid datasetId)
+		{
+			var notebooks = from notebook in Context.TblNotebooks
+							join investigation in Context.TblInvestigations on notebook.InvestigationId equals investigation.InvestigationId
+							where investigation.DatasetId == datasetId
+								&& Context.TblBlocks.Any(b => b.NotebookId == notebook.NotebookId && b.GenerateAlarms)
+							select notebook;
+
+			return notebooks.ToArray();
+		}
 	}
 }

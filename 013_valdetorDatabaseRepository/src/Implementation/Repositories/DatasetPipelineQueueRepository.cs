@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.EntityFrameworkCore;
 using valdetor.DatabaseRepository.Models;
 
 namespace valdetor.DatabaseRepository.Implementation.Repositories
@@ -181,6 +182,22 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
                 Context.SaveChanges();
             }
+        }
+
+        /// <summary>
+        /// Hands a new queue item to this run: marks it Processing on this machine, but only while
+        /// it has no run result yet, so two runs never take the same item. Null when the item is
+        /// missing or already taken.
+        /// </summary>
+        public TblDatasetPipelineQueue GrabQueueItem(int queueId)
+        {
+            var taken = Context.TblDatasetPipelineQueues
+                .Where(p => p.DatasetPipelineQueueId == queueId && p.RunResult == null)
+                .ExecuteUpdate(s => s.SetProperty(p => p.RunResult, "Processing").SetProperty(p => p.MachineName, PipelineMachineName));
+            if (taken == 0)
+                return null;
+
+            return Context.TblDatasetPipelineQueues.AsNoTracking().FirstOrDefault(p => p.DatasetPipelineQueueId == queueId);
         }
     }
 }

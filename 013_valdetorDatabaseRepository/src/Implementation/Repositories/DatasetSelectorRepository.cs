@@ -30,7 +30,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			{
 				selector.CreatedDate = DateTime.UtcNow;
 			}
-			selector.CreatedBy ??= Permissions?.ValdetorUserId;
+			selector.CreatedBy ??= Permissions?.ValdetorUserId == Guid.Empty ? null : Permissions?.ValdetorUserId;
 
 			Context.TblDatasetSelectors.Add(selector);
 			Context.SaveChanges();

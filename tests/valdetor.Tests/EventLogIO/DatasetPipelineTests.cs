@@ -1,0 +1,121 @@
+using System.Security.Cryptography;
+using jalleTia;
+using valdetor.DatabaseRepository.Implementation;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.IO.Csv;
+using valdetor.Engine.Storage;
+using valdetor.IO.Binary;
+using valdetor.SolutionIO.Helpers;
+using valdetor.Studio.DatasetPipelines;
+using valdetor.Tests.Database;
+
+namespace valdetor.Tests.EventLogIO;
+
+/// <summary>
+/// A dataset pipeline as the Studio and jalleTia run it: a CSV log stored as a tenant's encrypted
+/// dataset, a pipeline made for it by DatasetPipelineIO, and the enriched target dataset it gives.
+/// </summary>
+public class DatasetPipelineTests : IDisposable
+{
+    private readonly string dir = Directory.CreateTempSubdirectory("w3pipe").FullName;
+    private readonly SqliteTestDatabase db = new();
+
+    public void Dispose()
+    {
+        db.Dispose();
+        Directory.Delete(dir, true);
+    }
+
+    /// <summary>A tenant, project and dataset whose log (read from a CSV file) is in storage.</summary>
+    internal static async Task<(TblTenant Tenant, TblDataset Dataset)> StoreCsvDatasetAsync(SqliteTestDatabase db, string dir, bool storeLog = true)
+    {
+        var database = db.AsSystem();
+        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
+        ValdetorStorageHelper.Initialize(StorageLocationType.FileStorage, Path.Combine(dir, "storage"));
+        var tenant = await database.Tenants.AddTenantAsync("acme", "acme", "test tenant", RandomNumberGenerator.GetBytes(16), RandomNumberGenerator.GetBytes(32),
+            false, false, false, false, false, 10, 10, false);
+        var project = database.Projects.AddProject(tenant.TenantId, "Process", "");
+        var dataset = database.Datasets.Add(new TblDataset
+        {
+            DatasetId = Guid.NewGuid(), ProjectId = project.ProjectId, DatasetName = "Orders", DateCreated = DateTime.UtcNow,
+            CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", FormatVersion = 1, Source = "Csv"
+        });
+        if (storeLog)
+        {
+            string file = Path.Combine(dir, "orders.csv");
+            File.WriteAllText(file, "Case,Activity,Time,Region\nA1,Create,2024-04-03 08:00,  North \nA1,Approve,2024-04-05 09:30,North\nB2,Create,2024-04-13 10:00,South\n");
+            var settings = new CsvFileSettings(CsvHelper.DetectEncodingEtc(file)) { CaseIdColumnName = "Case", ActivityColumnName = "Activity", ActivityTimeColumnName = "Time" };
+            var log = new CsvHelper().ConvertCsvFileToEventLog(file, settings, CancellationToken.None).EventLog;
+            await ValdetorStorageHelper.SaveDatasetBytesAsync(tenant.Name, dataset.DatasetId, BinaryHelper.SaveToPackedArray(log, tenant.AesEncryptionKey, tenant.AesEncryptionIv));
+        }
+        return (tenant, dataset);
+    }
+
+    [Fact]
+    public async Task CreateAndRun_OnACsvLog_StoresTheEnrichedTargetDataset()
+    {
+        var database = db.AsSystem();
+        var (tenant, source) = await StoreCsvDatasetAsync(db, dir);
+        var loaded = new List<EnrichmentBlockProgress>();
+        var finished = new List<EnrichmentBlockProgress>();
+
+        var result = await DatasetPipelineHelper.CreateAndRunPipelineInline(database, source.DatasetId, null,
+            blocks => loaded.AddRange(blocks), p => { if (p.Status != EnrichmentBlockProgressStatus.Started) finished.Add(p); });
+
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.NotNull(result.Pipeline);
+        // The engine notebook's trim block ran and was reported.
+        Assert.Contains(loaded, b => b.OperatorName == "TrimStringAttributes");
+        Assert.Equal(loaded.Count, finished.Count);
+        Assert.All(finished, p => Assert.Equal(EnrichmentBlockProgressStatus.Completed, p.Status));
+
+        var target = database.Datasets.Get(result.Pipeline!.TargetDatasetId);
+        Assert.Equal("Orders - Enriched", target.DatasetName);
+        Assert.True(target.BinaryFileSize > 0);
+        Assert.True(ValdetorStorageHelper.GetFileInfo(tenant.Name, target.ProjectId, target.DatasetId, target.FormatVersion).FileSize > 0);
+        Assert.Equal(target.DatasetId, result.Log!.DatasetId);
+        Assert.Equal(new[] { "A1", "B2" }, result.Log.CaseView.Rows.Select(c => c.CaseIdString).OrderBy(c => c));
+        var a1 = result.Log.CaseView.Rows.Single(c => c.CaseIdString == "A1");
+        Assert.Equal("North", a1.GetValue("Region"));
+    }
+
+    [Fact]
+    public async Task Run_WithoutTheSourceLogInStorage_IsAnErrorAndStoresNothing()
+    {
+        var database = db.AsSystem();
+        var (_, source) = await StoreCsvDatasetAsync(db, dir, storeLog: false);
+        var created = new DatasetPipelineIO(database).CreatePipelineStructure(source.DatasetId, null);
+
+        var result = await DatasetPipelineHelper.RunPipeLine(database, created.DatasetPipelineId, Guid.NewGuid());
+
+        Assert.True(result.HasError);
+        Assert.False(result.Success);
+        Assert.Null(result.Log);
+        Assert.Equal(0, database.Datasets.Get(created.TargetDatasetId).BinaryFileSize);
+    }
+
+    [Fact]
+    public async Task Run_OfAnUnknownPipeline_IsAnError()
+    {
+        var result = await DatasetPipelineHelper.RunPipeLine(db.AsSystem(), Guid.NewGuid(), Guid.NewGuid());
+
+        Assert.True(result.HasError);
+        Assert.Contains("Couldn't load pipelineId", result.ErrorMessage);
+    }
+
+    [Fact]
+    public async Task AQueuedPipeline_IsHandedToOneRunOnly()
+    {
+        var database = db.AsSystem();
+        var (_, source) = await StoreCsvDatasetAsync(db, dir, storeLog: false);
+        var created = new DatasetPipelineIO(database).CreatePipelineStructure(source.DatasetId, null);
+        var queued = database.DatasetPipelineQueue.AddPipelineToQueue(created.DatasetPipelineId, null, "test");
+
+        var first = database.DatasetPipelineQueue.GrabQueueItem(queued.DatasetPipelineQueueId);
+        var second = db.AsSystem().DatasetPipelineQueue.GrabQueueItem(queued.DatasetPipelineQueueId);
+
+        Assert.Equal(created.DatasetPipelineId, first.DatasetPipelineId);
+        Assert.Null(second);
+        Assert.Empty(db.AsSystem().DatasetPipelineQueue.GetNewItems());
+    }
+}
