@@ -2,7 +2,9 @@ using System.Security.Cryptography;
 using jalleTia;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.IO.Csv;
+using valdetor.Engine.Model.Super;
 using valdetor.Engine.Storage;
 using valdetor.IO.Binary;
 using valdetor.SolutionIO.Helpers;
@@ -117,5 +119,42 @@ public class DatasetPipelineTests : IDisposable
         Assert.Equal(created.DatasetPipelineId, first.DatasetPipelineId);
         Assert.Null(second);
         Assert.Empty(db.AsSystem().DatasetPipelineQueue.GetNewItems());
+    }
+
+    private sealed class FailingOperator : IEnrichmentOperator
+    {
+        public string OperatorName => "Failing";
+        public SuperLog Execute(SuperLog log, Guid enrichmentBlockId, EnrichmentExecutionSettings executionSettings) => throw new InvalidOperationException("boom");
+        public string SaveSettingsToString() => "";
+        public void LoadSettingsFromText(string text) { }
+        public bool IsAlreadyCalculated(SuperLog log) => false;
+    }
+
+    [Fact]
+    public async Task ABlockThatFails_IsReportedAndTheLogIsStillSaved()
+    {
+        var database = db.AsSystem();
+        var (_, source) = await StoreCsvDatasetAsync(db, dir);
+        var io = new DatasetPipelineIO(database);
+        var pipeline = io.CreatePipelineStructure(source.DatasetId, null).Pipeline!;
+        io.CreateTargetDatasetFromSourceIfMissing(pipeline.TargetDatasetId, source.DatasetId);
+        // Last to run; the made pipeline's CleanUp and Conformance notebooks share one order, so AddNotebook would refuse.
+        var broken = new ValdetorEnrichmentNotebook { Name = "Broken", NotebookOrder = 100000, Enrichment = pipeline.Enrichment };
+        pipeline.Enrichment!.NotebookList.Add(broken);
+        broken.AddLast(new EnrichmentBlock(new FailingOperator()) { Title = "Broken block" });
+        var progress = new List<(string Name, EnrichmentBlockProgressStatus Status, string? Error)>();
+        SuperLog? beforeSave = null;
+
+        var result = await pipeline.RunPipeline(Guid.NewGuid(), log => { beforeSave = log; return Task.CompletedTask; }, null,
+            p => progress.Add((p.BlockName, p.Status, p.ErrorMessage)));
+
+        Assert.False(result.Success);
+        Assert.True(result.CompletedWithErrors);
+        Assert.Contains("boom", result.ErrorMessage);
+        Assert.Same(result.Log, beforeSave);
+        Assert.Equal(EnrichmentBlockProgressStatus.Failed, progress.Last().Status);
+        Assert.Equal("Broken block", progress.Last().Name);
+        Assert.Contains("boom", progress.Last().Error);
+        Assert.True(result.BinaryFilesize > 0);
     }
 }
