@@ -1006,7 +1006,8 @@ namespace valdetor.Engine.Parquet
                         for ( int e = 0; e < eventCount; e++ )
                         {
                             int rowIdx = rowStart + e;
-                            eventRowsRef[ rowIdx ] = new SuperEventRow( eventTable, rowIdx, newCase );
+                            // The case's internal id is stamped on its events below, once it is known.
+                            eventRowsRef[ rowIdx ] = new SuperEventRow( eventTable, rowIdx ) { Case = newCase };
                         }
                         newCase.AttachEventsBatch( eventRowsRef, rowStart, eventCount );
                     }

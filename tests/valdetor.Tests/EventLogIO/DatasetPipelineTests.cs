@@ -6,7 +6,6 @@ using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.IO.Csv;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Storage;
-using valdetor.IO.Binary;
 using valdetor.SolutionIO.Helpers;
 using valdetor.Studio.DatasetPipelines;
 using valdetor.Tests.Database;
@@ -40,7 +39,7 @@ public class DatasetPipelineTests : IDisposable
         var dataset = database.Datasets.Add(new TblDataset
         {
             DatasetId = Guid.NewGuid(), ProjectId = project.ProjectId, DatasetName = "Orders", DateCreated = DateTime.UtcNow,
-            CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", FormatVersion = 1, Source = "Csv"
+            CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", FormatVersion = 3, Source = "Csv"
         });
         if (storeLog)
         {
@@ -48,7 +47,7 @@ public class DatasetPipelineTests : IDisposable
             File.WriteAllText(file, "Case,Activity,Time,Region\nA1,Create,2024-04-03 08:00,  North \nA1,Approve,2024-04-05 09:30,North\nB2,Create,2024-04-13 10:00,South\n");
             var settings = new CsvFileSettings(CsvHelper.DetectEncodingEtc(file)) { CaseIdColumnName = "Case", ActivityColumnName = "Activity", ActivityTimeColumnName = "Time" };
             var log = new CsvHelper().ConvertCsvFileToEventLog(file, settings, CancellationToken.None).EventLog;
-            await ValdetorStorageHelper.SaveDatasetBytesAsync(tenant.Name, dataset.DatasetId, BinaryHelper.SaveToPackedArray(log, tenant.AesEncryptionKey, tenant.AesEncryptionIv));
+            await ValdetorStorageHelper.SaveDatasetBytesEncryptedAsync(tenant.Name, project.ProjectId, dataset.DatasetId, log, tenant.AesEncryptionKey);
         }
         return (tenant, dataset);
     }
@@ -74,10 +73,10 @@ public class DatasetPipelineTests : IDisposable
         var target = database.Datasets.Get(result.Pipeline!.TargetDatasetId);
         Assert.Equal("Orders - Enriched", target.DatasetName);
         Assert.True(target.BinaryFileSize > 0);
-        Assert.True(ValdetorStorageHelper.GetFileInfo(tenant.Name, target.ProjectId, target.DatasetId, target.FormatVersion).FileSize > 0);
-        Assert.Equal(target.DatasetId, result.Log!.DatasetId);
-        Assert.Equal(new[] { "A1", "B2" }, result.Log.CaseView.Rows.Select(c => c.CaseIdString).OrderBy(c => c));
-        var a1 = result.Log.CaseView.Rows.Single(c => c.CaseIdString == "A1");
+        var stored = await ValdetorStorageHelper.LoadDatasetBytesEncryptedAsync(tenant.Name, target.ProjectId, target.DatasetId, tenant.AesEncryptionKey);
+        Assert.Equal(new[] { "A1", "B2" }, stored.CaseView.Rows.Select(c => c.CaseIdString).OrderBy(c => c));
+        var a1 = stored.CaseView.Rows.Single(c => c.CaseIdString == "A1");
+        Assert.Equal(new[] { "Create", "Approve" }, a1.Events.Select(e => e.Activity));
         Assert.Equal("North", a1.GetValue("Region"));
     }
 
