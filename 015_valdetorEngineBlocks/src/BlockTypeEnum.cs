@@ -7,9 +7,10 @@ namespace valdetor.Engine.Blocks
     public enum BlockTypeEnum
     {
         /// <summary>
-        /// A plain base block, such as the output block of a main notebook
+        /// A plain pass-through block, such as the output block of a main notebook; stored
+        /// under the buffer block type (BlockRepository.BufferBlock)
         /// </summary>
-        BaseBlock = 0,
+        BaseBlock = 6,
         /// <summary>
         /// A Filter block
         /// </summary>
