@@ -32,6 +32,24 @@ public class JalleTiaTests
     }
 
     [Fact]
+    public async Task QueuedPipelineWhoseLogIsMissing_IsMarkedError()
+    {
+        using var run = new ProgramRun("135_jalleTia", "jalleTia");
+        var storage = run.Secrets.GetSecretValue("LocalStorageDirectory");
+        var (_, source) = await DatasetPipelineTests.StoreCsvDatasetAsync(run.Database, Path.GetDirectoryName(storage)!, storeLog: false);
+        var database = run.Database.AsSystem();
+        var created = new DatasetPipelineIO(database).CreatePipelineStructure(source.DatasetId, null);
+        var queued = database.DatasetPipelineQueue.AddPipelineToQueue(created.DatasetPipelineId, null, "test");
+
+        var output = run.Run();
+
+        var item = run.Database.AsSystem().DatasetPipelineQueue.Get(queued.DatasetPipelineQueueId);
+        Assert.Equal("Error", item.RunResult);
+        Assert.False(string.IsNullOrEmpty(item.ErrorText));
+        Assert.DoesNotContain("Executing base knowledge", output);
+    }
+
+    [Fact]
     public void WithoutAVaultName_ItStopsBeforeAnyWork()
     {
         using var run = new ProgramRun("135_jalleTia", "jalleTia", vaultName: "");
