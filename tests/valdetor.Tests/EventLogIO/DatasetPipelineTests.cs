@@ -2,11 +2,14 @@ using System.Security.Cryptography;
 using jalleTia;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.Blocks.Factory;
+using valdetor.Engine.ConfigurationLanguage.Configuration;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.IO.Csv;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Storage;
 using valdetor.SolutionIO.Helpers;
+using valdetor.SolutionIO.MCL;
 using valdetor.Studio.DatasetPipelines;
 using valdetor.Tests.Database;
 
@@ -16,6 +19,8 @@ namespace valdetor.Tests.EventLogIO;
 /// A dataset pipeline as the Studio and jalleTia run it: a CSV log stored as a tenant's encrypted
 /// dataset, a pipeline made for it by DatasetPipelineIO, and the enriched target dataset it gives.
 /// </summary>
+// One at a time: these set the static connection string and storage folder.
+[Collection("DatasetPipelineStatics")]
 public class DatasetPipelineTests : IDisposable
 {
     private readonly string dir = Directory.CreateTempSubdirectory("w3pipe").FullName;
@@ -155,5 +160,31 @@ public class DatasetPipelineTests : IDisposable
         Assert.Equal("Broken block", progress.Last().Name);
         Assert.Contains("boom", progress.Last().Error);
         Assert.True(result.BinaryFilesize > 0);
+    }
+
+    [Fact]
+    public async Task APipelinesEnrichment_ExportedAndImportedAgain_RunsAsANewPipeline()
+    {
+        var database = db.AsSystem();
+        var (_, source) = await StoreCsvDatasetAsync(db, dir);
+        var created = new DatasetPipelineIO(database).CreatePipelineStructure(source.DatasetId, null);
+        Assert.True((await DatasetPipelineHelper.RunPipeLine(database, created.DatasetPipelineId, Guid.NewGuid())).Success);
+
+        var json = new MclEnrichmentWriter().CreateEnrichmentMclJson(created.EnrichmentId);
+        // The import reads the same source dataset; every other id is new.
+        var ids = new ReplaceGuidsList();
+        ids.ReplaceList[source.DatasetId] = source.DatasetId;
+        var imported = new MclEnrichmentReader(ids, database, source.ProjectId).CreateEnrichmentFromMCL(Newtonsoft.Json.JsonConvert.DeserializeObject<MclConfiguration>(json)!,
+            new DatasetConfiguration { DatasetId = source.DatasetId, CaseIdColumnName = "Case", ActivityColumnName = "Activity", ActivityTimeColumnName = "Time" });
+        var pipeline = database.DatasetPipelines.GetPipelineFromEnrichment(imported.EnrichmentId);
+
+        Assert.NotEqual(created.EnrichmentId, imported.EnrichmentId);
+        Assert.NotEqual(created.TargetDatasetId, pipeline.TargetDatasetId);
+        var result = await DatasetPipelineHelper.RunPipeLine(database, pipeline.DatasetPipelineId, Guid.NewGuid());
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Contains("Trim All String Attributes(TrimStringAttributes)", result.EnrichmentTimingText);
+        var target = database.Datasets.Get(pipeline.TargetDatasetId);
+        Assert.Equal("Orders - Enriched 2", target.DatasetName);
+        Assert.True(target.BinaryFileSize > 0);
     }
 }

@@ -7,6 +7,8 @@ namespace valdetor.Tests.Programs;
 /// jalleTia (135) as its user starts it: it takes the first queued dataset pipeline of the vault's
 /// database and runs it, or stops on a mistake its code checks for.
 /// </summary>
+// One at a time: these set the static connection string and storage folder.
+[Collection("DatasetPipelineStatics")]
 public class JalleTiaTests
 {
     [Fact]
