@@ -55,6 +55,8 @@ namespace valdetor.Studio.DatasetPipelines
 					log = BinaryHelper.LoadFromPackedArray(legacyBytes, tenant.AesEncryptionKey, tenant.AesEncryptionIv);
 				}
 				ArgumentNullException.ThrowIfNull(log, "sourceLog");
+				// As a loaded dataset's log: the process name comes from the dataset row.
+				log.ProcessName = sourceDataset.ProcessName;
 				log.UseDateOnlySorting = Selector.UseDateOnlySorting;
 				if (!string.IsNullOrEmpty(tenant.TimeZoneName))
 					log.TimeZoneName = tenant.TimeZoneName;
@@ -124,10 +126,12 @@ namespace valdetor.Studio.DatasetPipelines
 					result.ErrorMessage = Enrichment.GetErrorText() ?? string.Join(Environment.NewLine, Enrichment.ExecuteResults.Where(r => !r.Success).Select(r => r.CombinedErrorText));
 
 				log.DatasetId = TargetDatasetId;
+				var targetDataset = database.Datasets.Get(TargetDatasetId);
+				if (targetDataset != null)
+					log.DatasetDisplayName = targetDataset.DatasetName;
 				if (preSaveAction != null)
 					await preSaveAction(log);
 
-				var targetDataset = database.Datasets.Get(TargetDatasetId);
 				var targetProjectId = targetDataset?.ProjectId ?? sourceDataset.ProjectId;
 				await ValdetorStorageHelper.SaveDatasetBytesEncryptedAsync(tenant.Name, targetProjectId, TargetDatasetId, log, tenant.AesEncryptionKey, Enrichment);
 				result.BinaryFilesize = ValdetorStorageHelper.GetFileInfo(tenant.Name, targetProjectId, TargetDatasetId, targetDataset?.FormatVersion ?? 3)?.FileSize ?? 0;

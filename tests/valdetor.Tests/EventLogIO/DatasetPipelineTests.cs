@@ -44,7 +44,7 @@ public class DatasetPipelineTests : IDisposable
         var dataset = database.Datasets.Add(new TblDataset
         {
             DatasetId = Guid.NewGuid(), ProjectId = project.ProjectId, DatasetName = "Orders", DateCreated = DateTime.UtcNow,
-            CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", FormatVersion = 3, Source = "Csv"
+            CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", FormatVersion = 3, Source = "Csv", ProcessName = "Orders"
         });
         if (storeLog)
         {

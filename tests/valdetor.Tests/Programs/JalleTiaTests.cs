@@ -1,4 +1,6 @@
 using jalleTia;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Tests.EventLogIO;
 
 namespace valdetor.Tests.Programs;
@@ -31,6 +33,33 @@ public class JalleTiaTests
         Assert.Equal("Success", item.RunResult);
         Assert.Contains("Trim All String Attributes(TrimStringAttributes)", item.OutputText);
         Assert.True(run.Database.AsSystem().Datasets.Get(created.TargetDatasetId).BinaryFileSize > 0);
+    }
+
+    [Fact]
+    public async Task AStageCalculatorSetToGenerateAlarms_RaisesAlarmsOnTheEnrichedDataset()
+    {
+        using var run = new ProgramRun("135_jalleTia", "jalleTia");
+        var storage = run.Secrets.GetSecretValue("LocalStorageDirectory");
+        var (_, source) = await DatasetPipelineTests.StoreCsvDatasetAsync(run.Database, Path.GetDirectoryName(storage)!);
+        var database = run.Database.AsSystem();
+        var io = new DatasetPipelineIO(database);
+        var created = io.CreatePipelineStructure(source.DatasetId, null);
+        io.CreateTargetDatasetFromSourceIfMissing(created.TargetDatasetId, source.DatasetId);
+        // An investigation on the enriched dataset whose notebook bands case durations: A1 (two days) medium, B2 normal.
+        var investigation = database.Investigations.Add(new TblInvestigation { InvestigationId = Guid.NewGuid(), ProjectId = source.ProjectId, DatasetId = created.TargetDatasetId, InvestigationName = "Stages", DateCreated = DateTime.UtcNow });
+        var notebook = database.Notebooks.Add(new TblNotebook { NotebookId = Guid.NewGuid(), InvestigationId = investigation.InvestigationId, Name = "Stages", NotebookOrder = 1, DateCreated = DateTime.UtcNow, LastViewTime = DateTime.UtcNow });
+        var stage = new CalculatorCaseStage { TimeColumnName = "~calc~CaseDuration", StageName = "Approval", MediumThreshold = TimeSpan.FromDays(1), HighThreshold = TimeSpan.FromDays(3) };
+        database.Blocks.Add(new TblBlock { BlockId = Guid.NewGuid(), NotebookId = notebook.NotebookId, ParentId = investigation.InvestigationId, BlocktypeId = TblBlock.Calculator,
+            BlockTitle = "Approval", BlockDescription = "", BlockOperatorName = nameof(CalculatorCaseStage), BlockSettings = stage.SaveSettingsToString(), GenerateAlarms = true, DateCreated = DateTime.UtcNow });
+        database.DatasetPipelineQueue.AddPipelineToQueue(created.DatasetPipelineId, null, "test");
+
+        var output = run.Run();
+
+        var alarms = run.Database.AsSystem().Alarms.LoadDatasetAlarms(created.TargetDatasetId);
+        Assert.True(alarms.Length == 2, output);
+        Assert.Equal((byte)2, alarms.Single(a => a.CaseId == "A1").AlarmLevel);
+        Assert.Equal((byte)1, alarms.Single(a => a.CaseId == "B2").AlarmLevel);
+        Assert.All(alarms, a => Assert.Equal("Approval", a.UniqueName));
     }
 
     [Fact]
