@@ -7,6 +7,11 @@ namespace valdetor.Engine.Blocks
     public enum BlockTypeEnum
     {
         /// <summary>
+        /// A plain pass-through block, such as the output block of a main notebook; stored
+        /// under the buffer block type (BlockRepository.BufferBlock)
+        /// </summary>
+        BaseBlock = 6,
+        /// <summary>
         /// A Filter block
         /// </summary>
         Filter = 1,
@@ -23,5 +28,10 @@ namespace valdetor.Engine.Blocks
         /// An Alert Block
         /// </summary>
         AlertBlock = 7,
+
+        /// <summary>
+        /// A process map test calculator block
+        /// </summary>
+        ProcessMapTestCalculator = 9,
     }
 }
