@@ -448,7 +448,7 @@ namespace valdetor.SemanticKernel.Actions.Plugins
                 var actionService = new ActionDomainService(_context.DbService);
 
                 // This is a non-blocking call - the action runs in the background
-                var executionItem = actionService.AddToExecutionQueueOnly(action.ActionId);
+                var executionItem = actionService.AddToExecutionQueueOnly(action.ActionId, ActionTriggerByType.Manual);
 
                 return $"Action '{action.ActionName}' has been queued for execution.\n\n" +
                        $"Execution ID: {executionItem.ActionExecutionId}\n" +

@@ -441,7 +441,7 @@ namespace valdetor.SolutionIO.MCL
                 throw new Exception("Not valid MCL data");
                 }
 
-            if (config.ContentType != MclContentType.Colors)
+            if (config.ContentType != MclContentType.ColorSettings)
                 {
                 throw new Exception("Invalid MCL content type");
                 }
@@ -468,7 +468,7 @@ namespace valdetor.SolutionIO.MCL
                 throw new Exception("Not valid MCL data");
                 }
 
-            if (config.ContentType != MclContentType.ChartColors)
+            if (config.ContentType != MclContentType.ChartColorSettings)
                 {
                 throw new Exception("Invalid MCL content type");
                 }

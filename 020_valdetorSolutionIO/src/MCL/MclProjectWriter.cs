@@ -62,7 +62,7 @@ public class MclProjectWriter
         // write everything to a temp dir
         try
         {
-            var document = new MclConfiguration(MclContentType.ProjectConfiguration);
+            var document = new MclConfiguration(MclContentType.Project);
 
             // construct project
             var project = new ProjectConfiguration()
@@ -489,7 +489,7 @@ public class MclProjectWriter
         // Serialize the applicationColors dictionary to a JSON string
         string applicationColorsJson = Newtonsoft.Json.JsonConvert.SerializeObject(applicationColors, Newtonsoft.Json.Formatting.Indented);
 
-        var document = new MclConfiguration(MclContentType.ApplicationColors);
+        var document = new MclConfiguration(MclContentType.ColorSettings);
 
         var setting = new SettingsConfiguration()
         {
@@ -516,7 +516,7 @@ public class MclProjectWriter
         // Serialize the appShellColors dictionary to a JSON string
         string appShellColorsJson = Newtonsoft.Json.JsonConvert.SerializeObject(appShellColors, Newtonsoft.Json.Formatting.Indented);
 
-        var document = new MclConfiguration(MclContentType.ApplicationColors);
+        var document = new MclConfiguration(MclContentType.ColorSettings);
 
         var setting = new SettingsConfiguration()
         {
@@ -542,7 +542,7 @@ public class MclProjectWriter
         // Serialize the chartColors list to a JSON string
         string chartColorsJson = Newtonsoft.Json.JsonConvert.SerializeObject(chartColors, Newtonsoft.Json.Formatting.Indented);
 
-        var document = new MclConfiguration(MclContentType.ChartColors);
+        var document = new MclConfiguration(MclContentType.ChartColorSettings);
 
         var setting = new SettingsConfiguration()
         {
