@@ -140,6 +140,7 @@ namespace valdetor.SolutionIO.MCL
             TblEnrichment tblEnrichment = new TblEnrichment()
             {
                 TenantId = tblTenant.TenantId,
+                ProjectId = _projectId,
                 CreatedBy = _createdByUserId,
                 EnrichmentId = enrichmentId,
                 Name = enrichmentConfiguration.Name,

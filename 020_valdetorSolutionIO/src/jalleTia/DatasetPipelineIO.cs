@@ -611,7 +611,8 @@ namespace jalleTia
 					CreatedBy = userId,
 					Description = "Default enrichment for dataset: " + originalDataset.DatasetName,
 					Name = originalDataset.DatasetName + " - Default",
-					TenantId = tenant.TenantId
+					TenantId = tenant.TenantId,
+					ProjectId = originalDataset.ProjectId
 				};
 				Database.Enrichments.Add(tblEnrichment);
 
