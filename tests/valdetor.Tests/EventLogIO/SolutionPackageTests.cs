@@ -91,4 +91,30 @@ public class SolutionPackageTests : IDisposable
         Assert.Contains("No projects found in MCL configuration", result.ErrorMessage);
         Assert.Equal(projects, db.AsSystem().Projects.GetTenantProjects(tenant.TenantId).Length);
     }
+    [Fact]
+    public async Task AnImport_TrimsEachDatasetToTheLicencesCaseLimit()
+    {
+        var database = db.AsSystem();
+        var (tenant, source) = await DatasetPipelineTests.StoreCsvDatasetAsync(db, dir);
+        var package = Path.Combine(dir, "process.zip");
+        await new MclProjectWriter(database).SaveProject(source.ProjectId, package);
+
+        var result = await new MclProjectReader(new ReplaceGuidsList(), database, tenant.TenantId, DesktopSeedIdentity.UserId).CreateProjectFromMCL(package, 1);
+
+        Assert.True(result.Success, result.ErrorMessage);
+        var orders = database.Datasets.GetAllDatasets(result.Project!.ProjectId).Single();
+        var log = await ValdetorStorageHelper.LoadDatasetBytesEncryptedAsync(tenant.Name, orders.ProjectId, orders.DatasetId, tenant.AesEncryptionKey);
+        Assert.Single(log.CaseView.Rows);
+    }
+
+    [Fact]
+    public void ThemeColors_ReadBackFromTheirMcl_AndAChartColorsMclIsRefusedAsColors()
+    {
+        var colors = MclProjectReader.LoadColorsMclJson(MclProjectWriter.CreateColorsMclJson(new Dictionary<string, string> { ["Primary"] = "#123456" }));
+        var chart = MclProjectWriter.CreateChartColorsMclJson(["#ff0000", "#00ff00"]);
+
+        Assert.Equal("#123456", colors["Primary"]);
+        Assert.Equal(new[] { "#ff0000", "#00ff00" }, MclProjectReader.LoadChartColorsMclJson(chart));
+        Assert.Equal("Invalid MCL content type", Assert.Throws<Exception>(() => MclProjectReader.LoadColorsMclJson(chart)).Message);
+    }
 }
