@@ -76,6 +76,7 @@ public class EnrichmentService
             {
                 EnrichmentId = Guid.NewGuid(),
                 TenantId = tenantId,
+                ProjectId = targetDataset.ProjectId,
                 Name = name,
                 Description = description,
                 DateCreated = DateTime.UtcNow,

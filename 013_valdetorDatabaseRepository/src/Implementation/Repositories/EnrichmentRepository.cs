@@ -90,6 +90,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 Description = $"Default enrichment for dataset: {tblDataset.DatasetName}",
                 Name = $"{tblDataset.DatasetName} - Default",
                 TenantId = tenantId,
+                ProjectId = tblDataset.ProjectId,
                 CopiedFromId = sourceEnrichmentId
             };
 
