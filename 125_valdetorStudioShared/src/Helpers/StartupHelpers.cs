@@ -3,12 +3,15 @@ using System.IO;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
+using valdetor.Actions;
+using valdetor.Blazor.Components.CompressedFileUpload.ServerAPI;
 using valdetor.Blazor.Components.CompressedFileUploader;
 using valdetor.Blazor.Components.DragDrop;
 using valdetor.ComponentBus.Extensions;
 using valdetor.DatabaseRepository;
 using valdetor.SecretsVault;
 using valdetor.Shared.Services;
+using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Bpmn;
 using valdetor.Studio.ExportData;
 using valdetor.Studio.Helpers;
@@ -63,6 +66,9 @@ namespace valdetor.Studio.Shared.Helpers
 			services.AddScoped<FileUploadService>();
 			services.AddScoped<EasyValdetorService>();
 			services.AddScoped<UploadTimingLogger>();
+			services.AddScoped<ActionLogScopedService>();
+			services.AddScoped<SuperApplicationStateContainer>();
+			services.AddScoped<ChunksManager>();
 		}
 
 		/// <summary>
