@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
 
 namespace valdetor.Studio.ActionSteps.Insights
@@ -131,6 +132,61 @@ namespace valdetor.Studio.ActionSteps.Insights
         public bool RuntimeSkipped { get; set; }
 
         public bool ShouldProcess => !RuntimeSkipped;
+
+        /// <summary>
+        /// The sections that need the dataset's Resource column.
+        /// </summary>
+        private static readonly InsightsSectionType[] ResourceSections = { InsightsSectionType.ResourcePerformance };
+
+        /// <summary>
+        /// Every section of the report, one per section type, in report order. Only "Process Overview"
+        /// has a known notebook template; the others have none configured, which the report step
+        /// handles with an empty notebook and a missing-template result.
+        /// </summary>
+        public static InsightsSectionDefinition[] GetAllSections() => new[]
+        {
+            Define(InsightsSectionType.EventLogQuality, "Event Log Quality", "Completeness and consistency of the event log: cases, events, time span and duplicates."),
+            Define(InsightsSectionType.ProcessOverview, "Process Overview", "The shape of the process: activities, events per case and throughput.", "Process Overview"),
+            Define(InsightsSectionType.AttributeAnalysis, "Attribute Analysis", "How activities and case attributes are distributed."),
+            Define(InsightsSectionType.BottleneckAnalysis, "Bottleneck Analysis", "Where cases wait longest between activities."),
+            Define(InsightsSectionType.CaseDuration, "Case Duration", "How long cases take from start to end and how that spreads."),
+            Define(InsightsSectionType.VariantAnalysis, "Variant Analysis", "The paths cases take through the process and how concentrated they are."),
+            Define(InsightsSectionType.RootCauseAnalysis, "Root Cause Analysis", "What drives long or reworked cases."),
+            Define(InsightsSectionType.ConformanceChecking, "Conformance Checking", "How far cases follow the expected path."),
+            Define(InsightsSectionType.ResourcePerformance, "Resource Performance", "Workload and speed of the resources that perform the activities."),
+            Define(InsightsSectionType.CycleTime, "Cycle Time", "Time spent in and between activities."),
+            Define(InsightsSectionType.ReworkAndLoops, "Rework and Loops", "Activities repeated within a case."),
+            Define(InsightsSectionType.TrendAnalysis, "Trend Analysis", "How volume and duration change over time."),
+        };
+
+        /// <summary>
+        /// The sections for a run on a dataset: all of them, with those that need a Resource column
+        /// marked as skipped (with the reason) when the dataset has none.
+        /// </summary>
+        public static InsightsSectionDefinition[] GetEnabledSections(bool hasResource)
+        {
+            var sections = GetAllSections();
+            if (!hasResource)
+            {
+                foreach (var section in sections.Where(s => ResourceSections.Contains(s.SectionType)))
+                {
+                    section.RuntimeSkipped = true;
+                    section.RuntimeSkipReason = "Resource column not configured";
+                }
+            }
+
+            return sections;
+        }
+
+        private static InsightsSectionDefinition Define(InsightsSectionType type, string displayName, string description, params string[] templateNames) => new()
+        {
+            SectionType = type,
+            Name = type.ToString(),
+            DisplayName = displayName,
+            Description = description,
+            TemplateNames = templateNames.ToList(),
+            SortOrder = (int)type
+        };
     }
 
     /// <summary>
