@@ -289,5 +289,10 @@ namespace valdetor.Studio.Dashboard
         protected DashboardPanelComponentBase() : base()
         {
         }
+
+        public void Dispose()
+        {
+            Subscriptions?.ForEach(x => SessionBus?.Unsubscribe(x));
+        }
     }
 }

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
 using valdetor.Engine.Blocks;
 using valdetor.BlockViews;
-using valdetor.Studio.Dashboard.Models;
 using valdetor.Studio.Dashboard.Panels;
 using valdetor.Studio.Blazor.SimpleComponents.Status;
 using valdetor.Studio.Blazor.SimpleComponents.Error;
