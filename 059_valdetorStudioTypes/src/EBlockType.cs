@@ -58,5 +58,27 @@ namespace valdetor.Studio.Types
 
         [Display(Name = "Performance")]
         EnrichmentPerformanceBlockType,
+
+        /// <summary>
+        /// The short names the view mappers and notebook pages use, standing for the stored
+        /// numbers above (no new numbers).
+        /// </summary>
+        None = UnknownBlockType,
+        Filter = FilterBlockType,
+        Calculator = CalculatorBlockType,
+        Dashboard = DashboardBlockType,
+        Opportunity = OpportunityBlockType,
+        Insight = InsightBlockType,
+        Alert = AlertBlockType,
+
+        /// <summary>
+        /// The kinds of enrichment operator a view mapper is registered for, pinned from 110 so they
+        /// stay clear of the stored enrichment group.
+        /// </summary>
+        ActivityEnrichment = 110,
+        CaseEnrichment,
+        EdgeEnrichment,
+        EventEnrichment,
+        OtherEnrichment,
     }
 }

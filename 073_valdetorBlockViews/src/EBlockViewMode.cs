@@ -7,5 +7,6 @@ namespace valdetor.BlockViews
     {
         Print,
         Notebook,
+        DashboardView,
     }
 }

@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Components;
+using valdetor.Engine.Blocks;
+using valdetor.Engine.Model.Super;
+
+namespace valdetor.BlockViews
+{
+    /// <summary>
+    /// The base of a block's editor component: what each editor supplies (its settings as
+    /// parameters, validation, defaults for a case view, a generated title, telling its parent).
+    /// </summary>
+    public abstract class ValdetorEditorBase : ComponentBase
+    {
+        public abstract Dictionary<string, object>? GetParameters(BaseBlock? block);
+
+        protected abstract void NotifyParent(bool success);
+
+        protected abstract void SetDefaultValues(SuperCaseView? caseView);
+
+        public abstract void ValidateInputSettings();
+
+        public abstract Task AutoGenerateTitle();
+    }
+}
