@@ -60,26 +60,6 @@ namespace valdetor.Studio.Types
         EnrichmentPerformanceBlockType,
 
         /// <summary>
-        /// The short names the view mappers and notebook pages use, standing for the stored
-        /// numbers above (no new numbers), with the same display names, so a value reads the same
-        /// whichever of its names it is given by.
-        /// </summary>
-        [Display(Name = "Unknown")]
-        None = UnknownBlockType,
-        [Display(Name = "Filter")]
-        Filter = FilterBlockType,
-        [Display(Name = "Calculator")]
-        Calculator = CalculatorBlockType,
-        [Display(Name = "Dashboard")]
-        Dashboard = DashboardBlockType,
-        [Display(Name = "Opportunity")]
-        Opportunity = OpportunityBlockType,
-        [Display(Name = "Insight")]
-        Insight = InsightBlockType,
-        [Display(Name = "Alert")]
-        Alert = AlertBlockType,
-
-        /// <summary>
         /// The kinds of enrichment operator a view mapper is registered for, pinned from 110 so they
         /// stay clear of the stored enrichment group.
         /// </summary>

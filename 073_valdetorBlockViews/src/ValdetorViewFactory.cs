@@ -306,7 +306,7 @@ namespace valdetor.BlockViews
                 return new ValdetorViewMapper
                 {
                     OperatorName = operatorTypeName,
-                    BlockType = valdetor.Studio.Types.EBlockType.None,
+                    BlockType = valdetor.Studio.Types.EBlockType.UnknownBlockType,
                     ViewType = typeof(CommonViews.Errors.EnrichmentErrorDisplay),
                     EditorType = typeof(CommonViews.Errors.EnrichmentErrorEditor),
                     Category = "Error",
@@ -316,7 +316,7 @@ namespace valdetor.BlockViews
             return new ValdetorViewMapper
             {
                 OperatorName = operatorTypeName,
-                BlockType = valdetor.Studio.Types.EBlockType.None,
+                BlockType = valdetor.Studio.Types.EBlockType.UnknownBlockType,
                 DisplayName = "Error",
                 ViewType = typeof(CommonViews.Errors.ErrorDisplay),
                 EditorType = typeof(CommonViews.Errors.ErrorEditor),
@@ -341,7 +341,7 @@ namespace valdetor.BlockViews
             return new ValdetorViewMapper
             {
                 DisplayName = "Error",
-                BlockType = valdetor.Studio.Types.EBlockType.None,
+                BlockType = valdetor.Studio.Types.EBlockType.UnknownBlockType,
                 Category = "Error",
                 EditorType = typeof(CommonViews.Errors.ErrorEditor),
                 ViewType = typeof(CommonViews.Errors.ErrorDisplay)
@@ -365,7 +365,7 @@ namespace valdetor.BlockViews
             {
                 OperatorName = operatorType.Name,
                 DisplayName = "Error",
-                BlockType = valdetor.Studio.Types.EBlockType.None,
+                BlockType = valdetor.Studio.Types.EBlockType.UnknownBlockType,
                 EditorType = typeof(CommonViews.Errors.ErrorEditor),
                 ViewType = typeof(CommonViews.Errors.ErrorDisplay),
                 Category = "Error"

@@ -29,8 +29,8 @@ namespace valdetor.BlockViews
             {
                 switch (BlockType)
                 {
-                    case valdetor.Studio.Types.EBlockType.Filter: return "https://docs.vendor.example/studio/filters";
-                    case valdetor.Studio.Types.EBlockType.Calculator: return "https://docs.vendor.example/studio/calculators";
+                    case valdetor.Studio.Types.EBlockType.FilterBlockType: return "https://docs.vendor.example/studio/filters";
+                    case valdetor.Studio.Types.EBlockType.CalculatorBlockType: return "https://docs.vendor.example/studio/calculators";
                     // All enrichment types share the same docs landing page.
                     case valdetor.Studio.Types.EBlockType.ActivityEnrichment: return "https://docs.vendor.example/studio/enrichments";
                     case valdetor.Studio.Types.EBlockType.CaseEnrichment: return "https://docs.vendor.example/studio/enrichments";

@@ -849,7 +849,7 @@ namespace valdetor.BlockViews.CommonViews {
                     case EBlockType.Duration:
                         titleBuilder.AddMarkupContent(64, "<i class=\"fas fa-clock\"></i>");
                         break;
-                    case EBlockType.Unknown:
+                    case EBlockType.UnknownBlockType:
                         titleBuilder.AddMarkupContent(65, "<i class=\"fas fa-question\"></i>");
                         break;
                 }

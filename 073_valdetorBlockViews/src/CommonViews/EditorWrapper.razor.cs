@@ -115,7 +115,7 @@ namespace valdetor.BlockViews.CommonViews
                     // Without a mapper, BlockDescription stays null, so the tooltip shows
                     // "Description not available".
                     BlockDisplayName = string.Empty;
-                    BlockType = EBlockType.None;
+                    BlockType = EBlockType.UnknownBlockType;
                 }
 
                 if (ExistingBlock == null)
@@ -134,7 +134,7 @@ namespace valdetor.BlockViews.CommonViews
 
                 this.ShowAdvancedSettings = false;
                 // Raw settings are offered only for filter and calculator blocks.
-                this.ShowAdvancedSettingsOption = this.BlockType == EBlockType.Filter || this.BlockType == EBlockType.Calculator;
+                this.ShowAdvancedSettingsOption = this.BlockType == EBlockType.FilterBlockType || this.BlockType == EBlockType.CalculatorBlockType;
                 Errors = new List<string>();
                 // Sequence numbers 0 to 3 belong to this fragment's own builder and do not clash
                 // with the numbers in BuildRenderTree.
@@ -682,13 +682,13 @@ namespace valdetor.BlockViews.CommonViews
                 content.AddAttribute(58, "class", "tw-flex tw-space-x-3 tw-items-center tw-text-sm tw-border-b tw-pb-1 tw-border-white");
                 switch (BlockType)
                 {
-                    case EBlockType.Calculator:
+                    case EBlockType.CalculatorBlockType:
                         content.AddMarkupContent(59, "<i class=\"fas fa-calculator\"></i>");
                         break;
-                    case EBlockType.Filter:
+                    case EBlockType.FilterBlockType:
                         content.AddMarkupContent(60, "<i class=\"fas fa-filter\"></i>");
                         break;
-                    case EBlockType.Alert:
+                    case EBlockType.AlertBlockType:
                         content.AddMarkupContent(61, "<i class=\"fas fa-exclamation\"></i>");
                         break;
                 }

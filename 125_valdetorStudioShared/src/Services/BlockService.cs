@@ -60,13 +60,13 @@ namespace valdetor.Studio.Shared.Services
             // Convert block type string to enum
             var blockTypeId = blockType?.ToLower() switch
             {
-                "filter" => (int)Studio.Types.EBlockType.Filter,
-                "calculator" => (int)Studio.Types.EBlockType.Calculator,
-                "opportunity" => (int)Studio.Types.EBlockType.Opportunity,
-                "insight" => (int)Studio.Types.EBlockType.Insight,
-                "dashboard" => (int)Studio.Types.EBlockType.Dashboard,
-                "alert" => (int)Studio.Types.EBlockType.Alert,
-                _ => (int)Studio.Types.EBlockType.Filter
+                "filter" => (int)Studio.Types.EBlockType.FilterBlockType,
+                "calculator" => (int)Studio.Types.EBlockType.CalculatorBlockType,
+                "opportunity" => (int)Studio.Types.EBlockType.OpportunityBlockType,
+                "insight" => (int)Studio.Types.EBlockType.InsightBlockType,
+                "dashboard" => (int)Studio.Types.EBlockType.DashboardBlockType,
+                "alert" => (int)Studio.Types.EBlockType.AlertBlockType,
+                _ => (int)Studio.Types.EBlockType.FilterBlockType
             };
 
             // ParentId is not set here, and the blockOrder argument is not used.
@@ -150,12 +150,12 @@ namespace valdetor.Studio.Shared.Services
         {
             return blockTypeId switch
             {
-                (int)Studio.Types.EBlockType.Filter => "Filter",
-                (int)Studio.Types.EBlockType.Calculator => "Calculator",
-                (int)Studio.Types.EBlockType.Opportunity => "Opportunity",
-                (int)Studio.Types.EBlockType.Insight => "Insight",
-                (int)Studio.Types.EBlockType.Dashboard => "Dashboard",
-                (int)Studio.Types.EBlockType.Alert => "Alert",
+                (int)Studio.Types.EBlockType.FilterBlockType => "Filter",
+                (int)Studio.Types.EBlockType.CalculatorBlockType => "Calculator",
+                (int)Studio.Types.EBlockType.OpportunityBlockType => "Opportunity",
+                (int)Studio.Types.EBlockType.InsightBlockType => "Insight",
+                (int)Studio.Types.EBlockType.DashboardBlockType => "Dashboard",
+                (int)Studio.Types.EBlockType.AlertBlockType => "Alert",
                 _ => "Unknown"
             };
         }

@@ -56,7 +56,7 @@ namespace valdetor.Studio.Shared.Services
 
             // Null is cached for neither unknown nor non-calculator operators, so these lookups
             // rescan the mapper list on every call.
-            if (mapper == null || mapper.BlockType != EBlockType.Calculator)
+            if (mapper == null || mapper.BlockType != EBlockType.CalculatorBlockType)
             {
                 return null;
             }
@@ -81,7 +81,7 @@ namespace valdetor.Studio.Shared.Services
             // Hidden calculators are skipped here, but GetSupportedDisplayTypes still answers for
             // them when asked by name.
             foreach (var mapper in _viewFactory.ViewMapperList.Where(m =>
-                m.BlockType == EBlockType.Calculator && !m.Hidden && m.OperatorName != null))
+                m.BlockType == EBlockType.CalculatorBlockType && !m.Hidden && m.OperatorName != null))
             {
                 var displayTypes = GetSupportedDisplayTypes(mapper.OperatorName);
                 // Operators with an empty list are left out of the result rather than mapped to an

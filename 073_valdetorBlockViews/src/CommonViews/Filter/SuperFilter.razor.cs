@@ -70,7 +70,7 @@ namespace valdetor.BlockViews.CommonViews.Filter
             SessionBus?.Publish(new ShowBlockSelectorDialogEvent
             {
                 PublishId = Guid.NewGuid(),
-                BlockType = Studio.Types.EBlockType.Filter,
+                BlockType = Studio.Types.EBlockType.FilterBlockType,
                 OnBlockSelected = ShowBlockSelectorDialogEvent.CreateCallback(this, HandleNewBlockDialogItemSelected),
             });
         }
@@ -90,7 +90,7 @@ namespace valdetor.BlockViews.CommonViews.Filter
                 OpenBlockEditorEventId = Guid.NewGuid(),
                 CaseView = this.CaseView,
                 ExternalView = true,
-                SelectedBlockType = (int)Studio.Types.EBlockType.Filter,
+                SelectedBlockType = (int)Studio.Types.EBlockType.FilterBlockType,
                 SelectedMapperOperatorName = args.operationName, 
                 OnAddBlock = OpenBlockEditorEvent.CreateCallback(this, AddBlock),
                 OnUpdateBlock = OpenBlockEditorEvent.CreateCallback(this, UpdateBlock),
@@ -174,7 +174,7 @@ namespace valdetor.BlockViews.CommonViews.Filter
                 OpenBlockEditorEventId = Guid.NewGuid(),
                 CaseView = this.CaseView,
                 ExternalView = true, 
-                SelectedBlockType = (int)Studio.Types.EBlockType.Filter,
+                SelectedBlockType = (int)Studio.Types.EBlockType.FilterBlockType,
                 SelectedMapperOperatorName = filterBlock.GetOperatorTypeName(), 
                 OnAddBlock = OpenBlockEditorEvent.CreateCallback(this, AddBlock),
                 OnUpdateBlock = OpenBlockEditorEvent.CreateCallback(this, UpdateBlock),

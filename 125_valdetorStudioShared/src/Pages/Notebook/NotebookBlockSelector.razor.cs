@@ -151,7 +151,7 @@ public partial class NotebookBlockSelector : ComponentBase
             Tabs = new List<BlockTab>();
 
             // Filter blocks get no category tabs; only All (and Recommended, if any) is shown.
-            if (BlockType != EBlockType.Filter)
+            if (BlockType != EBlockType.FilterBlockType)
             {
                 List<string>? categories = Blocks?
                     .Select(x => x.Category ?? "")

@@ -141,7 +141,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
             {
                 // With no block there is nothing to map, so the icon falls back to the unknown
                 // type. BuildRenderTree renders nothing in this case anyway.
-                BlockType = EBlockType.Unknown;
+                BlockType = EBlockType.UnknownBlockType;
                 BlockHeaderIcon = "fa-question";
                 return;
             }
@@ -159,11 +159,11 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
             // then gets the class "fas  tw-text-sm" with no glyph.
             switch (BlockType)
             {
-                case EBlockType.Filter:
+                case EBlockType.FilterBlockType:
                     BlockHeaderIcon = "fa-filter";
                     break;
 
-                case EBlockType.Calculator:
+                case EBlockType.CalculatorBlockType:
                     BlockHeaderIcon = "fa-calculator";
                     break;
 
@@ -183,7 +183,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
                     BlockHeaderIcon = "fa-exclamation";
                     break;
 
-                case EBlockType.Unknown:
+                case EBlockType.UnknownBlockType:
                     BlockHeaderIcon = "fa-question";
                     break;
             }

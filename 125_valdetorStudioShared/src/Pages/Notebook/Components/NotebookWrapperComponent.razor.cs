@@ -472,14 +472,14 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 
 			switch (blockType)
 			{
-				case EBlockType.Filter:
+				case EBlockType.FilterBlockType:
 					if (viewState == ESettingsViewState.Add)
 					{
 						AddBlockTitle = "Filters";
 					}
 
 					break;
-				case EBlockType.Calculator:
+				case EBlockType.CalculatorBlockType:
 					if (viewState == ESettingsViewState.Add)
 					{
 						AddBlockTitle = "Calculators";
@@ -488,11 +488,11 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 					break;
 				// Dashboard blocks skip the block selector and open the editor directly in
 				// external view.
-				case EBlockType.Dashboard:
+				case EBlockType.DashboardBlockType:
 					ExternalView = true;
 					await OpenEditorDialog();
 					return;
-				case EBlockType.Alert:
+				case EBlockType.AlertBlockType:
 					if (viewState == ESettingsViewState.Add)
 					{
 						AddBlockTitle = "Alert";
@@ -673,21 +673,21 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 		{
 			switch (blockType)
 			{
-				case EBlockType.Filter:
+				case EBlockType.FilterBlockType:
 					LogAction("AddEnded", "NotebookComponent.AddBlockToNotebook", "FilterBlock");
 					break;
 
-				case EBlockType.Calculator:
+				case EBlockType.CalculatorBlockType:
 					LogAction("AddEnded", "NotebookComponent.AddBlockToNotebook", "CalculatorBlock");
 					await AddDefaultTemplatedDashboardBlocks(block as CalculatorBlock);
 					break;
 
-				case EBlockType.Dashboard:
+				case EBlockType.DashboardBlockType:
 					LogAction("AddEnded", "NotebookComponent.AddBlockToNotebook", "DashboardBlock");
 					CreateDashboardPanel(block as DashboardBlock, Notebook.NotebookDashboard);
 					break;
 
-				case EBlockType.Alert:
+				case EBlockType.AlertBlockType:
 					LogAction("AddEnded", "NotebookComponent.AddBlockToNotebook", "AlertBlock");
 					break;
 			}
@@ -755,11 +755,11 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 			var blockType = ValdetorViewFactory.GetMapper(CurrentBlock?.GetOperatorTypeName(), false).BlockType;
 			switch (blockType)
 			{
-				case EBlockType.Filter:
+				case EBlockType.FilterBlockType:
 					actionItems.EntityType = "FilterBlock";
 					break;
 
-				case EBlockType.Calculator:
+				case EBlockType.CalculatorBlockType:
 					actionItems.EntityType = "CalculatorBlock";
 					if (!InMemory)
 					{
@@ -774,12 +774,12 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 					}
 					break;
 
-				case EBlockType.Dashboard:
+				case EBlockType.DashboardBlockType:
 					actionItems.EntityType = "DashboardBlock";
 					await ApplicationState.DeleteDashboardBlockPanels(CurrentBlock.BlockId);
 					break;
 
-				case EBlockType.Alert:
+				case EBlockType.AlertBlockType:
 					actionItems.EntityType = "AlertBlock";
 					break;
 			}
@@ -862,12 +862,12 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 				// Unlisted block types keep the previous confirmation message.
 				ConfirmDeleteMessage = SelectedBlockType switch
 				{
-					EBlockType.Filter => "Are you sure you want to remove filter block?",
-					EBlockType.Calculator => Notebook.DashboardBlocks.Any(x => x.ParentBlock is not null && x.ParentBlock.BlockId == CurrentBlock.BlockId) ? "Removing calculator block will also remove all related dashboard blocks. Continue?" : "Are you sure you want to remove calculator block?",
+					EBlockType.FilterBlockType => "Are you sure you want to remove filter block?",
+					EBlockType.CalculatorBlockType => Notebook.DashboardBlocks.Any(x => x.ParentBlock is not null && x.ParentBlock.BlockId == CurrentBlock.BlockId) ? "Removing calculator block will also remove all related dashboard blocks. Continue?" : "Are you sure you want to remove calculator block?",
 					EBlockType.Opportunities => "Removing current block will also remove related opportunity. Continue?",
 					EBlockType.Insights => "Removing current block will also remove related insight. Continue?",
-					EBlockType.Dashboard => "Are you sure you want to remove dashboard block?",
-					EBlockType.Alert => "Are you sure you want to remove alert block?",
+					EBlockType.DashboardBlockType => "Are you sure you want to remove dashboard block?",
+					EBlockType.AlertBlockType => "Are you sure you want to remove alert block?",
 					_ => ConfirmDeleteMessage
 				};
 			}
@@ -978,11 +978,11 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 
 			switch (blockType)
 			{
-				case EBlockType.Filter:
+				case EBlockType.FilterBlockType:
 					actionItems.EntityType = "FilterBlock";
 					break;
 
-				case EBlockType.Calculator:
+				case EBlockType.CalculatorBlockType:
 					actionItems.EntityType = "CalculatorBlock";
 					break;
 
@@ -993,7 +993,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 				case EBlockType.Insights:
 					actionItems.EntityType = "InsightBlock";
 					break;
-				case EBlockType.Dashboard:
+				case EBlockType.DashboardBlockType:
 					actionItems.EntityType = "DashboardBlock";
 					// The notebook id is sent as the dashboard id in this event.
 					SessionBus.Publish(new UpdateDashboardPanelEvent
@@ -1264,13 +1264,13 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 		switch (command)
 		{
 			case ENotebookCommand.AddFilter:
-				await OpenEditorDialog(EBlockType.Filter, ESettingsViewState.Add);
+				await OpenEditorDialog(EBlockType.FilterBlockType, ESettingsViewState.Add);
 				break;
 			case ENotebookCommand.AddCalculator:
-				await OpenEditorDialog(EBlockType.Calculator, ESettingsViewState.Add);
+				await OpenEditorDialog(EBlockType.CalculatorBlockType, ESettingsViewState.Add);
 				break;
 			case ENotebookCommand.AddAlert:
-				await OpenEditorDialog(EBlockType.Alert, ESettingsViewState.Add);
+				await OpenEditorDialog(EBlockType.AlertBlockType, ESettingsViewState.Add);
 				break;
 			case ENotebookCommand.PasteBlock:
 				await HandleOnDirectPasteBlock();
@@ -2210,7 +2210,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 
 				body.OpenElement(125, "div");
 				body.AddAttribute(126, "class", "tw-flex tw-flex-col tw-space-y-4 tw-item-center tw-justify-center tw-group tw-text-headertext hover:tw-text-headertext-hover tw-cursor-pointer");
-				body.AddAttribute(127, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenEditorDialog(EBlockType.Filter, ESettingsViewState.Add)));
+				body.AddAttribute(127, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenEditorDialog(EBlockType.FilterBlockType, ESettingsViewState.Add)));
 				body.AddMarkupContent(128, "<div class=\"tw-flex tw-w-36 tw-item-center tw-justify-center tw-py-8 tw-px-6 tw-ring tw-ring-secondary group-hover:tw-ring-primary tw-rounded-2xl\"><i class=\"fas fa-filter tw-text-2xl\"></i></div>");
 				body.OpenElement(129, "div");
 				body.AddAttribute(130, "class", "tw-font-Poppins tw-font-bold tw-text-center");
@@ -2220,7 +2220,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 
 				body.OpenElement(133, "div");
 				body.AddAttribute(134, "class", "tw-flex tw-flex-col tw-space-y-4 tw-item-center tw-justify-center tw-group tw-text-headertext hover:tw-text-headertext-hover tw-cursor-pointer");
-				body.AddAttribute(135, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenEditorDialog(EBlockType.Calculator, ESettingsViewState.Add)));
+				body.AddAttribute(135, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenEditorDialog(EBlockType.CalculatorBlockType, ESettingsViewState.Add)));
 				body.AddMarkupContent(136, "<div class=\"tw-flex tw-w-36 tw-item-center tw-justify-center tw-py-8 tw-px-6 tw-ring tw-ring-secondary group-hover:tw-ring-primary tw-rounded-2xl\"><i class=\"fas fa-calculator tw-text-2xl\"></i></div>");
 				body.OpenElement(137, "div");
 				body.AddAttribute(138, "class", "tw-font-Poppins tw-font-bold tw-text-center");
