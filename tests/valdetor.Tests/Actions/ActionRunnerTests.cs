@@ -8,8 +8,7 @@ namespace valdetor.Tests.Actions;
 
 /// <summary>
 /// A queued automated action taken from the queue and run by ActionRunner (067), joined the way
-/// galreRex joins them behind its licence check. Built with the program tests (WithPrograms) until
-/// the runner's file compiles.
+/// galreRex joins them behind its licence check.
 /// </summary>
 public sealed class ActionRunnerTests : IDisposable
 {
