@@ -24,14 +24,16 @@ public class InsightsReportRunTests
     }
 
     [Fact]
-    public async Task AnInsightsReportOnASmallLogGivesItsSectionsAndMetricsAndRendersToHtml()
+    public async Task AnInsightsReportOnASmallLogGivesItsSectionsAndMetricsAndRendersToHtmlAndPdf()
     {
+        // The PDF is printed by Debian's chromium (installed by .ci/run), found on the PATH.
+        PlaywrightLaunch.ChromiumExecutablePath ??= Environment.GetEnvironmentVariable("PATH")!.Split(':').Select(d => Path.Combine(d, "chromium")).FirstOrDefault(File.Exists);
         var notebook = Run(new CalculatorBlock("Dataset Information", new CalculatorDataInformation()), new CalculatorBlock("Cases", new CalculatorCaseCount()));
         var section = new InsightsReportBuilder().BuildSectionResult(Quality, Guid.NewGuid(), "Purchases - AI Insights", new() { notebook }, 40);
         var skipped = InsightsSectionResult.CreateSkipped(Quality, Guid.NewGuid(), "x", "no resource");
 
         var output = await new InsightsReportGenerationService().GenerateReportAsync(new() { section, skipped },
-            new InsightsReportOptions { DatasetName = "Purchases", ProjectName = "Procurement", BaseUrl = "http://127.0.0.1", GeneratePowerPoint = true });
+            new InsightsReportOptions { DatasetName = "Purchases", ProjectName = "Procurement", BaseUrl = "http://127.0.0.1", GeneratePowerPoint = true, GeneratePdf = true });
 
         Assert.Equal(InsightsSectionStatus.Complete, section.Status);
         Assert.Equal(new[] { "CalculatorDataInformation", "CalculatorCaseCount" }, notebook.BlockResults.Select(b => b.OperatorName));
@@ -50,6 +52,7 @@ public class InsightsReportRunTests
         Assert.Equal(4, slides.Count);
         Assert.Contains(slides, s => s.StartsWith("Event Log Quality"));
         Assert.Contains(slides, s => s.Contains("1 of 2 sections complete"));
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(output.PdfBytes!, 0, 4));
     }
 
     [Fact]
