@@ -370,17 +370,17 @@ namespace jalleTia
                 // Collect all alarms to create
                 foreach (var item in outData.HighCaseView.Rows)
                 {
-                    alarmsToCreate.Add((id, item.CaseIdString, stageName, AlarmLevelEnum.High, AlarmStatusEnum.Raised));
+                    alarmsToCreate.Add((id, item.CaseIdString, stageName, AlarmLevelEnum.High, AlarmStatusEnum.Active));
                 }
 
                 foreach (var item in outData.MediumCaseView.Rows)
                 {
-                    alarmsToCreate.Add((id, item.CaseIdString, stageName, AlarmLevelEnum.Medium, AlarmStatusEnum.Raised));
+                    alarmsToCreate.Add((id, item.CaseIdString, stageName, AlarmLevelEnum.Warning, AlarmStatusEnum.Active));
                 }
 
                 foreach (var item in outData.NormalCaseView.Rows)
                 {
-                    alarmsToCreate.Add((id, item.CaseIdString, stageName, AlarmLevelEnum.Normal, AlarmStatusEnum.Raised));
+                    alarmsToCreate.Add((id, item.CaseIdString, stageName, AlarmLevelEnum.Normal, AlarmStatusEnum.Active));
                 }
 
                 // Create all alarms in a single transaction
@@ -400,7 +400,7 @@ namespace jalleTia
                 });
                 var actualMediumData = outData.MediumCaseView.Rows.Select(rows =>
                 {
-                    return new { CaseId = rows.CaseIdString, AlertLevel = AlarmLevelEnum.Medium };
+                    return new { CaseId = rows.CaseIdString, AlertLevel = AlarmLevelEnum.Warning };
                 });
                 var actualNormalData = outData.NormalCaseView.Rows.Select(rows =>
                 {
@@ -440,7 +440,7 @@ namespace jalleTia
                 if (alarmsToUnClear.Any())
                 {
                     var alarmIdsToUnClear = alarmsToUnClear.Select(r => r.AlarmId);
-                    var unclearedCount = await database.Alarms.BulkUnClearAlarmsAsync(alarmIdsToUnClear, AlarmStatusEnum.Raised, userDisplayName);
+                    var unclearedCount = await database.Alarms.BulkUnClearAlarmsAsync(alarmIdsToUnClear, AlarmStatusEnum.Active, userDisplayName);
                     Log.Information($"Bulk uncleared {unclearedCount} alarms for stage: {stageName}");
                 }
 
@@ -453,7 +453,7 @@ namespace jalleTia
 
                 if (notExisting.Any())
                 {
-                    var alarmsToCreateNew = notExisting.Select(row => (id, row.CaseId, stageName, row.AlertLevel, AlarmStatusEnum.Raised));
+                    var alarmsToCreateNew = notExisting.Select(row => (id, row.CaseId, stageName, row.AlertLevel, AlarmStatusEnum.Active));
                     var createdNewCount = await database.Alarms.BulkCreateAlarmsAsync(alarmsToCreateNew, userDisplayName);
                     Log.Information($"Bulk created {createdNewCount} new alarms for stage: {stageName}");
                 }

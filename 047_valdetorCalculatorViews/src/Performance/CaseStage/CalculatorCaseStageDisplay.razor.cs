@@ -183,7 +183,7 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
                             // each time a title or outline is rendered, not once here.
                             HighAlarms = allAlarms.Where(x => x.AlarmLevel == (int)AlarmLevelEnum.High);
 
-                            WarningAlarms = allAlarms.Where(x => x.AlarmLevel == (int)AlarmLevelEnum.Medium);
+                            WarningAlarms = allAlarms.Where(x => x.AlarmLevel == (int)AlarmLevelEnum.Warning);
 
                             NormalAlarms = allAlarms.Where(x => x.AlarmLevel == (int)AlarmLevelEnum.Normal);
                         }
@@ -420,7 +420,7 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
         int reviewedCount = level switch
         {
             AlarmLevelEnum.Normal => NormalAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
-            AlarmLevelEnum.Medium => WarningAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
+            AlarmLevelEnum.Warning => WarningAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
             AlarmLevelEnum.High => HighAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
             _ => 0
         };
@@ -437,7 +437,7 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
         int reviewedCount = level switch
         {
             AlarmLevelEnum.Normal => NormalAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
-            AlarmLevelEnum.Medium => WarningAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
+            AlarmLevelEnum.Warning => WarningAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
             AlarmLevelEnum.High => HighAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
             _ => 0
         };
@@ -465,7 +465,7 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
                 {
                     HighAlarms = allAlarms.Where(x => x.AlarmLevel == (int)AlarmLevelEnum.High);
 
-                    WarningAlarms = allAlarms.Where(x => x.AlarmLevel == (int)AlarmLevelEnum.Medium);
+                    WarningAlarms = allAlarms.Where(x => x.AlarmLevel == (int)AlarmLevelEnum.Warning);
 
                     NormalAlarms = allAlarms.Where(x => x.AlarmLevel == (int)AlarmLevelEnum.Normal);
                 }
@@ -610,8 +610,8 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
         RenderAlarmCount(builder, 39, AlarmLevelEnum.Normal, () => OutputData?.NormalCaseView,
             "tw-text-success tw-cursor-pointer tw-tracking-tight",
             OutputData?.NormalCount);
-        RenderAlarmCount(builder, 45, AlarmLevelEnum.Medium, () => OutputData?.MediumCaseView,
-            "tw-text-warning tw-cursor-pointer tw-tracking-tight " + GetOutlineClass(OutputData?.MediumCaseView, AlarmLevelEnum.Medium, WarningOutline),
+        RenderAlarmCount(builder, 45, AlarmLevelEnum.Warning, () => OutputData?.MediumCaseView,
+            "tw-text-warning tw-cursor-pointer tw-tracking-tight " + GetOutlineClass(OutputData?.MediumCaseView, AlarmLevelEnum.Warning, WarningOutline),
             OutputData?.MediumCount);
         RenderAlarmCount(builder, 51, AlarmLevelEnum.High, () => OutputData?.HighCaseView,
             "tw-text-danger tw-cursor-pointer tw-tracking-tight " + GetOutlineClass(OutputData?.HighCaseView, AlarmLevelEnum.High, DangerOutline),
@@ -654,8 +654,8 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
         RenderAlarmCount(builder, 76, AlarmLevelEnum.Normal, () => OutputData?.NormalCaseView,
             "tw-flex-1 tw-bg-success tw-cursor-pointer tw-p-2  tw-text-center",
             OutputData?.NormalCount);
-        RenderAlarmCount(builder, 82, AlarmLevelEnum.Medium, () => OutputData?.MediumCaseView,
-            "tw-flex-1 tw-bg-warning tw-text-black tw-cursor-pointer tw-p-2  tw-text-center " + GetOutlineClass(OutputData?.MediumCaseView, AlarmLevelEnum.Medium, WarningOutline),
+        RenderAlarmCount(builder, 82, AlarmLevelEnum.Warning, () => OutputData?.MediumCaseView,
+            "tw-flex-1 tw-bg-warning tw-text-black tw-cursor-pointer tw-p-2  tw-text-center " + GetOutlineClass(OutputData?.MediumCaseView, AlarmLevelEnum.Warning, WarningOutline),
             OutputData?.MediumCount);
         RenderAlarmCount(builder, 88, AlarmLevelEnum.High, () => OutputData?.HighCaseView,
             "tw-flex-1 tw-bg-danger tw-cursor-pointer tw-p-2 tw-text-center " + GetOutlineClass(OutputData?.HighCaseView, AlarmLevelEnum.High, DangerOutline),
@@ -698,8 +698,8 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
         RenderAlarmCount(builder, 114, AlarmLevelEnum.Normal, () => OutputData?.NormalCaseView,
             "tw-w-16 tw-bg-success tw-text-white tw-cursor-pointer tw-px-3 tw-py-1 tw-rounded-md tw-text-center",
             OutputData?.NormalCount.ToString("00"));
-        RenderAlarmCount(builder, 120, AlarmLevelEnum.Medium, () => OutputData?.MediumCaseView,
-            "tw-w-16 tw-bg-warning tw-text-black tw-cursor-pointer tw-px-3 tw-py-1 tw-rounded-md tw-text-center " + GetOutlineClass(OutputData?.MediumCaseView, AlarmLevelEnum.Medium, WarningOutline),
+        RenderAlarmCount(builder, 120, AlarmLevelEnum.Warning, () => OutputData?.MediumCaseView,
+            "tw-w-16 tw-bg-warning tw-text-black tw-cursor-pointer tw-px-3 tw-py-1 tw-rounded-md tw-text-center " + GetOutlineClass(OutputData?.MediumCaseView, AlarmLevelEnum.Warning, WarningOutline),
             OutputData?.MediumCount.ToString("00"));
         RenderAlarmCount(builder, 126, AlarmLevelEnum.High, () => OutputData?.HighCaseView,
             "tw-w-16 tw-bg-danger tw-text-white tw-cursor-pointer tw-px-3 tw-py-1 tw-rounded-md tw-text-center " + GetOutlineClass(OutputData?.HighCaseView, AlarmLevelEnum.High, DangerOutline),

@@ -268,7 +268,7 @@ public partial class CaseStageAlertsDialog : ComponentBase
         return level switch
         {
             AlarmLevelEnum.Low => $"tw-bg-success tw-text-white",
-            AlarmLevelEnum.Medium => $"tw-bg-warning tw-text-black",
+            AlarmLevelEnum.Warning => $"tw-bg-warning tw-text-black",
             AlarmLevelEnum.High => $"tw-bg-danger tw-text-white",
             _ => $"tw-bg-gray-400 tw-text-white",
         };
@@ -565,7 +565,7 @@ public partial class CaseStageAlertsDialog : ComponentBase
         // header.
         switch (AlarmLevel)
         {
-            case AlarmLevelEnum.Medium:
+            case AlarmLevelEnum.Warning:
                 returnValue = GetTimespanAsDouble(Calculator.MediumThreshold, Calculator.TimeSpanUnits);
                 break;
 

@@ -8,8 +8,6 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories.Enums
 	{
 		Normal = 1,
 		Warning = 2,
-		/// <summary>The middle level under the name the case-stage alarms use.</summary>
-		Medium = Warning,
 		High = 3
 	}
 }

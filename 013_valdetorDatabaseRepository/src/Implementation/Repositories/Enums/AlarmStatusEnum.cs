@@ -3,8 +3,6 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories.Enums
 	public enum AlarmStatusEnum : byte
 	{
 		Active = 1,
-		/// <summary>A newly raised (or re-raised) alarm: active.</summary>
-		Raised = Active,
 		Assigned = 2,
 		Notified = 3,
 		Reviewed = 4,
