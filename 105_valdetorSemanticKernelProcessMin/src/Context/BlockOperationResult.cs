@@ -35,3 +35,14 @@ public class BlockUpdateResult
     /// </summary>
     public bool RequiresReExecution { get; set; }
 }
+
+/// <summary>
+/// Result of modifying a calculator block.
+/// </summary>
+public class CalculatorModifyResult
+{
+    public bool HasError { get; set; }
+    public string? ErrorMessage { get; set; }
+    public string? CalculatorName { get; set; }
+    public string? BlockId { get; set; }
+}

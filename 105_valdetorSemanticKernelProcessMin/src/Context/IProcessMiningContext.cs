@@ -43,6 +43,39 @@ public interface IProcessMiningContext
     /// </summary>
     Task<BlockAddResult> AddCalculatorBlockAsync(object calculator, string title, string settingsJson);
 
+    /// <summary>
+    /// Changes the newest calculator block whose operator or title names the given type; an empty
+    /// title or settings keeps the block's current value.
+    /// </summary>
+    async Task<CalculatorModifyResult> ModifyCalculatorBlockAsync(string calculatorType, string title, string settingsJson)
+    {
+        var block = BlockStack.LastOrDefault(b => b.Type == "Calculator" &&
+            (b.OperatorName.Contains(calculatorType, StringComparison.OrdinalIgnoreCase) ||
+             b.DisplayName.Contains(calculatorType, StringComparison.OrdinalIgnoreCase)));
+        if (block == null)
+        {
+            return new CalculatorModifyResult { HasError = true, ErrorMessage = $"No calculator block of type '{calculatorType}' in the notebook." };
+        }
+        var update = await UpdateBlockAsync(block.Id,
+            string.IsNullOrEmpty(title) ? null : title,
+            string.IsNullOrEmpty(settingsJson) ? null : settingsJson);
+        return new CalculatorModifyResult
+        {
+            HasError = !update.Success,
+            ErrorMessage = update.ErrorMessage,
+            CalculatorName = block.DisplayName,
+            BlockId = block.Id
+        };
+    }
+
+    /// <summary>
+    /// What the last failed block add tried, kept so a retry can start from it.
+    /// </summary>
+    string LastBlockSettings { get; set; }
+    string LastError { get; set; }
+    string LastErrorType { get; set; }
+    string LastErrorBlockId { get; set; }
+
     event EventHandler<ContextChangedEventArgs> ContextChanged;
 
     /// <summary>

@@ -41,6 +41,11 @@ namespace valdetor.SemanticKernel.ProcessMining.Context
 
         public event EventHandler<ContextChangedEventArgs>? ContextChanged;
 
+        public string? LastBlockSettings { get; set; }
+        public string? LastError { get; set; }
+        public string? LastErrorType { get; set; }
+        public string? LastErrorBlockId { get; set; }
+
         public void Initialize(SuperLog log, string datasetName)
         {
             _log = log;

@@ -64,6 +64,10 @@ public class WebProcessMiningContext : IProcessMiningContext
     public IReadOnlyList<NotebookBlock> BlockStack => _blockStack.AsReadOnly();
 
     public event EventHandler<ContextChangedEventArgs>? ContextChanged;
+    public string? LastBlockSettings { get; set; }
+    public string? LastError { get; set; }
+    public string? LastErrorType { get; set; }
+    public string? LastErrorBlockId { get; set; }
 
     #endregion
 

@@ -6,8 +6,6 @@ using Microsoft.SemanticKernel;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Helpers;
-using valdetor.Engine.Blocks.Table.Table;
-using valdetor.Engine.Blocks.Table.Column;
 using valdetor.SemanticKernel.ProcessMining.Context;
 using Newtonsoft.Json;
 
@@ -31,7 +29,7 @@ public partial class BuilderPlugin
             var block = new Engine.FilterAndCalculator.Filter.Date.RemoveDateOutliers.FilterRemoveDateOutliers
             {
                 FilterEvents = filterEvents,
-                Method = ActiveRangeMethodEnum.None
+                Method = ActiveRangeMethodEnum.Threshold
             };
 
             var casesBefore = _context.ActiveCaseView.Rows.Count;

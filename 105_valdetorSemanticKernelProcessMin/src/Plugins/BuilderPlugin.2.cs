@@ -333,7 +333,7 @@ public partial class BuilderPlugin
 				return $"Error: Block '{blockIdOrPosition}' not found. Use get_notebook_state() to see current blocks.";
 			}
 
-			var result = await _context.UpdateBlockAsync(blockId, displayName: newTitle);
+			var result = await _context.UpdateBlockAsync(blockId, newTitle: newTitle);
 			if (!result.Success)
 			{
 				return $"Error: {result.ErrorMessage}";
@@ -406,7 +406,7 @@ public partial class BuilderPlugin
 			var newSettings = JsonConvert.SerializeObject(new { MinHours = minHours, MaxHours = maxHours });
 
 			// Update the block
-			var result = await _context.UpdateBlockAsync(blockId, displayName: newDisplayName, settingsJson: newSettings);
+			var result = await _context.UpdateBlockAsync(blockId, newTitle: newDisplayName, newSettings: newSettings);
 
 			if (!result.Success)
 			{

@@ -39,11 +39,11 @@ public partial class BuilderPlugin
 
         try
         {
-            // In Ranking mode ThresholdValue is read as a number of variants, not as a share, so
+            // In VariantCount mode ThresholdValue is read as a number of variants, not as a share, so
             // count 5 means the five most common variants.
             var filter = new FilterTopVariants
             {
-                FilterMode = FilterTopVariantsModeEnum.Ranking,
+                FilterMode = FilterTopVariantsModeEnum.VariantCount,
                 ThresholdValue = count,
                 RemoveFilter = remove
             };
@@ -118,7 +118,7 @@ public partial class BuilderPlugin
                 // Both bounds must be positive to form a range; zero or any negative value counts
                 // as "no bound". For example, minHours 2 and maxHours 48 give WithinRange from 2h
                 // to 48h.
-                filter.CompareMethod = valdetor.Engine.FilterAndCalculator.Filter.CompareMethodEnum.WithinRange;
+                filter.CompareMethod = valdetor.Engine.FilterAndCalculator.Filter.CompareMethodEnum.Between;
                 filter.MinTimeSpan = TimeSpan.FromHours(minHours);
                 filter.MaxTimeSpan = TimeSpan.FromHours(maxHours);
             }
@@ -205,7 +205,7 @@ public partial class BuilderPlugin
             var filter = new FilterSuperText
             {
                 SearchText = searchText,
-                SearchSource = SearchSourceEnum.AllAttributes,
+                SearchSource = SearchSourceEnum.CasesAndEvent,
                 RemoveFilter = remove,
                 CaseSensitive = false
             };
@@ -568,21 +568,21 @@ public partial class BuilderPlugin
             // Parse filter period type
             var periodTypeEnum = periodType.ToLower() switch
             {
-                "day" or "days" => FilterPeriodEnum.Day,
-                "week" or "weeks" => FilterPeriodEnum.Week,
-                "month" or "months" => FilterPeriodEnum.Month,
-                "year" or "years" => FilterPeriodEnum.Year,
-                _ => FilterPeriodEnum.Month
+                "day" or "days" => FilterPeriodEnum.PeriodDay,
+                "week" or "weeks" => FilterPeriodEnum.PeriodWeek,
+                "month" or "months" => FilterPeriodEnum.PeriodMonth,
+                "year" or "years" => FilterPeriodEnum.PeriodYear,
+                _ => FilterPeriodEnum.PeriodMonth
             };
 
             // Parse filter type
             var filterTypeEnum = filterType.ToLower() switch
             {
-                "started" => ETimeFilterType.CaseStartWithinPeriod,
-                "completed" => ETimeFilterType.CaseEndWithinPeriod,
-                "contained" => ETimeFilterType.CaseWithinPeriod,
-                "intersecting" or "active" => ETimeFilterType.CaseIntersectsPeriod,
-                _ => ETimeFilterType.CaseStartWithinPeriod
+                "started" => ETimeFilterType.Started,
+                "completed" => ETimeFilterType.Completed,
+                "contained" => ETimeFilterType.Contained,
+                "intersecting" or "active" => ETimeFilterType.Intersecting,
+                _ => ETimeFilterType.Started
             };
 
             var filter = new FilterPeriod
@@ -652,11 +652,11 @@ public partial class BuilderPlugin
             // Parse filter type
             var filterTypeEnum = filterType.ToLower() switch
             {
-                "started" => ETimeFilterType.CaseStartWithinPeriod,
-                "completed" => ETimeFilterType.CaseEndWithinPeriod,
-                "contained" => ETimeFilterType.CaseWithinPeriod,
-                "intersecting" => ETimeFilterType.CaseIntersectsPeriod,
-                _ => ETimeFilterType.CaseWithinPeriod
+                "started" => ETimeFilterType.Started,
+                "completed" => ETimeFilterType.Completed,
+                "contained" => ETimeFilterType.Contained,
+                "intersecting" => ETimeFilterType.Intersecting,
+                _ => ETimeFilterType.Contained
             };
 
             // The constructor arguments are positional: months, then the completed-months flag,
@@ -700,8 +700,8 @@ public partial class BuilderPlugin
             var thresholdTypeEnum = thresholdType.ToLower() switch
             {
                 "count" => ThresholdTypeEnum.Count,
-                "percent" or "percentage" => ThresholdTypeEnum.Percentage,
-                _ => ThresholdTypeEnum.Percentage
+                "percent" or "percentage" => ThresholdTypeEnum.Percent,
+                _ => ThresholdTypeEnum.Percent
             };
 
             // Parse compare method
@@ -721,7 +721,7 @@ public partial class BuilderPlugin
             var caseCountBefore = _context.ActiveCaseView.Rows.Count;
             // Percentages are shown scaled to whole percent, so 0.05 shows as "5%". Counts are
             // shown with thousands separators and no decimals, so 1500 shows as "1,500".
-            var thresholdStr = thresholdTypeEnum == ThresholdTypeEnum.Percentage
+            var thresholdStr = thresholdTypeEnum == ThresholdTypeEnum.Percent
                 ? $"{threshold * 100:F0}%"
                 : $"{threshold:N0}";
             // The label shows compareMethod as typed, even when parsing fell back to the default.

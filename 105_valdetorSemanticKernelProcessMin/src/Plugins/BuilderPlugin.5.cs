@@ -12,11 +12,8 @@ using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.FilterAndCalculator.Filter.Time;
 using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.FilterAndCalculator.Filter.Advanced;
-using valdetor.Engine.FilterAndCalculator.BlockProperty;
 using valdetor.Engine.Model;
-using valdetor.Engine.Blocks.Scalar;
 using valdetor.SemanticKernel.ProcessMining.Context;
-using valdetor.SemanticKernel.ProcessMining.Models;
 using Newtonsoft.Json;
 
 namespace valdetor.SemanticKernel.ProcessMining.Plugins;
@@ -59,10 +56,10 @@ public partial class BuilderPlugin
             // Parse search type
             DeadlineSearchType deadlineSearchType = searchType.ToLower() switch
             {
-                "on_time" or "before" => DeadlineSearchType.ActivityBeforeDeadline,
-                "late" or "after" => DeadlineSearchType.ActivityAfterDeadline,
-                "same_day" or "sameday" => DeadlineSearchType.ActivitySameDayAsDeadline,
-                _ => DeadlineSearchType.ActivityAfterDeadline
+                "on_time" or "before" => DeadlineSearchType.ActivityTimeLessThan,
+                "late" or "after" => DeadlineSearchType.ActivityTimeGreaterThan,
+                "same_day" or "sameday" => DeadlineSearchType.ActivityTimeSameDay,
+                _ => DeadlineSearchType.ActivityTimeGreaterThan
             };
 
             var filter = new FilterDeadline
@@ -309,11 +306,11 @@ public partial class BuilderPlugin
             // so values beyond about seven significant digits lose precision.
             return columnType switch
             {
-                TypeEnum.Integer => int.TryParse(value, System.Globalization.NumberStyles.Any,
+                TypeEnum.Int32 => int.TryParse(value, System.Globalization.NumberStyles.Any,
                     System.Globalization.CultureInfo.InvariantCulture, out var intVal) ? intVal : value,
-                TypeEnum.LongInteger => long.TryParse(value, System.Globalization.NumberStyles.Any,
+                TypeEnum.Int64 => long.TryParse(value, System.Globalization.NumberStyles.Any,
                     System.Globalization.CultureInfo.InvariantCulture, out var longVal) ? longVal : value,
-                TypeEnum.Decimal => float.TryParse(value, System.Globalization.NumberStyles.Any,
+                TypeEnum.Single => float.TryParse(value, System.Globalization.NumberStyles.Any,
                     System.Globalization.CultureInfo.InvariantCulture, out var floatVal) ? floatVal : value,
                 TypeEnum.Double => double.TryParse(value, System.Globalization.NumberStyles.Any,
                     System.Globalization.CultureInfo.InvariantCulture, out var doubleVal) ? doubleVal : value,
@@ -420,8 +417,8 @@ public partial class BuilderPlugin
             return null;
 
         var columnType = dataType.Value;
-        var isNumeric = columnType == TypeEnum.Integer || columnType == TypeEnum.LongInteger ||
-                       columnType == TypeEnum.Decimal || columnType == TypeEnum.Double;
+        var isNumeric = columnType == TypeEnum.Int32 || columnType == TypeEnum.Int64 ||
+                       columnType == TypeEnum.Single || columnType == TypeEnum.Double;
         var isString = columnType == TypeEnum.String;
         var isDateTime = columnType == TypeEnum.DateTime;
 
@@ -460,7 +457,7 @@ public partial class BuilderPlugin
         if (!dataType.HasValue)
             return new List<string> { "Equal", "NotEqual", "Contains", "BeginsWith", "EndsWith", "GreaterThan", "GreaterThanOrEqual", "LessThan", "LessThanOrEqual", "Between", "IsOneOf", "DayEqual", "DayGreaterThan", "DayGreaterThanOrEqual", "DayLessThan", "DayLessThanOrEqual" };
 
-        var columnType = dataType.Value; var isString = columnType == TypeEnum.String; var isNumeric = columnType == TypeEnum.Integer || columnType == TypeEnum.LongInteger || columnType == TypeEnum.Decimal || columnType == TypeEnum.Double; var isDateTime = columnType == TypeEnum.DateTime;
+        var columnType = dataType.Value; var isString = columnType == TypeEnum.String; var isNumeric = columnType == TypeEnum.Int32 || columnType == TypeEnum.Int64 || columnType == TypeEnum.Single || columnType == TypeEnum.Double; var isDateTime = columnType == TypeEnum.DateTime;
 
         if (isString)
         {
@@ -483,14 +480,14 @@ public partial class BuilderPlugin
         return dataType switch
         {
             TypeEnum.String => "text",
-            TypeEnum.Integer => "integer",
-            TypeEnum.LongInteger => "long integer",
-            TypeEnum.Decimal => "decimal",
+            TypeEnum.Int32 => "integer",
+            TypeEnum.Int64 => "long integer",
+            TypeEnum.Single => "decimal",
             TypeEnum.Double => "decimal",
             TypeEnum.DateTime => "datetime",
             TypeEnum.Boolean => "boolean",
-            TypeEnum.Identifier => "identifier",
-            TypeEnum.Duration => "duration",
+            TypeEnum.Guid => "identifier",
+            TypeEnum.TimeSpan => "duration",
             _ => "unknown"
         };
     }

@@ -1,17 +1,9 @@
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.SemanticKernel;
-using valdetor.Engine.Block;
-using valdetor.Engine.Block.Base;
-using valdetor.Engine.Block.Base.Parameter;
-using valdetor.Engine.Block.Configuration;
-using valdetor.Engine.Block.Configuration.Converter;
-using valdetor.Engine.Block.Data;
-using valdetor.Engine.BlockDefinition;
 using valdetor.Engine.FilterAndCalculator;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.DataAnalyzer;
 using valdetor.SemanticKernel.ProcessMining.Context;
 using System;
 using System.Collections.Generic;
@@ -36,22 +28,22 @@ public partial class BuilderPlugin
         // only less readably.
         return method switch
         {
-            CompareMethodEnum.EQUALS => "equals",
-            CompareMethodEnum.NOT_EQUAL => "not equals",
-            CompareMethodEnum.CONTAINS => "contains",
-            CompareMethodEnum.BEGINS_WITH => "begins with",
-            CompareMethodEnum.ENDS_WITH => "ends with",
-            CompareMethodEnum.GREATER => ">",
-            CompareMethodEnum.GREATER_EQUAL => ">=",
-            CompareMethodEnum.LESS => "<",
-            CompareMethodEnum.LESS_EQUAL => "<=",
-            CompareMethodEnum.BETWEEN => "between",
-            CompareMethodEnum.IN => "is one of",
-            CompareMethodEnum.DATE_EQUALS => "date equals",
-            CompareMethodEnum.DATE_GREATER => "date >",
-            CompareMethodEnum.DATE_GREATER_OR_EQUAL => "date >=",
-            CompareMethodEnum.DATE_LESS => "date <",
-            CompareMethodEnum.DATE_LESS_OR_EQUAL => "date <=",
+            CompareMethodEnum.Equal => "equals",
+            CompareMethodEnum.NotEqual => "not equals",
+            CompareMethodEnum.Contains => "contains",
+            CompareMethodEnum.BeginsWith => "begins with",
+            CompareMethodEnum.EndsWith => "ends with",
+            CompareMethodEnum.GreaterThan => ">",
+            CompareMethodEnum.GreaterThanOrEqual => ">=",
+            CompareMethodEnum.LessThan => "<",
+            CompareMethodEnum.LessThanOrEqual => "<=",
+            CompareMethodEnum.Between => "between",
+            CompareMethodEnum.IsOneOf => "is one of",
+            CompareMethodEnum.DayEqual => "date equals",
+            CompareMethodEnum.DayGreaterThan => "date >",
+            CompareMethodEnum.DayGreaterThanOrEqual => "date >=",
+            CompareMethodEnum.DayLessThan => "date <",
+            CompareMethodEnum.DayLessThanOrEqual => "date <=",
             _ => method.ToString()
         };
     }
@@ -212,7 +204,7 @@ public partial class BuilderPlugin
             sb.AppendLine($"  Total values: {values.Count:N0}");
 
             // For categorical types
-            if (column.DataType == TypeEnum.STRING || column.DataType == TypeEnum.BOOLEAN)
+            if (column.DataType == TypeEnum.String || column.DataType == TypeEnum.Boolean)
             {
                 // Distinct values are compared as strings, so 1 and "1" collapse into one entry.
                 // The "(null)" fallback never applies, because nulls were filtered out above.
@@ -234,7 +226,7 @@ public partial class BuilderPlugin
                     }
                 }
             }
-            else if (column.DataType == TypeEnum.INT || column.DataType == TypeEnum.LONG || column.DataType == TypeEnum.DOUBLE || column.DataType == TypeEnum.TIME_DURATION)
+            else if (column.DataType == TypeEnum.Int32 || column.DataType == TypeEnum.Int64 || column.DataType == TypeEnum.Double || column.DataType == TypeEnum.TimeSpan)
             {
                 // Boxed int, long, float and double are widened directly; anything else, including
                 // TIME_DURATION values, is tried through its string form with culture-sensitive
@@ -269,7 +261,7 @@ public partial class BuilderPlugin
                     sb.AppendLine($"    90th: {numericValues[(int)(numericValues.Count * 0.90)]:N2}");
                 }
             }
-            else if (column.DataType == TypeEnum.DATE)
+            else if (column.DataType == TypeEnum.DateTime)
             {
                 // Non-DateTime values are parsed from their string form with the current culture;
                 // unparseable entries are dropped rather than failing the call.
@@ -303,9 +295,9 @@ public partial class BuilderPlugin
     private static readonly object _registryLock = new object();
 
     /// <summary>
-    /// Calculator type display name to (libraryName, description, blockTypeName) mapping.
+    /// Calculator type to (DisplayName, Description, EngineClass) mapping.
     /// </summary>
-    private static readonly Dictionary<string, (string libraryName, string description, string blockTypeName)> CalculatorTypeMap =
+    private static readonly Dictionary<string, (string DisplayName, string Description, string EngineClass)> CalculatorTypeMap =
         new(StringComparer.OrdinalIgnoreCase)
         {
             // Case Analysis

@@ -9,11 +9,8 @@ using Microsoft.Extensions.Logging;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.SemanticKernel.Agents.Plugins;
 using valdetor.SemanticKernel.ProcessMining.Context;
-using valdetor.SemanticKernel.ProcessMining.Utilities;
 using Newtonsoft.Json;
-using valdetor.SemanticKernel.ProcessMining.Models;
 
 namespace valdetor.SemanticKernel.ProcessMining.Plugins
 {

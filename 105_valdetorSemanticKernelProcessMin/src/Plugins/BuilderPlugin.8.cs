@@ -4,11 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Microsoft.SemanticKernel;
-using valdetor.Engine.BlockImplementation;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Blocks.Context;
-using valdetor.Engine.Database.CaseView;
-using valdetor.Engine.Filters;
 using valdetor.SemanticKernel.ProcessMining.Context;
 
 namespace valdetor.SemanticKernel.ProcessMining.Plugins

@@ -95,20 +95,20 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                     case "directly_follows":
                     case "directly":
                     case "consecutive":
-                        filter.DeduplicationMethod = DeduplicationMethodEnum.DirectlyFollows;
+                        filter.DeduplicationMethod = DeduplicationMethodEnum.DirectlyFollowsDeduplication;
                         break;
                     case "global":
                     case "all":
-                        filter.DeduplicationMethod = DeduplicationMethodEnum.Global;
+                        filter.DeduplicationMethod = DeduplicationMethodEnum.GlobalDeduplication;
                         break;
                     default:
-                        filter.DeduplicationMethod = DeduplicationMethodEnum.DirectlyFollows;
+                        filter.DeduplicationMethod = DeduplicationMethodEnum.DirectlyFollowsDeduplication;
                         break;
                 }
 
                 var caseCountBefore = _context.ActiveCaseView.Rows.Count;
                 var eventCountBefore = _context.ActiveCaseView.GetAllEvents().Count();
-                var filterDescription = filter.DeduplicationMethod == DeduplicationMethodEnum.DirectlyFollows
+                var filterDescription = filter.DeduplicationMethod == DeduplicationMethodEnum.DirectlyFollowsDeduplication
                     ? "Remove consecutive duplicate activities"
                     : "Remove all duplicate activities";
 
@@ -377,16 +377,16 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                 BeforeOrAfterEnum beforeOrAfter = posLower switch
                 {
                     "before" => BeforeOrAfterEnum.Before,
-                    "before_including" or "beforeincluding" => BeforeOrAfterEnum.BeforeIncluding,
+                    "before_including" or "beforeincluding" => BeforeOrAfterEnum.BeforeAndIncluding,
                     "after" => BeforeOrAfterEnum.After,
-                    "after_including" or "afterincluding" => BeforeOrAfterEnum.AfterIncluding,
+                    "after_including" or "afterincluding" => BeforeOrAfterEnum.AfterAndIncluding,
                     "between" => BeforeOrAfterEnum.Between,
-                    "betweenincluding" or "between_including" => BeforeOrAfterEnum.BetweenIncluding,
+                    "betweenincluding" or "between_including" => BeforeOrAfterEnum.BetweenAndIncluding,
                     _ => BeforeOrAfterEnum.After
                 };
 
                 // Validate 'between' requires second activity
-                if ((beforeOrAfter == BeforeOrAfterEnum.Between || beforeOrAfter == BeforeOrAfterEnum.BetweenIncluding)
+                if ((beforeOrAfter == BeforeOrAfterEnum.Between || beforeOrAfter == BeforeOrAfterEnum.BetweenAndIncluding)
                     && string.IsNullOrEmpty(secondActivityName))
                 {
                     return "Error: secondActivityName is required for 'between' positions.";
@@ -405,7 +405,7 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                 // Remove is the default, because removeEvents defaults to true.
                 var action = removeEvents ? "Remove" : "Select";
                 string filterDescription;
-                if (beforeOrAfter == BeforeOrAfterEnum.Between || beforeOrAfter == BeforeOrAfterEnum.BetweenIncluding)
+                if (beforeOrAfter == BeforeOrAfterEnum.Between || beforeOrAfter == BeforeOrAfterEnum.BetweenAndIncluding)
                     filterDescription = $"{action} events {position} '{activityName}' and '{secondActivityName}'";
                 else
                     filterDescription = $"{action} events {position} '{activityName}'";

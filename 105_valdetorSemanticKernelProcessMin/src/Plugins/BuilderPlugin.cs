@@ -10,39 +10,15 @@ using Microsoft.SemanticKernel;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using valdetor.SemanticKernel.ProcessMining.Context;
-using valdetor.SemanticKernel.ProcessMining.Execution;
 using valdetor.SemanticKernel.ProcessMining.Filters;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
-using valdetor.Engine.FilterAndCalculator.Filter.Attribute.Time;
 using valdetor.Engine.FilterAndCalculator.Filter.Time;
 using valdetor.Engine.FilterAndCalculator.Filter.Activity;
 using valdetor.Engine.FilterAndCalculator.Filter.Case;
 using valdetor.Engine.FilterAndCalculator.Filter.Date;
 using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Blocks.Filter;
-using valdetor.Engine.Blocks.Calculator;
-using valdetor.Engine.Blocks.Calculator.Duration;
-using valdetor.Engine.Blocks.Calculator.Frequency;
-using valdetor.Engine.Blocks.Calculator.SingleValue;
-using CalculatorRework = valdetor.Engine.Blocks.Calculator.Rework.Rework;
-using CalculatorDatasetInformation = valdetor.Engine.Blocks.Calculator.Information.DatasetInformation;
-using CalculatorTimestampQuality = valdetor.Engine.Blocks.Calculator.Information.TimestampQuality;
-using CalculatorConcurrentActivities = valdetor.Engine.Blocks.Calculator.Duration.ConcurrentActivities;
-using CalculatorPivot = valdetor.Engine.Blocks.Calculator.Pivot.Pivot;
-using CalculatorPivotOne = valdetor.Engine.Blocks.Calculator.Pivot.PivotOne;
-using CalculatorVariantPerformance = valdetor.Engine.Blocks.Calculator.Performance.VariantPerformance;
-using CalculatorResourceAllocation = valdetor.Engine.Blocks.Calculator.Performance.ResourceAllocation;
-using CalculatorUtilization = valdetor.Engine.Blocks.Calculator.Performance.Utilization;
-using CalculatorPerformanceMatrix = valdetor.Engine.Blocks.Calculator.Performance.PerformanceMatrix;
-using CalculatorAttributeStatistics = valdetor.Engine.Blocks.Calculator.Statistics.AttributeStatistics;
-using CalculatorTrend = valdetor.Engine.Blocks.Calculator.Statistics.Trend;
-using CalculatorDuplicateCases = valdetor.Engine.Blocks.Calculator.Quality.DuplicateCases;
-using CalculatorDateOutliers = valdetor.Engine.Blocks.Calculator.Quality.DateOutliers;
-using CalculatorProcessMap = valdetor.Engine.Blocks.Calculator.Map.ProcessMap;
-using valdetor.Engine.Blocks.Calculator.Frequency.ActivityInformation;
-using valdetor.Engine.Blocks.Calculator.Frequency.EventsByDate;
 using Microsoft.Extensions.Logging;
 
 namespace valdetor.SemanticKernel.ProcessMining.Plugins
@@ -397,70 +373,70 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                 {
                     // Basic comparison filters
                     case "Equal":
-                        filter = FilterAttribute.CreateEqual(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.Equal, CompareValue = value, RemoveFilter = remove };
                         displayName = $"{attributeName} = '{value}'";
                         break;
 
                     case "NotEqual":
-                        filter = FilterAttribute.CreateNotEqual(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.NotEqual, CompareValue = value, RemoveFilter = remove };
                         displayName = $"{attributeName} != '{value}'";
                         break;
 
                     case "Contains":
-                        filter = FilterAttribute.CreateContains(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.Contains, CompareValue = value, RemoveFilter = remove };
                         displayName = $"{attributeName} contains '{value}'";
                         break;
 
                     case "BeginsWith":
-                        filter = FilterAttribute.CreateBeginsWith(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.BeginsWith, CompareValue = value, RemoveFilter = remove };
                         displayName = $"{attributeName} begins with '{value}'";
                         break;
 
                     case "EndsWith":
-                        filter = FilterAttribute.CreateEndsWith(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.EndsWith, CompareValue = value, RemoveFilter = remove };
                         displayName = $"{attributeName} ends with '{value}'";
                         break;
 
-                    // Numeric comparison filters - use AttributeTypeValue<decimal?>
+                    // Numeric comparison filters - compare against the parsed decimal
                     case "GreaterThan":
                         {
-                            var compareValue = new valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.AttributeTypeValue<decimal?>();
+                            decimal? compareValue = null;
                             // Parsing uses the current culture. If the text does not parse,
-                            // DefaultObject is left unset and the filter is still created and
+                            // compareValue is left null and the filter is still created and
                             // added.
                             if (decimal.TryParse(value, out decimal decimalVal))
-                                compareValue.DefaultObject = decimalVal;
-                            filter = valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.Number.CaseAttributeValueFilterGreaterThan.Create(attributeName, compareValue, remove);
+                                compareValue = decimalVal;
+                            filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.GreaterThan, CompareValue = compareValue, RemoveFilter = remove };
                             displayName = $"{attributeName} > {value}";
                         }
                         break;
 
                     case "GreaterThanOrEqual":
                         {
-                            var compareValue = new valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.AttributeTypeValue<decimal?>();
+                            decimal? compareValue = null;
                             if (decimal.TryParse(value, out decimal decimalVal))
-                                compareValue.DefaultObject = decimalVal;
-                            filter = valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.Number.CaseAttributeValueFilterGreaterThanOrEqual.Create(attributeName, compareValue, remove);
+                                compareValue = decimalVal;
+                            filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.GreaterThanOrEqual, CompareValue = compareValue, RemoveFilter = remove };
                             displayName = $"{attributeName} >= {value}";
                         }
                         break;
 
                     case "LessThan":
                         {
-                            var compareValue = new valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.AttributeTypeValue<decimal?>();
+                            decimal? compareValue = null;
                             if (decimal.TryParse(value, out decimal decimalVal))
-                                compareValue.DefaultObject = decimalVal;
-                            filter = valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.Number.CaseAttributeValueFilterLessThan.Create(attributeName, compareValue, remove);
+                                compareValue = decimalVal;
+                            filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.LessThan, CompareValue = compareValue, RemoveFilter = remove };
                             displayName = $"{attributeName} < {value}";
                         }
                         break;
 
                     case "LessThanOrEqual":
                         {
-                            var compareValue = new valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.AttributeTypeValue<decimal?>();
+                            decimal? compareValue = null;
                             if (decimal.TryParse(value, out decimal decimalVal))
-                                compareValue.DefaultObject = decimalVal;
-                            filter = valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.Number.CaseAttributeValueFilterLessThanOrEqual.Create(attributeName, compareValue, remove);
+                                compareValue = decimalVal;
+                            filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.LessThanOrEqual, CompareValue = compareValue, RemoveFilter = remove };
                             displayName = $"{attributeName} <= {value}";
                         }
                         break;
@@ -472,17 +448,17 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                             if (upperValue == null)
                                 return "Error: 'Between' filter requires an upperValue parameter.";
 
-                            var attributeValue = new valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.AttributeTypeValue<decimal>();
+                            decimal? attributeValue = null;
                             // Each bound is parsed on its own. A bound that fails to parse leaves
-                            // that side's DefaultObject unset, while the other side still applies.
+                            // that side null, while the other side still applies.
                             if (decimal.TryParse(value, out decimal lowerVal))
-                                attributeValue.DefaultObject = lowerVal;
+                                attributeValue = lowerVal;
 
-                            var value2 = new valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.AttributeTypeValue<decimal>();
+                            decimal? value2 = null;
                             if (decimal.TryParse(upperValue, out decimal upperVal))
-                                value2.DefaultObject = upperVal;
+                                value2 = upperVal;
 
-                            filter = valdetor.Engine.FilterAndCalculator.Filter.AttributeValue.Number.FilterAttributeValueBetween.Create(attributeName, attributeValue, value2, remove);
+                            filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.Between, LowerValue = attributeValue, UpperValue = value2, RemoveFilter = remove };
                             displayName = $"{attributeName} between {value} and {upperValue}";
                         }
                         break;
@@ -498,7 +474,7 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                                 var additional = additionalValues.Split(',').Select(v => v.Trim()).ToList();
                                 valueList.AddRange(additional);
                             }
-                            filter = FilterAttribute.CreateIsOneOf(attributeName, valueList, remove);
+                            filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.IsOneOf, CompareArray = valueList.ToArray(), RemoveFilter = remove };
                             // Example display name: value "Open", additional "Closed, Hold" gives
                             // "Status in [Open, Closed, Hold]".
                             displayName = $"{attributeName} in [{string.Join(", ", valueList)}]";
@@ -507,27 +483,27 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
 
                     // Date comparison filters (day-based - work on both cases and events)
                     case "GetAttributeValueDayEqual":
-                        filter = valdetor.Engine.FilterAndCalculator.Filter.Attribute.Time.FilterAttributeValueDayEqual.Create(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.DayEqual, CompareValue = DateTime.TryParse(value, out var dayEqual) ? (object)dayEqual : value, RemoveFilter = remove };
                         displayName = $"{attributeName} day = {value}";
                         break;
 
                     case "CaseAttributeValueDayGreaterThan":
-                        filter = valdetor.Engine.FilterAndCalculator.Filter.Attribute.Time.FilterAttributeValueDayGreaterThan.Create(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.DayGreaterThan, CompareValue = DateTime.TryParse(value, out var dayGreaterThan) ? (object)dayGreaterThan : value, RemoveFilter = remove };
                         displayName = $"{attributeName} day > {value}";
                         break;
 
                     case "CaseAttributeValueDayGreaterThanOrEqual":
-                        filter = valdetor.Engine.FilterAndCalculator.Filter.Attribute.Time.FilterAttributeValueDayGreaterThanOrEqual.Create(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.DayGreaterThanOrEqual, CompareValue = DateTime.TryParse(value, out var dayGreaterThanOrEqual) ? (object)dayGreaterThanOrEqual : value, RemoveFilter = remove };
                         displayName = $"{attributeName} day >= {value}";
                         break;
 
                     case "CaseAttributeValueDayLessThan":
-                        filter = valdetor.Engine.FilterAndCalculator.Filter.Attribute.Time.FilterAttributeValueDayLessThan.Create(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.DayLessThan, CompareValue = DateTime.TryParse(value, out var dayLessThan) ? (object)dayLessThan : value, RemoveFilter = remove };
                         displayName = $"{attributeName} day < {value}";
                         break;
 
                     case "CaseAttributeValueDayLessThanOrEqual":
-                        filter = valdetor.Engine.FilterAndCalculator.Filter.Attribute.Time.FilterAttributeValueDayLessThanOrEqual.Create(attributeName, value, remove);
+                        filter = new FilterAttribute { ColumnName = attributeName, CompareMethod = CompareMethodEnum.DayLessThanOrEqual, CompareValue = DateTime.TryParse(value, out var dayLessThanOrEqual) ? (object)dayLessThanOrEqual : value, RemoveFilter = remove };
                         displayName = $"{attributeName} day <= {value}";
                         break;
 
@@ -535,8 +511,8 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                         return $"Error: Unsupported filter type '{filterType}' from registry.";
                 }
 
-                // Add the filter (with isTimeBasedFilter flag if this is an event-level filter)
-                var result = await _context.AddFilterBlockAsync(filter, displayName, settingsJson, isTimeBasedFilter);
+                // Add the filter
+                var result = await _context.AddFilterBlockAsync(filter, displayName, settingsJson);
 
                 return FormatBlockAddResult(result, displayName);
             }
@@ -781,456 +757,6 @@ FIX OPTIONS:
         }
 
         /// <summary>
-        /// Add any calculator block to the notebook by type.
-        /// This is the preferred way to add calculators programmatically.
-        /// </summary>
-        [KernelFunction("add_calculator_block")]
-        [Description("Add any calculator block to the notebook by specifying the calculator type. Duration: case_duration, time_between_activities, time_to_activity, pair_performance, concurrent_activities, main_duration_pairs. Frequency: start_activities, end_activities, activity_frequency, activity_info, variant_frequency, case_frequency_by_column, event_frequency_by_column, histogram, events_by_day, events_by_month. Single Value: case_count, event_count, sum, sum_for_activity, average, min, max, median. Analysis: rework, dataset_info, timestamp_quality, pivot, pivot_one, process_map. Performance: variant_performance, resource_allocation, utilization, performance_matrix. Statistics: attribute_statistics, trend. Quality: duplicate_cases, date_outliers, data_info. Other: rate")]
-
-        public async Task<string> AddCalculatorBlock(
-            [Description("Calculator type (e.g., 'case_duration', 'start_activities', 'histogram', 'rework')")]
-            string calculatorType,
-            [Description("Optional settings as JSON string (e.g., '{\"ColumnName\":\"Amount\"}' for histogram)")]
-            string settingsJson = null,
-            [Description("Optional custom title for the block")]
-            string title = null)
-        {
-            if (!_context.IsLogLoaded)
-            {
-                return "Error: No data loaded. Load a CSV file first.";
-            }
-
-            // Check if calculator type is known in registry
-            var registry = GetFilterRegistry();
-            var calculatorsObj = registry["calculators"] as JObject;
-
-            // When the registry has a calculators section and the type is not listed, this returns
-            // early and nothing is added. When the section is absent, every type goes straight to
-            // the class mapping.
-            if (calculatorsObj != null && calculatorsObj[calculatorType] == null)
-            {
-                // Unknown calculator - provide helpful message
-                var availableTypes = calculatorsObj.Properties().Select(p => p.Name).Take(10);
-                return $@"Warning: Calculator type '{calculatorType}' is not in the registry.
-Available types include: {string.Join(", ", availableTypes)}
-
-You can still try to add it - the engine will attempt to create it dynamically.
-For best results, use one of the registered calculator types.";
-            }
-
-            // Map calculator type to engine class (extended for all registered types)
-            var calculatorClass = GetEngineCalculatorClass(calculatorType);
-
-            // A null class means GetEngineCalculatorClass has no mapping for this name. The
-            // registry check above does not guarantee a mapping exists.
-            if (calculatorClass == null)
-            {
-                return $"Error: Unknown calculator type '{calculatorType}'. Use a valid type from the Calculator Types list.";
-            }
-
-            try
-            {
-
-                // Get counts before
-                var activeDataView = _context.ActiveDataView;
-                var casesBefore = activeDataView.CaseView.Rows.Count;
-
-                // Create the calculator instance and name it
-                var instance = Activator.CreateInstance(calculatorClass);
-                var instanceName = $"AIAssistant: Added {calculatorType} calculator";
-                var namedInstance = instance as valdetor.Engine.FilterAndCalculator.NamedWork;
-                // The default name is only applied to NamedWork types. The duration-pair cases
-                // below replace it with a settings-specific name.
-                if (namedInstance != null)
-                {
-                    namedInstance.Name = instanceName;
-                }
-
-                ICalculator calculator;
-                string displayName = title ?? $"{calculatorType}";
-
-                // Create calculator based on type - set ActiveLog and ActiveDataView directly
-                // (SetContext has engine bugs that cause "Sequence contains no matching element")
-                var debugLog = new DebugLog();
-
-                // Each calculator is executed here, before the notebook add. An exception from
-                // Execute skips the add entirely and is reported through the catch.
-                switch (instance)
-                {
-                    // Duration calculators
-                    case CaseDuration cd:
-                        cd.ActiveLog = _context.Log;
-                        cd.ActiveDataView = activeDataView;
-                        calculator = cd;
-                        cd.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case TimeBetweenActivities tba:
-                        {
-                            var fromActivity = "";
-                            var toActivity = "";
-
-                            // Malformed JSON makes JObject.Parse throw, which is reported through
-                            // the catch. Both "FromActivity" and "fromActivity" are accepted, and
-                            // missing keys become empty strings.
-                            if (!string.IsNullOrEmpty(settingsJson))
-                            {
-                                var parsed = JObject.Parse(settingsJson);
-                                fromActivity = parsed["FromActivity"]?.ToString() ?? parsed["fromActivity"]?.ToString() ?? "";
-                                toActivity = parsed["ToActivity"]?.ToString() ?? parsed["toActivity"]?.ToString() ?? "";
-                            }
-
-                            // Store settings in AddCalculatorSettings for v1.0 compatibility
-                            instanceName = $"Time from {fromActivity} to {toActivity}";
-                            tba.Name = instanceName;
-                            var settings = new valdetor.Engine.Blocks.Calculator.Duration.TimeBetweenActivitiesSettings()
-                            {
-                                fromActivity = fromActivity,
-                                toActivity = toActivity,
-                                SelectedActivity = fromActivity
-                            };
-                            // Settings must be stored before Execute runs, because the calculator
-                            // reads them by its name.
-                            AddCalculatorSettings.SetSettings(instanceName, settings);
-
-                            tba.ActiveLog = _context.Log;
-                            tba.ActiveDataView = activeDataView;
-                            calculator = tba;
-                            tba.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        }
-                        break;
-                    case TimeToActivity tta:
-                        {
-                            var activityName = "";
-                            if (!string.IsNullOrEmpty(settingsJson))
-                            {
-                                var parsed = JObject.Parse(settingsJson);
-                                // Only the PascalCase "ActivityName" key is read here, unlike the
-                                // From/To cases, which also accept camelCase.
-                                activityName = parsed["ActivityName"]?.ToString() ?? "";
-                            }
-
-                            // Store settings in AddCalculatorSettings for v1.0 compatibility
-                            instanceName = $"Time to {activityName}";
-                            tta.Name = instanceName;
-                            var settings = new valdetor.Engine.Blocks.Calculator.Duration.TimeToActivitySettings()
-                            {
-                                ActivityName = activityName
-                            };
-                            AddCalculatorSettings.SetSettings(instanceName, settings);
-
-                            tta.ActiveLog = _context.Log;
-                            tta.ActiveDataView = activeDataView;
-                            calculator = tta;
-                            tta.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        }
-                        break;
-                    case PairPerformance pp:
-                        {
-                            var fromActivity = "";
-                            var toActivity = "";
-
-                            if (!string.IsNullOrEmpty(settingsJson))
-                            {
-                                var parsed = JObject.Parse(settingsJson);
-                                fromActivity = parsed["FromActivity"]?.ToString() ?? parsed["fromActivity"]?.ToString() ?? "";
-                                toActivity = parsed["ToActivity"]?.ToString() ?? parsed["toActivity"]?.ToString() ?? "";
-                            }
-
-                            // Store settings in AddCalculatorSettings for v1.0 compatibility
-                            instanceName = $"Pair Performance: {fromActivity} to {toActivity}";
-                            pp.Name = instanceName;
-                            var settings = new valdetor.Engine.Blocks.Calculator.Duration.PairPerformanceSettings()
-                            {
-                                fromActivity = fromActivity,
-                                toActivity = toActivity
-                            };
-                            AddCalculatorSettings.SetSettings(instanceName, settings);
-
-                            pp.ActiveLog = _context.Log;
-                            pp.ActiveDataView = activeDataView;
-                            calculator = pp;
-                            pp.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        }
-                        break;
-                    case CalculatorConcurrentActivities ca:
-                        ca.ActiveLog = _context.Log;
-                        ca.ActiveDataView = activeDataView;
-                        calculator = ca;
-                        ca.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-
-                    // Frequency calculators
-                    case StartActivities sa:
-                        sa.ActiveLog = _context.Log;
-                        sa.ActiveDataView = activeDataView;
-                        calculator = sa;
-                        sa.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case EndActivities ea:
-                        ea.ActiveLog = _context.Log;
-                        ea.ActiveDataView = activeDataView;
-                        calculator = ea;
-                        ea.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case ActivityFrequency af:
-                        af.ActiveLog = _context.Log;
-                        af.ActiveDataView = activeDataView;
-                        calculator = af;
-                        af.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case ActivityInformation ai:
-                        ai.ActiveLog = _context.Log;
-                        ai.ActiveDataView = activeDataView;
-                        calculator = ai;
-                        ai.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case VariantFrequency vf:
-                        vf.ActiveLog = _context.Log;
-                        vf.ActiveDataView = activeDataView;
-                        calculator = vf;
-                        vf.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CaseFrequencyByColumn cfc:
-                        cfc.ActiveLog = _context.Log;
-                        cfc.ActiveDataView = activeDataView;
-                        calculator = cfc;
-                        cfc.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case EventFrequencyByColumn efc:
-                        efc.ActiveLog = _context.Log;
-                        efc.ActiveDataView = activeDataView;
-                        calculator = efc;
-                        efc.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case Histogram h:
-                        h.ActiveLog = _context.Log;
-                        h.ActiveDataView = activeDataView;
-                        calculator = h;
-                        h.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        // Histogram reports failure through a property instead of throwing. In
-                        // that case the method returns before any notebook block is added, and the
-                        // submitted settings are echoed back for a retry.
-                        if (h.HistogramException != null)
-                        {
-                            var histErrorType = CategorizeError(h.HistogramException.Message);
-                            return $@"ERROR in histogram calculator: {h.HistogramException.Message}
-
-Error Type: {histErrorType}
-Settings Attempted: {settingsJson ?? "null"}
-
-FIX OPTIONS:
-- MISSING_REQUIRED_SETTING: Provide ColumnName in settings: {{""ColumnName"":""ColumnName""}}
-- INVALID_COLUMN_NAME: Check column name with get_available_columns()
-- DATA_ERROR: Column may be empty or non-numeric
-- ENGINE_ERROR: Report to user (retrying won't help)";
-                        }
-                        break;
-                    case EventsByDate ebd:
-                        ebd.ActiveLog = _context.Log;
-                        ebd.ActiveDataView = activeDataView;
-                        calculator = ebd;
-                        ebd.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-
-                    // Single Value calculators
-                    case CaseCount cc:
-                        cc.ActiveLog = _context.Log;
-                        cc.ActiveDataView = activeDataView;
-                        calculator = cc;
-                        cc.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case EventCount ec:
-                        ec.ActiveLog = _context.Log;
-                        ec.ActiveDataView = activeDataView;
-                        calculator = ec;
-                        ec.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case Sum sum:
-                        sum.ActiveLog = _context.Log;
-                        sum.ActiveDataView = activeDataView;
-                        calculator = sum;
-                        sum.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case SumForActivity sfa:
-                        sfa.ActiveLog = _context.Log;
-                        sfa.ActiveDataView = activeDataView;
-                        calculator = sfa;
-                        sfa.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case Average avg:
-                        avg.ActiveLog = _context.Log;
-                        avg.ActiveDataView = activeDataView;
-                        calculator = avg;
-                        avg.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case Minimum min:
-                        min.ActiveLog = _context.Log;
-                        min.ActiveDataView = activeDataView;
-                        calculator = min;
-                        min.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case Maximum max:
-                        max.ActiveLog = _context.Log;
-                        max.ActiveDataView = activeDataView;
-                        calculator = max;
-                        max.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case Median med:
-                        med.ActiveLog = _context.Log;
-                        med.ActiveDataView = activeDataView;
-                        calculator = med;
-                        med.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-
-
-                    // Analysis calculators
-                    case CalculatorRework rw:
-                        rw.ActiveLog = _context.Log;
-                        rw.ActiveDataView = activeDataView;
-                        calculator = rw;
-                        rw.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorDatasetInformation di:
-                        di.ActiveLog = _context.Log;
-                        di.ActiveDataView = activeDataView;
-                        calculator = di;
-                        di.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorTimestampQuality tq:
-                        tq.ActiveLog = _context.Log;
-                        tq.ActiveDataView = activeDataView;
-                        calculator = tq;
-                        tq.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    // PivotOne is tested before Pivot. Keep this order if PivotOne derives from
-                    // Pivot.
-                    case CalculatorPivotOne pitone:
-                        pitone.ActiveLog = _context.Log;
-                        pitone.ActiveDataView = activeDataView;
-                        calculator = pitone;
-                        pitone.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorPivot pit:
-                        pit.ActiveLog = _context.Log;
-                        pit.ActiveDataView = activeDataView;
-                        calculator = pit;
-                        pit.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorVariantPerformance vp:
-                        vp.ActiveLog = _context.Log;
-                        vp.ActiveDataView = activeDataView;
-                        calculator = vp;
-                        vp.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorResourceAllocation ra:
-                        ra.ActiveLog = _context.Log;
-                        ra.ActiveDataView = activeDataView;
-                        calculator = ra;
-                        ra.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorUtilization ru:
-                        ru.ActiveLog = _context.Log;
-                        ru.ActiveDataView = activeDataView;
-                        calculator = ru;
-                        ru.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorPerformanceMatrix pm:
-                        pm.ActiveLog = _context.Log;
-                        pm.ActiveDataView = activeDataView;
-                        calculator = pm;
-                        pm.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorAttributeStatistics astats:
-                        astats.ActiveLog = _context.Log;
-                        astats.ActiveDataView = activeDataView;
-                        calculator = astats;
-                        astats.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorTrend tr:
-                        tr.ActiveLog = _context.Log;
-                        tr.ActiveDataView = activeDataView;
-                        calculator = tr;
-                        tr.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorDuplicateCases dc:
-                        dc.ActiveLog = _context.Log;
-                        dc.ActiveDataView = activeDataView;
-                        calculator = dc;
-                        dc.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    case CalculatorDateOutliers doo:
-                        doo.ActiveLog = _context.Log;
-                        doo.ActiveDataView = activeDataView;
-                        calculator = doo;
-                        doo.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-                    // ExtendActivityTable is deprecated - skip it
-
-                    case CalculatorProcessMap pm:
-                        pm.ActiveLog = _context.Log;
-                        pm.ActiveDataView = activeDataView;
-                        calculator = pm;
-                        pm.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-
-                    case Rate rate:
-                        rate.ActiveLog = _context.Log;
-                        rate.ActiveDataView = activeDataView;
-                        calculator = rate;
-                        rate.Execute(new valdetor.Engine.FilterAndCalculator.CalculatorParameters(), debugLog, null);
-                        break;
-
-                    // Reached when the mapped class is not one of the cases above. Its instance
-                    // was created and named but never executed or added.
-                    default:
-                        return $"Error: Calculator type '{calculatorType}' is not supported for direct addition.";
-                }
-
-                // Add calculator block directly to notebook
-                var result = await _context.AddCalculatorBlockAsync(calculator, displayName, instanceName);
-
-                if (result.HasError)
-                {
-                    // The result's warning text is shown as the settings issue in the formatted
-                    // error.
-                    var formattedError = FormatCalculatorError(calculatorType, result.ErrorMessage, result.WarningMessage);
-                    return formattedError;
-                }
-
-                var sb = new StringBuilder();
-                sb.AppendLine($"[+] Calculator added: {displayName}");
-                sb.AppendLine($"    Block ID: {result.BlockId}");
-                if (result.HasWarning)
-                {
-                    sb.AppendLine($"    WARNING: {result.WarningMessage}");
-                }
-
-                // Add activity alert based on calculator type
-                string activityAlert = GetCalculatorActivityAlert(calculatorType);
-                if (!string.IsNullOrEmpty(activityAlert))
-                {
-                    sb.AppendLine($"    Activity: {activityAlert}");
-                }
-
-                string result2 = sb.ToString();
-                return result2;
-            }
-            catch (Exception ex)
-            {
-                // Enhanced categorized error message
-                var category = CategorizeError(ex.Message);
-                // Uses the same categories as FormatCalculatorError, but prints only a FIX line
-                // with no RETRYABLE guidance.
-                return $@"ERROR adding '{calculatorType}': {category}
-Message: {ex.Message}
-
-FIX: {(category == "MISSING_REQUIRED_SETTING" ? "Use get_calculator_schema() to see required settings" :
-      category == "INVALID_COLUMN_NAME" ? "Use get_available_columns() to find valid column names" :
-      category == "DATA_ERROR" ? "Check data quality and filters" : "Report to user")}";
-            }
-        }
-
-        /// <summary>
         /// List all available calculator types.
         /// </summary>
         [KernelFunction("list_calculator_types")]
@@ -1292,7 +818,7 @@ FIX: {(category == "MISSING_REQUIRED_SETTING" ? "Use get_calculator_schema() to 
             // Get schema from known settings
             var schema = GetKnownCalculatorSchema(calculatorType);
 
-            return $@"Calculator: {calculatorType} ({info.Class})
+            return $@"Calculator: {calculatorType} ({info.EngineClass})
 Description: {info.Description}
 
 {schema}";

@@ -1,0 +1,71 @@
+using Microsoft.SemanticKernel;
+using Microsoft.SemanticKernel.ChatCompletion;
+using Microsoft.SemanticKernel.Connectors.OpenAI;
+using Stubs.OpenAiCompatible;
+using valdetor.SemanticKernel.ProcessMining.Configuration;
+using valdetor.SemanticKernel.ProcessMining.Context;
+using valdetor.SemanticKernel.ProcessMining.Services;
+using valdetor.Tests.Discovery;
+
+namespace valdetor.Tests.Llm;
+
+public class BuilderPluginKernelTests
+{
+    private static async Task<string> Turn(OpenAiCompatibleServer server, ProcessMiningContext context, string function, string userText)
+    {
+        var config = CopilotPresets.MinimalCopilot;
+        config.EnableBuilder = true;
+        var kernel = new ProcessMiningKernelBuilder().BuildKernelFromPreset(config, context, "gpt-4o", "local-key", server.BaseUrl);
+        var history = new ChatHistory();
+        history.AddUserMessage(userText);
+        var settings = new OpenAIPromptExecutionSettings
+        {
+            FunctionChoiceBehavior = FunctionChoiceBehavior.Auto(new[] { kernel.Plugins["Builder"][function] })
+        };
+        var reply = await kernel.GetRequiredService<IChatCompletionService>().GetChatMessageContentAsync(history, settings, kernel);
+        return reply.Content!;
+    }
+
+    private static ProcessMiningContext Loaded()
+    {
+        var context = new ProcessMiningContext();
+        context.Initialize(ProcessMapWorkerTests.BuildLog("abc", "ac", "abbc"), "orders");
+        return context;
+    }
+
+    [Fact]
+    public async Task Builder_call_in_a_chat_turn_adds_a_filter_block_that_narrows_the_view()
+    {
+        using var server = new OpenAiCompatibleServer();
+        var context = Loaded();
+        var answer = await Turn(server, context, "add_filter_by_activity", "activityName=b mode=must_not_contain");
+        Assert.StartsWith("[+] Filter added: Without activity: 'b'", answer);
+        var block = Assert.Single(context.BlockStack);
+        Assert.Equal("Filter", block.Type);
+        Assert.Equal(1, context.CaseCount);
+        Assert.Equal(3, context.OriginalCaseCount);
+    }
+
+    [Fact]
+    public async Task Builder_call_naming_an_unknown_activity_is_refused_and_the_notebook_stays_unchanged()
+    {
+        using var server = new OpenAiCompatibleServer();
+        var context = Loaded();
+        var answer = await Turn(server, context, "add_filter_by_activity", "activityName=z");
+        Assert.StartsWith("Error: Activity 'z' not found.", answer);
+        Assert.Empty(context.BlockStack);
+        Assert.Equal(3, context.CaseCount);
+    }
+
+    [Fact]
+    public async Task Modify_calculator_changes_the_newest_matching_calculator_block_and_refuses_an_unknown_type()
+    {
+        IProcessMiningContext context = Loaded();
+        context.AddBlock(new NotebookBlock { Type = "Calculator", OperatorName = "CalculatorReworkGeneric", DisplayName = "Rework", Settings = "{}" });
+        var changed = await context.ModifyCalculatorBlockAsync("rework", "Rework by team", "");
+        Assert.False(changed.HasError, changed.ErrorMessage);
+        Assert.Equal("Rework by team", context.BlockStack[0].DisplayName);
+        Assert.Equal("{}", context.BlockStack[0].Settings);
+        Assert.True((await context.ModifyCalculatorBlockAsync("variants", "", "{}")).HasError);
+    }
+}
