@@ -26,10 +26,10 @@ public class BuilderPluginKernelTests
         return reply.Content!;
     }
 
-    private static ProcessMiningContext Loaded()
+    private static ProcessMiningContext Loaded(params string[] traces)
     {
         var context = new ProcessMiningContext();
-        context.Initialize(ProcessMapWorkerTests.BuildLog("abc", "ac", "abbc"), "orders");
+        context.Initialize(ProcessMapWorkerTests.BuildLog(traces.Length > 0 ? traces : new[] { "abc", "ac", "abbc" }), "orders");
         return context;
     }
 
@@ -55,6 +55,15 @@ public class BuilderPluginKernelTests
         Assert.StartsWith("Error: Activity 'z' not found.", answer);
         Assert.Empty(context.BlockStack);
         Assert.Equal(3, context.CaseCount);
+    }
+
+    [Fact]
+    public async Task Top_variants_count_is_read_as_a_number_of_variants()
+    {
+        using var server = new OpenAiCompatibleServer();
+        var context = Loaded("abc", "abc", "ac");
+        await Turn(server, context, "add_filter_top_variants", "count=1");
+        Assert.Equal(2, context.CaseCount);
     }
 
     [Fact]
