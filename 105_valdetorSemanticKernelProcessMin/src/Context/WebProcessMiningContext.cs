@@ -283,6 +283,17 @@ public class WebProcessMiningContext : IProcessMiningContext
             block.Settings = newSettings;
         }
 
+        // A calculator block's engine block takes the new title and settings and runs again
+        if (block.Type == "Calculator" && (newTitle != null || newSettings != null) &&
+            _notebook?.Blocks.OfType<CalculatorBlock>().FirstOrDefault(b => b.BlockId.ToString() == block.Id) is { } calculatorBlock)
+        {
+            if (newTitle != null)
+                calculatorBlock.Title = newTitle;
+            if (newSettings != null)
+                calculatorBlock.LoadOperatorSettingsFromString(newSettings);
+            _notebook.ExecuteFromBlock(calculatorBlock);
+        }
+
         // Recalculate the pipeline to reflect changes
         RecalculateView();
 

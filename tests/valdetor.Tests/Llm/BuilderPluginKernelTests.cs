@@ -2,6 +2,7 @@ using Microsoft.SemanticKernel;
 using Microsoft.SemanticKernel.ChatCompletion;
 using Microsoft.SemanticKernel.Connectors.OpenAI;
 using Stubs.OpenAiCompatible;
+using valdetor.Engine.Blocks;
 using valdetor.SemanticKernel.ProcessMining.Configuration;
 using valdetor.SemanticKernel.ProcessMining.Context;
 using valdetor.SemanticKernel.ProcessMining.Services;
@@ -11,7 +12,7 @@ namespace valdetor.Tests.Llm;
 
 public class BuilderPluginKernelTests
 {
-    private static async Task<string> Turn(OpenAiCompatibleServer server, ProcessMiningContext context, string function, string userText)
+    private static async Task<string> Turn(OpenAiCompatibleServer server, IProcessMiningContext context, string function, string userText)
     {
         var config = CopilotPresets.MinimalCopilot;
         config.EnableBuilder = true;
@@ -64,6 +65,25 @@ public class BuilderPluginKernelTests
         var context = Loaded("abc", "abc", "ac");
         await Turn(server, context, "add_filter_top_variants", "count=1");
         Assert.Equal(2, context.CaseCount);
+    }
+
+    [Fact]
+    public async Task Builder_call_adds_a_calculator_block_that_runs_in_the_notebook_and_a_modify_retitles_and_reruns_it()
+    {
+        using var server = new OpenAiCompatibleServer();
+        var log = ProcessMapWorkerTests.BuildLog("abc", "ac", "abbc");
+        var context = new WebProcessMiningContext(log, "orders");
+        var notebook = new ValdetorNotebook("orders", new BufferBlock { OutputCaseView = log.CaseView });
+        context.InitializeNotebook(notebook);
+        var answer = await Turn(server, context, "add_calculator_block", "calculatorType=case_count settingsJson={} title=Cases");
+        Assert.StartsWith("[+] Calculator block added: Cases", answer);
+        var block = Assert.Single(notebook.Blocks.OfType<CalculatorBlock>());
+        Assert.Equal(3, (int)block.OutputData.SingleValue);
+        block.OutputData = null;
+        var modified = await ((IProcessMiningContext)context).ModifyCalculatorBlockAsync("casecount", "Orders", "");
+        Assert.False(modified.HasError, modified.ErrorMessage);
+        Assert.Equal("Orders", block.Title);
+        Assert.Equal(3, (int)block.OutputData.SingleValue);
     }
 
     [Fact]
