@@ -64,6 +64,10 @@ public class WebProcessMiningContext : IProcessMiningContext
     public IReadOnlyList<NotebookBlock> BlockStack => _blockStack.AsReadOnly();
 
     public event EventHandler<ContextChangedEventArgs>? ContextChanged;
+    public string? LastBlockSettings { get; set; }
+    public string? LastError { get; set; }
+    public string? LastErrorType { get; set; }
+    public string? LastErrorBlockId { get; set; }
 
     #endregion
 
@@ -277,6 +281,17 @@ public class WebProcessMiningContext : IProcessMiningContext
         if (newSettings != null)
         {
             block.Settings = newSettings;
+        }
+
+        // A calculator block's engine block takes the new title and settings and runs again
+        if (block.Type == "Calculator" && (newTitle != null || newSettings != null) &&
+            _notebook?.Blocks.OfType<CalculatorBlock>().FirstOrDefault(b => b.BlockId.ToString() == block.Id) is { } calculatorBlock)
+        {
+            if (newTitle != null)
+                calculatorBlock.Title = newTitle;
+            if (newSettings != null)
+                calculatorBlock.LoadOperatorSettingsFromString(newSettings);
+            _notebook.ExecuteFromBlock(calculatorBlock);
         }
 
         // Recalculate the pipeline to reflect changes
