@@ -59,6 +59,18 @@ public class BuilderPluginKernelTests
     }
 
     [Fact]
+    public async Task Attribute_filter_reads_its_compare_method_from_the_registry_and_refuses_an_unknown_one()
+    {
+        using var server = new OpenAiCompatibleServer();
+        var context = Loaded();
+        await Turn(server, context, "add_filter_by_attribute", "attributeName=CaseId compareMethod=IsOneOf value=C0 additionalValues=C2");
+        Assert.Equal(2, context.CaseCount);
+        var answer = await Turn(server, context, "add_filter_by_attribute", "attributeName=CaseId compareMethod=Near value=C0");
+        Assert.Contains("Unknown comparison method", answer);
+        Assert.Single(context.BlockStack);
+    }
+
+    [Fact]
     public async Task Top_variants_count_is_read_as_a_number_of_variants()
     {
         using var server = new OpenAiCompatibleServer();
