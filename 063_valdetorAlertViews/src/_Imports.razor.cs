@@ -5,7 +5,7 @@ namespace valdetor.AlertViews
     /// <summary>
     /// Has no members or rendering logic of its own.
     /// </summary>
-    public class _Imports : ComponentBase
+    public partial class _Imports
     {
     }
 }

@@ -6,7 +6,6 @@ using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator;
 using valdetor.Engine.FilterAndCalculator.Calculator.AI;
-using valdetor.Engine.FilterAndCalculator.Editor;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.Model;

@@ -5,6 +5,7 @@ using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.AlertOperators;
 using valdetor.Engine.FilterAndCalculator;
+using Filter = valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Extensions;
 

@@ -1,14 +1,10 @@
 using Microsoft.AspNetCore.Components;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Blocks.DataTable;
-using valdetor.Engine.Blocks.DataTable.Selectors.Common;
 using valdetor.Engine.Blocks.Selectors;
-using valdetor.SuperCharts.Types;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.SuperCharts;
 using valdetor.AMCharts.Components;
 using System.Data;
-using valdetor.Engine.Blocks.Integration;
 using valdetor.Types;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using valdetor.Engine.Blocks;
-using valdetor.Shared.State;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using valdetor.BlockViews;

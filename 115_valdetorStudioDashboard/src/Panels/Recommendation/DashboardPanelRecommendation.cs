@@ -1,7 +1,6 @@
 using valdetor.Engine.Blocks;
 using valdetor.Studio.Dashboard.Panels.Recommendation;
 using valdetor.Studio.DashboardComponents;
-using valdetor.Studio.DashboardComponents.Tile;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
-using valdetor.Engine.Blocks.Dashboards;
 using valdetor.Shared.Helpers;
 using valdetor.Studio.Blazor.SimpleComponents;
 using valdetor.Studio.Blazor.SimpleComponents.Status;

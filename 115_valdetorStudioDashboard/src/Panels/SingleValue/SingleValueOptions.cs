@@ -1,4 +1,3 @@
-using valdetor.Engine.Blocks.Dashboards;
 
 namespace valdetor.Studio.Dashboard.Panels.SingleValue
 {
