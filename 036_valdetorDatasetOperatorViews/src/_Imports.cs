@@ -4,13 +4,13 @@ using Microsoft.AspNetCore.Components.Rendering;
 
 namespace valdetor.DatasetOperatorViews
 {
-    public class _Imports : ComponentBase
+    public partial class _Imports
     {
         /// <summary>
         /// Deliberately renders nothing; it exists only so components can derive from this shared
         /// base.
         /// </summary>
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected void BuildRenderTree(RenderTreeBuilder __builder)
         {
         }
     }

@@ -2,8 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.BlockViews;
-using valdetor.BlockViews.Performance.PerformanceModel;
-using valdetor.BlockViews.Performance.PerformanceResources;
 using valdetor.ComponentBus;
 using valdetor.Engine.Enrichment.Operators.Performance;
 using valdetor.Engine.Model.Super;

@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews.Filter;
-using valdetor.BlockViews.Enrichment;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.DatasetOperatorViews.Generic;
 using valdetor.Engine.Enrichment.Operators.Python;

@@ -1,10 +1,7 @@
 using FluentValidation;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews.Filter;
-using valdetor.BlockViews.Enums;
-using valdetor.Blazor.SimpleComponents.Dropdowns;
 using valdetor.Blazor.SimpleComponents.Inputs;
-using valdetor.Blazor.SimpleComponents.RadioInputs;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Model.Super;

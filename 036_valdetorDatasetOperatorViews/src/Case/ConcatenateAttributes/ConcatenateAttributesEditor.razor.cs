@@ -5,7 +5,6 @@ using valdetor.BlockViews;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.FilterAndCalculator.Filter;
-using valdetor.Studio.Blazor.FilterAndCalculatorComponents.Filter;
 using System.Linq;
 using System.Threading.Tasks;
 using FluentValidation;

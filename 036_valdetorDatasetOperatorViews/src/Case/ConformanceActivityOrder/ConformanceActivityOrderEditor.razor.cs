@@ -1,8 +1,6 @@
 using valdetor.BlockViews;
-using valdetor.Blazor.SimpleComponents.Alert;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.Blazor.FilterAndCalculatorComponents.Filter;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System.Collections.Generic;
@@ -10,7 +8,6 @@ using System.Linq;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using FluentValidation;
 using FluentValidation.Results;
-using valdetor.Engine.Enrichment.Block.Conformance.Rule;
 using valdetor.Engine.Types;
 using valdetor.Super.Components.Select;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using FluentValidation;
 using Microsoft.AspNetCore.Components;
 using valdetor.BlockViews;
-using valdetor.DatasetOperatorViews.Case.ConformanceContainsSomething;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model.Super;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.Rendering;
-using valdetor.Super.Components.Draggable;
 using valdetor.Engine.Enrichment;
 
 namespace valdetor.DatasetOperatorViews.Case.ConformanceRules

@@ -1,5 +1,4 @@
 using System;
-using valdetor.Super.Components.Draggable;
 using valdetor.Engine.Enrichment;
 
 namespace valdetor.DatasetOperatorViews.Case.ConformanceRules

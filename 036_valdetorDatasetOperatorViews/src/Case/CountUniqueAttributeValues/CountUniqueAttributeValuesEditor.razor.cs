@@ -1,4 +1,3 @@
-using BlazorLib;
 using FluentValidation;
 using FluentValidation.Results;
 using valdetor.BlockViews;

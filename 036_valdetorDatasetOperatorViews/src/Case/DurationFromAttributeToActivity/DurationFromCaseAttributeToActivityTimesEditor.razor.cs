@@ -1,4 +1,3 @@
-using valdetor.Api.Client.Base;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -14,11 +13,8 @@ using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using valdetor.Shared;
-using valdetor.Solver.Api.Client;
-using valdetor.Studio.Blazor.FilterAndCalculatorComponents.EditorDialogs;
 using valdetor.Studio.CoPilot;
 using valdetor.Studio.Types;
-using valdetor.Super.Components.Buttons;
 using valdetor.Super.Components.Select;
 using FluentValidation;
 using FluentValidation.Results;

@@ -4,7 +4,6 @@ using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews.Filter;
 using valdetor.Engine.Enrichment;
-using valdetor.Engine.Enrichment.Operators.Case.ResourceRole;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Model.Super;
 using Microsoft.AspNetCore.Components;

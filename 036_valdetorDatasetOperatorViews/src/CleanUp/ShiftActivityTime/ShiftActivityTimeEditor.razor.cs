@@ -7,8 +7,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.Blazor.SimpleComponents.Dropdown.Text;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.BlockViews;
-using valdetor.Engine.Common.Extensions;
-using valdetor.Engine.Common.Validators;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Model.Super;

@@ -13,9 +13,7 @@ namespace valdetor.DatasetOperatorViews.CleanUp.Attribute.LimitString
     using FluentValidation.Results;
     using valdetor.Engine.Enrichment;
     using valdetor.Blazor.SimpleComponents;
-    using valdetor.DatasetOperatorViews.CleanUp.Attribute.CopyAttribute;
     using valdetor.ComponentBus;
-    using valdetor.BlockViews.Events;
     using valdetor.Super.Components.Select;
 
     /// <summary>

@@ -8,8 +8,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews.Filter;
-using valdetor.Engine.Common.Extensions;
-using valdetor.Engine.Common.Validators;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.FilterAndCalculator.Filter;

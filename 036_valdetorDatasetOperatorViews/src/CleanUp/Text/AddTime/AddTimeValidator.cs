@@ -1,5 +1,4 @@
 using FluentValidation;
-using valdetor.Engine.Common.Validators;
 using valdetor.Engine.Enrichment;
 
 namespace valdetor.DatasetOperatorViews.CleanUp.Text.AddTime

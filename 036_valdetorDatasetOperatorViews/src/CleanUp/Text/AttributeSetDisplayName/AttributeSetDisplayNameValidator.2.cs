@@ -1,5 +1,4 @@
 using FluentValidation;
-using valdetor.Engine.Common.Validators;
 using valdetor.Engine.Enrichment;
 
 namespace valdetor.DatasetOperatorViews.CleanUp.Text.AttributeSetDisplayName
@@ -8,7 +7,7 @@ namespace valdetor.DatasetOperatorViews.CleanUp.Text.AttributeSetDisplayName
     /// Validates the attribute display name step. Both the attribute name and the new display name
     /// must be non-null and non-empty.
     /// </summary>
-    internal class AttributeSetDisplayNameValidator : AbstractValidator<OperatorAttributeSetDiplayName>
+    internal partial class AttributeSetDisplayNameValidator : AbstractValidator<OperatorAttributeSetDiplayName>
     {
         public AttributeSetDisplayNameValidator()
         {

@@ -1,4 +1,3 @@
-using valdetor.Super.Components.Common;
 using valdetor.Super.Components.Dropdown;
 using valdetor.Types;
 using valdetor.Shared.Enums;
