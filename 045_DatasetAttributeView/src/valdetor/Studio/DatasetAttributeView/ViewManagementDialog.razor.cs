@@ -93,7 +93,7 @@ namespace valdetor.Studio.DatasetAttributeView
             }
             else
             {
-                ViewType = EDataViewType.CaseAndEvent;
+                ViewType = EDataViewType.CaseEvent;
             }
 
             // Edit mode without a selected view falls back to Add, so the dialog never edits a
@@ -167,7 +167,7 @@ namespace valdetor.Studio.DatasetAttributeView
                         validColumns.AddRange(eventColumns);
                         break;
 
-                    case EDataViewType.CaseAndEvent:
+                    case EDataViewType.CaseEvent:
                     default:
                         validColumns.AddRange(caseColumns.Concat(eventColumns));
                         break;
@@ -241,7 +241,7 @@ namespace valdetor.Studio.DatasetAttributeView
                         AddDefaultColumn(eventTable.ResourceColumnName);
                         break;
 
-                    case EDataViewType.CaseAndEvent:
+                    case EDataViewType.CaseEvent:
                     default:
                         AddDefaultColumn(caseTable.CaseIdColumnName);
                         AddDefaultColumn(eventTable.ActivityColumnName);
@@ -552,11 +552,11 @@ namespace valdetor.Studio.DatasetAttributeView
                 return superColumn.DataType switch
                 {
                     TypeEnum.String => typeof(string),
-                    TypeEnum.Int => typeof(int),
+                    TypeEnum.Int32 => typeof(int),
                     TypeEnum.DateTime => typeof(System.DateTime),
-                    TypeEnum.Bool => typeof(bool),
-                    TypeEnum.Float => typeof(System.Single),
-                    TypeEnum.Long => typeof(long),
+                    TypeEnum.Boolean => typeof(bool),
+                    TypeEnum.Single => typeof(System.Single),
+                    TypeEnum.Int64 => typeof(long),
                     TypeEnum.Double => typeof(double),
                     TypeEnum.Guid => typeof(System.Guid),
                     TypeEnum.TimeSpan => typeof(System.TimeSpan),
