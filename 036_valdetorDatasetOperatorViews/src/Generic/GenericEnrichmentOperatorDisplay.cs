@@ -5,7 +5,6 @@ using valdetor.BlockViews;
 using valdetor.ComponentBus;
 using valdetor.Engine.Enrichment.Operators.Performance;
 using valdetor.Engine.Model.Super;
-using static valdetor.Studio.Blazor.FilterAndCalculatorComponents.AttributeAndCalculatorSelect;
 
 namespace valdetor.DatasetOperatorViews.Generic
 {

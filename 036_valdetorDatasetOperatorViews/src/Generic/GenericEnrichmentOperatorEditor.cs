@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.BlockViews;
 using valdetor.ComponentBus;
-using static valdetor.Studio.Blazor.FilterAndCalculatorComponents.AttributeAndCalculatorSelect;
 using valdetor.Engine.Model.Super;
 
 namespace valdetor.DatasetOperatorViews.Generic

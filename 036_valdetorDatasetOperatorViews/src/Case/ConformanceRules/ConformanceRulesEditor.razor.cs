@@ -201,13 +201,13 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRules
                 },
                 new SelectorValue
                 {
-                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.Eventually_Follows),
-                    Value = ConformancRuleEnum.Eventually_Follows
+                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.EventuallyFollows),
+                    Value = ConformancRuleEnum.EventuallyFollows
                 },
                 new SelectorValue
                 {
-                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.Directly_Follows),
-                    Value = ConformancRuleEnum.Directly_Follows
+                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.DirectlyFollows),
+                    Value = ConformancRuleEnum.DirectlyFollows
                 },
                 new SelectorValue
                 {
@@ -216,28 +216,28 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRules
                 },
                 new SelectorValue
                 {
-                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.Does_Not_Exist),
-                    Value = ConformancRuleEnum.Does_Not_Exist
+                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.DoesNotExist),
+                    Value = ConformancRuleEnum.DoesNotExist
                 },
                 new SelectorValue
                 {
-                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.More_Than_Once),
-                    Value = ConformancRuleEnum.More_Than_Once
+                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.MoreThanOnce),
+                    Value = ConformancRuleEnum.MoreThanOnce
                 },
                 new SelectorValue
                 {
-                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.First_Exist_Second_Does_Not_Exist),
-                    Value = ConformancRuleEnum.First_Exist_Second_Does_Not_Exist
+                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.FirstExistSecondNot),
+                    Value = ConformancRuleEnum.FirstExistSecondNot
                 },
                 new SelectorValue
                 {
-                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.Should_Start_With),
-                    Value = ConformancRuleEnum.Should_Start_With
+                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.ShouldStartWith),
+                    Value = ConformancRuleEnum.ShouldStartWith
                 },
                 new SelectorValue
                 {
-                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.Should_End_With),
-                    Value = ConformancRuleEnum.Should_End_With
+                    DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.ShouldEndWith),
+                    Value = ConformancRuleEnum.ShouldEndWith
                 }
             };
         }
@@ -246,21 +246,21 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRules
         {
             switch (rule)
             {
-                case ConformancRuleEnum.Eventually_Follows:
+                case ConformancRuleEnum.EventuallyFollows:
                     return "Eventually Follows";
-                case ConformancRuleEnum.Directly_Follows:
+                case ConformancRuleEnum.DirectlyFollows:
                     return "Directly Follows";
                 case ConformancRuleEnum.Exist:
                     return "Exist";
-                case ConformancRuleEnum.Does_Not_Exist:
+                case ConformancRuleEnum.DoesNotExist:
                     return "Does Not Exist";
-                case ConformancRuleEnum.More_Than_Once:
+                case ConformancRuleEnum.MoreThanOnce:
                     return "More Than Once";
-                case ConformancRuleEnum.First_Exist_Second_Does_Not_Exist:
+                case ConformancRuleEnum.FirstExistSecondNot:
                     return "First Exist, Second Does Not Exist";
-                case ConformancRuleEnum.Should_Start_With:
+                case ConformancRuleEnum.ShouldStartWith:
                     return "Should Start With";
-                case ConformancRuleEnum.Should_End_With:
+                case ConformancRuleEnum.ShouldEndWith:
                     return "Should End With";
                 // Any value without its own case, such as Unknown, is shown as "Eventually
                 // Follows" in the rule sentence.
@@ -303,10 +303,10 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRules
             switch (rule)
             {
                 case ConformancRuleEnum.Exist:
-                case ConformancRuleEnum.Does_Not_Exist:
-                case ConformancRuleEnum.More_Than_Once:
-                case ConformancRuleEnum.Should_Start_With:
-                case ConformancRuleEnum.Should_End_With:
+                case ConformancRuleEnum.DoesNotExist:
+                case ConformancRuleEnum.MoreThanOnce:
+                case ConformancRuleEnum.ShouldStartWith:
+                case ConformancRuleEnum.ShouldEndWith:
                     return false;
                 default:
                     return true;
