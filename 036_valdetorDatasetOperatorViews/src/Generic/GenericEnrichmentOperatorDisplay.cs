@@ -2,12 +2,9 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.BlockViews;
-using valdetor.BlockViews.Performance.PerformanceModel;
-using valdetor.BlockViews.Performance.PerformanceResources;
 using valdetor.ComponentBus;
 using valdetor.Engine.Enrichment.Operators.Performance;
 using valdetor.Engine.Model.Super;
-using static valdetor.Studio.Blazor.FilterAndCalculatorComponents.AttributeAndCalculatorSelect;
 
 namespace valdetor.DatasetOperatorViews.Generic
 {

@@ -3,11 +3,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.BlockViews;
-using valdetor.Studio.Blazor.Common;
-using valdetor.BlockViews.Performance.PerformanceModel;
-using valdetor.BlockViews.Performance.PerformanceResources;
 using valdetor.ComponentBus;
-using static valdetor.Studio.Blazor.FilterAndCalculatorComponents.AttributeAndCalculatorSelect;
 using valdetor.Engine.Model.Super;
 
 namespace valdetor.DatasetOperatorViews.Generic
