@@ -3,7 +3,7 @@ namespace valdetor.FilterViews
     /// <summary>
     /// An empty component class under the _Imports name. It has no members and renders nothing.
     /// </summary>
-    public class _Imports : Microsoft.AspNetCore.Components.ComponentBase
+    public partial class _Imports
     {
     }
 }

@@ -11,7 +11,7 @@ namespace valdetor.MiscellaneousViews.Dashboard.SelectorDatatableComponents
         /// anything, so clicking a card has no visible effect.
         /// </summary>
         [Microsoft.AspNetCore.Components.Parameter]
-        public Microsoft.AspNetCore.Components.EventCallback<valdetor.Studio.Dashboard.EDataTableSelectorType> OnOutputTypeSelected { get; set; }
+        public Microsoft.AspNetCore.Components.EventCallback<valdetor.MiscellaneousViews.Dashboard.EDataTableSelectorType> OnOutputTypeSelected { get; set; }
 
         #pragma warning disable 1998
         /// <summary>
@@ -34,7 +34,7 @@ namespace valdetor.MiscellaneousViews.Dashboard.SelectorDatatableComponents
             // target, so a click on the icon or the label both count.
             __builder.AddAttribute(7, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async () =>
             {
-                await OnOutputTypeSelected.InvokeAsync(valdetor.Studio.Dashboard.EDataTableSelectorType.Single);
+                await OnOutputTypeSelected.InvokeAsync(valdetor.MiscellaneousViews.Dashboard.EDataTableSelectorType.Single);
             }
             ));
             // Attributes must all be added before any child content of the element. This markup is
@@ -51,7 +51,7 @@ namespace valdetor.MiscellaneousViews.Dashboard.SelectorDatatableComponents
             {
                 // The right-hand card always reports Multiple, and the left one always reports
                 // Single.
-                await OnOutputTypeSelected.InvokeAsync(valdetor.Studio.Dashboard.EDataTableSelectorType.Multiple);
+                await OnOutputTypeSelected.InvokeAsync(valdetor.MiscellaneousViews.Dashboard.EDataTableSelectorType.Multiple);
             }
             ));
             __builder.AddMarkupContent(14, "<div class=\"tw-flex tw-w-36 tw-item-center tw-justify-center tw-py-8 tw-px-6 tw-ring tw-ring-secondary group-hover:tw-ring-primary tw-rounded-2xl\"><svg class=\"tw-object-contain tw-h-16 tw-fill-current\" height=\"512pt\" viewBox=\"0 0 512 512\" width=\"512pt\" xmlns=\"http://www.w3.org/2000/svg\"><path d=\"m76 240c12.109375 0 23.109375-4.816406 31.207031-12.625l44.148438 22.074219c-.226563 1.820312-.355469 3.667969-.355469 5.550781 0 24.8125 20.1875 45 45 45s45-20.1875 45-45c0-6.9375-1.582031-13.515625-4.398438-19.390625l60.007813-60.007813c5.875 2.816407 12.453125 4.398438 19.390625 4.398438 24.8125 0 45-20.1875 45-45 0-4.6875-.722656-9.207031-2.058594-13.457031l52.132813-39.097657c7.140625 4.769532 15.710937 7.554688 24.925781 7.554688 24.8125 0 45-20.1875 45-45s-20.1875-45-45-45-45 20.1875-45 45c0 4.6875.722656 9.207031 2.058594 13.457031l-52.132813 39.097657c-7.140625-4.769532-15.710937-7.554688-24.925781-7.554688-24.8125 0-45 20.1875-45 45 0 6.9375 1.582031 13.515625 4.398438 19.390625l-60.007813 60.007813c-5.875-2.816407-12.453125-4.398438-19.390625-4.398438-12.109375 0-23.109375 4.816406-31.207031 12.625l-44.148438-22.074219c.226563-1.820312.355469-3.667969.355469-5.550781 0-24.8125-20.1875-45-45-45s-45 20.1875-45 45 20.1875 45 45 45zm360-210c8.269531 0 15 6.730469 15 15s-6.730469 15-15 15-15-6.730469-15-15 6.730469-15 15-15zm-120 90c8.269531 0 15 6.730469 15 15s-6.730469 15-15 15-15-6.730469-15-15 6.730469-15 15-15zm-120 120c8.269531 0 15 6.730469 15 15s-6.730469 15-15 15-15-6.730469-15-15 6.730469-15 15-15zm-120-60c8.269531 0 15 6.730469 15 15s-6.730469 15-15 15-15-6.730469-15-15 6.730469-15 15-15zm0 0\"></path><path d=\"m497 482h-16v-317c0-8.285156-6.714844-15-15-15h-60c-8.285156 0-15 6.714844-15 15v317h-30v-227c0-8.285156-6.714844-15-15-15h-60c-8.285156 0-15 6.714844-15 15v227h-30v-107c0-8.285156-6.714844-15-15-15h-60c-8.285156 0-15 6.714844-15 15v107h-30v-167c0-8.285156-6.714844-15-15-15h-60c-8.285156 0-15 6.714844-15 15v167h-16c-8.285156 0-15 6.714844-15 15s6.714844 15 15 15h482c8.285156 0 15-6.714844 15-15s-6.714844-15-15-15zm-76-302h30v302h-30zm-120 90h30v212h-30zm-120 120h30v92h-30zm-120-60h30v152h-30zm0 0\"></path></svg></div>\r\n            ");
