@@ -47,5 +47,10 @@ namespace valdetor.BlockViews
 
         [Parameter]
         public DashboardPanelBase PanelReference { get; set; }
+
+        /// <summary>
+        /// Whether the view starts collapsed; views that show only a summary override it.
+        /// </summary>
+        public virtual bool IsCollapsed => false;
     }
 }
