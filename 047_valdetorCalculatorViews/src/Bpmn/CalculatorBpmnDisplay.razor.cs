@@ -353,4 +353,11 @@ public partial class CalculatorBpmnDisplay : ValdetorViewBase, ICalculatorDashbo
             builder.CloseElement();
         }
     }
+
+    public void Dispose()
+    {
+        // Only the SessionBus subscriptions are released here.
+        if (SessionBus != null)
+            Subscriptions?.ForEach(x => SessionBus.Unsubscribe(x));
+    }
 }

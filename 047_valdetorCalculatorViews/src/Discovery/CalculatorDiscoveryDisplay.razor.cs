@@ -642,5 +642,12 @@ namespace valdetor.CalculatorViews.Discovery
                 builder.CloseElement();
             };
         }
+
+        public void Dispose()
+        {
+            // Only the SessionBus subscriptions are released here.
+            if (SessionBus != null)
+                Subscriptions?.ForEach(x => SessionBus.Unsubscribe(x));
+        }
     }
 }

@@ -18,5 +18,5 @@ internal class CalculatorCasesByCategoryOverTimeDisplaySettings
     /// <summary>
     /// User's chart-type choice.
     /// </summary>
-    public CasesByCategoryOverTimeChartType ChartType { get; set; } = CasesByCategoryOverTimeChartType.Line;
+    public CasesByCategoryOverTimeChartType ChartType { get; set; } = CasesByCategoryOverTimeChartType.LineChart;
 }

@@ -1,0 +1,6 @@
+namespace valdetor.CalculatorViews.AI.CausalAnalysis
+{
+    public enum CausalAnalysisDisplays
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace valdetor.CalculatorViews.AI.CausalAnalysis
+{
+    public enum OutcomeDesignerMode
+    {
+        Filter,
+        Threshold,
+        TopN,
+    }
+}

@@ -1,0 +1,10 @@
+namespace valdetor.CalculatorViews.AI.DecisionTree
+{
+    public enum DecisionTreeDisplays
+    {
+        Sentence,
+        Stats,
+        OutcomeLikelihood,
+        OutcomeValue,
+    }
+}

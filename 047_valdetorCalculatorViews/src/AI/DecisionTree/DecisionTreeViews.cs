@@ -1,0 +1,9 @@
+namespace valdetor.CalculatorViews.AI.DecisionTree
+{
+    public enum DecisionTreeViews
+    {
+        None,
+        Grid,
+        Chart,
+    }
+}

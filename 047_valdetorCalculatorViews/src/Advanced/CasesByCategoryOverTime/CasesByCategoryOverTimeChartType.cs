@@ -1,0 +1,9 @@
+namespace valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime
+{
+    public enum CasesByCategoryOverTimeChartType
+    {
+        Grid,
+        LineChart,
+        StackedBarChart,
+    }
+}

@@ -1,0 +1,9 @@
+namespace valdetor.CalculatorViews.Advanced.ValueOverTime
+{
+    public enum ValueOverTimeChartType
+    {
+        Grid,
+        LineChart,
+        BarChart,
+    }
+}

@@ -1,0 +1,9 @@
+namespace valdetor.CalculatorViews.Compare.Trend
+{
+    public enum TrendDisplayType
+    {
+        Trend,
+        TrendLine,
+        Grid,
+    }
+}

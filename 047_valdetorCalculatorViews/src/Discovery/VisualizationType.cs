@@ -1,0 +1,11 @@
+namespace valdetor.CalculatorViews.Discovery
+{
+    public enum VisualizationType
+    {
+        None,
+        BpmnViewer,
+        ProcessTree,
+        PetriNet,
+        HeuristicsNet,
+    }
+}

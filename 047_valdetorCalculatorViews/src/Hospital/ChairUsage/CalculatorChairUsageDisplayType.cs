@@ -1,0 +1,8 @@
+namespace valdetor.CalculatorViews.Hospital.ChairUsage
+{
+    public enum CalculatorChairUsageDisplayType
+    {
+        Grid,
+        Chart,
+    }
+}

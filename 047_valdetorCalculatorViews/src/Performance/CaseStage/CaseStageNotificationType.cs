@@ -1,0 +1,10 @@
+namespace valdetor.CalculatorViews.Performance.CaseStage
+{
+    public enum CaseStageNotificationType
+    {
+        Email,
+        SMS,
+        Teams,
+        Manual,
+    }
+}

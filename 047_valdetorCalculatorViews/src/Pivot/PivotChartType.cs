@@ -1,0 +1,12 @@
+namespace valdetor.CalculatorViews.Pivot
+{
+    public enum PivotChartType
+    {
+        Grid,
+        VerticalGrid,
+        Bar,
+        Column,
+        Pie,
+        Tree,
+    }
+}

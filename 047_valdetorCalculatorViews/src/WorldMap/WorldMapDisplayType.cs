@@ -1,0 +1,8 @@
+namespace valdetor.CalculatorViews.WorldMap
+{
+    public enum WorldMapDisplayType
+    {
+        Map,
+        Grid,
+    }
+}
