@@ -47,5 +47,8 @@ namespace valdetor.BlockViews
 
         [Parameter]
         public DashboardPanelBase PanelReference { get; set; }
+
+        // A view that overrides this with true starts folded in its panel header.
+        public virtual bool IsCollapsed => false;
     }
 }

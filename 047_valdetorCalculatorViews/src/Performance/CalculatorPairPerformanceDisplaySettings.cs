@@ -1,7 +1,5 @@
 namespace valdetor.CalculatorViews.Performance
 {
-    using valdetor.Engine.FilterAndCalculator.Calculator.SummaryStatistics;
-    using valdetor.Engine.FilterAndCalculator.SingleValueStatistics;
     using valdetor.Engine.SuperMath;
     using valdetor.Types.Formatters;
     /// <summary>

@@ -1,5 +1,4 @@
 using valdetor.BlockViews;
-using valdetor.Engine.BlockParameters;
 using valdetor.Engine.FilterAndCalculator.Calculators.Pivot;
 using valdetor.Shared.Extensions;
 using System.Linq;

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
-using valdetor.BlockViews.Renderers;
 
 namespace valdetor.CalculatorViews.WhatIf;
 

@@ -1,4 +1,3 @@
-using valdetor.Blazor.SimpleComponents.DisplaySettings.Grids;
 
 namespace valdetor.CalculatorViews.Advanced.DuplicateCases
 {

@@ -1,5 +1,4 @@
 using FluentValidation;
-using valdetor.Engine.FilterAndCalculator.Calculators.DurationFilters;
 using valdetor.Engine.FilterAndCalculator.Calculators.Durations;
 using valdetor.Engine.Model.Super;
 using System.Linq.Expressions;

@@ -1,4 +1,3 @@
-using valdetor.DatabaseRepository.Implementation.Repositories.Entities;
 using valdetor.DatabaseRepository.Implementation.Repositories.Enums;
 using valdetor.Engine.Model.Super;
 using System;

@@ -5,8 +5,6 @@ using valdetor.Super.Components.Button;
 using valdetor.BlockViews.CommonViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.Dashboard.ProcessMap;
-using valdetor.Studio.Dashboard.ProcessMap.SuperProcessMap;
 using Microsoft.AspNetCore.Components;
 
 namespace valdetor.BlockViews.CommonViews.ShowDataDialog
