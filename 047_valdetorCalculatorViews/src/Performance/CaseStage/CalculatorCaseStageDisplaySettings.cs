@@ -1,5 +1,4 @@
 using System.Text.Json.Serialization;
-using valdetor_studio.blazor.Filter;
 using FluentValidation;
 using Microsoft.AspNetCore.Components;
 
