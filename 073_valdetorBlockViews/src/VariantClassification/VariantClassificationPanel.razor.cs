@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using valdetor.ComponentBus;
-using valdetor.Engine.Blocks.Context;
 using valdetor.Engine.Discovery;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.Enrichment;
@@ -17,7 +16,7 @@ using valdetor.Engine.Llm.Models;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Events;
 using valdetor.Shared.Services;
-using ProcessModel = valdetor.BlockViews.VariantClassification.ProcessModel;
+using ProcessModel = valdetor.Engine.Discovery.Common.ProcessModel;
 
 namespace valdetor.BlockViews.VariantClassification;
 

@@ -7,6 +7,7 @@ using valdetor.Engine.Discovery.InductiveMinerV2;
 using valdetor.Engine.Discovery.InductiveMiner;
 using valdetor.Engine.Discovery.Bpmn;
 using valdetor.Engine.Discovery.PetriNet;
+using valdetor.Engine.Discovery.Common;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Filter.Variant;
 using valdetor.Engine.Model.Super;
