@@ -23,6 +23,9 @@ namespace valdetor.BlockViews.VariantClassification
 
         public string? RuleViolation { get; set; }
 
+        // True while the LLM writes this row's note.
+        public bool IsGeneratingNote { get; set; }
+
         // The model is built from the variants the user marked good.
         public bool IsInModel => UserSelection == VariantUserSelection.MarkedGood;
 
@@ -32,5 +35,8 @@ namespace valdetor.BlockViews.VariantClassification
 
         // Marked bad by the user while it still fits the model.
         public bool HasConflict => ConformanceResult == VariantConformanceResult.Conflict;
+
+        // Neither in the model nor given a result by a conformance run.
+        public bool IsUnclassified => !IsInModel && ConformanceResult == VariantConformanceResult.NotChecked;
     }
 }
