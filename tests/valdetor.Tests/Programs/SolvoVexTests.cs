@@ -22,6 +22,7 @@ public class SolvoVexTests
         ProgramRun.Interrupt(process);
 
         Assert.True(process.WaitForExit(TimeSpan.FromSeconds(30)), run.Text());
+        process.WaitForExit(); // the timed wait does not wait for the last output lines to be read
         Assert.Equal(0, process.ExitCode);
         Assert.Contains("SERVICE STOPPED", run.Text());
         Assert.Contains("synchronization skipped (offline mode)", run.Text());
