@@ -1,7 +1,8 @@
 using System.Diagnostics;
+using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
+using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.EnrichmentAPI;
-using valdetor.IO.Binary;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Storage;
 using valdetor.SuperLogging;
@@ -43,17 +44,8 @@ namespace valdetor.Studio.DatasetPipelines
 				}
 
 				Log.Information($"DatasetPipeline {DatasetPipelineId}: loading source dataset {sourceDataset.DatasetName}");
-				SuperLog log;
-				if (sourceDataset.FormatVersion >= 2)
-				{
-					log = await ValdetorStorageHelper.LoadDatasetBytesEncryptedAsync(tenant.Name, sourceDataset.ProjectId, sourceDataset.DatasetId, tenant.AesEncryptionKey);
-				}
-				else
-				{
-					var legacyBytes = await ValdetorStorageHelper.LoadDatasetBytesAsync(tenant.Name, sourceDataset.DatasetId);
-					ArgumentNullException.ThrowIfNull(legacyBytes, nameof(legacyBytes));
-					log = BinaryHelper.LoadFromPackedArray(legacyBytes, tenant.AesEncryptionKey, tenant.AesEncryptionIv);
-				}
+				var log = await DatasetReadHelper.LoadSuperLogAsync(
+					new TblTenant { Name = tenant.Name, AesEncryptionKey = tenant.AesEncryptionKey, AesEncryptionIv = tenant.AesEncryptionIv }, sourceDataset);
 				ArgumentNullException.ThrowIfNull(log, "sourceLog");
 				// As a loaded dataset's log: the process name comes from the dataset row.
 				log.ProcessName = sourceDataset.ProcessName;
