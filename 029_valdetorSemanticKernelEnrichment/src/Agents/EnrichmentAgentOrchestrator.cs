@@ -5,6 +5,8 @@ using Microsoft.SemanticKernel.Connectors.OpenAI;
 using valdetor.SemanticKernel.Enrichment.Configuration;
 using valdetor.SemanticKernel.Enrichment.Context;
 using valdetor.SemanticKernel.Enrichment.Plugins;
+using valdetor.Llm.Base;
+using static valdetor.Llm.Base.ToolCallReportingFilter;
 
 namespace valdetor.SemanticKernel.Enrichment.Agents;
 
@@ -162,7 +164,7 @@ public partial class EnrichmentAgentOrchestrator : IDisposable
                 builder.AddOpenAIChatCompletion(modelId: _config.ModelId, apiKey: _config.ApiKey);
                 break;
         }
-        builder.Services.AddSingleton<IFunctionInvocationFilter>(new ToolFilter(this, agentName));
+        builder.Services.AddSingleton<IFunctionInvocationFilter>(ToolFilter(agentName));
         kernel = builder.Build();
 
         switch (agentName)
@@ -193,12 +195,14 @@ public partial class EnrichmentAgentOrchestrator : IDisposable
         OnLogEntry?.Invoke(EnrichmentAgentLogEntry.Create(category, message, agent));
     }
 
-    private static string Truncate(string? text, int maxLength)
-    {
-        if (string.IsNullOrEmpty(text) || text.Length <= maxLength)
-            return text ?? string.Empty;
-        return text[..maxLength] + "...";
-    }
+    /// <summary>Collects and logs every tool call of the agent, and its result.</summary>
+    private ToolCallReportingFilter ToolFilter(string agentName) => new(
+        (_, call) =>
+        {
+            _toolCalls.Add(call);
+            Log("Tool Call", call, agentName);
+        },
+        result => Log("Tool Result", Truncate(result, 300), agentName));
 
     public void Dispose()
     {
@@ -207,30 +211,5 @@ public partial class EnrichmentAgentOrchestrator : IDisposable
         _kernels.Clear();
         _disposed = true;
         GC.SuppressFinalize(this);
-    }
-
-    /// <summary>
-    /// Logs every tool call with its arguments, and its result, as the kernel runs it.
-    /// </summary>
-    private sealed class ToolFilter : IFunctionInvocationFilter
-    {
-        private readonly EnrichmentAgentOrchestrator _owner;
-        private readonly string _agentName;
-
-        public ToolFilter(EnrichmentAgentOrchestrator owner, string agentName)
-        {
-            _owner = owner;
-            _agentName = agentName;
-        }
-
-        public async Task OnFunctionInvocationAsync(FunctionInvocationContext context, Func<FunctionInvocationContext, Task> next)
-        {
-            var args = string.Join(", ", context.Arguments.Select(a => $"{a.Key}={Truncate(a.Value?.ToString(), 100)}"));
-            var call = $"{context.Function.PluginName}.{context.Function.Name}({args})";
-            _owner._toolCalls.Add(call);
-            _owner.Log("Tool Call", call, _agentName);
-            await next(context);
-            _owner.Log("Tool Result", Truncate(context.Result?.GetValue<object>()?.ToString() ?? "(no result)", 300), _agentName);
-        }
     }
 }

@@ -8,6 +8,8 @@ using valdetor.SemanticKernel.DataDesigner.Configuration;
 using valdetor.SemanticKernel.DataDesigner.Context;
 using valdetor.SemanticKernel.DataDesigner.Plugins;
 using valdetor.SemanticKernel.ProcessMining.Agents;
+using valdetor.Llm.Base;
+using static valdetor.Llm.Base.ToolCallReportingFilter;
 
 namespace valdetor.SemanticKernel.DataDesigner.Agents;
 
@@ -91,7 +93,7 @@ public class DataDesignerUnifiedAgent : IDisposable
             if (_config.SupportsTemperature)
                 settings.Temperature = 0.2;
 
-            var filter = new ToolCallFilter(this, toolLog);
+            var filter = new ToolCallReportingFilter((name, call) => { toolLog.Add(name); Log("Tool Call", call); }, result => Log("Tool Result", Truncate(result, 300)));
             _kernel.FunctionInvocationFilters.Add(filter);
             ChatMessageContent reply;
             try
@@ -193,37 +195,8 @@ public class DataDesignerUnifiedAgent : IDisposable
         _onLogEntry?.Invoke(AgentLogEntry.Create(category, message, AgentName));
     }
 
-    private static string Truncate(string? text, int maxLength)
-    {
-        if (string.IsNullOrEmpty(text) || text.Length <= maxLength)
-            return text ?? string.Empty;
-        return text[..maxLength] + "...";
-    }
-
     public void Dispose()
     {
         GC.SuppressFinalize(this);
-    }
-
-    private sealed class ToolCallFilter : IFunctionInvocationFilter
-    {
-        private readonly DataDesignerUnifiedAgent _agent;
-        private readonly List<string> _calls;
-
-        public ToolCallFilter(DataDesignerUnifiedAgent agent, List<string> calls)
-        {
-            _agent = agent;
-            _calls = calls;
-        }
-
-        public async Task OnFunctionInvocationAsync(FunctionInvocationContext context, Func<FunctionInvocationContext, Task> next)
-        {
-            var name = $"{context.Function.PluginName}.{context.Function.Name}";
-            _calls.Add(name);
-            var args = string.Join(", ", context.Arguments.Select(a => $"{a.Key}={Truncate(a.Value?.ToString(), 100)}"));
-            _agent.Log("Tool Call", $"{name}({args})");
-            await next(context);
-            _agent.Log("Tool Result", Truncate(context.Result?.GetValue<object>()?.ToString() ?? "(no result)", 300));
-        }
     }
 }

@@ -5,6 +5,8 @@ using Microsoft.SemanticKernel.Connectors.OpenAI;
 using valdetor.SemanticKernel.Enrichment.Plugins;
 using valdetor.SemanticKernel.Help.Configuration;
 using valdetor.SemanticKernel.ProcessMining.Plugins;
+using valdetor.Llm.Base;
+using static valdetor.Llm.Base.ToolCallReportingFilter;
 
 namespace valdetor.SemanticKernel.Help.Agents;
 
@@ -110,7 +112,7 @@ public class HelpAgentOrchestrator : IDisposable
                 break;
         }
 
-        builder.Services.AddSingleton<IFunctionInvocationFilter>(new ToolLoggingFilter(entry => OnLogEntry?.Invoke(entry)));
+        builder.Services.AddSingleton<IFunctionInvocationFilter>(new ToolCallReportingFilter((_, call) => Log("Tool Call", call, AgentName), result => Log("Tool Result", Truncate(result, 300), AgentName)));
 
         var kernel = builder.Build();
         kernel.Plugins.AddFromObject(new HelpPlugin(), "Help");
@@ -123,34 +125,9 @@ public class HelpAgentOrchestrator : IDisposable
         OnLogEntry?.Invoke(HelpAgentLogEntry.Create(category, message, agent));
     }
 
-    private static string Truncate(string? text, int maxLength)
-    {
-        if (string.IsNullOrEmpty(text) || text.Length <= maxLength)
-            return text ?? string.Empty;
-        return text[..maxLength] + "...";
-    }
-
     public void Dispose()
     {
         _disposed = true;
         GC.SuppressFinalize(this);
-    }
-
-    /// <summary>
-    /// Logs every tool call with its arguments, and its result, as the kernel runs it.
-    /// </summary>
-    private sealed class ToolLoggingFilter : IFunctionInvocationFilter
-    {
-        private readonly Action<HelpAgentLogEntry> _onLogEntry;
-
-        public ToolLoggingFilter(Action<HelpAgentLogEntry> onLogEntry) => _onLogEntry = onLogEntry;
-
-        public async Task OnFunctionInvocationAsync(FunctionInvocationContext context, Func<FunctionInvocationContext, Task> next)
-        {
-            var args = string.Join(", ", context.Arguments.Select(a => $"{a.Key}={Truncate(a.Value?.ToString(), 100)}"));
-            _onLogEntry(HelpAgentLogEntry.Create("Tool Call", $"{context.Function.PluginName}.{context.Function.Name}({args})", AgentName));
-            await next(context);
-            _onLogEntry(HelpAgentLogEntry.Create("Tool Result", Truncate(context.Result?.GetValue<object>()?.ToString() ?? "(no result)", 300), AgentName));
-        }
     }
 }

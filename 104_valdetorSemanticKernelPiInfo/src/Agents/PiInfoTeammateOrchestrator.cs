@@ -6,6 +6,8 @@ using valdetor.SemanticKernel.PiInfo.Configuration;
 using valdetor.SemanticKernel.PiInfo.Plugins;
 using valdetor.SemanticKernel.PiInfo.Workflows;
 using valdetor.WebSearch;
+using valdetor.Llm.Base;
+using static valdetor.Llm.Base.ToolCallReportingFilter;
 
 namespace valdetor.SemanticKernel.PiInfo.Agents;
 
@@ -131,7 +133,7 @@ public class PiInfoTeammateOrchestrator : IDisposable
                 break;
         }
 
-        builder.Services.AddSingleton<IFunctionInvocationFilter>(new ToolLoggingFilter(entry => OnLogEntry?.Invoke(entry)));
+        builder.Services.AddSingleton<IFunctionInvocationFilter>(new ToolCallReportingFilter((_, call) => Log("Tool Call", call, AgentName), result => Log("Tool Result", Truncate(result, 300), AgentName)));
         var kernel = builder.Build();
 
         if (_workflow != null)
@@ -162,34 +164,9 @@ public class PiInfoTeammateOrchestrator : IDisposable
         OnLogEntry?.Invoke(PiInfoTeammateLogEntry.Create(category, message, agent));
     }
 
-    private static string Truncate(string? text, int maxLength)
-    {
-        if (string.IsNullOrEmpty(text) || text.Length <= maxLength)
-            return text ?? string.Empty;
-        return text[..maxLength] + "...";
-    }
-
     public void Dispose()
     {
         _disposed = true;
         GC.SuppressFinalize(this);
-    }
-
-    /// <summary>
-    /// Logs every tool call with its arguments, and its result, as the kernel runs it.
-    /// </summary>
-    private sealed class ToolLoggingFilter : IFunctionInvocationFilter
-    {
-        private readonly Action<PiInfoTeammateLogEntry> _onLogEntry;
-
-        public ToolLoggingFilter(Action<PiInfoTeammateLogEntry> onLogEntry) => _onLogEntry = onLogEntry;
-
-        public async Task OnFunctionInvocationAsync(FunctionInvocationContext context, Func<FunctionInvocationContext, Task> next)
-        {
-            var args = string.Join(", ", context.Arguments.Select(a => $"{a.Key}={Truncate(a.Value?.ToString(), 100)}"));
-            _onLogEntry(PiInfoTeammateLogEntry.Create("Tool Call", $"{context.Function.PluginName}.{context.Function.Name}({args})", AgentName));
-            await next(context);
-            _onLogEntry(PiInfoTeammateLogEntry.Create("Tool Result", Truncate(context.Result?.GetValue<object>()?.ToString() ?? "(no result)", 300), AgentName));
-        }
     }
 }

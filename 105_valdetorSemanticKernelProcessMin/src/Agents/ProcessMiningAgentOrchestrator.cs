@@ -6,6 +6,8 @@ using valdetor.SemanticKernel.ProcessMining.Configuration;
 using valdetor.SemanticKernel.ProcessMining.Context;
 using valdetor.SemanticKernel.ProcessMining.Plugins;
 using valdetor.SemanticKernel.ProcessMining.Services;
+using valdetor.Llm.Base;
+using static valdetor.Llm.Base.ToolCallReportingFilter;
 
 namespace valdetor.SemanticKernel.ProcessMining.Agents;
 
@@ -214,7 +216,7 @@ public class ProcessMiningAgentOrchestrator : IDisposable
             EnableBuilder = agentName == BuilderAgentName && _config.EnableBuilder,
             EnableHelp = agentName == HelpAgentName && _config.EnableHelp
         };
-        kernel = _kernelBuilder.BuildKernel(config, _context, new ToolFilter(this, agentName));
+        kernel = _kernelBuilder.BuildKernel(config, _context, ToolFilter(agentName));
         if (agentName == DataAnalystAgentName && _tenantId.HasValue && _logLoader != null)
             kernel.Plugins.AddFromObject(new ProjectPlugin(_context, _tenantId.Value, _logLoader), "Project");
 
@@ -227,12 +229,19 @@ public class ProcessMiningAgentOrchestrator : IDisposable
         OnLogEntry?.Invoke(AgentLogEntry.Create(category, message, agent));
     }
 
-    private static string Truncate(string? text, int maxLength)
-    {
-        if (string.IsNullOrEmpty(text) || text.Length <= maxLength)
-            return text ?? string.Empty;
-        return text[..maxLength] + "...";
-    }
+    /// <summary>Collects, logs and hands on every tool call of the agent, and its result.</summary>
+    private ToolCallReportingFilter ToolFilter(string agentName) => new(
+        (_, call) =>
+        {
+            _toolCalls.Add(call);
+            Log("Tool Call", call, agentName);
+            _onToolCall?.Invoke(call);
+        },
+        result =>
+        {
+            Log("Tool Result", Truncate(result, 300), agentName);
+            _onToolResult?.Invoke(result);
+        });
 
     public void Dispose()
     {
@@ -241,35 +250,5 @@ public class ProcessMiningAgentOrchestrator : IDisposable
         _kernels.Clear();
         _disposed = true;
         GC.SuppressFinalize(this);
-    }
-
-    /// <summary>
-    /// Reports every tool call with its arguments, and its result, as the kernel runs it.
-    /// </summary>
-    private sealed class ToolFilter : IFunctionInvocationFilter
-    {
-        private readonly ProcessMiningAgentOrchestrator _owner;
-        private readonly string _agentName;
-
-        public ToolFilter(ProcessMiningAgentOrchestrator owner, string agentName)
-        {
-            _owner = owner;
-            _agentName = agentName;
-        }
-
-        public async Task OnFunctionInvocationAsync(FunctionInvocationContext context, Func<FunctionInvocationContext, Task> next)
-        {
-            var args = string.Join(", ", context.Arguments.Select(a => $"{a.Key}={Truncate(a.Value?.ToString(), 100)}"));
-            var call = $"{context.Function.PluginName}.{context.Function.Name}({args})";
-            _owner._toolCalls.Add(call);
-            _owner.Log("Tool Call", call, _agentName);
-            _owner._onToolCall?.Invoke(call);
-
-            await next(context);
-
-            var result = context.Result?.GetValue<object>()?.ToString() ?? "(no result)";
-            _owner.Log("Tool Result", Truncate(result, 300), _agentName);
-            _owner._onToolResult?.Invoke(result);
-        }
     }
 }
