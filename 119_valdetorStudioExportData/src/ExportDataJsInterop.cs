@@ -20,7 +20,7 @@ namespace valdetor.Studio.ExportData
             // Lazy defers the module import until a download is requested, so constructing this
             // class does not touch the JS runtime.
             moduleTask = new(() => jsRuntime.InvokeAsync<IJSObjectReference>(
-                "import", "./_content/valdetor.Studio.ExportData/js/exportDataService.js").AsTask());
+                "import", "./_content/valdetor/Studio.ExportData/js/exportDataService.js").AsTask());
         }
 
         /// <summary>
