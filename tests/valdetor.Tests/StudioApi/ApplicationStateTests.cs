@@ -1,6 +1,8 @@
 using System.Security.Claims;
 using System.Security.Cryptography;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using valdetor.Actions;
 using valdetor.ComponentBus;
 using valdetor.DatabaseRepository;
@@ -9,6 +11,7 @@ using valdetor.Roles;
 using valdetor.Services.Impersonation;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.CoPilot;
+using valdetor.Studio.Shared.Helpers;
 using valdetor.Tests.Database;
 
 namespace valdetor.Tests.StudioApi;
@@ -40,7 +43,11 @@ public class ApplicationStateTests
     [Fact]
     public void ImpersonatingChangesTheCurrentRoleAndKeepsTheUsersOwn()
     {
-        var container = new SuperApplicationStateContainer(new ValdetorDbService(), new ActionLogScopedService());
+        // As the web site's start registers it (125's StartupHelpers), one per circuit.
+        var services = new ServiceCollection();
+        StartupHelpers.ConfigureServices(services, new ConfigurationBuilder().Build());
+        using var scope = services.BuildServiceProvider().CreateScope();
+        var container = scope.ServiceProvider.GetRequiredService<SuperApplicationStateContainer>();
         container.SetCurrentUserRole(new TblRole { RoleId = 3, Name = ValdetorRole.Analyst, Description = "Analyst of the tenant" });
 
         container.SetCurrentUserRole(new ValdetorImpersonatorRoleDefinition(ValdetorRole.User, State(true)));
