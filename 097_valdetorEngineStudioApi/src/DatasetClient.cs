@@ -22,6 +22,7 @@ public class DatasetClient
 {
     private readonly RestClient _restClient;
     private readonly string _baseUrl;
+    private static readonly JsonSerializerOptions ReadOptions = new(JsonSerializerDefaults.Web);
 
     public DatasetClient(string baseURL, string apiKey)
     {
@@ -91,7 +92,7 @@ public class DatasetClient
     }
 
     /// <summary>
-    /// This is read with RestSharp's own deserializer, not the JsonSerializer defaults used by the
+    /// This is read with RestSharp's own deserializer, not the JsonSerializer options used by the
     /// upload readers. A 422 body also reaches deserialization, and a null result throws with the
     /// raw content.
     /// </summary>
@@ -389,10 +390,10 @@ public class DatasetClient
     {
         ThrowIfNotSuccess(response);
 
-        // Default JsonSerializer options match property names case-sensitively. A null body
-        // becomes "", which makes Deserialize throw a JsonException. A body of "null" instead
-        // yields null and throws the exception below.
-        return JsonSerializer.Deserialize<CreateDatasetFromCsvReturn>(response.Content ?? "")
+        // Read with the web defaults the server writes with (camelCase names, matched without
+        // regard to case). A null body becomes "", which makes Deserialize throw a JsonException.
+        // A body of "null" instead yields null and throws the exception below.
+        return JsonSerializer.Deserialize<CreateDatasetFromCsvReturn>(response.Content ?? "", ReadOptions)
             ?? throw new Exception($"couldn't deserialize: {response.Content}");
     }
 
@@ -400,7 +401,7 @@ public class DatasetClient
     {
         ThrowIfNotSuccess(response);
 
-        return JsonSerializer.Deserialize<UpdateDatasetFromCsvReturn>(response.Content ?? "")
+        return JsonSerializer.Deserialize<UpdateDatasetFromCsvReturn>(response.Content ?? "", ReadOptions)
             ?? throw new Exception($"couldn't deserialize: {response.Content}");
     }
 
@@ -408,14 +409,14 @@ public class DatasetClient
     {
         ThrowIfNotSuccess(response);
 
-        return JsonSerializer.Deserialize<CreateDatasetFromPackageReturn>(response.Content ?? "")
+        return JsonSerializer.Deserialize<CreateDatasetFromPackageReturn>(response.Content ?? "", ReadOptions)
             ?? throw new Exception($"couldn't deserialize: {response.Content}");
     }
     private static UpdateDatasetFromPackageReturn GetUpdateFromPackageReturn(RestResponse response)
     {
         ThrowIfNotSuccess(response);
 
-        return JsonSerializer.Deserialize<UpdateDatasetFromPackageReturn>(response.Content ?? "")
+        return JsonSerializer.Deserialize<UpdateDatasetFromPackageReturn>(response.Content ?? "", ReadOptions)
             ?? throw new Exception($"couldn't deserialize: {response.Content}");
     }
 
@@ -423,7 +424,7 @@ public class DatasetClient
     {
         ThrowIfNotSuccess(response);
 
-        return JsonSerializer.Deserialize<CreateDatasetFromBinaryReturn>(response.Content ?? "")
+        return JsonSerializer.Deserialize<CreateDatasetFromBinaryReturn>(response.Content ?? "", ReadOptions)
             ?? throw new Exception($"couldn't deserialize: {response.Content}");
     }
 
@@ -431,7 +432,7 @@ public class DatasetClient
     {
         ThrowIfNotSuccess(response);
 
-        return JsonSerializer.Deserialize<UpdateDatasetFromBinaryReturn>(response.Content ?? "")
+        return JsonSerializer.Deserialize<UpdateDatasetFromBinaryReturn>(response.Content ?? "", ReadOptions)
             ?? throw new Exception($"couldn't deserialize: {response.Content}");
     }
 }

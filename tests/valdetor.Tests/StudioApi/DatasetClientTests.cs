@@ -1,6 +1,8 @@
 using System.Net;
+using System.Text.Json;
 using valdetor.Engine.StudioApi;
 using valdetor.Engine.StudioApi.Models.Dataset;
+using Dto = valdetor.Studio.Api.Dto.Dataset;
 
 namespace valdetor.Tests.StudioApi;
 
@@ -24,10 +26,12 @@ public class DatasetClientTests : IDisposable
     public void ACsvUploadPostsTheFileAndColumnsAndMapsTheAnswerWithItsRowIssues()
     {
         var datasetId = Guid.NewGuid();
-        using var api = new LocalApi((200, $$"""
-            {"StatusCode":200,"DatasetId":"{{datasetId}}","CaseCount":1,"EventCount":1,"Errors":[],"SkippedRowsCount":1,
-             "RowIssues":[{"RowIndex":2,"ColumnName":"Time","ErrorType":"WrongDataType","Message":"not a date","Outcome":"Skip row"}]}
-            """));
+        // The answer as 128's DatasetController writes it: 108's DTO in the web's JSON defaults.
+        using var api = new LocalApi((200, JsonSerializer.Serialize(new Dto.CreateDatasetFromCsvReturn([],
+            [new Dto.RowIssue { RowIndex = 2, ColumnName = "Time", ErrorType = "WrongDataType", Message = "not a date", Outcome = "Skip row" }])
+        {
+            StatusCode = HttpStatusCode.OK, DatasetId = datasetId, CaseCount = 1, EventCount = 1, SkippedRowsCount = 1
+        }, JsonSerializerOptions.Web)));
 
         var result = Upload(api);
 
@@ -51,7 +55,10 @@ public class DatasetClientTests : IDisposable
     [Fact]
     public void AnUnprocessableCsvIsReadAsAFailedResultAndAnyOtherErrorStatusThrows()
     {
-        using var refused = new LocalApi((422, """{"StatusCode":422,"Errors":["Column 'Case' not found"]}"""));
+        using var refused = new LocalApi((422, JsonSerializer.Serialize(new Dto.CreateDatasetFromCsvReturn(["Column 'Case' not found"], null!)
+        {
+            StatusCode = HttpStatusCode.UnprocessableEntity
+        }, JsonSerializerOptions.Web)));
         using var broken = new LocalApi((500, "An internal server error occurred."));
 
         var result = Upload(refused);
