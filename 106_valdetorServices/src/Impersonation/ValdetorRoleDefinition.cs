@@ -4,7 +4,8 @@ using valdetor.Roles;
 namespace valdetor.Services.Impersonation
 {
     /// <summary>
-    /// The signed-in user's own role, as stored in tbl_role.
+    /// The signed-in user's own role, as stored in tbl_role. Its name is the normalized one
+    /// (ADMINISTRATOR, USER, ...), the form ValdetorRole and the callers compare with.
     /// </summary>
     public class ValdetorRoleDefinition : IRoleDefinition<ValdetorRole>
     {
@@ -16,14 +17,14 @@ namespace valdetor.Services.Impersonation
             this.role = role;
         }
 
-        public string GetRoleName() => role.Name;
+        public string GetRoleName() => role.NormalizedName;
 
         /// <summary>
         /// The role's description where one is stored, else its name.
         /// </summary>
         public string GetRoleDisplayName() => string.IsNullOrWhiteSpace(role.Description) ? role.Name : role.Description;
 
-        public bool IsCurrentRole(ValdetorRole roleType) => roleType != null && string.Equals(role.Name, roleType.Name, StringComparison.Ordinal);
+        public bool IsCurrentRole(ValdetorRole roleType) => roleType != null && string.Equals(role.NormalizedName, roleType.Name, StringComparison.Ordinal);
 
         public bool IsCurrentRoleOneOf(IEnumerable<ValdetorRole> roleTypes) => roleTypes?.Any(IsCurrentRole) == true;
     }

@@ -48,7 +48,7 @@ public class ApplicationStateTests
         StartupHelpers.ConfigureServices(services, new ConfigurationBuilder().Build());
         using var scope = services.BuildServiceProvider().CreateScope();
         var container = scope.ServiceProvider.GetRequiredService<SuperApplicationStateContainer>();
-        container.SetCurrentUserRole(new TblRole { RoleId = 3, Name = ValdetorRole.Analyst, Description = "Analyst of the tenant" });
+        container.SetCurrentUserRole(new TblRole { RoleId = 3, Name = "Analyst", NormalizedName = "ANALYST", Description = "Analyst of the tenant" });
 
         container.SetCurrentUserRole(new ValdetorImpersonatorRoleDefinition(ValdetorRole.User, State(true)));
 
@@ -61,7 +61,7 @@ public class ApplicationStateTests
     }
 
     [Fact]
-    public async Task ChangingTenantReloadsTheUsersTenantsAndTellsTheActionLog()
+    public async Task ChangingTenantReloadsTheUsersTenantsAndTellsTheActionLogAndTheStoredRoleCounts()
     {
         using var db = new SqliteTestDatabase();
         var database = db.AsSystem();
@@ -81,11 +81,16 @@ public class ApplicationStateTests
 
         container.UpdateTenant(DesktopSeedIdentity.UserId, alpha.TenantId);
         container.SetTenant(container.CurrentTenant!);
+        // The user's own role from tbl_role, as ValdetorApplicationState sets it after sign-in.
+        container.SetCurrentUser(dbService.Database.Permissions.UserAndRoleData);
+        container.SetCurrentUserRole(container.CurrentUser!.Role);
 
         var names = container.UserTenants!.Select(t => t.Name).ToList();
         Assert.Equal(names.Order(StringComparer.CurrentCulture), names);
         Assert.Contains("zeta", names);
         Assert.Equal((alpha.TenantId, "alpha"), (actionLog.TenantId!.Value, actionLog.TenantName));
+        Assert.True(ValdetorRole.IsAdministrator(container.CurrentRole!.GetRoleName()));
+        Assert.True(container.CurrentRole.IsCurrentRole(ValdetorRole.Administrator));
     }
 
     [Fact]

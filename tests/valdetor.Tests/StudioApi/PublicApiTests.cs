@@ -114,6 +114,10 @@ public class PublicApiTests : IAsyncLifetime
         Assert.Contains("does not have access to tenant", otherTenant.Item2);
         Assert.Equal(HttpStatusCode.Unauthorized, otherProject.Item1);
         Assert.Contains("does not belong to tenant", otherProject.Item2);
+        // A global key skips the tenant match; the project must still be the tenant's.
+        var global = db.AsSystem().ApiKeys.CreateAndAddGlobalKey("server", DesktopSeedIdentity.UserId).Key;
+        Assert.Equal((HttpStatusCode.OK, "server 10 time"), await Get($"api/{tenantId}/{projectId}/Orders", $"Bearer {global}"));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Get($"api/{tenantId}/{Guid.NewGuid()}/Orders", $"Bearer {global}")).Item1);
     }
 
     [Fact]
