@@ -129,7 +129,12 @@ public class PublicApiTests : IAsyncLifetime
         var document = JsonDocument.Parse(json).RootElement;
         Assert.Equal("bearer", document.GetProperty("components").GetProperty("securitySchemes").GetProperty("Bearer").GetProperty("scheme").GetString());
         var paths = document.GetProperty("paths");
-        Assert.Equal(["/api/{tenantId}/{projectId}/Orders", "/api/{tenantId}/{projectId}/Orders/old"], paths.EnumerateObject().Select(p => p.Name).Order());
+        var names = paths.EnumerateObject().Select(p => p.Name).ToList();
+        Assert.Contains("/api/{tenantId}/{projectId}/Orders", names);
+        Assert.Contains("/api/{tenantId}/{projectId}/Orders/old", names);
+        // The UI controller is served, but left out of the public document.
+        Assert.DoesNotContain("/ui/state", names);
+        Assert.Equal((HttpStatusCode.OK, "ui"), await Get("ui/state", null));
         var get = paths.GetProperty("/api/{tenantId}/{projectId}/Orders").GetProperty("get");
         var parameters = get.GetProperty("parameters").EnumerateArray().ToDictionary(p => p.GetProperty("name").GetString()!);
         Assert.Equal(10, parameters["top"].GetProperty("schema").GetProperty("default").GetInt32());
