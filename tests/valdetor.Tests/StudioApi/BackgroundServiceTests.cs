@@ -68,6 +68,7 @@ public class BackgroundServiceTests : IDisposable
         Assert.NotNull(db.AsSystem().NotebookTemplates.GetTemplateById(template));
         Assert.Contains(db.AsSystem().CopilotAssistants.GetAll(), a => a.CopilotAssistantId == assistant);
         Assert.Equal(0, await new TemplateSyncService(dbService).SyncServerTemplates());
+        Assert.Equal("Unable to authorize user please check the license.", GlobalTemplatesClient.GetGlobalTemplateInfos().ErrorMessage);
     }
 
     [Fact]

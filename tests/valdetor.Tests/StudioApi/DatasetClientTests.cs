@@ -53,7 +53,7 @@ public class DatasetClientTests : IDisposable
     }
 
     [Fact]
-    public void AnUnprocessableCsvIsReadAsAFailedResultAndAnyOtherErrorStatusThrows()
+    public void AnUnprocessableCsvIsReadAsAFailedResultAndAnyOtherErrorStatusOrABlankAddressThrows()
     {
         using var refused = new LocalApi((422, JsonSerializer.Serialize(new Dto.CreateDatasetFromCsvReturn(["Column 'Case' not found"], null!)
         {
@@ -69,5 +69,6 @@ public class DatasetClientTests : IDisposable
         Assert.Equal(["Column 'Case' not found"], result.Errors);
         Assert.Equal(HttpStatusCode.InternalServerError, error.StatusCode);
         Assert.Contains("An internal server error occurred.", error.Message);
+        Assert.Throws<ArgumentException>(() => new DatasetClient("   ", "mz_key"));
     }
 }
