@@ -4,6 +4,7 @@ using valdetor.Engine.FilterAndCalculator.Filter.Event;
 
 namespace valdetor.Tests.Llm;
 
+[Collection("DatasetPipelineStatics")]
 public class ChatbotFixedCompletionTests
 {
     [Fact]
