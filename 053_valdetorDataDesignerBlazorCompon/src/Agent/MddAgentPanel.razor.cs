@@ -1,5 +1,6 @@
 using System.Text.Json;
 using valdetor.DataDesigner.Blazor.Services;
+using valdetor.SemanticKernel.ProcessMining.Agents;
 using valdetor.DataDesigner.Common;
 using valdetor.DataDesigner.Common.Database;
 using valdetor.Engine.Transform.Connectors;

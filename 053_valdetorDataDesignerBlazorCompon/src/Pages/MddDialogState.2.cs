@@ -8,22 +8,13 @@ namespace valdetor.DataDesigner.Blazor.Components.Pages
     /// (e.g., MddViewer template cards) and consumed by MddLayout which does.
     /// The layout subscribes to OnChanged and opens the matching dialog.
     /// </summary>
-    public static class MddDialogState
+    public static partial class MddDialogState
     {
         /// <summary>Set true to request the Create From Template dialog to open.</summary>
         public static bool ShowTemplate { get; set; }
 
         /// <summary>Pre-selected template name passed to the dialog (e.g., "Python Taxi Trips").</summary>
         public static string TemplateName { get; set; }
-
-        /// <summary>Set true to request the New File dialog to open (e.g., from a viewer call-to-action card).</summary>
-        public static bool ShowNewFile { get; set; }
-
-        /// <summary>Pre-selected category passed to the New File dialog.</summary>
-        public static string NewFileCategory { get; set; }
-
-        /// <summary>Subscribed by the layout to apply dialog-open state on change.</summary>
-        public static Action OnChanged { get; set; }
 
         /// <summary>Request the layout to open the Create From Template dialog.</summary>
         public static void RequestCreateFromTemplate(string templateName = null)

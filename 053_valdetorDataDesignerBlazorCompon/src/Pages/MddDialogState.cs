@@ -6,7 +6,7 @@ namespace valdetor.DataDesigner.Blazor.Components.Pages
     /// <summary>
     /// Shared state container for MDD dialogs.
     /// </summary>
-    public static class MddDialogState
+    public static partial class MddDialogState
     {
         // Dialog visibility flags
         public static bool ShowOpenProject { get; set; }
