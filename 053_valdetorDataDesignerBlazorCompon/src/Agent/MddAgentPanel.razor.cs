@@ -581,7 +581,7 @@ public class MddAgentPanel : ComponentBase, IDisposable
 			{
 				builder.OpenComponent<ChatMessageBubble>(231);
 				builder.AddComponentParameter(232, "Message", message);
-				builder.AddComponentParameter(233, "Theme", ChatBubbleTheme.Dark);
+				builder.AddComponentParameter(233, "Theme", ChatBubbleTheme.AlwaysDark);
 				builder.AddComponentParameter(234, "ShowTimestamp", true);
 				builder.AddComponentParameter(235, "ShowTokens", true);
 				builder.AddComponentParameter(236, "MaxContextTokens", _maxContextTokens);
@@ -593,7 +593,7 @@ public class MddAgentPanel : ComponentBase, IDisposable
 			{
 				builder.OpenComponent<ChatThinkingIndicator>(238);
 				builder.AddComponentParameter(239, "AgentName", Mode == AgentMode.Database ? "Database Assistant" : "ETL Agent");
-				builder.AddComponentParameter(240, "Theme", ChatBubbleTheme.Dark);
+				builder.AddComponentParameter(240, "Theme", ChatBubbleTheme.AlwaysDark);
 				builder.CloseComponent();
 			}
 		}

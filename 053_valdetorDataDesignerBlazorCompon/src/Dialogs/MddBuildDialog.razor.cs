@@ -418,7 +418,7 @@ public class MddBuildDialog : ComponentBase
         if (errorCount == 0)
         {
             var excelPath = Path.Combine(project.BuildDirectory.FullName, "Documentation.xlsx");
-            JsonToExcelConverterWithNanoXLSX.ConvertJsonFilesToExcel(
+            valdetor.DataDesigner.Common.JsonToExcelConverterWithNanoXLSX.ConvertJsonFilesToExcel(
                 project.BuildDocumentationDirectory.FullName,
                 excelPath);
             AddLog("Finished documentation");
@@ -489,13 +489,13 @@ public class MddBuildDialog : ComponentBase
 
             switch (result.Result)
             {
-                case JsonResultEnum.FileUpdated:
+                case JsonResultEnum.Success:
                     AddLog($"Updated documentation for {fileType}: {fileInfo.Name}");
                     break;
-                case JsonResultEnum.FileUnchanged:
+                case JsonResultEnum.NoChangesNeeded:
                     AddLog($"No changes needed, {fileType}: {fileInfo.Name}");
                     break;
-                case JsonResultEnum.FileInError:
+                case JsonResultEnum.Error:
                     AddLog($"ERROR - {fileType}: {fileInfo.Name}");
                     errorCount++;
                     break;

@@ -121,7 +121,7 @@ namespace valdetor.BpmnStudio.Components.Editor
             OneOf<RenderFragment, string> title = L["Editor.Submit.Title"].Value;
             // Shared by both multi-select pickers. Beyond five chosen users the remaining tags
             // collapse into a count.
-            OneOf<int, Select.ResponsiveTag> maxTagCount = 5;
+            OneOf<int, global::AntDesign.Select.ResponsiveTag> maxTagCount = 5;
 
             // Sequence numbers must stay fixed literals so the renderer can diff frames across
             // renders. Renumbering or reusing them changes how the tree is matched.
@@ -404,12 +404,12 @@ namespace valdetor.BpmnStudio.Components.Editor
                 var ownerUserId = currentUserId == Guid.Empty ? (Guid?)null : currentUserId;
 
                 var approval = await DbService.Database.BpmnApprovals.SubmitWithRolesAsync(
-                    diagramId: DiagramId,
+                    bpmnDiagramId: DiagramId,
                     revisionNumber: RevisionNumber,
-                    ownerUserId: ownerUserId,
-                    responsibleApproverUserId: _responsibleId,
-                    examinerApproverUserIds: _examinerIds?.ToList() ?? new List<Guid>(),
-                    observerApproverUserIds: _observerIds?.ToList() ?? new List<Guid>(),
+                    submittedByUserId: ownerUserId,
+                    responsibleUserId: _responsibleId,
+                    examinerUserIds: _examinerIds?.ToList() ?? new List<Guid>(),
+                    observerUserIds: _observerIds?.ToList() ?? new List<Guid>(),
                     note: _note.Trim(),
                     dueAt: _dueAt);
 

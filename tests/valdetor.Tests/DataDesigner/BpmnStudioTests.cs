@@ -1,0 +1,120 @@
+using System.Security.Claims;
+using AntDesign;
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using valdetor.BpmnStudio.Components.Editor;
+using valdetor.BpmnStudio.Services;
+using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Implementation.Repositories;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Tests.Database;
+
+namespace valdetor.Tests.DataDesigner;
+
+/// <summary>
+/// The BPMN studio's tab strip and approval table over BpmnTabService and BpmnSessionService,
+/// registered scoped as the web site's start registers them, on a SQLite database.
+/// </summary>
+public class BpmnStudioTests : BunitContext
+{
+    private const string Xml = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><bpmn:definitions xmlns:bpmn=\"http://www.omg.org/spec/BPMN/20100524/MODEL\" id=\"d\"><bpmn:process id=\"p\"><bpmn:startEvent id=\"s\"/></bpmn:process></bpmn:definitions>";
+
+    private readonly SqliteTestDatabase db = new();
+    private readonly Guid userId;
+    private readonly TblTenant tenant;
+    private readonly TblProject project;
+
+    public BpmnStudioTests()
+    {
+        var database = db.AsSystem();
+        tenant = database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false).GetAwaiter().GetResult();
+        project = database.Projects.AddProject(tenant.TenantId, "Process", "");
+        userId = database.Users.AddUser(Guid.NewGuid(), 1, "Ann", "ann@example.test").UserId;
+
+        Services.AddLocalization();
+        Services.AddAntDesign();
+        Services.AddSingleton(new ValdetorDbService(database));
+        Services.AddScoped<BpmnSessionService>();
+        Services.AddScoped<BpmnTabService>();
+        AddAuthorization().SetAuthorized("ann").SetClaims(new Claim("ValdetorUserId", userId.ToString()));
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        db.Dispose();
+    }
+
+    private ValdetorDatabase Database => Services.GetRequiredService<ValdetorDbService>().Database;
+
+    private BpmnTabService Tabs => Services.GetRequiredService<BpmnTabService>();
+
+    private Task<TblBpmnDiagram> CreateDiagramAsync(string name) => Database.BpmnDiagrams.CreateWithInitialRevisionAsync(
+        new TblBpmnDiagram { TenantId = tenant.TenantId, ProjectId = project.ProjectId, Name = name, LifecycleState = "Draft" }, Xml, userId);
+
+    [Fact]
+    public async Task Diagram_opened_in_a_tab_edited_saved_to_the_repository_and_listed()
+    {
+        var diagram = await CreateDiagramAsync("Order to cash");
+        var tab = Tabs.OpenOrFocus(diagram.BpmnDiagramId, diagram.Name, diagram.CurrentRevisionNumber, diagram.LifecycleState)!;
+        var strip = Render<BpmnTabStrip>();
+        Assert.Contains("Order to cash", strip.Markup);
+
+        Tabs.MarkDirty(tab.TabId, true);
+        strip.WaitForAssertion(() => Assert.Contains("title=\"Editor.Tab.Dirty\"", strip.Markup));
+
+        // What the editor's Save does: a new revision by the signed-in user, then the tab's details.
+        var session = Services.GetRequiredService<BpmnSessionService>();
+        Assert.Equal(userId, await session.GetCurrentUserIdAsync());
+        var edited = Xml.Replace("<bpmn:startEvent id=\"s\"/>", "<bpmn:startEvent id=\"s\"/><bpmn:endEvent id=\"e\"/>");
+        var revision = await Database.BpmnDiagramRevisions.AppendNewRevisionAsync(tab.DiagramId, tenant.TenantId, edited, null, await session.GetCurrentUserIdAsync());
+        Tabs.UpdateTabMetadata(tab.TabId, revisionNumber: revision);
+        Tabs.MarkDirty(tab.TabId, false);
+
+        strip.WaitForAssertion(() => Assert.DoesNotContain("Editor.Tab.Dirty\"", strip.Markup));
+        var listed = Assert.Single(await Database.BpmnDiagrams.ListByTenantAsync(tenant.TenantId));
+        Assert.Equal(("Order to cash", 2), (listed.Name, listed.CurrentRevisionNumber));
+        Assert.Equal(2, tab.RevisionNumber);
+        Assert.Equal(edited, await Database.BpmnDiagramRevisions.GetHeadXmlAsync(diagram.BpmnDiagramId));
+    }
+
+    [Fact]
+    public void Tabs_are_reused_per_diagram_capped_at_twelve_and_closing_moves_to_the_neighbour()
+    {
+        var tabs = Enumerable.Range(0, BpmnTabService.MaxTabs)
+            .Select(i => Tabs.OpenOrFocus(Guid.NewGuid(), $"D{i}", 1, "Draft")!).ToList();
+        Assert.Null(Tabs.OpenOrFocus(Guid.NewGuid(), "one too many", 1, "Draft"));
+        Assert.Same(tabs[3], Tabs.OpenOrFocus(tabs[3].DiagramId, "D3", 1, "Draft"));
+        Assert.Equal(tabs[3].TabId, Tabs.ActiveTabId);
+
+        Assert.Equal(tabs[4].TabId, Tabs.CloseTab(tabs[3].TabId));
+        Assert.Equal(tabs[4].TabId, Tabs.CloseTab(tabs[0].TabId));
+        Tabs.SetActive(tabs[11].TabId);
+        Assert.Equal(tabs[10].TabId, Tabs.CloseTab(tabs[11].TabId));
+    }
+
+    [Fact]
+    public async Task Diagram_submitted_for_review_shows_in_approvals_and_is_approved()
+    {
+        var diagram = await CreateDiagramAsync("Procure to pay");
+        var responsible = Database.Users.AddUser(Guid.NewGuid(), 1, "Rob", "rob@example.test").UserId;
+        await Database.BpmnApprovals.SubmitWithRolesAsync(diagram.BpmnDiagramId, 1, userId, responsible,
+            new List<Guid>(), new List<Guid>(), "please review", null);
+
+        var rows = await Database.BpmnApprovals.ListAwaitingMyActionAsync(tenant.TenantId, responsible);
+        (BpmnInboxRow row, string verdict)? clicked = null;
+        var table = Render<BpmnApprovalTable>(p => p.Add(x => x.Rows, rows).Add(x => x.CanDecide, true)
+            .Add(x => x.OnDecideClick, ((BpmnInboxRow row, string verdict) click) => clicked = click));
+        Assert.Contains("Procure to pay", table.Markup);
+
+        table.FindAll("button").Single(b => b.TextContent.Contains("Page.Approvals.Button.Approve")).Click();
+        Assert.Equal("Approved", clicked!.Value.verdict);
+        Assert.Equal(RecordDecisionResult.Ok, await Database.BpmnApprovals.RecordDecisionAsync(clicked.Value.row.BpmnApprovalId,
+            responsible, BpmnApprovalRepository.RoleResponsible, clicked.Value.verdict, "fine"));
+
+        Assert.Equal(BpmnApprovalRepository.StatusApproved, (await Database.BpmnApprovals.GetByIdAsync(clicked.Value.row.BpmnApprovalId)).Status);
+        Assert.Empty(await Database.BpmnApprovals.ListAwaitingMyActionAsync(tenant.TenantId, responsible));
+    }
+}

@@ -1,0 +1,176 @@
+using System.Data;
+using Bunit;
+using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.DependencyInjection;
+using valdetor.DataDesigner.Blazor.Components.Database;
+using valdetor.DataDesigner.Blazor.Components.Dialogs;
+using valdetor.DataDesigner.Blazor.Components.Editors;
+using valdetor.DataDesigner.Blazor.Models;
+using valdetor.DataDesigner.Blazor.Services;
+using valdetor.Studio.Types;
+
+namespace valdetor.Tests.DataDesigner;
+
+/// <summary>
+/// The data designer's dialogs, tab bar and database browser over MddProjectState and
+/// MddTabService, registered scoped as the web site's start registers them, on a tenant's ETL
+/// storage in a temporary folder.
+/// </summary>
+public class DataDesignerTests : BunitContext
+{
+    private readonly string storage = Directory.CreateTempSubdirectory("mdd-").FullName;
+
+    public DataDesignerTests()
+    {
+        Services.AddScoped<MddProjectState>();
+        Services.AddScoped<MddTabService>();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        CyraNexStaticInfo.LocalStorageDirectory = storage;
+        State.Initialize();
+        State.SetTenant("acme");
+    }
+
+    private MddProjectState State => Services.GetRequiredService<MddProjectState>();
+
+    private MddTabService Tabs => Services.GetRequiredService<MddTabService>();
+
+    private static void Click<T>(IRenderedComponent<T> cut, string text) where T : Microsoft.AspNetCore.Components.IComponent
+        => cut.FindAll("button").Single(b => b.TextContent.Trim() == text).Click();
+
+    private string CreateProject(string typedName)
+    {
+        string? created = null;
+        var dialog = Render<MddCreateProjectDialog>(p => p.Add(x => x.IsOpen, true).Add(x => x.OnProjectCreated, (string name) => created = name));
+        dialog.Find("input").Input(typedName);
+        Click(dialog, "Create");
+        State.OpenProject(created!);
+        return created!;
+    }
+
+    [Fact]
+    public async Task Project_is_created_a_file_added_in_a_tab_saved_and_opened_again()
+    {
+        var name = CreateProject(" Sales ");
+        Assert.Equal("Sales", name);
+        Assert.Equal(new[] { "Sales" }, State.GetProjectList());
+
+        FileInfo? file = null;
+        var newFile = Render<MddNewFileDialog>(p => p.Add(x => x.IsOpen, true).Add(x => x.Category, "Playground").Add(x => x.OnFileCreated, (FileInfo f) => file = f));
+        newFile.Find("input").Input("orders");
+        Click(newFile, "Create");
+        Assert.Equal(Path.Combine(storage, "acme", "ETL", "Projects", "Sales", "Playground", "orders.sql"), file!.FullName);
+
+        // As the layout does with a created file: read it and open it in a tab.
+        var tab = Tabs.OpenFileTab(new MddProjectFile { FileInfo = file, Content = File.ReadAllText(file.FullName), HasLoaded = true });
+        var bar = Render<MddTabBar>();
+        tab.ProjectFile!.Content = "SELECT 1";
+        Tabs.MarkDirty(tab);
+        bar.Render();
+        Assert.Contains("orders.sql *", bar.Markup);
+
+        await Tabs.SaveActiveTabAsync();
+        Assert.False(Tabs.HasDirtyTabs());
+
+        Tabs.CloseAllTabs();
+        State.CloseProject();
+        State.OpenProject("Sales");
+        var saved = State.ActiveProject!.GetPlayground().Single();
+        Tabs.OpenFileTab(new MddProjectFile { FileInfo = saved, Content = File.ReadAllText(saved.FullName), HasLoaded = true });
+        bar.Render();
+        Assert.Equal("SELECT 1", Tabs.ActiveTab!.ProjectFile!.Content);
+        Assert.Contains("orders.sql", bar.Markup);
+        Assert.DoesNotContain("orders.sql *", bar.Markup);
+    }
+
+    [Fact]
+    public void A_project_name_taken_in_other_case_is_refused()
+    {
+        CreateProject("Sales");
+        var dialog = Render<MddCreateProjectDialog>(p => p.Add(x => x.IsOpen, true));
+        dialog.Find("input").Input("sales");
+        Click(dialog, "Create");
+        Assert.Contains("Project 'sales' already exists.", dialog.Markup);
+        Assert.Single(State.GetProjectList());
+    }
+
+    [Fact]
+    public void Closing_the_active_tab_activates_its_neighbour_and_raises_the_activation()
+    {
+        var welcome = Tabs.OpenSpecialTab("Welcome", "welcome", MddTabType.Welcome);
+        var browser = Tabs.OpenSpecialTab("Database Browser", "databasebrowser", MddTabType.DatabaseBrowser);
+        var sources = Tabs.OpenSpecialTab("Data Sources", "datasources", MddTabType.DataSources);
+        Assert.Same(browser, Tabs.OpenSpecialTab("Database Browser", "databasebrowser", MddTabType.DatabaseBrowser));
+
+        MddTab? activated = null;
+        Tabs.OnTabActivated += t => activated = t;
+        Tabs.CloseTab(browser);
+        Assert.Same(sources, activated);
+        Tabs.CloseTab(sources);
+        Assert.Same(welcome, Tabs.ActiveTab);
+        Tabs.CloseTab(welcome);
+        Assert.Null(Tabs.ActiveTab);
+    }
+
+    /// <summary>A SQLite database in the tenant's Databases folder, a data source made by the dialog, the project pointed at it.</summary>
+    private void ShopDatabaseAsProjectSource()
+    {
+        CreateProject("Shop");
+        Directory.CreateDirectory(State.DatabasesDirectoryPath);
+        var path = Path.Combine(State.DatabasesDirectoryPath, "shop.db");
+        using (var connection = new SqliteConnection($"Data Source={path};Pooling=false"))
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "CREATE TABLE customers (id INTEGER PRIMARY KEY, name TEXT);" +
+                "CREATE TABLE orders (id INTEGER PRIMARY KEY, customer_id INTEGER REFERENCES customers(id), total REAL);" +
+                "INSERT INTO customers VALUES (1, 'Bob'), (2, 'Ada'); INSERT INTO orders VALUES (10, 1, 9.5);";
+            command.ExecuteNonQuery();
+        }
+
+        var dialog = Render<MddCreateDataSourceDialog>(p => p.Add(x => x.IsOpen, true));
+        dialog.Find("input").Input("shop");
+        dialog.FindAll("select")[0].Change("SQLITE");
+        dialog.FindAll("select")[1].Change("shop.db");
+        Click(dialog, "Create");
+
+        var project = State.ActiveProject!;
+        var transformProject = project.GetTransformProject()!;
+        transformProject.DataSourceName = "shop";
+        project.SaveProject(transformProject);
+    }
+
+    [Fact]
+    public void Database_browser_lists_the_tables_and_shows_a_tables_keys()
+    {
+        ShopDatabaseAsProjectSource();
+        Tabs.OpenSpecialTab("Database Browser", "databasebrowser", MddTabType.DatabaseBrowser);
+
+        var browser = Render<MddDatabaseBrowser>();
+        browser.WaitForAssertion(() => Assert.Contains("orders", browser.Markup));
+        Assert.Contains("customers", browser.Markup);
+
+        browser.FindAll("button").Single(b => b.TextContent.Trim() == "orders").Click();
+        browser.WaitForAssertion(() => Assert.Contains("PRIMARY_KEY", browser.Markup));
+        var keyColumn = browser.FindAll("th").ToList().FindIndex(th => th.TextContent == "PRIMARY_KEY");
+        var keys = browser.FindAll("tbody tr").ToDictionary(
+            row => row.Children[browser.FindAll("th").ToList().FindIndex(th => th.TextContent == "COLUMN_NAME")].TextContent,
+            row => row.Children[keyColumn].TextContent);
+        Assert.Equal("True", keys["id"]);
+        Assert.Equal("False", keys["customer_id"]);
+    }
+
+    [Fact]
+    public void A_query_on_the_projects_source_returns_its_rows_and_a_bad_query_its_error()
+    {
+        ShopDatabaseAsProjectSource();
+
+        // The calls the query editor's Run makes.
+        var project = State.ActiveProject!;
+        using var connector = project.GetConnector(project.GetTransformProject())!;
+        var rows = connector.ExecuteToDataTable("SELECT name FROM customers ORDER BY name", 100);
+        Assert.Equal(new object[] { "Ada", "Bob" }, rows.Rows.Cast<DataRow>().Select(r => r[0]));
+
+        var error = Assert.ThrowsAny<Exception>(() => connector.ExecuteToDataTable("SELECT nope FROM customers", 100));
+        Assert.Contains("no such column: nope", error.Message);
+    }
+}
