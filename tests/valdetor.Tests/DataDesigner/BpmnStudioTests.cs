@@ -5,6 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 using valdetor.BpmnStudio.Components.Editor;
 using valdetor.BpmnStudio.Services;
 using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Implementation.Repositories;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Tests.Database;

@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using valdetor.Actions;
 using valdetor.ComponentBus.Extensions;
 using valdetor.DatabaseRepository;
-using valdetor.Engine.Model.Super;
 using valdetor.Gateway.Models;
 using valdetor.Gateway.Models.Datasource;
 using valdetor.Shared.Services;
@@ -62,10 +61,11 @@ public class OptimusAndVariantDnaTests : BunitContext
         Services.AddComponentBus();
         Services.AddScoped<MessageService>();
         Services.AddScoped<SharedComponentData>();
+        Services.AddScoped<IPerformanceTracker, PerformanceTrackerService>();
         JSInterop.Mode = JSRuntimeMode.Loose;
         var log = SmallLogs.ThreeCases();
 
-        var cut = Render<VariantDnaInfo>(p => p.Add(x => x.CaseView, new SuperCaseView(log.CaseTable)));
+        var cut = Render<VariantDnaInfo>(p => p.Add(x => x.CaseView, log.CaseView));
 
         cut.WaitForAssertion(() => Assert.False(cut.Instance.IsLoading));
         var variants = cut.Instance.VariantListItems.OrderByDescending(v => v.CaseCount).ToList();
