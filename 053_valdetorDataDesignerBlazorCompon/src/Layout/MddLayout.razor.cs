@@ -374,7 +374,7 @@ public class MddLayout : LayoutComponentBase, IDisposable
     {
         if (ApplicationState == null) return false;
         var level = await ApplicationState.GetTenantCopilotLevel();
-        return level != valdetor.Studio.CoPilot.TenantCopilotLevel.None;
+        return level != valdetor.Studio.CoPilot.CoPilotSettingsEnum.Level_0;
     }
 
     public void Dispose()

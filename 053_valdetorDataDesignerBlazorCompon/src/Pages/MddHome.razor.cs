@@ -169,7 +169,7 @@ public class MddHome : ComponentBase, IDisposable
 
             // The preview is capped at 100 rows. _queryRowCount therefore tells how many rows were
             // shown, not the full result size.
-            _queryResults = connector.ExecuteToDataTable(query, limit: 100);
+            _queryResults = connector.ExecuteToDataTable(query, maxRows: 100);
             // A null table leaves the row count null, so the "row(s) returned" line is hidden.
             _queryRowCount = _queryResults?.Rows.Count;
 
@@ -249,7 +249,7 @@ public class MddHome : ComponentBase, IDisposable
             // limit: 0 is passed for the full export, unlike the preview's limit of 100. The whole
             // result is held in memory as a DataTable, then as one CSV string, then as a UTF-8
             // byte array and a base64 string, all at once.
-            var dataTable = await Task.Run(() => connector.ExecuteToDataTable(query, limit: 0));
+            var dataTable = await Task.Run(() => connector.ExecuteToDataTable(query, maxRows: 0));
 
             // A table with columns but zero rows counts as an error here, so no header-only CSV is
             // ever downloaded.
@@ -395,7 +395,7 @@ public class MddHome : ComponentBase, IDisposable
             }
 
             // Execute query with limit 0 to get all rows for validation
-            _queryResults = connector.ExecuteToDataTable(query, limit: 0);
+            _queryResults = connector.ExecuteToDataTable(query, maxRows: 0);
             _queryRowCount = _queryResults?.Rows.Count;
 
             // Check for duplicate CaseId values
@@ -566,7 +566,7 @@ public class MddHome : ComponentBase, IDisposable
                     break;
                 case MddTabType.Agent:
                     builder.OpenComponent<MddAgentPanel>(5);
-                    builder.AddComponentParameter(6, "Mode", AgentMode.Etl);
+                    builder.AddComponentParameter(6, "Mode", AgentMode.ETL);
                     builder.AddComponentParameter(7, "Title", "ETL Query Assistant");
                     builder.CloseComponent();
                     break;

@@ -391,8 +391,8 @@ namespace valdetor.BpmnStudio.Components.Editor
                                                 Tab.DiagramId,
                                                 _tenantId,
                                                 currentXml,
-                                                userAddition: null,
-                                                performingUserId: nullableUserId);
+                                                comment: null,
+                                                createdByUserId: nullableUserId);
                 // A revision number of 0 or less is treated as failure. The dirty flag, the tab
                 // revision and the audit trail are then left unchanged.
                 if (newRev > 0)
@@ -452,8 +452,8 @@ namespace valdetor.BpmnStudio.Components.Editor
                         Tab.DiagramId, _tenantId,
                         name: null, description: null,
                         lifecycleState: "InReview",
-                        stateSetBy: nullableUserId,
-                        stateSetAt: DateTime.UtcNow);
+                        modifiedByUserId: nullableUserId,
+                        submittedForReviewAt: DateTime.UtcNow);
                 if (updated)
                 {
                     TabService.UpdateTabMetadata(Tab.TabId, lifecycleState: "InReview");
@@ -526,7 +526,7 @@ namespace valdetor.BpmnStudio.Components.Editor
                 Guid userId = await BpmnSession.GetCurrentUserIdAsync();
                 Guid? nullableUserId = userId == Guid.Empty ? null : userId;
                 bool updated = await DbService.Database.BpmnDiagrams
-                    .UpdateMetadataAsync(Tab.DiagramId, _tenantId, name: newName, stateSetBy: nullableUserId);
+                    .UpdateMetadataAsync(Tab.DiagramId, _tenantId, name: newName, description: null, lifecycleState: null, modifiedByUserId: nullableUserId);
                 if (updated)
                 {
                     _diagramNameOriginal = newName;
@@ -621,7 +621,7 @@ namespace valdetor.BpmnStudio.Components.Editor
                         Tab.DiagramId, _tenantId,
                         name: null, description: null,
                         lifecycleState: targetState,
-                        stateSetBy: nullableUserId);
+                        modifiedByUserId: nullableUserId);
                 if (updated)
                 {
                     TabService.UpdateTabMetadata(Tab.TabId, lifecycleState: targetState);
