@@ -2,9 +2,11 @@ using System.Data;
 using Bunit;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
+using valdetor.DataDesigner.Blazor.Components.Agent;
 using valdetor.DataDesigner.Blazor.Components.Database;
 using valdetor.DataDesigner.Blazor.Components.Dialogs;
 using valdetor.DataDesigner.Blazor.Components.Editors;
+using valdetor.DataDesigner.Blazor.Components.LocalModel;
 using valdetor.DataDesigner.Blazor.Models;
 using valdetor.DataDesigner.Blazor.Services;
 using valdetor.Studio.Types;
@@ -172,5 +174,22 @@ public class DataDesignerTests : BunitContext
 
         var error = Assert.ThrowsAny<Exception>(() => connector.ExecuteToDataTable("SELECT nope FROM customers", 100));
         Assert.Contains("no such column: nope", error.Message);
+    }
+
+    [Fact]
+    public void Local_sql_assistant_says_plainly_that_no_model_is_loaded()
+    {
+        CreateProject("Shop");
+        var panel = Render<MddLocalSqlAssistantPanel>();
+        panel.WaitForAssertion(() => Assert.Contains("Model not loaded", panel.Markup));
+        Assert.Contains("Local model is not loaded.", panel.Markup);
+    }
+
+    [Fact]
+    public void Agent_panel_without_a_licence_reports_that_the_proxy_cannot_be_used()
+    {
+        CreateProject("Shop");
+        var panel = Render<MddAgentPanel>();
+        panel.WaitForAssertion(() => Assert.Contains("No license available for proxy mode.", panel.Markup), TimeSpan.FromSeconds(10));
     }
 }

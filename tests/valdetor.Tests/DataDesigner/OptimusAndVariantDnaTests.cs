@@ -67,10 +67,9 @@ public class OptimusAndVariantDnaTests : BunitContext
 
         var cut = Render<VariantDnaInfo>(p => p.Add(x => x.CaseView, log.CaseView));
 
-        cut.WaitForAssertion(() => Assert.False(cut.Instance.IsLoading));
+        cut.WaitForAssertion(() => Assert.Contains("Reject", cut.Markup));
         var variants = cut.Instance.VariantListItems.OrderByDescending(v => v.CaseCount).ToList();
         Assert.Equal(new[] { 2, 1 }, variants.Select(v => v.CaseCount));
         Assert.Equal(200.0 / 3, variants[0].Percentage, 3);
-        Assert.Contains("Reject", cut.Markup);
     }
 }
