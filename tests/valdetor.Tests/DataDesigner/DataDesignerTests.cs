@@ -2,6 +2,13 @@ using System.Data;
 using Bunit;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.SemanticKernel.ChatCompletion;
+using Stubs.OpenAiCompatible;
+using valdetor.DataDesigner.Common.Database;
+using valdetor.Engine.Llm;
+using valdetor.SemanticKernel.DataDesigner.Agents;
+using valdetor.SemanticKernel.DataDesigner.Configuration;
+using valdetor.SemanticKernel.DataDesigner.Context;
 using valdetor.DataDesigner.Blazor.Components.Agent;
 using valdetor.DataDesigner.Blazor.Components.Database;
 using valdetor.DataDesigner.Blazor.Components.Dialogs;
@@ -191,5 +198,30 @@ public class DataDesignerTests : BunitContext
         CreateProject("Shop");
         var panel = Render<MddAgentPanel>();
         panel.WaitForAssertion(() => Assert.Contains("No license available for proxy mode.", panel.Markup), TimeSpan.FromSeconds(10));
+    }
+
+    [Fact]
+    public async Task Agent_turn_runs_the_models_query_on_the_projects_source_and_answers_with_its_rows()
+    {
+        ShopDatabaseAsProjectSource();
+        using var server = new OpenAiCompatibleServer();
+        var project = State.ActiveProject!;
+        var transformProject = project.GetTransformProject()!;
+
+        // As the agent panel builds its agent from a tenant provider served at a base URL.
+        using var context = new DataDesignerContext();
+        context.Initialize(project.CurrentProjectDirectoryPath, project.GetConnector(transformProject), transformProject.DataSourceName);
+        var config = new DataDesignerKernelConfig { Provider = SemanticKernelProviderType.ValdetorProxy, ModelId = "gpt-4o", ApiKey = "local-key", ProxyBaseUrl = server.BaseUrl };
+        using var agent = new DataDesignerUnifiedAgent(context, config, AgentMode.Database,
+            () => new ValdetorDataDesignerDatabase(State.TenantDatabasePath!)) { AutonomousMode = true };
+
+        var history = new ChatHistory();
+        var result = await agent.InvokeAsync("query=\"SELECT name FROM customers ORDER BY name\"", history, AgentPhase.Planning, null);
+
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal(new[] { "Query.run_query" }, result.ToolCalls);
+        Assert.True(result.Response.Contains("Ada"), result.Response);
+        Assert.True(result.Response.IndexOf("Ada") < result.Response.IndexOf("Bob"));
+        Assert.Equal(2, history.Count);
     }
 }
