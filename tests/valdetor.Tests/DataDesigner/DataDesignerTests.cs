@@ -169,6 +169,16 @@ public class DataDesignerTests : BunitContext
     }
 
     [Fact]
+    public void Schema_report_of_the_project_reads_its_tables_and_foreign_key()
+    {
+        ShopDatabaseAsProjectSource();
+        var dialog = Render<MddSchemaReportDialog>(p => p.Add(x => x.IsOpen, true));
+        Click(dialog, "Generate");
+        dialog.WaitForAssertion(() => Assert.Contains("Report written.", dialog.Markup), TimeSpan.FromSeconds(10));
+        Assert.Contains("Read 2 tables and 1 foreign keys.", dialog.Markup);
+    }
+
+    [Fact]
     public void A_query_on_the_projects_source_returns_its_rows_and_a_bad_query_its_error()
     {
         ShopDatabaseAsProjectSource();
