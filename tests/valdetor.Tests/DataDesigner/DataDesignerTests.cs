@@ -103,6 +103,19 @@ public class DataDesignerTests : BunitContext
     }
 
     [Fact]
+    public void Deleting_the_open_project_closes_it_and_removes_its_folder()
+    {
+        CreateProject("Old");
+        var closed = false;
+        State.OnProjectClosed += () => closed = true;
+        var dialog = Render<MddDeleteProjectDialog>(p => p.Add(x => x.IsOpen, true).Add(x => x.ProjectName, "Old"));
+        Click(dialog, "Delete");
+        Assert.True(closed);
+        Assert.False(State.IsProjectOpen);
+        Assert.Empty(State.GetProjectList());
+    }
+
+    [Fact]
     public void Closing_the_active_tab_activates_its_neighbour_and_raises_the_activation()
     {
         var welcome = Tabs.OpenSpecialTab("Welcome", "welcome", MddTabType.Welcome);
