@@ -6,10 +6,7 @@ namespace valdetor.Studio.Website.Components
     /// <summary>
     /// Renders nothing; Blazor's _Imports holds directives shared by this folder's components.
     /// </summary>
-    public class _Imports : ComponentBase
+    public partial class _Imports
     {
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
-        {
-        }
     }
 }

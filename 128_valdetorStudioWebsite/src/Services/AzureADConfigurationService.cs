@@ -1,4 +1,3 @@
-using valdetor.Studio.Blazor.Options;
 using valdetor.DatabaseRepository.Implementation;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Http;

@@ -1,4 +1,3 @@
-using valdetor.Engine.Project.Data.Tenant;
 
 namespace valdetor.Studio.Website.Services
 {

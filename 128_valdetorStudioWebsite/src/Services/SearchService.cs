@@ -618,7 +618,7 @@ namespace valdetor.Studio.Website.Services
         {
             try
             {
-                var apps = _dbService.Database.MelletraApps.GetTenantApps(tenantId);
+                var apps = _dbService.Database.MindizeApps.GetTenantApps(tenantId);
                 var results = new List<SearchResultItem>();
 
                 foreach (var app in apps)

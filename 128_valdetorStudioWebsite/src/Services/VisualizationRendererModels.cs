@@ -119,29 +119,4 @@ namespace valdetor.Studio.Website.Services
         /// </summary>
         public int PanelCount { get; set; }
     }
-
-    /// <summary>
-    /// Display type for calculator output.
-    /// Determines if the block produces a graphical visualization or just tabular/numeric data.
-    /// </summary>
-    public enum BlockDisplayType
-    {
-        /// <summary>
-        /// Tabular data output with no visual rendering.
-        /// Examples: CalculatorShowCaseData, CalculatorActivityInfo, CalculatorPivotOneRow
-        /// </summary>
-        Grid,
-
-        /// <summary>
-        /// Graphical visualization.
-        /// Examples: CalculatorProcessFollows, CalculatorHistogram, CalculatorTrend
-        /// </summary>
-        Graphical,
-
-        /// <summary>
-        /// Single value metric.
-        /// Examples: CalculatorCaseCount, CalculatorAttributeAverage, CalculatorSingleValue
-        /// </summary>
-        SingleValue
-    }
 }

@@ -113,6 +113,16 @@ public class BlockRepository : RepositoryPermissioned<TblBlock>
 			.ToArray();
 	}
 
+	/// <summary>
+	/// Every block of every notebook of the project's investigations.
+	/// </summary>
+	public TblBlock[] GetBlocksFromProject(Guid projectId)
+	{
+		return Context.TblBlocks
+			.Where(p => p.Notebook.Investigation.ProjectId == projectId)
+			.ToArray();
+	}
+
 	public void Update(TblBlock block)
 	{
 		Context.TblBlocks.Update(block);

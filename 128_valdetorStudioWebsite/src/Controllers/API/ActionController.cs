@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.StaticFiles;
 using valdetor.AutomatedActions;
 using valdetor.AutomatedActions.Models;
 using valdetor.DatabaseRepository;
-using valdetor.DatabaseRepository.Factories;
 using valdetor.DatabaseRepository.Models;
 using valdetor.SuperLogging;
 using valdetor.Studio.Api.Dto.Action;
@@ -461,7 +460,7 @@ namespace valdetor.Studio.Website.Controllers.API
                 return Unauthorized(errorMessage);
 
             // Find the action to verify it exists and belongs to the project
-            var action = _dbService.Database.Actions.Find(actionId, includeDisabled: true);
+            var action = _dbService.Database.Actions.Find(actionId);
 
             if (action == null || action.ProjectId != projectId)
             {

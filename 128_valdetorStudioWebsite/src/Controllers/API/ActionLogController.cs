@@ -73,9 +73,9 @@ namespace valdetor.Studio.Website.Controllers.API
         [FromQuery] int? minDurationMs = null)
     {
       var authorization = AuthenticationHelper.IsAuthorizedToAccessTenant(User, tenantId);
-      if (!authorization.authorized)
+      if (!authorization.IsAuthorized)
       {
-        return Unauthorized(new { Error = authorization.error });
+        return Unauthorized(new { Error = authorization.ErrorMessage });
       }
 
       // Enforce reasonable page size limit
@@ -143,9 +143,9 @@ namespace valdetor.Studio.Website.Controllers.API
         [FromQuery] int? minDurationMs = null)
     {
       var authorization = AuthenticationHelper.IsAuthorizedToAccessTenant(User, tenantId);
-      if (!authorization.authorized)
+      if (!authorization.IsAuthorized)
       {
-        return Unauthorized(new { Error = authorization.error });
+        return Unauthorized(new { Error = authorization.ErrorMessage });
       }
 
       try
@@ -156,16 +156,16 @@ namespace valdetor.Studio.Website.Controllers.API
 
         var result = new ActionLogSummaryReturn
         {
-          TotalCount = summary.totalCount,
-          SuccessCount = summary.successCount,
-          ErrorCount = summary.errorCount,
-          CancelledCount = summary.cancelledCount,
-          TopActivities = summary.topActivities
+          TotalCount = summary.TotalCount,
+          SuccessCount = summary.SuccessCount,
+          ErrorCount = summary.ErrorCount,
+          CancelledCount = summary.CancelledCount,
+          TopActivities = summary.TopActivities
                 .Select(kv => new ActivityCount { ActivityName = kv.Key, Count = kv.Value })
                 .ToList(),
-          CountByEntityType = summary.countByEntityType,
-          CountBySource = summary.countBySource,
-          CountByApplicationLayer = summary.countByApplicationLayer
+          CountByEntityType = summary.EntityTypeBreakdown,
+          CountBySource = summary.SourceBreakdown,
+          CountByApplicationLayer = summary.ApplicationLayerBreakdown
         };
         return Ok(result);
       }
@@ -196,9 +196,9 @@ namespace valdetor.Studio.Website.Controllers.API
         [FromRoute] int actionLogId)
     {
       var authorization = AuthenticationHelper.IsAuthorizedToAccessTenant(User, tenantId);
-      if (!authorization.authorized)
+      if (!authorization.IsAuthorized)
       {
-        return Unauthorized(new { Error = authorization.error });
+        return Unauthorized(new { Error = authorization.ErrorMessage });
       }
 
       try

@@ -79,7 +79,7 @@ public class AppController : PublicApiControllerBase
 
     try
     {
-      TblApp[] apps = _dbService.Database.MelletraApps.GetTenantApps(tenantId);
+      TblApp[] apps = _dbService.Database.MindizeApps.GetTenantApps(tenantId);
       // totalCount is taken before paging, so it counts every app in the tenant, not just the apps
       // on this page.
       int totalCount = apps.Count();
@@ -142,7 +142,7 @@ public class AppController : PublicApiControllerBase
 
     try
     {
-      TblApp? app = await _dbService.Database.MelletraApps.GetAppWithMenuByIdAsync(appId);
+      TblApp? app = await _dbService.Database.MindizeApps.GetAppWithMenuByIdAsync(appId);
       // An app that exists in another tenant gets the same 404 as a missing app, so the response
       // does not show whether the id exists elsewhere.
       if (app is null || app.TenantId != tenantId)
@@ -240,7 +240,7 @@ public class AppController : PublicApiControllerBase
   /// <returns>The app, or null if it does not exist in the tenant.</returns>
   private async Task<TblApp?> GetTenantAppWithMenuAsync(Guid tenantId, Guid appId)
   {
-    TblApp? app = await _dbService.Database.MelletraApps.GetAppWithMenuByIdAsync(appId);
+    TblApp? app = await _dbService.Database.MindizeApps.GetAppWithMenuByIdAsync(appId);
     // Returns null both for a missing app and for an app in a different tenant, so callers treat
     // the two cases the same.
     return app is not null && app.TenantId == tenantId ? app : null;
@@ -251,7 +251,7 @@ public class AppController : PublicApiControllerBase
   /// </summary>
   private bool AppBelongsToTenant(Guid tenantId, Guid appId)
   {
-    var app = _dbService.Database.MelletraApps.GetById(appId);
+    var app = _dbService.Database.MindizeApps.GetById(appId);
     // Uses the plain lookup without categories and items, for callers that only need the tenant
     // check.
     return app != null && app.TenantId == tenantId;
@@ -286,7 +286,7 @@ public class AppController : PublicApiControllerBase
 
       // The tenant comes from the route, not from the request body, so an app is always created in
       // the tenant the caller was authorized for.
-      var app = _dbService.Database.MelletraApps.AddApp(tenantId, request.Name, request.Description, request.Thumbnail);
+      var app = _dbService.Database.MindizeApps.AddApp(tenantId, request.Name, request.Description, request.Thumbnail);
 
       // The Location header points at the GetApp route for the new id.
       return Created($"/api/{tenantId}/app/{app.AppId}", new AppSummaryReturn
@@ -337,7 +337,7 @@ public class AppController : PublicApiControllerBase
 
       // Only the name and description are changed. The thumbnail is managed through the thumbnail
       // endpoints.
-      _dbService.Database.MelletraApps.UpdateApp(appId, request.Name, request.Description);
+      _dbService.Database.MindizeApps.UpdateApp(appId, request.Name, request.Description);
 
       return Ok(new
       {
@@ -379,7 +379,7 @@ public class AppController : PublicApiControllerBase
       }
 
       // What happens to the app's categories, items and settings is up to DeleteAsync.
-      await _dbService.Database.MelletraApps.DeleteAsync(appId);
+      await _dbService.Database.MindizeApps.DeleteAsync(appId);
 
       return Ok(new
       {
@@ -422,7 +422,7 @@ public class AppController : PublicApiControllerBase
       // The result is not checked here, unlike in CreateApp. The category is added whether or not
       // a user id was found in the claims.
       InitWithAuthenticatedUser();
-      var category = await _dbService.Database.MelletraApps.AddAppCategoryAsync(appId, request.Title, request.Description, request.CategoryOrder);
+      var category = await _dbService.Database.MindizeApps.AddAppCategoryAsync(appId, request.Title, request.Description, request.CategoryOrder);
 
       // The Location header is built from the route's tenant and app ids and the new category id.
       return Created($"/api/{tenantId}/app/{appId}/categories/{category.AppItemCategoryId}", new AppCategoryReturn
@@ -471,7 +471,7 @@ public class AppController : PublicApiControllerBase
         return NotFound(new { message = "Category not found", categoryId });
       }
 
-      _dbService.Database.MelletraApps.UpdateAppCategory(categoryId, request.Title, request.Description, request.CategoryOrder);
+      _dbService.Database.MindizeApps.UpdateAppCategory(categoryId, request.Title, request.Description, request.CategoryOrder);
 
       return Ok(new
       {
@@ -517,7 +517,7 @@ public class AppController : PublicApiControllerBase
 
       // includeItems defaults to false when the query string omits it. How the category's items
       // are handled in each case is up to DeleteCategoryAsync.
-      await _dbService.Database.MelletraApps.DeleteCategoryAsync(categoryId, includeItems);
+      await _dbService.Database.MindizeApps.DeleteCategoryAsync(categoryId, includeItems);
 
       return Ok(new
       {
@@ -559,7 +559,7 @@ public class AppController : PublicApiControllerBase
 
       // As with categories, the item is added whether or not a user id was found.
       InitWithAuthenticatedUser();
-      var item = await _dbService.Database.MelletraApps.AddAppItemAsync(appId, request.AppItemCategoryId, request.Title, request.Description, request.EntityId, request.EntityType, request.ItemOrder);
+      var item = await _dbService.Database.MindizeApps.AddAppItemAsync(appId, request.AppItemCategoryId, request.Title, request.Description, request.EntityId, request.EntityType, request.ItemOrder);
 
       return Created($"/api/{tenantId}/app/{appId}/items/{item.AppItemId}", new AppItemReturn
       {
@@ -610,7 +610,7 @@ public class AppController : PublicApiControllerBase
 
       // The category id comes from the request body and is passed through unchanged. It is not
       // checked against this app's categories.
-      _dbService.Database.MelletraApps.UpdateAppItem(itemId, request.AppItemCategoryId, request.Title, request.Description, request.ItemOrder);
+      _dbService.Database.MindizeApps.UpdateAppItem(itemId, request.AppItemCategoryId, request.Title, request.Description, request.ItemOrder);
 
       return Ok(new
       {
@@ -652,7 +652,7 @@ public class AppController : PublicApiControllerBase
         return NotFound(new { message = "Item not found", itemId });
       }
 
-      await _dbService.Database.MelletraApps.DeleteAppItemAsync(itemId);
+      await _dbService.Database.MindizeApps.DeleteAppItemAsync(itemId);
 
       return Ok(new
       {
@@ -686,7 +686,7 @@ public class AppController : PublicApiControllerBase
 
     try
     {
-      var app = _dbService.Database.MelletraApps.GetById(appId);
+      var app = _dbService.Database.MindizeApps.GetById(appId);
       if (app == null || app.TenantId != tenantId)
       {
         return NotFound(new { message = "App not found", appId });
@@ -782,7 +782,7 @@ public class AppController : PublicApiControllerBase
       string thumbnail = string.IsNullOrEmpty(mimeType) ? $"data:image/png;base64,{thumbnailData}" : $"{mimeType}{thumbnailData}";
 
       // Check if app exists
-      var app = _dbService.Database.MelletraApps.GetById(appId);
+      var app = _dbService.Database.MindizeApps.GetById(appId);
       // The app lookup runs after the input checks. A malformed or oversized image returns 400
       // even when the app does not exist or belongs to another tenant.
       if (app == null || app.TenantId != tenantId)
@@ -790,7 +790,7 @@ public class AppController : PublicApiControllerBase
         return NotFound(new { message = "App not found", appId });
       }
 
-      await _dbService.Database.MelletraApps.UpdateThumbnail(appId, thumbnail);
+      await _dbService.Database.MindizeApps.UpdateThumbnail(appId, thumbnail);
 
       return Ok(new { message = "Thumbnail updated successfully.", appId });
     }
@@ -818,7 +818,7 @@ public class AppController : PublicApiControllerBase
 
     try
     {
-      var app = _dbService.Database.MelletraApps.GetById(appId);
+      var app = _dbService.Database.MindizeApps.GetById(appId);
       if (app == null || app.TenantId != tenantId)
       {
         return NotFound(new { message = "App not found", appId });
@@ -826,7 +826,7 @@ public class AppController : PublicApiControllerBase
 
       // Passing null clears the stored thumbnail. Afterwards GetThumbnail reports hasThumbnail as
       // false.
-      await _dbService.Database.MelletraApps.UpdateThumbnail(appId, null);
+      await _dbService.Database.MindizeApps.UpdateThumbnail(appId, null);
 
       return Ok(new { message = "Thumbnail removed successfully.", appId });
     }

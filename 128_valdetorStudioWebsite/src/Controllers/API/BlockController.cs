@@ -94,9 +94,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             // This is reached only after the tenant and project check succeeds, so the echoed
@@ -120,9 +120,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -205,9 +205,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -331,9 +331,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -401,9 +401,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -494,9 +494,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -572,9 +572,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -631,9 +631,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -688,9 +688,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -801,9 +801,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -867,9 +867,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -933,9 +933,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -999,9 +999,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -1098,9 +1098,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try
@@ -1140,9 +1140,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Check API key authorization
             var authCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authCheck.isAuthorized)
+            if (!authCheck.IsAuthorized)
             {
-                return Unauthorized(authCheck.reason);
+                return Unauthorized(authCheck.ErrorMessage);
             }
 
             try

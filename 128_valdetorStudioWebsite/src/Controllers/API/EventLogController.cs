@@ -60,9 +60,9 @@ namespace valdetor.Studio.Website.Controllers.API
             var accessCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, this.User, tenantId, projectId);
             // Each action runs this check before the try block, so an access failure returns 401
             // with the helper's message and never reaches data loading.
-            if (accessCheck.authorized == false)
+            if (accessCheck.IsAuthorized == false)
             {
-                return Unauthorized(accessCheck.errorMessage);
+                return Unauthorized(accessCheck.ErrorMessage);
             }
 
             try
@@ -83,7 +83,7 @@ namespace valdetor.Studio.Website.Controllers.API
                     CaseCount = caseView.Rows.Count,
                     EventCount = (int)caseView.GetEventCount(),
                     ActivityCount = caseView.GetAllActivities().Length,
-                    VariantCount = caseView.GetVariantGroups()?.Length ?? 0,
+                    VariantCount = caseView.GetVariantGroups(true)?.Length ?? 0,
                     CaseDurationMean = FormatTimeSpan(caseView.GetCaseDurationMean()),
                     CaseDurationStdev = FormatTimeSpan(caseView.GetCaseDurationStdev()),
                     CaseDurationMax = FormatTimeSpan(caseView.GetCaseDurationMax()),
@@ -125,9 +125,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Security check
             var accessCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, this.User, tenantId, projectId);
-            if (accessCheck.authorized == false)
+            if (accessCheck.IsAuthorized == false)
             {
-                return Unauthorized(accessCheck.errorMessage);
+                return Unauthorized(accessCheck.ErrorMessage);
             }
 
             try
@@ -194,9 +194,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Security check
             var accessCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, this.User, tenantId, projectId);
-            if (accessCheck.authorized == false)
+            if (accessCheck.IsAuthorized == false)
             {
-                return Unauthorized(accessCheck.errorMessage);
+                return Unauthorized(accessCheck.ErrorMessage);
             }
 
             try
@@ -280,9 +280,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Security check
             var accessCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, this.User, tenantId, projectId);
-            if (accessCheck.authorized == false)
+            if (accessCheck.IsAuthorized == false)
             {
-                return Unauthorized(accessCheck.errorMessage);
+                return Unauthorized(accessCheck.ErrorMessage);
             }
 
             try
@@ -385,9 +385,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Security check
             var accessCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, this.User, tenantId, projectId);
-            if (accessCheck.authorized == false)
+            if (accessCheck.IsAuthorized == false)
             {
-                return Unauthorized(accessCheck.errorMessage);
+                return Unauthorized(accessCheck.ErrorMessage);
             }
 
             try
@@ -476,9 +476,9 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             // Security check
             var accessCheck = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, this.User, tenantId, projectId);
-            if (accessCheck.authorized == false)
+            if (accessCheck.IsAuthorized == false)
             {
-                return Unauthorized(accessCheck.errorMessage);
+                return Unauthorized(accessCheck.ErrorMessage);
             }
 
             try
@@ -511,7 +511,7 @@ namespace valdetor.Studio.Website.Controllers.API
                 // Get follow pairs (edges between activities)
                 var followPairs = matrix.GetFollowPairs(
                     allowSelfLoops: true,
-                    minEdgeCount: Math.Max(1, minCount));
+                    minCount: Math.Max(1, minCount));
 
                 // If no follow pairs are returned, the result is an empty edge list with
                 // TotalEdges set to 0, not an error.
@@ -557,7 +557,7 @@ namespace valdetor.Studio.Website.Controllers.API
         private async Task<(SuperCaseView? caseView, SuperLog? log, ActionResult? errorResult)> GetCaseViewAsync(Guid projectId)
         {
             // Load project
-            var project = await ValdetorCache.LoadProjectForApi(projectId, this.User, loadInvestigations: false);
+            var project = await ValdetorCache.LoadProjectForApi(projectId, this.User);
             if (project == null)
             {
                 return (null, null, NotFound("Project not found or not accessible"));

@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Mvc;
 using valdetor.DatabaseRepository;
 using valdetor.Engine.Blocks;
 using valdetor.Studio.Api.Controllers;
-using valdetor.Studio.Api.Directors;
+using valdetor.Studio.Api.Dto.Notebook;
 using valdetor.Studio.Api.Dto.Execution;
 using valdetor.Studio.Api.Helpers;
 using valdetor.SuperLogging;
@@ -55,9 +55,9 @@ namespace valdetor.Studio.Website.Controllers.API
             // The authorization check runs before any project lookup, so a caller without access
             // gets 401 whether or not the project exists.
             var authorization = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authorization.result)
+            if (!authorization.IsAuthorized)
             {
-                return Unauthorized(authorization.reason);
+                return Unauthorized(authorization.ErrorMessage);
             }
             return Ok($"Ping Successful (tenant id: {tenantId})");
         }
@@ -76,15 +76,15 @@ namespace valdetor.Studio.Website.Controllers.API
             // This must stay ahead of the cache load so unauthorized callers never trigger project
             // loading or queuing.
             var authorization = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authorization.result)
+            if (!authorization.IsAuthorized)
             {
-                return Unauthorized(authorization.reason);
+                return Unauthorized(authorization.ErrorMessage);
             }
 
             try
             {
                 // Load the project from cache
-                var project = await TenantCache.ValdetorCache.LoadProjectForApi(projectId, User, forceRefresh: false);
+                var project = await TenantCache.ValdetorCache.LoadProjectForApi(projectId, User);
 
                 if (project == null)
                 {
@@ -198,9 +198,9 @@ namespace valdetor.Studio.Website.Controllers.API
             // Authorized callers always get 501 here, whatever executionId they send. The
             // ExecutionId returned by ExecuteNotebook cannot be looked up.
             var authorization = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-            if (!authorization.result)
+            if (!authorization.IsAuthorized)
             {
-                return Unauthorized(authorization.reason);
+                return Unauthorized(authorization.ErrorMessage);
             }
 
             // Note: The current database schema doesn't have an Execution table
@@ -229,9 +229,9 @@ namespace valdetor.Studio.Website.Controllers.API
             [FromRoute] string notebookId)
         {
             var authorization = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, Guid.Parse(tenantId), Guid.Parse(projectId));
-            if (!authorization.result)
+            if (!authorization.IsAuthorized)
             {
-                return Unauthorized(authorization.reason);
+                return Unauthorized(authorization.ErrorMessage);
             }
 
             try

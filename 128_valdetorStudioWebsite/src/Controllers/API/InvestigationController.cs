@@ -65,9 +65,9 @@ public class InvestigationController : PublicApiControllerBase
         // Each action checks tenant and project access itself before doing anything else. A
         // failure returns 401 with the helper's message.
         var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-        if (!authResult.success)
+        if (!authResult.IsAuthorized)
         {
-            return Unauthorized(authResult.errorMessage);
+            return Unauthorized(authResult.ErrorMessage);
         }
 
         return Ok($"Ping Successful (tenant id: {tenantId})");
@@ -89,9 +89,9 @@ public class InvestigationController : PublicApiControllerBase
         [FromQuery] int pageSize = 50)
     {
         var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-        if (!authResult.success)
+        if (!authResult.IsAuthorized)
         {
-            return Unauthorized(authResult.errorMessage);
+            return Unauthorized(authResult.ErrorMessage);
         }
 
         try
@@ -197,9 +197,9 @@ public class InvestigationController : PublicApiControllerBase
         [FromRoute] Guid investigationId)
     {
         var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-        if (!authResult.success)
+        if (!authResult.IsAuthorized)
         {
-            return Unauthorized(authResult.errorMessage);
+            return Unauthorized(authResult.ErrorMessage);
         }
 
         try
@@ -252,9 +252,9 @@ public class InvestigationController : PublicApiControllerBase
         [FromBody] CreateInvestigationRequest request)
     {
         var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-        if (!authResult.success)
+        if (!authResult.IsAuthorized)
         {
-            return Unauthorized(authResult.errorMessage);
+            return Unauthorized(authResult.ErrorMessage);
         }
 
         try
@@ -280,7 +280,7 @@ public class InvestigationController : PublicApiControllerBase
                 request.DatasetId,
                 folderId: null, // API doesn't support folder placement
                 request.IsUsedForOperationCenter,
-                createdBy: createdBy);
+                userId: createdBy);
 
             if (!result.Success)
             {
@@ -337,9 +337,9 @@ public class InvestigationController : PublicApiControllerBase
         [FromBody] UpdateInvestigationRequest request)
     {
         var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-        if (!authResult.success)
+        if (!authResult.IsAuthorized)
         {
-            return Unauthorized(authResult.errorMessage);
+            return Unauthorized(authResult.ErrorMessage);
         }
 
         try
@@ -443,9 +443,9 @@ public class InvestigationController : PublicApiControllerBase
         [FromRoute] Guid investigationId)
     {
         var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-        if (!authResult.success)
+        if (!authResult.IsAuthorized)
         {
-            return Unauthorized(authResult.errorMessage);
+            return Unauthorized(authResult.ErrorMessage);
         }
 
         try
@@ -497,9 +497,9 @@ public class InvestigationController : PublicApiControllerBase
         [FromRoute] Guid investigationId)
     {
         var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-        if (!authResult.success)
+        if (!authResult.IsAuthorized)
         {
-            return Unauthorized(authResult.errorMessage);
+            return Unauthorized(authResult.ErrorMessage);
         }
 
         try
@@ -510,7 +510,7 @@ public class InvestigationController : PublicApiControllerBase
             // does the endpoint answer 404.
             if (project == null)
             {
-                project = await ValdetorCache.LoadProjectForApi(projectId, User, forceReload: false);
+                project = await ValdetorCache.LoadProjectForApi(projectId, User);
             }
 
             if (project == null)
@@ -620,9 +620,9 @@ public class InvestigationController : PublicApiControllerBase
         [FromRoute] Guid investigationId)
     {
         var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-        if (!authResult.success)
+        if (!authResult.IsAuthorized)
         {
-            return Unauthorized(authResult.errorMessage);
+            return Unauthorized(authResult.ErrorMessage);
         }
 
         try

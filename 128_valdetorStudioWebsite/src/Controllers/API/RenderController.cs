@@ -56,9 +56,9 @@ public class RenderController : PublicApiControllerBase
             tenantId,
             projectId);
 
-        if (!authCheck.isAuthorized)
+        if (!authCheck.IsAuthorized)
         {
-            return Unauthorized(authCheck.reason);
+            return Unauthorized(authCheck.ErrorMessage);
         }
 
         try
@@ -216,9 +216,9 @@ public class RenderController : PublicApiControllerBase
             tenantId,
             projectId);
 
-        if (!authCheck.isAuthorized)
+        if (!authCheck.IsAuthorized)
         {
-            return Unauthorized(authCheck.reason);
+            return Unauthorized(authCheck.ErrorMessage);
         }
 
         try
@@ -328,9 +328,9 @@ public class RenderController : PublicApiControllerBase
             tenantId,
             projectId);
 
-        if (!authCheck.isAuthorized)
+        if (!authCheck.IsAuthorized)
         {
-            return Unauthorized(authCheck.reason);
+            return Unauthorized(authCheck.ErrorMessage);
         }
 
         try
@@ -440,9 +440,9 @@ public class RenderController : PublicApiControllerBase
             tenantId,
             projectId);
 
-        if (!authCheck.isAuthorized)
+        if (!authCheck.IsAuthorized)
         {
-            return Unauthorized(authCheck.reason);
+            return Unauthorized(authCheck.ErrorMessage);
         }
 
         return Ok(new

@@ -5,7 +5,6 @@ using Microsoft.Extensions.Localization;
 
 namespace valdetor.Studio.Website.Components.Account.Pages
 {
-    [Layout(typeof(AccountLayout))]
     [Route("/Account/Signout")]
     public partial class SignOutPage
     {

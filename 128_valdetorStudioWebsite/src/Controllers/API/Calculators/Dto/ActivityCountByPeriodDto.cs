@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
-using valdetor.Engine.Automation;
 using valdetor.Engine.SuperMath;
 
 namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
-using valdetor.Engine.Automation;
 using valdetor.Engine.FilterAndCalculator.Calculator.BPMN;
 
 namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using Microsoft.AspNetCore.Http;
-using valdetor.Engine.Automation;
 
 namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;
 

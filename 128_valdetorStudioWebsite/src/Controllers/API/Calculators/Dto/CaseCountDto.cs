@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using valdetor.Engine.Automation;
 
 namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;
 

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using valdetor.Engine.FilterAndCalculator.Calculator.Basic;
 
 namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;
 
