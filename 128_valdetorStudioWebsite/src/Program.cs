@@ -663,12 +663,12 @@ namespace valdetor.Studio.Website
 									{
 										var roleName = user.RoleId switch
 										{
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.User => "USER",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.Analyst => "ANALYST",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.SysAdmin => "ITADMIN",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.Admin => "ADMINISTRATOR",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.TenantAdmin => "TENANTADMIN",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.CommunityEdition => "DEVELOPER",
+											valdetor.Roles.ValdetorRole.UserRoleId => "USER",
+											valdetor.Roles.ValdetorRole.AnalystRoleId => "ANALYST",
+											valdetor.Roles.ValdetorRole.ITAdminRoleId => "ITADMIN",
+											valdetor.Roles.ValdetorRole.AdministratorRoleId => "ADMINISTRATOR",
+											valdetor.Roles.ValdetorRole.TenantAdminId => "TENANTADMIN",
+											valdetor.Roles.ValdetorRole.DeveloperId => "DEVELOPER",
 											_ => "USER"
 										};
 										identity.AddClaim(new System.Security.Claims.Claim(System.Security.Claims.ClaimTypes.Role, roleName));
