@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 namespace valdetor.Studio.Api.Dto.Dataset
 {
     /// <summary>
-    /// Changes to a dataset's name, description and column mapping (case id, activity, time, resource); a field left unset keeps its value.
+    /// Changes to a dataset's name, description, column mapping (case id, activity, time, resource, begin time, expected order) and sorting options; a field left unset keeps its value.
     /// </summary>
     public record UpdateDatasetMetadataRequest
     {
@@ -24,5 +24,17 @@ namespace valdetor.Studio.Api.Dto.Dataset
 
         [JsonPropertyName("resourceColumnName")]
         public string? ResourceColumnName { get; set; }
+
+        [JsonPropertyName("beginTimeColumnName")]
+        public string? BeginTimeColumnName { get; set; }
+
+        [JsonPropertyName("expectedOrderColumnName")]
+        public string? ExpectedOrderColumnName { get; set; }
+
+        [JsonPropertyName("useDateOnlySorting")]
+        public bool? UseDateOnlySorting { get; set; }
+
+        [JsonPropertyName("useOnlyEventColumns")]
+        public bool? UseOnlyEventColumns { get; set; }
     }
 }

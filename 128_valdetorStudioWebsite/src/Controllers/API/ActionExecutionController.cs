@@ -55,9 +55,9 @@ namespace valdetor.Studio.Website.Controllers.API
     public ActionResult<string> Ping([FromRoute] Guid tenantId, [FromRoute] Guid projectId)
     {
       var authorization = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-      if (!authorization.authorized)
+      if (!authorization.IsAuthorized)
       {
-        return Unauthorized(authorization.error);
+        return Unauthorized(authorization.ErrorMessage);
       }
 
       return Ok($"Ping Successful (tenant id: {tenantId})");
@@ -75,9 +75,9 @@ namespace valdetor.Studio.Website.Controllers.API
     public ActionResult<ActionExecutionsReturn> GetActionExecutions([FromRoute] Guid tenantId, [FromRoute] Guid projectId, [FromRoute] Guid actionId)
     {
       var authorization = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-      if (!authorization.authorized)
+      if (!authorization.IsAuthorized)
       {
-        return Unauthorized(authorization.error);
+        return Unauthorized(authorization.ErrorMessage);
       }
 
       var actions = new List<ActionExecutionItem>();
@@ -117,9 +117,9 @@ namespace valdetor.Studio.Website.Controllers.API
     public ActionResult<ActionExecutionItem> GetLastActionExecution([FromRoute] Guid tenantId, [FromRoute] Guid projectId, [FromRoute] Guid actionId)
     {
       var authorization = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-      if (!authorization.authorized)
+      if (!authorization.IsAuthorized)
       {
-        return Unauthorized(authorization.error);
+        return Unauthorized(authorization.ErrorMessage);
       }
 
       var result = _dbService.Database.ActionExecutionQueues.GetLastByAction(actionId);
@@ -159,9 +159,9 @@ namespace valdetor.Studio.Website.Controllers.API
     public ActionResult<ActionExecutionItem> GetActionExecution([FromRoute] Guid tenantId, [FromRoute] Guid projectId, [FromRoute] Guid executionId)
     {
       var authorization = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-      if (!authorization.authorized)
+      if (!authorization.IsAuthorized)
       {
-        return Unauthorized(authorization.error);
+        return Unauthorized(authorization.ErrorMessage);
       }
 
       var execution = _dbService.Database.ActionExecutionQueues.GetByExecutionId(executionId);
@@ -202,9 +202,9 @@ namespace valdetor.Studio.Website.Controllers.API
     public IActionResult DownloadPackage([FromRoute] Guid tenantId, [FromRoute] Guid projectId, [FromRoute] Guid executionId)
     {
       var authorization = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-      if (!authorization.authorized)
+      if (!authorization.IsAuthorized)
       {
-        return Unauthorized(authorization.error);
+        return Unauthorized(authorization.ErrorMessage);
       }
 
       // Get tenant info

@@ -571,7 +571,7 @@ namespace valdetor.Studio.Website.Controllers.API
                     projectId,
                     name,
                     description,
-                    dashboardOrder: null,
+                    order: null,
                     isOperationCenter: false,
                     createdBy: userId,
                     dashboardType: 2, // AI Dashboard
@@ -702,7 +702,7 @@ namespace valdetor.Studio.Website.Controllers.API
                     dashboardId,
                     name: null,
                     description: null,
-                    dashboardOrder: null,
+                    order: null,
                     isOperationCenter: null,
                     modifiedBy: userId,
                     dashboardPackage: zipBytes);

@@ -65,8 +65,8 @@ namespace valdetor.Studio.Website.Controllers.API
 			// This ping checks authorization for the tenant and project, so it also shows whether
 			// the caller's credentials work for that area.
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			return Ok($"Ping Successful (tenant id: {tenantId})");
 		}
@@ -81,8 +81,8 @@ namespace valdetor.Studio.Website.Controllers.API
 		public ActionResult<GetDatasetsReturn> GetDatasets([FromRoute] Guid tenantId, [FromRoute] Guid projectId)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			// ToArray runs the query once, before the loop builds the response items.
 			var datasets = _datasetService.GetAllDatasetsByProjectId(projectId).ToArray();
@@ -172,8 +172,8 @@ namespace valdetor.Studio.Website.Controllers.API
             )
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			if (file == null || file.Length == 0)
 				return BadRequest("File is not selected");
@@ -259,8 +259,8 @@ namespace valdetor.Studio.Website.Controllers.API
 			)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			if (file == null || file.Length == 0)
 				return BadRequest("File is not selected");
@@ -328,8 +328,8 @@ namespace valdetor.Studio.Website.Controllers.API
 		)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			if (file == null || file.Length == 0)
 				return BadRequest("File is not selected");
@@ -402,8 +402,8 @@ namespace valdetor.Studio.Website.Controllers.API
 		)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			if (file == null || file.Length == 0)
 				return BadRequest("File is not selected");
@@ -470,8 +470,8 @@ namespace valdetor.Studio.Website.Controllers.API
 		)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			if (file == null || file.Length == 0)
 				return BadRequest("File is not selected");
@@ -530,8 +530,8 @@ namespace valdetor.Studio.Website.Controllers.API
 		)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			if (file == null || file.Length == 0)
 				return BadRequest("File is not selected");
@@ -628,8 +628,8 @@ namespace valdetor.Studio.Website.Controllers.API
 			[FromRoute] Guid datasetId)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			try
 			{
@@ -685,8 +685,8 @@ namespace valdetor.Studio.Website.Controllers.API
 			CancellationToken cancellationToken = default)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			try
 			{
@@ -759,8 +759,8 @@ namespace valdetor.Studio.Website.Controllers.API
 			CancellationToken cancellationToken = default)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			try
 			{
@@ -832,8 +832,8 @@ namespace valdetor.Studio.Website.Controllers.API
 			CancellationToken cancellationToken = default)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			// The path is declared outside the try so the finally block can delete the file
 			// whatever the outcome. Early returns before the path is assigned leave it null, and
@@ -932,8 +932,8 @@ namespace valdetor.Studio.Website.Controllers.API
 			[FromBody] UpdateDatasetMetadataRequest request)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			// Model binding errors, including an unreadable body, return 400 before any lookup.
 			if (!ModelState.IsValid)
@@ -1038,8 +1038,8 @@ namespace valdetor.Studio.Website.Controllers.API
 			[FromRoute] Guid datasetId)
 		{
 			var authResult = AuthenticationHelper.IsAuthorizedToAccessTheArea(_dbService, User, tenantId, projectId);
-			if (!authResult.isAuthorized)
-				return Unauthorized(authResult.errorMessage);
+			if (!authResult.IsAuthorized)
+				return Unauthorized(authResult.ErrorMessage);
 
 			try
 			{

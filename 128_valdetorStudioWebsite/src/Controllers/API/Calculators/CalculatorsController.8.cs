@@ -6,7 +6,6 @@ using valdetor.Engine.FilterAndCalculator.Calculator.AccountsPayable;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
 using valdetor.Engine.FilterAndCalculator.Calculator.BPMN;
 using valdetor.Studio.Api.Controllers;
-using valdetor.Studio.Website.Controllers.API.Common;
 using valdetor.Studio.Website.Controllers.API.Calculators.Dto;
 using valdetor.Studio.Website.Controllers.API.Calculators.Mapping;
 
