@@ -10,8 +10,6 @@ using valdetor.Blazor.Configuration.IdentityModels;
 using valdetor.BlockViews.Visualization.Export;
 using valdetor.BpmnStudio.Resources;
 using valdetor.BpmnStudio.Services;
-using valdetor.Bridge.OperatorSchemas;
-using valdetor.Bridge.OptimusConnection;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.DatabaseUpgrade;
 using valdetor.DatabaseRepository.Implementation;
@@ -25,14 +23,9 @@ using valdetor.Engine.FilterAndCalculator.Filter.Variant;
 using valdetor.Gateway.Models;
 using valdetor.Helpers;
 using valdetor.Installer;
-using valdetor.Studio.CoPilot.Models;
 using valdetor.Studio.CoPilot.Services;
 using valdetor.Studio.Dashboard.Panels;
-using valdetor.Studio.Dashboard.Panels.AutomatedActionButton;
-using valdetor.Studio.Dashboard.Panels.Button;
 using valdetor.Studio.Dashboard.Panels.Calculator;
-using valdetor.Studio.Dashboard.Panels.Container2;
-using valdetor.Studio.Dashboard.Panels.Narration;
 using valdetor.Studio.Dashboard.Panels.SingleValue;
 using valdetor.Studio.Helpers;
 using valdetor.Studio.Optimus;
@@ -57,7 +50,6 @@ using valdetor.Studio.Types;
 using valdetor.Studio.Website.Bot;
 using valdetor.Studio.Website.Components;
 using valdetor.Studio.Website.Helpers;
-using valdetor.Studio.Website.Helpers.CustomControl;
 using valdetor.Studio.Website.Middleware;
 using valdetor.Studio.Website.Services;
 using Microsoft.AspNetCore.Authentication.Cookies;
@@ -83,12 +75,9 @@ using Microsoft.Extensions.Options;
 using Microsoft.Identity.Web;
 using Swashbuckle.AspNetCore.Swagger;
 using System.Diagnostics.CodeAnalysis;
-using valdetor.Studio.Website.Services.UserSettings;
 using valdetor.Studio.Api.Swagger;
-using valdetor.Studio.Api.Auth;
 using valdetor.Studio.Api.Handlers;
 using Microsoft.AspNetCore.Authentication;
-using valdetor.DatabaseRepository.Models.Base;
 using Microsoft.Data.Sqlite;
 using valdetor.SecretsVault;
 using valdetor.Studio.CoPilot;
@@ -674,12 +663,12 @@ namespace valdetor.Studio.Website
 									{
 										var roleName = user.RoleId switch
 										{
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.User => "USER",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.Analyst => "ANALYST",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.SysAdmin => "ITADMIN",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.Admin => "ADMINISTRATOR",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.TenantAdmin => "TENANTADMIN",
-											(int)valdetor.Studio.Types.UserRoles.RoleIds.CommunityEdition => "DEVELOPER",
+											valdetor.Roles.ValdetorRole.UserRoleId => "USER",
+											valdetor.Roles.ValdetorRole.AnalystRoleId => "ANALYST",
+											valdetor.Roles.ValdetorRole.ITAdminRoleId => "ITADMIN",
+											valdetor.Roles.ValdetorRole.AdministratorRoleId => "ADMINISTRATOR",
+											valdetor.Roles.ValdetorRole.TenantAdminId => "TENANTADMIN",
+											valdetor.Roles.ValdetorRole.DeveloperId => "DEVELOPER",
 											_ => "USER"
 										};
 										identity.AddClaim(new System.Security.Claims.Claim(System.Security.Claims.ClaimTypes.Role, roleName));
