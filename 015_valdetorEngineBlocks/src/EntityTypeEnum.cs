@@ -80,5 +80,10 @@ namespace valdetor.Engine.Blocks
         /// A valdetor Recommendation.
         /// </summary>
         Recommendation = 14,
+
+        /// <summary>
+        /// A finding a recommendation links to (entity links name it by this member name).
+        /// </summary>
+        Finding = 15,
     }
 }

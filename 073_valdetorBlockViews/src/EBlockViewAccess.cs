@@ -13,6 +13,15 @@ namespace valdetor.BlockViews
         Administrator = (int)EBlockUserRoles.Administrator,
         ITAdmin = Administrator | (int)EBlockUserRoles.ITAdmin,
         Analyst = ITAdmin | (int)EBlockUserRoles.Analyst,
-        User = Analyst | (int)EBlockUserRoles.User
+        User = Analyst | (int)EBlockUserRoles.User,
+        /// <summary>
+        /// Open to every role, the same value as All.
+        /// </summary>
+        Public = All,
+        /// <summary>
+        /// Holds no role flag, so a lookup for a role never lists it; only a lookup without a role
+        /// (ValdetorViewFactory's default branch) does.
+        /// </summary>
+        AvailableToValdetorUserOnly = 0
     }
 }

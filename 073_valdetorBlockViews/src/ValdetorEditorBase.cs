@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
+using valdetor.Shared.Services;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Model.Super;
 
@@ -10,8 +12,12 @@ namespace valdetor.BlockViews
     /// The base of a block's editor component: what each editor supplies (its settings as
     /// parameters, validation, defaults for a case view, a generated title, telling its parent).
     /// </summary>
-    public abstract class ValdetorEditorBase : ComponentBase
+    public abstract partial class ValdetorEditorBase : ComponentBase
     {
+        [Inject] protected MessageService MessageService { get; set; }
+
+        public List<string> ValidationErrorMessages { get; set; } = new List<string>();
+
         public abstract Dictionary<string, object>? GetParameters(BaseBlock? block);
 
         protected abstract void NotifyParent(bool success);

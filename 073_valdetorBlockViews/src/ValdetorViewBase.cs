@@ -1,6 +1,8 @@
 using System;
 using Microsoft.AspNetCore.Components;
 using valdetor.AMCharts.Components;
+using valdetor.ComponentBus;
+using valdetor.Shared.Services;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.Selectors;
 
@@ -52,5 +54,20 @@ namespace valdetor.BlockViews
         /// Whether the view starts collapsed; views that show only a summary override it.
         /// </summary>
         public virtual bool IsCollapsed => false;
+
+        [Inject] protected ISessionBus SessionBus { get; set; }
+
+        [Inject] protected MessageService MessageService { get; set; }
+
+        /// <summary>
+        /// Reports a failure of the view as an error message instead of letting it escape the
+        /// render.
+        /// </summary>
+        protected void RaiseException(Exception exception) => MessageService?.ShowError(exception);
+
+        /// <summary>
+        /// As RaiseException, naming the method that failed in the message.
+        /// </summary>
+        protected void RaiseException(Exception exception, string file, string method) => MessageService?.ShowError($"{method}: {exception?.Message}", exception);
     }
 }

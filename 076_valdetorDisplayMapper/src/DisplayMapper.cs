@@ -20,88 +20,94 @@ namespace valdetor.DisplayMapper
             // through to the next.
             switch (displayFormat) 
             {
-                // The text formats map one-to-one by name; the conversion is by member name, not
-                // by the underlying enum value.
-                case DisplayFormatEnum.String:
-                    return DisplayFormat.String;
+                // The formats both enums declare map one-to-one by name; the conversion is by
+                // member name, not by the underlying enum value.
+                case DisplayFormatEnum.Text:
+                    return DisplayFormat.Text;
 
-                case DisplayFormatEnum.MultilineString:
-                    return DisplayFormat.MultilineString;
+                case DisplayFormatEnum.UpperCase:
+                    return DisplayFormat.UpperCase;
 
-                case DisplayFormatEnum.Password:
-                    return DisplayFormat.Password;
+                case DisplayFormatEnum.LowerCase:
+                    return DisplayFormat.LowerCase;
 
-                case DisplayFormatEnum.Integer:
-                    return DisplayFormat.Integer;
+                case DisplayFormatEnum.Number:
+                    return DisplayFormat.Number;
 
-                case DisplayFormatEnum.Double:
-                    return DisplayFormat.Double;
+                case DisplayFormatEnum.Number1:
+                    return DisplayFormat.Number1;
+
+                case DisplayFormatEnum.Number2:
+                    return DisplayFormat.Number2;
+
+                case DisplayFormatEnum.Number3:
+                    return DisplayFormat.Number3;
+
+                case DisplayFormatEnum.Number4:
+                    return DisplayFormat.Number4;
+
+                case DisplayFormatEnum.Number5:
+                    return DisplayFormat.Number5;
 
                 case DisplayFormatEnum.Currency:
                     return DisplayFormat.Currency;
 
-                case DisplayFormatEnum.Percent:
-                    return DisplayFormat.Percent;
+                case DisplayFormatEnum.CurrencyNoSymbol:
+                    return DisplayFormat.CurrencyNoSymbol;
 
-                case DisplayFormatEnum.IntegerSlider:
-                    return DisplayFormat.IntegerSlider;
+                case DisplayFormatEnum.CurrencyBaseSymbol:
+                    return DisplayFormat.CurrencyBaseSymbol;
 
-                case DisplayFormatEnum.PercentSlider:
-                    return DisplayFormat.PercentSlider;
+                case DisplayFormatEnum.ShortDate:
+                    return DisplayFormat.ShortDate;
 
-                case DisplayFormatEnum.Date:
-                    return DisplayFormat.Date;
-
-                case DisplayFormatEnum.DateTime:
-                    return DisplayFormat.DateTime;
+                case DisplayFormatEnum.LongDate:
+                    return DisplayFormat.LongDate;
 
                 case DisplayFormatEnum.Time:
                     return DisplayFormat.Time;
 
-                case DisplayFormatEnum.Boolean:
-                    return DisplayFormat.Boolean;
+                case DisplayFormatEnum.DateAndTime:
+                    return DisplayFormat.DateAndTime;
 
-                case DisplayFormatEnum.Enable:
-                    return DisplayFormat.Enable;
+                case DisplayFormatEnum.Percentage:
+                    return DisplayFormat.Percentage;
 
-                case DisplayFormatEnum.Checkbox:
-                    return DisplayFormat.Select;
+                case DisplayFormatEnum.YesNo:
+                    return DisplayFormat.YesNo;
 
-                case DisplayFormatEnum.Radio:
-                    return DisplayFormat.Radio;
+                case DisplayFormatEnum.TrueFalse:
+                    return DisplayFormat.TrueFalse;
 
-                case DisplayFormatEnum.Select:
-                    return DisplayFormat.Select;
+                // A duration without a fixed unit picks its unit from the value; the fixed units
+                // map to the matching Time* format.
+                case DisplayFormatEnum.TimeSpan:
+                    return DisplayFormat.TimeAuto;
 
-                case DisplayFormatEnum.Range:
-                    return DisplayFormat.Range;
+                case DisplayFormatEnum.TimeSpanSeconds:
+                    return DisplayFormat.TimeSeconds;
 
-                case DisplayFormatEnum.Multicheck:
-                    return DisplayFormat.Multicheck;
+                case DisplayFormatEnum.TimeSpanMinutes:
+                    return DisplayFormat.TimeMinutes;
 
-                case DisplayFormatEnum.ListOfStrings:
-                    return DisplayFormat.ListOfStrings;
+                case DisplayFormatEnum.TimeSpanHours:
+                    return DisplayFormat.TimeHours;
 
-                case DisplayFormatEnum.ReadOnly:
-                    return DisplayFormat.ReadOnly;
+                case DisplayFormatEnum.TimeSpanDays:
+                    return DisplayFormat.TimeDays;
 
-                case DisplayFormatEnum.Hidden:
-                    return DisplayFormat.Hidden;
+                case DisplayFormatEnum.TimeSpanWeeks:
+                    return DisplayFormat.TimeWeeks;
 
-                case DisplayFormatEnum.Grouping:
-                    return DisplayFormat.Grouping;
+                case DisplayFormatEnum.TimeSpanMonths:
+                    return DisplayFormat.TimeMonths;
 
-                case DisplayFormatEnum.Tab:
-                    return DisplayFormat.Tab;
+                case DisplayFormatEnum.TimeSpanYears:
+                    return DisplayFormat.TimeYears;
 
-                case DisplayFormatEnum.Button:
-                    return DisplayFormat.Button;
-
-                case DisplayFormatEnum.Info:
-                    return DisplayFormat.Info;
-
-                case DisplayFormatEnum.Special:
-                    return DisplayFormat.Special;
+                // A URL is shown as its text.
+                case DisplayFormatEnum.Url:
+                    return DisplayFormat.Text;
 
                 // Any code not listed above, including values cast from integers outside the
                 // defined members, lands here and yields null. A new engine format therefore stays

@@ -141,7 +141,7 @@ namespace valdetor.Studio.Dashboard
                         Y = x.Row
                     },
 
-                    Content = (x.Content)
+                    Content = (RenderFragment)(x.Content)
                 }).ToList();
 
                 Items = items;
@@ -207,7 +207,7 @@ namespace valdetor.Studio.Dashboard
                             X = panel.Column,
                             Y = panel.Row
                         };
-                        existingItem.Content = panel.Content;
+                        existingItem.Content = (RenderFragment)panel.Content;
                     }
                     else
                     {
@@ -221,7 +221,7 @@ namespace valdetor.Studio.Dashboard
                                 X = panel.Column,
                                 Y = panel.Row
                             },
-                            Content = (panel.Content)
+                            Content = (RenderFragment)(panel.Content)
                         };
                         Items?.Add(item);
                     }

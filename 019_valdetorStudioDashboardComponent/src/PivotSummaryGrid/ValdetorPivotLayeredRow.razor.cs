@@ -52,11 +52,11 @@ namespace valdetor.Studio.DashboardComponents.PivotSummaryGrid
                 {
                     Engine.Model.TypeEnum.Double => typeof(double),
                     Engine.Model.TypeEnum.String => typeof(string),
-                    Engine.Model.TypeEnum.Int => typeof(int),
+                    Engine.Model.TypeEnum.Int32 => typeof(int),
                     Engine.Model.TypeEnum.DateTime => typeof(DateTime),
                     Engine.Model.TypeEnum.Boolean => typeof(bool),
-                    Engine.Model.TypeEnum.Float => typeof(float),
-                    Engine.Model.TypeEnum.Long => typeof(long),
+                    Engine.Model.TypeEnum.Single => typeof(float),
+                    Engine.Model.TypeEnum.Int64 => typeof(long),
                     Engine.Model.TypeEnum.Guid => typeof(Guid),
                     Engine.Model.TypeEnum.TimeSpan => typeof(TimeSpan),
                     _ => typeof(Nullable)
@@ -77,7 +77,7 @@ namespace valdetor.Studio.DashboardComponents.PivotSummaryGrid
                 {
                     if (ComponentData != null)
                     {
-                        DisplayFormatter = valdetor.Types.Formatters.DisplayFormatterFactory.CreateFormatter(valdetor.Types.Formatters.DisplayFormat.Raw, new valdetor.Types.Formatters.DisplayFormatterOption() { Culture = new System.Globalization.CultureInfo(ComponentData.BrowserLocal) }, clrType);
+                        DisplayFormatter = valdetor.Types.Formatters.DisplayFormatterFactory.CreateFormatter(valdetor.Types.Formatters.DisplayFormat.AutoByDataType, new valdetor.Types.Formatters.DisplayFormatterOption() { Culture = new System.Globalization.CultureInfo(ComponentData.BrowserLocal) }, clrType);
                     }
                 }
                 // DisplayFormatter is a property shared across calls. When ComponentData is null

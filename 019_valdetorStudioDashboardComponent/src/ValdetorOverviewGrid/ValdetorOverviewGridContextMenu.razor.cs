@@ -53,7 +53,7 @@ namespace valdetor.Studio.DashboardComponents.ValdetorOverviewGrid
 			{
 				AttributeColumn = CaseView?.Log.GetColumn(AttributeName);
 
-				if (AttributeColumn != null && AttributeColumn.DisplayFormat == DisplayFormatEnum.URL)
+				if (AttributeColumn != null && AttributeColumn.DisplayFormat == DisplayFormatEnum.Url)
 				{
 					var currentValue = SelectionResult?.Row?.Field<string>(AttributeColumn.ColumnName);
 
@@ -106,7 +106,7 @@ namespace valdetor.Studio.DashboardComponents.ValdetorOverviewGrid
 						var filter = new FilterAttribute
 						{
 							ColumnName = AttributeColumn?.ColumnName,
-							CompareMethod = CompareMethodEnum.EqualTo,
+							CompareMethod = CompareMethodEnum.Equal,
 							CompareValue = valueToUse
 						};
 
@@ -144,7 +144,7 @@ namespace valdetor.Studio.DashboardComponents.ValdetorOverviewGrid
 					case TypeEnum.String:
 						return currentValue;
 
-					case TypeEnum.Int:
+					case TypeEnum.Int32:
 						return int.TryParse(currentValue, out var intValue)
 							? intValue
 							: null;
@@ -154,17 +154,17 @@ namespace valdetor.Studio.DashboardComponents.ValdetorOverviewGrid
 							? dateTimeValue
 							: null;
 
-					case TypeEnum.Bool:
+					case TypeEnum.Boolean:
 						return bool.TryParse(currentValue, out var boolValue)
 							? boolValue
 							: null;
 
-					case TypeEnum.Float:
+					case TypeEnum.Single:
 						return float.TryParse(currentValue, out var floatValue)
 							? floatValue
 							: null;
 
-					case TypeEnum.Long:
+					case TypeEnum.Int64:
 						return long.TryParse(currentValue, out var longValue)
 							? longValue
 							: null;
@@ -263,7 +263,7 @@ namespace valdetor.Studio.DashboardComponents.ValdetorOverviewGrid
 				Filter = new FilterAttribute()
 				{
 					ColumnName = AttributeColumn.ColumnName,
-					CompareMethod = CompareMethodEnum.EqualTo,
+					CompareMethod = CompareMethodEnum.Equal,
 					CompareValue = valueToUse
 				}
 			};

@@ -2,7 +2,6 @@ using System;
 using Microsoft.AspNetCore.Components;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.ShowDataGrid.SuperGridComponents;
 using valdetor.Studio.DatasetAttributeView;
 using valdetor.Types.Formatters;
 using System.Linq;
@@ -14,7 +13,6 @@ using System.Threading.Tasks;
 using valdetor.Super.Components.Grid.SuperDataTable;
 using System.Globalization;
 using valdetor.Super.Components;
-using valdetor.Studio.DatasetAttributeView.Component.Model;
 using valdetor.Shared.Services;
 
 namespace valdetor.Studio.ShowDataGrid.SuperCase

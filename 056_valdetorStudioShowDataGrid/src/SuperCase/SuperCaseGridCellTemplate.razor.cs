@@ -79,7 +79,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
                     {
                         // With no mapped format, a generic formatter is built from the runtime
                         // type of the value.
-                        DisplayFormatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.Any, new DisplayFormatterOption { Culture = new CultureInfo(ComponentData.BrowserLocal) }, Value.GetType());
+                        DisplayFormatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.AutoByDataType, new DisplayFormatterOption { Culture = new CultureInfo(ComponentData.BrowserLocal) }, Value.GetType());
                     }
                 }
                 // Null values always display as empty text, without calling the formatter.

@@ -100,7 +100,7 @@ public class SuperEventGridCellTemplate : ComponentBase
                 {
                     // With no mapped display type, a generic object formatter keyed on the value's
                     // runtime type is used.
-                    DisplayFormatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.Object,
+                    DisplayFormatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.AutoByDataType,
                         new DisplayFormatterOption
                         {
                             Culture = new CultureInfo(ComponentData.BrowserLocal)

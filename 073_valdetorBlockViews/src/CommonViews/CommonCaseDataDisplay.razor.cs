@@ -18,7 +18,6 @@ using valdetor.Shared.Components.VariantList;
 using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationThemeManager;
 using valdetor.Studio.DatasetAttributeView;
-using valdetor.Studio.Types.Job;
 using valdetor.Studio.Blazor.SimpleComponents.Error;
 using valdetor.Studio.Blazor.SimpleComponents.Status;
 using valdetor.Super.Components;
@@ -32,7 +31,6 @@ using valdetor.Super.Components.Grid.SuperDataTable;
 using Microsoft.JSInterop;
 using valdetor.Shared.Enums;
 using valdetor.Shared.Events;
-using valdetor.Super.Components.Dialog.OpenShareLink;
 using valdetor.Types.Formatters;
 using valdetor.BlockViews.CommonViews.Process;
 

@@ -834,20 +834,14 @@ namespace valdetor.BlockViews.CommonViews {
                 titleBuilder.AddAttribute(59, "class", "tw-flex tw-space-x-3 tw-items-center tw-text-sm tw-border-b tw-pb-1 tw-border-white");
                 // Block types without a case here get no icon, only the display name.
                 switch (BlockType) {
-                    case EBlockType.DataCleanup:
+                    case EBlockType.EnrichmentCleanUpBlockType:
                         titleBuilder.AddMarkupContent(60, "<i class=\"fas fa-broom\"></i>");
                         break;
-                    case EBlockType.Integration:
-                        titleBuilder.AddMarkupContent(61, "<i class=\"fab fa-usb\"></i>");
-                        break;
-                    case EBlockType.Performance:
+                    case EBlockType.EnrichmentPerformanceBlockType:
                         titleBuilder.AddMarkupContent(62, "<i class=\"fas fa-chart-line\"></i>");
                         break;
-                    case EBlockType.Conformance:
+                    case EBlockType.EnrichmentConformanceBlockType:
                         titleBuilder.AddMarkupContent(63, "<i class=\"fas fa-exclamation-triangle\"></i>");
-                        break;
-                    case EBlockType.Duration:
-                        titleBuilder.AddMarkupContent(64, "<i class=\"fas fa-clock\"></i>");
                         break;
                     case EBlockType.UnknownBlockType:
                         titleBuilder.AddMarkupContent(65, "<i class=\"fas fa-question\"></i>");
@@ -923,7 +917,7 @@ namespace valdetor.BlockViews.CommonViews {
 
                 // A pasted block gets the Create button even in the edit view, so it is added
                 // rather than updated.
-                if (SettingsViewState == ESettingsViewState.Create || PastedBlock) {
+                if (SettingsViewState == ESettingsViewState.Add || PastedBlock) {
                     builder.OpenComponent<SuperButton>(103);
                     builder.AddAttribute(104, "Disabled", DisableAddButton);
                     builder.AddAttribute(105, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AddBlock));

@@ -4,7 +4,6 @@ using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Services;
 using valdetor.Studio.Blazor.SimpleComponents.Error;
-using valdetor.Studio.Services;
 using valdetor.Studio.Types;
 using valdetor.Super.Components.Button;
 using valdetor.Super.Components.Status;

@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Dataset = valdetor.Engine.Model.Dataset;
 
 namespace valdetor.DatasetOperatorViews.Case.CountUniqueAttributeValues
 {

@@ -77,6 +77,11 @@ namespace valdetor.DatasetOperatorViews.EventAttribute.ExpectedOrder
             }
         }
 
+        public void Dispose()
+        {
+            SubscriptionIds?.ForEach(x => SessionBus.Unsubscribe(x));
+        }
+
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
             // The sortable list can only be attached once the container element with this id

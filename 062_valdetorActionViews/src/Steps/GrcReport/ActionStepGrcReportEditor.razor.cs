@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using valdetor.Blazor.SimpleComponents.Dropdown.Text;
-using valdetor.Blazor.SimpleComponents.Text;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Studio.ActionSteps.AIReports.Grc;

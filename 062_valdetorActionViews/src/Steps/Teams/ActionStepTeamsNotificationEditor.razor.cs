@@ -5,10 +5,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
 using valdetor.AutomatedActions;
-using valdetor.ActionViews.Helpers;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.Engine.Actions;
-using valdetor.Engine.Blocks.DataExtractionAndTransformation;
 using valdetor.Email.ActionSteps;
 
 namespace valdetor.ActionViews.Steps.Teams

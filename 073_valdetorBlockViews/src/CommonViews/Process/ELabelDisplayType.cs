@@ -11,5 +11,7 @@ namespace valdetor.BlockViews.CommonViews.Process
         Median, // display median only 
         Max,  // display max only 
         Stdev, //  display stdev only 
+        None, // no label chosen
+        Auto, // the map picks the label
     }
 }

@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using valdetor.ComponentBus;
-using valdetor.ComponentBus.Events.Navigation;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculators.Statistics;
 using valdetor.Engine.Model.Super;
@@ -17,8 +16,6 @@ using valdetor.Shared.Events;
 using valdetor.Shared.Helpers;
 using static valdetor.BlockViews.CommonViews.Process.Filters.ProcessMapQuickFilter;
 using valdetor.Super.Components.Button;
-using valdetor.BlockViews.CommonViews.General;
-using valdetor.BlockViews.CommonViews.Events;
 using valdetor.BlockViews.CommonViews.Process.Filters;
 
 namespace valdetor.BlockViews.CommonViews.Process;

@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using valdetor.Engine.ProcessMap;
 using valdetor.Engine.SuperMath;
-using valdetor.Studio.Blazor.SimpleComponents.blazorForm;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components;

@@ -31,7 +31,7 @@ namespace valdetor.BlockViews.CommonViews.Process
         public Guid SubscriptionId { get; set; }
         public string VariantName { get; set; }
         public string Severity { get; private set; }
-        public Model.SuperVariantInfoList VariantInfoList { get; private set; }
+        public Model::SuperVariantInfoList VariantInfoList { get; private set; }
 
         public void Dispose()
         {
@@ -82,7 +82,7 @@ namespace valdetor.BlockViews.CommonViews.Process
         /// </summary>
         private async Task UpdateVariantSettings()
         {
-            Model.SuperLog log = Variant.SampleCase.GetLog();
+            Model::SuperLog log = Variant.SampleCase.GetLog();
 
             this.VariantInfoList = log.VariantInfoList;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using valdetor.BlockViews.CommonViews.Engine;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.AI;

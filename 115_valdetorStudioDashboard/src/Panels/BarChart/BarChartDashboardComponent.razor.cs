@@ -74,7 +74,7 @@ namespace valdetor.Studio.Dashboard.Panels.BarChart
 
                 // The panel needs one category column and one value column; any further columns
                 // are ignored.
-                if (DashboardBlock.Output.OutputValue.Columns.Count < 2)
+                if (((DataTable)DashboardBlock.Output.OutputValue).Columns.Count < 2)
                 {
                     ErrorState = true;
                     ErrorMessage = "Insufficient data for panel.";

@@ -36,7 +36,7 @@ namespace valdetor.Studio.Dashboard.Panels.Grid
 
         private void Update()
         {
-            Data = DashboardBlock?.Output?.OutputValue;
+            Data = (DataTable)DashboardBlock?.Output?.OutputValue;
             // Data must be set first, because the saved sort column is looked up among Data's
             // columns.
             LoadComponentParameters();

@@ -101,7 +101,7 @@ namespace valdetor.Studio.Dashboard.Panels.ProcessMap
         {
             // Missing block or output leaves Data null, which renders the "Data N/A" warning
             // rather than throwing.
-            Data = DashboardBlock?.Output?.OutputValue;
+            Data = (SuperCaseView)DashboardBlock?.Output?.OutputValue;
             LoadComponentParameters();
             // Must run after LoadComponentParameters, since the colours come from the freshly
             // loaded panel options.

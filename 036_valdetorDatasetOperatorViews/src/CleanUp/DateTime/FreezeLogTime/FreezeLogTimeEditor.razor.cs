@@ -39,7 +39,7 @@ namespace valdetor.DatasetOperatorViews.CleanUp.DateTime.FreezeLogTime
         {
             // Only a new step is stamped with the current time. An edited step keeps its stored
             // FreezeTime.
-            if (this.DatasetOperatorEditorWrapper.SettingsViewState == ESettingsViewState.New)
+            if (this.DatasetOperatorEditorWrapper.SettingsViewState == ESettingsViewState.Add)
             {
                 this.Operator.FreezeTime = System.DateTime.Now;
                 this.DatasetOperatorEditorWrapper.Operator = this.Operator;

@@ -9,7 +9,6 @@ using valdetor.DatabaseRepository.Models;
 using valdetor.Email.ActionSteps;
 using valdetor.Engine.Actions;
 using valdetor.Studio.Blazor;
-using valdetor.Studio.Methods;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;

@@ -7,8 +7,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
 using valdetor.Blazor.SimpleComponents.Inputs;
-using valdetor.Engine.Exceptions;
-using valdetor.Studio.Shared.Dashboard;
 
 
 namespace valdetor.ActionViews.Triggers.Schedule.Daily {
