@@ -55,7 +55,7 @@ namespace valdetor.DatasetOperatorViews.Activity.ActivityInformation
 
             Operator = DatasetOperatorEditorWrapper.Operator as OperatorSetActivityInformation;
 
-            if (DatasetOperatorEditorWrapper?.SettingsViewState == ESettingsViewState.ChangeOperatorSettings)
+            if (DatasetOperatorEditorWrapper?.SettingsViewState == ESettingsViewState.Edit)
             {
                 var existingOperator = DatasetOperatorEditorWrapper?.ExistingBlock?.Operator as OperatorSetActivityInformation;
                 if (existingOperator != null)

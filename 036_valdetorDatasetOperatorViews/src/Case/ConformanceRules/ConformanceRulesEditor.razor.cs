@@ -367,12 +367,12 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRules
                             // In this branch and the one below, only the model field is set.
                             // SaveOperator is not called, so the serialized settings keep their
                             // previous value.
-                            rule.Rule = ConformancRuleEnum.Unknown;
+                            rule.Rule = default;
                         }
                     }
                     else
                     {
-                        rule.Rule = ConformancRuleEnum.Unknown;
+                        rule.Rule = default;
                     }
                 }
                 // The rule type decides the verb text and whether a second activity selector
@@ -443,14 +443,14 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRules
                         }
                         else
                         {
-                            // In this branch and the one below, severity becomes Unknown without
+                            // In this branch and the one below, severity is reset to no value without
                             // calling SaveOperator, so the saved settings are left as they were.
-                            rule.Severity = SeverityEnum.Unknown;
+                            rule.Severity = default;
                         }
                     }
                     else
                     {
-                        rule.Severity = SeverityEnum.Unknown;
+                        rule.Severity = default;
                     }
                 }
             }

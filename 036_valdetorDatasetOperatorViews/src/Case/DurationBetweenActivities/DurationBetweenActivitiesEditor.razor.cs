@@ -242,11 +242,11 @@ namespace valdetor.DatasetOperatorViews.Case.DurationBetweenActivities
                             : Array.Empty<string>();
                         
                         // Set sensible defaults if not already set
-                        if (Operator.FirstActivityFirstOrLast == FirstOrLastEnum.None)
+                        if (Operator.FirstActivityFirstOrLast == default(FirstOrLastEnum))
                         {
                             Operator.FirstActivityFirstOrLast = FirstOrLastEnum.First;
                         }
-                        if (Operator.SecondActivityFirstOrLast == FirstOrLastEnum.None)
+                        if (Operator.SecondActivityFirstOrLast == default(FirstOrLastEnum))
                         {
                             Operator.SecondActivityFirstOrLast = FirstOrLastEnum.Last;
                         }

@@ -66,7 +66,7 @@ public class CaseGroupEditor : ValdetorDatasetOperatorEditorBase
                 IsEventAttribute = false;
                 TrueFalseGroup = true;
                 break;
-            case ESettingsViewState.View:
+            case ESettingsViewState.Edit:
                 NewAttributeName = Operator.NewAttributepName;
                 GroupName = Operator.GroupName;
                 IsEventAttribute = Operator.IsEventAttribute;

@@ -54,13 +54,13 @@ public class CaseFrequencyByVariantGrid : ComponentBase
     {
         // Durations are formatted with the browser locale held in shared component data, so it
         // must be set before this runs.
-        TimespanFormatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.DurationFormat, new DisplayFormatterOption {Culture = new System.Globalization.CultureInfo(ComponentData.BrowserLocal)});
+        TimespanFormatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.TimeAuto, new DisplayFormatterOption {Culture = new System.Globalization.CultureInfo(ComponentData.BrowserLocal)});
         ColumnFormatters = new List<SuperDataTableColumnFormatter>
         {
             new SuperDataTableColumnFormatter
             {
                 ColumnName = "AverageDuration",
-                Format = DisplayFormat.DurationFormat,
+                Format = DisplayFormat.TimeAuto,
                 DisplayName = "Average Duration"
             }
         };

@@ -253,7 +253,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                     {
                         ActivityFirst = SourceNode?.Name,
                         ActivityFollows = TargetNode?.Name,
-                        FollowMethod = FollowMethodEnum.Direct,
+                        FollowMethod = FollowMethodEnum.DirectlyFollows,
                         AttributeName = ProcessMap?.InputCaseView?.Log.EventTable.ActivityColumn.ColumnName,
                     }
                 };

@@ -170,7 +170,7 @@ namespace valdetor.BlockViews.CommonViews.Process
             {
                 ActivityFirst = Node?.Name ?? null,
                 ActivityFollows = Node?.Name ?? null,
-                FollowMethod = FollowMethodEnum.immediately,
+                FollowMethod = FollowMethodEnum.DirectlyFollows,
                 AttributeName = ProcessMap?.InputCaseView?.Log.EventTable.ActivityColumn.ColumnName ?? null,
             };
 

@@ -63,7 +63,7 @@ namespace valdetor.BlockViews.CommonViews.ShowData
             if (SelectionResult?.Value == null || SelectionResult?.Value is System.DBNull)
                 value = null;
 
-            var filter = new FilterAttribute { ColumnName = AttributeColumn?.ColumnName, CompareMethod = CompareMethodEnum.Equals, CompareValue = value };
+            var filter = new FilterAttribute { ColumnName = AttributeColumn?.ColumnName, CompareMethod = CompareMethodEnum.Equal, CompareValue = value };
             var filteredCaseView = filter.Filter(CaseView);
 
             SessionBus?.Publish(new ShowDataDialogEvent { CaseView = filteredCaseView });
@@ -129,7 +129,7 @@ namespace valdetor.BlockViews.CommonViews.ShowData
                 Filter = new FilterAttribute
                 {
                     ColumnName = AttributeColumn.ColumnName,
-                    CompareMethod = CompareMethodEnum.Equals,
+                    CompareMethod = CompareMethodEnum.Equal,
                     CompareValue = value,
                 }
             };

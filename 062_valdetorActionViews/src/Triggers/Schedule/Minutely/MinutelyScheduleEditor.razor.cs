@@ -24,6 +24,26 @@ namespace valdetor.ActionViews.Triggers.Schedule.Minutely {
 
         public bool SetStartEndTimes { get; set; } = false;
 
+        /// <summary>
+        /// As the hourly and daily editors: a new Minute trigger dated now in UTC, or a copy of the
+        /// existing one, whose saved window is copied into the time pickers.
+        /// </summary>
+        protected override void OnInitialized()
+        {
+            MinuteScheduler = new MinuteScheduler();
+            TriggerDTO = new ActionTriggerDto() { ActionTriggerType = ActionTriggerType.MinuteScheduler, StartDate = DateTime.UtcNow };
+            if (EditorWrapper?.ExistingActionTriggerDto != null) {
+                TriggerDTO = EditorWrapper.ExistingActionTriggerDto with { };
+            }
+
+            if (!String.IsNullOrWhiteSpace(TriggerDTO?.Settings)) {
+                MinuteScheduler.LoadSettings(TriggerDTO.Settings);
+                SetStartEndTimes = MinuteScheduler.StartTime.HasValue && MinuteScheduler.EndTime.HasValue;
+                StartTime = MinuteScheduler.StartTime.HasValue ? TimeOnly.FromTimeSpan(MinuteScheduler.StartTime.Value) : null;
+                EndTime = MinuteScheduler.EndTime.HasValue ? TimeOnly.FromTimeSpan(MinuteScheduler.EndTime.Value) : null;
+            }
+        }
+
         public override void ValidateInputSettings() {
             ArgumentNullException.ThrowIfNull(MinuteScheduler, nameof(MinuteScheduler));
 

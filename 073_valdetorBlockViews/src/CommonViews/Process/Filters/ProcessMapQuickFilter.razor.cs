@@ -338,7 +338,7 @@ namespace valdetor.BlockViews.CommonViews.Process.Filters
             if (filter.AttributeName != CaseView.Log.EventTable.ActivityColumnName)
                 return false;
 
-            if (filter.FollowMethod != FollowMethodEnum.Immediate)
+            if (filter.FollowMethod != FollowMethodEnum.DirectlyFollows)
                 return false;
 
             if (filter.RemoveFilter != removeFilter)
@@ -633,7 +633,7 @@ namespace valdetor.BlockViews.CommonViews.Process.Filters
                 {
                     ActivityFirst = edgeActivityName1,
                     ActivityFollows = edgeActivityName2,
-                    FollowMethod = FollowMethodEnum.Immediate,
+                    FollowMethod = FollowMethodEnum.DirectlyFollows,
                     AttributeName = CaseView.Log.EventTable.ActivityColumnName,
                     RemoveFilter = removeCases
                 };
