@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using valdetor.Shared.Events;
+
+namespace valdetor.Studio.Dashboard
+{
+    public abstract partial class DashboardPanelComponentBase
+    {
+        /// <summary>
+        /// Wires the panel's event handlers: the session's chart and panel refresh events (released
+        /// in Dispose) and its dashboard block's execution, which also seeds HasExecuted.
+        /// </summary>
+        protected override void OnInitialized()
+        {
+            Subscriptions = new List<Guid>
+            {
+                SessionBus.Subscribe<RefreshValdetorChartsEvents>(OnRefreshChartsEvent),
+                SessionBus.Subscribe<RefreshDashboardPanelEvent>(OnRefreshDashboardPanelEvent),
+            };
+            SubscribeToDashboardBlockExecuteEvent();
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using valdetor.BlockViews;
+using valdetor.ComponentBus;
+using valdetor.DatabaseRepository;
+using valdetor.Engine.Blocks;
+using valdetor.Engine.Blocks.Selectors;
+using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
+using valdetor.Engine.FilterAndCalculator.Filter.Event;
+using valdetor.Shared.Services;
+using valdetor.Studio.Dashboard.Panels.SingleValue;
+using valdetor.Super.Components;
+using valdetor.Tests.Actions;
+
+namespace valdetor.Tests.Views;
+
+/// <summary>
+/// A dashboard panel shows what its dashboard block selects from the calculator above it,
+/// after the notebook has run on a small log.
+/// </summary>
+public sealed class DashboardPanelTests : BunitContext
+{
+    public DashboardPanelTests()
+    {
+        Services.AddSingleton<ISessionBus>(new ComponentBus.ComponentBus());
+        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
+        Services.AddSingleton(new ValdetorDbService());
+        Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
+        Services.AddSingleton(new SharedComponentData());
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    [Fact]
+    public void A_single_value_panel_shows_the_case_count_its_block_selected()
+    {
+        var investigation = new ValdetorInvestigation("Purchases", SmallLogs.ThreeCases());
+        var count = new CalculatorBlock("Cases", new CalculatorCaseCount());
+        var dashboard = new DashboardBlock { Title = "Cases", ParentBlock = count, DataSelector = new SelectorSingleValue { FormatText = "N0" } };
+        investigation.AddBlock(new FilterBlock("Three events", new FilterEventCountPerCase(3, 3)), false);
+        investigation.AddBlock(count, false);
+        investigation.AddBlock(dashboard, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var panel = Render<SingleValueDashboardComponent>(p => p
+            .Add(x => x.DashboardBlock, dashboard)
+            .Add(x => x.DashboardPanel, new DashboardPanelSingleValue { Title = "Open cases" }));
+
+        Assert.Equal("2", panel.Find("div.tw-text-3xl").TextContent.Trim());
+        Assert.Contains("Open cases", panel.Markup);
+    }
+}
