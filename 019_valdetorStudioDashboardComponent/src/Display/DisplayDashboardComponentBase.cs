@@ -17,7 +17,7 @@ namespace valdetor.Studio.DashboardComponents.Display
         public string Description { get; set; }
 
         [Parameter]
-        public dynamic Data { get; set; }
+        public object Data { get; set; }
 
         [Parameter]
         public Dictionary<string, object> ExtraOptions { get; set; }

@@ -253,6 +253,27 @@ public static class GetFormatHelper
         return ret;
     }
 
+    /// <summary>
+    /// A value whose type is known only at run time (a dashboard component's data) goes to the
+    /// overload for that type; the tenant's culture applies where that overload takes one.
+    /// </summary>
+    public static string GetFormattedValue(object value, string? format = null, Guid? tenantId = null) => value switch
+    {
+        double d => GetFormattedValue(d, format, tenantId),
+        float f => GetFormattedValue(f, format, tenantId),
+        decimal m => GetFormattedValue(m, format, tenantId),
+        DateTime dt => GetFormattedValue(dt, format, tenantId),
+        DateTimeOffset dto => GetFormattedValue(dto, format, tenantId),
+        long l => GetFormattedValue(l, format),
+        int i => GetFormattedValue(i, format),
+        short sh => GetFormattedValue(sh, format),
+        TimeSpan ts => GetFormattedValue(ts, format),
+        bool b => GetFormattedValue(b),
+        string str => GetFormattedValue(str, format),
+        null => string.Empty,
+        _ => value.ToString() ?? string.Empty
+    };
+
     public static string GetFormattedValue(long value, string? format = null)
     {
         // Parsing ignores case and also accepts numeric strings and comma-separated names; a null
