@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using valdetor.BlockViews.CommonViews.Engine;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.AI;
@@ -64,7 +63,7 @@ namespace valdetor.BlockViews.CommonViews.ShowData
             if (SelectionResult?.Value == null || SelectionResult?.Value is System.DBNull)
                 value = null;
 
-            var filter = new FilterAttribute { ColumnName = AttributeColumn?.ColumnName, CompareMethod = CompareMethodEnum.Equals, CompareValue = value };
+            var filter = new FilterAttribute { ColumnName = AttributeColumn?.ColumnName, CompareMethod = CompareMethodEnum.Equal, CompareValue = value };
             var filteredCaseView = filter.Filter(CaseView);
 
             SessionBus?.Publish(new ShowDataDialogEvent { CaseView = filteredCaseView });
@@ -130,7 +129,7 @@ namespace valdetor.BlockViews.CommonViews.ShowData
                 Filter = new FilterAttribute
                 {
                     ColumnName = AttributeColumn.ColumnName,
-                    CompareMethod = CompareMethodEnum.Equals,
+                    CompareMethod = CompareMethodEnum.Equal,
                     CompareValue = value,
                 }
             };
