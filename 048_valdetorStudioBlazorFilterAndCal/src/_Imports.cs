@@ -5,6 +5,6 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents;
 /// <summary>
 /// Empty component; it declares no members and renders nothing itself.
 /// </summary>
-public class _Imports : ComponentBase
+public partial class _Imports
 {
 }

@@ -13,12 +13,8 @@ namespace valdetor.MiscellaneousViews.Dashboard
     using Microsoft.Extensions.Logging;
     using Newtonsoft.Json;
     using valdetor.BlockViews;
-    using valdetor.BlockViews.CommonViews.Cases.Single;
-    using valdetor.BlockViews.CommonViews.Cases.Table;
     using valdetor.BlockViews.CommonViews.Process;
-    using valdetor.Blazor.SimpleComponents.Components.Select;
     using Engine.Blocks;
-    using Engine.Blocks.DataLoad;
     using Engine.Blocks.Selectors;
     using Engine.FilterAndCalculator.Calculators.Variants;
     using Engine.Model.Super;

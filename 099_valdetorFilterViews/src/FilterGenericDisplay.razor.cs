@@ -1,4 +1,3 @@
-using valdetor.Blazor.SimpleComponents.ProgressDisplays;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Filter;

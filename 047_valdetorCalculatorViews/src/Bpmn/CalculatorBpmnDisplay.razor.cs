@@ -3,7 +3,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.BPMN;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Studio.Bpmn.Components;
-using valdetor.Super.Components.Popups;
 using valdetor.Shared.Events;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -6,7 +6,6 @@ namespace valdetor.CalculatorViews.Performance
     using System.Threading.Tasks;
 
     using valdetor.Engine.Blocks;
-    using valdetor.Engine.Discovery.AnalysisFilter;
     using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
     using valdetor.Engine.Model;
     using valdetor.Engine.Model.Super;
@@ -14,12 +13,7 @@ namespace valdetor.CalculatorViews.Performance
     using valdetor.Types.Formatters;
     using valdetor.BlockViews;
     using valdetor.Blazor.SimpleComponents.Inputs;
-    using valdetor.Studio.BlazorComponents;
-    using valdetor.Studio.StudioStateManagement;
     using valdetor.Studio.Helpers;
-    using Tables = valdetor.Studio.StudioStateManagement.Tables;
-    using valdetor.Studio.DisplaySettings;
-    using valdetor.Blazor.SimpleComponents.Inputs.SuperCharts;
     using valdetor.Studio.Blazor.Grid;
 
     public partial class CalculatorPairPerformanceEditor : ValdetorCalculatorEditorBase

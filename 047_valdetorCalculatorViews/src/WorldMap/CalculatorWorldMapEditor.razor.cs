@@ -6,15 +6,12 @@ namespace valdetor.CalculatorViews.WorldMap
     using System.Threading.Tasks;
     using FluentValidation.Results;
     using Microsoft.AspNetCore.Components;
-    using valdetor.Blazor.SimpleComponents.Dropdown.Attribute;
     using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
     using valdetor.BlockViews;
     using valdetor.Engine.FilterAndCalculator.Calculator;
     using valdetor.Engine.FilterAndCalculator.Calculator.Maps;
     using valdetor.Engine.Model.Super;
     using valdetor.Engine.SuperMath;
-    using valdetor.Studio.Blazor.SimpleComponents.Checkbox;
-    using valdetor.Studio.Blazor.SimpleComponents.Textbox;
 
 
     public partial class CalculatorWorldMapEditor : ValdetorCalculatorEditorBase

@@ -12,7 +12,6 @@ using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.AI;
-using valdetor.Engine.FilterAndCalculator.Calculator.AI.Common;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Events;

@@ -17,7 +17,6 @@ using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared;
 using valdetor.Shared.Events;
-using valdetor.Shared.Utilities;
 using valdetor.Studio.Blazor.FilterAndCalculatorComponents;
 using valdetor.Studio.Blazor.Grid;
 using valdetor.Teams;

@@ -1,4 +1,3 @@
-using valdetor.CalculatorViews.Standard.Filter;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Calculators.Advanced;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.FilterAndCalculator.Base;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Calculators.Advanced;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;

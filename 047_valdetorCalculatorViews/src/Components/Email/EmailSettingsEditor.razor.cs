@@ -18,13 +18,13 @@ namespace valdetor.CalculatorViews.Components.Email
         /// The email settings we are editing.
         /// </summary>
         [Parameter]
-        public valdetor.Engine.Blocks.Email.EmailSettings EmailSettings { get; set; }
+        public EmailSettings EmailSettings { get; set; }
 
         /// <summary>
         /// Call back event for when the email settings have changed.
         /// </summary>
         [Parameter]
-        public EventCallback<valdetor.Engine.Blocks.Email.EmailSettings> EmailSettingsChanged { get; set; }
+        public EventCallback<EmailSettings> EmailSettingsChanged { get; set; }
 
         /// <summary>
         /// Call back to process exceptions that occur within the control.
@@ -173,7 +173,7 @@ namespace valdetor.CalculatorViews.Components.Email
         }
     }
 
-    internal class EmailSettingsValidator : AbstractValidator<valdetor.Engine.Blocks.Email.EmailSettings>
+    internal class EmailSettingsValidator : AbstractValidator<EmailSettings>
     {
         public EmailSettingsValidator()
         {

@@ -2,7 +2,6 @@ using FluentValidation;
 using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Enumeration;
 using valdetor.Engine.FilterAndCalculator.Calculator.Count;
 using valdetor.Engine.Model.Super;
 using valdetor.Studio.Blazor.SimpleComponents.Dropdown.Attribute;

@@ -3,7 +3,6 @@ using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
 using valdetor.Studio.DashboardComponents;
 using valdetor.Studio.DashboardComponents.ValdetorGenericGrid;
-using valdetor.Studio.DashboardComponents.Models.GenericGrid;
 using System;
 using System.Data;
 using valdetor.Studio.Helpers;

@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Blocks.Miners;
 using System;
 using valdetor.Studio.Helpers;
 

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using valdetor.BlockViews;
 using valdetor.CalculatorViews.Durations.TimeFromActivityToActivity;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.FilterAndCalculator.Calculators.DurationFilters;
 using valdetor.Engine.FilterAndCalculator.Calculators.Durations;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Extensions;

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
 using valdetor.Studio.DashboardComponents.ValdetorPercentGrid;
 using valdetor.Engine.FilterAndCalculator.Calculators;
-using valdetor.Studio.DashboardComponents.ValdetorLineChart;
 using valdetor.Studio.DashboardComponents;
 using valdetor.Studio.Blazor.Grid;
 using valdetor.Studio.Blazor.SimpleComponents;

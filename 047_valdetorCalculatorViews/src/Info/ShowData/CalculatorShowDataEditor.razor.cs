@@ -9,7 +9,6 @@ using FluentValidation.Results;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.BlockViews;
-using valdetor.Blazor.SimpleComponents.Dropdown.Attribute;
 using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.Blazor.SimpleComponents.Uploader;

@@ -6,7 +6,6 @@ using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Implementation.Repositories.Enums;
 using valdetor.DatabaseRepository.Models;
-using valdetor.DatabaseRepository.SqlServer;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.Model.Super;

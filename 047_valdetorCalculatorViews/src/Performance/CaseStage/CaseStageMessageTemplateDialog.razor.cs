@@ -1,13 +1,11 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using valdetor.Blazor.SimpleComponents.Icons;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.Model.Super;
 using valdetor.Super.Components.Button;
 using valdetor.Super.Components.Dialog;
-using valdetor.Super.Types;
 using valdetor.Shared.Services;
 using System;
 using System.Collections.Generic;

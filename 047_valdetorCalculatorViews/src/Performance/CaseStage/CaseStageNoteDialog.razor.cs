@@ -8,7 +8,6 @@ using valdetor.Engine.Model.Super;
 using valdetor.Shared.Services;
 using valdetor.Super.Components.Button;
 using valdetor.Super.Components.Dialog;
-using valdetor.Super.Types;
 using System;
 using System.Collections.Generic;
 using System.Linq;

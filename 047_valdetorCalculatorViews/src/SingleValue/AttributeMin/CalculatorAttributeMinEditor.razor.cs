@@ -3,26 +3,13 @@ namespace valdetor.CalculatorViews.SingleValue.AttributeMin
     using Microsoft.AspNetCore.Components;
     using Microsoft.AspNetCore.Components.Rendering;
     using valdetor.BlockViews;
-    using valdetor.Blazor.Grid;
-    using valdetor.Blazor.Grid.Columns;
-    using valdetor.Blazor.Grid.Converters;
-    using valdetor.Blazor.SimpleComponents.Button;
-    using valdetor.Blazor.SimpleComponents.ButtonGroup;
     using valdetor.Blazor.SimpleComponents.Dropdown;
     using valdetor.Studio.Blazor.SimpleComponents.Dropdown.Attribute;
-    using valdetor.Blazor.SimpleComponents.Table;
-    using valdetor.Blazor.SimpleComponents.Table.PostActions;
-    using valdetor.Blazor.SimpleComponents.Table.Slots;
-    using valdetor.Blazor.SimpleComponents.Table.Support;
     using valdetor.CalculatorViews;
     using valdetor.Engine.Blocks;
     using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
     using valdetor.Engine.Model;
     using valdetor.Engine.Model.Super;
-    using valdetor.Studio.Blazor.FilterAndCalculatorComponents.Settings;
-    using valdetor.Studio.Blazor.SimpleComponents.Common;
-    using valdetor.Studio.Blazor.SimpleComponents.Tab;
-    using valdetor.Studio.Blazor.SimpleComponents.Tab.Model;
     
     /// <summary>
     /// Editor for the minimum-value calculator. The user picks one attribute from the columns that

@@ -1,8 +1,6 @@
 using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
-using valdetor.Studio.Blazor.SimpleComponents.Chart;
-using valdetor.Studio.Blazor.SimpleComponents.Table;
 
 namespace valdetor.CalculatorViews.SingleValue.GenericSingleValue;
 

@@ -5,7 +5,6 @@ using valdetor.BlockViews.CommonViews.CaseFrequencyByVariant;
 using System.Collections.Generic;
 using Microsoft.Extensions.Logging;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.FilterAndCalculator.Calculators.Common;
 using valdetor.Engine.FilterAndCalculator.Calculators.Variants;
 using valdetor.Engine.Blocks;
 using valdetor.Studio.VariantDna.VariantOverview;

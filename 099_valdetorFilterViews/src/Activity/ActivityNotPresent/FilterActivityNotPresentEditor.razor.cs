@@ -7,7 +7,6 @@ using valdetor.Engine.Enrichment;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Activity;
 using valdetor.Engine.Model.Super;
-using valdetor.Super.Components.Drops;
 using valdetor.Super.Components.Select;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,6 @@ using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Extensions;
-using valdetor.Studio.Blazor.SimpleComponents.ReturnNotificationView;
 using valdetor.Studio.Types;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -7,15 +7,12 @@ using Microsoft.AspNetCore.Components;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
 using valdetor.BlockViews;
-using valdetor.BlockViews.ElementView;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.Blazor.FilterAndCalculatorComponents.Tools;
 using valdetor.Studio.Blazor.SimpleComponents.Dropdown.Activities;
-using valdetor.Studio.Types.Components;
 
 namespace valdetor.FilterViews.Event.EventsBeforeOrAfterActivity
 {

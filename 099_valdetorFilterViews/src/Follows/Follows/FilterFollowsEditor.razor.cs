@@ -13,8 +13,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Follows;
 using valdetor.Engine.Model.Super;
-using valdetor.Engine.Types.FrontEnd.SelectList;
-using valdetor.Studio.Blazor.CaseViewers.FilterParameter;
 using valdetor.Studio.Blazor.SimpleComponents.Dropdown.Attribute;
 
 namespace valdetor.FilterViews.Follows.Follows

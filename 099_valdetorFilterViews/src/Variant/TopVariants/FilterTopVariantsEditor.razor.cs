@@ -10,8 +10,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Filter.Variant;
 using valdetor.Engine.Model.English;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.Types.Super.Infrastructure.AdditionalInfo;
-using valdetor.Studio.Types.Super.Infrastructure.Communication;
 using System.Linq;
 
 namespace valdetor.FilterViews.Variant.TopVariants
