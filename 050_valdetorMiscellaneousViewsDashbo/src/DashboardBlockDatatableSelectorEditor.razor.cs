@@ -115,7 +115,7 @@ public class DashboardBlockDatatableSelectorEditor : ValdetorEditorBase
 
         switch (EditorWrapper.SettingsViewState)
         {
-            case ESettingsViewState.AddNew:
+            case ESettingsViewState.Add:
                 SelectorType = EDataTableSelectorType.None;
                 ParentBlock = EditorWrapper.ParentBlock as CalculatorBlock;
                 if (ParentBlock.OutputData.TableCount > 0)

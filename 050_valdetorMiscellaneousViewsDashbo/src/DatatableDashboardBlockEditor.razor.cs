@@ -237,7 +237,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
                         TableIndex = Array.IndexOf(Datatables, SelectedDatatable);
                     }
                     break;
-                case ESettingsViewState.EditExistingBlock:
+                case ESettingsViewState.Edit:
                     Block = EditorWrapper.ExistingBlock as DashboardBlock;
                     // With no stored settings, the defaults created above are kept.
                     if (Block?.DisplaySettings != null)

@@ -65,7 +65,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
         public DashboardBlock? Block { get; set; }
 
         public bool ReverseData { get; set; } = false;
-        private TimeUnit SelectedTimeUnit { get; set; } = TimeUnit.Unknown;
+        private TimeUnit SelectedTimeUnit { get; set; } = TimeUnit.None;
         private bool TimeUnitSelectionVisible { get; set; } = false;
         private IEnumerable<TimeUnit> ValidTimeUnits { get; set; }
 
@@ -105,7 +105,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
             List<TimeUnit> validTimeUnits = new List<TimeUnit>();
             foreach (TimeUnit timeUnitSelection in Enum.GetValues<TimeUnit>())
             {
-                if (timeUnitSelection != TimeUnit.Unknown)
+                if (timeUnitSelection != TimeUnit.None)
                 {
                     validTimeUnits.Add(timeUnitSelection);
                 }
@@ -134,7 +134,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
                         case DashboardPanelBarChart _:
                             // Unknown means no unit was chosen. In that case nothing is serialized
                             // and the saved settings stay empty.
-                            if (SelectedTimeUnit != TimeUnit.Unknown)
+                            if (SelectedTimeUnit != TimeUnit.None)
                             {
                                 displaySettings = JsonSerializer.Serialize(new BarChartPanelDisplaySettings() { SelectedTimeUnit = SelectedTimeUnit });
                             }
@@ -175,15 +175,15 @@ namespace valdetor.MiscellaneousViews.Dashboard
                 ValidColumns = new List<DataColumn>();
                 OutputValue = new SelectorOutput();
                 SetValidTimeUnits();
-                ValidSortDirection = new List<SortOrderEnum>() { SortOrderEnum.ASCENDING, SortOrderEnum.DESCENDING };
-                CurrentSortOrder = SortOrderEnum.DESCENDING;
+                ValidSortDirection = new List<SortOrderEnum>() { SortOrderEnum.Ascending, SortOrderEnum.Descending };
+                CurrentSortOrder = SortOrderEnum.Descending;
                 MultiColumnSelector = new SelectorMultiColumns() { SortAscending = false, ColumnNames = new List<string>() };
 
                 ArgumentNullException.ThrowIfNull(EditorWrapper);
                 // Any other view state leaves only these defaults in place.
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case ESettingsViewState.NewBlock:
+                    case ESettingsViewState.Add:
                         ParentBlock = EditorWrapper.ParentBlock as CalculatorBlock;
                         ArgumentNullException.ThrowIfNull(ParentBlock);
                         ArgumentNullException.ThrowIfNull(ParentBlock.OutputData);
@@ -221,7 +221,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
                         ValidColumns = GetValidDataColumns();
                         await DataTablesChanged();
                         break;
-                    case ESettingsViewState.EditBlock:
+                    case ESettingsViewState.Edit:
                         Block = EditorWrapper.ExistingBlock as DashboardBlock;
                         ArgumentNullException.ThrowIfNull(Block);
                         ParentBlock = Block.ParentBlock as CalculatorBlock;
@@ -402,7 +402,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
                 // ascending case needs handling here.
                 if (MultiColumnSelector.SortAscending)
                 {
-                    CurrentSortOrder = SortOrderEnum.ASCENDING;
+                    CurrentSortOrder = SortOrderEnum.Ascending;
                 }
 
                 if (!string.IsNullOrWhiteSpace(MultiColumnSelector.SortColumnName))
@@ -422,7 +422,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
                     try
                     {
                         BarChartPanelDisplaySettings? displaySettings = JsonSerializer.Deserialize<BarChartPanelDisplaySettings>(Block.DisplaySettings);
-                        if (displaySettings != null && displaySettings.SelectedTimeUnit != TimeUnit.Unknown)
+                        if (displaySettings != null && displaySettings.SelectedTimeUnit != TimeUnit.None)
                         {
                             SelectedTimeUnit = displaySettings.SelectedTimeUnit;
                         }
@@ -470,7 +470,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
         {
             try
             {
-                if (EditorWrapper?.SettingsViewState == ESettingsViewState.EditBlock)
+                if (EditorWrapper?.SettingsViewState == ESettingsViewState.Edit)
                 {
                     if (MultiColumnSelector.ColumnNames.Any())
                     {
@@ -491,7 +491,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
 
         private async Task HandleSortCheck()
         {
-            if (CurrentSortOrder == SortOrderEnum.ASCENDING)
+            if (CurrentSortOrder == SortOrderEnum.Ascending)
             {
                 MultiColumnSelector.SortAscending = true;
             }
@@ -511,7 +511,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
             if (Enum.TryParse(e.Value?.ToString(), out SortOrderEnum value))
             {
                 CurrentSortOrder = value;
-                MultiColumnSelector.SortAscending = value == SortOrderEnum.ASCENDING;
+                MultiColumnSelector.SortAscending = value == SortOrderEnum.Ascending;
                 await GenerateOutput();
             }
         }
@@ -633,7 +633,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
 
             if (SelectedDatatable?.Rows != null)
             {
-                string sortDirection = CurrentSortOrder == SortOrderEnum.ASCENDING ? "ASC" : "DESC";
+                string sortDirection = CurrentSortOrder == SortOrderEnum.Ascending ? "ASC" : "DESC";
                 SelectedDatatable.DefaultView.Sort = $"{SortColumn?.ColumnName} {sortDirection}";
                 foreach (DataRow row in SelectedDatatable.DefaultView
                     .ToTable().Rows

@@ -158,7 +158,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
 
             switch (this.EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.ADD:
+                case ESettingsViewState.Add:
                     // Null when the parent is not a CalculatorBlock. The render then hides the
                     // title and description fields.
                     this.ParentBlock = this.EditorWrapper.ParentBlock as CalculatorBlock;
@@ -168,7 +168,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
                     };
                     this.OutputValue = new SelectorOutput();
                     break;
-                case ESettingsViewState.EDIT:
+                case ESettingsViewState.Edit:
                     this.Block = this.EditorWrapper.ExistingBlock as DashboardBlock;
 
                     // Both casts assume the stored block and its DataSelector have the expected

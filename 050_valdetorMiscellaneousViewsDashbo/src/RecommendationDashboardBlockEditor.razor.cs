@@ -105,7 +105,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
             // set defaults based on how the block editor is being opened
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.Create:
+                case ESettingsViewState.Add:
 
                     ParentBlock = EditorWrapper.ParentBlock as CalculatorBlock;
 

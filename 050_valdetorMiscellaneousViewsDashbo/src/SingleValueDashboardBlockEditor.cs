@@ -145,7 +145,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
             switch (EditorWrapper.SettingsViewState)
             {
                 // New Block
-                case ESettingsViewState.New:
+                case ESettingsViewState.Add:
                     ParentBlock = EditorWrapper.ParentBlock as CalculatorBlock;
                     SingleValueSelector = new SelectorSingleValue();
                     PreviewFormats = new Dictionary<string, string>();
@@ -157,7 +157,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
                     break;
 
                 // Editing an existing block
-                case ESettingsViewState.EditExisting:
+                case ESettingsViewState.Edit:
                     Block = EditorWrapper.ExistingBlock as DashboardBlock;
                     ParentBlock = EditorWrapper.ExistingBlock.ParentBlock as CalculatorBlock;
                     var existingSelector = Block.DataSelector as SelectorSingleValue;
@@ -267,7 +267,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
         {
             try
             {
-                var value = OutputValue.OutputValue;
+                dynamic value = OutputValue.OutputValue;
 
                 if (DisplaySettings.CalculateAbsoluteValue)
                 {

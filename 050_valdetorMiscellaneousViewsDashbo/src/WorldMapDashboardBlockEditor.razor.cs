@@ -94,7 +94,7 @@ public partial class WorldMapDashboardBlockEditor : ValdetorEditorBase
 
         switch (EditorWrapper.SettingsViewState)
         {
-            case ESettingsViewState.New:
+            case ESettingsViewState.Add:
                 ParentBlock = EditorWrapper.ParentBlock as CalculatorBlock;
                 OutputValue = new SelectorOutput();
                 break;

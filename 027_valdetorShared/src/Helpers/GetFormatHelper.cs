@@ -390,6 +390,26 @@ public static class GetFormatHelper
         return GetFormattedValue((double)value, format, tenantId);
     }
 
+    /// <summary>
+    /// Reads text written in the invariant culture as a value of the given type.
+    /// </summary>
+    public static object Parse(Type type, string value)
+    {
+        if (type == typeof(TimeSpan))
+            return TimeSpan.Parse(value, CultureInfo.InvariantCulture);
+        return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>
+    /// Formats a boxed value with the overload of its type; null gives an empty string.
+    /// </summary>
+    public static string GetFormattedValue(Type type, object value)
+    {
+        if (value == null)
+            return string.Empty;
+        return value.GetType() == type ? GetFormattedValue((dynamic)value) : GetFormattedValue((dynamic)Parse(type, value.ToString()));
+    }
+
     public static string GetFormattedValue(TimeSpan value)
     {
         // Use the new formatting helper for consistency

@@ -74,7 +74,7 @@ namespace valdetor.CalculatorViews.Generic
 			// calculator. Any other state leaves Calculator null.
 			switch (EditorWrapper.SettingsViewState)
 			{
-				case ESettingsViewState.AddNew:
+				case ESettingsViewState.Add:
 					Calculator = Activator.CreateInstance(EditorWrapper.OperatorType);
 					break;
 				case ESettingsViewState.Edit:

@@ -45,9 +45,9 @@ namespace valdetor.CalculatorViews.Performance
             switch (this.EditorWrapper.SettingsViewState)
             {
                 // A new calculator keeps the defaults from its constructor.
-                case ESettingsViewState.AddCalculator:
+                case ESettingsViewState.Add:
                     break;
-                case ESettingsViewState.EditCalculator:
+                case ESettingsViewState.Edit:
                     // Assumes the existing block is a CalculatorBlock holding a
                     // CalculatorPairPerformance; any other block makes a cast yield null and this
                     // line throws.

@@ -62,7 +62,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
     public string XAxisTitle { get; private set; } = null;
     private SuperBulletSettings BulletSettings { get; set; }
     public int? MinimumValue { get; private set; }
-    private TimeUnit ChartTimeUnit { get; set; } = TimeUnit.Unknown;
+    private TimeUnit ChartTimeUnit { get; set; } = TimeUnit.None;
     private const string CHART_BULLET_LABEL_COLUMNNAME_SUFFIX = "BulletLabel";
 
     // Initialize the display
@@ -415,7 +415,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
     /// </summary>
     private void SetChartTimeUnit()
     {
-        ChartTimeUnit = TimeUnit.Unknown;
+        ChartTimeUnit = TimeUnit.None;
 
         switch (DurationType)
         {
@@ -441,7 +441,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
                 ChartTimeUnit = TimeUnit.Calendar_Years;
                 break;
             default:
-                ChartTimeUnit = TimeUnit.Unknown;
+                ChartTimeUnit = TimeUnit.None;
                 break;
         }
     }

@@ -79,7 +79,7 @@ namespace valdetor.CalculatorViews.Pivot
 
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.AddNew:
+                case ESettingsViewState.Add:
                     {
                         // Defaults for a new calculator: Count needs no value attribute, and up to
                         // 20 categories are shown.

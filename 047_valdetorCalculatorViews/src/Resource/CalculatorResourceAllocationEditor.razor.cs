@@ -50,7 +50,7 @@ namespace valdetor.CalculatorViews.Resource {
                 // Settings are copied only when editing an existing block. A new block keeps the
                 // defaults of a freshly created calculator.
                 switch (EditorWrapper.SettingsViewState) {
-                    case ESettingsViewState.ExistingBlock:
+                    case ESettingsViewState.Edit:
                         // Values are copied field by field into this editor's instance, so edits
                         // change this instance rather than the existing block's calculator.
                         var calculatorAllocation = (EditorWrapper.ExistingBlock as CalculatorBlock).Calculator as Engine.FilterAndCalculator.Calculator.Resource.CalculatorResourceAllocation;

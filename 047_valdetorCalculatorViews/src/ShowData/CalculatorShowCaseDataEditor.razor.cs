@@ -60,7 +60,7 @@ namespace valdetor.CalculatorViews.ShowData
             // from the existing block.
             this.Calculator = new CalculatorShowCaseData();
             this.CalculatorValidator = new CalculatorShowCaseDataValidator();
-            if(this.EditorWrapper.SettingsViewState == ESettingsViewState.EditingExisting)
+            if(this.EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var calculatorBlock = this.EditorWrapper.ExistingBlock as CalculatorBlock;
                 var calculator = calculatorBlock.Calculator as CalculatorShowCaseData;

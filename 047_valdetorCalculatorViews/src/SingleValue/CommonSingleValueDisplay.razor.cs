@@ -50,7 +50,7 @@ namespace valdetor.CalculatorViews.SingleValue
             {
 				// The viewer's browser locale drives culture-specific output such as decimal
 				// separators.
-				var formatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.ANYTHING, new DisplayFormatterOption { 
+				var formatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.AutoByDataType, new DisplayFormatterOption { 
 					Culture = new CultureInfo(ComponentData.BrowserLocal) }, Value.GetType());
 
                 DisplayValue = ((IDisplayFormatter<object>)formatter).Format(Value);

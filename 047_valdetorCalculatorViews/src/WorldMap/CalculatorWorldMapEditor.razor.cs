@@ -53,7 +53,7 @@ namespace valdetor.CalculatorViews.WorldMap
                 // Only when editing an existing block are the saved selections copied field by
                 // field into the fresh calculator. In any other state the calculator keeps its
                 // constructed values.
-                if (this.EditorWrapper.SettingsViewState == ESettingsViewState.EditExisting)
+                if (this.EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
                 {
                     var existingBlock = this.EditorWrapper.ExistingBlock as valdetor.Engine.Blocks.CalculatorBlock;
                     var existingCalculator = existingBlock.Calculator as CalculatorWorldMap;

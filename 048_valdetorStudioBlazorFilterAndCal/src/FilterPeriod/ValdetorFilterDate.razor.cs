@@ -141,7 +141,7 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
 
                     switch (SettingsViewState)
                     {
-                        case ESettingsViewState.New:
+                        case ESettingsViewState.Add:
                             {
                                 // The order matters. The mode handler sets
                                 // IsDateSelectedForStartDate, which the date handler reads. With

@@ -262,11 +262,6 @@ namespace valdetor.MiscellaneousViews.Dashboard.SelectorDatatableComponents
             if (OutputValue?.OutputValue is TimeSpan)
             {
                 TimespanFormats = DisplayFormatterFactory.GetValidFormats(typeof(TimeSpan));
-                // These two colon formats are removed from the time-span choices, so they are
-                // never offered for a TimeSpan value.
-                _ = TimespanFormats.Remove(DisplayFormat.HMSSec_Colon);
-                _ = TimespanFormats.Remove(DisplayFormat.HMS_Colon);
-
                 TimespanFormat = true;
             }
             else

@@ -72,13 +72,13 @@ namespace valdetor.FilterViews.Calculation
 
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case BlockViews.ESettingsViewState.New:
+                    case BlockViews.ESettingsViewState.Add:
                         // A new filter starts with Delete as its keep mode. The columns and
                         // operation stay unset until the user picks them.
                         Filter.KeepRecords = KeepRecordsEnum.Delete;
                         break;
 
-                    case BlockViews.ESettingsViewState.ModifyExisting:
+                    case BlockViews.ESettingsViewState.Edit:
                         // This cast assumes the existing block is a FilterBlock. If its filter is
                         // of another type, nothing is copied and the defaults from OnInitialized
                         // remain.

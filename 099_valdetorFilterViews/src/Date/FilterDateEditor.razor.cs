@@ -70,7 +70,7 @@ namespace valdetor.FilterViews.Date
 
                 // When editing, settings are copied field by field into a new FilterDate, so edits
                 // do not change the existing block's filter until it is saved.
-                if (EditorWrapper.SettingsViewState == ESettingsViewState.EditExistingBlock)
+                if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
                 {
                     FilterDate existingFilter = (this.EditorWrapper.ExistingBlock as FilterBlock).Filter as FilterDate;
                     this.Filter.StartDateSelection = existingFilter.StartDateSelection;

@@ -36,7 +36,7 @@ public class FilterValueFrequencyEditor : ValdetorFilterEditorBase {
 				this.ValidCompareMethods = FilterValueFrequency.GetValidCompareMethods().ToList();
 				this.ValidThresholdTypes = Enum.GetValues<ThresholdTypeEnum>().ToList();
 				switch (this.EditorWrapper.SettingsViewState) {
-					case valdetor.BlockViews.ESettingsViewState.New: {
+					case valdetor.BlockViews.ESettingsViewState.Add: {
 						this.Filter.CompareMethod = CompareMethodEnum.GreaterOrEqual;
 						this.Filter.ThresholdType = ThresholdTypeEnum.PercentNumber; 
 						break;

@@ -72,7 +72,7 @@ namespace valdetor.FilterViews.Generic
                         Filter = Activator.CreateInstance(EditorWrapper.OperatorType) as IFilter;
                         break;
                     }
-                case ESettingsViewState.Editing:
+                case ESettingsViewState.Edit:
                     {
                         var filterBlock = EditorWrapper.ExistingBlock as FilterBlock;
                         Filter = filterBlock.Filter;

@@ -72,14 +72,14 @@ namespace valdetor.FilterViews.Time
 
             switch( EditorWrapper.SettingsViewState )
             {
-                case ESettingsViewState.CreateNewFilter:
+                case ESettingsViewState.Add:
                     // New filters start with empty names on purpose, so the validator's NotEmpty
                     // rules fail until the user picks values.
                     Filter.SearchType = DeadlineSearchType.WhenActivityOccurs;
                     Filter.ActivityName = string.Empty;
                     Filter.AttributeTimeName = string.Empty;
                     break;
-                case ESettingsViewState.UpdateExistingFilter:
+                case ESettingsViewState.Edit:
                     var block = EditorWrapper.ExistingBlock as FilterBlock;
                     // This assumes the existing block holds a FilterDeadline. A null block or a
                     // mismatched filter throws here, and OnInitialized reports it through

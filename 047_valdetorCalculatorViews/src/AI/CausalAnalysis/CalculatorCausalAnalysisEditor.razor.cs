@@ -70,12 +70,12 @@ namespace valdetor.CalculatorViews.AI.CausalAnalysis
 
             switch (EditorWrapper.SettingsViewState)
             {
-                case BlockViews.ESettingsViewState.AddNewBlock:
+                case BlockViews.ESettingsViewState.Add:
                     Calculator.AutoInput = true;
                     Calculator.InputColumnNames = null;
                     UpdatePreviewText(caseView);
                     break;
-                case BlockViews.ESettingsViewState.EditBlock:
+                case BlockViews.ESettingsViewState.Edit:
                     if (EditorWrapper.ExistingBlock is CalculatorBlock existingCalculatorBlock &&
                         existingCalculatorBlock.Calculator is CalculatorCausalAnalysis existingCalculator)
                     {

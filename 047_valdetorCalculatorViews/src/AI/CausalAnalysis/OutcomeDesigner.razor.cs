@@ -84,9 +84,9 @@ namespace valdetor.CalculatorViews.AI.CausalAnalysis
 
                 switch (column.DataType)
                 {
-                    case valdetor.Engine.Model.TypeEnum.Int:
-                    case valdetor.Engine.Model.TypeEnum.Float:
-                    case valdetor.Engine.Model.TypeEnum.Long:
+                    case valdetor.Engine.Model.TypeEnum.Int32:
+                    case valdetor.Engine.Model.TypeEnum.Single:
+                    case valdetor.Engine.Model.TypeEnum.Int64:
                     case valdetor.Engine.Model.TypeEnum.Double:
                         NumericColumns.Add(column.ColumnName);
                         break;
@@ -295,14 +295,14 @@ namespace valdetor.CalculatorViews.AI.CausalAnalysis
             double coerced;
             switch (superColumn.DataType)
             {
-                case valdetor.Engine.Model.TypeEnum.Int:
+                case valdetor.Engine.Model.TypeEnum.Int32:
                     // Math.Round rounds midpoints to even, so 46.6 becomes 47 but 46.5 becomes 46.
                     coerced = (int)Math.Round(value);
                     break;
-                case valdetor.Engine.Model.TypeEnum.Long:
+                case valdetor.Engine.Model.TypeEnum.Int64:
                     coerced = (long)Math.Round(value);
                     break;
-                case valdetor.Engine.Model.TypeEnum.Float:
+                case valdetor.Engine.Model.TypeEnum.Single:
                     // Rounding to float precision makes the cutoff equal to what a float cell can
                     // hold. For example, 0.1 becomes 0.100000001490116.
                     coerced = (float)value;

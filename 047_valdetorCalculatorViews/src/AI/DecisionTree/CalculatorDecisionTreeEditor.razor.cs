@@ -97,7 +97,7 @@ namespace valdetor.CalculatorViews.AI.DecisionTree
                 SetValidInputColumns(caseView);
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case ESettingsViewState.AddNew:
+                    case ESettingsViewState.Add:
                         // For a new block, the notebook's output block is the parent the new
                         // calculator will attach to.
                         SetParentFilters(((BaseBlock)EditorWrapper.Notebook.OutputBlock).ParentBlock);

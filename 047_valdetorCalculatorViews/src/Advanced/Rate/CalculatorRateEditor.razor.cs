@@ -63,7 +63,7 @@ public class CalculatorRateEditor : ValdetorCalculatorEditorBase
 			ValidAggregateFunctions = CalculatorRate.GetValidEnumSummaryFunctions().ToList();
 			ValidValueColumnNames = CalculatorRate.GetValidValueColumns(caseView).ToList();
 			// New blocks keep the defaults; only an existing block copies its settings over.
-			if (base.EditorWrapper.SettingsViewState != ESettingsViewState.Existing)
+			if (base.EditorWrapper.SettingsViewState != ESettingsViewState.Edit)
 			{
 				return;
 			}

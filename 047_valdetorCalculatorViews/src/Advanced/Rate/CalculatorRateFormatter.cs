@@ -34,7 +34,7 @@ namespace valdetor.CalculatorViews.Advanced.Rate
                 // Doubles go through their string form, so a value like 0.25 is parsed back before
                 // formatting; isDecimal true treats it as a fraction rather than an already scaled
                 // percent.
-                return GetFormatHelper.GetFormattedPercentage (type, double.Parse (obj.ToString ()), isDecimal: true);
+                return GetFormatHelper.GetFormattedPercentage (double.Parse (obj.ToString ()), isDecimal: true);
             }
 
             // For all other types, delegate to default formatter

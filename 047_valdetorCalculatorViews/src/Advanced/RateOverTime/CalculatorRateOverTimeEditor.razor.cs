@@ -71,7 +71,7 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
                 SetValidAggregateFunctions();
                 SetValidValueColumnNames(caseView);
 
-                if (EditorWrapper.SettingsViewState == ESettingsViewState.EditExistingBlock)
+                if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
                 {
                     // Casts assume an existing block in edit mode is always a CalculatorBlock
                     // holding a CalculatorRateOverTime; anything else ends in a null reference

@@ -198,7 +198,7 @@ namespace valdetor.CalculatorViews.Advanced.ThreeWayMatch
             int n = 0;
 
             // splits list filter to the correct list (Values or Quantities)
-            List<ThreeWayRow> rows = Type.Equals("Value") ? Result.WrongValues : Result.WrongQuantities;
+            ThreeWayRow[] rows = Type.Equals("Value") ? Result.WrongValues : Result.WrongQuantities;
             // Only Type "Value" selects WrongValues. Any other Type, including other casing, falls
             // through to WrongQuantities.
             foreach (ThreeWayRow row in rows)

@@ -72,7 +72,7 @@ namespace valdetor.CalculatorViews.Advanced.ValueOverTime
 
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case ESettingsViewState.New:
+                    case ESettingsViewState.Add:
                         Calculator.MaxTimePeriods = 12;
                         break;
                     case ESettingsViewState.Edit:

@@ -20,7 +20,7 @@ public class EmailSettings
     /// </summary>
     public EmailSettings()
     {
-        EmailFrequency = EmailFrequencyEnum.Never;
+        EmailFrequency = EmailFrequencyEnum.noemail;
         EmailRowCount = 5;
         EmailColumnCount = 5;
         DontSendCsvWithEmail = false;

@@ -63,10 +63,10 @@ namespace valdetor.CalculatorViews.Components.Email
         {
             this.ValidEmailFrequency = new List<EmailFrequencyEnum>()
                                        {
-                                           EmailFrequencyEnum.None,
-                                           EmailFrequencyEnum.Daily,
-                                           EmailFrequencyEnum.Weekly,
-                                           EmailFrequencyEnum.Monthly
+                                           EmailFrequencyEnum.noemail,
+                                           EmailFrequencyEnum.daily,
+                                           EmailFrequencyEnum.weekly,
+                                           EmailFrequencyEnum.monthly
                                        };
         }
 
@@ -138,7 +138,7 @@ namespace valdetor.CalculatorViews.Components.Email
 
             // Row count, column count and the CSV option only matter when emails are sent. They
             // are hidden for None, but their stored values stay as they were.
-            if (this.EmailSettings.EmailFrequency != EmailFrequencyEnum.None)
+            if (this.EmailSettings.EmailFrequency != EmailFrequencyEnum.noemail)
             {
                 builder.OpenComponent<ValdetorSimpleInputNumber<int>>(11);
                 builder.AddComponentParameter(12, "LabelText", "Email Row Count");

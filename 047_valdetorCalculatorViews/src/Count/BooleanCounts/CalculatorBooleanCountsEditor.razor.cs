@@ -69,7 +69,7 @@ namespace valdetor.CalculatorViews.Count.BooleanCounts
             SetValidColumns(caseView);
             // When an existing block is being modified, its chosen columns are copied in so the
             // dropdown opens with them selected.
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.Modify)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 CalculatorBooleanCounts calculator = (EditorWrapper.ExistingBlock as CalculatorBlock).Calculator as CalculatorBooleanCounts;
                 // This shares the existing block's array rather than copying it, but the dropdown

@@ -121,7 +121,7 @@ namespace valdetor.CalculatorViews.Durations.TimeFromActivityToActivity
                 // untouched.
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case ESettingsViewState.New:
+                    case ESettingsViewState.Add:
                         Calculator.ToSelectionType = EventSelectionType.Last;
                         Calculator.FromSelectionType = EventSelectionType.First;
                         break;

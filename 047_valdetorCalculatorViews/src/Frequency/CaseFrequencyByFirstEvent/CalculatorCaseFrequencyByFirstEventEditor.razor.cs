@@ -70,7 +70,7 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByFirstEvent
             // EventColumnName unset, which the validator then rejects.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.New:
+                case ESettingsViewState.Add:
                     Calculator.EventColumnName = caseView.CaseTable.Log.EventTable.ActivityColumnName;
                     break;
                 case ESettingsViewState.Edit:

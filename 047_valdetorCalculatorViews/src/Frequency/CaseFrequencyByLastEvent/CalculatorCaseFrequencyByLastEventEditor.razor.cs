@@ -75,10 +75,10 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByLastEvent
             // other state leaves the column name unset.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.NewCalculatorBlock:
+                case ESettingsViewState.Add:
                     Calculator.EventColumnName = caseView.CaseTable.Log.EventTable.ActivityColumnName;
                     break;
-                case ESettingsViewState.EditCalculatorBlock:
+                case ESettingsViewState.Edit:
                     var existingCalculator = ((CalculatorBlock)EditorWrapper.ExistingBlock).Calculator as CalculatorCaseFrequencyByLastEvent;
                     Calculator.EventColumnName = existingCalculator.EventColumnName;
                     break;

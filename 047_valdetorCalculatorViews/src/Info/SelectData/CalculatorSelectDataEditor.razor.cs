@@ -233,14 +233,14 @@ namespace valdetor.CalculatorViews.Info.SelectData
 
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.New:
+                case ESettingsViewState.Add:
                     Calculator.SortBy = new SortColumn { SortOrder = SortOrderEnum.Ascending };
                     // Default row limit for a new step.
                     Calculator.MaxRows = 1000;
                     Calculator.QueryNotebook = EditorWrapper.Notebook;
                     await HandleOnCalculatorBlockChanged(ValidCalculatorBlocks.LastOrDefault());
                     break;
-                case ESettingsViewState.Existing:
+                case ESettingsViewState.Edit:
                     var currentBlock = EditorWrapper.ExistingBlock as CalculatorBlock;
                     var currentCalculator = currentBlock.Calculator as CalculatorSelectData;
                     Calculator.InputBlockId = currentCalculator.InputBlockId;

@@ -197,7 +197,7 @@ namespace valdetor.CalculatorViews.Info.ShowData
                 {
                     Calculator = new CalculatorShowData();
                 }
-                if (EditorWrapper.SettingsViewState == ESettingsViewState.New)
+                if (EditorWrapper.SettingsViewState == ESettingsViewState.Add)
                 {
                     Calculator.CaseColumnNames = InitCalculatorCaseColumnNames(ValidCaseColumns, caseView);
                     // The default sort column is the first selected name, which is the case id

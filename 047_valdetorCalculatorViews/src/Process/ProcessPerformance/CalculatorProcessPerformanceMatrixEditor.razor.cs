@@ -80,7 +80,7 @@ namespace valdetor.CalculatorViews.Process.ProcessPerformance
 
             // Update mode requires ExistingBlock to be a CalculatorBlock holding this calculator
             // type. Otherwise a null dereference throws, which the OnInitialized catch reports.
-            if(EditorWrapper.SettingsViewState == ESettingsViewState.Update)
+            if(EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var block = EditorWrapper.ExistingBlock as CalculatorBlock;
                 var currentCalculator = block.Calculator as CalculatorProcessPerformanceMatrix;

@@ -61,7 +61,7 @@ namespace valdetor.CalculatorViews.SingleValue.AttributeAverage
             // Until this list is filled, BuildRenderTree renders nothing. A throw here leaves the
             // editor empty and the error goes to RaiseException.
             this.AttributeColumns = CalculatorAttributeAverage.GetValidSuperColumns(caseView).ToList();
-            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.EditingExisting)
+            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var calculatorBlock = this.EditorWrapper.ExistingBlock as CalculatorBlock;
                 // If the existing block is not a CalculatorBlock holding this calculator type, the

@@ -57,7 +57,7 @@ namespace valdetor.CalculatorViews.SingleValue.AttributeMax
             // editor empty and the error goes to RaiseException.
             this.AttributeColumns = CalculatorAttributeMax.GetValidColumns(caseView).ToList();
             this.Calculator = new CalculatorAttributeMax();
-            if(this.EditorWrapper.SettingsViewState == ESettingsViewState.EditingExisting)
+            if(this.EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var calculatorBlock = this.EditorWrapper.ExistingBlock as CalculatorBlock;
                 // If the existing block is not a CalculatorBlock holding this calculator type, the

@@ -61,7 +61,7 @@ namespace valdetor.CalculatorViews.SingleValue.AttributeMedian
             // A fresh calculator is made each time. When editing, only the column name is copied,
             // so this editor never writes to the existing block's calculator.
             this.Calculator = new CalculatorAttributeMedian();
-            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.EditingExisting)
+            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var calculatorBlock = this.EditorWrapper.ExistingBlock as CalculatorBlock;
                 // If the existing block is not a CalculatorBlock holding this calculator type, the

@@ -67,7 +67,7 @@ namespace valdetor.CalculatorViews.SingleValue.AttributeMin
                 case ESettingsViewState.Unknown:
                     break;
 
-                case ESettingsViewState.EditExisting:
+                case ESettingsViewState.Edit:
                     // Assumes the existing block holds a CalculatorAttributeMin. If it does not,
                     // this throws, and OnInitialized catches it.
                     var existingCalculator = (EditorWrapper.ExistingBlock as CalculatorBlock).Calculator as CalculatorAttributeMin;

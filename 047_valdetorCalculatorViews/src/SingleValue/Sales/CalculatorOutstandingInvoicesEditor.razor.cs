@@ -60,7 +60,7 @@ public class CalculatorOutstandingInvoicesEditor : ValdetorCalculatorEditorBase
             SetValidBooleanCaseAttributes(caseView);
             SetValidNumericCaseAttribtues(caseView);
 
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.EditExisting)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 // In edit mode the existing block is assumed to hold a CalculatorBlock with this
                 // calculator type. If it does not, the cast yields null, the member access throws,

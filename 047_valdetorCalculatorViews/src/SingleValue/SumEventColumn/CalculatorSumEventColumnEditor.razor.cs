@@ -77,7 +77,7 @@ namespace valdetor.CalculatorViews.SingleValue.SumEventColumn
 
             EventColumns = [.. CalculatorSumEventColumn.GetValidColumns(EditorWrapper.CaseView)];
 
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.EditExisting)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 // Copies the saved column into the new instance so edits do not touch the stored
                 // block until validation succeeds. A block of another type makes this throw a

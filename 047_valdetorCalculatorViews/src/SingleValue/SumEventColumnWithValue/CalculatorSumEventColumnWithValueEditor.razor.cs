@@ -90,7 +90,7 @@ namespace valdetor.CalculatorViews.SingleValue.SumEventColumnWithValue
             // is chosen.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.EditExisting:
+                case ESettingsViewState.Edit:
                     var calculator = (EditorWrapper.ExistingBlock as CalculatorBlock).Calculator as CalculatorSumEventColumnWithValue;
                     Calculator.EventColumnName = calculator.EventColumnName;
                     Calculator.ActivityValue = calculator.ActivityValue;

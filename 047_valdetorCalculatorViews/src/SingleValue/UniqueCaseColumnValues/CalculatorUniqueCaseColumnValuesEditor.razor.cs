@@ -78,7 +78,7 @@ namespace valdetor.CalculatorViews.SingleValue.UniqueCaseColumnValues
             // dropdown is never rendered.
             CaseColumns = CalculatorUniqueCaseColumnValues.GetValidColumns(EditorWrapper.CaseView).ToList();
 
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.EditExisting)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var calculatorBlock = EditorWrapper.ExistingBlock as CalculatorBlock;
 

@@ -74,7 +74,7 @@ namespace valdetor.CalculatorViews.SingleValue.UniqueEventColumnValues
 			// A null list means no dropdown is rendered at all.
 			EventColumns = CalculatorUniqueEventColumnValues.GetValidEventColumns(EditorWrapper.CaseView)?.ToList();
 
-			if (EditorWrapper.SettingsViewState == ESettingsViewState.EditExisting)
+			if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
 			{
 				var calculatorBlock = EditorWrapper.ExistingBlock as CalculatorBlock;
 

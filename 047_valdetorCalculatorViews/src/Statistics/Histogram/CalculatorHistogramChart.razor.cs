@@ -41,7 +41,7 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
             {
                 Culture = new CultureInfo(ComponentData.BrowserLocal),
             };
-            IDisplayFormatter formatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.DecimalTwo, formatterOptions);
+            IDisplayFormatter formatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.Number2, formatterOptions);
             if (Data != null)
             {
                 foreach (DataRow row in Data.Rows)

@@ -111,11 +111,11 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
 
             switch (this.EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.NewBlock:
+                case ESettingsViewState.Add:
 
                     Calculator.CalculationMode = CalculationModeEnum.Automatic;
                     break;
-                case ESettingsViewState.EditExisting:
+                case ESettingsViewState.Edit:
 
                     // In edit mode the existing block is expected to be a CalculatorBlock holding
                     // a CalculatorHistogram; any other block makes this throw.

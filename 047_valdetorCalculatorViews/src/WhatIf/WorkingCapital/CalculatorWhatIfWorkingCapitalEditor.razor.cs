@@ -57,13 +57,13 @@ namespace valdetor.CalculatorViews.WhatIf.WorkingCapital
             // its constructor values.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.CREATE:
+                case ESettingsViewState.Add:
                     // IncreaseLateDays has no input in this editor, so a new calculator always
                     // starts at zero.
                     Calculator.IncreaseLateDays = 0;
                     Calculator.SetDefaultValues(caseView);
                     break;
-                case ESettingsViewState.UPDATE:
+                case ESettingsViewState.Edit:
                     // In UPDATE the existing block is assumed to be a CalculatorBlock holding this
                     // calculator type; otherwise this dereference throws and ends in
                     // RaiseException.

@@ -103,7 +103,7 @@ public class AlertOperatorCaseCountEditor : ValdetorEditorBase
         AlertValidator = new AlertOperatorCaseCountValidator();
         switch (EditorWrapper.SettingsViewState)
         {
-            case ESettingsViewState.New:
+            case ESettingsViewState.Add:
                 // A new alert starts at 50. Other states leave the score at 0.
                 ImportanceScore = 50;
                 break;

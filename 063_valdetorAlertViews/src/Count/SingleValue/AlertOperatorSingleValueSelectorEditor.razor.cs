@@ -144,7 +144,7 @@ public class AlertOperatorSingleValueSelectorEditor : ValdetorEditorBase
         SetValidDashboardBlocks();
         switch (EditorWrapper.SettingsViewState)
         {
-            case ESettingsViewState.New:
+            case ESettingsViewState.Add:
                 // A new alert starts at 50. States other than New and Edit leave the score at 0.
                 ImportanceScore = 50;
                 break;

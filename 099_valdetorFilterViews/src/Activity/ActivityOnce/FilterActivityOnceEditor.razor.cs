@@ -98,7 +98,7 @@ namespace valdetor.FilterViews.Activity.ActivityOnce
 
             switch (this.EditorWrapper.SettingsViewState)
             {
-                case BlockViews.ESettingsViewState.New:
+                case BlockViews.ESettingsViewState.Add:
                     this.Filter.ActivityValue = "";
                    
                     break;

@@ -74,7 +74,7 @@ namespace valdetor.FilterViews.Advanced.Ranges
 
             // In the New state both percents stay 0. Validation then fails until the upper value
             // is set above the lower one.
-            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.Existing)
+            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var existingFilter = (this.EditorWrapper.ExistingBlock as FilterBlock).Filter as FilterRanges;
                 // A stored 0.25 is shown as 25.

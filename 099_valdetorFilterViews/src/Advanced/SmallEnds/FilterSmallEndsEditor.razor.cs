@@ -67,13 +67,13 @@ namespace valdetor.FilterViews.Advanced.SmallEnds
 
             switch (this.EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.New:
+                case ESettingsViewState.Add:
                     // New filters start at 0.1 for both factors, inside the validator's open range
                     // (0, 1).
                     Filter.StartFactor = 0.1;
                     Filter.EndFactor = 0.1;
                     break;
-                case ESettingsViewState.Existing:
+                case ESettingsViewState.Edit:
                     // Expects ExistingBlock to be a FilterBlock holding a FilterSmallEnds.
                     // Otherwise the access throws, and OnInitialized passes that to
                     // RaiseException.

@@ -159,7 +159,7 @@ namespace valdetor.FilterViews.Case.CasesWithAttribute
             // used as the option values.
             KeepSelected = bool.TrueString;
 
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.EditFilterBlock)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 // In edit mode the existing block must be a FilterBlock holding a
                 // FilterCaseAttribute, otherwise this throws.

@@ -86,7 +86,7 @@ namespace valdetor.FilterViews.Duration.CaseDuration
 			{
 				switch (EditorWrapper.SettingsViewState)
 				{
-					case ESettingsViewState.NewBlock:
+					case ESettingsViewState.Add:
 						Filter = new FilterCaseDuration
 						{
 							MinTimeSpan = FilterCaseDuration.GetMinDuration(EditorWrapper.CaseView),
@@ -96,7 +96,7 @@ namespace valdetor.FilterViews.Duration.CaseDuration
 						MinDays = (int)Filter.MinTimeSpan.TotalDays;
 						MaxDays = (int)Filter.MaxTimeSpan.TotalDays;
 						break;
-					case ESettingsViewState.UpdateExistingBlock:
+					case ESettingsViewState.Edit:
 						// Expects the existing block to be a FilterBlock holding a
 						// FilterCaseDuration; anything else throws and goes to RaiseException.
 						var existingFilter = ((EditorWrapper.ExistingBlock as FilterBlock).Filter as FilterCaseDuration);

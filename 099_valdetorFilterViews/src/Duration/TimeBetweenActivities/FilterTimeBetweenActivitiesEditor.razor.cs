@@ -172,7 +172,7 @@ namespace valdetor.FilterViews.Duration.TimeBetweenActivities
                 
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case ESettingsViewState.New:
+                    case ESettingsViewState.Add:
                     {
                         // A new filter starts its range at the case view's own minimum and maximum
                         // durations. It takes the first/last choices from the property defaults,

@@ -54,11 +54,11 @@ namespace valdetor.FilterViews.Event.ActivityLoops
 
 			switch (EditorWrapper.SettingsViewState)
 			{
-				case ESettingsViewState.Adding:
+				case ESettingsViewState.Add:
 					// New filters start on Occurrence.
 					Filter.DeduplicationMethod = DeduplicationMethodEnum.Occurrence;
 					break;
-				case ESettingsViewState.UpdateExisting:
+				case ESettingsViewState.Edit:
 					// Only the method is copied, so edits stay on the new filter until it is
 					// saved.
 					FilterActivityLoops blockFilter = (EditorWrapper.ExistingBlock as FilterBlock).Filter as FilterActivityLoops;

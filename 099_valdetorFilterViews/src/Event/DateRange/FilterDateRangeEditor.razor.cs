@@ -73,7 +73,7 @@ namespace valdetor.FilterViews.Event.DateRange
 
 			switch (EditorWrapper.SettingsViewState)
 			{
-				case ESettingsViewState.Adding:
+				case ESettingsViewState.Add:
 
 					Filter.FilterType = ETimeFilterType.InsideTimeFrame;
 
@@ -92,7 +92,7 @@ namespace valdetor.FilterViews.Event.DateRange
 					Filter.ActivityName = string.Empty;
 
 					break;
-				case ESettingsViewState.UpdateExisting:
+				case ESettingsViewState.Edit:
 
 					// Values are copied one by one onto a new filter, so edits in the form leave
 					// the existing block's filter unchanged until it is saved.

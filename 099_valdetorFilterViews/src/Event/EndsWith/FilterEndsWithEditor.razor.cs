@@ -175,13 +175,13 @@ namespace valdetor.FilterViews.Event.EndsWith
             // Any other state leaves the filter as constructed.
             switch (EditorWrapper.SettingsViewState)
             {
-                case BlockViews.ESettingsViewState.AddNew:
+                case BlockViews.ESettingsViewState.Add:
                     // A new filter starts with no column and null values, so the checklist stays
                     // hidden until a column is picked.
                     Filter.ColumnName = "";
                     break;
 
-                case BlockViews.ESettingsViewState.EditExisting:
+                case BlockViews.ESettingsViewState.Edit:
                     // EditExisting assumes ExistingBlock is a FilterBlock holding a
                     // FilterEndsWith. Otherwise the cast or the null dereference below throws, and
                     // the catch in OnAfterRenderAsync reports it.

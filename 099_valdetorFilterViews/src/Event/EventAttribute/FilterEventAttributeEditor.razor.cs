@@ -87,7 +87,7 @@ namespace valdetor.FilterViews.Event.EventAttribute
 
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.Create:
+                case ESettingsViewState.Add:
                     {
                         // New filters default to keeping the selected cases; the string form
                         // drives the dropdown's current value.

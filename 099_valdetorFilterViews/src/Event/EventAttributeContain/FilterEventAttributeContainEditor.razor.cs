@@ -83,11 +83,11 @@ namespace valdetor.FilterViews.Event.EventAttributeContain
             // Any other state leaves the new filter at its defaults and KeepSelected null.
             switch (this.EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.AddingBlock:
+                case ESettingsViewState.Add:
                     this.Filter.KeepSelected = true;
                     this.KeepSelected = bool.TrueString;
                     break;
-                case ESettingsViewState.ModifyingBlock:
+                case ESettingsViewState.Edit:
 
                     // Assumes the existing block is a FilterBlock of this filter type; anything
                     // else throws here.

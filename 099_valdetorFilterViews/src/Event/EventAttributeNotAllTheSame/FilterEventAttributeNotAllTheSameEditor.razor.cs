@@ -66,7 +66,7 @@ namespace valdetor.FilterViews.Event.EventAttributeNotAllTheSame
             EventColumns = FilterEventAttributesNotAllTheSame.GetValidEventColumnNames(EditorWrapper.CaseView).ToList();
             // When editing an existing block, only EventColumnName is copied. The casts assume
             // ExistingBlock is a FilterBlock wrapping this filter type.
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.UpdateExisting)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var filterBlock = EditorWrapper.ExistingBlock as FilterBlock;
                 var filter = filterBlock.Filter as FilterEventAttributesNotAllTheSame;

@@ -48,7 +48,7 @@ namespace valdetor.FilterViews.Event.EventsBeforeOrAfterActivity
 
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.New:
+                case ESettingsViewState.Add:
                     // New filters default to the first single-activity mode, so only one activity
                     // dropdown is shown at first.
                     Filter.BeforeOrAfterSelection = BeforeOrAfterEnum.AfterFirstOccurrenceOfActivity;

@@ -58,7 +58,7 @@ namespace valdetor.FilterViews.Event.MaxEndTime
 			FilterValidator = new FilterMaxEndTimeValidator();
 			switch (EditorWrapper.SettingsViewState)
 			{
-				case ESettingsViewState.New:
+				case ESettingsViewState.Add:
 					// The last element of the ascending sequence is the latest event time. One day
 					// is added, keeping the time of day, so every event ends before the default.
 					// For example, an event at 10:00 on day 5 gives 10:00 on day 6.
@@ -75,7 +75,7 @@ namespace valdetor.FilterViews.Event.MaxEndTime
 					break;
 				// The saved date is copied into a new filter object, so edits don't touch the
 				// existing block's filter.
-				case ESettingsViewState.Existing:
+				case ESettingsViewState.Edit:
 					var existingBlock = (EditorWrapper.ExistingBlock as FilterBlock);
 					var filter = existingBlock.Filter as FilterMaxEndTime;
 					Filter.EndTime = filter.EndTime;

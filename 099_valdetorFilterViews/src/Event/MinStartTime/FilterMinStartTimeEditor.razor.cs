@@ -58,7 +58,7 @@ namespace valdetor.FilterViews.Event.MinStartTime
 			FilterValidator = new FilterMinStartTimeValidator();
 			switch (EditorWrapper.SettingsViewState)
 			{
-				case ESettingsViewState.New:
+				case ESettingsViewState.Add:
 					// Event times from every row, in ascending order. The first is the earliest,
 					// so a new filter starts on that date and keeps every event.
 					var startTimeEnumerable = caseView.Rows.SelectMany(p => p.Events).OrderBy(e => e.Time).Select(e => e.Time);
@@ -74,7 +74,7 @@ namespace valdetor.FilterViews.Event.MinStartTime
 					break;
 				// The saved date is copied into a new filter object, so edits change that object
 				// and not the existing block's filter.
-				case ESettingsViewState.Existing:
+				case ESettingsViewState.Edit:
 					var existingBlock = (EditorWrapper.ExistingBlock as FilterBlock);
 					var filter = existingBlock.Filter as FilterMinStartTime;
 					Filter.StartTime = filter.StartTime;

@@ -65,13 +65,13 @@ namespace valdetor.FilterViews.Event.PastMonths
       switch ( EditorWrapper.SettingsViewState )
       {
         // A new block defaults to the last 12 months, counting the current partial month.
-        case ESettingsViewState.NewBlock:
+        case ESettingsViewState.Add:
           Filter.FilterType = ETimeFilterType.Last;
           Filter.NumberOfMonths = 12;
           Filter.OnlyCompletedMonths = false;
           break;
 
-        case ESettingsViewState.EditBlock:
+        case ESettingsViewState.Edit:
           // The existing block is cast directly, so editing assumes it holds a FilterPastMonths
           // filter.
           var filterPast = ( ( FilterBlock ) EditorWrapper.ExistingBlock ).Filter as FilterPastMonths;

@@ -153,13 +153,13 @@ namespace valdetor.FilterViews.Event.StartsWith
 
       switch ( EditorWrapper.SettingsViewState )
       {
-        case ESettingsViewState.NewBlock:
+        case ESettingsViewState.Add:
           // A new block starts with an empty column name so the validator fails until a column is
           // chosen.
           Filter.ColumnName = "";
           break;
 
-        case ESettingsViewState.EditBlock:
+        case ESettingsViewState.Edit:
           // The existing block is cast directly, so editing assumes it holds a FilterStartsWith
           // filter.
           var filter = ( ( FilterBlock ) EditorWrapper.ExistingBlock ).Filter as FilterStartsWith;

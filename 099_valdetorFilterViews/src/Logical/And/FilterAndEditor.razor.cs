@@ -95,7 +95,7 @@ namespace valdetor.FilterViews.Logical.And
         protected override void SetDefaultValues(SuperCaseView caseView)
         {
             FilterList = new SuperFilterList();
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.Editing)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 // Editing requires ExistingBlock to be a FilterBlock, otherwise the next line
                 // throws.

@@ -92,7 +92,7 @@ namespace valdetor.FilterViews.Logical.Or
         protected override void SetDefaultValues(SuperCaseView caseView)
         {
             FilterList = new SuperFilterList();
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.Editing)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 // Editing requires ExistingBlock to be a FilterBlock, otherwise the next line
                 // throws.

@@ -94,11 +94,11 @@ namespace valdetor.FilterViews.Time.RemoveActivityIfSameDay {
         SetValidActivities( caseView );
         // Any state other than New or Existing leaves the filter's activities untouched.
         switch ( EditorWrapper.SettingsViewState ) {
-          case ESettingsViewState.New:
+          case ESettingsViewState.Add:
             Filter.ActivityToRemove = string.Empty;
             Filter.ActivityToCompareTo = string.Empty;
             break;
-          case ESettingsViewState.Existing:
+          case ESettingsViewState.Edit:
             var filter = ( EditorWrapper.ExistingBlock as FilterBlock ).Filter as FilterRemoveActivityIfSameDay;
             // A missing or mismatched existing filter falls back to empty strings, which the
             // validator then rejects.

@@ -110,7 +110,7 @@ namespace valdetor.FilterViews.Time.RemoveActivityIfSimilarTime
 
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case BlockViews.ESettingsViewState.New:
+                    case BlockViews.ESettingsViewState.Add:
                         Filter.ActivityToRemove = string.Empty;
                         Filter.ActivityToCompareTo = null;
                         Filter.DurationThreshold = TimeSpan.Zero;

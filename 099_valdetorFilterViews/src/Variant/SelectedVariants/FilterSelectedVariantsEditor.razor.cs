@@ -53,10 +53,10 @@ namespace valdetor.FilterViews.Variant.SelectedVariants
 
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.CreateNewFilter:
+                case ESettingsViewState.Add:
                     // Nothing to do
                     break;
-                case ESettingsViewState.UpdateExistingFilter:
+                case ESettingsViewState.Edit:
                     var block = EditorWrapper.ExistingBlock as FilterBlock;
                     // A null existingFilter skips restoration, but a null block throws here. This
                     // method is called outside any try.

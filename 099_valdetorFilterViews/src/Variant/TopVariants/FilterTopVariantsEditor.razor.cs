@@ -180,7 +180,7 @@ namespace valdetor.FilterViews.Variant.TopVariants
             // filter with MaxVariants set.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.New:
+                case ESettingsViewState.Add:
                     // A new filter starts in count mode with its variant count set to the number
                     // of variants found in the case view.
                     Filter.VariantCount = MaxVariants;

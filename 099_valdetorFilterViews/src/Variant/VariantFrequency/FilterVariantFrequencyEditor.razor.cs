@@ -68,7 +68,7 @@ namespace valdetor.FilterViews.Variant.VariantFrequency
         {
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.New:
+                case ESettingsViewState.Add:
                     SetMinimumPercent(5);
                     SetMaximumPercent(100);
                     break;
