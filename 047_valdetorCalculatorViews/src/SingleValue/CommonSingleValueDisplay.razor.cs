@@ -28,7 +28,7 @@ namespace valdetor.CalculatorViews.SingleValue
 
 		private string DisplayValue { get; set; }
 
-		private string _displayValue { get; set; }
+		private object _value { get; set; }
 
 		protected override void OnInitialized()
 		{
@@ -37,10 +37,10 @@ namespace valdetor.CalculatorViews.SingleValue
 
 		protected override void OnParametersSet()
 		{
-			if (!String.Equals(_displayValue, DisplayValue, StringComparison.OrdinalIgnoreCase))
+			if (!Equals(_value, Value))
 			{
 				SetValue();
-				_displayValue = DisplayValue;
+				_value = Value;
 			}
 		}
 
