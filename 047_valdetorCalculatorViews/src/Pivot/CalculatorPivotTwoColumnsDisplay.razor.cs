@@ -646,16 +646,16 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
                 switch (DisplaySettings.SelectedChartType)
                 {
                     case PivotChartType.Tree:
-                        ChartType = ValdetorChartType.Treemap;
+                        ChartType = ValdetorChartType.Tree;
                         break;
                     case PivotChartType.Bar:
-                        ChartType = ValdetorChartType.BarChart;
+                        ChartType = ValdetorChartType.Bar;
                         break;
                     case PivotChartType.Pie:
-                        ChartType = ValdetorChartType.PieChart;
+                        ChartType = ValdetorChartType.Pie;
                         break;
                     case PivotChartType.Column:
-                        ChartType = ValdetorChartType.ColumnChart;
+                        ChartType = ValdetorChartType.Column;
                         break;
                 }
             }
@@ -1026,7 +1026,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
             {
                 switch (type)
                 {
-                    case TypeEnum.Int:
+                    case TypeEnum.Int32:
                         if (int.TryParse(value, out int intResult))
                         {
                             return intResult;
@@ -1047,14 +1047,14 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
                         }
 
                         return value;
-                    case TypeEnum.Float:
+                    case TypeEnum.Single:
                         if (float.TryParse(value, out float floatResult))
                         {
                             return floatResult;
                         }
 
                         return value;
-                    case TypeEnum.Long:
+                    case TypeEnum.Int64:
                         if (long.TryParse(value, out long longResult))
                         {
                             return longResult;
@@ -1194,7 +1194,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
                     {
                         switch (ChartType)
                         {
-                            case ValdetorChartType.BarChart:
+                            case ValdetorChartType.Bar:
                                 // Bar which is flipped the Y-Axis, means to sort in reversed.
                                 chartData.DefaultView.Sort = DisplaySettings.SortedColumn + " " + (DisplaySettings.IsAsc ? "DESC" : "ASC");
                                 break;
@@ -1214,7 +1214,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
                     {
                         switch (ChartType)
                         {
-                            case ValdetorChartType.BarChart:
+                            case ValdetorChartType.Bar:
                                 // Bar which is flipped the Y-Axis, means to sort in reversed.
                                 chartData.DefaultView.Sort = "Value ASC";
                                 break;

@@ -107,7 +107,7 @@ public partial class ValdetorFilterAttribute
 
             //Check for a missing selection
             if (SelectedColumnType != Engine.Model.TypeEnum.DateTime
-                && SelectedColumnType != Engine.Model.TypeEnum.Float)
+                && SelectedColumnType != Engine.Model.TypeEnum.Single)
                 if (Filter.CompareMethod == CompareMethodEnum.Equal
                     && string.IsNullOrWhiteSpace(CompareValueText)
                     && !AddBlankSelection)
@@ -255,12 +255,12 @@ public partial class ValdetorFilterAttribute
                     return bool.TryParse(currentValue, out var boolValue) ? boolValue : null;
                 }
 
-                case Engine.Model.TypeEnum.Float:
+                case Engine.Model.TypeEnum.Single:
                 {
                     return float.TryParse(currentValue, out var floatValue) ? floatValue : null;
                 }
 
-                case Engine.Model.TypeEnum.LongInt:
+                case Engine.Model.TypeEnum.Int64:
                 {
                     return long.TryParse(currentValue, out long longValue) ? longValue : null;
                 }
@@ -455,7 +455,7 @@ public partial class ValdetorFilterAttribute
                         break;
                     }
                     case Engine.Model.TypeEnum.Numeric:
-                    case Engine.Model.TypeEnum.LongInt:
+                    case Engine.Model.TypeEnum.Int64:
                     {
                         var existingValues = Attribute.GetExistingValues(view, Filter.ColumnName, 1000);
 
@@ -660,7 +660,7 @@ public partial class ValdetorFilterAttribute
                     return intValues;
                 }
 
-                case Engine.Model.TypeEnum.LongInt:
+                case Engine.Model.TypeEnum.Int64:
                 {
                     var longValues = new long?[selectedValues.Length];
                     for (var i = 0; i < selectedValues.Length; i++)

@@ -200,12 +200,12 @@ namespace valdetor.CalculatorViews.Advanced.ValueOverTime
                 if (DisplaySettings != null) {
                     switch (DisplaySettings.ChartType) {
                         case ValueOverTimeChartType.BarChart: {
-                            ChartType = ValdetorChartType.BarChart;
+                            ChartType = ValdetorChartType.Bar;
                             break;
                         }
                     
                         case ValueOverTimeChartType.LineChart: {
-                            ChartType = ValdetorChartType.LineChart;
+                            ChartType = ValdetorChartType.Line;
                             break;
                         }
                     }

@@ -427,15 +427,15 @@ namespace valdetor.CalculatorViews.Info.ShowData
             {
                 case TypeEnum.String:
                     return typeof(string);
-                case TypeEnum.Int:
+                case TypeEnum.Int32:
                     return typeof(int);
                 case TypeEnum.DateTime:
                     return typeof(DateTime);
                 case TypeEnum.Boolean:
                     return typeof(bool);
-                case TypeEnum.Float:
+                case TypeEnum.Single:
                     return typeof(float);
-                case TypeEnum.Long:
+                case TypeEnum.Int64:
                     return typeof(long);
                 case TypeEnum.Double:
                     return typeof(double);

@@ -195,7 +195,7 @@ public class CalculatorOutstandingInvoicesEditor : ValdetorCalculatorEditorBase
             var caseColumns = caseView.Log.CaseTable.ColumnList;
             // Only boolean case columns with a non-empty name are offered. Null names become ""
             // and are dropped.
-            ValidBooleanCaseAttributes = caseColumns.Where(a => a.DataType == TypeEnum.Bool).Select(a => a.ColumnName ?? "").Where(n => n.Length > 0).ToList();
+            ValidBooleanCaseAttributes = caseColumns.Where(a => a.DataType == TypeEnum.Boolean).Select(a => a.ColumnName ?? "").Where(n => n.Length > 0).ToList();
         }
     }
 

@@ -110,7 +110,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
                 return x;
             }
 
-            if (dataType == TypeEnum.Int || dataType == TypeEnum.TimeSpan)
+            if (dataType == TypeEnum.Int32 || dataType == TypeEnum.TimeSpan)
             {
                 long int64;
                 if (long.TryParse((string)x, out int64))
@@ -126,7 +126,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
         {
             var column = ExistingBlock.ParentBlock.OutputCaseView.Log.GetColumn(Filter.ColumnName);
             return column.DataType == TypeEnum.String
-                || column.DataType == TypeEnum.Int
+                || column.DataType == TypeEnum.Int32
                 || column.DataType == TypeEnum.TimeSpan;
         }
 

@@ -212,7 +212,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
 
             // DateTime and Float columns are not checked here. Their value does not come from a
             // list.
-            if (SelectedColumnType != TypeEnum.DateTime && SelectedColumnType != TypeEnum.Float && Filter.CompareMethod == CompareMethodEnum.AreEqual && string.IsNullOrWhiteSpace(CompareValueText))
+            if (SelectedColumnType != TypeEnum.DateTime && SelectedColumnType != TypeEnum.Single && Filter.CompareMethod == CompareMethodEnum.AreEqual && string.IsNullOrWhiteSpace(CompareValueText))
             {
                 ValidationErrorMessages.Add(@"Select a search value from the list.");
             }
@@ -262,7 +262,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                     {
                         return currentValue;
                     }
-                case TypeEnum.Int:
+                case TypeEnum.Int32:
                     {
                         int valueParse;
                         return int.TryParse(currentValue, out valueParse) ? valueParse : null;
@@ -272,17 +272,17 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         DateTime valueParse;
                         return DateTime.TryParse(currentValue, out valueParse) ? valueParse : null;
                     }
-                case TypeEnum.Bool:
+                case TypeEnum.Boolean:
                     {
                         bool valueParse;
                         return bool.TryParse(currentValue, out valueParse) ? valueParse : null;
                     }
-                case TypeEnum.Float:
+                case TypeEnum.Single:
                     {
                         float valueParse;
                         return float.TryParse(currentValue, out valueParse) ? valueParse : null;
                     }
-                case TypeEnum.Long:
+                case TypeEnum.Int64:
                     {
                         long valueParse;
                         return long.TryParse(currentValue, out valueParse) ? valueParse : null;
@@ -395,8 +395,8 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                 switch (SelectedColumnType)
                 {
                     case TypeEnum.String:
-                    case TypeEnum.Int:
-                    case TypeEnum.Long:
+                    case TypeEnum.Int32:
+                    case TypeEnum.Int64:
                         AllCompareMethods = AllCompareMethods.Append(CompareMethodEnum.IsOneOf).ToList();
 
                         // At most 10000 existing values are loaded into the pick lists.
@@ -447,7 +447,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         break;
                     // Bool columns only allow AreEqual. CompareMethodChanged then clears any value
                     // set so far.
-                    case TypeEnum.Bool:
+                    case TypeEnum.Boolean:
                         AllCompareMethods = AllCompareMethods.Where(x => x == CompareMethodEnum.AreEqual).ToList();
                         Filter.CompareMethod = CompareMethodEnum.AreEqual;
                         CompareMethodChanged();
@@ -495,7 +495,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                     // Deal with Timespan
                     Filter.TimeSpanUnits = TimeSpanDurationTypeEnum.Days;
                     // Do not change CompareMethod selection if the input is boolean. Defaulting to AreEqual
-                    Filter.CompareMethod = SelectedColumnType == TypeEnum.Bool ? Filter.CompareMethod : CompareMethodEnum.None;
+                    Filter.CompareMethod = SelectedColumnType == TypeEnum.Boolean ? Filter.CompareMethod : CompareMethodEnum.None;
                     this.CompareMethodChanged();
                     this.ResetCompareType = false;
                     this.HandleOnCompareValueTextChanged();
@@ -574,7 +574,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         {
                             return selectedValues;
                         }
-                    case TypeEnum.Int:
+                    case TypeEnum.Int32:
                         {
                             int?[] intValues = new int?[selectedValues.Length];
                             for (var i = 0; i < selectedValues.Length; i++)
@@ -584,7 +584,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
 
                             return intValues;
                         }
-                    case TypeEnum.Long:
+                    case TypeEnum.Int64:
                         {
                             long?[] longValues = new long?[selectedValues.Length];
                             for (var i = 0; i < selectedValues.Length; i++)
@@ -788,7 +788,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
         // The compare dropdown is hidden for Bool, where AreEqual is fixed. It is also hidden
         // while a column change is resetting it and when no methods are known. None is never
         // offered as a choice.
-        if (Filter.ColumnName != null && AllCompareMethods != null && !ResetCompareType && SelectedColumnType != TypeEnum.Bool)
+        if (Filter.ColumnName != null && AllCompareMethods != null && !ResetCompareType && SelectedColumnType != TypeEnum.Boolean)
         {
             builder.OpenElement(11, "div");
             builder.OpenComponent<ValdetorDropdownEnumSingle<CompareMethodEnum>>(12);
@@ -845,7 +845,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
             {
                 switch (SelectedColumnType)
                 {
-                    case TypeEnum.Bool:
+                    case TypeEnum.Boolean:
                         builder.OpenElement(39, "div");
                         builder.AddMarkupContent(40, "<label for=\"columnValue\">Attribute Value</label>");
                         builder.OpenComponent<SuperSelect<string>>(41);
@@ -909,8 +909,8 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         }
 
                         break;
-                    case TypeEnum.Int:
-                    case TypeEnum.Long:
+                    case TypeEnum.Int32:
+                    case TypeEnum.Int64:
                         if (ExistingValues != null)
                         {
                             builder.OpenElement(68, "div");
@@ -943,7 +943,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         }
 
                         break;
-                    case TypeEnum.Float:
+                    case TypeEnum.Single:
                     case TypeEnum.Numeric:
                         builder.OpenElement(82, "div");
                         builder.OpenComponent<ValdetorSimpleInputText>(83);
