@@ -13,12 +13,8 @@ namespace valdetor.MiscellaneousViews.Dashboard
     using Microsoft.Extensions.Logging;
     using Newtonsoft.Json;
     using valdetor.BlockViews;
-    using valdetor.BlockViews.CommonViews.Cases.Single;
-    using valdetor.BlockViews.CommonViews.Cases.Table;
     using valdetor.BlockViews.CommonViews.Process;
-    using valdetor.Blazor.SimpleComponents.Components.Select;
     using Engine.Blocks;
-    using Engine.Blocks.DataLoad;
     using Engine.Blocks.Selectors;
     using Engine.FilterAndCalculator.Calculators.Variants;
     using Engine.Model.Super;
@@ -162,7 +158,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
 
             switch (this.EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.ADD:
+                case ESettingsViewState.Add:
                     // Null when the parent is not a CalculatorBlock. The render then hides the
                     // title and description fields.
                     this.ParentBlock = this.EditorWrapper.ParentBlock as CalculatorBlock;
@@ -172,7 +168,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
                     };
                     this.OutputValue = new SelectorOutput();
                     break;
-                case ESettingsViewState.EDIT:
+                case ESettingsViewState.Edit:
                     this.Block = this.EditorWrapper.ExistingBlock as DashboardBlock;
 
                     // Both casts assume the stored block and its DataSelector have the expected

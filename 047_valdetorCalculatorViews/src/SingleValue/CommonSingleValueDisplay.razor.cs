@@ -28,7 +28,7 @@ namespace valdetor.CalculatorViews.SingleValue
 
 		private string DisplayValue { get; set; }
 
-		private string _displayValue { get; set; }
+		private object _value { get; set; }
 
 		protected override void OnInitialized()
 		{
@@ -37,10 +37,10 @@ namespace valdetor.CalculatorViews.SingleValue
 
 		protected override void OnParametersSet()
 		{
-			if (!String.Equals(_displayValue, DisplayValue, StringComparison.OrdinalIgnoreCase))
+			if (!Equals(_value, Value))
 			{
 				SetValue();
-				_displayValue = DisplayValue;
+				_value = Value;
 			}
 		}
 
@@ -50,7 +50,7 @@ namespace valdetor.CalculatorViews.SingleValue
             {
 				// The viewer's browser locale drives culture-specific output such as decimal
 				// separators.
-				var formatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.ANYTHING, new DisplayFormatterOption { 
+				var formatter = DisplayFormatterFactory.CreateFormatter(DisplayFormat.AutoByDataType, new DisplayFormatterOption { 
 					Culture = new CultureInfo(ComponentData.BrowserLocal) }, Value.GetType());
 
                 DisplayValue = ((IDisplayFormatter<object>)formatter).Format(Value);

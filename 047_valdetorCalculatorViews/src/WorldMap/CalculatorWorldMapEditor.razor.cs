@@ -6,15 +6,12 @@ namespace valdetor.CalculatorViews.WorldMap
     using System.Threading.Tasks;
     using FluentValidation.Results;
     using Microsoft.AspNetCore.Components;
-    using valdetor.Blazor.SimpleComponents.Dropdown.Attribute;
     using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
     using valdetor.BlockViews;
     using valdetor.Engine.FilterAndCalculator.Calculator;
     using valdetor.Engine.FilterAndCalculator.Calculator.Maps;
     using valdetor.Engine.Model.Super;
     using valdetor.Engine.SuperMath;
-    using valdetor.Studio.Blazor.SimpleComponents.Checkbox;
-    using valdetor.Studio.Blazor.SimpleComponents.Textbox;
 
 
     public partial class CalculatorWorldMapEditor : ValdetorCalculatorEditorBase
@@ -56,7 +53,7 @@ namespace valdetor.CalculatorViews.WorldMap
                 // Only when editing an existing block are the saved selections copied field by
                 // field into the fresh calculator. In any other state the calculator keeps its
                 // constructed values.
-                if (this.EditorWrapper.SettingsViewState == ESettingsViewState.EditExisting)
+                if (this.EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
                 {
                     var existingBlock = this.EditorWrapper.ExistingBlock as valdetor.Engine.Blocks.CalculatorBlock;
                     var existingCalculator = existingBlock.Calculator as CalculatorWorldMap;

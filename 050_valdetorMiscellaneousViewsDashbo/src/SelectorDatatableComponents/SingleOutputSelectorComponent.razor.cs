@@ -3,12 +3,10 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Extensions.Logging;
 using valdetor.Blazor.SimpleComponents.Inputs;
-using valdetor.Blazor.SimpleComponents.Inputs.Enums;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.Selectors;
 using valdetor.Shared.Extensions;
 using valdetor.Shared.Helpers;
-using valdetor.Shared.Interfaces.CyraNex;
 using valdetor.Shared.Services;
 using valdetor.Studio.Dashboard.Panels.SingleValue;
 using valdetor.Super.Components;
@@ -264,11 +262,6 @@ namespace valdetor.MiscellaneousViews.Dashboard.SelectorDatatableComponents
             if (OutputValue?.OutputValue is TimeSpan)
             {
                 TimespanFormats = DisplayFormatterFactory.GetValidFormats(typeof(TimeSpan));
-                // These two colon formats are removed from the time-span choices, so they are
-                // never offered for a TimeSpan value.
-                _ = TimespanFormats.Remove(DisplayFormat.HMSSec_Colon);
-                _ = TimespanFormats.Remove(DisplayFormat.HMS_Colon);
-
                 TimespanFormat = true;
             }
             else

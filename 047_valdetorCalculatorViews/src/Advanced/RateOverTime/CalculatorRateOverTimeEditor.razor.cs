@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.FilterAndCalculator.Base;
 using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Calculators.Advanced;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
@@ -72,7 +71,7 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
                 SetValidAggregateFunctions();
                 SetValidValueColumnNames(caseView);
 
-                if (EditorWrapper.SettingsViewState == ESettingsViewState.EditExistingBlock)
+                if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
                 {
                     // Casts assume an existing block in edit mode is always a CalculatorBlock
                     // holding a CalculatorRateOverTime; anything else ends in a null reference

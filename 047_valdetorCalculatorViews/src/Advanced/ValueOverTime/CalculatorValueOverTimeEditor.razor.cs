@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using valdetor.Blazor.SimpleComponents.Dispatcher;
 using valdetor.Blazor.SimpleComponents.Dropdown;
-using valdetor.Blazor.SimpleComponents.Toggle;
 using valdetor.BlockViews;
-using valdetor.BlockViews.CommonViews.Base;
 using valdetor.BlockViews.CommonViews.Filter;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
 using valdetor.Engine.FilterAndCalculator.Calculators;
@@ -75,7 +72,7 @@ namespace valdetor.CalculatorViews.Advanced.ValueOverTime
 
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case ESettingsViewState.New:
+                    case ESettingsViewState.Add:
                         Calculator.MaxTimePeriods = 12;
                         break;
                     case ESettingsViewState.Edit:

@@ -18,13 +18,13 @@ namespace valdetor.CalculatorViews.Components.Email
         /// The email settings we are editing.
         /// </summary>
         [Parameter]
-        public valdetor.Engine.Blocks.Email.EmailSettings EmailSettings { get; set; }
+        public EmailSettings EmailSettings { get; set; }
 
         /// <summary>
         /// Call back event for when the email settings have changed.
         /// </summary>
         [Parameter]
-        public EventCallback<valdetor.Engine.Blocks.Email.EmailSettings> EmailSettingsChanged { get; set; }
+        public EventCallback<EmailSettings> EmailSettingsChanged { get; set; }
 
         /// <summary>
         /// Call back to process exceptions that occur within the control.
@@ -63,10 +63,10 @@ namespace valdetor.CalculatorViews.Components.Email
         {
             this.ValidEmailFrequency = new List<EmailFrequencyEnum>()
                                        {
-                                           EmailFrequencyEnum.None,
-                                           EmailFrequencyEnum.Daily,
-                                           EmailFrequencyEnum.Weekly,
-                                           EmailFrequencyEnum.Monthly
+                                           EmailFrequencyEnum.noemail,
+                                           EmailFrequencyEnum.daily,
+                                           EmailFrequencyEnum.weekly,
+                                           EmailFrequencyEnum.monthly
                                        };
         }
 
@@ -138,7 +138,7 @@ namespace valdetor.CalculatorViews.Components.Email
 
             // Row count, column count and the CSV option only matter when emails are sent. They
             // are hidden for None, but their stored values stay as they were.
-            if (this.EmailSettings.EmailFrequency != EmailFrequencyEnum.None)
+            if (this.EmailSettings.EmailFrequency != EmailFrequencyEnum.noemail)
             {
                 builder.OpenComponent<ValdetorSimpleInputNumber<int>>(11);
                 builder.AddComponentParameter(12, "LabelText", "Email Row Count");
@@ -173,7 +173,7 @@ namespace valdetor.CalculatorViews.Components.Email
         }
     }
 
-    internal class EmailSettingsValidator : AbstractValidator<valdetor.Engine.Blocks.Email.EmailSettings>
+    internal class EmailSettingsValidator : AbstractValidator<EmailSettings>
     {
         public EmailSettingsValidator()
         {

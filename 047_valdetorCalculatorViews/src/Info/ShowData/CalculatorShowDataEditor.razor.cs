@@ -9,7 +9,6 @@ using FluentValidation.Results;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.BlockViews;
-using valdetor.Blazor.SimpleComponents.Dropdown.Attribute;
 using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.Blazor.SimpleComponents.Uploader;
@@ -198,7 +197,7 @@ namespace valdetor.CalculatorViews.Info.ShowData
                 {
                     Calculator = new CalculatorShowData();
                 }
-                if (EditorWrapper.SettingsViewState == ESettingsViewState.New)
+                if (EditorWrapper.SettingsViewState == ESettingsViewState.Add)
                 {
                     Calculator.CaseColumnNames = InitCalculatorCaseColumnNames(ValidCaseColumns, caseView);
                     // The default sort column is the first selected name, which is the case id
@@ -428,15 +427,15 @@ namespace valdetor.CalculatorViews.Info.ShowData
             {
                 case TypeEnum.String:
                     return typeof(string);
-                case TypeEnum.Int:
+                case TypeEnum.Int32:
                     return typeof(int);
                 case TypeEnum.DateTime:
                     return typeof(DateTime);
                 case TypeEnum.Boolean:
                     return typeof(bool);
-                case TypeEnum.Float:
+                case TypeEnum.Single:
                     return typeof(float);
-                case TypeEnum.Long:
+                case TypeEnum.Int64:
                     return typeof(long);
                 case TypeEnum.Double:
                     return typeof(double);

@@ -2,9 +2,7 @@ using valdetor.Blazor.SimpleComponents.Dropdown.Text;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculators;
-using valdetor.Engine.FilterAndCalculator.Calculators.CalculatorCase.SingleValue;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.Blazor.Grid.Grid.Columns.Text;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System;
@@ -63,7 +61,7 @@ namespace valdetor.CalculatorViews.SingleValue.AttributeAverage
             // Until this list is filled, BuildRenderTree renders nothing. A throw here leaves the
             // editor empty and the error goes to RaiseException.
             this.AttributeColumns = CalculatorAttributeAverage.GetValidSuperColumns(caseView).ToList();
-            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.EditingExisting)
+            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var calculatorBlock = this.EditorWrapper.ExistingBlock as CalculatorBlock;
                 // If the existing block is not a CalculatorBlock holding this calculator type, the

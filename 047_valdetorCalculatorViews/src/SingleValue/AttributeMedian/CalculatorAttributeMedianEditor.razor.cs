@@ -2,9 +2,7 @@ using valdetor.Blazor.SimpleComponents.Dropdown.Text;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculators;
-using valdetor.Engine.FilterAndCalculator.Calculators.CalculatorCase.SingleValue;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.Blazor.Grid.Grid.Columns.Text;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System;
@@ -63,7 +61,7 @@ namespace valdetor.CalculatorViews.SingleValue.AttributeMedian
             // A fresh calculator is made each time. When editing, only the column name is copied,
             // so this editor never writes to the existing block's calculator.
             this.Calculator = new CalculatorAttributeMedian();
-            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.EditingExisting)
+            if (this.EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var calculatorBlock = this.EditorWrapper.ExistingBlock as CalculatorBlock;
                 // If the existing block is not a CalculatorBlock holding this calculator type, the

@@ -4,17 +4,8 @@ using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.BlockViews;
-using valdetor.Blazor.Grid;
-using valdetor.Blazor.Grid.Columns;
-using valdetor.Blazor.Grid.Converters;
-using valdetor.Blazor.SimpleComponents.Button;
-using valdetor.Blazor.SimpleComponents.ButtonGroup;
 using valdetor.Blazor.SimpleComponents.Dropdown;
 using valdetor.Blazor.SimpleComponents.Dropdown.Text;
-using valdetor.Blazor.SimpleComponents.Table;
-using valdetor.Blazor.SimpleComponents.Table.PostActions;
-using valdetor.Blazor.SimpleComponents.Table.Slots;
-using valdetor.Blazor.SimpleComponents.Table.Support;
 using valdetor.CalculatorViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.Sales;
@@ -22,25 +13,10 @@ using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Filter.Date;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
-using valdetor.Shared.DataModel.ActivityFilter;
-using valdetor.Shared.DataModel.Attribute.ScoredFilter;
-using valdetor.Shared.SystemDataModel.Adhoc.ScatterPlot;
-using valdetor.Shared.SystemDataModel.Adhoc.ScatterPlot.PointSize.VariableAttribute;
 using valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod;
-using valdetor.Studio.Blazor.FilterAndCalculatorComponents.Filters.Activity;
-using valdetor.Studio.Blazor.FilterAndCalculatorComponents.Filters.IdentifyActivity.Expanded;
-using valdetor.Studio.Blazor.FilterAndCalculatorComponents.Filters.ScoredOutlier;
-using valdetor.Studio.Blazor.FilterAndCalculatorComponents.Filters.ScoredOutlier.Expanded;
-using valdetor.Studio.Blazor.FilterAndCalculatorComponents.Settings;
-using valdetor.Studio.Blazor.SimpleComponents.Common;
-using valdetor.Studio.Blazor.SimpleComponents.Tab;
-using valdetor.Studio.Blazor.SimpleComponents.Tab.Model;
 using valdetor.Super.Components.Status;
-using SuperScatter.ScatterPlot;
-using SuperScatter.ScatterPlot.ScatterPoint;
 using FluentValidation;
 using FluentValidation.Results;
-using valdetor.Engine.FilterAndCalculator.Filters;
 
 /// <summary>
 /// Editor for the outstanding-invoices figure. The user picks a boolean case attribute that marks
@@ -84,7 +60,7 @@ public class CalculatorOutstandingInvoicesEditor : ValdetorCalculatorEditorBase
             SetValidBooleanCaseAttributes(caseView);
             SetValidNumericCaseAttribtues(caseView);
 
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.EditExisting)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 // In edit mode the existing block is assumed to hold a CalculatorBlock with this
                 // calculator type. If it does not, the cast yields null, the member access throws,
@@ -219,7 +195,7 @@ public class CalculatorOutstandingInvoicesEditor : ValdetorCalculatorEditorBase
             var caseColumns = caseView.Log.CaseTable.ColumnList;
             // Only boolean case columns with a non-empty name are offered. Null names become ""
             // and are dropped.
-            ValidBooleanCaseAttributes = caseColumns.Where(a => a.DataType == TypeEnum.Bool).Select(a => a.ColumnName ?? "").Where(n => n.Length > 0).ToList();
+            ValidBooleanCaseAttributes = caseColumns.Where(a => a.DataType == TypeEnum.Boolean).Select(a => a.ColumnName ?? "").Where(n => n.Length > 0).ToList();
         }
     }
 

@@ -6,14 +6,12 @@ using System.Threading.Tasks;
 using FluentValidation.Results;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Filter.Duration;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
 using valdetor.Engine.Types;
 using valdetor.Shared.Extensions;
-using valdetor.Studio.EditorSupport;
 using valdetor.Super.Components.Select;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -174,7 +172,7 @@ namespace valdetor.FilterViews.Duration.TimeBetweenActivities
                 
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case ESettingsViewState.New:
+                    case ESettingsViewState.Add:
                     {
                         // A new filter starts its range at the case view's own minimum and maximum
                         // durations. It takes the first/last choices from the property defaults,

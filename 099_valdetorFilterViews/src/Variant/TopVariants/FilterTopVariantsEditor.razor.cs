@@ -10,8 +10,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Filter.Variant;
 using valdetor.Engine.Model.English;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.Types.Super.Infrastructure.AdditionalInfo;
-using valdetor.Studio.Types.Super.Infrastructure.Communication;
 using System.Linq;
 
 namespace valdetor.FilterViews.Variant.TopVariants
@@ -182,7 +180,7 @@ namespace valdetor.FilterViews.Variant.TopVariants
             // filter with MaxVariants set.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.New:
+                case ESettingsViewState.Add:
                     // A new filter starts in count mode with its variant count set to the number
                     // of variants found in the case view.
                     Filter.VariantCount = MaxVariants;
