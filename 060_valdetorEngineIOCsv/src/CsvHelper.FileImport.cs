@@ -28,6 +28,16 @@ namespace valdetor.Engine.IO.Csv
         }
 
         /// <summary>
+        /// DetectColumnTypesFromCsv off the calling thread, with the given delimiter and encoding and
+        /// the invariant culture.
+        /// </summary>
+        public Task<DetectColumnsResult> DetectColumnTypesFromCsvAsync(string csvFilename, string delimiter, System.Text.Encoding encoding, CancellationToken cancellationToken, int maxIndexes = 0)
+        {
+            var settings = new CsvFileSettings(delimiter, encoding, System.Globalization.CultureInfo.InvariantCulture);
+            return Task.Run(() => DetectColumnTypesFromCsv(csvFilename, settings, cancellationToken, maxIndexes), cancellationToken);
+        }
+
+        /// <summary>
         /// Builds the event log from the file, with the columns in settings.CsvColumns (detected from
         /// the file when the settings hold none) and the case, activity, time, resource and start time
         /// columns the settings name. A log without cases is an error.

@@ -10,6 +10,7 @@ using valdetor.Blazor.Components.DragDrop;
 using valdetor.ComponentBus.Extensions;
 using valdetor.DatabaseRepository;
 using valdetor.SecretsVault;
+using valdetor.Services.Thumbnails;
 using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Bpmn;
@@ -43,7 +44,7 @@ namespace valdetor.Studio.Shared.Helpers
 		/// <summary>
 		/// Registers the services the shared components inject that Program does not register
 		/// itself: the session and server buses, the per-circuit database service, messages,
-		/// clipboard, drag and drop, uploads, exports and the BPMN editor interop, and localization.
+		/// clipboard, drag and drop, uploads, exports, the BPMN editor interop, thumbnails, and localization.
 		/// </summary>
 		public static void ConfigureServices(IServiceCollection services, IConfiguration configuration)
 		{
@@ -69,6 +70,7 @@ namespace valdetor.Studio.Shared.Helpers
 			services.AddScoped<ActionLogScopedService>();
 			services.AddScoped<SuperApplicationStateContainer>();
 			services.AddScoped<ChunksManager>();
+			services.AddScoped<ThumbnailService>();
 		}
 
 		/// <summary>

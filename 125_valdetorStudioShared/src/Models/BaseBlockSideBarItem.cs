@@ -1,6 +1,4 @@
-using valdetor.Action;
 using Microsoft.AspNetCore.Components;
-using valdetor.Studio.Shared.Pages.Actions.Components.Wizard;
 using valdetor.Engine.Blocks;
 
 namespace valdetor.Studio.Shared.Models

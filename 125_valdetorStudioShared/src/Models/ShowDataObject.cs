@@ -1,5 +1,4 @@
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Feature.ProcessMap;
 using valdetor.Engine.Model.Super;
 using System;
 

@@ -36,7 +36,7 @@ namespace valdetor.Studio.Shared.Services
                 }
 
                 // Fetch valdetor copilot assistants from server API
-                var result = MelletraCopilotAssistantsClient.GetMelletraCopilotAssistants();
+                var result = MindizeCopilotAssistantsClient.GetMindizeCopilotAssistants();
 
                 // A failed or empty fetch leaves the local assistants untouched, so nothing is
                 // deleted because of a network error.

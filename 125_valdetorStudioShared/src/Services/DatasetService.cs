@@ -99,7 +99,7 @@ public class DatasetService
     {
         // The storage paths are computed before the rows are deleted, so they depend only on the
         // ID.
-        var datasetFile = DatasetStoragePathHelper.GetDatasetFilename(datasetId);
+        var datasetFile = DatasetStoragePathHelper.GetDatasetFilename(datasetId, ".mz6");
         var datasetOriginalFileEncrypted = DatasetStoragePathHelper.GetOriginalFilenameEncrypted(datasetId);
 
         // delete from the database

@@ -40,10 +40,10 @@ namespace valdetor.Studio.Shared.Services
             var result = new EnrichmentBlockListReturn
             {
                 NotebookId = notebookId,
-                TotalCount = blocks.Length
+                TotalCount = blocks.Length,
+                Blocks = blocks.Select(MapToDto).ToList()
             };
 
-            result.Blocks = blocks.Select(MapToDto).ToList();
             return result;
         }
 

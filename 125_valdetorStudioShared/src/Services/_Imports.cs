@@ -219,7 +219,7 @@ namespace valdetor.Studio.Shared.Services
                     // The model type passed here equals MlTypeActivityPredictionClassifier, and
                     // the regressor call below passes the value of
                     // MlTypeActivityPredictionRegressor.
-                    await this._dbService.Database.EnrichmentModels.AddNewModel(enrichmentBlockId, classifierModelId, 2, "ActivityPrediction-" + targetActivity + "-Classifier");
+                    await this._dbService.Database.EnrichmentModels.AddNewModel(enrichmentBlockId, classifierModelId, 2, "ActivityPrediction-" + targetActivity + "-Classifier", null);
                     // A regressor entry of zero length is treated the same as no regressor at all.
                     if (regressorBytes != null && regressorBytes.Length != 0)
                     {
@@ -230,7 +230,7 @@ namespace valdetor.Studio.Shared.Services
                         await System.IO.File.WriteAllBytesAsync(regressorModelPath, regressorBytes);
                         savedFiles.Add(regressorModelPath);
                         Serilog.Log.Information("ActivityPredictionDeploymentService: Saved regressor model to {Path} ({Size} bytes)", (object)regressorModelPath, (object)regressorBytes.Length);
-                        await this._dbService.Database.EnrichmentModels.AddNewModel(enrichmentBlockId, regressorModelId.Value, 3, "ActivityPrediction-" + targetActivity + "-Regressor");
+                        await this._dbService.Database.EnrichmentModels.AddNewModel(enrichmentBlockId, regressorModelId.Value, 3, "ActivityPrediction-" + targetActivity + "-Regressor", null);
                     }
                 }
                 catch (System.Exception ex)
@@ -467,11 +467,11 @@ namespace valdetor.Studio.Shared.Services
         {
             switch (intensity)
             {
-                case valdetor.Engine.Enrichment.AutoML.Algorithms.SearchIntensity.Quick:
+                case valdetor.Engine.Enrichment.AutoML.Algorithms.SearchIntensity.Low:
                     return "Quick";
-                case valdetor.Engine.Enrichment.AutoML.Algorithms.SearchIntensity.Default:
+                case valdetor.Engine.Enrichment.AutoML.Algorithms.SearchIntensity.Medium:
                     return "Default";
-                case valdetor.Engine.Enrichment.AutoML.Algorithms.SearchIntensity.Thorough:
+                case valdetor.Engine.Enrichment.AutoML.Algorithms.SearchIntensity.High:
                     return "Thorough";
                 default:
                     return "Default";

@@ -1,6 +1,6 @@
 namespace valdetor.Studio.Shared.Services.AiInvestigation;
 
-public record ContainerState(string State, string ContainerName, string BaseUrl);
+public record ContainerState(string State, string ContainerName = null, string BaseUrl = null);
 /// <summary>
 /// Records compare by value, so matching fields mean equal endpoints.
 /// </summary>

@@ -81,7 +81,7 @@ public class SandboxUploader
 
             // Each loaded dataset is sent under its own file name, so two inputs with the same
             // name reach the agent as the same file name.
-            using var ms = new System.IO.MemoryStream(loaded.Value.Content);
+            using var ms = new System.IO.MemoryStream(loaded.Value.Bytes);
             var ok = await _agent.UploadFileAsync(agentBaseUrl, loaded.Value.FileName, ms, ct);
             if (!ok)
             {
@@ -91,7 +91,7 @@ public class SandboxUploader
 
             _logger.LogInformation(
                 "Uploaded {FileName} ({Bytes} bytes) to {Url}",
-                loaded.Value.FileName, loaded.Value.Content.Length, agentBaseUrl);
+                loaded.Value.FileName, loaded.Value.Bytes.Length, agentBaseUrl);
             uploadedCount++;
         }
 

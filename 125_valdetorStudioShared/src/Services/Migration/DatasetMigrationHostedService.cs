@@ -28,7 +28,7 @@ namespace valdetor.Studio.Shared.Services.Migration;
 /// the per-dataset version to 3. When no dataset row within a project is left at version 1, the
 /// project itself is flipped to 2 with migration metadata.
 /// </summary>
-public sealed partial class DatasetMigrationHostedService : BackgroundService
+public sealed partial class DatasetMigrationHostedService : Microsoft.Extensions.Hosting.BackgroundService
 {
     private readonly IServiceScopeFactory _scopeFactory;
     private readonly IDatasetMigrationStatusWriter _status;
@@ -725,8 +725,8 @@ public sealed partial class DatasetMigrationHostedService : BackgroundService
                 tenantName: tenant.Name,
                 projectId: project.ProjectId,
                 datasetId: dataset.DatasetId,
-                superLog: superLog,
-                encryptionKey: tenant.AesEncryptionKey,
+                log: superLog,
+                aesKey: tenant.AesEncryptionKey,
                 enrichment: null)
             .ConfigureAwait(false);
 

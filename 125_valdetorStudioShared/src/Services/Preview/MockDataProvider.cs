@@ -46,10 +46,10 @@ namespace valdetor.Studio.Shared.Services.Preview
                 log.CaseTable.AddColumn("Status", TypeEnum.String, false);
                 log.CaseTable.AddColumn("Customer", TypeEnum.String, false);
                 log.CaseTable.AddColumn("Priority", TypeEnum.String, false);
-                log.CaseTable.AddColumn("CreatedDate", TypeEnum.Date, false);
-                log.CaseTable.AddColumn("DueDate", TypeEnum.Date, false);
-                log.CaseTable.AddColumn("IsComplete", TypeEnum.Bool, false);
-                log.CaseTable.AddColumn("Quantity", TypeEnum.Int, false);
+                log.CaseTable.AddColumn("CreatedDate", TypeEnum.DateTime, false);
+                log.CaseTable.AddColumn("DueDate", TypeEnum.DateTime, false);
+                log.CaseTable.AddColumn("IsComplete", TypeEnum.Boolean, false);
+                log.CaseTable.AddColumn("Quantity", TypeEnum.Int32, false);
                 log.CaseTable.AddColumn("Region", TypeEnum.String, false);
                 // Each table is finalised with 0 after all AddColumn calls; columns must be added
                 // before this call.
@@ -57,7 +57,7 @@ namespace valdetor.Studio.Shared.Services.Preview
 
                 // Set up event table schema (event attributes) - use AddColumn method
                 log.EventTable.AddColumn("ActivityName", TypeEnum.String, false);
-                log.EventTable.AddColumn("ActivityTime", TypeEnum.Date, false);
+                log.EventTable.AddColumn("ActivityTime", TypeEnum.DateTime, false);
                 log.EventTable.AddColumn("Resource", TypeEnum.String, false);
                 log.EventTable.AddColumn("User", TypeEnum.String, false);
                 log.EventTable.AddColumn("Department", TypeEnum.String, false);
