@@ -20,6 +20,7 @@ namespace valdetor.Studio.Shared.Services.ColumnAnalysis
 
 		public bool IsDateTime => DetectedType == nameof(valdetor.Engine.Model.TypeEnum.DateTime);
 
-		public bool IsString => DetectedType == nameof(valdetor.Engine.Model.TypeEnum.String);
+		/// <summary>Text: the CSV type detection leaves text it cannot type as Unknown (kept as opaque strings).</summary>
+		public bool IsString => DetectedType is nameof(valdetor.Engine.Model.TypeEnum.String) or nameof(valdetor.Engine.Model.TypeEnum.Unknown);
 	}
 }
