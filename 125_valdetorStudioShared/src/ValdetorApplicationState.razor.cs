@@ -57,6 +57,7 @@ using jalleTia;
 using Newtonsoft.Json;
 using Serilog.Context;
 using valdetor.Studio.Shared.Models;
+using valdetor.Studio.Shared.Extensions;
 using valdetor.ComponentBus;
 using valdetor.Studio.CoPilot;
 using valdetor.Studio.CoPilot.Services;
@@ -189,7 +190,7 @@ namespace valdetor.Studio.Shared
 
         public Guid SelectedTenantID { get; internal set; }
         public Guid? CurrentGlobalProcessMapId { get; set; } = null;
-        public NavigationViewMode NavigationViewMode { get; internal set; } = NavigationViewMode.All;
+        public ENavigationViewMode NavigationViewMode { get; internal set; } = ENavigationViewMode.All;
 
         public bool IsSharedLinkUrl { get; set; } = false;
         public bool ProjectLoading { get; set; } = false;
@@ -2077,12 +2078,12 @@ namespace valdetor.Studio.Shared
 
                 //cascade - delete any appitems associated.
 
-                var appItems = this.DbService.Database.MelletraApps.GetAppsItemsByEntityId(notebook.NotebookId);
+                var appItems = this.DbService.Database.MindizeApps.GetAppsItemsByEntityId(notebook.NotebookId);
                 if (appItems.Any())
                 {
                     foreach (var appItem in appItems)
                     {
-                        await this.DbService.Database.MelletraApps.DeleteAppItemAsync(appItem.AppItemId);
+                        await this.DbService.Database.MindizeApps.DeleteAppItemAsync(appItem.AppItemId);
                     }
                 }
 
@@ -2115,7 +2116,7 @@ namespace valdetor.Studio.Shared
                 // dashboards of every notebook using the block. DistinctBy on panel id stops a
                 // panel reachable by both routes from being deleted twice.
                 var relatedPanels = project.Dashboards.SelectMany(dashboard => dashboard.DashboardPanels)
-                    .Concat(project.GetAllNotebooksForBlocks(blockId)
+                    .Concat(project.GetAllNotebooksForBlocks(new[] { blockId })
                         .Where(notebook => notebook.NotebookDashboard?.DashboardPanels is not null)
                         .SelectMany(notebook => notebook.NotebookDashboard.DashboardPanels))
                     .Where(panel => panel.InputBlockId == blockId)
@@ -2124,7 +2125,7 @@ namespace valdetor.Studio.Shared
                 // The lookup list for RemovePanelAsync must include notebook dashboards too.
                 // Otherwise panels living on notebook dashboards would be skipped.
                 var allDashboards = project.Dashboards.Concat(
-                    project.GetAllNotebooksForBlocks(blockId)
+                    project.GetAllNotebooksForBlocks(new[] { blockId })
                         .Where(notebook => notebook.NotebookDashboard is not null)
                         .Select(notebook => notebook.NotebookDashboard)
                 ).ToList();
@@ -3070,13 +3071,13 @@ namespace valdetor.Studio.Shared
                             await InvokeAsync(StateHasChanged);
 
                             var routeType = entityType.ToLowerInvariant();
-                            if (routeType == EnumExtensions.GetEnumName(EPageRoutes.Recommendation).ToLowerInvariant())
+                            if (routeType == EnumExtensions.GetEnumName(EPageRoutes.Recommendations).ToLowerInvariant())
                             {
                                 SessionBus.Publish(new ToggleRecommendationsDialogEvent());
                                 return;
                             }
 
-                            if (routeType == EnumExtensions.GetEnumName(EPageRoutes.Alert).ToLowerInvariant())
+                            if (routeType == EnumExtensions.GetEnumName(EPageRoutes.Alerts).ToLowerInvariant())
                             {
                                 SessionBus.Publish(new ToggleAlertDialogEvent());
                                 return;
@@ -3727,11 +3728,11 @@ namespace valdetor.Studio.Shared
             // If expert mode setting doesn't exist or parsing fails, return Off if server disabled, or default to Expert
             if (serverCopilotDisabled)
             {
-                return CoPilotSettingsEnum.Off;
+                return CoPilotSettingsEnum.Level_0;
             }
 
             // Without a tenant setting and with the server enabled, the default level is Expert.
-            return CoPilotSettingsEnum.Expert;
+            return CoPilotSettingsEnum.Level_4;
         }
 
         /// <summary>
@@ -3973,7 +3974,7 @@ namespace valdetor.Studio.Shared
                 // over when this app has no shell setting.
                 valdetor.Studio.ApplicationThemeManager.ApplicationTheme.LoadDefaultCustomAppColors();
                 // Load and override colors
-                var colorString = this.DbService.Database.AppSettings.GetSettingValueAsString(this.CurrentApp.AppId, AppSettingsKey.AppShellColors);
+                var colorString = this.DbService.Database.AppSettings.GetSettingValueAsString(this.CurrentApp.AppId, AppSettingsKey.AppShellColors, null);
                 if (!string.IsNullOrWhiteSpace(colorString))
                 {
                     var colorSettings = valdetor.Studio.ApplicationThemeManager.ApplicationTheme.GetColorSettingsFromStringSettings(colorString);
@@ -4000,7 +4001,7 @@ namespace valdetor.Studio.Shared
                 // so save it here but exempt it from the individual app codes being loaded individual after this
 
                 // See if there are color settings in the theme
-                var colorString = this.DbService.Database.AppSettings.GetSettingValueAsString(this.CurrentApp.AppId, AppSettingsKey.AppUIColors);
+                var colorString = this.DbService.Database.AppSettings.GetSettingValueAsString(this.CurrentApp.AppId, AppSettingsKey.AppUIColors, null);
                 if (!string.IsNullOrWhiteSpace(colorString))
                 {
                     var colorSettings = valdetor.Studio.ApplicationThemeManager.ApplicationTheme.GetColorSettingsFromStringSettings(colorString);
@@ -4041,7 +4042,7 @@ namespace valdetor.Studio.Shared
         {
             try
             {
-                var colorString = this.DbService.Database.AppSettings.GetSettingValueAsString(this.CurrentApp.AppId, AppSettingsKey.AppChartColors);
+                var colorString = this.DbService.Database.AppSettings.GetSettingValueAsString(this.CurrentApp.AppId, AppSettingsKey.AppChartColors, null);
                 if (!string.IsNullOrWhiteSpace(colorString))
                 {
                     var chartColorSettings = System.Text.Json.JsonSerializer.Deserialize<List<string>>(colorString);
@@ -4074,7 +4075,7 @@ namespace valdetor.Studio.Shared
         {
             try
             {
-                var appItem = this.DbService.Database.MelletraApps.GetAppItemById(appItemId, this.GetCurrentUserId());
+                var appItem = this.DbService.Database.MindizeApps.GetAppItemById(appItemId, this.GetCurrentUserId());
                 if (appItem == null)
                 {
                     this.Navigator.NavigateTo($"appnotfound?appMode=true");
@@ -4280,7 +4281,7 @@ namespace valdetor.Studio.Shared
                 }
 
                 this.ActionLogScoped.LogSimpleAction("Load", $"App Id: {this.CurrentAppItem?.AppId}", "AppItem",
-                    this.CurrentAppItem?.AppItemId, this.CurrentAppItem?.Title, entityId2: null, entityType2: null, entityName2: null);
+                    this.CurrentAppItem?.AppItemId, this.CurrentAppItem?.Title);
                 this.SendEntityGlobalLogSession(GlobalActionConstants.LoadAppItem, "Apps",
                     $"Loaded App Item: " + this.CurrentAppItem?.Title, null);
             }

@@ -24,6 +24,7 @@ namespace valdetor.Shared.Enums
         OperationCenter,
         Alerts,
         Case,
-        ChatAI
+        ChatAI,
+        AppListView
     }
 }

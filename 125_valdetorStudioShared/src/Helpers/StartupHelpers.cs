@@ -44,7 +44,7 @@ namespace valdetor.Studio.Shared.Helpers
 		/// <summary>
 		/// Registers the services the shared components inject that Program does not register
 		/// itself: the session and server buses, the per-circuit database service, messages,
-		/// clipboard, drag and drop, uploads, exports, the BPMN editor interop, thumbnails, and localization.
+		/// clipboard, drag and drop, uploads, exports, the BPMN editor interop, thumbnails, the dataset service, and localization.
 		/// </summary>
 		public static void ConfigureServices(IServiceCollection services, IConfiguration configuration)
 		{
@@ -71,6 +71,7 @@ namespace valdetor.Studio.Shared.Helpers
 			services.AddScoped<SuperApplicationStateContainer>();
 			services.AddScoped<ChunksManager>();
 			services.AddScoped<ThumbnailService>();
+			services.AddScoped<DatasetService>();
 		}
 
 		/// <summary>

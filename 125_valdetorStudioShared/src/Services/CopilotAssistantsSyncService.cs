@@ -70,7 +70,7 @@ namespace valdetor.Studio.Shared.Services
                             model: assistant.Model,
                             temperature: assistant.Temperature,
                             systemMessage: assistant.SystemMessage,
-                            active: true,
+                            isGlobal: true,
                             valdetorControlled: true,
                             assistantTypename: assistant.AssistantTypename,
                             parentId: assistant.ParentId
@@ -82,14 +82,14 @@ namespace valdetor.Studio.Shared.Services
                     {
                         // Create new assistant - preserve the server-provided assistant ID
                         var newAssistant = await db.CopilotAssistants.CreateAsync(
-                            assistantId: assistant.CopilotAssistantId,  // Preserve server ID
-                            investigationId: null,  // valdetor assistants are not tied to specific investigations
+                            copilotAssistantId: assistant.CopilotAssistantId,  // Preserve server ID
+                            projectId: null,  // valdetor assistants are not tied to specific investigations
                             assistantName: assistant.AssistantName,
                             description: assistant.Description,
                             model: assistant.Model,
                             temperature: assistant.Temperature,
                             systemMessage: assistant.SystemMessage,
-                            active: true,
+                            isGlobal: true,
                             createdBy: "valdetor",  // Mark as valdetor-created
                             valdetorControlled: true,
                             assistantTypename: assistant.AssistantTypename,
