@@ -30,6 +30,34 @@ public sealed class MigrationPreScanTests : IDisposable
         CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", FormatVersion = formatVersion, Source = "Csv"
     }).DatasetId;
 
+    private ServiceProvider Services() => new ServiceCollection()
+        .AddDbContext<ValdetorContext>(o => o.UseSqlite(_db.ConnectionString))
+        .AddSingleton<DatasetMigrationStatusService>()
+        .AddSingleton<IDatasetMigrationStatusService>(sp => sp.GetRequiredService<DatasetMigrationStatusService>())
+        .AddSingleton<IDatasetMigrationStatusWriter>(sp => sp.GetRequiredService<DatasetMigrationStatusService>())
+        .AddSingleton<MigrationModeSettings>()
+        .AddSingleton<MigrationSweepCompletionSettings>()
+        .AddHostedService<DatasetMigrationHostedService>()
+        .BuildServiceProvider();
+
+    [Fact]
+    public async Task A_database_without_legacy_projects_skips_the_pre_scan_and_completes()
+    {
+        await using var services = Services();
+        var status = services.GetRequiredService<IDatasetMigrationStatusService>();
+        var worker = services.GetServices<Microsoft.Extensions.Hosting.IHostedService>().Single();
+
+        await worker.StartAsync(CancellationToken.None);
+        for (var i = 0; i < 300 && status.WorkerState != DatasetMigrationWorkerState.Completed; i++)
+        {
+            await Task.Delay(100);
+        }
+        await worker.StopAsync(CancellationToken.None);
+
+        Assert.Equal(DatasetMigrationWorkerState.Completed, status.WorkerState);
+        Assert.Null(status.PreScanReport);
+    }
+
     [Fact]
     public async Task Pre_scan_reports_each_tenants_datasets_and_why_some_will_fail()
     {
@@ -45,15 +73,7 @@ public sealed class MigrationPreScanTests : IDisposable
         var keyless = Dataset(database, otherProject.ProjectId, "Keyless", 1);
         new TenantStorageDirectory().SaveBytes("acme", DatasetStoragePathHelper.GetLegacyDatasetPath(present), new byte[] { 1, 2, 3 });
 
-        var services = new ServiceCollection()
-            .AddDbContext<ValdetorContext>(o => o.UseSqlite(_db.ConnectionString))
-            .AddSingleton<DatasetMigrationStatusService>()
-            .AddSingleton<IDatasetMigrationStatusService>(sp => sp.GetRequiredService<DatasetMigrationStatusService>())
-            .AddSingleton<IDatasetMigrationStatusWriter>(sp => sp.GetRequiredService<DatasetMigrationStatusService>())
-            .AddSingleton<MigrationModeSettings>()
-            .AddSingleton<MigrationSweepCompletionSettings>()
-            .AddHostedService<DatasetMigrationHostedService>()
-            .BuildServiceProvider();
+        var services = Services();
         await using (var context = services.CreateScope().ServiceProvider.GetRequiredService<ValdetorContext>())
         {
             await context.TblProjects.Where(p => p.ProjectId == project.ProjectId || p.ProjectId == otherProject.ProjectId)
