@@ -109,7 +109,7 @@ namespace valdetor.Studio.Shared.Services
 					new[] { email },
 					null,
 					tenantId,
-					EmailType.RawText
+					EmailType.Transactional
 				);
 
 				if (result.Success)
