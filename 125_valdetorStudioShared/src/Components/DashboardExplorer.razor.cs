@@ -29,7 +29,7 @@ using valdetor.Super.Components.Toast;
 using valdetor.SolutionIO;
 using valdetor.DatabaseRepository.Implementation.Repositories;
 using Microsoft.AspNetCore.Components.Forms;
-using ValdetorApplicationState = valdetor.Studio.Tenants.ValdetorApplicationState;
+using ValdetorApplicationState = valdetor.Studio.Shared.ValdetorApplicationState;
 
 namespace valdetor.Studio.Shared.Components
 {

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using valdetor.Shared.Services;
-using valdetor.Studio.Types.Interfaces;
 
 namespace valdetor.Studio.Shared.Components
 {

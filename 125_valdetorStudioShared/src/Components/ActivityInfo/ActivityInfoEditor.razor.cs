@@ -17,7 +17,6 @@ using valdetor.Engine.Types;
 using valdetor.Shared.Services;
 using valdetor.Studio.DatasetPipelines;
 using valdetor.Studio.Shared.Resources;
-using valdetor.Studio.Shared.Model;
 using valdetor.Studio.Shared.Services;
 using valdetor.Studio.TenantCache;
 using valdetor.Super.Components.Button;

@@ -1,4 +1,3 @@
-using Blazor.Studio.Core.Source;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.Configuration;
@@ -6,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using valdetor.DatabaseRepository;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator;
-using valdetor.Studio.ApplicationState.Services;
 using valdetor.Studio.CoPilot;
 using valdetor.Studio.ExportData;
 using System;

@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Enrichment.Schema;
 using valdetor.Engine.Project;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Studio.Types;

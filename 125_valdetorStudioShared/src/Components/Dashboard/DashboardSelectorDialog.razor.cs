@@ -3,7 +3,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Shared.Components.SearchBar;
 using valdetor.Shared.Services;
 using valdetor.SolutionIO;
-using valdetor.Studio.Shared.Enums;
 using valdetor.Studio.Shared.Resources;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

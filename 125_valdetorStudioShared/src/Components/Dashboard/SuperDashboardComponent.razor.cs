@@ -17,14 +17,12 @@ using valdetor.Studio.Shared.Components.Recommendation;
 using valdetor.Studio.Shared.Pages.Dashboards;
 using valdetor.Studio.Shared.Pages.Notebook.Components;
 using valdetor.Studio.Shared.Resources;
-using valdetor.Api.Dto.Model.Enums;
 using valdetor.Shared.Enums;
 using valdetor.Shared.Events;
 using valdetor.Shared.Services;
 using valdetor.Super.Components.Dialog;
 using valdetor.Super.Components.Status;
 using valdetor.SolutionIO;
-using valdetor.Studio.Dashboard.Panels.MultiDataViewer;
 using valdetor.Studio.Helpers;
 using valdetor.SuperLogging;
 using Microsoft.AspNetCore.Components;
@@ -39,7 +37,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using valdetor.Engine.Blocks.ExecutableSettings;
 
 namespace valdetor.Studio.Shared.Components.Dashboard
 {

@@ -4,7 +4,6 @@ using valdetor.Authorization;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.DatabaseRepository;
 using valdetor.Email;
-using valdetor.Email.Dto.HtmlHelpers;
 using valdetor.Email.Models;
 using valdetor.Email.TemplateModels;
 using valdetor.Studio.ExportData;

@@ -1,7 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using valdetor.Studio.Shared.Components.Copilot;
-using valdetor.Studio.Shared.Components.Notes;
-using valdetor.Studio.Shared.Pages.Dataset.CreateCalculator;
 using Microsoft.Extensions.Logging;
 
 namespace valdetor.Studio.Shared.Components.Notebook

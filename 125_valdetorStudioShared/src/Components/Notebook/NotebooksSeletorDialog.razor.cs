@@ -1,7 +1,6 @@
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Project;
 using valdetor.Studio.ApplicationState;
-using valdetor.Studio.Helpers.ApplicationState;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Super.Components.Dialog;
 using Microsoft.AspNetCore.Components;

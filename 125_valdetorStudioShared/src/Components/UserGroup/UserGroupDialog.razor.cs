@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using valdetor.Studio.Shared.Resources;
-using valdetor.Shared.Services.Localization;
 using valdetor.Super.Components.Dialog;
 
 namespace valdetor.Studio.Shared.Components.UserGroup;

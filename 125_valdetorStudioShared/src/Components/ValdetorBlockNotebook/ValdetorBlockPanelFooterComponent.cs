@@ -2,7 +2,6 @@ using valdetor.BlockViews;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Shared.Enums;
-using valdetor.Studio.Messages;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Studio.TenantCache;
 using valdetor.Studio.Types;

@@ -10,7 +10,6 @@ using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Shared.Services;
-using valdetor.Shared.Services.Localization;
 using valdetor.Super.Components.Button;
 using valdetor.Super.Components.Dialog;
 

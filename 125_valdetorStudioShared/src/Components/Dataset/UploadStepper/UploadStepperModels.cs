@@ -1,7 +1,5 @@
 using System.IO;
-using valdetor.Engine.Blocks.Model.Super;
 using valdetor.Engine.IO.Csv;
-using valdetor.Engine.IO.Csv.Model;
 
 namespace valdetor.Studio.Shared.Components.Dataset.UploadStepper
 {

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using valdetor.Blazor.SimpleComponents.Dropdown;
-using valdetor.Blazor.Super;
 using valdetor.Shared.Services;
 using valdetor.Super.Components.Button;
 using valdetor.Super.Components.Dialog;

@@ -7,7 +7,6 @@ using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared;
 using valdetor.Studio.DashboardComponents.ValdetorHistogram;
-using valdetor.Studio.Shared.Common;
 using valdetor.Studio.Shared.Services;
 using valdetor.SuperCharts;
 using System;

@@ -2,8 +2,6 @@ using valdetor.DatabaseRepository;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Services;
-using valdetor.Studio.AuthenticationState;
-using valdetor.Studio.Shared.Components.Shared;
 using valdetor.Studio.Shared.Services;
 using valdetor.Studio.TenantCache;
 using valdetor.Super.Components.Status;

@@ -14,7 +14,7 @@ using valdetor.Engine.Model.Super;
 using valdetor.Shared.Services;
 using valdetor.Studio.Shared.Models;
 using valdetor.Studio.Shared.Resources;
-using ValdetorApplicationState = valdetor.Studio.ApplicationState.ApplicationState.ValdetorApplicationState;
+using ValdetorApplicationState = valdetor.Studio.Shared.ValdetorApplicationState;
 using DatasetService = valdetor.Studio.Shared.Services.DatasetService;
 using System.Drawing;
 using System.Globalization;

@@ -9,7 +9,6 @@ using valdetor.Engine.FilterAndCalculator.Filter.Activity;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.FilterAndCalculator.Filter.Logical;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.Shared.Components.DatasetOnboarding.Types;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Studio.Shared.Services;
 using valdetor.Studio.Shared.Services.AutoConfig;

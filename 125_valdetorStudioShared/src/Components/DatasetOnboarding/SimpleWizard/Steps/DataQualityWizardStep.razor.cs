@@ -1,4 +1,3 @@
-using valdetor.Studio.Shared.Classes;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;

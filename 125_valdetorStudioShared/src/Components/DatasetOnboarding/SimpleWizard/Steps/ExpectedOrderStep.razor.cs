@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using valdetor.Studio.Shared.Services;
 using valdetor.Studio.Shared.Layout;
 using valdetor.Studio.Shared.Resources;
-using valdetor.Studio.Shared.Authentication;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Enrichment;
 using valdetor.Shared.Services;
