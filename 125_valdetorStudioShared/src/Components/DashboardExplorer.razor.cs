@@ -124,7 +124,7 @@ namespace valdetor.Studio.Shared.Components
         /// Datasets used by the dashboard being pasted, keyed by DatasetId. They are offered to the
         /// selection dialog as the sources to remap.
         /// </summary>
-        private Dictionary<Guid, Dataset> CopyDashboardDatasets { get; set; }
+        private Dictionary<Guid, Datasets.Dataset> CopyDashboardDatasets { get; set; }
 
         /// <summary>
         /// Id of the dashboard being pasted. It holds Guid.Empty outside a paste.
@@ -166,7 +166,7 @@ namespace valdetor.Studio.Shared.Components
             // Random per instance. It is sent as the sortable list id, so HandleReorderDashboard
             // can ignore drag events that come from other lists.
             DashboardContainerId = Guid.NewGuid().ToString();
-            CopyDashboardDatasets = new Dictionary<Guid, Dataset>();
+            CopyDashboardDatasets = new Dictionary<Guid, Datasets.Dataset>();
         }
 
         /// <summary>
@@ -648,7 +648,7 @@ namespace valdetor.Studio.Shared.Components
                             // Panels whose block has no dataset are skipped. A dataset shared by
                             // several panels is listed once, so each source only needs to be
                             // mapped once.
-                            Dataset dataset = datasetIO.LoadByBlock(panel.BlockId);
+                            Datasets.Dataset dataset = datasetIO.LoadByBlock(panel.BlockId);
                             if (dataset != null && !CopyDashboardDatasets.ContainsKey(dataset.DatasetId))
                             {
                                 CopyDashboardDatasets.Add(dataset.DatasetId, dataset);
@@ -1075,7 +1075,7 @@ namespace valdetor.Studio.Shared.Components
             {
                 builder.OpenComponent<PasteEntityDatasetSelectionDialog>(156);
                 builder.AddComponentParameter(157, "Visible", PasteDashboardDatasetSelectionDialogVisible);
-                builder.AddComponentParameter(158, "SourceDatasets", (IEnumerable<Dataset>)CopyDashboardDatasets.Values);
+                builder.AddComponentParameter(158, "SourceDatasets", (IEnumerable<Datasets.Dataset>)CopyDashboardDatasets.Values);
                 // A paste from the dialog runs HandleOnSaveCopyDashboard, which also closes this
                 // dialog when it finishes.
                 builder.AddComponentParameter(159, "OnPaste", EventCallback.Factory.Create<Dictionary<Guid, Guid>>(this, x => HandleOnSaveCopyDashboard(x)));

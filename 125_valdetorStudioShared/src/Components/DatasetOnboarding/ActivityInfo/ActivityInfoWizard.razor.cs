@@ -1,6 +1,5 @@
 namespace valdetor.Studio.Shared.Components.DatasetOnboarding.ActivityInfo
 {
-	using ActionStudio.Models;
 	using valdetor.Blazor.Configuration;
 	using valdetor.DatabaseRepository;
 	using valdetor.DatabaseRepository.Models;
@@ -18,7 +17,6 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.ActivityInfo
 	using Microsoft.AspNetCore.Components.Web;
 	using Microsoft.Extensions.Localization;
 	using Microsoft.Extensions.Logging;
-	using ServiceRegistry.Blocks;
 	using SolutionIO.Helpers;
 	using System;
 	using System.Collections.Generic;
