@@ -16,6 +16,7 @@ using valdetor.Shared.Services;
 using valdetor.Studio.Blazor.SimpleComponents.Error;
 using valdetor.Studio.Blazor.SimpleComponents.Status;
 using valdetor.Studio.Shared.Components.Investigation;
+using valdetor.Studio.Shared.Pages.Notebook.Components;
 
 namespace valdetor.Studio.Shared.Components.ValdetorBlockNotebook;
 
@@ -65,7 +66,7 @@ public class ValdetorBlockPanelComponent : ComponentBase, IDisposable
 
     public Type ViewType { get; set; }
 
-    public ValdetorBlockPanelHeaderComponent PanelHeader { get; set; }
+    public BlockPanelHeader PanelHeader { get; set; }
 
     public ValdetorBlockPanelContentComponent PanelBody { get; set; }
 
@@ -356,7 +357,7 @@ public class ValdetorBlockPanelComponent : ComponentBase, IDisposable
         builder.AddComponentParameter(5, "Value", this);
         builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(childBuilder =>
         {
-            childBuilder.OpenComponent<ValdetorBlockPanelHeaderComponent>(7);
+            childBuilder.OpenComponent<BlockPanelHeader>(7);
             childBuilder.AddComponentParameter(8, "Block", Block);
             childBuilder.AddComponentParameter(9, "ReadOnlyMode", ReadOnlyMode);
             childBuilder.AddComponentParameter(10, "HideParameters", HideParameters);
@@ -369,7 +370,7 @@ public class ValdetorBlockPanelComponent : ComponentBase, IDisposable
                 EventCallback.Factory.Create(this, HandleReOrderStart));
             childBuilder.AddComponentReferenceCapture(14, value =>
             {
-                PanelHeader = (ValdetorBlockPanelHeaderComponent)value;
+                PanelHeader = (BlockPanelHeader)value;
             });
             childBuilder.CloseComponent();
 
