@@ -26,6 +26,7 @@ using valdetor.Studio.Shared.Components.ColorPalette;
 using Microsoft.AspNetCore.Components.Authorization;
 using System.Text.Json;
 using Microsoft.AspNetCore.Components.Web.Virtualization;
+using valdetor.Super.Components.Toast;
 
 namespace valdetor.Studio.Shared.Components.Theme;
 
