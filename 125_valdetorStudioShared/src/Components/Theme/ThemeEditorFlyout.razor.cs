@@ -3,8 +3,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
-using Super.Components;
-using Super.Components.Toast;
 using valdetor.Shared.Services;
 using valdetor.ComponentBus;
 using valdetor.Shared.Events;
@@ -14,7 +12,6 @@ using valdetor.Studio.ApplicationState;
 using valdetor.Studio.ApplicationThemeManager;
 using valdetor.Studio.ExportData;
 using valdetor.Studio.Helpers;
-using valdetor.Studio.IOSupport;
 using valdetor.Studio.Shared.Helpers;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Studio.Types;
@@ -29,6 +26,7 @@ using valdetor.Studio.Shared.Components.ColorPalette;
 using Microsoft.AspNetCore.Components.Authorization;
 using System.Text.Json;
 using Microsoft.AspNetCore.Components.Web.Virtualization;
+using valdetor.Super.Components.Toast;
 
 namespace valdetor.Studio.Shared.Components.Theme;
 
