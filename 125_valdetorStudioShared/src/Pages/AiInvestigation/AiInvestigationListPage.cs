@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.Blazor.SimpleComponents.Label;
-using valdetor.Studio.ApplicationState.Components;
 using valdetor.Studio.Api.Dto.AiInvestigation;
 using valdetor.Studio.Shared.Components.Dropdown;
 using valdetor.Studio.Shared.Layout;

@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using valdetor.Shared.Services;
 using valdetor.Studio.Bpmn.Components;
-using valdetor.Studio.Bpmn.Services;
 using valdetor.Studio.Shared.Resources;
 
 namespace valdetor.Studio.Shared.Pages.BPMN

@@ -11,7 +11,6 @@ using valdetor.SemanticKernel.ProcessMining.Services;
 using valdetor.Studio.Shared.Components;
 using valdetor.Studio.Shared.Components.AITeammate;
 using valdetor.Studio.Shared.Layout;
-using valdetor.Studio.Shared.Utilities;
 using valdetor.Studio.TenantCache;
 
 namespace valdetor.Studio.Shared.Pages.Chat;

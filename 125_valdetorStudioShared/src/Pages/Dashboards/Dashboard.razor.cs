@@ -26,7 +26,6 @@ using valdetor.Shared.Services;
 using valdetor.Studio.Shared.Components.Dashboard;
 using valdetor.Studio.Types;
 using valdetor.Studio.TenantCache;
-using valdetor.Studio.Types.Events;
 namespace valdetor.Studio.Shared.Pages.Dashboards
 {
 	/// <summary>

@@ -19,13 +19,11 @@ using valdetor.Studio.ApplicationState;
 using valdetor.Studio.ApplicationThemeManager;
 using valdetor.Studio.Dashboard.Panels.Note;
 using valdetor.Super.Components.Dialog;
-using valdetor.Super.Components.Dialog.Events;
 using valdetor.Studio.Shared.Services;
 using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Super.Components.Button;
 using valdetor.SolutionIO;
-using valdetor.Shared.Interfaces.Blocks;
 using valdetor.Shared.Helpers;
 
 namespace valdetor.Studio.Shared.Pages.Dashboards

@@ -3,7 +3,6 @@ using valdetor.Engine.EnrichmentAPI;
 using valdetor.Shared.Services;
 using Microsoft.AspNetCore.Components;
 using valdetor.Engine.EnrichmentAPI;
-using valdetor.Engine.EnrichmentAPI.Commands;
 using valdetor.Shared.Helpers;
 using valdetor.Shared.Services;
 using valdetor.Studio.Types;

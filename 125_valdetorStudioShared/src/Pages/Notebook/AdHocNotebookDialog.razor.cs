@@ -1,11 +1,7 @@
-using valdetor.Actions.Actions;
-using valdetor.Actions.Modes;
 using valdetor.BlockViews;
 using valdetor.ComponentBus;
-using valdetor.ComponentBus.Common;
 using valdetor.DatabaseRepository;
 using valdetor.Engine.Blocks;
-using valdetor.Engine.Blocks.Filter;
 using valdetor.Engine.ConfigurationLanguage;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Components;

@@ -1,5 +1,3 @@
-using valdetor.Actions.Actions;
-using valdetor.Actions.Modes;
 using valdetor.BlockViews;
 
 namespace valdetor.Studio.Shared.Pages.Notebook

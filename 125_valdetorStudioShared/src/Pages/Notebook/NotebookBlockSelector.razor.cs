@@ -5,12 +5,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using valdetor.Studio.Helpers;
-using valdetor.Studio.LlmBlocks.LlmBlocks.Blocks;
 using Microsoft.Extensions.Localization;
 using valdetor.BlockViews;
 using valdetor.Engine.Blocks;
 using valdetor.Studio.Shared.Resources;
-using CyraNex.Blocks;
 using valdetor.Studio.Shared.Services;
 using valdetor.Studio.Types;
 

@@ -1,5 +1,3 @@
-using valdetor.Api.Client.Helpers;
-using valdetor.Api.Dto.ValdetorPackages;
 using valdetor.Blazor.SimpleComponents.Spinners;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using valdetor.Studio.Shared.Components.Dropdown;
 using valdetor.Roles;
 using valdetor.Shared.Services;
-using valdetor.Studio.Settings;
 
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation.Repositories;

@@ -1,4 +1,3 @@
-using valdetor.Api.Dto.ValdetorPackages;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using System;

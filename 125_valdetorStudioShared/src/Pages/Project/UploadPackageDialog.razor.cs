@@ -14,7 +14,6 @@ using valdetor.Super.Components;
 using valdetor.Super.Components.Button;
 using valdetor.Super.Components.Dialog;
 using valdetor.Blazor.SimpleComponents.Spinners;
-using valdetor.Studio.Api.Dto.Package;
 using valdetor.Shared;
 using System.Runtime.CompilerServices;
 using System.Text.Json;

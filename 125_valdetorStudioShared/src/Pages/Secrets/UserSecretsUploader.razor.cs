@@ -10,7 +10,6 @@ using Microsoft.Extensions.Logging;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Studio.Website.Pages.Secrets;
 using valdetor.Shared.Services;
-using valdetor.Studio.Blazor.Services;
 using valdetor.Engine.Storage;
 
 namespace valdetor.Studio.Shared.Pages.Secrets;

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using valdetor.Api.Dto;
 using valdetor.Shared.Services;
 using valdetor.Studio.Helpers;
-using valdetor.Studio.Shared.Pages.Account.Services;
 using valdetor.Studio.Shared.Pages.Settings.Components;
 using valdetor.Studio.SettingService.Settings;
 using valdetor.Studio.SettingService.Settings.Exceptions;

@@ -1,7 +1,6 @@
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Studio.Shared.Components.Copilot;
 using valdetor.Engine.Project;
-using valdetor.Studio.Services;
 
 namespace valdetor.Studio.Shared.Pages.Settings
 {

@@ -6,7 +6,6 @@ using Microsoft.Extensions.Localization;
 using valdetor.Blazor.Components.Settings;
 using valdetor.ComponentBus;
 using valdetor.Studio.Shared.Layout;
-using valdetor.Studio.Shared.Pages.Admin.GlobalApiKeys;
 using valdetor.Studio.Shared.Pages.Settings.Components;
 using valdetor.Studio.Shared.Pages.Theme.Components;
 using valdetor.Studio.Shared.Resources;

@@ -1,24 +1,5 @@
-using valdetor.Studio.Shared.Services.SettingsService;
-using valdetor.Studio.Shared.Components.Theme.ChartColor;
-using valdetor.Studio.Shared.Components.Theme.ApplicationTimeout;
-using valdetor.Studio.Shared.Components.Theme.Security;
-using valdetor.Studio.Shared.Components.Theme.TeamsBot;
-using valdetor.Studio.Shared.Components.Theme.CopilotService;
-using valdetor.Studio.Shared.Components.Settings.EmailService;
-using valdetor.Studio.Shared.Components.Theme.NumberFormat;
-using valdetor.Studio.Shared.Components.Theme.Currency;
-using valdetor.Studio.Shared.Components.Theme.DateFormat;
-using valdetor.Studio.Shared.Components.Theme.Regional;
-using valdetor.Studio.Shared.Components.Theme.TimeZone;
-using valdetor.Studio.Shared.Components.Theme.ApplicationColors;
-using valdetor.Studio.Shared.Components.Theme.ApplicationLogo;
-using valdetor.Studio.Shared.Components.Theme.BackupSettings;
-using valdetor.Studio.Shared.Components.Theme.GlobalApiKeys;
-using valdetor.Studio.Shared.Components.Theme.AdvanceSettings;
-using valdetor.Studio.Shared.Components.Theme.GeneralSettings;
 using valdetor.Studio.Helpers;
 using valdetor.Engine.EnrichmentAPI;
-using valdetor.Studio.Shared.Components.Theme.Templates;
 using System;
 
 namespace valdetor.Studio.Shared.Pages.Theme

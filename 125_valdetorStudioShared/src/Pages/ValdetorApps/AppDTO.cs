@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using valdetor.DatabaseRepository.DataConnection;
 using valdetor.DatabaseRepository.Models;
 
 namespace valdetor.Studio.Shared.Pages.ValdetorApps

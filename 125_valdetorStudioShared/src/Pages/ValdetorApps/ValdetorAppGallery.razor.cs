@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using valdetor.Api.Dto;
-using valdetor.Studio.Api.Dto.SuperUser;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Helpers;
 using valdetor.Roles;

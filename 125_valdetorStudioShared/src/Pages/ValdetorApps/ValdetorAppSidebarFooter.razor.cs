@@ -7,9 +7,7 @@ using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.AspNetCore.Components.Web;
 using valdetor.Studio.Shared.Components;
 using valdetor.Studio.CoPilot;
-using valdetor.Studio.CoPilot.Models;
 using valdetor.Studio.Shared.Components.Dropdown;
-using valdetor.Studio.Shared.Models.TabNavigation;
 using valdetor.Studio.Types;
 using Services;
 

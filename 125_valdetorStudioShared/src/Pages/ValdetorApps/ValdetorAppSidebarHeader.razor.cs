@@ -7,7 +7,6 @@ using valdetor.DatabaseRepository.Models;
 using valdetor.Services.Impersonation;
 using valdetor.Shared.Events;
 using valdetor.Studio.ApplicationThemeManager;
-using valdetor.Studio.CoPilot.Models;
 using valdetor.Studio.Helpers;
 using valdetor.Studio.SettingService;
 using valdetor.Studio.CoPilot;

@@ -14,10 +14,8 @@ using valdetor.Super.Components.Button;
 using valdetor.Studio.Shared.Components;
 using valdetor.Studio.Shared.Components.Dropdown;
 using valdetor.Studio.Shared.Layout;
-using valdetor.Studio.Shared.Pages.Login.Login;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
-using valdetor.DatabaseRepository.Implementation.Models;
 using valdetor.DatabaseRepository.Implementation.Repositories;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Studio.ExportData;
@@ -28,7 +26,6 @@ using MessageService = valdetor.Shared.Services.MessageService;
 using Newtonsoft.Json;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Super.Components.Status;
-using valdetor.BlockViews.FilterViews.Models;
 using valdetor.ComponentBus;
 
 namespace valdetor.Studio.Shared.Pages.ValdetorApps

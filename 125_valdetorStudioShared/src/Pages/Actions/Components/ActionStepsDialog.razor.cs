@@ -1,8 +1,6 @@
 using valdetor.Engine.Actions;
 using valdetor.Studio.Shared.Components.Copilot;
 using valdetor.Api.Client.Models;
-using valdetor.Studio.CoPilot.Copilot;
-using valdetor.Studio.Types.Authorization;
 using Microsoft.AspNetCore.Authorization;
 using valdetor.Super.Components.Dialog;
 using Microsoft.AspNetCore.Components;

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Web;
 using valdetor.ActionViews.Triggers;
 using valdetor.Shared.Components.SearchBar;
 using valdetor.Studio.Shared.Resources;
-using valdetor.Studio.Blazor.Services;
 using valdetor.Studio.Shared.Models;
 using valdetor.Super.Components.Dialog;
 using Microsoft.Extensions.Localization;

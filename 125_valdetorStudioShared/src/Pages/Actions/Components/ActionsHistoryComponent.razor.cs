@@ -13,7 +13,6 @@ using valdetor.ActionViews.Steps;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Scheduler.Helpers;
-using valdetor.Models.Extensions;
 using valdetor.Shared.Helpers;
 using valdetor.Shared.Services;
 using valdetor.Studio.ExportData;

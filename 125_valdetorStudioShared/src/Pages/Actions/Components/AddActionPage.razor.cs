@@ -6,12 +6,10 @@ using valdetor.AutomatedActions.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using valdetor.Engine.Blocks;
-using valdetor.Studio.Shared.BasePages;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.ApplicationThemeManager;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using valdetor.Studio.DatasetPipelines.Models;
 using valdetor.DatabaseRepository.Models;
 
 namespace valdetor.Studio.Shared.Pages.Actions.Components;

@@ -4,7 +4,6 @@ using valdetor.AutomatedActions.Models;
 using valdetor.DatabaseRepository;
 using valdetor.ComponentBus;
 using valdetor.Shared.Services;
-using valdetor.Studio.Blazor.Services;
 using ComponentBus = valdetor.ComponentBus.ComponentBus;
 
 namespace valdetor.Studio.Shared.Pages.Actions.Components;

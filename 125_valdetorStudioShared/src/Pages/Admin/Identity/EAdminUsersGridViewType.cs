@@ -1,4 +1,3 @@
-using valdetor.Engine.EnrichmentAPI.Repository;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Roles;
 using LicenseSpring;

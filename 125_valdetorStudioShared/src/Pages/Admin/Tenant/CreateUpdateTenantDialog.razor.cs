@@ -5,7 +5,6 @@ using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Licensing;
-using valdetor.Services.Models;
 using valdetor.Shared.Service.Requests;
 using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;

@@ -20,14 +20,11 @@ using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation.Repositories;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.IO.Csv;
-using valdetor.Engine.Webservice;
 using valdetor.IdentityAuthentication.Models;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.ApplicationThemeManager;
 using valdetor.Studio.Helpers;
-using valdetor.Studio.Roles.EntityConnector;
 using valdetor.Studio.Shared.Resources;
-using valdetor.Studio.SolutionIO;
 using valdetor.Studio.Types;
 using LicenseService = valdetor.Studio.ApplicationState.LicenseService;
 using valdetor.Email;
@@ -62,7 +59,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.Users
 		public required ActionLogScopedService ActionLogService { get; set; }
 
 		[Inject]
-		public required ILogger<CreateEditUserDialog> Logger { get; set; }
+		public required ILogger<AdminBulkAddUser> Logger { get; set; }
 
 		[Inject]
 		public required IServiceProvider ServiceProvider { get; set; }

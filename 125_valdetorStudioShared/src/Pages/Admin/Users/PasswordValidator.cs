@@ -1,4 +1,5 @@
 using FluentValidation;
+using valdetor.Studio.Shared.Pages.Admin.Identity;
 
 namespace valdetor.Studio.Shared.Pages.Admin.Users
 {
@@ -6,7 +7,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.Users
     /// Checks the password pair the admin types; ConfirmPassword has to equal Password, so a
     /// mismatch fails even when both entries are strong.
     /// </summary>
-    public class PasswordValidator : AbstractValidator<UserPasswordObject>
+    public class PasswordValidator : AbstractValidator<ResetPasswordDTO>
     {
         public PasswordValidator()
         {

@@ -14,7 +14,6 @@ using valdetor.Super.Components.Dialog;
 using valdetor.Shared.Services;
 using valdetor.Studio.Shared.Pages.Admin.Identity;
 using Serilog;
-using SuperTextArea;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -48,7 +47,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.Users
 
         public ResetPasswordDTO PasswordDTO { get; set; } = new ResetPasswordDTO();
 
-        public ResetPasswordValidator PasswordValidator { get; private set; } = new ResetPasswordValidator();
+        public PasswordValidator PasswordValidator { get; private set; } = new PasswordValidator();
 
         public ValidationResult PasswordValidatorResult { get; private set; }
 
@@ -191,7 +190,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.Users
                 await InvokeAsync(StateHasChanged);
 
                 // Validate the password first
-                PasswordValidator = new ResetPasswordValidator();
+                PasswordValidator = new PasswordValidator();
                 // The stored result drives the field messages on the next render, so clearing it
                 // between submits would hide the errors.
                 PasswordValidatorResult = PasswordValidator.Validate(PasswordDTO);

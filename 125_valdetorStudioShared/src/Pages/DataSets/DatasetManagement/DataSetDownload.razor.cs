@@ -22,7 +22,6 @@ using Microsoft.Extensions.Localization;
 using valdetor.Compress;
 using System.Threading;
 using valdetor.Studio.TenantCache;
-using valdetor.Studio.WebApp.ApplicationState;
 using SpinnerComponent = valdetor.Shared.Components.Spinner.Spinner;
 
 

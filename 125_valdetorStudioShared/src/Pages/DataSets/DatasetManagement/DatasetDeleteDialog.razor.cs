@@ -74,7 +74,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 
         bool DeletingDataset { get; set; } = false;
 
-        public Dataset Dataset { get; private set; }
+        public valdetor.Studio.Datasets.Dataset Dataset { get; private set; }
 
         public bool AcceptedDelete { get; private set; } = false;
 
@@ -179,7 +179,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
             return dashboards;
         }
 
-        List<DatasetPipeline> GetAllRelatedPipelines(Dataset dataset)
+        List<DatasetPipeline> GetAllRelatedPipelines(valdetor.Studio.Datasets.Dataset dataset)
         {
             ArgumentNullException.ThrowIfNull(dataset, nameof(dataset));
 
@@ -215,7 +215,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
             return allPipelines.DistinctBy(x => x.DatasetPipelineId).ToList();
         }
 
-        List<DatasetPipeline> GetRelatedPipelinesForDataset(Dataset dataset)
+        List<DatasetPipeline> GetRelatedPipelinesForDataset(valdetor.Studio.Datasets.Dataset dataset)
         {
             ArgumentNullException.ThrowIfNull(dataset, nameof(dataset));
             ArgumentNullException.ThrowIfNull(PipelineIO, nameof(PipelineIO));
@@ -232,7 +232,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
             return PipelineIO.GetDatasetPipelinesForOriginalDataset(dataset.DatasetId).ToList();
         }
 
-        List<ValdetorInvestigation> GetDisplayDatasetInvestigations(Dataset dataset)
+        List<ValdetorInvestigation> GetDisplayDatasetInvestigations(valdetor.Studio.Datasets.Dataset dataset)
         {
             // Narrows the pipelines already loaded to those producing this dataset, so the dialog
             // can list notebooks under each related dataset.

@@ -5,7 +5,6 @@ using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Model.Super;
-using valdetor.Studio.Shared.Dialog;
 using valdetor.Studio.Shared.Models;
 using valdetor.Studio.Shared.Services;
 using valdetor.Super.Components.Button;

@@ -24,8 +24,6 @@ using valdetor.Studio.ApplicationState;
 using valdetor.Studio.CoPilot;
 using valdetor.Studio.DatasetPipelines;
 using valdetor.Studio.ExportData;
-using valdetor.Studio.ProjectCreation;
-using valdetor.Studio.Services;
 using valdetor.Studio.Shared.Components.Dataset.UploadStepper;
 using SharedDashboardGrid = valdetor.Studio.Shared.Components.Dashboard.DashboardGrid;
 

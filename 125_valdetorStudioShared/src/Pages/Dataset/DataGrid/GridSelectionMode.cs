@@ -1,5 +1,4 @@
 using valdetor.Engine.EnrichmentAPI;
-using valdetor.Engine.Blocks.Querying;
 using valdetor.Engine.FilterAndCalculator;
 
 namespace valdetor.Studio.Shared.Pages.Dataset.DataGrid

@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using valdetor.DatabaseRepository;
 using valdetor.Studio.Shared.Resources;
-using valdetor_Studio.Server.Services;
 using valdetor.Studio.Types;
 using valdetor.Shared.Services;
 using System.Linq;

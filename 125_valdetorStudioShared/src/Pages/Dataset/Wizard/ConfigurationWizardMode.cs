@@ -1,7 +1,5 @@
 using valdetor.Engine.Project;
-using valdetor.Studio.Shared.Components.SeriesConfiguration;
 using valdetor.Studio.Shared.Services;
-using valdetor.Studio.Shared.Services.CovenantDictionary;
 
 namespace valdetor.Studio.Shared.Pages.Dataset.Wizard
 {

@@ -4,19 +4,13 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Threading.Tasks;
 using valdetor.BlockViews;
-using valdetor.Studio.App;
 using valdetor.Roles;
 using valdetor.Shared.Services;
 using valdetor.Studio.Blazor.SimpleComponents.Error;
 using valdetor.Studio.Blazor.SimpleComponents.Status;
-using valdetor.Studio.CoPilot.Base;
-using valdetor.Studio.CoPilot.CommonActionHandler;
-using valdetor.Studio.CoPilot.Contracts;
-using valdetor.Studio.CoPilot.KnowledgeBase;
 using valdetor.Studio.Helpers;
 using valdetor.ComponentBus;
 using valdetor.Services;
-using valdetor.Studio.Helpers.DataSourceChangeManagement;
 
 namespace valdetor.Studio.Shared.Pages.Notebook.Components
 {

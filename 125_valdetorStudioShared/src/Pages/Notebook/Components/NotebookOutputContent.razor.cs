@@ -15,7 +15,6 @@ using valdetor.BlockViews.CommonViews.LogOverview;
 using System.Threading;
 using valdetor.Shared.Events;
 using valdetor.Studio.TenantCache;
-using valdetor.Api.BlockIO.OutputOverview;
 using valdetor.BlockViews.CommonViews.ShowData;
 using valdetor.Studio.Shared.Components.Dashboard;
 

@@ -7,7 +7,6 @@ using valdetor.Studio.Shared.Resources;
 using valdetor.Shared.Services;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
-using valdetor.Engine.Blocks.Table.Calculator;
 
 namespace valdetor.Studio.Shared.Pages.Notebook.Views
 {

@@ -2,7 +2,6 @@ using valdetor.Engine.Blocks;
 using valdetor.Shared.Services;
 using valdetor.Studio.ErrorHandling;
 using valdetor.Studio.Shared.Pages.Notebook.Components;
-using valdetor.Studio.Shared.UI;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Logging;
 using System.Reflection;

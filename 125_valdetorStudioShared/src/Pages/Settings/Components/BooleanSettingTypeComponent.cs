@@ -3,7 +3,6 @@ using valdetor.Studio.Shared.Pages.Settings.Components;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Logging;
-using valdetor.Studio.Types.Settings;
 
 namespace valdetor.Studio.Shared.Pages.Settings.Components;
 

@@ -1,12 +1,9 @@
 using valdetor.Studio.Helpers;
 using Microsoft.AspNetCore.Components;
 using valdetor.Blazor.SimpleComponents.Dropdown;
-using valdetor.Studio.Dashboard.Helpers;
 using valdetor.Shared.Events;
-using valdetor.Blazor.SimpleComponents.ExpandableContentArea.Enum;
 using valdetor.Shared.Services;
 using valdetor.ComponentBus;
-using valdetor.Blazor.SimpleComponents.SuperCard;
 using Serilog;
 
 namespace valdetor.Studio.Shared.Pages.Theme.Components

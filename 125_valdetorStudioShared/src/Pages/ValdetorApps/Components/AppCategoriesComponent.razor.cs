@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using valdetor.DatabaseRepository.Implementation.Repositories;
-using valdetor.Studio.Shared.Pages.ValdetorApps.Components.Dialogs;
 
 namespace valdetor.Studio.Shared.Pages.ValdetorApps.Components
 {

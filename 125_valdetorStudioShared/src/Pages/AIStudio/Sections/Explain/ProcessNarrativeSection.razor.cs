@@ -1,5 +1,4 @@
 using valdetor.Studio.Helpers;
-using valdetor.Studio.Types.Context;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 

@@ -1,8 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
-using valdetor.Api.Client.Client;
 using valdetor.Studio.Shared.Pages.Actions.Components.Wizard;
-using valdetor.Studio.Shared.Extensions;
 using valdetor.Studio.Shared.Helpers;
 
 namespace valdetor.Studio.Shared.Pages.Actions.Components.Scheduler

@@ -5,7 +5,7 @@ namespace valdetor.Studio.Shared.Pages.Actions.Components.Wizard
 	/// <summary>
 	/// Child tab component with content
 	/// </summary>
-	public partial class TabbedWizardItem
+	public partial class TabbedWizardItem : ComponentBase
 	{
 		/// <summary>
 		/// Parent containing component
