@@ -20,7 +20,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.Assistants
     /// <summary>
     /// Dialog component for editing copilot assistant details
     /// </summary>
-    public class CopilotAssistantEditDialog : ComponentBase
+    public partial class CopilotAssistantEditDialog : ComponentBase
     {
         #region Parameters
 
