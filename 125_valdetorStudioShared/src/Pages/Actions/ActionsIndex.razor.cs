@@ -8,7 +8,6 @@ using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Roles;
 using valdetor.Studio.Shared.Resources;
-using Action = valdetor.AutomatedActions.Models.Action;
 using valdetor.Email;
 using valdetor.ComponentBus;
 using valdetor.Studio.Shared.Layout;

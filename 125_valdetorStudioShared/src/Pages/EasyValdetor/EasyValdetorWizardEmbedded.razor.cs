@@ -6,7 +6,6 @@ using valdetor.Studio.Shared.Services;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Shared.Services;
-using ValdetorApplicationState = valdetor.Studio.ApplicationState.ApplicationState;
 
 namespace valdetor.Studio.Shared.Pages.EasyValdetor;
 

@@ -1,7 +1,4 @@
-using InputType=Microsoft.AspNetCore.Components.InputType;
 using valdetor.BlockViews;
-using ValidationErrorCounter=valdetor.BlockViews.ValidationErrorCounter;
-using IValidationControl=valdetor.BlockViews.IValidationControl;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Shared.Services;
 using valdetor.DatabaseRepository;

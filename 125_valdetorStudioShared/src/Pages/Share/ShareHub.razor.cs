@@ -7,7 +7,6 @@ using global::valdetor.Actions;
 using global::valdetor.Api.Client;
 using global::valdetor.ComponentBus;
 using global::valdetor.DatabaseRepository;
-using global::valdetor.DatabaseRepository.Controller;
 using global::valdetor.DatabaseRepository.Models;
 using global::valdetor.Engine.Blocks;
 using global::valdetor.Shared;

@@ -26,7 +26,6 @@ using valdetor.Studio.ApplicationThemeManager;
 using valdetor.Studio.Helpers;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Studio.Types;
-using LicenseService = valdetor.Studio.ApplicationState.LicenseService;
 using valdetor.Email;
 using valdetor.Email.TemplateGenerator;
 using valdetor.Email.TemplateModels;

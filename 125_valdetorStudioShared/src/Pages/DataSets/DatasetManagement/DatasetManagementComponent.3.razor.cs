@@ -18,10 +18,7 @@ using valdetor.AutomatedActions;
 using valdetor.Shared.Enums;
 using valdetor.Studio.Shared;
 using Serilog;
-using LogPreviewDialog = valdetor.Studio.Shared.Pages.Dataset.LogPreview.LogPreviewDialog;
-using SuperDivider = valdetor.Super.Components.Divider.SuperDivider;
 
-using CSVColumnMapping = valdetor.Studio.Types.UploaderDownloader.ColumnMapping;
 namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 {
     [Authorize(Policy = "DatasetsManagePolicy")]

@@ -25,7 +25,6 @@ using valdetor.Studio.CoPilot;
 using valdetor.Studio.DatasetPipelines;
 using valdetor.Studio.ExportData;
 using valdetor.Studio.Shared.Components.Dataset.UploadStepper;
-using SharedDashboardGrid = valdetor.Studio.Shared.Components.Dashboard.DashboardGrid;
 
 namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 {
