@@ -1,3 +1,4 @@
+using valdetor.Api.Dto.ValdetorPackages;
 using valdetor.Blazor.SimpleComponents.Spinners;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;

@@ -1,3 +1,4 @@
+using valdetor.Api.Dto.ValdetorPackages;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using System;

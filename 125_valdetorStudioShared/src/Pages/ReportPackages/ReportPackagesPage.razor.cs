@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using valdetor.Studio.Api.Dto.ReportPackages;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Shared.Layout;
 using valdetor.Studio.Shared.Pages.ReportPackages.Components;

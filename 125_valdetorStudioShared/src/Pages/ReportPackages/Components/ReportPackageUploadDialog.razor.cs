@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
+using valdetor.Studio.Api.Dto.ReportPackages;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Studio.Shared.Services;
 using valdetor.Super.Components.Button;
