@@ -16,6 +16,7 @@ using Engine.Licensing;
 using Engine.Model.Super;
 using Engine.Project;
 using Engine.Storage;
+using Layout;
 using valdetor.Studio.ApplicationThemeManager;
 using valdetor.Studio.Dashboard;
 using valdetor.Studio.Dashboard.Panels.Alert;

@@ -17,6 +17,7 @@ using valdetor.Studio.CoPilot.Services;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Super.Components.Button;
 using valdetor.Super.Components.Dialog;
+using Pek.Markdig.HighlightJs;
 
 namespace valdetor.Studio.Shared.Pages.Settings.Components
 {
