@@ -71,6 +71,12 @@ namespace valdetor.Engine.IO.Csv
             return result;
         }
 
+        /// <summary>
+        /// ConvertCsvFileToEventLog on a worker thread, so a page awaiting it stays responsive.
+        /// </summary>
+        public Task<ConvertCsvReturn> ConvertCsvFileToEventLogAsync(string csvFilename, CsvFileSettings settings, CancellationToken cancellationToken) =>
+            Task.Run(() => ConvertCsvFileToEventLog(csvFilename, settings, cancellationToken), cancellationToken);
+
         private static CsvFileEncodingEtc ToEncodingEtc(CsvFileSettings settings) => new CsvFileEncodingEtc
         {
             DesiredDelimiter = settings.ColumnDelimiter,
