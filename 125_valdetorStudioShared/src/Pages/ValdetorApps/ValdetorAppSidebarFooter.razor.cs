@@ -51,7 +51,7 @@ public class ValdetorAppSidebarFooter : ComponentBase
     [Inject]
     public required NavigationManager Navigator { get; set; }
 
-    public Components.Dropdown.ValdetorDropdown MainDropdown { get; set; }
+    public ValdetorDropdown MainDropdown { get; set; }
 
     public bool ShowTenantInformationDialog { get; private set; } = false;
 
