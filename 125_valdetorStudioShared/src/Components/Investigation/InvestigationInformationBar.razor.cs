@@ -124,7 +124,7 @@ namespace valdetor.Studio.Shared.Components.Investigation
                 return true;
 
             var role = ApplicationState.GetCurrentRole();
-            return role.IsCurrentRole(ValdetorRole.USER);
+            return role.IsCurrentRole(ValdetorRole.User);
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ public class ValdetorAppSidebarFooter : ComponentBase
                 var originalUserRole = ApplicationState.GetUserOriginalRole();
                 // This uses the original role, not the current one. A user whose original role is
                 // USER never gets the theme settings item.
-                ShowAdvancedSettings = !originalUserRole.IsCurrentRole( Roles.ValdetorRole.USER );
+                ShowAdvancedSettings = !originalUserRole.IsCurrentRole( Roles.ValdetorRole.User );
                 var appPermissions = DbService.Database.AppPermissions.GetUserPermissions( ApplicationState.GetCurrentUserId() );
                 // The back item needs permissions on at least two apps. Null, zero or one entry
                 // hides it, since with one app there is nowhere else to go.

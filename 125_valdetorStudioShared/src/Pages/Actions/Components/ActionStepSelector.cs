@@ -57,7 +57,7 @@ namespace valdetor.Studio.Shared.Pages.Actions.Components
             // ApplicationState is dereferenced without a null check here, unlike the pre-release
             // check above, so this step requires the cascading state to be present.
             var tenantLevel = await ApplicationState.GetTenantCopilotLevel();
-            if (tenantLevel == CoPilotSettingsEnum.Disabled)
+            if (tenantLevel == CoPilotSettingsEnum.Level_0)
             {
                 // Matches on the display text exactly, so renaming that step's DisplayName would
                 // stop it being removed when the tenant's AI assistant is disabled.
