@@ -63,13 +63,7 @@ namespace valdetor.SuperCharts
             ChartData = new DataView(Data) { Sort = $"[{CategoryColumnName}] {(SortColumnDescending ? "DESC" : "ASC")}" }.ToTable();
             if (ChartColors == null)
             {
-                ChartColors = new Colors
-                {
-                    List = ApplicationTheme.GetChartColors(),
-                    HeaderTextColor = ApplicationTheme.GetHexColorFromName("headertext"),
-                    BackgroundColor = ApplicationTheme.GetHexColorFromName("containerwrapper-alternate"),
-                    TextColor = ApplicationTheme.GetHexColorFromName("bodytext")
-                };
+                ChartColors = SingleSeriesChart.ThemeChartColors();
             }
             ChartLegend = new Legend
             {

@@ -128,19 +128,24 @@ namespace valdetor.SuperCharts
         {
             if (ChartColors == null)
             {
-                ChartColors = new Colors
-                {
-                    List = ApplicationTheme.GetChartColors(),
-                    HeaderTextColor = ApplicationTheme.GetHexColorFromName("headertext"),
-                    BackgroundColor = ApplicationTheme.GetHexColorFromName("containerwrapper-alternate"),
-                    TextColor = ApplicationTheme.GetHexColorFromName("bodytext")
-                };
+                ChartColors = ThemeChartColors();
             }
             else if (ChartColors.List == null || !ChartColors.List.Any())
             {
                 ChartColors.List = ApplicationTheme.GetChartColors();
             }
         }
+
+        /// <summary>
+        /// The theme's chart colours, the default of this chart and of MultiSeriesChart.
+        /// </summary>
+        internal static Colors ThemeChartColors() => new Colors
+        {
+            List = ApplicationTheme.GetChartColors(),
+            HeaderTextColor = ApplicationTheme.GetHexColorFromName("headertext"),
+            BackgroundColor = ApplicationTheme.GetHexColorFromName("containerwrapper-alternate"),
+            TextColor = ApplicationTheme.GetHexColorFromName("bodytext")
+        };
 
         private void SetPieSeries()
         {
