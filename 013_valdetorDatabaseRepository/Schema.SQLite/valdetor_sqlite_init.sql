@@ -2172,6 +2172,8 @@ CREATE TABLE "tbl_ai_investigation_input" (
     "supporting_file_id" TEXT NULL,
     "dataset_id" TEXT NULL,
     "date_created" TEXT NOT NULL,
+    "last_seen_hash" TEXT NULL,
+    "last_synced_at" TEXT NULL,
     CONSTRAINT "FK_tbl_ai_investigation_input_tbl_ai_investigation_ai_investigation_id" FOREIGN KEY ("ai_investigation_id") REFERENCES "tbl_ai_investigation" ("ai_investigation_id") ON DELETE CASCADE
 );
 

@@ -18,5 +18,10 @@ public class TblAiInvestigationInput
 
     public DateTime DateCreated { get; set; }
 
+    /// <summary>Content hash of the input when last read, and when; null until first synced.</summary>
+    public string? LastSeenHash { get; set; }
+
+    public DateTime? LastSyncedAt { get; set; }
+
     public virtual TblAiInvestigation AiInvestigation { get; set; }
 }

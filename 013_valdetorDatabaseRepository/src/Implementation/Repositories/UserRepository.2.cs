@@ -1018,7 +1018,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 		/// <summary>
 		/// Gets all users with computed fields (roleName, tenantCount) for the User Management grid.
 		/// </summary>
-		public IEnumerable<(Guid UserId, string Email, string DisplayName, string RoleName, int RoleId, int TenantCount, bool Disabled, (DateTime? LastLogin, string Tenants, bool IsServiceAccount, Guid? HomeTenantId))>
+		public IEnumerable<(Guid UserId, string Email, string DisplayName, string RoleName, int RoleId, int TenantCount, bool Disabled, DateTime? LastLogin, string TenantNames, bool IsServiceAccount, Guid? HomeTenantId)>
 			GetAllUsersAcrossTenantsData(bool includeDisabled = false)
 		{
 			var query = Context.TblUsers
@@ -1063,7 +1063,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 					r.RoleId,
 					r.TenantCount,
 					r.Disabled,
-					(LastLogin: (DateTime?)r.LastLogin, Tenants: tenantNames, r.IsServiceAccount, r.HomeTenantId)
+					(DateTime?)r.LastLogin, tenantNames, r.IsServiceAccount, r.HomeTenantId
 				);
 			});
 		}
