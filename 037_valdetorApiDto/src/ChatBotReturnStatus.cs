@@ -41,6 +41,18 @@ namespace valdetor.Api.Dto
         /// Indicates that external API call failed
         /// </summary>
         [Display(Name = "We ran into a small snag, please try again later")]
-        ExternalApiError = 6
+        ExternalApiError = 6,
+
+        /// <summary>
+        /// The call to the copilot failed or returned no content
+        /// </summary>
+        [Display(Name = "We ran into a snag, please try again later")]
+        Failed = 7,
+
+        /// <summary>
+        /// A block was returned but did not pass validation against the data
+        /// </summary>
+        [Display(Name = "I couldn't build a valid answer for this data. Could you please rephrase or provide more details?")]
+        ValidationFailed = 8
     }
 }

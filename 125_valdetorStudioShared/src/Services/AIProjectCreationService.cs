@@ -378,7 +378,7 @@ public class AIProjectCreationService
         // The schedule depends on the email option. With email disabled, no recurring trigger is
         // created whatever frequency was chosen, and the report only runs once from the queue. Any
         // frequency not handled below also yields null.
-        if (!enableEmail || frequency == ReportFrequency.None)
+        if (!enableEmail || frequency == ReportFrequency.Once)
         {
             return null;
         }

@@ -148,6 +148,7 @@ namespace valdetor.Studio.Shared.Services
                     false,                         // AllowMultiRegion
                     maxUsers,                      // MaxUserCount
                     maxAnalyst,                    // MaxAnalystCount
+                    false,                         // WithUsageAccount
                     maxCases);                     // MaxCases (null = unlimited)
 
                 // The tenant is stored under the lowercased name with a freshly generated IV and

@@ -713,5 +713,19 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
 			return tenant;
 		}
+
+		/// <summary>
+		/// Every tenant with its limits and its counts for the tenant administration grid:
+		/// analysts are assigned users whose role is not User, users those whose role is User
+		/// (users without a role count as neither). Ignores Permissions.
+		/// </summary>
+		public IEnumerable<(Guid tenantId, string name, string displayName, int? caseCount, int maxUserCount, int maxAnalysisCount, int analystCount, int userCount, bool preRelease, bool tenantDisabled, DateTime? expirationDate)> GetManageTenantData()
+		{
+			var roles = Context.TblUserTenants.Select(ut => new { ut.TenantId, Role = ut.User.Role.NormalizedName }).ToList();
+			return Context.TblTenants.AsNoTracking().ToList().Select(t => (t.TenantId, t.Name, t.DisplayName, t.MaxCases, t.MaxUserCount, t.MaxAnalystCount,
+				roles.Count(r => r.TenantId == t.TenantId && r.Role != null && r.Role != "USER"),
+				roles.Count(r => r.TenantId == t.TenantId && r.Role == "USER"),
+				t.PreRelease, t.TenantDisabled, t.ExpirationDate));
+		}
 	}
 }

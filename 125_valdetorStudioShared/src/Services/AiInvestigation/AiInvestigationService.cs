@@ -128,7 +128,7 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
             // Optimistic concurrency: caller carries the DateModified it loaded; a
             // mismatch means someone else has since saved this row.
             if (request.DateModified.HasValue &&
-                Math.Abs((existing.DateModified - request.DateModified.Value).TotalMilliseconds) > 1)
+                Math.Abs(((existing.DateModified ?? existing.DateCreated) - request.DateModified.Value).TotalMilliseconds) > 1)
             {
                 // Stale write.
                 return null;
@@ -564,7 +564,7 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
                 Name = r.Name,
                 HtmlPath = r.HtmlPath,
                 DateCreated = r.DateCreated,
-                DateModified = r.DateModified
+                DateModified = r.DateModified ?? r.DateCreated
             }).ToList();
         }
 
@@ -644,9 +644,9 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
             LastRunStatus = i.LastRunStatus,
             LastRunStartedAt = i.LastRunStartedAt,
             LastRunFinishedAt = i.LastRunFinishedAt,
-            CreatedBy = i.CreatedBy,
+            CreatedBy = i.CreatedBy ?? Guid.Empty,
             DateCreated = i.DateCreated,
-            DateModified = i.DateModified,
+            DateModified = i.DateModified ?? i.DateCreated,
             InputCount = await _repo.CountInputsAsync(i.AiInvestigationId),
             ReportCount = await _repo.CountReportsAsync(i.AiInvestigationId)
         };

@@ -200,15 +200,15 @@ namespace valdetor.Studio.Shared.Services.ChatBot
                     // Only the calculator or the filter is checked; for any other block type
                     // validationResult is null and this dereference throws, which the outer catch
                     // turns into an ERROR result.
-                    if (validationResult.ValidationAndSuggestionResult == ValidationAndSuggestionResultEnum.IsValid)
+                    if (validationResult.ValidationAndSuggestionResult == ValidationAndSuggestionResultEnum.Success)
                     {
-                        // A first pass of IsValid is not the final word: the raw JSON is refined
-                        // and checked again, and only validationError or invalid turn the result
-                        // into a failure.
+                        // A first pass of Success is not the final word: the raw JSON is refined
+                        // and checked again, and only a Warning or an Error left after refining
+                        // turns the result into a failure.
                         var blockValidationResult = BlockValidator.ValidateAndRefineJson(caseView, blockJson);
 
-                        if (blockValidationResult.ExecutionResult == BlockResultTypeEnum.validationError ||
-                            blockValidationResult.ExecutionResult == BlockResultTypeEnum.invalid)
+                        if (blockValidationResult.ExecutionResult == BlockResultTypeEnum.Warning ||
+                            blockValidationResult.ExecutionResult == BlockResultTypeEnum.Error)
                         {
                             // Only the first error message is kept; an empty list gives a null
                             // message.
@@ -227,8 +227,8 @@ namespace valdetor.Studio.Shared.Services.ChatBot
                                     blockValidationResult.ExecutionResult.ToString().ToUpper());
                         }
                     }
-                    else if(validationResult.ValidationAndSuggestionResult == ValidationAndSuggestionResultEnum.IsValidWithSuggestion ||
-                            validationResult.ValidationAndSuggestionResult == ValidationAndSuggestionResultEnum.IsInvalidWithSuggestion)
+                    else if(validationResult.ValidationAndSuggestionResult == ValidationAndSuggestionResultEnum.SuccessWithChanges ||
+                            validationResult.ValidationAndSuggestionResult == ValidationAndSuggestionResultEnum.Suggestions)
                     {
                         if (validationResult.SuggestedOperatorSettings != null)
                         {
