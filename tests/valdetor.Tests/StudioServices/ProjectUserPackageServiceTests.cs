@@ -87,6 +87,20 @@ public sealed class ProjectUserPackageServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task The_tenant_list_counts_each_tenants_analysts_and_users_by_role()
+    {
+        var tenant = await Tenant();
+        var db = _dbService.Database;
+        db.UserTenants.AddTenantToUser(tenant.TenantId, db.Users.AddUser("Ana", "ana@example.test", "ANALYST", false).UserId);
+        db.UserTenants.AddTenantToUser(tenant.TenantId, db.Users.AddUser("Bo", "bo@example.test", "USER", false).UserId);
+        db.UserTenants.AddTenantToUser(tenant.TenantId, db.Users.AddUser("Cy", "cy@example.test", "USER", false).UserId);
+
+        var row = Assert.Single(new TenantService(NullLogger<TenantService>.Instance, _dbService, Packages()).GetAllTenants("ACME"));
+
+        Assert.Equal((1, 2, 10, 10), (row.AnalystCount, row.UserCount, row.MaxUserCount, row.MaxAnalysisCount));
+    }
+
+    [Fact]
     public async Task An_uploaded_report_package_is_listed_with_its_entry_page_and_its_files_stored()
     {
         var tenant = await Tenant();
