@@ -119,6 +119,25 @@ public sealed class ProjectUserPackageServiceTests : IDisposable
             await service.CreateZipBytesAsync(listed.PackageId, tenant.Name));
     }
 
+    [Fact]
+    public async Task An_exported_project_package_imports_as_a_new_project_with_its_report_packages()
+    {
+        var tenant = await Tenant();
+        var service = Projects();
+        var project = service.CreateProjectWithResult(tenant.TenantId, "Orders", "o2c", DesktopSeedIdentity.UserId).Project!;
+        await Packages().UploadAsync(project.ProjectId, tenant.Name, Zip(("index.html", "<p>hi</p>")), "r.zip", "Report", null, null, "Ana");
+        var file = Path.Combine(_dir, "orders.mpz");
+
+        var exported = await service.ExportProjectAsync(project.ProjectId, file);
+        var imported = await service.ImportProjectAsync(file, tenant.TenantId, DesktopSeedIdentity.UserId, 0);
+
+        Assert.True(exported.Success, exported.ErrorMessage);
+        Assert.True(imported.Success, imported.ErrorMessage);
+        Assert.NotEqual(project.ProjectId, imported.Project!.ProjectId);
+        Assert.Equal("Orders 2", imported.Project.Name);
+        Assert.Equal("index.html", Assert.Single(await Packages().GetByProjectIdAsync(imported.Project.ProjectId)).EntryPoint);
+    }
+
     [Theory]
     [InlineData("../evil.html", "PATH_TRAVERSAL")]
     [InlineData("run.exe", "DISALLOWED_EXTENSION")]
