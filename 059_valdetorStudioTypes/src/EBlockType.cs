@@ -68,5 +68,10 @@ namespace valdetor.Studio.Types
         EdgeEnrichment,
         EventEnrichment,
         OtherEnrichment,
+        Action,
+        Enrichment,
+        Measure,
+        TableOperator,
+        Visualizer,
     }
 }

@@ -8,5 +8,8 @@ namespace valdetor.BlockViews
         Print,
         Notebook,
         DashboardView,
+        Standard,
+        Content,
+        PermanentView,
     }
 }

@@ -6,6 +6,8 @@ namespace valdetor.Shared.Enums
     public enum EDashboardType
     {
         General,
-        Notebook
+        Notebook,
+        Dashboard,
+        Group,
     }
 }

@@ -13,6 +13,12 @@ namespace valdetor.Shared.Enums
         Expand,
         Collapse,
         HideDashboardPanels,
-        ShowInformation
+        ShowInformation,
+        CollapseAll,
+        ExpandAll,
+        PasteBlockDialog,
+        SetCollapsed,
+        SetExpanded,
+        SetHideWidget,
     }
 }

@@ -11,6 +11,11 @@ namespace valdetor.Shared.Enums
         Overview,
         NotebookDashboard,
         VariantDNA,
-        ShowData
+        ShowData,
+        Calculator,
+        Query,
+        QueryTemplate,
+        GraphFormula,
+        Information,
     }
 }

@@ -145,7 +145,7 @@ namespace valdetor.Studio.Shared.Components
             ValdetorCancellationTokenSource = new CancellationTokenSource ();
             switch (sourceType)
             {
-                case EDataSourceType.CSV: // CSV
+                case EDataSourceType.Csv: // CSV
                     // The CSV export is built in memory and sent straight to the download. Unlike
                     // the Binary and Parquet cases, it writes nothing to the temp directory.
                     var CSVFile = await csvHelper.WriteToCsvMemoryArrayAsync (log.CaseView, ValdetorCancellationTokenSource.Token, true);
@@ -159,7 +159,7 @@ namespace valdetor.Studio.Shared.Components
                 // The Binary and Parquet writers take a file path, so both cases first create the
                 // temp exports/datasets folder. CreateDirectory also creates missing parent
                 // folders.
-                case EDataSourceType.Binary: // Compressed binary
+                case EDataSourceType.ValdetorBinary: // Compressed binary
                     var tempDirectory = CyraNexStaticInfo.GetValdetorTempDirectory ();
                     System.ArgumentNullException.ThrowIfNull(tempDirectory, nameof(tempDirectory));
                     var outputPath = System.IO.Path.Combine (tempDirectory, "exports", "datasets");
@@ -281,8 +281,8 @@ namespace valdetor.Studio.Shared.Components
 
                 builder.OpenElement (13, "div");
                 builder.AddAttribute (14, "class", "tw-flex tw-flex-col tw-w-full tw-items-center tw-justify-center tw-space-y-3");
-                AddExportButton (builder, 15, EDataSourceType.CSV, "CSV", CsvIconPath);
-                AddExportButton (builder, 16, EDataSourceType.Binary, "Binary", BinaryIconPath);
+                AddExportButton (builder, 15, EDataSourceType.Csv, "CSV", CsvIconPath);
+                AddExportButton (builder, 16, EDataSourceType.ValdetorBinary, "Binary", BinaryIconPath);
                 AddExportButton (builder, 17, EDataSourceType.Parquet, "Parquet", ParquetIconPath);
                 builder.CloseElement ();
             }

@@ -165,7 +165,7 @@ namespace valdetor.Studio.Shared.Components
                             builder.AddAttribute(10, "ProjectId", this.ProjectId);
                             // A null BlockToEdit means a new block is being added. Otherwise an
                             // existing block is being edited.
-                            builder.AddAttribute(11, "SettingsViewState", this.BlockToEdit == null ? valdetor.BlockViews.ESettingsViewState.New : valdetor.BlockViews.ESettingsViewState.Edit);
+                            builder.AddAttribute(11, "SettingsViewState", this.BlockToEdit == null ? valdetor.BlockViews.ESettingsViewState.Add : valdetor.BlockViews.ESettingsViewState.Edit);
                             builder.AddAttribute(12, "OnAdd", EventCallback.Factory.Create<BaseBlock>(this, this.OnAdd));
                             builder.AddAttribute(13, "OnUpdate", EventCallback.Factory.Create<BaseBlock>(this, this.OnUpdate));
                             builder.AddAttribute(14, "OnCancel", EventCallback.Factory.Create(this, this.OnCancel));

@@ -25,7 +25,6 @@ using valdetor.Studio.Shared.Resources;
 using valdetor.Studio.TenantCache;
 using valdetor.Super.Components.Button;
 using valdetor.Super.Components.Dialog;
-using jalleTia = valdetor.Studio.DatasetPipelines;
 using valdetor.SolutionIO.Helpers;
 
 namespace valdetor.Studio.Shared.Components.ActivityInfo;
@@ -222,14 +221,14 @@ public class ActivityInfoWizard : ComponentBase
             var colorNum = i % colorCount;
             var defaultColor = ColorTranslator.FromHtml(ColorHelper.VisuallyDistinctColors[colorNum]);
 
-            var activityInfo = ActivityInfoList.FindInfo(activity.Value);
+            var activityInfo = ActivityInfoList.FindInfo((activity.Value as string));
 
             // Store the color in ActivityDictionary
             Color activityColor = activityInfo?.Color != null ? ColorTranslator.FromHtml(activityInfo.Color) : defaultColor;
-            ActivityDictionary[activity.Value] = activityColor;
+            ActivityDictionary[(activity.Value as string)] = activityColor;
 
             // Use the stored activity information, or a new one with the assigned color
-            activityInfo = CaseView.Log.ActivityInfoList.FindInfo(activity.Value);
+            activityInfo = CaseView.Log.ActivityInfoList.FindInfo((activity.Value as string));
             // Activities with no stored info get a fresh object that is not yet in
             // ActivityInfoList. Edits go into this object, and HandleOnSubmit only adds it to the
             // list if IsValidActivityInfo accepts it.
@@ -237,7 +236,7 @@ public class ActivityInfoWizard : ComponentBase
             {
                 activityInfo = new SuperActivityInfo
                                {
-                                       ActivityName = activity.Value,
+                                       ActivityName = (activity.Value as string),
                                        Color = ColorTranslator.ToHtml(activityColor)
                                };
             }
@@ -612,9 +611,9 @@ public class ActivityInfoWizard : ComponentBase
             pipeline.DatasetPipelineId,
             queuedPipeline.ExecutionId,
             llmService: null,
-            onDatasetUpdated: null,
-            enrichmentUpdateCallback: null,
-            enrichmentProgressCallback: null);
+            preSaveAction: null,
+            onBlocksLoaded: null,
+            onBlockProgress: null);
 
         if (!result.Success)
         {

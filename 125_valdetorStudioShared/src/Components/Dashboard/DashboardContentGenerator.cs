@@ -5,6 +5,7 @@ using valdetor.Engine.Blocks;
 using valdetor.Shared.Enums;
 using valdetor.Studio.ApplicationThemeManager;
 using valdetor.Studio.Blazor.SimpleComponents.Error;
+using valdetor.Studio.Dashboard;
 using valdetor.Studio.Dashboard.Panels.NoData;
 using Newtonsoft.Json;
 using Serilog;
@@ -110,17 +111,17 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                 return (builder) =>
                 {
                     builder.OpenComponent(0, panel.GetDisplayComponentType());
-                    builder.AddAttribute(1, nameof(DashboardBlockComponentBase.DashboardBlock), dashboardBlock);
-                    builder.AddAttribute(2, nameof(DashboardBlockComponentBase.DashboardPanel), panel);
-                    builder.AddAttribute(3, nameof(DashboardBlockComponentBase.ProjectId), ProjectId);
-                    builder.AddAttribute(4, nameof(DashboardBlockComponentBase.TenantId), TenantId);
-                    builder.AddAttribute(5, nameof(DashboardBlockComponentBase.UserId), UserId);
-                    builder.AddAttribute(6, nameof(DashboardBlockComponentBase.Notebook), notebook);
-                    builder.AddAttribute(7, nameof(DashboardBlockComponentBase.UserDisplayName), UserDisplayName);
-                    builder.AddAttribute(8, nameof(DashboardBlockComponentBase.ExtraParameters), extraParameters);
+                    builder.AddAttribute(1, nameof(DashboardPanelComponentBase.DashboardBlock), dashboardBlock);
+                    builder.AddAttribute(2, nameof(DashboardPanelComponentBase.DashboardPanel), panel);
+                    builder.AddAttribute(3, nameof(DashboardPanelComponentBase.ProjectId), ProjectId);
+                    builder.AddAttribute(4, nameof(DashboardPanelComponentBase.TenantId), TenantId);
+                    builder.AddAttribute(5, nameof(DashboardPanelComponentBase.UserId), UserId);
+                    builder.AddAttribute(6, nameof(DashboardPanelComponentBase.Notebook), notebook);
+                    builder.AddAttribute(7, nameof(DashboardPanelComponentBase.UserDisplayName), UserDisplayName);
+                    builder.AddAttribute(8, nameof(DashboardPanelComponentBase.ExtraParameters), extraParameters);
                     // The flag is derived from the dashboard type, not stored. Only
                     // EDashboardType.Notebook gives true.
-                    builder.AddAttribute(9, nameof(DashboardBlockComponentBase.IsNotebookDashboard), dashboardType == EDashboardType.Notebook);
+                    builder.AddAttribute(9, nameof(DashboardPanelComponentBase.IsNotebookDashboard), dashboardType == EDashboardType.Notebook);
                     builder.CloseComponent();
                 };
             }
@@ -137,16 +138,16 @@ namespace valdetor.Studio.Shared.Components.Dashboard
             return (builder) =>
             {
                 builder.OpenComponent(0, panel.GetDisplayComponentType());
-                builder.AddAttribute(1, nameof(DashboardBlockComponentBase.DashboardPanel), panel);
-                builder.AddAttribute(2, nameof(DashboardBlockComponentBase.DashboardBlock), dashboardBlock);
-                builder.AddAttribute(3, nameof(DashboardBlockComponentBase.BlockSettings), blockSettings);
-                builder.AddAttribute(4, nameof(DashboardBlockComponentBase.ProjectId), ProjectId);
-                builder.AddAttribute(5, nameof(DashboardBlockComponentBase.TenantId), TenantId);
-                builder.AddAttribute(6, nameof(DashboardBlockComponentBase.UserId), UserId);
-                builder.AddAttribute(7, nameof(DashboardBlockComponentBase.Notebook), notebook);
-                builder.AddAttribute(8, nameof(DashboardBlockComponentBase.UserDisplayName), UserDisplayName);
-                builder.AddAttribute(9, nameof(DashboardBlockComponentBase.ExtraParameters), extraParameters);
-                builder.AddAttribute(10, nameof(DashboardBlockComponentBase.IsNotebookDashboard), dashboardType == EDashboardType.Notebook);
+                builder.AddAttribute(1, nameof(DashboardPanelComponentBase.DashboardPanel), panel);
+                builder.AddAttribute(2, nameof(DashboardPanelComponentBase.DashboardBlock), dashboardBlock);
+                builder.AddAttribute(3, nameof(DashboardPanelComponentBase.BlockSettings), blockSettings);
+                builder.AddAttribute(4, nameof(DashboardPanelComponentBase.ProjectId), ProjectId);
+                builder.AddAttribute(5, nameof(DashboardPanelComponentBase.TenantId), TenantId);
+                builder.AddAttribute(6, nameof(DashboardPanelComponentBase.UserId), UserId);
+                builder.AddAttribute(7, nameof(DashboardPanelComponentBase.Notebook), notebook);
+                builder.AddAttribute(8, nameof(DashboardPanelComponentBase.UserDisplayName), UserDisplayName);
+                builder.AddAttribute(9, nameof(DashboardPanelComponentBase.ExtraParameters), extraParameters);
+                builder.AddAttribute(10, nameof(DashboardPanelComponentBase.IsNotebookDashboard), dashboardType == EDashboardType.Notebook);
                 builder.CloseComponent();
             };
         }

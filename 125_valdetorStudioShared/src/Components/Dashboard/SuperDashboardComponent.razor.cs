@@ -86,7 +86,7 @@ namespace valdetor.Studio.Shared.Components.Dashboard
         /// <summary>
         /// Parameter that outlines the view type of the dashboard (for PDF or PDF).
         /// </summary>
-        [Parameter] public EDashboardType DashboardType { get; set; } = EDashboardType.Default;
+        [Parameter] public EDashboardType DashboardType { get; set; } = EDashboardType.General;
 
         /// <summary>
         /// The title of the this dashboard instance, typically this is also the dashboard title. However if this dashboard
@@ -299,9 +299,9 @@ namespace valdetor.Studio.Shared.Components.Dashboard
         private async Task HandleOnDashboardStatusChanged(UpdateDashboardCopilotStatusEvent e) {
             if (e.DashboardId == Dashboard.DashboardId) {
                 CoPilotSetting = await ApplicationState.GetTenantCopilotLevel();
-                if (CoPilotSetting != CoPilotSettingsEnum.Off) {
+                if (CoPilotSetting != CoPilotSettingsEnum.Level_0) {
                     switch (e.Status) {
-                        case CopilotInitialStatusEnum.ForceOpen:
+                        case CopilotInitialStatusEnum.CopilotExpanded:
                             ShowValdetorCopilot = true;
                             ApplicationState.CopilotPanelCollapsed = false;
                             // The one-millisecond delay yields first so the caller finishes its
@@ -314,14 +314,14 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                             await InvokeAsync(StateHasChanged);
                             break;
 
-                        case CopilotInitialStatusEnum.ForceCollapse:
+                        case CopilotInitialStatusEnum.CopilotCollapsed:
                             ShowValdetorCopilot = true;
                             ApplicationState.CopilotPanelCollapsed = true;
                             await Task.Delay(1);
                             await InvokeAsync(StateHasChanged);
                             break;
 
-                        case CopilotInitialStatusEnum.ForceOff:
+                        case CopilotInitialStatusEnum.NoCopilot:
                             ShowValdetorCopilot = false;
                             await Task.Delay(1);
                             await InvokeAsync(StateHasChanged);
@@ -343,21 +343,21 @@ namespace valdetor.Studio.Shared.Components.Dashboard
         /// </summary>
         private async Task LoadCoPilotSettings() {
             CoPilotSetting = await ApplicationState.GetTenantCopilotLevel();
-            ShowValdetorCopilot = CoPilotSetting != CoPilotSettingsEnum.Off;
+            ShowValdetorCopilot = CoPilotSetting != CoPilotSettingsEnum.Level_0;
 
             if (ShowValdetorCopilot) {
                 ShowValdetorCopilot = EnableDashboardCoPilot;
             }
 
-            if (Dashboard.InitialCopilotStatus == CopilotInitialStatusEnum.ForceOff) {
+            if (Dashboard.InitialCopilotStatus == CopilotInitialStatusEnum.NoCopilot) {
                 ShowValdetorCopilot = false;
             }
 
             // The collapsed flag lives on the shared application state rather than on this
             // component. It is written even when the panel stays hidden.
-            if (Dashboard.InitialCopilotStatus == CopilotInitialStatusEnum.ForceCollapse) {
+            if (Dashboard.InitialCopilotStatus == CopilotInitialStatusEnum.CopilotCollapsed) {
                 ApplicationState.CopilotPanelCollapsed = true;
-            } else if (Dashboard.InitialCopilotStatus == CopilotInitialStatusEnum.ForceOpen) {
+            } else if (Dashboard.InitialCopilotStatus == CopilotInitialStatusEnum.CopilotExpanded) {
                 ApplicationState.CopilotPanelCollapsed = false;
             }
 
@@ -1443,7 +1443,7 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                     __builder.AddAttribute(5, "class", "tw-flex tw-items-center tw-justify-between tw-w-full tw-p-3 tw-space-x-3 tw-overflow-hidden");
                     // The filter bar is shown only on the default view type and only when data
                     // panels exist.
-                    if (!IsEmpty && DashboardType == EDashboardType.Default) {
+                    if (!IsEmpty && DashboardType == EDashboardType.General) {
                         __builder.OpenElement(6, "div");
                         __builder.AddAttribute(7, "class", "tw-flex-1 tw-flex tw-overflow-hidden");
                         if (HasPanels) {
@@ -1533,7 +1533,7 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                         __builder2.AddMarkupContent(53, "<div class=\"tw-w-full tw-flex tw-items-center tw-px-3\"><div class=\"tw-w-full tw-h-px tw-border-b-2 \"></div></div>");
                     }));
                     __builder.AddAttribute(54, "NotAuthorized", (RenderFragment<AuthenticationState>)(context => (RenderFragment)delegate(RenderTreeBuilder __builder2) {
-                        if (DashboardType == EDashboardType.Default && HasPanels && !IsEmpty) {
+                        if (DashboardType == EDashboardType.General && HasPanels && !IsEmpty) {
                             __builder2.AddMarkupContent(55, "<div class=\"tw-w-full tw-flex tw-items-center tw-px-3\"><div class=\"tw-w-full tw-h-px tw-border-b-2 \"></div></div>");
                         }
                     }));

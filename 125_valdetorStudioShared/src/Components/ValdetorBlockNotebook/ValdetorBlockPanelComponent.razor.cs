@@ -16,6 +16,7 @@ using valdetor.Shared.Services;
 using valdetor.Studio.Blazor.SimpleComponents.Error;
 using valdetor.Studio.Blazor.SimpleComponents.Status;
 using valdetor.Studio.Shared.Components.Investigation;
+using valdetor.Studio.Shared.Pages;
 using valdetor.Studio.Shared.Pages.Notebook.Components;
 
 namespace valdetor.Studio.Shared.Components.ValdetorBlockNotebook;

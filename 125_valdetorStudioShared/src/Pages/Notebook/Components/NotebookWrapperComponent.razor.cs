@@ -610,7 +610,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 			// after the target.
 			if (InsertBefore ?? false)
 			{
-				Notebook.InsertBlockBefore(block, TargetBlock);
+				Notebook.InsertBlockBefore(block, TargetBlock, Notebook.IsExecuted);
 			}
 			else
 			{
@@ -623,17 +623,17 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 				var afterTargetBlock = Notebook.Blocks.ElementAtOrDefault(blockIndex);
 				if (afterTargetBlock is not null)
 				{
-					Notebook.InsertBlockBefore(block, afterTargetBlock);
+					Notebook.InsertBlockBefore(block, afterTargetBlock, Notebook.IsExecuted);
 				}
 				else
 				{
-					Notebook.AddBlock(block);
+					Notebook.AddBlock(block, Notebook.IsExecuted);
 				}
 			}
 		}
 		else
 		{
-			Notebook.AddBlock(block);
+			Notebook.AddBlock(block, Notebook.IsExecuted);
 		}
 	}
 
@@ -864,8 +864,8 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 				{
 					EBlockType.FilterBlockType => "Are you sure you want to remove filter block?",
 					EBlockType.CalculatorBlockType => Notebook.DashboardBlocks.Any(x => x.ParentBlock is not null && x.ParentBlock.BlockId == CurrentBlock.BlockId) ? "Removing calculator block will also remove all related dashboard blocks. Continue?" : "Are you sure you want to remove calculator block?",
-					EBlockType.Opportunities => "Removing current block will also remove related opportunity. Continue?",
-					EBlockType.Insights => "Removing current block will also remove related insight. Continue?",
+					EBlockType.OpportunityBlockType => "Removing current block will also remove related opportunity. Continue?",
+					EBlockType.InsightBlockType => "Removing current block will also remove related insight. Continue?",
 					EBlockType.DashboardBlockType => "Are you sure you want to remove dashboard block?",
 					EBlockType.AlertBlockType => "Are you sure you want to remove alert block?",
 					_ => ConfirmDeleteMessage
@@ -986,11 +986,11 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 					actionItems.EntityType = "CalculatorBlock";
 					break;
 
-				case EBlockType.Opportunities:
+				case EBlockType.OpportunityBlockType:
 					actionItems.EntityType = "OpportunityBlock";
 					break;
 
-				case EBlockType.Insights:
+				case EBlockType.InsightBlockType:
 					actionItems.EntityType = "InsightBlock";
 					break;
 				case EBlockType.DashboardBlockType:
@@ -1601,7 +1601,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 				var csvFileName = $"{baseblock.Title}-{Guid.NewGuid()}.csv";
 
 				var csv = new CsvHelper();
-				byte[] memoryData = await csv.WriteToCsvMemoryArrayAsync(baseblock.OutputCaseView);
+				byte[] memoryData = await csv.WriteToCsvMemoryArrayAsync(baseblock.OutputCaseView, CancellationToken.None);
 
 				if (ExportDataService is not null && memoryData is not null)
 				{
@@ -2250,7 +2250,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 			builder.AddComponentParameter(150, "Title", L["Notebook.PasteBlock"].Value);
 			builder.AddComponentParameter(151, "OnClose", EventCallback.Factory.Create(this, () => { PasteBlockDialogVisible = false; }));
 			builder.AddComponentParameter(152, "OnPaste", EventCallback.Factory.Create<CopyEntitySettings>(this, async (x) => await HandleOnPasteBlock(x)));
-			builder.AddComponentParameter(153, "ExpectedType", CopyEntity.Block);
+			builder.AddComponentParameter(153, "ExpectedType", CopyEntity.NotebookBlock);
 			builder.CloseComponent();
 		}
 	}
