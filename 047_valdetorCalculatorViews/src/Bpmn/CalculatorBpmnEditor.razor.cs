@@ -16,7 +16,7 @@ public partial class CalculatorBpmnEditor : ValdetorEditorBase
 {
     public List<BPMNDiagramOrientation> ValidOrientations { get; private set; } = new();
 
-    private DiscoveryAlgorithmEnum SelectedDiscoveryAlgorithm { get; set; } = DiscoveryAlgorithmEnum.AdaptiveInductiveMiner;
+    private DiscoveryAlgorithmEnum SelectedDiscoveryAlgorithm { get; set; } = DiscoveryAlgorithmEnum.InductiveMinerV2;
 
     public List<DiscoveryAlgorithmEnum> ValidDiscoveryAlgorithms { get; set; } = Enum.GetValues<DiscoveryAlgorithmEnum>().ToList();
     public CalculatorBpmn? Calculator { get; private set; }
@@ -141,7 +141,7 @@ public partial class CalculatorBpmnEditor : ValdetorEditorBase
         // Values outside the enum fall back to the same default the editor starts with.
         if (!Enum.IsDefined(typeof(DiscoveryAlgorithmEnum), selectedAlgo))
         {
-            selectedAlgo = DiscoveryAlgorithmEnum.AdaptiveInductiveMiner;
+            selectedAlgo = DiscoveryAlgorithmEnum.InductiveMinerV2;
         }
         SelectedDiscoveryAlgorithm = selectedAlgo;
     }

@@ -226,7 +226,7 @@ namespace valdetor.CalculatorViews.Discovery
 
         /// <summary>
         /// The explicit OutputFormat wins only when its matching data is present. If that data is
-        /// missing, the break falls through to the algorithm switch. For example, format TREE with
+        /// missing, the break falls through to the algorithm switch. For example, format ProcessTree with
         /// a null ProcessTree, algorithm InductiveMiner and non-empty BpmnXml still gives
         /// BpmnViewer.
         /// </summary>
@@ -243,17 +243,17 @@ namespace valdetor.CalculatorViews.Discovery
                         return VisualizationType.BpmnViewer;
                     break;
 
-                case DiscoveryOutputFormat.TREE:
+                case DiscoveryOutputFormat.ProcessTree:
                     if (Output.ProcessTree != null)
                         return VisualizationType.ProcessTree;
                     break;
 
-                case DiscoveryOutputFormat.PETRI_NET:
+                case DiscoveryOutputFormat.PetriNet:
                     if (Output.AlphaResult != null)
                         return VisualizationType.PetriNet;
                     break;
 
-                case DiscoveryOutputFormat.HEURISTICS_NET:
+                case DiscoveryOutputFormat.HeuristicsNet:
                     if (Output.HeuristicsNet != null)
                         return VisualizationType.HeuristicsNet;
                     break;
@@ -270,8 +270,7 @@ namespace valdetor.CalculatorViews.Discovery
 
                 // For these algorithms the process tree is preferred, and BpmnXml is used only
                 // when no tree exists.
-                case Engine.FilterAndCalculator.Calculator.BPMN.DiscoveryAlgorithmEnum.InductiveMinerInfrequent:
-                case Engine.FilterAndCalculator.Calculator.BPMN.DiscoveryAlgorithmEnum.InductiveMinerDirectlyFollows:
+                case Engine.FilterAndCalculator.Calculator.BPMN.DiscoveryAlgorithmEnum.InductiveMinerV2:
                     if (Output.ProcessTree != null)
                         return VisualizationType.ProcessTree;
 

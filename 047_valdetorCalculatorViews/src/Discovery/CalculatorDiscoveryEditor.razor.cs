@@ -155,13 +155,13 @@ public partial class CalculatorDiscoveryEditor : ValdetorEditorBase
     /// Initial pick when creating a new step; in edit mode SetDefaultValues overwrites it with the
     /// stored algorithm.
     /// </summary>
-    private DiscoveryAlgorithmEnum SelectedAlgorithm { get; set; } = DiscoveryAlgorithmEnum.AlphaMinerPlus;
+    private DiscoveryAlgorithmEnum SelectedAlgorithm { get; set; } = DiscoveryAlgorithmEnum.AlphaMiner;
 
     public List<DiscoveryAlgorithmEnum> ValidAlgorithms { get; set; } = System.Enum.GetValues<DiscoveryAlgorithmEnum>().ToList();
 
     public List<DiscoveryOutputFormat> ValidOutputFormats { get; set; } = System.Enum.GetValues<DiscoveryOutputFormat>().ToList();
 
     public CalculatorProcessDiscovery Calculator { get; private set; } = null;
-    private DiscoveryOutputFormat SelectedOutputFormat { get; set; } = DiscoveryOutputFormat.BPMNModel;
+    private DiscoveryOutputFormat SelectedOutputFormat { get; set; } = DiscoveryOutputFormat.BPMN;
     #endregion
 }

@@ -15,6 +15,8 @@ using valdetor.Engine.Model.Super;
 
 public partial class CalculatorConcurrentActivitiesEditor : ValdetorCalculatorEditorBase
     {
+        [Microsoft.AspNetCore.Components.Inject] private ILogger<CalculatorConcurrentActivitiesEditor> Logger { get; set; }
+
         /// <summary>
         /// This is the instance the inputs edit and GetCalculator returns. The threshold is held as
         /// a fraction from 0 to 1.

@@ -1068,7 +1068,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
                         }
 
                         return value;
-                    case TypeEnum.Timespan:
+                    case TypeEnum.TimeSpan:
                         if (TimeSpan.TryParse(value, out TimeSpan timeSpanResult))
                         {
                             return timeSpanResult;

@@ -886,5 +886,17 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             throw new ArgumentException(
                 $"CalculatorCasesByCategoryOverTime.NextRowValue - Unknown OverTimePeriod: {overTimePeriod}");
         }
+
+        /// <summary>
+        /// The functions Calculate handles: the counts and the five aggregates of its value switch.
+        /// </summary>
+        public static EnumAggregateFunction[] GetValidEnumSummaryFunctions()
+        {
+            return new EnumAggregateFunction[]
+            {
+                EnumAggregateFunction.Count, EnumAggregateFunction.RowCount, EnumAggregateFunction.Sum, EnumAggregateFunction.Mean,
+                EnumAggregateFunction.Max, EnumAggregateFunction.Min, EnumAggregateFunction.Median
+            };
+        }
     }
 }

@@ -672,5 +672,34 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.PivotOneRow
             string text = JsonSuperConverter.SerializeObject(this);
             return text;
         }
+
+        /// <summary>
+        /// The functions GetValidValueColumns offers value columns for.
+        /// </summary>
+        public static EnumAggregateFunction[] GetValidAggregateFunctions()
+        {
+            return
+            [
+                EnumAggregateFunction.Count, EnumAggregateFunction.Sum, EnumAggregateFunction.Average, EnumAggregateFunction.Max,
+                EnumAggregateFunction.Min, EnumAggregateFunction.StandardDeviation, EnumAggregateFunction.AnyValue, EnumAggregateFunction.Label
+            ];
+        }
+
+        /// <summary>
+        /// The event selections SuperCaseRow.SelectEventValues reduces an event column with; a case
+        /// column or an unknown one has no activity concept and gets none, as in GetValidActivityNames.
+        /// </summary>
+        public static EventSelectionType[] GetValidActivitySelections(string valueColumnName, SuperCaseView caseView)
+        {
+            SuperColumn column = caseView.Log.GetColumn(valueColumnName);
+            if (column == null || column.Source == SourceEnum.Case)
+                return [];
+
+            return
+            [
+                EventSelectionType.First, EventSelectionType.Last, EventSelectionType.Sum, EventSelectionType.Average,
+                EventSelectionType.Min, EventSelectionType.Max, EventSelectionType.All
+            ];
+        }
     }
 }

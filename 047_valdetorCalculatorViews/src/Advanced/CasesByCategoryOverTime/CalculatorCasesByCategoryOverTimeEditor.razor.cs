@@ -121,7 +121,7 @@ namespace valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime
                 // the later calls must come after it to keep their values.
                 switch (EditorWrapper.SettingsViewState)
                 {
-                    case (ESettingsViewState.InitialSettings):
+                    case (ESettingsViewState.Add):
                         HideMaxTimePeriod = true;
                         HandleOnCategoryColumnChanged(new SelectorValue()
                         {
@@ -129,7 +129,7 @@ namespace valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime
                         });
                         HandleOnOverTimePeriodChanged(new SelectorValue()
                         {
-                            Value = DatePeriodEnum.Month,
+                            Value = DatePeriodEnum.PeriodMonth,
                         });
                         // This runs before the activity and selection type are set. If the first
                         // date column is not an event column, they are cleared here and then set
@@ -182,11 +182,11 @@ namespace valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime
                         // is set true above, so the period limit input is hidden until the filter
                         // list changes.
                         Calculator.MaxCategories = 100;
-                        Calculator.CategoryOrdering = EnumOrdering.Desc;
+                        Calculator.CategoryOrdering = EnumOrdering.Descending;
                         break;
 
                     // set the value based on the user settings in the existing block
-                    case (ESettingsViewState.ReviewEditAndSave):
+                    case (ESettingsViewState.Edit):
                         // Review mode assumes the existing block is a CalculatorBlock holding this
                         // calculator type. Any other block makes this null and the first property
                         // read throws, which the catch below passes to RaiseException.

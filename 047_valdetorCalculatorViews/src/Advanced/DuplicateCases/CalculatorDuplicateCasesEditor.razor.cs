@@ -40,7 +40,7 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateCases
 
 				// Only when editing an existing block are the saved column names and row limit
 				// copied over; a new block keeps the calculator's own defaults.
-				if (EditorWrapper.SettingsViewState == valdetor.BlockViews.ESettingsViewState.EditSetting)
+				if (EditorWrapper.SettingsViewState == valdetor.BlockViews.ESettingsViewState.Edit)
 				{
 					var block = EditorWrapper.ExistingBlock as CalculatorBlock;
 					var calculator = block.Calculator as Engine.FilterAndCalculator.Calculator.Advanced.CalculatorDuplicateCases;

@@ -378,7 +378,7 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
 
                 // Time values pick their unit from their own size, not from the column's
                 // configured format. For example, a value of 90 minutes is displayed in hours.
-                if (column.DataType == valdetor.Engine.Model.TypeEnum.Time && data is TimeSpan)
+                if (column.DataType == valdetor.Engine.Model.TypeEnum.TimeSpan && data is TimeSpan)
                 {
                     var tm = (TimeSpan)data;
                     displayFormat = GetProperTime(tm);
@@ -405,7 +405,7 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
 
             if (!displayFormat.HasValue)
             {
-                displayFormat = valdetor.Types.Formatters.DisplayFormat.AutoFormat;
+                displayFormat = valdetor.Types.Formatters.DisplayFormat.AutoByDataType;
             }
 
             var result = DisplayFormatterFactory.CreateFormatter(displayFormat.Value, new DisplayFormatterOption()
@@ -436,23 +436,23 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
             }
             else if (total >= 1 && total <= 6)
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeDurationInDays);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeSpanDays);
             }
             else if (total >= 7 && total <= 28)
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeDurationInWeeks);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeSpanWeeks);
             }
             else if (total >= 29 && total <= 364)
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeDurationInMonths);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeSpanMonths);
             }
             else if (total >= 365)
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeDurationInYears);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeSpanYears);
             }
             else
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeDurationInDays);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeSpanDays);
             }
         }
 
@@ -470,19 +470,19 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
             var total = time?.TotalMinutes;
             if (total < 1)
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeDurationInSeconds);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeSpanSeconds);
             }
             else if (total >= 1 && total <= 59)
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeDurationInMinutes);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeSpanMinutes);
             }
             else if (total >= 60)
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeDurationInHours);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeSpanHours);
             }
             else
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeDurationInMinutes);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(valdetor.Engine.Types.DisplayFormatEnum.TimeSpanMinutes);
             }
         }
 

@@ -66,7 +66,7 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
 
                 // When editing an existing node, its five column names are copied onto the fresh
                 // calculator, so unsaved edits never touch the stored block until saved.
-                if (EditorWrapper.SettingsViewState == valdetor.BlockViews.ESettingsViewState.EditNodeSettings)
+                if (EditorWrapper.SettingsViewState == valdetor.BlockViews.ESettingsViewState.Edit)
                 {
                     // The cast assumes the existing block is a CalculatorBlock holding a
                     // CalculatorDuplicateInvoices; otherwise a null dereference follows and is

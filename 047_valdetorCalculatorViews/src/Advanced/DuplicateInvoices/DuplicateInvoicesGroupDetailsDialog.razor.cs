@@ -158,7 +158,7 @@ public class DuplicateInvoicesGroupDetailsDialog : ComponentBase
         {
             var temp = new SuperCaseView(
             caseTable: CaseView.CaseTable,
-            cases: new List<SuperCaseRow> { caseRow }
+            rows: new List<SuperCaseRow> { caseRow }
             );
 
             SessionBus?.Publish(new ShowDataDialogEvent()
@@ -200,12 +200,12 @@ public class DuplicateInvoicesGroupDetailsDialog : ComponentBase
             // and Integer last, each group sorted by DisplayName. The Where runs after the sort
             // and only drops columns whose name is blank.
             var sortedStringColumns = orderedColumns
-                .OrderBy(c => c.ColumnType == SuperColumnType.Integer)
-                .ThenBy(c => c.ColumnType == SuperColumnType.Boolean)
-                .ThenBy(c => c.ColumnType == SuperColumnType.Double)
-                .ThenBy(c => c.ColumnType == SuperColumnType.DateTime)
-                .ThenBy(c => c.ColumnType == SuperColumnType.String)
-                .ThenBy(c => c.ColumnType == SuperColumnType.TimeSpan)
+                .OrderBy(c => c.DataType == TypeEnum.Int32)
+                .ThenBy(c => c.DataType == TypeEnum.Boolean)
+                .ThenBy(c => c.DataType == TypeEnum.Double)
+                .ThenBy(c => c.DataType == TypeEnum.DateTime)
+                .ThenBy(c => c.DataType == TypeEnum.String)
+                .ThenBy(c => c.DataType == TypeEnum.TimeSpan)
                 .ThenBy(c => c.DisplayName)
                 .Where(x => !String.IsNullOrWhiteSpace(x.ColumnName))
                 .Select(x => x?.ColumnName ?? "").ToList();
@@ -264,7 +264,7 @@ public class DuplicateInvoicesGroupDetailsDialog : ComponentBase
 
             // A time column picks its format from the length of the value. If the value is not a
             // TimeSpan, the cast throws, and the catch below turns that into an empty cell.
-            if (column.DataType == TypeEnum.Time)
+            if (column.DataType == TypeEnum.TimeSpan)
             {
                 if (superRowValue != null)
                 {
@@ -381,7 +381,7 @@ public class DuplicateInvoicesGroupDetailsDialog : ComponentBase
 
     /// <summary>
     /// The ranges use whole-day bounds with gaps between them. For example, 6.5, 28.5 or 364.5 days
-    /// match no branch and fall through to FIXED_DAY_HOUR at the end. A negative span counts as
+    /// match no branch and fall through to TimeSpanDays at the end. A negative span counts as
     /// less than a day.
     /// </summary>
     private DisplayFormat? GetProperTime(TimeSpan? time)
@@ -396,27 +396,27 @@ public class DuplicateInvoicesGroupDetailsDialog : ComponentBase
         }
         else if (totalDays >= 1 && totalDays <= 6)
         {
-            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.FIXED_DAY_HOUR);
+            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanDays);
         }
         else if (totalDays >= 7 && totalDays <= 28)
         {
-            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.FIXED_DAY_HOUR_MIN);
+            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanWeeks);
         }
         else if (totalDays >= 29 && totalDays <= 364)
         {
-            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.FIXED_DAY);
+            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanMonths);
         }
         else if (totalDays >= 365)
         {
-            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.FIXED_YEAR);
+            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanYears);
         }
 
-        return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.FIXED_DAY_HOUR);
+        return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanDays);
     }
 
     /// <summary>
     /// The gaps work the same way here. For example, 59.5 minutes matches no branch and falls
-    /// through to FIXED_MIN_SEC.
+    /// through to TimeSpanMinutes.
     /// </summary>
     private DisplayFormat? GetProperTimeLessThanADay(TimeSpan? time)
     {
@@ -426,18 +426,18 @@ public class DuplicateInvoicesGroupDetailsDialog : ComponentBase
 
         if (totalMinutes < 1)
         {
-            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.MIN_SEC);
+            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanSeconds);
         }
         else if (totalMinutes >= 1 && totalMinutes <= 59)
         {
-            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.FIXED_MIN_SEC);
+            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanMinutes);
         }
         else if (totalMinutes >= 60)
         {
-            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.FIXED_HOUR_MIN);
+            return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanHours);
         }
 
-        return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.FIXED_MIN_SEC);
+        return DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanMinutes);
     }
 
     /// <summary>

@@ -105,7 +105,7 @@ namespace valdetor.CalculatorViews.Advanced.Utilization
                 Formatters.Add(new SuperDataTableColumnFormatter
                 {
                     ColumnName = "Utilization",
-                    Format = DisplayFormat.PercentageFull
+                    Format = DisplayFormat.Percentage
                 });
             }
         }

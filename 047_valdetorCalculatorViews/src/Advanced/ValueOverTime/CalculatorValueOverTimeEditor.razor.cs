@@ -166,7 +166,7 @@ namespace valdetor.CalculatorViews.Advanced.ValueOverTime
             {
                 var column = EditorWrapper.CaseView.Log.GetColumn(Calculator.ValueColumnName);
                 // The duration unit is offered only for Date-typed value columns.
-                ShowTimeSpanDurationType = column.DataType == Engine.Model.TypeEnum.Date;
+                ShowTimeSpanDurationType = column.DataType == Engine.Model.TypeEnum.DateTime;
             }
         }
 

@@ -72,7 +72,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
             if (trendValues.SingleValue != null && Calculator.ValueColumnName != null)
             {
                 var valueColumn = ExistingBlock.OutputCaseView.Log.GetColumn(Calculator.ValueColumnName);
-                if (valueColumn != null && valueColumn.DataType == valdetor.Engine.Model.TypeEnum.Timebased)
+                if (valueColumn != null && valueColumn.DataType == valdetor.Engine.Model.TypeEnum.TimeSpan)
                 {
                     return $"{Calculator.TimespanAggregateDurationType}";
                 }
@@ -147,12 +147,12 @@ namespace valdetor.CalculatorViews.Compare.Trend
             // picker.
             switch (Calculator.TrendType)
             {
-                case TrendTypeEnum.Single:
+                case TrendTypeEnum.SingleValue:
                     {
                         ValidDisplayFormats = GetFormatHelper.GetValidFormats(OutputData.SingleTrendItem.AggregateValue2.GetType());
                         break;
                     }
-                case TrendTypeEnum.Group:
+                case TrendTypeEnum.MultipleValues:
                     {
                         if (HasMultipleTrendItems())
                         {
@@ -196,7 +196,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
         /// </summary>
         private void SetLinkStyle()
         {
-            if (Calculator.TrendType == TrendTypeEnum.Single && HasMultipleTrendItems())
+            if (Calculator.TrendType == TrendTypeEnum.SingleValue && HasMultipleTrendItems())
             {
                 var table = OutputData.GetFirstTable();
 
@@ -332,12 +332,12 @@ namespace valdetor.CalculatorViews.Compare.Trend
                 {
                     switch (Calculator.TrendType)
                     {
-                        case TrendTypeEnum.Single:
+                        case TrendTypeEnum.SingleValue:
                             DisplaySettings.PanelSizeX = 2;
                             DisplaySettings.PanelSizeY = 1;
                             break;
 
-                        case TrendTypeEnum.Group:
+                        case TrendTypeEnum.MultipleValues:
                             DisplaySettings.PanelSizeX = 3;
                             DisplaySettings.PanelSizeY = 4;
                             break;

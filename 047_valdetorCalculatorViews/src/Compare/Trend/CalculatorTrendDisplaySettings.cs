@@ -24,19 +24,19 @@ namespace valdetor.CalculatorViews.Compare.Trend
         }
 
         /// <summary>
-        /// Only TotalChange and AverageChange set a panel size; any other trend type keeps the
+        /// Only SingleValue and MultipleValues set a panel size; any other trend type keeps the
         /// PanelSizeX and PanelSizeY defaults from PanelSettings.
         /// </summary>
         public CalculatorTrendDisplaySettings(TrendTypeEnum trendType)
         {
             switch (trendType)
             {
-                case TrendTypeEnum.TotalChange:
+                case TrendTypeEnum.SingleValue:
                     PanelSizeX = 2;
                     PanelSizeY = 1;
                     break;
 
-                case TrendTypeEnum.AverageChange:
+                case TrendTypeEnum.MultipleValues:
                     PanelSizeX = 3;
                     PanelSizeY = 4;
                     break;

@@ -104,7 +104,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
             SetValidBreakdownAttributes(caseView);
 
             // Settings properties when adding new block from Menu
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.AddMenu)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 // When adding from the menu, settings are copied from the existing trend block.
                 // The order matters. HandleOnFunctionChange runs after the value column and
@@ -284,7 +284,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
                     var column = EditorWrapper.CaseView.Log.GetColumn(Calculator.ValueColumnName);
                     // If the column is not found, it is treated as not a time span, so the
                     // Duration Unit dropdown stays hidden.
-                    IsTimeSpanColumn = column != null && column.DataType == valdetor.Engine.Model.TypeEnum.TimestampSpan;
+                    IsTimeSpanColumn = column != null && column.DataType == valdetor.Engine.Model.TypeEnum.TimeSpan;
                 }
                 else
                 {
@@ -385,7 +385,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
             builder.CloseComponent();
 
             // Breakdown attribute
-            if (Calculator.TrendType == TrendTypeEnum.Breakdown)
+            if (Calculator.TrendType == TrendTypeEnum.MultipleValues)
             {
                 builder.OpenComponent<ValdetorDropdownAttributesSingle>(7);
                 builder.AddComponentParameter(8, "LabelText", "Breakdown Attribute");

@@ -23,7 +23,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
                 .Cascade( CascadeMode.Stop )
                 .NotNull()
                 .NotEmpty()
-                .When( x => x.TrendType == TrendTypeEnum.Breakdown );
+                .When( x => x.TrendType == TrendTypeEnum.MultipleValues );
             RuleFor( x => x.TrendGroupName1 )
                 .Cascade( CascadeMode.Stop )
                 .NotNull()

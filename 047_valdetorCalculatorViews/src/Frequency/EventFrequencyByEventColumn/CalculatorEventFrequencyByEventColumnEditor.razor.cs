@@ -69,7 +69,7 @@ namespace valdetor.CalculatorViews.Frequency.EventFrequencyByEventColumn
             // In EDITOR state, ExistingBlock must be a CalculatorBlock holding this calculator
             // type. Settings are copied field by field, so the editor never edits the stored
             // block's calculator directly.
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.EDITOR)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 var existingBlock = EditorWrapper.ExistingBlock as CalculatorBlock;
                 var settings =

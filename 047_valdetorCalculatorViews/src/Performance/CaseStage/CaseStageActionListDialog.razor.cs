@@ -42,18 +42,15 @@ public partial class CaseStageActionListDialog : ComponentBase
     private string GetAlarmStatusBackgroundClass(AlarmStatusEnum status) => status switch
     {
         AlarmStatusEnum.Active => GetAlarmLevelBackgroundClass(Alarm.Level) ?? "",
-        AlarmStatusEnum.Resolved => "tw-bg-info tw-text-white",
-        AlarmStatusEnum.Dismissed => "tw-bg-slate-500 tw-text-white",
-        AlarmStatusEnum.Deleted => "tw-bg-gray-400 tw-text-white",
-        AlarmStatusEnum.Pending => "tw-bg-info tw-text-white",
+        AlarmStatusEnum.Cleared => "tw-bg-info tw-text-white",
         _ => "tw-bg-warning tw-text-black"
     };
 
     private string GetAlarmLevelBackgroundClass(AlarmLevelEnum level) => level switch
     {
-        AlarmLevelEnum.Green => "tw-bg-success tw-text-white",
-        AlarmLevelEnum.Yellow => "tw-bg-warning tw-text-black",
-        AlarmLevelEnum.Red => "tw-bg-danger tw-text-white",
+        AlarmLevelEnum.Normal => "tw-bg-success tw-text-white",
+        AlarmLevelEnum.Warning => "tw-bg-warning tw-text-black",
+        AlarmLevelEnum.High => "tw-bg-danger tw-text-white",
         _ => "tw-bg-gray-400 tw-text-white"
     };
 

@@ -267,7 +267,7 @@ public partial class CaseStageAlertsDialog : ComponentBase
     {
         return level switch
         {
-            AlarmLevelEnum.Low => $"tw-bg-success tw-text-white",
+            AlarmLevelEnum.Normal => $"tw-bg-success tw-text-white",
             AlarmLevelEnum.Warning => $"tw-bg-warning tw-text-black",
             AlarmLevelEnum.High => $"tw-bg-danger tw-text-white",
             _ => $"tw-bg-gray-400 tw-text-white",
@@ -278,10 +278,9 @@ public partial class CaseStageAlertsDialog : ComponentBase
     {
         return status switch
         {
-            AlarmStatusEnum.Triggered => GetAlarmLevelBackgroundClass(AlarmLevel) ?? "",
+            AlarmStatusEnum.Active => GetAlarmLevelBackgroundClass(AlarmLevel) ?? "",
             AlarmStatusEnum.Notified => $"tw-bg-info tw-text-white",
-            AlarmStatusEnum.Ignored => $"tw-slate-500 tw-text-white",
-            AlarmStatusEnum.AutoClosed => $"tw-bg-gray-400 tw-text-white",
+            AlarmStatusEnum.Cleared => $"tw-bg-gray-400 tw-text-white",
             AlarmStatusEnum.Reviewed => $"tw-bg-info tw-text-white",
             _ => "tw-bg-warning tw-text-black",
         };
@@ -330,9 +329,9 @@ public partial class CaseStageAlertsDialog : ComponentBase
                 ArgumentNullException.ThrowIfNull(user, nameof(user));
             }
 
-            // Unticking "reviewed" sets the alarm back to Triggered, even if it was Notified or
+            // Unticking "reviewed" sets the alarm back to Active, even if it was Notified or
             // Reviewed before.
-            var newStatus = args.setToReviewed ? AlarmStatusEnum.Reviewed : AlarmStatusEnum.Triggered;
+            var newStatus = args.setToReviewed ? AlarmStatusEnum.Reviewed : AlarmStatusEnum.Active;
 
             DbService.Database.Alarms.AddNotification(args.alarmDTO.AlarmId, args.method, args.target, args.notes, user.DisplayName, newStatus);
 
@@ -384,7 +383,7 @@ public partial class CaseStageAlertsDialog : ComponentBase
                 ArgumentNullException.ThrowIfNull(user, nameof(user));
             }
 
-            var newStatus = args.setAsReviewed ? AlarmStatusEnum.Reviewed : AlarmStatusEnum.Triggered;
+            var newStatus = args.setAsReviewed ? AlarmStatusEnum.Reviewed : AlarmStatusEnum.Active;
 
             DbService.Database.Alarms.AddNotes(args.alarmDTO.AlarmId, args.note, user.DisplayName, newStatus);
 

@@ -266,8 +266,7 @@ namespace valdetor.CalculatorViews.Performance.MainDurationPairs
     {
         public CalculatorMainDurationPairsValidator()
         {
-            // DimensionAndEvent is rejected as a follow method for this calculator.
-            RuleFor(x => x.FollowMethod).NotNull().NotEmpty().NotEqual(FollowMethodEnum.DimensionAndEvent);
+            RuleFor(x => x.FollowMethod).NotNull().NotEmpty();
             RuleFor(x => x.MinimumActivityCaseFrequency).InclusiveBetween(0.0, 1.0);
             RuleFor(x => x.MinimumPairCasePercent).InclusiveBetween(0.0, 1.0);
             RuleFor(x => x.PercentVariantCaseCoverage).InclusiveBetween(0.0, 1.0);

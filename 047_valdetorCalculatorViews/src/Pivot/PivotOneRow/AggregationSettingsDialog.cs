@@ -175,7 +175,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
                         this.ShowValueColumnSelector = false;
                         this.ShowActivitySelection = false;
                         this.CurrentAggregationSetting.ActivityName = null;
-                        this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.NoSelection;
+                        this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.All;
                         this.CurrentAggregationSetting.ValueColumnName = null;
                         break;
                     }
@@ -186,7 +186,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
                         this.ShowValueColumnSelector = false;
                         this.ShowActivitySelection = false;
                         this.CurrentAggregationSetting.ActivityName = null;
-                        this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.NoSelection;
+                        this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.All;
                         this.CurrentAggregationSetting.ValueColumnName = null;
                         break;
                     }
@@ -208,7 +208,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
                         if (!isValueColumnEventAttribute)
                         {
                             this.CurrentAggregationSetting.ActivityName = null;
-                            this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.NoSelection;
+                            this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.All;
                         }
 
                         break;
@@ -226,7 +226,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
                         if (!isValueColumnEventAttribute)
                         {
                             this.CurrentAggregationSetting.ActivityName = null;
-                            this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.NoSelection;
+                            this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.All;
                         }
                         break;
                     }
@@ -242,7 +242,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
                         if (!isValueColumnEventAttribute)
                         {
                             this.CurrentAggregationSetting.ActivityName = null;
-                            this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.NoSelection;
+                            this.CurrentAggregationSetting.ActivitySelection = EventSelectionType.All;
                         }
 
                         break;
@@ -366,7 +366,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
                 if (valueColumn != null)
                 {
                     this.ValueColumn = valueColumn;
-                    if (valueColumn.Source == SourceEnum.Attribute)
+                    if (valueColumn.Source == SourceEnum.Event)
                     {
                         this.ShowActivityInput = true;
                         // For First, Last and UserList the activity input is shown but the
@@ -397,7 +397,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
                     var activitySelections = valdetor.Engine.FilterAndCalculator.Calculator.PivotOneRow.CalculatorPivotOneRow.GetValidActivitySelections(this.CurrentAggregationSetting.ValueColumnName, this.CaseView);
                     this.ActivitySelections = activitySelections?.ToList();
 
-                    if (column.Source == SourceEnum.Attribute)
+                    if (column.Source == SourceEnum.Event)
                     {
                         this.ShowActivityInput = true;
                         this.ShowActivitySelection = true;
@@ -411,7 +411,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
         }
 
         /// <summary>
-        /// True only when a value column is stored, resolves in the log, and has Attribute as its
+        /// True only when a value column is stored, resolves in the log, and has Event as its
         /// source.
         /// </summary>
         private bool IsValueColumnEventAttribute()
@@ -422,7 +422,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
 
                 if (valueColumn != null)
                 {
-                    if (valueColumn.Source == SourceEnum.Attribute)
+                    if (valueColumn.Source == SourceEnum.Event)
                     {
                         return true;
                     }

@@ -216,7 +216,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
             // These are the only orders the sort dropdown shows.
             ValidOrdering = new List<EnumOrdering>() { EnumOrdering.Descending, EnumOrdering.Ascending };
             // This stuff is needed to load the block view for editing
-            if (EditorWrapper.SettingsViewState == ESettingsViewState.ComponentSettings)
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit)
             {
                 if (EditorWrapper?.ExistingBlock is CalculatorBlock currentBlock)
                 {
@@ -230,9 +230,9 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
                             Calculator.SortOrder = sumBlock.SortOrder;
                             // The sort dropdown offers only Descending and Ascending, so other
                             // stored orders are mapped onto one of them.
-                            if (Calculator.SortOrder == EnumOrdering.None)
+                            if (Calculator.SortOrder == EnumOrdering.SlopeDescending)
                                 Calculator.SortOrder = EnumOrdering.Descending;
-                            if (Calculator.SortOrder == EnumOrdering.VariantCaseInstance)
+                            if (Calculator.SortOrder == EnumOrdering.SlopeAscending)
                                 Calculator.SortOrder = EnumOrdering.Ascending;
                             Calculator.FilterList = sumBlock.FilterList;
                             Calculator.MaxRows = sumBlock.MaxRows;

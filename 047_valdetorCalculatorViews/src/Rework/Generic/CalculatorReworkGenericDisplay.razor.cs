@@ -132,19 +132,19 @@ namespace valdetor.CalculatorViews.Rework.Generic
                 Formatters.Add(new SuperDataTableColumnFormatter()
                 {
                     ColumnName = "AverageAddedTimePerRepetition",
-                    Format = DisplayFormat.time
+                    Format = DisplayFormat.Time
                 });
 
                 Formatters.Add(new SuperDataTableColumnFormatter()
                 {
                     ColumnName = "TotalAddedTimePerCase",
-                    Format = DisplayFormat.time
+                    Format = DisplayFormat.Time
                 });
 
                 Formatters.Add(new SuperDataTableColumnFormatter()
                 {
                     ColumnName = "TotalAddedTimeForAll",
-                    Format = DisplayFormat.time
+                    Format = DisplayFormat.Time
                 });
             }
         }

@@ -64,7 +64,7 @@ namespace valdetor.CalculatorViews.SingleValue.AttributeMin
             // keep a new, empty calculator.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.Unknown:
+                case ESettingsViewState.Add:
                     break;
 
                 case ESettingsViewState.Edit:
