@@ -1,0 +1,147 @@
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.JSInterop;
+using valdetor.BlockViews;
+using valdetor.BlockViews.CommonViews;
+using valdetor.CalculatorViews.Advanced.DuplicateCases;
+using valdetor.CalculatorViews.Rework.Generic;
+using valdetor.ComponentBus;
+using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
+using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
+using valdetor.Engine.FilterAndCalculator.Filter.Event;
+using valdetor.Engine.Model;
+using valdetor.Engine.Model.Super;
+using valdetor.Shared.Services;
+using valdetor.Super.Components;
+
+namespace valdetor.Tests.CalculatorViews;
+
+/// <summary>
+/// Calculator views as a notebook shows them: the block has run in its investigation and the view
+/// is handed that block.
+/// </summary>
+public sealed class CalculatorViewTests : BunitContext
+{
+    public CalculatorViewTests()
+    {
+        Services.AddSingleton<ISessionBus>(new ComponentBus.ComponentBus());
+        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
+        Services.AddSingleton(new SharedComponentData());
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    // C1 repeats Check once, C3 twice; C2 has no rework. Events are an hour apart.
+    private static SuperLog ReworkLog()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        foreach (var (caseId, activities) in new[] {
+            ("C1", new[] { "Create", "Check", "Check", "Pay" }),
+            ("C2", new[] { "Create", "Check", "Pay" }),
+            ("C3", new[] { "Create", "Check", "Check", "Check", "Pay" }) })
+        {
+            var caseRow = log.GetNextCase();
+            caseRow.SetValue("CaseId", caseId);
+            for (var i = 0; i < activities.Length; i++)
+            {
+                var eventRow = log.GetNextEventRowForACase(caseRow);
+                eventRow.SetValue("Activity", activities[i]);
+                eventRow.SetValue("Time", new DateTime(2024, 3, 1).AddHours(i));
+            }
+        }
+        log.FinishTables();
+        return log;
+    }
+
+    private static string[] RowOf(IRenderedComponent<CalculatorReworkGenericDisplay> cut, string activity) =>
+        cut.FindAll("tbody tr").Select(r => r.QuerySelectorAll("td").Select(td => td.TextContent.Trim()).ToArray())
+            .Single(cells => cells.Contains(activity));
+
+    [Fact]
+    public void Rework_view_lists_the_repeated_activities_and_follows_a_rerun_of_its_notebook()
+    {
+        var investigation = new ValdetorInvestigation("Rework", ReworkLog());
+        var filter = new FilterEventCountPerCase(0, 10);
+        var rework = new CalculatorBlock("Rework", new CalculatorReworkGeneric());
+        investigation.AddBlock(new FilterBlock("Event count", filter), false);
+        investigation.AddBlock(rework, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var cut = Render<CalculatorReworkGenericDisplay>(p => p.Add(x => x.ExistingBlock, rework));
+
+        // Only the repeated activity gets a row: Check, repeated in two of the three cases.
+        Assert.Single(cut.FindAll("tbody tr"));
+        Assert.Equal("2", RowOf(cut, "Check")[1]);
+
+        // The filter above now drops C3; the view takes the new result when the notebook redraws it.
+        filter.MaxCount = 4;
+        investigation.MainNotebook.ExecuteAll();
+        cut.Render();
+        Assert.Equal("1", RowOf(cut, "Check")[1]);
+    }
+
+    // Six invoices: A/10 three times, B/20 twice, C/5 once.
+    private static SuperLog InvoiceLog()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.AddColumn("Vendor", TypeEnum.String);
+        log.CaseTable.AddColumn("Amount", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        var i = 0;
+        foreach (var (vendor, amount) in new[] { ("A", "10"), ("A", "10"), ("B", "20"), ("A", "10"), ("B", "20"), ("C", "5") })
+        {
+            var caseRow = log.GetNextCase();
+            caseRow.SetValue("CaseId", $"I{++i}");
+            caseRow.SetValue("Vendor", vendor);
+            caseRow.SetValue("Amount", amount);
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", "Book");
+            eventRow.SetValue("Time", new DateTime(2024, 3, i));
+        }
+        log.FinishTables();
+        return log;
+    }
+
+    [Fact]
+    public void Duplicate_cases_editor_saves_a_new_row_limit_into_the_block_and_the_rerun_follows_it()
+    {
+        Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
+        Services.AddSingleton(sp => new ClipboardService(sp.GetRequiredService<IJSRuntime>()));
+        this.AddAuthorization();
+        var investigation = new ValdetorInvestigation("Invoices", InvoiceLog());
+        var block = new CalculatorBlock("Duplicates", new CalculatorDuplicateCases { ColumnNames = ["Vendor", "Amount"], MaxRows = 10 });
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+        Assert.Equal(new[] { 3, 2 }, ((OutputDuplicateCases)block.OutputData).FilteredRows!.Select(g => g.CaseCount));
+
+        BaseBlock? updated = null;
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, typeof(CalculatorDuplicateCasesEditor))
+            .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
+            .Add(x => x.ExistingBlock, block)
+            .Add(x => x.CaseView, investigation.MainNotebook.StartBlock.OutputCaseView)
+            .Add(x => x.OnUpdate, b => updated = b));
+
+        // The editor starts from the block's own settings.
+        Assert.Equal("10", cut.Find("input[type=number]").GetAttribute("value"));
+        cut.Find("input[type=number]").Change("1");
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Update")).Click();
+
+        cut.WaitForAssertion(() => Assert.Same(block, updated));
+        Assert.Equal(1, ((CalculatorDuplicateCases)block.Calculator).MaxRows);
+        investigation.MainNotebook.ExecuteAll();
+        Assert.Equal(new[] { 3 }, ((OutputDuplicateCases)block.OutputData).FilteredRows!.Select(g => g.CaseCount));
+    }
+}
