@@ -222,21 +222,21 @@ namespace valdetor.CalculatorViews.AI.CausalAnalysis
         {
             switch (reason)
             {
-                case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.ConstantValue:
+                case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.Constant:
                     return "constant value";
                 case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.AllNull:
                     return "all values null";
-                case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.IdLikeName:
+                case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.IdShapedName:
                     return "id-shaped name";
                 case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.HighCardinality:
                     return "too many distinct values";
                 case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.RawTimestamp:
                     return "raw timestamp";
-                case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.DefinitionalName:
+                case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.DefinitionalMatch:
                     return "definitional match";
                 case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.CaseIdColumn:
                     return "case-id column";
-                case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.HiddenInDiscovery:
+                case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.Hidden:
                     return "hidden";
                 case valdetor.Engine.FilterAndCalculator.Algorithm.Causality.ColumnSelection.ColumnExclusionReason.UnsupportedType:
                     return "unsupported data type";

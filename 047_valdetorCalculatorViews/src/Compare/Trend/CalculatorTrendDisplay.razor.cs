@@ -165,7 +165,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
             // An empty string is treated like null and gives the Trend display in Decimal format.
             if (!string.IsNullOrEmpty(jsonDisplaySettings))
             {
-                DisplaySettings = JsonSerializer.Deserialize<CalculatorTrendDisplaySettings>(jsonDisplaySettings, null);
+                DisplaySettings = JsonSerializer.Deserialize<CalculatorTrendDisplaySettings>(jsonDisplaySettings);
             }
             else
             {
@@ -217,7 +217,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
             {
                 if (DisplaySettings != null)
                 {
-                    string json = JsonSerializer.Serialize(DisplaySettings, null);
+                    string json = JsonSerializer.Serialize(DisplaySettings);
                     ExistingBlock.DisplaySettings = json;
                     // The block's JSON is always updated, but changes are published only after
                     // setup has finished. This way, loading the settings during the first render
@@ -417,7 +417,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
         {
             if (DisplaySettings != null)
             {
-                return JsonSerializer.Serialize(DisplaySettings, null);
+                return JsonSerializer.Serialize(DisplaySettings);
             }
             return null;
         }
