@@ -134,7 +134,7 @@ public class DashboardBlockDatatableSelectorEditor : ValdetorEditorBase
                     DataTablesChanged(new ChangeEventArgs { Value = TableIndex });
                 break;
 
-            case ESettingsViewState.ExistingSettings:
+            case ESettingsViewState.Edit:
                 Block = EditorWrapper.ExistingBlock as DashboardBlock;
                 ParentBlock = EditorWrapper.ExistingBlock.ParentBlock as CalculatorBlock;
                 Title = Block.Title;

@@ -123,7 +123,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
             }
 
             // Get the preview data from the block output
-            PreviewData = OutputValue.OutputValue;
+            PreviewData = OutputValue.OutputValue as DataTable;
 
             // A table with no rows counts as invalid just like a null table, so the placeholder is
             // shown instead of an empty grid or chart.

@@ -223,7 +223,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
             DisplaySettings = new SingleValuePanelDisplaySettings();
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.EditNewBlock:
+                case ESettingsViewState.Add:
                     ParentBlock = EditorWrapper.ParentBlock as CalculatorBlock;
                     if (ParentBlock.OutputData.TableCount > 0)
                     {

@@ -53,7 +53,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
         private void HandleOnBeforeTakeAction()
         {
             // The event carries only the current InvestigationId.
-            this.SessionBus.Publish(new CreateAnalysisTakeActionEvent { InvestigationId = this.InvestigationId });
+            this.SessionBus.Publish(new CreateAnalysisTakeActionEvent { InvestigationId = this.InvestigationId ?? default(Guid) });
         }
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {

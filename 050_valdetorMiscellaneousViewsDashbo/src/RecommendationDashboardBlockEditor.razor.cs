@@ -123,7 +123,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
 
                     break;
 
-                case ESettingsViewState.Settings:
+                case ESettingsViewState.Edit:
 
                     Block = EditorWrapper.ExistingBlock as DashboardBlock;
                     ParentBlock = EditorWrapper.ExistingBlock.ParentBlock as CalculatorBlock;

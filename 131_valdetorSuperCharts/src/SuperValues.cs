@@ -87,7 +87,11 @@ namespace valdetor.SuperCharts
         Pie = 6,
         Donut = 7,
         Tree = 8,
-        DefaultLine = 9
+        DefaultLine = 9,
+        line = Line,
+        line_dotted = 10,
+        VariableColumn = 11,
+        AssistantLine = 12
     }
 
     public enum ValdetorWorldMapType

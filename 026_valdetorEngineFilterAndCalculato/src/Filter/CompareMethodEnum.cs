@@ -93,6 +93,12 @@ namespace valdetor.Engine.FilterAndCalculator.Filter
 		/// The not equal
 		/// </summary>
 		[Display(Name = "Is Not")]
-		NotEqual = 16
+		NotEqual = 16,
+
+		[Display(Name = "Is Empty")]
+		IsNull = 17,
+
+		[Display(Name = "Is Same As Attribute")]
+		AttributeCompare = 18
 	}
 }

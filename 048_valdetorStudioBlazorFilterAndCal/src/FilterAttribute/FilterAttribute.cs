@@ -17,19 +17,19 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterAttribute
 		{
 			RuleFor(f => f.ColumnName).NotEmpty();
 			RuleFor(f => f.CompareMethod).NotNull().NotEqual(CompareMethodEnum.Unknown);
-			// IsNull needs no value, and MultiSelect and Between supply theirs through
+			// IsNull needs no value, and IsOneOf and Between supply theirs through
 			// CompareArray or the bounds, so CompareValue is only required for the remaining
 			// compare methods.
 			RuleFor(f => f.CompareValue).NotEmpty()
 				.When(filter => filter.CompareMethod != CompareMethodEnum.IsNull &&
-				filter.CompareMethod != CompareMethodEnum.MultiSelect &&
+				filter.CompareMethod != CompareMethodEnum.IsOneOf &&
 				filter.CompareMethod != CompareMethodEnum.Between)
 				.WithMessage(f => "Entered value is not the correct format for Column : " + f.ColumnName + ".");
 
-			// CompareArray is required only for MultiSelect; an empty collection fails NotEmpty
+			// CompareArray is required only for IsOneOf; an empty collection fails NotEmpty
 			// just like null, so at least one selected value is needed.
 			RuleFor(f => f.CompareArray).NotEmpty()
-				.When(filter => filter.CompareMethod == CompareMethodEnum.MultiSelect)
+				.When(filter => filter.CompareMethod == CompareMethodEnum.IsOneOf)
 				.WithMessage(f => "Entered value is not the correct format for Column : " + f.ColumnName + ".");
 
 			// Between requires both bounds; each is checked separately, so either missing bound

@@ -114,7 +114,7 @@ public partial class ValdetorFilterAttribute
                     validationErrorMessages.Add("Select a search value from the list.");
 
             //Handle Time Range conversion
-            if (Filter.CompareMethod == CompareMethodEnum.TimeRange)
+            if (Filter.CompareMethod == CompareMethodEnum.Between)
             {
                 if (SelectedColumnType == Engine.Model.TypeEnum.DateTime)
                 {
@@ -186,10 +186,10 @@ public partial class ValdetorFilterAttribute
                 FilterValidator = new FilterAttributeValidator();
                 AllColumns = (await GetColumnOrdered(CaseView)).ToList();
 
-                // In View state the inputs are filled from the stored filter before the column
+                // In Edit state the inputs are filled from the stored filter before the column
                 // setup runs. The column setup then converts date and TimeSpan text into its own
                 // form.
-                if (SettingsViewState is ESettingsViewState.View)
+                if (SettingsViewState is ESettingsViewState.Edit)
                 {
                     CompareValueText = Filter.CompareValue?.ToString();
                     LowerValueText = Filter.LowerValue?.ToString();
@@ -241,7 +241,7 @@ public partial class ValdetorFilterAttribute
                     case Engine.Model.TypeEnum.String:
                     return currentValue;
 
-                case Engine.Model.TypeEnum.Numeric:
+                case Engine.Model.TypeEnum.Int32:
                 {
                     return int.TryParse(currentValue, out var intValue) ? intValue : null;
                 }
@@ -371,7 +371,7 @@ public partial class ValdetorFilterAttribute
                 CompareValueText = string.Empty;
                 LowerValueText = string.Empty;
                 UpperValueText = string.Empty;
-                Filter.CompareMethod = CompareMethodEnum.None;
+                Filter.CompareMethod = CompareMethodEnum.Unknown;
                 Filter.LowerValue = null;
                 Filter.UpperValue = null;
                 Filter.CompareArray = null;
@@ -422,7 +422,7 @@ public partial class ValdetorFilterAttribute
                 else
                 {
                     AllCompareMethods = null;
-                    SelectedColumnType = Engine.Model.TypeEnum.Invalid;
+                    SelectedColumnType = Engine.Model.TypeEnum.Unknown;
                 }
 
                 switch (SelectedColumnType)
@@ -454,7 +454,7 @@ public partial class ValdetorFilterAttribute
                         }
                         break;
                     }
-                    case Engine.Model.TypeEnum.Numeric:
+                    case Engine.Model.TypeEnum.Int32:
                     case Engine.Model.TypeEnum.Int64:
                     {
                         var existingValues = Attribute.GetExistingValues(view, Filter.ColumnName, 1000);
@@ -469,7 +469,7 @@ public partial class ValdetorFilterAttribute
                             foreach (var value in existingValues)
                             {
                                 // Attempt to parse the string as a long
-                                if (long.TryParse(value, out long intValue))
+                                if (long.TryParse(Convert.ToString(value), out long intValue))
                                 {
                                     parsedValues.Add(intValue);
                                 }
@@ -552,7 +552,7 @@ public partial class ValdetorFilterAttribute
                     // method until the user picks one.
                     Filter.CompareMethod = SelectedColumnType == Engine.Model.TypeEnum.Boolean
                         ? Filter.CompareMethod
-                        : CompareMethodEnum.None;
+                        : CompareMethodEnum.Unknown;
 
                     await CompareMethodChanged();
                 }
@@ -651,7 +651,7 @@ public partial class ValdetorFilterAttribute
                 case Engine.Model.TypeEnum.String:
                     return selectedValues;
 
-                case Engine.Model.TypeEnum.Numeric:
+                case Engine.Model.TypeEnum.Int32:
                 {
                     var intValues = new int?[selectedValues.Length];
                     for (var i = 0; i < selectedValues.Length; i++)
@@ -712,7 +712,7 @@ public partial class ValdetorFilterAttribute
 
     private async Task ClearCompareMethod()
     {
-        Filter.CompareMethod = CompareMethodEnum.None;
+        Filter.CompareMethod = CompareMethodEnum.Unknown;
         AllCompareMethods = null;
         await CompareMethodChanged();
     }
@@ -729,7 +729,7 @@ public partial class ValdetorFilterAttribute
 
                 // Filter the values based on the search string
                 filteredData = ExistingValuesWithNames
-                    .Where(e => e.Name.Contains(searchString, StringComparison.OrdinalIgnoreCase))
+                    .Where(e => e.Name.ToString().Contains(searchString, StringComparison.OrdinalIgnoreCase))
                     .OrderBy(e => e.Name).ToList();
             else
                 filteredData = ExistingValuesWithNames.OrderBy(e => e.Name).ToList();
@@ -771,7 +771,7 @@ public partial class ValdetorFilterAttribute
                 Filter.LowerValue = null;
                 Filter.CompareArray = await ConvertSelectedValues(SelectedValues);
                 break;
-            case CompareMethodEnum.TimeRange:
+            case CompareMethodEnum.Between:
                 Filter.CompareValue = null;
                 Filter.CompareArray = null;
                 if (SelectedColumnType == Engine.Model.TypeEnum.DateTime)

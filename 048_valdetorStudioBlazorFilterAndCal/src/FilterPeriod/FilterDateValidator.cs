@@ -12,12 +12,12 @@ public class FilterDateValidator : AbstractValidator<FilterDate>
 		RuleFor(f => f.ActivityName)
 			.NotNull()
 			.NotEmpty()
-			.When(f => f.FilterType == ETimeFilterType.ByActivityValue)
+			.When(f => f.FilterType == ETimeFilterType.Activity)
 			.WithMessage("'Activity Value' must not be empty.");
 		RuleFor(f => f.AttributeName)
 			.NotNull()
 			.NotEmpty()
-			.When(f => f.FilterType == ETimeFilterType.ByAttributeValue)
+			.When(f => f.FilterType == ETimeFilterType.Attribute)
 			.WithMessage("'Attribute Value' must not be empty.");
 		// With the next rule, this fails only when start and end selections are both null.
 		RuleFor(f => f.StartDateSelection)

@@ -153,14 +153,14 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
                                 // With a period of 0 this call creates StartDateSelection when it
                                 // is null. The following direction call dereferences it.
                                 await HandleOnStartPeriodChanged(0);
-                                await HandleOnStartPeriodDirectionChanged(TimeDirectionEnum.Ago);
+                                await HandleOnStartPeriodDirectionChanged(TimeDirectionEnum.Past);
 
                                 await HandleOnEndDateModeChanged(GetTimeVariable(TimeVariableEnum.NotUsed));
                                 await HandleOnEndDateChanged(System.DateTime.Now);
                                 await HandleOnEndPeriodChanged(0);
-                                await HandleOnEndPeriodDirectionChanged(TimeDirectionEnum.Ago);
+                                await HandleOnEndPeriodDirectionChanged(TimeDirectionEnum.Past);
 
-                                await HandleOnTimeFilterChanged(ETimeFilterType.NotSelected);
+                                await HandleOnTimeFilterChanged(ETimeFilterType.Contained);
 
                                 break;
                             }
@@ -185,7 +185,7 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
                                     await HandleOnStartDateModeChanged(GetTimeVariable(TimeVariableEnum.NotUsed));
                                     await HandleOnStartDateChanged(System.DateTime.Now);
                                     await HandleOnStartPeriodChanged(0);
-                                    await HandleOnStartPeriodDirectionChanged(TimeDirectionEnum.Ago);
+                                    await HandleOnStartPeriodDirectionChanged(TimeDirectionEnum.Past);
                                 }
                                 else
                                 {
@@ -212,7 +212,7 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
                                     await HandleOnEndDateModeChanged(GetTimeVariable(TimeVariableEnum.NotUsed));
                                     await HandleOnEndDateChanged(System.DateTime.Now);
                                     await HandleOnEndPeriodChanged(0);
-                                    await HandleOnEndPeriodDirectionChanged(TimeDirectionEnum.Ago);
+                                    await HandleOnEndPeriodDirectionChanged(TimeDirectionEnum.Past);
                                 }
                                 else
                                 {
@@ -261,8 +261,8 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
         {
             ValidTimeDirectionEnums = new List<TimeDirectionEnum>()
             {
-                TimeDirectionEnum.Ago,
-                TimeDirectionEnum.From
+                TimeDirectionEnum.Past,
+                TimeDirectionEnum.Future
             };
         }
 
@@ -301,7 +301,7 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
 
                 // An attribute that is an event column also needs an activity. The validator does
                 // not check this, so it is added here.
-                if (IsAttributeEventColumn && Filter.FilterType == ETimeFilterType.IntersectingAttribute && string.IsNullOrEmpty(Filter.ActivityName))
+                if (IsAttributeEventColumn && Filter.FilterType == ETimeFilterType.Attribute && string.IsNullOrEmpty(Filter.ActivityName))
                 {
                     errors.Add("'Activity Value' must not be empty.");
                 }
@@ -322,24 +322,24 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
         {
             try
             {
-                // ActivityName is kept for both IntersectingActivity and IntersectingAttribute,
+                // ActivityName is kept for both Activity and Attribute,
                 // because an event-column attribute is paired with an activity. AttributeName is
-                // kept only for IntersectingAttribute.
+                // kept only for Attribute.
                 Filter.FilterType = result;
 
-                if (Filter.FilterType != ETimeFilterType.IntersectingAttribute)
+                if (Filter.FilterType != ETimeFilterType.Attribute)
                 {
                     Filter.AttributeName = string.Empty;
 
-                    if (Filter.FilterType != ETimeFilterType.IntersectingActivity)
+                    if (Filter.FilterType != ETimeFilterType.Activity)
                     {
                         Filter.ActivityName = string.Empty;
                     }
                 }
 
-                // The razor hides the remove checkbox for IntersectingAttributeValue, so the flag
+                // The razor hides the remove checkbox for Events, so the flag
                 // is forced off here to avoid a hidden true value.
-                if (Filter.FilterType == ETimeFilterType.IntersectingAttributeValue)
+                if (Filter.FilterType == ETimeFilterType.Events)
                 {
                     Filter.RemoveFilter = false;
                 }
@@ -357,7 +357,7 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
             try
             {
                 // Any direction whose numeric value is 0 or below falls back to Ago.
-                EndPeriodDirection = (int)timeDirection > 0 ? timeDirection : TimeDirectionEnum.Ago;
+                EndPeriodDirection = (int)timeDirection > 0 ? timeDirection : TimeDirectionEnum.Past;
                 SetPreviewEndDate();
 
                 await OnValueChanged.InvokeAsync(Filter);
@@ -372,7 +372,7 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
         {
             try
             {
-                EndPeriodDirection = (int)EndPeriodDirection > 0 ? EndPeriodDirection : TimeDirectionEnum.Ago;
+                EndPeriodDirection = (int)EndPeriodDirection > 0 ? EndPeriodDirection : TimeDirectionEnum.Past;
                 SetPreviewEndDate();
                 // Assumes EndDateSelection is not null. This handler is only reachable from the
                 // period controls, which are shown only in a relative mode.
@@ -475,7 +475,7 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
             {
                 // Same fallback to Ago as HandleOnStartPeriodDirectionChanged. The bound value has
                 // already been written by the dropdown.
-                StartPeriodDirection = (int)StartPeriodDirection > 0 ? StartPeriodDirection : TimeDirectionEnum.Ago;
+                StartPeriodDirection = (int)StartPeriodDirection > 0 ? StartPeriodDirection : TimeDirectionEnum.Past;
                 SetPreviewStartDate();
                 Filter.StartDateSelection.TimeDirection = StartPeriodDirection;
 
@@ -491,7 +491,7 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
         {
             try
             {
-                StartPeriodDirection = (int)timeDirection > 0 ? timeDirection : TimeDirectionEnum.Ago;
+                StartPeriodDirection = (int)timeDirection > 0 ? timeDirection : TimeDirectionEnum.Past;
                 SetPreviewStartDate();
                 Filter.StartDateSelection.TimeDirection = StartPeriodDirection;
 
@@ -629,13 +629,13 @@ namespace valdetor.Studio.Blazor.FilterAndCalculatorComponents.FilterPeriod
                 new TimeVariablesPairs("Not Used", TimeVariableEnum.NotUsed),
                 new TimeVariablesPairs("Date", null),
                 new TimeVariablesPairs("Days", TimeVariableEnum.Days),
-                new TimeVariablesPairs("End of Month", TimeVariableEnum.LastDayOfTheMonth),
-                new TimeVariablesPairs("End of Week", TimeVariableEnum.LastDayOfTheWeek),
-                new TimeVariablesPairs("End of Year", TimeVariableEnum.LastDayOfTheYear),
+                new TimeVariablesPairs("End of Month", TimeVariableEnum.EndOfMonth),
+                new TimeVariablesPairs("End of Week", TimeVariableEnum.EndOfWeek),
+                new TimeVariablesPairs("End of Year", TimeVariableEnum.EndOfYear),
                 new TimeVariablesPairs("Months", TimeVariableEnum.Months),
-                new TimeVariablesPairs("Start of Month", TimeVariableEnum.FirstDayOfTheMonth),
-                new TimeVariablesPairs("Start of Week", TimeVariableEnum.FirstDayOfTheWeek),
-                new TimeVariablesPairs("Start of Year", TimeVariableEnum.FirstDayOfTheYear),
+                new TimeVariablesPairs("Start of Month", TimeVariableEnum.StartOfMonth),
+                new TimeVariablesPairs("Start of Week", TimeVariableEnum.StartOfWeek),
+                new TimeVariablesPairs("Start of Year", TimeVariableEnum.StartOfYear),
                 new TimeVariablesPairs("Weeks", TimeVariableEnum.Weeks),
                 new TimeVariablesPairs("Years", TimeVariableEnum.Years)
             };

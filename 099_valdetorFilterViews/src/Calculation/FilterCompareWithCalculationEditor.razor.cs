@@ -73,9 +73,9 @@ namespace valdetor.FilterViews.Calculation
                 switch (EditorWrapper.SettingsViewState)
                 {
                     case BlockViews.ESettingsViewState.Add:
-                        // A new filter starts with Delete as its keep mode. The columns and
+                        // A new filter starts with Different as its keep mode. The columns and
                         // operation stay unset until the user picks them.
-                        Filter.KeepRecords = KeepRecordsEnum.Delete;
+                        Filter.KeepRecords = KeepRecordsEnum.Different;
                         break;
 
                     case BlockViews.ESettingsViewState.Edit:

@@ -15,7 +15,7 @@ namespace valdetor.FilterViews.Calculation
             RuleFor(r => r.ResultColumnName).Cascade(CascadeMode.Stop).NotNull().NotEmpty();
             // IsInEnum rejects undefined numeric values; the Must then also rejects None, so the
             // calculation type must be a defined choice other than None.
-            RuleFor(r => r.OperatorationType).IsInEnum().Must(c => !c.Equals(Engine.Types.OperatorationTypeEnum.None));
+            RuleFor(r => r.OperatorationType).IsInEnum().Must(c => !c.Equals(Engine.Types.OperatorationTypeEnum.Unknown));
             RuleFor(r => r.KeepRecords).IsInEnum();
         }
 

@@ -58,9 +58,6 @@ namespace valdetor.FilterViews.Date
                 // error is shown instead of thrown.
                 ArgumentNullException.ThrowIfNull(CaseView, nameof(CaseView));
                 ValidDateTypes = Enum.GetValues<ETimeFilterType>().ToList();
-                // Dates is only the initial type of a new filter and is not offered as a choice in
-                // the dropdown.
-                ValidDateTypes.Remove(ETimeFilterType.Dates);
 
                 // Both lists are filled in every mode, and an empty list is used when CaseView is
                 // null.
@@ -101,7 +98,7 @@ namespace valdetor.FilterViews.Date
 
                     Filter = new FilterDate
                     {
-                        FilterType = ETimeFilterType.Dates,
+                        FilterType = ETimeFilterType.Contained,
                         StartDateSelection = new DateSelection(StartDate),
                         EndDateSelection = new DateSelection(EndDate),
                     };

@@ -9,8 +9,8 @@ namespace valdetor.FilterViews.Date
     {
         public FilterDateValidator()
         {
-            RuleFor(f => f.ActivityName).NotEmpty().NotNull().WithMessage("'Activity Value' must not be empty.").When(f => f.FilterType == ETimeFilterType.ActivityEvent);
-            RuleFor(f => f.AttributeName).NotEmpty().NotNull().WithMessage("'Attribute Value' must not be empty.").When(f => f.FilterType == ETimeFilterType.CaseAttribute);
+            RuleFor(f => f.ActivityName).NotEmpty().NotNull().WithMessage("'Activity Value' must not be empty.").When(f => f.FilterType == ETimeFilterType.Activity);
+            RuleFor(f => f.AttributeName).NotEmpty().NotNull().WithMessage("'Attribute Value' must not be empty.").When(f => f.FilterType == ETimeFilterType.Attribute);
             // Together with the next rule this requires a start or an end date; only when both are
             // null do both rules fail.
             RuleFor(f => f.StartDateSelection).NotNull().When(f => f.EndDateSelection == null);

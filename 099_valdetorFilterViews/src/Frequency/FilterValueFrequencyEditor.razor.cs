@@ -37,8 +37,8 @@ public class FilterValueFrequencyEditor : ValdetorFilterEditorBase {
 				this.ValidThresholdTypes = Enum.GetValues<ThresholdTypeEnum>().ToList();
 				switch (this.EditorWrapper.SettingsViewState) {
 					case valdetor.BlockViews.ESettingsViewState.Add: {
-						this.Filter.CompareMethod = CompareMethodEnum.GreaterOrEqual;
-						this.Filter.ThresholdType = ThresholdTypeEnum.PercentNumber; 
+						this.Filter.CompareMethod = CompareMethodEnum.GreaterThanOrEqual;
+						this.Filter.ThresholdType = ThresholdTypeEnum.Percent; 
 						break;
 					}
 					case valdetor.BlockViews.ESettingsViewState.Edit: {
@@ -51,7 +51,7 @@ public class FilterValueFrequencyEditor : ValdetorFilterEditorBase {
 						this.Filter.ColumnName = frequency.ColumnName;
 						this.Filter.CompareMethod = frequency.CompareMethod;
 						this.Filter.ThresholdType = frequency.ThresholdType;
-						if (frequency.ThresholdType == ThresholdTypeEnum.PercentNumber) {
+						if (frequency.ThresholdType == ThresholdTypeEnum.Percent) {
 							this.Filter.CompareThreshold = frequency.CompareThreshold * 100; // Multiply by 100 to display value in percentage UI
 						}
 						break;
@@ -67,7 +67,7 @@ public class FilterValueFrequencyEditor : ValdetorFilterEditorBase {
 			ValidationErrorMessages.Clear();
 
 			// Edit the percentage back to double value
-			if (Filter.ThresholdType == ThresholdTypeEnum.PercentNumber) {
+			if (Filter.ThresholdType == ThresholdTypeEnum.Percent) {
 				if (Filter.CompareThreshold > 1)
 					Filter.CompareThreshold = Filter.CompareThreshold / 100;
 			}
@@ -100,7 +100,7 @@ public class FilterValueFrequencyEditor : ValdetorFilterEditorBase {
 						{ "Threshold Type", filter.ThresholdType }
 					};
 
-					if (filter != null && filter.ThresholdType == ThresholdTypeEnum.PercentNumber) {
+					if (filter != null && filter.ThresholdType == ThresholdTypeEnum.Percent) {
 						// Stored fraction shown as a percent, e.g. 0.25 becomes "25%".
 						parameters.Add("Compare Threshold", $"{filter.CompareThreshold * 100}%");
 					}

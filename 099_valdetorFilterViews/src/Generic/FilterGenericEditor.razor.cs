@@ -65,7 +65,7 @@ namespace valdetor.FilterViews.Generic
             // States other than these two leave Filter as it was.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.AdvancedSettings:
+                case ESettingsViewState.Add:
                     {
                         // OperatorType needs a public parameterless constructor. A type not
                         // implementing IFilter leaves Filter null.

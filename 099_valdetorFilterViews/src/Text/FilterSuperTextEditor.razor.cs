@@ -55,24 +55,24 @@ namespace valdetor.FilterViews.Text
             // Any other state leaves the new filter with its type defaults.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.Default:
+                case ESettingsViewState.Add:
                     Filter.SearchText = string.Empty;
-                    Filter.SearchSource = SearchSourceEnum.ActivityResourceTimestamp;
-                    Filter.FilterType = SourceEnum.Activity;
+                    Filter.SearchSource = SearchSourceEnum.CasesAndEvent;
+                    Filter.FilterType = SourceEnum.Event;
                     Filter.CaseSensitive = false;
                     Filter.RemoveFilter = false;
                     break;
-                case ESettingsViewState.Loaded:
+                case ESettingsViewState.Edit:
                     // Assumes the existing block is a FilterBlock holding a FilterSuperText;
                     // anything else throws here or on the next line, and OnInitialized passes that
                     // to RaiseException.
                     var existingFilter = ((FilterBlock)EditorWrapper.ExistingBlock).Filter as FilterSuperText;
                     Filter.SearchText = existingFilter.SearchText;
-                    // A stored None is shown as ActivityResourceTimestamp, the same value the
-                    // Default state uses, since None is not among ValidSearchSource.
-                    if (existingFilter.SearchSource == SearchSourceEnum.None)
+                    // A stored 0 (no source) is shown as CasesAndEvent, the same value the
+                    // Add state uses, since 0 is not among ValidSearchSource.
+                    if (existingFilter.SearchSource == default(SearchSourceEnum))
                     {
-                        Filter.SearchSource = SearchSourceEnum.ActivityResourceTimestamp;
+                        Filter.SearchSource = SearchSourceEnum.CasesAndEvent;
                     }
                     else
                     {
@@ -87,10 +87,10 @@ namespace valdetor.FilterViews.Text
 
         private void SetValidSourceEnum()
         {
-            // Only Activity and Case are offered in the Filter Type dropdown.
+            // Only Event and Case are offered in the Filter Type dropdown.
             ValidSource = new List<SourceEnum>()
             {
-                SourceEnum.Activity,
+                SourceEnum.Event,
                 SourceEnum.Case
             };
         }
@@ -102,9 +102,9 @@ namespace valdetor.FilterViews.Text
         {
             ValidSearchSource = new List<SearchSourceEnum>()
             {
-                SearchSourceEnum.Activity,
-                SearchSourceEnum.Case,
-                SearchSourceEnum.ActivityResourceTimestamp
+                SearchSourceEnum.Events,
+                SearchSourceEnum.Cases,
+                SearchSourceEnum.CasesAndEvent
             };
         }
 

@@ -75,7 +75,7 @@ namespace valdetor.FilterViews.Time
                 case ESettingsViewState.Add:
                     // New filters start with empty names on purpose, so the validator's NotEmpty
                     // rules fail until the user picks values.
-                    Filter.SearchType = DeadlineSearchType.WhenActivityOccurs;
+                    Filter.SearchType = DeadlineSearchType.ActivityTimeGreaterThan;
                     Filter.ActivityName = string.Empty;
                     Filter.AttributeTimeName = string.Empty;
                     break;

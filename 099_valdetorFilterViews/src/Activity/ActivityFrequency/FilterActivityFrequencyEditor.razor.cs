@@ -51,11 +51,11 @@ namespace valdetor.FilterViews.Activity.ActivityFrequency
         {
             switch (EditorWrapper.SettingsViewState)
             {
-                case valdetor.BlockViews.ESettingsViewState.Default:
+                case valdetor.BlockViews.ESettingsViewState.Add:
                     SetMinimumPercent(5);
                     SetMaximumPercent(100);
                     break;
-                case valdetor.BlockViews.ESettingsViewState.AttributeEdit:
+                case valdetor.BlockViews.ESettingsViewState.Edit:
                     // Assumes an existing block holds a FilterActivityFrequency; any other block
                     // leaves filter null and the next line throws, which the caller's catch
                     // reports.

@@ -49,7 +49,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
 
                 // A single compared value always allows a blank choice, and a null compare value
                 // is shown as "(Blank)" so the dropdown can select it.
-                if (Filter.CompareMethod == CompareMethodEnum.EqualTo)
+                if (Filter.CompareMethod == CompareMethodEnum.Equal)
                 {
                     if (Filter.CompareValue == null)
                     {
@@ -61,7 +61,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
                     }
                     AddBlankOption = true;
                 }
-                else if (Filter.CompareMethod == CompareMethodEnum.ValueIsInList)
+                else if (Filter.CompareMethod == CompareMethodEnum.IsOneOf)
                 {
                     // A null compare array leaves SelectedValues as it was, but the blank option
                     // is still decided from the column type.
@@ -83,8 +83,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
                         }
                     }
                     // In list mode the blank option is offered only for Category and Text columns.
-                    AddBlankOption = column.DataType == Engine.Model.TypeEnum.Category
-                        || column.DataType == Engine.Model.TypeEnum.Text;
+                    AddBlankOption = column.DataType == Engine.Model.TypeEnum.String;
                 }
 
                 // An empty label stands for no blank option.
@@ -179,7 +178,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
                 return false;
             }
 
-            if (Filter.CompareMethod == CompareMethodEnum.EqualTo)
+            if (Filter.CompareMethod == CompareMethodEnum.Equal)
             {
                 var column = outputLog.GetColumn(Filter.ColumnName);
 

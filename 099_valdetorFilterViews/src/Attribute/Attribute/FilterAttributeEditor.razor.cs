@@ -148,7 +148,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
                     parameters.Add("Upper Value", filter.UpperValue);
                 }
             }
-            else if (filter.CompareArray != null && filter.CompareMethod == CompareMethodEnum.Inside)
+            else if (filter.CompareArray != null && filter.CompareMethod == CompareMethodEnum.IsOneOf)
             {
                 parameters.Add("Value", $"{filter.CompareArray.Length} selected");
             }

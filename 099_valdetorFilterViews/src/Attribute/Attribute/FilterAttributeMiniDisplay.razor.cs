@@ -79,11 +79,11 @@ namespace valdetor.FilterViews.Attribute.Attribute
 
             if (Filter != null)
             {
-                if (Filter.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.Equals)
+                if (Filter.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.Equal)
                 {
                     SelectedValue = $"{Filter.CompareValue}";
                 }
-                else if (Filter.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.EqualsArray)
+                else if (Filter.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.IsOneOf)
                 {
                     if (Filter.CompareArray != null)
                     {
@@ -280,7 +280,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
                 return false;
             }
 
-            if (Filter.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.Equals)
+            if (Filter.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.Equal)
             {
                 var column = log.GetColumn(Filter.ColumnName);
                 if (column == null)

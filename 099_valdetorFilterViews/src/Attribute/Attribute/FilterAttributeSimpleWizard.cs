@@ -121,7 +121,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
 
                     // Only text columns are offered, because step 2 treats every value as a
                     // string.
-                    ValidColumns = columns.Where(x => x.DataType == Engine.Model.TypeEnum.Text).ToArray();
+                    ValidColumns = columns.Where(x => x.DataType == Engine.Model.TypeEnum.String).ToArray();
                 }
             }
             catch (Exception e)

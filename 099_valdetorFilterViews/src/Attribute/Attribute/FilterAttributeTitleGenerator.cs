@@ -52,7 +52,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
                 else
                     builder.Append($"'{Filter.UpperValue}' ");
             }
-            else if ( Filter.CompareArray != null && Filter.CompareMethod == CompareMethodEnum.In)
+            else if ( Filter.CompareArray != null && Filter.CompareMethod == CompareMethodEnum.IsOneOf)
             {
                 // Lists of three or more collapse to a count so the title stays one line; one or
                 // two values are written out.

@@ -142,7 +142,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                 var parameters = new Dictionary<string, object>{{"Attribute", filter.ColumnName}, {"Compare Method", filter.CompareMethod}};
                 if (filter.CompareArray != null && filter.CompareMethod == CompareMethodEnum.IsOneOf)
                 {
-                    parameters.Add("Compare array", $"{filter.CompareArray.Length} selected");
+                    parameters.Add("Compare array", $"{((Array)filter.CompareArray).Length} selected");
                 }
                 else
                 {
@@ -212,7 +212,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
 
             // DateTime and Float columns are not checked here. Their value does not come from a
             // list.
-            if (SelectedColumnType != TypeEnum.DateTime && SelectedColumnType != TypeEnum.Single && Filter.CompareMethod == CompareMethodEnum.AreEqual && string.IsNullOrWhiteSpace(CompareValueText))
+            if (SelectedColumnType != TypeEnum.DateTime && SelectedColumnType != TypeEnum.Single && Filter.CompareMethod == CompareMethodEnum.Equal && string.IsNullOrWhiteSpace(CompareValueText))
             {
                 ValidationErrorMessages.Add(@"Select a search value from the list.");
             }
@@ -245,7 +245,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
     /// <summary>
     /// Empty text and text that fails to parse both give null, so bad input reads the same as
     /// blank. Parsing uses the current culture. A type with no case here is reported through
-    /// RaiseError, and null is returned.
+    /// RaiseException, and null is returned.
     /// </summary>
     private object ConvertTextToValue(string currentValue)
     {
@@ -287,7 +287,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         long valueParse;
                         return long.TryParse(currentValue, out valueParse) ? valueParse : null;
                     }
-                case TypeEnum.Numeric:
+                case TypeEnum.Double:
                     {
                         double valueParse;
                         return double.TryParse(currentValue, out valueParse) ? valueParse : null;
@@ -321,7 +321,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         return null;
                     }
                 default:
-                    RaiseError("Current Value: " + currentValue + ",  is not supported.");
+                    RaiseException(new NotSupportedException("Current Value: " + currentValue + ",  is not supported."));
                     break;
             }
         }
@@ -448,8 +448,8 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                     // Bool columns only allow AreEqual. CompareMethodChanged then clears any value
                     // set so far.
                     case TypeEnum.Boolean:
-                        AllCompareMethods = AllCompareMethods.Where(x => x == CompareMethodEnum.AreEqual).ToList();
-                        Filter.CompareMethod = CompareMethodEnum.AreEqual;
+                        AllCompareMethods = AllCompareMethods.Where(x => x == CompareMethodEnum.Equal).ToList();
+                        Filter.CompareMethod = CompareMethodEnum.Equal;
                         CompareMethodChanged();
                         break;
                     case TypeEnum.TimeSpan:
@@ -495,7 +495,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                     // Deal with Timespan
                     Filter.TimeSpanUnits = TimeSpanDurationTypeEnum.Days;
                     // Do not change CompareMethod selection if the input is boolean. Defaulting to AreEqual
-                    Filter.CompareMethod = SelectedColumnType == TypeEnum.Boolean ? Filter.CompareMethod : CompareMethodEnum.None;
+                    Filter.CompareMethod = SelectedColumnType == TypeEnum.Boolean ? Filter.CompareMethod : CompareMethodEnum.Unknown;
                     this.CompareMethodChanged();
                     this.ResetCompareType = false;
                     this.HandleOnCompareValueTextChanged();
@@ -650,7 +650,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
     /// </summary>
     private void ClearCompareMethod()
     {
-        Filter.CompareMethod = CompareMethodEnum.None;
+        Filter.CompareMethod = CompareMethodEnum.Unknown;
         AllCompareMethods = null;
         CompareMethodChanged();
         this.OnValueChanged();
@@ -668,7 +668,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
             if (!string.IsNullOrEmpty(searchString))
             {
                 filteredData = ExistingValuesWithNames
-                    .Where(e => e.Name.Contains(searchString, StringComparison.OrdinalIgnoreCase))
+                    .Where(e => e.Name.ToString().Contains(searchString, StringComparison.OrdinalIgnoreCase))
                     .OrderBy(e => e.Name)
                     .ToList();
             }
@@ -794,7 +794,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
             builder.OpenComponent<ValdetorDropdownEnumSingle<CompareMethodEnum>>(12);
             builder.AddComponentParameter(13, "LabelText", "Compare Type");
             builder.AddComponentParameter(14, "AllowNulls", true);
-            builder.AddComponentParameter(15, "HiddenItems", new List<CompareMethodEnum> { CompareMethodEnum.None });
+            builder.AddComponentParameter(15, "HiddenItems", new List<CompareMethodEnum> { CompareMethodEnum.Unknown });
             builder.AddComponentParameter(16, "Items", AllCompareMethods);
             builder.AddComponentParameter(17, "OnSelectedItemChanged", EventCallback.Factory.Create<CompareMethodEnum>(this, CompareMethodChanged));
             builder.AddComponentParameter(18, "SelectedItem", Filter.CompareMethod);
@@ -804,7 +804,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
             builder.CloseElement();
         }
 
-        if (Filter.ColumnName != null && Filter.CompareMethod != CompareMethodEnum.None)
+        if (Filter.ColumnName != null && Filter.CompareMethod != CompareMethodEnum.Unknown)
         {
             // The multi-select appears only when IsOneOf is still among the methods allowed for
             // the current column.
@@ -854,7 +854,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         builder.AddComponentParameter(44, "ValueChanged", EventCallback.Factory.Create<string>(this, value => CompareValueText = value));
                         builder.AddAttribute(45, "ChildContent", (RenderFragment)(optionsBuilder =>
                         {
-                            if (Filter.CompareMethod == CompareMethodEnum.AreEqual)
+                            if (Filter.CompareMethod == CompareMethodEnum.Equal)
                             {
                                 // The "(Blank)" option appears only for AreEqual. Its text maps to
                                 // a null compare value.
@@ -871,7 +871,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         if (ExistingValues != null)
                         {
                             builder.OpenElement(49, "div");
-                            if (Filter.CompareMethod == CompareMethodEnum.AreEqual)
+                            if (Filter.CompareMethod == CompareMethodEnum.Equal)
                             {
                                 if (CaseView.Log.IsActivityColumn(Filter.ColumnName))
                                 {
@@ -914,7 +914,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
                         if (ExistingValues != null)
                         {
                             builder.OpenElement(68, "div");
-                            if (Filter.CompareMethod == CompareMethodEnum.AreEqual)
+                            if (Filter.CompareMethod == CompareMethodEnum.Equal)
                             {
                                 builder.OpenComponent<ValdetorDropdownTextSingle>(69);
                                 builder.AddComponentParameter(70, "LabelText", "Search Value (Number)");
@@ -944,7 +944,7 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
 
                         break;
                     case TypeEnum.Single:
-                    case TypeEnum.Numeric:
+                    case TypeEnum.Double:
                         builder.OpenElement(82, "div");
                         builder.OpenComponent<ValdetorSimpleInputText>(83);
                         builder.AddComponentParameter(84, "LabelText", "Search Value (Number)");

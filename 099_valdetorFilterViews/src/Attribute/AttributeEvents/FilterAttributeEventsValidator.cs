@@ -30,7 +30,7 @@ namespace valdetor.FilterViews.Attribute.AttributeEvents
             // checked against CompareArray below instead.
             RuleFor(f => f.CompareValue)
                 .NotEmpty()
-                .When(filter => filter.CompareMethod != CompareMethodEnum.HasNull && filter.CompareMethod != CompareMethodEnum.AttributeCompare)
+                .When(filter => filter.CompareMethod != CompareMethodEnum.IsNull && filter.CompareMethod != CompareMethodEnum.AttributeCompare)
                 .WithMessage(f => $"Entered value is not the correct format for Column : {f.ColumnName}.");
 
             // For AttributeCompare an empty CompareArray fails, even when CompareValue is filled

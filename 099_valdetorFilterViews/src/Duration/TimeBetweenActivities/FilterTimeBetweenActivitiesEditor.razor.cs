@@ -167,7 +167,7 @@ namespace valdetor.FilterViews.Duration.TimeBetweenActivities
                     CompareMethodEnum.LessThan,
                     CompareMethodEnum.LessThanOrEqual,
                     CompareMethodEnum.Equal,
-                    CompareMethodEnum.WithinRange,
+                    CompareMethodEnum.Between,
                 };
                 
                 switch (EditorWrapper.SettingsViewState)
@@ -664,7 +664,7 @@ namespace valdetor.FilterViews.Duration.TimeBetweenActivities
 
             // The range inputs have no unit selector of their own. SetCompareValues reads their
             // numbers in whatever unit SelectedTimespanType last held.
-            if (CurrentCompareMethod == CompareMethodEnum.WithinRange)
+            if (CurrentCompareMethod == CompareMethodEnum.Between)
             {
                 builder.OpenElement(50, "input");
                 builder.AddAttribute(51, "type", "text");

@@ -14,13 +14,13 @@ namespace valdetor.FilterViews.Duration.TimeBetweenActivities
 			// fails when the minimum is positive, and two unset bounds pass.
 			RuleFor(f => f.MaxTimeSpan.GetValueOrDefault().TotalDays)
 				.GreaterThanOrEqualTo(f => f.MinTimeSpan.GetValueOrDefault().TotalDays)
-				.When(f => f.CompareMethod == CompareMethodEnum.Range)
+				.When(f => f.CompareMethod == CompareMethodEnum.Between)
 				.WithMessage("Max Time must be greater than Min Time");
 
 			// Outside range mode the min and max bounds are ignored.
 			RuleFor(f => f.CompareValue)
 				.NotNull()
-				.When(f => f.CompareMethod != CompareMethodEnum.Range)
+				.When(f => f.CompareMethod != CompareMethodEnum.Between)
 				.WithMessage("A valid compare value is required.");
 
 			RuleFor(f => f.ActivityName1).NotEmpty();

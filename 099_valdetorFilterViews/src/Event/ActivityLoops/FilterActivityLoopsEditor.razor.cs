@@ -55,8 +55,8 @@ namespace valdetor.FilterViews.Event.ActivityLoops
 			switch (EditorWrapper.SettingsViewState)
 			{
 				case ESettingsViewState.Add:
-					// New filters start on Occurrence.
-					Filter.DeduplicationMethod = DeduplicationMethodEnum.Occurrence;
+					// New filters start on GlobalDeduplication.
+					Filter.DeduplicationMethod = DeduplicationMethodEnum.GlobalDeduplication;
 					break;
 				case ESettingsViewState.Edit:
 					// Only the method is copied, so edits stay on the new filter until it is

@@ -75,7 +75,7 @@ namespace valdetor.FilterViews.Event.DateRange
 			{
 				case ESettingsViewState.Add:
 
-					Filter.FilterType = ETimeFilterType.InsideTimeFrame;
+					Filter.FilterType = ETimeFilterType.Contained;
 
 					// Events from every case are pooled and sorted by time, so the first and last
 					// give the earliest and latest event; Date drops the time of day, e.g. 14:30
@@ -162,7 +162,7 @@ namespace valdetor.FilterViews.Event.DateRange
 
 				// Any other type ignores the activity, so it is cleared to keep an old choice out
 				// of the saved filter and the summary.
-				if (Filter.FilterType != ETimeFilterType.ActivityOccursInTimeFrame)
+				if (Filter.FilterType != ETimeFilterType.Activity)
 				{
 					Filter.ActivityName = string.Empty;
 				}
@@ -232,7 +232,7 @@ namespace valdetor.FilterViews.Event.DateRange
 			RuleFor(c => c.EndDate).GreaterThan(c => c.StartDate).WithMessage("'End Date' must be greater than 'Start Date'");
 			// An activity is required only for the activity-bound filter type; OnTimeFilterChanged
 			// clears it for the other types so this rule never sees a stale name.
-			RuleFor(c => c.ActivityName).NotEmpty().When(c => c.FilterType == ETimeFilterType.ActivityOccursInTimeFrame);
+			RuleFor(c => c.ActivityName).NotEmpty().When(c => c.FilterType == ETimeFilterType.Activity);
 		}
 	}
 }

@@ -58,15 +58,15 @@ namespace valdetor.FilterViews.Event.PastMonths
       Filter = new FilterPastMonths();
       FilterValidator = new FilterPastMonthsValidator();
       ValidTimeFilterTypes = Enum.GetValues<ETimeFilterType>().ToList();
-      // The Past type is removed from the choices, so it can only appear on a block saved
-      // elsewhere.
-      ValidTimeFilterTypes.RemoveAll( x => x == ETimeFilterType.Past );
+      // The types the past-months range cannot apply (FilterDateRange throws on them) are
+      // removed from the choices.
+      ValidTimeFilterTypes.RemoveAll( x => x == ETimeFilterType.Attribute || x == ETimeFilterType.Events );
 
       switch ( EditorWrapper.SettingsViewState )
       {
         // A new block defaults to the last 12 months, counting the current partial month.
         case ESettingsViewState.Add:
-          Filter.FilterType = ETimeFilterType.Last;
+          Filter.FilterType = ETimeFilterType.Contained;
           Filter.NumberOfMonths = 12;
           Filter.OnlyCompletedMonths = false;
           break;

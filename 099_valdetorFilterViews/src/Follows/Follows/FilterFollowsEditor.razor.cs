@@ -194,7 +194,7 @@ namespace valdetor.FilterViews.Follows.Follows
             switch (EditorWrapper.SettingsViewState)
             {
                 case ESettingsViewState.Add:
-                    Filter.FollowMethod = FollowMethodEnum.ActivityIsFollowedBy;
+                    Filter.FollowMethod = FollowMethodEnum.EventuallyFollows;
                     break;
                 case ESettingsViewState.Edit:
                     // In edit mode the existing block is assumed to be a FilterBlock that holds a
@@ -262,16 +262,18 @@ namespace valdetor.FilterViews.Follows.Follows
         #region HelperMethods
 
         /// <summary>
-        /// These four methods make up the order shown in the Follow Method dropdown.
+        /// The engine's follow methods, in the order shown in the Follow Method dropdown; the
+        /// "not" cases are the same methods with "Remove selected cases" checked.
         /// </summary>
         private List<FollowMethodEnum> GetFollowMethods()
         {
             return new List<FollowMethodEnum>
             {
-                FollowMethodEnum.ActivityIsFollowedBy,
-                FollowMethodEnum.ActivityIsDirectlyFollowedBy,
-                FollowMethodEnum.ActivityIsNotFollowedBy,
-                FollowMethodEnum.ActivityIsNotDirectlyFollowedBy
+                FollowMethodEnum.EventuallyFollows,
+                FollowMethodEnum.DirectlyFollows,
+                FollowMethodEnum.EventuallyFollowsFirstToLast,
+                FollowMethodEnum.SameTimes,
+                FollowMethodEnum.SameDates
             };
         }
 

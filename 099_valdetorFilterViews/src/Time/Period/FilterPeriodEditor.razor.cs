@@ -123,8 +123,8 @@ namespace valdetor.FilterViews.Time.Period
                 case BlockViews.ESettingsViewState.Add:
                     {
                         Filter.NumberOfPeriods = 12;
-                        Filter.FilterType = ETimeFilterType.IncludeYear;
-                        Filter.PeriodType = FilterPeriodEnum.Month;
+                        Filter.FilterType = ETimeFilterType.Contained;
+                        Filter.PeriodType = FilterPeriodEnum.PeriodMonth;
                         Filter.ActivityName = string.Empty;
                         Filter.OnlyCompletedPeriods = false;
                         break;
@@ -258,7 +258,7 @@ namespace valdetor.FilterViews.Time.Period
 
                 // This checks the resulting PeriodType, so the flag is cleared for any non-week
                 // period even when parsing failed.
-                if (Filter.PeriodType != FilterPeriodEnum.Week)
+                if (Filter.PeriodType != FilterPeriodEnum.PeriodWeek)
                 {
                     Filter.OnlyCompletedPeriods = false;
                 }

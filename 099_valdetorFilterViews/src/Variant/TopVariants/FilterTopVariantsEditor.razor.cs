@@ -43,7 +43,7 @@ namespace valdetor.FilterViews.Variant.TopVariants
         /// </summary>
         private FilterTopVariantsModeEnum FilterMode { get; set; }
 
-        private List<FilterTopVariantsModeEnum> ValidModes = [FilterTopVariantsModeEnum.Count, FilterTopVariantsModeEnum.RelativePercent, FilterTopVariantsModeEnum.GlobalPercent];
+        private List<FilterTopVariantsModeEnum> ValidModes = [FilterTopVariantsModeEnum.VariantCount, FilterTopVariantsModeEnum.VariantPercent, FilterTopVariantsModeEnum.CasePercent];
 
         /// <summary>
         /// Manages the rendering of the page, set in OnAfterRenderAsync
@@ -114,12 +114,12 @@ namespace valdetor.FilterViews.Variant.TopVariants
                 var values = new Dictionary<string, object>() { { "Variant Mode", $"{filter.FilterMode}" } };
                 switch (filter.FilterMode)
                 {
-                    case FilterTopVariantsModeEnum.Count:
+                    case FilterTopVariantsModeEnum.VariantCount:
                         // In count mode the threshold is shown as a whole number of variants.
                         values.Add("Number of Variants", (int)filter.ThresholdValue);
                         break;
-                    case FilterTopVariantsModeEnum.GlobalPercent:
-                    case FilterTopVariantsModeEnum.RelativePercent:
+                    case FilterTopVariantsModeEnum.CasePercent:
+                    case FilterTopVariantsModeEnum.VariantPercent:
                         // Both percent modes store a fraction from 0 to 1 and show it as a percent
                         // with one decimal place.
                         var percent = ModelToEnglishHelper.ShowPercent(filter.ThresholdValue, 1);
@@ -184,10 +184,10 @@ namespace valdetor.FilterViews.Variant.TopVariants
                     // A new filter starts in count mode with its variant count set to the number
                     // of variants found in the case view.
                     Filter.VariantCount = MaxVariants;
-                    FilterMode = FilterTopVariantsModeEnum.Count;
+                    FilterMode = FilterTopVariantsModeEnum.VariantCount;
                     Filter.FilterMode = FilterMode;
                     break;
-                case ESettingsViewState.Open:
+                case ESettingsViewState.Edit:
                     var currentBlock = EditorWrapper.ExistingBlock as FilterBlock;
                     // Opening an existing editor requires an existing filter block, otherwise an
                     // ArgumentNullException is thrown and passed to RaiseException.
@@ -204,7 +204,7 @@ namespace valdetor.FilterViews.Variant.TopVariants
 
                     // the fake percent - we scale the filter value between 0 and 1
                     // to 0 and 100
-                    if (FilterMode == FilterTopVariantsModeEnum.Count)
+                    if (FilterMode == FilterTopVariantsModeEnum.VariantCount)
                     {
                         // In count mode the stored threshold is a whole number of variants, so it
                         // is truncated to int for the count input.
@@ -243,7 +243,7 @@ namespace valdetor.FilterViews.Variant.TopVariants
         private async Task HandleOnModeChanged(FilterTopVariantsModeEnum result)
         {
             ArgumentNullException.ThrowIfNull(Filter, nameof(Filter));
-            Filter.ThresholdValue = (result == FilterTopVariantsModeEnum.Count) ? (MaxVariants == 0 ? 0 : 1) : 0.0d;
+            Filter.ThresholdValue = (result == FilterTopVariantsModeEnum.VariantCount) ? (MaxVariants == 0 ? 0 : 1) : 0.0d;
             Filter.ThresholdValue = 0;
             Filter.FilterMode = result;
             // While Reset is true the percent input is left out of the render tree. The next
@@ -355,7 +355,7 @@ namespace valdetor.FilterViews.Variant.TopVariants
 
                 // Only one threshold input is shown at a time, chosen by the editor's mode and not
                 // by the filter's.
-                if (FilterMode == FilterTopVariantsModeEnum.Count)
+                if (FilterMode == FilterTopVariantsModeEnum.VariantCount)
                 {
                     __builder.OpenComponent<ValdetorSimpleInputNumber<int>>(7);
                     __builder.AddComponentParameter(8, "LabelText", $"Top Variants (Max: {MaxVariants})");

@@ -73,7 +73,7 @@ namespace valdetor.FilterViews.Variant.VariantFrequency
                     SetMaximumPercent(100);
                     break;
 
-                case ESettingsViewState.View: 
+                case ESettingsViewState.Edit: 
                     // Assumes the existing block is a FilterBlock holding this filter type;
                     // anything else throws and is reported by the caller's catch.
                     var existingFilter = (EditorWrapper.ExistingBlock as FilterBlock).Filter as Filter;

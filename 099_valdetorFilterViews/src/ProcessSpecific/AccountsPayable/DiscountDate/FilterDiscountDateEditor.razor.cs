@@ -81,11 +81,11 @@ namespace valdetor.FilterViews.ProcessSpecific.AccountsPayable.DiscountDate
             // Any other state leaves SearchType and RemoveFilter at the new instance's values.
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.Default:
+                case ESettingsViewState.Add:
                     // RemoveFilter keeps the new instance's value.
-                    Filter.SearchType = DeadlineSearchType.DoesNotHaveDueDate;
+                    Filter.SearchType = DeadlineSearchType.ActivityTimeGreaterThan;
                     break;
-                case ESettingsViewState.Loaded:
+                case ESettingsViewState.Edit:
                     // Assumes the existing block is a FilterBlock holding a FilterDiscountDate;
                     // otherwise this line or the next throws.
                     var existingFilter = ((FilterBlock)EditorWrapper.ExistingBlock).Filter as FilterDiscountDate;

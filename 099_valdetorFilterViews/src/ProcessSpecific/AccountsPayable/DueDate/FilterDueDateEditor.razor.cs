@@ -67,11 +67,11 @@ namespace valdetor.FilterViews.ProcessSpecific.AccountsPayable.DueDate
             SearchTypes = Enum.GetValues(typeof(DeadlineSearchType)) as IEnumerable<DeadlineSearchType>;
             switch (EditorWrapper.SettingsViewState)
             {
-                case ESettingsViewState.Default:
+                case ESettingsViewState.Add:
                     // RemoveFilter keeps the new instance's value.
-                    Filter.SearchType = DeadlineSearchType.DoesNotHaveDueDate;
+                    Filter.SearchType = DeadlineSearchType.ActivityTimeGreaterThan;
                     break;
-                case ESettingsViewState.Loaded:
+                case ESettingsViewState.Edit:
                     // Assumes the existing block is a FilterBlock holding a FilterDueDate;
                     // otherwise this line or the next throws.
                     var existingFilter = ((FilterBlock)EditorWrapper.ExistingBlock).Filter as FilterDueDate;
