@@ -192,7 +192,7 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
 
                 foreach (DataRow row in chartData.Rows)
                 {
-                    if (Calculator.OverTimePeriod == DatePeriodEnum.WEEKLY)
+                    if (Calculator.OverTimePeriod == DatePeriodEnum.PeriodWeek)
                     {
                         // For weekly periods the label is replaced by the period's start date,
                         // formatted in the tenant's culture.
@@ -231,7 +231,7 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
                         var outputValue = DateTime.MinValue;
                         bool isSuccess = false;
 
-                        if (Calculator.OverTimePeriod == DatePeriodEnum.WEEKLY)
+                        if (Calculator.OverTimePeriod == DatePeriodEnum.PeriodWeek)
                         {
                             // A weekly label must have the form year-week. A part that is not a
                             // number throws from Convert.ToInt32, and the outer catch reports it.

@@ -370,7 +370,7 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
                 ShowActivityAttributes = false;
             }
             Calculator.DateActivityName = null;
-            Calculator.ActivitySelectionType = EventSelectionType.UseFirst;
+            Calculator.ActivitySelectionType = EventSelectionType.First;
         }
 
         private void HandleOnAggregateFunctionChanged(EnumAggregateFunction result)
