@@ -72,7 +72,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
             if (trendValues.SingleValue != null && Calculator.ValueColumnName != null)
             {
                 var valueColumn = ExistingBlock.OutputCaseView.Log.GetColumn(Calculator.ValueColumnName);
-                if (valueColumn != null && valueColumn.DataType == valdetor.Engine.Model.TypeEnum.Timebased)
+                if (valueColumn != null && valueColumn.DataType == valdetor.Engine.Model.TypeEnum.TimeSpan)
                 {
                     return $"{Calculator.TimespanAggregateDurationType}";
                 }
@@ -147,12 +147,12 @@ namespace valdetor.CalculatorViews.Compare.Trend
             // picker.
             switch (Calculator.TrendType)
             {
-                case TrendTypeEnum.Single:
+                case TrendTypeEnum.SingleValue:
                     {
                         ValidDisplayFormats = GetFormatHelper.GetValidFormats(OutputData.SingleTrendItem.AggregateValue2.GetType());
                         break;
                     }
-                case TrendTypeEnum.Group:
+                case TrendTypeEnum.MultipleValues:
                     {
                         if (HasMultipleTrendItems())
                         {
@@ -165,7 +165,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
             // An empty string is treated like null and gives the Trend display in Decimal format.
             if (!string.IsNullOrEmpty(jsonDisplaySettings))
             {
-                DisplaySettings = JsonSerializer.Deserialize<CalculatorTrendDisplaySettings>(jsonDisplaySettings, null);
+                DisplaySettings = JsonSerializer.Deserialize<CalculatorTrendDisplaySettings>(jsonDisplaySettings);
             }
             else
             {
@@ -196,7 +196,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
         /// </summary>
         private void SetLinkStyle()
         {
-            if (Calculator.TrendType == TrendTypeEnum.Single && HasMultipleTrendItems())
+            if (Calculator.TrendType == TrendTypeEnum.SingleValue && HasMultipleTrendItems())
             {
                 var table = OutputData.GetFirstTable();
 
@@ -217,7 +217,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
             {
                 if (DisplaySettings != null)
                 {
-                    string json = JsonSerializer.Serialize(DisplaySettings, null);
+                    string json = JsonSerializer.Serialize(DisplaySettings);
                     ExistingBlock.DisplaySettings = json;
                     // The block's JSON is always updated, but changes are published only after
                     // setup has finished. This way, loading the settings during the first render
@@ -332,12 +332,12 @@ namespace valdetor.CalculatorViews.Compare.Trend
                 {
                     switch (Calculator.TrendType)
                     {
-                        case TrendTypeEnum.Single:
+                        case TrendTypeEnum.SingleValue:
                             DisplaySettings.PanelSizeX = 2;
                             DisplaySettings.PanelSizeY = 1;
                             break;
 
-                        case TrendTypeEnum.Group:
+                        case TrendTypeEnum.MultipleValues:
                             DisplaySettings.PanelSizeX = 3;
                             DisplaySettings.PanelSizeY = 4;
                             break;
@@ -417,7 +417,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
         {
             if (DisplaySettings != null)
             {
-                return JsonSerializer.Serialize(DisplaySettings, null);
+                return JsonSerializer.Serialize(DisplaySettings);
             }
             return null;
         }
