@@ -175,6 +175,14 @@ namespace valdetor.Engine.Enrichment
         }
 
         /// <summary>
+        /// The add types that the time is moved by.
+        /// </summary>
+        public static TimeSpanDurationTypeEnum[] GetValidAddTypes()
+        {
+            return new[] { TimeSpanDurationTypeEnum.Second, TimeSpanDurationTypeEnum.Minute, TimeSpanDurationTypeEnum.Hour, TimeSpanDurationTypeEnum.Days, TimeSpanDurationTypeEnum.Weeks, TimeSpanDurationTypeEnum.Months, TimeSpanDurationTypeEnum.Year };
+        }
+
+        /// <summary>
         /// This will return all valid attributes from a given log object. The only valid attributes are Date Time attributes that are not hidden or calculated.
         /// </summary>
         /// <param name="caseView">The case view to be checked for the list of attributes</param>

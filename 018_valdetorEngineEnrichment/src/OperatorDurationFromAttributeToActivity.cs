@@ -269,6 +269,14 @@ namespace valdetor.Engine.Enrichment
         }
 
         /// <summary>
+        /// The duration types GetDurationValue converts to.
+        /// </summary>
+        public static TimeSpanDurationTypeEnum[] GetValidDurationTypes()
+        {
+            return new[] { TimeSpanDurationTypeEnum.TimeSpan, TimeSpanDurationTypeEnum.Seconds, TimeSpanDurationTypeEnum.Minutes, TimeSpanDurationTypeEnum.Hours, TimeSpanDurationTypeEnum.Days, TimeSpanDurationTypeEnum.Weeks, TimeSpanDurationTypeEnum.CalendarMonths, TimeSpanDurationTypeEnum.Years };
+        }
+
+        /// <summary>
         /// Provides a listing of all valid attribute names that can be used on this enrichment.
         /// </summary>
         /// <param name="caseView">The case view used to find the valid attribute list.</param>

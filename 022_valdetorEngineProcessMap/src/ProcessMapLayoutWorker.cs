@@ -145,6 +145,10 @@ namespace valdetor.Engine.ProcessMap
 			{
 				edge.SetDurationAggregateFunction(aggregateFunction);
 			}
+			foreach (var node in FinalLayout?.Nodes ?? Array.Empty<ProcessMapNode>())
+			{
+				node.SetDurationAggregateFunctions(aggregateFunction, aggregateFunction);
+			}
 		}
 
 		private static Dictionary<string, (int Cases, int Events)> CountActivities(SuperCaseView view)
@@ -249,6 +253,7 @@ namespace valdetor.Engine.ProcessMap
 						nodes[group.Key] = node = new ProcessMapNode(group.Key, NodeTypeEnum.Activity);
 					node.CaseCount++;
 					node.EventCount += group.Count();
+					node.Events.AddRange(group);
 				}
 			}
 
@@ -259,6 +264,9 @@ namespace valdetor.Engine.ProcessMap
 			{
 				node.CasePercent = caseTotal == 0 ? 0 : 100.0 * node.CaseCount / caseTotal;
 				node.SelfLoopFollowCaseCount = selfLoopCases.GetValueOrDefault(node.Name)?.Count ?? 0;
+				node.SelfLoopPair = pairs.GetValueOrDefault((node.Name, node.Name));
+				if (LayoutMode == ProcessMapLayoutMode.Duration)
+					node.SetDurationAggregateFunctions(NodeAggregateFunction, EdgeAggregateFunction);
 			}
 
 			// Paths below the slider are dropped, but every node keeps its most taken way in and out.

@@ -38,6 +38,11 @@ namespace valdetor.Engine.Model
         /// <summary>
         /// A column the program adds itself rather than one read from the data
         /// </summary>
-        System = 6
+        System = 6,
+
+        /// <summary>
+        /// The kinds of attribute the log overview sorts its tabs by and draws an icon for
+        /// </summary>
+        Case = 7, Text = 8, Time = 9, ValueList = 10, Integer = 11, WholeNumber = 12
     }
 }

@@ -15,6 +15,6 @@ namespace valdetor.Studio.ShowDataGrid;
 /// Empty component class in the namespace; it adds no behaviour, and the using directives above
 /// only apply within this file.
 /// </summary>
-public class _Imports : ComponentBase
+public partial class _Imports
 {
 }

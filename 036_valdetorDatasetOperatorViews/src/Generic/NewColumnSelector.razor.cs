@@ -75,16 +75,13 @@ namespace valdetor.DatasetOperatorViews.Generic
             CurrentColumnList = NewColumnList ?? new List<EnricmentColumnInfo>();
 
             ValidTypeEnums = new(OperatorPython.GetValidDataTypes());
-            // Table is not offered as a data type for a new column, even though OperatorPython
-            // lists it as valid.
-            ValidTypeEnums.Remove(TypeEnum.Table);
 
             ValidSourceEnums = new(Enum.GetValues<SourceEnum>());
 
             ValidDisplayFormats = new(Enum.GetValues<DisplayFormatEnum>());
-            // Inherit cannot be picked in the dropdown. It is hidden here and again through
+            // Unknown cannot be picked in the dropdown. It is hidden here and again through
             // HiddenItems when the form is built, yet it stays the reset value.
-            ValidDisplayFormats.Remove(DisplayFormatEnum.Inherit);
+            ValidDisplayFormats.Remove(DisplayFormatEnum.Unknown);
 
             await ClearCurrentColumnInfo();
         }
@@ -97,9 +94,9 @@ namespace valdetor.DatasetOperatorViews.Generic
 
             DisplayFormatEnum? displayFormatEnum = CurrentColumnDisplayFormat;
 
-            // Inherit is the "nothing chosen" value. It is the form default, so it is stored as a
+            // Unknown is the "nothing chosen" value. It is the form default, so it is stored as a
             // null format. The table then shows an empty Format cell.
-            if (displayFormatEnum == DisplayFormatEnum.Inherit)
+            if (displayFormatEnum == DisplayFormatEnum.Unknown)
             {
                 displayFormatEnum = null;
             }
@@ -136,8 +133,8 @@ namespace valdetor.DatasetOperatorViews.Generic
             CurrentColumnName = null;
             CurrentColumnDataType = TypeEnum.String;
             CurrentColumnDisplayName = string.Empty;
-            CurrentColumnSourceType = SourceEnum.Processor;
-            CurrentColumnDisplayFormat = DisplayFormatEnum.Inherit;
+            CurrentColumnSourceType = SourceEnum.Case;
+            CurrentColumnDisplayFormat = DisplayFormatEnum.Unknown;
 
             // While ResetForm is true, BuildFormBody leaves out every input. The inputs are
             // dropped from the render tree and then created again. Any value an input keeps
@@ -349,10 +346,10 @@ namespace valdetor.DatasetOperatorViews.Generic
                 builder.OpenComponent<ValdetorDropdownEnumSingle<DisplayFormatEnum>>(92);
                 builder.AddComponentParameter(93, "Items", ValidDisplayFormats);
                 builder.AddComponentParameter(94, "LabelText", "Format");
-                // Nulls are allowed, but Inherit stays hidden in the list. The dropdown can show
-                // an empty selection while the bound value remains Inherit.
+                // Nulls are allowed, but Unknown stays hidden in the list. The dropdown can show
+                // an empty selection while the bound value remains Unknown.
                 builder.AddComponentParameter(95, "AllowNulls", true);
-                builder.AddComponentParameter(96, "HiddenItems", new List<DisplayFormatEnum> { DisplayFormatEnum.Inherit });
+                builder.AddComponentParameter(96, "HiddenItems", new List<DisplayFormatEnum> { DisplayFormatEnum.Unknown });
                 builder.AddComponentParameter(97, "SelectedItem", CurrentColumnDisplayFormat);
                 builder.AddComponentParameter(98, "SelectedItemChanged", EventCallback.Factory.Create<DisplayFormatEnum>(this, value => CurrentColumnDisplayFormat = value));
                 builder.CloseComponent();

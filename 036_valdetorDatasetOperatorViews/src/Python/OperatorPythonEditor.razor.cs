@@ -109,7 +109,7 @@ namespace valdetor.DatasetOperatorViews.Python
                     builder.OpenComponent(0, copilotType);
                     builder.AddAttribute(1, "CaseView", caseView);
                     builder.AddAttribute(2, "Operator", Operator);
-                    builder.AddAttribute(3, "CoPilotSetting", valdetor.Studio.CoPilot.CoPilotSettingsEnum.Operator);
+                    builder.AddAttribute(3, "CoPilotSetting", valdetor.Studio.CoPilot.CoPilotSettingsEnum.Level_2);
                     builder.AddAttribute(4, "EnvironmentInfo", DatasetOperatorEditorWrapper.EnvironmentInfo);
                     builder.CloseComponent();
                 }

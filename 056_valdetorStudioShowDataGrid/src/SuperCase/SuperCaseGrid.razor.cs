@@ -144,16 +144,15 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             else
             {
                 // False sorts before true, so the listed types come out in reverse order. Unlisted
-                // types come first, then Boolean, Date, Decimal, Long, StringOptimized and
-                // StringList, with DisplayName breaking ties. For example, a date column "A" and a
-                // list column "B" come out as A, B.
+                // types come first, then Boolean, DateTime, decimal, whole-number and String,
+                // with DisplayName breaking ties. For example, a date column "A" and a text
+                // column "B" come out as A, B.
                 foreach (var column in columns
-                    .OrderBy(c => c.ColumnType == SuperColumnType.StringListColumn)
-                    .ThenBy(c => c.ColumnType == SuperColumnType.StringOptimizedColumn)
-                    .ThenBy(c => c.ColumnType == SuperColumnType.LongColumn)
-                    .ThenBy(c => c.ColumnType == SuperColumnType.DecimalColumn)
-                    .ThenBy(c => c.ColumnType == SuperColumnType.DateColumn)
-                    .ThenBy(c => c.ColumnType == SuperColumnType.BooleanColumn)
+                    .OrderBy(c => c.DataType == TypeEnum.String)
+                    .ThenBy(c => c.DataType == TypeEnum.Int64 || c.DataType == TypeEnum.Int32)
+                    .ThenBy(c => c.DataType == TypeEnum.Double || c.DataType == TypeEnum.Single)
+                    .ThenBy(c => c.DataType == TypeEnum.DateTime)
+                    .ThenBy(c => c.DataType == TypeEnum.Boolean)
                     .ThenBy(c => c.DisplayName).ToList())
                 {
                     if (column != null)
@@ -409,8 +408,8 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
                 var filter = new FilterSuperText()
                 {
                     CaseSensitive = false,
-                    FilterType = SourceEnum.IncludeCases,
-                    SearchSource = SearchSourceEnum.Attributes,
+                    FilterType = SourceEnum.All,
+                    SearchSource = SearchSourceEnum.Cases,
                     SearchText = SearchText
                 };
 

@@ -63,7 +63,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
                 var formatType = valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(Column.DisplayFormat);
                 // Durations replace the column's display format with one picked from the value's
                 // magnitude, so a column can mix formats row by row.
-                if (Column.DataType == TypeEnum.Time && Value != null)
+                if (Column.DataType == TypeEnum.TimeSpan && Value != null)
                 {
                     formatType = GetProperTime((TimeSpan)Value);
                 }
@@ -130,23 +130,23 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             }
             else if (timeInDate >= 1 && timeInDate <= 6) // 1 to 6 days => day and time
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TextDayTime);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanDays);
             }
             else if (timeInDate >= 7 && timeInDate <= 28) // one week up to 28 days => Weeks
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TextWeek);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanWeeks);
             }
             else if (timeInDate >= 29 && timeInDate <= 364) // 4 weeks up to a year => Months
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TextMonth);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanMonths);
             }
             else if (timeInDate >= 365) // >= 1 year => Year
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TextYear);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanYears);
             }
             else
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TextDayTime);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanDays);
             }
         }
         /// <summary>
@@ -162,19 +162,19 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             var timeInMinute = time?.TotalMinutes;
             if (timeInMinute < 1) // < 1 minute
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TextSeconds);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanSeconds);
             }
             else if (timeInMinute >= 1 && timeInMinute <= 59) // 1 to 59 minutes
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TextMinuteSeconds);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanMinutes);
             }
             else if (timeInMinute >= 60) // more than an hour
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TextHourMinute);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanHours);
             }
             else
             {
-                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TextMinuteSeconds);
+                return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanMinutes);
             }
         }
 

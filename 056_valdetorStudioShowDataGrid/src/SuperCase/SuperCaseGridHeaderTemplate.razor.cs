@@ -186,10 +186,10 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             builder.AddAttribute(8, "class", "tw-flex tw-cursor-pointer tw-flex-1 tw-overflow-hidden tw-items-center");
 
             // Column must be set here, because its ColumnType is read without a null check.
-            // Standard and any unlisted type render no icon, so the name sits at the left edge.
+            // Data and any unlisted type render no icon, so the name sits at the left edge.
             switch (Column.ColumnType)
             {
-                case SuperColumnType.Calculator:
+                case SuperColumnType.Calculated:
                     // The icon helpers reuse sequence numbers from 0 upward, which would clash
                     // with the numbers in this method. A region gives them their own numbering, so
                     // every call to a helper must stay wrapped in OpenRegion and CloseRegion.
@@ -197,18 +197,18 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
                     RenderCalculatorIcon(builder);
                     builder.CloseRegion();
                     break;
-                case SuperColumnType.Duration:
+                case SuperColumnType.Performance:
                     builder.AddMarkupContent(10, "<i class=\"fas fa-clock tw-mr-2\"></i>");
                     break;
-                case SuperColumnType.Conformance:
+                case SuperColumnType.ConformanceIssue:
                     builder.AddMarkupContent(11, "<i class=\"fas fa-exclamation-triangle tw-mr-2\"></i>");
                     break;
-                case SuperColumnType.Enrichment:
+                case SuperColumnType.Derived:
                     builder.OpenRegion(12);
                     RenderEnrichmentIcon(builder);
                     builder.CloseRegion();
                     break;
-                case SuperColumnType.Standard:
+                case SuperColumnType.Data:
                     break;
             }
 

@@ -2,6 +2,7 @@ using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Text;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
+using valdetor.Engine.Types;
 using valdetor.Studio.DatasetAttributeView;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web.Virtualization;
@@ -159,11 +160,10 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
                 }
             }
             else {
-                foreach (var column in allColumns.OrderBy(c => c.ColumnType == SuperColumnType.Hyperlink)
-                                                    .ThenBy(c => c.ColumnType == SuperColumnType.PotentialHyperlink)
-                                                    .ThenBy(c => c.ColumnType == SuperColumnType.Percentage)
-                                                    .ThenBy(c => c.ColumnType == SuperColumnType.Number)
-                                                    .ThenBy(c => c.ColumnType == SuperColumnType.Currency)
+                foreach (var column in allColumns.OrderBy(c => c.DisplayFormat == DisplayFormatEnum.Url)
+                                                    .ThenBy(c => c.DisplayFormat == DisplayFormatEnum.Percentage)
+                                                    .ThenBy(c => c.DisplayFormat == DisplayFormatEnum.Number)
+                                                    .ThenBy(c => c.DisplayFormat == DisplayFormatEnum.Currency)
                                                     .ThenBy(c => c.DisplayName).ToList())
                 {
                     if (column != null)
@@ -287,7 +287,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
                 {
                     // The formatter uses the browser locale. A locale name that CultureInfo cannot
                     // parse ends up in the catch block, and the column falls back to no formatter.
-                    return formatter.Format.CreateFormatter(new DisplayFormatterOption { Culture = new CultureInfo(this.ComponentData.BrowserLocal) });
+                    return DisplayFormatterFactory.CreateFormatter(formatter.Format, new DisplayFormatterOption { Culture = new CultureInfo(this.ComponentData.BrowserLocal) });
                 }
             }
             catch (Exception exception)
@@ -425,8 +425,8 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
                 var filter = new FilterSuperText()
                 {
                     CaseSensitive = false,
-                    FilterType = SourceEnum.AtLeastOneEvent,
-                    SearchSource = SearchSourceEnum.All,
+                    FilterType = SourceEnum.All,
+                    SearchSource = SearchSourceEnum.CasesAndEvent,
                     SearchText = this.SearchText,
                 };
 

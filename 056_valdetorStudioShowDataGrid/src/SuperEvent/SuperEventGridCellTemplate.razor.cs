@@ -78,7 +78,7 @@ public class SuperEventGridCellTemplate : ComponentBase
             var displayType = valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(Column.DisplayFormat);
             // Time columns must hold TimeSpan values. The unit is chosen per value, so 2 hours and
             // 3 days in one column get different units.
-            if (Column.DataType == TypeEnum.Time && Value != null)
+            if (Column.DataType == TypeEnum.TimeSpan && Value != null)
             {
                 displayType = GetProperTime(((TimeSpan)Value));
             }
@@ -142,17 +142,17 @@ public class SuperEventGridCellTemplate : ComponentBase
         var days = time?.TotalDays;
 
         if (days < 1) return GetProperTimeLessThanADay(time);
-        if (days >= 1 && days <= 6) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.Days);
-        if (days >= 7 && days <= 28) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.Weeks);
-        if (days >= 29 && days <= 364) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.Months);
-        if (days >= 365) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.Years);
+        if (days >= 1 && days <= 6) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanDays);
+        if (days >= 7 && days <= 28) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanWeeks);
+        if (days >= 29 && days <= 364) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanMonths);
+        if (days >= 365) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanYears);
 
-        return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.Days);
+        return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanDays);
     }
 
     /// <summary>
-    /// Under a minute maps to Milliseconds, 1–59 minutes to Seconds, and 60 minutes or more to
-    /// Minutes.
+    /// Under a minute maps to seconds, 1–59 minutes to minutes, and 60 minutes or more to
+    /// hours.
     /// </summary>
     private DisplayFormat? GetProperTimeLessThanADay(TimeSpan? time)
             {
@@ -160,11 +160,11 @@ public class SuperEventGridCellTemplate : ComponentBase
 
         var minutes = time?.TotalMinutes;
 
-        if (minutes < 1) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.Milliseconds);
-        if (minutes >= 1 && minutes <= 59) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.Seconds);
-        if (minutes >= 60) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.Minutes);
+        if (minutes < 1) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanSeconds);
+        if (minutes >= 1 && minutes <= 59) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanMinutes);
+        if (minutes >= 60) return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanHours);
 
-        return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.Seconds);
+        return valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(DisplayFormatEnum.TimeSpanMinutes);
     }
 
     /// <summary>

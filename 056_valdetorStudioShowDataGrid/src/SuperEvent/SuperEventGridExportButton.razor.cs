@@ -41,7 +41,7 @@ public class SuperEventGridExportButton : ComponentBase
         {
             if (CaseView != null)
             {
-                var csvFileData = await new CsvHelper().WriteToCsvMemoryArrayAsync(CaseView);
+                var csvFileData = await new CsvHelper().WriteToCsvMemoryArrayAsync(CaseView, CancellationToken.None);
                 await OnExport.InvokeAsync(csvFileData);
             }
         }

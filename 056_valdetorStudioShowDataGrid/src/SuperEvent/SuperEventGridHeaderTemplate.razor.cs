@@ -191,7 +191,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
 
         private void RenderColumnTypeIcon(RenderTreeBuilder builder)
         {
-            // Column must be set here because it is dereferenced without a check. Standard
+            // Column must be set here because it is dereferenced without a check. Data
             // columns, and any kind not listed, render no icon.
             switch (Column.ColumnType)
             {
@@ -200,18 +200,18 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
                     RenderCalculatedIcon(builder);
                     builder.CloseRegion();
                     break;
-                case SuperColumnType.Time:
+                case SuperColumnType.Performance:
                     builder.AddMarkupContent(1, TimeIconMarkup);
                     break;
-                case SuperColumnType.Error:
+                case SuperColumnType.ConformanceIssue:
                     builder.AddMarkupContent(2, ErrorIconMarkup);
                     break;
-                case SuperColumnType.Enrichment:
+                case SuperColumnType.Derived:
                     builder.OpenRegion(3);
                     RenderEnrichmentIcon(builder);
                     builder.CloseRegion();
                     break;
-                case SuperColumnType.Standard:
+                case SuperColumnType.Data:
                     break;
             }
         }

@@ -320,14 +320,13 @@ namespace valdetor.BlockViews.CommonViews
             // AddCaseRow reports a null table.
             CaseAttributeData?.Clear();
             // Ordering by booleans puts false before true, so each key pushes its type to the end.
-            // The result is: all other types, then Unknown, then Calculated, Performance,
+            // The result is: all other types, then Calculated, Performance,
             // ConformanceIssue and Derived last, each group sorted by DisplayName.
             var caseColumns = CaseRow.Table.ColumnList
                     .OrderBy(c => c.ColumnType == SuperColumnType.Derived)
                     .ThenBy(c => c.ColumnType == SuperColumnType.ConformanceIssue)
                     .ThenBy(c => c.ColumnType == SuperColumnType.Performance)
                     .ThenBy(c => c.ColumnType == SuperColumnType.Calculated)
-                    .ThenBy(c => c.ColumnType == SuperColumnType.Unknown)
                     .ThenBy(c => c.DisplayName).ToList();
 
             // With a saved case view, only the columns it lists are shown, in its order. Listed
@@ -375,7 +374,7 @@ namespace valdetor.BlockViews.CommonViews
             row["CaseField"] = GetDisplayName(column, this.CaseColumnViewSettings);
             row["Value"] = GetCaseValue(column.ColumnName, this.CaseRow, this.CaseColumnViewSettings);
 
-            // Unknown and other types leave Type unset. It then reads back as DBNull, and
+            // Other types leave Type unset. It then reads back as DBNull, and
             // RenderTypeIcon draws nothing for it.
             switch (column.ColumnType)
             {
@@ -391,7 +390,6 @@ namespace valdetor.BlockViews.CommonViews
                 case SuperColumnType.Performance:
                     row["Type"] = "Performance";
                     break;
-                case SuperColumnType.Unknown:
                 default:
                     break;
             }
@@ -478,7 +476,6 @@ namespace valdetor.BlockViews.CommonViews
                         .ThenBy(c => c.ColumnType == SuperColumnType.ConformanceIssue)
                         .ThenBy(c => c.ColumnType == SuperColumnType.Performance)
                         .ThenBy(c => c.ColumnType == SuperColumnType.Calculated)
-                        .ThenBy(c => c.ColumnType == SuperColumnType.Unknown)
                         .ThenBy(c => c.DisplayName).ToList();
 
                     foreach (var column in eventColumns)
@@ -595,7 +592,6 @@ namespace valdetor.BlockViews.CommonViews
                 case SuperColumnType.Performance:
                     newRow.ExtendedProperties.Add("Type", "Performance");
                     break;
-                case SuperColumnType.Unknown:
                 default:
 
                     break;

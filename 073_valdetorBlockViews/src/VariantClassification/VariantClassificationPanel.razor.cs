@@ -272,7 +272,7 @@ public partial class VariantClassificationPanel : ComponentBase
             FitnessThreshold = FitnessThreshold,
             ModelTransitions = CurrentModel?.Transitions ?? new HashSet<string>(),
             BpmnXml = GetBpmnXml(),
-            ModelSource = ModelBuilt ? ModelSourceEnum.Local : ModelSourceEnum.None,
+            ModelSource = ModelBuilt ? ModelSourceEnum.BuiltFromVariants : ModelSourceEnum.None,
             UserVariantSelectionsJson = JsonSerializer.Serialize(
                 UserSelections.ToDictionary(kvp => kvp.Key, kvp => (int)kvp.Value)),
             ViewMode = ViewMode.ToString(),
@@ -356,7 +356,7 @@ public partial class VariantClassificationPanel : ComponentBase
             FitnessThreshold = FitnessThreshold,
             ModelTransitions = CurrentModel?.Transitions ?? new HashSet<string>(),
             BpmnXml = GetBpmnXml(),
-            ModelSource = ModelBuilt ? ModelSourceEnum.Local : ModelSourceEnum.None,
+            ModelSource = ModelBuilt ? ModelSourceEnum.BuiltFromVariants : ModelSourceEnum.None,
             UserVariantSelectionsJson = JsonSerializer.Serialize(
                 UserSelections.ToDictionary(kvp => kvp.Key, kvp => (int)kvp.Value)),
             ViewMode = ViewMode.ToString(),

@@ -9,6 +9,8 @@ using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.Llm;
 using valdetor.Engine.Llm.Models;
 using valdetor.Engine.Model.Super;
+using Microsoft.Extensions.Logging;
+using valdetor.Shared.Events;
 using Color = System.Drawing.Color;
 
 namespace valdetor.BlockViews.VariantClassification;
@@ -345,7 +347,7 @@ public partial class VariantClassificationPanel
     {
         if (CaseView == null) return;
 
-        var activities = CaseView.GetAllActivities(includeDummyActivities: false).ToList();
+        var activities = CaseView.GetAllActivities().ToList();
         this.ActivityColors = new Dictionary<string, Color>();
         var colorInfo = CaseView.Log?.ActivityInfoList;
         var colorCount = ColorHelper.VisuallyDistinctColors.Length;

@@ -297,9 +297,6 @@ namespace valdetor.BlockViews.VariantClassification
 
                 // Build label-to-transition map for replay
                 var transitionMap = PetriNetTokenReplay.BuildLabelToTransitionMap(petriNet);
-                // Both lookup tables are built once per net and shared by every replay in the loop
-                // below.
-                var placesToHiddenTransitions = PetriNetTokenReplay.BuildPlacesToHiddenTransitions(petriNet);
 
                 Log.Information($"BPMN Conformance: Converted to Petri Net with {petriNet.Places.Count} places, {petriNet.Transitions.Count} transitions, {transitionMap.Count} activities");
 
@@ -339,8 +336,7 @@ namespace valdetor.BlockViews.VariantClassification
                             petriNet,
                             initialMarking,
                             finalMarking,
-                            transitionMap,
-                            placesToHiddenTransitions);
+                            transitionMap);
 
                         // Use exact replay fitness
                         item.FitnessScore = replayResult.Fitness;

@@ -182,6 +182,14 @@ namespace valdetor.Engine.Enrichment.Operators.Lookup
                                             column.Hidden == false).Select(column => column.ColumnName).ToArray();
         }
 
+        /// <summary>
+        /// The compare methods Compare handles.
+        /// </summary>
+        public static CompareMethodEnum[] GetValidCompareMethods()
+        {
+            return new[] { CompareMethodEnum.Equal, CompareMethodEnum.NotEqual, CompareMethodEnum.GreaterThan, CompareMethodEnum.GreaterThanOrEqual, CompareMethodEnum.LessThan, CompareMethodEnum.LessThanOrEqual };
+        }
+
         public bool IsAlreadyCalculated(SuperLog log)
         {
             return false;

@@ -445,6 +445,14 @@ if 'event_table' in locals() and not event_table.empty:
         }
 
         /// <summary>
+        /// The data types a new column of the script can have: those GetPythonDataType names.
+        /// </summary>
+        public static TypeEnum[] GetValidDataTypes()
+        {
+            return new[] { TypeEnum.String, TypeEnum.Int32, TypeEnum.Int64, TypeEnum.DateTime, TypeEnum.Boolean, TypeEnum.Single, TypeEnum.Double };
+        }
+
+        /// <summary>
         /// Gives the type names shown to the user in GetDataInfo. These are descriptions only and
         /// do not decide how the CSV is read.
         /// </summary>

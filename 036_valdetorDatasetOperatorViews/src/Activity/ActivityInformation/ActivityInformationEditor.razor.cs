@@ -130,7 +130,7 @@ namespace valdetor.DatasetOperatorViews.Activity.ActivityInformation
             for (int i = 0; i < sortedActivities.Count; i++)
             {
                 var activity = sortedActivities[i];
-                var activityName = activity.Value;
+                var activityName = activity.Value?.ToString();
 
                 if (string.IsNullOrEmpty(activityName))
                 {
@@ -395,7 +395,7 @@ namespace valdetor.DatasetOperatorViews.Activity.ActivityInformation
                 // Choosing a severity by hand marks the source as the user editor. That replaces a
                 // rule source and changes the icon next to the label.
                 entry.ConformanceIssueSeverity = (int)severity;
-                entry.ConformanceSource = (int)ConformanceIssueSourceEnum.UserConformanceEditor;
+                entry.ConformanceSource = (int)ConformanceIssueSourceEnum.User;
             }
             else
             {
@@ -434,7 +434,7 @@ namespace valdetor.DatasetOperatorViews.Activity.ActivityInformation
         private bool DisabledForSourceRule()
         {
             // Can't edit rule based design
-            return SelectedItem?.Entry.ConformanceSource != null && SelectedItem.Entry.ConformanceSource.Value == (int)ConformanceIssueSourceEnum.TargetViolationRule;
+            return SelectedItem?.Entry.ConformanceSource != null && SelectedItem.Entry.ConformanceSource.Value == (int)ConformanceIssueSourceEnum.Rule;
         }
 
         private string GetConformanceSourceIcon()
@@ -446,8 +446,8 @@ namespace valdetor.DatasetOperatorViews.Activity.ActivityInformation
                 var source = (ConformanceIssueSourceEnum)SelectedItem.Entry.ConformanceSource.Value;
                 return source switch
                 {
-                    ConformanceIssueSourceEnum.TargetViolationRule => "fas fa-exclamation-triangle",
-                    ConformanceIssueSourceEnum.UserConformanceEditor => "fas fa-user",
+                    ConformanceIssueSourceEnum.Rule => "fas fa-exclamation-triangle",
+                    ConformanceIssueSourceEnum.User => "fas fa-user",
                     _ => string.Empty
                 };
             }

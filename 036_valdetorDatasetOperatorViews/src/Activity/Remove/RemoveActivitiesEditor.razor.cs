@@ -150,6 +150,6 @@ internal class RemoveActivitiesValidator : AbstractValidator<OperatorRemoveActiv
     public RemoveActivitiesValidator()
     {
         // An empty selection fails as well as a null one, so at least one activity must be chosen.
-        RuleFor(f => f.RemoveActivities).NotNull().NotEmpty().Cascade(CascadeMode.Stop);
+        RuleFor(f => f.RemoveActivities).Cascade(CascadeMode.Stop).NotNull().NotEmpty();
     }
 }

@@ -80,7 +80,7 @@ namespace valdetor.DatasetOperatorViews.Case.AddCaseAttributes
         {
             if (caseView != null)
             {
-                var attribs = caseView.GetAllActivities(doGroupAttributes: false);
+                var attribs = caseView.GetAllActivities();
                 ValidAttributeNames = attribs.ToList();
             }
         }

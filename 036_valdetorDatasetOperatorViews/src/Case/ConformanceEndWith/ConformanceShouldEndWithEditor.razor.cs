@@ -131,11 +131,11 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceEndWith
         }
         private void SetValidSeverity()
         {
-            // The order added here is the order shown in the severity drop-down: Information,
-            // Fatal, Error.
-            ValidSeverity.Add(SeverityEnum.Information);
-            ValidSeverity.Add(SeverityEnum.Fatal);
-            ValidSeverity.Add(SeverityEnum.Error);
+            // The order added here is the order shown in the severity drop-down: Low,
+            // High, Medium.
+            ValidSeverity.Add(SeverityEnum.Low);
+            ValidSeverity.Add(SeverityEnum.High);
+            ValidSeverity.Add(SeverityEnum.Medium);
         }
         private void SaveOperator()
         {

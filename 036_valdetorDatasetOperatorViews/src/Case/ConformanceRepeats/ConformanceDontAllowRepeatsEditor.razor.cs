@@ -155,7 +155,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRepeats
 
         private void SetValidSeverity()
         {
-            ValidSeverity.Add(SeverityEnum.Critical);
+            ValidSeverity.Add(SeverityEnum.High);
             ValidSeverity.Add(SeverityEnum.Low);
             ValidSeverity.Add(SeverityEnum.Medium);
         }

@@ -159,9 +159,9 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldExist
         /// </summary>
         private void SetValidSeverity()
         {
-            ValidSeverity.Add(SeverityEnum.Alert);
-            ValidSeverity.Add(SeverityEnum.Info);
-            ValidSeverity.Add(SeverityEnum.Warning);
+            ValidSeverity.Add(SeverityEnum.High);
+            ValidSeverity.Add(SeverityEnum.Low);
+            ValidSeverity.Add(SeverityEnum.Medium);
         }
 
         private void SaveOperator()

@@ -9,6 +9,7 @@ using valdetor.Engine.Model.Super;
 using valdetor.Engine.Types;
 using valdetor.Studio.Blazor.FilterAndCalculatorComponents;
 using valdetor.Super.Components.Checklist;
+using ChecklistItem = valdetor.Studio.Blazor.FilterAndCalculatorComponents.ChecklistItem;
 using valdetor.Super.Components.Select;
 using System;
 using System.Collections.Generic;
@@ -206,9 +207,9 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
         private void SetValidSeverity()
         {
             // Only these three severities are offered, in this order.
-            this.ValidSeverity.Add(SeverityEnum.Critical);
-            this.ValidSeverity.Add(SeverityEnum.Error);
-            this.ValidSeverity.Add(SeverityEnum.Warning);
+            this.ValidSeverity.Add(SeverityEnum.High);
+            this.ValidSeverity.Add(SeverityEnum.Medium);
+            this.ValidSeverity.Add(SeverityEnum.Low);
         }
 
         /// <summary>

@@ -171,9 +171,9 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceStartWith
         private void SetValidSeverity()
         {
             // This is the order in which the choices appear in the severity list.
-            ValidSeverity.Add(SeverityEnum.Information);
-            ValidSeverity.Add(SeverityEnum.Warning);
-            ValidSeverity.Add(SeverityEnum.Error);
+            ValidSeverity.Add(SeverityEnum.Low);
+            ValidSeverity.Add(SeverityEnum.Medium);
+            ValidSeverity.Add(SeverityEnum.High);
         }
 
 

@@ -74,11 +74,11 @@ namespace valdetor.DatasetOperatorViews.Case.DuplicateInvoices
             // Null saved settings are passed as empty text so loading does not receive null.
             FilterList?.LoadSettingsFromText(Operator.FilterListSettings ?? "");
 
-            // The numbers 2, 3 and 4 pick which calculator input the columns must suit; a null
+            // The property names pick which calculator input the columns must suit; a null
             // result leaves the dropdown list null.
-            ValidVendorAndInvoiceNumberColumns = CalculatorDuplicateInvoices.GetValidAttributes(DatasetOperatorEditorWrapper.CaseView, calculatorInputAttributeNumber: 2)?.ToList();
-            ValidInvoiceAmountColumns = CalculatorDuplicateInvoices.GetValidAttributes(DatasetOperatorEditorWrapper.CaseView, calculatorInputAttributeNumber: 3)?.ToList();
-            ValidInvoiceDateAndDueDateColumns = CalculatorDuplicateInvoices.GetValidAttributes(DatasetOperatorEditorWrapper.CaseView, calculatorInputAttributeNumber: 4)?.ToList();
+            ValidVendorAndInvoiceNumberColumns = CalculatorDuplicateInvoices.GetValidAttributes(DatasetOperatorEditorWrapper.CaseView, nameOfProperty: "InvoiceNumberColumnName")?.ToList();
+            ValidInvoiceAmountColumns = CalculatorDuplicateInvoices.GetValidAttributes(DatasetOperatorEditorWrapper.CaseView, nameOfProperty: "InvoiceAmountColumnName")?.ToList();
+            ValidInvoiceDateAndDueDateColumns = CalculatorDuplicateInvoices.GetValidAttributes(DatasetOperatorEditorWrapper.CaseView, nameOfProperty: "InvoiceDateColumnName")?.ToList();
         }
 
 		/// <summary>

@@ -69,7 +69,7 @@ namespace valdetor.DatasetOperatorViews.Case.DurationFromAttributeToActivity
             }
         }
 
-        public SourceEnum SelectedNewAttributeType { get; set; } = SourceEnum.String;
+        public SourceEnum SelectedNewAttributeType { get; set; } = SourceEnum.Case;
 
         protected override void SetDefaultValuesOnInitialized(SuperCaseView caseView)
         {

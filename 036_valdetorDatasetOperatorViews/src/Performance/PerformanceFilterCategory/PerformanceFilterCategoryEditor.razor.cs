@@ -237,7 +237,7 @@ public class PerformanceFilterCategoryEditor : ValdetorDatasetOperatorEditorBase
     {
         return log.GetAllColumns().Where(column => !column.Hidden
                                                       &&
-                                                      column.DataType == Engine.Model.TypeEnum.ElapsedTime)
+                                                      column.DataType == Engine.Model.TypeEnum.TimeSpan)
                                                       .ToArray();
     }
 

@@ -1,4 +1,3 @@
-using LogModerator;
 using valdetor.Blazor.SimpleComponents.Dropdown.Text;
 using valdetor.DatabaseRepository;
 using valdetor.DataDesigner.Common;

@@ -99,11 +99,11 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
         {
             ValidOverTimePeriod = new List<DatePeriodSelectionObject>() 
             {
-                new() { DisplayName = "Day", DatePeriod = DatePeriodEnum.Day },
-                new() { DisplayName = "Month", DatePeriod = DatePeriodEnum.Month },
-                new() { DisplayName = "Quarter", DatePeriod = DatePeriodEnum.Quarter },
-                new() { DisplayName = "Week", DatePeriod = DatePeriodEnum.Week },
-                new() { DisplayName = "Year", DatePeriod = DatePeriodEnum.Year }
+                new() { DisplayName = "Day", DatePeriod = DatePeriodEnum.PeriodDay },
+                new() { DisplayName = "Month", DatePeriod = DatePeriodEnum.PeriodMonth },
+                new() { DisplayName = "Quarter", DatePeriod = DatePeriodEnum.PeriodQuarter },
+                new() { DisplayName = "Week", DatePeriod = DatePeriodEnum.PeriodWeek },
+                new() { DisplayName = "Year", DatePeriod = DatePeriodEnum.PeriodYear }
             };
         }
 
@@ -130,7 +130,7 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
         /// </summary>
         private void ResetDateTimeParameters() 
         {
-            CurrentDatePeriod = new DatePeriodSelectionObject() { DisplayName = "Month", DatePeriod = DatePeriodEnum.Month };
+            CurrentDatePeriod = new DatePeriodSelectionObject() { DisplayName = "Month", DatePeriod = DatePeriodEnum.PeriodMonth };
             MaxTimePeriod = 100;
             ActivityName = string.Empty;
         }
@@ -412,18 +412,17 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
 
             switch (SelectedTab.DataType)
             {
-                case TypeEnum.Text:
+                case TypeEnum.String:
                 case TypeEnum.Boolean:
-                case TypeEnum.Integer:
-                case TypeEnum.WholeNumber:
+                case TypeEnum.Int32:
+                case TypeEnum.Int64:
                     this.SetDefaultData(SelectedTab);
                     break;
-                case TypeEnum.Date:
-                case TypeEnum.Timespan:
-                case TypeEnum.RustDuration:
+                case TypeEnum.DateTime:
+                case TypeEnum.TimeSpan:
                     this.SetHistogramData(SelectedTab);
                     break;
-                case TypeEnum.Decimal:
+                case TypeEnum.Double:
                     // A decimal column opens on the first valid activity. If there is none, the
                     // activity name stays empty.
                     if (this.ValidActivityNames != null && this.ValidActivityNames.Count() > 0)
@@ -587,7 +586,7 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
                         OverTimePeriod = this.CurrentDatePeriod.DatePeriod,
                         Function = EnumAggregateFunction.Mean,
                         DateActivityName = this.ActivityName,
-                        ActivitySelectionType = EventSelectionType.AllEvents,
+                        ActivitySelectionType = EventSelectionType.All,
                         TimespanAggregateDurationType = TimeSpanDurationTypeEnum.Hour,
                         ValueColumnName = string.Empty
                     };
@@ -784,7 +783,7 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
             __builder.AddComponentParameter(10, "DatasetId", DatasetId);
             __builder.AddComponentParameter(11, "UserId", UserId);
             __builder.AddComponentParameter(12, "OnViewChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<DatasetAttributeViewSettings>(this, HandleOnColumnViewChanged));
-            __builder.AddComponentParameter(13, "ViewType", EDataViewType.ColumnVisibility);
+            __builder.AddComponentParameter(13, "ViewType", EDataViewType.CaseEvent);
             __builder.AddComponentParameter(14, "ButtonTextCss", "tw-text-xs");
             __builder.CloseComponent();
             __builder.CloseElement();
@@ -1188,7 +1187,7 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
                                 __builder.AddComponentParameter(234, "SortColumnDescending", false);
                                 __builder.AddComponentParameter(235, "CategoryColumnName", CategoryColumn);
                                 __builder.AddComponentParameter(236, "ValueColumnNames", ValueColumns);
-                                __builder.AddComponentParameter(237, "ChartType", ValdetorChartType.LineChart);
+                                __builder.AddComponentParameter(237, "ChartType", ValdetorChartType.Line);
                                 __builder.AddComponentParameter(238, "ShowLegend", true);
                                 __builder.CloseComponent();
                             }
@@ -1237,9 +1236,8 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
                                     // mirror its switch.
                                     switch (SelectedTab.DataType)
                                     {
-                                        case TypeEnum.Date:
-                                        case TypeEnum.Timespan:
-                                        case TypeEnum.RustDuration:
+                                        case TypeEnum.DateTime:
+                                        case TypeEnum.TimeSpan:
                                             __builder.OpenElement(250, "div");
                                             __builder.AddAttribute(251, "class", "tw-flex tw-flex-col tw-h-full tw-space-y-4 tw-py-4");
                                             
@@ -1295,10 +1293,10 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
                                             
                                             __builder.CloseElement();
                                             break;
-                                        case TypeEnum.Text:
+                                        case TypeEnum.String:
                                         case TypeEnum.Boolean:
-                                        case TypeEnum.Integer:
-                                        case TypeEnum.WholeNumber:
+                                        case TypeEnum.Int32:
+                                        case TypeEnum.Int64:
                                             __builder.OpenComponent<valdetor.Studio.DashboardComponents.ValdetorOverviewGrid.ValdetorOverviewGrid>(277);
                                             __builder.AddComponentParameter(278, "Data", CurrentOutputDatatable);
                                             __builder.AddComponentParameter(279, "ColumnHeaders", CustomColumnHeaders);
@@ -1309,7 +1307,7 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
                                             __builder.AddComponentParameter(284, "SortOption", CurrentSortOption);
                                             __builder.CloseComponent();
                                             break;
-                                        case TypeEnum.Decimal:
+                                        case TypeEnum.Double:
                                             __builder.OpenElement(285, "div");
                                             __builder.AddAttribute(286, "class", "tw-flex tw-flex-col tw-h-full");
                                             
@@ -1379,7 +1377,7 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
                                                 __builder.AddComponentParameter(325, "SortColumnDescending", false);
                                                 __builder.AddComponentParameter(326, "CategoryColumnName", CategoryColumn);
                                                 __builder.AddComponentParameter(327, "ValueColumnNames", ValueColumns);
-                                                __builder.AddComponentParameter(328, "ChartType", ValdetorChartType.LineChart);
+                                                __builder.AddComponentParameter(328, "ChartType", ValdetorChartType.Line);
                                                 __builder.AddComponentParameter(329, "ShowLegend", true);
                                                 __builder.CloseComponent();
                                             }

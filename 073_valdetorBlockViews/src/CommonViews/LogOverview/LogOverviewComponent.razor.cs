@@ -223,9 +223,9 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
         {
             switch(type)
             {
-                case TypeEnum.Integer:
+                case TypeEnum.Int32:
                     return "Integer";
-                case TypeEnum.WholeNumber:
+                case TypeEnum.Int64:
                     return "Integer";
                 default:
                     return Enum.GetName(type);

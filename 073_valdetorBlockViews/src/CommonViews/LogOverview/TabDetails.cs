@@ -59,7 +59,7 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
             this.Description = column.Description;
             this.DataType = GetDataTypeString(column.DataType);
             // Only duration columns that are not calculated count as performance columns.
-            this.IsPerformanceColumn = column.DataType == TypeEnum.Duration && column.IsCalculated == false;
+            this.IsPerformanceColumn = column.DataType == TypeEnum.TimeSpan && column.IsCalculated == false;
             this.IsConformanceColumn = column.ConformanceIssue;
             this.ColumnType = column.ColumnType;
 
@@ -79,7 +79,7 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
             IsCaseColumn = column.Source == SourceEnum.Case;
             this.Description = column.Description;
             this.DataType = GetDataTypeString(column.DataType);
-            this.IsPerformanceColumn = column.DataType == TypeEnum.Duration && column.IsCalculated == false;
+            this.IsPerformanceColumn = column.DataType == TypeEnum.TimeSpan && column.IsCalculated == false;
             this.IsConformanceColumn = column.ConformanceIssue;
             this.ColumnType = column.ColumnType;
         }
@@ -92,10 +92,10 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
         {
             switch (type)
             {
-                case TypeEnum.Integer:
+                case TypeEnum.Int32:
                     return "Integer";
 
-                case TypeEnum.InvariantInteger:
+                case TypeEnum.Int64:
                     return "Integer";
 
                 default:

@@ -144,7 +144,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                             await this.InvokeAsync(() => LabelWrapper.EdgeComponent?.SetColor(EdgeColor));
                             await this.InvokeAsync(async () =>
                             {
-                                await LabelWrapper.UpdateGroupEdgeColor(color);
+                                await LabelWrapper.UpdateGroupEdgeColor(color, null);
                             });
                         }
                     }
@@ -189,7 +189,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                     await this.InvokeAsync(() => LabelWrapper.EdgeComponent?.SetColor(EdgeColor));
                     await this.InvokeAsync(async () =>
                     {
-                        await LabelWrapper.UpdateGroupEdgeColor(color);
+                        await LabelWrapper.UpdateGroupEdgeColor(color, null);
                     });
                 }
                 await this.InvokeAsync(() => StateHasChanged());
@@ -276,7 +276,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                 builder.AddAttribute(6, "OnAddFilter", EventCallback.Factory.Create(this, (FilterBlock x) => { return HandleAddNewFilter(x); }));
                 builder.AddAttribute(7, "OnRemoveFilter", EventCallback.Factory.Create(this, (FilterBlock x) => { return HandleRemoveNewFilter(x); }));
                 builder.AddAttribute(8, "OnShowData", EventCallback.Factory.Create(this, (SuperCaseView x) => { ShowData(x); }));
-                builder.AddAttribute(9, "OnAddRootCause", EventCallback.Factory.Create(this, (Dictionary<string, object> x) => { HandleAddRootCause(x); }));
+                builder.AddAttribute(9, "OnAddRootCause", EventCallback.Factory.Create(this, (Dictionary<string, object> x) => OnAddRootCause.InvokeAsync(x)));
                 builder.CloseComponent();
             });
             // The popup is published through the session bus rather than rendered here. Without a

@@ -558,13 +558,13 @@ namespace valdetor.BlockViews.CommonViews.Process
                 {
                     switch (Severity.GetValueOrDefault())
                     {
-                        case SeverityEnum.LOW:
+                        case SeverityEnum.Low:
                             return $"tw-text-white tw-bg-yellow-300";
 
-                        case SeverityEnum.MEDIUM:
+                        case SeverityEnum.Medium:
                             return $"tw-text-white tw-bg-yellow-500";
 
-                        case SeverityEnum.HIGH:
+                        case SeverityEnum.High:
                             return $"tw-text-white tw-bg-danger";
                     }
                 }
@@ -645,7 +645,7 @@ namespace valdetor.BlockViews.CommonViews.Process
         /// </summary>
         public string GetPortStyle(ProcessAnchor port)
         {
-            var portColour = port.AnchorPortType == PortType.INPUT ? "tw-bg-red-600" : "tw-bg-green-600";
+            var portColour = port.AnchorPortType == PortType.InPort ? "tw-bg-red-600" : "tw-bg-green-600";
 
             if (!DebugMode)
                 return $"tw-h-0 tw-w-0";
@@ -679,13 +679,13 @@ namespace valdetor.BlockViews.CommonViews.Process
                             // standard-process checks.
                             switch (activity.ConformanceIssueSeverity)
                             {
-                                case SeverityEnum.LOW:
+                                case SeverityEnum.Low:
                                     return LOW_COLOR;
 
-                                case SeverityEnum.MEDIUM:
+                                case SeverityEnum.Medium:
                                     return MEDIUM_COLOR;
 
-                                case SeverityEnum.HIGH:
+                                case SeverityEnum.High:
                                     return HIGH_COLOR;
                             }
                         }
@@ -699,7 +699,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                 {
                     switch (ProcessName)
                     {
-                        case AccountsPayableStandardActivities.ProcessName:
+                        case StandardNames.AccountsPayable:
                             if (node.Name == AccountsPayableStandardActivities.PaidEarly.Name)
                             {
                                 return RED;
@@ -711,7 +711,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                             }
                             break;
 
-                        case AccountsReceivableStandardActivities.ProcessName:
+                        case StandardNames.AccountsReceivable:
                             if (node.Name == AccountsReceivableStandardActivities.DueDateMissed.Name ||
                                 node.Name == AccountsReceivableStandardActivities.CancelInvoice.Name)
                             {
@@ -723,7 +723,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                             }
                             break;
 
-                        case OrderToCashStandardActivities.ProcessName:
+                        case StandardNames.OrderToCash:
                             if (node.Name == OrderToCashStandardActivities.UpdateInvoiceLine.Name ||
                                 node.Name == OrderToCashStandardActivities.UpdateEstimatedDeliveryDate.Name ||
                                 node.Name == OrderToCashStandardActivities.UpdateEstimatedShippingDate.Name ||
@@ -749,14 +749,14 @@ namespace valdetor.BlockViews.CommonViews.Process
                             }
                             break;
 
-                        case ProcurementStandardActivities.ProcessName:
+                        case StandardNames.Procurement:
                             if (node.Name == ProcurementStandardActivities.UpdatePurchaseOrderLine.Name)
                             {
                                 return ORANGE;
                             }
                             break;
 
-                        case ProcureToPayStandardActivities.ProcessName:
+                        case StandardNames.ProcureToPay:
                             if (node.Name == ProcureToPayStandardActivities.UpdatePurchaseOrderLine.Name ||
                                 node.Name == ProcureToPayStandardActivities.UpdatePurchaseOrderCurrency.Name ||
                                 node.Name == ProcureToPayStandardActivities.UpdatePurchaseOrderItemName.Name ||
@@ -771,7 +771,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                             }
                             break;
 
-                        case ServiceTicketsStandardActivities.ProcessName:
+                        case StandardNames.ServiceTickets:
                             if (node.Name == ServiceTicketsStandardActivities.Reassign.Name)
                             {
                                 return ORANGE;

@@ -706,7 +706,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                 debugNode.Hidden = node.Hidden;
                 debugNode.Rank = node.Rank;
                 debugNode.Order = node.Order;
-                debugNode.Sequence = node.Sequence;
+                debugNode.Sequence = node.Sequence ?? 0;
                 debugNode.SelfLoopFollowCaseCount = node.SelfLoopFollowCaseCount;
                 debugNode.IsEndNode = node.IsEndNode;
                 debugNode.IsStartNode = node.IsStartNode;

@@ -260,7 +260,7 @@ namespace valdetor.Studio.Dashboard.Panels.PieChart
                             __builder.AddComponentParameter(24, "Data", (object)Data);
                             __builder.AddComponentParameter(25, "CategoryColumnName", (object)Options.CategoryColumnName);
                             __builder.AddComponentParameter(26, "ValueColumnName", (object)Options.ValueColumnName);
-                            __builder.AddComponentParameter(27, "ChartType", (object)ValdetorChartType.PieChart);
+                            __builder.AddComponentParameter(27, "ChartType", (object)ValdetorChartType.Pie);
                             __builder.AddComponentParameter(28, "DisablePieChartLabel", (object)false);
                             __builder.AddComponentParameter(29, "CondensePieChart", (object)CondensePieChart); // Condensed when the panel is no wider than its default
                             // The legend is off and labels stay on, so the categories appear only

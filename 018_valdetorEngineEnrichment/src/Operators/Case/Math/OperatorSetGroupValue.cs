@@ -407,5 +407,23 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
       this.FilterListSettings = this.FilterList.SaveSettingsToString();
       return valdetor.Engine.Helpers.ValdetorJson.SerializeObject(this);
     }
+
+    /// <summary>
+    /// The aggregate functions GetAggregateValue computes for a value column: the null counts for
+    /// every column, sum, mean and median for numbers and timespans, max and min for all but booleans.
+    /// </summary>
+    public static EnumAggregateFunction[] GetAggregateFunctions(SuperCaseView caseView, SuperColumn valueColumn)
+    {
+      var result = new List<EnumAggregateFunction> { EnumAggregateFunction.NotNoneCount, EnumAggregateFunction.NoneCount };
+      if (valueColumn.DataType is TypeEnum.Int32 or TypeEnum.Int64 or TypeEnum.Double or TypeEnum.Single or TypeEnum.TimeSpan)
+      {
+        result.AddRange(new[] { EnumAggregateFunction.Sum, EnumAggregateFunction.Mean, EnumAggregateFunction.Median });
+      }
+      if (valueColumn.DataType != TypeEnum.Boolean)
+      {
+        result.AddRange(new[] { EnumAggregateFunction.Max, EnumAggregateFunction.Min });
+      }
+      return result.ToArray();
+    }
   }
 }

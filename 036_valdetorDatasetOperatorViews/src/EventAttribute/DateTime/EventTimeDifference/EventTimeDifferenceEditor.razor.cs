@@ -100,12 +100,12 @@ namespace valdetor.DatasetOperatorViews.EventAttribute.DateTime.EventTimeDiffere
         {
             if (caseView != null)
             {
-                System.Collections.ObjectModel.ReadOnlyCollection<Engine.Model.Super.SuperColumn> columns = caseView.Log.GetAllColumns();
+                var columns = caseView.Log.GetAllColumns();
                 if (columns != null)
                 {
-                    // Only visible, non-calculated Date or DateTime columns qualify. Calculated
+                    // Only visible, non-calculated DateTime columns qualify. Calculated
                     // columns are excluded from the choices offered here.
-                    this.ValidAttributeNames = columns.Where(c => c.IsCalculated == false && c.Hidden == false && (c.DataType == Engine.Model.TypeEnum.DateTime || c.DataType == Engine.Model.TypeEnum.Date)).Select(c => c.ColumnName).ToList();
+                    this.ValidAttributeNames = columns.Where(c => c.IsCalculated == false && c.Hidden == false && c.DataType == Engine.Model.TypeEnum.DateTime).Select(c => c.ColumnName).ToList();
                 }
             }
         }

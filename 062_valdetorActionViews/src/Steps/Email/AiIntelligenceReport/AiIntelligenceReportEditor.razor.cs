@@ -1,4 +1,3 @@
-using LogModerator;
 using valdetor.ActionViews.Steps;
 using valdetor.Blazor.SimpleComponents.Dropdown.Text;
 using valdetor.Blazor.SimpleComponents.Inputs;
