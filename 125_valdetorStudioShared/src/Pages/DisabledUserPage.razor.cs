@@ -117,8 +117,8 @@ namespace valdetor.Studio.Shared.Pages
             // the page's base URI. Windows and any other method yield an empty string.
             return CyraNexStaticInfo.AuthenticationMethod switch
             {
-                AuthenticationType.Windows => string.Empty,
-                AuthenticationType.SingleSignOn => "Account/SignOut",
+                AuthenticationType.Desktop => string.Empty,
+                AuthenticationType.EntraID => "Account/SignOut",
                 _ => string.Empty,
             };
         }

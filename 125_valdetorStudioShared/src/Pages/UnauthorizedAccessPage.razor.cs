@@ -99,17 +99,17 @@ namespace valdetor.Studio.Shared.Pages
         }
 
         /// <summary>
-        /// Only the database login maps to a sign-out route. None and every other method give an
+        /// Only the database login maps to a sign-out route. Desktop and every other method give an
         /// empty string. The path is relative, so it resolves against the document base.
         /// </summary>
         private string GenerateSignoutEndpoint()
         {
             switch (CyraNexStaticInfo.AuthenticationMethod)
             {
-                case AuthenticationType.None:
+                case AuthenticationType.Desktop:
                     return string.Empty;
 
-                case AuthenticationType.valdetorDatabaseLogin:
+                case AuthenticationType.Identity:
                     return "Account/SignOut";
 
                 default:

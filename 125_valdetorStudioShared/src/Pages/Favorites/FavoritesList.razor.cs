@@ -96,7 +96,7 @@ namespace valdetor.Studio.Shared.Pages.Favorites
         {
             switch (userFavorite.EntityType)
             {
-                case FavoriteEntity.Notebook:
+                case FavoriteEntity.Analysis:
                     var notebook = NotebookList.FirstOrDefault(d => d.NotebookId == userFavorite.EntityId);
                     if (notebook != null)
                         return notebook.Name;
@@ -108,7 +108,7 @@ namespace valdetor.Studio.Shared.Pages.Favorites
                         return dashboard.Name;
                     break;
 
-                case FavoriteEntity.Enrichment:
+                case FavoriteEntity.EnrichmentNotebook:
                     var enrichment = EnrichmentNotebookList.FirstOrDefault(d => d.EnrichmentNotebookId == userFavorite.EntityId);
                     if (enrichment != null)
                         return enrichment.Name;
@@ -121,13 +121,13 @@ namespace valdetor.Studio.Shared.Pages.Favorites
         {
             switch (blockType)
             {
-                case FavoriteEntity.Notebook:
+                case FavoriteEntity.Analysis:
                     return "fa fa-book tw-text-yellow-400";
 
                 case FavoriteEntity.Dashboard:
                     return "fas fa-columns tw-text-green-500";
 
-                case FavoriteEntity.Enrichment:
+                case FavoriteEntity.EnrichmentNotebook:
                     return "fas fa-table  tw-text-secondary";
             }
 
@@ -142,7 +142,7 @@ namespace valdetor.Studio.Shared.Pages.Favorites
         {
             switch (favoriteItem.UserFavorite.EntityType)
             {
-                case FavoriteEntity.Notebook:
+                case FavoriteEntity.Analysis:
                     Navigator.NavigateTo($"analysis/{favoriteItem.UserFavorite.EntityId}?shared=true");
                     break;
 
@@ -150,7 +150,7 @@ namespace valdetor.Studio.Shared.Pages.Favorites
                     Navigator.NavigateTo($"dashboards/{favoriteItem.UserFavorite.EntityId}?shared=true");
                     break;
 
-                case FavoriteEntity.Enrichment:
+                case FavoriteEntity.EnrichmentNotebook:
                     Navigator.NavigateTo($"enrichment/{favoriteItem.UserFavorite.EntityId}?shared=true");
                     break;
             }

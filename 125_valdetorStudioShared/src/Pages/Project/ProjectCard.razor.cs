@@ -298,7 +298,7 @@ namespace valdetor.Studio.Shared.Pages.Project
         /// </summary>
         private bool AllowedToAdd(TblProject project)
         {
-            var allowedRoles = new List<ValdetorRole>() { ValdetorRole.ADMINISTRATOR, ValdetorRole.TENANTADMIN };
+            var allowedRoles = new List<ValdetorRole>() { ValdetorRole.Administrator, ValdetorRole.TenantAdmin };
             var role = ApplicationState.GetCurrentRole();
             if (role.IsCurrentRoleOneOf(allowedRoles))
             {

@@ -269,8 +269,8 @@ namespace valdetor.Studio.Shared.Pages.SelectTenant
             // an empty string.
             return CyraNexStaticInfo.AuthenticationMethod switch
             {
-                AuthenticationType.AD => string.Empty,
-                AuthenticationType.NativeAuth => "Account/Signout",
+                AuthenticationType.EntraID => string.Empty,
+                AuthenticationType.Identity => "Account/Signout",
                 _ => string.Empty,
             };
         }

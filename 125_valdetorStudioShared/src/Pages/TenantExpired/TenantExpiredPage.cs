@@ -71,8 +71,8 @@ namespace valdetor.Studio.Shared.Pages.TenantExpired
             // URI.
             return CyraNexStaticInfo.AuthenticationMethod switch
             {
-                AuthenticationType.WindowsAuthentication => string.Empty,
-                AuthenticationType.Login => "Account/Signout",
+                AuthenticationType.Desktop => string.Empty,
+                AuthenticationType.Identity => "Account/Signout",
                 _ => string.Empty,
             };
         }

@@ -523,7 +523,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.Users
 				targetUser.RoleId = DBRoles.First(x => x.Name == targetUser.RoleName).RoleId;
 
                 //If the user is anonymous authentication, we do identity first.
-                if (CyraNexStaticInfo.AuthenticationMethod == AuthenticationType.Anonymous)
+                if (CyraNexStaticInfo.AuthenticationMethod == AuthenticationType.Identity)
                 {
                     //First create identity user.
                     if (!await CreateIdentityUser(targetUser, exceptionList))
@@ -700,7 +700,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.Users
             try
             {
                 var link = string.Empty;
-                if (CyraNexStaticInfo.AuthenticationMethod == AuthenticationType.Anonymous)
+                if (CyraNexStaticInfo.AuthenticationMethod == AuthenticationType.Identity)
                 {
 
                     link = await GetIdentityWelcomeEmailLink(targetUser);

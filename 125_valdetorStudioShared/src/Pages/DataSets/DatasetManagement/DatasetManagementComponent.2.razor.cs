@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Logging;
 using valdetor.Engine.IO.Csv;
 using valdetor.Studio.Shared.Components.Dataset;
+using valdetor.Studio.Shared.Components.Dataset.UploadStepper;
 using valdetor.Studio.Shared.Pages.Dataset;
 using valdetor.Studio.Shared.Pages.Project;
 
@@ -195,7 +196,7 @@ public partial class DatasetManagementComponent : IDisposable
         TimingLogger.Log("HANDLE_LOG_CREATION", "Starting LogUploadResultsDialog");
         ConvertedLogResults = convertedLogResults;
         // Advance to Process step
-        UploadStepper.AdvanceToStepByName(UploadStepper.UploadStepName.Process);
+        UploadStepper.AdvanceToStepByName(UploadStepName.Process);
         // Process sub-steps run in this order: 1 converting, 2 saving, 3 enrichment.
         UploadStepper.SetProcessSubStep(1, "Converting to event log...");
         // The uploader is reset before the results dialog opens, so no state from the previous
@@ -271,11 +272,11 @@ public partial class DatasetManagementComponent : IDisposable
     private async Task HandleWizardReady()
     {
         // All processing is complete, advance to Summary step
-        UploadStepper.AdvanceToStepByName(UploadStepper.UploadStepName.Summary, "Upload complete");
+        UploadStepper.AdvanceToStepByName(UploadStepName.Summary, "Upload complete");
         await InvokeAsync(StateHasChanged);
     }
 
-    private async Task HandleStepperStepChange(UploadStepper.UploadStepName stepName)
+    private async Task HandleStepperStepChange(UploadStepName stepName)
     {
         UploadStepper.AdvanceToStepByName(stepName);
         await InvokeAsync(StateHasChanged);

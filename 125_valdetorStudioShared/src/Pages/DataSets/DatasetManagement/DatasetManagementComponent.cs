@@ -345,16 +345,6 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 				}
 			}
 
-		protected override async Task OnAfterRenderAsync(bool firstRender)
-			{
-			if (firstRender)
-				{
-				// Loading after the first render means Data is still null during that render, so
-				// NoDataSets stays false and the empty-state message does not flash.
-				await LoadData();
-				}
-			}
-
 		private async Task LoadData()
 			{
 			try

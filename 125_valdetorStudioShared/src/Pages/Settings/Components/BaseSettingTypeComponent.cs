@@ -7,7 +7,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components;
 
 /// <summary>
 /// Base for editors of one tenant setting. The parent supplies the setting and the action, which
-/// defaults to ReadOnly.
+/// defaults to View.
 /// </summary>
 public abstract class BaseSettingTypeComponent : ComponentBase
 {
@@ -15,7 +15,7 @@ public abstract class BaseSettingTypeComponent : ComponentBase
     public TenantSetting TenantSetting { get; set; }
 
     [Parameter]
-    public TenantSettingActions TenantSettingAction { get; set; } = TenantSettingActions.ReadOnly;
+    public TenantSettingActions TenantSettingAction { get; set; } = TenantSettingActions.View;
     
     public virtual void OnBeforeAdd()
     {

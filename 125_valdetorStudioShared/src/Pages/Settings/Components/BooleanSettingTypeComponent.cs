@@ -31,7 +31,7 @@ public class BooleanSettingTypeComponent : BaseSettingTypeComponent
     {
         // Read-only mode differs only by the "Value" label. The checkbox below it is built the
         // same way.
-        if (TenantSettingAction == TenantSettingActions.ReadOnly)
+        if (TenantSettingAction == TenantSettingActions.View)
         {
             builder.OpenElement(0, "div");
             builder.AddMarkupContent(1, "<label>Value</label>");

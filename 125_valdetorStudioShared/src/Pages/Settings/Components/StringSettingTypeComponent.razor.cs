@@ -20,7 +20,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             // A new setting starts with an empty string instead of whatever value TenantSetting
             // held before.
             if (TenantSettingAction ==
-                valdetor.Studio.SettingService.Settings.TenantSettingActions.AddNewSetting)
+                valdetor.Studio.SettingService.Settings.TenantSettingActions.Add)
             {
                 TenantSetting.SetValueAsString(string.Empty);
             }
@@ -31,8 +31,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             // Only the add and edit actions get an input. Every other action shows the value as
             // read-only text.
             var isEditable =
-                TenantSettingAction == valdetor.Studio.SettingService.Settings.TenantSettingActions.AddNewSetting ||
-                TenantSettingAction == valdetor.Studio.SettingService.Settings.TenantSettingActions.EditSetting;
+                TenantSettingAction == valdetor.Studio.SettingService.Settings.TenantSettingActions.Add ||
+                TenantSettingAction == valdetor.Studio.SettingService.Settings.TenantSettingActions.Update;
 
             if (isEditable)
             {

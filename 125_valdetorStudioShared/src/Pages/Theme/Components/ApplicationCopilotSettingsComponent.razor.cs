@@ -39,7 +39,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
                     CopilotServiceStatus.OFF
                 ];
                 var isEnabled = ServerSettingsHelper.IsServerCopilotDisabled();
-                CopilotStatus = isEnabled ? CopilotServiceStatus.Disabled : CopilotServiceStatus.Enabled;
+                CopilotStatus = isEnabled ? CopilotServiceStatus.OFF : CopilotServiceStatus.Enabled;
             }
             catch (Exception error)
             {

@@ -6,6 +6,7 @@ using valdetor.Shared.Components;
 using valdetor.Shared.Events;
 using valdetor.Shared.Services;
 using valdetor.Studio.Helpers;
+using valdetor.Blazor.SimpleComponents.Inputs;
 using valdetor.Studio.Shared.Resources;
 using valdetor.Super.Components.Button;
 using System;
