@@ -150,7 +150,7 @@ namespace valdetor.Studio.Shared.Pages.SelectTenant
                 await Task.Delay(1500);
                 await InvokeAsync(StateHasChanged);
 
-                await ApplicationState.LoadTenant(tenant.TenantId, forceReload: false);
+                await ApplicationState.LoadTenant(tenant.TenantId);
 
                 // Desktop mode with default user always goes to setup
                 if (CyraNexStaticInfo.IsDesktop &&
