@@ -3478,7 +3478,7 @@ namespace valdetor.Studio.Shared
         /// <param name="entityType"></param>
         /// <param name="notes"></param>
         /// <param name="additionalParameters"></param>
-        public void SendEntityGlobalLogSession(string actionName, string entityType, string? notes, Dictionary<string, string>? additionalParameters)
+        public void SendEntityGlobalLogSession(string actionName, string entityType, string? notes, Dictionary<string, string>? additionalParameters = null)
         {
             SendGlobalLogSession2(actionName, entityType, notes, additionalParameters);
             this.ActionLogScoped.LogSimpleAction(actionName, notes, entityType);
