@@ -7,6 +7,7 @@ namespace valdetor.Studio.Types
     {
         Desktop = 0,
         Identity = 1,
-        EntraID = 2
+        EntraID = 2,
+        PerTenantAuthentication = 3
     }
 }

@@ -43,7 +43,6 @@ using valdetor.Studio.Shared.Services.Preview;
 using valdetor.Studio.Shared.Services.ServerConnections;
 using valdetor.Studio.Shared.Services.SubProcessDetection;
 using valdetor.Studio.Shared.Services.SubProcessDetection.EngineContract;
-using valdetor.Studio.Shared.Services.SubProcessDetection.Interfaces;
 using valdetor.Studio.Shared.Helpers;
 using valdetor.Studio.TenantCache;
 using valdetor.Studio.Types;
@@ -293,7 +292,7 @@ namespace valdetor.Studio.Website
 						var count = templateResult;
 						Log.Information($"Configure: Template sync complete - {{TemplateCount}} templates synchronized", count);
 						syncCts.Token.ThrowIfCancellationRequested();
-						await CopilotAssistantsSyncService.UpdateMindizeCopilotAssistantsAsync(dbService);
+						await CopilotAssistantsSyncService.UpdateMelletraCopilotAssistantsAsync(dbService);
 						Log.Information($"Configure: Copilot assistant sync complete");
 					}, syncCts.Token);
 					if (syncTask.Wait(syncTimeout))

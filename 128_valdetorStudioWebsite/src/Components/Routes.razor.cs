@@ -44,9 +44,7 @@ namespace valdetor.Studio.Website.Components
                 {
                     __builder2.OpenComponent<Microsoft.AspNetCore.Components.RouteView>(4);
                     __builder2.AddComponentParameter(5, "RouteData", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<Microsoft.AspNetCore.Components.RouteData>(routeData));
-                    // This is the EmptyLayout from valdetor.Studio.Shared.Layout, not the one in
-                    // this project's Layout folder.
-                    __builder2.AddComponentParameter(6, "DefaultLayout", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Type>(typeof(global::valdetor.Studio.Shared.Layout.EmptyLayout)));
+                    __builder2.AddComponentParameter(6, "DefaultLayout", (object)Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Type>(typeof(global::valdetor.Studio.Website.Components.Layout.EmptyLayout)));
                     __builder2.CloseComponent();
                 })));
                 __builder.CloseComponent();

@@ -4,26 +4,6 @@ using System.Collections.Generic;
 namespace valdetor.Studio.Website.Controllers.API;
 
 /// <summary>
-/// Live state of the dataset migration worker together with tenant, overall and pre-scan progress.
-/// </summary>
-public sealed record MigrationStatusResponse
-{
-    public required string WorkerState { get; init; }
-
-    public string? WorkerError { get; init; }
-
-    /// <summary>
-    /// Unlike WorkerState, these three properties are not required, so a response built without
-    /// them carries each type's default value.
-    /// </summary>
-    public valdetor.Studio.Shared.Services.Migration.DatasetMigrationTenantStatus TenantStatus { get; init; }
-
-    public valdetor.Studio.Shared.Services.Migration.DatasetMigrationOverallStatus Overall { get; init; }
-
-    public valdetor.Studio.Shared.Services.Migration.DatasetMigrationPreScanReport PreScan { get; init; }
-}
-
-/// <summary>
 /// List of datasets whose migration failed.
 /// </summary>
 public sealed record MigrationFailuresResponse

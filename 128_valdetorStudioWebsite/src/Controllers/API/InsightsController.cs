@@ -394,11 +394,10 @@ namespace valdetor.Studio.Website.Controllers.API
                 var generator = new InsightsHtmlReportGenerator(
                     datasetName: dataset?.DatasetName ?? "Unknown Dataset",
                     projectName: project?.Name ?? "Unknown Project",
-                    webBaseUrl: webBaseUrl,
+                    baseUrl: webBaseUrl,
                     generatedDate: DateTime.UtcNow,
-                    reportType: InsightsReportType.Html,
-                    tenantId: tenantId,
-                    enableJavaScript: false  // Static HTML - no JavaScript
+                    reportType: InsightsReportType.User,
+                    tenantId: tenantId  // Static HTML - the generator embeds charts as images, no JavaScript
                 );
 
                 var html = generator.GenerateHtmlReport(sections);

@@ -29,7 +29,7 @@ namespace valdetor.Studio.Website.Controllers.API
         /// <summary>
         /// Optional pre-scan report. Visible to every authenticated caller.
         /// </summary>
-        public PreScanReport? PreScan { get; set; }
+        public DatasetMigrationPreScanReport? PreScan { get; set; }
     }
 
     /// <summary>

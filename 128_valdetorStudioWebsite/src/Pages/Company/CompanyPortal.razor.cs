@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
-using valdetor.Studio.Shared.Layout;
+using valdetor.Studio.Website.Components.Layout;
 using valdetor.Studio.Shared.Resources;
 using System;
 using System.Collections.Generic;
