@@ -1346,6 +1346,10 @@ namespace valdetor.Studio.Website
 		services.AddScoped<ActionDomainService>();
 		Log.Information("Configure: ActionDomainService");
 
+		// The action editor's step and trigger views, over every mapper list registered
+		services.AddSingleton<valdetor.ActionViews.Steps.ValdetorActionStepViewFactory>();
+		services.AddSingleton<valdetor.ActionViews.Triggers.ValdetorActionTriggerViewFactory>();
+
 		// Register Optimus DatasourceService
 		services.AddScoped<IDatasourceService, DatasourceService>();
 

@@ -8,6 +8,7 @@ using valdetor.Engine.FilterAndCalculator.Calculator.BPMN;
 using valdetor.Studio.Api.Controllers;
 using valdetor.Studio.Website.Controllers.API.Calculators.Dto;
 using valdetor.Studio.Website.Controllers.API.Calculators.Mapping;
+using CalculatorDuplicateInvoices = valdetor.Engine.FilterAndCalculator.Calculator.AccountsPayable.CalculatorDuplicateInvoices;
 
 namespace valdetor.Studio.Website.Controllers.API.Calculators;
 

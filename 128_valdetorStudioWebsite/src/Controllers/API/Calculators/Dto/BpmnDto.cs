@@ -42,8 +42,8 @@ public sealed class BpmnDto
     public string BorderLabel { get; init; } = string.Empty;
 
     /// <summary>
-    /// Bound from the enum name. Omitting it selects FrequencyAndInductiveMining.
+    /// Bound from the enum name. Omitting it selects InductiveMinerV2, the calculator's own default.
     /// </summary>
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public DiscoveryAlgorithmEnum DiscoveryAlgorithm { get; init; } = DiscoveryAlgorithmEnum.FrequencyAndInductiveMining;
+    public DiscoveryAlgorithmEnum DiscoveryAlgorithm { get; init; } = DiscoveryAlgorithmEnum.InductiveMinerV2;
 }

@@ -43,10 +43,10 @@ public sealed class CasesByCategoryOverTimeDto
     /// Bound by name; defaults to Start, whereas the histogram defaults to All.
     /// </summary>
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public EventSelectionType ActivitySelectionType { get; init; } = EventSelectionType.Start;
+    public EventSelectionType ActivitySelectionType { get; init; } = EventSelectionType.First;
 
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public DatePeriodEnum OverTimePeriod { get; init; } = DatePeriodEnum.Week;
+    public DatePeriodEnum OverTimePeriod { get; init; } = DatePeriodEnum.PeriodWeek;
 
     public bool AutomaticDurationCalculation { get; init; }
 

@@ -10,10 +10,10 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Dto;
 public sealed class ProcessMapDto
 {
     /// <summary>
-    /// Bound by name; defaults to FrequencyDescending.
+    /// Bound by name; defaults to FrequencySimple.
     /// </summary>
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public VariantSortMethodEnum VariantSortMethod { get; init; } = VariantSortMethodEnum.FrequencyDescending;
+    public VariantSortMethodEnum VariantSortMethod { get; init; } = VariantSortMethodEnum.FrequencySimple;
 
     [StringLength(255)]
     public string? BlockTitle { get; init; }

@@ -51,7 +51,7 @@ public sealed class ValueOverTimeDto
     /// The period granularity.
     /// </summary>
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public DatePeriodEnum OverTimePeriod { get; init; } = DatePeriodEnum.Month;
+    public DatePeriodEnum OverTimePeriod { get; init; } = DatePeriodEnum.PeriodMonth;
 
     /// <summary>
     /// The aggregate function applied per period.

@@ -28,6 +28,7 @@ using valdetor.Engine.FilterAndCalculator.Calculator.Sales;
 using valdetor.Studio.Website.Controllers.API.Calculators.Dto;
 using valdetor.Studio.Website.Controllers.API.Filters.Dto;
 using valdetor.Studio.Website.Controllers.API.Filters.Mapping;
+using CalculatorDuplicateInvoices = valdetor.Engine.FilterAndCalculator.Calculator.AccountsPayable.CalculatorDuplicateInvoices;
 
 namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 {
@@ -89,7 +90,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 				ColumnName1 = dto.ColumnName,
 				ColumnName2 = null,
 				Function = valdetor.Engine.SuperMath.EnumAggregateFunction.Count,
-				CategoryOrdering = valdetor.Engine.FilterAndCalculator.Calculator.Advanced.EnumOrdering.Random,
+				CategoryOrdering = valdetor.Engine.FilterAndCalculator.Calculator.Advanced.EnumOrdering.Descending,
 				MaxCategories = 50,
 				AllowNull = true
 			};

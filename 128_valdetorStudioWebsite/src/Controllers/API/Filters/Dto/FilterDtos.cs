@@ -23,7 +23,7 @@ public sealed class FilterPeriodDto
     /// </summary>
     [Required]
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public FilterPeriodEnum PeriodType { get; init; } = FilterPeriodEnum.Month;
+    public FilterPeriodEnum PeriodType { get; init; } = FilterPeriodEnum.PeriodMonth;
 
     /// <summary>
     /// The lower bound of 1 rejects zero and negative period counts. An omitted value keeps the
@@ -37,7 +37,7 @@ public sealed class FilterPeriodDto
     /// integer values.
     /// </summary>
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public ETimeFilterType FilterType { get; init; } = ETimeFilterType.Anywhere;
+    public ETimeFilterType FilterType { get; init; } = ETimeFilterType.Intersecting;
 
     public bool OnlyCompletedPeriods { get; init; } = false;
 
@@ -71,7 +71,7 @@ public sealed class FilterRangesDto
     public double UpperRangePercent { get; init; } = 100.0;
 
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public ERangeType RangeType { get; init; } = ERangeType.IncludeRange;
+    public ERangeType RangeType { get; init; } = ERangeType.Duration;
 
     [StringLength(255)]
     public string? BlockTitle { get; init; }
@@ -139,7 +139,7 @@ public sealed class FilterRemoveDateOutliersDto
     public bool FilterEvents { get; init; } = false;
 
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public ActiveRangeMethodEnum Method { get; init; } = ActiveRangeMethodEnum.DateRange;
+    public ActiveRangeMethodEnum Method { get; init; } = ActiveRangeMethodEnum.Threshold;
 
     [StringLength(255)]
     public string? BlockTitle { get; init; }
@@ -280,7 +280,7 @@ public sealed class FilterSuperTextDto
     public string SearchText { get; init; } = string.Empty;
 
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public SearchSourceEnum SearchSource { get; init; } = SearchSourceEnum.ActivityObjectType;
+    public SearchSourceEnum SearchSource { get; init; } = SearchSourceEnum.CasesAndEvent;
 
     [JsonConverter(typeof(JsonStringEnumConverter))]
     public SourceEnum FilterType { get; init; } = SourceEnum.Case;
@@ -356,10 +356,10 @@ public sealed class FilterTopVariantsDto
 {
     [Required]
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public FilterTopVariantsModeEnum FilterMode { get; init; } = FilterTopVariantsModeEnum.Percent;
+    public FilterTopVariantsModeEnum FilterMode { get; init; } = FilterTopVariantsModeEnum.CasePercent;
 
     /// <summary>
-    /// The number is read according to FilterMode. The default of 10 pairs with Percent mode.
+    /// The number is read according to FilterMode. The default of 10 pairs with CasePercent mode.
     /// </summary>
     [Range(0.0, double.MaxValue)]
     public double ThresholdValue { get; init; } = 10.0;
@@ -383,7 +383,7 @@ public sealed class FilterValueFrequencyDto
 
     [Required]
     [JsonConverter(typeof(JsonStringEnumConverter))]
-    public CompareMethodEnum CompareMethod { get; init; } = CompareMethodEnum.EqualTo;
+    public CompareMethodEnum CompareMethod { get; init; } = CompareMethodEnum.Equal;
 
     [JsonConverter(typeof(JsonStringEnumConverter))]
     public ThresholdTypeEnum ThresholdType { get; init; } = ThresholdTypeEnum.Count;

@@ -33,10 +33,10 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Dto
 
         /// <summary>
         /// System.Text.Json sets only the properties present in the JSON, so an omitted direction
-        /// keeps Ago instead of the enum's zero value.
+        /// keeps Past instead of the enum's zero value.
         /// </summary>
         [JsonConverter(typeof(JsonStringEnumConverter))]
-        public TimeDirectionEnum TimeDirection { get; init; } = TimeDirectionEnum.Ago;
+        public TimeDirectionEnum TimeDirection { get; init; } = TimeDirectionEnum.Past;
     }
 
     /// <summary>
@@ -76,10 +76,10 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Dto
     public sealed class FilterActivityLoopsDto
     {
         /// <summary>
-        /// An omitted method keeps LeaveLoops, not the enum's zero member.
+        /// An omitted method keeps GlobalDeduplication, not the enum's zero member.
         /// </summary>
         [JsonConverter(typeof(JsonStringEnumConverter))]
-        public DeduplicationMethodEnum DeduplicationMethod { get; init; } = DeduplicationMethodEnum.LeaveLoops;
+        public DeduplicationMethodEnum DeduplicationMethod { get; init; } = DeduplicationMethodEnum.GlobalDeduplication;
 
         /// <summary>Optional. Max 255 characters.</summary>
         [System.ComponentModel.DataAnnotations.StringLength(255)]
@@ -444,11 +444,11 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Dto
         public DateSelectionDto EndDateSelection { get; init; }
 
         /// <summary>
-        /// This filter defaults to And, while the date range and past-months filters default to
-        /// Intersect.
+        /// This filter defaults to Contained, while the date range and past-months filters default to
+        /// Intersecting.
         /// </summary>
         [JsonConverter(typeof(JsonStringEnumConverter))]
-        public ETimeFilterType FilterType { get; init; } = ETimeFilterType.And;
+        public ETimeFilterType FilterType { get; init; } = ETimeFilterType.Contained;
 
         public string ActivityName { get; init; }
         public string AttributeName { get; init; }
@@ -518,13 +518,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Dto
     }
 
     /// <summary>
-    /// Defaults to DiscountDateColumn, so Required is always met even when the field is omitted.
+    /// Defaults to ActivityTimeGreaterThan, so Required is always met even when the field is omitted.
     /// </summary>
     public sealed class FilterDiscountDateDto
     {
         [System.ComponentModel.DataAnnotations.Required]
         [JsonConverter(typeof(JsonStringEnumConverter))]
-        public DeadlineSearchType SearchType { get; init; } = DeadlineSearchType.DiscountDateColumn;
+        public DeadlineSearchType SearchType { get; init; } = DeadlineSearchType.ActivityTimeGreaterThan;
 
         public bool RemoveFilter { get; init; }
 
@@ -540,13 +540,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Dto
     }
 
     /// <summary>
-    /// Defaults to ValueColumnMostPopular when the search type is omitted.
+    /// Defaults to ActivityTimeGreaterThan when the search type is omitted.
     /// </summary>
     public sealed class FilterDueDateDto
     {
         [System.ComponentModel.DataAnnotations.Required]
         [JsonConverter(typeof(JsonStringEnumConverter))]
-        public DeadlineSearchType SearchType { get; init; } = DeadlineSearchType.ValueColumnMostPopular;
+        public DeadlineSearchType SearchType { get; init; } = DeadlineSearchType.ActivityTimeGreaterThan;
 
         public bool RemoveFilter { get; init; }
 
@@ -756,10 +756,10 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Dto
         public DateTime? EndDate { get; init; }
 
         /// <summary>
-        /// Defaults to Intersect when omitted.
+        /// Defaults to Intersecting when omitted.
         /// </summary>
         [JsonConverter(typeof(JsonStringEnumConverter))]
-        public ETimeFilterType FilterType { get; init; } = ETimeFilterType.Intersect;
+        public ETimeFilterType FilterType { get; init; } = ETimeFilterType.Intersecting;
 
         [System.ComponentModel.DataAnnotations.StringLength(512)]
         public string? ActivityName { get; init; }
@@ -945,7 +945,7 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Dto
         public bool OnlyCompletedMonths { get; init; }
 
         [JsonConverter(typeof(JsonStringEnumConverter))]
-        public ETimeFilterType FilterType { get; init; } = ETimeFilterType.Intersect;
+        public ETimeFilterType FilterType { get; init; } = ETimeFilterType.Intersecting;
 
         /// <summary>Optional. Max 255 characters.</summary>
         [System.ComponentModel.DataAnnotations.StringLength(255)]
