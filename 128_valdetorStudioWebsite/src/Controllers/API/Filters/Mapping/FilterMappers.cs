@@ -132,10 +132,10 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Mapping
 			// The value is converted with DurationUnit before the mode is checked. For example, 2
 			// with Day gives 48 hours, and an unrecognised unit treats 2 as 2 hours.
 			var ts = UnitToTimeSpan(dto.DurationValue, dto.DurationUnit);
-			// In FilterRange mode, the single DurationValue becomes the lower bound and
+			// In Between mode, the single DurationValue becomes the lower bound and
 			// CompareValue is never set. In every other mode, only CompareValue is set and
 			// Min/MaxTimeSpan keep their engine defaults.
-			if (dto.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.FilterRange)
+			if (dto.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.Between)
 			{
 				filter.MinTimeSpan = ts;
 				// When no upper value is given, MaxTimeSpan is null. The upper bound uses the same
@@ -247,11 +247,11 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Mapping
 		/// Day* method must be added here, or its string values will reach the engine unparsed.
 		/// </summary>
 		private static bool IsDayCompareMethod(Engine.FilterAndCalculator.Filter.CompareMethodEnum method)
-			=> method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayEquals
-			|| method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayGreaterThen
-			|| method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayGreaterThenOrEquals
-			|| method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayLessThen
-			|| method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayLessThenOrEquals;
+			=> method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayEqual
+			|| method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayGreaterThan
+			|| method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayGreaterThanOrEqual
+			|| method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayLessThan
+			|| method == Engine.FilterAndCalculator.Filter.CompareMethodEnum.DayLessThanOrEqual;
 
 		/// <summary>
 		/// Converts the JSON configuration string from a FilterData.FilterConfiguration field to a typed FilterAttributeDto.
@@ -416,9 +416,9 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Mapping
 		private static (double value, double? valueUpper, Engine.SuperMath.TimeSpanDurationTypeEnum unit) ExtractDurationFields(
 			Engine.FilterAndCalculator.Filter.Duration.FilterTimeBetweenActivities filter)
 		{
-			// For FilterRange mode, the engine stores values in MinTimeSpan / MaxTimeSpan.
+			// For Between mode, the engine stores values in MinTimeSpan / MaxTimeSpan.
 			// For all other modes, the engine stores a single value in CompareValue.
-			if (filter.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.FilterRange)
+			if (filter.CompareMethod == Engine.FilterAndCalculator.Filter.CompareMethodEnum.Between)
 			{
 				// A missing lower bound is reported as 0 days rather than null.
 				var minTs = filter.MinTimeSpan ?? TimeSpan.Zero;
@@ -1846,7 +1846,7 @@ namespace valdetor.Studio.Website.Controllers.API.Filters.Mapping
 
 			return new Controllers.API.Filters.Dto.FilterTopVariantsDto
 			{
-				FilterMode = filter.FilterMode ?? FilterTopVariantsModeEnum.ElementsPerVariant,
+				FilterMode = filter.FilterMode ?? FilterTopVariantsModeEnum.VariantCount,
 				ThresholdValue = filter.ThresholdValue,
 				RemoveFilter = filter.RemoveFilter
 			};
