@@ -1360,6 +1360,7 @@ namespace valdetor.Studio.Website
 		services.AddScoped<UserService>();
 		services.AddScoped<DesktopUserService>();
 		services.AddScoped<InvestigationService>();
+		services.AddScoped<DatasetUploadService>();
 		// SubProcessDetection Services
 		services.AddScoped<EngineDiagnosticsClient>();
 		services.AddScoped<IDatasetParquetPathResolver, DatasetParquetPathResolver>();

@@ -60,6 +60,8 @@ internal sealed class WebsiteHost : IAsyncDisposable
             .AddScheme<AuthenticationSchemeOptions, CyraNexApiAuthenticationHandler>("CyraNexAPIAuthentication", null);
         builder.Services.AddControllers().AddApplicationPart(typeof(PingController).Assembly);
         builder.Services.AddScoped<InvestigationService>();
+        builder.Services.AddScoped<DatasetUploadService>();
+        builder.Services.AddScoped<valdetor.AutomatedActions.ActionDomainService>();
         builder.Services.AddSingleton<BotFrameworkAuthentication, ConfigurationBotFrameworkAuthentication>();
         builder.Services.AddSingleton<IBotFrameworkHttpAdapter, AdapterWithErrorHandler>();
         builder.Services.AddSingleton<BotConversationStore>();

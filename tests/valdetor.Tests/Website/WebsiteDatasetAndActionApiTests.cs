@@ -1,0 +1,87 @@
+using System.Net;
+using System.Net.Http.Headers;
+using System.Text.Json;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Studio.Types;
+
+namespace valdetor.Tests.Website;
+
+/// <summary>
+/// The dataset upload API and the action execute API, reached over HTTP as the start joins them (behind the licence check).
+/// </summary>
+// One at a time: these set the static connection string and storage folder.
+[Collection("DatasetPipelineStatics")]
+public class WebsiteDatasetAndActionApiTests
+{
+    private static async Task<JsonElement> Json(HttpResponseMessage response)
+        => JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+
+    private static MultipartFormDataContent CsvForm(string fileName, string text)
+    {
+        var form = new MultipartFormDataContent();
+        foreach (var (name, value) in new[] { ("datasetName", "Orders"), ("caseIdColumn", "Case"), ("activityNameColumn", "Activity"), ("activityTimeColumn", "Time"), ("resourceColumn", ""), ("startTimeColumn", "") })
+        {
+            form.Add(new StringContent(value), name);
+        }
+        var file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes(text));
+        file.Headers.ContentType = new MediaTypeHeaderValue("text/csv");
+        form.Add(file, "file", fileName);
+        return form;
+    }
+
+    [Fact]
+    public async Task TheDatasetApiTakesACsvLogAndListsItAndRefusesAFileOfAnotherType()
+    {
+        var dir = Directory.CreateTempSubdirectory("w128csv").FullName;
+        var storage = CyraNexStaticInfo.LocalStorageDirectory;
+        await using var host = await WebsiteHost.StartAsync();
+        try
+        {
+            CyraNexStaticInfo.LocalStorageDirectory = dir;
+            valdetor.Engine.Storage.ValdetorStorageHelper.Initialize(valdetor.Engine.Storage.StorageLocationType.FileStorage, Path.Combine(dir, "storage"));
+            var project = host.Db.AsSystem().Projects.AddProject(host.TenantId, "Process", "");
+            var client = host.Authorized();
+            var csv = "Case,Activity,Time\nA1,Create,2024-04-03 08:00\nA1,Approve,2024-04-05 09:30\nB2,Create,2024-04-13 10:00\n";
+
+            var refused = await client.PostAsync($"api/{host.TenantId}/{project.ProjectId}/Dataset/csv", CsvForm("orders.txt", csv));
+            var created = await client.PostAsync($"api/{host.TenantId}/{project.ProjectId}/Dataset/csv", CsvForm("orders.csv", csv));
+
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.Equal("Only CSV files are accepted", await refused.Content.ReadAsStringAsync());
+            Assert.True(created.IsSuccessStatusCode, await created.Content.ReadAsStringAsync());
+            var load = await Json(created);
+            Assert.Equal((2, 3), (load.GetProperty("caseCount").GetInt32(), load.GetProperty("eventCount").GetInt32()));
+            var listed = await Json(await client.GetAsync($"api/{host.TenantId}/{project.ProjectId}/Dataset"));
+            var item = Assert.Single(listed.GetProperty("items").EnumerateArray());
+            Assert.Equal(("Orders", load.GetProperty("datasetId").GetGuid()), (item.GetProperty("datasetName").GetString(), item.GetProperty("datasetId").GetGuid()));
+        }
+        finally
+        {
+            CyraNexStaticInfo.LocalStorageDirectory = storage;
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public async Task TheActionExecuteApiQueuesTheActionAndItsExecutionsListTheRun()
+    {
+        await using var host = await WebsiteHost.StartAsync();
+        var database = host.Db.AsSystem();
+        var project = database.Projects.AddProject(host.TenantId, "Process", "");
+        var other = database.Projects.AddProject(host.TenantId, "Other", "");
+        var actionId = database.Actions.Add(new TblAction { ActionId = Guid.NewGuid(), ProjectId = project.ProjectId, ActionName = "Nightly", DateCreated = DateTime.UtcNow });
+        var client = host.Authorized();
+
+        var run = await Json(await client.PostAsync($"api/{host.TenantId}/{project.ProjectId}/Action/{actionId}/execute", null));
+        var runs = await Json(await client.GetAsync($"api/{host.TenantId}/{project.ProjectId}/ActionExecution/action/{actionId}"));
+        var last = await Json(await client.GetAsync($"api/{host.TenantId}/{project.ProjectId}/ActionExecution/lastaction/{actionId}"));
+
+        Assert.Equal(actionId, run.GetProperty("actionId").GetGuid());
+        var listed = Assert.Single(runs.GetProperty("items").EnumerateArray());
+        Assert.Equal(run.GetProperty("actionExecutionId").GetGuid(), listed.GetProperty("actionExecutionId").GetGuid());
+        Assert.Equal(run.GetProperty("actionExecutionId").GetGuid(), last.GetProperty("actionExecutionId").GetGuid());
+        // An action of another project is not run through this project's route.
+        Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"api/{host.TenantId}/{other.ProjectId}/Action/{actionId}/execute", null)).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"api/{host.TenantId}/{project.ProjectId}/ActionExecution/lastaction/{Guid.NewGuid()}")).StatusCode);
+    }
+}
