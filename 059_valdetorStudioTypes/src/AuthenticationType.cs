@@ -8,6 +8,9 @@ namespace valdetor.Studio.Types
         Desktop = 0,
         Identity = 1,
         EntraID = 2,
-        PerTenantAuthentication = 3
+        EntraID = 2,
+        None,
+        OpenIdConnect,
+        PerTenantAuthentication,
     }
 }
