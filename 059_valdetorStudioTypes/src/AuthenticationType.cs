@@ -8,7 +8,6 @@ namespace valdetor.Studio.Types
         Desktop = 0,
         Identity = 1,
         EntraID = 2,
-        EntraID = 2,
         None,
         OpenIdConnect,
         PerTenantAuthentication,
