@@ -1361,6 +1361,12 @@ namespace valdetor.Studio.Website
 		services.AddScoped<DesktopUserService>();
 		services.AddScoped<InvestigationService>();
 		services.AddScoped<DatasetUploadService>();
+		// The upload folder the vault names (Desktop: FileUpload:UploadedFileDumpDir under the common application data)
+		var uploadedFileDumpDir = configuration["FileUpload:UploadedFileDumpDir"];
+		if (!string.IsNullOrEmpty(uploadedFileDumpDir))
+		{
+			DatasetUploadService.Initialize(uploadedFileDumpDir);
+		}
 		// SubProcessDetection Services
 		services.AddScoped<EngineDiagnosticsClient>();
 		services.AddScoped<IDatasetParquetPathResolver, DatasetParquetPathResolver>();

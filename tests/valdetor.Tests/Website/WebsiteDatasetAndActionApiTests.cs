@@ -19,7 +19,7 @@ public class WebsiteDatasetAndActionApiTests
     private static MultipartFormDataContent CsvForm(string fileName, string text)
     {
         var form = new MultipartFormDataContent();
-        foreach (var (name, value) in new[] { ("datasetName", "Orders"), ("caseIdColumn", "Case"), ("activityNameColumn", "Activity"), ("activityTimeColumn", "Time"), ("resourceColumn", ""), ("startTimeColumn", "") })
+        foreach (var (name, value) in new[] { ("datasetName", "Orders"), ("caseIdColumn", "Case"), ("activityNameColumn", "Activity"), ("activityTimeColumn", "Time"), ("resourceColumn", "Resource"), ("startTimeColumn", "Start") })
         {
             form.Add(new StringContent(value), name);
         }
@@ -39,9 +39,11 @@ public class WebsiteDatasetAndActionApiTests
         {
             CyraNexStaticInfo.LocalStorageDirectory = dir;
             valdetor.Engine.Storage.ValdetorStorageHelper.Initialize(valdetor.Engine.Storage.StorageLocationType.FileStorage, Path.Combine(dir, "storage"));
+            // As the start does with the vault's FileUpload:UploadedFileDumpDir.
+            valdetor.Studio.Shared.Services.DatasetUploadService.Initialize(Path.Combine(dir, "upload"));
             var project = host.Db.AsSystem().Projects.AddProject(host.TenantId, "Process", "");
             var client = host.Authorized();
-            var csv = "Case,Activity,Time\nA1,Create,2024-04-03 08:00\nA1,Approve,2024-04-05 09:30\nB2,Create,2024-04-13 10:00\n";
+            var csv = "Case,Activity,Start,Time,Resource\nA1,Create,2024-04-03 07:00,2024-04-03 08:00,Ann\nA1,Approve,2024-04-05 09:00,2024-04-05 09:30,Bob\nB2,Create,2024-04-13 09:00,2024-04-13 10:00,Ann\n";
 
             var refused = await client.PostAsync($"api/{host.TenantId}/{project.ProjectId}/Dataset/csv", CsvForm("orders.txt", csv));
             var created = await client.PostAsync($"api/{host.TenantId}/{project.ProjectId}/Dataset/csv", CsvForm("orders.csv", csv));
@@ -52,8 +54,10 @@ public class WebsiteDatasetAndActionApiTests
             var load = await Json(created);
             Assert.Equal((2, 3), (load.GetProperty("caseCount").GetInt32(), load.GetProperty("eventCount").GetInt32()));
             var listed = await Json(await client.GetAsync($"api/{host.TenantId}/{project.ProjectId}/Dataset"));
-            var item = Assert.Single(listed.GetProperty("items").EnumerateArray());
-            Assert.Equal(("Orders", load.GetProperty("datasetId").GetGuid()), (item.GetProperty("datasetName").GetString(), item.GetProperty("datasetId").GetGuid()));
+            var items = listed.GetProperty("items").EnumerateArray().ToList();
+            // The upload's dataset and the one its enrichment pipeline made from it.
+            Assert.Equal(new[] { "Orders", "Orders - Enriched" }, items.Select(i => i.GetProperty("datasetName").GetString()).OrderBy(n => n));
+            Assert.Equal("Orders", items.Single(i => i.GetProperty("datasetId").GetGuid() == load.GetProperty("datasetId").GetGuid()).GetProperty("datasetName").GetString());
         }
         finally
         {
