@@ -1347,6 +1347,8 @@ namespace valdetor.Studio.Website
 		Log.Information("Configure: ActionDomainService");
 
 		// The action editor's step and trigger views, over every mapper list registered
+		services.AddSingleton<valdetor.ActionViews.Steps.IValdetorActionStepViewMapperList, valdetor.ActionViews.Steps.ValdetorActionStepViewMapperList>();
+		services.AddSingleton<valdetor.ActionViews.Triggers.IValdetorActionTriggerViewMapperList, valdetor.ActionViews.Triggers.ValdetorActionTriggerViewMapperList>();
 		services.AddSingleton<valdetor.ActionViews.Steps.ValdetorActionStepViewFactory>();
 		services.AddSingleton<valdetor.ActionViews.Triggers.ValdetorActionTriggerViewFactory>();
 
