@@ -1396,6 +1396,15 @@ namespace valdetor.Studio.Website
 		services.AddScoped<EnrichmentModelService>();
 		services.AddScoped<EnrichmentOperatorService>();
 
+		// The notebook's block views (filters, calculators, dataset operators, alerts, miscellaneous), which the
+		// block API, the schema service and the render pages look operators up in
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.FilterViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.CalculatorViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.DatasetOperatorViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.AlertViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.MiscellaneousViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.ValdetorViewFactory>();
+
 		// Operator Schema Service
 		services.AddScoped<valdetor.Studio.Shared.Services.OperatorSchemaService>();
 

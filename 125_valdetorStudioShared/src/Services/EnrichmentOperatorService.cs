@@ -333,33 +333,42 @@ public class EnrichmentOperatorService
 
         foreach (var prop in properties)
         {
-            var schema = new PropertySchemaItem
-            {
-                Type = MapClrTypeToJsonType(prop.PropertyType),
-                Nullable = IsNullableType(prop.PropertyType)
-            };
-
-            // Extract description from [Description] attribute
-            var descAttr = prop.GetCustomAttribute<DescriptionAttribute>();
-            if (descAttr != null)
-            {
-                schema.Description = descAttr.Description;
-            }
-
-            // Extract enum values if it's an enum
-            var underlyingType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
-            if (underlyingType.IsEnum)
-            {
-                schema.EnumValues = Enum.GetNames(underlyingType).ToList();
-            }
-
             // The key is the CLR property name as declared, and a property hidden with new in a
             // derived class can appear once per declaration through GetProperties, in which case
             // the last one wins.
-            result.Properties[prop.Name] = schema;
+            result.Properties[prop.Name] = BuildPropertySchema(prop);
         }
 
         return result;
+    }
+
+    /// <summary>
+    /// The schema of one operator parameter: its JSON type, nullability, [Description] and enum names.
+    /// Also used by OperatorSchemaService for the block operators.
+    /// </summary>
+    internal static PropertySchemaItem BuildPropertySchema(PropertyInfo prop)
+    {
+        var schema = new PropertySchemaItem
+        {
+            Type = MapClrTypeToJsonType(prop.PropertyType),
+            Nullable = IsNullableType(prop.PropertyType)
+        };
+
+        // Extract description from [Description] attribute
+        var descAttr = prop.GetCustomAttribute<DescriptionAttribute>();
+        if (descAttr != null)
+        {
+            schema.Description = descAttr.Description;
+        }
+
+        // Extract enum values if it's an enum
+        var underlyingType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+        if (underlyingType.IsEnum)
+        {
+            schema.EnumValues = Enum.GetNames(underlyingType).ToList();
+        }
+
+        return schema;
     }
 
     /// <summary>
