@@ -41,13 +41,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // Changing one without the other pairs a configuration with the wrong block type.
             var result = await ReplaceFilterConfiguration(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "event-attribute",
-                blockCatalogId: "FilterEventAttribute",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: $"Event '{dto.EventColumnName}' = {dto.EventValue}",
-                blockDescriptionOverride: dto.BlockDescription);
+                "event-attribute",
+                "FilterEventAttribute",
+                config,
+                dto,
+                dto.BlockTitle,
+                $"Event '{dto.EventColumnName}' = {dto.EventValue}",
+                dto.BlockDescription);
             // The helper's ActionResult is returned as is, so the status code and body shape come
             // from it and not from this action.
             return result;
@@ -77,14 +77,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // passes it. Where the block is placed is decided once, at creation.
             var result = await CreateTypedFilter(
                 tenantId, projectId, notebookId,
-                routeSegment: "discount-date",
-                blockCatalogId: "FilterDiscountDate",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: $"Discount date ({dto.SearchType})",
-                blockDescriptionOverride: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "discount-date",
+                "FilterDiscountDate",
+                config,
+                dto,
+                dto.BlockTitle,
+                $"Discount date ({dto.SearchType})",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
             // The helper's ActionResult is returned unchanged.
             return result;
         }
@@ -115,13 +115,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // block; only its content is supplied.
             var result = await ReplaceFilterConfiguration(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "discount-date",
-                blockCatalogId: "FilterDiscountDate",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: $"Discount date ({dto.SearchType})",
-                blockDescriptionOverride: dto.BlockDescription);
+                "discount-date",
+                "FilterDiscountDate",
+                config,
+                dto,
+                dto.BlockTitle,
+                $"Discount date ({dto.SearchType})",
+                dto.BlockDescription);
             // The helper's ActionResult is returned unchanged.
             return result;
         }
@@ -150,14 +150,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // with this action's route and with UpdateDueDate.
             var result = await CreateTypedFilter(
                 tenantId, projectId, notebookId,
-                routeSegment: "due-date",
-                blockCatalogId: "FilterDueDate",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: $"Due date ({dto.SearchType})",
-                blockDescriptionOverride: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "due-date",
+                "FilterDueDate",
+                config,
+                dto,
+                dto.BlockTitle,
+                $"Due date ({dto.SearchType})",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
             // The helper's ActionResult is returned unchanged.
             return result;
         }
@@ -188,13 +188,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // so it has no effect on a replace.
             var result = await ReplaceFilterConfiguration(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "due-date",
-                blockCatalogId: "FilterDueDate",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: $"Due date ({dto.SearchType})",
-                blockDescriptionOverride: dto.BlockDescription);
+                "due-date",
+                "FilterDueDate",
+                config,
+                dto,
+                dto.BlockTitle,
+                $"Due date ({dto.SearchType})",
+                dto.BlockDescription);
             // The helper's ActionResult is returned unchanged.
             return result;
         }
@@ -224,14 +224,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // alongside it, so the helper has both texts to choose from.
             var result = await CreateTypedFilter(
                 tenantId, projectId, notebookId,
-                routeSegment: "past-months",
-                blockCatalogId: "FilterPastMonths",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: $"Past {dto.NumberOfMonths} months",
-                blockDescriptionOverride: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "past-months",
+                "FilterPastMonths",
+                config,
+                dto,
+                dto.BlockTitle,
+                $"Past {dto.NumberOfMonths} months",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
             // The helper's ActionResult is returned unchanged.
             return result;
         }
@@ -261,13 +261,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // CreatePastMonths, with the route block id in place of insertAfterBlockId.
             var result = await ReplaceFilterConfiguration(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "past-months",
-                blockCatalogId: "FilterPastMonths",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: $"Past {dto.NumberOfMonths} months",
-                blockDescriptionOverride: dto.BlockDescription);
+                "past-months",
+                "FilterPastMonths",
+                config,
+                dto,
+                dto.BlockTitle,
+                $"Past {dto.NumberOfMonths} months",
+                dto.BlockDescription);
             // The helper's ActionResult is returned unchanged.
             return result;
         }
@@ -296,14 +296,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // the same default unless BlockDescription is supplied.
             var result = await CreateTypedFilter(
                 tenantId, projectId, notebookId,
-                routeSegment: "and",
-                blockCatalogId: "FilterAnd",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: "AND composite",
-                blockDescriptionOverride: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "and",
+                "FilterAnd",
+                config,
+                dto,
+                dto.BlockTitle,
+                "AND composite",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
             // The helper's ActionResult is returned unchanged.
             return result;
         }
@@ -334,13 +334,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // and with the route template.
             var result = await ReplaceFilterConfiguration(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "and",
-                blockCatalogId: "FilterAnd",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: "AND composite",
-                blockDescriptionOverride: dto.BlockDescription);
+                "and",
+                "FilterAnd",
+                config,
+                dto,
+                dto.BlockTitle,
+                "AND composite",
+                dto.BlockDescription);
             // The helper's ActionResult is returned unchanged.
             return result;
         }
@@ -369,14 +369,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // applies.
             var result = await CreateTypedFilter(
                 tenantId, projectId, notebookId,
-                routeSegment: "or",
-                blockCatalogId: "FilterOr",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: "OR composite",
-                blockDescriptionOverride: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "or",
+                "FilterOr",
+                config,
+                dto,
+                dto.BlockTitle,
+                "OR composite",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
             // The helper's ActionResult is returned unchanged.
             return result;
         }
@@ -406,13 +406,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             // an OR configuration under a different block type.
             var result = await ReplaceFilterConfiguration(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "or",
-                blockCatalogId: "FilterOr",
-                configuration: config,
-                dto: dto,
-                suggestedTitle: dto.BlockTitle,
-                suggestedDescription: "OR composite",
-                blockDescriptionOverride: dto.BlockDescription);
+                "or",
+                "FilterOr",
+                config,
+                dto,
+                dto.BlockTitle,
+                "OR composite",
+                dto.BlockDescription);
             // The helper's ActionResult is returned unchanged.
             return result;
         }

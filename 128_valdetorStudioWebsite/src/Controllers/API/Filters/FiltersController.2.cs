@@ -35,13 +35,13 @@ public partial class FiltersController : PublicApiControllerBase
         // inside the quotes as empty.
         return await ReplaceFilterConfiguration<FilterTimeBetweenActivitiesDto>(
             tenantId, projectId, notebookId, blockId,
-            urlSegment: "time-between-activities",
-            blockDefinitionName: "FilterTimeBetweenActivities",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"Time between '{dto.ActivityName1}' and '{dto.ActivityName2}' {dto.CompareMethod} {dto.DurationValue}{dto.DurationUnit}",
-            blockDescription: dto.BlockDescription);
+            "time-between-activities",
+            "FilterTimeBetweenActivities",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Time between '{dto.ActivityName1}' and '{dto.ActivityName2}' {dto.CompareMethod} {dto.DurationValue}{dto.DurationUnit}",
+            dto.BlockDescription);
     }
 
     #endregion
@@ -72,14 +72,14 @@ public partial class FiltersController : PublicApiControllerBase
         // request DTO as received, not re-read after saving.
         return await CreateTypedFilter<FilterAttributeDto>(
             tenantId, projectId, notebookId,
-            urlSegment: "attribute",
-            blockDefinitionName: "FilterAttribute",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"'{dto.ColumnName}' {dto.CompareMethod}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "attribute",
+            "FilterAttribute",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"'{dto.ColumnName}' {dto.CompareMethod}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     /// <summary>
@@ -107,13 +107,13 @@ public partial class FiltersController : PublicApiControllerBase
         // text as empty.
         return await ReplaceFilterConfiguration<FilterAttributeDto>(
             tenantId, projectId, notebookId, blockId,
-            urlSegment: "attribute",
-            blockDefinitionName: "FilterAttribute",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"'{dto.ColumnName}' {dto.CompareMethod}",
-            blockDescription: dto.BlockDescription);
+            "attribute",
+            "FilterAttribute",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"'{dto.ColumnName}' {dto.CompareMethod}",
+            dto.BlockDescription);
     }
 
     #endregion
@@ -142,14 +142,14 @@ public partial class FiltersController : PublicApiControllerBase
         // UpdateAttributeEvents.
         return await CreateTypedFilter<FilterAttributeEventsDto>(
             tenantId, projectId, notebookId,
-            urlSegment: "attribute-events",
-            blockDefinitionName: "FilterAttributeEvents",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"Event '{dto.ColumnName}' {dto.CompareMethod}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "attribute-events",
+            "FilterAttributeEvents",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Event '{dto.ColumnName}' {dto.CompareMethod}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     /// <summary>
@@ -175,13 +175,13 @@ public partial class FiltersController : PublicApiControllerBase
         // CreateAttributeEvents. Otherwise a replaced block would change kind or wording.
         return await ReplaceFilterConfiguration<FilterAttributeEventsDto>(
             tenantId, projectId, notebookId, blockId,
-            urlSegment: "attribute-events",
-            blockDefinitionName: "FilterAttributeEvents",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"Event '{dto.ColumnName}' {dto.CompareMethod}",
-            blockDescription: dto.BlockDescription);
+            "attribute-events",
+            "FilterAttributeEvents",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Event '{dto.ColumnName}' {dto.CompareMethod}",
+            dto.BlockDescription);
     }
 
     #endregion
@@ -224,14 +224,14 @@ public partial class FiltersController : PublicApiControllerBase
         // bare dash, and with only an end date a double space stays before the dash.
         return await CreateTypedFilter<FilterDateDto>(
             tenantId, projectId, notebookId,
-            urlSegment: "date",
-            blockDefinitionName: "FilterDate",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"Date filter ({dto.FilterType}) {dto.StartDateSelection?.Time:d} - {dto.EndDateSelection?.Time:d}".TrimEnd(),
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "date",
+            "FilterDate",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Date filter ({dto.FilterType}) {dto.StartDateSelection?.Time:d} - {dto.EndDateSelection?.Time:d}".TrimEnd(),
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     /// <summary>
@@ -270,13 +270,13 @@ public partial class FiltersController : PublicApiControllerBase
         // replaced, and no insert position is passed.
         return await ReplaceFilterConfiguration<FilterDateDto>(
             tenantId, projectId, notebookId, blockId,
-            urlSegment: "date",
-            blockDefinitionName: "FilterDate",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"Date filter ({dto.FilterType}) {dto.StartDateSelection?.Time:d} - {dto.EndDateSelection?.Time:d}".TrimEnd(),
-            blockDescription: dto.BlockDescription);
+            "date",
+            "FilterDate",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Date filter ({dto.FilterType}) {dto.StartDateSelection?.Time:d} - {dto.EndDateSelection?.Time:d}".TrimEnd(),
+            dto.BlockDescription);
     }
 
     #endregion
@@ -304,14 +304,14 @@ public partial class FiltersController : PublicApiControllerBase
         // UpdateActivityNotPresent. Change them together.
         return await CreateTypedFilter<FilterActivityNotPresentDto>(
             tenantId, projectId, notebookId,
-            urlSegment: "activity-not-present",
-            blockDefinitionName: "FilterActivityNotPresent",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"Activity '{dto.ActivityValue}' not present",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "activity-not-present",
+            "FilterActivityNotPresent",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Activity '{dto.ActivityValue}' not present",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     /// <summary>
@@ -337,13 +337,13 @@ public partial class FiltersController : PublicApiControllerBase
         // description is rebuilt from the new ActivityValue.
         return await ReplaceFilterConfiguration<FilterActivityNotPresentDto>(
             tenantId, projectId, notebookId, blockId,
-            urlSegment: "activity-not-present",
-            blockDefinitionName: "FilterActivityNotPresent",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"Activity '{dto.ActivityValue}' not present",
-            blockDescription: dto.BlockDescription);
+            "activity-not-present",
+            "FilterActivityNotPresent",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Activity '{dto.ActivityValue}' not present",
+            dto.BlockDescription);
     }
 
     #endregion
@@ -371,14 +371,14 @@ public partial class FiltersController : PublicApiControllerBase
         // create actions. The response echoes the request DTO.
         return await CreateTypedFilter<FilterActivityOnceDto>(
             tenantId, projectId, notebookId,
-            urlSegment: "activity-once",
-            blockDefinitionName: "FilterActivityOnce",
-            configuration: FilterMappers.ToConfiguration(dto),
-            responseDto: dto,
-            title: dto.BlockTitle,
-            description: $"Activity '{dto.ActivityValue}' occurs once",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "activity-once",
+            "FilterActivityOnce",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Activity '{dto.ActivityValue}' occurs once",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     #endregion

@@ -37,13 +37,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				projectId,
 				notebookId,
 				blockId,
-				routeKey: "activity-once",
-				expectedBlockKey: "FilterActivityOnce",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: $"Activity '{dto.ActivityValue}' occurs once",
-				description: dto.BlockDescription);
+				"activity-once",
+				"FilterActivityOnce",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				$"Activity '{dto.ActivityValue}' occurs once",
+				dto.BlockDescription);
 		}
 
 		/// <summary>
@@ -68,14 +68,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				tenantId,
 				projectId,
 				notebookId,
-				routeKey: "first-cases",
-				expectedBlockKey: "FilterFirstCases",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: $"First {dto.NumberOfCases} cases",
-				description: dto.BlockDescription,
-				insertAfterBlockId: dto.InsertAfterBlockId);
+				"first-cases",
+				"FilterFirstCases",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				$"First {dto.NumberOfCases} cases",
+				dto.BlockDescription,
+				dto.InsertAfterBlockId);
 		}
 
 		/// <summary>
@@ -104,13 +104,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				projectId,
 				notebookId,
 				blockId,
-				routeKey: "first-cases",
-				expectedBlockKey: "FilterFirstCases",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: $"First {dto.NumberOfCases} cases",
-				description: dto.BlockDescription);
+				"first-cases",
+				"FilterFirstCases",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				$"First {dto.NumberOfCases} cases",
+				dto.BlockDescription);
 		}
 
 		/// <summary>
@@ -135,14 +135,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				tenantId,
 				projectId,
 				notebookId,
-				routeKey: "max-end-time",
-				expectedBlockKey: "FilterMaxEndTime",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: $"Events before {dto.EndTime:u}",
-				description: dto.BlockDescription,
-				insertAfterBlockId: dto.InsertAfterBlockId);
+				"max-end-time",
+				"FilterMaxEndTime",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				$"Events before {dto.EndTime:u}",
+				dto.BlockDescription,
+				dto.InsertAfterBlockId);
 		}
 
 		/// <summary>
@@ -171,13 +171,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				projectId,
 				notebookId,
 				blockId,
-				routeKey: "max-end-time",
-				expectedBlockKey: "FilterMaxEndTime",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: $"Events before {dto.EndTime:u}",
-				description: dto.BlockDescription);
+				"max-end-time",
+				"FilterMaxEndTime",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				$"Events before {dto.EndTime:u}",
+				dto.BlockDescription);
 		}
 
 		/// <summary>
@@ -202,14 +202,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				tenantId,
 				projectId,
 				notebookId,
-				routeKey: "min-start-time",
-				expectedBlockKey: "FilterMinStartTime",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: $"Events after {dto.StartTime:u}",
-				description: dto.BlockDescription,
-				insertAfterBlockId: dto.InsertAfterBlockId);
+				"min-start-time",
+				"FilterMinStartTime",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				$"Events after {dto.StartTime:u}",
+				dto.BlockDescription,
+				dto.InsertAfterBlockId);
 		}
 
 		/// <summary>
@@ -237,13 +237,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				projectId,
 				notebookId,
 				blockId,
-				routeKey: "min-start-time",
-				expectedBlockKey: "FilterMinStartTime",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: $"Events after {dto.StartTime:u}",
-				description: dto.BlockDescription);
+				"min-start-time",
+				"FilterMinStartTime",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				$"Events after {dto.StartTime:u}",
+				dto.BlockDescription);
 		}
 
 		/// <summary>
@@ -271,14 +271,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				tenantId,
 				projectId,
 				notebookId,
-				routeKey: "remove-zero-duration",
-				expectedBlockKey: "FilterRemoveZeroDurationCases",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: "Remove zero-duration cases",
-				description: dto.BlockDescription,
-				insertAfterBlockId: dto.InsertAfterBlockId);
+				"remove-zero-duration",
+				"FilterRemoveZeroDurationCases",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				"Remove zero-duration cases",
+				dto.BlockDescription,
+				dto.InsertAfterBlockId);
 		}
 
 		/// <summary>
@@ -309,13 +309,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				projectId,
 				notebookId,
 				blockId,
-				routeKey: "remove-zero-duration",
-				expectedBlockKey: "FilterRemoveZeroDurationCases",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: "Remove zero-duration cases",
-				description: dto.BlockDescription);
+				"remove-zero-duration",
+				"FilterRemoveZeroDurationCases",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				"Remove zero-duration cases",
+				dto.BlockDescription);
 		}
 
 		/// <summary>
@@ -343,14 +343,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				tenantId,
 				projectId,
 				notebookId,
-				routeKey: "remove-single-event-cases",
-				expectedBlockKey: "FilterRemoveSingleEventCases",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: "Remove single-event cases",
-				description: dto.BlockDescription,
-				insertAfterBlockId: dto.InsertAfterBlockId);
+				"remove-single-event-cases",
+				"FilterRemoveSingleEventCases",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				"Remove single-event cases",
+				dto.BlockDescription,
+				dto.InsertAfterBlockId);
 		}
 
 		/// <summary>
@@ -380,13 +380,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
 				projectId,
 				notebookId,
 				blockId,
-				routeKey: "remove-single-event-cases",
-				expectedBlockKey: "FilterRemoveSingleEventCases",
-				configuration: FilterMappers.ToConfiguration(dto),
-				dto: dto,
-				blockTitle: dto.BlockTitle,
-				defaultTitle: "Remove single-event cases",
-				description: dto.BlockDescription);
+				"remove-single-event-cases",
+				"FilterRemoveSingleEventCases",
+				FilterMappers.ToConfiguration(dto),
+				dto,
+				dto.BlockTitle,
+				"Remove single-event cases",
+				dto.BlockDescription);
 		}
 	}
 }

@@ -31,13 +31,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             dto ??= new FilterSameTimeActivitiesDto();
             return await ReplaceFilterConfiguration<FilterSameTimeActivitiesDto>(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "same-time-activities",
-                configurationType: "FilterSameTimeActivities",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: "Activities at same time",
-                blockDescription: dto.BlockDescription);
+                "same-time-activities",
+                "FilterSameTimeActivities",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                "Activities at same time",
+                dto.BlockDescription);
         }
 
         /// <summary>
@@ -58,14 +58,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
         {
             return await CreateTypedFilter<FilterEventAttributeSameAsCaseAttributeDto>(
                 tenantId, projectId, notebookId,
-                routeSegment: "event-attr-same-as-case-attr",
-                configurationType: "FilterEventAttributeSameAsCaseAttribute",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: $"Event '{dto.EventColumnName}' matches case '{dto.CaseColumnName}'",
-                blockDescription: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "event-attr-same-as-case-attr",
+                "FilterEventAttributeSameAsCaseAttribute",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                $"Event '{dto.EventColumnName}' matches case '{dto.CaseColumnName}'",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
         }
 
         /// <summary>
@@ -88,13 +88,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
         {
             return await ReplaceFilterConfiguration<FilterEventAttributeSameAsCaseAttributeDto>(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "event-attr-same-as-case-attr",
-                configurationType: "FilterEventAttributeSameAsCaseAttribute",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: $"Event '{dto.EventColumnName}' matches case '{dto.CaseColumnName}'",
-                blockDescription: dto.BlockDescription);
+                "event-attr-same-as-case-attr",
+                "FilterEventAttributeSameAsCaseAttribute",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                $"Event '{dto.EventColumnName}' matches case '{dto.CaseColumnName}'",
+                dto.BlockDescription);
         }
 
         /// <summary>
@@ -115,14 +115,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
         {
             return await CreateTypedFilter<FilterValueFrequencyDto>(
                 tenantId, projectId, notebookId,
-                routeSegment: "value-frequency",
-                configurationType: "FilterValueFrequency",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: $"Value frequency on '{dto.ColumnName}' {dto.CompareMethod} {dto.CompareThreshold}{(dto.ThresholdType == global::valdetor.Engine.FilterAndCalculator.Filter.Frequency.ThresholdTypeEnum.Percent ? "%" : "")}",
-                blockDescription: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "value-frequency",
+                "FilterValueFrequency",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                $"Value frequency on '{dto.ColumnName}' {dto.CompareMethod} {dto.CompareThreshold}{(dto.ThresholdType == global::valdetor.Engine.FilterAndCalculator.Filter.Frequency.ThresholdTypeEnum.Percent ? "%" : "")}",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
         }
 
         /// <summary>
@@ -145,13 +145,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
         {
             return await ReplaceFilterConfiguration<FilterValueFrequencyDto>(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "value-frequency",
-                configurationType: "FilterValueFrequency",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: "Value frequency on '" + dto.ColumnName + "'",
-                blockDescription: dto.BlockDescription);
+                "value-frequency",
+                "FilterValueFrequency",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                "Value frequency on '" + dto.ColumnName + "'",
+                dto.BlockDescription);
         }
 
         /// <summary>
@@ -172,14 +172,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             dto ??= new FilterRemoveDateOutliersDto();
             return await CreateTypedFilter<FilterRemoveDateOutliersDto>(
                 tenantId, projectId, notebookId,
-                routeSegment: "remove-date-outliers",
-                configurationType: "FilterRemoveDateOutliers",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: $"Remove date outliers ({dto.Method})",
-                blockDescription: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "remove-date-outliers",
+                "FilterRemoveDateOutliers",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                $"Remove date outliers ({dto.Method})",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
         }
 
         /// <summary>
@@ -202,13 +202,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             dto ??= new FilterRemoveDateOutliersDto();
             return await ReplaceFilterConfiguration<FilterRemoveDateOutliersDto>(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "remove-date-outliers",
-                configurationType: "FilterRemoveDateOutliers",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: $"Remove date outliers ({dto.Method})",
-                blockDescription: dto.BlockDescription);
+                "remove-date-outliers",
+                "FilterRemoveDateOutliers",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                $"Remove date outliers ({dto.Method})",
+                dto.BlockDescription);
         }
 
         /// <summary>
@@ -229,14 +229,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
         {
             return await CreateTypedFilter<FilterSuperTextDto>(
                 tenantId, projectId, notebookId,
-                routeSegment: "text-search",
-                configurationType: "FilterSuperText",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: "Full-text search '" + dto.SearchText + "'",
-                blockDescription: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "text-search",
+                "FilterSuperText",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                "Full-text search '" + dto.SearchText + "'",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
         }
 
         /// <summary>
@@ -259,13 +259,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
         {
             return await ReplaceFilterConfiguration<FilterSuperTextDto>(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "text-search",
-                configurationType: "FilterSuperText",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: "Full-text search '" + dto.SearchText + "'",
-                blockDescription: dto.BlockDescription);
+                "text-search",
+                "FilterSuperText",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                "Full-text search '" + dto.SearchText + "'",
+                dto.BlockDescription);
         }
 
         /// <summary>
@@ -286,14 +286,14 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             dto ??= new FilterDebugDto();
             return await CreateTypedFilter<FilterDebugDto>(
                 tenantId, projectId, notebookId,
-                routeSegment: "debug",
-                configurationType: "FilterDebug",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: "Debug filter",
-                blockDescription: dto.BlockDescription,
-                insertAfterBlockId: dto.InsertAfterBlockId);
+                "debug",
+                "FilterDebug",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                "Debug filter",
+                dto.BlockDescription,
+                dto.InsertAfterBlockId);
         }
 
         /// <summary>
@@ -316,13 +316,13 @@ namespace valdetor.Studio.Website.Controllers.API.Filters
             dto ??= new FilterDebugDto();
             return await ReplaceFilterConfiguration<FilterDebugDto>(
                 tenantId, projectId, notebookId, blockId,
-                routeSegment: "debug",
-                configurationType: "FilterDebug",
-                configurationJson: FilterMappers.ToConfiguration(dto),
-                response: dto,
-                blockTitle: dto.BlockTitle,
-                blockBaseTitle: "Debug filter",
-                blockDescription: dto.BlockDescription);
+                "debug",
+                "FilterDebug",
+                FilterMappers.ToConfiguration(dto),
+                dto,
+                dto.BlockTitle,
+                "Debug filter",
+                dto.BlockDescription);
         }
 
     }

@@ -42,13 +42,13 @@ public partial class FiltersController : PublicApiControllerBase
         // starts-with blocks.
         var result = await ReplaceFilterConfiguration(
             tenantId, projectId, notebookId, blockId,
-            expectedRouteSuffix: "starts-with",
-            expectedFilterName: "FilterStartsWith",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: "Starts with '" + dto.ColumnName + "'",
-            blockTypeDescription: dto.BlockDescription);
+            "starts-with",
+            "FilterStartsWith",
+            config,
+            dto,
+            dto.BlockTitle,
+            "Starts with '" + dto.ColumnName + "'",
+            dto.BlockDescription);
         // The result is returned exactly as the helper built it, including any non-success
         // outcome.
         return result;
@@ -87,14 +87,14 @@ public partial class FiltersController : PublicApiControllerBase
         // so moving a block is not part of replacing its configuration.
         var result = await CreateTypedFilter(
             tenantId, projectId, notebookId,
-            routeSuffix: "selected-variants",
-            filterName: "FilterSelectedVariants",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"{dto.VariantNames.Length} selected variants",
-            blockTypeDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "selected-variants",
+            "FilterSelectedVariants",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"{dto.VariantNames.Length} selected variants",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
         // The response type declares 201 Created for success, while the update actions declare 200
         // OK.
         return result;
@@ -126,13 +126,13 @@ public partial class FiltersController : PublicApiControllerBase
         // the summary is built, where an empty array yields "0 selected variants".
         var result = await ReplaceFilterConfiguration(
             tenantId, projectId, notebookId, blockId,
-            expectedRouteSuffix: "selected-variants",
-            expectedFilterName: "FilterSelectedVariants",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"{dto.VariantNames.Length} selected variants",
-            blockTypeDescription: dto.BlockDescription);
+            "selected-variants",
+            "FilterSelectedVariants",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"{dto.VariantNames.Length} selected variants",
+            dto.BlockDescription);
         // The update result echoes the submitted body back to the caller, not a re-read of the
         // stored block.
         return result;
@@ -171,14 +171,14 @@ public partial class FiltersController : PublicApiControllerBase
         // 3..50", matching the inclusive range described above.
         var result = await CreateTypedFilter(
             tenantId, projectId, notebookId,
-            routeSuffix: "event-count-per-case",
-            filterName: "FilterEventCountPerCase",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"Event count {dto.MinCount}..{dto.MaxCount}",
-            blockTypeDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "event-count-per-case",
+            "FilterEventCountPerCase",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"Event count {dto.MinCount}..{dto.MaxCount}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
         // No 422 response is declared for this filter type, unlike starts-with, selected-variants
         // and before/after-activity.
         return result;
@@ -209,13 +209,13 @@ public partial class FiltersController : PublicApiControllerBase
         // or last edited.
         var result = await ReplaceFilterConfiguration(
             tenantId, projectId, notebookId, blockId,
-            expectedRouteSuffix: "event-count-per-case",
-            expectedFilterName: "FilterEventCountPerCase",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"Event count {dto.MinCount}..{dto.MaxCount}",
-            blockTypeDescription: dto.BlockDescription);
+            "event-count-per-case",
+            "FilterEventCountPerCase",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"Event count {dto.MinCount}..{dto.MaxCount}",
+            dto.BlockDescription);
         // The helper's result is passed through unchanged.
         return result;
     }
@@ -251,14 +251,14 @@ public partial class FiltersController : PublicApiControllerBase
         // of every block created afterwards.
         var result = await CreateTypedFilter(
             tenantId, projectId, notebookId,
-            routeSuffix: "events-before-or-after-activity",
-            filterName: "FilterEventsBeforeOrAfterActivity",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"Events {dto.BeforeOrAfterSelection} '{dto.ActivityName}'",
-            blockTypeDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "events-before-or-after-activity",
+            "FilterEventsBeforeOrAfterActivity",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"Events {dto.BeforeOrAfterSelection} '{dto.ActivityName}'",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
         // The created block is returned along with the echoed request body.
         return result;
     }
@@ -288,13 +288,13 @@ public partial class FiltersController : PublicApiControllerBase
         // same way.
         var result = await ReplaceFilterConfiguration(
             tenantId, projectId, notebookId, blockId,
-            expectedRouteSuffix: "events-before-or-after-activity",
-            expectedFilterName: "FilterEventsBeforeOrAfterActivity",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"Events {dto.BeforeOrAfterSelection} '{dto.ActivityName}'",
-            blockTypeDescription: dto.BlockDescription);
+            "events-before-or-after-activity",
+            "FilterEventsBeforeOrAfterActivity",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"Events {dto.BeforeOrAfterSelection} '{dto.ActivityName}'",
+            dto.BlockDescription);
         // The helper's result is passed through unchanged.
         return result;
     }
@@ -327,14 +327,14 @@ public partial class FiltersController : PublicApiControllerBase
         // is printed through its default string form.
         var result = await CreateTypedFilter(
             tenantId, projectId, notebookId,
-            routeSuffix: "case-duration",
-            filterName: "FilterCaseDuration",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"Case duration {dto.MinDuration}..{dto.MaxDuration} {dto.DurationUnit}",
-            blockTypeDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "case-duration",
+            "FilterCaseDuration",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"Case duration {dto.MinDuration}..{dto.MaxDuration} {dto.DurationUnit}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
         // No 422 response is declared for case-duration filters.
         return result;
     }
@@ -363,13 +363,13 @@ public partial class FiltersController : PublicApiControllerBase
         // both places together.
         var result = await ReplaceFilterConfiguration(
             tenantId, projectId, notebookId, blockId,
-            expectedRouteSuffix: "case-duration",
-            expectedFilterName: "FilterCaseDuration",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"Case duration {dto.MinDuration}..{dto.MaxDuration} {dto.DurationUnit}",
-            blockTypeDescription: dto.BlockDescription);
+            "case-duration",
+            "FilterCaseDuration",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"Case duration {dto.MinDuration}..{dto.MaxDuration} {dto.DurationUnit}",
+            dto.BlockDescription);
         // The helper's result is passed through unchanged.
         return result;
     }
@@ -401,14 +401,14 @@ public partial class FiltersController : PublicApiControllerBase
         // say what it counts.
         var result = await CreateTypedFilter(
             tenantId, projectId, notebookId,
-            routeSuffix: "top-variants",
-            filterName: "FilterTopVariants",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"Top variants ({dto.FilterMode}, threshold {dto.ThresholdValue})",
-            blockTypeDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "top-variants",
+            "FilterTopVariants",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"Top variants ({dto.FilterMode}, threshold {dto.ThresholdValue})",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
         // The created block is returned along with the echoed request body.
         return result;
     }
@@ -437,13 +437,13 @@ public partial class FiltersController : PublicApiControllerBase
         // would overwrite the summary with free text.
         var result = await ReplaceFilterConfiguration(
             tenantId, projectId, notebookId, blockId,
-            expectedRouteSuffix: "top-variants",
-            expectedFilterName: "FilterTopVariants",
-            config: config,
-            echoedBody: dto,
-            blockTitle: dto.BlockTitle,
-            blockDescription: $"Top variants ({dto.FilterMode}, threshold {dto.ThresholdValue})",
-            blockTypeDescription: dto.BlockDescription);
+            "top-variants",
+            "FilterTopVariants",
+            config,
+            dto,
+            dto.BlockTitle,
+            $"Top variants ({dto.FilterMode}, threshold {dto.ThresholdValue})",
+            dto.BlockDescription);
         // The helper's result is passed through unchanged.
         return result;
     }

@@ -35,14 +35,14 @@ public partial class FiltersController : PublicApiControllerBase
             tenantId,
             projectId,
             notebookId,
-            blockLink: "deadline",
-            blockClassName: "FilterDeadline",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Deadline ({dto.SearchType})",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "deadline",
+            "FilterDeadline",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Deadline ({dto.SearchType})",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     /// <summary>
@@ -71,13 +71,13 @@ public partial class FiltersController : PublicApiControllerBase
             projectId,
             notebookId,
             blockId,
-            blockLink: "deadline",
-            blockClassName: "FilterDeadline",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Deadline ({dto.SearchType})",
-            blockDescription: dto.BlockDescription);
+            "deadline",
+            "FilterDeadline",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Deadline ({dto.SearchType})",
+            dto.BlockDescription);
     }
 
     // ---- Period ----
@@ -105,14 +105,14 @@ public partial class FiltersController : PublicApiControllerBase
             tenantId,
             projectId,
             notebookId,
-            blockLink: "period",
-            blockClassName: "FilterPeriod",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Last {dto.NumberOfPeriods} {dto.PeriodType}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "period",
+            "FilterPeriod",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Last {dto.NumberOfPeriods} {dto.PeriodType}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     /// <summary>
@@ -140,13 +140,13 @@ public partial class FiltersController : PublicApiControllerBase
             projectId,
             notebookId,
             blockId,
-            blockLink: "period",
-            blockClassName: "FilterPeriod",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Last {dto.NumberOfPeriods} {dto.PeriodType}",
-            blockDescription: dto.BlockDescription);
+            "period",
+            "FilterPeriod",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Last {dto.NumberOfPeriods} {dto.PeriodType}",
+            dto.BlockDescription);
     }
 
     // ---- RemoveActivityIfSameDay ----
@@ -173,14 +173,14 @@ public partial class FiltersController : PublicApiControllerBase
             tenantId,
             projectId,
             notebookId,
-            blockLink: "remove-activity-if-same-day",
-            blockClassName: "FilterRemoveActivityIfSameDay",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Remove '{dto.ActivityToRemove}' on same day as '{dto.ActivityToCompareTo}'",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "remove-activity-if-same-day",
+            "FilterRemoveActivityIfSameDay",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Remove '{dto.ActivityToRemove}' on same day as '{dto.ActivityToCompareTo}'",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     /// <summary>
@@ -208,13 +208,13 @@ public partial class FiltersController : PublicApiControllerBase
             projectId,
             notebookId,
             blockId,
-            blockLink: "remove-activity-if-same-day",
-            blockClassName: "FilterRemoveActivityIfSameDay",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Remove '{dto.ActivityToRemove}' on same day as '{dto.ActivityToCompareTo}'",
-            blockDescription: dto.BlockDescription);
+            "remove-activity-if-same-day",
+            "FilterRemoveActivityIfSameDay",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Remove '{dto.ActivityToRemove}' on same day as '{dto.ActivityToCompareTo}'",
+            dto.BlockDescription);
     }
 
     // ---- RemoveActivityIfSimilarTime ----
@@ -241,14 +241,14 @@ public partial class FiltersController : PublicApiControllerBase
             tenantId,
             projectId,
             notebookId,
-            blockLink: "remove-activity-if-similar-time",
-            blockClassName: "FilterRemoveActivityIfSimilarTime",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Remove '{dto.ActivityToRemove}' within {dto.ThresholdValue} {dto.ThresholdUnit} of '{dto.ActivityToCompareTo}'",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "remove-activity-if-similar-time",
+            "FilterRemoveActivityIfSimilarTime",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Remove '{dto.ActivityToRemove}' within {dto.ThresholdValue} {dto.ThresholdUnit} of '{dto.ActivityToCompareTo}'",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     /// <summary>
@@ -277,13 +277,13 @@ public partial class FiltersController : PublicApiControllerBase
             projectId,
             notebookId,
             blockId,
-            blockLink: "remove-activity-if-similar-time",
-            blockClassName: "FilterRemoveActivityIfSimilarTime",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Remove '{dto.ActivityToRemove}' within threshold of '{dto.ActivityToCompareTo}'",
-            blockDescription: dto.BlockDescription);
+            "remove-activity-if-similar-time",
+            "FilterRemoveActivityIfSimilarTime",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Remove '{dto.ActivityToRemove}' within threshold of '{dto.ActivityToCompareTo}'",
+            dto.BlockDescription);
     }
 
     // ---- KeepCasesWithCaseAttribute ----
@@ -310,14 +310,14 @@ public partial class FiltersController : PublicApiControllerBase
             tenantId,
             projectId,
             notebookId,
-            blockLink: "case-attribute",
-            blockClassName: "FilterCaseAttribute",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Case '{dto.CaseColumnName}' = {dto.CaseValue}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "case-attribute",
+            "FilterCaseAttribute",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Case '{dto.CaseColumnName}' = {dto.CaseValue}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 
     /// <summary>
@@ -345,13 +345,13 @@ public partial class FiltersController : PublicApiControllerBase
             projectId,
             notebookId,
             blockId,
-            blockLink: "case-attribute",
-            blockClassName: "FilterCaseAttribute",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Case '{dto.CaseColumnName}' = {dto.CaseValue}",
-            blockDescription: dto.BlockDescription);
+            "case-attribute",
+            "FilterCaseAttribute",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Case '{dto.CaseColumnName}' = {dto.CaseValue}",
+            dto.BlockDescription);
     }
 
     // ---- KeepCasesWithEventAttribute ----
@@ -378,13 +378,13 @@ public partial class FiltersController : PublicApiControllerBase
             tenantId,
             projectId,
             notebookId,
-            blockLink: "event-attribute",
-            blockClassName: "FilterEventAttribute",
-            configuration: FilterMappers.ToConfiguration(dto),
-            dto: dto,
-            defaultTitle: dto.BlockTitle,
-            defaultSummary: $"Event '{dto.EventColumnName}' = {dto.EventValue}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId);
+            "event-attribute",
+            "FilterEventAttribute",
+            FilterMappers.ToConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Event '{dto.EventColumnName}' = {dto.EventValue}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId);
     }
 }

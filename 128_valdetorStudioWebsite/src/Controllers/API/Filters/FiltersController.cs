@@ -242,9 +242,9 @@ public partial class FiltersController : PublicApiControllerBase
             }
         }
 
-        // Skip semantic validation for a FilterAttribute with CompareMethod=SelectValue.
+        // Skip semantic validation for a FilterAttribute with CompareMethod=IsOneOf (values picked from a list).
         if (filter is FilterAttribute selectValueAttributeFilter
-            && selectValueAttributeFilter.CompareMethod == CompareMethodEnum.SelectValue)
+            && selectValueAttributeFilter.CompareMethod == CompareMethodEnum.IsOneOf)
         {
             return (Valid: true, null, defaultsPrefilled ? filter.SaveSettingsToString() : null, Array.Empty<string>());
         }
@@ -267,7 +267,7 @@ public partial class FiltersController : PublicApiControllerBase
 
         // Neutral: the engine saw no problem. Use the effective configuration —
         // either the prefilled defaults or the caller's original config unchanged.
-        if (suggestion.ValidationAndSuggestionResult == ValidationAndSuggestionResultEnum.NoProblemFound)
+        if (suggestion.ValidationAndSuggestionResult == ValidationAndSuggestionResultEnum.Success)
         {
             return (Valid: true, null, defaultsPrefilled ? filter.SaveSettingsToString() : null, Array.Empty<string>());
         }
