@@ -49,7 +49,8 @@ internal sealed class WebsiteHost : IAsyncDisposable
         return Task.CompletedTask;
     });
 
-    public static async Task<WebsiteHost> StartAsync()
+    /// <param name="configure">Registrations of Program.cs a test's controllers need beyond these.</param>
+    public static async Task<WebsiteHost> StartAsync(Action<IServiceCollection>? configure = null)
     {
         var host = new WebsiteHost();
         var builder = WebApplication.CreateBuilder();
@@ -68,6 +69,7 @@ internal sealed class WebsiteHost : IAsyncDisposable
         builder.Services.AddSingleton<BotApiKeyResolver>();
         builder.Services.AddSingleton<BotAgentService>();
         builder.Services.AddTransient<IBot, ValdetorCopilotBot>();
+        configure?.Invoke(builder.Services);
         host.app = builder.Build();
         host.app.UseRouting();
         host.app.UseAuthentication();

@@ -343,8 +343,8 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
 					return CalculatorOutputMappers.ToTimeFromActivityToActivityOutput(
 						(valdetor.Engine.FilterAndCalculator.Calculators.CalculatorOutputBase)rawOutput,
 						env,
-						ExtractTimeFromTo(configuration).fromActivity,
-						ExtractTimeFromTo(configuration).toActivity);
+						ExtractTimeFromTo(configuration).From,
+						ExtractTimeFromTo(configuration).To);
 				case "time-to-activity":
 					return CalculatorOutputMappers.ToTimeToActivityOutput(
 						(valdetor.Engine.FilterAndCalculator.Calculators.CalculatorOutputBase)rawOutput,

@@ -115,7 +115,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
 
                 // Description is passed through even when null; the in-memory copy below only
                 // overwrites its description when one was supplied.
-                var block = _blockService.UpdateBlock(blockId, title, description, expectedPosition: null, expectedForce: null, userId: GetCurrentUserGuid(), configuration: configuration);
+                var block = _blockService.UpdateBlock(blockId, title, description, blockOrder: null, isDisabled: null, modifiedBy: GetCurrentUserGuid(), blockSettings: configuration);
                 if (block is null)
                 {
                     return BadRequest(Build400("Update failed", $"Block {blockId} could not be updated.", "UPDATE_FAILED"));

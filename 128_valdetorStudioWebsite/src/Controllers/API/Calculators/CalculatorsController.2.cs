@@ -94,8 +94,8 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
                 $"Rate over {dto.OverTimePeriod}",
                 dto.BlockDescription,
                 dto.InsertAfterBlockId,
-                skipExecute: skipExecute,
-                columnReferences: CollectRateOverTimeColumns(dto));
+                skipExecute,
+                CollectRateOverTimeColumns(dto));
         }
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
                 $"Rate over {dto.OverTimePeriod}",
                 dto.BlockDescription,
                 skipExecute,
-                columnReferences: CollectRateOverTimeColumns(dto));
+                CollectRateOverTimeColumns(dto));
         }
 
         /// <summary>
@@ -234,8 +234,8 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
                 $"{dto.CategoryColumnName} over {dto.OverTimePeriod}",
                 dto.BlockDescription,
                 dto.InsertAfterBlockId,
-                skipExecute: skipExecute,
-                columnReferences: CollectCasesByCategoryColumns(dto));
+                skipExecute,
+                CollectCasesByCategoryColumns(dto));
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
                 $"{dto.CategoryColumnName} over {dto.OverTimePeriod}",
                 dto.BlockDescription,
                 skipExecute,
-                columnReferences: CollectCasesByCategoryColumns(dto));
+                CollectCasesByCategoryColumns(dto));
         }
 
         /// <summary>
@@ -351,8 +351,8 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
                 "Root cause of '" + dto.OutcomeName + "'",
                 dto.BlockDescription,
                 dto.InsertAfterBlockId,
-                skipExecute: shouldSkipExecute,
-                columnReferences: CollectDecisionTreeColumns(dto));
+                shouldSkipExecute,
+                CollectDecisionTreeColumns(dto));
         }
 
         /// <summary>
@@ -386,7 +386,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
                 "Root cause of '" + dto.OutcomeName + "'",
                 dto.BlockDescription,
                 shouldSkipExecute,
-                columnReferences: CollectDecisionTreeColumns(dto));
+                CollectDecisionTreeColumns(dto));
         }
 
         /// <summary>
@@ -445,8 +445,8 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
                 "Causal analysis of '" + dto.OutcomeName + "'",
                 dto.BlockDescription,
                 dto.InsertAfterBlockId,
-                skipExecute: shouldSkipExecute,
-                columnReferences: CollectCausalAnalysisColumns(dto));
+                shouldSkipExecute,
+                CollectCausalAnalysisColumns(dto));
         }
 
         /// <summary>
@@ -479,7 +479,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
                 "Causal analysis of '" + dto.OutcomeName + "'",
                 dto.BlockDescription,
                 shouldSkipExecute,
-                columnReferences: CollectCausalAnalysisColumns(dto));
+                CollectCausalAnalysisColumns(dto));
         }
     }
 }

@@ -55,15 +55,15 @@ public partial class CalculatorsController : PublicApiControllerBase
 		// looked up by, so renaming the calculator class would not update it.
 		return CreateTypedCalculator(
 			tenantId, projectId, notebookId,
-			routeSegment: "case-count",
-			calculatorTag: "CalculatorCaseCount",
-			configuration: Mapping.CalculatorMappers.ToCaseCountConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Case Count",
-			blockDescription: request.BlockDescription,
-			insertAfterBlockId: request.InsertAfterBlockId,
-			skipExecute: skipExecute);
+			"case-count",
+			"CalculatorCaseCount",
+			Mapping.CalculatorMappers.ToCaseCountConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Case Count",
+			request.BlockDescription,
+			request.InsertAfterBlockId,
+			skipExecute);
 	}
 
 	/// <summary>
@@ -91,14 +91,14 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new CaseCountDto();
 		return ReplaceCalculatorConfiguration(
 			tenantId, projectId, notebookId, blockId,
-			routeSegment: "case-count",
-			calculatorTag: "CalculatorCaseCount",
-			configuration: Mapping.CalculatorMappers.ToCaseCountConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Case Count",
-			blockDescription: request.BlockDescription,
-			skipExecute: skipExecute);
+			"case-count",
+			"CalculatorCaseCount",
+			Mapping.CalculatorMappers.ToCaseCountConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Case Count",
+			request.BlockDescription,
+			skipExecute);
 	}
 
 	#endregion
@@ -125,15 +125,15 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new EventCountDto();
 		return CreateTypedCalculator(
 			tenantId, projectId, notebookId,
-			routeSegment: "event-count",
-			calculatorTag: "CalculatorEventCount",
-			configuration: Mapping.CalculatorMappers.ToEventCountConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Event Count",
-			blockDescription: request.BlockDescription,
-			insertAfterBlockId: request.InsertAfterBlockId,
-			skipExecute: skipExecute);
+			"event-count",
+			"CalculatorEventCount",
+			Mapping.CalculatorMappers.ToEventCountConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Event Count",
+			request.BlockDescription,
+			request.InsertAfterBlockId,
+			skipExecute);
 	}
 
 	/// <summary>
@@ -157,14 +157,14 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new EventCountDto();
 		return ReplaceCalculatorConfiguration(
 			tenantId, projectId, notebookId, blockId,
-			routeSegment: "event-count",
-			calculatorTag: "CalculatorEventCount",
-			configuration: Mapping.CalculatorMappers.ToEventCountConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Event Count",
-			blockDescription: request.BlockDescription,
-			skipExecute: skipExecute);
+			"event-count",
+			"CalculatorEventCount",
+			Mapping.CalculatorMappers.ToEventCountConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Event Count",
+			request.BlockDescription,
+			skipExecute);
 	}
 
 	#endregion
@@ -191,15 +191,15 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new LastExtractionDateTimeDto();
 		return CreateTypedCalculator(
 			tenantId, projectId, notebookId,
-			routeSegment: "last-extraction-date-time",
-			calculatorTag: "CalculatorLastExtractionDateTime",
-			configuration: Mapping.CalculatorMappers.ToLastExtractionDateTimeConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Last Extraction Date Time",
-			blockDescription: request.BlockDescription,
-			insertAfterBlockId: request.InsertAfterBlockId,
-			skipExecute: skipExecute);
+			"last-extraction-date-time",
+			"CalculatorLastExtractionDateTime",
+			Mapping.CalculatorMappers.ToLastExtractionDateTimeConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Last Extraction Date Time",
+			request.BlockDescription,
+			request.InsertAfterBlockId,
+			skipExecute);
 	}
 
 	/// <summary>
@@ -223,14 +223,14 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new LastExtractionDateTimeDto();
 		return ReplaceCalculatorConfiguration(
 			tenantId, projectId, notebookId, blockId,
-			routeSegment: "last-extraction-date-time",
-			calculatorTag: "CalculatorLastExtractionDateTime",
-			configuration: Mapping.CalculatorMappers.ToLastExtractionDateTimeConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Last Extraction Date Time",
-			blockDescription: request.BlockDescription,
-			skipExecute: skipExecute);
+			"last-extraction-date-time",
+			"CalculatorLastExtractionDateTime",
+			Mapping.CalculatorMappers.ToLastExtractionDateTimeConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Last Extraction Date Time",
+			request.BlockDescription,
+			skipExecute);
 	}
 
 	#endregion
@@ -259,15 +259,15 @@ public partial class CalculatorsController : PublicApiControllerBase
 		// the URL segment.
 		return CreateTypedCalculator(
 			tenantId, projectId, notebookId,
-			routeSegment: "activity-info",
-			calculatorTag: typeof(valdetor.Engine.FilterAndCalculator.Calculators.CalculatorActivityInfo).Name,
-			configuration: Mapping.CalculatorMappers.ToActivityInfoConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Activity Info",
-			blockDescription: request.BlockDescription,
-			insertAfterBlockId: request.InsertAfterBlockId,
-			skipExecute: skipExecute);
+			"activity-info",
+			typeof(valdetor.Engine.FilterAndCalculator.Calculators.CalculatorActivityInfo).Name,
+			Mapping.CalculatorMappers.ToActivityInfoConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Activity Info",
+			request.BlockDescription,
+			request.InsertAfterBlockId,
+			skipExecute);
 	}
 
 	/// <summary>
@@ -292,14 +292,14 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new ActivityInfoDto();
 		return ReplaceCalculatorConfiguration(
 			tenantId, projectId, notebookId, blockId,
-			routeSegment: "activity-info",
-			calculatorTag: typeof(valdetor.Engine.FilterAndCalculator.Calculators.CalculatorActivityInfo).Name,
-			configuration: Mapping.CalculatorMappers.ToActivityInfoConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Activity Info",
-			blockDescription: request.BlockDescription,
-			skipExecute: skipExecute);
+			"activity-info",
+			typeof(valdetor.Engine.FilterAndCalculator.Calculators.CalculatorActivityInfo).Name,
+			Mapping.CalculatorMappers.ToActivityInfoConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Activity Info",
+			request.BlockDescription,
+			skipExecute);
 	}
 
 	#endregion
@@ -326,15 +326,15 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new ColumnInfoDto();
 		return CreateTypedCalculator(
 			tenantId, projectId, notebookId,
-			routeSegment: "column-info",
-			calculatorTag: typeof(valdetor.Engine.FilterAndCalculator.Calculator.Info.CalculatorColumnInfo).Name,
-			configuration: Mapping.CalculatorMappers.ToColumnInfoConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Column Info",
-			blockDescription: request.BlockDescription,
-			insertAfterBlockId: request.InsertAfterBlockId,
-			skipExecute: skipExecute);
+			"column-info",
+			typeof(valdetor.Engine.FilterAndCalculator.Calculator.Info.CalculatorColumnInfo).Name,
+			Mapping.CalculatorMappers.ToColumnInfoConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Column Info",
+			request.BlockDescription,
+			request.InsertAfterBlockId,
+			skipExecute);
 	}
 
 	/// <summary>
@@ -359,14 +359,14 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new ColumnInfoDto();
 		return ReplaceCalculatorConfiguration(
 			tenantId, projectId, notebookId, blockId,
-			routeSegment: "column-info",
-			calculatorTag: typeof(valdetor.Engine.FilterAndCalculator.Calculator.Info.CalculatorColumnInfo).Name,
-			configuration: Mapping.CalculatorMappers.ToColumnInfoConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Column Info",
-			blockDescription: request.BlockDescription,
-			skipExecute: skipExecute);
+			"column-info",
+			typeof(valdetor.Engine.FilterAndCalculator.Calculator.Info.CalculatorColumnInfo).Name,
+			Mapping.CalculatorMappers.ToColumnInfoConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Column Info",
+			request.BlockDescription,
+			skipExecute);
 	}
 
 	#endregion
@@ -393,15 +393,15 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new DataInformationDto();
 		return CreateTypedCalculator(
 			tenantId, projectId, notebookId,
-			routeSegment: "data-information",
-			calculatorTag: typeof(valdetor.Engine.FilterAndCalculator.Calculators.Info.CalculatorDataInformation).Name,
-			configuration: Mapping.CalculatorMappers.ToDataInformationConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Data Information",
-			blockDescription: request.BlockDescription,
-			insertAfterBlockId: request.InsertAfterBlockId,
-			skipExecute: skipExecute);
+			"data-information",
+			typeof(valdetor.Engine.FilterAndCalculator.Calculators.Info.CalculatorDataInformation).Name,
+			Mapping.CalculatorMappers.ToDataInformationConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Data Information",
+			request.BlockDescription,
+			request.InsertAfterBlockId,
+			skipExecute);
 	}
 
 	/// <summary>
@@ -426,14 +426,14 @@ public partial class CalculatorsController : PublicApiControllerBase
 		var request = dto ?? new DataInformationDto();
 		return ReplaceCalculatorConfiguration(
 			tenantId, projectId, notebookId, blockId,
-			routeSegment: "data-information",
-			calculatorTag: typeof(valdetor.Engine.FilterAndCalculator.Calculators.Info.CalculatorDataInformation).Name,
-			configuration: Mapping.CalculatorMappers.ToDataInformationConfiguration(request),
-			dto: request,
-			blockTitle: request.BlockTitle,
-			fallbackTitle: "Data Information",
-			blockDescription: request.BlockDescription,
-			skipExecute: skipExecute);
+			"data-information",
+			typeof(valdetor.Engine.FilterAndCalculator.Calculators.Info.CalculatorDataInformation).Name,
+			Mapping.CalculatorMappers.ToDataInformationConfiguration(request),
+			request,
+			request.BlockTitle,
+			"Data Information",
+			request.BlockDescription,
+			skipExecute);
 	}
 
 	#endregion

@@ -43,16 +43,16 @@ public partial class CalculatorsController : PublicApiControllerBase
         // used by the matching PUT, or created blocks could not be updated through this route.
         return await CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSuffix: "time-from-activity-to-activity",
-            blockTypeId: "CalculatorTimeFromActivityToActivity",
-            configuration: CalculatorMappers.ToTimeFromActivityToActivityConfiguration(dto),
-            dto: dto,
-            explicitBlockTitle: dto.BlockTitle,
-            fallbackBlockTitle: $"Time from {dto.FromEventValue} to {dto.ToEventValue}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute,
-            valdetorParameters: [("columnName", dto.ColumnName, true)]);
+            "time-from-activity-to-activity",
+            "CalculatorTimeFromActivityToActivity",
+            CalculatorMappers.ToTimeFromActivityToActivityConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Time from {dto.FromEventValue} to {dto.ToEventValue}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute,
+            [("columnName", dto.ColumnName, true)]);
     }
 
     /// <summary>
@@ -117,16 +117,16 @@ public partial class CalculatorsController : PublicApiControllerBase
         // UpdateTimeToActivity and should change with it.
         return await CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSuffix: "time-to-activity",
-            blockTypeId: "CalculatorTimeToActivity",
-            configuration: CalculatorMappers.ToTimeToActivityConfiguration(dto),
-            dto: dto,
-            explicitBlockTitle: dto.BlockTitle,
-            fallbackBlockTitle: $"Time to {dto.EventValue}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute,
-            valdetorParameters: [("columnName", dto.ColumnName, true)]);
+            "time-to-activity",
+            "CalculatorTimeToActivity",
+            CalculatorMappers.ToTimeToActivityConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            $"Time to {dto.EventValue}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute,
+            [("columnName", dto.ColumnName, true)]);
     }
 
     /// <summary>
@@ -191,15 +191,15 @@ public partial class CalculatorsController : PublicApiControllerBase
         // value.
         return await CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSuffix: "process-follows",
-            blockTypeId: "CalculatorProcessFollows",
-            configuration: CalculatorMappers.ToProcessFollowsConfiguration(dto),
-            dto: dto,
-            explicitBlockTitle: dto.BlockTitle,
-            fallbackBlockTitle: "Process Follows",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute);
+            "process-follows",
+            "CalculatorProcessFollows",
+            CalculatorMappers.ToProcessFollowsConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            "Process Follows",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute);
     }
 
     /// <summary>
@@ -261,15 +261,15 @@ public partial class CalculatorsController : PublicApiControllerBase
         // The type id "CalculatorProcessMap" must match the id used in UpdateProcessMap.
         return await CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSuffix: "process-map",
-            blockTypeId: "CalculatorProcessMap",
-            configuration: CalculatorMappers.ToProcessMapConfiguration(dto),
-            dto: dto,
-            explicitBlockTitle: dto.BlockTitle,
-            fallbackBlockTitle: "Process Map",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute);
+            "process-map",
+            "CalculatorProcessMap",
+            CalculatorMappers.ToProcessMapConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            "Process Map",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute);
     }
 
     /// <summary>
@@ -329,15 +329,15 @@ public partial class CalculatorsController : PublicApiControllerBase
         // The route suffix and type id pair must mirror UpdateProcessPerformanceMatrix.
         return await CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSuffix: "process-performance-matrix",
-            blockTypeId: "CalculatorProcessPerformanceMatrix",
-            configuration: CalculatorMappers.ToProcessPerformanceMatrixConfiguration(dto),
-            dto: dto,
-            explicitBlockTitle: dto.BlockTitle,
-            fallbackBlockTitle: "Process Performance Matrix",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute);
+            "process-performance-matrix",
+            "CalculatorProcessPerformanceMatrix",
+            CalculatorMappers.ToProcessPerformanceMatrixConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            "Process Performance Matrix",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute);
     }
 
     /// <summary>
@@ -398,15 +398,15 @@ public partial class CalculatorsController : PublicApiControllerBase
         // UpdateConcurrentActivities.
         return await CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSuffix: "concurrent-activities",
-            blockTypeId: "CalculatorConcurrentActivities",
-            configuration: CalculatorMappers.ToConcurrentActivitiesConfiguration(dto),
-            dto: dto,
-            explicitBlockTitle: dto.BlockTitle,
-            fallbackBlockTitle: "Concurrent Activities",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute);
+            "concurrent-activities",
+            "CalculatorConcurrentActivities",
+            CalculatorMappers.ToConcurrentActivitiesConfiguration(dto),
+            dto,
+            dto.BlockTitle,
+            "Concurrent Activities",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute);
     }
 
     /// <summary>

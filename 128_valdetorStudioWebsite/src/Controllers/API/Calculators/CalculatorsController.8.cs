@@ -39,12 +39,11 @@ public partial class CalculatorsController : PublicApiControllerBase
             "duplicate-invoices",
             nameof(CalculatorDuplicateInvoices),
             CalculatorMappers.ToDuplicateInvoicesConfiguration(dto),
-            typedDto: dto,
-            blockTitle: dto.BlockTitle,
-            defaultBlockTitle: "Duplicate Invoices",
-            blockDescription: dto.BlockDescription,
-            skipExecute: skipExecute,
-            columnNameFields:
+            dto,
+            dto.BlockTitle,
+            "Duplicate Invoices",
+            dto.BlockDescription,
+            skipExecute,
             [
                 ("invoiceNumberColumnName", dto.InvoiceNumberColumnName, required: true),
                 ("vendorColumnName", dto.VendorColumnName, required: true),
@@ -77,13 +76,12 @@ public partial class CalculatorsController : PublicApiControllerBase
             "sum-event-column",
             "CalculatorSumEventColumn",
             CalculatorMappers.ToSumEventColumnConfiguration(dto),
-            typedDto: dto,
-            blockTitle: dto.BlockTitle,
-            defaultBlockTitle: $"Sum of {dto.EventColumnName}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute,
-            columnNameFields:
+            dto,
+            dto.BlockTitle,
+            $"Sum of {dto.EventColumnName}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute,
             [
                 ("eventColumnName", dto.EventColumnName, required: true),
             ]);
@@ -111,12 +109,11 @@ public partial class CalculatorsController : PublicApiControllerBase
             "sum-event-column",
             "CalculatorSumEventColumn",
             CalculatorMappers.ToSumEventColumnConfiguration(dto),
-            typedDto: dto,
-            blockTitle: dto.BlockTitle,
-            defaultBlockTitle: $"Sum of {dto.EventColumnName}",
-            blockDescription: dto.BlockDescription,
-            skipExecute: skipExecute,
-            columnNameFields:
+            dto,
+            dto.BlockTitle,
+            $"Sum of {dto.EventColumnName}",
+            dto.BlockDescription,
+            skipExecute,
             [
                 ("eventColumnName", dto.EventColumnName, required: true),
             ]);
@@ -144,13 +141,12 @@ public partial class CalculatorsController : PublicApiControllerBase
             "sum-event-column-with-value",
             "CalculatorSumEventColumnWithValue",
             CalculatorMappers.ToSumEventColumnWithValueConfiguration(dto),
-            typedDto: dto,
-            blockTitle: dto.BlockTitle,
-            defaultBlockTitle: $"Sum of {dto.EventColumnName} for {dto.ActivityValue}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute,
-            columnNameFields:
+            dto,
+            dto.BlockTitle,
+            $"Sum of {dto.EventColumnName} for {dto.ActivityValue}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute,
             [
                 ("eventColumnName", dto.EventColumnName, required: true),
             ]);
@@ -178,12 +174,11 @@ public partial class CalculatorsController : PublicApiControllerBase
             "sum-event-column-with-value",
             "CalculatorSumEventColumnWithValue",
             CalculatorMappers.ToSumEventColumnWithValueConfiguration(dto),
-            typedDto: dto,
-            blockTitle: dto.BlockTitle,
-            defaultBlockTitle: $"Sum of {dto.EventColumnName} for {dto.ActivityValue}",
-            blockDescription: dto.BlockDescription,
-            skipExecute: skipExecute,
-            columnNameFields:
+            dto,
+            dto.BlockTitle,
+            $"Sum of {dto.EventColumnName} for {dto.ActivityValue}",
+            dto.BlockDescription,
+            skipExecute,
             [
                 ("eventColumnName", dto.EventColumnName, required: true),
             ]);
@@ -211,13 +206,12 @@ public partial class CalculatorsController : PublicApiControllerBase
             "value-over-time",
             nameof(CalculatorValueOverTime),
             CalculatorMappers.ToValueOverTimeConfiguration(dto),
-            typedDto: dto,
-            blockTitle: dto.BlockTitle,
-            defaultBlockTitle: $"Value over {dto.OverTimePeriod}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute,
-            columnNameFields:
+            dto,
+            dto.BlockTitle,
+            $"Value over {dto.OverTimePeriod}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute,
             [
                 ("dateAttributeName", dto.DateAttributeName, required: true),
             ]);
@@ -245,12 +239,11 @@ public partial class CalculatorsController : PublicApiControllerBase
             "value-over-time",
             nameof(CalculatorValueOverTime),
             CalculatorMappers.ToValueOverTimeConfiguration(dto),
-            typedDto: dto,
-            blockTitle: dto.BlockTitle,
-            defaultBlockTitle: $"Value over {dto.OverTimePeriod}",
-            blockDescription: dto.BlockDescription,
-            skipExecute: skipExecute,
-            columnNameFields:
+            dto,
+            dto.BlockTitle,
+            $"Value over {dto.OverTimePeriod}",
+            dto.BlockDescription,
+            skipExecute,
             [
                 ("dateAttributeName", dto.DateAttributeName, required: true),
             ]);
@@ -278,13 +271,12 @@ public partial class CalculatorsController : PublicApiControllerBase
             "utilization",
             "CalculatorUtilization",
             CalculatorMappers.ToUtilizationConfiguration(dto),
-            typedDto: dto,
-            blockTitle: dto.BlockTitle,
-            defaultBlockTitle: $"Utilization of {dto.AttributeName}",
-            blockDescription: dto.BlockDescription,
-            insertAfterBlockId: dto.InsertAfterBlockId,
-            skipExecute: skipExecute,
-            columnNameFields:
+            dto,
+            dto.BlockTitle,
+            $"Utilization of {dto.AttributeName}",
+            dto.BlockDescription,
+            dto.InsertAfterBlockId,
+            skipExecute,
             [
                 ("attributeName", dto.AttributeName, required: true),
             ]);
@@ -312,12 +304,11 @@ public partial class CalculatorsController : PublicApiControllerBase
             "utilization",
             "CalculatorUtilization",
             CalculatorMappers.ToUtilizationConfiguration(dto),
-            typedDto: dto,
-            blockTitle: dto.BlockTitle,
-            defaultBlockTitle: $"Utilization of {dto.AttributeName}",
-            blockDescription: dto.BlockDescription,
-            skipExecute: skipExecute,
-            columnNameFields:
+            dto,
+            dto.BlockTitle,
+            $"Utilization of {dto.AttributeName}",
+            dto.BlockDescription,
+            skipExecute,
             [
                 ("attributeName", dto.AttributeName, required: true),
             ]);
@@ -361,13 +352,13 @@ public partial class CalculatorsController : PublicApiControllerBase
             "bpmn",
             nameof(CalculatorBpmn),
             CalculatorMappers.ToBpmnConfiguration(effective),
-            typedDto: effective,
-            blockTitle: effective.BlockTitle,
-            defaultBlockTitle: "BPMN Diagram",
-            blockDescription: effective.BlockDescription,
-            insertAfterBlockId: effective.InsertAfterBlockId,
-            skipExecute: skipExecute,
-            columnNameFields: null);
+            effective,
+            effective.BlockTitle,
+            "BPMN Diagram",
+            effective.BlockDescription,
+            effective.InsertAfterBlockId,
+            skipExecute,
+            null);
     }
 
     /// <summary>
@@ -405,11 +396,11 @@ public partial class CalculatorsController : PublicApiControllerBase
             "bpmn",
             nameof(CalculatorBpmn),
             CalculatorMappers.ToBpmnConfiguration(effective),
-            typedDto: effective,
-            blockTitle: effective.BlockTitle,
-            defaultBlockTitle: "BPMN Diagram",
-            blockDescription: effective.BlockDescription,
-            skipExecute: skipExecute,
-            columnNameFields: null);
+            effective,
+            effective.BlockTitle,
+            "BPMN Diagram",
+            effective.BlockDescription,
+            skipExecute,
+            null);
     }
 }

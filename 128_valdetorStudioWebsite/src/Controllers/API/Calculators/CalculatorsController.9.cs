@@ -40,15 +40,15 @@ public partial class CalculatorsController : PublicApiControllerBase
         // this block is saved under.
         return CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSegment: "find-text-in-attributes",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculator.Info.CalculatorFindTextInAttributes),
-            configuration: CalculatorMappers.ToFindTextInAttributesConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "Find Text In Attributes",
-            blockDescription: block.BlockDescription,
-            insertAfterBlockId: block.InsertAfterBlockId,
-            skipExecute: skipExecute);
+            "find-text-in-attributes",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculator.Info.CalculatorFindTextInAttributes),
+            CalculatorMappers.ToFindTextInAttributesConfiguration(block),
+            block,
+            block.BlockTitle,
+            "Find Text In Attributes",
+            block.BlockDescription,
+            block.InsertAfterBlockId,
+            skipExecute);
     }
 
     /// <summary>Replace an existing Find Text In Attributes calculator block's configuration.</summary>
@@ -76,14 +76,14 @@ public partial class CalculatorsController : PublicApiControllerBase
         // than re-reading the stored block.
         return ReplaceCalculatorConfiguration(
             tenantId, projectId, notebookId, blockId,
-            routeSegment: "find-text-in-attributes",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculator.Info.CalculatorFindTextInAttributes),
-            configuration: CalculatorMappers.ToFindTextInAttributesConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "Find Text In Attributes",
-            blockDescription: block.BlockDescription,
-            skipExecute: skipExecute);
+            "find-text-in-attributes",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculator.Info.CalculatorFindTextInAttributes),
+            CalculatorMappers.ToFindTextInAttributesConfiguration(block),
+            block,
+            block.BlockTitle,
+            "Find Text In Attributes",
+            block.BlockDescription,
+            skipExecute);
     }
 
     // ── CalculatorTimestampQuality ───────────────────────────────
@@ -110,15 +110,15 @@ public partial class CalculatorsController : PublicApiControllerBase
         // name comes from the DataQuality namespace through nameof.
         return CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSegment: "timestamp-quality",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculator.DataQuality.CalculatorTimestampQuality),
-            configuration: CalculatorMappers.ToTimestampQualityConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "Timestamp Quality",
-            blockDescription: block.BlockDescription,
-            insertAfterBlockId: block.InsertAfterBlockId,
-            skipExecute: skipExecute);
+            "timestamp-quality",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculator.DataQuality.CalculatorTimestampQuality),
+            CalculatorMappers.ToTimestampQualityConfiguration(block),
+            block,
+            block.BlockTitle,
+            "Timestamp Quality",
+            block.BlockDescription,
+            block.InsertAfterBlockId,
+            skipExecute);
     }
 
     /// <summary>Replace an existing Timestamp Quality calculator block's configuration.</summary>
@@ -144,14 +144,14 @@ public partial class CalculatorsController : PublicApiControllerBase
         // response is the request DTO itself.
         return ReplaceCalculatorConfiguration(
             tenantId, projectId, notebookId, blockId,
-            routeSegment: "timestamp-quality",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculator.DataQuality.CalculatorTimestampQuality),
-            configuration: CalculatorMappers.ToTimestampQualityConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "Timestamp Quality",
-            blockDescription: block.BlockDescription,
-            skipExecute: skipExecute);
+            "timestamp-quality",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculator.DataQuality.CalculatorTimestampQuality),
+            CalculatorMappers.ToTimestampQualityConfiguration(block),
+            block,
+            block.BlockTitle,
+            "Timestamp Quality",
+            block.BlockDescription,
+            skipExecute);
     }
 
     // ── CalculatorAttributeVsActivityMatrix ──────────────────────
@@ -178,15 +178,15 @@ public partial class CalculatorsController : PublicApiControllerBase
         // from this method.
         return CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSegment: "attribute-vs-activity-matrix",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculator.Process.CalculatorAttributeVsActivityMatrix),
-            configuration: CalculatorMappers.ToAttributeVsActivityMatrixConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "Attribute vs Activity Matrix",
-            blockDescription: block.BlockDescription,
-            insertAfterBlockId: block.InsertAfterBlockId,
-            skipExecute: skipExecute);
+            "attribute-vs-activity-matrix",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculator.Process.CalculatorAttributeVsActivityMatrix),
+            CalculatorMappers.ToAttributeVsActivityMatrixConfiguration(block),
+            block,
+            block.BlockTitle,
+            "Attribute vs Activity Matrix",
+            block.BlockDescription,
+            block.InsertAfterBlockId,
+            skipExecute);
     }
 
     /// <summary>Replace an existing Attribute vs Activity Matrix calculator block's configuration.</summary>
@@ -212,14 +212,14 @@ public partial class CalculatorsController : PublicApiControllerBase
         // route blockId.
         return ReplaceCalculatorConfiguration(
             tenantId, projectId, notebookId, blockId,
-            routeSegment: "attribute-vs-activity-matrix",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculator.Process.CalculatorAttributeVsActivityMatrix),
-            configuration: CalculatorMappers.ToAttributeVsActivityMatrixConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "Attribute vs Activity Matrix",
-            blockDescription: block.BlockDescription,
-            skipExecute: skipExecute);
+            "attribute-vs-activity-matrix",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculator.Process.CalculatorAttributeVsActivityMatrix),
+            CalculatorMappers.ToAttributeVsActivityMatrixConfiguration(block),
+            block,
+            block.BlockTitle,
+            "Attribute vs Activity Matrix",
+            block.BlockDescription,
+            skipExecute);
     }
 
     // ── CalculatorWhatIfRework ────────────────────────────────────
@@ -245,15 +245,15 @@ public partial class CalculatorsController : PublicApiControllerBase
         // HttpPost template.
         return CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSegment: "what-if-rework",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculators.WhatIf.CalculatorWhatIfRework),
-            configuration: CalculatorMappers.ToWhatIfReworkConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "What-If Rework",
-            blockDescription: block.BlockDescription,
-            insertAfterBlockId: block.InsertAfterBlockId,
-            skipExecute: skipExecute);
+            "what-if-rework",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculators.WhatIf.CalculatorWhatIfRework),
+            CalculatorMappers.ToWhatIfReworkConfiguration(block),
+            block,
+            block.BlockTitle,
+            "What-If Rework",
+            block.BlockDescription,
+            block.InsertAfterBlockId,
+            skipExecute);
     }
 
     /// <summary>Replace an existing What-If Rework calculator block's configuration.</summary>
@@ -278,14 +278,14 @@ public partial class CalculatorsController : PublicApiControllerBase
         // state.
         return ReplaceCalculatorConfiguration(
             tenantId, projectId, notebookId, blockId,
-            routeSegment: "what-if-rework",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculators.WhatIf.CalculatorWhatIfRework),
-            configuration: CalculatorMappers.ToWhatIfReworkConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "What-If Rework",
-            blockDescription: block.BlockDescription,
-            skipExecute: skipExecute);
+            "what-if-rework",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculators.WhatIf.CalculatorWhatIfRework),
+            CalculatorMappers.ToWhatIfReworkConfiguration(block),
+            block,
+            block.BlockTitle,
+            "What-If Rework",
+            block.BlockDescription,
+            skipExecute);
     }
 
     // ── CalculatorWhatIfWorkingCapital ────────────────────────────
@@ -311,15 +311,15 @@ public partial class CalculatorsController : PublicApiControllerBase
         // throw before any Task is returned. routeSegment must match the HttpPost template.
         return CreateTypedCalculator(
             tenantId, projectId, notebookId,
-            routeSegment: "what-if-working-capital",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculators.WhatIf.CalculatorWhatIfWorkingCapital),
-            configuration: CalculatorMappers.ToWhatIfWorkingCapitalConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "What-If Working Capital",
-            blockDescription: block.BlockDescription,
-            insertAfterBlockId: block.InsertAfterBlockId,
-            skipExecute: skipExecute);
+            "what-if-working-capital",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculators.WhatIf.CalculatorWhatIfWorkingCapital),
+            CalculatorMappers.ToWhatIfWorkingCapitalConfiguration(block),
+            block,
+            block.BlockTitle,
+            "What-If Working Capital",
+            block.BlockDescription,
+            block.InsertAfterBlockId,
+            skipExecute);
     }
 
     /// <summary>Replace an existing What-If Working Capital calculator block's configuration.</summary>
@@ -344,13 +344,13 @@ public partial class CalculatorsController : PublicApiControllerBase
         // for the block named by blockId.
         return ReplaceCalculatorConfiguration(
             tenantId, projectId, notebookId, blockId,
-            routeSegment: "what-if-working-capital",
-            calculatorTypeName: nameof(valdetor.Engine.FilterAndCalculator.Calculators.WhatIf.CalculatorWhatIfWorkingCapital),
-            configuration: CalculatorMappers.ToWhatIfWorkingCapitalConfiguration(block),
-            response: block,
-            blockTitle: block.BlockTitle,
-            defaultTitle: "What-If Working Capital",
-            blockDescription: block.BlockDescription,
-            skipExecute: skipExecute);
+            "what-if-working-capital",
+            nameof(valdetor.Engine.FilterAndCalculator.Calculators.WhatIf.CalculatorWhatIfWorkingCapital),
+            CalculatorMappers.ToWhatIfWorkingCapitalConfiguration(block),
+            block,
+            block.BlockTitle,
+            "What-If Working Capital",
+            block.BlockDescription,
+            skipExecute);
     }
 }

@@ -45,7 +45,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a ReworkGenericDto to a configuration string.
 		/// </summary>
-		public static string ToReworkGenericConfiguration(ReworkGenericDto dto)
+		public static string ToReworkGenericConfiguration(this ReworkGenericDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -77,7 +77,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a FrequencyByAttributeDto to a configuration string.
 		/// </summary>
-		public static string ToFrequencyByAttributeConfiguration(FrequencyByAttributeDto dto)
+		public static string ToFrequencyByAttributeConfiguration(this FrequencyByAttributeDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -119,7 +119,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a HistogramDto to a configuration string.
 		/// </summary>
-		public static string ToHistogramConfiguration(HistogramDto dto)
+		public static string ToHistogramConfiguration(this HistogramDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -172,7 +172,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a MainDurationPairsDto to a configuration string.
 		/// </summary>
-		public static string ToMainDurationPairsConfiguration(MainDurationPairsDto dto)
+		public static string ToMainDurationPairsConfiguration(this MainDurationPairsDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -213,7 +213,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a RateOverTimeDto to a configuration string.
 		/// </summary>
-		public static string ToRateOverTimeConfiguration(RateOverTimeDto dto)
+		public static string ToRateOverTimeConfiguration(this RateOverTimeDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -296,7 +296,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a CasesByCategoryOverTimeDto to a configuration string.
 		/// </summary>
-		public static string ToCasesByCategoryOverTimeConfiguration(CasesByCategoryOverTimeDto dto)
+		public static string ToCasesByCategoryOverTimeConfiguration(this CasesByCategoryOverTimeDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -355,7 +355,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a DecisionTreeDto to a configuration string.
 		/// </summary>
-		public static string ToDecisionTreeConfiguration(DecisionTreeDto dto)
+		public static string ToDecisionTreeConfiguration(this DecisionTreeDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -408,7 +408,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a CausalAnalysisDto to a configuration string.
 		/// </summary>
-		public static string ToCausalAnalysisConfiguration(CausalAnalysisDto dto)
+		public static string ToCausalAnalysisConfiguration(this CausalAnalysisDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -467,7 +467,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a CaseCountDto to a configuration string.
 		/// </summary>
-		public static string ToCaseCountConfiguration(CaseCountDto dto)
+		public static string ToCaseCountConfiguration(this CaseCountDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -497,7 +497,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an EventCountDto to a configuration string.
 		/// </summary>
-		public static string ToEventCountConfiguration(EventCountDto dto)
+		public static string ToEventCountConfiguration(this EventCountDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -526,7 +526,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a LastExtractionDateTimeDto to a configuration string.
 		/// </summary>
-		public static string ToLastExtractionDateTimeConfiguration(LastExtractionDateTimeDto dto)
+		public static string ToLastExtractionDateTimeConfiguration(this LastExtractionDateTimeDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -555,7 +555,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an ActivityInfoDto to a configuration string.
 		/// </summary>
-		public static string ToActivityInfoConfiguration(ActivityInfoDto dto)
+		public static string ToActivityInfoConfiguration(this ActivityInfoDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -585,7 +585,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a ColumnInfoDto to a configuration string.
 		/// </summary>
-		public static string ToColumnInfoConfiguration(ColumnInfoDto dto)
+		public static string ToColumnInfoConfiguration(this ColumnInfoDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -614,7 +614,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a DataInformationDto to a configuration string.
 		/// </summary>
-		public static string ToDataInformationConfiguration(DataInformationDto dto)
+		public static string ToDataInformationConfiguration(this DataInformationDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -643,7 +643,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an AttributeAverageDto to a configuration string.
 		/// </summary>
-		public static string ToAttributeAverageConfiguration(AttributeAverageDto dto)
+		public static string ToAttributeAverageConfiguration(this AttributeAverageDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -676,7 +676,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an AttributeMaxDto to a configuration string.
 		/// </summary>
-		public static string ToAttributeMaxConfiguration(AttributeMaxDto dto)
+		public static string ToAttributeMaxConfiguration(this AttributeMaxDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -709,7 +709,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an AttributeMinDto to a configuration string.
 		/// </summary>
-		public static string ToAttributeMinConfiguration(AttributeMinDto dto)
+		public static string ToAttributeMinConfiguration(this AttributeMinDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -742,7 +742,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an AttributeMedianDto to a configuration string.
 		/// </summary>
-		public static string ToAttributeMedianConfiguration(AttributeMedianDto dto)
+		public static string ToAttributeMedianConfiguration(this AttributeMedianDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -775,7 +775,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a CaseFrequencyByFirstEventDto to a configuration string.
 		/// </summary>
-		public static string ToCaseFrequencyByFirstEventConfiguration(CaseFrequencyByFirstEventDto dto)
+		public static string ToCaseFrequencyByFirstEventConfiguration(this CaseFrequencyByFirstEventDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -808,7 +808,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a CaseFrequencyByLastEventDto to a configuration string.
 		/// </summary>
-		public static string ToCaseFrequencyByLastEventConfiguration(CaseFrequencyByLastEventDto dto)
+		public static string ToCaseFrequencyByLastEventConfiguration(this CaseFrequencyByLastEventDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -841,7 +841,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an EndsWithFrequencyDto to a configuration string.
 		/// </summary>
-		public static string ToEndsWithFrequencyConfiguration(EndsWithFrequencyDto dto)
+		public static string ToEndsWithFrequencyConfiguration(this EndsWithFrequencyDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -874,7 +874,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a StartsWithFrequencyDto to a configuration string.
 		/// </summary>
-		public static string ToStartsWithFrequencyConfiguration(StartsWithFrequencyDto dto)
+		public static string ToStartsWithFrequencyConfiguration(this StartsWithFrequencyDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -907,7 +907,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an EventFrequencyByDayDto to a configuration string.
 		/// </summary>
-		public static string ToEventFrequencyByDayConfiguration(EventFrequencyByDayDto dto)
+		public static string ToEventFrequencyByDayConfiguration(this EventFrequencyByDayDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -936,7 +936,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a CaseDurationsDto to a configuration string.
 		/// </summary>
-		public static string ToCaseDurationsConfiguration(CaseDurationsDto dto)
+		public static string ToCaseDurationsConfiguration(this CaseDurationsDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -969,7 +969,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an ActivityCountByPeriodDto to a configuration string.
 		/// </summary>
-		public static string ToActivityCountByPeriodConfiguration(ActivityCountByPeriodDto dto)
+		public static string ToActivityCountByPeriodConfiguration(this ActivityCountByPeriodDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1002,7 +1002,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a TimeFromActivityToActivityDto to a configuration string.
 		/// </summary>
-		public static string ToTimeFromActivityToActivityConfiguration(TimeFromActivityToActivityDto dto)
+		public static string ToTimeFromActivityToActivityConfiguration(this TimeFromActivityToActivityDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1047,7 +1047,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a TimeToActivityDto to a configuration string.
 		/// </summary>
-		public static string ToTimeToActivityConfiguration(TimeToActivityDto dto)
+		public static string ToTimeToActivityConfiguration(this TimeToActivityDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1088,7 +1088,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a ProcessFollowsDto to a configuration string.
 		/// </summary>
-		public static string ToProcessFollowsConfiguration(ProcessFollowsDto dto)
+		public static string ToProcessFollowsConfiguration(this ProcessFollowsDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1123,7 +1123,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a ProcessMapDto to a configuration string.
 		/// </summary>
-		public static string ToProcessMapConfiguration(ProcessMapDto dto)
+		public static string ToProcessMapConfiguration(this ProcessMapDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1156,7 +1156,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a ProcessPerformanceMatrixDto to a configuration string.
 		/// </summary>
-		public static string ToProcessPerformanceMatrixConfiguration(ProcessPerformanceMatrixDto dto)
+		public static string ToProcessPerformanceMatrixConfiguration(this ProcessPerformanceMatrixDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1197,7 +1197,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a ConcurrentActivitiesDto to a configuration string.
 		/// </summary>
-		public static string ToConcurrentActivitiesConfiguration(ConcurrentActivitiesDto dto)
+		public static string ToConcurrentActivitiesConfiguration(this ConcurrentActivitiesDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1232,7 +1232,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a CaseOutcomeByCategoryDto to a configuration string.
 		/// </summary>
-		public static string ToCaseOutcomeByCategoryConfiguration(CaseOutcomeByCategoryDto dto)
+		public static string ToCaseOutcomeByCategoryConfiguration(this CaseOutcomeByCategoryDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1265,7 +1265,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a DuplicateCasesDto to a configuration string.
 		/// </summary>
-		public static string ToDuplicateCasesConfiguration(DuplicateCasesDto dto)
+		public static string ToDuplicateCasesConfiguration(this DuplicateCasesDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1300,7 +1300,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a DuplicateEventsDto to a configuration string.
 		/// </summary>
-		public static string ToDuplicateEventsConfiguration(DuplicateEventsDto dto)
+		public static string ToDuplicateEventsConfiguration(this DuplicateEventsDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1335,7 +1335,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a ThreeWayMatchDto to a configuration string.
 		/// </summary>
-		public static string ToThreeWayMatchConfiguration(ThreeWayMatchDto dto)
+		public static string ToThreeWayMatchConfiguration(this ThreeWayMatchDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1378,7 +1378,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an OutstandingInvoicesDto to a configuration string.
 		/// </summary>
-		public static string ToOutstandingInvoicesConfiguration(OutstandingInvoicesDto dto)
+		public static string ToOutstandingInvoicesConfiguration(this OutstandingInvoicesDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1413,7 +1413,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a DuplicateInvoicesDto to a configuration string.
 		/// </summary>
-		public static string ToDuplicateInvoicesConfiguration(DuplicateInvoicesDto dto)
+		public static string ToDuplicateInvoicesConfiguration(this DuplicateInvoicesDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1454,7 +1454,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a SumEventColumnDto to a configuration string.
 		/// </summary>
-		public static string ToSumEventColumnConfiguration(SumEventColumnDto dto)
+		public static string ToSumEventColumnConfiguration(this SumEventColumnDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1487,7 +1487,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a SumEventColumnWithValueDto to a configuration string.
 		/// </summary>
-		public static string ToSumEventColumnWithValueConfiguration(SumEventColumnWithValueDto dto)
+		public static string ToSumEventColumnWithValueConfiguration(this SumEventColumnWithValueDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1524,7 +1524,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a ValueOverTimeDto to a configuration string.
 		/// </summary>
-		public static string ToValueOverTimeConfiguration(ValueOverTimeDto dto)
+		public static string ToValueOverTimeConfiguration(this ValueOverTimeDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1565,7 +1565,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a UtilizationDto to a configuration string.
 		/// </summary>
-		public static string ToUtilizationConfiguration(UtilizationDto dto)
+		public static string ToUtilizationConfiguration(this UtilizationDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1598,7 +1598,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a BpmnDto to a configuration string.
 		/// </summary>
-		public static string ToBpmnConfiguration(BpmnDto dto)
+		public static string ToBpmnConfiguration(this BpmnDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1639,7 +1639,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a FindTextInAttributesDto to a configuration string.
 		/// </summary>
-		public static string ToFindTextInAttributesConfiguration(FindTextInAttributesDto dto)
+		public static string ToFindTextInAttributesConfiguration(this FindTextInAttributesDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1674,7 +1674,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a TimestampQualityDto to a configuration string.
 		/// </summary>
-		public static string ToTimestampQualityConfiguration(TimestampQualityDto dto)
+		public static string ToTimestampQualityConfiguration(this TimestampQualityDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1704,7 +1704,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts an AttributeVsActivityMatrixDto to a configuration string.
 		/// </summary>
-		public static string ToAttributeVsActivityMatrixConfiguration(AttributeVsActivityMatrixDto dto)
+		public static string ToAttributeVsActivityMatrixConfiguration(this AttributeVsActivityMatrixDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1737,7 +1737,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a WhatIfReworkDto to a configuration string.
 		/// </summary>
-		public static string ToWhatIfReworkConfiguration(WhatIfReworkDto dto)
+		public static string ToWhatIfReworkConfiguration(this WhatIfReworkDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
@@ -1781,7 +1781,7 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 		/// <summary>
 		/// Converts a WhatIfWorkingCapitalDto to a configuration string.
 		/// </summary>
-		public static string ToWhatIfWorkingCapitalConfiguration(WhatIfWorkingCapitalDto dto)
+		public static string ToWhatIfWorkingCapitalConfiguration(this WhatIfWorkingCapitalDto dto)
 		{
 			ArgumentNullException.ThrowIfNull(dto);
 
