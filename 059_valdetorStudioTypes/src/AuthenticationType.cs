@@ -10,5 +10,6 @@ namespace valdetor.Studio.Types
         EntraID = 2,
         None,
         OpenIdConnect,
+        PerTenantAuthentication,
     }
 }

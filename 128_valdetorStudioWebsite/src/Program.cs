@@ -43,7 +43,6 @@ using valdetor.Studio.Shared.Services.Preview;
 using valdetor.Studio.Shared.Services.ServerConnections;
 using valdetor.Studio.Shared.Services.SubProcessDetection;
 using valdetor.Studio.Shared.Services.SubProcessDetection.EngineContract;
-using valdetor.Studio.Shared.Services.SubProcessDetection.Interfaces;
 using valdetor.Studio.Shared.Helpers;
 using valdetor.Studio.TenantCache;
 using valdetor.Studio.Types;
@@ -293,7 +292,7 @@ namespace valdetor.Studio.Website
 						var count = templateResult;
 						Log.Information($"Configure: Template sync complete - {{TemplateCount}} templates synchronized", count);
 						syncCts.Token.ThrowIfCancellationRequested();
-						await CopilotAssistantsSyncService.UpdateMindizeCopilotAssistantsAsync(dbService);
+						await CopilotAssistantsSyncService.UpdateMelletraCopilotAssistantsAsync(dbService);
 						Log.Information($"Configure: Copilot assistant sync complete");
 					}, syncCts.Token);
 					if (syncTask.Wait(syncTimeout))
@@ -1347,6 +1346,12 @@ namespace valdetor.Studio.Website
 		services.AddScoped<ActionDomainService>();
 		Log.Information("Configure: ActionDomainService");
 
+		// The action editor's step and trigger views, over every mapper list registered
+		services.AddSingleton<valdetor.ActionViews.Steps.IValdetorActionStepViewMapperList, valdetor.ActionViews.Steps.ValdetorActionStepViewMapperList>();
+		services.AddSingleton<valdetor.ActionViews.Triggers.IValdetorActionTriggerViewMapperList, valdetor.ActionViews.Triggers.ValdetorActionTriggerViewMapperList>();
+		services.AddSingleton<valdetor.ActionViews.Steps.ValdetorActionStepViewFactory>();
+		services.AddSingleton<valdetor.ActionViews.Triggers.ValdetorActionTriggerViewFactory>();
+
 		// Register Optimus DatasourceService
 		services.AddScoped<IDatasourceService, DatasourceService>();
 
@@ -1357,6 +1362,13 @@ namespace valdetor.Studio.Website
 		services.AddScoped<UserService>();
 		services.AddScoped<DesktopUserService>();
 		services.AddScoped<InvestigationService>();
+		services.AddScoped<DatasetUploadService>();
+		// The upload folder the vault names (Desktop: FileUpload:UploadedFileDumpDir under the common application data)
+		var uploadedFileDumpDir = configuration["FileUpload:UploadedFileDumpDir"];
+		if (!string.IsNullOrEmpty(uploadedFileDumpDir))
+		{
+			DatasetUploadService.Initialize(uploadedFileDumpDir);
+		}
 		// SubProcessDetection Services
 		services.AddScoped<EngineDiagnosticsClient>();
 		services.AddScoped<IDatasetParquetPathResolver, DatasetParquetPathResolver>();
@@ -1383,6 +1395,15 @@ namespace valdetor.Studio.Website
 		// Enrichment Model and Operator Services
 		services.AddScoped<EnrichmentModelService>();
 		services.AddScoped<EnrichmentOperatorService>();
+
+		// The notebook's block views (filters, calculators, dataset operators, alerts, miscellaneous), which the
+		// block API, the schema service and the render pages look operators up in
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.FilterViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.CalculatorViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.DatasetOperatorViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.AlertViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.MiscellaneousViews.ValdetorViewMapperList>();
+		services.AddSingleton<valdetor.BlockViews.ValdetorViewFactory>();
 
 		// Operator Schema Service
 		services.AddScoped<valdetor.Studio.Shared.Services.OperatorSchemaService>();

@@ -49,7 +49,8 @@ internal sealed class WebsiteHost : IAsyncDisposable
         return Task.CompletedTask;
     });
 
-    public static async Task<WebsiteHost> StartAsync()
+    /// <param name="configure">Registrations of Program.cs a test's controllers need beyond these.</param>
+    public static async Task<WebsiteHost> StartAsync(Action<IServiceCollection>? configure = null)
     {
         var host = new WebsiteHost();
         var builder = WebApplication.CreateBuilder();
@@ -60,12 +61,15 @@ internal sealed class WebsiteHost : IAsyncDisposable
             .AddScheme<AuthenticationSchemeOptions, CyraNexApiAuthenticationHandler>("CyraNexAPIAuthentication", null);
         builder.Services.AddControllers().AddApplicationPart(typeof(PingController).Assembly);
         builder.Services.AddScoped<InvestigationService>();
+        builder.Services.AddScoped<DatasetUploadService>();
+        builder.Services.AddScoped<valdetor.AutomatedActions.ActionDomainService>();
         builder.Services.AddSingleton<BotFrameworkAuthentication, ConfigurationBotFrameworkAuthentication>();
         builder.Services.AddSingleton<IBotFrameworkHttpAdapter, AdapterWithErrorHandler>();
         builder.Services.AddSingleton<BotConversationStore>();
         builder.Services.AddSingleton<BotApiKeyResolver>();
         builder.Services.AddSingleton<BotAgentService>();
         builder.Services.AddTransient<IBot, ValdetorCopilotBot>();
+        configure?.Invoke(builder.Services);
         host.app = builder.Build();
         host.app.UseRouting();
         host.app.UseAuthentication();
