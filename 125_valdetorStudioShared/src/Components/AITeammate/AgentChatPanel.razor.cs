@@ -421,9 +421,9 @@ namespace valdetor.Studio.Shared.Components.AITeammate
 
 				// Create kernel configuration
 				var config = CopilotPresets.FullCopilot.WithLlmSettings(
-					modelName: modelInfo.ProviderModelName,
+					modelId: modelInfo.ProviderModelName,
 					apiKey: license.Key(),
-					endpoint: "https://api.copilot-service.example/v1");
+					proxyBaseUrl: "https://api.copilot-service.example/v1");
 
 				// Dispose old orchestrator if exists
 				_orchestrator?.Dispose();
