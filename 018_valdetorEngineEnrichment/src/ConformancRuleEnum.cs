@@ -16,5 +16,6 @@ public enum ConformancRuleEnum
 	MoreThanOnce = 5,
 	FirstExistSecondNot = 6,
 	ShouldStartWith = 7,
-	ShouldEndWith = 8
+	ShouldEndWith = 8,
+	Unknown = 0
 }

@@ -3,8 +3,7 @@ using valdetor.DatabaseRepository.Models;
 namespace valdetor.DatabaseRepository.Implementation.Repositories
 {
     /// <summary>
-    /// Holds only the context given to it; it has no methods of its own to read or write job
-    /// actions.
+    /// Reads the gateway's job actions.
     /// </summary>
     public class GatewayJobActionRepository
     {
@@ -17,6 +16,18 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         public GatewayJobActionRepository(ValdetorContext context)
         {
             Context = context;
+        }
+
+        /// <summary>
+        /// The latest job actions of the tenant's gateway data sources, newest first, at most <paramref name="count"/>.
+        /// </summary>
+        public TblGatewayJobAction[] GetLatest(Guid tenantId, int count)
+        {
+            return Context.TblGatewayJobActions
+                .Where(a => a.Job.Datasource.TenantId == tenantId)
+                .OrderByDescending(a => a.DateCreated)
+                .Take(count)
+                .ToArray();
         }
     }
 }

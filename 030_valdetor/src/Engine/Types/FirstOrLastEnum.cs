@@ -6,6 +6,7 @@ namespace valdetor.Engine.Types
     public enum FirstOrLastEnum
     {
         First = 1,
-        Last = 2
+        Last = 2,
+        AnyActivity = 3
     }
 }

@@ -128,7 +128,7 @@ public partial class PasteSettingsDialog<TItem> : ComponentBase
         var tenantId = ApplicationState?.GetCurrentTenantId();
         // Uses the tenant's culture code when a tenant is known, and "en-US" otherwise. The "f"
         // pattern is the full date with a short time.
-        var cultureInfo = CultureInfo.GetCultureInfo(tenantId is not null ? tenantId.Value.GetTenantDateTimeFormatCode() : "en-US");
+        var cultureInfo = CultureInfo.GetCultureInfo(tenantId is not null ? GetFormatHelper.GetTenantDateTimeFormatCode(tenantId.Value) : "en-US");
         return dateTime.ToString("f", cultureInfo);
     }
 

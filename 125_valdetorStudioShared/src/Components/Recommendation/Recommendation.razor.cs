@@ -325,7 +325,7 @@ namespace valdetor.Studio.Shared.Components.Recommendation
                 {
                     IsVisible = true,
                     LinkParameters = linkParameters,
-                    ValdetorEntityTypeName = EPageRoutes.RecommendationsPage.GetEnumName()
+                    ValdetorEntityTypeName = EPageRoutes.Recommendations.GetEnumName()
                 });
             }
             catch (Exception e)

@@ -142,7 +142,7 @@ public class AssignUsersToAppDialog : ComponentBase
             // either way.
             if (!AppPermissions.Any(x => x.Email == user.Emails))
             {
-                var addedPermission = await DbService.Database.AppPermissions.AddPermissionAsync(AppId, user.UserId);
+                var addedPermission = await DbService.Database.AppPermissions.AddPermissionAsync(AppId, user.UserId, false);
 
                 ArgumentNullException.ThrowIfNull(addedPermission, nameof(addedPermission));
 

@@ -165,7 +165,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
                 await DbService.Database.MindizeApps.DeleteAsync(AppToDelete.AppId);
                 // The log call is not awaited. It uses AppToDelete.Name, which stays readable
                 // after the database delete because the entity is held in memory.
-                this.ApplicationState.SendEntityGlobalLogSession("DeleteApp", "Apps", "Deleted app: " + AppToDelete.Name);
+                this.ApplicationState.SendEntityGlobalLogSession("DeleteApp", "Apps", "Deleted app: " + AppToDelete.Name, null);
                 await DbService.Database.AppSettings.RemoveSettingsAsync(AppToDelete.AppId);
                 Deleting = false;
                 StateHasChanged();

@@ -174,7 +174,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
             {
                 if (appId != null)
                 {
-                    var app = DbService.Database.MelletraApps.GetAppWithMenuById(appId.Value);
+                    var app = DbService.Database.MindizeApps.GetAppWithMenuById(appId.Value);
                     ArgumentNullException.ThrowIfNull(app, nameof(app));
 
                     CurrentApp = app;

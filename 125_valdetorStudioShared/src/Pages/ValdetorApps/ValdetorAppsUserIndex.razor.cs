@@ -72,7 +72,7 @@ public partial class ValdetorAppsUserIndex : ComponentBase
             // Yields once so the Loading change can render before the database query starts.
             await Task.Delay(1);
             await InvokeAsync(StateHasChanged);
-            var apps = await DbService.Database.MelletraApps.GetMyAppsAsync(ApplicationState.GetCurrentUserId());
+            var apps = await DbService.Database.MindizeApps.GetMyAppsAsync(ApplicationState.GetCurrentUserId());
             // Sorted by name; apps with the same name list newest first.
             AllApps = apps.OrderBy(x => x.Name).ThenByDescending(x => x.DateCreated).ToList();
             // A copy, so search filtering never changes AllApps.

@@ -203,13 +203,13 @@ public partial class ConformanceWizard : ComponentBase, IDisposable
             },
             new SelectorValue
             {
-                DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.Exists),
-                Value = ConformancRuleEnum.Exists
+                DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.Exist),
+                Value = ConformancRuleEnum.Exist
             },
             new SelectorValue
             {
-                DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.DoesNotExists),
-                Value = ConformancRuleEnum.DoesNotExists
+                DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.DoesNotExist),
+                Value = ConformancRuleEnum.DoesNotExist
             },
             new SelectorValue
             {
@@ -218,8 +218,8 @@ public partial class ConformanceWizard : ComponentBase, IDisposable
             },
             new SelectorValue
             {
-                DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.FirstExistsSecondDoesNotExists),
-                Value = ConformancRuleEnum.FirstExistsSecondDoesNotExists
+                DisplayValue = GetConformanceRuleDisplayValue(ConformancRuleEnum.FirstExistSecondNot),
+                Value = ConformancRuleEnum.FirstExistSecondNot
             },
             new SelectorValue
             {
@@ -243,10 +243,10 @@ public partial class ConformanceWizard : ComponentBase, IDisposable
         {
             ConformancRuleEnum.EventuallyFollows => "Eventually Follows",
             ConformancRuleEnum.DirectlyFollows => "Directly Follows",
-            ConformancRuleEnum.Exists => "Exist",
-            ConformancRuleEnum.DoesNotExists => "Does Not Exist",
+            ConformancRuleEnum.Exist => "Exist",
+            ConformancRuleEnum.DoesNotExist => "Does Not Exist",
             ConformancRuleEnum.MoreThanOnce => "More Than Once",
-            ConformancRuleEnum.FirstExistsSecondDoesNotExists => "First Exist, Second Does Not Exist",
+            ConformancRuleEnum.FirstExistSecondNot => "First Exist, Second Does Not Exist",
             ConformancRuleEnum.ShouldStartWith => "Should Start With",
             ConformancRuleEnum.ShouldEndWith => "Should End With",
             _ => "Eventually Follows",
@@ -344,8 +344,8 @@ public partial class ConformanceWizard : ComponentBase, IDisposable
         // the template shows the second activity selector for them.
         return rule switch
         {
-            ConformancRuleEnum.DoesNotExists => false,
-            ConformancRuleEnum.Exists => false,
+            ConformancRuleEnum.DoesNotExist => false,
+            ConformancRuleEnum.Exist => false,
             ConformancRuleEnum.MoreThanOnce => false,
             ConformancRuleEnum.ShouldStartWith => false,
             ConformancRuleEnum.ShouldEndWith => false,

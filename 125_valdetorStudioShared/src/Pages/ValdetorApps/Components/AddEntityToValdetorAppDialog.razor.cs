@@ -109,7 +109,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps.Components
 
         private async Task GetApps()
         {
-            var tblApps = await DbService.Database.MelletraApps.GetMyTenantAppsAsync(ApplicationState.GetCurrentTenantId(), true);
+            var tblApps = await DbService.Database.MindizeApps.GetMyTenantAppsAsync(ApplicationState.GetCurrentTenantId(), true);
 
             var apps = new List<TblApp>();
             // Apps are sorted alphabetically by name, and among equal names the newest app comes
@@ -287,7 +287,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps.Components
                     var category = itemToAdd.Value.App.TblAppItemCategories.FirstOrDefault(cat => cat.AppItemCategoryId == itemToAdd.Key);
                     if (category == null) // No category, so use the running top-level order
                     {
-                        await DbService.Database.MelletraApps.AddAppItemAsync(itemToAdd.Value.AppId, itemToAdd.Value.AppItemCategoryId, Title, Description, EntityId, EntityType, order);
+                        await DbService.Database.MindizeApps.AddAppItemAsync(itemToAdd.Value.AppId, itemToAdd.Value.AppItemCategoryId, Title, Description, EntityId, EntityType, order);
                         order += 1;
                     }
                     else
@@ -298,7 +298,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps.Components
                         // that app, so orders 1 and 3 give 4. An empty category starts at 0, not
                         // at 1 as the top-level order does.
                         var categoryOrder = appItems.Any() ? appItems.Max(i => i.ItemOrder) + 1 : 0;
-                        await DbService.Database.MelletraApps.AddAppItemAsync(itemToAdd.Value.AppId, itemToAdd.Value.AppItemCategoryId, Title, Description, EntityId, EntityType, categoryOrder);
+                        await DbService.Database.MindizeApps.AddAppItemAsync(itemToAdd.Value.AppId, itemToAdd.Value.AppItemCategoryId, Title, Description, EntityId, EntityType, categoryOrder);
                     }
 
                     // This is raised once per added entry, so three selected targets notify the

@@ -225,7 +225,7 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.SimpleWizard.Steps
                         }
                         else if (orderValue != null)
                         {
-                            var str = orderValue.ToString();
+                            string? str = orderValue.ToString();
                             if (str != null && int.TryParse(str, out var parsed))
                             {
                                 activityOrderMap.TryAdd(activity, parsed);
