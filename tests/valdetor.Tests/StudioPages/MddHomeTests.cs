@@ -1,6 +1,7 @@
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.DataDesigner.Blazor.Components.Pages;
+using valdetor.DataDesigner.Blazor.Models;
 using valdetor.DataDesigner.Blazor.Services;
 using valdetor.Studio.Types;
 
