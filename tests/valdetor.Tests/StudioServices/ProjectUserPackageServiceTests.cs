@@ -87,6 +87,20 @@ public sealed class ProjectUserPackageServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task The_tenant_list_counts_each_tenants_analysts_and_users_by_role()
+    {
+        var tenant = await Tenant();
+        var db = _dbService.Database;
+        db.UserTenants.AddTenantToUser(tenant.TenantId, db.Users.AddUser("Ana", "ana@example.test", "ANALYST", false).UserId);
+        db.UserTenants.AddTenantToUser(tenant.TenantId, db.Users.AddUser("Bo", "bo@example.test", "USER", false).UserId);
+        db.UserTenants.AddTenantToUser(tenant.TenantId, db.Users.AddUser("Cy", "cy@example.test", "USER", false).UserId);
+
+        var row = Assert.Single(new TenantService(NullLogger<TenantService>.Instance, _dbService, Packages()).GetAllTenants("ACME"));
+
+        Assert.Equal((1, 2, 10, 10), (row.AnalystCount, row.UserCount, row.MaxUserCount, row.MaxAnalysisCount));
+    }
+
+    [Fact]
     public async Task An_uploaded_report_package_is_listed_with_its_entry_page_and_its_files_stored()
     {
         var tenant = await Tenant();
@@ -103,6 +117,25 @@ public sealed class ProjectUserPackageServiceTests : IDisposable
         Assert.Equal("<h1>KPIs</h1>", File.ReadAllText(stored));
         Assert.Equal(await File.ReadAllBytesAsync(Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(stored)))!, "package.zip")),
             await service.CreateZipBytesAsync(listed.PackageId, tenant.Name));
+    }
+
+    [Fact]
+    public async Task An_exported_project_package_imports_as_a_new_project_with_its_report_packages()
+    {
+        var tenant = await Tenant();
+        var service = Projects();
+        var project = service.CreateProjectWithResult(tenant.TenantId, "Orders", "o2c", DesktopSeedIdentity.UserId).Project!;
+        await Packages().UploadAsync(project.ProjectId, tenant.Name, Zip(("index.html", "<p>hi</p>")), "r.zip", "Report", null, null, "Ana");
+        var file = Path.Combine(_dir, "orders.mpz");
+
+        var exported = await service.ExportProjectAsync(project.ProjectId, file);
+        var imported = await service.ImportProjectAsync(file, tenant.TenantId, DesktopSeedIdentity.UserId, 0);
+
+        Assert.True(exported.Success, exported.ErrorMessage);
+        Assert.True(imported.Success, imported.ErrorMessage);
+        Assert.NotEqual(project.ProjectId, imported.Project!.ProjectId);
+        Assert.Equal("Orders 2", imported.Project.Name);
+        Assert.Equal("index.html", Assert.Single(await Packages().GetByProjectIdAsync(imported.Project.ProjectId)).EntryPoint);
     }
 
     [Theory]
