@@ -273,7 +273,7 @@ public class CopilotMessageList : ComponentBase, IDisposable
 					// The timer fires on a thread-pool thread, so the re-render has to be
 					// marshalled through InvokeAsync.
 					InvokeAsync (StateHasChanged);
-				}, null, 2000, Timeout.Infinite);
+				}, null, 2000, System.Threading.Timeout.Infinite);
 			}
 		}
 		catch (Exception)
@@ -313,7 +313,7 @@ public class CopilotMessageList : ComponentBase, IDisposable
 			{
 				_appliedMessageId = null;
 				InvokeAsync (StateHasChanged);
-			}, null, 2000, Timeout.Infinite);
+			}, null, 2000, System.Threading.Timeout.Infinite);
 		}
 		catch (Exception)
 		{
