@@ -25,6 +25,7 @@ namespace valdetor.Tests.DataDesigner;
 /// MddTabService, registered scoped as the web site's start registers them, on a tenant's ETL
 /// storage in a temporary folder.
 /// </summary>
+[Collection("DatasetPipelineStatics")]
 public class DataDesignerTests : BunitContext
 {
     private readonly string storage = Directory.CreateTempSubdirectory("mdd-").FullName;

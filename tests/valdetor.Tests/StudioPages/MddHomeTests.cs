@@ -12,6 +12,7 @@ namespace valdetor.Tests.StudioPages;
 /// scoped as the web site's start registers them: an opened file shows in the code editor
 /// (125's ValdetorCodeEditor), and an edit there reaches the tab.
 /// </summary>
+[Collection("DatasetPipelineStatics")]
 public class MddHomeTests : BunitContext
 {
     public MddHomeTests()

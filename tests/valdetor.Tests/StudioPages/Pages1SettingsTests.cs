@@ -14,6 +14,7 @@ using valdetor.Tests.Database;
 namespace valdetor.Tests.StudioPages;
 
 /// <summary>The settings page that adds a tenant setting, over the database the helpers open.</summary>
+[Collection("DatasetPipelineStatics")]
 public class Pages1SettingsTests : BunitContext
 {
     private readonly SqliteTestDatabase db = new();
