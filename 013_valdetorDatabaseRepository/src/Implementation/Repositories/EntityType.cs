@@ -3,7 +3,7 @@ using valdetor.DatabaseRepository.Models;
 namespace valdetor.DatabaseRepository.Implementation.Repositories;
 
 /// <summary>
-/// Entity type for catalog lookup rows: Dashboard = 1, Analysis = 2.
+/// Entity type for catalog lookup rows: Dashboard = 1, Analysis = 2, Page = 3.
 /// </summary>
 public enum EntityType
 {
@@ -12,5 +12,6 @@ public enum EntityType
 	/// existing rows.
 	/// </summary>
 	Dashboard = 1,
-	Analysis = 2
+	Analysis = 2,
+	Page = 3
 }

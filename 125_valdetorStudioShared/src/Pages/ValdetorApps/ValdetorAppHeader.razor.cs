@@ -151,7 +151,7 @@ public partial class ValdetorAppHeader : ComponentBase, IDisposable
                                 parameters = dashboardParameters;
                                 EntityUrl = TinyUrlGenerator.GenerateInternalLink(Navigator.BaseUri, "dashboard", ETinyUrlSourceType.ExternalSource, parameters);
                                 break;
-                            case EntityType.Notebook:
+                            case EntityType.Analysis:
                                 _currentNotebook = _currentProject.FindNotebookById(ApplicationState.CurrentAppItem.EntityId.Value);
                                 var analysisParameters = new Dictionary<string, string>();
                                 analysisParameters.Add("analysisId", $"{_currentNotebook?.NotebookId}");

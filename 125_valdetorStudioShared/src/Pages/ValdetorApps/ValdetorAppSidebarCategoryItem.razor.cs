@@ -152,7 +152,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
             {
                 case EntityType.Dashboard:
                     return GetDashboardName(appItem);
-                case EntityType.Notebook:
+                case EntityType.Analysis:
                     return GetAnalysisName(appItem);
                 default:
                     return null;
@@ -226,8 +226,8 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
             {
                 case (byte)(EntityType.Dashboard):
                     return EntityType.Dashboard;
-                case (byte)(EntityType.Notebook):
-                    return EntityType.Notebook;
+                case (byte)(EntityType.Analysis):
+                    return EntityType.Analysis;
                 default:
                     return null;
             }
@@ -380,7 +380,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
                             builder.AddMarkupContent(38, "<svg class=\"tw-w-5 tw-h-5\" fill=\"currentColor\" clip-rule=\"evenodd\" fill-rule=\"evenodd\" stroke-linejoin=\"round\" stroke-miterlimit=\"2\" viewBox=\"0 0 24 24\" xmlns=\"http://www.w3.org/2000/svg\"><path d=\"m11.6 11c0-.552-.448-1-1-1-1.655 0-4.945 0-6.6 0-.552 0-1 .448-1 1v9c0 .552.448 1 1 1h6.6c.552 0 1-.448 1-1 0-2.092 0-6.908 0-9zm9.4 6c0-.552-.448-1-1-1h-6c-.538 0-1 .477-1 1v3c0 .552.448 1 1 1h6c.552 0 1-.448 1-1zm-1.5.5v2h-5v-2zm-9.4-6v8h-5.6v-8zm10.9-7.5c0-.552-.448-1-1-1-1.537 0-4.463 0-6 0-.552 0-1 .448-1 1v9.6c0 .552.448 1 1 1h6c.552 0 1-.448 1-1 0-2.194 0-7.406 0-9.6zm-1.5.5v8.6h-5v-8.6zm-7.9-.5c0-.552-.448-1-1-1-1.655 0-4.945 0-6.6 0-.552 0-1 .448-1 1v3.6c0 .552.448 1 1 1h6.6c.552 0 1-.448 1-1 0-1.017 0-2.583 0-3.6zm-1.5.5v2.6h-5.6v-2.6z\" fill-rule=\"nonzero\"></path></svg>");
                         }
                     }
-                    else if (itemType == EntityType.Notebook)
+                    else if (itemType == EntityType.Analysis)
                     {
                         builder.AddMarkupContent(39, "<svg xmlns=\"http://www.w3.org/2000/svg\" fill=\"none\" viewBox=\"0 0 24 24\" stroke-width=\"1.5\" stroke=\"currentColor\" class=\"tw-w-5 tw-h-5\"><path stroke-linecap=\"round\" stroke-linejoin=\"round\" d=\"M3.75 3v11.25A2.25 2.25 0 0 0 6 16.5h2.25M3.75 3h-1.5m1.5 0h16.5m0 0h1.5m-1.5 0v11.25A2.25 2.25 0 0 1 18 16.5h-2.25m-7.5 0h7.5m-7.5 0-1 3m8.5-3 1 3m0 0 .5 1.5m-.5-1.5h-9.5m0 0-.5 1.5M9 11.25v1.5M12 9v3.75m3-6v6\"></path></svg>");
                     }

@@ -198,7 +198,7 @@ public class ValdetorAppSidebarFooter : ComponentBase
 
         // Sign-out is offered only for local authentication. Other methods get no sign-out entry
         // here.
-        if ( CyraNexStaticInfo.AuthenticationMethod == AuthenticationType.Local )
+        if ( CyraNexStaticInfo.AuthenticationMethod == AuthenticationType.Identity )
         {
             builder.OpenComponent<ValdetorDropdownItem>( 4 );
             builder.AddAttribute( 5, "ChildContent", (RenderFragment)BuildSignOutItem );

@@ -200,7 +200,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps.Components
                 var dashboard = ApplicationState.GetCurrentProject().FindDashboardById(dashboardId);
                 if (dashboard != null)
                 {
-                    return dashboard.DashboardType == valdetor.Engine.Blocks.DashboardType.AIBuilder;
+                    return dashboard.DashboardType == (int)valdetor.Engine.Blocks.DashboardType.AIBuilder;
                 }
             }
 
