@@ -3,7 +3,7 @@ using valdetor.DatabaseRepository.Models;
 namespace valdetor.DatabaseRepository.Implementation.Repositories;
 
 /// <summary>
-/// Entity type for catalog lookup rows: Dashboard = 1, Analysis = 2, Page = 3.
+/// Entity type for catalog lookup rows: Dashboard = 1, Analysis = 2, Page = 3, Action = 4.
 /// </summary>
 public enum EntityType
 {
@@ -13,5 +13,6 @@ public enum EntityType
 	/// </summary>
 	Dashboard = 1,
 	Analysis = 2,
-	Page = 3
+	Page = 3,
+	Action = 4
 }

@@ -310,8 +310,8 @@ public partial class AppCard
     {
         var allowedRoles = new List<ValdetorRole>
         {
-            ValdetorRole.ADMINISTRATOR,
-            ValdetorRole.TENANTADMIN
+            ValdetorRole.Administrator,
+            ValdetorRole.TenantAdmin
         };
         // Only administrators and tenant administrators can qualify at all; any other role gets
         // false.
