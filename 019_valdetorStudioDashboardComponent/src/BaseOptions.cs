@@ -13,5 +13,9 @@ namespace valdetor.Studio.DashboardComponents
         /// Names the component's grid or chart.
         /// </summary>
         public string Id { get; set; }
+
+        public bool TooltipVisible { get; set; }
+
+        public bool LegendVisible { get; set; }
     }
 }

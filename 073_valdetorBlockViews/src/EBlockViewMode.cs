@@ -11,5 +11,9 @@ namespace valdetor.BlockViews
         Standard,
         Content,
         PermanentView,
+        Export,
+        Display,
+        ExportImage,
+        ExportChart,
     }
 }

@@ -27,5 +27,10 @@ namespace valdetor.BlockViews
         public abstract void ValidateInputSettings();
 
         public abstract Task AutoGenerateTitle();
+
+        /// <summary>
+        /// The display name of the block's log column of that name; any other name as it is.
+        /// </summary>
+        protected string GetAttributeDisplayName(string attributeName, BaseBlock block) => block?.OutputCaseView?.Log?.GetColumn(attributeName)?.DisplayName ?? attributeName;
     }
 }

@@ -5,6 +5,8 @@ using valdetor.ComponentBus;
 using valdetor.Shared.Services;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.Selectors;
+using valdetor.Shared.Events;
+using valdetor.Super.Components;
 
 namespace valdetor.BlockViews
 {
@@ -45,10 +47,22 @@ namespace valdetor.BlockViews
         public Colors Colors { get; set; }
 
         [Parameter]
-        public SelectorBase FullCalculatorSelector { get; set; }
+        public SelectorFullCalculator FullCalculatorSelector { get; set; }
 
         [Parameter]
         public DashboardPanelBase PanelReference { get; set; }
+
+        private bool? isExportMode;
+
+        /// <summary>
+        /// Whether the view renders for an export (no controls); unless set, follows the export view modes.
+        /// </summary>
+        [Parameter]
+        public bool IsExportMode
+        {
+            get => isExportMode ?? ViewMode is EBlockViewMode.Export or EBlockViewMode.ExportImage or EBlockViewMode.ExportChart;
+            set => isExportMode = value;
+        }
 
         /// <summary>
         /// Whether the view starts collapsed; views that show only a summary override it.
@@ -58,6 +72,23 @@ namespace valdetor.BlockViews
         [Inject] protected ISessionBus SessionBus { get; set; }
 
         [Inject] protected MessageService MessageService { get; set; }
+
+        [Inject] protected SharedComponentData ComponentData { get; set; }
+
+        /// <summary>
+        /// Shares the block's current display settings, which the notebook then saves with the block.
+        /// </summary>
+        protected void PublishDisplaySettings() => SessionBus?.Publish(new UpdateDisplaySettings { BlockId = ExistingBlock.BlockId, DisplaySettings = ExistingBlock.DisplaySettings });
+
+        /// <summary>
+        /// Reports a failure found by the view as an error message.
+        /// </summary>
+        protected void RaiseError(string message) => MessageService?.ShowError(message);
+
+        /// <summary>
+        /// As RaiseError, naming the method that found it in the message.
+        /// </summary>
+        protected void RaiseError(string message, string file, string method) => MessageService?.ShowError($"{method}: {message}");
 
         /// <summary>
         /// Reports a failure of the view as an error message instead of letting it escape the

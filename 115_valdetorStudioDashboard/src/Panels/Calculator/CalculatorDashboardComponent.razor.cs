@@ -189,7 +189,7 @@ namespace valdetor.Studio.Dashboard.Panels.Calculator
 				builder.AddAttribute(8, "CurrentUserDisplayName", this.UserDisplayName);
 				builder.AddAttribute(9, "TenantId", this.TenantId);
 				builder.AddAttribute(10, "Colors", this.ThemeColors);
-				builder.AddAttribute(11, "FullCalculatorSelector", this.DashboardBlock?.DataSelector);
+				builder.AddAttribute(11, "FullCalculatorSelector", this.DashboardBlock?.DataSelector as valdetor.Engine.Blocks.Selectors.SelectorFullCalculator);
 				builder.AddAttribute(12, "PanelReference", DashboardPanel);
 				// Fires once the child component exists; ChildView stays null until then.
 				builder.AddComponentReferenceCapture(13, inst =>
