@@ -1,0 +1,54 @@
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using valdetor.Actions;
+using valdetor.BlockViews.CommonViews.Process;
+using valdetor.ComponentBus;
+using valdetor.Engine.FilterAndCalculator.Calculators.Conformance;
+using valdetor.Shared.Services;
+using valdetor.Super.Components;
+using valdetor.Tests.Actions;
+
+namespace valdetor.Tests.Views;
+
+/// <summary>
+/// The process map a block view shows for a small log, and the token replay behind its
+/// conformance overlay.
+/// </summary>
+public sealed class ProcessMapViewTests : BunitContext
+{
+    public ProcessMapViewTests()
+    {
+        Services.AddSingleton<ISessionBus>(new ComponentBus.ComponentBus());
+        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
+        Services.AddSingleton(new SharedComponentData());
+        Services.AddSingleton(new ActionLogScopedService());
+        Services.AddLogging();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    [Fact]
+    public void The_map_of_a_small_log_shows_a_node_for_each_activity()
+    {
+        var cut = Render<ValdetorProcessMap>(p => p.Add(x => x.InputCaseView, SmallLogs.ThreeCases().CaseView));
+
+        // Besides the start and end markers, one node per activity of the log.
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "Approve", "Create", "Pay", "Reject" },
+            cut.FindComponents<ProcessMapNodeComponent>().Select(n => n.Instance.Node.Name).Where(n => !n.StartsWith('~')).Order()));
+        Assert.Contains("Reject", cut.Markup);
+    }
+
+    [Fact]
+    public void Token_replay_counts_the_cases_off_the_main_variant_as_missing_transitions()
+    {
+        // C1 and C2 follow Create, Approve, Pay; C3 leaves that path after Create.
+        var output = new CalculatorTokenReplayConformance().Calculate(SmallLogs.ThreeCases().CaseView);
+
+        Assert.Equal((3, 2), (output.TracesReplayed, output.PerfectFitTraces));
+        Assert.Equal((8, 9, 2), (output.TotalProducedTokens, output.TotalConsumedTokens, output.TotalMissingTokens));
+        Assert.Equal(1 - 2.0 / 17, output.Fitness, 6);
+        Assert.Equal(new[] { ("Create", "Reject"), ("Reject", "~End") },
+            output.TopMissingTransitions.Select(t => (t.FromActivity, t.ToActivity)).Order());
+        Assert.False(output.TraceDetails.Single(t => t.CaseId == "C3").IsPerfectFit);
+    }
+}
