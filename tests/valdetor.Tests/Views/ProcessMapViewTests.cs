@@ -33,9 +33,12 @@ public sealed class ProcessMapViewTests : BunitContext
         var cut = Render<ValdetorProcessMap>(p => p.Add(x => x.InputCaseView, SmallLogs.ThreeCases().CaseView));
 
         // Besides the start and end markers, one node per activity of the log.
-        cut.WaitForAssertion(() => Assert.Equal(new[] { "Approve", "Create", "Pay", "Reject" },
-            cut.FindComponents<ProcessMapNodeComponent>().Select(n => n.Instance.Node.Name).Where(n => !n.StartsWith('~')).Order()));
-        Assert.Contains("Reject", cut.Markup);
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Equal(new[] { "Approve", "Create", "Pay", "Reject" },
+                cut.FindComponents<ProcessMapNodeComponent>().Select(n => n.Instance.Node.Name).Where(n => !n.StartsWith('~')).Order());
+            Assert.Contains("Reject", cut.Markup);
+        });
     }
 
     [Fact]
