@@ -62,7 +62,7 @@ namespace valdetor.CalculatorViews.ShowData
                             {
                                 // "{0}" turns a null value into an empty string and anything else
                                 // into its ToString text, so every cell is a string.
-                                row.TryAdd(columnItem.ColumnName, String.Format("{0}", eventItem.GetValue(columnItem.ColumnName)));
+                                row.TryAdd(columnItem.ColumnName, String.Format("{0}", (object)eventItem.GetValue(columnItem.ColumnName)));
                             }
                         }
                         Rows.Add(row);

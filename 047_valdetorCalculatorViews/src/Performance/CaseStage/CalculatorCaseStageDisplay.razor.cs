@@ -250,9 +250,9 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
         {
             return OutputData?.AlarmLevel switch
             {
-                StageAlarmLevel.Green => "tw-bg-black tw-text-white",
-                StageAlarmLevel.Yellow => "tw-bg-warning tw-text-black",
-                StageAlarmLevel.Red => "tw-bg-danger tw-text-white",
+                StageAlarmLevel.Normal => "tw-bg-black tw-text-white",
+                StageAlarmLevel.Medium => "tw-bg-warning tw-text-black",
+                StageAlarmLevel.High => "tw-bg-danger tw-text-white",
                 _ => "tw-bg-black tw-text-white"
             };
         }
@@ -260,9 +260,9 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
         {
             return OutputData?.AlarmLevel switch
             {
-                StageAlarmLevel.Green => "tw-bg-success tw-text-white",
-                StageAlarmLevel.Yellow => "tw-bg-warning tw-text-black",
-                StageAlarmLevel.Red => "tw-bg-danger tw-text-white",
+                StageAlarmLevel.Normal => "tw-bg-success tw-text-white",
+                StageAlarmLevel.Medium => "tw-bg-warning tw-text-black",
+                StageAlarmLevel.High => "tw-bg-danger tw-text-white",
                 _ => "tw-bg-zinc-700 tw-text-white"
             };
         }
@@ -414,13 +414,13 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
 
     private string GetAlarmReviewedTitle(AlarmLevelEnum level)
     {
-        // Counts alarms with Sampled status for the hovered level; any level other than the three
+        // Counts alarms with Reviewed status for the hovered level; any level other than the three
         // shown gives 0.
         int reviewedCount = level switch
         {
-            AlarmLevelEnum.Normal => NormalAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
-            AlarmLevelEnum.Warning => WarningAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
-            AlarmLevelEnum.High => HighAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
+            AlarmLevelEnum.Normal => NormalAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Reviewed).Count(),
+            AlarmLevelEnum.Warning => WarningAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Reviewed).Count(),
+            AlarmLevelEnum.High => HighAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Reviewed).Count(),
             _ => 0
         };
 
@@ -435,13 +435,13 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
 
         int reviewedCount = level switch
         {
-            AlarmLevelEnum.Normal => NormalAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
-            AlarmLevelEnum.Warning => WarningAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
-            AlarmLevelEnum.High => HighAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Sampled).Count(),
+            AlarmLevelEnum.Normal => NormalAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Reviewed).Count(),
+            AlarmLevelEnum.Warning => WarningAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Reviewed).Count(),
+            AlarmLevelEnum.High => HighAlarms.Where(x => x.Status == (int)AlarmStatusEnum.Reviewed).Count(),
             _ => 0
         };
 
-        // Only an exact match counts: reviewed alarms are those with Sampled status, compared with
+        // Only an exact match counts: reviewed alarms are those with Reviewed status, compared with
         // the number of rows in the case view.
         return reviewedCount == caseView.Rows.Count;
     }
