@@ -17,5 +17,6 @@ namespace valdetor.Shared.Enums
         QueryTemplate,
         GraphFormula,
         Information,
+        DashboardTemplate,
     }
 }

@@ -1063,5 +1063,15 @@ namespace valdetor.Engine.Model.Super
         }
 
         #endregion
+
+        /// <summary>
+        /// The last successful extraction in the log's time zone; unchanged when either is unknown.
+        /// </summary>
+        public DateTime? GetLastExtractionLocalTime()
+        {
+            if (DataExtractionLastSuccess == null || string.IsNullOrEmpty(TimeZoneName)) return DataExtractionLastSuccess;
+            return TimeZoneInfo.ConvertTimeBySystemTimeZoneId((DateTime)DataExtractionLastSuccess, TimeZoneName);
+        }
+
     }
 }

@@ -857,7 +857,7 @@ namespace valdetor.Studio.Shared.Components
                         var filename = $"{template.NotebookTemplateId}.jpg";
                         if (thumbnailBytes != null)
                         {
-                            var written = storage.SaveBytes(_thumbnailTenant, filename, thumbnailBytes);
+                            storage.SaveBytes(_thumbnailTenant, filename, thumbnailBytes);
                         }
                     }
                 }
@@ -1112,7 +1112,7 @@ namespace valdetor.Studio.Shared.Components
             {
                 EntityId = notebook.NotebookId,
                 EntityTitle = notebook.Name,
-                EntityType = (byte) valdetor.Studio.Types.CyraNexEntityTypeEnum.Notebook
+                EntityType = (byte) valdetor.DatabaseRepository.Implementation.Repositories.EntityType.Analysis
             });
         }
 

@@ -125,9 +125,7 @@ public partial class DashboardFilterDialog : ComponentBase
             {
                 DontSaveToDatabase = true
             };
-            // Passing false for setThisBlockAsLeafBlock keeps the notebook's current leaf
-            // unchanged.
-            investigation.MainNotebook.AddBlock(newFilterBlock, setThisBlockAsLeafBlock: false);
+            investigation.MainNotebook.AddBlock(newFilterBlock, execute: false);
             return newFilterBlock;
         }
         catch (Exception ex)

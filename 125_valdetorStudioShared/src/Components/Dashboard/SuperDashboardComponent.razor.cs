@@ -535,7 +535,7 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                 }
 
                 if (args.NotebookId != Guid.Empty) {
-                    CurrentNotebookForSelectorEdit = ApplicationState.GetCurrentProject()?.FindNotebookById(args.NotebookId);
+                    CurrentNotebookForSelectorEdit = ApplicationState.GetCurrentProject()?.FindNotebookById(args.NotebookId.GetValueOrDefault());
                 }
 
                 if (CurrentNotebookForSelectorEdit == null) {

@@ -446,7 +446,7 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
         }
 
         // Save the updated panel to the database
-        this.DashboardPanelIO.Save(updatedPanel, updateLayoutOnly: false);
+        this.DashboardPanelIO.Save(updatedPanel, false);
 
         // Update the panel in the dashboard collection
         if (InputPanel != null)

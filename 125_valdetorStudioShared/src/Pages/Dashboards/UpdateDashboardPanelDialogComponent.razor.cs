@@ -18,6 +18,11 @@ using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.ApplicationThemeManager;
 using valdetor.Studio.Dashboard.Panels.Note;
+using valdetor.Studio.Dashboard;
+using valdetor.Studio.Dashboard.Panels.Calculator;
+using valdetor.Studio.Dashboard.Panels.ColumnChart;
+using valdetor.Studio.Dashboard.Panels.NoData;
+using valdetor.Studio.Dashboard.Panels.ProcessMap;
 using valdetor.Super.Components.Dialog;
 using valdetor.Studio.Shared.Services;
 using valdetor.Blazor.SimpleComponents.Inputs;
@@ -1098,13 +1103,13 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
                     return GetFormatHelper.GetFormattedValue(selectedFloat, formatKey, tenantId);
                 }
                 
-                return GetFormatHelper.GetFormattedValue(typeof(GetFormatHelper), SelectedOutput, formatKey);
+                return GetFormatHelper.GetFormattedValue(SelectedOutput, formatKey);
             }
             catch
             {
                 // If tenant-based formatting throws, the preview falls back to the general
                 // formatter.
-                return GetFormatHelper.GetFormattedValue(typeof(GetFormatHelper), SelectedOutput, formatKey);
+                return GetFormatHelper.GetFormattedValue(SelectedOutput, formatKey);
             }
         }
     }

@@ -331,7 +331,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook
 
                 CoPilotSetting = await ApplicationState.GetTenantCopilotLevel();
                 // A null Copilot setting is compared as the enum's zero value.
-                ShowValdetorCopilot = (CoPilotSetting ?? 0) != CoPilotSettingsEnum.NoAccess;
+                ShowValdetorCopilot = (CoPilotSetting ?? 0) != CoPilotSettingsEnum.Level_0;
 
                 // Task.Delay(1) yields so the current render completes before another one is
                 // requested. The same pattern is used throughout the page.
@@ -511,11 +511,6 @@ namespace valdetor.Studio.Shared.Pages.Notebook
                             {
                                 genericThumbnailEvent.ThumbnailType = EThumbnailType.DashboardTemplate;
                             }
-                            break;
-
-                        case default(ENotebookViewType):
-                            // For backward compatibility, treat this view as dashboard
-                            genericThumbnailEvent.ThumbnailType = EThumbnailType.Dashboard;
                             break;
 
                         case ENotebookViewType.Dashboard:
@@ -970,11 +965,11 @@ namespace valdetor.Studio.Shared.Pages.Notebook
 
                     // While the setting is still null the panel is rendered and receives
                     // FullAccess.
-                    if (CoPilotSetting != CoPilotSettingsEnum.NoAccess)
+                    if (CoPilotSetting != CoPilotSettingsEnum.Level_0)
                     {
                         builder.OpenComponent<AnalysisCopilotPanel>(14);
                         builder.AddComponentParameter(15, "NotebookId", (Guid?)NotebookId);
-                        builder.AddComponentParameter(16, "CoPilotSetting", CoPilotSetting ?? CoPilotSettingsEnum.FullAccess);
+                        builder.AddComponentParameter(16, "CoPilotSetting", CoPilotSetting ?? CoPilotSettingsEnum.Level_4);
                         builder.CloseComponent();
                     }
 
