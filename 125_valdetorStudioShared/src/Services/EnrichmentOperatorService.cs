@@ -96,7 +96,12 @@ public class EnrichmentOperatorService
     /// </summary>
     /// <param name="operatorNames">List of operator names to retrieve</param>
     /// <returns>Response containing found and not-found operators</returns>
-    public BatchSchemaReturn GetBatchSchemas(List<string> operatorNames)
+    public BatchSchemaReturn GetBatchSchemas(List<string> operatorNames) => GetBatchSchemas(operatorNames, GetOperatorSchema);
+
+    /// <summary>
+    /// The batch of schemas that the lookup gives for each name (block operators use it too).
+    /// </summary>
+    internal static BatchSchemaReturn GetBatchSchemas(List<string> operatorNames, Func<string, OperatorSchemaReturn> lookup)
     {
         // A null list throws here; an empty list gives zero requested and zero found.
         var result = new BatchSchemaReturn
@@ -108,7 +113,7 @@ public class EnrichmentOperatorService
         // FoundCount plus the NotFound count always equals RequestedCount.
         foreach (var name in operatorNames)
         {
-            var schema = GetOperatorSchema(name);
+            var schema = lookup(name);
             if (schema != null)
             {
                 result.Schemas.Add(schema);

@@ -60,23 +60,6 @@ public class OperatorSchemaService
     /// <summary>
     /// The schemas of several operators; names that match no operator are listed in NotFound.
     /// </summary>
-    public BatchSchemaReturn GenerateBatchSchemas(List<string> operatorNames)
-    {
-        var result = new BatchSchemaReturn { RequestedCount = operatorNames.Count };
-        foreach (var name in operatorNames)
-        {
-            var schema = GenerateSchema(name);
-            if (schema != null)
-            {
-                result.Schemas.Add(schema);
-            }
-            else
-            {
-                result.NotFound.Add(name);
-            }
-        }
-
-        result.FoundCount = result.Schemas.Count;
-        return result;
-    }
+    public BatchSchemaReturn GenerateBatchSchemas(List<string> operatorNames) =>
+        EnrichmentOperatorService.GetBatchSchemas(operatorNames, GenerateSchema);
 }
