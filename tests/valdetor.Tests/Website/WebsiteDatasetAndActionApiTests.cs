@@ -16,7 +16,7 @@ public class WebsiteDatasetAndActionApiTests
     private static async Task<JsonElement> Json(HttpResponseMessage response)
         => JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
 
-    private static MultipartFormDataContent CsvForm(string fileName, string text)
+    internal static MultipartFormDataContent CsvForm(string fileName, string text)
     {
         var form = new MultipartFormDataContent();
         foreach (var (name, value) in new[] { ("datasetName", "Orders"), ("caseIdColumn", "Case"), ("activityNameColumn", "Activity"), ("activityTimeColumn", "Time"), ("resourceColumn", "Resource"), ("startTimeColumn", "Start") })

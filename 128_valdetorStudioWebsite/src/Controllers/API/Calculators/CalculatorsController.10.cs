@@ -9,7 +9,6 @@ using valdetor.Engine.Blocks;
 
 namespace valdetor.Studio.Website.Controllers.API.Calculators
 {
-	[Route("api/{tenantId:guid}/{projectId:guid}/notebooks/{notebookId:guid}/calculators")]
 	public partial class CalculatorsController : PublicApiControllerBase
 	{
 		#region Suggest variable name (X2 / X3 / X4)

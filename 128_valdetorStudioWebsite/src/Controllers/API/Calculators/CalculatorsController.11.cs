@@ -17,7 +17,6 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators
     /// /api/{tenantId}/{projectId}/notebooks/{notebookId}/calculators. Access control happens
     /// in this order: tenant/project access scope, then notebook-in-project ownership.
     /// </summary>
-    [Route("api/{tenantId:guid}/{projectId:guid}/notebooks/{notebookId:guid}/calculators")]
     public partial class CalculatorsController : PublicApiControllerBase
     {
         /// <summary>

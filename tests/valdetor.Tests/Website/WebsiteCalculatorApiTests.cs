@@ -1,0 +1,99 @@
+using System.Net;
+using Bunit;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using valdetor.Studio.Website.Pages.Render;
+using valdetor.Studio.Shared.Services;
+using valdetor.Studio.Types;
+
+namespace valdetor.Tests.Website;
+
+/// <summary>
+/// The notebooks' calculator API over HTTP, as the start joins it: a CSV log uploaded, an investigation and a notebook on it,
+/// then a calculator block created and executed on that log.
+/// </summary>
+[Collection("DatasetPipelineStatics")]
+public class WebsiteCalculatorApiTests
+{
+    /// <summary>The case count's mapper, as the calculator views' list (047, not yet compiling) names it.</summary>
+    private sealed class CaseCountMapperList : valdetor.BlockViews.IValdetorViewMapperList
+    {
+        public List<valdetor.BlockViews.ValdetorViewMapper> Data { get; } = new()
+        {
+            new() { OperatorName = "CalculatorCaseCount", OperatorType = typeof(valdetor.Engine.FilterAndCalculator.Calculators.SingleValue.CalculatorCaseCount),
+                ViewType = typeof(valdetor.CalculatorViews.SingleValue.CaseCount.CalculatorCaseCountDisplay), BlockType = EBlockType.CalculatorBlockType }
+        };
+    }
+
+    private static async Task<JsonElement> Json(HttpResponseMessage response)
+        => JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+
+    [Fact]
+    public async Task ACaseCountBlockIsComputedFromTheNotebooksLogAndItsRenderPageShowsIt()
+    {
+        var dir = Directory.CreateTempSubdirectory("w128calc").FullName;
+        var storage = CyraNexStaticInfo.LocalStorageDirectory;
+        // As Program registers them for the notebook and calculator controllers.
+        await using var host = await WebsiteHost.StartAsync(services => services.AddScoped<NotebookService>().AddScoped<BlockService>()
+            .AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, CaseCountMapperList>().AddSingleton<valdetor.BlockViews.ValdetorViewFactory>());
+        try
+        {
+            CyraNexStaticInfo.LocalStorageDirectory = dir;
+            valdetor.Engine.Storage.ValdetorStorageHelper.Initialize(valdetor.Engine.Storage.StorageLocationType.FileStorage, Path.Combine(dir, "storage"));
+            valdetor.Studio.Shared.Services.DatasetUploadService.Initialize(Path.Combine(dir, "upload"));
+            var project = host.Db.AsSystem().Projects.AddProject(host.TenantId, "Process", "");
+            var client = host.Authorized();
+            var api = $"api/{host.TenantId}/{project.ProjectId}";
+            var csv = "Case,Activity,Start,Time,Resource\nA1,Create,2024-04-03 07:00,2024-04-03 08:00,Ann\nA1,Approve,2024-04-05 09:00,2024-04-05 09:30,Bob\nB2,Create,2024-04-13 09:00,2024-04-13 10:00,Ann\n";
+            var dataset = await Json(await client.PostAsync($"{api}/Dataset/csv", WebsiteDatasetAndActionApiTests.CsvForm("orders.csv", csv)));
+
+            var enriched = (await Json(await client.GetAsync($"{api}/Dataset"))).GetProperty("items").EnumerateArray()
+                .Single(i => i.GetProperty("datasetName").GetString() == "Orders - Enriched").GetProperty("datasetId").GetGuid();
+
+            // Investigations sit on the enriched dataset that the upload's pipeline made, not on the upload itself.
+            var onOriginal = await client.PostAsJsonAsync($"{api}/Investigation", new { investigationName = "Orders", datasetId = dataset.GetProperty("datasetId").GetGuid() });
+            Assert.Equal(HttpStatusCode.BadRequest, onOriginal.StatusCode);
+            var investigation = await Json(await client.PostAsJsonAsync($"{api}/Investigation", new { investigationName = "Orders", datasetId = enriched }));
+            var notebook = await Json(await client.PostAsJsonAsync($"{api}/notebook/investigation/{investigation.GetProperty("investigationId").GetGuid()}",
+                new { name = "Counts" }));
+            var notebookId = notebook.GetProperty("notebookId").GetGuid();
+            var created = await client.PostAsJsonAsync($"{api}/notebooks/{notebookId}/calculators/case-count", new { blockTitle = "Cases" });
+
+            Assert.Equal(HttpStatusCode.Created, created.StatusCode);
+            var block = await Json(created);
+            var blockId = block.GetProperty("blockId").GetGuid();
+            Assert.True(block.GetProperty("outputAvailable").GetBoolean(), block.ToString());
+            Assert.False(block.GetProperty("hasError").GetBoolean());
+            var results = await Json(await client.GetAsync($"{api}/Execution/notebook/{notebookId}/results"));
+            var output = results.GetProperty("blocks").EnumerateArray().Single(b => b.GetProperty("blockId").GetGuid() == blockId);
+            Assert.Equal(JsonValueKind.Number, output.GetProperty("singleValue").ValueKind);
+            Assert.Equal(2, output.GetProperty("singleValue").GetInt32());
+
+            // The block render page (the capture side of block images) shows that block's view on the log, and only to this machine.
+            using var page = new BunitContext();
+            page.JSInterop.Mode = JSRuntimeMode.Loose;
+            // The page takes the services the start registered.
+            page.Services.AddFallbackServiceProvider(host.Services.CreateScope().ServiceProvider);
+            HttpContext From(string ip) => new DefaultHttpContext { Connection = { RemoteIpAddress = System.Net.IPAddress.Parse(ip) } };
+            IRenderedComponent<NotebookRender> Render(string ip) => page.Render<NotebookRender>(p => p.AddCascadingValue(From(ip))
+                .Add(x => x.TenantId, host.TenantId).Add(x => x.ProjectId, project.ProjectId).Add(x => x.NotebookId, notebookId));
+            var rendered = Render("127.0.0.1");
+            var shown = rendered.WaitForElement($"#block-display-{blockId}", TimeSpan.FromSeconds(30));
+            Assert.Equal("1", rendered.Find("#notebookRenderContainer").GetAttribute("data-block-count"));
+            Assert.Equal("2", shown.TextContent.Trim());
+            Assert.Contains("This endpoint is only accessible from localhost", Render("10.1.2.3").Markup);
+
+            // A notebook of another project is not reached through this project's route.
+            var other = host.Db.AsSystem().Projects.AddProject(host.TenantId, "Other", "");
+            var refused = await client.PostAsJsonAsync($"api/{host.TenantId}/{other.ProjectId}/notebooks/{notebookId}/calculators/case-count", new { });
+            Assert.Equal(HttpStatusCode.NotFound, refused.StatusCode);
+        }
+        finally
+        {
+            CyraNexStaticInfo.LocalStorageDirectory = storage;
+            Directory.Delete(dir, true);
+        }
+    }
+}
