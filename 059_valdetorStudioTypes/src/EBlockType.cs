@@ -73,5 +73,34 @@ namespace valdetor.Studio.Types
         Measure,
         TableOperator,
         Visualizer,
+
+        /// <summary>
+        /// The names the enrichment notebook pages give the stored enrichment group (tab names,
+        /// type picker, block header icons).
+        /// </summary>
+        CleanUp = EnrichmentCleanUpBlockType,
+        Attributes = EnrichmentAttributesBlockType,
+        Activities = EnrichmentActivitiesBlockType,
+        Conformance = EnrichmentConformanceBlockType,
+        Performance = EnrichmentPerformanceBlockType,
+        DataCleanUp = EnrichmentCleanUpBlockType,
+        Attribute = EnrichmentAttributesBlockType,
+        Analytics = EnrichmentActivitiesBlockType,
+        Validation = EnrichmentConformanceBlockType,
+        Processing = EnrichmentCleanUpBlockType,
+        DataEnrichment = EnrichmentAttributesBlockType,
+        Statistics = EnrichmentActivitiesBlockType,
+
+        /// <summary>
+        /// Further block kinds the enrichment pages name, pinned from 130.
+        /// </summary>
+        AI = 130,
+        Aggregator,
+        Decorator,
+        Comment,
+        External,
+        Other,
+        TaskManagement,
+        DurationPrediction,
     }
 }

@@ -67,7 +67,7 @@ namespace valdetor.Studio.DatasetPipelines
 				onBlocksLoaded?.Invoke(progressList);
 
 				// Each notebook raises ProgressEvent after a block's result is recorded: that block
-				// is reported Completed or Failed and the next one Started.
+				// is reported Completed, Warning or Failed and the next one Started.
 				int next = 0;
 				void Report(EnrichmentBlockProgress progress, EnrichmentBlockProgressStatus status)
 				{
@@ -85,7 +85,10 @@ namespace valdetor.Studio.DatasetPipelines
 						var progress = progressList[next++];
 						progress.ElapsedMilliseconds = blockResult.ElapsedMilliseconds;
 						progress.ErrorMessage = blockResult.CombinedErrorText;
-						Report(progress, blockResult.Success ? EnrichmentBlockProgressStatus.Completed : EnrichmentBlockProgressStatus.Failed);
+						progress.OutputText = blockResult.OutputText;
+						progress.WarningText = blockResult.WarningText;
+						Report(progress, !blockResult.Success ? EnrichmentBlockProgressStatus.Failed
+							: blockResult.HasWarning ? EnrichmentBlockProgressStatus.Warning : EnrichmentBlockProgressStatus.Completed);
 						if (next < progressList.Count)
 							Report(progressList[next], EnrichmentBlockProgressStatus.Started);
 					};

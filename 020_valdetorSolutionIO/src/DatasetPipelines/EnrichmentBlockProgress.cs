@@ -7,9 +7,14 @@ namespace valdetor.Studio.DatasetPipelines
 	{
 		NotStarted,
 		Started,
-		Running,
+		Running = Started,
 		Completed,
-		Failed
+		Failed,
+		// A block that ran but raised a warning (its result still counts as a success).
+		Warning,
+		// The studio's names for the same states.
+		Pending = NotStarted,
+		Succeeded = Completed
 	}
 
 	/// <summary>
@@ -25,6 +30,8 @@ namespace valdetor.Studio.DatasetPipelines
 		public EnrichmentBlockProgressStatus Status { get; set; } = EnrichmentBlockProgressStatus.NotStarted;
 		public long ElapsedMilliseconds { get; set; }
 		public string? ErrorMessage { get; set; }
+		public string? OutputText { get; set; }
+		public string? WarningText { get; set; }
 	}
 
 	/// <summary>

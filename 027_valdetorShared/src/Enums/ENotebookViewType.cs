@@ -37,5 +37,8 @@ namespace valdetor.Shared.Enums
         Text,
         TextAndBlocks,
         VariantDNA,
+        LogOverview,
+        ActiveSelection,
+        AIAgent,
     }
 }

@@ -869,14 +869,14 @@ namespace valdetor.Studio.Shared.Components
                     Log.LogWarning(llmEx, "LLM service initialization failed - AI enrichments will use fallback");
                 }
 
-                // The runner reports through the two callbacks below. onLogGenerated is null, so
+                // The runner reports through the two callbacks below. preSaveAction is null, so
                 // the dialog's log is built only from block progress.
                 var pipelineRunResult = await valdetor.SolutionIO.Helpers.DatasetPipelineHelper.RunPipeLine(
                     DbService.Database,
                     pipeLine.DatasetPipelineId,
                     pipelineQueue.ExecutionId,
                     llmService,
-                    onLogGenerated: null,
+                    preSaveAction: null,
                     onBlocksLoaded: OnEnrichmentBlocksLoaded,
                     onBlockProgress: OnEnrichmentBlockProgress);
 

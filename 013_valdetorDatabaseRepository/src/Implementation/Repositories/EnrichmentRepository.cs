@@ -140,5 +140,20 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
             return dataset.FirstOrDefault();
         }
+
+        /// <summary>
+        /// The enrichment that holds an enrichment block (through the block's notebook); null when
+        /// the id is null or no row matches.
+        /// </summary>
+        public TblEnrichment GetEnrichmentFromBlock(Guid? enrichmentBlockId)
+        {
+            var enrichment = from b in Context.TblEnrichmentBlocks
+                             join n in Context.TblEnrichmentNotebooks on b.EnrichmentNotebookId equals n.EnrichmentNotebookId
+                             join e in Context.TblEnrichments on n.EnrichmentId equals e.EnrichmentId
+                             where b.EnrichmentBlockId == enrichmentBlockId
+                             select e;
+
+            return enrichment.FirstOrDefault();
+        }
     }
 }

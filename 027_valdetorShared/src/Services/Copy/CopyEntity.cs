@@ -25,6 +25,7 @@ namespace valdetor.Shared.Services.Copy
 		Investigation = 0x08,
 		Notebook = 0x10,
 		NotebookBlock = 0x20,
-		Dashboard = 0x40
+		Dashboard = 0x40,
+		DatasetPipeline = 0x80
 	}
 }

@@ -7,6 +7,7 @@ namespace valdetor.Engine.Types
     {
         Low = 1,
         Medium = 2,
-        High = 3
+        High = 3,
+        Unknown = 0
     }
 }

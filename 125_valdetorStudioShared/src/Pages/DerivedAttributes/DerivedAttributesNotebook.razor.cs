@@ -255,13 +255,13 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                 ActionLogScoped.LogSimpleAction("AddBegin", "DerivedAttributesNotebook.OpenEditorDialog:" + blockType.GetEnumName(), "Block");
 
                 // GET TITLE
-                if (viewState == ESettingsViewState.Overview)
+                if (viewState == ESettingsViewState.Add)
                     AddBlockTitle = GetBlockTypeDisplayName(blockType);
 
                 // VIEW STATE
-                if (viewState == ESettingsViewState.Overview)
+                if (viewState == ESettingsViewState.Add)
                     IsAddBlockDialogVisible = true;
-                else if (viewState == ESettingsViewState.Settings)
+                else if (viewState == ESettingsViewState.Edit)
                     IsBlockEditorDialogVisible = true;
             }
             catch (Exception ex)
@@ -352,7 +352,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                     break;
                 // The add command opens the overview picker preset to data cleanup blocks.
                 case EEnrichmentNotebookCommand.AddBlock:
-                    await OpenEditorDialog(EBlockType.DataCleanUp, ESettingsViewState.Overview);
+                    await OpenEditorDialog(EBlockType.DataCleanUp, ESettingsViewState.Add);
                     break;
                 default:
                     break;
@@ -365,20 +365,20 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
             {
                 switch (callbackHandler.command)
                 {
-                    case EOperatorBlockCommand.EditBlock:
+                    case EOperatorBlockCommand.Edit:
                         CurrentBlock = callbackHandler.targetBlock;
                         // A block without an operator gets an empty operator name.
                         SelectedMapperOperatorName = CurrentBlock != null && CurrentBlock.Operator != null ? CurrentBlock.Operator.OperatorName : String.Empty;
                         ExternalView = false;
                         AddBlockFromPaste = false;
-                        IValdetorViewMapper mapper = ValdetorViewFactory.GetMapper(SelectedMapperOperatorName, true);
-                        await OpenEditorDialog(mapper.BlockType, ESettingsViewState.Settings);
+                        ValdetorViewMapper mapper = ValdetorViewFactory.GetMapper(SelectedMapperOperatorName, true);
+                        await OpenEditorDialog(mapper.BlockType, ESettingsViewState.Edit);
                         break;
-                    case EOperatorBlockCommand.DeleteBlock:
+                    case EOperatorBlockCommand.Remove:
                         CurrentBlock = callbackHandler.targetBlock;
                         await RemoveItemConfirmation(false, "block");
                         break;
-                    case EOperatorBlockCommand.DataPreview:
+                    case EOperatorBlockCommand.ShowData:
                         var log = await GenerateLog();
                         // No preview is shown when the log cannot be loaded.
                         if (log == null) return;
@@ -386,17 +386,17 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                         break;
                     // Remembers where the next new block goes. AddBlockToNotebook reads this after
                     // the type picker and editor.
-                    case EOperatorBlockCommand.InsertBefore:
+                    case EOperatorBlockCommand.InsertBlockBefore:
                         TargetBlock = callbackHandler.targetBlock;
                         InsertBefore = true;
                         ShowBlockTypeSelection = true;
                         break;
-                    case EOperatorBlockCommand.InsertAfter:
+                    case EOperatorBlockCommand.InsertBlockAfter:
                         TargetBlock = callbackHandler.targetBlock;
                         InsertBefore = false;
                         ShowBlockTypeSelection = true;
                         break;
-                    case EOperatorBlockCommand.CopyBlock:
+                    case EOperatorBlockCommand.Copy:
                         CurrentBlock = callbackHandler.targetBlock;
                         await CopyEnrichmentBlock();
                         break;
@@ -434,7 +434,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                 args.block.EnrichmentBlockId.Value,
                 zipStream,
                 Path.GetFileName(args.zipFilePath),
-                uploadedBy: ApplicationState.GetCurrentUserId());
+                createdBy: ApplicationState.GetCurrentUserId());
 
             // A success flag without a model id also counts as a failure. The fallback text covers
             // a null error message.
@@ -626,7 +626,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                 {
                     if (!confirmRemove && objectType == "block" && CurrentBlock.Operator != null && CurrentBlock.Operator.OperatorName != null)
                     {
-                        IValdetorViewMapper mapper = ValdetorViewFactory.GetMapper(CurrentBlock.Operator.OperatorName, false);
+                        ValdetorViewMapper mapper = ValdetorViewFactory.GetMapper(CurrentBlock.Operator.OperatorName, false);
                         SelectedBlockType = mapper.BlockType;
                         var blockType = SelectedBlockType.GetDisplayName();
 
@@ -671,7 +671,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                     throw new ArgumentNullException("CurrentBlock or its properties cannot be null.");
                 }
 
-                IValdetorViewMapper mapper = ValdetorViewFactory.GetMapper(CurrentBlock.Operator.OperatorName, false);
+                ValdetorViewMapper mapper = ValdetorViewFactory.GetMapper(CurrentBlock.Operator.OperatorName, false);
                 var blockType = mapper.BlockType;
                 // A block that was never stored has no id and throws here, before anything is
                 // removed.
@@ -796,7 +796,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                 if (args != null)
                 {
                     EnrichmentBlockIO enrichmentBlockIO = new EnrichmentBlockIO(DbService.Database, ActionLogScoped);
-                    var copiedBlock = enrichmentBlockIO.CopyBlock(args.Id, Notebook, ApplicationState.GetCurrentUserId());
+                    enrichmentBlockIO.CopyBlock(args.Id, Notebook, ApplicationState.GetCurrentUserId());
                     SessionBus.Publish(new EnrichmentNotebookUpdatedEvent { UpdatedNotebook = Notebook });
                 }
             }

@@ -70,7 +70,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
             if (!DisablePasteButton)
             {
                 builder.OpenElement(2, "div");
-                builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HandleCommandButtonClicked(EEnrichmentNotebookCommand.Paste)));
+                builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HandleCommandButtonClicked(EEnrichmentNotebookCommand.PasteBlock)));
                 builder.AddAttribute(4, "class", buttonClass);
                 builder.AddAttribute(5, "title", L["Enrichment.PasteBlock"].Value);
                 builder.OpenElement(6, "svg");
@@ -90,7 +90,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
             // Add-new is always shown unless the bar is read-only. It keeps its own sequence range
             // from 16 so it lines up whether or not paste was rendered.
             builder.OpenElement(16, "div");
-            builder.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HandleCommandButtonClicked(EEnrichmentNotebookCommand.AddNew)));
+            builder.AddAttribute(17, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => HandleCommandButtonClicked(EEnrichmentNotebookCommand.AddBlock)));
             builder.AddAttribute(18, "class", buttonClass);
             builder.AddAttribute(19, "title", L["Enrichment.AddNewBlock"].Value);
             builder.AddMarkupContent(20, "<svg xmlns=\"http://www.w3.org/2000/svg\" viewBox=\"0 0 20 20\" fill=\"currentColor\" class=\"tw-w-4 tw-h-4\"><path fill-rule=\"evenodd\" d=\"M10 18a8 8 0 100-16 8 8 0 000 16zm.75-11.25a.75.75 0 00-1.5 0v2.5h-2.5a.75.75 0 000 1.5h2.5v2.5a.75.75 0 001.5 0v-2.5h2.5a.75.75 0 000-1.5h-2.5v-2.5z\" clip-rule=\"evenodd\"></path></svg>");

@@ -141,7 +141,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                     {
                         // The new order is derived from every existing NotebookOrder so that the
                         // notebook lands at the end of the list.
-                        orderNumber = ExistingNotebooks.Select(x => x.NotebookOrder).AddLast();
+                        orderNumber = SuperListOrdering.AddLast(ExistingNotebooks.Select(x => x.NotebookOrder));
                     }
 
 

@@ -268,7 +268,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
             {
                 // The mapper is looked up by the copied operator name and kept in CurrentMapper,
                 // which each call overwrites.
-                CurrentMapper = ValdetorViewFactory.GetMapper(copiedBlock.OperatorName, readOnlyMode: false);
+                CurrentMapper = ValdetorViewFactory.GetMapper(copiedBlock.OperatorName);
                 // Every generated block gets a new id, so pasting the same text twice gives two
                 // separate blocks.
                 var newM = new EnrichmentBlock

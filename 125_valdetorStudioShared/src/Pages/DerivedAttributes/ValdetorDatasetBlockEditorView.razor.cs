@@ -202,7 +202,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                             builder.AddAttribute(17, nameof(DatasetOperatorEditorWrapper.TenantId), this.TenantId);
                             // A null BlockToEdit means a new block and opens the default settings
                             // view; otherwise the loaded view shows the existing block.
-                            builder.AddAttribute(18, nameof(DatasetOperatorEditorWrapper.SettingsViewState), this.BlockToEdit == null ? ESettingsViewState.DefaultView : ESettingsViewState.LoadedView);
+                            builder.AddAttribute(18, nameof(DatasetOperatorEditorWrapper.SettingsViewState), this.BlockToEdit == null ? ESettingsViewState.Add : ESettingsViewState.Edit);
                             builder.CloseComponent();
                         }
                         catch (Exception ex)

@@ -99,7 +99,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
 
             // The content fragment is built with the initial Block; later Block changes through
             // OnUpdate do not rebuild it.
-            this.ContentPanelRenderFragment = CreateContentRenderFragment(Block, EBlockViewMode.Normal);
+            this.ContentPanelRenderFragment = CreateContentRenderFragment(Block, EBlockViewMode.Standard);
 
             // The panel registers itself with the notebook; CommandRaised removes it again on
             // DeleteBlock.
@@ -195,7 +195,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
             var commandTuple = (command, this.Block);
             // Deregistering before forwarding the command keeps the notebook's panel list from
             // holding a deleted block's panel.
-            if (commandTuple.command == EOperatorBlockCommand.DeleteBlock)
+            if (commandTuple.command == EOperatorBlockCommand.Remove)
             {
                 DatasetNotebookComponent?.Panels?.Remove(this);
             }
@@ -225,16 +225,16 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                     this.ViewType = ValdetorViewHelper.GetViewSafely(this.ValdetorViewFactory, block);
 
                     builder.OpenComponent(0, this.ViewType);
-                    builder.AddAttribute(1, nameof(RenderControlPanels.ExistingBlock), block);
-                    builder.AddAttribute(2, nameof(RenderControlPanels.ViewMode), viewMode);
-                    builder.AddAttribute(3, nameof(RenderControlPanels.NotebookId), this.NotebookId);
-                    builder.AddAttribute(4, nameof(RenderControlPanels.ProjectId), this.ApplicationState.GetCurrentProjectId());
+                    builder.AddAttribute(1, nameof(ValdetorDatasetOperatorViewBase.ExistingBlock), block);
+                    builder.AddAttribute(2, nameof(ValdetorDatasetOperatorViewBase.ViewMode), viewMode);
+                    builder.AddAttribute(3, nameof(ValdetorDatasetOperatorViewBase.NotebookId), this.NotebookId);
+                    builder.AddAttribute(4, nameof(ValdetorDatasetOperatorViewBase.ProjectId), this.ApplicationState.GetCurrentProjectId());
                     // Reads TenantId through CurrentProject directly, so a missing current project
                     // throws at render time, outside the surrounding try.
-                    builder.AddAttribute(5, nameof(RenderControlPanels.TenantId), this.ApplicationState.ApplicationStateContainer.CurrentProject.TenantId);
+                    builder.AddAttribute(5, nameof(ValdetorDatasetOperatorViewBase.TenantId), this.ApplicationState.ApplicationStateContainer.CurrentProject.TenantId);
                     // A null updated block is ignored; otherwise Block is replaced and an
                     // UpdateForm command is sent to the parent.
-                    builder.AddAttribute(6, nameof(RenderControlPanels.OnUpdate), EventCallback.Factory.Create(this, new Action<EnrichmentBlock>((updatedBlock) =>
+                    builder.AddAttribute(6, nameof(ValdetorDatasetOperatorViewBase.OnUpdate), EventCallback.Factory.Create(this, new Action<EnrichmentBlock>((updatedBlock) =>
                     {
                         if (updatedBlock != null)
                         {

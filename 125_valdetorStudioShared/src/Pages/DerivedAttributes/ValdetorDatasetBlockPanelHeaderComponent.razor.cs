@@ -543,12 +543,12 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                 {
                     // Icon and label show the action a click will take, so a disabled block offers
                     // "enable".
-                    items.AddContent(10, RenderMenuItem(EOperatorBlockCommand.ToggleDisable,
+                    items.AddContent(10, RenderMenuItem(EOperatorBlockCommand.ToggleDisabled,
                         IsBlockDisabled ? EnableIconSvg : DisableIconSvg,
                         IsBlockDisabled ? "Enrichment.EnableBlock" : "Enrichment.DisableBlock"));
                 }
                 // Delete always comes last and is separated from the other items by a top border.
-                items.AddContent(11, RenderMenuItem(EOperatorBlockCommand.Delete, DeleteIconSvg, "Action.Delete", " tw-border-t-2"));
+                items.AddContent(11, RenderMenuItem(EOperatorBlockCommand.Remove, DeleteIconSvg, "Action.Delete", " tw-border-t-2"));
             }));
             builder.CloseComponent();
         }

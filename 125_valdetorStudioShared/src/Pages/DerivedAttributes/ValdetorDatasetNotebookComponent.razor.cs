@@ -235,7 +235,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
             // Exposes the notebook id on the list element alongside the id attribute.
             builder.AddAttribute(38, "data-list-id", Notebook.EnrichmentNotebookId);
 
-            foreach (var block in Notebook._blockList)
+            foreach (var block in Notebook.Blocks)
             {
                 // Each panel receives this component as a cascading value, so panels can reach the
                 // parent notebook without a parameter.

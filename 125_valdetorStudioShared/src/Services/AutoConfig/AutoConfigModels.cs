@@ -73,6 +73,9 @@ namespace valdetor.Studio.Shared.Services.AutoConfig.Steps
 		public string Name { get; set; }
 		public int CaseCount { get; set; }
 		public double Percentage { get; set; }
+		public bool IsSuggested { get; set; }
+		public int? AiConfidence { get; set; }
+		public string AiReason { get; set; }
 	}
 
 	public class CaseClosureSettings

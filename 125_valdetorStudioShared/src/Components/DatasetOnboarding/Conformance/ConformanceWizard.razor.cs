@@ -285,7 +285,7 @@ public partial class ConformanceWizard : ComponentBase, IDisposable
         // A null dataset or log throws here. The exception reaches OnAfterRenderAsync's catch
         // before Loading is cleared.
         ArgumentNullException.ThrowIfNull(tblDataset, nameof(tblDataset));
-        var eventLog = await tblDataset.GetOrLoadLogAsync();
+        var eventLog = await ValdetorCache.GetOrLoadLogAsync(tblDataset);
         ArgumentNullException.ThrowIfNull(eventLog, nameof(eventLog));
 
         return eventLog;
