@@ -1,0 +1,152 @@
+using Bunit;
+using jalleTia;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using valdetor.Actions;
+using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.Enrichment;
+using valdetor.Engine.EnrichmentAPI;
+using valdetor.Engine.Project;
+using valdetor.Shared.Services;
+using valdetor.SolutionIO.Helpers;
+using valdetor.Studio.ApplicationState;
+using valdetor.Studio.DatasetPipelines;
+using valdetor.Studio.Shared.Helpers;
+using valdetor.Studio.Shared;
+using valdetor.Studio.Shared.Components.DatasetOnboarding.SimpleWizard.Steps;
+using valdetor.Studio.Shared.Pages.DerivedAttributes;
+using valdetor.Studio.Shared.Services;
+using valdetor.Tests.Database;
+using valdetor.Tests.EventLogIO;
+
+namespace valdetor.Tests.StudioComponents;
+
+/// <summary>
+/// Enrichment of a stored CSV dataset (cases A1: Create, Approve; B2: Create) in the studio: the
+/// derived-attributes notebook adds an attribute block, and the case-closure wizard step counts the
+/// cases' ending activities, and the pipeline run reports a block's warning; services as the start
+/// registers them.
+/// </summary>
+[Collection("DatasetPipelineStatics")]
+public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
+{
+    private readonly string dir = Directory.CreateTempSubdirectory("wCenrich").FullName;
+    private readonly SqliteTestDatabase db = new();
+    private readonly List<string> errors = new();
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    // The export service the page injects disposes only asynchronously.
+    async Task IAsyncLifetime.DisposeAsync()
+    {
+        await base.DisposeAsync();
+        db.Dispose();
+        Directory.Delete(dir, true);
+    }
+
+    private async Task<(TblDataset Source, PipelineCreateResult Created, ValdetorApplicationState State)> SetUpAsync()
+    {
+        var (tenant, source) = await DatasetPipelineTests.StoreCsvDatasetAsync(db, dir);
+        var created = new DatasetPipelineIO(db.AsSystem()).CreatePipelineStructure(source.DatasetId, null);
+        Services.AddLogging();
+        StartupHelpers.ConfigureServices(Services, new ConfigurationBuilder().Build());
+        Services.AddScoped<EnrichmentModelService>();
+        Services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.DatasetOperatorViews.ValdetorViewMapperList>();
+        Services.AddSingleton<valdetor.BlockViews.ValdetorViewFactory>();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        AddAuthorization().SetAuthorized("Ann Analyst");
+        var dbService = Services.GetRequiredService<ValdetorDbService>();
+        dbService.InitFullPermissions(db.ConnectionString);
+        Services.GetRequiredService<MessageService>().OnShowError = e => errors.Add(e.text);
+
+        var container = Services.GetRequiredService<SuperApplicationStateContainer>();
+        container.SetCurrentUser(new TblUser { UserId = Guid.NewGuid(), DisplayName = "Ann Analyst" });
+        container.SetProject(new ValdetorProject(tenant.Name) { ProjectId = source.ProjectId, TenantId = tenant.TenantId });
+        // The state is a component the site renders; here it carries the session's container and services.
+        var state = (ValdetorApplicationState)Activator.CreateInstance(typeof(ValdetorApplicationState))!;
+        state.ApplicationStateContainer = container;
+        state.DbService = dbService;
+        state.ActionLogScoped = Services.GetRequiredService<ActionLogScopedService>();
+        state.MessageService = Services.GetRequiredService<MessageService>();
+        return (source, created, state);
+    }
+
+    [Fact]
+    public async Task The_derived_attributes_notebook_adds_an_attribute_that_the_enriched_log_then_holds()
+    {
+        var (_, created, state) = await SetUpAsync();
+        // The page edits the enrichment of a dataset whose pipeline has run once.
+        Assert.True((await DatasetPipelineHelper.RunPipeLine(db.AsSystem(), created.DatasetPipelineId, Guid.NewGuid())).Success);
+        var notebook = created.Pipeline!.Enrichment!.FindNotebook("Before");
+        var cut = Render<DerivedAttributesNotebook>(p => p.AddCascadingValue(state).Add(x => x.Notebook, notebook));
+
+        var block = new EnrichmentBlock(new OperatorEventCount { NewAttributeName = "EventCount" }) { Title = "Events per case" };
+        await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(block));
+
+        cut.WaitForAssertion(() => Assert.Contains("Events per case", cut.Markup));
+        Assert.Empty(errors);
+        // The pipeline reads the notebook back from the database and runs it on the stored log.
+        var result = await DatasetPipelineHelper.RunPipeLine(db.AsSystem(), created.DatasetPipelineId, Guid.NewGuid());
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.Equal(new object[] { 2, 1 }, result.Log!.CaseView.Rows.OrderBy(c => c.CaseIdString).Select(c => c.GetValue("EventCount")));
+    }
+
+    [Fact]
+    public async Task A_notebook_outside_any_enrichment_shows_that_its_dataset_is_not_found()
+    {
+        var (_, _, state) = await SetUpAsync();
+        var cut = Render<DerivedAttributesNotebook>(p => p
+            .AddCascadingValue(state)
+            .Add(x => x.Notebook, new ValdetorEnrichmentNotebook { Name = "Loose" }));
+
+        // The page stays on its loading view; the error goes to the message service.
+        Assert.True(SpinWait.SpinUntil(() => errors.Count > 0, TimeSpan.FromSeconds(10)));
+        Assert.Equal(["Unable to find the target dataset."], errors);
+        Assert.Contains("Common.Loading", cut.Markup);
+    }
+
+    [Fact]
+    public async Task The_case_closure_step_counts_each_ending_activity_once_enabled()
+    {
+        var (source, created, state) = await SetUpAsync();
+        var cut = Render<CaseClosureStep>(p => p.AddCascadingValue(state)
+            .Add(x => x.DatasetId, source.DatasetId).Add(x => x.Enrichment, created.Pipeline!.Enrichment!));
+        cut.WaitForAssertion(() => Assert.Contains("Wizard.CaseCompletion.Enable", cut.Markup));
+
+        await cut.InvokeAsync(() => cut.Find("button").Click());
+
+        cut.WaitForAssertion(() => Assert.Contains("Approve", cut.Markup));
+        Assert.Contains("Create", cut.Markup);
+        Assert.Equal(2, cut.Markup.Split("(50.0%)").Length - 1);
+        // Enabling saved the (still empty) completion rule into the engine's notebook.
+        Assert.NotNull(created.Pipeline.Enrichment.FindNotebook("Engine Controlled")?.FindBlock("Case Completion"));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task The_case_closure_step_without_a_dataset_says_none_is_selected()
+    {
+        var (_, created, state) = await SetUpAsync();
+        var cut = Render<CaseClosureStep>(p => p.AddCascadingValue(state).Add(x => x.Enrichment, created.Pipeline!.Enrichment!));
+
+        cut.WaitForAssertion(() => Assert.Contains("No dataset selected.", cut.Markup));
+    }
+
+    [Fact]
+    public async Task A_block_that_warns_is_reported_as_a_warning_with_its_text_and_the_run_succeeds()
+    {
+        var (_, created, _) = await SetUpAsync();
+        var pipeline = created.Pipeline!;
+        new DatasetPipelineIO(db.AsSystem()).CreateTargetDatasetFromSourceIfMissing(pipeline.TargetDatasetId, pipeline.Selector!.DatasetId);
+        pipeline.Enrichment!.FindNotebook("Before").AddLast(new EnrichmentBlock(new ReplaceAttributeValue { AttributeName = "Vendor", OriginalValue = "A", NewValue = "B" }) { Title = "Vendor names" });
+        var finished = new List<EnrichmentBlockProgress>();
+
+        var result = await pipeline.RunPipeline(Guid.NewGuid(), null, null, p => { if (p.Status != EnrichmentBlockProgressStatus.Started) finished.Add(p); });
+
+        Assert.True(result.Success, result.ErrorMessage);
+        var warned = Assert.Single(finished, p => p.Status == EnrichmentBlockProgressStatus.Warning);
+        Assert.Equal(("Vendor names", "!log.HasColumn(Vendor)"), (warned.BlockName, warned.WarningText));
+        Assert.All(finished.Where(p => p != warned), p => Assert.Equal(EnrichmentBlockProgressStatus.Succeeded, p.Status));
+    }
+}
