@@ -237,7 +237,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
 
         /// <summary>
         /// Loads the case view first because the editor body needs CurrentCaseView at its next
-        /// render. Overview opens the block picker with a type title. Settings opens the editor
+        /// render. Add opens the block picker with a type title. Edit opens the editor
         /// directly and leaves AddBlockTitle as it was.
         /// </summary>
         private async Task OpenEditorDialog(EBlockType blockType, ESettingsViewState viewState)

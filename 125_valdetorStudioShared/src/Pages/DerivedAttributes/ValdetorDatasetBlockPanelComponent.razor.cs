@@ -102,7 +102,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
             this.ContentPanelRenderFragment = CreateContentRenderFragment(Block, EBlockViewMode.Standard);
 
             // The panel registers itself with the notebook; CommandRaised removes it again on
-            // DeleteBlock.
+            // Remove.
             DatasetNotebookComponent?.Panels?.Add(this);
         }
 
