@@ -29,6 +29,24 @@ namespace valdetor.Studio.CoPilot
         Level_3 = 3,
 
         [Display(Name = "All Data", Description = "All information is shared with the Copilot so it can respond to specific questions about the data as well as process mining insights.")]
-        Level_4 = 4
+        Level_4 = 4,
+
+        /// <summary>
+        /// The copilot panels' default: the panel's own base knowledge is shared, and where it cannot be loaded the
+        /// Copilot answers from the assistant's instructions alone.
+        /// </summary>
+        [Display(Name = "Panel Knowledge", Description = "The knowledge of the page the Copilot sits on is shared; without it the Copilot answers from its instructions alone.")]
+        PrimaryWithFallback = 5,
+
+        /// <summary>
+        /// The Python actions copilot: the Python environment of the action is shared.
+        /// </summary>
+        [Display(Name = "Actions", Description = "The Python environment of the action is shared with the Copilot.")]
+        Actions = 6,
+
+        /// <summary>
+        /// Another name for Level_0 (Copilot off).
+        /// </summary>
+        None = Level_0
     }
 }

@@ -71,8 +71,9 @@ namespace valdetor.Studio.Shared.Components.Copilot
                     datasetId,
                     DbService.Database,
                     currentProject,
+                    null,
                     logger: Logger,
-                    ensureBaseKnowledgeInvestigationAsync: (dbId) => BaseKnowledgeLoader.EnsureBaseKnowledgeInvestigationAndSyncAsync(
+                    ensureInvestigationAndSyncCallback: (dbId) => BaseKnowledgeLoader.EnsureBaseKnowledgeInvestigationAndSyncAsync(
                         dbId, currentProject!.ProjectId, DbService.Database, currentProject,
                         ApplicationState.GetCurrentUserId(), logger: Logger));
 
