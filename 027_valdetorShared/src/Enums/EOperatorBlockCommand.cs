@@ -18,6 +18,7 @@ namespace valdetor.Shared.Enums
         InsertBlockAfter,
         Copy,
         DownloadPackage,
-        ToggleDisabled
+        ToggleDisabled,
+        ChangeGroup
     }
 }

@@ -169,4 +169,11 @@ public class PiInfoTeammateOrchestrator : IDisposable
         _disposed = true;
         GC.SuppressFinalize(this);
     }
+
+    /// <summary>The Builder mode's business-case workflow; null in Q&amp;A mode.</summary>
+    public WorkflowConfig? Workflow => _workflow;
+
+    public string GetWorkflowProgress() => _workflow?.ProgressDisplay ?? string.Empty;
+
+    public int GetProgressPercentage() => _workflow?.ProgressPercentage ?? 0;
 }

@@ -329,7 +329,7 @@ public partial class AiTeammate : ComponentBase
         {
             _ = RemovePersistedBlockAsync(e.BlockId);
         }
-        else if (e.ChangeType == ContextChangeType.NotebookCleared)
+        else if (e.ChangeType == ContextChangeType.BlocksCleared)
         {
             _ = ClearPersistedBlocksAsync();
         }
@@ -848,8 +848,7 @@ public partial class AiTeammate : ComponentBase
 
         using var orchestrator = new ProcessMiningAgentOrchestrator(
             _context!,
-            config,
-            onEnrichmentResult: null);
+            config);
 
         orchestrator.OnLogEntry += entry =>
         {
@@ -926,7 +925,7 @@ public partial class AiTeammate : ComponentBase
             ModelId = processMiningConfig.ModelId,
             ApiKey = processMiningConfig.ApiKey,
             ProxyBaseUrl = processMiningConfig.ProxyBaseUrl,
-            Provider = processMiningConfig.Provider,
+            Provider = (EnrichmentProviderType)processMiningConfig.Provider,
             AzureDeploymentName = processMiningConfig.AzureDeploymentName,
             AzureEndpoint = processMiningConfig.AzureEndpoint,
             ModelDisplayName = processMiningConfig.ModelDisplayName,
@@ -964,7 +963,7 @@ public partial class AiTeammate : ComponentBase
             ModelId = processMiningConfig.ModelId,
             ApiKey = processMiningConfig.ApiKey,
             ProxyBaseUrl = processMiningConfig.ProxyBaseUrl,
-            Provider = processMiningConfig.Provider,
+            Provider = (HelpProviderType)processMiningConfig.Provider,
             AzureDeploymentName = processMiningConfig.AzureDeploymentName,
             AzureEndpoint = processMiningConfig.AzureEndpoint,
             ModelDisplayName = processMiningConfig.ModelDisplayName,
@@ -1000,7 +999,7 @@ public partial class AiTeammate : ComponentBase
             ModelId = processMiningConfig.ModelId,
             ApiKey = processMiningConfig.ApiKey,
             ProxyBaseUrl = processMiningConfig.ProxyBaseUrl,
-            Provider = processMiningConfig.Provider,
+            Provider = (PiInfoProviderType)processMiningConfig.Provider,
             AzureDeploymentName = processMiningConfig.AzureDeploymentName,
             AzureEndpoint = processMiningConfig.AzureEndpoint,
             ModelDisplayName = processMiningConfig.ModelDisplayName,
@@ -1136,7 +1135,7 @@ public partial class AiTeammate : ComponentBase
             ModelId = processMiningConfig.ModelId,
             ApiKey = processMiningConfig.ApiKey,
             ProxyBaseUrl = processMiningConfig.ProxyBaseUrl,
-            Provider = processMiningConfig.Provider,
+            Provider = (ActionsProviderType)processMiningConfig.Provider,
             AzureDeploymentName = processMiningConfig.AzureDeploymentName,
             AzureEndpoint = processMiningConfig.AzureEndpoint,
             ModelDisplayName = processMiningConfig.ModelDisplayName,
@@ -1661,7 +1660,7 @@ public partial class AiTeammate : ComponentBase
             case EEnrichmentNotebookCommand.PasteBlock:
                 AddLogEntry("UI", "Paste block command - not yet implemented in AI Teammate view");
                 break;
-            case EEnrichmentNotebookCommand.AddNewBlock:
+            case EEnrichmentNotebookCommand.AddBlock:
                 AddLogEntry("UI", "Add block command - use chat to add blocks via AI");
                 break;
         }
@@ -1679,7 +1678,7 @@ public partial class AiTeammate : ComponentBase
 
         switch (args.Command)
         {
-            case EOperatorBlockCommand.Delete:
+            case EOperatorBlockCommand.Remove:
                 // The pattern match also requires a non-null EnrichmentBlockId before anything is
                 // removed.
                 if (args.Block != null && _enrichmentContext != null && args.Block.EnrichmentBlockId is { } removeId)
