@@ -19,6 +19,7 @@ namespace valdetor.Shared.Enums
         Copy,
         DownloadPackage,
         ToggleDisabled,
-        UpdateForm
+        UpdateForm,
+        ChangeGroup
     }
 }
