@@ -44,7 +44,7 @@ namespace valdetor.Studio.Shared.Helpers
 		/// <summary>
 		/// Registers the services the shared components inject that Program does not register
 		/// itself: the session and server buses, the per-circuit database service, messages,
-		/// clipboard, drag and drop, uploads, exports, the BPMN editor interop, thumbnails, the dataset service, and localization.
+		/// clipboard, drag and drop, uploads, exports, the BPMN editor interop, thumbnails, the dataset service, the activity-prediction training schedule and deployment, and localization.
 		/// </summary>
 		public static void ConfigureServices(IServiceCollection services, IConfiguration configuration)
 		{
@@ -72,6 +72,8 @@ namespace valdetor.Studio.Shared.Helpers
 			services.AddScoped<ChunksManager>();
 			services.AddScoped<ThumbnailService>();
 			services.AddScoped<DatasetService>();
+			services.AddScoped<ActivityPredictionScheduleService>();
+			services.AddScoped<ActivityPredictionDeploymentService>();
 		}
 
 		/// <summary>
