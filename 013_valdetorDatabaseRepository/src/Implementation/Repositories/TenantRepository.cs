@@ -727,5 +727,14 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 				roles.Count(r => r.TenantId == t.TenantId && r.Role == "USER"),
 				t.PreRelease, t.TenantDisabled, t.ExpirationDate));
 		}
+
+		/// <summary>
+		/// The tenant that owns the project, loaded through the project; null when the project is
+		/// missing.
+		/// </summary>
+		public TblTenant GetTenantByProjectId(Guid projectId)
+		{
+			return Context.TblProjects.Where(p => p.ProjectId == projectId).Include(p => p.Tenant).FirstOrDefault()?.Tenant;
+		}
 	}
 }

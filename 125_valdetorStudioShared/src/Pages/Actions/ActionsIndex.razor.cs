@@ -96,7 +96,7 @@ public partial class ActionsIndex : ComponentBase, IDisposable
                         {
                             if (ApplicationState.ApplicationStateContainer?.CurrentTenant?.TenantId != tblProject.TenantId)
                             {
-                                await ApplicationState.LoadTenant(tblProject.TenantId, loginRequired: false);
+                                await ApplicationState.LoadTenant(tblProject.TenantId);
                             }
 
                             await ApplicationState.LoadProjectWithProgress(tblProject.ProjectId);
@@ -206,9 +206,9 @@ public partial class ActionsIndex : ComponentBase, IDisposable
         {
             var validEmailActionSteps = new List<string>
             {
-                nameof(AutomatedActions.DataGridEmailActionStep),
-                nameof(AutomatedActions.GenericEmailActionStep),
-                nameof(AutomatedActions.AlertEmailActionStep),
+                nameof(valdetor.Email.ActionSteps.DataGridEmailActionStep),
+                nameof(valdetor.Email.ActionSteps.GenericEmailActionStep),
+                nameof(valdetor.Email.ActionSteps.AlertEmailActionStep),
             };
 
             var actionSteps = DbService.Database.Actions.GetStepsForAction(action.Id);

@@ -34,9 +34,9 @@ public partial class ActionsDataComponent : BaseActionComponent
 
     protected override void OnInitialized()
     {
-        // The panel starts in "run every analysis" mode only when a saved AnalysisInProject entity
+        // The panel starts in "run every analysis" mode only when a saved ProjectAllNotebooks entity
         // exists; an action without entities starts unchecked.
-        ExecuteAllNotebooksInProject = Action?.ActionEntities?.Any(e => e.EntityType == $"{EActionEntityType.AnalysisInProject}") ?? false;
+        ExecuteAllNotebooksInProject = Action?.ActionEntities?.Any(e => e.EntityType == $"{EActionEntityType.ProjectAllNotebooks}") ?? false;
 
         PopulateEntities(Action?.ActionEntities);
     }
@@ -58,7 +58,7 @@ public partial class ActionsDataComponent : BaseActionComponent
             foreach (var actionEntity in actionEntities)
             {
                 // Skip ExecuteAll entities for individual display
-                if (actionEntity.EntityType == $"{EActionEntityType.AnalysisInProject}")
+                if (actionEntity.EntityType == $"{EActionEntityType.ProjectAllNotebooks}")
                     continue;
 
                 // EntityType is compared as the enum's name string, so renaming an
@@ -338,7 +338,7 @@ public partial class ActionsDataComponent : BaseActionComponent
     }
 
     /// <summary>
-    /// When ExecuteAllNotebooksInProject is set, only one AnalysisInProject entity is returned and
+    /// When ExecuteAllNotebooksInProject is set, only one ProjectAllNotebooks entity is returned and
     /// any listed analyses, dashboards and datasets are not returned, even though they stay in the
     /// lists on screen.
     /// </summary>
@@ -354,7 +354,7 @@ public partial class ActionsDataComponent : BaseActionComponent
             {
                 ActionEntityId = Guid.NewGuid(),
                 EntityId = projectId,
-                EntityType = $"{EActionEntityType.AnalysisInProject}"
+                EntityType = $"{EActionEntityType.ProjectAllNotebooks}"
             });
             return actionEntities;
         }
