@@ -98,6 +98,7 @@ namespace valdetor.Email.ActionSteps
                 {
                     var response = await llmResult.Service.SendAsync(new LLMRequest
                     {
+                        ModelId = llmResult.DefaultModelId,
                         Messages = new List<LLMMessage>
                         {
                             new LLMMessage

@@ -1,0 +1,99 @@
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
+using valdetor.Actions;
+using valdetor.ActionViews.Steps;
+using valdetor.ActionViews.Triggers;
+using valdetor.AutomatedActions;
+using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Implementation;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.Project;
+using valdetor.Shared.Services;
+using valdetor.Studio.ActionSteps.AIReports.Grc;
+using valdetor.Studio.ApplicationState;
+using valdetor.Studio.Helpers;
+using valdetor.Studio.Shared;
+using valdetor.Studio.Shared.Pages.Actions;
+using valdetor.Studio.Shared.Pages.Actions.Components;
+using valdetor.Studio.Shared.Resources;
+using valdetor.Tests.Database;
+
+namespace valdetor.Tests.StudioPages;
+
+/// <summary>
+/// The actions editor page over the services the web site registers for it: an action gets a name
+/// and a step picked from the step list and edited in the step dialog, and saving stores both.
+/// </summary>
+[Collection("DatasetPipelineStatics")]
+public class ActionsPagesTests : BunitContext
+{
+    private readonly SqliteTestDatabase db = new();
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        db.Dispose();
+    }
+
+    [Fact]
+    public async Task The_actions_page_saves_a_named_action_with_the_step_added_in_its_step_dialog_and_refuses_one_without_steps()
+    {
+        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
+        var database = db.AsSystem();
+        var tenant = await database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false);
+        var project = database.Projects.AddProject(tenant.TenantId, "Process", "");
+        var dataset = database.Datasets.Add(new TblDataset
+        {
+            DatasetId = Guid.NewGuid(), ProjectId = project.ProjectId, DatasetName = "Orders - Enriched", DateCreated = DateTime.UtcNow,
+            CaseIdColumnName = "CaseId", ActivityColumnName = "Activity", TimeColumnName = "Time", Source = "Pipeline"
+        });
+        Services.AddLogging();
+        Services.AddLocalization();
+        Services.AddSingleton(new ValdetorDbService(database));
+        Services.AddScoped<ActionLogScopedService>();
+        Services.AddScoped<MessageService>();
+        Services.AddScoped<ActionDomainService>();
+        Services.AddSingleton<IValdetorActionStepViewMapperList, ValdetorActionStepViewMapperList>();
+        Services.AddSingleton<IValdetorActionTriggerViewMapperList, ValdetorActionTriggerViewMapperList>();
+        Services.AddSingleton<ValdetorActionStepViewFactory>();
+        Services.AddSingleton<ValdetorActionTriggerViewFactory>();
+        var notices = new List<string>();
+        Services.GetRequiredService<MessageService>().OnShowInformation = notices.Add;
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var container = new SuperApplicationStateContainer(new ValdetorDbService(database), Services.GetRequiredService<ActionLogScopedService>()) { CurrentTenant = tenant };
+        container.SetCurrentUser(new TblUser { UserId = Guid.NewGuid(), DisplayName = "Ann Analyst", Emails = "ann@example.test" });
+        container.SetProject(new ValdetorProject("Process") { ProjectId = project.ProjectId, TenantId = tenant.TenantId });
+        var state = (ValdetorApplicationState)Activator.CreateInstance(typeof(ValdetorApplicationState))!;
+        state.ApplicationStateContainer = container;
+        // Its constructor opens the secret vault; the copilot level it gives comes from the database.
+        state.ServerSettingsHelper = (ServerSettingsHelper)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ServerSettingsHelper));
+        var L = Services.GetRequiredService<IStringLocalizer<SharedResources>>();
+        var updates = 0;
+
+        var cut = Render<ActionsEditor>(p => p.AddCascadingValue(state).Add(x => x.OnUpdate, () => updates++));
+        // The tabbed editor registers its tabs over a few renders, so clicks wait for a settled one.
+        cut.WaitForAssertion(() => cut.Find("input[type=text]").Change("Weekly GRC"));
+        var save = () => cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Trim() == L["Action.Save"].Value).Click());
+        save();
+        Assert.Equal(new[] { "Please ensure to add required action steps" }, notices);
+
+        var steps = cut.FindComponent<ActionsStepsComponent>();
+        cut.WaitForAssertion(() => steps.Find("svg").Click());
+        cut.WaitForAssertion(() => cut.FindAll("div.tw-h-20").Single(d => d.TextContent.Contains("AI GRC Report")).Click());
+        var dialog = cut.FindComponent<ActionStepsDialog>();
+        cut.WaitForAssertion(() => Assert.NotNull(dialog.Instance.ActionEditorWrapperRef));
+        await cut.InvokeAsync(() => dialog.Instance.ActionEditorWrapperRef.ValidateActionStep());
+        save();
+
+        var action = Assert.Single(database.Actions.GetForProject(project.ProjectId));
+        Assert.Equal("Weekly GRC", action.ActionName);
+        var step = Assert.Single(database.Actions.GetStepsForAction(action.ActionId));
+        Assert.Equal(("ActionStepGrcReport", 1), (step.ActionStepType, step.ActionStepNumber));
+        var saved = new ActionStepGrcReport();
+        saved.LoadSettings(step.ActionStepSettings);
+        Assert.Equal(dataset.DatasetId, saved.DatasetId);
+        Assert.Equal(1, updates);
+    }
+}
