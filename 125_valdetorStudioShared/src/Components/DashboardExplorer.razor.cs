@@ -754,7 +754,7 @@ namespace valdetor.Studio.Shared.Components
             {
                 EntityId = dashboard.DashboardId,
                 EntityTitle = dashboard.Name,
-                EntityType = (byte)EValdetorAppObject.Dashboard
+                EntityType = (byte)valdetor.DatabaseRepository.Implementation.Repositories.EntityType.Dashboard
             });
         }
 

@@ -53,7 +53,7 @@ namespace valdetor.Studio.Shared.Components
         /// <summary>
         /// A null Dashboard counts as not AI, so the thumbnail or loading view is rendered instead.
         /// </summary>
-        public bool IsAiDashboard => Dashboard?.DashboardType == valdetor.Engine.Blocks.Dashboard.DashboardTypeAiDashboard;
+        public bool IsAiDashboard => Dashboard?.DashboardType == (int)valdetor.Engine.Blocks.DashboardType.AIBuilder;
 
         [Parameter] public RenderFragment NavigationOptions{ get; set; }
 

@@ -159,6 +159,21 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         }
 
         /// <summary>
+        /// The newest queue items of the tenant's pipelines (by tenant name), newest first, at most count.
+        /// </summary>
+        public TblDatasetPipelineQueue[] GetLatestQueueItems(string tenantName, int count)
+        {
+            return (from pq in Context.TblDatasetPipelineQueues
+                    join p in Context.TblDatasetPipelines on pq.DatasetPipelineId equals p.DatasetPipelineId
+                    join t in Context.TblTenants on p.TenantId equals t.TenantId
+                    where t.Name.ToLower() == tenantName.ToLowerInvariant()
+                    orderby pq.CreatedDate descending
+                    select pq)
+                .Take(count)
+                .ToArray();
+        }
+
+        /// <summary>
         /// The computer the pipeline is supposed to be run on.
         /// </summary>
         public static string PipelineMachineName { get; set; } = Environment.MachineName;

@@ -438,6 +438,28 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         }
 
         /// <summary>
+        /// For each queue item, the source dataset (the one its pipeline's selector reads) and the
+        /// target dataset (the one the pipeline writes); null where the dataset no longer exists.
+        /// </summary>
+        public Dictionary<int, (TblDataset SourceDataset, TblDataset TargetDataset)> GetDatasetsByQueueIds(int[] queueIds)
+        {
+            var rows = (from pq in Context.TblDatasetPipelineQueues
+                        join p in Context.TblDatasetPipelines on pq.DatasetPipelineId equals p.DatasetPipelineId
+                        join sel in Context.TblDatasetSelectors on p.SelectorId equals sel.DatasetSelectorId into selectors
+                        from sel in selectors.DefaultIfEmpty()
+                        join source in Context.TblDatasets on sel.DatasetId equals source.DatasetId into sources
+                        from source in sources.DefaultIfEmpty()
+                        join target in Context.TblDatasets on p.TargetDatasetId equals target.DatasetId into targets
+                        from target in targets.DefaultIfEmpty()
+                        where queueIds.Contains(pq.DatasetPipelineQueueId)
+                        select new { pq.DatasetPipelineQueueId, source, target })
+                .ToList();
+
+            return rows.GroupBy(r => r.DatasetPipelineQueueId)
+                .ToDictionary(g => g.Key, g => (g.First().source, g.First().target));
+        }
+
+        /// <summary>
         /// The tenant that owns the dataset's project; null when the dataset is not found.
         /// </summary>
         public TblTenant GetTenantFromDataset(Guid datasetId)

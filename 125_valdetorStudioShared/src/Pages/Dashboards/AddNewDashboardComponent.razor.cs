@@ -54,7 +54,7 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
         /// <summary>
         /// Gets or sets the initial copilot status for the dashboard
         /// </summary>
-        private CopilotInitialStatusEnum SelectedCopilotStatus { get; set; } = CopilotInitialStatusEnum.ENABLED;
+        private CopilotInitialStatusEnum SelectedCopilotStatus { get; set; } = CopilotInitialStatusEnum.CopilotExpanded;
        
 
         /// <summary>

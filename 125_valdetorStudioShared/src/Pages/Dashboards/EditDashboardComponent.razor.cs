@@ -109,14 +109,14 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
 
             // Check for multi-investigation case
             Multiinvestigations = HasMultipleInvestigations();
-            // Copilot status is forced to DisableCopilot here, so the value loaded from the
+            // Copilot status is forced to NoCopilot here, so the value loaded from the
             // dashboard is replaced before the first render. This status is also what gets saved
             // on submit, because the dropdown is not rendered in this case and nothing else can
             // change it.
             if (Multiinvestigations)
             {
-                // Force DisableCopilot when multi-investigations
-                SelectedCopilotStatus = CopilotInitialStatusEnum.DisableCopilot;
+                // Force NoCopilot when multi-investigations
+                SelectedCopilotStatus = CopilotInitialStatusEnum.NoCopilot;
             }
         }
 
@@ -164,12 +164,12 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
                 // The dashboard is saved before OnUpdate and the bus events run. This way
                 // listeners see the persisted state. If the save throws, no event is published and
                 // the catch reports the error.
-                ApplicationState.SaveDashboardAndPanels(Dashboard);
+                ApplicationState.SaveDashboardAndPanels(Dashboard, false);
                 ActionLogScoped.OutcomeSuccess(log);
                 await OnUpdate.InvokeAsync(Dashboard);
                 SessionBus.Publish(new valdetor.Shared.Events.UpdateExplorerSelectedEvent { Selected = Dashboard.DashboardId });
                 // This event publishes the status actually stored on the dashboard, which includes
-                // the forced DisableCopilot for multi-investigation dashboards.
+                // the forced NoCopilot for multi-investigation dashboards.
                 SessionBus.Publish(new valdetor.Shared.Events.UpdateDashboardCopilotStatusEvent { DashboardId = Dashboard.DashboardId, Status = Dashboard.InitialCopilotStatus });
                 Loading = false;
             }
@@ -222,7 +222,7 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
                         var investigations = ApplicationState.GetCurrentProject().FindInvestigationsByBlockIds(sequenceIds);
                         if (investigations != null && investigations.Count > 1)
                         {
-                            return true; // Multi-investigations - DisableCopilot only
+                            return true; // Multi-investigations - NoCopilot only
                         }
                     }
                 }

@@ -115,7 +115,6 @@ public class ShareDashboardLinkDialog : ComponentBase
 		ShareLink = await TinyLinkGenerator.GenerateDashboardViewerLink(
 			Navigator.BaseUri,
 			DashboardId,
-			readOnly: true,
 			timeoutMinutes: dashboardTimeoutMinutes
 		);
 

@@ -59,6 +59,29 @@ namespace valdetor.Services.Thumbnails
 			return Task.CompletedTask;
 		}
 
+		/// <summary>The stored image as a data URL, or null when the notebook has none.</summary>
+		public string GetAnalysisThumbnailUrl(string tenantName, Guid investigationId, Guid notebookId, string suffix)
+		{
+			return GetImageUrl(tenantName, GetNotebookFilename(investigationId, notebookId, suffix));
+		}
+
+		/// <summary>The stored image as a data URL, or null when the dashboard has none.</summary>
+		public string GetDashboardThumbnailUrl(string tenantName, Guid dashboardId, string suffix)
+		{
+			return GetImageUrl(tenantName, GetDashboardFilename(dashboardId, suffix));
+		}
+
+		private static string GetImageUrl(string tenantName, string filename)
+		{
+			var storage = ValdetorStorageHelper.GetTenantStorage();
+			if (!storage.FileExists(tenantName.ToLowerInvariant(), filename))
+			{
+				return null;
+			}
+
+			return "data:image/jpeg;base64," + Convert.ToBase64String(storage.ReadAllBytes(tenantName.ToLowerInvariant(), filename));
+		}
+
 		private static Task SaveImageAsync(string tenantName, string filename, string imageUrl)
 		{
 			var bytes = Convert.FromBase64String(imageUrl.Split(',').Last());

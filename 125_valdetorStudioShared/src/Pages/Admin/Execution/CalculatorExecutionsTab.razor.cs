@@ -127,8 +127,8 @@ namespace valdetor.Studio.Shared.Pages.Admin.Execution
                 using (var database = new ValdetorDatabase(null))
                 {
                     Executions = await database.ActionLogs.GetCalculatorExecutionsAsync(
-                        startDate: startDate,
-                        endDate: endDate,
+                        fromDate: startDate,
+                        toDate: endDate,
                         outcome: string.IsNullOrEmpty(SelectedOutcome) ? null : SelectedOutcome
                     );
 
