@@ -91,7 +91,9 @@ namespace valdetor.SuperCharts
         line = Line,
         line_dotted = 10,
         VariableColumn = 11,
-        AssistantLine = 12
+        AssistantLine = 12,
+        /// <summary>A line series with the area under it filled.</summary>
+        Area = 13
     }
 
     public enum ValdetorWorldMapType

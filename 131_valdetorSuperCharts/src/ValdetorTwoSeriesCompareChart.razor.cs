@@ -136,6 +136,7 @@ namespace valdetor.SuperCharts
                             SetCoulmnSeries(columnSettings);
                             break;
                         case ValdetorChartType.Line:
+                        case ValdetorChartType.Area:
                             SetLineSeries(columnSettings);
                             break;
                         default:
@@ -389,6 +390,7 @@ namespace valdetor.SuperCharts
                 Type = $"{SeriesType.LineSeries}",
                 Stroke = string.IsNullOrEmpty(columnSettings.Item3) ? null : columnSettings.Item3,
                 StrokeWidth = 2,
+                FillOpacity = columnSettings.Item2 == ValdetorChartType.Area ? 0.3 : null,
                 DataFields = CategoryAxisType == $"{AxisType.DateAxis}" ?
                         new DataFields() { ValueY = columnSettings.Item1.ColumnName, DateX = this.CategoryColumn.ColumnName } :
                         new DataFields() { ValueY = columnSettings.Item1.ColumnName, CategoryX = this.CategoryColumn.ColumnName }

@@ -59,5 +59,7 @@ namespace valdetor.AMCharts.Components
         public List<HeatRule> HeatRules { get; set; }
         public bool CalculatePercent { get; set; }
         public Tooltip Tooltip { get; set; }
+        /// <summary>Opacity of the area under a line series; null leaves it unfilled.</summary>
+        public double? FillOpacity { get; set; }
     }
 }

@@ -187,9 +187,9 @@ namespace valdetor.CalculatorViews.Performance
                 {
                     CurrentDisplay = DisplaySettings.DisplayType;
                     // Saved settings that lack a statistic or a format fall back to Sum and
-                    // ValdetorStandard.
+                    // TimeAuto.
                     CalculationType = DisplaySettings.CalculationType ?? StatisticsCalculationType.Sum;
-                    SelectedTimeSpanFormat = DisplaySettings.Format ?? DisplayFormat.ValdetorStandard;
+                    SelectedTimeSpanFormat = DisplaySettings.Format ?? DisplayFormat.TimeAuto;
                     return;
                 }
             }
@@ -202,7 +202,7 @@ namespace valdetor.CalculatorViews.Performance
 
             CurrentDisplay = DisplaySettings.DisplayType;
             CalculationType = StatisticsCalculationType.Sum;
-            SelectedTimeSpanFormat = DisplayFormat.ValdetorStandard;
+            SelectedTimeSpanFormat = DisplayFormat.TimeAuto;
         }
 
         /// <summary>

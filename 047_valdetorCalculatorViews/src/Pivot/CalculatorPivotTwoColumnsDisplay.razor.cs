@@ -435,10 +435,10 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
                 ChartTimeUnit = TimeUnit.Weeks;
                 break;
             case TimeSpanDurationTypeEnum.Months:
-                ChartTimeUnit = TimeUnit.Calendar_Months;
+                ChartTimeUnit = TimeUnit.Months;
                 break;
             case TimeSpanDurationTypeEnum.Years:
-                ChartTimeUnit = TimeUnit.Calendar_Years;
+                ChartTimeUnit = TimeUnit.Years;
                 break;
             default:
                 ChartTimeUnit = TimeUnit.None;
@@ -933,7 +933,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
         {
             if (rowIndex > 1)
             {
-                result.Rows.Add(layer.Category, layer.Value, Math.Round(layer.GroupPercentage * 100, decimals: 1, MidpointRounding.AwayFromZero));
+                result.Rows.Add(layer.Category, layer.Value, Math.Round(layer.GroupPercentage * 100, 1, MidpointRounding.AwayFromZero));
             }
             else
             {
@@ -946,7 +946,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
                 {
                     // GroupPercentage is a fraction shown as a percent with one decimal, with
                     // halves rounded away from zero: 0.4567 gives 45.7.
-                    result.Rows.Add(sublayer.Category, sublayer.Value, Math.Round(sublayer.GroupPercentage * 100, decimals: 1, MidpointRounding.AwayFromZero));
+                    result.Rows.Add(sublayer.Category, sublayer.Value, Math.Round(sublayer.GroupPercentage * 100, 1, MidpointRounding.AwayFromZero));
                 }
             }
         }

@@ -1289,6 +1289,26 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 
 
 	/// <summary>
+	/// The aggregations Calculate handles, for the chosen categories: none when a given category
+	/// is not one of GetValidCategoryColums, as IsCaseViewValid then rejects the settings.
+	/// </summary>
+	public static EnumAggregateFunction[] GetValidFunctions(SuperCaseView caseView, string? columnName1, string? columnName2)
+	{
+		var categories = GetValidCategoryColums(caseView).Select(p => p.ColumnName).ToHashSet();
+		if ((!string.IsNullOrEmpty(columnName1) && !categories.Contains(columnName1)) ||
+			(!string.IsNullOrEmpty(columnName2) && !categories.Contains(columnName2)))
+		{
+			return [];
+		}
+
+		return
+		[
+			EnumAggregateFunction.Count, EnumAggregateFunction.CountEvents, EnumAggregateFunction.Sum, EnumAggregateFunction.Average,
+			EnumAggregateFunction.Max, EnumAggregateFunction.Min, EnumAggregateFunction.Median
+		];
+	}
+
+	/// <summary>
 	/// Gets all valid value columns that can be used for aggregation in the pivot table.
 	/// </summary>
 	/// <param name="caseView">The case view to get columns from.</param>

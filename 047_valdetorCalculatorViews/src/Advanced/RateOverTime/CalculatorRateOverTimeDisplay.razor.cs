@@ -314,7 +314,7 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
         private string FormatDate(DateTime dateTime)
         {
             // When there is no tenant id, dates are formatted as en-US.
-            var culture = System.Globalization.CultureInfo.GetCultureInfo(TenantId != System.Guid.Empty ? GetFormatHelper.GetTenantDateTimeFormatCode(TenantId) : "en-US");
+            var culture = System.Globalization.CultureInfo.GetCultureInfo(TenantId.HasValue && TenantId != System.Guid.Empty ? GetFormatHelper.GetTenantDateTimeFormatCode(TenantId.Value) : "en-US");
             return dateTime.ToString("d", culture);
         }
 

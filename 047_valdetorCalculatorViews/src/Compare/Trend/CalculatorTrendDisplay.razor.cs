@@ -172,7 +172,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
                 DisplaySettings = new CalculatorTrendDisplaySettings(Calculator.TrendType)
                 {
                     DisplayType = TrendDisplayType.Trend,
-                    DisplayFormat = $"{EFormatTextFloating.Decimal}"
+                    DisplayFormat = $"{EFormatTextFloating.F}"
                 };
             }
 
@@ -279,7 +279,7 @@ namespace valdetor.CalculatorViews.Compare.Trend
             }
             else
             {
-                CurrentFormat = $"{EFormatTextFloating.Decimal}";
+                CurrentFormat = $"{EFormatTextFloating.F}";
             }
 
             UpdateCurrentDisplaySettings();

@@ -105,7 +105,7 @@ namespace valdetor.CalculatorViews.Process.ProcessFollows
 
 		private void HandleOnBeforeTakeAction()
 		{
-			SessionBus.Publish(new CreateAnalysisTakeActionEvent() { InvestigationId = InvestigationId });
+			SessionBus.Publish(new CreateAnalysisTakeActionEvent() { InvestigationId = InvestigationId ?? Guid.Empty });
 		}
 
 		private void HandleAddFilter( FilterBlock filter )
@@ -162,7 +162,7 @@ namespace valdetor.CalculatorViews.Process.ProcessFollows
 			}
 			catch (Exception ex)
 			{
-				RaiseException(exception: ex, methodName: nameof(HandleValdetorMapSettingsChanged));
+				RaiseException(exception: ex, file: nameof(CalculatorProcessFollowsDisplay), method: nameof(HandleValdetorMapSettingsChanged));
 			}
 		}
 

@@ -204,9 +204,9 @@ public class CalculatorOutstandingInvoicesEditor : ValdetorCalculatorEditorBase
         if (caseView != null)
         {
             var caseColumns = caseView.Log.CaseTable.ColumnList;
-            // These are the numeric column types accepted for the amount. Any other type is left
+            // These are the numeric column types the calculator accepts for the amount. Any other type is left
             // out of the dropdown.
-            var numericTypes = new List<TypeEnum> { TypeEnum.Number, TypeEnum.Whole, TypeEnum.Decimal, TypeEnum.Currency };
+            var numericTypes = new List<TypeEnum> { TypeEnum.Int32, TypeEnum.Double };
 
             ValidNumericCaseAttributes = caseColumns
                 .Where(a =>

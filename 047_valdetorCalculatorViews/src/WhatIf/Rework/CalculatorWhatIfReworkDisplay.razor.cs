@@ -164,7 +164,7 @@ namespace valdetor.CalculatorViews.WhatIf.Rework
                 ArgumentNullException.ThrowIfNull(ExistingBlock.OutputCaseView);
                 ArgumentNullException.ThrowIfNull(Calculator);
 
-                var tenantCulture = CultureInfo.GetCultureInfo(GetFormatHelper.GetTenantCultureCode(TenantId));
+                var tenantCulture = CultureInfo.GetCultureInfo(GetFormatHelper.GetTenantCultureCode(TenantId ?? Guid.Empty));
 
                 OutputData = Calculator.Calculate(ExistingBlock.OutputCaseView);
 
@@ -307,7 +307,7 @@ namespace valdetor.CalculatorViews.WhatIf.Rework
                 ArgumentNullException.ThrowIfNull(OutputData);
                 ArgumentNullException.ThrowIfNull(chart);
 
-                var tenantCultureCode = GetFormatHelper.GetTenantCultureCode(TenantId);                
+                var tenantCultureCode = GetFormatHelper.GetTenantCultureCode(TenantId ?? Guid.Empty);                
                 var tenantCulture = CultureInfo.GetCultureInfo(tenantCultureCode);
 
                 // Only the "After" side is recomputed here, against the existing OutputData. The
@@ -457,7 +457,7 @@ namespace valdetor.CalculatorViews.WhatIf.Rework
         {
             try
             {
-                var currencySetting = await TenantSettingsHelper.GetTenantSettingAsync(TenantId, "BaseCurrency");
+                var currencySetting = await TenantSettingsHelper.GetTenantSettingAsync(TenantId ?? Guid.Empty, "BaseCurrency");
 
                 // A missing or empty tenant setting falls back to "USD".
                 if (!string.IsNullOrEmpty(currencySetting?.SettingValue))

@@ -93,7 +93,7 @@ public class CalculatorWhatIfWorkingCapitalDisplay : ValdetorViewBase,
             ExistingBlock.ExecutedEvent += Block_ExecutedEvent;
         }
 
-        async Task Block_ExecutedEvent(BaseBlock block)
+        async void Block_ExecutedEvent(BaseBlock block)
         {
             await SetData();
         }
@@ -210,7 +210,7 @@ public class CalculatorWhatIfWorkingCapitalDisplay : ValdetorViewBase,
             // Before changes
             var before = Output.BeforeStats;
             CurrentAverageLateDays = GetFormatHelper.GetFormattedValue((int)before.AverageLateDays);
-            var culture = CultureInfo.GetCultureInfo(GetFormatHelper.GetTenantCultureCode(TenantId));
+            var culture = CultureInfo.GetCultureInfo(GetFormatHelper.GetTenantCultureCode(TenantId ?? Guid.Empty));
             CurrentAverageWorkingCapital = GetFormatHelper.GetFormattedCurrency(Currency, before.AverageWorkingCapital, culture);
 
             // Chart
@@ -249,7 +249,7 @@ public class CalculatorWhatIfWorkingCapitalDisplay : ValdetorViewBase,
     {
         try
         {
-            var tenantId = GetFormatHelper.GetTenantCultureCode(TenantId);
+            var tenantId = GetFormatHelper.GetTenantCultureCode(TenantId ?? Guid.Empty);
             var culture = CultureInfo.GetCultureInfo(tenantId);
 
             var increase = Convert.ToInt32(args);
@@ -450,7 +450,7 @@ public class CalculatorWhatIfWorkingCapitalDisplay : ValdetorViewBase,
     {
         try
         {
-            TenantSetting baseCurrency = await TenantSettingsHelper.GetTenantSettingAsync(TenantId, "BaseCurrency");
+            TenantSetting baseCurrency = await TenantSettingsHelper.GetTenantSettingAsync(TenantId ?? Guid.Empty, "BaseCurrency");
             if (baseCurrency is not null && !string.IsNullOrEmpty(baseCurrency.SettingValue))
                 Currency = baseCurrency?.SettingValue;
         }
