@@ -73,5 +73,7 @@ namespace valdetor.Studio.Types
         Measure,
         TableOperator,
         Visualizer,
+        ResourceEnrichment,
+        OrganizationEnrichment,
     }
 }

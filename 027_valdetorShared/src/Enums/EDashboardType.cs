@@ -9,5 +9,6 @@ namespace valdetor.Shared.Enums
         Notebook,
         Dashboard,
         Group,
+        UIRender,
     }
 }

@@ -98,7 +98,7 @@ namespace valdetor.Studio.Shared.Pages.Preview
             builder.OpenElement(11, "a");
             builder.AddAttribute(12, "href", "/editor-preview/calculators");
             builder.AddContent(13, "Calculators (");
-            builder.AddContent(14, GetOperatorCount(EBlockType.Calculators));
+            builder.AddContent(14, GetOperatorCount(EBlockType.CalculatorBlockType));
             builder.AddContent(15, ")");
             builder.CloseElement();
             builder.CloseElement();
@@ -108,7 +108,7 @@ namespace valdetor.Studio.Shared.Pages.Preview
             builder.OpenElement(18, "a");
             builder.AddAttribute(19, "href", "/editor-preview/filters");
             builder.AddContent(20, "Filters (");
-            builder.AddContent(21, GetOperatorCount(EBlockType.Filters));
+            builder.AddContent(21, GetOperatorCount(EBlockType.FilterBlockType));
             builder.AddContent(22, ")");
             builder.CloseElement();
             builder.CloseElement();
@@ -306,7 +306,7 @@ namespace valdetor.Studio.Shared.Pages.Preview
                 }
                 else
                 {
-                    // Any type that is not "calculators" or "filters" lists CaseFilter mappers
+                    // Any type that is not "calculators" or "filters" lists filter mappers
                     // here. For example, "/editor-preview/xyz" shows case filters under the
                     // heading "xyz".
                     Operators = ValdetorViewFactory.ViewMapperList
@@ -323,9 +323,9 @@ namespace valdetor.Studio.Shared.Pages.Preview
             // Case-insensitive: "Filters" and "FILTERS" both match "filters".
             return EditorType?.ToLower() switch
             {
-                "calculators" => EBlockType.Calculators,
-                "filters" => EBlockType.Filters,
-                _ => EBlockType.CaseFilter
+                "calculators" => EBlockType.CalculatorBlockType,
+                "filters" => EBlockType.FilterBlockType,
+                _ => EBlockType.FilterBlockType
             };
         }
 

@@ -87,7 +87,7 @@ public class RenderUIComponent : ComponentBase, IDisposable
 
     protected override void OnInitialized ()
     {
-        DateFormatter = DisplayFormatterFactory.CreateFormatter ( DisplayFormat.CurrentCultureGeneralTime, new DisplayFormatterOption ( ) { Culture = new System.Globalization.CultureInfo ( ComponentData.BrowserLocal ) } );
+        DateFormatter = DisplayFormatterFactory.CreateFormatter ( DisplayFormat.DateAndTime, new DisplayFormatterOption ( ) { Culture = new System.Globalization.CultureInfo ( ComponentData.BrowserLocal ) } );
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -223,8 +223,8 @@ public class RenderUIComponent : ComponentBase, IDisposable
     {
         return CyraNexStaticInfo.AuthenticationMethod switch
         {
-            AuthenticationType.Windows => string.Empty,
-            AuthenticationType.ClaimBased => "Account/Signout",
+            AuthenticationType.EntraID => string.Empty,
+            AuthenticationType.Identity => "Account/Signout",
             _ => string.Empty,
         };
     }
@@ -265,7 +265,7 @@ public class RenderUIComponent : ComponentBase, IDisposable
         CurrentProject = projectResult.Project;
         ApplicationState.ValdetorSession.SetCurrentProject(CurrentProject.ProjectId, CurrentProject.ProjectName);
         Dashboard = CurrentProject.FindDashboardById(CurrentDashboard.DashboardId);
-        CurrentTenant = Database.Tenants.GetTenantByProjectId(CurrentProject.ProjectId);
+        CurrentTenant = Database.Tenants.GetTenantFromProjectId(CurrentProject.ProjectId);
         if (CurrentTenant == null)
         {
             return;
@@ -446,14 +446,14 @@ public class RenderUIComponent : ComponentBase, IDisposable
                 }
                 if (panel.InputBlockId == Guid.Empty)
                 {
-                    panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, dashboard, EDashboardType.UIRender, parentNotebook, fullEditView: true, parameters: parameters);
+                    panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, dashboard, EDashboardType.UIRender, parentNotebook, null, customPanel: true, extraParameters: parameters);
                 }
                 else
                 {
                     var block = CurrentProject.FindBlockById(panel.InputBlockId) as DashboardBlock;
                     if (block != null)
                     {
-                        panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, dashboard, EDashboardType.UIRender, parentNotebook, block, fullEditView: false, parameters: parameters);
+                        panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, dashboard, EDashboardType.UIRender, parentNotebook, block, customPanel: false, extraParameters: parameters);
                     }
                 }
             }
