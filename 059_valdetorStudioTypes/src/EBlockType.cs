@@ -73,6 +73,8 @@ namespace valdetor.Studio.Types
         Measure,
         TableOperator,
         Visualizer,
+        ResourceEnrichment,
+        OrganizationEnrichment,
 
         /// <summary>
         /// The names the enrichment notebook pages give the stored enrichment group (tab names,
