@@ -16,10 +16,11 @@ namespace valdetor.Engine.StudioApi;
             string? key = "~LicenseSpring";
             var secret = license?.Key();
             // The key is a non-null literal, so the fallback is driven by the secret alone: a
-            // missing license or a null license key.
+            // missing license or a null license key. A warning, not an error: the global log sink reports
+            // every error through this client, so an error here would report itself without end.
             if (key == null || secret == null)
             {
-                Log.Error(
+                Log.Warning(
                     $"We couldn't get the license key for tenant {username}. We will use the old approach instead (tenant.Name, tenant.ApiSecret)");
                 key = username;
                 secret = password;
