@@ -9,7 +9,13 @@ namespace valdetor.Email
         /// 99 keeps OFF apart from the transport values, which are stored as numbers in tenant
         /// settings.
         /// </summary>
-        OFF = 99
+        OFF = 99,
+
+        /// <summary>Names the e-mail settings pages use for the values above.</summary>
+        Valdetor = valdetorEmail,
+        ValdetorEmailClient = valdetorEmail,
+        SMTPClient = SMTP,
+        Disabled = OFF
     }
 
     public enum EmailType

@@ -327,6 +327,9 @@ namespace valdetor.Email
                         case SMTPEncryptionType.SSL:
                             await smtp.ConnectAsync(smtpSettings.ServerAddress, smtpSettings.Port, SecureSocketOptions.SslOnConnect);
                             break;
+                        case SMTPEncryptionType.Auto:
+                            await smtp.ConnectAsync(smtpSettings.ServerAddress, smtpSettings.Port, SecureSocketOptions.Auto);
+                            break;
                     }
 
                     // Authenticate if required
@@ -429,7 +432,7 @@ namespace valdetor.Email
         /// Sends through the vendor API using credentials from the tenant record, or from
         /// GetAuthInfo(null, null) when there is no tenant id or the tenant is not found.
         /// </summary>
-        public static async Task<IEmailResponse> SendEmailUsingValdetorEmailClient(Guid? tenantId, string subject, string content, IEnumerable<string> emails, IEnumerable<Models.EmailAttachment> attachments)
+        public static async Task<IEmailResponse> SendEmailUsingValdetorEmailClient(Guid? tenantId, string subject, string content, IEnumerable<string> emails, IEnumerable<Models.EmailAttachment> attachments = null)
         {
             var serverSettingsHelper = new ServerSettingsHelper();
 

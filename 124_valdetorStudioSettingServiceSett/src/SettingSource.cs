@@ -28,4 +28,20 @@ public enum SettingSource
 
     /// <summary>The name the settings helpers use for <see cref="HardcodedDefault"/>.</summary>
     Default = HardcodedDefault,
+
+    /// <summary>Names the settings panels use for <see cref="TenantOverride"/>.</summary>
+    TenantCustom = TenantOverride,
+    Company = TenantOverride,
+    Application = TenantOverride,
+
+    /// <summary>Names the settings panels use for <see cref="ServerDefault"/>, the value stored at server level.</summary>
+    ServerOverride = ServerDefault,
+    ServerCustom = ServerDefault,
+    DBConstantsTable = ServerDefault,
+    User = ServerDefault,
+    Room = ServerDefault,
+
+    /// <summary>Names the settings panels use for <see cref="HardcodedDefault"/>.</summary>
+    SystemDefault = HardcodedDefault,
+    Null = HardcodedDefault,
 }

@@ -1073,5 +1073,15 @@ namespace valdetor.Engine.Model.Super
             return TimeZoneInfo.ConvertTimeBySystemTimeZoneId((DateTime)DataExtractionLastSuccess, TimeZoneName);
         }
 
+        /// <summary>
+        /// Estimated bytes the log holds in memory: the sum of the estimates of its string cache,
+        /// its three tables and its case view.
+        /// </summary>
+        public long GetEstimatedMemoryUsage()
+        {
+            return StringCache.GetEstimatedMemoryUsage() + CaseTable.GetEstimatedMemoryUsage() + EventTable.GetEstimatedMemoryUsage()
+                + ConformanceIssueTable.GetEstimatedMemoryUsage() + (CaseView?.GetEstimatedMemoryUsage() ?? 0);
+        }
+
     }
 }

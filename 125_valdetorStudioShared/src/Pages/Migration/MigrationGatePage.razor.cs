@@ -211,7 +211,7 @@ namespace valdetor.Studio.Shared.Pages.Migration
                         ProjectId = p.ProjectId,
                         ProjectName = p.Name,
                         DatasetId = d.DatasetId,
-                        DatasetName = d.Name ?? string.Empty,
+                        DatasetName = d.DatasetName ?? string.Empty,
                         ErrorMessage = d.MigrationError ?? string.Empty,
                         AttemptedAtUtc = d.MigrationAttemptedAt
                     }
@@ -363,7 +363,7 @@ namespace valdetor.Studio.Shared.Pages.Migration
         protected async Task PickModeAsync(MigrationMode mode)
         {
             if (IsConfirming) return;
-            if (mode == MigrationMode.Unknown) return;
+            if (mode == MigrationMode.Unset) return;
             IsConfirming = true;
             try
             {

@@ -75,7 +75,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
                 // Starts as an empty instance so the SMTP fields in the markup have an object to
                 // bind to before any saved settings load.
-                SMTPSettings = new SMTPServerSettings();
+                SMTPSettings = new SMTPServerSettings { ServerAddress = string.Empty, Port = 0, FromAddress = string.Empty };
 
                 // Any ConfirmationDialogOnConfirmedEvent on this session bus triggers
                 // HandleApplyChanges, so the save runs only after the user confirms the prompt
@@ -298,7 +298,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             // was set to null.
             if (serviceType == EmailServiceType.SMTP && SMTPSettings == null)
             {
-                SMTPSettings = new SMTPServerSettings();
+                SMTPSettings = new SMTPServerSettings { ServerAddress = string.Empty, Port = 0, FromAddress = string.Empty };
             }
             StateHasChanged();
         }

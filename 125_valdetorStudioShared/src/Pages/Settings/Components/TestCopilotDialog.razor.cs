@@ -148,7 +148,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             return errorType switch
             {
                 CopilotErrorType.LicenseRequired => "License Required",
-                CopilotErrorType.NoLocalModels => "No Models Available",
+                CopilotErrorType.NoModelsAvailable => "No Models Available",
                 CopilotErrorType.ConfigurationError => "Configuration Error",
                 CopilotErrorType.InitializationFailed => "Initialization Failed",
                 CopilotErrorType.ProviderError => "Provider Error",

@@ -72,7 +72,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// <summary>
         /// Returns true if the current setting has a custom/override value (not server default)
         /// </summary>
-        private bool HasCustomValue => CurrentSource != SettingSource.ServerDefault &&
+        private bool HasCustomValue => CurrentSource != SettingSource.HardcodedDefault &&
             (IsServerMode ? CurrentSource == SettingSource.ServerOverride : CurrentSource == SettingSource.TenantOverride);
 
         protected override void OnInitialized()
@@ -266,7 +266,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
                     // Server mode does not reload after deleting. It assumes the default is "USD"
                     // and sets that locally.
                     await ServerSettingsTableHelper.DeleteServerSettingAsync(settingName);
-                    CurrentSource = SettingSource.ServerDefault;
+                    CurrentSource = SettingSource.HardcodedDefault;
                     SelectedCurrencyCode = "USD";
                 }
                 else

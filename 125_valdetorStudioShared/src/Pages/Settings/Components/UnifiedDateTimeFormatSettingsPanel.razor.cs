@@ -115,7 +115,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// ServerCustom source counts as not custom. That hides the revert button and lets the
         /// "server default" badge show.
         /// </summary>
-        private bool HasCustomValue => CurrentSource != SettingSource.ServerDefault &&
+        private bool HasCustomValue => CurrentSource != SettingSource.HardcodedDefault &&
                                        (IsServerMode ? CurrentSource == SettingSource.ServerCustom : CurrentSource == SettingSource.TenantCustom);
 
         private string Description { get; set; }
@@ -416,7 +416,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
                     // In server mode, deleting the row returns the value to the built-in en-US.
                     // The state is set directly instead of being reloaded.
                     await ServerSettingsTableHelper.DeleteServerSettingAsync(settingKey);
-                    CurrentSource = SettingSource.ServerDefault;
+                    CurrentSource = SettingSource.HardcodedDefault;
                     SelectedCultureCode = "en-US";
                 }
                 else

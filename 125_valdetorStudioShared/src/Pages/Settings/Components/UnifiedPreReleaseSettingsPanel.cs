@@ -152,11 +152,11 @@ public class UnifiedPreReleaseSettingsPanel : ComponentBase
                 // The name must match the key read in ReadBpmnOnlyAsync. Lowercase "true"/"false"
                 // round-trips through bool.TryParse.
                 await DataSource.SaveSettingAsync(
-                    name: "BpmnOnlyMode",
+                    settingKey: "BpmnOnlyMode",
                     value: EnableBpmnOnly ? "true" : "false",
                     category: "Advanced",
                     description: "When true, this tenant is restricted to valdetorBpmnStudio.",
-                    isSensitive: false);
+                    isEncrypted: false);
             }
 
             // Refreshes the cascaded application state so other parts of the app see the new

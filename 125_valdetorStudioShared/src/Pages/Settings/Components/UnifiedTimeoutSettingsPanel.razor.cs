@@ -15,6 +15,7 @@ using valdetor.Studio.Helpers;
 using valdetor.Super.Components;
 using valdetor.Super.Components.Button;
 using Microsoft.AspNetCore.Components.Forms;
+using valdetor.Blazor.SimpleComponents.Inputs;
 
 namespace valdetor.Studio.Shared.Pages.Settings.Components
 {
@@ -434,7 +435,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             builder.OpenElement(47, "div");
             builder.AddAttribute(48, "class", "tw-space-y-4");
             builder.OpenComponent<ValdetorSimpleInputNumber<int?>>(49);
-            builder.AddComponentParameter(50, "Label", (string)L["Settings.Timeout.IntervalLabel"]);
+            builder.AddComponentParameter(50, "LabelText", (string)L["Settings.Timeout.IntervalLabel"]);
             builder.AddComponentParameter(51, "Value", TimeoutInterval);
             // Edits go straight into TimeoutInterval with no range check. Validation happens only
             // when Save is clicked.

@@ -50,7 +50,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
                     SMTPEncryptionType.StartTLS
                 };
 
-                SMTPSettings = new SMTPServerSettings();
+                SMTPSettings = new SMTPServerSettings { ServerAddress = string.Empty, Port = 0, FromAddress = string.Empty };
 
                 // A disabled flag wins over any stored SMTP settings: the page opens on Disabled
                 // and the stored SMTP settings are not loaded.
@@ -133,7 +133,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
                 await Task.Delay(1);
                 await InvokeAsync(StateHasChanged);
 
-                MessageService.ShowError("Unable to test connection please verify credentials ans try again.", exception: ex);
+                MessageService.ShowError("Unable to test connection please verify credentials ans try again.", ex: ex);
             }
         }
 
@@ -201,7 +201,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
             // entered.
             if (serviceType == EmailServiceType.SMTPClient && SMTPSettings == null)
             {
-                SMTPSettings = new SMTPServerSettings();
+                SMTPSettings = new SMTPServerSettings { ServerAddress = string.Empty, Port = 0, FromAddress = string.Empty };
             }
 
 
