@@ -15,6 +15,7 @@ using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.ApplicationThemeManager;
 using valdetor.Studio.Helpers;
+using valdetor.Studio.SettingService.Settings;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Shared.Components.Theme;
 using valdetor.Studio.Shared.Helpers;
@@ -101,6 +102,26 @@ public class SettingsPagesTests : BunitContext, IAsyncLifetime
         reread.FindAll("button").First(b => b.TextContent.Contains("Settings.Email.TestConnection")).Click();
         reread.FindAll("button").First(b => b.TextContent.Contains("Settings.Email.SendTest")).Click();
         Assert.Equal(["Please enter recipient email to test connection."], errors);
+    }
+
+    [Fact]
+    public async Task A_server_currency_is_custom_after_saving_until_reset()
+    {
+        var state = State(null);
+        var server = new ServerSettingsDataSource();
+        var cut = Render<UnifiedCurrencySettingsPanel>(p => p.AddCascadingValue(state).Add(x => x.DataSource, server));
+        cut.WaitForAssertion(() => cut.Find("select"));
+        Assert.DoesNotContain("Settings.ResetToDefault", cut.Markup);
+
+        cut.Find("select").Change("EUR");
+        await cut.InvokeAsync(() => Services.GetRequiredService<ISessionBus>().Publish(new ConfirmationDialogOnConfirmedEvent()));
+        var reread = Render<UnifiedCurrencySettingsPanel>(p => p.AddCascadingValue(state).Add(x => x.DataSource, server));
+        reread.WaitForAssertion(() => Assert.Contains("Settings.ResetToDefault", reread.Markup));
+        Assert.Equal("EUR", reread.Find("option[selected]").GetAttribute("value"));
+
+        reread.FindAll("button").First(b => b.TextContent == "Settings.ResetToDefault").Click();
+        Assert.DoesNotContain("Settings.ResetToDefault", reread.Markup);
+        Assert.Equal(SettingSource.Default, ServerSettingsTableHelper.GetServerSettingInfo("BaseCurrency").Source);
     }
 
     [Fact]
