@@ -1,0 +1,86 @@
+using System.Runtime.CompilerServices;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using valdetor.Actions;
+using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Implementation;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.Project;
+using valdetor.Shared.Services;
+using valdetor.Studio.ApplicationState;
+using valdetor.Studio.Shared;
+using valdetor.Studio.Shared.Helpers;
+using valdetor.Studio.Shared.Pages.Investigations;
+using valdetor.Studio.TenantCache;
+using valdetor.Tests.Actions;
+using valdetor.Tests.Database;
+
+namespace valdetor.Tests.StudioPages;
+
+/// <summary>
+/// The investigations and dashboards pages over the services the web site's start registers, on a
+/// SQLite database from the shipped schema, with a small log loaded for the project's dataset.
+/// </summary>
+[Collection("DatasetPipelineStatics")]
+public class InvestigationDashboardPagesTests : BunitContext
+{
+    private readonly SqliteTestDatabase db = new();
+    private readonly List<string> errors = new();
+    private readonly ValdetorApplicationState state;
+    private readonly TblProject project;
+    private readonly TblDataset dataset;
+
+    public InvestigationDashboardPagesTests()
+    {
+        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
+        var database = db.AsSystem();
+        var tenant = database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false).GetAwaiter().GetResult();
+        project = database.Projects.AddProject(tenant.TenantId, "Purchasing", "");
+        dataset = database.Datasets.Add(new TblDataset { DatasetId = Guid.NewGuid(), DatasetName = "orders", ProjectId = project.ProjectId, DateCreated = DateTime.UtcNow });
+        ValdetorCache.ReplaceLog(SmallLogs.ThreeCases(), dataset.DatasetId);
+
+        StartupHelpers.ConfigureServices(Services, new ConfigurationBuilder().Build());
+        Services.AddLogging();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        AddAuthorization().SetAuthorized("Ann Analyst").SetPolicies("InvestigationManagePolicy", "DashboardManagePolicy");
+        var messages = Services.GetRequiredService<MessageService>();
+        messages.OnShowError = e => errors.Add(e.text);
+        messages.OnShowErrors = errors.AddRange;
+        state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+        state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), new ActionLogScopedService()) { CurrentTenant = tenant };
+        state.ApplicationStateContainer.SetCurrentUser(database.Users.AddUser(Guid.NewGuid(), 1, "Ann Analyst", "ann@example.test"));
+        state.ApplicationStateContainer.SetProject(new ValdetorProject("acme") { ProjectId = project.ProjectId });
+        // As the application state does once the user has signed in.
+        state.DbService = Services.GetRequiredService<ValdetorDbService>();
+        state.DbService.InitFullPermissions(db.ConnectionString);
+        state.MessageService = messages;
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        ValdetorCache.RemoveDatasetFromMemory(dataset.DatasetId);
+        db.Dispose();
+    }
+
+    [Fact]
+    public async Task The_investigations_page_starts_an_investigation_on_the_chosen_dataset_and_asks_for_a_name_first()
+    {
+        var cut = Render<CreateInvestigationDialog>(p => p.AddCascadingValue(state).Add(x => x.ShowNewInvestigationDialog, true));
+        cut.Instance.DatasetName = "orders";
+        await cut.InvokeAsync(cut.Instance.HandleFormSubmit);
+        Assert.Equal(["An investigation name is required."], errors);
+
+        cut.Instance.InvestigationName = "Late payments";
+        await cut.InvokeAsync(cut.Instance.HandleFormSubmit);
+
+        Assert.Equal(["An investigation name is required."], errors);
+        var saved = db.AsSystem().Investigations.FindByName(project.ProjectId, "Late payments");
+        Assert.Equal(dataset.DatasetId, saved.DatasetId);
+        Assert.EndsWith($"/investigations/{saved.InvestigationId}", Services.GetRequiredService<NavigationManager>().Uri);
+        Assert.Same(ValdetorCache.GetLoadedLog(dataset.DatasetId), state.GetCurrentProject().Investigations.Single().Log);
+    }
+}
