@@ -4,14 +4,17 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.Actions;
+using valdetor.ComponentBus;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Project;
 using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
+using valdetor.Studio.Helpers;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Shared.Helpers;
+using valdetor.Studio.Shared.Pages.Dashboards;
 using valdetor.Studio.Shared.Pages.Investigations;
 using valdetor.Studio.TenantCache;
 using valdetor.Tests.Actions;
@@ -57,6 +60,11 @@ public class InvestigationDashboardPagesTests : BunitContext
         state.DbService = Services.GetRequiredService<ValdetorDbService>();
         state.DbService.InitFullPermissions(db.ConnectionString);
         state.MessageService = messages;
+        state.ActionLogScoped = Services.GetRequiredService<ActionLogScopedService>();
+        state.SessionBus = Services.GetRequiredService<ISessionBus>();
+        // Its constructor opens the server's secret vault, which the test does not set up; the
+        // copilot level it is asked for comes from the server settings table.
+        state.ServerSettingsHelper = (ServerSettingsHelper)RuntimeHelpers.GetUninitializedObject(typeof(ServerSettingsHelper));
     }
 
     protected override void Dispose(bool disposing)
@@ -82,5 +90,26 @@ public class InvestigationDashboardPagesTests : BunitContext
         Assert.Equal(dataset.DatasetId, saved.DatasetId);
         Assert.EndsWith($"/investigations/{saved.InvestigationId}", Services.GetRequiredService<NavigationManager>().Uri);
         Assert.Same(ValdetorCache.GetLoadedLog(dataset.DatasetId), state.GetCurrentProject().Investigations.Single().Log);
+    }
+
+    [Fact]
+    public async Task The_dashboards_page_creates_a_dashboard_and_refuses_a_second_of_the_same_name()
+    {
+        var closed = 0;
+        var cut = Render<AddNewDashboardComponent>(p => p.AddCascadingValue(state)
+            .Add(x => x.ShowNewDashboardDialog, true).Add(x => x.OnCloseDialog, _ => closed++));
+        cut.Instance.DashboardName = "Operations";
+        await cut.InvokeAsync(cut.Instance.HandleFormSubmit);
+
+        var saved = Assert.Single(db.AsSystem().Dashboards.GetDashboardsWithPanels(project.ProjectId));
+        Assert.Equal("Operations", saved.Name);
+        Assert.Equal(saved.DashboardId, Assert.Single(state.GetCurrentProjectDashboardsOrdered()).DashboardId);
+        Assert.Equal(1, closed);
+        Assert.Empty(errors);
+
+        cut.Instance.DashboardName = "operations";
+        await cut.InvokeAsync(cut.Instance.HandleFormSubmit);
+        Assert.Single(db.AsSystem().Dashboards.GetDashboardsWithPanels(project.ProjectId));
+        Assert.Equal(1, closed);
     }
 }
