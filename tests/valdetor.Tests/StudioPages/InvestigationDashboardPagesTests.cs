@@ -1,9 +1,13 @@
 using System.Runtime.CompilerServices;
+using System.Security.Claims;
 using Bunit;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.Actions;
+using valdetor.Authorization;
 using valdetor.ComponentBus;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
@@ -14,6 +18,8 @@ using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Helpers;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Shared.Helpers;
+using valdetor.Studio.Shared.Layout;
+using valdetor.Studio.Shared.Pages.Admin.Users;
 using valdetor.Studio.Shared.Pages.Dashboards;
 using valdetor.Studio.Shared.Pages.Investigations;
 using valdetor.Studio.TenantCache;
@@ -111,5 +117,64 @@ public class InvestigationDashboardPagesTests : BunitContext
         await cut.InvokeAsync(cut.Instance.HandleFormSubmit);
         Assert.Single(db.AsSystem().Dashboards.GetDashboardsWithPanels(project.ProjectId));
         Assert.Equal(1, closed);
+    }
+}
+
+/// <summary>
+/// The admin users page as the router opens it: the studio's policies registered by name as the
+/// start registers them, and the page's own [Authorize] policy deciding who sees it.
+/// </summary>
+[Collection("DatasetPipelineStatics")]
+public class AdminUsersPageTests : BunitContext
+{
+    private readonly SqliteTestDatabase db = new();
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        db.Dispose();
+    }
+
+    [Theory]
+    [InlineData(Policies.TenantAdminRole, true)]
+    [InlineData(Policies.AnalystRole, false)]
+    public void The_admin_users_page_lists_the_users_for_an_administrator_and_refuses_anyone_else(string role, bool allowed)
+    {
+        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
+        db.AsSystem().Users.AddUser(Guid.NewGuid(), 1, "Bob Builder", "bob@example.test");
+        StartupHelpers.ConfigureServices(Services, new ConfigurationBuilder().Build());
+        Services.AddLogging();
+        Services.AddAuthorizationCore(config =>
+        {
+            foreach (var policy in Policies.GetAllPolicies())
+            {
+                config.AddPolicy(policy.Key, policy.Value);
+            }
+        });
+        // bUnit puts placeholders in front of these; the real ones decide here.
+        Services.AddSingleton<IAuthorizationService, DefaultAuthorizationService>();
+        Services.AddSingleton<IAuthorizationPolicyProvider, DefaultAuthorizationPolicyProvider>();
+        Services.GetRequiredService<ValdetorDbService>().InitFullPermissions(db.ConnectionString);
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        // The layout is LayoutTests' subject; here it only carries the page.
+        ComponentFactories.AddStub<ValdetorLayout>(layout => layout.Get(x => x.Body));
+        var user = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Name, "Ann"), new Claim(ClaimTypes.Role, role)], "test"));
+        var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+
+        var cut = Render<AuthorizeRouteView>(p => p
+            .AddCascadingValue(state)
+            .AddCascadingValue(Task.FromResult(new AuthenticationState(user)))
+            .Add(x => x.RouteData, new RouteData(typeof(ManageAllUsers), new Dictionary<string, object?>()))
+            .Add(x => x.NotAuthorized, _ => b => b.AddMarkupContent(0, "<p id='refused'>not allowed</p>")));
+
+        if (allowed)
+        {
+            cut.WaitForAssertion(() => Assert.Contains("bob@example.test", cut.Markup));
+        }
+        else
+        {
+            Assert.NotNull(cut.Find("#refused"));
+            Assert.DoesNotContain("bob@example.test", cut.Markup);
+        }
     }
 }
