@@ -178,3 +178,47 @@ public class AdminUsersPageTests : BunitContext
         }
     }
 }
+
+/// <summary>The lookups under the admin pipeline-queue page: a tenant's newest runs and the datasets each run reads and writes.</summary>
+public class PipelineQueuePageTests
+{
+    [Fact]
+    public async Task The_queue_page_gets_the_tenants_newest_runs_with_their_source_and_target_datasets()
+    {
+        using var db = new SqliteTestDatabase();
+        var database = db.AsSystem();
+        async Task<(Guid Pipeline, TblDataset Source, TblDataset Target)> Pipeline(string tenantName)
+        {
+            var tenant = await database.Tenants.AddTenantAsync(tenantName, tenantName, "", new byte[16], new byte[32], false, false, false, false, false, 10, 10, false);
+            var project = database.Projects.AddProject(tenant.TenantId, "Purchasing", "");
+            var source = database.Datasets.Add(new TblDataset { DatasetId = Guid.NewGuid(), DatasetName = "raw", ProjectId = project.ProjectId, DateCreated = DateTime.UtcNow });
+            var target = database.Datasets.Add(new TblDataset { DatasetId = Guid.NewGuid(), DatasetName = "enriched", ProjectId = project.ProjectId, DateCreated = DateTime.UtcNow });
+            var pipeline = Guid.NewGuid();
+            using var connection = new Microsoft.Data.Sqlite.SqliteConnection(db.ConnectionString);
+            connection.Open();
+            var command = connection.CreateCommand();
+            command.CommandText = "INSERT INTO tbl_dataset_selector(dataset_selector_id, dataset_id, created_date) VALUES ($s, $d, '2026-01-01');" +
+                "INSERT INTO tbl_dataset_pipeline(dataset_pipeline_id, name, tenant_id, selector_id, enrichment_id, target_dataset_id, created_date) VALUES ($p, 'p', $t, $s, $s, $g, '2026-01-01');";
+            var selector = Guid.NewGuid();
+            command.Parameters.AddWithValue("$s", selector.ToString().ToUpperInvariant());
+            command.Parameters.AddWithValue("$d", source.DatasetId.ToString().ToUpperInvariant());
+            command.Parameters.AddWithValue("$p", pipeline.ToString().ToUpperInvariant());
+            command.Parameters.AddWithValue("$t", tenant.TenantId.ToString().ToUpperInvariant());
+            command.Parameters.AddWithValue("$g", target.DatasetId.ToString().ToUpperInvariant());
+            command.ExecuteNonQuery();
+            return (pipeline, source, target);
+        }
+
+        var acme = await Pipeline("acme");
+        var other = await Pipeline("other");
+        var queue = database.DatasetPipelineQueue;
+        var runs = new[] { acme.Pipeline, other.Pipeline, acme.Pipeline, acme.Pipeline }.Select(p => queue.AddPipelineToQueue(p, null, "m")).ToArray();
+
+        var latest = queue.GetLatestQueueItems("ACME", 2);
+
+        Assert.Equal([runs[3].DatasetPipelineQueueId, runs[2].DatasetPipelineQueueId], latest.Select(q => q.DatasetPipelineQueueId));
+        var datasets = database.Datasets.GetDatasetsByQueueIds([runs[0].DatasetPipelineQueueId, runs[1].DatasetPipelineQueueId]);
+        Assert.Equal((acme.Source.DatasetId, acme.Target.DatasetId), (datasets[runs[0].DatasetPipelineQueueId].SourceDataset.DatasetId, datasets[runs[0].DatasetPipelineQueueId].TargetDataset.DatasetId));
+        Assert.Equal(other.Target.DatasetId, datasets[runs[1].DatasetPipelineQueueId].TargetDataset.DatasetId);
+    }
+}

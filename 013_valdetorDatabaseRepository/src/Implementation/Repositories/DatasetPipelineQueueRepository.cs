@@ -159,7 +159,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         }
 
         /// <summary>
-        /// The newest queue items of the tenant's pipelines (by tenant name), newest first, at most count.
+        /// The newest queue items of the tenant's pipelines (by tenant name), newest first (the later queue id first on the same time), at most count.
         /// </summary>
         public TblDatasetPipelineQueue[] GetLatestQueueItems(string tenantName, int count)
         {
@@ -167,7 +167,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                     join p in Context.TblDatasetPipelines on pq.DatasetPipelineId equals p.DatasetPipelineId
                     join t in Context.TblTenants on p.TenantId equals t.TenantId
                     where t.Name.ToLower() == tenantName.ToLowerInvariant()
-                    orderby pq.CreatedDate descending
+                    orderby pq.CreatedDate descending, pq.DatasetPipelineQueueId descending
                     select pq)
                 .Take(count)
                 .ToArray();
