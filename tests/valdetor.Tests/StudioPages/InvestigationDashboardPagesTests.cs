@@ -4,6 +4,7 @@ using Bunit;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.Actions;
@@ -22,6 +23,7 @@ using valdetor.Studio.Shared.Layout;
 using valdetor.Studio.Shared.Pages.Admin.Users;
 using valdetor.Studio.Shared.Pages.Dashboards;
 using valdetor.Studio.Shared.Pages.Investigations;
+using valdetor.Studio.Shared.Services;
 using valdetor.Studio.TenantCache;
 using valdetor.Tests.Actions;
 using valdetor.Tests.Database;
@@ -53,11 +55,13 @@ public class InvestigationDashboardPagesTests : BunitContext
 
         StartupHelpers.ConfigureServices(Services, new ConfigurationBuilder().Build());
         Services.AddLogging();
+        Services.AddScoped<DashboardService>(); // as the web site's Program adds it
         JSInterop.Mode = JSRuntimeMode.Loose;
         AddAuthorization().SetAuthorized("Ann Analyst").SetPolicies("InvestigationManagePolicy", "DashboardManagePolicy");
         var messages = Services.GetRequiredService<MessageService>();
         messages.OnShowError = e => errors.Add(e.text);
         messages.OnShowErrors = errors.AddRange;
+        messages.OnShowWarning = errors.Add;
         state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
         state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), new ActionLogScopedService()) { CurrentTenant = tenant };
         state.ApplicationStateContainer.SetCurrentUser(database.Users.AddUser(Guid.NewGuid(), 1, "Ann Analyst", "ann@example.test"));
@@ -117,6 +121,35 @@ public class InvestigationDashboardPagesTests : BunitContext
         await cut.InvokeAsync(cut.Instance.HandleFormSubmit);
         Assert.Single(db.AsSystem().Dashboards.GetDashboardsWithPanels(project.ProjectId));
         Assert.Equal(1, closed);
+    }
+
+    private static byte[] Zip(string entryName)
+    {
+        var bytes = new MemoryStream();
+        using (var zip = new System.IO.Compression.ZipArchive(bytes, System.IO.Compression.ZipArchiveMode.Create, true))
+        {
+            using var writer = new StreamWriter(zip.CreateEntry(entryName).Open());
+            writer.Write("<html><body>Throughput</body></html>");
+        }
+        return bytes.ToArray();
+    }
+
+    [Fact]
+    public async Task The_dashboards_page_adds_an_ai_dashboard_from_a_zip_with_an_index_page_only()
+    {
+        var cut = Render<AddAiDashboardComponent>(p => p.AddCascadingValue(state).Add(x => x.ShowDialog, true));
+        cut.Instance.DashboardName = "Throughput";
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Zip("site/page.html"), "dashboard.zip"));
+        await cut.InvokeAsync(cut.Instance.HandleFormSubmit);
+        Assert.Equal(["The zip must contain an 'index.html' entry at the root."], errors);
+        Assert.Empty(db.AsSystem().Dashboards.GetDashboardsWithPanels(project.ProjectId));
+
+        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Zip("index.html"), "dashboard.zip"));
+        await cut.InvokeAsync(cut.Instance.HandleFormSubmit);
+
+        var saved = Assert.Single(db.AsSystem().Dashboards.GetDashboardsWithPanels(project.ProjectId));
+        Assert.Equal(("Throughput", 2), (saved.Name, saved.DashboardType));
+        Assert.Single(errors);
     }
 }
 

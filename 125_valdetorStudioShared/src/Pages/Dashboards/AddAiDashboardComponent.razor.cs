@@ -66,7 +66,8 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
 			try
 			{
 				using var buffer = new MemoryStream();
-				await e.File.OpenReadStream(MaxZipBytes).CopyToAsync(buffer);
+				await using var upload = e.File.OpenReadStream(MaxZipBytes);
+				await upload.CopyToAsync(buffer);
 				ZipBytes = buffer.ToArray();
 				ZipFileName = e.File.Name;
 			}
