@@ -15,6 +15,14 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
 		After = 3,
 		AfterAndIncluding = 4,
 		Between = 5,
-		BetweenAndIncluding = 6
+		BetweenAndIncluding = 6,
+		/// <summary>
+		/// As After, but from the first occurrence of the activity instead of the last.
+		/// </summary>
+		AfterFirstOccurrenceOfActivity = 7,
+		/// <summary>
+		/// As Before, but up to the last occurrence of the activity instead of the first.
+		/// </summary>
+		BeforeLastOccurrenceOfActivity = 8
 	}
 }

@@ -54,14 +54,14 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
 
             // Each mode scans every case independently, and the surviving events of all cases are
             // collected into one list.
-            if ( BeforeOrAfterSelection == BeforeOrAfterEnum.Before || BeforeOrAfterSelection == BeforeOrAfterEnum.BeforeAndIncluding )
+            if ( BeforeOrAfterSelection == BeforeOrAfterEnum.Before || BeforeOrAfterSelection == BeforeOrAfterEnum.BeforeAndIncluding || BeforeOrAfterSelection == BeforeOrAfterEnum.BeforeLastOccurrenceOfActivity )
             {
                 foreach ( var row in caseView.Rows )
                 {
                     BeforeProcessCaseRow(eventList, row);
                 }
             }
-            else if ( BeforeOrAfterSelection == BeforeOrAfterEnum.After || BeforeOrAfterSelection == BeforeOrAfterEnum.AfterAndIncluding )
+            else if ( BeforeOrAfterSelection == BeforeOrAfterEnum.After || BeforeOrAfterSelection == BeforeOrAfterEnum.AfterAndIncluding || BeforeOrAfterSelection == BeforeOrAfterEnum.AfterFirstOccurrenceOfActivity )
             {
                 foreach ( var row in caseView.Rows )
                 {
@@ -94,11 +94,14 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
 
             for ( int i = caseRow.Events.Length - 1; i >= 0; i-- )
             {
-                //find the last instance in the flow of the activity
+                //find the last instance in the flow of the activity (the first one for AfterFirstOccurrenceOfActivity)
                 if ( caseRow.Events[i].Activity == ActivityName )
                 {
                     index = i;
-                    break;
+                    if ( BeforeOrAfterSelection != BeforeOrAfterEnum.AfterFirstOccurrenceOfActivity )
+                    {
+                        break;
+                    }
                 }
             }
 
@@ -128,7 +131,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
             }
             else
             {
-                if ( BeforeOrAfterSelection == BeforeOrAfterEnum.After )
+                if ( BeforeOrAfterSelection == BeforeOrAfterEnum.After || BeforeOrAfterSelection == BeforeOrAfterEnum.AfterFirstOccurrenceOfActivity )
                 {
                     // Stepping forward one position leaves out the activity itself. If it was the
                     // last event, nothing from this case is kept.
@@ -156,11 +159,14 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
 
             for ( int i = 0; i < caseRow.Events.Length; i++ )
             {
-                //find the first instance in the flow of the activity
+                //find the first instance in the flow of the activity (the last one for BeforeLastOccurrenceOfActivity)
                 if ( caseRow.Events[i].Activity == ActivityName )
                 {
                     index = i;
-                    break;
+                    if ( BeforeOrAfterSelection != BeforeOrAfterEnum.BeforeLastOccurrenceOfActivity )
+                    {
+                        break;
+                    }
                 }
             }
             if ( index == -1 )

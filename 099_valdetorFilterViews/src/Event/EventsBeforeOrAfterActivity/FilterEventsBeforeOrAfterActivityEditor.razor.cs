@@ -89,8 +89,8 @@ namespace valdetor.FilterViews.Event.EventsBeforeOrAfterActivity
                     switch (Filter.BeforeOrAfterSelection)
                     {
                         case BeforeOrAfterEnum.AfterFirstOccurrenceOfActivity:
-                        case BeforeOrAfterEnum.AfterLastOccurrenceOfActivity:
-                        case BeforeOrAfterEnum.BeforeFirstOccurrenceOfActivity:
+                        case BeforeOrAfterEnum.After:
+                        case BeforeOrAfterEnum.Before:
                         case BeforeOrAfterEnum.BeforeLastOccurrenceOfActivity:
                             return new Dictionary<string, object>
                             {
@@ -99,7 +99,7 @@ namespace valdetor.FilterViews.Event.EventsBeforeOrAfterActivity
                                 {"Remove Events", $"{filter.RemoveEvents}" }
                             };
 
-                        case BeforeOrAfterEnum.BetweenActivities:
+                        case BeforeOrAfterEnum.Between:
                         case BeforeOrAfterEnum.CaseIDBetweenActivities:
                             return new Dictionary<string, object>
                             {
@@ -166,8 +166,8 @@ namespace valdetor.FilterViews.Event.EventsBeforeOrAfterActivity
             switch (Filter.BeforeOrAfterSelection)
             {
                 case BeforeOrAfterEnum.AfterFirstOccurrenceOfActivity:
-                case BeforeOrAfterEnum.AfterLastOccurrenceOfActivity:
-                case BeforeOrAfterEnum.BeforeFirstOccurrenceOfActivity:
+                case BeforeOrAfterEnum.After:
+                case BeforeOrAfterEnum.Before:
                 case BeforeOrAfterEnum.BeforeLastOccurrenceOfActivity:
                     // Single-activity selections never read ActivityName2, so a value left over
                     // from a "between" choice is cleared here and cannot reach the saved filter or
@@ -175,7 +175,7 @@ namespace valdetor.FilterViews.Event.EventsBeforeOrAfterActivity
                     Filter.ActivityName2 = null;
                     break;
 
-                case BeforeOrAfterEnum.BetweenActivities:
+                case BeforeOrAfterEnum.Between:
                 case BeforeOrAfterEnum.CaseIDBetweenActivities:
                 // Between selections use both names, so nothing is cleared for them; the switch
                 // keys off the selection only after the bound value has already been written.
@@ -203,18 +203,18 @@ namespace valdetor.FilterViews.Event.EventsBeforeOrAfterActivity
                 .NotNull().WithMessage("Before Or After must be selected");
 
             RuleFor(f => f.ActivityName)
-                .NotNull().WithMessage("First activity required.").When(x => x.BeforeOrAfterSelection == BeforeOrAfterEnum.BetweenActivities
+                .NotNull().WithMessage("First activity required.").When(x => x.BeforeOrAfterSelection == BeforeOrAfterEnum.Between
                     || x.BeforeOrAfterSelection == BeforeOrAfterEnum.CaseIDBetweenActivities);
 
             RuleFor(f => f.ActivityName2)
-                .NotNull().WithMessage("Second activity required.").When(x => x.BeforeOrAfterSelection == BeforeOrAfterEnum.BetweenActivities
+                .NotNull().WithMessage("Second activity required.").When(x => x.BeforeOrAfterSelection == BeforeOrAfterEnum.Between
                     || x.BeforeOrAfterSelection == BeforeOrAfterEnum.CaseIDBetweenActivities);
 
             // NotEqual only applies to between selections; two equal names would leave no span
             // between the activities. When both names are null they compare equal, so this rule
             // also fails alongside the two NotNull rules above.
             RuleFor(f => f.ActivityName)
-                .NotEqual(x => x.ActivityName2).WithMessage("First and second activity must not be the same.").When(x => x.BeforeOrAfterSelection == BeforeOrAfterEnum.BetweenActivities
+                .NotEqual(x => x.ActivityName2).WithMessage("First and second activity must not be the same.").When(x => x.BeforeOrAfterSelection == BeforeOrAfterEnum.Between
                     || x.BeforeOrAfterSelection == BeforeOrAfterEnum.CaseIDBetweenActivities);
         }
     }

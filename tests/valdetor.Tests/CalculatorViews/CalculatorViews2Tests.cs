@@ -1,0 +1,77 @@
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.JSInterop;
+using valdetor.BlockViews;
+using valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory;
+using valdetor.ComponentBus;
+using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Calculators.Advanced;
+using valdetor.Engine.FilterAndCalculator.Filter;
+using valdetor.Engine.Model;
+using valdetor.Engine.Model.Super;
+using valdetor.Shared.Services;
+using valdetor.Super.Components;
+
+namespace valdetor.Tests.CalculatorViews;
+
+public sealed class CalculatorViews2Tests : BunitContext
+{
+    public CalculatorViews2Tests()
+    {
+        Services.AddSingleton<ISessionBus>(new ComponentBus.ComponentBus());
+        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
+        Services.AddSingleton(new SharedComponentData());
+        Services.AddSingleton(sp => new ClipboardService(sp.GetRequiredService<IJSRuntime>()));
+        AddAuthorization();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    // Vendor A: 3 invoices, 2 paid; vendor B: 2 invoices, 1 paid.
+    private static SuperLog PaidLog()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.AddColumn("Vendor", TypeEnum.String);
+        log.CaseTable.AddColumn("Paid", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        var i = 0;
+        foreach (var (vendor, paid) in new[] { ("A", "yes"), ("A", "no"), ("A", "yes"), ("B", "yes"), ("B", "no") })
+        {
+            var caseRow = log.GetNextCase();
+            caseRow.SetValue("CaseId", $"I{++i}");
+            caseRow.SetValue("Vendor", vendor);
+            caseRow.SetValue("Paid", paid);
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", "Book");
+            eventRow.SetValue("Time", new DateTime(2024, 3, i));
+        }
+        log.FinishTables();
+        return log;
+    }
+
+    [Fact]
+    public void Case_outcome_view_lists_each_category_with_its_outcome_count_and_total()
+    {
+        var investigation = new ValdetorInvestigation("Invoices", PaidLog());
+        var calculator = new CalculatorCaseOutcomeByCategory { AttributeName = "Vendor" };
+        calculator.AttributeFilter.ColumnName = "Paid";
+        calculator.AttributeFilter.CompareMethod = CompareMethodEnum.Equal;
+        calculator.AttributeFilter.CompareValue = "yes";
+        var block = new CalculatorBlock("Paid by vendor", calculator);
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var cut = Render<CalculatorCaseOutcomeByCategoryDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("tbody tr").Count));
+        var rows = cut.FindAll("tbody tr").Select(r => r.QuerySelectorAll("td").Select(td => td.TextContent.Trim()).ToArray()).ToList();
+        // Columns: Category, Percentage, Count, Total.
+        Assert.Contains(rows, r => r[0] == "A" && r[2] == "2" && r[3] == "3");
+        Assert.Contains(rows, r => r[0] == "B" && r[2] == "1" && r[3] == "2");
+    }
+}
