@@ -8,7 +8,10 @@ using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
+using valdetor.BlockViews;
 using valdetor.FilterViews;
+using valdetor.FilterViews.Attribute.Attribute;
+using valdetor.FilterViews.Logical.Or;
 using valdetor.Shared.Services;
 using valdetor.Super.Components;
 using valdetor.Tests.Actions;
@@ -78,5 +81,37 @@ public sealed class FilterViews2Tests : BunitContext
         var cases = cut.FindAll("tbody tr").Select(r => r.QuerySelectorAll("td").Select(td => td.TextContent.Trim()).ToArray())
             .Single(cells => cells[0].Contains("Case"));
         Assert.Equal(new[] { "3", "1", "2" }, cases[1..4]);
+    }
+
+    private sealed class AttributeMapper : IValdetorViewMapperList
+    {
+        public List<ValdetorViewMapper> Data { get; } = new()
+        {
+            new() { OperatorName = nameof(FilterAttribute), OperatorType = typeof(FilterAttribute), EditorType = typeof(FilterAttributeEditor) }
+        };
+    }
+
+    [Fact]
+    public void Or_filter_row_opens_the_filters_editor_and_hands_back_the_edited_filter()
+    {
+        Services.AddSingleton(new ValdetorViewFactory(new[] { new AttributeMapper() }));
+        Services.AddSingleton<ClipboardService>();
+        Services.AddLogging();
+        AddAuthorization();
+        IFilter? saved = null;
+        var cut = Render<DynamicFilterDialog>(p => p
+            .Add(x => x.OperatorType, typeof(FilterAttribute))
+            .Add(x => x.Filter, new FilterAttribute { ColumnName = "CaseId", CompareMethod = CompareMethodEnum.BeginsWith, CompareValue = "C1" })
+            .Add(x => x.CaseView, SmallLogs.ThreeCases().CaseView)
+            .Add(x => x.Title, "CaseId is C1")
+            .Add(x => x.OnSaved, f => saved = f));
+
+        cut.Find("span.tw-underline").Click();
+        cut.WaitForAssertion(() => cut.FindAll("input[type=text]").Last().Change("C3"));
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
+
+        cut.WaitForAssertion(() => Assert.NotNull(saved));
+        Assert.Equal(new[] { "C3" }, saved!.Filter(SmallLogs.ThreeCases().CaseView).Rows.Select(r => r.CaseIdString));
+        Assert.Empty(cut.FindAll("input[type=text]"));
     }
 }
