@@ -4,6 +4,10 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.JSInterop;
 using valdetor.BlockViews;
 using valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory;
+using valdetor.CalculatorViews.Pivot;
+using valdetor.Engine.FilterAndCalculator.Calculators.Pivot;
+using valdetor.Engine.SuperMath;
+using valdetor.Tests.Actions;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculators.Advanced;
@@ -17,10 +21,12 @@ namespace valdetor.Tests.CalculatorViews;
 
 public sealed class CalculatorViews2Tests : BunitContext
 {
+    private readonly List<string> Errors = new();
+
     public CalculatorViews2Tests()
     {
         Services.AddSingleton<ISessionBus>(new ComponentBus.ComponentBus());
-        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
+        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance) { OnShowError = x => Errors.Add(x.text + x.ex) });
         Services.AddSingleton(new SharedComponentData());
         Services.AddSingleton(sp => new ClipboardService(sp.GetRequiredService<IJSRuntime>()));
         AddAuthorization();
@@ -73,5 +79,23 @@ public sealed class CalculatorViews2Tests : BunitContext
         // Columns: Category, Percentage, Count, Total.
         Assert.Contains(rows, r => r[0] == "A" && r[2] == "2" && r[3] == "3");
         Assert.Contains(rows, r => r[0] == "B" && r[2] == "1" && r[3] == "2");
+    }
+
+    [Fact]
+    public void Pivot_two_columns_view_shows_the_count_per_category()
+    {
+        var investigation = new ValdetorInvestigation("Cases", SmallLogs.ThreeCases());
+        var block = new CalculatorBlock("By activity", new CalculatorPivotTwoColumns("Activity", null, null, EnumAggregateFunction.Count));
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var cut = Render<CalculatorPivotTwoColumnsDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        // Cases per activity, with each category's share of all counted cases.
+        cut.WaitForAssertion(() => Assert.Equal(4, cut.FindAll("tbody tr").Count));
+        var rows = cut.FindAll("tbody tr").Select(r => r.QuerySelectorAll("td").Select(td => td.TextContent.Trim()).ToArray()).ToList();
+        Assert.Equal(new[] { "Create", "3", "37.5 %" }, rows.Single(r => r[0] == "Create"));
+        Assert.Equal(new[] { "Reject", "1", "12.5 %" }, rows.Single(r => r[0] == "Reject"));
+        Assert.Empty(Errors);
     }
 }

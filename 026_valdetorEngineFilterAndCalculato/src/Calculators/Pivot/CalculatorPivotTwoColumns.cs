@@ -803,7 +803,7 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 			var category = new TreeDataItem()
 			{
 				Name = $"{pivotLayer.Category}",
-				Value = (double)pivotLayer.Value
+				Value = Convert.ToDouble(pivotLayer.Value)
 			};
 
 			if (pivotLayer.SubLayers != null)
@@ -814,7 +814,7 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 					var subCategory = new TreeDataItem()
 					{
 						Name = $"{subLayer.Category}",
-						Value = (double)subLayer.Value
+						Value = Convert.ToDouble(subLayer.Value)
 					};
 
 					subCategories.Add(subCategory);
