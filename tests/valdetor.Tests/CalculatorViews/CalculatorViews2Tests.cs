@@ -5,6 +5,9 @@ using Microsoft.JSInterop;
 using valdetor.BlockViews;
 using valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory;
 using valdetor.CalculatorViews.Pivot;
+using valdetor.CalculatorViews.Compare.Trend;
+using valdetor.Engine.FilterAndCalculator.Calculator.Compare;
+using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.FilterAndCalculator.Calculators.Pivot;
 using valdetor.Engine.SuperMath;
 using valdetor.Tests.Actions;
@@ -97,5 +100,24 @@ public sealed class CalculatorViews2Tests : BunitContext
         Assert.Equal(new[] { "Create", "3", "37.5 %" }, rows.Single(r => r[0] == "Create"));
         Assert.Equal(new[] { "Reject", "1", "12.5 %" }, rows.Single(r => r[0] == "Reject"));
         Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void Trend_view_shows_both_groups_values_and_the_change()
+    {
+        var investigation = new ValdetorInvestigation("Cases", SmallLogs.ThreeCases());
+        var trend = new CalculatorTrend();
+        trend.FilterList1.Add(new FilterAttribute { ColumnName = "CaseId", CompareMethod = CompareMethodEnum.Equal, CompareValue = "C1" });
+        var block = new CalculatorBlock("Trend", trend);
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var cut = Render<CalculatorTrendDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        // Group 1 keeps C1 only, group 2 all three cases; shown in the fixed-point default format.
+        cut.WaitForAssertion(() => Assert.Contains("Group 1:", cut.Markup));
+        var text = System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(cut.Markup, "<[^>]+>", " "), @"\s+", " ");
+        Assert.Contains("Group 2 3.000", text);
+        Assert.Contains("200.00 % Group 1: 1.000", text);
     }
 }
