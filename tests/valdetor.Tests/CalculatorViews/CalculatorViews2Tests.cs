@@ -5,6 +5,8 @@ using Microsoft.JSInterop;
 using valdetor.BlockViews;
 using valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory;
 using valdetor.CalculatorViews.Pivot;
+using valdetor.CalculatorViews.Performance;
+using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.CalculatorViews.Compare.Trend;
 using valdetor.Engine.FilterAndCalculator.Calculator.Compare;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
@@ -119,5 +121,26 @@ public sealed class CalculatorViews2Tests : BunitContext
         var text = System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(cut.Markup, "<[^>]+>", " "), @"\s+", " ");
         Assert.Contains("Group 2 3.000", text);
         Assert.Contains("200.00 % Group 1: 1.000", text);
+    }
+
+    [Fact]
+    public void Pair_performance_view_shows_the_time_between_activity_pairs()
+    {
+        var investigation = new ValdetorInvestigation("Cases", SmallLogs.ThreeCases());
+        var block = new CalculatorBlock("Pairs", new CalculatorPairPerformance { CasePercentThreshold = 0 });
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var cut = Render<CalculatorPairPerformanceDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Loading...", cut.Markup), TimeSpan.FromSeconds(5));
+        cut.FindAll("select")[0].Change("grid");
+        cut.WaitForAssertion(() => Assert.NotEmpty(cut.FindAll("tbody tr")), TimeSpan.FromSeconds(5));
+        var rows = cut.FindAll("tbody tr").Select(r => r.QuerySelectorAll("td").Select(td => td.TextContent.Trim()).ToArray()).ToList();
+        // Create->Approve took 4h (C1) and 1h (C2); Approve->Pay 4h and 27h; durations in the auto time format.
+        Assert.Equal(3, rows.Count);
+        Assert.Equal(new[] { "Create", "Approve", "2", "2", "66.7 %" }, rows[0][..5]);
+        Assert.Equal("5 Hours", rows[0][8]);
+        Assert.Equal(new[] { "Approve", "Pay", "1.13 Days" }, new[] { rows[1][0], rows[1][1], rows[1][7] });
     }
 }
