@@ -5,6 +5,8 @@ using Microsoft.JSInterop;
 using valdetor.BlockViews;
 using valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory;
 using valdetor.CalculatorViews.Pivot;
+using valdetor.SuperCharts;
+using System.Data;
 using valdetor.CalculatorViews.Performance;
 using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.CalculatorViews.Compare.Trend;
@@ -142,5 +144,29 @@ public sealed class CalculatorViews2Tests : BunitContext
         Assert.Equal(new[] { "Create", "Approve", "2", "2", "66.7 %" }, rows[0][..5]);
         Assert.Equal("5 Hours", rows[0][8]);
         Assert.Equal(new[] { "Approve", "Pay", "1.13 Days" }, new[] { rows[1][0], rows[1][1], rows[1][7] });
+    }
+
+    [Fact]
+    public void Compare_chart_draws_an_area_series_as_a_filled_line()
+    {
+        // As the what-if views pass it: counts as lines, averages as areas.
+        var data = new DataTable();
+        data.Columns.Add("Month", typeof(DateTime));
+        data.Columns.Add("Count", typeof(double));
+        data.Columns.Add("Average", typeof(double));
+        data.Rows.Add(new DateTime(2024, 1, 1), 3.0, 2.0);
+        data.Rows.Add(new DateTime(2024, 2, 1), 1.0, 2.0);
+
+        var cut = Render<ValdetorTwoSeriesCompareChart>(p => p
+            .Add(x => x.Data, data)
+            .Add(x => x.CategoryColumnName, "Month")
+            .Add(x => x.ValueColumnSettings, new List<(string, ValdetorChartType, string)> { ("Count", ValdetorChartType.Line, "#111111"), ("Average", ValdetorChartType.Area, "#222222") }));
+
+        // The chart's configuration as handed to amCharts: both are line series, only the area one filled.
+        var config = Newtonsoft.Json.Linq.JObject.Parse((string)JSInterop.Invocations.Single(i => i.Identifier == "createXYChart").Arguments[1]!);
+        var series = config["series"]!.ToDictionary(x => (string)x["name"]!);
+        Assert.Equal("LineSeries", (string?)series["Average"]["type"]);
+        Assert.Equal(0.3, (double?)series["Average"]["fillOpacity"]);
+        Assert.Null(series["Count"]["fillOpacity"]);
     }
 }
