@@ -5,6 +5,7 @@ using Microsoft.JSInterop;
 using valdetor.BlockViews;
 using valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory;
 using valdetor.CalculatorViews.Pivot;
+using valdetor.Super.Components.Button;
 using valdetor.SuperCharts;
 using System.Data;
 using valdetor.CalculatorViews.Performance;
@@ -168,5 +169,20 @@ public sealed class CalculatorViews2Tests : BunitContext
         Assert.Equal("LineSeries", (string?)series["Average"]["type"]);
         Assert.Equal(0.3, (double?)series["Average"]["fillOpacity"]);
         Assert.Null(series["Count"]["fillOpacity"]);
+    }
+
+    [Fact]
+    public void Toggle_reports_each_flip_from_its_starting_state_and_a_disabled_one_stays_put()
+    {
+        var reported = new List<bool>();
+        var cut = Render<SuperToggle>(p => p.Add(x => x.ToggleState, true).Add(x => x.OnToggled, v => reported.Add(v)));
+        cut.Find("button").Click();
+        cut.Find("button").Click();
+        Assert.Equal(new[] { false, true }, reported);
+        Assert.Equal("true", cut.Find("button").GetAttribute("aria-checked"));
+
+        var locked = Render<SuperToggle>(p => p.Add(x => x.ToggleState, true).Add(x => x.Disabled, true).Add(x => x.OnToggled, v => reported.Add(v)));
+        locked.Find("button").Click();
+        Assert.Equal(2, reported.Count);
     }
 }
