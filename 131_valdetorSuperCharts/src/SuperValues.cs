@@ -74,7 +74,21 @@ namespace valdetor.SuperCharts
         [Description("M.ww 'months'")]
         Months = 7,
         [Description("y.MM 'years'")]
-        Years = 8
+        Years = 8,
+        [Description("S'ms'")]
+        XMillisecondYmillisecond = 9,
+        [Description("h:mm:ss")]
+        XhourYminuteZsecond = 10,
+        [Description("h:mm")]
+        XhourYminute = 11,
+        [Description("d'd' hh:mm")]
+        XdayYhourZminute = 12,
+        [Description("w'w' d'd' hh:mm")]
+        XweekYdayZhour = 13,
+        [Description("w'w' d'd'")]
+        XweekYday = 14,
+        [Description("M'M' w'w' d'd' hh:mm")]
+        XmonthYweekZday = 15
     }
 
     public enum ValdetorChartType

@@ -46,6 +46,14 @@ namespace valdetor.Types.Formatters
 		TrueFalse = 26,
 		TimeAuto = 27,
         Custom = 28,
+        // Duration formats that split a time span into parts (see DurationPartsDisplayFormatter)
+        MilliSeconds = 29,
+        HHHMMSS = 30,
+        HHHMM = 31,
+        D_HHMM = 32,
+        W_D_HHMM = 33,
+        W_D = 34,
+        M_W_D_HHMM = 35,
         /// <summary>
         /// Far outside the sequential range, so new formats can be added after Custom without
         /// colliding.

@@ -111,6 +111,27 @@ namespace valdetor.Types.Formatters
 			    case DisplayFormat.TimeAuto:
 				    return new TimeAutoDisplayFormatter();
 
+                case DisplayFormat.MilliSeconds:
+                    return new DurationPartsDisplayFormatter("S");
+
+                case DisplayFormat.HHHMMSS:
+                    return new DurationPartsDisplayFormatter("hms");
+
+                case DisplayFormat.HHHMM:
+                    return new DurationPartsDisplayFormatter("hm");
+
+                case DisplayFormat.D_HHMM:
+                    return new DurationPartsDisplayFormatter("dhm");
+
+                case DisplayFormat.W_D_HHMM:
+                    return new DurationPartsDisplayFormatter("wdhm");
+
+                case DisplayFormat.W_D:
+                    return new DurationPartsDisplayFormatter("wd");
+
+                case DisplayFormat.M_W_D_HHMM:
+                    return new DurationPartsDisplayFormatter("Mwdhm");
+
                         // Auto-formatting resolves the type to its first listed style, so the
                         // order of each list in GetValidFormats decides the default.
                         case DisplayFormat.AutoByDataType:

@@ -226,7 +226,7 @@ namespace valdetor.CalculatorViews.Performance.ResourcePerformanceVsConformance
                     ColumnFormatters.Add(new SuperDataTableColumnFormatter()
                     {
                         ColumnName = column ?? "",
-                        Format = DisplayFormat.Percent
+                        Format = DisplayFormat.Percentage
                     });
                 }
             }
