@@ -140,7 +140,7 @@ namespace valdetor.Engine.FilterAndCalculator.Helpers
 				var tempData = caseRows.Select(c => new
 					{
 						c,
-						value = c.AggregateEventValues(column.ColumnName, ActivitySelection) as TimeSpan?,
+						value = GetEventValue(c, column.ColumnName) as TimeSpan?,
 					})
 					.Where(a => a.value != null)
 					.Select(a => a.value.Value)
@@ -152,13 +152,24 @@ namespace valdetor.Engine.FilterAndCalculator.Helpers
 			var data = caseRows.Select(c => new
 				{
 					c,
-					value = c.AggregateEventValues(column.ColumnName, ActivitySelection),
+					value = GetEventValue(c, column.ColumnName),
 				})
 				.Where(a => a.value != null)
 				.Select(a => (double)a.value)
 				.ToArray();
 
 			return data;
+		}
+
+		/// <summary>
+		/// With a value activity named, the value is read on that activity's event (or the event
+		/// before or after it); otherwise the case's events are reduced by ActivitySelection.
+		/// </summary>
+		private object GetEventValue(SuperCaseRow caseRow, string columnName)
+		{
+			return string.IsNullOrEmpty(ValueActivityName)
+				? caseRow.AggregateEventValues(columnName, ActivitySelection)
+				: caseRow.GetEventValue(columnName, ValueActivityName, ActivitySelection);
 		}
 
 		/// <summary>

@@ -13,6 +13,12 @@ namespace valdetor.Engine.Model.Super
         Max = 6,
         All = 7,
         /// <summary>Only the case attributes, no event values.</summary>
-        OnlyCases = 8
+        OnlyCases = 8,
+        /// <summary>The value on the named activity's event.</summary>
+        Any = 9,
+        /// <summary>The value on the event just before the named activity's event.</summary>
+        BeforeEvent = 10,
+        /// <summary>The value on the event just after the named activity's event.</summary>
+        AfterEvent = 11
     }
 }

@@ -638,6 +638,15 @@ namespace valdetor.Engine.Model.Super
 
                     return null;
 
+                case EventSelectionType.Any:
+                    return Events.Where(p => p.Activity == activityName).Select(p => p.GetValue(columnName)).FirstOrDefault(v => v != null);
+
+                case EventSelectionType.BeforeEvent:
+                case EventSelectionType.AfterEvent:
+                    // The neighbour of the activity's first event in the case's event order.
+                    var at = Array.FindIndex(Events, p => p.Activity == activityName);
+                    var index = at + (selectionType == EventSelectionType.BeforeEvent ? -1 : 1);
+                    return at >= 0 && index >= 0 && index < Events.Length ? Events[index].GetValue(columnName) : null;
             }
 
             return null;

@@ -294,8 +294,9 @@ namespace valdetor.CalculatorViews.WorldMap
         }
 
         /// <summary>
-        /// Country uses the bare "WorldMap" table, and the other levels use "WorldMap-" plus the
-        /// enum name, for example "WorldMap-City". A missing table or an unknown level gives null.
+        /// Raw (every record's own point) uses the bare "WorldMap" table, and the other levels use
+        /// "WorldMap-" plus the enum name, for example "WorldMap-City". A missing table or an
+        /// unknown level gives null.
         /// </summary>
         public DataTable GetLevelTable(MapLevelEnum mapLevel)
         {
@@ -304,15 +305,15 @@ namespace valdetor.CalculatorViews.WorldMap
             return mapLevel switch
             {
                 MapLevelEnum.Country => MapOutputData.Tables
-                    .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}"),
-                MapLevelEnum.Province => MapOutputData.Tables
-                    .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}-{MapLevelEnum.Province}"),
+                    .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}-{MapLevelEnum.Country}"),
+                MapLevelEnum.State => MapOutputData.Tables
+                    .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}-{MapLevelEnum.State}"),
                 MapLevelEnum.City => MapOutputData.Tables
                     .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}-{MapLevelEnum.City}"),
-                MapLevelEnum.Address => MapOutputData.Tables
-                    .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}-{MapLevelEnum.Address}"),
-                MapLevelEnum.LongLat => MapOutputData.Tables
-                    .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}-{MapLevelEnum.LongLat}"),
+                MapLevelEnum.Raw => MapOutputData.Tables
+                    .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}"),
+                MapLevelEnum.Unique => MapOutputData.Tables
+                    .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}-{MapLevelEnum.Unique}"),
                 _ => null,
             };
         }
