@@ -28,6 +28,28 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Duration
         public Boolean? UseWorkingCalendar { get; set; }
 
         /// <summary>
+        /// The working calendar of the case view the filter is set up for (null when it has none); not saved with the settings.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public WorkingCalendar WorkingCalendar { get; set; }
+
+        /// <summary>
+        /// True when a working calendar is available for the duration calculation.
+        /// </summary>
+        public bool CanUseWorkingCalendar()
+        {
+            return WorkingCalendar != null;
+        }
+
+        /// <summary>
+        /// The message to show when UseWorkingCalendar is set but no working calendar is available, else null.
+        /// </summary>
+        public string GetWorkingCalendarValidationErrorMessage()
+        {
+            return UseWorkingCalendar == true && !CanUseWorkingCalendar() ? "UseWorkingCalendar cannot be enabled: the case view does not have a working calendar available." : null;
+        }
+
+        /// <summary>
         /// Creates a new instance of the Filter
         /// </summary>
         /// <param name="minTimeSpan">The minimum duration required for the case to stay in the filter.</param>

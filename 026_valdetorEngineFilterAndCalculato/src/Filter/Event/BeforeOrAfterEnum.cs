@@ -23,6 +23,14 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
 		/// <summary>
 		/// As Before, but up to the last occurrence of the activity instead of the first.
 		/// </summary>
-		BeforeLastOccurrenceOfActivity = 8
+		BeforeLastOccurrenceOfActivity = 8,
+		/// <summary>
+		/// Keeps the whole cases (by case ID) in which ActivityName is followed later by ActivityName2.
+		/// </summary>
+		CaseIDBetweenActivities = 9,
+		/// <summary>
+		/// No selection applies: every event is kept.
+		/// </summary>
+		NotApplicable = 10
 	}
 }

@@ -75,6 +75,26 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
                     BetweenProcessCaseRow(row, eventList);
                 }
             }
+            else if ( BeforeOrAfterSelection == BeforeOrAfterEnum.CaseIDBetweenActivities )
+            {
+                foreach ( var row in caseView.Rows )
+                {
+                    // The first ActivityName is followed by ActivityName2 when the last ActivityName2 lies after it.
+                    var first = Array.FindIndex(row.Events, e => e.Activity == ActivityName);
+                    var between = first >= 0 && Array.FindLastIndex(row.Events, e => e.Activity == ActivityName2) > first;
+                    if ( between != RemoveEvents )
+                    {
+                        eventList.AddRange(row.Events);
+                    }
+                }
+            }
+            else if ( BeforeOrAfterSelection == BeforeOrAfterEnum.NotApplicable )
+            {
+                foreach ( var row in caseView.Rows )
+                {
+                    eventList.AddRange(row.Events);
+                }
+            }
 
             // The progress event is invoked directly here, so an exception thrown by a listener
             // propagates out of Filter.

@@ -136,6 +136,7 @@ namespace valdetor.FilterViews.Duration.CaseDuration
 				Filter = new FilterCaseDuration(ETimeInterval.Day, MinDays, MaxDays);
 				Filter.RemoveFilter = RemoveFilter;
 				Filter.UseWorkingCalendar = currentUseWorkingCalendar;  // Restore the preserved value
+				Filter.WorkingCalendar = EditorWrapper?.CaseView?.Log?.WorkingCalendar;
 				var response = Validator.Validate(Filter);
 
 				if (!response.IsValid)

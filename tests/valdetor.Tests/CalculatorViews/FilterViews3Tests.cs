@@ -1,0 +1,78 @@
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using valdetor.BlockViews;
+using valdetor.BlockViews.CommonViews;
+using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Filter.Duration;
+using valdetor.Engine.FilterAndCalculator.Filter.Event;
+using valdetor.Engine.Model.Calendar;
+using valdetor.FilterViews.Duration.CaseDuration;
+using valdetor.Shared.Services;
+using valdetor.Tests.Actions;
+
+namespace valdetor.Tests.CalculatorViews;
+
+public sealed class FilterViews3Tests : BunitContext
+{
+    private readonly List<string> shownErrors = new();
+
+    public FilterViews3Tests()
+    {
+        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance) { OnShowErrors = x => shownErrors.AddRange(x), OnShowError = x => shownErrors.Add(x.text + x.ex) });
+        Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
+        Services.AddSingleton<ClipboardService>();
+        Services.AddLogging();
+        AddAuthorization();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+    }
+
+    // C1 and C2 run Create, Approve, Pay; C3 Create, Reject.
+    private static string[] Kept(BeforeOrAfterEnum selection, bool remove = false) =>
+        new FilterEventsBeforeOrAfterActivity { ActivityName = "Approve", ActivityName2 = "Pay", BeforeOrAfterSelection = selection, RemoveEvents = remove }
+            .Filter(SmallLogs.ThreeCases().CaseView).Rows.SelectMany(r => r.Events).Select(e => e.Activity).ToArray();
+
+    [Fact]
+    public void Case_id_between_activities_keeps_or_removes_whole_cases_going_from_the_first_activity_to_the_second()
+    {
+        Assert.Equal(new[] { "Create", "Approve", "Pay", "Create", "Approve", "Pay" }, Kept(BeforeOrAfterEnum.CaseIDBetweenActivities));
+        Assert.Equal(new[] { "Create", "Reject" }, Kept(BeforeOrAfterEnum.CaseIDBetweenActivities, remove: true));
+    }
+
+    [Fact]
+    public void Not_applicable_selection_keeps_every_event()
+    {
+        Assert.Equal(8, Kept(BeforeOrAfterEnum.NotApplicable, remove: true).Length);
+    }
+
+    // Opens the case-duration editor on a filter that asks for the working calendar and presses Update.
+    private List<BaseBlock> UpdateWorkingCalendarFilter(WorkingCalendar calendar)
+    {
+        var log = SmallLogs.ThreeCases();
+        log.WorkingCalendar = calendar;
+        var block = new FilterBlock { Title = "Duration", Filter = new FilterCaseDuration(TimeSpan.Zero, TimeSpan.FromDays(2)) { UseWorkingCalendar = true } };
+        var updated = new List<BaseBlock>();
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, typeof(FilterCaseDurationEditor))
+            .Add(x => x.OperatorType, typeof(FilterCaseDuration))
+            .Add(x => x.CaseView, log.CaseView)
+            .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
+            .Add(x => x.ExistingBlock, block)
+            .Add(x => x.OnUpdate, b => updated.Add(b)));
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
+        cut.WaitForAssertion(() => Assert.True(updated.Count > 0 || shownErrors.Count > 0));
+        return updated;
+    }
+
+    [Fact]
+    public void Case_duration_editor_refuses_the_working_calendar_when_the_log_has_none()
+    {
+        Assert.Empty(UpdateWorkingCalendarFilter(null));
+        Assert.Equal(new[] { "UseWorkingCalendar cannot be enabled: the case view does not have a working calendar available." }, shownErrors);
+
+        shownErrors.Clear();
+        var filter = Assert.IsType<FilterCaseDuration>(((FilterBlock)Assert.Single(UpdateWorkingCalendarFilter(WorkingCalendar.CreateDefault()))).Filter);
+        Assert.True(filter.UseWorkingCalendar);
+        Assert.Empty(shownErrors);
+    }
+}
