@@ -15,6 +15,16 @@ namespace valdetor.Engine.Model
         Double = 6,
         Unknown = 7,
         Guid = 8,
-        TimeSpan = 9
+        TimeSpan = 9,
+        Null = 10,
+        Numeric = 11,
+        BusinessCalendar = 12,
+        Duration = 13,
+        List = 14,
+        Dictionary = 15,
+        Number = 16,
+        Currency = 17,
+        Date = 18,
+        Time = 19
     }
 }

@@ -38,6 +38,14 @@ namespace valdetor.Engine.IO.Csv
         }
 
         /// <summary>
+        /// DetectColumnTypesFromCsv off the calling thread, with the delimiter, encoding and culture of the settings.
+        /// </summary>
+        public Task<DetectColumnsResult> DetectColumnTypesFromCsvAsync(string csvFilename, CsvFileSettings settings, CancellationToken cancellationToken, int maxIndexes = 0)
+        {
+            return Task.Run(() => DetectColumnTypesFromCsv(csvFilename, settings, cancellationToken, maxIndexes), cancellationToken);
+        }
+
+        /// <summary>
         /// Builds the event log from the file, with the columns in settings.CsvColumns (detected from
         /// the file when the settings hold none) and the case, activity, time, resource and start time
         /// columns the settings name. A log without cases is an error.

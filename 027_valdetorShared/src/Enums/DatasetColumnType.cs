@@ -11,6 +11,7 @@ namespace valdetor.Shared.Enums
         StartTime,
         EndTime,
         Resource,
-        ExpectedOrder
+        ExpectedOrder,
+        Requestor
     }
 }

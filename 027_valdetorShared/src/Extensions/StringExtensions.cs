@@ -48,5 +48,21 @@ namespace valdetor.Shared.Extensions
             words.Add(char.ToUpper(word[0], CultureInfo.CurrentCulture) + word.ToString(1, word.Length - 1));
             word.Clear();
         }
+
+        /// <summary>
+        /// The text between the first <paramref name="start"/> and the next <paramref name="end"/>
+        /// after it; an empty string when either is missing.
+        /// </summary>
+        public static string Between(this string value, string start, string end)
+        {
+            int from = value.IndexOf(start, StringComparison.Ordinal);
+            if (from < 0)
+            {
+                return string.Empty;
+            }
+            from += start.Length;
+            int to = value.IndexOf(end, from, StringComparison.Ordinal);
+            return to < 0 ? string.Empty : value.Substring(from, to - from);
+        }
     }
 }

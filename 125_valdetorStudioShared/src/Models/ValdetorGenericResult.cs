@@ -41,5 +41,9 @@ namespace valdetor.Studio.Shared.Models
             return Error;
         }
 
+        public ValdetorGenericResult(bool success)
+        {
+            IsSuccess = success;
+        }
     }
 }

@@ -153,5 +153,32 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 DateCreated = tblAppItemCategory.DateCreated
             };
         }
+
+        /// <summary>
+        /// Creates a trial app for the tenant with one empty menu category, and returns its id.
+        /// </summary>
+        public Guid CreateTrialMenu(Guid tenantId)
+        {
+            var app = new TblApp()
+            {
+                AppId = Guid.NewGuid(),
+                TenantId = tenantId,
+                Name = "Trial App",
+                Description = "Trial app menu",
+                DateCreated = DateTime.UtcNow,
+                CreatedBy = Permissions?.ValdetorUserId
+            };
+            Context.TblApps.Add(app);
+            Context.TblAppItemCategories.Add(new TblAppItemCategory()
+            {
+                AppItemCategoryId = Guid.NewGuid(),
+                AppId = app.AppId,
+                Title = "Trial",
+                CategoryOrder = 1,
+                DateCreated = DateTime.UtcNow
+            });
+            Context.SaveChanges();
+            return app.AppId;
+        }
     }
 }

@@ -124,5 +124,28 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 .Select(joined => joined.project)
                 .FirstOrDefault();
         }
+
+        /// <summary>
+        /// Get the project of the enrichment, or null if the enrichment or its project is not found.
+        /// </summary>
+        public TblProject? GetProjectFromEnrichment(Guid enrichmentId)
+        {
+            return Context.TblEnrichments
+                .Where(enrichment => enrichment.EnrichmentId == enrichmentId)
+                .Join(Context.TblProjects, enrichment => enrichment.ProjectId, project => (Guid?)project.ProjectId, (enrichment, project) => project)
+                .FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Find the project of the enrichment that the enrichment notebook belongs to.
+        /// </summary>
+        public TblProject? FindByEnrichmentNotebook(Guid enrichmentNotebookId)
+        {
+            var enrichmentId = Context.TblEnrichmentNotebooks
+                .Where(notebook => notebook.EnrichmentNotebookId == enrichmentNotebookId)
+                .Select(notebook => (Guid?)notebook.EnrichmentId)
+                .FirstOrDefault();
+            return enrichmentId == null ? null : GetProjectFromEnrichment(enrichmentId.Value);
+        }
     }
 }

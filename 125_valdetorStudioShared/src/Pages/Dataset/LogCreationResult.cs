@@ -34,4 +34,6 @@ public class LogCreationResult
     public int MaxAllowedCases { get; set; }
 
     public bool CaseCountWasReduced { get; set; }
+
+    public bool DemoMode { get; set; }
 }

@@ -640,7 +640,7 @@ namespace valdetor.Studio.Shared.Pages.Project
             // The tenant is checked first, so formatting works even without a tenant. In that case
             // the date is written in the en-US short date pattern.
             var tenantId = ApplicationState?.HasTenant() == true ? ApplicationState.GetCurrentTenantId() : (Guid?)null;
-            var culture = System.Globalization.CultureInfo.GetCultureInfo(tenantId.HasValue ? tenantId.Value.GetTenantDateTimeFormatCode() : "en-US");
+            var culture = System.Globalization.CultureInfo.GetCultureInfo(tenantId.HasValue ? GetFormatHelper.GetTenantDateTimeFormatCode(tenantId.Value) : "en-US");
             // "d" is the short date pattern of the chosen culture, so day and month order follow
             // the tenant's format code.
             return dateTime.ToString("d", culture);

@@ -158,7 +158,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
                 var myApps = GetMyApps();
                 var sharedApps = GetSharedApps();
 
-                ApplicationState.SendEntityGlobalLogSession(GlobalLog.GlobalActionConstants.ListApps, "Apps", $"App counts - My apps: {myApps.Length} Shared: {sharedApps.Length}");
+                ApplicationState.SendEntityGlobalLogSession(valdetor.Api.Dto.GlobalLog.GlobalActionConstants.ListApps, "Apps", $"App counts - My apps: {myApps.Length} Shared: {sharedApps.Length}");
 
                 Loading = false;
                 await Task.Delay(1);

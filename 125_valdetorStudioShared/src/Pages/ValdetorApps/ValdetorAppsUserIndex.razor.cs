@@ -130,8 +130,8 @@ public partial class ValdetorAppsUserIndex : ComponentBase
     {
         return CyraNexStaticInfo.AuthenticationMethod switch
         {
-            AuthenticationType.Invalid => string.Empty,
-            AuthenticationType.Forms => "Account/Signout",
+            AuthenticationType.Desktop => string.Empty,
+            AuthenticationType.Identity => "Account/Signout",
             _ => string.Empty,
         };
     }

@@ -306,7 +306,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 
         async Task HandleOnDeleteDataset()
         {
-            var actionItems = ActionLogScoped.StartLogAction(actionName: "Delete", actionArea: $"{nameof(DatasetDeleteDialog)}.{nameof(HandleOnDeleteDataset)}", actionBlockType: "Dataset", actionBlockId: this.Dataset?.DatasetId, actionBlockName: this.Dataset?.Name);
+            var actionItems = ActionLogScoped.StartLogAction(activityName: "Delete", activityDetails: $"{nameof(DatasetDeleteDialog)}.{nameof(HandleOnDeleteDataset)}", entityType: "Dataset", entityId: this.Dataset?.DatasetId, entityName: this.Dataset?.Name);
             try
             {
                 ArgumentNullException.ThrowIfNull(Dataset, nameof(Dataset));

@@ -473,11 +473,11 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 				// logged with a null id and name, and only a completed download records a success
 				// outcome.
 				var actionItems = ActionLogScoped.StartLogAction(
-						action: "Download",
-						location: "DatasetManagementComponent.HandleOnDownloadDialogUpdate",
-						objectKey: "Dataset",
-						objectId: DatasetToBeDownloaded?.DatasetId,
-						objectText: DatasetToBeDownloaded?.DatasetName);
+						activityName: "Download",
+						activityDetails: "DatasetManagementComponent.HandleOnDownloadDialogUpdate",
+						entityType: "Dataset",
+						entityId: DatasetToBeDownloaded?.DatasetId,
+						entityName: DatasetToBeDownloaded?.DatasetName);
 
 				ArgumentNullException.ThrowIfNull(DatasetToBeDownloaded, nameof(DatasetToBeDownloaded));
 

@@ -731,8 +731,8 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
                 ValdetorCancellationTokenSource = new CancellationTokenSource();
                 array = await csv.WriteToCsvMemoryArrayAsync(superLog.CaseView,
                     ValdetorCancellationTokenSource.Token,
-                    hasHeaders: true,
-                    minimizeSize: false);
+                    saveDerivedAttributes: true,
+                    saveCalculatedAttributes: false);
             }
 
             // With no export service or no data, only an error is shown.

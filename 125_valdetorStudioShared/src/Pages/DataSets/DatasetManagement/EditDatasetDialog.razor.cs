@@ -47,11 +47,11 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
                 }
                 // Add logging for dataset update
                 var actionItems = ActionLogScoped.StartLogAction(
-                    actionGroup: "Edit",
-                    actionName: "EditDatasetDialog.Update",
-                    objectType: "Dataset",
-                    objectId: Dataset.DatasetId,
-                    objectName: Dataset.DatasetName);
+                    activityName: "Edit",
+                    activityDetails: "EditDatasetDialog.Update",
+                    entityType: "Dataset",
+                    entityId: Dataset.DatasetId,
+                    entityName: Dataset.DatasetName);
 
                 EditingDataset = true;
                 // The one-millisecond delay yields so the loading view can render before the

@@ -1091,13 +1091,13 @@ public class DatasetBuilderGrid : ComponentBase, IDisposable
 
     /// <summary>
     /// Reverse lookup by column name. When several roles hold the same column, the one returned
-    /// depends on dictionary order. No match gives NoSelection.
+    /// depends on dictionary order. No match gives None.
     /// </summary>
     public DatasetColumnType GetColumnType(string columnName)
     {
         if (DatasetColumnDefinitions is null)
         {
-            return DatasetColumnType.NoSelection;
+            return DatasetColumnType.None;
         }
 
         if (DatasetColumnDefinitions.ContainsValue(columnName))
@@ -1105,7 +1105,7 @@ public class DatasetBuilderGrid : ComponentBase, IDisposable
           return DatasetColumnDefinitions.FirstOrDefault(x => x.Value == columnName).Key;
         }
 
-        return DatasetColumnType.NoSelection;
+        return DatasetColumnType.None;
     }
 
     public async Task HandleSetColumnType(DatasetColumnDefinition columnDefinition)

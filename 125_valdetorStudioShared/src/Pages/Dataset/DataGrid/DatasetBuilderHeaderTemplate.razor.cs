@@ -296,13 +296,13 @@ namespace valdetor.Studio.Shared.Pages.Dataset.DataGrid
                     return "tw-bg-blue-500";
                 case DatasetColumnType.Activity:
                     return "tw-bg-amber-500";
-                case DatasetColumnType.Time:
+                case DatasetColumnType.EndTime:
                     return "tw-bg-red-500";
-                case DatasetColumnType.Start:
+                case DatasetColumnType.StartTime:
                     return "tw-bg-green-500";
                 case DatasetColumnType.Resource:
                     return "tw-bg-teal-500";
-                case DatasetColumnType.Order:
+                case DatasetColumnType.ExpectedOrder:
                     return "tw-bg-purple-500";
                 default:
                     return "";
@@ -317,13 +317,13 @@ namespace valdetor.Studio.Shared.Pages.Dataset.DataGrid
                     return L["Dataset.Grid.ColumnTypeCaseId"];
                 case DatasetColumnType.Activity:
                     return L["Dataset.Grid.ColumnTypeActivity"];
-                case DatasetColumnType.Time:
+                case DatasetColumnType.EndTime:
                     return L["Dataset.Grid.ColumnTypeTime"];
-                case DatasetColumnType.Start:
+                case DatasetColumnType.StartTime:
                     return L["Dataset.Grid.ColumnTypeStart"];
                 case DatasetColumnType.Resource:
                     return L["Dataset.Grid.ColumnTypeResource"];
-                case DatasetColumnType.Order:
+                case DatasetColumnType.ExpectedOrder:
                     return L["Dataset.Grid.ColumnTypeOrder"];
                 default:
                     return "";
@@ -338,13 +338,13 @@ namespace valdetor.Studio.Shared.Pages.Dataset.DataGrid
                     return "tw-text-blue-600";
                 case DatasetColumnType.Activity:
                     return "tw-text-amber-600";
-                case DatasetColumnType.Time:
+                case DatasetColumnType.EndTime:
                     return "tw-text-red-600";
-                case DatasetColumnType.Start:
+                case DatasetColumnType.StartTime:
                     return "tw-text-green-600";
                 case DatasetColumnType.Resource:
                     return "tw-text-teal-600";
-                case DatasetColumnType.Order:
+                case DatasetColumnType.ExpectedOrder:
                     return "tw-text-purple-600";
                 default:
                     return "";
