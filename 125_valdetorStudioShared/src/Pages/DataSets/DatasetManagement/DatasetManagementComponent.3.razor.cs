@@ -21,8 +21,6 @@ using Serilog;
 
 namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 {
-    [Authorize(Policy = "DatasetsManagePolicy")]
-    [Route("/manage-datasets")]
     public partial class DatasetManagementComponent : ComponentBase, IDisposable
     {
     }

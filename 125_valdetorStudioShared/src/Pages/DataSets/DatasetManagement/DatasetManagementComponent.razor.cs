@@ -309,7 +309,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
                         {
                             PipelineRunResult runResult = await DatasetPipelineHelper.RunExistingPipelineInline(
                                 DbService.Database,
-                                pipeline.DatasetPipelineId);
+                                pipeline.DatasetPipelineId, null, null);
 
                             // The dataset cache reload and the invalidation event happen only
                             // after a successful run. A failed run or an exception shows an error
@@ -503,13 +503,13 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
                             await CSVFileUploaderRef.TriggerClick();
                         }
                         break;
-                    case EDataSourceType.Xes:
+                    case EDataSourceType.XES:
                         if (XESFileUploaderRef != null)
                         {
                             await XESFileUploaderRef.TriggerClick();
                         }
                         break;
-                    case EDataSourceType.Binary:
+                    case EDataSourceType.ValdetorBinary:
                         if (BinaryFileUploaderRef != null)
                         {
                             await BinaryFileUploaderRef.TriggerClick();
