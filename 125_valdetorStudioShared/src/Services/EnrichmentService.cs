@@ -318,4 +318,22 @@ public class EnrichmentService
     }
 
     #endregion
+
+    /// <summary>
+    /// The enrichment whose pipeline builds the dataset (none when no pipeline targets it), with
+    /// the time it was last changed, or created.
+    /// </summary>
+    public Task<EnrichmentTimestamp[]> GetEnrichmentsByTargetDatasetId(Guid datasetId)
+    {
+        var pipeline = _dbService.Database.DatasetPipelines.GetPipelineFromDataset(datasetId);
+        var enrichment = pipeline == null ? null : _dbService.Database.Enrichments.GetEnrichment(pipeline.EnrichmentId);
+        return Task.FromResult(enrichment == null
+            ? Array.Empty<EnrichmentTimestamp>()
+            : new[] { new EnrichmentTimestamp(enrichment.EnrichmentId, enrichment.DateModified ?? enrichment.DateCreated) });
+    }
 }
+
+/// <summary>
+/// An enrichment's id with the time it was last changed.
+/// </summary>
+public record EnrichmentTimestamp(Guid EnrichmentId, DateTime Timestamp);

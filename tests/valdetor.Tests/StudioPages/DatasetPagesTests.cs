@@ -1,6 +1,7 @@
 using System.Runtime.CompilerServices;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using valdetor.Actions;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
@@ -44,6 +45,7 @@ public class DatasetPagesTests : BunitContext
         var tenant = await dbService.Database.Tenants.GetTenantByNameAsync(DesktopSeedIdentity.TenantName);
         var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
         state.ActionLogScoped = Services.GetRequiredService<ActionLogScopedService>();
+        state.Log = Services.GetRequiredService<ILogger<ValdetorApplicationState>>();
         state.ApplicationStateContainer = new SuperApplicationStateContainer(dbService, state.ActionLogScoped) { CurrentTenant = tenant };
         state.ApplicationStateContainer.SetCurrentUser(dbService.Database.Users.GetUserById(DesktopSeedIdentity.UserId));
         var submitted = new List<TblProject>();
@@ -56,8 +58,8 @@ public class DatasetPagesTests : BunitContext
         cut.Find("input[placeholder='Project.EnterProjectName']").Input("Orders");
         await cut.InvokeAsync(cut.Instance.HandleCreateProject);
 
+        Assert.Equal(["A valid project name is required."], errors);
         var created = Assert.Single(submitted);
-        Assert.Single(errors);
         Assert.Equal("Orders", Assert.Single(dbService.Database.Projects.GetTenantProjects(tenant.TenantId), p => p.ProjectId == created.ProjectId).Name);
     }
 }

@@ -481,5 +481,19 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories {
             Context.SaveChanges();
             return dashboard;
         }
+
+        /// <summary>
+        /// The dashboards with a panel showing a block of a notebook over this dataset.
+        /// </summary>
+        public TblDashboard[] GetDashboardsFromDataset(Guid datasetId)
+        {
+            return (from panel in Context.TblDashboardPanels
+                    join b in Context.TblBlocks on panel.BlockId equals b.BlockId
+                    join n in Context.TblNotebooks on b.NotebookId equals n.NotebookId
+                    join i in Context.TblInvestigations on n.InvestigationId equals i.InvestigationId
+                    join dashboard in Context.TblDashboards on panel.DashboardId equals dashboard.DashboardId
+                    where i.DatasetId == datasetId
+                    select dashboard).Distinct().ToArray();
+        }
     }
 }

@@ -450,5 +450,33 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
             return tenant.FirstOrDefault();
         }
+
+        /// <summary>
+        /// The datasets that pipelines build from this dataset: the targets of the pipelines whose
+        /// selector reads it.
+        /// </summary>
+        public TblDataset[] GetEnrichedDatasets(Guid datasetId)
+        {
+            return (from p in Context.TblDatasetPipelines
+                    join s in Context.TblDatasetSelectors on p.SelectorId equals s.DatasetSelectorId
+                    join d in Context.TblDatasets on p.TargetDatasetId equals d.DatasetId
+                    where s.DatasetId == datasetId && d.DatasetId != datasetId
+                    select d).Distinct().ToArray();
+        }
+
+        /// <summary>
+        /// The datasets a dashboard shows: those of the investigations whose notebooks hold the
+        /// blocks of the dashboard's panels.
+        /// </summary>
+        public TblDataset[] GetDatasetsForDashboard(Guid dashboardId)
+        {
+            return (from panel in Context.TblDashboardPanels
+                    join b in Context.TblBlocks on panel.BlockId equals b.BlockId
+                    join n in Context.TblNotebooks on b.NotebookId equals n.NotebookId
+                    join i in Context.TblInvestigations on n.InvestigationId equals i.InvestigationId
+                    join d in Context.TblDatasets on i.DatasetId equals d.DatasetId
+                    where panel.DashboardId == dashboardId
+                    select d).Distinct().ToArray();
+        }
     }
 }

@@ -74,6 +74,9 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 		public required DatasetService DatasetService { get; set; }
 
 		[Inject]
+		public required EnrichmentService EnrichmentService { get; set; }
+
+		[Inject]
 		public required ValdetorDbService DbService { get; set; }
 
 		[Inject]
