@@ -74,6 +74,9 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 		public required DatasetService DatasetService { get; set; }
 
 		[Inject]
+		public required EnrichmentService EnrichmentService { get; set; }
+
+		[Inject]
 		public required ValdetorDbService DbService { get; set; }
 
 		[Inject]
@@ -473,11 +476,11 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 				// logged with a null id and name, and only a completed download records a success
 				// outcome.
 				var actionItems = ActionLogScoped.StartLogAction(
-						action: "Download",
-						location: "DatasetManagementComponent.HandleOnDownloadDialogUpdate",
-						objectKey: "Dataset",
-						objectId: DatasetToBeDownloaded?.DatasetId,
-						objectText: DatasetToBeDownloaded?.DatasetName);
+						activityName: "Download",
+						activityDetails: "DatasetManagementComponent.HandleOnDownloadDialogUpdate",
+						entityType: "Dataset",
+						entityId: DatasetToBeDownloaded?.DatasetId,
+						entityName: DatasetToBeDownloaded?.DatasetName);
 
 				ArgumentNullException.ThrowIfNull(DatasetToBeDownloaded, nameof(DatasetToBeDownloaded));
 

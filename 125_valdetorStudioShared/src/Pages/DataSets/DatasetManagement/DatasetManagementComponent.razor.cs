@@ -309,7 +309,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
                         {
                             PipelineRunResult runResult = await DatasetPipelineHelper.RunExistingPipelineInline(
                                 DbService.Database,
-                                pipeline.DatasetPipelineId);
+                                pipeline.DatasetPipelineId, null, null);
 
                             // The dataset cache reload and the invalidation event happen only
                             // after a successful run. A failed run or an exception shows an error
@@ -503,13 +503,13 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
                             await CSVFileUploaderRef.TriggerClick();
                         }
                         break;
-                    case EDataSourceType.Xes:
+                    case EDataSourceType.XES:
                         if (XESFileUploaderRef != null)
                         {
                             await XESFileUploaderRef.TriggerClick();
                         }
                         break;
-                    case EDataSourceType.Binary:
+                    case EDataSourceType.ValdetorBinary:
                         if (BinaryFileUploaderRef != null)
                         {
                             await BinaryFileUploaderRef.TriggerClick();
@@ -731,8 +731,8 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
                 ValdetorCancellationTokenSource = new CancellationTokenSource();
                 array = await csv.WriteToCsvMemoryArrayAsync(superLog.CaseView,
                     ValdetorCancellationTokenSource.Token,
-                    hasHeaders: true,
-                    minimizeSize: false);
+                    saveDerivedAttributes: true,
+                    saveCalculatedAttributes: false);
             }
 
             // With no export service or no data, only an error is shown.
