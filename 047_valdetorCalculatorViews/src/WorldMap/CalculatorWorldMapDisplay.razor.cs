@@ -312,7 +312,7 @@ namespace valdetor.CalculatorViews.WorldMap
                     .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}-{MapLevelEnum.City}"),
                 MapLevelEnum.Raw => MapOutputData.Tables
                     .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}"),
-                MapLevelEnum.Unique => MapOutputData.Tables
+                MapLevelEnum.Unique or MapLevelEnum.World or MapLevelEnum.Region => MapOutputData.Tables
                     .FirstOrDefault(x => x.TableName == $"{tableNamePrefix}-{MapLevelEnum.Unique}"),
                 _ => null,
             };

@@ -12,8 +12,7 @@ namespace valdetor.Tests.Website;
 /// </summary>
 public class WebsiteStartTests
 {
-    // Program.cs is on the pending list until 125's ValdetorLayout and OperatorSchemaService are written; the project is then an Exe.
-    [Fact(Skip = "Program.cs does not compile yet: it waits on ValdetorLayout and OperatorSchemaService")]
+    [Fact]
     public async Task TheStartAnswersEveryPathWithTheLicenceErrorPage()
     {
         var folder = Directory.CreateTempSubdirectory("w128start").FullName;

@@ -671,18 +671,4 @@ public partial class ProjectRepository : RepositoryPermissioned<TblProject>
 		return Context.TblNotebooks.Include(x => x.Investigation).ThenInclude(p => p.Project)
 				   .FirstOrDefault(x => x.NotebookId == analysisId)?.Investigation.Project;
 	}
-
-	/// <summary>
-	/// Finds the project of an enrichment notebook, through the notebook's enrichment; null when
-	/// the notebook or its enrichment's project is not found.
-	/// </summary>
-	public TblProject? FindByEnrichmentNotebook(Guid enrichmentNotebookId)
-	{
-		var project = from n in Context.TblEnrichmentNotebooks
-					  join e in Context.TblEnrichments on n.EnrichmentId equals e.EnrichmentId
-					  join p in Context.TblProjects on e.ProjectId equals (Guid?)p.ProjectId
-					  where n.EnrichmentNotebookId == enrichmentNotebookId
-					  select p;
-		return project.FirstOrDefault();
-	}
 }

@@ -25,5 +25,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Maps
 		/// The city
 		/// </summary>
 		City = 5,
+		/// <summary>
+		/// The whole world: the located points (the editor offers it whatever attributes are set).
+		/// </summary>
+		World = 6,
+		/// <summary>
+		/// The region the points lie in: the located points too, as the locations hold no region field.
+		/// </summary>
+		Region = 7,
 	}
 }

@@ -53,6 +53,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Maps
                     rows = Locations?.DataList;
                     break;
                 case MapLevelEnum.Unique:
+                case MapLevelEnum.World:
+                case MapLevelEnum.Region:
                     rows = UniqueLocations;
                     break;
                 case MapLevelEnum.Country:
