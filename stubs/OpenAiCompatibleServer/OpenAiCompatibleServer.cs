@@ -15,7 +15,7 @@ namespace Stubs.OpenAiCompatible;
 
 public sealed class OpenAiCompatibleServer : IDisposable
 {
-    private readonly HttpListener _listener = new();
+    private HttpListener _listener = new();
     private readonly CancellationTokenSource _cts = new();
     private readonly Task _loop;
     private int _callCounter;
@@ -28,10 +28,23 @@ public sealed class OpenAiCompatibleServer : IDisposable
 
     public OpenAiCompatibleServer()
     {
-        var port = FreePort();
-        BaseUrl = $"http://127.0.0.1:{port}/v1/";
-        _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        _listener.Start();
+        // The free port may be taken by another listener before this one starts: then another port is tried.
+        for (var attempt = 1; ; attempt++)
+        {
+            var port = FreePort();
+            try
+            {
+                _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                _listener.Start();
+                BaseUrl = $"http://127.0.0.1:{port}/v1/";
+                break;
+            }
+            catch (HttpListenerException) when (attempt < 5)
+            {
+                _listener.Close();
+                _listener = new HttpListener();
+            }
+        }
         _loop = Task.Run(LoopAsync);
     }
 
