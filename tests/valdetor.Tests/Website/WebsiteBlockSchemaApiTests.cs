@@ -2,7 +2,6 @@ using System.Net;
 using System.Text.Json;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.BlockViews;
-using valdetor.Engine.FilterAndCalculator.Calculators.Advanced;
 using valdetor.Studio.Shared.Services;
 using valdetor.Studio.Types;
 using valdetor.Tests.EventLogIO;
@@ -16,15 +15,6 @@ namespace valdetor.Tests.Website;
 [Collection("DatasetPipelineStatics")]
 public class WebsiteBlockSchemaApiTests
 {
-    /// <summary>One calculator's mapper, as the calculator views' list (047, not yet compiling) names it.</summary>
-    private sealed class RateMapperList : IValdetorViewMapperList
-    {
-        public List<ValdetorViewMapper> Data { get; } = new()
-        {
-            new() { OperatorName = "CalculatorRate", OperatorType = typeof(CalculatorRate), DisplayName = "Rate", BlockType = EBlockType.CalculatorBlockType }
-        };
-    }
-
     [Fact]
     public async Task TheSchemaOfAKnownOperatorListsItsParametersAndAnUnknownOneIsNotFound()
     {
@@ -33,7 +23,7 @@ public class WebsiteBlockSchemaApiTests
         {
             services.AddScoped<BlockService>();
             services.AddScoped<EnrichmentOperatorService>();
-            services.AddSingleton<IValdetorViewMapperList, RateMapperList>();
+            services.AddSingleton<IValdetorViewMapperList, valdetor.CalculatorViews.ValdetorViewMapperList>(); // as Program registers it
             services.AddSingleton<ValdetorViewFactory>();
         });
         try

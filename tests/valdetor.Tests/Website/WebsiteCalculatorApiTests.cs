@@ -17,16 +17,6 @@ namespace valdetor.Tests.Website;
 [Collection("DatasetPipelineStatics")]
 public class WebsiteCalculatorApiTests
 {
-    /// <summary>The case count's mapper, as the calculator views' list (047, not yet compiling) names it.</summary>
-    private sealed class CaseCountMapperList : valdetor.BlockViews.IValdetorViewMapperList
-    {
-        public List<valdetor.BlockViews.ValdetorViewMapper> Data { get; } = new()
-        {
-            new() { OperatorName = "CalculatorCaseCount", OperatorType = typeof(valdetor.Engine.FilterAndCalculator.Calculators.SingleValue.CalculatorCaseCount),
-                ViewType = typeof(valdetor.CalculatorViews.SingleValue.CaseCount.CalculatorCaseCountDisplay), BlockType = EBlockType.CalculatorBlockType }
-        };
-    }
-
     private static async Task<JsonElement> Json(HttpResponseMessage response)
         => JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
 
@@ -35,9 +25,9 @@ public class WebsiteCalculatorApiTests
     {
         var dir = Directory.CreateTempSubdirectory("w128calc").FullName;
         var storage = CyraNexStaticInfo.LocalStorageDirectory;
-        // As Program registers them for the notebook and calculator controllers.
+        // As Program registers them for the notebook and calculator controllers and the render page.
         await using var host = await WebsiteHost.StartAsync(services => services.AddScoped<NotebookService>().AddScoped<BlockService>()
-            .AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, CaseCountMapperList>().AddSingleton<valdetor.BlockViews.ValdetorViewFactory>());
+            .AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.CalculatorViews.ValdetorViewMapperList>().AddSingleton<valdetor.BlockViews.ValdetorViewFactory>());
         try
         {
             CyraNexStaticInfo.LocalStorageDirectory = dir;
