@@ -26,12 +26,6 @@ namespace valdetor.AlertViews
         public string AlertSubMessage { get; set; }
 
         /// <summary>
-        /// Told of the block after its importance score was changed here; the notebook passes it.
-        /// </summary>
-        [Parameter]
-        public EventCallback<BaseBlock> OnUpdate { get; set; }
-
-        /// <summary>
         /// Handles loading up of UI object for blocks and loading data from ExistingBlock.
         /// </summary>
         protected override void OnInitialized()

@@ -52,6 +52,12 @@ namespace valdetor.BlockViews
         [Parameter]
         public DashboardPanelBase PanelReference { get; set; }
 
+        /// <summary>
+        /// Where the view hands back its block when it changed it; every host passes it.
+        /// </summary>
+        [Parameter]
+        public EventCallback<BaseBlock> OnUpdate { get; set; }
+
         private bool? isExportMode;
 
         /// <summary>

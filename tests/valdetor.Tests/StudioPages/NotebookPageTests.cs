@@ -1,0 +1,122 @@
+using System.Runtime.CompilerServices;
+using Bunit;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using valdetor.Actions;
+using valdetor.BlockViews;
+using valdetor.ComponentBus;
+using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Implementation;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.Project;
+using valdetor.Shared.Enums;
+using valdetor.Shared.Events;
+using valdetor.Shared.Services;
+using valdetor.Studio.ApplicationState;
+using valdetor.Studio.Helpers;
+using valdetor.Studio.Shared;
+using valdetor.Studio.Shared.Components;
+using valdetor.Studio.Shared.Helpers;
+using valdetor.Studio.Shared.Pages.Investigations;
+using valdetor.Studio.Shared.Pages.Notebook;
+using valdetor.Studio.Shared.Pages.Notebook.Components;
+using valdetor.Studio.Shared.Services;
+using valdetor.Studio.TenantCache;
+using valdetor.Tests.Actions;
+using valdetor.Tests.Database;
+
+namespace valdetor.Tests.StudioPages;
+
+/// <summary>
+/// The analysis notebook over the services the web site's start registers (the view mapper lists as
+/// Program adds them), on an investigation of a small log; the test plays the layout's part of
+/// showing the block selector and the block editor the notebook asks for on the session bus.
+/// </summary>
+[Collection("DatasetPipelineStatics")]
+public class NotebookPageTests : BunitContext, IAsyncLifetime
+{
+    private readonly SqliteTestDatabase db = new();
+    private readonly List<string> errors = new();
+    private readonly ValdetorApplicationState state;
+    private readonly TblDataset dataset;
+
+    public NotebookPageTests()
+    {
+        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
+        var database = db.AsSystem();
+        var tenant = database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false).GetAwaiter().GetResult();
+        var project = database.Projects.AddProject(tenant.TenantId, "Purchasing", "");
+        dataset = database.Datasets.Add(new TblDataset { DatasetId = Guid.NewGuid(), DatasetName = "orders", ProjectId = project.ProjectId, DateCreated = DateTime.UtcNow });
+        ValdetorCache.ReplaceLog(SmallLogs.ThreeCases(), dataset.DatasetId);
+
+        StartupHelpers.ConfigureServices(Services, new ConfigurationBuilder().Build());
+        Services.AddLogging();
+        // As the web site's Program registers the notebook's block views.
+        Services.AddSingleton<IValdetorViewMapperList, valdetor.FilterViews.ValdetorViewMapperList>();
+        Services.AddSingleton<IValdetorViewMapperList, valdetor.CalculatorViews.ValdetorViewMapperList>();
+        Services.AddSingleton<IValdetorViewMapperList, valdetor.DatasetOperatorViews.ValdetorViewMapperList>();
+        Services.AddSingleton<IValdetorViewMapperList, valdetor.AlertViews.ValdetorViewMapperList>();
+        Services.AddSingleton<IValdetorViewMapperList, valdetor.MiscellaneousViews.ValdetorViewMapperList>();
+        Services.AddSingleton<ValdetorViewFactory>();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        AddAuthorization().SetAuthorized("Ann Analyst").SetPolicies("InvestigationManagePolicy");
+        var messages = Services.GetRequiredService<MessageService>();
+        messages.OnShowError = e => errors.Add(e.text);
+        messages.OnShowErrors = errors.AddRange;
+        messages.OnShowWarning = errors.Add;
+        state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+        state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), new ActionLogScopedService()) { CurrentTenant = tenant };
+        state.ApplicationStateContainer.SetCurrentUser(database.Users.AddUser(Guid.NewGuid(), 1, "Ann Analyst", "ann@example.test"));
+        state.ApplicationStateContainer.SetCurrentUserRole(new TblRole { RoleId = 1, Name = valdetor.Authorization.Policies.AnalystRole });
+        state.ApplicationStateContainer.SetProject(new ValdetorProject("acme") { ProjectId = project.ProjectId });
+        state.DbService = Services.GetRequiredService<ValdetorDbService>();
+        state.DbService.InitFullPermissions(db.ConnectionString);
+        state.MessageService = messages;
+        state.ActionLogScoped = Services.GetRequiredService<ActionLogScopedService>();
+        state.SessionBus = Services.GetRequiredService<ISessionBus>();
+        state.ServerSettingsHelper = (ServerSettingsHelper)RuntimeHelpers.GetUninitializedObject(typeof(ServerSettingsHelper));
+    }
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    // The start's ExportDataJsInterop is only IAsyncDisposable, so the services are disposed here.
+    async Task IAsyncLifetime.DisposeAsync()
+    {
+        await base.DisposeAsync();
+        ValdetorCache.RemoveDatasetFromMemory(dataset.DatasetId);
+        db.Dispose();
+    }
+
+    [Fact]
+    public async Task The_notebook_adds_a_case_count_calculator_and_its_display_shows_the_logs_three_cases()
+    {
+        var create = Render<CreateInvestigationDialog>(p => p.AddCascadingValue(state).Add(x => x.ShowNewInvestigationDialog, true));
+        (create.Instance.DatasetName, create.Instance.InvestigationName) = ("orders", "Late payments");
+        await create.InvokeAsync(create.Instance.HandleFormSubmit);
+        var notebook = state.GetCurrentProject().Investigations.Single().MainNotebook;
+        ShowBlockSelectorDialogEvent? selector = null;
+        OpenBlockEditorEvent? editor = null;
+        var bus = Services.GetRequiredService<ISessionBus>();
+        bus.Subscribe<ShowBlockSelectorDialogEvent>(e => selector = e);
+        bus.Subscribe<OpenBlockEditorEvent>(e => editor = e);
+        var cut = Render<NotebookWrapperComponent>(p => p.AddCascadingValue(state).Add(x => x.Notebook, notebook));
+
+        await cut.InvokeAsync(() => cut.Instance.HandleNotebookCommand(ENotebookCommand.AddCalculator));
+        var picker = Render<NotebookBlockSelector>(p => p.AddCascadingValue(state)
+            .Add(x => x.BlockType, selector!.BlockType).Add(x => x.OnBlockItemSelected, selector.OnBlockSelected));
+        picker.WaitForAssertion(() => picker.Find("input").Input("Case Count"));
+        picker.FindAll("div.tw-h-20").Single(d => d.QuerySelector("p")!.TextContent.Trim() == "Case Count").Click();
+        cut.WaitForAssertion(() => Assert.NotNull(editor));
+        var dialog = Render<ValdetorBlockEditorView>(p => p.AddCascadingValue(state)
+            .Add(x => x.OnAdd, editor!.OnAddBlock).Add(x => x.Notebook, editor.Notebook).Add(x => x.CaseView, editor.CaseView)
+            .Add(x => x.OperatorName, editor.SelectedMapperOperatorName).Add(x => x.ProjectId, state.GetCurrentProjectId()));
+        dialog.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
+
+        Assert.Equal("CalculatorCaseCount", editor.SelectedMapperOperatorName);
+        // A single-value view starts collapsed under its header; its caret opens it.
+        cut.WaitForAssertion(() => cut.Find("i.fa-caret-right").Click());
+        cut.WaitForAssertion(() => Assert.Equal("3", cut.FindComponent<valdetor.CalculatorViews.SingleValue.CaseCount.CalculatorCaseCountDisplay>().Find("div.tw-text-2xl").TextContent.Trim()));
+        Assert.Empty(errors);
+    }
+}
