@@ -111,6 +111,7 @@ public class BpmnStudioTests : BunitContext
         Assert.Contains("Procure to pay", table.Markup);
 
         table.FindAll("button").Single(b => b.TextContent.Contains("Page.Approvals.Button.Approve")).Click();
+        table.WaitForAssertion(() => Assert.NotNull(clicked));
         Assert.Equal("Approved", clicked!.Value.verdict);
         Assert.Equal(RecordDecisionResult.Ok, await Database.BpmnApprovals.RecordDecisionAsync(clicked.Value.row.BpmnApprovalId,
             responsible, BpmnApprovalRepository.RoleResponsible, clicked.Value.verdict, "fine"));

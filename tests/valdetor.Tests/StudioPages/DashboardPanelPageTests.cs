@@ -83,7 +83,8 @@ public class DashboardPanelPageTests : BunitContext
         var cut = Render<SuperDashboardComponent>(p => p.AddCascadingValue(state).Add(x => x.Dashboard, dashboard));
         var addNote = Services.GetRequiredService<IStringLocalizer<SharedResources>>()["Dashboard.AddNote"].Value;
         cut.Find($"div[title='{addNote}']").Click();
-        var dialog = cut.FindComponent<AddDashboardNoteDialog>();
+        IRenderedComponent<AddDashboardNoteDialog> dialog = null!;
+        cut.WaitForAssertion(() => dialog = cut.FindComponent<AddDashboardNoteDialog>());
         await cut.InvokeAsync(() => dialog.FindComponent<ValdetorSimpleInputText>().Instance.ValueChanged.InvokeAsync("Weekly review"));
         await cut.InvokeAsync(() => dialog.FindComponent<ValdetorSimpleInputTextArea>().Instance.ValueChanged.InvokeAsync("Check the late orders"));
         await cut.InvokeAsync(dialog.Instance.ValidateInputSettings);
