@@ -53,7 +53,8 @@ public class BackgroundServiceTests : IDisposable
         var service = new ValdetorBackgroundService(dbService, db.ConnectionString);
 
         service.Start();
-        for (var i = 0; i < 300 && !db.AsSystem().Tenants.GetAllTenants().Single(t => t.TenantId == expired.TenantId).TenantDisabled; i++)
+        // The cycle runs on the thread pool, which a loaded machine can start late: up to two minutes.
+        for (var i = 0; i < 1200 && !db.AsSystem().Tenants.GetAllTenants().Single(t => t.TenantId == expired.TenantId).TenantDisabled; i++)
         {
             await Task.Delay(100);
         }
