@@ -4,7 +4,8 @@ namespace valdetor.Studio.ActionSteps.AIReports.CapacityReport;
 
 /// <summary>
 /// The operating theatre journey the procedure report reads: the activities a case passes, in the
-/// order ProcedureReportComputer reads them, with one timed step between each two that follow.
+/// order ProcedureReportComputer reads them, with one timed step between each two that follow; and
+/// the site's rooms the capacity, PACU and flow timeline reports group cases by.
 /// </summary>
 public static class OtReportPreset
 {
@@ -23,4 +24,53 @@ public static class OtReportPreset
 		new CapacityProcessStep { Label = "Transfer to PACU", FromActivityName = "Out of Room", ToActivityName = "PACU In" },
 		new CapacityProcessStep { Label = "Recovery", FromActivityName = "PACU In", ToActivityName = "PACU Out" },
 	};
+
+	/// <summary>
+	/// The case attribute naming the room a case was done in, e.g. "OR1_ROOM".
+	/// </summary>
+	public const string RoomColumnName = "PROCEDURAL_ROOM";
+
+	/// <summary>
+	/// The site's operating theatres (source room type "OR" of the PACU report).
+	/// </summary>
+	public static List<string> OrRooms { get; } = new List<string>
+	{
+		"OR1_ROOM", "OR2_ROOM", "OR3_ROOM", "OR4_ROOM", "OR5_ROOM", "OR6_ROOM", "OR7_ROOM", "OR8_ROOM",
+	};
+
+	/// <summary>
+	/// The site's procedure (endoscopy) rooms (source room type "END" of the PACU report).
+	/// </summary>
+	public static List<string> ProcedureRooms { get; } = new List<string>
+	{
+		"END1_ROOM", "END2_ROOM", "END3_ROOM", "END4_ROOM",
+	};
+
+	/// <summary>
+	/// Capacity of the operating theatres: time in the room (In Room to Out of Room) per theatre,
+	/// elective share from CASE_TYPE, case mix by SPECIALTY.
+	/// </summary>
+	public static CapacityReportConfig CreateOtCapacityConfig(string title) => CreateRoomConfig(title, OrRooms);
+
+	public static CapacityReportConfig CreateProcedureCapacityConfig() =>
+		CreateRoomConfig("Procedure Room Capacity Report", ProcedureRooms);
+
+	private static CapacityReportConfig CreateRoomConfig(string title, List<string> rooms) => new CapacityReportConfig
+	{
+		ReportTitle = title,
+		ResourceTerm = "Room",
+		ResourceColumnName = RoomColumnName,
+		ResourceFilter = new List<string>(rooms),
+		CategoryColumnName = "CASE_TYPE",
+		SpecialtyColumnName = "SPECIALTY",
+		InResourceActivityName = "In Room",
+		OutResourceActivityName = "Out of Room",
+		Steps = new List<CapacityProcessStep>(OtSteps),
+	};
+
+	/// <summary>
+	/// "OR" for an operating theatre, "END" for a procedure room, "Other" for any other room or none.
+	/// </summary>
+	public static string RoomType(string? room) =>
+		room != null && OrRooms.Contains(room) ? "OR" : room != null && ProcedureRooms.Contains(room) ? "END" : "Other";
 }
