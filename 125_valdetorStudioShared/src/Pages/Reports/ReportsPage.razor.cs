@@ -95,7 +95,7 @@ public partial class ReportsPage : ComponentBase
             var storage = valdetor.Engine.Storage.ValdetorStorageHelper.GetTenantStorage();
             // Must stay identical to the directory used when saving, or new reports will not be
             // listed.
-            var directory = $@"Reports\CapacityReport\{projectId}";
+            var directory = $"Reports/CapacityReport/{projectId}";
 
             var files = Array.Empty<string>();
             try
@@ -242,8 +242,8 @@ public partial class ReportsPage : ComponentBase
             // Written in UTC and parsed back without a time zone, so the list shows UTC times.
             var timestamp = DateTime.UtcNow.ToString("yyyy-MM-dd_HHmmss");
             var fileName = $"{_selectedReportType}_{safeName}_{timestamp}.html";
-            var directory = $@"Reports\CapacityReport\{projectId}";
-            var filePath = $@"{directory}\{fileName}";
+            var directory = $"Reports/CapacityReport/{projectId}";
+            var filePath = $"{directory}/{fileName}";
 
             var storage = valdetor.Engine.Storage.ValdetorStorageHelper.GetTenantStorage();
             storage.SaveText(tenantName, filePath, html);
