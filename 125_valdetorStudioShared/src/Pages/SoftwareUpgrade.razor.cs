@@ -102,7 +102,8 @@ public partial class SoftwareUpgrade : ComponentBase, IDisposable
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (firstRender)
+        // Update checks are off in offline mode (the offline policy refuses the version URL).
+        if (firstRender && !IsOfflineMode)
         {
             //if we are configured for other versions we need to check regarding downloadable versions for the stable version
             var downloadableVersionInfo = await VersionHelper.GetAvailableVersion("https://updates.example/download/Studio/Enterprise/Update/VersionInfo.txt");
