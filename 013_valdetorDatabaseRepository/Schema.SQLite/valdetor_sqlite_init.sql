@@ -1633,6 +1633,13 @@ CREATE TABLE "tbl_dataset_selector" (
 );
 
 
+CREATE TABLE "tbl_dataset_step" (
+    "dataset_step_id" TEXT NOT NULL CONSTRAINT "PK_tbl_dataset_step" PRIMARY KEY,
+    "is_completed" INTEGER NOT NULL,
+    "human_recognized_error" TEXT NULL
+);
+
+
 CREATE TABLE "tbl_enrichment" (
     "enrichment_id" TEXT NOT NULL CONSTRAINT "PK_tbl_enrichment" PRIMARY KEY,
     "tenant_id" TEXT NOT NULL,

@@ -172,6 +172,8 @@ public partial class ValdetorContext : DbContext
 
     public virtual DbSet<TblDatasetSelector> TblDatasetSelectors { get; set; }
 
+    public virtual DbSet<TblDatasetStep> TblDatasetSteps { get; set; }
+
     public virtual DbSet<TblDatasetUserActivity> TblDatasetUserActivities { get; set; }
 
     public virtual DbSet<TblDatasetVariantInfo> TblDatasetVariantInfos { get; set; }

@@ -26,6 +26,10 @@ public sealed partial class DatasetMigrationHostedService
         var context = WithMigrationTimeout(scope.ServiceProvider.GetRequiredService<ValdetorContext>());
 
         var alreadyConverted = await context.TblDatasets.CountAsync(d => d.FormatVersion != 1, cancellationToken);
+        // The same tenants the sweep walks, so the page's "n of N tenants" and project bar end at N.
+        var sweptTenants = context.TblTenants.Where(t => context.TblProjects.Any(p => p.TenantId == t.TenantId && p.FormatVersion == 1));
+        var tenantsTotal = await sweptTenants.CountAsync(cancellationToken);
+        var projectsTotal = await context.TblProjects.CountAsync(p => sweptTenants.Any(t => t.TenantId == p.TenantId), cancellationToken);
 
         var rows = await (
             from d in context.TblDatasets.AsNoTracking()
@@ -103,6 +107,8 @@ public sealed partial class DatasetMigrationHostedService
             TotalScanned = alreadyConverted + rows.Count,
             AlreadyConverted = alreadyConverted,
             WillConvert = willConvert,
+            ProjectsTotal = projectsTotal,
+            TenantsTotal = tenantsTotal,
             Failures = failures
         };
     }

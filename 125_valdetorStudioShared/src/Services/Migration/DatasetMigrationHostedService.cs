@@ -184,9 +184,9 @@ public sealed partial class DatasetMigrationHostedService : Microsoft.Extensions
                 var legacyTenantCount = await countDb.TblTenants.CountAsync(stoppingToken);
                 var currentMode = await modeSettings.GetModeAsync(countDb, stoppingToken);
 
-                // Any mode other than Locked was saved by an earlier run, so the operator already
-                // chose it and the sweep resumes without asking again.
-                if (currentMode != MigrationMode.Locked)
+                // A Background mode was saved by an earlier run, so the operator already chose it
+                // and the sweep resumes without asking again (Unset means nobody has chosen yet).
+                if (currentMode == MigrationMode.Background)
                 {
                     Log.Information(
                         "DatasetMigrationHostedService: resuming with persisted mode {Mode} (mid-sweep restart, {TenantCount} tenants)",

@@ -63,6 +63,10 @@ namespace valdetor.Studio.Shared.Services.Migration
 		public int AlreadyConverted { get; init; }
 		public int WillConvert { get; init; }
 		public int WillFail => Failures.Count;
+		/// <summary>Projects of the tenants the sweep walks (those with a legacy project), converted or not.</summary>
+		public int ProjectsTotal { get; init; }
+		/// <summary>Tenants the sweep walks: those with at least one legacy project.</summary>
+		public int TenantsTotal { get; init; }
 		public IReadOnlyList<DatasetMigrationPredictedFailure> Failures { get; init; } = Array.Empty<DatasetMigrationPredictedFailure>();
 	}
 
