@@ -174,7 +174,7 @@ public sealed partial class DatasetMigrationHostedService : Microsoft.Extensions
                 report.AlreadyConverted, report.WillConvert, report.WillFail);
 
             // 3. Decide whether to proceed without a manual confirmation step.
-            //    A persisted non-Locked mode resumes straight away; a small deployment with no
+            //    A persisted Background mode resumes straight away; a small deployment with no
             //    predicted failures proceeds silently; everything else waits for the operator.
             using (var tenantScope = _scopeFactory.CreateScope())
             {
