@@ -651,7 +651,7 @@ namespace valdetor.Studio.ActionSteps.AIReports.CapacityReport
         /// an empty list yields 0. Example: data {10, 20, 30, 40} at p=90 gives index 2.7, so the
         /// result is 30*0.3 + 40*0.7 = 37.
         /// </summary>
-        private static double Percentile(List<double> data, double p)
+        internal static double Percentile(List<double> data, double p)
         {
             if (data.Count == 0) return 0;
 

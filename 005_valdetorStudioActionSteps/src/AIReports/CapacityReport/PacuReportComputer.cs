@@ -37,9 +37,9 @@ public class PacuReportComputer
 		}
 
 		var minutes = stays.Select(s => s.Minutes).ToList();
-		output.MedianPacuStayMinutes = Percentile(minutes, 50);
+		output.MedianPacuStayMinutes = CapacityReportComputer.Percentile(minutes, 50);
 		output.AvgPacuStayMinutes = minutes.Average();
-		output.P90PacuStayMinutes = Percentile(minutes, 90);
+		output.P90PacuStayMinutes = CapacityReportComputer.Percentile(minutes, 90);
 		output.StayDurationValues = minutes;
 		output.StayDurationMedian = output.MedianPacuStayMinutes;
 		output.StayDurationP90 = output.P90PacuStayMinutes;
@@ -59,7 +59,7 @@ public class PacuReportComputer
 			{
 				RoomName = room.Key,
 				CaseCount = room.Count(),
-				MedianStayMinutes = Percentile(room.Select(s => s.Minutes).ToList(), 50)
+				MedianStayMinutes = CapacityReportComputer.Percentile(room.Select(s => s.Minutes).ToList(), 50)
 			});
 		}
 
@@ -141,7 +141,7 @@ public class PacuReportComputer
 		{
 			var values = weekdays.Select(d => daily[d][bin]).ToList();
 			output.OccupancyAverage.Add(values.Count > 0 ? values.Average() : 0);
-			output.OccupancyP90.Add(Percentile(values, 90));
+			output.OccupancyP90.Add(CapacityReportComputer.Percentile(values, 90));
 		}
 
 		// Per day of the week present, the average over its dates of each hour's mean occupancy.
@@ -164,22 +164,6 @@ public class PacuReportComputer
 			groups[key] = list = new List<double>();
 		}
 		list.Add(value);
-	}
-
-	/// <summary>
-	/// Linear-interpolation percentile over a sorted copy, as the other report computers take it;
-	/// an empty list gives 0.
-	/// </summary>
-	private static double Percentile(List<double> data, double p)
-	{
-		if (data.Count == 0) return 0;
-
-		var sorted = data.OrderBy(x => x).ToList();
-		double index = (sorted.Count - 1) * (p / 100.0);
-		int lower = (int)Math.Floor(index);
-		int upper = (int)Math.Ceiling(index);
-		if (lower == upper) return sorted[lower];
-		return sorted[lower] * (upper - index) + sorted[upper] * (index - lower);
 	}
 
 	private class PacuStay
