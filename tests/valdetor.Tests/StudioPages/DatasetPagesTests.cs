@@ -1,40 +1,48 @@
 using System.Runtime.CompilerServices;
+using AngleSharp.Dom;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Microsoft.JSInterop;
 using valdetor.Actions;
-using valdetor.Blazor.Components.CompressedFileUploader;
-using valdetor.ComponentBus.Extensions;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.Project;
 using valdetor.Engine.Storage;
 using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.CoPilot.Services;
-using valdetor.Studio.ExportData;
 using valdetor.Studio.Shared;
+using valdetor.Studio.Shared.Helpers;
+using valdetor.Studio.Shared.Pages.Dataset.Wizard;
 using valdetor.Studio.Shared.Pages.DataSets.DatasetManagement;
 using valdetor.Studio.Shared.Pages.Project;
 using valdetor.Studio.Shared.Services;
+using valdetor.Studio.Shared.Services.ColumnAnalysis;
+using valdetor.Studio.TenantCache;
 using valdetor.Tests.Database;
 
 namespace valdetor.Tests.StudioPages;
 
 /// <summary>The project and datasets pages over the services the web site registers, on the seeded SQLite database.</summary>
 [Collection("DatasetPipelineStatics")]
-public class DatasetPagesTests : BunitContext
+public class DatasetPagesTests : BunitContext, IAsyncLifetime
 {
     private readonly SqliteTestDatabase db = new();
     private readonly string dir = Directory.CreateTempSubdirectory("valdetor-pages-").FullName;
     private readonly List<string> errors = new();
     private readonly List<string> warnings = new();
 
-    protected override void Dispose(bool disposing)
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    // The start's ExportDataJsInterop is only IAsyncDisposable, so the services are disposed here.
+    async Task IAsyncLifetime.DisposeAsync()
     {
-        base.Dispose(disposing);
+        await base.DisposeAsync();
         db.Dispose();
         Directory.Delete(dir, true);
     }
@@ -45,22 +53,18 @@ public class DatasetPagesTests : BunitContext
         ValdetorDatabase.StaticConnectionString = db.ConnectionString;
         ValdetorStorageHelper.Initialize(StorageLocationType.FileStorage, dir);
         var dbService = new ValdetorDbService(db.AsSystem());
+        StartupHelpers.ConfigureServices(Services, new ConfigurationBuilder().Build());
         Services.AddLogging();
-        Services.AddLocalization();
-        Services.AddComponentBus();
         Services.AddSingleton(dbService);
+        // As the web site's Program registers the services the pages and the upload wizard inject.
         Services.AddScoped<ReportPackageService>();
         Services.AddScoped<ProjectService>();
-        Services.AddScoped<DatasetService>();
         Services.AddScoped<EnrichmentService>();
         Services.AddScoped<InvestigationService>();
         Services.AddScoped<ICopilotModelService, CopilotModelService>();
         Services.AddScoped<ICopilotServiceFactory, CopilotServiceFactory>();
-        Services.AddScoped<UploadTimingLogger>();
-        Services.AddScoped(sp => new ExportDataService(new ExportDataJsInterop(sp.GetRequiredService<IJSRuntime>())));
-        Services.AddScoped<FileUploadService>();
-        Services.AddScoped<ActionLogScopedService>();
-        Services.AddScoped<MessageService>();
+        Services.AddScoped<LlmColumnSelectionService>();
+        Services.AddScoped<ColumnSelectionService>();
         AddAuthorization().SetAuthorized("desktopuser").SetPolicies("DatasetsManagePolicy");
         var messages = Services.GetRequiredService<MessageService>();
         messages.OnShowError = e => errors.Add(e.text);
@@ -69,6 +73,8 @@ public class DatasetPagesTests : BunitContext
         var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
         state.ActionLogScoped = Services.GetRequiredService<ActionLogScopedService>();
         state.Log = Services.GetRequiredService<ILogger<ValdetorApplicationState>>();
+        state.MessageService = messages;
+        state.DbService = dbService;
         state.ApplicationStateContainer = new SuperApplicationStateContainer(dbService, state.ActionLogScoped)
         {
             CurrentTenant = await dbService.Database.Tenants.GetTenantByNameAsync(DesktopSeedIdentity.TenantName)
@@ -98,9 +104,11 @@ public class DatasetPagesTests : BunitContext
     }
 
     [Fact]
-    public async Task The_datasets_page_reads_an_uploaded_csv_event_log_into_its_column_mapping_and_refuses_another_file_type()
+    public async Task The_datasets_page_uploads_a_csv_event_log_through_its_column_mapping_lists_it_with_its_cases_and_refuses_another_file_type()
     {
-        var (_, state) = await StartAsync();
+        var (dbService, state) = await StartAsync();
+        var project = dbService.Database.Projects.AddProject(state.GetCurrentTenantId(), "Purchasing", "");
+        state.ApplicationStateContainer.SetProject(new ValdetorProject("Purchasing") { ProjectId = project.ProjectId });
         const string log = "Case Id,Activity,Time\n1,Receive order,2024-01-01 10:00:00\n1,Ship order,2024-01-02 11:00:00\n2,Receive order,2024-01-03 09:00:00\n";
 
         var cut = Render<DatasetManagementComponent>(p => p.AddCascadingValue(state));
@@ -112,6 +120,41 @@ public class DatasetPagesTests : BunitContext
         cut.WaitForAssertion(() => Assert.True(cut.Instance.DatasetUploaderVisible), TimeSpan.FromSeconds(20));
         Assert.Equal(["Case Id", "Activity", "Time"], cut.Instance.DetectColumnResult.ColumnInfoList.Data.Select(c => c.ColumnName));
         Assert.Equal(3, cut.Instance.DetectColumnResult.TotalRowCount);
+
+        // Column mapping: the roles come proposed; the user takes the time role off (Next is then
+        // disabled) and drags it back onto the Time column.
+        IElement Next() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Action.Next");
+        IElement Role(string label) => cut.FindAll("div.tw-font-semibold").Single(d => d.TextContent == label).ParentElement!.ParentElement!;
+        cut.WaitForAssertion(() => Assert.False(Next().HasAttribute("disabled")), TimeSpan.FromSeconds(20));
+        Assert.Equal(["Case Id", "Activity", "Time"], new[] { "CaseId", "Activity", "Time" }.Select(r => Role("Dataset.Grid." + r).LastElementChild!.TextContent));
+        Role("Dataset.Grid.Time").QuerySelector("i.fa-trash")!.Click();
+        Assert.True(Next().HasAttribute("disabled"));
+        Role("Dataset.Grid.Time").FirstElementChild!.TriggerEvent("ondragstart", new DragEventArgs());
+        cut.FindAll("th").Single(th => th.InnerHtml.Contains("Name: Time")).FirstElementChild!.TriggerEvent("ondrop", new DragEventArgs());
+        Assert.Equal("Time", Role("Dataset.Grid.Time").LastElementChild!.TextContent);
+        Next().Click();
+
+        // The log is converted, saved and enriched; the wizard's summary counts its cases and
+        // events, and its defaults finish the upload and open the investigations (the seeded
+        // database has no auto-added analysis templates).
+        IElement UseDefaults() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Dataset.Wizard.UseDefaults");
+        cut.WaitForAssertion(() => UseDefaults(), TimeSpan.FromSeconds(60));
+        var wizard = cut.FindComponent<DatasetWizard>().Instance;
+        Assert.Equal((2, 3), (wizard.CaseCount, wizard.EventCount));
+        UseDefaults().Click();
+        cut.WaitForAssertion(() => Assert.False(cut.Instance.IsUploadInProgress), TimeSpan.FromSeconds(60));
+        Assert.EndsWith("/investigations", Services.GetRequiredService<NavigationManager>().Uri);
         Assert.Empty(errors);
+
+        // Back on the datasets page the new dataset is listed, and its stored log holds the 2 cases.
+        var page = Render<DatasetManagementComponent>(p => p.AddCascadingValue(state));
+        page.WaitForElement("[role=row][aria-label^='Dataset: orders,']", TimeSpan.FromSeconds(20));
+        var dataset = Assert.Single(Services.GetRequiredService<DatasetService>().GetAllDatasetsByProjectId(project.ProjectId), d => d.DatasetName == "orders");
+        var stored = await DatasetReadHelper.LoadSuperLogAsync(state.ApplicationStateContainer.CurrentTenant, dataset);
+        Assert.Equal(2, stored.CaseView.Rows.Count);
+        foreach (var listed in Services.GetRequiredService<DatasetService>().GetAllDatasetsByProjectId(project.ProjectId))
+        {
+            ValdetorCache.RemoveDatasetFromMemory(listed.DatasetId);
+        }
     }
 }

@@ -1153,7 +1153,7 @@ public class DatasetBuilderGrid : ComponentBase, IDisposable
                 }
             }
 
-            // Case id, activity and resource roles reset the column's DesiredColumnType to Null at
+            // Case id, activity and resource roles set the column's DesiredColumnType to String at
             // once through CheckIfProperColumnType, with no dialog. The start time, end time and
             // requestor branches below instead only open the confirmation dialog and wait for the
             // user.
@@ -1163,13 +1163,13 @@ public class DatasetBuilderGrid : ComponentBase, IDisposable
                 // columnDefinition.ColumnName. So when the requested name was not in the table,
                 // the check runs against the role's earlier column.
                 var columnInfo = DetectedColumnsResult.ColumnInfoList.Data.FirstOrDefault(x => x.ColumnName == DatasetColumnDefinitions.GetValueOrDefault(DatasetColumnType.CaseId));
-                if (columnInfo is not null && columnInfo.DesiredColumnType != TypeEnum.Null)
+                if (columnInfo is not null && columnInfo.DesiredColumnType != TypeEnum.String)
                 {
                     CurrentChangeColumnInfo = new DatasetColumnDefinition()
                     {
                         ColumnName = columnInfo.ColumnName,
                         ColumnType = DatasetColumnType.CaseId,
-                        DesiredColumnType = TypeEnum.Null
+                        DesiredColumnType = TypeEnum.String
                     };
 
                     await CheckIfProperColumnType();
@@ -1214,13 +1214,13 @@ public class DatasetBuilderGrid : ComponentBase, IDisposable
             if (columnDefinition.ColumnType == DatasetColumnType.Activity)
             {
                 var columnInfo = DetectedColumnsResult.ColumnInfoList.Data.FirstOrDefault(x => x.ColumnName == DatasetColumnDefinitions.GetValueOrDefault(DatasetColumnType.Activity));
-                if (columnInfo is not null && columnInfo.DesiredColumnType != TypeEnum.Null)
+                if (columnInfo is not null && columnInfo.DesiredColumnType != TypeEnum.String)
                 {
                     CurrentChangeColumnInfo = new DatasetColumnDefinition()
                     {
                         ColumnName = columnInfo.ColumnName,
                         ColumnType = DatasetColumnType.Activity,
-                        DesiredColumnType = TypeEnum.Null
+                        DesiredColumnType = TypeEnum.String
                     };
 
                     await CheckIfProperColumnType();
@@ -1249,13 +1249,13 @@ public class DatasetBuilderGrid : ComponentBase, IDisposable
             if (columnDefinition.ColumnType == DatasetColumnType.Resource)
             {
                 var columnInfo = DetectedColumnsResult.ColumnInfoList.Data.FirstOrDefault(x => x.ColumnName == DatasetColumnDefinitions.GetValueOrDefault(DatasetColumnType.Resource));
-                if (columnInfo is not null && columnInfo.DesiredColumnType != TypeEnum.Null)
+                if (columnInfo is not null && columnInfo.DesiredColumnType != TypeEnum.String)
                 {
                     CurrentChangeColumnInfo = new DatasetColumnDefinition()
                     {
                         ColumnName = columnInfo.ColumnName,
                         ColumnType = DatasetColumnType.Resource,
-                        DesiredColumnType = TypeEnum.Null
+                        DesiredColumnType = TypeEnum.String
                     };
 
                     await CheckIfProperColumnType();
