@@ -128,10 +128,10 @@ public class DatasetPagesTests : BunitContext, IAsyncLifetime
         cut.WaitForAssertion(() => Assert.False(Next().HasAttribute("disabled")), TimeSpan.FromSeconds(20));
         Assert.Equal(["Case Id", "Activity", "Time"], new[] { "CaseId", "Activity", "Time" }.Select(r => Role("Dataset.Grid." + r).LastElementChild!.TextContent));
         Role("Dataset.Grid.Time").QuerySelector("i.fa-trash")!.Click();
-        Assert.True(Next().HasAttribute("disabled"));
+        cut.WaitForAssertion(() => Assert.True(Next().HasAttribute("disabled")));
         Role("Dataset.Grid.Time").FirstElementChild!.TriggerEvent("ondragstart", new DragEventArgs());
         cut.FindAll("th").Single(th => th.InnerHtml.Contains("Name: Time")).FirstElementChild!.TriggerEvent("ondrop", new DragEventArgs());
-        Assert.Equal("Time", Role("Dataset.Grid.Time").LastElementChild!.TextContent);
+        cut.WaitForAssertion(() => Assert.Equal("Time", Role("Dataset.Grid.Time").LastElementChild!.TextContent));
         Next().Click();
 
         // The log is converted, saved and enriched; the wizard's summary counts its cases and
