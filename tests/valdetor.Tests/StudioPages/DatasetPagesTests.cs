@@ -103,27 +103,38 @@ public class DatasetPagesTests : BunitContext, IAsyncLifetime
         Assert.Equal("Orders", Assert.Single(dbService.Database.Projects.GetTenantProjects(tenantId), p => p.ProjectId == created.ProjectId).Name);
     }
 
-    [Fact]
-    public async Task The_datasets_page_uploads_a_csv_event_log_through_its_column_mapping_lists_it_with_its_cases_and_refuses_another_file_type()
+    private const string Log = "Case Id,Activity,Time\n1,Receive order,2024-01-01 10:00:00\n1,Ship order,2024-01-02 11:00:00\n2,Receive order,2024-01-03 09:00:00\n";
+
+    /// <summary>The services and state of <see cref="StartAsync"/>, with a new project open.</summary>
+    private async Task<(ValdetorApplicationState State, Guid ProjectId)> StartOnProjectAsync()
     {
         var (dbService, state) = await StartAsync();
         var project = dbService.Database.Projects.AddProject(state.GetCurrentTenantId(), "Purchasing", "");
         state.ApplicationStateContainer.SetProject(new ValdetorProject("Purchasing") { ProjectId = project.ProjectId });
-        const string log = "Case Id,Activity,Time\n1,Receive order,2024-01-01 10:00:00\n1,Ship order,2024-01-02 11:00:00\n2,Receive order,2024-01-03 09:00:00\n";
+        return (state, project.ProjectId);
+    }
+
+    private static IElement Button(IRenderedComponent<DatasetManagementComponent> cut, string text) =>
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == text);
+
+    [Fact]
+    public async Task The_datasets_page_uploads_a_csv_event_log_through_its_column_mapping_lists_it_with_its_cases_and_refuses_another_file_type()
+    {
+        var (state, projectId) = await StartOnProjectAsync();
 
         var cut = Render<DatasetManagementComponent>(p => p.AddCascadingValue(state));
-        cut.FindComponents<InputFile>()[0].UploadFiles(InputFileContent.CreateFromText(log, "orders.txt"));
+        cut.FindComponents<InputFile>()[0].UploadFiles(InputFileContent.CreateFromText(Log, "orders.txt"));
         Assert.Contains("Unsupported file type", Assert.Single(warnings));
         Assert.False(cut.Instance.IsUploadInProgress);
 
-        cut.FindComponents<InputFile>()[0].UploadFiles(InputFileContent.CreateFromText(log, "orders.csv"));
+        cut.FindComponents<InputFile>()[0].UploadFiles(InputFileContent.CreateFromText(Log, "orders.csv"));
         cut.WaitForAssertion(() => Assert.True(cut.Instance.DatasetUploaderVisible), TimeSpan.FromSeconds(20));
         Assert.Equal(["Case Id", "Activity", "Time"], cut.Instance.DetectColumnResult.ColumnInfoList.Data.Select(c => c.ColumnName));
         Assert.Equal(3, cut.Instance.DetectColumnResult.TotalRowCount);
 
         // Column mapping: the roles come proposed; the user takes the time role off (Next is then
         // disabled) and drags it back onto the Time column.
-        IElement Next() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Action.Next");
+        IElement Next() => Button(cut, "Action.Next");
         IElement Role(string label) => cut.FindAll("div.tw-font-semibold").Single(d => d.TextContent == label).ParentElement!.ParentElement!;
         cut.WaitForAssertion(() => Assert.False(Next().HasAttribute("disabled")), TimeSpan.FromSeconds(20));
         Assert.Equal(["Case Id", "Activity", "Time"], new[] { "CaseId", "Activity", "Time" }.Select(r => Role("Dataset.Grid." + r).LastElementChild!.TextContent));
@@ -137,7 +148,7 @@ public class DatasetPagesTests : BunitContext, IAsyncLifetime
         // The log is converted, saved and enriched; the wizard's summary counts its cases and
         // events, and its defaults finish the upload and open the investigations (the seeded
         // database has no auto-added analysis templates).
-        IElement UseDefaults() => cut.FindAll("button").Single(b => b.TextContent.Trim() == "Dataset.Wizard.UseDefaults");
+        IElement UseDefaults() => Button(cut, "Dataset.Wizard.UseDefaults");
         cut.WaitForAssertion(() => UseDefaults(), TimeSpan.FromSeconds(60));
         var wizard = cut.FindComponent<DatasetWizard>().Instance;
         Assert.Equal((2, 3), (wizard.CaseCount, wizard.EventCount));
@@ -149,12 +160,29 @@ public class DatasetPagesTests : BunitContext, IAsyncLifetime
         // Back on the datasets page the new dataset is listed, and its stored log holds the 2 cases.
         var page = Render<DatasetManagementComponent>(p => p.AddCascadingValue(state));
         page.WaitForElement("[role=row][aria-label^='Dataset: orders,']", TimeSpan.FromSeconds(20));
-        var dataset = Assert.Single(Services.GetRequiredService<DatasetService>().GetAllDatasetsByProjectId(project.ProjectId), d => d.DatasetName == "orders");
+        var dataset = Assert.Single(Services.GetRequiredService<DatasetService>().GetAllDatasetsByProjectId(projectId), d => d.DatasetName == "orders");
         var stored = await DatasetReadHelper.LoadSuperLogAsync(state.ApplicationStateContainer.CurrentTenant, dataset);
         Assert.Equal(2, stored.CaseView.Rows.Count);
-        foreach (var listed in Services.GetRequiredService<DatasetService>().GetAllDatasetsByProjectId(project.ProjectId))
+        foreach (var listed in Services.GetRequiredService<DatasetService>().GetAllDatasetsByProjectId(projectId))
         {
             ValdetorCache.RemoveDatasetFromMemory(listed.DatasetId);
         }
+    }
+
+    [Fact]
+    public async Task Cancelling_the_column_mapping_closes_the_upload_wizard_and_saves_no_dataset()
+    {
+        var (state, projectId) = await StartOnProjectAsync();
+        var cut = Render<DatasetManagementComponent>(p => p.AddCascadingValue(state));
+        cut.FindComponents<InputFile>()[0].UploadFiles(InputFileContent.CreateFromText(Log, "orders.csv"));
+        cut.WaitForAssertion(() => Assert.False(Button(cut, "Action.Next").HasAttribute("disabled")), TimeSpan.FromSeconds(20));
+
+        Button(cut, "Action.Cancel").Click();
+        cut.WaitForAssertion(() => Button(cut, "Dataset.Grid.YesCancel"));
+        Button(cut, "Dataset.Grid.YesCancel").Click();
+        cut.WaitForAssertion(() => Assert.False(cut.Instance.IsUploadInProgress));
+        Assert.Empty(Services.GetRequiredService<DatasetService>().GetAllDatasetsByProjectId(projectId));
+        Assert.Contains("Welcome.UploadCsv", cut.Markup);
+        Assert.Empty(errors);
     }
 }
