@@ -16,7 +16,6 @@ namespace valdetor.Engine.Model
         Unknown = 7,
         Guid = 8,
         TimeSpan = 9,
-        Null = 10,
         Numeric = 11,
         BusinessCalendar = 12,
         Duration = 13,
