@@ -1,0 +1,23 @@
+// Document keyboard shortcuts of the data designer (MddKeyboardShortcuts): Ctrl+S saves the active tab,
+// Ctrl+Shift+S saves all tabs (Cmd on macOS).
+window.mddKeyboardShortcuts = {
+    handler: null,
+
+    register(dotNetRef) {
+        this.dispose();
+        this.handler = event => {
+            if ((event.ctrlKey || event.metaKey) && event.key.toLowerCase() === "s") {
+                event.preventDefault();
+                dotNetRef.invokeMethodAsync(event.shiftKey ? "OnSaveAll" : "OnSave");
+            }
+        };
+        document.addEventListener("keydown", this.handler);
+    },
+
+    dispose() {
+        if (this.handler) {
+            document.removeEventListener("keydown", this.handler);
+            this.handler = null;
+        }
+    }
+};
