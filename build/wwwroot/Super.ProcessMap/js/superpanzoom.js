@@ -1,5 +1,6 @@
-// Interop module of PanZoomJsInterop (valdetor.Super.ProcessMap).
-// Needs @panzoom/panzoom (npm: the Panzoom global) loaded by the host page.
+// Interop module of PanZoomJsInterop (valdetor.Super.ProcessMap), over @panzoom/panzoom (npm), which the web site
+// serves beside the module's other path.
+import Panzoom from "../../../valdetor.Super.ProcessMap/js/panzoom.es.js";
 const instances = new Map();
 
 export function initializePanZoom(elementId) {

@@ -1,5 +1,6 @@
 // Interop module of the GridStackGrid component (valdetor.Blazor.Gridstack).
-// Needs gridstack (npm gridstack: GridStack global and its css) loaded by the host page.
+// Uses gridstack (npm gridstack): its bundle, imported here, sets the GridStack global; the host page loads its css.
+import "../../../../valdetor.Blazor.Gridstack/js/gridstack-all.js";
 const grids = new Map();
 
 function toOptions(node) {
