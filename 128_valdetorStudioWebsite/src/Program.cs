@@ -98,6 +98,7 @@ namespace valdetor.Studio.Website
 		var builder = WebApplication.CreateBuilder(args);
 
 		builder.Logging.ClearProviders();
+		builder.Logging.AddSerilog();	// the host's own logs go to Serilog's sinks (whose filter drops the authorization service's)
 		builder.Logging.AddFilter("Microsoft.AspNetCore.Authorization.DefaultAuthorizationService", LogLevel.Information);  // Enable authorization debugging
 		builder.Logging.AddFilter("Microsoft.EntityFrameworkCore.Database.Command", LogLevel.Warning); // Hide SQL queries from Entity Framework Core logs()
 
@@ -162,6 +163,7 @@ namespace valdetor.Studio.Website
 
 		ValdetorSecrets.Instance.Initialize(CyraNexStaticInfo.VaultName);
 		Log.Information("ValdetorSecrets initialized");
+		ValdetorDatabase.StaticConnectionString = ValdetorSecrets.Instance.SqlConnectionString;
 
 		// Read IsMainServer from the secrets vault
 		var isMainServerSecret = ValdetorSecrets.Instance.GetSecretValue("IsMainServer");
@@ -1048,9 +1050,8 @@ namespace valdetor.Studio.Website
 		app.UseAntiforgery();
 
 		app.MapRazorComponents<valdetor.Studio.Website.Components.App>()
-			.AddAdditionalAssemblies(typeof(ValdetorLayout).Assembly)
-			.AddAdditionalAssemblies(typeof(MddLayout).Assembly)
-			.AddAdditionalAssemblies(typeof(BpmnStudioResources).Assembly)
+			// The three parts build into one library assembly, which may be added only once
+			.AddAdditionalAssemblies(new[] { typeof(ValdetorLayout).Assembly, typeof(MddLayout).Assembly, typeof(BpmnStudioResources).Assembly }.Distinct().ToArray())
 			.AddInteractiveServerRenderMode();
 
 		// Health check endpoints for Kubernetes readiness and liveness probes
@@ -1060,6 +1061,10 @@ namespace valdetor.Studio.Website
 		if (CyraNexStaticInfo.AuthenticationMethod == AuthenticationType.PerTenantAuthentication)
 		{
 			app.MapAdditionalIdentityEndpoints();
+		}
+		else if (CyraNexStaticInfo.AuthenticationMethod == AuthenticationType.Desktop)
+		{
+			ConfigurationStartupHelper.MapDesktopLogin(app);
 		}
 		// ==============================
 		// API ENDPOINTS CONFIGURATION
@@ -1342,6 +1347,10 @@ namespace valdetor.Studio.Website
 			e.MaximumReceiveMessageSize = 2147483647; //2GB - Allow browser to send 1GB files as Base64 (33% expansion)
 		});
 		Log.Information("Configure: SignalR");
+
+		// Each Blazor circuit gets its own session, handed to it by the circuit handler
+		services.AddScoped<ServerSession>();
+		services.AddScoped<Microsoft.AspNetCore.Components.Server.Circuits.CircuitHandler, ValdetorCircuitHandler>();
 
 		services.AddScoped<ActionDomainService>();
 		Log.Information("Configure: ActionDomainService");

@@ -30,7 +30,7 @@ namespace valdetor.Studio.Shared.Services
 		/// <returns>True if the email is the default desktop user email</returns>
 		public static bool IsDefaultEmail(string email)
 		{
-			return string.Equals(email, "desktopuser@company.example", StringComparison.OrdinalIgnoreCase);
+			return string.Equals(email, valdetor.DatabaseRepository.DesktopSeedIdentity.UserEmail, StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>

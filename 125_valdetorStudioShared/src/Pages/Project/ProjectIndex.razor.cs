@@ -155,7 +155,7 @@ namespace valdetor.Studio.Shared.Pages.Project
                             // When the current user's email matches this fixed address on desktop,
                             // the page goes to desktop setup. The return skips the colour and
                             // project loading below.
-                            if (string.Equals(ApplicationState.ApplicationStateContainer?.CurrentUser?.Emails, "desktopuser@valdetor.com", StringComparison.OrdinalIgnoreCase))
+                            if (string.Equals(ApplicationState.ApplicationStateContainer?.CurrentUser?.Emails, valdetor.DatabaseRepository.DesktopSeedIdentity.UserEmail, StringComparison.OrdinalIgnoreCase))
                             {
                                 Navigator.NavigateTo("desktop/setup", false);
                                 return;

@@ -154,7 +154,7 @@ namespace valdetor.Studio.Shared.Pages.SelectTenant
 
                 // Desktop mode with default user always goes to setup
                 if (CyraNexStaticInfo.IsDesktop &&
-                    string.Equals(ApplicationState.ApplicationStateContainer?.CurrentUser?.Emails, "desktopuser@valdetor.com", StringComparison.OrdinalIgnoreCase))
+                    string.Equals(ApplicationState.ApplicationStateContainer?.CurrentUser?.Emails, valdetor.DatabaseRepository.DesktopSeedIdentity.UserEmail, StringComparison.OrdinalIgnoreCase))
                 {
                     Navigator.NavigateTo("desktop/setup");
                     return;

@@ -334,6 +334,20 @@ namespace valdetor.Blazor.Configuration
         }
 
         /// <summary>
+        /// The Desktop cookie scheme's login path: signs the desktop user in with the cookie and
+        /// returns to the page asked for (ReturnUrl, else the site's root).
+        /// </summary>
+        public static void MapDesktopLogin(WebApplication app)
+        {
+            app.MapGet("/login", async (HttpContext context, [Microsoft.AspNetCore.Mvc.FromQuery(Name = "ReturnUrl")] string? returnUrl) =>
+            {
+                var desktopUser = new ValdetorUIAuthenticationProvider(context.RequestServices.GetRequiredService<IHttpContextAccessor>()).GetDesktopUser();
+                await Microsoft.AspNetCore.Authentication.AuthenticationHttpContextExtensions.SignInAsync(context, CookieAuthenticationDefaults.AuthenticationScheme, desktopUser);
+                return Results.LocalRedirect(string.IsNullOrEmpty(returnUrl) ? "/" : returnUrl);
+            });
+        }
+
+        /// <summary>
         /// Registers ASP.NET Core Identity for the web site's own accounts: the Identity cookies
         /// (named through ValdetorCookieManager with the given version prefix), UserManager and
         /// SignInManager of ApplicationUser, stored in the valdetor database's AspNet tables.
