@@ -13,9 +13,18 @@ window.CFU = {
         input.value = "";
     },
 
+    // crypto.randomUUID needs a secure context; the site may be reached over plain http.
+    newGuid() {
+        const b = crypto.getRandomValues(new Uint8Array(16));
+        b[6] = (b[6] & 0x0f) | 0x40;
+        b[8] = (b[8] & 0x3f) | 0x80;
+        const h = Array.from(b, x => x.toString(16).padStart(2, "0")).join("");
+        return `${h.slice(0, 8)}-${h.slice(8, 12)}-${h.slice(12, 16)}-${h.slice(16, 20)}-${h.slice(20)}`;
+    },
+
     describe(input, baseFilePath, chunkSizeInKB) {
         return Array.from(input.files || []).map((file, index) => {
-            const guid = crypto.randomUUID();
+            const guid = this.newGuid();
             return {
                 fileFullName: baseFilePath ? `${baseFilePath}/${guid}/${file.name}` : file.name,
                 fileOriginalName: file.name,

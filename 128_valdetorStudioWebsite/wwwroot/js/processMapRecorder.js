@@ -15,7 +15,8 @@ window.processMapRecorder = {
         canvas.height = Math.max(2, Math.round(rect.height));
         const fps = options && options.fps ? options.fps : 30;
         const chunks = [];
-        const recorder = new MediaRecorder(canvas.captureStream(fps), { mimeType: "video/webm" });
+        const recorder = new MediaRecorder(canvas.captureStream(fps),
+            MediaRecorder.isTypeSupported("video/webm") ? { mimeType: "video/webm" } : {});
         recorder.ondataavailable = event => { if (event.data.size > 0) { chunks.push(event.data); } };
         recorder.start();
         this.state = {
