@@ -1,6 +1,7 @@
 // Interop module of the AmChart and AmWorldMap components (valdetor.AMCharts).
-// Needs amCharts 4 (npm @amcharts/amcharts4: am4core, am4charts, am4maps; @amcharts/amcharts4-geodata)
-// loaded by the host page as globals.
+// Uses amCharts 4 (npm @amcharts/amcharts4: am4core, am4charts, am4maps; @amcharts/amcharts4-geodata worldLow) as
+// globals, set by the bundle that the web site serves and this module imports.
+import "../../../../../valdetor.AMCharts/js/amcharts4.js";
 const charts = new Map();
 
 function parse(config) {
