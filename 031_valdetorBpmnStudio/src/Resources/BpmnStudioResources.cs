@@ -1,8 +1,8 @@
 namespace valdetor.BpmnStudio.Resources
 {
     /// <summary>
-    /// Marker type the BPMN studio's IStringLocalizer is keyed on. No resource file ships with it,
-    /// so every string falls back to its key.
+    /// Marker type the BPMN studio's IStringLocalizer is keyed on; its base texts are
+    /// BpmnStudioResources.resx beside it.
     /// </summary>
     public class BpmnStudioResources
     {

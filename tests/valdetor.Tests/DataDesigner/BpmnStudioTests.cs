@@ -64,7 +64,7 @@ public class BpmnStudioTests : BunitContext
         Assert.Contains("Order to cash", strip.Markup);
 
         Tabs.MarkDirty(tab.TabId, true);
-        strip.WaitForAssertion(() => Assert.Contains("title=\"Editor.Tab.Dirty\"", strip.Markup));
+        strip.WaitForAssertion(() => Assert.Contains("title=\"Unsaved changes\"", strip.Markup));
 
         // What the editor's Save does: a new revision by the signed-in user, then the tab's details.
         var session = Services.GetRequiredService<BpmnSessionService>();
@@ -74,7 +74,7 @@ public class BpmnStudioTests : BunitContext
         Tabs.UpdateTabMetadata(tab.TabId, revisionNumber: revision);
         Tabs.MarkDirty(tab.TabId, false);
 
-        strip.WaitForAssertion(() => Assert.DoesNotContain("Editor.Tab.Dirty\"", strip.Markup));
+        strip.WaitForAssertion(() => Assert.DoesNotContain("Unsaved changes\"", strip.Markup));
         var listed = Assert.Single(await Database.BpmnDiagrams.ListByTenantAsync(tenant.TenantId));
         Assert.Equal(("Order to cash", 2), (listed.Name, listed.CurrentRevisionNumber));
         Assert.Equal(2, tab.RevisionNumber);
@@ -110,7 +110,7 @@ public class BpmnStudioTests : BunitContext
             .Add(x => x.OnDecideClick, ((BpmnInboxRow row, string verdict) click) => clicked = click));
         Assert.Contains("Procure to pay", table.Markup);
 
-        table.FindAll("button").Single(b => b.TextContent.Contains("Page.Approvals.Button.Approve")).Click();
+        table.FindAll("button").Single(b => b.TextContent.Contains("Approve")).Click();
         table.WaitForAssertion(() => Assert.NotNull(clicked));
         Assert.Equal("Approved", clicked!.Value.verdict);
         Assert.Equal(RecordDecisionResult.Ok, await Database.BpmnApprovals.RecordDecisionAsync(clicked.Value.row.BpmnApprovalId,

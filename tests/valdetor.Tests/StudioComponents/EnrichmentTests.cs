@@ -103,7 +103,7 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
         // The page stays on its loading view; the error goes to the message service.
         Assert.True(SpinWait.SpinUntil(() => errors.Count > 0, TimeSpan.FromSeconds(10)));
         Assert.Equal(["Unable to find the target dataset."], errors);
-        Assert.Contains("Common.Loading", cut.Markup);
+        Assert.Contains("Loading...", cut.Markup);
     }
 
     [Fact]
@@ -112,7 +112,7 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
         var (source, created, state) = await SetUpAsync();
         var cut = Render<CaseClosureStep>(p => p.AddCascadingValue(state)
             .Add(x => x.DatasetId, source.DatasetId).Add(x => x.Enrichment, created.Pipeline!.Enrichment!));
-        cut.WaitForAssertion(() => Assert.Contains("Wizard.CaseCompletion.Enable", cut.Markup));
+        cut.WaitForAssertion(() => Assert.Contains("Enable", cut.Markup));
 
         await cut.InvokeAsync(() => cut.Find("button").Click());
 

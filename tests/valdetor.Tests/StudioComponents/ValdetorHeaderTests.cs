@@ -60,9 +60,9 @@ public sealed class ValdetorHeaderTests : BunitContext
         Assert.Contains("Ann Analyst", cut.Markup);
         // Only a user whose own role is administrator may impersonate.
         cut.Find("[role=button]").Click();
-        Assert.DoesNotContain("Impersonate.ImpersonateRole", cut.Markup);
+        Assert.DoesNotContain("Impersonate role", cut.Markup);
 
-        cut.FindAll("div").Last(d => d.TextContent == "Nav.BlockErrors").Click();
+        cut.FindAll("div").Last(d => d.TextContent == "Block errors").Click();
         Assert.Equal(1, toggled);
     }
 
@@ -73,12 +73,12 @@ public sealed class ValdetorHeaderTests : BunitContext
         var cut = Render<ValdetorHeader>(p => p.AddCascadingValue(admin));
         Assert.Empty(cut.FindAll("nav"));
         cut.Find("[role=button]").Click();
-        Assert.Contains("Impersonate.ImpersonateRole", cut.Markup);
+        Assert.Contains("Impersonate role", cut.Markup);
 
         admin.ApplicationStateContainer.SetProject(new ValdetorProject("acme"));
         var unauthorized = Render<ValdetorHeader>(p => p.AddCascadingValue(admin).Add(x => x.UnAuthorized, true));
         Assert.Empty(unauthorized.FindAll("nav"));
         unauthorized.Find("[role=button]").Click();
-        Assert.DoesNotContain("Nav.BlockErrors", unauthorized.Markup);
+        Assert.DoesNotContain("Block errors", unauthorized.Markup);
     }
 }

@@ -82,11 +82,11 @@ public class ConformancePageTests : BunitContext
     public async Task Without_a_project_or_with_a_project_without_datasets_the_page_says_so()
     {
         var tenant = await TenantAsync();
-        Assert.Contains("AIStudio.NoProjectSelected", Render<ConformancePage>(p => p.AddCascadingValue(State(tenant, null))).Markup);
+        Assert.Contains("No project selected", Render<ConformancePage>(p => p.AddCascadingValue(State(tenant, null))).Markup);
 
         var project = db.AsSystem().Projects.AddProject(tenant.TenantId, "Empty", "");
         var cut = Render<ConformancePage>(p => p.AddCascadingValue(State(tenant, project.ProjectId)));
-        Assert.Contains("Conformance.NoDatasets", cut.Markup);
+        Assert.Contains("No datasets", cut.Markup);
         Assert.Empty(cut.FindAll("button.conformance-dataset"));
     }
 

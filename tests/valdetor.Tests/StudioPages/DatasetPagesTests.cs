@@ -94,7 +94,7 @@ public class DatasetPagesTests : BunitContext, IAsyncLifetime
         Assert.Equal(["A valid project name is required."], errors);
         Assert.Empty(submitted);
 
-        cut.Find("input[placeholder='Project.EnterProjectName']").Input("Orders");
+        cut.Find("input[placeholder='Enter project name']").Input("Orders");
         await cut.InvokeAsync(cut.Instance.HandleCreateProject);
 
         Assert.Equal(["A valid project name is required."], errors);
@@ -134,21 +134,21 @@ public class DatasetPagesTests : BunitContext, IAsyncLifetime
 
         // Column mapping: the roles come proposed; the user takes the time role off (Next is then
         // disabled) and drags it back onto the Time column.
-        IElement Next() => Button(cut, "Action.Next");
-        IElement Role(string label) => cut.FindAll("div.tw-font-semibold").Single(d => d.TextContent == label).ParentElement!.ParentElement!;
+        IElement Next() => Button(cut, "Next");
+        IElement Role(string label) => cut.FindAll("div.tw-space-x-4 > div.tw-font-semibold").Single(d => d.TextContent == label).ParentElement!.ParentElement!;
         cut.WaitForAssertion(() => Assert.False(Next().HasAttribute("disabled")), TimeSpan.FromSeconds(20));
-        Assert.Equal(["Case Id", "Activity", "Time"], new[] { "CaseId", "Activity", "Time" }.Select(r => Role("Dataset.Grid." + r).LastElementChild!.TextContent));
-        Role("Dataset.Grid.Time").QuerySelector("i.fa-trash")!.Click();
+        Assert.Equal(["Case Id", "Activity", "Time"], new[] { "Case ID", "Activity", "Time" }.Select(r => Role(r).LastElementChild!.TextContent));
+        Role("Time").QuerySelector("i.fa-trash")!.Click();
         cut.WaitForAssertion(() => Assert.True(Next().HasAttribute("disabled")));
-        Role("Dataset.Grid.Time").FirstElementChild!.TriggerEvent("ondragstart", new DragEventArgs());
+        Role("Time").FirstElementChild!.TriggerEvent("ondragstart", new DragEventArgs());
         cut.FindAll("th").Single(th => th.InnerHtml.Contains("Name: Time")).FirstElementChild!.TriggerEvent("ondrop", new DragEventArgs());
-        cut.WaitForAssertion(() => Assert.Equal("Time", Role("Dataset.Grid.Time").LastElementChild!.TextContent));
+        cut.WaitForAssertion(() => Assert.Equal("Time", Role("Time").LastElementChild!.TextContent));
         Next().Click();
 
         // The log is converted, saved and enriched; the wizard's summary counts its cases and
         // events, and its defaults finish the upload and open the investigations (the seeded
         // database has no auto-added analysis templates).
-        IElement UseDefaults() => Button(cut, "Dataset.Wizard.UseDefaults");
+        IElement UseDefaults() => Button(cut, "Use defaults");
         cut.WaitForAssertion(() => UseDefaults(), TimeSpan.FromSeconds(60));
         var wizard = cut.FindComponent<DatasetWizard>().Instance;
         Assert.Equal((2, 3), (wizard.CaseCount, wizard.EventCount));
@@ -175,14 +175,14 @@ public class DatasetPagesTests : BunitContext, IAsyncLifetime
         var (state, projectId) = await StartOnProjectAsync();
         var cut = Render<DatasetManagementComponent>(p => p.AddCascadingValue(state));
         cut.FindComponents<InputFile>()[0].UploadFiles(InputFileContent.CreateFromText(Log, "orders.csv"));
-        cut.WaitForAssertion(() => Assert.False(Button(cut, "Action.Next").HasAttribute("disabled")), TimeSpan.FromSeconds(20));
+        cut.WaitForAssertion(() => Assert.False(Button(cut, "Next").HasAttribute("disabled")), TimeSpan.FromSeconds(20));
 
-        Button(cut, "Action.Cancel").Click();
-        cut.WaitForAssertion(() => Button(cut, "Dataset.Grid.YesCancel"));
-        Button(cut, "Dataset.Grid.YesCancel").Click();
+        Button(cut, "Cancel").Click();
+        cut.WaitForAssertion(() => Button(cut, "Yes, cancel"));
+        Button(cut, "Yes, cancel").Click();
         cut.WaitForAssertion(() => Assert.False(cut.Instance.IsUploadInProgress));
         Assert.Empty(Services.GetRequiredService<DatasetService>().GetAllDatasetsByProjectId(projectId));
-        Assert.Contains("Welcome.UploadCsv", cut.Markup);
+        Assert.Contains("Upload CSV", cut.Markup);
         Assert.Empty(errors);
     }
 }

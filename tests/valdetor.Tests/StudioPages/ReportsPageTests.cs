@@ -105,7 +105,7 @@ public class ReportsPageTests : BunitContext
     public async Task The_page_writes_lists_and_shows_the_pacu_report_and_flow_timeline_of_a_theatre_log()
     {
         var (page, dataset, _) = await OpenAsync();
-        Assert.Contains("Reports.NoReports", page.Markup);
+        Assert.Contains("No reports", page.Markup);
 
         // Three stays of 60, 30 and 40 minutes; A and C overlap from 09:25.
         var pacu = Generate(page, dataset.DatasetId, "PACU", 0);
@@ -136,7 +136,7 @@ public class ReportsPageTests : BunitContext
         page.Find("button").Click();
 
         page.WaitForAssertion(() => Assert.Contains("Could not load dataset", page.Markup));
-        Assert.Contains("Reports.NoReports", page.Markup);
+        Assert.Contains("No reports", page.Markup);
         Assert.False(Directory.Exists(Path.Combine(dir, "storage", "acme", "Reports")));
     }
 

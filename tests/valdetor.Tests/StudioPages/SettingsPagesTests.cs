@@ -90,7 +90,7 @@ public class SettingsPagesTests : BunitContext, IAsyncLifetime
         texts[0].Change("smtp.example.test");
         texts[1].Change("mailer");
         email.Find("input[type=password]").Change("secret");
-        email.FindAll("button").First(b => b.TextContent.Contains("Action.SaveChanges")).Click();
+        email.FindAll("button").First(b => b.TextContent.Contains("Save changes")).Click();
         await cut.InvokeAsync(() => Services.GetRequiredService<ISessionBus>().Publish(new ConfirmationDialogOnConfirmedEvent()));
 
         var reread = Render<UnifiedEmailSettingsPanel>(p => p.AddCascadingValue(state).Add(x => x.DataSource, new TenantSettingsDataSource(tenant.TenantId, tenant.Name)))
@@ -99,8 +99,8 @@ public class SettingsPagesTests : BunitContext, IAsyncLifetime
         Assert.Equal(("smtp.example.test", "mailer"), (reread.Instance.SMTPSettings.ServerAddress, reread.Instance.SMTPSettings.Username));
         Assert.Empty(errors);
 
-        reread.FindAll("button").First(b => b.TextContent.Contains("Settings.Email.TestConnection")).Click();
-        reread.FindAll("button").First(b => b.TextContent.Contains("Settings.Email.SendTest")).Click();
+        reread.FindAll("button").First(b => b.TextContent.Contains("Test connection")).Click();
+        reread.FindAll("button").First(b => b.TextContent.Contains("Send test")).Click();
         Assert.Equal(["Please enter recipient email to test connection."], errors);
     }
 
@@ -111,16 +111,16 @@ public class SettingsPagesTests : BunitContext, IAsyncLifetime
         var server = new ServerSettingsDataSource();
         var cut = Render<UnifiedCurrencySettingsPanel>(p => p.AddCascadingValue(state).Add(x => x.DataSource, server));
         cut.WaitForAssertion(() => cut.Find("select"));
-        Assert.DoesNotContain("Settings.ResetToDefault", cut.Markup);
+        Assert.DoesNotContain("Reset to default", cut.Markup);
 
         cut.Find("select").Change("EUR");
         await cut.InvokeAsync(() => Services.GetRequiredService<ISessionBus>().Publish(new ConfirmationDialogOnConfirmedEvent()));
         var reread = Render<UnifiedCurrencySettingsPanel>(p => p.AddCascadingValue(state).Add(x => x.DataSource, server));
-        reread.WaitForAssertion(() => Assert.Contains("Settings.ResetToDefault", reread.Markup));
+        reread.WaitForAssertion(() => Assert.Contains("Reset to default", reread.Markup));
         Assert.Equal("EUR", reread.Find("option[selected]").GetAttribute("value"));
 
-        reread.FindAll("button").First(b => b.TextContent == "Settings.ResetToDefault").Click();
-        Assert.DoesNotContain("Settings.ResetToDefault", reread.Markup);
+        reread.FindAll("button").First(b => b.TextContent == "Reset to default").Click();
+        Assert.DoesNotContain("Reset to default", reread.Markup);
         Assert.Equal(SettingSource.Default, ServerSettingsTableHelper.GetServerSettingInfo("BaseCurrency").Source);
     }
 

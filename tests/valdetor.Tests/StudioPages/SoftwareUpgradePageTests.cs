@@ -63,17 +63,17 @@ public class SoftwareUpgradePageTests : BunitContext
         navigation.NavigateTo("update/application?CurrentVersion=24.1.0&NewVersion=24.2.0");
         var opened = navigation.Uri;
         var cut = Render<SoftwareUpgrade>(p => p.AddCascadingValue(state));
-        Assert.Contains("Upgrade.OfflineUpdateDisabled", cut.Markup);
+        Assert.Contains("Updates are disabled in offline mode.", cut.Markup);
         Assert.Contains("24.1.0", cut.Markup);
         Assert.Contains("1 User(s) Online", cut.Markup);
-        Assert.DoesNotContain("Upgrade.StartUpgrade", cut.Markup);
+        Assert.DoesNotContain("Start upgrade", cut.Markup);
 
         // Offline mode is switched off, the admin starts the upgrade, and it is switched on before the confirmation.
         CyraNexStaticInfo.IsOfflineMode = false;
         cut.Render();
-        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Upgrade.StartUpgrade").Click();
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Start upgrade").Click();
         CyraNexStaticInfo.IsOfflineMode = true;
-        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Common.Update").Click();
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
 
         cut.WaitForAssertion(() => Assert.Contains(errors, e => e.Contains("Error updating Valdetor Studio")
             && e.Contains("Offline mode blocks file download from reaching https://installer-downloads.example/")));
@@ -93,14 +93,14 @@ public class SoftwareUpgradePageTests : BunitContext
         var navigation = Services.GetRequiredService<NavigationManager>();
         navigation.NavigateTo("updater?NewVersion=24.2.0&CurrentVersion=24.1.0&TargetVersion=cyraNex_24_1_5");
         var cut = Render<SoftwareStaticUpdatePage>(p => p.AddCascadingValue(state));
-        Assert.Contains("Upgrade.NewVersion: cyraNex_24_1_5", cut.Markup);
+        Assert.Contains("New version: cyraNex_24_1_5", cut.Markup);
         Assert.True(state.HideDisconnect);
         var args = Path.Combine(dir, "args.txt");
         cut.WaitForAssertion(() => Assert.Equal(["--update", "--force", "--version", "cyraNex_24_1_5"], File.ReadAllLines(args)), TimeSpan.FromSeconds(10));
 
         CyraNexStaticInfo.UpdateInstallerPath = Path.Combine(dir, "gone.exe");
         var failed = Render<SoftwareStaticUpdatePage>(p => p.AddCascadingValue(state));
-        Assert.Contains("Error.GenericError", failed.Markup);
+        Assert.Contains("Something went wrong", failed.Markup);
         Assert.Equal("/", failed.Find("a").GetAttribute("href"));
     }
 
