@@ -3,14 +3,9 @@
 window.mddFileOperations = {
     chunks: null,
 
+    // The site's script.js (loaded on every page) saves a blob as a download.
     save(fileName, blob) {
-        const link = document.createElement("a");
-        link.href = URL.createObjectURL(blob);
-        link.download = fileName;
-        document.body.appendChild(link);
-        link.click();
-        link.remove();
-        setTimeout(() => URL.revokeObjectURL(link.href), 1000);
+        downloadBlob(fileName, blob);
     },
 
     toBytes(base64) {
