@@ -1,0 +1,58 @@
+using System.Runtime.CompilerServices;
+using Bunit;
+using Bunit.TestDoubles;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
+using valdetor.Actions;
+using valdetor.DatabaseRepository;
+using valdetor.Shared.Services;
+using valdetor.Studio.ApplicationState;
+using valdetor.Studio.Shared;
+using valdetor.Studio.Shared.Pages.Desktop;
+using valdetor.Studio.Shared.Services;
+using valdetor.Tests.Database;
+
+namespace valdetor.Tests.StudioPages;
+
+/// <summary>The Desktop first-start page over the seeded Desktop user in the SQLite database the start makes.</summary>
+[Collection("DatasetPipelineStatics")]
+public class GroupCDesktopPagesTests : BunitContext
+{
+    private readonly SqliteTestDatabase db = new();
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        db.Dispose();
+    }
+
+    [Fact]
+    public void The_seeded_desktop_user_stays_on_setup_a_malformed_email_shows_its_message_and_a_good_one_saves_and_goes_home()
+    {
+        var database = db.AsSystem();
+        Services.AddLogging();
+        Services.AddLocalization();
+        Services.AddScoped<MessageService>();
+        Services.AddSingleton(new ValdetorDbService(database));
+        Services.AddScoped<DesktopUserService>();
+        Services.AddScoped<ActionLogScopedService>();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+        state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), Services.GetRequiredService<ActionLogScopedService>());
+        state.ApplicationStateContainer.SetCurrentUser(database.Users.GetUserById(DesktopSeedIdentity.UserId));
+        var navigator = Services.GetRequiredService<NavigationManager>();
+
+        var cut = Render<DesktopEmailSetup>(p => p.AddCascadingValue(state));
+        Assert.Equal("http://localhost/", navigator.Uri);
+
+        cut.Find("input").Input("a.b@c");
+        cut.FindAll("button").Last().Click();
+        Assert.Contains("Desktop.InvalidEmailDomain", cut.Markup);
+
+        cut.Find("input").Input("ada@example.org");
+        cut.FindAll("button").Last().Click();
+        Assert.Equal("ada@example.org", database.Users.GetUserById(DesktopSeedIdentity.UserId).Emails);
+        Assert.Equal("http://localhost/", navigator.Uri);
+        Assert.Contains(((BunitNavigationManager)navigator).History, h => h.Uri == "/" && h.Options.ForceLoad);
+    }
+}
