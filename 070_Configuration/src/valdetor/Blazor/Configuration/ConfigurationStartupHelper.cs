@@ -317,6 +317,7 @@ namespace valdetor.Blazor.Configuration
                     .AddCookie(x =>
                     {
                         x.LoginPath = "/login";
+                        x.AccessDeniedPath = "/unauthorized";   // a page the user's role may not open shows the refusal page
                     });
                     Log.Information("AuthenticationType.Desktop");
                     break;

@@ -78,6 +78,8 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
             {
                 ServerSettings = new ServerSettingInfo();
             }
+            // The company link has no default (the footer shows none), but its inputs below edit it in place
+            ServerSettings.CompanyLink ??= new MediaLink();
 
             // Load telemetry status
             IsTelemetryEnabled = ServerSettingsHelper.IsTelemetryEnabled();
@@ -256,8 +258,8 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
             builder.AddAttribute(68, "class", "tw-flex tw-space-x-3");
             builder.OpenComponent<ValdetorSimpleInputText>(69);
             builder.AddComponentParameter(70, "LabelText", L["Settings.General.CompanyLinkTitle"].Value);
-            // CompanyLink, PrivacyPolicyLink and ContactLink are read here without a null check,
-            // so each must be non-null when the page renders.
+            // CompanyLink (set in OnInitialized), PrivacyPolicyLink and ContactLink are read here
+            // without a null check, so each must be non-null when the page renders.
             builder.AddComponentParameter(71, "Value", ServerSettings.CompanyLink.Name);
             builder.AddComponentParameter(72, "ValueChanged", EventCallback.Factory.Create<string>(this, value => ServerSettings.CompanyLink.Name = value));
             builder.CloseComponent();
