@@ -74,6 +74,9 @@ public class ActionAuditLogs : ComponentBase
         // starting on top of the first.
         Loaded = false;
         StateHasChanged();
+        // Yields so that render goes out even when the query completes without yielding (SQLite),
+        // which otherwise keeps the old grid and its empty rows.
+        await Task.Delay(1);
         Console.WriteLine("Loading");
         var s = new System.Diagnostics.Stopwatch();
         s.Start();
