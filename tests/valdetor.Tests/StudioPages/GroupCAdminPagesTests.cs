@@ -9,6 +9,8 @@ using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Shared.Pages.Admin.ActionLogs;
+using valdetor.Studio.Shared.Pages.Admin.Users;
+using valdetor.ComponentBus;
 using valdetor.Tests.Database;
 
 namespace valdetor.Tests.StudioPages;
@@ -52,5 +54,48 @@ public class GroupCAdminPagesTests : BunitContext
 
         cut.WaitForAssertion(() => Assert.Contains("UpdateTenantSetting", cut.Markup));
         Assert.Contains("ada@example.org", cut.Markup);
+    }
+
+    [Fact]
+    public void The_user_manager_changes_a_users_role_and_refuses_a_service_account_without_home_tenant()
+    {
+        var database = db.AsSystem();
+        var roles = database.Roles.GetAll().ToList();
+        var bob = database.Users.AddUser(Guid.NewGuid(), roles.Single(r => r.NormalizedName == "USER").RoleId, "Bob", "bob@example.test");
+        var analyst = roles.Single(r => r.NormalizedName == "ANALYST");
+        Services.AddLogging();
+        Services.AddLocalization();
+        Services.AddScoped<MessageService>();
+        Services.AddScoped<ISessionBus, ComponentBus.ComponentBus>();
+        Services.AddSingleton(new ValdetorDbService(database));
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var errors = new List<string>();
+        Services.GetRequiredService<MessageService>().OnShowError = e => errors.Add(e.text);
+
+        var cut = Render<ManageAllUsers>();
+        // The page renders once on a click and again after its one-millisecond delay, so each step waits for both renders.
+        void Edit()
+        {
+            var renders = cut.RenderCount;
+            cut.FindAll("div.tw-grid").Last(d => d.TextContent.Contains("bob@example.test"))
+                .QuerySelectorAll("svg").Single(i => i.TextContent == "Admin.Users.EditUser").Click();
+            cut.WaitForState(() => cut.RenderCount >= renders + 2);
+        }
+        void Save() => cut.FindAll("button").Single(b => b.TextContent.Contains("Admin.Users.SaveChanges")).Click();
+        cut.WaitForAssertion(() => Assert.Contains("bob@example.test", cut.Markup));
+        cut.WaitForState(() => cut.RenderCount >= 2);
+
+        Edit();
+        cut.FindAll("select").Single(s => s.QuerySelectorAll("option").Any(o => o.TextContent.Contains(analyst.Name))).Change(analyst.RoleId.ToString());
+        Save();
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Admin.Users.SaveChanges", cut.Markup));
+        Assert.Equal(analyst.RoleId, database.Users.GetUserById(bob.UserId).RoleId);
+
+        Edit();
+        cut.Find("#editIsServiceAccount").Change(true);
+        Assert.Contains("Admin.Users.HomeTenant", cut.Markup);
+        Save();
+        Assert.Equal(["Admin.Users.ServiceAccountNeedsTenant"], errors);
+        Assert.False(database.Users.GetUserById(bob.UserId).IsServiceAccount);
     }
 }
