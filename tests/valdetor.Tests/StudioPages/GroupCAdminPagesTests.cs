@@ -10,6 +10,8 @@ using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Shared.Pages.Admin.ActionLogs;
 using valdetor.Studio.Shared.Pages.Admin.Users;
+using valdetor.Studio.Shared.Pages.Secrets;
+using valdetor.Engine.Storage;
 using valdetor.ComponentBus;
 using valdetor.Tests.Database;
 
@@ -97,5 +99,44 @@ public class GroupCAdminPagesTests : BunitContext
         Save();
         Assert.Equal(["Admin.Users.ServiceAccountNeedsTenant"], errors);
         Assert.False(database.Users.GetUserById(bob.UserId).IsServiceAccount);
+    }
+
+    [Fact]
+    public void Uploaded_secrets_are_saved_in_the_tenants_storage_and_a_blank_value_is_refused()
+    {
+        var dir = Directory.CreateTempSubdirectory("valdetor-secrets-").FullName;
+        try
+        {
+            ValdetorStorageHelper.Initialize(StorageLocationType.FileStorage, dir);
+            var database = db.AsSystem();
+            var tenant = database.Tenants.GetAllTenants().Single(t => t.Name == DesktopSeedIdentity.TenantName);
+            Services.AddLogging();
+            Services.AddLocalization();
+            Services.AddScoped<MessageService>();
+            Services.AddScoped<ActionLogScopedService>();
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            var errors = new List<string>();
+            Services.GetRequiredService<MessageService>().OnShowError = e => errors.Add(e.text);
+            var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+            state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), Services.GetRequiredService<ActionLogScopedService>()) { CurrentTenant = tenant };
+            state.ApplicationStateContainer.SetCurrentUser(database.Users.GetUserById(DesktopSeedIdentity.UserId));
+
+            var cut = Render<UserSecretsUploader>(p => p.AddCascadingValue(state));
+            cut.FindAll("button").Single(b => b.TextContent.Contains("Secrets.AddNewSecret")).Click();
+            cut.Find("input[type=text]").Change("SmtpPassword");
+            cut.FindAll("button").Single(b => b.TextContent.Contains("Common.Submit")).Click();
+            Assert.Equal(["Secrets.FillOutAllFields"], errors);
+
+            cut.Find("input[type=password]").Change("s3cret");
+            cut.FindAll("button").Single(b => b.TextContent.Contains("Common.Submit")).Click();
+            var storage = ValdetorStorageHelper.GetTenantStorage();
+            cut.WaitForAssertion(() => Assert.Single(storage.GetAllFiles(tenant.Name, "usersecrets")), TimeSpan.FromSeconds(5));
+            var saved = storage.ReadAllText(tenant.Name, "usersecrets/" + Path.GetFileName(storage.GetAllFiles(tenant.Name, "usersecrets")[0]));
+            Assert.Contains("\"SmtpPassword\":\"s3cret\"", saved);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
     }
 }
