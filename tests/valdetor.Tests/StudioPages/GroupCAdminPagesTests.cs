@@ -1,0 +1,142 @@
+using System.Runtime.CompilerServices;
+using Bunit;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using valdetor.Actions;
+using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Models;
+using valdetor.Shared.Services;
+using valdetor.Studio.ApplicationState;
+using valdetor.Studio.Shared;
+using valdetor.Studio.Shared.Pages.Admin.ActionLogs;
+using valdetor.Studio.Shared.Pages.Admin.Users;
+using valdetor.Studio.Shared.Pages.Secrets;
+using valdetor.Engine.Storage;
+using valdetor.ComponentBus;
+using valdetor.Tests.Database;
+
+namespace valdetor.Tests.StudioPages;
+
+/// <summary>The admin pages of group C over the seeded Desktop tenant in the SQLite database the start makes.</summary>
+[Collection("DatasetPipelineStatics")]
+public class GroupCAdminPagesTests : BunitContext
+{
+    private readonly SqliteTestDatabase db = new();
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        db.Dispose();
+    }
+
+    [Fact]
+    public void The_audit_log_query_lists_the_tenants_logged_actions()
+    {
+        var database = db.AsSystem();
+        var tenant = database.Tenants.GetAllTenants().Single(t => t.Name == DesktopSeedIdentity.TenantName);
+        var now = DateTime.UtcNow;
+        database.ActionLogs.Add(new TblActionlog
+        {
+            SessionId = "session-1", ActivityName = "UpdateTenantSetting", TenantName = tenant.Name, UserEmail = "ada@example.org",
+            StartDate = DateOnly.FromDateTime(now), StartTime = TimeOnly.FromDateTime(now)
+        });
+        Services.AddLogging();
+        Services.AddLocalization();
+        Services.AddScoped<MessageService>();
+        Services.AddScoped<ActionLogScopedService>();
+        Services.AddSingleton(new ValdetorDbService(database));
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+        state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), Services.GetRequiredService<ActionLogScopedService>()) { CurrentTenant = tenant };
+
+        var cut = Render<ActionAuditLogs>(p => p.AddCascadingValue(state));
+        Assert.DoesNotContain("UpdateTenantSetting", cut.Markup);
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Admin.AuditLogs.Query")).Click();
+
+        cut.WaitForAssertion(() => Assert.Contains("UpdateTenantSetting", cut.Markup));
+        Assert.Contains("ada@example.org", cut.Markup);
+    }
+
+    [Fact]
+    public void The_user_manager_changes_a_users_role_and_refuses_a_service_account_without_home_tenant()
+    {
+        var database = db.AsSystem();
+        var roles = database.Roles.GetAll().ToList();
+        var bob = database.Users.AddUser(Guid.NewGuid(), roles.Single(r => r.NormalizedName == "USER").RoleId, "Bob", "bob@example.test");
+        var analyst = roles.Single(r => r.NormalizedName == "ANALYST");
+        Services.AddLogging();
+        Services.AddLocalization();
+        Services.AddScoped<MessageService>();
+        Services.AddScoped<ISessionBus, ComponentBus.ComponentBus>();
+        Services.AddSingleton(new ValdetorDbService(database));
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var errors = new List<string>();
+        Services.GetRequiredService<MessageService>().OnShowError = e => errors.Add(e.text);
+
+        var cut = Render<ManageAllUsers>();
+        // The page renders once on a click and again after its one-millisecond delay, so each step waits for both renders.
+        void Edit()
+        {
+            var renders = cut.RenderCount;
+            cut.FindAll("div.tw-grid").Last(d => d.TextContent.Contains("bob@example.test"))
+                .QuerySelectorAll("svg").Single(i => i.TextContent == "Admin.Users.EditUser").Click();
+            cut.WaitForState(() => cut.RenderCount >= renders + 2);
+        }
+        void Save() => cut.FindAll("button").Single(b => b.TextContent.Contains("Admin.Users.SaveChanges")).Click();
+        cut.WaitForAssertion(() => Assert.Contains("bob@example.test", cut.Markup));
+        cut.WaitForState(() => cut.RenderCount >= 2);
+
+        Edit();
+        cut.FindAll("select").Single(s => s.QuerySelectorAll("option").Any(o => o.TextContent.Contains(analyst.Name))).Change(analyst.RoleId.ToString());
+        Save();
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Admin.Users.SaveChanges", cut.Markup));
+        Assert.Equal(analyst.RoleId, database.Users.GetUserById(bob.UserId).RoleId);
+
+        Edit();
+        cut.Find("#editIsServiceAccount").Change(true);
+        Assert.Contains("Admin.Users.HomeTenant", cut.Markup);
+        Save();
+        Assert.Equal(["Admin.Users.ServiceAccountNeedsTenant"], errors);
+        Assert.False(database.Users.GetUserById(bob.UserId).IsServiceAccount);
+    }
+
+    [Fact]
+    public void Uploaded_secrets_are_saved_in_the_tenants_storage_and_a_blank_value_is_refused()
+    {
+        var dir = Directory.CreateTempSubdirectory("valdetor-secrets-").FullName;
+        try
+        {
+            ValdetorStorageHelper.Initialize(StorageLocationType.FileStorage, dir);
+            var database = db.AsSystem();
+            var tenant = database.Tenants.GetAllTenants().Single(t => t.Name == DesktopSeedIdentity.TenantName);
+            Services.AddLogging();
+            Services.AddLocalization();
+            Services.AddScoped<MessageService>();
+            Services.AddScoped<ActionLogScopedService>();
+            JSInterop.Mode = JSRuntimeMode.Loose;
+            var errors = new List<string>();
+            Services.GetRequiredService<MessageService>().OnShowError = e => errors.Add(e.text);
+            var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+            state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), Services.GetRequiredService<ActionLogScopedService>()) { CurrentTenant = tenant };
+            state.ApplicationStateContainer.SetCurrentUser(database.Users.GetUserById(DesktopSeedIdentity.UserId));
+
+            var cut = Render<UserSecretsUploader>(p => p.AddCascadingValue(state));
+            cut.FindAll("button").Single(b => b.TextContent.Contains("Secrets.AddNewSecret")).Click();
+            cut.Find("input[type=text]").Change("SmtpPassword");
+            cut.FindAll("button").Single(b => b.TextContent.Contains("Common.Submit")).Click();
+            Assert.Equal(["Secrets.FillOutAllFields"], errors);
+
+            cut.Find("input[type=password]").Change("s3cret");
+            cut.FindAll("button").Single(b => b.TextContent.Contains("Common.Submit")).Click();
+            var storage = ValdetorStorageHelper.GetTenantStorage();
+            cut.WaitForAssertion(() => Assert.Single(storage.GetAllFiles(tenant.Name, "usersecrets")), TimeSpan.FromSeconds(5));
+            var saved = storage.ReadAllText(tenant.Name, "usersecrets/" + Path.GetFileName(storage.GetAllFiles(tenant.Name, "usersecrets")[0]));
+            Assert.Contains("\"SmtpPassword\":\"s3cret\"", saved);
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+}
