@@ -52,7 +52,7 @@ public class GroupCAdminPagesTests : BunitContext
 
         var cut = Render<ActionAuditLogs>(p => p.AddCascadingValue(state));
         Assert.DoesNotContain("UpdateTenantSetting", cut.Markup);
-        cut.FindAll("button").Single(b => b.TextContent.Contains("Admin.AuditLogs.Query")).Click();
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Query")).Click();
 
         cut.WaitForAssertion(() => Assert.Contains("UpdateTenantSetting", cut.Markup));
         Assert.Contains("ada@example.org", cut.Markup);
@@ -80,24 +80,24 @@ public class GroupCAdminPagesTests : BunitContext
         {
             var renders = cut.RenderCount;
             cut.FindAll("div.tw-grid").Last(d => d.TextContent.Contains("bob@example.test"))
-                .QuerySelectorAll("svg").Single(i => i.TextContent == "Admin.Users.EditUser").Click();
+                .QuerySelectorAll("svg").Single(i => i.TextContent == "Edit user").Click();
             cut.WaitForState(() => cut.RenderCount >= renders + 2);
         }
-        void Save() => cut.FindAll("button").Single(b => b.TextContent.Contains("Admin.Users.SaveChanges")).Click();
+        void Save() => cut.FindAll("button").Single(b => b.TextContent.Contains("Save changes")).Click();
         cut.WaitForAssertion(() => Assert.Contains("bob@example.test", cut.Markup));
         cut.WaitForState(() => cut.RenderCount >= 2);
 
         Edit();
         cut.FindAll("select").Single(s => s.QuerySelectorAll("option").Any(o => o.TextContent.Contains(analyst.Name))).Change(analyst.RoleId.ToString());
         Save();
-        cut.WaitForAssertion(() => Assert.DoesNotContain("Admin.Users.SaveChanges", cut.Markup));
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Save changes", cut.Markup));
         Assert.Equal(analyst.RoleId, database.Users.GetUserById(bob.UserId).RoleId);
 
         Edit();
         cut.Find("#editIsServiceAccount").Change(true);
-        Assert.Contains("Admin.Users.HomeTenant", cut.Markup);
+        Assert.Contains("Home tenant", cut.Markup);
         Save();
-        Assert.Equal(["Admin.Users.ServiceAccountNeedsTenant"], errors);
+        Assert.Equal(["Service account needs tenant"], errors);
         Assert.False(database.Users.GetUserById(bob.UserId).IsServiceAccount);
     }
 
@@ -122,13 +122,13 @@ public class GroupCAdminPagesTests : BunitContext
             state.ApplicationStateContainer.SetCurrentUser(database.Users.GetUserById(DesktopSeedIdentity.UserId));
 
             var cut = Render<UserSecretsUploader>(p => p.AddCascadingValue(state));
-            cut.FindAll("button").Single(b => b.TextContent.Contains("Secrets.AddNewSecret")).Click();
+            cut.FindAll("button").Single(b => b.TextContent.Contains("Add new secret")).Click();
             cut.Find("input[type=text]").Change("SmtpPassword");
-            cut.FindAll("button").Single(b => b.TextContent.Contains("Common.Submit")).Click();
-            Assert.Equal(["Secrets.FillOutAllFields"], errors);
+            cut.FindAll("button").Single(b => b.TextContent.Contains("Submit")).Click();
+            Assert.Equal(["Fill out all fields"], errors);
 
             cut.Find("input[type=password]").Change("s3cret");
-            cut.FindAll("button").Single(b => b.TextContent.Contains("Common.Submit")).Click();
+            cut.FindAll("button").Single(b => b.TextContent.Contains("Submit")).Click();
             var storage = ValdetorStorageHelper.GetTenantStorage();
             cut.WaitForAssertion(() => Assert.Single(storage.GetAllFiles(tenant.Name, "usersecrets")), TimeSpan.FromSeconds(5));
             var saved = storage.ReadAllText(tenant.Name, "usersecrets/" + Path.GetFileName(storage.GetAllFiles(tenant.Name, "usersecrets")[0]));

@@ -47,7 +47,7 @@ public class GroupCDesktopPagesTests : BunitContext
 
         cut.Find("input").Input("a.b@c");
         cut.FindAll("button").Last().Click();
-        Assert.Contains("Desktop.InvalidEmailDomain", cut.Markup);
+        Assert.Contains("Invalid email domain", cut.Markup);
 
         cut.Find("input").Input("ada@example.org");
         cut.FindAll("button").Last().Click();

@@ -68,7 +68,7 @@ public class GroupCSettingsPagesTests : BunitContext
     {
         var cut = Render<ApplicationGeneralSettingsComponent>(p => p.AddCascadingValue(State()));
 
-        Assert.Contains("Settings.General.CompanyLinkTitle", cut.Markup);
+        Assert.Contains("Company link", cut.Markup);
         Assert.Contains("https://www.vendor.example/privacy-policy/", cut.Markup);
     }
 }
