@@ -9,7 +9,7 @@ namespace valdetor.DataDesigner.Blazor.Components.Editors;
 /// <summary>
 /// Horizontal tab bar showing open tabs with close buttons.
 /// </summary>
-public partial class MddTabBar : ComponentBase
+public partial class MddTabBar : ComponentBase, IDisposable
 {
     [Inject]
     private IJSRuntime JS { get; set; } = null!;
@@ -23,6 +23,13 @@ public partial class MddTabBar : ComponentBase
     /// <summary>Callback invoked when the user requests closing a tab.</summary>
     [Parameter]
     public EventCallback<MddTab> OnCloseTab { get; set; }
+
+    // The bar lists the tabs open now, so it renders again when they change.
+    protected override void OnInitialized() => TabService.OnTabsChanged += HandleTabsChanged;
+
+    private void HandleTabsChanged() => InvokeAsync(StateHasChanged);
+
+    public void Dispose() => TabService.OnTabsChanged -= HandleTabsChanged;
 
     /// <summary>
     /// The tab bar never removes a tab itself. The parent gets the tab and decides whether and how

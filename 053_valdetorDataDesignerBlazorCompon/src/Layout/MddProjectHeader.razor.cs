@@ -15,7 +15,7 @@ namespace valdetor.DataDesigner.Blazor.Components.Layout
     /// Project header for the ETL workspace. Shows the active project name and, while a
     /// project is open, the file, build, backup and assistant buttons.
     /// </summary>
-    public class MddProjectHeader : ComponentBase
+    public class MddProjectHeader : ComponentBase, IDisposable
     {
         [Inject]
         private MddProjectState ProjectState { get; set; }
@@ -211,6 +211,13 @@ namespace valdetor.DataDesigner.Blazor.Components.Layout
 
             builder.CloseElement();
         }
+
+        // The header shows the project that is open now, so it renders again when the project state changes.
+        protected override void OnInitialized() => ProjectState.OnStateChanged += HandleStateChanged;
+
+        private void HandleStateChanged() => InvokeAsync(() => { OnParametersSet(); StateHasChanged(); });
+
+        public void Dispose() => ProjectState.OnStateChanged -= HandleStateChanged;
 
         /// <summary>
         /// Refresh the local SQL model availability flag whenever the project changes.
