@@ -477,6 +477,7 @@ public class Repository : ComponentBase, IDisposable
             {
                 BpmnDiagramId = diagramId,
                 TenantId = _tenantId,
+                ProjectId = ApplicationState.GetCurrentProjectIdOrDefault(),
                 Name = _newName.Trim(),
                 Description = string.IsNullOrWhiteSpace(_newDescription) ? null : _newDescription.Trim(),
                 LifecycleState = "Draft",

@@ -210,6 +210,17 @@ namespace valdetor.BpmnStudio.Components.Editor
                 builder.AddAttribute(82, "ChildContent", (RenderFragment)(b =>
                     b.AddContent(83, _saving ? L["Common.Saving"].Value : L["Editor.Toolbar.SaveDraft"].Value)));
                 builder.CloseComponent();
+                // The submit-for-review sheet below opens from here, for a draft.
+                if (Tab.LifecycleState == "Draft")
+                {
+                    builder.OpenRegion(136);
+                    builder.OpenComponent<Button>(0);
+                    builder.AddComponentParameter(1, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnSubmitForReview));
+                    builder.AddComponentParameter(2, "Size", ButtonSize.Small);
+                    builder.AddAttribute(3, "ChildContent", (RenderFragment)(b => b.AddContent(4, L["Editor.Submit.Title"].Value)));
+                    builder.CloseComponent();
+                    builder.CloseRegion();
+                }
                 builder.CloseElement();
 
                 builder.OpenElement(84, "div");
