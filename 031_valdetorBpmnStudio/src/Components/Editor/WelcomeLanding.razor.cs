@@ -94,6 +94,7 @@ public partial class WelcomeLanding : ComponentBase
 			{
 				BpmnDiagramId = Guid.NewGuid(),
 				TenantId = _tenantId,
+				ProjectId = ApplicationState.GetCurrentProjectIdOrDefault(),
 				Name = _newName.Trim(),
 				Description = string.IsNullOrWhiteSpace(_newDescription) ? null : _newDescription.Trim(),
 				LifecycleState = "Draft",
