@@ -79,22 +79,23 @@ public class GroupCAdminPagesTests : BunitContext
         void Edit()
         {
             var renders = cut.RenderCount;
-            cut.FindAll("div.tw-grid").Last(d => d.TextContent.Contains("bob@example.test"))
-                .QuerySelectorAll("svg").Single(i => i.TextContent == "Edit user").Click();
+            cut.InvokeAsync(() => cut.FindAll("div.tw-grid").Last(d => d.TextContent.Contains("bob@example.test"))
+                .QuerySelectorAll("svg").Single(i => i.TextContent == "Edit user").Click()).Wait();
             cut.WaitForState(() => cut.RenderCount >= renders + 2);
         }
-        void Save() => cut.FindAll("button").Single(b => b.TextContent.Contains("Save changes")).Click();
+        // Found and clicked on the renderer's thread, so a render in between cannot take the handler away.
+        void Save() => cut.InvokeAsync(() => cut.FindAll("button").Single(b => b.TextContent.Contains("Save changes")).Click()).Wait();
         cut.WaitForAssertion(() => Assert.Contains("bob@example.test", cut.Markup));
         cut.WaitForState(() => cut.RenderCount >= 2);
 
         Edit();
-        cut.FindAll("select").Single(s => s.QuerySelectorAll("option").Any(o => o.TextContent.Contains(analyst.Name))).Change(analyst.RoleId.ToString());
+        cut.InvokeAsync(() => cut.FindAll("select").Single(s => s.QuerySelectorAll("option").Any(o => o.TextContent.Contains(analyst.Name))).Change(analyst.RoleId.ToString())).Wait();
         Save();
         cut.WaitForAssertion(() => Assert.DoesNotContain("Save changes", cut.Markup));
         Assert.Equal(analyst.RoleId, database.Users.GetUserById(bob.UserId).RoleId);
 
         Edit();
-        cut.Find("#editIsServiceAccount").Change(true);
+        cut.InvokeAsync(() => cut.Find("#editIsServiceAccount").Change(true)).Wait();
         Assert.Contains("Home tenant", cut.Markup);
         Save();
         Assert.Equal(["Service account needs tenant"], errors);
