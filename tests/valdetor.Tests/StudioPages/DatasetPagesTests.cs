@@ -30,7 +30,7 @@ namespace valdetor.Tests.StudioPages;
 
 /// <summary>The project and datasets pages over the services the web site registers, on the seeded SQLite database.</summary>
 [Collection("DatasetPipelineStatics")]
-public class DatasetPagesTests : BunitContext, IAsyncLifetime
+public partial class DatasetPagesTests : BunitContext, IAsyncLifetime
 {
     private readonly SqliteTestDatabase db = new();
     private readonly string dir = Directory.CreateTempSubdirectory("valdetor-pages-").FullName;

@@ -2,7 +2,8 @@
 // searchSelect needs jQuery with selectize (npm @selectize/selectize) loaded by the host page.
 
 export function DialogToDocumentBody(element) {
-    if (element && element.parentElement !== document.body) {
+    // Appended last even when Blazor already renders it under the body, so it paints over the layout that follows it.
+    if (element) {
         document.body.appendChild(element);
     }
 }

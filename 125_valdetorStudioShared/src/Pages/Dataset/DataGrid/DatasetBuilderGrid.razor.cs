@@ -1067,12 +1067,15 @@ public class DatasetBuilderGrid : ComponentBase, IDisposable
             ArgumentNullException.ThrowIfNull(GridData);
             ArgumentNullException.ThrowIfNull(FileEncodingEtc);
             ArgumentException.ThrowIfNullOrWhiteSpace(columnInfo.ColumnName);
+            var desiredColumnType = columnInfo.DesiredColumnType;
             ResetProcessingDialog();
             ShowProcessingDialog = true;
             // Yields once so the progress dialog can render before the synchronous conversion
             // below holds the thread.
             await Task.Delay(1);
             await InvokeAsync(StateHasChanged);
+            // A header first drawn by that render resets its column to the detected type; the type asked for is put back.
+            columnInfo.DesiredColumnType = desiredColumnType;
             var eventLogResult = DatasetCsvHelper.ConvertStringTableToTypedLogTable(GridData, DetectedColumnsResult.ColumnInfoList, CSVFileSettings.CultureInfo);
             eventLogResult.EncodingEtc = FileEncodingEtc;
             CsvHelper.ChangeColumnType(columnInfo.ColumnName, columnInfo.DesiredColumnType, eventLogResult);
