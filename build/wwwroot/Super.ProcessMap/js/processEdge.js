@@ -20,9 +20,11 @@ export function initializeEdges(processMapId, containerId, connections, portElem
     if (!container) {
         return [];
     }
+    // The node component names each port element prefix + port id + "_" + process map id.
+    const port = id => document.getElementById(portElementIdPrefix + id + "_" + processMapId);
     return (connections || []).map(connection => Object.assign({}, connection, {
-        inPortPosition: measure(document.getElementById(portElementIdPrefix + connection.inPortId), container),
-        outPortPosition: measure(document.getElementById(portElementIdPrefix + connection.outPortId), container)
+        inPortPosition: measure(port(connection.inPortId), container),
+        outPortPosition: measure(port(connection.outPortId), container)
     }));
 }
 

@@ -77,15 +77,15 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Views
             // Indicates that we are initializing tabs for the first time
             InitializeTabs();
 
-            // InitializeTabs must run first. A view missing from Tabs, such as Dashboard on a base
-            // knowledge notebook, leaves CurrentTab null.
+            // InitializeTabs must run first. A view missing from Tabs, such as Explore or Dashboard on a base
+            // knowledge notebook, opens the first tab.
             if (InitialViewType == null)
             {
                 CurrentTab = Tabs?.FirstOrDefault();
             }
             else
             {
-                CurrentTab = Tabs?.FirstOrDefault(x => x.View == InitialViewType.Value);
+                CurrentTab = Tabs?.FirstOrDefault(x => x.View == InitialViewType.Value) ?? Tabs?.FirstOrDefault();
             }
         }
 
@@ -131,12 +131,12 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Views
         {
             var allTabs = new List<TabItem>
             {
-                new TabItem { DisplayName = L["ExploreView.Tab.Notebook"], View = ENotebookViewType.Cells },
+                new TabItem { DisplayName = L["ExploreView.Tab.Notebook"], View = ENotebookViewType.Notebook },
                 new TabItem { DisplayName = L["ExploreView.Tab.Dashboard"], View = ENotebookViewType.Dashboard },
-                new TabItem { DisplayName = L["ExploreView.Tab.ProcessMap"], View = ENotebookViewType.ProcessMap },
-                new TabItem { DisplayName = L["ExploreView.Tab.VariantDNA"], View = ENotebookViewType.VariantDNA },
-                new TabItem { DisplayName = L["ExploreView.Tab.DataOverview"], View = ENotebookViewType.DataOverview },
-                new TabItem { DisplayName = L["ExploreView.Tab.CaseExplorer"], View = ENotebookViewType.CaseExplorer }
+                new TabItem { DisplayName = L["ExploreView.Tab.ProcessMap"], View = ENotebookViewType.Map },
+                new TabItem { DisplayName = L["ExploreView.Tab.VariantDNA"], View = ENotebookViewType.MultipleVariations },
+                new TabItem { DisplayName = L["ExploreView.Tab.DataOverview"], View = ENotebookViewType.Overview },
+                new TabItem { DisplayName = L["ExploreView.Tab.CaseExplorer"], View = ENotebookViewType.ShowData }
             };
 
             if (IsBaseKnowledge)
