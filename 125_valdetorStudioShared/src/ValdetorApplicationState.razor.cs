@@ -1141,10 +1141,10 @@ namespace valdetor.Studio.Shared
 
             if (!urlMinusDomain.StartsWith("/analysis/") && !urlMinusDomain.StartsWith("/notebook/")) { return string.Empty; }
 
-            // Index 2 is the id segment for both "/analysis/" and "/notebook/" links.
+            // Index 2 is the id segment for both "/analysis/" and "/notebook/" links; a block link keeps a slash after it.
             if (parsedUri.Segments.Length <= 2 || string.IsNullOrWhiteSpace(parsedUri.Segments[2])) { return string.Empty; }
 
-            if (!Guid.TryParse(parsedUri.Segments[2], out var analysisId)) { return string.Empty; }
+            if (!Guid.TryParse(parsedUri.Segments[2].TrimEnd('/'), out var analysisId)) { return string.Empty; }
 
             var tenant = DbService.Database.Tenants.FindTenantByAnalysis(analysisId);
 

@@ -1413,6 +1413,10 @@ namespace valdetor.Studio.Website
 		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.AlertViews.ValdetorViewMapperList>();
 		services.AddSingleton<valdetor.BlockViews.IValdetorViewMapperList, valdetor.MiscellaneousViews.ValdetorViewMapperList>();
 		services.AddSingleton<valdetor.BlockViews.ValdetorViewFactory>();
+		// The enrichment page's copy and paste of blocks and notebooks (the shared copy settings caches)
+		services.AddSingleton<valdetor.Studio.Shared.Services.Copy.EnrichmentBlockCopyCache>();
+		services.AddSingleton<valdetor.Studio.Shared.Services.Copy.EnrichmentNotebookCopyCache>();
+		services.AddSingleton<valdetor.Shared.Services.BlockCopyService>();
 
 		// Operator Schema Service
 		services.AddScoped<valdetor.Studio.Shared.Services.OperatorSchemaService>();
