@@ -292,7 +292,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
 				{
 					// The parent handles the command; the button's disabled state then follows
 					// from IsOnNotebookDashboard on the next render.
-					await OnBlockFooterCommand.InvokeAsync(EBlockCommand.AddCalculatorsingleValueToDashboard);
+					await OnBlockFooterCommand.InvokeAsync(EBlockCommand.AddSelectorSingleValue);
 				}
 			}
 
