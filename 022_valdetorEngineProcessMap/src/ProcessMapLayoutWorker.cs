@@ -262,7 +262,7 @@ namespace valdetor.Engine.ProcessMap
 
 			foreach (var node in nodes.Values)
 			{
-				node.CasePercent = caseTotal == 0 ? 0 : 100.0 * node.CaseCount / caseTotal;
+				node.CasePercent = caseTotal == 0 ? 0 : (double)node.CaseCount / caseTotal;
 				node.SelfLoopFollowCaseCount = selfLoopCases.GetValueOrDefault(node.Name)?.Count ?? 0;
 				node.SelfLoopPair = pairs.GetValueOrDefault((node.Name, node.Name));
 				if (LayoutMode == ProcessMapLayoutMode.Duration)
