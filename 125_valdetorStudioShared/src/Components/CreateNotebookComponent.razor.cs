@@ -9,7 +9,7 @@ namespace valdetor.Studio.Shared.Components
 {
     /// <summary>
     /// The investigation explorer's dialog for a new, empty analysis: it adds a notebook of the given name at the end of
-    /// the investigation with its notebook dashboard, saves both, queues the notebook and hands it to OnCreated.
+    /// the investigation with its notebook dashboard, saves the investigation (which saves its notebooks' dashboards), queues the notebook and hands it to OnCreated.
     /// </summary>
     public partial class CreateNotebookComponent
     {
@@ -35,7 +35,6 @@ namespace valdetor.Studio.Shared.Components
             result.Dashboard.IsNotebookDashboard = true;
             result.Notebook.NotebookDashboard = result.Dashboard;
             ApplicationState.SaveInvestigation(Investigation);
-            ApplicationState.SaveDashboardAndPanels(result.Dashboard, true);
             ExecutionQueue.Instance.AddToQueue(result.Notebook);
             await OnCreated.InvokeAsync(result.Notebook);
         }

@@ -33,7 +33,7 @@ namespace valdetor.Tests.StudioPages;
 /// showing the block selector and the block editor the notebook asks for on the session bus.
 /// </summary>
 [Collection("DatasetPipelineStatics")]
-public class NotebookPageTests : BunitContext, IAsyncLifetime
+public partial class NotebookPageTests : BunitContext, IAsyncLifetime
 {
     private readonly SqliteTestDatabase db = new();
     private readonly List<string> errors = new();

@@ -1,0 +1,37 @@
+using Bunit;
+using valdetor.Engine.Blocks;
+using valdetor.Shared.Enums;
+using valdetor.Studio.Shared.Components;
+using valdetor.Studio.Shared.Pages.Investigations;
+using valdetor.Studio.Shared.Pages.Notebook.Components;
+using valdetor.Studio.Shared.Pages.Notebook.Views;
+
+namespace valdetor.Tests.StudioPages;
+
+public partial class NotebookPageTests
+{
+    [Fact]
+    public async Task The_explorer_creates_an_analysis_with_its_dashboard_that_opens_on_its_notebook_tab()
+    {
+        var create = Render<CreateInvestigationDialog>(p => p.AddCascadingValue(state).Add(x => x.ShowNewInvestigationDialog, true));
+        (create.Instance.DatasetName, create.Instance.InvestigationName) = ("orders", "Late payments");
+        await create.InvokeAsync(create.Instance.HandleFormSubmit);
+        var investigation = state.GetCurrentProject().Investigations.Single();
+        // The investigation's save writes its notebook dashboards under the signed-in user, as the site's session has it.
+        state.DbService.Database.Permissions.ValdetorUserId = state.GetCurrentUserId();
+
+        ValdetorNotebook? created = null;
+        var dialog = Render<CreateNotebookComponent>(p => p.AddCascadingValue(state).Add(x => x.Investigation, investigation)
+            .Add(x => x.OnCreated, (ValdetorNotebook n) => created = n));
+        dialog.Find("input").Change("Order flow");
+        dialog.FindAll("button").Single(b => b.TextContent.Trim() == "Action.Create").Click();
+
+        Assert.Equal("Order flow", created!.Name);
+        Assert.Equal(created.NotebookId, created.NotebookDashboard.DashboardId);
+        Assert.NotNull(state.DbService.Database.Notebooks.Find(created.NotebookId));
+        // The analysis page opens a new analysis in the Explore view, which has no tab of its own.
+        var view = Render<ExploreView>(p => p.AddCascadingValue(state).Add(x => x.Notebook, created).Add(x => x.InitialViewType, ENotebookViewType.Explore));
+        Assert.Equal(ENotebookViewType.Notebook, view.FindComponent<NotebookOutputContent>().Instance.CurrentTab!.View);
+        Assert.Empty(errors);
+    }
+}
