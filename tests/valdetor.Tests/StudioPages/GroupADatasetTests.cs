@@ -13,7 +13,7 @@ public partial class DatasetPagesTests
         var cut = Render<DatasetManagementComponent>(p => p.AddCascadingValue(state));
         cut.FindComponents<InputFile>()[0].UploadFiles(InputFileContent.CreateFromText(
             "Case Id,Activity,Time\nC1,Receive order,2024-01-01 10:00:00\nC1,Ship order,2024-01-02 11:00:00\nC2,Receive order,2024-01-03 09:00:00\n", "orders.csv"));
-        cut.WaitForAssertion(() => Assert.False(Button(cut, "Action.Next").HasAttribute("disabled")), TimeSpan.FromSeconds(20));
+        cut.WaitForAssertion(() => Assert.False(Button(cut, "Next").HasAttribute("disabled")), TimeSpan.FromSeconds(20));
 
         Assert.Empty(errors);
         Assert.Equal(valdetor.Engine.Model.TypeEnum.String, cut.Instance.DetectColumnResult.ColumnInfoList.Data.Single(c => c.ColumnName == "Case Id").DesiredColumnType);

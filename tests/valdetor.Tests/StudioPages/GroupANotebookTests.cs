@@ -24,7 +24,7 @@ public partial class NotebookPageTests
         var dialog = Render<CreateNotebookComponent>(p => p.AddCascadingValue(state).Add(x => x.Investigation, investigation)
             .Add(x => x.OnCreated, (ValdetorNotebook n) => created = n));
         dialog.Find("input").Change("Order flow");
-        dialog.FindAll("button").Single(b => b.TextContent.Trim() == "Action.Create").Click();
+        dialog.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
 
         Assert.Equal("Order flow", created!.Name);
         Assert.Equal(created.NotebookId, created.NotebookDashboard.DashboardId);
