@@ -17,8 +17,10 @@ Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.Cancel(); };
 var seen = 0;
 while (!stop.IsCancellationRequested)
 {
-    foreach (var mail in smtp.Messages.Skip(seen))
+    foreach (var mail in smtp.Messages.Skip(seen).ToList())
+    {
         Console.WriteLine($"mail from {mail.From} to {string.Join(", ", mail.To)}");
-    seen = smtp.Messages.Count;
+        seen++;
+    }
     try { await Task.Delay(500, stop.Token); } catch (OperationCanceledException) { }
 }
