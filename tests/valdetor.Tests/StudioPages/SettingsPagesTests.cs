@@ -29,7 +29,7 @@ namespace valdetor.Tests.StudioPages;
 /// and the SQLite database and vault the Desktop start makes.
 /// </summary>
 [Collection("DatasetPipelineStatics")]
-public class SettingsPagesTests : BunitContext, IAsyncLifetime
+public partial class SettingsPagesTests : BunitContext, IAsyncLifetime
 {
     private readonly SqliteTestDatabase db = new();
     private readonly string vaultName = $"test-{Guid.NewGuid():N}";
