@@ -27,6 +27,9 @@ public sealed class SqliteTestDatabase : IDisposable
             using var command = connection.CreateCommand();
             command.CommandText = File.ReadAllText(SchemaFile());
             command.ExecuteNonQuery();
+            // Write-ahead logging: a test's polling reads and the code's background writes do not lock each other out.
+            command.CommandText = "PRAGMA journal_mode=WAL;";
+            command.ExecuteNonQuery();
         }
 
         SqliteDatabaseSeeder.SeedData(ConnectionString);
@@ -56,6 +59,9 @@ public sealed class SqliteTestDatabase : IDisposable
 
     public void Dispose()
     {
-        File.Delete(path);
+        foreach (var file in new[] { path, path + "-wal", path + "-shm" })
+        {
+            File.Delete(file);
+        }
     }
 }
