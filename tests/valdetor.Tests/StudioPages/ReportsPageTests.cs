@@ -94,9 +94,10 @@ public class ReportsPageTests : BunitContext
 
     private static string Generate(IRenderedComponent<ReportsPage> page, Guid datasetId, string reportType, int reportsBefore)
     {
-        page.FindAll("select")[0].Change(datasetId.ToString());
-        page.FindAll("select")[1].Change(reportType);
-        page.Find("button").Click();
+        // Found and changed on the renderer's thread, so a render in between cannot take the handler away.
+        page.InvokeAsync(() => page.FindAll("select")[0].Change(datasetId.ToString())).Wait();
+        page.InvokeAsync(() => page.FindAll("select")[1].Change(reportType)).Wait();
+        page.InvokeAsync(() => page.Find("button").Click()).Wait();
         page.WaitForAssertion(() => Assert.Equal(reportsBefore + 1, page.FindAll("button .fa-file-alt").Count), TimeSpan.FromSeconds(20));
         return page.WaitForElement("iframe", TimeSpan.FromSeconds(5)).GetAttribute("srcdoc")!;
     }
@@ -132,8 +133,8 @@ public class ReportsPageTests : BunitContext
             DatasetId = Guid.NewGuid(), ProjectId = other.ProjectId, DatasetName = "Foreign", DateCreated = DateTime.UtcNow, FormatVersion = 3, Source = "Pipeline"
         });
 
-        page.FindAll("select")[0].Change(foreign.DatasetId.ToString());
-        page.Find("button").Click();
+        page.InvokeAsync(() => page.FindAll("select")[0].Change(foreign.DatasetId.ToString())).Wait();
+        page.InvokeAsync(() => page.Find("button").Click()).Wait();
 
         page.WaitForAssertion(() => Assert.Contains("Could not load dataset", page.Markup));
         Assert.Contains("No reports", page.Markup);
