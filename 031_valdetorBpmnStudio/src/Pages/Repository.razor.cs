@@ -10,10 +10,12 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
+using valdetor.BpmnStudio.Components.Editor;
 using valdetor.BpmnStudio.Components.Layout;
 using valdetor.BpmnStudio.Resources;
 using valdetor.BpmnStudio.Services;
 using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Implementation.Repositories;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Studio.Shared;
 using OneOf;
@@ -63,6 +65,9 @@ public class Repository : ComponentBase, IDisposable
     private string? _errorMessage;
     private bool _newDialogOpen;
     private TblBpmnDiagram? _diagramToDelete;
+    private Guid _userId;
+    private List<BpmnInboxRow> _awaitingReview = new();
+    private List<BpmnInboxRow> _decidedReviews = new();
     // Reference to the Name input of the new-diagram form.
     private Input<string>? _nameInputRef;
 
@@ -258,6 +263,24 @@ public class Repository : ComponentBase, IDisposable
             }));
             builder.CloseComponent();
         }
+        // The reviews waiting on the signed-in user, with their decision buttons, then the ones
+        // decided lately with their outcome (the /bpmn/approvals route lands on this page).
+        builder.OpenRegion(171);
+        if (_awaitingReview.Count > 0)
+        {
+            builder.OpenComponent<BpmnApprovalTable>(0);
+            builder.AddComponentParameter(1, "Rows", _awaitingReview);
+            builder.AddComponentParameter(2, "CanDecide", true);
+            builder.AddComponentParameter(3, "OnDecideClick", EventCallback.Factory.Create<(BpmnInboxRow row, string verdict)>(this, OnDecide));
+            builder.CloseComponent();
+        }
+        if (_decidedReviews.Count > 0)
+        {
+            builder.OpenComponent<BpmnApprovalTable>(4);
+            builder.AddComponentParameter(5, "Rows", _decidedReviews);
+            builder.CloseComponent();
+        }
+        builder.CloseRegion();
         builder.CloseElement();
 
         if (!string.IsNullOrEmpty(_errorMessage))
@@ -395,6 +418,7 @@ public class Repository : ComponentBase, IDisposable
 
             // Runs only with a resolved tenant, so the list is always scoped to a single tenant.
             _diagrams = await DbService.Database.BpmnDiagrams.ListByTenantAsync(_tenantId);
+            await LoadReviews();
         }
         catch (Exception ex)
         {
@@ -408,6 +432,27 @@ public class Repository : ComponentBase, IDisposable
             // Cleared on every path, including the early returns, so the skeleton never sticks.
             _loading = false;
         }
+    }
+
+    private async Task LoadReviews()
+    {
+        _userId = await BpmnSession.GetCurrentUserIdAsync();
+        _awaitingReview = await DbService.Database.BpmnApprovals.ListAwaitingMyActionAsync(_tenantId, _userId);
+        _decidedReviews = await DbService.Database.BpmnApprovals.ListCompletedAsync(_tenantId, _userId);
+    }
+
+    /// <summary>
+    /// Records the signed-in user's verdict in the role the review row gives them; a refused
+    /// decision shows the repository's reason.
+    /// </summary>
+    private async Task OnDecide((BpmnInboxRow row, string verdict) click)
+    {
+        var result = await DbService.Database.BpmnApprovals.RecordDecisionAsync(click.row.BpmnApprovalId, _userId, click.row.MyRole, click.verdict, null);
+        if (result != RecordDecisionResult.Ok)
+        {
+            _errorMessage = string.Format(L["Page.Approvals.Error.DecideFailed"].Value, result);
+        }
+        await LoadReviews();
     }
 
     private void OpenNewDialog()
