@@ -139,13 +139,22 @@ function bringElementToFront(containerId, triggerId, horizontalAnchor, verticalA
     left = Math.max(0, Math.min(left, window.innerWidth - c.width));
     top = Math.max(0, Math.min(top, window.innerHeight - c.height));
     Object.assign(container.style, { position: "fixed", left: left + "px", top: top + "px", zIndex: "100000" });
-    elevatedMenu = container;
+    // Held under the body while open: a transformed ancestor (a pressed card scales) would otherwise
+    // become the fixed menu's frame and move it away from the pointer mid-click.
+    elevatedMenu = { container, parent: container.parentNode, next: container.nextSibling };
+    document.body.appendChild(container);
     dotNetRef.invokeMethodAsync("ShowMenuContent");
 }
 
 function disposeDropdownMenu() {
     if (elevatedMenu) {
-        Object.assign(elevatedMenu.style, { position: "", left: "", top: "", zIndex: "" });
+        const { container, parent, next } = elevatedMenu;
+        Object.assign(container.style, { position: "", left: "", top: "", zIndex: "" });
+        if (parent && parent.isConnected) {
+            parent.insertBefore(container, next && next.parentNode === parent ? next : null);
+        } else {
+            container.remove();
+        }
         elevatedMenu = null;
     }
 }
