@@ -1,11 +1,14 @@
 using System;
+using Newtonsoft.Json;
 
 namespace valdetor.Engine.Blocks.Selectors
 {
     public abstract class SelectorBase
     {
+        [JsonProperty]
         public DashboardSizeEnum DefaultPanelSize { get; set; }
 
+        [JsonProperty]
         public string DefaultPanelType { get; set; }
 
         /// <summary>

@@ -372,7 +372,9 @@ namespace valdetor.Studio.Website.Pages.Render
         #region Helper Methods
 
         /// <summary>
-        /// Finds a block, its notebook, and investigation in a project by block ID.
+        /// Finds a block, its notebook, and investigation in a project by block ID. A panel names the
+        /// dashboard block that feeds it; for that id the dashboard block's calculator is returned,
+        /// whose view is drawn in dashboard mode (as the calculator panel draws it).
         /// </summary>
         private (BaseBlock block, ValdetorNotebook notebook, ValdetorInvestigation investigation) FindBlockNotebookAndInvestigationInProject(
             ValdetorProject project, Guid blockId)
@@ -385,7 +387,8 @@ namespace valdetor.Studio.Website.Pages.Render
                 // Check main notebook
                 if (investigation.MainNotebook != null)
                 {
-                    var block = investigation.MainNotebook.Blocks.FirstOrDefault(b => b.BlockId == blockId);
+                    var block = investigation.MainNotebook.Blocks.FirstOrDefault(b => b.BlockId == blockId)
+                        ?? investigation.MainNotebook.DashboardBlocks.FirstOrDefault(b => b.BlockId == blockId)?.ParentBlock;
                     if (block != null)
                     {
                         return (block, investigation.MainNotebook, investigation);
@@ -395,7 +398,8 @@ namespace valdetor.Studio.Website.Pages.Render
                 // Check all notebooks
                 foreach (var notebook in investigation.NotebookList)
                 {
-                    var block = notebook.Blocks.FirstOrDefault(b => b.BlockId == blockId);
+                    var block = notebook.Blocks.FirstOrDefault(b => b.BlockId == blockId)
+                        ?? notebook.DashboardBlocks.FirstOrDefault(b => b.BlockId == blockId)?.ParentBlock;
                     if (block != null)
                     {
                         return (block, notebook, investigation);
