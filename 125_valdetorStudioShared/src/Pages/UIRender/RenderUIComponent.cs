@@ -755,7 +755,7 @@ public class RenderUIComponent : ComponentBase, IDisposable
             builder.AddComponentParameter(27, "Title", Dashboard?.Name);
             builder.AddAttribute(28, "TitleIconContent", (RenderFragment)(iconBuilder =>
             {
-                iconBuilder.AddMarkupContent(29, "<img class=\"tw-w-6 tw-h-6 tw-object-contain\" src=\"_content/Valdetor.Studio.Shared/images/valdetorLogo/SVG/valdetorMarkLight.svg\">");
+                iconBuilder.AddMarkupContent(29, "<img class=\"tw-w-6 tw-h-6 tw-object-contain\" src=\"_content/valdetor.Studio.Shared/images/valdetorLogo/SVG/valdetorLogoLight.svg\">");
             }));
             builder.AddAttribute(30, "TitleExtraContent", (RenderFragment)(extraBuilder =>
             {
