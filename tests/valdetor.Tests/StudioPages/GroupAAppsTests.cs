@@ -37,6 +37,8 @@ public class GroupAAppsTests : BunitContext
 
         Assert.Equal(["Zone A", "Zone B"], cut.Instance.ChairUsageData.Select(g => g.Key));
         Assert.Contains("Zone B", cut.Markup);
+        // Each cell's style declares its width, or the hexagon has no size and is not drawn.
+        Assert.All(cut.FindAll("[style*=clip-path]"), cell => Assert.Contains(cell.GetAttribute("style")!.Split(';'), d => d.Trim().StartsWith("width:")));
     }
 
     [Fact]
