@@ -644,10 +644,11 @@ namespace jalleTia
 					Database.EnrichmentNotebooks.Add(processAttributesNotebook);
 				}
 
-				// CleanUp and Conformance set no NotebookOrder, so they take the property's
-				// default value.
+				// CleanUp and Conformance follow the others, each at an order of its own (a
+				// notebook added later goes last among distinct orders).
 				var cleanUpNotebook = new TblEnrichmentNotebook
 				{
+					NotebookOrder = 300,
 					EnrichmentNotebookId = Guid.NewGuid(),
 					EnrichmentId = tblEnrichment.EnrichmentId,
 					Name = "CleanUp"
@@ -656,6 +657,7 @@ namespace jalleTia
 
 				var conformanceNotebook = new TblEnrichmentNotebook
 				{
+					NotebookOrder = 400,
 					EnrichmentNotebookId = Guid.NewGuid(),
 					EnrichmentId = tblEnrichment.EnrichmentId,
 					Name = "Conformance"

@@ -86,6 +86,18 @@ public class DatasetPipelineTests : IDisposable
     }
 
     [Fact]
+    public async Task ANewPipelinesEnrichment_TakesAFurtherNotebookLast()
+    {
+        var (_, source) = await StoreCsvDatasetAsync(db, dir);
+        var enrichment = new DatasetPipelineIO(db.AsSystem()).CreatePipelineStructure(source.DatasetId, null).Pipeline!.Enrichment!;
+
+        // As the case-closure and conformance wizards add their notebook.
+        var added = enrichment.AddNotebook(new ValdetorEnrichmentNotebook { Name = "Case closure" });
+
+        Assert.True(enrichment.NotebookList.All(n => n == added || n.NotebookOrder < added.NotebookOrder));
+    }
+
+    [Fact]
     public async Task Run_WithoutTheSourceLogInStorage_IsAnErrorAndStoresNothing()
     {
         var database = db.AsSystem();
