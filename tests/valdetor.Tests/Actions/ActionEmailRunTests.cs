@@ -6,7 +6,6 @@ using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.Email;
 using valdetor.Email.ActionSteps;
-using valdetor.SecretsVault;
 using valdetor.Studio.Helpers;
 using valdetor.Tests.Database;
 
@@ -26,13 +25,7 @@ public sealed class ActionEmailRunTests : IDisposable
     public ActionEmailRunTests()
     {
         ValdetorDatabase.StaticConnectionString = db.ConnectionString;
-        // As the Desktop start does: the storage secrets into the SQLite vault, then the vault opened.
-        var secrets = new SqliteSecretsHelper(db.ConnectionString);
-        secrets.LoadAll();
-        secrets.AddOrUpdateSecret("StorageLocationType", "FileStorage");
-        secrets.AddOrUpdateSecret("LocalStorageDirectory", storage);
-        VaultSettingsHelper.Save(new VaultSettingsData { DatabaseProvider = "Sqlite", SqliteConnectionString = db.ConnectionString }, vaultName);
-        ValdetorSecrets.Instance.Initialize(vaultName);
+        db.OpenAsDesktopVault(vaultName, storage);
         ActionRunner.BaseApiUrl = ActionRunner.BaseUrl = "http://127.0.0.1:4330/";
     }
 

@@ -1,6 +1,7 @@
 using Microsoft.Data.Sqlite;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
+using valdetor.SecretsVault;
 
 namespace valdetor.Tests.Database;
 
@@ -55,6 +56,20 @@ public sealed class SqliteTestDatabase : IDisposable
         }
 
         throw new FileNotFoundException("The shipped SQLite schema was not found above the test's folder.");
+    }
+
+    /// <summary>
+    /// As the Desktop start does: the storage secrets into this database's vault, then the vault
+    /// opened as the process's secrets.
+    /// </summary>
+    public void OpenAsDesktopVault(string vaultName, string storage)
+    {
+        var secrets = new SqliteSecretsHelper(ConnectionString);
+        secrets.LoadAll();
+        secrets.AddOrUpdateSecret("StorageLocationType", "FileStorage");
+        secrets.AddOrUpdateSecret("LocalStorageDirectory", storage);
+        VaultSettingsHelper.Save(new VaultSettingsData { DatabaseProvider = "Sqlite", SqliteConnectionString = ConnectionString }, vaultName);
+        ValdetorSecrets.Instance.Initialize(vaultName);
     }
 
     public void Dispose()

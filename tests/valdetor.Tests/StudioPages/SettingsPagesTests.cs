@@ -39,13 +39,7 @@ public partial class SettingsPagesTests : BunitContext, IAsyncLifetime
     public SettingsPagesTests()
     {
         ValdetorDatabase.StaticConnectionString = db.ConnectionString;
-        // As the Desktop start does: the storage secrets into the SQLite vault, then the vault opened.
-        var secrets = new SqliteSecretsHelper(db.ConnectionString);
-        secrets.LoadAll();
-        secrets.AddOrUpdateSecret("StorageLocationType", "FileStorage");
-        secrets.AddOrUpdateSecret("LocalStorageDirectory", storage);
-        VaultSettingsHelper.Save(new VaultSettingsData { DatabaseProvider = "Sqlite", SqliteConnectionString = db.ConnectionString }, vaultName);
-        ValdetorSecrets.Instance.Initialize(vaultName);
+        db.OpenAsDesktopVault(vaultName, storage);
         StartupHelpers.ConfigureServices(Services, new ConfigurationBuilder().Build());
         Services.AddLogging();
         Services.GetRequiredService<MessageService>().OnShowError = e => errors.Add(e.text);
