@@ -5,6 +5,8 @@ using valdetor.SecretsVault;
 
 namespace valdetor.Tests.Database;
 
+// One at a time with the others that open the process's secret vault (its secret test does).
+[Collection("DatasetPipelineStatics")]
 public class DatabaseRepositoryTests : IDisposable
 {
     private const int UserRoleId = 1;
