@@ -20,6 +20,8 @@ namespace valdetor.Studio.Website.Controllers.API
     [Route("internal/report-packages")]
     public class ReportPackageFilesController : ControllerBase
     {
+        // Built once: the provider fills its table of several hundred extensions when made.
+        private static readonly FileExtensionContentTypeProvider ContentTypes = new();
         private readonly ValdetorDbService _dbService;
 
         public ReportPackageFilesController(ValdetorDbService dbService)
@@ -46,7 +48,7 @@ namespace valdetor.Studio.Website.Controllers.API
                 return NotFound();
             }
 
-            if (!new FileExtensionContentTypeProvider().TryGetContentType(path, out var contentType))
+            if (!ContentTypes.TryGetContentType(path, out var contentType))
             {
                 contentType = "application/octet-stream";
             }
