@@ -12,7 +12,7 @@ namespace valdetor.Studio.Website.Components
         private HttpContext HttpContext { get; set; } = default!;
 
         /// <summary>
-        /// Null leaves these paths statically rendered (the render pages read the request's HttpContext); all others run interactively on the server
+        /// Null leaves these paths statically rendered; all others run interactively on the server
         /// without prerendering. Segment matching means "/Accounts" does not count as "/Account".
         /// </summary>
         private IComponentRenderMode? RenderModeForPage =>
@@ -20,8 +20,7 @@ namespace valdetor.Studio.Website.Components
             HttpContext.Request.Path.StartsWithSegments("/Signout", StringComparison.OrdinalIgnoreCase) ||
             HttpContext.Request.Path.StartsWithSegments("/updater", StringComparison.OrdinalIgnoreCase) ||
             HttpContext.Request.Path.StartsWithSegments("/company", StringComparison.OrdinalIgnoreCase) ||
-            HttpContext.Request.Path.StartsWithSegments("/auth", StringComparison.OrdinalIgnoreCase) ||
-            HttpContext.Request.Path.StartsWithSegments("/render", StringComparison.OrdinalIgnoreCase)
+            HttpContext.Request.Path.StartsWithSegments("/auth", StringComparison.OrdinalIgnoreCase)
                 ? null
                 : new InteractiveServerRenderMode(prerender: false);
 

@@ -126,7 +126,8 @@ public class GroupADashboardTests : BunitContext
             using var page = new BunitContext();
             page.JSInterop.Mode = JSRuntimeMode.Loose;
             page.Services.AddFallbackServiceProvider(host.Services.CreateScope().ServiceProvider);
-            var rendered = page.Render<DashboardRender>(p => p.AddCascadingValue<HttpContext>(new DefaultHttpContext { Connection = { RemoteIpAddress = System.Net.IPAddress.Loopback } })
+            page.Services.AddSingleton<IHttpContextAccessor>(new HttpContextAccessor { HttpContext = new DefaultHttpContext { Connection = { RemoteIpAddress = System.Net.IPAddress.Loopback } } });
+            var rendered = page.Render<DashboardRender>(p => p
                 .Add(x => x.TenantId, host.TenantId).Add(x => x.ProjectId, project.ProjectId).Add(x => x.DashboardId, dashboardId));
 
             rendered.WaitForAssertion(() => Assert.Equal("1", rendered.Find("#dashboardRenderContainer").GetAttribute("data-panel-count")), TimeSpan.FromSeconds(30));

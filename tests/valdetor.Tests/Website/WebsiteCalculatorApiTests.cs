@@ -66,13 +66,20 @@ public class WebsiteCalculatorApiTests
             page.JSInterop.Mode = JSRuntimeMode.Loose;
             // The page takes the services the start registered.
             page.Services.AddFallbackServiceProvider(host.Services.CreateScope().ServiceProvider);
-            HttpContext From(string ip) => new DefaultHttpContext { Connection = { RemoteIpAddress = System.Net.IPAddress.Parse(ip) } };
-            IRenderedComponent<NotebookRender> Render(string ip) => page.Render<NotebookRender>(p => p.AddCascadingValue(From(ip))
-                .Add(x => x.TenantId, host.TenantId).Add(x => x.ProjectId, project.ProjectId).Add(x => x.NotebookId, notebookId));
+            // The page runs interactively, so it reads the request through the accessor the start registers.
+            var request = new HttpContextAccessor();
+            page.Services.AddSingleton<IHttpContextAccessor>(request);
+            IRenderedComponent<NotebookRender> Render(string ip)
+            {
+                request.HttpContext = new DefaultHttpContext { Connection = { RemoteIpAddress = System.Net.IPAddress.Parse(ip) } };
+                return page.Render<NotebookRender>(p => p.Add(x => x.TenantId, host.TenantId).Add(x => x.ProjectId, project.ProjectId).Add(x => x.NotebookId, notebookId));
+            }
             var rendered = Render("127.0.0.1");
             var shown = rendered.WaitForElement($"#block-display-{blockId}", TimeSpan.FromSeconds(30));
             Assert.Equal("1", rendered.Find("#notebookRenderContainer").GetAttribute("data-block-count"));
             Assert.Equal("2", shown.TextContent.Trim());
+            // The capture waits for this mark, also when the project and log came from the cache at once.
+            rendered.WaitForAssertion(() => Assert.Equal("true", rendered.Find("#notebookRenderContainer").GetAttribute("data-render-complete")), TimeSpan.FromSeconds(30));
             Assert.Contains("This endpoint is only accessible from localhost", Render("10.1.2.3").Markup);
 
             // A notebook of another project is not reached through this project's route.

@@ -42,8 +42,10 @@ namespace valdetor.Studio.Website.Pages.Render
         [Inject]
         private ValdetorViewFactory ValdetorViewFactory { get; set; }
 
-        [CascadingParameter]
-        private HttpContext HttpContext { get; set; }
+        [Inject]
+        private IHttpContextAccessor HttpContextAccessor { get; set; }
+
+        private HttpContext HttpContext => HttpContextAccessor.HttpContext;
 
         #endregion
 
@@ -352,12 +354,12 @@ namespace valdetor.Studio.Website.Pages.Render
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            // Runs only on a render after the first, once loading has finished without error.
-            // Because initialization is async, the first render shows "Loading dashboard..."; the
-            // next render has the panels, and only then does the fixed 2000 ms wait start. Setting
-            // _renderComplete before StateHasChanged stops this branch from running again on the
-            // re-render it triggers.
-            if (!firstRender && !_isLoading && !_hasError && !_renderComplete)
+            // Runs on the first render that has the panels, once loading has finished without error:
+            // the first render itself when the project came from the cache without waiting, else
+            // the one after "Loading dashboard...". Only then does the fixed 2000 ms wait start.
+            // Setting _renderComplete before StateHasChanged stops this branch from running again
+            // on the re-render it triggers.
+            if (!_isLoading && !_hasError && !_renderComplete)
             {
                 // Wait for panels to fully render (charts, etc.)
                 // Playwright waits for [data-render-complete='true']

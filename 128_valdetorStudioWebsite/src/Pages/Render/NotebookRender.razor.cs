@@ -25,8 +25,10 @@ public partial class NotebookRender : ComponentBase
     /// <summary>
     /// The HTTP context for checking request origin.
     /// </summary>
-    [CascadingParameter]
-    private HttpContext HttpContext { get; set; }
+    [Inject]
+    private IHttpContextAccessor HttpContextAccessor { get; set; }
+
+    private HttpContext HttpContext => HttpContextAccessor.HttpContext;
 
     /// <summary>
     /// The tenant ID.
@@ -333,11 +335,11 @@ public partial class NotebookRender : ComponentBase
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        // Runs once, on the first render after loading has ended. A successful load re-renders
-        // while `_isLoading` is false, which starts this delay. `StateHasChanged` then causes one
+        // Runs once, on the first render after loading has ended: the first render itself when the
+        // project and log came from the cache without waiting. `StateHasChanged` then causes one
         // more after-render pass, and the `_renderComplete` guard stops the cycle there. Error
         // paths never reach the delay, because `SetError` already sets `_renderComplete`.
-        if (!firstRender && !_isLoading && !_hasError && !_renderComplete)
+        if (!_isLoading && !_hasError && !_renderComplete)
         {
             // Give charts and async content time to render
             await Task.Delay(1500);
