@@ -12,6 +12,7 @@ using valdetor.Studio.Shared.Services;
 using valdetor.Studio.Types;
 using valdetor.Super.Components.Status;
 using valdetor.Types;
+using jalleTia;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -466,7 +467,9 @@ namespace valdetor.Studio.Shared.Pages.EasyValdetor
         {
             if (SelectedDataset != null)
             {
-                NavigationManager.NavigateTo($"/log-enricher?datasetId={SelectedDataset.DatasetId}");
+                // Advanced mode is the dataset's first enrichment notebook, which the log enricher opens.
+                var notebook = new DatasetPipelineIO(DbService.Database).GetDatasetPipeline(SelectedDataset.DatasetId)?.Enrichment?.NotebookList.FirstOrDefault();
+                NavigationManager.NavigateTo(notebook != null ? $"/enrichment/{notebook.EnrichmentNotebookId}" : "/manage-datasets");
             }
             else
             {

@@ -353,10 +353,8 @@ namespace valdetor.Studio.Shared.Pages.EasyValdetor.Components
 
 		private void HandleGoToDataDesigner()
 		{
-			var projectId = ApplicationState?.ApplicationStateContainer?.CurrentProject?.ProjectId;
-			// With no current project the query value is empty. forceLoad false keeps navigation
-			// inside the running app.
-			NavigationManager?.NavigateTo($"/log-enricher?projectId={projectId}", forceLoad: false, replace: false);
+			// The data designer is the /mdd page. forceLoad false keeps navigation inside the running app.
+			NavigationManager?.NavigateTo("/mdd", forceLoad: false, replace: false);
 		}
 
 		private async Task HandleNext()
