@@ -474,6 +474,7 @@ namespace valdetor.SolutionIO
             //We need to generate the correct block based on the type
             switch (tblBlock.BlocktypeId)
             {
+                case (int)BlockTypeEnum.BaseBlock:
                 case TblBlock.Filter:
                     var filterBlock = new FilterBlock
                     {
@@ -554,7 +555,7 @@ namespace valdetor.SolutionIO
                     break;
                 default:
                     {
-                        throw new ArgumentException($"{tblBlock.Blocktype.BlocktypeId} is invalid type");
+                        throw new ArgumentException($"{tblBlock.BlocktypeId} is invalid type");
                     }
             }
 
