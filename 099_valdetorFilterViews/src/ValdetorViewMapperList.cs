@@ -531,6 +531,19 @@ public class ValdetorViewMapperList : IValdetorViewMapperList
                         EditorType = typeof(FilterDiscountDateEditor)
             });
 
+            // The "Output" block that the investigations write with this operator; it has nothing to
+            // edit.
+            Data.Add(new ValdetorViewMapper
+            {
+                Hidden = true,
+                DisplayName = "Output",
+                Description = "Passes the cases on unchanged.",
+                BlockType = EBlockType.FilterBlockType,
+                OperatorName = "PassThroughFilter",
+                OperatorType = typeof(PassThroughFilter),
+                ViewType = typeof(FilterGenericDisplay)
+            });
+
 
             // Holds the highest UsageFrequencyPercent in the list, 1.0, although it is added near
             // the end. Ranking comes from this value, not from list position.

@@ -41,5 +41,8 @@ public class InvestigationOutputBlockTests : IDisposable
         var output = Assert.IsType<FilterBlock>(Assert.Single(reloaded.MainNotebook.Blocks));
         Assert.Equal("Output", output.Title);
         Assert.IsType<PassThroughFilter>(output.Filter);
+        // The filters' view list has a view for it, so the investigation's filters show it without an error.
+        var views = new valdetor.BlockViews.ValdetorViewFactory(new valdetor.BlockViews.IValdetorViewMapperList[] { new valdetor.FilterViews.ValdetorViewMapperList() });
+        Assert.Equal(typeof(valdetor.FilterViews.FilterGenericDisplay), views.GetMapper(output.GetOperatorTypeName()).ViewType);
     }
 }
