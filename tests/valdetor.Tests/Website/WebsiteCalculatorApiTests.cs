@@ -78,6 +78,8 @@ public class WebsiteCalculatorApiTests
             var shown = rendered.WaitForElement($"#block-display-{blockId}", TimeSpan.FromSeconds(30));
             Assert.Equal("1", rendered.Find("#notebookRenderContainer").GetAttribute("data-block-count"));
             Assert.Equal("2", shown.TextContent.Trim());
+            // Without size values in the address, a block takes the page's default size.
+            Assert.StartsWith("width: 800px; height: 600px;", rendered.Find(".block-wrapper").GetAttribute("style"));
             // The capture waits for this mark, also when the project and log came from the cache at once.
             rendered.WaitForAssertion(() => Assert.Equal("true", rendered.Find("#notebookRenderContainer").GetAttribute("data-render-complete")), TimeSpan.FromSeconds(30));
             Assert.Contains("This endpoint is only accessible from localhost", Render("10.1.2.3").Markup);

@@ -69,10 +69,10 @@ namespace valdetor.Studio.Website.Pages.Render
         /// and 1080.
         /// </summary>
         [SupplyParameterFromQuery(Name = "width")]
-        public int Width { get; set; } = 1920;
+        public int? Width { get; set; }
 
         [SupplyParameterFromQuery(Name = "height")]
-        public int Height { get; set; } = 1080;
+        public int? Height { get; set; }
 
         /// <summary>
         /// Only "export" (any case) changes behaviour: it selects EBlockViewMode.ExportImage and
@@ -438,7 +438,7 @@ namespace valdetor.Studio.Website.Pages.Render
             // Because box-sizing is border-box, the padding sits inside the requested size. With
             // the defaults 1920x1080 and padding 15, the grid gets 1890x1050. Export mode uses
             // padding 0, so the grid fills the full size.
-            return $"width: {Width}px; height: {Height}px; background: white; padding: {padding}px; box-sizing: border-box; overflow: hidden;";
+            return $"width: {Width ?? 1920}px; height: {Height ?? 1080}px; background: white; padding: {padding}px; box-sizing: border-box; overflow: hidden;";
         }
 
         /// <summary>

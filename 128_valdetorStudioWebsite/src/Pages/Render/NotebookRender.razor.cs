@@ -58,13 +58,13 @@ public partial class NotebookRender : ComponentBase
     /// Width of each block in pixels (default 800).
     /// </summary>
     [SupplyParameterFromQuery(Name = "blockWidth")]
-    public int BlockWidth { get; set; } = 800;
+    public int? BlockWidth { get; set; }
 
     /// <summary>
     /// Height of each block in pixels (default 600).
     /// </summary>
     [SupplyParameterFromQuery(Name = "blockHeight")]
-    public int BlockHeight { get; set; } = 600;
+    public int? BlockHeight { get; set; }
 
     /// <summary>
     /// Comma-separated list of block GUIDs to include. When null/empty, all blocks are rendered.
@@ -419,7 +419,7 @@ public partial class NotebookRender : ComponentBase
     {
         // The width and height are inserted as given, for example blockWidth=1024 gives "width:
         // 1024px". With overflow hidden, content beyond the box is clipped.
-        return $"width: {BlockWidth}px; height: {BlockHeight}px; overflow: hidden; display: flex; flex-direction: column;";
+        return $"width: {BlockWidth ?? 800}px; height: {BlockHeight ?? 600}px; overflow: hidden; display: flex; flex-direction: column;";
     }
 
     /// <summary>
