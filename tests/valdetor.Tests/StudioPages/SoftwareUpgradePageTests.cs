@@ -96,7 +96,9 @@ public class SoftwareUpgradePageTests : BunitContext
         Assert.Contains("New version: cyraNex_24_1_5", cut.Markup);
         Assert.True(state.HideDisconnect);
         var args = Path.Combine(dir, "args.txt");
-        cut.WaitForAssertion(() => Assert.Equal(["--update", "--force", "--version", "cyraNex_24_1_5"], File.ReadAllLines(args)), TimeSpan.FromSeconds(10));
+        // The installer runs on its own, so the file is polled: the page renders nothing more that a render wait could follow.
+        SpinWait.SpinUntil(() => File.Exists(args) && File.ReadAllLines(args).Length == 4, TimeSpan.FromSeconds(10));
+        Assert.Equal(["--update", "--force", "--version", "cyraNex_24_1_5"], File.ReadAllLines(args));
 
         CyraNexStaticInfo.UpdateInstallerPath = Path.Combine(dir, "gone.exe");
         var failed = Render<SoftwareStaticUpdatePage>(p => p.AddCascadingValue(state));
