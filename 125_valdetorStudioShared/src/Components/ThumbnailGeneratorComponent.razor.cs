@@ -94,6 +94,7 @@ namespace valdetor.Studio.Shared.Components
                         case EThumbnailType.Calculator:
                         case EThumbnailType.Query:
                         case EThumbnailType.QueryTemplate:
+                        case EThumbnailType.DashboardTemplate:
                         case EThumbnailType.GraphFormula:
                         case EThumbnailType.Information:
                             await GenerateNotebookThumbanil(args.ContainerId, args.EntityId, args.ThumbnailType);
@@ -186,10 +187,10 @@ namespace valdetor.Studio.Shared.Components
                     ThrowError(new ArgumentNullException($"A valid {nameof(ThumbnailService)} is required to execute {GetType().Name}::{MethodBase.GetCurrentMethod()}."));
                     return;
                 }
-                // A QueryTemplate with no dashboard panels is not captured at all, but subscribers
+                // A QueryTemplate or DashboardTemplate with no dashboard panels is not captured at all, but subscribers
                 // still get a successful update with a null ThumbnailUrl so they stop waiting for
                 // an image.
-                if (thumbnailType == EThumbnailType.QueryTemplate && !(notebook.NotebookDashboard?.DashboardPanels != null && notebook.NotebookDashboard.DashboardPanels.Length > 0))
+                if (thumbnailType is EThumbnailType.QueryTemplate or EThumbnailType.DashboardTemplate && !(notebook.NotebookDashboard?.DashboardPanels != null && notebook.NotebookDashboard.DashboardPanels.Length > 0))
                 {
                     Log?.LogInformation($"Skipping thumbnail generation for empty dashboard. Notebook: {notebook.NotebookId}");
                     SessionBus?.Publish(new NotebookThumbnailUpdateEvent()
@@ -201,10 +202,10 @@ namespace valdetor.Studio.Shared.Components
                     return;
                 }
                 string imageUrl = null;
-                // QueryTemplate is captured with the dashboard capture, the same call dashboards
+                // QueryTemplate and DashboardTemplate are captured with the dashboard capture, the same call dashboards
                 // use; every other notebook type captures the page element whose id is
                 // containerId.
-                if (thumbnailType == EThumbnailType.QueryTemplate)
+                if (thumbnailType is EThumbnailType.QueryTemplate or EThumbnailType.DashboardTemplate)
                 {
                     imageUrl = await ScreenshotService.GetDashboardAsBase64Image(containerId, LargeImageSize);
                 }

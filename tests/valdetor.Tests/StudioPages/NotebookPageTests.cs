@@ -59,6 +59,7 @@ public partial class NotebookPageTests : BunitContext, IAsyncLifetime
         Services.AddSingleton<IValdetorViewMapperList, valdetor.AlertViews.ValdetorViewMapperList>();
         Services.AddSingleton<IValdetorViewMapperList, valdetor.MiscellaneousViews.ValdetorViewMapperList>();
         Services.AddSingleton<ValdetorViewFactory>();
+        Services.AddScoped<TemplateService>();
         JSInterop.Mode = JSRuntimeMode.Loose;
         AddAuthorization().SetAuthorized("Ann Analyst").SetPolicies("InvestigationManagePolicy");
         var messages = Services.GetRequiredService<MessageService>();

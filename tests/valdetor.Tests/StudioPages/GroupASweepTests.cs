@@ -1,0 +1,87 @@
+using Bunit;
+using Microsoft.Extensions.DependencyInjection;
+using valdetor.BlockViews.CommonViews.LogOverview;
+using valdetor.ComponentBus;
+using valdetor.Engine.Blocks;
+using valdetor.Engine.Storage;
+using valdetor.Shared.Enums;
+using valdetor.Shared.Events;
+using valdetor.Studio.Shared.Components;
+using valdetor.Studio.Shared.Components.Analysis;
+using valdetor.Studio.Shared.Pages.Investigations;
+using valdetor.Studio.Shared.Pages.Notebook.Components;
+using valdetor.Tests.Actions;
+
+namespace valdetor.Tests.StudioPages;
+
+/// <summary>Group A sweep: the analysis' data overview, and the analysis list's Edit and Save as template.</summary>
+public partial class NotebookPageTests
+{
+    private async Task<ValdetorInvestigation> LatePayments()
+    {
+        var create = Render<CreateInvestigationDialog>(p => p.AddCascadingValue(state).Add(x => x.ShowNewInvestigationDialog, true));
+        (create.Instance.DatasetName, create.Instance.InvestigationName) = ("orders", "Late payments");
+        await create.InvokeAsync(create.Instance.HandleFormSubmit);
+        state.DbService.Database.Permissions.ValdetorUserId = state.GetCurrentUserId();
+        return state.GetCurrentProject().Investigations.Single();
+    }
+
+    [Fact]
+    public void The_data_overview_lists_the_activities_with_their_case_counts()
+    {
+        var cut = Render<LogOverviewComponent>(p => p.AddCascadingValue(state)
+            .Add(x => x.CaseView, SmallLogs.ThreeCases().CaseView).Add(x => x.DatasetId, dataset.DatasetId));
+
+        cut.WaitForAssertion(() => cut.FindAll("span").First(s => s.TextContent.Trim() == "Activity Name").Click());
+        cut.WaitForAssertion(() => Assert.Equal(["Reject", "Reject", "1"],
+            cut.FindAll("tr").First(r => r.TextContent.Contains("Reject")).QuerySelectorAll("td").Select(td => td.TextContent.Trim()).Where(t => t != "").Take(3)));
+    }
+
+    [Fact]
+    public async Task Edit_in_the_analysis_list_saves_the_analysis_new_name_and_description()
+    {
+        var analysis = (await LatePayments()).MainNotebook;
+        bool? saved = null;
+        var cut = Render<EditAnalysisDialog>(p => p.AddCascadingValue(state).Add(x => x.Analysis, analysis)
+            .Add(x => x.OnCloseDialog, (bool s) => saved = s));
+
+        cut.Find("input").Change("Late approvals");
+        cut.Find("textarea").Change("Which payments wait");
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Save").Click();
+
+        Assert.True(saved);
+        var row = state.DbService.Database.Notebooks.Find(analysis.NotebookId);
+        Assert.Equal(("Late approvals", "Which payments wait"), (row.Name, row.Description));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task Save_as_template_gets_its_dashboard_thumbnail_answer_and_stores_the_template()
+    {
+        ValdetorStorageHelper.Initialize(StorageLocationType.FileStorage, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+        var investigation = await LatePayments();
+        ValdetorNotebook analysis = null!;
+        var create = Render<CreateNotebookComponent>(p => p.AddCascadingValue(state).Add(x => x.Investigation, investigation)
+            .Add(x => x.OnCreated, (ValdetorNotebook n) => analysis = n));
+        create.Find("input").Change("Order flow");
+        create.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
+        NotebookThumbnailUpdateEvent? ready = null;
+        Services.GetRequiredService<ISessionBus>().Subscribe<NotebookThumbnailUpdateEvent>(e => ready = e);
+
+        // The analysis page asks for a dashboard-template thumbnail; the explorer waits for its answer.
+        var generator = Render<ThumbnailGeneratorComponent>(p => p.AddCascadingValue(state));
+        await generator.InvokeAsync(() => generator.Instance.Generate(new GenerateAndSaveThumbnailEvent
+            { EntityId = analysis.NotebookId, ContainerId = "dashboard", ThumbnailType = EThumbnailType.DashboardTemplate }));
+        Assert.Equal(analysis.NotebookId, ready?.NotebookId);
+
+        bool? saved = null;
+        var dialog = Render<SaveAsTemplateNewDialog>(p => p.AddCascadingValue(state).Add(x => x.Notebook, analysis)
+            .Add(x => x.Investigation, investigation).Add(x => x.OnCloseDialog, (bool s) => saved = s));
+        dialog.Find("input").Change("Payment review");
+        dialog.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
+
+        Assert.True(saved);
+        Assert.NotNull(state.DbService.Database.NotebookTemplates.FindTemplate("Payment review", state.GetCurrentTenantId(), true));
+        Assert.Empty(errors);
+    }
+}
