@@ -10,11 +10,12 @@ using valdetor.Studio.Shared.Components;
 using valdetor.Studio.Shared.Components.Analysis;
 using valdetor.Studio.Shared.Pages.Investigations;
 using valdetor.Studio.Shared.Pages.Notebook.Components;
+using valdetor.Studio.Shared.Pages.Notebook.Views;
 using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.StudioPages;
 
-/// <summary>Group A sweep: the analysis' data overview, and the analysis list's Edit and Save as template.</summary>
+/// <summary>Group A sweep: the analysis list's switching, Edit and Save as template, and the analysis' data overview.</summary>
 public partial class NotebookPageTests
 {
     private async Task<ValdetorInvestigation> LatePayments()
@@ -24,6 +25,32 @@ public partial class NotebookPageTests
         await create.InvokeAsync(create.Instance.HandleFormSubmit);
         state.DbService.Database.Permissions.ValdetorUserId = state.GetCurrentUserId();
         return state.GetCurrentProject().Investigations.Single();
+    }
+
+    private ValdetorNotebook NewAnalysis(ValdetorInvestigation investigation, string name)
+    {
+        ValdetorNotebook analysis = null!;
+        var create = Render<CreateNotebookComponent>(p => p.AddCascadingValue(state).Add(x => x.Investigation, investigation)
+            .Add(x => x.OnCreated, (ValdetorNotebook n) => analysis = n));
+        create.Find("input").Change(name);
+        create.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
+        return analysis;
+    }
+
+    [Fact]
+    public async Task Picking_another_analysis_in_the_list_opens_it_on_its_notebook_tab()
+    {
+        var investigation = await LatePayments();
+        var first = NewAnalysis(investigation, "Order flow");
+        var second = NewAnalysis(investigation, "Payment flow");
+        // The analysis page keeps the view an analysis was last open in; a new one opens in the Explore view.
+        second.NotebookType = (int)ENotebookViewType.Explore;
+        var view = Render<ExploreView>(p => p.AddCascadingValue(state).Add(x => x.Notebook, first).Add(x => x.InitialViewType, ENotebookViewType.Explore));
+
+        view.Render(p => p.Add(x => x.Notebook, second));
+
+        view.WaitForAssertion(() => Assert.Equal(ENotebookViewType.Notebook, view.FindComponent<NotebookOutputContent>().Instance.CurrentTab?.View));
+        Assert.Empty(errors);
     }
 
     [Fact]
@@ -60,11 +87,7 @@ public partial class NotebookPageTests
     {
         ValdetorStorageHelper.Initialize(StorageLocationType.FileStorage, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
         var investigation = await LatePayments();
-        ValdetorNotebook analysis = null!;
-        var create = Render<CreateNotebookComponent>(p => p.AddCascadingValue(state).Add(x => x.Investigation, investigation)
-            .Add(x => x.OnCreated, (ValdetorNotebook n) => analysis = n));
-        create.Find("input").Change("Order flow");
-        create.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
+        var analysis = NewAnalysis(investigation, "Order flow");
         NotebookThumbnailUpdateEvent? ready = null;
         Services.GetRequiredService<ISessionBus>().Subscribe<NotebookThumbnailUpdateEvent>(e => ready = e);
 

@@ -107,9 +107,10 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Views
                         }
                         else
                         {
-                            // NotebookType is matched against the view enum's integer value. If no
-                            // tab matches, CurrentTab becomes null.
-                            CurrentTab = Tabs?.FirstOrDefault(x => (int)x.View == Notebook.NotebookType.Value);
+                            // NotebookType is matched against the view enum's integer value. A view
+                            // without a tab of its own (an analysis saved in the Explore view) opens
+                            // the first tab, as on the first notebook.
+                            CurrentTab = Tabs?.FirstOrDefault(x => (int)x.View == Notebook.NotebookType.Value) ?? Tabs?.FirstOrDefault();
                         }
                     }
                     // This runs even when Notebook is now null, leaving CurrentTab unchanged.
