@@ -25,6 +25,8 @@ public sealed class ProcessMapViewTests : BunitContext
         Services.AddSingleton(new ActionLogScopedService());
         Services.AddLogging();
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // The map's debug control sits in an AuthorizeView, as the site's authorization serves it.
+        AddAuthorization();
     }
 
     [Fact]
