@@ -79,6 +79,11 @@ public class ActionsPagesTests : BunitContext
         save();
         Assert.Equal(new[] { "Please ensure to add required action steps" }, notices);
 
+        // The data tab's add button opens the analysis picker.
+        var data = cut.FindComponent<valdetor.Studio.Shared.Pages.Actions.Components.ActionsDataComponent>();
+        cut.WaitForAssertion(() => data.Find("svg").Click());
+        cut.WaitForAssertion(() => cut.FindComponent<valdetor.Studio.Shared.Components.Notebook.NotebooksSeletorDialog>());
+
         var steps = cut.FindComponent<ActionsStepsComponent>();
         cut.WaitForAssertion(() => steps.Find("svg").Click());
         cut.WaitForAssertion(() => cut.FindAll("div.tw-h-20").Single(d => d.TextContent.Contains("AI GRC Report")).Click());
