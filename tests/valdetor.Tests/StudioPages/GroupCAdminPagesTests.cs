@@ -98,7 +98,7 @@ public class GroupCAdminPagesTests : BunitContext
         cut.InvokeAsync(() => cut.Find("#editIsServiceAccount").Change(true)).Wait();
         Assert.Contains("Home tenant", cut.Markup);
         Save();
-        Assert.Equal(["Service account needs tenant"], errors);
+        Assert.Equal(["A service account needs a home tenant."], errors);
         Assert.False(database.Users.GetUserById(bob.UserId).IsServiceAccount);
     }
 
@@ -126,7 +126,7 @@ public class GroupCAdminPagesTests : BunitContext
             cut.FindAll("button").Single(b => b.TextContent.Contains("Add new secret")).Click();
             cut.Find("input[type=text]").Change("SmtpPassword");
             cut.FindAll("button").Single(b => b.TextContent.Contains("Submit")).Click();
-            Assert.Equal(["Fill out all fields"], errors);
+            Assert.Equal(["Please fill out all fields."], errors);
 
             cut.Find("input[type=password]").Change("s3cret");
             cut.FindAll("button").Single(b => b.TextContent.Contains("Submit")).Click();
