@@ -255,13 +255,14 @@ public static class GetFormatHelper
 
     /// <summary>
     /// A value whose type is known only at run time (a dashboard component's data) goes to the
-    /// overload for that type; the tenant's culture applies where that overload takes one.
+    /// overload for that type; the tenant's culture applies where that overload takes one. A
+    /// floating-point number asked for with no format is fixed-point ("F"), as a one-argument call gives.
     /// </summary>
     public static string GetFormattedValue(object value, string? format = null, Guid? tenantId = null) => value switch
     {
-        double d => GetFormattedValue(d, format, tenantId),
-        float f => GetFormattedValue(f, format, tenantId),
-        decimal m => GetFormattedValue(m, format, tenantId),
+        double d => GetFormattedValue(d, format ?? "F", tenantId),
+        float f => GetFormattedValue(f, format ?? "F", tenantId),
+        decimal m => GetFormattedValue(m, format ?? "F", tenantId),
         DateTime dt => GetFormattedValue(dt, format, tenantId),
         DateTimeOffset dto => GetFormattedValue(dto, format, tenantId),
         long l => GetFormattedValue(l, format),

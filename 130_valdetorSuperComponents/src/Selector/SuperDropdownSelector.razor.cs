@@ -325,7 +325,8 @@ namespace valdetor.Super.Components.Selector
                     foreach (var item in SelectedItems)
                     {
                         b.OpenComponent<SuperSelectorReorderItem>(28);
-                        b.SetKey(item.Id);
+                        // The list's rows below are keyed by the same ids, so these keys name their kind too.
+                        b.SetKey((nameof(SuperSelectorReorderItem), item.Id));
                         b.AddComponentParameter(29, "DataItem", item);
                         b.AddComponentParameter(30, "OnDragStart", EventCallback.Factory.Create<SuperSelectorReorderItem>(this, HandleDragStart));
                         b.AddComponentParameter(31, "OnDragEnd", EventCallback.Factory.Create<SuperSelectorReorderItem>(this, HandleDragEnd));

@@ -5,6 +5,8 @@ using Microsoft.JSInterop;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews;
 using valdetor.CalculatorViews.Advanced.DuplicateCases;
+using valdetor.CalculatorViews.Info;
+using valdetor.Engine.FilterAndCalculator.Calculators.Info;
 using valdetor.CalculatorViews.Rework.Generic;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
@@ -85,6 +87,20 @@ public sealed class CalculatorViewTests : BunitContext
         investigation.MainNotebook.ExecuteAll();
         cut.Render();
         Assert.Equal("1", RowOf(cut, "Check")[1]);
+    }
+
+    [Fact]
+    public void Dataset_information_shows_the_average_activities_per_case_as_a_number()
+    {
+        var investigation = new ValdetorInvestigation("Orders", valdetor.Tests.Actions.SmallLogs.ThreeCases());
+        var information = new CalculatorBlock("Information", new CalculatorDataInformation());
+        investigation.AddBlock(information, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var cut = Render<CalculatorDataInformationDisplay>(p => p.Add(x => x.ExistingBlock, information).Add(x => x.TenantId, Guid.NewGuid()));
+
+        // Eight events over three cases, fixed-point in the tenant's culture (en-US where it sets none).
+        Assert.Contains((8.0 / 3).ToString("F", System.Globalization.CultureInfo.GetCultureInfo("en-US")), cut.FindAll("tbody tr").Single(r => r.TextContent.Contains("Average activities per case")).TextContent);
     }
 
     // Six invoices: A/10 three times, B/20 twice, C/5 once.

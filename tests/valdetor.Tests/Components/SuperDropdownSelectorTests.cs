@@ -46,4 +46,18 @@ public class SuperDropdownSelectorTests : BunitContext
 
         Assert.Equal(new[] { Beta, Gamma, Alpha }, changed);
     }
+
+    [Fact]
+    public void Multiple_mode_picks_one_item_after_another_from_the_open_list()
+    {
+        var cut = Render<SuperDropdownSelector>(p => p
+            .Add(x => x.Multiple, true)
+            .Add(x => x.Items, new List<SuperSelectorDataItem> { Beta, Alpha, Gamma }));
+
+        cut.Find($"#{cut.Instance.SelectorId}").Click();
+        cut.FindAll($"#{cut.Instance.ListId} .tw-select-none").First(o => o.TextContent.Trim() == "Alpha").Click();
+        cut.FindAll($"#{cut.Instance.ListId} .tw-select-none").Last(o => o.TextContent.Trim() == "Gamma").Click();
+
+        Assert.Equal(new[] { Alpha, Gamma }, cut.Instance.SelectedItems);
+    }
 }

@@ -11,6 +11,8 @@ using valdetor.Studio.Shared.Components.Analysis;
 using valdetor.Studio.Shared.Pages.Investigations;
 using valdetor.Studio.Shared.Pages.Notebook.Components;
 using valdetor.Studio.Shared.Pages.Notebook.Views;
+using valdetor.SuperCharts;
+using System.Data;
 using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.StudioPages;
@@ -62,6 +64,22 @@ public partial class NotebookPageTests
         cut.WaitForAssertion(() => cut.FindAll("span").First(s => s.TextContent.Trim() == "Activity Name").Click());
         cut.WaitForAssertion(() => Assert.Equal(["Reject", "Reject", "1"],
             cut.FindAll("tr").First(r => r.TextContent.Contains("Reject")).QuerySelectorAll("td").Select(td => td.TextContent.Trim()).Where(t => t != "").Take(3)));
+    }
+
+    [Fact]
+    public void The_data_overview_draws_the_case_duration_histogram_with_its_mean_and_median()
+    {
+        var cut = Render<LogOverviewComponent>(p => p.AddCascadingValue(state)
+            .Add(x => x.CaseView, SmallLogs.ThreeCases().CaseView).Add(x => x.DatasetId, dataset.DatasetId));
+
+        cut.WaitForAssertion(() => cut.FindAll("span").First(s => s.TextContent.Trim() == "Case Duration").Click());
+
+        // The cases last 8, 28 and 2 hours, each in a bin of its own.
+        cut.WaitForAssertion(() => Assert.Equal([1.0, 1.0, 1.0], cut.FindComponent<ValdetorHistogram>().Instance.Data.AsEnumerable().Select(r => Convert.ToDouble(r["Count"])).Where(c => c > 0)));
+        var strip = cut.FindAll("p.tw-font-light").ToDictionary(p => p.TextContent, p => p.NextElementSibling!.TextContent);
+        Assert.StartsWith("12.6", strip["Mean"]);
+        Assert.Equal("8", strip["Median"]);
+        Assert.Empty(errors);
     }
 
     [Fact]

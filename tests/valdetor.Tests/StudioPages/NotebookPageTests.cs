@@ -61,7 +61,7 @@ public partial class NotebookPageTests : BunitContext, IAsyncLifetime
         Services.AddSingleton<ValdetorViewFactory>();
         Services.AddScoped<TemplateService>();
         JSInterop.Mode = JSRuntimeMode.Loose;
-        AddAuthorization().SetAuthorized("Ann Analyst").SetPolicies("InvestigationManagePolicy");
+        AddAuthorization().SetAuthorized("Ann Analyst").SetPolicies("InvestigationManagePolicy", "AnalysisManagePolicy");
         var messages = Services.GetRequiredService<MessageService>();
         messages.OnShowError = e => errors.Add(e.text);
         messages.OnShowErrors = errors.AddRange;

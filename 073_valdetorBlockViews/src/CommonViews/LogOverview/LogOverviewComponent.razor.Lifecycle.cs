@@ -489,16 +489,16 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
 
                     var calculator = new CalculatorHistogram()
                     {
-                        CalculationMode = CalculationModeEnum.BinSize,
+                        CalculationMode = CalculationModeEnum.Auto,
                         ColumnName = column.ColumnName,
-                        Function = EnumAggregateFunction.Mean
+                        Function = EnumAggregateFunction.Undefined
                     };
                     
-                    // The time-of-day column uses exactly 24 bins over 0 to 24 in place of a bin
-                    // size, so each bin covers one hour.
+                    // The time-of-day column uses exactly 24 bins over 0 to 24 in place of a range
+                    // worked out from its values, so each bin covers one hour.
                     if(column.ColumnName == "~calc~TimeOfDay")
                     {
-                        calculator.CalculationMode = CalculationModeEnum.NumberOfBins;
+                        calculator.CalculationMode = CalculationModeEnum.Manual;
                         calculator.MinValue = 0;
                         calculator.MaxValue = 24;
                         calculator.NumberOfBins = 24;

@@ -1324,6 +1324,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 					//event comes from block panel container
 					await RemoveBlockFromNotebook(CurrentBlock);
 					break;
+				case EBlockCommand.AddSingleValue:
 				case EBlockCommand.AddSelectorSingleValue:
 					ParentBlock = callbackHandler.baseBlock;
 					ExternalView = true;
@@ -1336,12 +1337,14 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 					SelectedMapperOperatorName = "SelectorSingleValueFromLabel";
 					await OpenEditorDialog(ValdetorViewFactory.GetMapper(SelectedMapperOperatorName, false).BlockType, ESettingsViewState.Add);
 					break;
+				case EBlockCommand.AddMultiValue:
 				case EBlockCommand.AddSelectorMultiColumns:
 					ParentBlock = callbackHandler.baseBlock;
 					ExternalView = true;
 					SelectedMapperOperatorName = "SelectorMultiColumns";
 					await OpenEditorDialog(ValdetorViewFactory.GetMapper(SelectedMapperOperatorName, false).BlockType, ESettingsViewState.Add);
 					break;
+				case EBlockCommand.AddTableSingleValue:
 				case EBlockCommand.AddSelectorDatatable:
 					ParentBlock = callbackHandler.baseBlock;
 					ExternalView = true;
@@ -1372,6 +1375,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 					SelectedMapperOperatorName = "SelectorRecommendationSentence";
 					await OpenEditorDialog(ValdetorViewFactory.GetMapper(SelectedMapperOperatorName, false).BlockType, ESettingsViewState.Add);
 					break;
+				case EBlockCommand.ShowData:
 				case EBlockCommand.Data:
 					ActiveCaseView = callbackHandler.baseBlock.OutputCaseView;
 					SessionBus.Publish(new ShowDataDialogEvent { CaseView = ActiveCaseView, InvestigationId = Investigation?.InvestigationId });
@@ -1406,6 +1410,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 						MessageService.ShowError("Error generating share link.");
 					}
 					break;
+				case EBlockCommand.ExportData:
 				case EBlockCommand.BlockData:
 					await HandleBlockSaveData(callbackHandler.baseBlock);
 					break;
