@@ -96,6 +96,13 @@ public partial class ValdetorContext : DbContext
             entity.Property(e => e.TenantId).HasColumnName("tenant_id");
         });
 
+        // The code that makes these rows leaves their created date unset, so the database stamps it.
+        modelBuilder.Entity<TblAction>().Property(e => e.DateCreated).HasDefaultValueSql("(getutcdate())");
+        modelBuilder.Entity<TblActionEntity>().Property(e => e.DateCreated).HasDefaultValueSql("(getutcdate())");
+        modelBuilder.Entity<TblActionStep>().Property(e => e.DateCreated).HasDefaultValueSql("(getutcdate())");
+        modelBuilder.Entity<TblActionTrigger>().Property(e => e.DateCreated).HasDefaultValueSql("(getutcdate())");
+        modelBuilder.Entity<TblDatasetPipelineQueue>().Property(e => e.CreatedDate).HasDefaultValueSql("(getutcdate())");
+
         ApplySchemaConventions(modelBuilder);
     }
 }

@@ -67,9 +67,10 @@ namespace valdetor.Engine.Model.Super
         {
             CaseTable.CaseIdColumnName = RenameSpecialColumn(CaseTable, CaseTable.CaseIdColumnName, StandardCaseIdColumnName);
             EventTable.ActivityColumnName = RenameSpecialColumn(EventTable, EventTable.ActivityColumnName, StandardActivityColumnName);
+            var startIsTime = EventTable.StartTimeColumnName == EventTable.TimeColumnName;
             EventTable.TimeColumnName = RenameSpecialColumn(EventTable, EventTable.TimeColumnName, StandardTimeColumnName);
             EventTable.ResourceColumnName = RenameSpecialColumn(EventTable, EventTable.ResourceColumnName, StandardResourceColumnName);
-            EventTable.StartTimeColumnName = RenameSpecialColumn(EventTable, EventTable.StartTimeColumnName, StandardStartTimeColumnName);
+            EventTable.StartTimeColumnName = startIsTime ? EventTable.TimeColumnName : RenameSpecialColumn(EventTable, EventTable.StartTimeColumnName, StandardStartTimeColumnName);
             EventTable.ExpectedOrderColumnName = RenameSpecialColumn(EventTable, EventTable.ExpectedOrderColumnName, StandardExpectedOrderColumnName);
         }
 

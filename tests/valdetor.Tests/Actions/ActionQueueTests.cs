@@ -98,6 +98,17 @@ public sealed class ActionQueueTests : IDisposable
     }
 
     [Fact]
+    public async Task NewAction_ItsStepAndTrigger_AndAQueuedPipelineRun_AreDatedWhenMade()
+    {
+        var actionId = await AddActionAsync();
+        var queued = db.AsSystem().DatasetPipelineQueue.AddPipelineToQueue(Guid.NewGuid(), null, "test");
+
+        var action = db.AsSystem().Actions.Find(actionId)!;
+        var dates = new[] { action.DateCreated, action.TblActionSteps.Single().DateCreated, action.TblActionTriggers.Single().DateCreated, db.AsSystem().DatasetPipelineQueue.Get(queued.DatasetPipelineQueueId).CreatedDate };
+        Assert.All(dates, date => Assert.InRange(date, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow));
+    }
+
+    [Fact]
     public void UnknownAction_IsNotFound_AndCannotBeQueued()
     {
         Assert.Null(domain.Find(Guid.NewGuid()));

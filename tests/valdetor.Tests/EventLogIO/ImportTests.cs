@@ -49,6 +49,18 @@ public class ImportTests : IDisposable
     }
 
     [Fact]
+    public void CsvStreamWithOneTimestampColumnForTimeAndStartBecomesALog()
+    {
+        // As the API's CSV upload reads it, with the start column the time column.
+        using var stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Csv));
+        var result = new CsvHelper().ConvertStreamToLog(stream, System.Text.Encoding.UTF8, ",", CultureInfo.InvariantCulture, "Case", "Activity", "Time", "", "Time", "", false);
+
+        Assert.False(result.HasError, result.ErrorMessage);
+        AssertLog(result.Log);
+        Assert.Equal(SuperLog.StandardTimeColumnName, result.Log.EventTable.StartTimeColumnName);
+    }
+
+    [Fact]
     public void ExcelWorkbookBecomesALog()
     {
         string file = Path.Combine(dir, "orders.xlsx");

@@ -435,7 +435,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         private void AutoSetPropertiesOnCreate(TblAction action)
         {
             // Only CreatedBy is set here, on the action and on every child present in its
-            // collections. The children's dates are left to the caller.
+            // collections. The created dates are the database's default.
             SetCreatedByToCurrentUser(action);
         }
 
