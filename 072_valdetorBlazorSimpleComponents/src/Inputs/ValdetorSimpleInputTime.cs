@@ -43,7 +43,7 @@ namespace valdetor.Blazor.SimpleComponents.Inputs {
             __builder.AddAttribute(8, "class", "tw-bg-background tw-text-bodytext tw-rounded-lg focus:tw-ring-0 focus:tw-border-containerwrapper  tw-w-full tw-p-2");
             __builder.AddAttribute(9, "type", "time");
             __builder.AddAttribute(10, "value", BindConverter.FormatValue(Value, "HH:mm", System.Globalization.CultureInfo.InvariantCulture));
-            __builder.AddAttribute(11, "onchange", EventCallback.Factory.CreateBinder(this, async (TimeOnly? __value) => { Value = __value; await HandleValueChanged(); }, Value, "HH:mm", System.Globalization.CultureInfo.InvariantCulture));
+            __builder.AddAttribute(11, "onchange", EventCallback.Factory.CreateBinder(this, async (TimeOnly? __value) => { Value = __value; await HandleValueChanged(); }, Value, "HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture));
             __builder.SetUpdatesAttributeName("value");
             __builder.CloseElement();
             __builder.CloseElement();

@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.ActionViews.Steps;
 using valdetor.ActionViews.Steps.SopFramework;
 using valdetor.ActionViews.Triggers;
+using valdetor.ActionViews.Triggers.Schedule.Daily;
 using valdetor.ActionViews.Triggers.Schedule.Hourly;
 using valdetor.AutomatedActions.Models;
 using valdetor.DatabaseRepository;
@@ -107,5 +108,25 @@ public sealed class ActionEditorTests : BunitContext
         scheduler.LoadSettings(trigger.Settings);
         Assert.Equal(45, scheduler.StartingMinute);
         Assert.Null(existing.Frequency);
+    }
+
+    [Fact]
+    public async Task A_daily_trigger_editor_saves_the_time_the_browser_sends_and_shows_it_again()
+    {
+        var saved = new List<ActionTriggerDto>();
+        IRenderedComponent<ActionTriggersEditorWrapper> Open(ActionTriggerDto existing) => Render<ActionTriggersEditorWrapper>(p => p
+            .Add(x => x.CurrentMapper, new ValdetorActionTriggerViewMapper { ActionTriggerTypeName = "DailyScheduler", EditorType = typeof(DailyScheduleEditor) })
+            .Add(x => x.ExistingActionTriggerDto, existing)
+            .Add(x => x.OnSave, t => saved.Add(t)));
+
+        var wrapper = Open(new ActionTriggerDto { ActionTriggerType = ActionTriggerType.DailyScheduler });
+        // The site's script sends a time input's value with seconds.
+        wrapper.Find("input[type=time]").Change("09:30:00");
+        await wrapper.InvokeAsync(() => wrapper.Instance.ValidateActionStep());
+
+        var scheduler = new DailyScheduler();
+        scheduler.LoadSettings(Assert.Single(saved).Settings);
+        Assert.Equal(new DateTime(2030, 1, 1, 9, 30, 0), scheduler.CalculateNextScheduledTime(new DateTime(2030, 1, 1, 8, 0, 0)));
+        Assert.Equal("09:30", Open(saved[0]).Find("input[type=time]").GetAttribute("value"));
     }
 }
