@@ -124,12 +124,12 @@ namespace valdetor.SemanticKernel.Actions.Agents
                 }
 
                 // Add current user message if not already in history
-                var lastUserMessage = agentChatHistory.LastOrDefault(m => m.Role == AuthorRole.User);
+                var lastUserMessage = agentChatHistory.LastOrDefault();
                 // This skips a duplicate when the caller's history already ends with this exact
-                // text. It compares against the last user turn anywhere in the copied history, so
-                // a repeated identical question is not sent twice. It also appends the message
+                // text. It compares against the final turn of the copied history only, so a
+                // repeated question that follows a reply is still sent. It also appends the message
                 // when the history was null or empty.
-                if (lastUserMessage?.Content != userMessage)
+                if (lastUserMessage?.Role != AuthorRole.User || lastUserMessage.Content != userMessage)
                 {
                     agentChatHistory.AddUserMessage(userMessage);
                 }

@@ -71,7 +71,7 @@ public partial class EnrichmentAgentOrchestrator : IDisposable
                     history.Add(msg);
                 }
             }
-            if (history.LastOrDefault(m => m.Role == AuthorRole.User)?.Content != userMessage)
+            if (history[^1].Role != AuthorRole.User || history[^1].Content != userMessage)
                 history.AddUserMessage(userMessage);
 
             _toolCalls = new List<string>();

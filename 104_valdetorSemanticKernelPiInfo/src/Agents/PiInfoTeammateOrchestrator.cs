@@ -77,7 +77,7 @@ public class PiInfoTeammateOrchestrator : IDisposable
                     history.Add(msg);
                 }
             }
-            if (history.LastOrDefault(m => m.Role == AuthorRole.User)?.Content != userMessage)
+            if (history[^1].Role != AuthorRole.User || history[^1].Content != userMessage)
                 history.AddUserMessage(userMessage);
 
             var settings = new OpenAIPromptExecutionSettings { FunctionChoiceBehavior = FunctionChoiceBehavior.Auto() };

@@ -105,7 +105,7 @@ public class ProcessMiningAgentOrchestrator : IDisposable
                     history.Add(msg);
                 }
             }
-            if (history.LastOrDefault(m => m.Role == AuthorRole.User)?.Content != userMessage)
+            if (history[^1].Role != AuthorRole.User || history[^1].Content != userMessage)
                 history.AddUserMessage(userMessage);
 
             _toolCalls = new List<string>();
