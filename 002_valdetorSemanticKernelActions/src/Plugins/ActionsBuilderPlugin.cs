@@ -140,12 +140,12 @@ namespace valdetor.SemanticKernel.Actions.Plugins
 
 			// Try to find by name
 			var byName = datasets.FirstOrDefault(d =>
-				d.DatasetName?.Equals(datasetNameOrId, StringComparison.OrdinalIgnoreCase) == true ||
+				d.DatasetName?.Equals(datasetNameOrId, StringComparison.OrdinalIgnoreCase) == true) ??
+				datasets.FirstOrDefault(d =>
 				d.DatasetName?.Contains(datasetNameOrId, StringComparison.OrdinalIgnoreCase) == true);
 
-			// The predicate tries exact and partial match on each dataset in turn, so the first
-			// dataset in list order that contains the text wins even when a later one matches
-			// exactly. Given "Sales 2023" then "Sales", input "Sales" picks "Sales 2023".
+			// An exact name match anywhere in the list is preferred. Only when none exists does
+			// the first dataset in list order that contains the text win.
 			if (byName != null)
 			{
 				_context.CurrentActionState.DatasetId = byName.DatasetId;
@@ -182,10 +182,13 @@ namespace valdetor.SemanticKernel.Actions.Plugins
 
 			foreach (var recipient in recipientList)
 			{
-				// Both name and email are substring matches and the first hit wins, so a short
-				// fragment can select an unintended user. Several fragments that resolve to the
-				// same user add that user once.
+				// An exact name or email match is preferred. Otherwise both are substring matches
+				// and the first hit wins, so a short fragment can select an unintended user.
+				// Several fragments that resolve to the same user add that user once.
 				var user = users.FirstOrDefault(u =>
+					u.DisplayName?.Equals(recipient, StringComparison.OrdinalIgnoreCase) == true ||
+					u.Emails?.Equals(recipient, StringComparison.OrdinalIgnoreCase) == true) ??
+					users.FirstOrDefault(u =>
 					u.DisplayName?.Contains(recipient, StringComparison.OrdinalIgnoreCase) == true ||
 					u.Emails?.Contains(recipient, StringComparison.OrdinalIgnoreCase) == true);
 
