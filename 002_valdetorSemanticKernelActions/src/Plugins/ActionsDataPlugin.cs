@@ -73,13 +73,13 @@ namespace valdetor.SemanticKernel.Actions.Plugins
 
             // Try by name
             var byName = datasets.FirstOrDefault(d =>
-                (d.DatasetName?.Equals(datasetNameOrId, StringComparison.OrdinalIgnoreCase) ?? false) ||
+                (d.DatasetName?.Equals(datasetNameOrId, StringComparison.OrdinalIgnoreCase) ?? false)) ??
+                datasets.FirstOrDefault(d =>
                 (d.DatasetName?.Contains(datasetNameOrId, StringComparison.OrdinalIgnoreCase) ?? false));
 
-            // Exact and partial matches share one predicate, so the first dataset in list order
-            // whose name contains the term wins, even if a later one matches exactly. For example,
-            // "Sales" against ["Sales 2023", "Sales"] returns "Sales 2023". An empty term matches
-            // the first named dataset.
+            // An exact name match is preferred; otherwise the first dataset in list order whose
+            // name contains the term wins. For example, "Sales" against ["Sales 2023", "Sales"]
+            // returns "Sales". An empty term matches the first named dataset.
             if (byName != null)
             {
                 return $"Dataset: {byName.DatasetName} (ID: {byName.DatasetId})";
@@ -397,10 +397,11 @@ namespace valdetor.SemanticKernel.Actions.Plugins
             {
                 // Search by name
                 var notebooks = _context.GetAllNotebooksInProject();
-                // This uses the same first-in-order rule as GetDataset: a partial match earlier in
-                // the list beats a later exact match.
+                // This uses the same rule as GetDataset: an exact match is preferred over a
+                // partial match earlier in the list.
                 var notebook = notebooks?.FirstOrDefault(n =>
-                    n.NotebookName.Equals(notebookNameOrId, StringComparison.OrdinalIgnoreCase) ||
+                    n.NotebookName.Equals(notebookNameOrId, StringComparison.OrdinalIgnoreCase)) ??
+                    notebooks?.FirstOrDefault(n =>
                     n.NotebookName.Contains(notebookNameOrId, StringComparison.OrdinalIgnoreCase));
 
                 if (notebook == null)
