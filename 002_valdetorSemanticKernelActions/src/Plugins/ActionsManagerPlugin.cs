@@ -646,6 +646,10 @@ namespace valdetor.SemanticKernel.Actions.Plugins
             }
 
             // Try partial name match
+            if (string.IsNullOrWhiteSpace(actionNameOrId))
+            {
+                return null;
+            }
             return actions.FirstOrDefault(a => a.ActionName.Contains(actionNameOrId, StringComparison.OrdinalIgnoreCase));
         }
 
