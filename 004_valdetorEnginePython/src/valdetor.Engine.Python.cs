@@ -72,7 +72,7 @@ namespace valdetor.Engine.Python
                 Console.WriteLine("GetContainerLogsAsync");
                 // Logs are read only after the wait, so they hold the complete output of the run
                 // rather than a partial stream.
-                var logs = await client.Containers.GetContainerLogsAsync(
+                using var logs = await client.Containers.GetContainerLogsAsync(
                 containerId,
                 timestamps,
                 new Docker.DotNet.Models.ContainerLogsParameters
