@@ -52,11 +52,11 @@ namespace valdetor.Studio.ActionSteps.AIReports.Grc
             // timestamps can differ by a minute if the report is generated across a minute
             // boundary.
             sb.AppendLine($"            <p>Generated: {DateTime.UtcNow:yyyy-MM-dd HH:mm} UTC</p>");
-            // The risk level is used raw as badge text but mapped to a fixed CSS class, so only
+            // The risk level is encoded as badge text but mapped to a fixed CSS class, so only
             // known values change the colour.
             sb.AppendLine($"            <div class=\"compliance-badge {GetRiskClass(summary.RiskLevel)}\">");
             sb.AppendLine($"                <span class=\"badge-label\">Risk Level</span>");
-            sb.AppendLine($"                <span class=\"badge-value\">{summary.RiskLevel}</span>");
+            sb.AppendLine($"                <span class=\"badge-value\">{System.Web.HttpUtility.HtmlEncode(summary.RiskLevel)}</span>");
             sb.AppendLine("            </div>");
             sb.AppendLine("        </div>");
             sb.AppendLine("    </header>");
