@@ -125,10 +125,12 @@ namespace valdetor.Studio.ActionSteps
                     Log.Information($"[InsightsReport] Using action creator as CreatedByUserId: {CreatedByUserId}");
                 }
 
-                // Get the enriched dataset (actions run on enriched datasets)
-                var enrichedDataset = database.Datasets.GetLatestEnrichedDataset(projectId);
+                // Get the requested enriched dataset (actions run on enriched datasets); for an
+                // original dataset, such as the upload of a new AI project, the one its pipeline builds
+                var enrichedDataset = database.Datasets.GetAllEnrichedDatasetsForProject(projectId).FirstOrDefault(d => d.DatasetId == DatasetId)
+                    ?? database.Datasets.GetEnrichedDatasets(DatasetId).Where(d => d.ProjectId == projectId).MaxBy(d => d.DateCreated);
                 if (enrichedDataset == null)
-                    return stepResult.AddError($"No enriched dataset found for project {projectId}. Run enrichments first before generating insights report.");
+                    return stepResult.AddError($"No enriched dataset found for dataset {DatasetId} in project {projectId}. Run enrichments first before generating insights report.");
 
                 // Use the enriched dataset for all subsequent operations
                 var datasetId = enrichedDataset.DatasetId;

@@ -19,12 +19,18 @@ public sealed class InsightsReportStepTests : IDisposable
 
     public void Dispose() => db.Dispose();
 
-    private async Task<(ActionStepExecuteResult Result, List<InsightsSectionResult> Sections)> RunAsync(string? resourceColumn)
+    private async Task<(ActionStepExecuteResult Result, List<InsightsSectionResult> Sections)> RunAsync(string? resourceColumn, string? otherDataset = null)
     {
         var database = db.AsSystem();
         var tenant = await database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
             false, false, false, false, false, 10, 10, false);
         var project = database.Projects.AddProject(tenant.TenantId, "Process", "");
+        if (otherDataset != null)
+            database.Datasets.Add(new TblDataset
+            {
+                DatasetId = Guid.NewGuid(), ProjectId = project.ProjectId, DatasetName = otherDataset, DateCreated = DateTime.UtcNow.AddMinutes(1),
+                CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", Source = "Pipeline"
+            });
         var dataset = database.Datasets.Add(new TblDataset
         {
             DatasetId = Guid.NewGuid(), ProjectId = project.ProjectId, DatasetName = "Orders - Enriched", DateCreated = DateTime.UtcNow,
@@ -65,5 +71,13 @@ public sealed class InsightsReportStepTests : IDisposable
         Assert.DoesNotContain(sections, s => s.Status == InsightsSectionStatus.Skipped);
         Assert.Equal(InsightsSectionStatus.MissingTemplate, sections.Single(s => s.SectionType == InsightsSectionType.ResourcePerformance).Status);
         Assert.Contains("Skipped (no Resource): 0\n", result.Notes);
+    }
+
+    [Fact]
+    public async Task TheReportIsOnTheRequestedDataset_NotAnotherEnrichedOne()
+    {
+        var (result, _) = await RunAsync("Resource", otherDataset: "Returns - Enriched");
+
+        Assert.Contains("Created investigation: Orders - Enriched - AI Insights (", result.Notes);
     }
 }
