@@ -107,11 +107,11 @@ namespace valdetor.Studio.ActionSteps.Insights
             if (!value.HasValue || double.IsNaN(value.Value) || double.IsInfinity(value.Value))
                 return "N/A";
 
-            // Whole values within 0.0001 are cast to long, which truncates, so 2.99995 shows as
-            // "2" although N0 would round it to "3".
+            // Values within 0.0001 of a whole number are rounded to it and cast to long, so 2.99995
+            // shows as "3".
             if (precision == 0 && Math.Abs(value.Value - Math.Round(value.Value)) < 0.0001)
             {
-                return ((long)value.Value).ToString("N0", CultureInfo.InvariantCulture);
+                return ((long)Math.Round(value.Value)).ToString("N0", CultureInfo.InvariantCulture);
             }
 
             return value.Value.ToString($"N{precision}", CultureInfo.InvariantCulture);
