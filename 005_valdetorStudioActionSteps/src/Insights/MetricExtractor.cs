@@ -1862,14 +1862,13 @@ namespace valdetor.Studio.ActionSteps.Insights
                 foreach (var kvp in row)
                 {
                     var lowerKey = kvp.Key.ToLowerInvariant();
-                    // Any key containing "to" is read as the target column, and keys are checked
-                    // in dictionary order. A column such as "Total" would be taken for the target
-                    // unless it also contains "from".
-                    if (lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "source")
+                    // Any key containing "to", other than one containing "total", is read as the
+                    // target column, and keys are checked in dictionary order.
+                    if (lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "activity1" || lowerKey == "source")
                     {
                         fromActivity = kvp.Value?.ToString();
                     }
-                    else if (lowerKey.Contains("to") || lowerKey == "successor" || lowerKey == "target")
+                    else if ((lowerKey.Contains("to") && !lowerKey.Contains("total")) || lowerKey == "activity2" || lowerKey == "successor" || lowerKey == "target")
                     {
                         toActivity = kvp.Value?.ToString();
                     }
@@ -1925,11 +1924,11 @@ namespace valdetor.Studio.ActionSteps.Insights
                 foreach (var kvp in row)
                 {
                     var lowerKey = kvp.Key.ToLowerInvariant();
-                    if (lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "source")
+                    if (lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "activity1" || lowerKey == "source")
                     {
                         fromActivity = kvp.Value?.ToString();
                     }
-                    else if (lowerKey.Contains("to") || lowerKey == "successor" || lowerKey == "target")
+                    else if ((lowerKey.Contains("to") && !lowerKey.Contains("total")) || lowerKey == "activity2" || lowerKey == "successor" || lowerKey == "target")
                     {
                         toActivity = kvp.Value?.ToString();
                     }
@@ -1977,11 +1976,11 @@ namespace valdetor.Studio.ActionSteps.Insights
                 foreach (var kvp in row)
                 {
                     var lowerKey = kvp.Key.ToLowerInvariant();
-                    if (lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "source")
+                    if (lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "activity1" || lowerKey == "source")
                     {
                         fromActivity = kvp.Value?.ToString();
                     }
-                    else if (lowerKey.Contains("to") || lowerKey == "successor" || lowerKey == "target")
+                    else if ((lowerKey.Contains("to") && !lowerKey.Contains("total")) || lowerKey == "activity2" || lowerKey == "successor" || lowerKey == "target")
                     {
                         toActivity = kvp.Value?.ToString();
                     }

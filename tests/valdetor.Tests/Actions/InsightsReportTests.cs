@@ -75,6 +75,31 @@ public class InsightsReportTests
     }
 
     [Fact]
+    public void SelfLoopsAreCountedFromDirectFollowsPairsWithATotalColumn()
+    {
+        var section = new InsightsSectionResult
+        {
+            NotebookResults =
+            {
+                new InsightsNotebookResult
+                {
+                    BlockResults =
+                    {
+                        new InsightsBlockResult
+                        {
+                            OperatorName = "CalculatorDirectFollows", Success = true,
+                            TableRows = new() { new() { ["From"] = "Check", ["To"] = "Check", ["Total"] = 4 }, new() { ["From"] = "Check", ["To"] = "Pay", ["Total"] = 3 } }
+                        }
+                    }
+                }
+            }
+        };
+        var spec = new InsightsSectionSpec { Metrics = { Metric("self_loops", "CalculatorDirectFollows") } };
+
+        Assert.Equal(1, new MetricExtractor().ExtractMetrics(spec, section)[0].Value);
+    }
+
+    [Fact]
     public void SectionResultKeepsItsNarrativeAndChartsThroughJson()
     {
         var section = SmallLogSection();
