@@ -128,11 +128,11 @@ public class SimpleOpenAiClient
                 }
 
                 var errorContent = await response.Content.ReadAsStringAsync(cancellationToken);
-                throw new HttpRequestException($"OpenAI API error: {response.StatusCode} - {errorContent}");
+                throw new HttpRequestException($"OpenAI API error: {response.StatusCode} - {errorContent}", null, response.StatusCode);
             }
-            catch (HttpRequestException) when (attempt < MaxRetries)
+            catch (HttpRequestException ex) when (attempt < MaxRetries && ex.StatusCode.HasValue)
             {
-                // HTTP request errors are passed on without retrying
+                // API error responses are passed on without retrying
                 throw;
             }
             catch (TaskCanceledException ex) when (!cancellationToken.IsCancellationRequested && attempt < MaxRetries)
