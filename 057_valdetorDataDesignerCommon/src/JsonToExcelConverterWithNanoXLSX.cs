@@ -43,8 +43,10 @@ public static class JsonToExcelConverterWithNanoXLSX
                 if (sheetName.Length > 31)
                     sheetName = sheetName.Substring(0, 31);
 
-                // Add a new worksheet with the JSON filename as the sheet name
-                workbook.AddWorksheet(sheetName);
+                // Add a new worksheet with the JSON filename as the sheet name; a name already used
+                // (a case attribute and an activity of the same name) gets a number appended
+                workbook.AddWorksheet(new Worksheet(sheetName), true);
+                sheetName = workbook.CurrentWorksheet.SheetName;
 
                 // AddWorksheet makes the new sheet current, so the cells below land on it.
                 var sheet = workbook.CurrentWorksheet;

@@ -40,6 +40,7 @@ namespace valdetor.Engine.TranformData.Documentation
 				if (tabTitle.Length > 31)
 					tabTitle = tabTitle.Substring(0, 31);
 
+				tabTitle = MakeUniqueTabTitle(workbook, tabTitle);
 				workbook.AddWorksheet( tabTitle );
 
 				// Populate the worksheet with headers and data
@@ -74,6 +75,18 @@ namespace valdetor.Engine.TranformData.Documentation
 
             // Save the Excel file
             workbook.SaveAs(outputExcelFile);
+        }
+
+        private static string MakeUniqueTabTitle(Workbook workbook, string tabTitle)
+        {
+            string candidate = tabTitle;
+            int suffix = 1;
+            while (workbook.Worksheets.Any(w => string.Equals(w.SheetName, candidate, StringComparison.OrdinalIgnoreCase)))
+            {
+                string tail = "_" + suffix++;
+                candidate = tabTitle.Substring(0, Math.Min(tabTitle.Length, 31 - tail.Length)) + tail;
+            }
+            return candidate;
         }
     }
 }

@@ -59,6 +59,22 @@ public class TableExportTests : IDisposable
     }
 
     [Fact]
+    public void DocumentationToExcelKeepsACaseAttributeAndAnActivityOfTheSameName()
+    {
+        Directory.CreateDirectory(Path.Combine(dir, "CaseAttributes"));
+        Directory.CreateDirectory(Path.Combine(dir, "Activities"));
+        File.WriteAllText(Path.Combine(dir, "CaseAttributes", "Order.json"), "[{\"ColumnName\":\"OrderId\",\"Source\":\"SO\",\"Notes\":null}]");
+        File.WriteAllText(Path.Combine(dir, "Activities", "Order.json"), "[{\"ColumnName\":\"Amount\",\"Source\":\"PO\",\"Notes\":null}]");
+        string file = Path.Combine(dir, "doc.xlsx");
+
+        JsonToExcelConverterWithNanoXLSX.ConvertJsonFilesToExcel(dir, file);
+
+        using var workbook = new XLWorkbook(file);
+        Assert.Equal(new[] { "Order", "Order_1" }, workbook.Worksheets.Select(w => w.Name));
+        Assert.Equal("Amount", workbook.Worksheet("Order_1").Cell(2, 1).GetString());
+    }
+
+    [Fact]
     public void DocumentationToCsvWritesOneRecordPerColumn()
     {
         string json = Path.Combine(dir, "Order.json");
