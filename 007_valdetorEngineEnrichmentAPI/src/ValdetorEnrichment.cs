@@ -124,8 +124,8 @@ public class ValdetorEnrichment
     public SuperLog LastExecutedLog { get; private set; }
 
     /// <summary>
-    /// An empty result list counts as success, so a run with no notebooks, or one where every
-    /// notebook threw, reports Success.
+    /// An empty result list counts as success, so a run with no notebooks reports Success. A
+    /// notebook that threw leaves a failed result.
     /// </summary>
     public bool Success
     {
@@ -248,14 +248,17 @@ public class ValdetorEnrichment
                 log = await notebook.ExecuteAsync (log, executionSettings, cancellationToken);
 
                 // Results are only added after the notebook returns. If it throws, its results are
-                // lost and Success can still be true.
+                // lost and a failed result carrying the exception stands in for them.
                 this.ExecuteResults.AddRange (notebook.ExecuteResults);
             }
             catch (Exception ex)
             {
-                // A failing notebook is only logged. The run carries on with the log as it was
-                // before that notebook, and cancellation exceptions are caught here too.
+                // A failing notebook is logged and recorded as a failed result. The run carries on
+                // with the log as it was before that notebook, unless cancellation was requested.
                 Log.Error (ex, ex.Message);
+                this.ExecuteResults.Add (new BlockExecuteResult { EnrichmentNotebookId = notebook.EnrichmentNotebookId, NotebookName = notebook.Name, Ex = ex });
+                if (cancellationToken.IsCancellationRequested)
+                    break;
             }
         }
 
@@ -291,9 +294,10 @@ public class ValdetorEnrichment
             }
             catch (Exception ex)
             {
-                // As in ExecuteAsync, an exception only goes to the log and the run continues with
-                // the previous log.
+                // As in ExecuteAsync, an exception goes to the log and is recorded as a failed
+                // result, and the run continues with the previous log.
                 Log.Error (ex, ex.Message);
+                this.ExecuteResults.Add (new BlockExecuteResult { EnrichmentNotebookId = notebook.EnrichmentNotebookId, NotebookName = notebook.Name, Ex = ex });
             }
 
         LastExecutedLog = log;
