@@ -49,9 +49,9 @@ namespace valdetor.IO.Excel
 			if (value is DateTimeOffset)
 			{
 				var valueDateTimeOffset = (DateTimeOffset)value;
-				// Casting the DateTime bounds to DateTimeOffset applies the local offset, so the
-				// cut-off for offset values depends on the machine's time zone.
-				if (valueDateTimeOffset <= (DateTimeOffset)ExcelMinimumValidDate || valueDateTimeOffset >= (DateTimeOffset) DateTime.MaxValue)
+				// Casting the minimum DateTime bound to DateTimeOffset applies the local offset, so the
+				// lower cut-off for offset values depends on the machine's time zone.
+				if (valueDateTimeOffset <= (DateTimeOffset)ExcelMinimumValidDate || valueDateTimeOffset >= DateTimeOffset.MaxValue)
 				{
 					return null;
 				}
@@ -602,7 +602,7 @@ namespace valdetor.IO.Excel
 			// 10 × 1.5 × 1.18 = 17.7.
 			if (table.Columns.Count < 2)
 			{
-				worksheet.SetColumnWidth (0, sheetTitle.Length * 1.5f * excelCharWidth);
+				worksheet.SetColumnWidth (0, Math.Max (minColumnLenght, (sheetTitle?.Length ?? 0) * 1.5f * excelCharWidth));
 				return;
 			}
 
