@@ -338,6 +338,7 @@ public class SetupWizardForm : Form
 		{
 			case 1: // Welcome
 				btnBack.Visible = false;
+				btnNext.Visible = true;
 				btnNext.Enabled = true;
 
 				if (!_isUpdateMode)
