@@ -186,6 +186,7 @@ namespace torvoVan.Helpers
                     {
                         Log.Warning($"Could not update file: {targetFilePath}: {ex.Message}");
                         progress?.Report($"Warning: Could not update {file.Name}");
+                        throw;
                     }
                 }
             }
