@@ -264,12 +264,11 @@ namespace valdetor.Compress
 
             // This needs a seekable stream. A stream longer than Array.MaxLength makes the
             // allocation throw before any read.
-            var buffer = new byte[stream.Length];
-            // One Read call may return fewer bytes than asked for, even if more data follows. A
-            // short read is reported as an error rather than retried, and reading starts at the
-            // current position but is sized from the full Length.
-            var bytesRead = stream.Read(buffer);
-            if (bytesRead != stream.Length)
+            var buffer = new byte[stream.Length - stream.Position];
+            // Reads are repeated until the buffer is full, from the current position to the end.
+            // A stream that ends early is reported as an error.
+            var bytesRead = stream.ReadAtLeast(buffer, buffer.Length, throwOnEndOfStream: false);
+            if (bytesRead != buffer.Length)
             {
                 throw new IOException("bytesRead != stream.Length");
             }
@@ -285,11 +284,11 @@ namespace valdetor.Compress
 
         public static byte[] UnpackStreamToArray(Stream stream, byte[] key, byte[] iv)
         {
-            // Same whole-stream buffering and single-Read rule as UnpackStreamToFile, so the
-            // position should be 0 and the stream seekable.
-            var byteArray = new byte[stream.Length];
-            var bytesRead = stream.Read(byteArray);
-            if (bytesRead != stream.Length)
+            // Same buffering of the rest of the stream as UnpackStreamToFile, so the stream
+            // should be seekable.
+            var byteArray = new byte[stream.Length - stream.Position];
+            var bytesRead = stream.ReadAtLeast(byteArray, byteArray.Length, throwOnEndOfStream: false);
+            if (bytesRead != byteArray.Length)
             {
                 throw new IOException("bytesRead != stream.Length");
             }
