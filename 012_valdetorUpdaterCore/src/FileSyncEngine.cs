@@ -35,9 +35,8 @@ namespace valdetor.Updater.Core
 				Log.Information($"Creating backup: {sourceDirectory} -> {backupDirectory}");
 				Directory.CreateDirectory(backupDirectory);
 
-				// File copy errors inside are logged and skipped, so a backup with missing files
-				// still counts as created and returns its path; only a failure to list a directory
-				// or create one reaches the catch.
+				// File copy errors inside are logged and rethrown, so a backup with missing files
+				// reaches the catch and returns null, as does a failure to list or create a directory.
 				CopyDirectory(sourceDirectory, backupDirectory, recursive: true);
 
 				Log.Information($"Backup created successfully: {backupDirectory}");
@@ -112,10 +111,10 @@ namespace valdetor.Updater.Core
 				}
 				catch (Exception ex)
 				{
-					// Per-file failures, such as a locked file, do not stop the walk; the caller
-					// gets no signal that the result is incomplete.
+					// Per-file failures, such as a locked file, stop the walk so the caller
+					// learns that the result is incomplete.
 					Log.Error(ex, $"Failed to copy file: {file.FullName}");
-					// Continue with other files
+					throw;
 				}
 			}
 
