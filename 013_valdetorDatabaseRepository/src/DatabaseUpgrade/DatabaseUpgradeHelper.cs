@@ -202,7 +202,7 @@ namespace valdetor.DatabaseRepository.DatabaseUpgrade
                     // GOTO.
                     if (qLine.ToUpperInvariant().StartsWith("GO"))
                     {
-                        // Text after the last GO is never added, so a script must end with GO.
+                        // Text after the last GO is added as a final batch after the loop.
                         frc.Add(line.ToString());
                         line.Clear();
                     }
@@ -216,6 +216,11 @@ namespace valdetor.DatabaseRepository.DatabaseUpgrade
                         }
                     }
                 }
+            }
+
+            if (!string.IsNullOrWhiteSpace(line.ToString()))
+            {
+                frc.Add(line.ToString());
             }
 
             return frc;
