@@ -66,9 +66,9 @@ namespace valdetor.DatabaseRepository.DatabaseUpgrade
         /// <returns></returns>
         public static int? GetVersion(string sqlConnectionString)
         {
-            // The database name is fixed in the query, so this reads from the valdetor database
-            // whatever Initial Catalog the connection string names.
-            string versionQuery = "SELECT TOP 1 [version] FROM [valdetor].[dbo].[tbl_version] order by [version] desc";
+            // The query names no database, so this reads from the Initial Catalog the connection
+            // string names.
+            string versionQuery = "SELECT TOP 1 [version] FROM [dbo].[tbl_version] order by [version] desc";
             // A failed query, an empty table or a non-int column all come back as null.
             return ExecuteScalarInt(sqlConnectionString, versionQuery);
         }
