@@ -193,4 +193,19 @@ public class DatabaseRepositoryTests : IDisposable
         Assert.Single(database.Tenants.GetAllTenants(), t => t.Name == DesktopSeedIdentity.TenantName);
         Assert.Equal("ADMINISTRATOR", database.GetUserAndRole(DesktopSeedIdentity.UserId).Role.NormalizedName);
     }
+
+    [Fact]
+    public async Task LastExecutionOfAnAction_IsTheOneQueuedLast()
+    {
+        var tenant = await AddTenantAsync("Acme");
+        var project = db.AsSystem().Projects.AddProject(tenant.TenantId, "Process", "");
+        var action = new TblAction { ActionId = Guid.NewGuid(), ProjectId = project.ProjectId, ActionName = "Nightly" };
+        db.AsSystem().Actions.Add(action);
+        var queues = db.AsSystem().ActionExecutionQueues;
+        var finished = queues.AddToExecutionQueue(action);
+        queues.UpdateStatus(finished.ActionExecutionId, "Completed", DateTime.UtcNow, DateTime.UtcNow);
+        var running = queues.AddToExecutionQueue(action);
+
+        Assert.Equal(running.ActionExecutionId, db.AsSystem().ActionExecutionQueues.GetLastByAction(action.ActionId).ActionExecutionId);
+    }
 }

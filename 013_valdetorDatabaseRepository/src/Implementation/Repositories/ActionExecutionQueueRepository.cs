@@ -100,7 +100,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         /// <param name="actionId">The action to search for</param>
         public TblActionExecutionQueue GetLastByAction(Guid actionId)
         {
-            return Context.TblActionExecutionQueues.Where(p => p.ActionId == actionId).OrderByDescending(p => p.DateEnded).FirstOrDefault();
+            return Context.TblActionExecutionQueues.Where(p => p.ActionId == actionId).OrderByDescending(p => p.DateCreated).FirstOrDefault();
         }
 
         /// <summary>
