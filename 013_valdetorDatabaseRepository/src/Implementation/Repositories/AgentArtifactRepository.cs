@@ -223,6 +223,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
             }
             catch (DbUpdateException updateEx)
             {
+                Context.Entry(artifact).State = EntityState.Detached;
                 // A concurrent writer beat us to the feature-path natural key. Only that specific index
                 // is an expected race; a violation on any other index is logged as an error. The race
                 // is logged at Debug because the concurrent writer's row is the resolved outcome.
@@ -241,6 +242,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
             }
             catch (Exception exc)
             {
+                Context.Entry(artifact).State = EntityState.Detached;
                 Log.Error(exc, $"{GetType().Name}::{System.Reflection.MethodBase.GetCurrentMethod()}");
                 return null;
             }
