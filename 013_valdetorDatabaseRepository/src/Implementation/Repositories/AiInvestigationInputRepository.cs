@@ -60,6 +60,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			{
 				// ~~~~~Seq-WillBeRemoved:Error~~~~~
 				Log.Error (exception, $"{GetType ().Name}::{MethodBase.GetCurrentMethod ()}");
+				Context.Entry (input).State = EntityState.Detached;
 				// Null means the insert failed and nothing was saved.
 				return null;
 			}
@@ -136,6 +137,10 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			{
 				// ~~~~~Seq-WillBeRemoved:Error~~~~~
 				Log.Error (exception, $"{GetType ().Name}::{MethodBase.GetCurrentMethod ()}");
+				foreach (var input in newInputs)
+					Context.Entry (input).State = EntityState.Detached;
+				foreach (var entry in Context.ChangeTracker.Entries<TblAiInvestigationInput> ().Where (e => e.State == EntityState.Deleted && e.Entity.AiInvestigationId == aiInvestigationId).ToList ())
+					entry.State = EntityState.Unchanged;
 				return false;
 			}
 		}
