@@ -1,4 +1,6 @@
 using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Implementation.Repositories;
+using valdetor.DatabaseRepository.Implementation.Repositories.Enums;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Licensing;
 using valdetor.SecretsVault;
@@ -207,5 +209,14 @@ public class DatabaseRepositoryTests : IDisposable
         var running = queues.AddToExecutionQueue(action);
 
         Assert.Equal(running.ActionExecutionId, db.AsSystem().ActionExecutionQueues.GetLastByAction(action.ActionId).ActionExecutionId);
+    }
+
+    [Fact]
+    public void CreatedAlarm_HasItsCreatedAction()
+    {
+        var alarm = db.AsSystem().Alarms.CreateAlarm(Guid.NewGuid(), "A1", "Approval", AlarmLevelEnum.Warning, AlarmStatusEnum.Active, "Ann");
+
+        var created = Assert.Single(db.AsSystem().Alarms.GetActionsForAlarms([alarm.AlarmId]));
+        Assert.Equal(AlarmActionTypeConstants.Created, created.ActionType);
     }
 }

@@ -12,7 +12,8 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
 		/// <summary>
 		/// Throws InvalidOperationException when an alarm already exists for the same dataset, case
-		/// and unique name; otherwise stores the alarm and its Created action in one save.
+		/// and unique name; otherwise stores the alarm, then its Created action once the alarm id
+		/// has been generated.
 		/// </summary>
 		public TblAlarm CreateAlarm(Guid datasetId, string caseId, string uniqueName, AlarmLevelEnum AlarmLevel, AlarmStatusEnum status, string createdBy)
 		{
@@ -34,6 +35,8 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			};
 			// add alarm entity
 			Context.TblAlarms.Add(alarm);
+			// This save generates the alarm id that the action below depends on.
+			Context.SaveChanges();
 
 			var alarmAction = new TblAlarmAction
 			{
