@@ -201,9 +201,9 @@ public class BpmnApprovalRepository
 				return RecordDecisionResult.AlreadyDecided;
 			}
 
-			// Cascade guard: when the Responsible decides and the examiner list is non-empty,
+			// Cascade guard: when the Responsible approves and the examiner list is non-empty,
 			// require every examiner to already have recorded an Approved decision.
-			if (deciderRole == RoleResponsible && examinerIds.Count > 0)
+			if (deciderRole == RoleResponsible && decision == DecisionApproved && examinerIds.Count > 0)
 			{
 				var approvedExaminers = existing
 					.Where(d => d.DeciderRole == RoleExaminer && d.Decision == DecisionApproved)
