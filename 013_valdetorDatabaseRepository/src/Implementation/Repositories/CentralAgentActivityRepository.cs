@@ -71,6 +71,13 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 		catch (Exception exc)
 		{
 			Log.Error(exc, $"{GetType().Name}::{MethodBase.GetCurrentMethod()}");
+			foreach (var entry in this.Context.ChangeTracker.Entries<TblCentralAgentActivityEvent>().ToList())
+			{
+				if (entry.State == EntityState.Added)
+				{
+					entry.State = EntityState.Detached;
+				}
+			}
 			return null;
 		}
 	}
