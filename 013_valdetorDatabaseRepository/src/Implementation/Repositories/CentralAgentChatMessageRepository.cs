@@ -55,9 +55,9 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
             int attempt = 1;
             while (attempt <= MaxAppendAttempts)
             {
+                TblCentralAgentChatMessage? msg = null;
                 try
                 {
-                    TblCentralAgentChatMessage msg;
                     {
                         // Casting to long? makes MAX return null for a session with no rows
                         // instead of throwing, which lets the first message get Seq 1 by the same
@@ -133,6 +133,10 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 catch (Exception Ex)
                 {
                     // Any error other than a Seq collision ends the append at once with no retry.
+                    if (msg != null)
+                    {
+                        Context.Entry(msg).State = Microsoft.EntityFrameworkCore.EntityState.Detached;
+                    }
                     Log.Error(Ex, $"{GetType().Name}::{MethodBase.GetCurrentMethod()}");
                     return null;
                 }
