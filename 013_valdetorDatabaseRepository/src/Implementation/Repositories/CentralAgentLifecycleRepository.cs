@@ -54,7 +54,15 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 // Each call saves a single row, so an event is persisted independently of other
                 // pending changes in the context only if none are pending.
                 Context.TblCentralAgentLifecycleEvents.Add(ev);
-                await Context.SaveChangesAsync();
+                try
+                {
+                    await Context.SaveChangesAsync();
+                }
+                catch
+                {
+                    Context.Entry(ev).State = EntityState.Detached;
+                    throw;
+                }
                 return ev;
             }
             catch (Exception Ex)
