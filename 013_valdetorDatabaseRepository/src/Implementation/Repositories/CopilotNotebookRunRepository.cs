@@ -46,9 +46,9 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 				.OrderByDescending(r => r.DateCreated)
 				.FirstOrDefault();
 
-			// Adds when no row exists for the notebook and project pair. Otherwise the passed
-			// object is updated by its own key. This is not the key of existingRun, so the caller
-			// must carry the stored CopilotNotebookRunId for the row to be updated. Two concurrent
+			// Adds when no row exists for the notebook and project pair. Otherwise the values of
+			// the passed object are copied onto existingRun, which keeps its stored
+			// CopilotNotebookRunId. Two concurrent
 			// first runs can both see null and insert two rows.
 			if (existingRun == null)
 			{
@@ -58,7 +58,8 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			else
 			{
 				// Update existing record
-				Context.TblCopilotNotebookRuns.Update(run);
+				run.CopilotNotebookRunId = existingRun.CopilotNotebookRunId;
+				Context.Entry(existingRun).CurrentValues.SetValues(run);
 			}
 			// DateModified is not touched here, unlike UpdateNotebookRun.
 			await Context.SaveChangesAsync();
