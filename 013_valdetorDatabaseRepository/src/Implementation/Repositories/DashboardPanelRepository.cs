@@ -116,7 +116,6 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         {
             Context.TblDashboardPanels.Update(panel);
             Context.Entry(panel).Reference(n => n.ModifiedByNavigation).Load();
-            Context.SaveChanges();
         }
 
         public async Task<IEnumerable<TblDashboardPanel>> UpdateAll(IEnumerable<TblDashboardPanel> panels)
