@@ -313,7 +313,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
         public TblDataset GetLatestEnrichedDataset(Guid projectId)
         {
-            return Context.TblDatasets.Where(p => p.ProjectId == projectId && p.Source == EnrichedDatasetSource).FirstOrDefault();
+            return Context.TblDatasets.Where(p => p.ProjectId == projectId && p.Source == EnrichedDatasetSource).OrderByDescending(p => p.DateCreated).FirstOrDefault();
         }
 
         public void UpdateBinaryValues(Guid datasetId, long binaryFileLength)
