@@ -232,6 +232,8 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 						// This re-reads the block with tracking so that SaveChanges writes the
 						// merged settings onto it.
 						var tblBlock = Context.TblEnrichmentBlocks.FirstOrDefault(p => p.EnrichmentBlockId == change.BlockId);
+						if (tblBlock != null)
+							Context.Entry(tblBlock).Reload();
 						// If the chosen block has been deleted in the meantime, nothing is written
 						// and the result is false.
 						if (tblBlock == null)
@@ -275,6 +277,8 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 						}
 
 						var tblBlock = Context.TblEnrichmentBlocks.FirstOrDefault(p => p.EnrichmentBlockId == change.BlockId);
+						if (tblBlock != null)
+							Context.Entry(tblBlock).Reload();
 						if (tblBlock == null)
 						{
 							transaction.Commit();
