@@ -403,6 +403,25 @@ public class LlmModelRepository : RepositoryPermissioned<TblLlmModel>
 			return false;
 		}
 
+		var providersUsingIt = Context.TblLlmProviders
+			.Where(provider => provider.DefaultSmallModelId == modelId ||
+				provider.DefaultLargeModelId == modelId ||
+				provider.DefaultThinkingModelId == modelId)
+			.ToList();
+
+		foreach (var provider in providersUsingIt)
+		{
+			provider.DefaultSmallModelId = provider.DefaultSmallModelId == modelId
+				? null
+				: provider.DefaultSmallModelId;
+			provider.DefaultLargeModelId = provider.DefaultLargeModelId == modelId
+				? null
+				: provider.DefaultLargeModelId;
+			provider.DefaultThinkingModelId = provider.DefaultThinkingModelId == modelId
+				? null
+				: provider.DefaultThinkingModelId;
+		}
+
 		Context.TblLlmModels.Remove(model);
 		Context.SaveChanges();
 
