@@ -276,6 +276,8 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 				existingProvider.ApiKey = provider.ApiKey;
 				EncryptApiKey (existingProvider, keys.Key, keys.Iv);
 			}
+			else
+				existingProvider.ApiKey = Context.Entry (existingProvider).Property (p => p.ApiKey).OriginalValue;
 
 			Context.TblLlmProviders.Update (existingProvider);
 			await Context.SaveChangesAsync ();
@@ -423,6 +425,8 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 				existingProvider.ApiKey = provider.ApiKey;
 				EncryptApiKey (existingProvider, keys.Key, keys.Iv);
 			}
+			else
+				existingProvider.ApiKey = Context.Entry (existingProvider).Property (p => p.ApiKey).OriginalValue;
 
 			Context.TblLlmProviders.Update (existingProvider);
 			Context.SaveChanges ();
