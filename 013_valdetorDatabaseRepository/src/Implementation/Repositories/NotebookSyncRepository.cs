@@ -191,19 +191,23 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 // PHASE 2: Update outdated notebooks
                 foreach (var (notebook, template) in toUpdate)
                 {
-                    // The delete is saved before the callback runs, so if the callback throws or
-                    // returns null, the old notebook stays deleted and counts as neither updated
-                    // nor added; only an error message records it.
+                    // The callback runs before the delete, so if the callback throws or returns
+                    // null, the old notebook is kept and only an error message records it.
                     try
                     {
+                        // Create updated notebook from template
+                        var newNotebook = createNotebookCallback(template.NotebookTemplateId);
+                        if (newNotebook == null)
+                        {
+                            throw new InvalidOperationException($"Notebook creation returned no notebook for template '{template.Name}'");
+                        }
+
                         // Remove the existing notebook
                         _context.TblNotebooks.Remove(notebook);
                         _context.SaveChanges();
 
                         Log.Information($"Deleted outdated notebook '{notebook.Name}' ({notebook.NotebookId})");
 
-                        // Create updated notebook from template
-                        var newNotebook = createNotebookCallback(template.NotebookTemplateId);
                         Log.Information($"UPDATED notebook '{template.Name}' " +
                                       $"(old: {notebook.NotebookId}, new: {newNotebook.NotebookId})");
 
