@@ -219,4 +219,10 @@ public class DatabaseRepositoryTests : IDisposable
         var created = Assert.Single(db.AsSystem().Alarms.GetActionsForAlarms([alarm.AlarmId]));
         Assert.Equal(AlarmActionTypeConstants.Created, created.ActionType);
     }
+
+    [Fact]
+    public void ProjectWithoutRecommendations_HasNoLatestRecommendationDate()
+    {
+        Assert.Null(db.AsSystem().Recommendations.GetLatestRecommendationDate(Guid.NewGuid()));
+    }
 }

@@ -21,7 +21,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			return Context.TblRecommendations
 				.Where(r => r.ProjectId == projectId)
 				.OrderByDescending(r => r.RecommendationDate)
-				.Select(r => r.RecommendationDate)
+				.Select(r => (DateOnly?)r.RecommendationDate)
 		   .FirstOrDefault();
 		}
 
@@ -36,7 +36,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 					(r, el) => new { r, el })
 				.Where(x => x.r.ProjectId == projectId && x.el.TargetObjectId == notebookId)
 				.OrderByDescending(x => x.r.RecommendationDate)
-				.Select(x => x.r.RecommendationDate)
+				.Select(x => (DateOnly?)x.r.RecommendationDate)
 		   .FirstOrDefault();
 		}
 	 
