@@ -145,7 +145,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 		/// Shelves the event after a pipeline failure, so the error is parked rather than allowed to throw
 		/// out of the webhook and be treated as a delivery failure.
 		///
-		/// When no region is given, the <see cref="KeptRegion"/> sentinel is written instead.
+		/// When no region is given, the stored region is kept as it is.
 		/// </summary>
 		public async Task RecordErrorAsync (string eventId, string? region, string error)
 		{
@@ -163,7 +163,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 				.ExecuteUpdateAsync (setters => setters
 					.SetProperty (tbl_signup_stripe_event => tbl_signup_stripe_event.LastError, lastError)
 					.SetProperty (tbl_signup_stripe_event => tbl_signup_stripe_event.Region,
-						region is not null && region.Length <= RegionMaxLength ? region : KeptRegion));
+						tbl_signup_stripe_event => region ?? tbl_signup_stripe_event.Region));
 
 			ThrowIfMissing (updated, eventId);
 
