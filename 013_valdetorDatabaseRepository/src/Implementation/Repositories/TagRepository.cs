@@ -67,12 +67,12 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 		/// </summary>
 		public TblTag[] GetTenantTags(int entityTypeId, Guid tenantId, bool includeSystemTags)
 		{
-			// With system tags included, only those carrying this tenant's id are returned; system
+			// With system tags included, this tenant's tags and all system tags are returned; system
 			// tags created by AddSystemTag have no tenant id set.
 			if (includeSystemTags == true)
 			{
 				var data = Context.TblTags.Where(t => t.EntityTypeId == entityTypeId 
-					&& t.TenantId == tenantId);
+					&& (t.TenantId == tenantId || t.IsSystemTag == true));
 				return data.ToArray();
 			}
 			else
