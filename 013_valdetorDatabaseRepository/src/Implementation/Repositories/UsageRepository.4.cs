@@ -129,8 +129,12 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                 // attempt whose save was reported as failed.
                 return new UsagePaymentClaim<TblSaasUsagePayment>(winner, IsOwn(winner, payment));
             }
+            finally
+            {
+                // The payment never stays tracked in the shared context after this call.
+                Context.Entry(payment).State = EntityState.Detached;
+            }
 
-            Context.Entry(payment).State = EntityState.Detached;
             LogPayment(nameof(TryClaimAutoPaymentAsync), payment);
             return new UsagePaymentClaim<TblSaasUsagePayment>(payment, true);
         }
@@ -525,10 +529,12 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
                 return new UsageLedgerWrite<TblSaasUsageEntry>(winner, winner.EntryId == refundEntryId);
             }
+            finally
+            {
+                // The refund entry never stays tracked in the shared context after this call.
+                Context.Entry(refund).State = EntityState.Detached;
+            }
 
-            // The new row is detached on success as well, so this shared context does not keep
-            // tracking it.
-            Context.Entry(refund).State = EntityState.Detached;
             LogEntry(nameof(InsertRefundEntryAsync), refund);
             return new UsageLedgerWrite<TblSaasUsageEntry>(refund, true);
         }
