@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using valdetor.DatabaseRepository.Models;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Storage;
 using Serilog;
 
@@ -86,18 +87,28 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			account.ModifiedBy ??= account.CreatedBy;
 
 			// The tenant row is added in the same save when the tenant has none yet.
+			EntityEntry tenantEntry = null;
 			if (!await Context.TblSaasUsageTenants.AnyAsync(tbl_saas_usage_tenant => tbl_saas_usage_tenant.TenantId == account.TenantId))
 			{
 				// The tenant row and the account are written in the same save, so neither is
 				// stored without the other.
-				Context.TblSaasUsageTenants.Add(UsageTenantRegistry.HomeRow(account.TenantId, now));
+				tenantEntry = Context.TblSaasUsageTenants.Add(UsageTenantRegistry.HomeRow(account.TenantId, now));
 			}
 			Context.TblSaasUsageAccounts.Add(account);
-			await Context.SaveChangesAsync();
-
-			// Detaching returns an untracked row, so later changes the caller makes to it are not
-			// picked up by another save on this shared context.
-			Context.Entry(account).State = EntityState.Detached;
+			try
+			{
+				await Context.SaveChangesAsync();
+			}
+			finally
+			{
+				// Detaching returns an untracked row, so later changes the caller makes to it are not
+				// picked up by another save on this shared context.
+				Context.Entry(account).State = EntityState.Detached;
+				if (tenantEntry != null)
+				{
+					tenantEntry.State = EntityState.Detached;
+				}
+			}
 
 			Log.Information("UsageRepository::InsertAccountAsync tenant={TenantId} allowance={MonthlyAllowance} currency={Currency} autoTopup={AutoTopupEnabled} below={AutoTopupBelow} amount={AutoTopupAmount} by={CreatedBy}",
 				account.TenantId, account.MonthlyAllowance, account.Currency, account.AutoTopupEnabled, account.AutoTopupBelow,
@@ -179,9 +190,14 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			PrepareEntry(entry);
 
 			Context.TblSaasUsageEntries.Add(entry);
-			await Context.SaveChangesAsync();
-
-			Context.Entry(entry).State = EntityState.Detached;
+			try
+			{
+				await Context.SaveChangesAsync();
+			}
+			finally
+			{
+				Context.Entry(entry).State = EntityState.Detached;
+			}
 			LogEntry("InsertEntryAsync", entry);
 
 			return entry;
@@ -247,8 +263,11 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
 				return racingGrant;
 			}
+			finally
+			{
+				Context.Entry(grant).State = EntityState.Detached;
+			}
 
-			Context.Entry(grant).State = EntityState.Detached;
 			LogEntry("InsertGrantAsync", grant);
 
 			return grant;
