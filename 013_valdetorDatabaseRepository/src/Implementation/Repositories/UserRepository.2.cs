@@ -309,7 +309,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
 		public async Task<IEnumerable<TblUser>> GetAllDisabledUsersWithTenantsAsync()
 		{
-			IQueryable<TblUser>? users = await GetAllDisabledUsersAsync() as IQueryable<TblUser>;
+			IQueryable<TblUser>? users = GetAllDisabledUsers() as IQueryable<TblUser>;
 			if (users is null)
 			{
 				return Array.Empty<TblUser>();
