@@ -71,7 +71,9 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			}
 			else
 			{
-				Update(newUserSetting);
+				existingSetting.SettingValue = newUserSetting.SettingValue;
+				existingSetting.Category = newUserSetting.Category;
+				return Update(existingSetting);
 			}
 
 			return newUserSetting;
