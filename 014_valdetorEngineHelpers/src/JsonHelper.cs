@@ -212,7 +212,7 @@ namespace valdetor.Engine.Helpers
 					}
 				case DynamicJsonTypeEnum.NullableInt32:
 					// A boxed int with a value also satisfies this test, so it is returned as is.
-					if (unknownVariable is Nullable<int>)
+					if (unknownVariable == null || unknownVariable is Nullable<int>)
 					{
 						return unknownVariable;
 					}
@@ -221,7 +221,7 @@ namespace valdetor.Engine.Helpers
 						return unknownVariable.ToObject<Nullable<int>>();
 					}
 				case DynamicJsonTypeEnum.NullableDateTime:
-					if (unknownVariable is Nullable<DateTime>)
+					if (unknownVariable == null || unknownVariable is Nullable<DateTime>)
 					{
 						return unknownVariable;
                     }
@@ -230,7 +230,7 @@ namespace valdetor.Engine.Helpers
 						return unknownVariable.ToObject<Nullable<DateTime>>();
 					}
 				case DynamicJsonTypeEnum.NullableBoolean:
-					if (unknownVariable is Nullable<bool>)
+					if (unknownVariable == null || unknownVariable is Nullable<bool>)
 					{
 						return unknownVariable;
 					}
@@ -239,7 +239,7 @@ namespace valdetor.Engine.Helpers
 						return unknownVariable.ToObject<Nullable<bool>>();
 					}
 				case DynamicJsonTypeEnum.NullableSingle:
-					if (unknownVariable is Nullable<float>)
+					if (unknownVariable == null || unknownVariable is Nullable<float>)
 					{
 						return unknownVariable;
 					}
@@ -248,7 +248,7 @@ namespace valdetor.Engine.Helpers
 						return unknownVariable.ToObject<Nullable<float>>();
 					}
 				case DynamicJsonTypeEnum.NullableInt64:
-					if (unknownVariable is Nullable<long>)
+					if (unknownVariable == null || unknownVariable is Nullable<long>)
 					{
 						return unknownVariable;
 					}
@@ -257,7 +257,7 @@ namespace valdetor.Engine.Helpers
 						return unknownVariable.ToObject<Nullable<long>>();
 					}
 				case DynamicJsonTypeEnum.NullableDouble:
-					if (unknownVariable is Nullable<double>)
+					if (unknownVariable == null || unknownVariable is Nullable<double>)
 					{
 						return unknownVariable;
 					}
@@ -266,7 +266,7 @@ namespace valdetor.Engine.Helpers
 						return unknownVariable.ToObject<Nullable<double>>();
 					}
 				case DynamicJsonTypeEnum.NullableGuid:
-					if (unknownVariable is Nullable<Guid>)
+					if (unknownVariable == null || unknownVariable is Nullable<Guid>)
 					{
 						return unknownVariable;
 					}
@@ -275,7 +275,7 @@ namespace valdetor.Engine.Helpers
 						return unknownVariable.ToObject<Nullable<Guid>>();
 					}
 				case DynamicJsonTypeEnum.NullableTimeSpan:
-					if (unknownVariable is Nullable<TimeSpan>)
+					if (unknownVariable == null || unknownVariable is Nullable<TimeSpan>)
 					{
 						return unknownVariable;
 					}
