@@ -158,6 +158,7 @@ namespace valdetor.Engine.Helpers.LLM
         public static string GetTextValue(Type dataType, object? value)
         {
             string? result = null;
+            if (value == null || value == DBNull.Value) return string.Empty;
 
             switch (dataType)
             {
