@@ -133,6 +133,7 @@ namespace valdetor.Engine.Blocks.AlertOperators
             {
                 Log.Error(exception, "AlertOperatorSingleValueSelector Error");
 
+                retVal.HasError = true;
                 retVal.ErrorMessage = $"AlertOperatorSingleValueSelector Error: {exception.Message}";
                 return retVal;
             }
