@@ -288,6 +288,7 @@ namespace valdetor.Engine.Blocks
         {
             this.HasExecuted = true;
             this.HasWarning = false;
+            this.HasError = true;
             this.ErrorException = null;
             this.ErrorMessage = message;
             this.WarningMessage = null;
