@@ -228,6 +228,7 @@ namespace valdetor.Engine.Blocks
             catch (Exception ex)
             {
                 this.HasError = true;
+                this.IsExecuting = false;
                 string error = "";
                 // Building the type name runs through the dynamic binder, so it is guarded so that
                 // a failure here cannot hide the original exception.
