@@ -273,7 +273,8 @@ namespace valdetor.Engine.Blocks
                     // The main notebook goes ahead of the notebook unless it has executed, is
                     // queued or is running. PopNextNotebook holds other notebooks back until it
                     // has executed.
-                    if (HasOrWillBeExecuted(notebook.Investigation.MainNotebook) == false)
+                    if (notebook.Investigation.MainNotebook.NotebookId != notebook.NotebookId &&
+                        HasOrWillBeExecuted(notebook.Investigation.MainNotebook) == false)
                     {
                         _executionQueueList.Add(notebook.Investigation.MainNotebook);
                     }
