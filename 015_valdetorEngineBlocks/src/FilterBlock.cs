@@ -130,6 +130,7 @@ namespace valdetor.Engine.Blocks
             {
                 // A filter warning does not set HasError, and the output equals the input.
                 HasWarning = true;
+                IsExecuting = false;
                 WarningMessage = warningEx.Message;
                 // Don't filter - output = input when filter doesn't apply
                 if (ParentBlock != null)
@@ -150,6 +151,7 @@ namespace valdetor.Engine.Blocks
             catch (Exception ex)
             {
                 HasError = true;
+                IsExecuting = false;
                 
                 // Even on error the parent's view is passed on, so downstream blocks still receive
                 // data.
