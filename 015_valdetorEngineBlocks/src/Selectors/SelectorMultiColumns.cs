@@ -95,7 +95,7 @@ namespace valdetor.Engine.Blocks.Selectors
                 // on that table after the call.
                 if (SortAscending)
                     sourceTable.DefaultView.Sort = sortColumnName;
-                else sourceTable.DefaultView.Sort = sortColumnName + " DESC";
+                else sourceTable.DefaultView.Sort = sortColumnName == null ? null : sortColumnName + " DESC";
 
                 var rowCount = 0;
                 // ToTable copies the sorted view, and the loop then copies only the selected
