@@ -66,8 +66,8 @@ namespace valdetor.Engine.Blocks.Selectors
             if (RowIndex > dataTable.Rows.Count)
                 return new SelectorOutput { OutputValue = null, HasWarning = true, WarningMessage = $"The {nameof(RowIndex)} value must be greater less than {dataTable.Rows.Count}" };
 
-            // The sort compares the raw column objects with the default comparer.
-            var rows = SortAscending ? dataTable.AsEnumerable().OrderBy(row => row[SortColumnName]) : dataTable.AsEnumerable().OrderByDescending(row => row[SortColumnName]);
+            // The sort compares the column objects with the default comparer, with database nulls read as null.
+            var rows = SortAscending ? dataTable.AsEnumerable().OrderBy(row => row.IsNull(SortColumnName) ? null : row[SortColumnName]) : dataTable.AsEnumerable().OrderByDescending(row => row.IsNull(SortColumnName) ? null : row[SortColumnName]);
             // Skip converts the 1-based RowIndex to a 0-based offset. For example, RowIndex 3
             // skips 2 rows.
             var foundRow = rows.Skip(RowIndex - 1).FirstOrDefault();

@@ -1,5 +1,7 @@
 using valdetor.Engine.Blocks;
+using valdetor.Engine.Blocks.Selectors;
 using valdetor.Engine.FilterAndCalculator;
+using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model;
@@ -74,5 +76,20 @@ public class BlockExecutionTests
         Assert.Contains("no filter is configured", filter.ErrorMessage);
         Assert.True(count.IsOk);
         Assert.Equal(3, (int)count.OutputData.SingleValue);
+    }
+
+    [Fact]
+    public void RowIndexSelectorPicksTheTopRowWhenTheSortColumnHasAnEmptyCell()
+    {
+        var table = new System.Data.DataTable();
+        table.Columns.Add("Activity", typeof(string));
+        table.Columns.Add("Hours", typeof(double));
+        table.Rows.Add("Create", 2.0);
+        table.Rows.Add("Approve", DBNull.Value);
+        table.Rows.Add("Pay", 9.0);
+        var block = new CalculatorBlock { OutputData = new CalculatorOutputBase("Durations", null, table) };
+        var selector = new SelectorSingleValueFromRowIndex { ValueColumnName = "Activity", SortColumnName = "Hours", RowIndex = 1, FormatText = "" };
+
+        Assert.Equal("Pay", selector.Select(block).OutputValue);
     }
 }
