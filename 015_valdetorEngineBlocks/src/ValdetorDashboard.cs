@@ -173,16 +173,19 @@ namespace valdetor.Engine.Blocks
 
                         // Check if cells down are free for the size we need
                         var isFree = true;
-                        // Only the end column of the run is checked downward, and only as far as
+                        // Every column of the run is checked downward, but only as far as
                         // the map reaches. Rows past the map are treated as free.
-                        for (int ySub = row; ySub < row + sizeY && ySub < map.Count; ySub++)
+                        for (int ySub = row; ySub < row + sizeY && ySub < map.Count && isFree; ySub++)
                         {
-                            if (map[ySub][col])
+                            for (int xSub = col - sizeX + 1; xSub <= col; xSub++)
                             {
-                                // Cell is taken
-                                width = 0;      // Reset the width count
-                                isFree = false; // Mark as taken
-                                break;
+                                if (map[ySub][xSub])
+                                {
+                                    // Cell is taken
+                                    width = col - xSub; // Restart the run after the taken column
+                                    isFree = false; // Mark as taken
+                                    break;
+                                }
                             }
                         }
 

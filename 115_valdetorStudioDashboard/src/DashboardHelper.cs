@@ -85,18 +85,19 @@ namespace valdetor.Studio.Dashboard
                                 // not on the bottom let's confirm height
                                 bool foundSpace = true;
 
-                                // Only the rightmost column of the run is checked downward, and
-                                // only as far as the map reaches; rows past the map are free.
-                                for (int h = r; h < r + sizeY && h < map.Count; h++)
+                                // Every column of the run is checked downward, but only as far
+                                // as the map reaches; rows past the map are free.
+                                for (int h = r; h < r + sizeY && h < map.Count && foundSpace; h++)
                                 {
-                                    if (map[h][c])
+                                    for (int x = c - sizeX + 1; x <= c; x++)
                                     {
-                                        // Resetting the width makes the run start again after this
-                                        // column, so a later fit on the same row needs sizeX fresh
-                                        // free cells.
-                                        width = 0;
-                                        foundSpace = false;
-                                        break;
+                                        if (map[h][x])
+                                        {
+                                            // The run starts again after the taken column.
+                                            width = c - x;
+                                            foundSpace = false;
+                                            break;
+                                        }
                                     }
                                 }
 

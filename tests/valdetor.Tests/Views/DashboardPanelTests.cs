@@ -49,4 +49,18 @@ public sealed class DashboardPanelTests : BunitContext
         Assert.Equal("2", panel.Find("div.tw-text-3xl").TextContent.Trim());
         Assert.Contains("Open cases", panel.Markup);
     }
+
+    [Fact]
+    public void A_new_panel_is_placed_beside_a_panel_below_its_first_row_not_over_it()
+    {
+        var dashboard = new ValdetorDashboard("Operations");
+        var below = new DashboardPanelSingleValue { Row = 1, Column = 0, SizeX = 1, SizeY = 1 };
+        dashboard.AddDashboardPanel(below);
+        var added = new DashboardPanelSingleValue { SizeX = 2, SizeY = 2 };
+
+        dashboard.AddDashboardPanel(added, true);
+
+        Assert.Equal((1, 0), (added.Column, added.Row));
+        Assert.Equal((1, 0), valdetor.Studio.Dashboard.DashboardHelper.FindEmptySpace([below], 2, 2));
+    }
 }
