@@ -846,9 +846,9 @@ namespace valdetor.Engine.Blocks
                     catch (Exception exc)
                     {
                         // log the error so we know a block is failing.  No need to crash here
-                        block.HasError = true;
-                        block.ErrorMessage = "Execute Error";
-                        Log.Error(exc, $"Error in block execute: {block.BlockId}");
+                        dashboardBlock.HasError = true;
+                        dashboardBlock.ErrorMessage = "Execute Error";
+                        Log.Error(exc, $"Error in block execute: {dashboardBlock.BlockId}");
                     }
                 }
             }
