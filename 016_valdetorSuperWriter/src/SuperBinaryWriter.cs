@@ -536,6 +536,9 @@ namespace valdetor.SuperWriter
 		{
 			bool isNull = (stringArray == null);
 
+			if (!isNull && Array.IndexOf (stringArray, null) >= 0)
+				throw new ArgumentException ("Write - string array contains a null element", nameof (stringArray));
+
 			Writer.Write (isNull);
 			if (!isNull) {
 				Writer.Write (stringArray.Length);
