@@ -465,7 +465,7 @@ namespace valdetor.Studio.CoPilot.SemanticKernel
                 sb.AppendLine();
 
                 // Events per case
-                var eventsPerCase = _activeCaseView.Rows.Select(c => c.Events.Length).ToList();
+                var eventsPerCase = _activeCaseView.Rows.Select(c => c.Events.Length).DefaultIfEmpty().ToList();
                 sb.AppendLine("Events Per Case:");
                 sb.AppendLine($"  Average: {eventsPerCase.Average():F1}");
                 sb.AppendLine($"  Minimum: {eventsPerCase.Min()}");
