@@ -241,7 +241,7 @@ namespace valdetor.Studio.CoPilot.Services
 
 		// Models often wrap output in ```xml ... ``` fences or pre-amble "Here is the BPMN:".
 		// Strip those before storing.
-		private static readonly Regex CodeFenceRegex = new(@"^\s*```(?:xml)?\s*\r?\n(?<body>[\s\S]*?)\r?\n```\s*$", RegexOptions.Compiled);
+		private static readonly Regex CodeFenceRegex = new(@"```(?:xml)?[ \t]*\r?\n(?<body>[\s\S]*?)\r?\n[ \t]*```", RegexOptions.Compiled);
 
 		private static string ExtractXml(string raw)
 		{
