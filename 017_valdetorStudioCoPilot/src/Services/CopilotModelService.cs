@@ -110,8 +110,8 @@ namespace valdetor.Studio.CoPilot.Services
 				return null;
 			}
 
-			// In cloud mode, Ids are regenerated on every lookup. An Id taken from an earlier
-			// result will not be found here and returns null.
+			// In cloud mode, Ids are derived from the cloud model identifier, so an Id taken from
+			// an earlier result is found here as long as the model is still offered.
 			return result.Models.FirstOrDefault(m => m.Id == modelId);
 		}
 
@@ -267,7 +267,7 @@ namespace valdetor.Studio.CoPilot.Services
 				// Convert cloud models to UI model info format
 				var models = cloudModels.Select((model, index) => new ModelInfo
 				{
-					Id = Guid.NewGuid(), // Generate temporary ID for cloud models
+					Id = CreateStableCloudModelId($"valdetor-proxy:{model.ModelId}"), // Stable ID for cloud models
 					DisplayName = model.DisplayName,
 					ProviderModelName = model.ProviderModelName,
 					ModelId = model.ModelId,
@@ -310,6 +310,19 @@ namespace valdetor.Studio.CoPilot.Services
 					ErrorType = CopilotErrorType.ProviderError
 				};
 			}
+		}
+
+		/// <summary>
+		/// Derives a stable identifier for a cloud model from its key, so the same model keeps
+		/// the same Id across lookups.
+		/// </summary>
+		/// <param name="key">Key identifying the cloud model.</param>
+		/// <returns>Deterministic identifier for the model.</returns>
+		private static Guid CreateStableCloudModelId(string key)
+		{
+			using var md5 = System.Security.Cryptography.MD5.Create();
+			var hash = md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(key));
+			return new Guid(hash);
 		}
 
 	}
