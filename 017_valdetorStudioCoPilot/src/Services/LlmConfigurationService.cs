@@ -262,9 +262,8 @@ namespace valdetor.Studio.CoPilot.Services
             {
                 // Get all active providers
                 var allProviders = await _dbService.Database.LlmProviders.GetAllAsync(tenantId);
-                // Only active providers and models are emitted. An inactive provider's active
-                // models are still included and reference a provider id that is absent from
-                // Providers.
+                // Only active providers and models are emitted. An inactive provider's models
+                // are left out, so every emitted model references a provider in Providers.
                 var activeProviders = allProviders.Where(p => p.IsActive).ToList();
 
                 if (!activeProviders.Any())
@@ -277,7 +276,7 @@ namespace valdetor.Studio.CoPilot.Services
 
                 // Get all active models
                 var allModels = await _dbService.Database.LlmModels.GetAllAsync(tenantId);
-                var activeModels = allModels.Where(m => m.IsActive).ToList();
+                var activeModels = allModels.Where(m => m.IsActive && activeProviders.Any(p => p.LlmProviderId == m.LlmProviderId)).ToList();
 
                 if (!activeModels.Any())
                 {
