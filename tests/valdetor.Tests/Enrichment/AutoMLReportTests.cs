@@ -1,5 +1,7 @@
 using System.IO;
+using valdetor.Engine.Enrichment;
 using valdetor.Engine.Enrichment.AutoML;
+using valdetor.Engine.Enrichment.AutoML.Algorithms;
 
 namespace valdetor.Tests.Enrichment;
 
@@ -31,5 +33,25 @@ public class AutoMLReportTests
         finally { File.Delete(path); }
 
         Assert.Contains("Training failed: no cases", AutoMLTrainingResult.Fail("no cases").ToHtmlSummary());
+    }
+
+    // The label follows the second activity's flag, so the classes separate cleanly.
+    private static List<ActivityPredictionSample> Samples(int count, int start) => Enumerable.Range(start, count).Select(i => new ActivityPredictionSample
+    {
+        ElapsedTimeSeconds = i * 60, EventCount = 1 + i % 3, HourOfDay = i % 24, DayOfWeek = i % 7,
+        ActivityOneHot = [1, i % 2, 0], ActivityCounts = [1, i % 2, 0], TimeSinceFirstOccurrence = [i * 60, 0, 0],
+        NumericCaseFeatures = [i % 5], CategoricalCaseFeatures = [0],
+        ClassificationLabel = i % 2 == 1, TimeUntilTargetSeconds = i % 2 == 1 ? 600 + i * 10 : 0,
+    }).ToList();
+
+    [Fact]
+    public void FastForestTrainsAndScoresItsTestSamples()
+    {
+        var predictor = new FastForestPredictor();
+
+        var result = predictor.Train(Samples(60, 0), Samples(20, 60), ["Create", "Approve", "Pay"], predictor.GetDefaultConfig(), 1, 1);
+
+        Assert.True(result.Success, result.ErrorMessage);
+        Assert.True(result.ClassificationAccuracy > 0.9, $"accuracy {result.ClassificationAccuracy}");
     }
 }

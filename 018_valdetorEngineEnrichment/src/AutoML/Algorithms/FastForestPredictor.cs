@@ -239,10 +239,18 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
             if (samples.Count == 0)
             {
                 // With an empty list the trainer cannot fit, so a single placeholder row keeps a
-                // regressor model to serialize. Its vectors have length one, so it only matches
-                // the schema when the activity count is one; otherwise loading reports a size
-                // mismatch and Train takes the failure path.
-                samples = new List<ActivityPredictionSample> { CreateDummySample() };
+                // regressor model to serialize. Its vectors are sized to the schema so that
+                // loading succeeds for any activity count.
+                var dummy = CreateDummySample();
+                var activityCount = VectorSize(schemaDefinition, "ActivityOneHot");
+                dummy.ActivityOneHot = new float[activityCount];
+                dummy.ActivityOneHot[0] = 1;
+                dummy.ActivityCounts = new float[activityCount];
+                dummy.ActivityCounts[0] = 1;
+                dummy.TimeSinceFirstOccurrence = new float[activityCount];
+                dummy.NumericCaseFeatures = new float[VectorSize(schemaDefinition, "NumericCaseFeatures")];
+                dummy.CategoricalCaseFeatures = new float[VectorSize(schemaDefinition, "CategoricalCaseFeatures")];
+                samples = new List<ActivityPredictionSample> { dummy };
             }
 
             var dataView = mlContext.Data.LoadFromEnumerable(samples, schemaDefinition);
@@ -260,6 +268,11 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
 
             var model = pipeline.Fit(dataView);
             return (model, dataView);
+        }
+
+        private static int VectorSize(SchemaDefinition schemaDefinition, string columnName)
+        {
+            return ((VectorDataViewType)schemaDefinition[columnName].ColumnType).Size;
         }
 
         private static void EvaluateModels(
@@ -287,7 +300,7 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
 
             // Evaluate classifier
             var classifierPredictions = classifierModel.Transform(testDataView);
-            var classifierMetrics = mlContext.BinaryClassification.Evaluate(classifierPredictions, labelColumnName: "ClassificationLabel");
+            var classifierMetrics = mlContext.BinaryClassification.EvaluateNonCalibrated(classifierPredictions, labelColumnName: "ClassificationLabel");
 
             result.ClassificationF1 = classifierMetrics.F1Score;
             result.ClassificationAccuracy = classifierMetrics.Accuracy;
