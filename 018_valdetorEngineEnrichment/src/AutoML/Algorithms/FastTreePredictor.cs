@@ -266,7 +266,13 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
             // succeed. The resulting regressor carries no learned signal.
             if (samples.Count == 0)
             {
-                samples = new List<ActivityPredictionSample> { CreateDummySample() };
+                var dummy = CreateDummySample();
+                dummy.ActivityOneHot = ResizeToSchema(dummy.ActivityOneHot, schemaDefinition, nameof(ActivityPredictionSample.ActivityOneHot));
+                dummy.ActivityCounts = ResizeToSchema(dummy.ActivityCounts, schemaDefinition, nameof(ActivityPredictionSample.ActivityCounts));
+                dummy.TimeSinceFirstOccurrence = ResizeToSchema(dummy.TimeSinceFirstOccurrence, schemaDefinition, nameof(ActivityPredictionSample.TimeSinceFirstOccurrence));
+                dummy.NumericCaseFeatures = ResizeToSchema(dummy.NumericCaseFeatures, schemaDefinition, nameof(ActivityPredictionSample.NumericCaseFeatures));
+                dummy.CategoricalCaseFeatures = ResizeToSchema(dummy.CategoricalCaseFeatures, schemaDefinition, nameof(ActivityPredictionSample.CategoricalCaseFeatures));
+                samples = new List<ActivityPredictionSample> { dummy };
             }
 
             var dataView = mlContext.Data.LoadFromEnumerable(samples, schemaDefinition);
@@ -284,6 +290,13 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
 
             var model = regressionPipeline.Fit(dataView);
             return (model, dataView);
+        }
+
+        private static float[] ResizeToSchema(float[] source, SchemaDefinition schemaDefinition, string column)
+        {
+            var resized = new float[((VectorDataViewType)schemaDefinition[column].ColumnType).Size];
+            Array.Copy(source, resized, Math.Min(source.Length, resized.Length));
+            return resized;
         }
 
         private static void EvaluateModels(
