@@ -302,8 +302,14 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
 			List<ActivityPredictionSample> samplesToUse;
 			if (samples.Count == 0)
 			{
-				// Create dummy sample if no positive samples
-				samplesToUse = new List<ActivityPredictionSample> { CreateDummySample() };
+				// Create dummy sample if no positive samples, with vectors sized to the schema
+				var dummy = CreateDummySample();
+				dummy.ActivityOneHot = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.ActivityOneHot), 1);
+				dummy.ActivityCounts = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.ActivityCounts), 1);
+				dummy.TimeSinceFirstOccurrence = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.TimeSinceFirstOccurrence), 0);
+				dummy.NumericCaseFeatures = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.NumericCaseFeatures), 0);
+				dummy.CategoricalCaseFeatures = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.CategoricalCaseFeatures), 0);
+				samplesToUse = new List<ActivityPredictionSample> { dummy };
 			}
 			else
 			{
@@ -440,9 +446,19 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
 		}
 
 		/// <summary>
-		/// The placeholder has one-entry activity arrays, which only load if the schema's activity
-		/// count is 1; with more activities, loading this row would fail and the catch in Train
-		/// would report the error.
+		/// Creates a vector matching the schema column's size, with the first entry set.
+		/// </summary>
+		private static float[] CreateSizedVector(SchemaDefinition schemaDefinition, string column, float first)
+		{
+			int size = Math.Max(1, ((VectorDataViewType)schemaDefinition[column].ColumnType).Size);
+			var values = new float[size];
+			values[0] = first;
+			return values;
+		}
+
+		/// <summary>
+		/// The placeholder has one-entry activity arrays; TrainRegressor replaces them with
+		/// vectors sized to the schema before loading this row.
 		/// </summary>
 		private static ActivityPredictionSample CreateDummySample()
 		{
