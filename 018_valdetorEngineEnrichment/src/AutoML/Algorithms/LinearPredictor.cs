@@ -275,12 +275,18 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
             // data.
             if (samples.Count == 0)
             {
-                samples = new List<ActivityPredictionSample> { CreateDummySample() };
+                var dummySample = CreateDummySample();
+                dummySample.ActivityOneHot = FitToSchema(dummySample.ActivityOneHot, schemaDefinition, "ActivityOneHot");
+                dummySample.ActivityCounts = FitToSchema(dummySample.ActivityCounts, schemaDefinition, "ActivityCounts");
+                dummySample.TimeSinceFirstOccurrence = FitToSchema(dummySample.TimeSinceFirstOccurrence, schemaDefinition, "TimeSinceFirstOccurrence");
+                dummySample.NumericCaseFeatures = FitToSchema(dummySample.NumericCaseFeatures, schemaDefinition, "NumericCaseFeatures");
+                dummySample.CategoricalCaseFeatures = FitToSchema(dummySample.CategoricalCaseFeatures, schemaDefinition, "CategoricalCaseFeatures");
+                samples = new List<ActivityPredictionSample> { dummySample };
             }
 
             IDataView dataView = mlContext.Data.LoadFromEnumerable(samples, schemaDefinition);
 
-            // For the synthetic row, both case-feature arrays have length 1 and are always
+            // For the synthetic row, both case-feature arrays are non-empty and are always
             // included, so this column set can differ from the classifier's.
             var featureColumns = BuildFeatureColumns(samples);
             var pipeline = mlContext.Transforms.Concatenate("Features", featureColumns.ToArray())
@@ -418,6 +424,16 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
                 ClassificationLabel = true,
                 TimeUntilTargetSeconds = 3600
             };
+        }
+
+        /// <summary>
+        /// Returns a copy of the values resized to the vector length declared for the column.
+        /// </summary>
+        private static float[] FitToSchema(float[] values, SchemaDefinition schemaDefinition, string columnName)
+        {
+            var resized = values;
+            Array.Resize(ref resized, ((VectorDataViewType)schemaDefinition[columnName].ColumnType).Size);
+            return resized;
         }
 
         #endregion
