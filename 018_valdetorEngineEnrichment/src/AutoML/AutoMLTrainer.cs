@@ -832,18 +832,25 @@ public class AutoMLTrainer
             {
                 // Positive case: stage by target activity completion time
                 if (targetTime.Value < outOfSampleStart)
-                    trainingCases.Add(caseRow);
+                {
+                    if (targetTime.Value >= inSampleStart)
+                        trainingCases.Add(caseRow);
+                }
                 else
                     testCases.Add(caseRow);
             }
             else
             {
                 // Negative case (never completes): stage by start time
+                // Negatives still active at the out-of-sample start go to the test set,
+                // frozen at that cutoff like the positive test cases
+                if (caseStartTime < outOfSampleStart && events.Max(e => e.TimeRaw) >= outOfSampleStart)
+                    testCases.Add(caseRow);
                 // Train on negatives that started in the training window
-                if (caseStartTime >= inSampleStart && caseStartTime < outOfSampleStart)
+                else if (caseStartTime >= inSampleStart && caseStartTime < outOfSampleStart)
                     trainingCases.Add(caseRow);
-                // Negatives starting in the test window are intentionally excluded
-                // from test set: they have no target completion to evaluate against
+                // Negatives starting in the test window have no events before the cutoff
+                // and would yield no frozen test sample
             }
         }
 
