@@ -276,7 +276,7 @@ namespace valdetor.Engine.Enrichment.AutoML
             FeatureSelectionResult result)
         {
             // Check for high missing rate
-            if (attr.MissingPercentage > MaxMissingPercentage)
+            if (attr.MissingPercentage > config.MaxMissingPercentage)
             {
                 result.ExcludedFeatures.Add(attr.AttributeName);
                 result.ExclusionReasons[attr.AttributeName] = $"High missing rate ({attr.MissingPercentage:F1}%)";
@@ -340,7 +340,7 @@ namespace valdetor.Engine.Enrichment.AutoML
             FeatureSelectionResult result)
         {
             // Check for high missing rate
-            if (attr.MissingPercentage > MaxMissingPercentage)
+            if (attr.MissingPercentage > config.MaxMissingPercentage)
             {
                 result.ExcludedFeatures.Add(attr.AttributeName);
                 result.ExclusionReasons[attr.AttributeName] = $"High missing rate ({attr.MissingPercentage:F1}%)";
@@ -373,11 +373,11 @@ namespace valdetor.Engine.Enrichment.AutoML
             }
 
             // Check cardinality is within acceptable range
-            if (attr.UniqueValueCount > MaxCategoricalCardinality)
+            if (attr.UniqueValueCount > config.MaxCategoricalCardinality)
             {
                 result.ExcludedFeatures.Add(attr.AttributeName);
                 result.ExclusionReasons[attr.AttributeName] =
-                    $"Too many unique values ({attr.UniqueValueCount} > {MaxCategoricalCardinality})";
+                    $"Too many unique values ({attr.UniqueValueCount} > {config.MaxCategoricalCardinality})";
                 return;
             }
 
