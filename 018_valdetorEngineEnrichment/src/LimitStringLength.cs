@@ -39,9 +39,9 @@ namespace valdetor.Engine.Enrichment
                 var column = log.GetColumn( AttributeName );
                 ArgumentNullException.ThrowIfNull( column, nameof( column ) );
 
-                // Event-sourced string columns are read and written through the case rows, and
-                // every other column is read and written through all events of the case view.
-                if ( column.Source == SourceEnum.Event && column.DataType == TypeEnum.String )
+                // Columns not sourced from events are read and written through the case rows, and
+                // event-sourced columns are read and written through all events of the case view.
+                if ( column.Source != SourceEnum.Event )
                 {
                     foreach ( var supercCaseRow in log.CaseView.Rows )
                     {
