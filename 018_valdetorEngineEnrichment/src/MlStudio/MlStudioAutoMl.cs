@@ -1022,7 +1022,7 @@ namespace valdetor.Engine.Enrichment.MlStudio
 				var width = enc.CategoricalVocabs[i].Length + 1;
 				var maxAbsDevication = 0.0;
 				for (var k = 0; k < width; k++)
-					maxAbsDevication += Math.Abs(correlations[offset + k]);
+					maxAbsDevication = Math.Max(maxAbsDevication, Math.Abs(correlations[offset + k]));
 
 				featureScores.Add((dataset.CategoricalColumns[i].Name, maxAbsDevication));
 				offset += width;
