@@ -190,8 +190,8 @@ namespace valdetor.Engine.Enrichment
         /// <param name="text"></param>
         public void LoadSettingsFromText(string text)
         {
-            // NewAttributeDifferenceName is not copied here, so a loaded operator keeps its
-            // current difference name whatever the saved text holds.
+            // NewAttributeDifferenceName is copied along with the other settings, so a loaded
+            // operator takes the difference name from the saved text.
             Operator2WayMatch serialized = JsonConvert.DeserializeObject<Operator2WayMatch>(text);
             if (serialized != null)
             {
@@ -201,6 +201,7 @@ namespace valdetor.Engine.Enrichment
                 EventSelection2 = serialized.EventSelection2;
                 ColumnName = serialized.ColumnName;
                 NewAttributeName = serialized.NewAttributeName;
+                NewAttributeDifferenceName = serialized.NewAttributeDifferenceName;
                 // The filter is loaded into the existing list only when settings were saved;
                 // otherwise the current filters stay as they are.
                 if (serialized.FilterListSettings != null)
