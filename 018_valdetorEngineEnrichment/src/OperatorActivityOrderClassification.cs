@@ -37,10 +37,12 @@ public class OperatorActivityOrderClassification : IEnrichmentOperator
         log.CaseTable.AddColumnLater(uncertainEventOrderCountColumnName, types.TypeEnum.Int32, false, types.SuperColumnType.Derived, null, null, uncertainEventOrderCountColumnName, Types.DisplayFormatEnum.Number);
         log.CaseTable.AddColumnLater(uncertainEventOrderCategoryColumnName, types.TypeEnum.String, false, types.SuperColumnType.Derived, null, null, uncertainEventOrderCategoryColumnName, Types.DisplayFormatEnum.Unknown);
         
-        // Reset every event first so flags from an earlier run do not survive; the category column
-        // is not reset here.
+        // Reset every event first so flags and categories from an earlier run do not survive.
         foreach (var e in log.CaseView.GetAllEvents())
+        {
             e.SetValue(orderUncertaintyColumnName, false);
+            e.SetValue(orderUncertaintyCategoryColumnName, (string)null);
+        }
         
         // Type 1 runs before Type 2 so Type 2 can tell an event already tagged SameTime from an
         // untagged one.
@@ -50,6 +52,7 @@ public class OperatorActivityOrderClassification : IEnrichmentOperator
             // already tag.
             var uncertainEventCount = 0;
             string activityOrderCategory = null;
+            caseRow.SetValue(uncertainEventOrderCategoryColumnName, (string)null);
 
             // Type 1; same date and time
             var sameDateAndTimeEvents = caseRow.Events
@@ -99,7 +102,7 @@ public class OperatorActivityOrderClassification : IEnrichmentOperator
                             uncertainEventCount++;
                             // Once the case has seen both kinds, its category stays
                             // SameDayAndTime.
-                            if (activityOrderCategory == SameTime)
+                            if (activityOrderCategory == SameTime || activityOrderCategory == SameDayAndTime)
                                 activityOrderCategory = SameDayAndTime;
                             else activityOrderCategory = SameDay;
                         }
