@@ -125,15 +125,14 @@ namespace valdetor.Engine.Enrichment
                 // now we do the calculations
                 foreach (var caseRow in caseView.Rows)
                 {
-                    float value = 0;
+                    double value = 0;
                     foreach (string columnName in AttributeNames)
                     {
                         if (caseRow.GetValue(columnName) != null)
                         {
                             dynamic number = caseRow.GetValue(columnName);
-                            // Accumulated as float, so large or precise sums lose digits even
-                            // though the column type is Double.
-                            value += (float)number;
+                            // Accumulated as double, matching the Double column type.
+                            value += (double)number;
                         }
                     }
                     caseRow.SetValue(NewAttributeName, value);
