@@ -205,14 +205,16 @@ namespace valdetor.Engine.Enrichment
         public void LoadSettingsFromText(string text)
         {
             var settings = JsonConvert.DeserializeObject<OperatorAddTime>(text);
-            // Only AddType, AddValue and the filters are taken from the text, and only when
-            // FilterListSettings is present. AttributeNames keeps its current value.
-            if (settings != null && settings.FilterListSettings != null)
+            // AddType, AddValue and AttributeNames are taken from the text. The filters are
+            // loaded only when FilterListSettings is present.
+            if (settings != null)
             {
                 this.AddType = settings.AddType;
                 this.AddValue = settings.AddValue;
+                this.AttributeNames = settings.AttributeNames;
 
-                FilterList.LoadSettingsFromText(settings.FilterListSettings);
+                if (settings.FilterListSettings != null)
+                    FilterList.LoadSettingsFromText(settings.FilterListSettings);
 
             }
         }

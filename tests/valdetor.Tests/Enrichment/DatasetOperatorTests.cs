@@ -108,6 +108,22 @@ public class DatasetOperatorTests
     }
 
     [Fact]
+    public void AddTimeLoadedFromItsSettingsShiftsOnlyItsAttributes()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Due", TypeEnum.DateTime, false, SuperColumnType.Data, null, null, "Due", DisplayFormatEnum.DateAndTime);
+        log.CaseView.Rows[0].SetValue("Due", new DateTime(2024, 6, 1));
+        var times = log.CaseView.GetAllEvents().Select(e => e.GetValue("Time")).ToArray();
+        var op = new OperatorAddTime();
+        op.LoadSettingsFromText(new OperatorAddTime { AddValue = 2, AttributeNames = ["Due"] }.SaveSettingsToString());
+
+        Run(log, op);
+
+        Assert.Equal(new DateTime(2024, 6, 3), log.CaseView.Rows[0].GetValue("Due"));
+        Assert.Equal(times, log.CaseView.GetAllEvents().Select(e => e.GetValue("Time")));
+    }
+
+    [Fact]
     public void AccountsPayableStandardReportsWhatTheLogLacks()
     {
         var log = EnrichmentNotebookTests.SmallLog();
