@@ -231,8 +231,8 @@ namespace valdetor.Engine.Enrichment
         /// <param name="log">The log that will be checked to see if the attribute already exists in it.</param>
         public Boolean IsAlreadyCalculated(SuperLog log)
         {
-            // The check only looks at the case table.
-            return log.CaseTable.HasColumn(NewAttributeName);
+            // The check looks at every table of the log, as the attribute may be a case or an event attribute.
+            return log.HasColumn(NewAttributeName);
         }
 
         /// <summary>
