@@ -111,8 +111,8 @@ namespace valdetor.Engine.Enrichment
                 }
             }
 
-            // Rules that share a Key share one issue; DistinctBy handles each key once, so only
-            // the first rule of a key (the most severe) has its ConformanceIssueId set here.
+            // Rules that share a Key share one issue; DistinctBy handles each key once, and the
+            // issue id is then copied to every rule with that key.
             var ruleList = orderedRuleList.Where(p => p.Key != null).DistinctBy(p => p.Key).ToList();
             foreach (var rule in ruleList)
             {
@@ -135,6 +135,11 @@ namespace valdetor.Engine.Enrichment
                         rule.ConformanceIssueId = i.ConformanceIssueId;
                     }
                 }
+            }
+
+            foreach (var rule in orderedRuleList.Where(p => p.Key != null))
+            {
+                rule.ConformanceIssueId = ruleList.First(p => p.Key == rule.Key).ConformanceIssueId;
             }
 
 
