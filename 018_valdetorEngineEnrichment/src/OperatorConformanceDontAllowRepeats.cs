@@ -141,9 +141,9 @@ namespace valdetor.Engine.Enrichment
 
         public void LoadSettingsFromText(string text)
         {
-            // Settings are read as OperatorConformanceShouldExist, and only RuleGroupName,
+            // Settings are read as OperatorConformanceDontAllowRepeats, and only RuleGroupName,
             // ActivityNames and Severity are copied from it.
-            var settings = JsonConvert.DeserializeObject<OperatorConformanceShouldExist>(text);
+            var settings = JsonConvert.DeserializeObject<OperatorConformanceDontAllowRepeats>(text);
             if (settings != null)
             {
                 this.RuleGroupName = settings.RuleGroupName;

@@ -122,9 +122,9 @@ namespace valdetor.Engine.Enrichment
 
         public void LoadSettingsFromText(string text)
         {
-            // Settings are read as OperatorConformanceShouldStartWith, and only RuleName,
+            // Settings are read as OperatorConformanceShouldEndWith, and only RuleName,
             // ColumnValues and Severity are copied.
-            var settings = JsonConvert.DeserializeObject<OperatorConformanceShouldStartWith>(text);
+            var settings = JsonConvert.DeserializeObject<OperatorConformanceShouldEndWith>(text);
             if (settings != null)
             {
                 this.RuleName = settings.RuleName;
