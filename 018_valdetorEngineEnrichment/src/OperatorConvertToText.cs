@@ -42,9 +42,9 @@ namespace valdetor.Engine.Enrichment
                 return log;
             }
 
-            // The column is looked up in the case table even when it may be an event column; its
+            // The column is looked up in the case table first and then in the event table; its
             // Source decides which table receives the new attribute.
-            var column = log.CaseTable.GetColumn(ColumnName);
+            var column = log.GetColumn(ColumnName);
 
             if (column.Source == SourceEnum.Case)
             {

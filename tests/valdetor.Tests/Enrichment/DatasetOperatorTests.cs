@@ -124,6 +124,15 @@ public class DatasetOperatorTests
     }
 
     [Fact]
+    public void ConvertToTextCopiesAnEventAttributeAsText()
+    {
+        var log = Run(EnrichmentNotebookTests.SmallLog(), new OperatorConvertToText { ColumnName = "Time", NewAttributeName = "TimeText" });
+
+        Assert.Equal(SourceEnum.Event, log.GetColumn("TimeText").Source);
+        Assert.Equal(new DateTime(2024, 5, 6, 1, 0, 0).ToString(), log.CaseView.GetAllEvents().First().GetValue("TimeText"));
+    }
+
+    [Fact]
     public void AccountsPayableStandardReportsWhatTheLogLacks()
     {
         var log = EnrichmentNotebookTests.SmallLog();
