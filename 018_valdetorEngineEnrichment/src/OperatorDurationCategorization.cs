@@ -146,9 +146,9 @@ namespace valdetor.Engine.Enrichment
 
         public static (TimeSpan fast, TimeSpan normal, TimeSpan slow) CalculateDefaultDurations(SuperLog log, string attributeName)
         {
-            // Only case columns pass this check, so an event-level source column throws here.
+            // Case and event columns both pass this check; a column missing from the log throws here.
             // Execute calls it only when no thresholds are set.
-            if (!log.CaseTable.HasColumn(attributeName))
+            if (!log.HasColumn(attributeName))
                 throw new ArgumentException("Column: " + attributeName + " doesn't exist");
 
             var column = log.GetColumn(attributeName);
