@@ -265,9 +265,8 @@ namespace valdetor.Engine.Enrichment
         /// <returns>true if the enrichment already exists, false otherwise.</returns>
         public bool IsAlreadyCalculated(SuperLog log)
         {
-            // The new column lives on the event table, so this checks the case table for the name,
-            // not the event table.
-            return log.CaseTable.HasColumn(NewAttributeName);
+            // The new column lives on the event table, so this checks the event table for the name.
+            return log.EventTable.HasColumn(NewAttributeName);
         }
 
         /// <summary>
