@@ -82,8 +82,8 @@ namespace valdetor.Engine.Enrichment
 			if (NewAttributeName == null)
 				throw new ArgumentNullException("NewAttributeName");
 
-			// This looks in the event table, whereas Execute adds the column to the case table.
-			return log.EventTable.HasColumn(NewAttributeName);
+			// This looks in the case table, where Execute adds the column.
+			return log.CaseTable.HasColumn(NewAttributeName);
 		}
 
 		public void LoadSettingsFromText(string text)

@@ -37,11 +37,11 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         }
 
         /// <summary>
-        /// Checks the event table, while Execute adds the column to the case table.
+        /// Checks the case table, where Execute adds the column.
         /// </summary>
         public bool IsAlreadyCalculated(SuperLog log)
         {
-            return log.EventTable.HasColumn(NewAttributeName);
+            return log.CaseTable.HasColumn(NewAttributeName);
         }
 
         public void LoadSettingsFromText(string text)
