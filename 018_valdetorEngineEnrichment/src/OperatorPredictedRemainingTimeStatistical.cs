@@ -176,8 +176,8 @@ namespace valdetor.Engine.Enrichment
                 }).ToList();
             }
 
-            // Otherwise, consider cases without our prediction attribute
-            return caseView.Rows.Where(c => c.Events.Length > 0 && c.GetValue(NewAttributeName) == null).ToList();
+            // Otherwise, consider cases not counted as completed and without our prediction attribute
+            return caseView.Rows.Where(c => c.Events.Length > 0 && !(c.Events.Length > 1 && c.GetCaseDuration().TotalSeconds > 0) && c.GetValue(NewAttributeName) == null).ToList();
         }
 
         private Dictionary<(string activity, int position), RemainingTimeStatistics> BuildRemainingTimeStatistics(List<SuperCaseRow> completedCases)
