@@ -445,7 +445,7 @@ namespace valdetor.Engine.Enrichment
                 return false;
             }
 
-            return log.EventTable.HasColumn(NewAttributeName);
+            return log.CaseTable.HasColumn(NewAttributeName);
         }
 
         public void LoadSettingsFromText(string text)
