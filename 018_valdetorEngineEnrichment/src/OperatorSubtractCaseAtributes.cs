@@ -94,12 +94,16 @@ namespace valdetor.Engine.Enrichment
             }
 
             // Defaults to Int when both columns are whole numbers; any floating-point column makes
-            // the result Double, and two dates or two durations give a Time result. Mixed date and
-            // number pairs fall back to Int.
+            // the result Double, and two dates or two durations give a Time result. A date or
+            // duration paired with any other type is rejected.
             TypeEnum resultType = TypeEnum.Int32;
             // Both columns must exist; their types are read before any row is touched.
             SuperColumn column1 = log.CaseTable.GetColumn(ColumnName);
             SuperColumn column2 = log.CaseTable.GetColumn(MinusColumnName);
+            if ((column1.DataType == TypeEnum.DateTime || column1.DataType == TypeEnum.TimeSpan || column2.DataType == TypeEnum.DateTime || column2.DataType == TypeEnum.TimeSpan) && column1.DataType != column2.DataType)
+            {
+                throw new EnrichmentErrorException("ColumnName and MinusColumnName types do not match");
+            }
             if (column1.DataType == TypeEnum.Double || column1.DataType == TypeEnum.Single || column2.DataType == TypeEnum.Double || column2.DataType == TypeEnum.Single)
             {
                 resultType = TypeEnum.Double;
