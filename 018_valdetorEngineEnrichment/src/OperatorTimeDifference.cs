@@ -215,10 +215,10 @@ namespace valdetor.Engine.Enrichment
                                 break;
 
                             case TimeSpanDurationTypeEnum.weeks:
-                                // Weeks are rounded to whole weeks even when fractions are
+                                // Weeks are rounded to whole weeks only when fractions are not
                                 // allowed. For example, 10 days gives Math.Round(1.43) = 1, and 11
                                 // days gives Math.Round(1.57) = 2.
-                                result = Math.Round(timeSpan.TotalDays / 7);
+                                result = AllowFractionalPeriods ? timeSpan.TotalDays / 7 : Math.Round(timeSpan.TotalDays / 7);
                                 break;
 
                             case TimeSpanDurationTypeEnum.months:
@@ -504,9 +504,9 @@ namespace valdetor.Engine.Enrichment
                                 break;
 
                             case TimeSpanDurationTypeEnum.weeks:
-                                // Weeks are rounded even in fractional mode. For example, 17 days
-                                // gives Math.Round(2.43) = 2.
-                                result = Math.Round(timeSpan.TotalDays / 7);
+                                // Weeks are rounded when fractions are not allowed. For example,
+                                // 17 days gives Math.Round(2.43) = 2.
+                                result = AllowFractionalPeriods ? timeSpan.TotalDays / 7 : Math.Round(timeSpan.TotalDays / 7);
                                 break;
 
                             case TimeSpanDurationTypeEnum.months:
