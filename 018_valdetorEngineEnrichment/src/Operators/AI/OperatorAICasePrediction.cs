@@ -10,6 +10,7 @@ using valdetor.Engine.Types;
 using Newtonsoft.Json;
 using NReco.Csv;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -176,7 +177,7 @@ public class OperatorAICasePrediction : IEnrichmentOperator
                                 }
                                 break;
                             case TypeEnum.Single:
-                                if (float.TryParse(predictionValue, out var floatValue))
+                                if (float.TryParse(predictionValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var floatValue))
                                 {
                                     caseRow.SetValue(NewPredictionColumn.ColumnName, floatValue);
                                 }
@@ -196,7 +197,7 @@ public class OperatorAICasePrediction : IEnrichmentOperator
                                 }
                                 break;
                             case TypeEnum.Double:
-                                if (double.TryParse(predictionValue, out var doubleValue))
+                                if (double.TryParse(predictionValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var doubleValue))
                                 {
                                     caseRow.SetValue(NewPredictionColumn.ColumnName, doubleValue);
                                 }
