@@ -2,6 +2,7 @@ using valdetor.Engine.DatasetOperators;
 using valdetor.Engine.DatasetOperators.Activity;
 using valdetor.Engine.DatasetOperators.Attribute;
 using valdetor.Engine.Enrichment;
+using valdetor.Engine.Enrichment.Operators.Apps;
 using valdetor.Engine.Enrichment.Operators.Case.GroupByAttribute;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Model;
@@ -145,4 +146,27 @@ public class DatasetOperatorTests
         Assert.Contains("Doesn't contain activity: VendorInvoice", info.Issues);
         Assert.DoesNotContain("Doesn't contain Vendor", info.Issues);
     }
+
+    [Fact]
+    public void SimilarInvoiceNumbersFlagOnlyTheSimilarInvoicesOfTheBucket()
+    {
+        var log = valdetor.Tests.Actions.SmallLogs.ThreeCases();
+        foreach (var (name, type) in new[] { ("Invoice", TypeEnum.String), ("Vendor", TypeEnum.String), ("Amount", TypeEnum.Double), ("Date", TypeEnum.DateTime) })
+            log.CaseTable.AddColumnLater(name, type, false, SuperColumnType.Data, null, null, name, DisplayFormatEnum.Unknown);
+        var invoices = new[] { "INV-1001", "INV-1002", "XYZ-9999" };
+        for (var i = 0; i < 3; i++)
+        {
+            var c = log.CaseView.Rows[i];
+            c.SetValue("Invoice", invoices[i]);
+            c.SetValue("Vendor", "ACME Corp");
+            c.SetValue("Amount", 100d);
+            c.SetValue("Date", new DateTime(2024, 3, 1));
+        }
+
+        Run(log, new OperatorFindDuplicateInvoices { InvoiceNumberColumnName = "Invoice", VendorColumnName = "Vendor", InvoiceAmountColumnName = "Amount", InvoiceDateColumnName = "Date", UseSimilarInvoiceNumbers = true });
+
+        Assert.Equal(new object[] { "Similar Invoice Number", "Similar Invoice Number", null }, log.CaseView.Rows.Select(c => c.GetValue("InvDup_MatchType")));
+        Assert.Equal(2d, log.CaseView.Rows[0].GetValue("InvDup_GroupCount"));
+    }
+
 }

@@ -156,10 +156,10 @@ namespace valdetor.Engine.Enrichment.Operators.Apps
                             // also finds matches writes its own name over this one.
                             var groupName = GetVendorAmountGroupName(targetInvoice) + "_" + targetInvoice.InvoiceNumber;
                             var sum2 = similarInvoices.Select(invoiceInfo => invoiceInfo.InvoiceAmount).Sum();
-                            foreach (var item in grpArray.ToArray())
+                            foreach (var item in similarInvoices.ToArray())
                             {
                                 item.CaseRow.SetValue("InvDup_GroupName", groupName);
-                                item.CaseRow.SetValue("InvDup_GroupCount", grp.Count());
+                                item.CaseRow.SetValue("InvDup_GroupCount", similarInvoices.Length);
                                 item.CaseRow.SetValue("InvDup_MatchType", "Similar Invoice Number");
                                 if (sum2 != null)
                                     item.CaseRow.SetValue("InvDup_GroupValue", (float)sum2);
@@ -212,7 +212,7 @@ namespace valdetor.Engine.Enrichment.Operators.Apps
             var sameDueDate = HasSameAttributes(rows, DueDateColumnName);
 
             string? type = null;
-            if (sameAmount &&  sameDate)
+            if (sameAmount &&  sameDate && sameDueDate)
             {
                 type = "Exact";
             }
@@ -252,7 +252,7 @@ namespace valdetor.Engine.Enrichment.Operators.Apps
             {
                 var prevCase = cases[index - 1];
                 var currentCase = cases[index];
-                if (prevCase.GetValue(columnName) != currentCase.GetValue(columnName))
+                if (!Equals(prevCase.GetValue(columnName), currentCase.GetValue(columnName)))
                 {
                     return false;
                 }
