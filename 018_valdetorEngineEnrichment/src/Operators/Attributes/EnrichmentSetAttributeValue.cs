@@ -96,8 +96,7 @@ namespace valdetor.Engine.Enrichment.Operators.Attributes
         /// <summary>
         /// Value types need no conversion when they already match; otherwise Convert does the work,
         /// so for example the string "42" becomes 42 for an Int32 column, and a value it cannot
-        /// parse throws. TimeSpan is not listed here and reaches the final exception unless the
-        /// value already has that type.
+        /// parse throws. TimeSpan values are parsed from the value's text form.
         /// </summary>
         object ConvertToType(object attributeValue, Type desiredType)
         {
@@ -141,6 +140,11 @@ namespace valdetor.Engine.Enrichment.Operators.Attributes
             if (desiredType == typeof(bool))
             {
                 return Convert.ToBoolean(attributeValue);
+            }
+
+            if (desiredType == typeof(TimeSpan))
+            {
+                return TimeSpan.Parse(Convert.ToString(attributeValue));
             }
 
             // Any target type not handled above stops the step instead of writing a value of the
