@@ -117,7 +117,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
                 foreach (var column in AttributeNames)
                 {
                     if (row.GetValue(column) is not null)
-                        total *= (float)row.GetValue(column);
+                        total *= Convert.ToSingle(row.GetValue(column));
                 }
 
                 row.SetValue(NewAttributeName, total);
@@ -137,7 +137,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
                 foreach (var column in AttributeNames)
                 {
                     if (row.GetValue(column) is not null)
-                        total *= (float)row.GetValue(column);
+                        total *= Convert.ToSingle(row.GetValue(column));
                 }
 
                 row.SetValue(NewAttributeName, total);
