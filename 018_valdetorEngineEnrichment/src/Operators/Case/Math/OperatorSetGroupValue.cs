@@ -220,6 +220,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
         case EnumAggregateFunction.CaseCount:
           return values.Count();
 
+        case EnumAggregateFunction.Count:
         case EnumAggregateFunction.NotNoneCount:
           // Counts values that are not null, for example [3, null, 5] gives 2. NoneCount on the
           // same group gives 1.
@@ -227,6 +228,9 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
 
         case EnumAggregateFunction.NoneCount:
           return values.Count(v => v == null);
+
+        case EnumAggregateFunction.DistinctCount:
+          return values.Where(v => (object)v != null).Select(v => (object)v).Distinct().Count();
 
         case EnumAggregateFunction.Sum:
           if (this.ValueColumnDataType == TypeEnum.TimeSpan)
