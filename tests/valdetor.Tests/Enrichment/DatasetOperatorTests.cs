@@ -169,4 +169,17 @@ public class DatasetOperatorTests
         Assert.Equal(2d, log.CaseView.Rows[0].GetValue("InvDup_GroupCount"));
     }
 
+    [Fact]
+    public void SumOfEventValuesKeepsEveryDigit()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Quantity", TypeEnum.Int64, false, SuperColumnType.Data, null, null, "Quantity", DisplayFormatEnum.Number);
+        var events = log.CaseView.Rows[0].Events;
+        events[0].SetValue("Quantity", 123456789L);
+        events[1].SetValue("Quantity", 1L);
+
+        Run(log, new valdetor.Engine.Enrichment.Operators.Case.Math.OperatorSumEventsAtribute { EventAttributeName = "Quantity", NewAttributeName = "Total" });
+
+        Assert.Equal(123456790d, log.CaseView.Rows[0].GetValue("Total"));
+    }
 }

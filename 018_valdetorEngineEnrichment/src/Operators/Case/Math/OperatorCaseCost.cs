@@ -43,7 +43,7 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
                 }
 
                 if (hasCostData)
-                    row.SetValue(NewAttributeName, (float)totalCost);
+                    row.SetValue(NewAttributeName, totalCost);
             }
 
             return log;

@@ -72,15 +72,15 @@ namespace valdetor.Engine.Enrichment.Operators.Case.Math
                     foreach (var e in events)
                     {
                         if (e.GetValue(EventAttributeName) is not null)
-                            total += e.GetValue(EventAttributeName);
+                            total += Convert.ToDouble(e.GetValue(EventAttributeName));
                     }
 
                     // An Int32 result truncates the fractional part, so 9.5 is stored as 9; a
-                    // Double64 result is written as float and can lose precision.
+                    // Double64 result is written as double.
                     if (columnType == TypeEnum.Int32)
                         row.SetValue(NewAttributeName, (Int32) total);
                     else
-                        row.SetValue(NewAttributeName, (float) total);
+                        row.SetValue(NewAttributeName, (double) total);
                 }
             }
 
