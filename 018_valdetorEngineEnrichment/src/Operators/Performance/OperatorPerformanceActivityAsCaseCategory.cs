@@ -97,15 +97,14 @@ public class OperatorPerformanceActivityAsCaseCategory : IEnrichmentOperator
 		var events = c.SelectSpecificEvents(activityName);
 		if (events == null || events.Length == 0) return null;
 
-		// Events without a duration are skipped, so a case with only such events sums an empty
+		// Events without a duration are skipped, so a case with only such events has an empty
 		// array.
 		var durations = events
 			.Where(e => e.Duration.HasValue)
 			.Select(e => e.Duration.Value)
 			.ToArray();
-		// ToArray never returns null, so this branch always returns the sum, even when the array
-		// is empty.
-		if (durations != null)
+		// An empty array gives no duration, so the case is left unlabelled.
+		if (durations.Length > 0)
 			return SuperStatistics.Sum(durations);
 		else
 			return null;
