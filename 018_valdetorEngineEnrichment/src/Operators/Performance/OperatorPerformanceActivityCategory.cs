@@ -68,7 +68,7 @@ public class OperatorPerformanceActivityCategory : IEnrichmentOperator
 		foreach (var c in cases.GetAllEvents())
 		{
 			var duration = c.Duration;
-			if ( duration.HasValue )
+			if ( duration.HasValue && c.Activity == ActivityName )
 			{
 				var category = CategoryText(duration.Value);
 				c.SetValue(columnName, category);
