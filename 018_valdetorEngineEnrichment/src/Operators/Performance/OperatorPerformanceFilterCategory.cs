@@ -110,7 +110,7 @@ public class OperatorPerformanceFilterCategory : IEnrichmentOperator
 		TimeSpan slowDuration = TimeSpan.Zero;
 
 		// validate the column and type
-		if (!caseView.CaseTable.HasColumn(attributeName))
+		if (!caseView.Log.HasColumn(attributeName))
 		{
 			throw new ArgumentException("Column: " + attributeName + " doesn't exist");
 		}
