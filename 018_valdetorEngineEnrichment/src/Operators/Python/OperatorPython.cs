@@ -91,6 +91,7 @@ namespace valdetor.Engine.Enrichment.Operators.Python
             // The input log is the default result. It is replaced only when cases are removed,
             // because that builds a new log.
             _log = log;
+            _ErrorText = null;
             if (DockerImage == null)
                 throw new ValdetorEngineException("DockerImage is not set");
 
