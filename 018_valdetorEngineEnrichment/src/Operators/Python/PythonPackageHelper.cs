@@ -435,7 +435,7 @@ namespace valdetor.Engine.Enrichment.Operators.Python
             {
                 // Events are keyed by internal event index, and a duplicate index in the view
                 // makes Add throw.
-                events.Add(item.GetValue(TableConstants.InternalEventIndex), item);
+                events.Add((int)item.GetValue(TableConstants.InternalEventIndex), item);
             }
 
             foreach (System.Data.DataRow row in eventTable.Rows)
@@ -605,9 +605,10 @@ namespace valdetor.Engine.Enrichment.Operators.Python
             HashSet<int> indexesInEventTable = new HashSet<int>();
             foreach (var row in eventTable.Rows)
             {
-                // Only cells holding a boxed int are collected. A row whose index cell holds
-                // another type contributes nothing, so the matching event is reported as removed.
-                int? index = ((System.Data.DataRow)row)[TableConstants.InternalEventIndex] as int?;
+                // Empty index cells are skipped. Other cells are converted whether the CSV reader
+                // returned them as int, long or double.
+                object indexObj = ((System.Data.DataRow)row)[TableConstants.InternalEventIndex];
+                int? index = indexObj == System.DBNull.Value ? (int?)null : System.Convert.ToInt32(indexObj);
                 if (index != null)
                 {
                     indexesInEventTable.Add((int)index);
@@ -635,9 +636,9 @@ namespace valdetor.Engine.Enrichment.Operators.Python
             HashSet<string> caseIdsInCaseTable = new HashSet<string>();
             foreach (var row in caseTable.Rows)
             {
-                // Null, empty or non-string ids are ignored. Any view case without a matching
-                // non-empty string id in the returned table is reported as removed.
-                string? caseId = ((System.Data.DataRow)row)[caseView.CaseTable.CaseIdColumnName] as string;
+                // Ids are compared by their string form. Null or empty ids are ignored. Any view
+                // case without a matching non-empty id in the returned table is reported as removed.
+                string? caseId = $"{((System.Data.DataRow)row)[caseView.CaseTable.CaseIdColumnName]}";
                 if (!string.IsNullOrEmpty(caseId))
                 {
                     caseIdsInCaseTable.Add((string)caseId);
