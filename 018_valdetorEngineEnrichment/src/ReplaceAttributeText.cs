@@ -43,9 +43,9 @@ namespace valdetor.Engine.Enrichment
                 var column = log.GetColumn( AttributeName );
                 ArgumentNullException.ThrowIfNull( column, nameof( column ) );
 
-                // Event-sourced string columns are read and written through the case rows, and
+                // String columns that are not event-sourced are read and written through the case rows, and
                 // every other column is read and written through all events of the case view.
-                if ( column.Source == SourceEnum.Event && column.DataType == TypeEnum.String )
+                if ( column.Source != SourceEnum.Event && column.DataType == TypeEnum.String )
                 {
                     foreach ( var supercCaseRow in log.CaseView.Rows )
                     {
