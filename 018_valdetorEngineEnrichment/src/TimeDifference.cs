@@ -186,10 +186,9 @@ namespace valdetor.Engine.Enrichment
                                 break;
 
                             case TimeSpanDurationTypeEnum.Weeks:
-                                // Weeks are rounded to the nearest whole week before the
-                                // fractional check, so even with fractions allowed 10 days gives
-                                // 1, not 1.43.
-                                result = Math.Round(timeSpan.TotalDays / 7);
+                                // Weeks are rounded to the nearest whole week only when
+                                // fractions are not allowed; with fractions 10 days gives 1.43.
+                                result = AllowFractionalPeriods ? timeSpan.TotalDays / 7 : Math.Round(timeSpan.TotalDays / 7);
                                 break;
                         }
 

@@ -142,9 +142,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                                 break;
 
                             case TimeSpanDurationTypeEnum.Week:
-                                // Weeks are always rounded to whole weeks, even with fractional
-                                // periods on. Example: 10 days gives 10 / 7 = 1.43, rounded to 1.
-                                timeValue = Math.Round(difference.TotalDays / 7);
+                                // Weeks are rounded to whole weeks only when fractional periods
+                                // are off. Example: 10 days gives 10 / 7 = 1.43, rounded to 1.
+                                timeValue = AllowFractionalPeriods ? difference.TotalDays / 7 : Math.Round(difference.TotalDays / 7);
                                 break;
                         }
 
