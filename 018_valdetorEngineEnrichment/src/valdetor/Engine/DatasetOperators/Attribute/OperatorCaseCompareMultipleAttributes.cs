@@ -52,7 +52,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             }
 
             // Only adds the column if absent, so rerunning overwrites values in place.
-            if (!log.HasColumn(NewAttributeName))
+            if (!log.CaseTable.HasColumn(NewAttributeName))
             {
                 log.CaseTable.AddColumnLater(NewAttributeName, valdetor.Engine.Model.TypeEnum.Boolean, false, valdetor.Engine.Model.SuperColumnType.Data, null, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
             }
