@@ -35,6 +35,7 @@ namespace valdetor.Studio.DashboardComponents.Display
             {
                 DefaultSizeX = 3,
                 DefaultSizeY = 3,
+                ComponentType = typeof(Grid.DisplayGrid),
                 ComponentOptionsType = typeof(Grid.DisplayGridOptions),
                 DefaultOptions = new Grid.DisplayGridOptions()
                 {
