@@ -111,9 +111,8 @@ namespace valdetor.Studio.DashboardComponents.PivotSummaryGrid
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            // The spinner is only cleared on the first render. A later reset leaves Ready false,
-            // so the spinner stays until the component is rendered anew.
-            if (firstRender)
+            // The spinner is cleared on the first render and after every later reset.
+            if (firstRender || Reset)
             {
                 Ready = true;
                 Reset = false;
@@ -121,9 +120,13 @@ namespace valdetor.Studio.DashboardComponents.PivotSummaryGrid
                 if (PivotLayers != null && PivotLayers.Length > 0)
                 {
                     // The initial sort passes isManual false, so its direction comes from IsAsc.
-                    // It is skipped when PivotLayers is null or empty.
+                    // It is skipped when PivotLayers is null or empty. Clearing the sorted column
+                    // first keeps a reset from flipping the direction.
+                    ColumnSortOrder = new KeyValuePair<string, bool>(string.Empty, IsAsc);
                     await HandleOnGridColumnSort(SortedColumn ?? "Category", false);
                 }
+
+                StateHasChanged();
             }
         }
 

@@ -2,8 +2,10 @@ using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Calculators.Pivot;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Studio.DashboardComponents.Display.SingleNumber;
+using valdetor.Studio.DashboardComponents.PivotSummaryGrid;
 using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.Views;
@@ -25,5 +27,19 @@ public sealed class DashboardComponentTests : BunitContext
         var number = Render<DisplaySingleNumber>(p => p.Add(x => x.Data, (object)count.OutputData.SingleValue));
 
         Assert.Equal("3", number.Find("h1.single-stat-value").TextContent.Trim());
+    }
+
+    [Fact]
+    public void A_pivot_summary_grid_shows_new_layers_again_in_the_same_order()
+    {
+        ComponentFactories.AddStub<ValdetorPivotLayeredRow>();
+        var directions = new List<bool>();
+        PivotLayer[] Layers() => [new PivotLayer { Category = "A" }, new PivotLayer { Category = "B" }];
+        var grid = Render<ValdetorPivotSummaryGrid>(p => p.Add(x => x.PivotLayers, Layers()).Add(x => x.Sorted, a => directions.Add(a.isAsc)));
+
+        grid.Render(p => p.Add(x => x.PivotLayers, Layers()));
+
+        grid.WaitForAssertion(() => Assert.Single(grid.FindAll("table")));
+        Assert.Equal(new[] { false, false }, directions);
     }
 }
