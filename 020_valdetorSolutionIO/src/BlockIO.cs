@@ -728,8 +728,7 @@ namespace valdetor.SolutionIO
         /// <summary>
         /// Copies every block of a notebook into a new notebook under new ids and rewrites parent
         /// links through an old-to-new id map, which is also passed to mappingAction. Any exception
-        /// is logged as an error and swallowed, and the method then returns an empty list, so a
-        /// caller cannot tell a failure from a notebook with no blocks.
+        /// is logged as an error and then rethrown to the caller.
         /// </summary>
         internal ICollection<TblBlock> CopyBlocks(Guid notebookToCopy, Guid newNotebookId, Guid userId, Guid sourceMainAnalysisId, Guid destinationMainAnalysisId,
                 Action<Dictionary<Guid, Guid>> mappingAction, Dictionary<CopyEvent, IProgress<int>> trackedProgress = null)
@@ -784,7 +783,7 @@ namespace valdetor.SolutionIO
 
                         // Checks for the freshly generated id, which is never a key yet, so the
                         // source id is always added. A repeated source id would make Add throw,
-                        // and the catch below would then return an empty list.
+                        // and the catch below would then log and rethrow it.
                         if (!blockMapping.ContainsKey(newBlock.BlockId))
                         {
                             blockMapping.Add(block.BlockId, newBlock.BlockId);
@@ -815,6 +814,7 @@ namespace valdetor.SolutionIO
             catch (Exception exception)
             {
                 ActionLog.OutcomeError(actionLog, exception);
+                throw;
             }
 
             return new List<TblBlock>();
