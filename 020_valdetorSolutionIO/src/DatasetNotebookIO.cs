@@ -356,8 +356,8 @@ namespace valdetor.SolutionIO
                     var blocks = Database.EnrichmentBlocks.GetBlocksInOrder(result.EnrichmentNotebookId);
                     var enrichmentBlocks = new List<EnrichmentBlock>();
                     var blockIO = new EnrichmentBlockIO(Database);
-                    // A block that throws while loading is skipped without logging, so one bad
-                    // block does not stop the rest of the notebook loading.
+                    // A block that throws while loading is logged and stops the notebook loading,
+                    // so a later save cannot remove the unloaded block from the database.
                     foreach (var tblBlock in blocks)
                     {
                         try
@@ -367,8 +367,10 @@ namespace valdetor.SolutionIO
                                 enrichmentBlocks.Add(block);
 
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            Log.Error(ex, "Couldn't load enrichment block: {BlockId}", tblBlock.EnrichmentBlockId);
+                            throw;
                         }
                     }
                     // Replaces the whole block list with the loaded blocks, in the order given by
