@@ -207,6 +207,12 @@ namespace valdetor.SolutionIO
                 tblBlock.OperatorName = block.OperatorName;
             }
 
+            if (tblBlock.OperatorType != block.OperatorType)
+            {
+                changes.Changes.Add($"OperatorType: {tblBlock.OperatorType} to {block.OperatorType}");
+                tblBlock.OperatorType = block.OperatorType;
+            }
+
             if (tblBlock.OperatorSettings != block.Operator.SaveSettingsToString())
             {
                 changes.Changes.Add($"OperatorSettings: {tblBlock.OperatorSettings} to {block.Operator.SaveSettingsToString()}");
@@ -331,6 +337,7 @@ namespace valdetor.SolutionIO
                 Order = tblBlock.BlockOrder,
                 Title = tblBlock.Title,
                 OperatorName = tblBlock.OperatorName,
+                OperatorType = tblBlock.OperatorType,
                 Operator = operatorBlock,
                 LastExecutionStatus = tblBlock.LastExecutionStatus,
                 LastErrorMessage = tblBlock.LastErrorMessage,

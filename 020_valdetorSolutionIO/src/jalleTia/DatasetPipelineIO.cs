@@ -327,6 +327,7 @@ namespace jalleTia
 							Order = tblBlock.BlockOrder,
 							Title = tblBlock.Title,
 							OperatorName = tblBlock.OperatorName,
+							OperatorType = tblBlock.OperatorType,
 							Operator = enrichmentOperator,
 							IsDisabled = tblBlock.IsDisabled,
 							LastExecutionStatus = tblBlock.LastExecutionStatus,
