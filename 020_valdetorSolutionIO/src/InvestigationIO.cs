@@ -280,9 +280,8 @@ namespace valdetor.SolutionIO
 
             if (tblInvestigation.ModifiedByNavigation != null)
             {
-                // DateModified is taken from the modifying user's DateCreated, not from the
-                // investigation row.
-                investigation.DateModified = tblInvestigation.ModifiedByNavigation?.DateCreated;
+                // DateModified is taken from the investigation row.
+                investigation.DateModified = tblInvestigation.DateModified;
                 investigation.ModifiedByUserDisplayName = tblInvestigation.ModifiedByNavigation?.DisplayName;
                 investigation.ModifiedByUserId = tblInvestigation.ModifiedByNavigation?.UserId;
             }
