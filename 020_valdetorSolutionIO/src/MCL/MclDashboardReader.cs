@@ -202,8 +202,8 @@ public class MclDashboardReader
         {
             foreach (var panelConfig in dashboardConfiguration.Panels)
             {
-                // Panels are created with the remapped configuration ID, not with newNotebookId.
-                var tblPanel = CreatePanelFromConfig(panelConfig, dashboardId);
+                // Panels are created with newNotebookId, the key of the staged dashboard.
+                var tblPanel = CreatePanelFromConfig(panelConfig, newNotebookId);
                 this._database.DashboardPanels.Add(tblPanel);
             }
         }
