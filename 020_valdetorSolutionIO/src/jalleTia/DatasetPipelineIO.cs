@@ -843,11 +843,16 @@ namespace jalleTia
 		/// <returns>Tuple of (pipeline, succeeded)</returns>
 		public async Task<(valdetor.Studio.DatasetPipelines.DatasetPipeline pipeline, bool succeeded)> AddToQueueAndWait(Guid datasetId, Guid userId)
 		{
-			// A null here also comes from a load error that was only logged. In that case a new
-			// pipeline structure is created as well.
+			// A null here also comes from a load error that was only logged. In that case the
+			// existing pipeline row is found and no new structure is created.
 			var pipeline = GetDatasetPipeline(datasetId);
 			if (pipeline is null)
 			{
+				if (Database.DatasetPipelines.GetPipelineFromDataset(datasetId) != null)
+				{
+					Log.Error("AddToQueueAndWait - Existing pipeline for dataset {DatasetId} could not be loaded", datasetId);
+					return (null, false);
+				}
 				// No pipeline exists - create the structure first
 				var createResult = CreatePipelineStructure(datasetId, userId);
 				if (createResult.HasError || !createResult.Success)
