@@ -97,7 +97,11 @@ namespace dorroNix
             foreach (DirectoryInfo sourceSubDir in source.GetDirectories())
             {
                 // Created before the exclusion check in the recursive call, so an excluded source
-                // folder still leaves an empty folder in the target.
+                // folder still leaves an empty folder in the target. A target file with the same
+                // name is removed first so the folder can be created.
+                var nextTargetPath = Path.Combine(target.FullName, sourceSubDir.Name);
+                if (File.Exists(nextTargetPath))
+                    File.Delete(nextTargetPath);
                 DirectoryInfo nextTargetSubDir = target.CreateSubdirectory(sourceSubDir.Name);
                 SyncDirectories(sourceSubDir, nextTargetSubDir, progress, syncErrors);
             }
