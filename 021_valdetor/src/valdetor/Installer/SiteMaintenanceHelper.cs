@@ -222,6 +222,10 @@ namespace valdetor.Installer
                 // The offline file is never written when the pool fails to stop within the default
                 // 30 seconds, so the site stays as it was.
                 progress?.Report("Application pool did not stop in time.");
+                using (ServerManager serverManager = new ServerManager())
+                {
+                    serverManager.ApplicationPools[appPoolName]?.Start();
+                }
                 return null;
             }
             progress?.Report("Application pool stopped.");
@@ -425,10 +429,16 @@ namespace valdetor.Installer
                     string protocol = binding.Protocol; // e.g., "http" or "https"
                     // IIS binding information has the form "ip:port:host", for example "*:8080:"
                     // gives ip "*", port "8080" and an empty host.
-                    string[] parts = binding.BindingInformation.Split(':');
-                    string ip = parts[0];
-                    string port = parts[1];
-                    string hostHeader = parts[2];
+                    string info = binding.BindingInformation;
+                    int hostSep = info.LastIndexOf(':');
+                    int portSep = hostSep > 0 ? info.LastIndexOf(':', hostSep - 1) : -1;
+                    if (portSep < 0)
+                    {
+                        continue;
+                    }
+                    string ip = info.Substring(0, portSep);
+                    string port = info.Substring(portSep + 1, hostSep - portSep - 1);
+                    string hostHeader = info.Substring(hostSep + 1);
                     string url;
 
                     // The host header takes priority, then a specific IP; wildcard bindings fall
