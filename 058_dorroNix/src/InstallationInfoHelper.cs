@@ -197,8 +197,8 @@ namespace dorroNix
 					var imagePath = serviceKey.GetValue("ImagePath") as string;
 					if (!string.IsNullOrEmpty(imagePath))
 					{
-						// Remove quotes and get directory
-						info.ServiceExePath = imagePath.Trim('"');
+						// Remove quotes, and any arguments after a quoted path, and get directory
+						info.ServiceExePath = imagePath.StartsWith("\"") ? imagePath.Split('"')[1] : imagePath;
 						info.ServicePathExists = File.Exists(info.ServiceExePath);
 						info.ServiceDirectory = Path.GetDirectoryName(info.ServiceExePath);
 					}

@@ -35,8 +35,8 @@ namespace dorroNix
 						if (!string.IsNullOrEmpty(imagePath))
 						{
 							// ImagePath may be quoted or carry an NT prefix; both are removed
-							// before the directory is taken. Arguments after an unquoted path are
-							// not split off.
+							// before the directory is taken, along with any arguments after a
+							// quoted path. Arguments after an unquoted path are not split off.
 							var directory = Path.GetDirectoryName(CleanupServicePath(imagePath));
 							if (!string.IsNullOrEmpty(directory) && Directory.Exists(directory))
 								return directory;
@@ -99,6 +99,9 @@ namespace dorroNix
 			// Remove NT path prefix
 			if (pathString.StartsWith(@"\??\"))
 				pathString = pathString.Substring(4);
+
+			if (pathString.StartsWith("\"") && pathString.IndexOf('"', 1) > 0)
+				pathString = pathString.Substring(1, pathString.IndexOf('"', 1) - 1);
 
 			// Remove surrounding quotes if any
 			return pathString.Trim('"');

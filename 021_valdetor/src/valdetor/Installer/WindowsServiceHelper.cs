@@ -36,8 +36,8 @@ namespace valdetor.Installer
                         var imagePath = serviceKey.GetValue("ImagePath") as string;
                         if (!string.IsNullOrEmpty(imagePath))
                         {
-                            // Only the prefix and the surrounding quotes are removed; arguments
-                            // after the executable path are not.
+                            // The prefix and the quotes are removed, along with any arguments after a
+                            // quoted executable path; arguments after an unquoted path are not.
                             var path = CleanupServicePath(imagePath);
                             var directoryPath = Path.GetDirectoryName(path);
                             // The folder must exist on disk; otherwise execution falls through to
@@ -145,6 +145,11 @@ namespace valdetor.Installer
                 // Removes the four-character "\??\" prefix, for example "\??\C:\svc\a.exe" becomes
                 // "C:\svc\a.exe".
                 pathString = pathString.Substring(4);
+            }
+
+            if (pathString.StartsWith("\"") && pathString.IndexOf('"', 1) > 0)
+            {
+                pathString = pathString.Substring(1, pathString.IndexOf('"', 1) - 1);
             }
 
             return pathString.Trim('"');

@@ -221,12 +221,12 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         {
             try
             {
-                // ImagePath may be quoted and may carry arguments after the executable; only
-                // surrounding quotes are trimmed before the directory is taken.
+                // ImagePath may be quoted and may carry arguments after the executable; a quoted
+                // path is taken without its quotes and arguments before the directory is taken.
                 using var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\solvoVex");
                 if (key?.GetValue("ImagePath") is string imagePath && !string.IsNullOrWhiteSpace(imagePath))
                 {
-                    var dir = Path.GetDirectoryName(imagePath.Trim('"'));
+                    var dir = Path.GetDirectoryName(imagePath.StartsWith("\"") ? imagePath.Split('"')[1] : imagePath);
                     if (!string.IsNullOrWhiteSpace(dir))
                         return Path.Combine(dir, "valdetorBackup", "valdetorBackup.exe");
                 }
