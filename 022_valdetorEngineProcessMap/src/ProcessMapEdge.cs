@@ -208,6 +208,7 @@ namespace valdetor.Engine.ProcessMap
 				// The result is kept in DurationAggregate. With no FollowPair the previous value
 				// is left unchanged.
 				DurationAggregate = SuperStatistics.Aggregate(FollowPair.TimespanList, aggregateFunction);
+				return DurationAggregate;
 			}
 			return null;
 		}
