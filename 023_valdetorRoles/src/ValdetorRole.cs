@@ -35,14 +35,14 @@ namespace valdetor.Roles
 #pragma warning restore 8618
 
         /// <summary>
-        /// Every public string constant in this type becomes a role, so adding such a constant here
+        /// Every public string constant in this type except OwnerHexColor becomes a role, so adding such a constant here
         /// adds a name to AllRoles and lets the Name setter accept it.
         /// </summary>
         static ValdetorRole()
         {
             var names = typeof(ValdetorRole)
                 .GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy)
-                .Where(f => f.FieldType == typeof(string) && f.IsLiteral && !f.IsInitOnly)
+                .Where(f => f.FieldType == typeof(string) && f.IsLiteral && !f.IsInitOnly && f.Name != nameof(OwnerHexColor))
                 .Select(f => (string)f.GetValue(null)!)
                 .ToArray();
 
