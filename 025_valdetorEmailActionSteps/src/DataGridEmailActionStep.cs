@@ -288,7 +288,7 @@ public class DataGridEmailActionStep : ActionStepBase, IActionStepEmail
                                     sheetName = sheetShortTitle + countSuffix;
                                     sheetTitle = block?.Title ?? "";
                                     //Check if the sheetName already exists and update the sheet name, add a counter
-                                    if (excelDataItems.Exists(x => x.SheetName == sheetName))
+                                    while (excelDataItems.Exists(x => x.SheetName == sheetName))
                                     {
                                         countSuffix = $"-{count++}";
                                         sheetShortTitle = new string(block?.Title?.Take(28 - countSuffix.Length).ToArray());
@@ -394,9 +394,13 @@ public class DataGridEmailActionStep : ActionStepBase, IActionStepEmail
                                     {
                                         var formattedTable = DataTableFormatter.Format(table, cultureInfo, columnSettings);
                                         var tableName = $"{block?.Title}_Table_{count++}";
-                                        // Keys must be unique. Two blocks with the same title each
-                                        // produce "<title>_Table_1", and Dictionary.Add throws on
-                                        // the second one, which is then rethrown below.
+                                        // Keys must be unique. When another block with the same
+                                        // title already used a name, the counter moves on until the
+                                        // name is free.
+                                        while (excelDataItems.ContainsKey(tableName))
+                                        {
+                                            tableName = $"{block?.Title}_Table_{count++}";
+                                        }
                                         excelDataItems.Add(tableName, formattedTable);
                                     }
 
