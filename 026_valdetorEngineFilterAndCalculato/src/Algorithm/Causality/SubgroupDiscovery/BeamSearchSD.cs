@@ -127,8 +127,7 @@ public sealed class BeamSearchSD
             });
         }
 
-        // The seed beam is sorted by descending WRAcc. ExtendBeam relies on this when it reads the
-        // last entry as the weakest incumbent.
+        // The seed beam is sorted by descending WRAcc.
         return candidates
             .OrderByDescending(c => c.WRAcc)
             .Take(_settings.BeamWidth)
@@ -137,10 +136,6 @@ public sealed class BeamSearchSD
 
     private List<Candidate> ExtendBeam(List<Candidate> parents, int minCoverage, CancellationToken cancellationToken)
     {
-        // Parents arrive sorted by descending WRAcc, so the last parent holds the lowest score in
-        // the beam. An empty beam uses 0.0.
-        var bestParentWRAcc = parents.Count > 0 ? parents[parents.Count - 1].WRAcc : 0.0;
-
         var expanded = new List<Candidate>();
         var seen = new HashSet<string>(System.StringComparer.Ordinal);
 
@@ -154,7 +149,7 @@ public sealed class BeamSearchSD
                 parent.Coverage.PopCount(), _index.OutcomeCount, _index.CaseCount);
             // A branch is pruned only once the level already holds BeamWidth candidates. Until
             // then every parent is expanded whatever its bound.
-            if (upperBound <= bestParentWRAcc && expanded.Count >= _settings.BeamWidth)
+            if (expanded.Count >= _settings.BeamWidth && upperBound <= WeakestIncumbent(expanded))
             {
                 continue;
             }
@@ -204,6 +199,14 @@ public sealed class BeamSearchSD
             .OrderByDescending(c => c.WRAcc)
             .Take(_settings.BeamWidth)
             .ToList();
+    }
+
+    private double WeakestIncumbent(List<Candidate> expanded)
+    {
+        return expanded
+            .OrderByDescending(c => c.WRAcc)
+            .ElementAt(_settings.BeamWidth - 1)
+            .WRAcc;
     }
 
     private sealed class Candidate
