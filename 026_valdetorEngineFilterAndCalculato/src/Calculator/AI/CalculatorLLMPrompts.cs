@@ -98,7 +98,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
                 result.MessageSections.Add(new KnowledgeSegment(ActivitiesAndAttributes,
                     "The settings do not allow to share any data with the Copilot "));
             }
-            else if (DataLevel == Level_2 || DataLevel == Level_3 || DataLevel == Level_4)
+            else if ((DataLevel == Level_2 || DataLevel == Level_3 || DataLevel == Level_4) &&
+                     IncludeActivitiesAndAttributes)
             {
                 var activitiesAttributesData = GetActivitiesAndAttributes(caseView);
                 result.MessageSections.Add(new KnowledgeSegment(ActivitiesAndAttributes,
@@ -306,9 +307,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
                             AggregateColumnName = "CasePercent"
                         }
                     };
-                    // The sort column is given as the literal text "AggregateColumnName", which
-                    // does not match the "CasePercent" column defined above.
-                    calc.SortColumnName = "AggregateColumnName";
+                    // The sort column is the "CasePercent" column defined above, so the busiest
+                    // resources come first.
+                    calc.SortColumnName = "CasePercent";
                     calc.SortOrder = Advanced.EnumOrdering.Descending;
 
                     var dataTable = calc.Calculate(caseView).GetFirstTable();
@@ -622,8 +623,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
         }
 
         /// <summary>
-        /// Serializes the whole calculator, but loading restores only PreFix and PostFix. DataLevel
-        /// and the Include flags keep their current values.
+        /// Serializes the whole calculator, and loading restores PreFix, PostFix, DataLevel and the
+        /// Include flags.
         /// </summary>
         public string SaveSettingsToString()
         {
@@ -637,6 +638,15 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
             {
                 this.PreFix = settings.PreFix;
                 this.PostFix = settings.PostFix;
+                this.DataLevel = settings.DataLevel;
+                this.IncludeActivitiesAndAttributes = settings.IncludeActivitiesAndAttributes;
+                this.IncludeAttributeBreakdown = settings.IncludeAttributeBreakdown;
+                this.IncludeTimeBetweenActivities = settings.IncludeTimeBetweenActivities;
+                this.IncludeDurationHistogram = settings.IncludeDurationHistogram;
+                this.IncludeDatasetInformation = settings.IncludeDatasetInformation;
+                this.IncludeStartAndEndsWithFrequencies = settings.IncludeStartAndEndsWithFrequencies;
+                this.IncludeResourceFrequency = settings.IncludeResourceFrequency;
+                this.IncludeVariantInformation = settings.IncludeVariantInformation;
             }
         }
 
