@@ -1,3 +1,4 @@
+using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
 using valdetor.Engine.FilterAndCalculator.Calculators.Durations;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
@@ -93,5 +94,17 @@ public class CalculatorTests
 
         Assert.True(output.HasSingleValue());
         Assert.Equal(3, (int)output.SingleValue);
+    }
+
+    [Fact]
+    public void CasesByCategoryOverTimeCountsTheEventsOfEachActivityInTheMonth()
+    {
+        var output = new CalculatorCasesByCategoryOverTime
+        {
+            CategoryColumnName = "Activity", DateAttributeName = "Time", DateActivityName = "Create", Function = valdetor.Engine.SuperMath.EnumAggregateFunction.Count
+        }.Calculate(View());
+
+        var march = output.Tables[0].Rows[0];
+        Assert.Equal(new object[] { 3.0, 3.0, 2.0, 1.0 }, new[] { "Create", "Approve", "Pay", "Reject" }.Select(a => march[a]));
     }
 }

@@ -178,6 +178,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                 // A non-empty filter list takes precedence: in that case MaxTimePeriods does not
                 // set the date bounds, and only caps the number of rows in FillDataTable.
                 var processedCaseView = caseView;
+                _minAllowedDate = DateTime.MinValue;
 
                 if (FilterList.List.Count > 0)
                 {
@@ -483,7 +484,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 
                 foreach (var category in goodEnough)
                 {
-                    var item = curRow.Where(p => p.CategoryValue == category.CategoryValue).FirstOrDefault();
+                    var item = curRow.Where(p => object.Equals(p.CategoryValue, category.CategoryValue)).FirstOrDefault();
                     if (item != null)
                     {
                         var columnName = $"{category.CategoryValue}";
@@ -545,9 +546,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                 // Items whose representative date falls exactly on the midpoint are in neither
                 // half.
                 var firstDateValues = category.Items.Where(p => p.RepresentativeDate < midDate)
-                    .Select(p => (double)p.Value).ToArray();
+                    .Select(p => ValueAsDouble(p.Value)).ToArray();
                 var secondDateValues = category.Items.Where(p => p.RepresentativeDate > midDate)
-                    .Select(p => (double)p.Value).ToArray();
+                    .Select(p => ValueAsDouble(p.Value)).ToArray();
 
                 var minValue = SuperStatistics.Mean(firstDateValues);
                 var maxValue = SuperStatistics.Mean(secondDateValues);
@@ -556,6 +557,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 
                 category.Slope = slope;
             }
+        }
+
+        private static double ValueAsDouble(object value)
+        {
+            return value is TimeSpan timeSpan ? timeSpan.TotalDays : Convert.ToDouble(value);
         }
 
         /// <summary>
@@ -610,7 +616,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 
         /// <summary>
         /// Count counts items and CountCaseId counts distinct cases. The other functions need a
-        /// value column, and each item's Value is cast to TimeSpan or to double.
+        /// value column, and each item's Value is cast to TimeSpan or converted to double.
         /// </summary>
         private double Aggregate(IGrouping<object, CategoryItem> grp, SuperColumn valueColumn)
         {
@@ -657,10 +663,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             }
             else
             {
-                // A non-TimeSpan value is unboxed straight to double, so the boxed value must
-                // really be a double. An int, long or decimal box would throw InvalidCastException
-                // here.
-                values = grp.Select(p => (double)p.Value);
+                // A non-TimeSpan value is converted to double, so int, long and decimal boxes are
+                // accepted here.
+                values = grp.Select(p => Convert.ToDouble(p.Value));
             }
 
             switch (Function)
@@ -696,7 +701,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             if (categoryColumn.Source == SourceEnum.Case && dateColumn.Source == SourceEnum.Case)
             {
                 //Both case attributes
-                if (Function == EnumAggregateFunction.CountCaseId)
+                if (Function == EnumAggregateFunction.Count || Function == EnumAggregateFunction.CountCaseId)
                 {
                     ArgumentNullException.ThrowIfNull(DateAttributeName, "DateAttributeName");
                     return caseView.Rows.Select(c => new { c, categoryValue = c.GetValue(CategoryColumnName) })
@@ -797,7 +802,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             if (categoryColumn.Source == SourceEnum.Case && dateColumn.Source == SourceEnum.Event)
             {
                 //Case attribute / Event attribute
-                if (Function == EnumAggregateFunction.CountCaseId)
+                if (Function == EnumAggregateFunction.Count || Function == EnumAggregateFunction.CountCaseId)
                 {
                     System.ArgumentNullException.ThrowIfNull(this.DateAttributeName, "DateAttributeName");
                     System.ArgumentNullException.ThrowIfNull(this.DateActivityName, "DateActivityName");
@@ -850,7 +855,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             }
 
             //Remaining cases are event / event.
-            if (Function == EnumAggregateFunction.CountCaseId)
+            if (Function == EnumAggregateFunction.Count || Function == EnumAggregateFunction.CountCaseId)
             {
                 System.ArgumentNullException.ThrowIfNull(this.DateAttributeName, "DateAttributeName");
                 System.ArgumentNullException.ThrowIfNull(this.DateActivityName, "DateActivityName");
@@ -866,7 +871,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                                 DateActivityName, ActivitySelectionType) as DateTime?
                         })
                     .Where(a => (a.a.a.categoryValue != null) &&
-                                (a.date != null))
+                                (a.date != null) &&
+                                (a.date.Value > _minAllowedDate))
                     .Select(a => new CategoryItem
                     {
                         CaseId = a.a.a.e.GetCase().CaseIdString,
@@ -881,7 +887,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             System.ArgumentNullException.ThrowIfNull(this.DateActivityName, "DateActivityName");
 
             return caseView.GetAllEvents().Select(e =>
-                    new { e, categoryValue = e.GetCase().GetValue(CategoryColumnName) })
+                    new { e, categoryValue = e.GetValue(CategoryColumnName) })
                 .Select(a => new { a, value = a.e.GetCase().GetValue(ValueColumnName) })
                 .Select(a =>
                     new
@@ -892,7 +898,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                     })
                 .Where(a => (a.a.a.categoryValue != null) &&
                             (a.a.value != null) &&
-                            (a.date != null))
+                            (a.date != null) &&
+                            (a.date.Value > _minAllowedDate))
                 .Select(a => new CategoryItem
                 {
                     CaseId = a.a.a.e.GetCase().CaseIdString,

@@ -333,6 +333,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
         private CalculatorResult InitializeValues(SuperCaseView caseView)
         {
             var result = new CalculatorResult(BlockResultTypeEnum.Success);
+            _minAllowedDate = DateTime.MinValue;
 
             SuperColumn valueColumn = null;
             if (Function != EnumAggregateFunction.Count && Function != EnumAggregateFunction.RowCount)
