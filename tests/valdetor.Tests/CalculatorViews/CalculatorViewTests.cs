@@ -104,7 +104,7 @@ public sealed class CalculatorViewTests : BunitContext
     }
 
     // Six invoices: A/10 three times, B/20 twice, C/5 once.
-    private static SuperLog InvoiceLog()
+    private static SuperLog InvoiceLog((string, string)[]? invoices = null)
     {
         var log = new SuperLog();
         log.CaseTable.AddColumn("CaseId", TypeEnum.String);
@@ -116,7 +116,7 @@ public sealed class CalculatorViewTests : BunitContext
         log.EventTable.FinishTableSetup(2);
         log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
         var i = 0;
-        foreach (var (vendor, amount) in new[] { ("A", "10"), ("A", "10"), ("B", "20"), ("A", "10"), ("B", "20"), ("C", "5") })
+        foreach (var (vendor, amount) in invoices ?? new[] { ("A", "10"), ("A", "10"), ("B", "20"), ("A", "10"), ("B", "20"), ("C", "5") })
         {
             var caseRow = log.GetNextCase();
             caseRow.SetValue("CaseId", $"I{++i}");
@@ -159,5 +159,13 @@ public sealed class CalculatorViewTests : BunitContext
         Assert.Equal(1, ((CalculatorDuplicateCases)block.Calculator).MaxRows);
         investigation.MainNotebook.ExecuteAll();
         Assert.Equal(new[] { 3 }, ((OutputDuplicateCases)block.OutputData).FilteredRows!.Select(g => g.CaseCount));
+    }
+
+    [Fact]
+    public void Duplicate_cases_are_not_made_of_values_that_only_run_together_as_text()
+    {
+        var output = new CalculatorDuplicateCases { ColumnNames = ["Vendor", "Amount"] }.Calculate(InvoiceLog([("A1", "23"), ("A", "123"), ("A", "123")]).CaseView);
+
+        Assert.Equal(new[] { 2 }, output.FilteredRows!.Select(g => g.CaseCount));
     }
 }

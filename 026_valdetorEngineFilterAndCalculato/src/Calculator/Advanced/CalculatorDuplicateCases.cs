@@ -406,8 +406,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 			}
 
 		/// <summary>
-		/// Builds the grouping key by appending each non-null value in column order as text, with
-		/// no separator between values.
+		/// Builds the grouping key by appending each value in column order as length-prefixed text,
+		/// with a marker for null values.
 		/// </summary>
 		private static string ColumnsToString(SuperCaseRow c, string[] columnNames)
 			{
@@ -415,8 +415,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 			foreach (var name in columnNames)
 				{
 				var value = c.GetValue(name);
-				if (value != null)
-					retVal.Append($"{value}");
+				if (value == null)
+					retVal.Append('N');
+				else
+					{
+					var text = $"{value}";
+					retVal.Append('V').Append(text.Length).Append(':').Append(text);
+					}
 				}
 			return retVal.ToString();
 			}
