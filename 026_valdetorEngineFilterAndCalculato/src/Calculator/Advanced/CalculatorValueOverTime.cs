@@ -400,7 +400,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                 {
                     // The lower bound is taken from the latest date in the filtered case view, not
                     // from today, so the window always ends at the newest data.
-                    _minAllowedDate = _maxAllowedDate.Subtract(ts);
+                    _minAllowedDate = _maxAllowedDate.Subtract(ts).Date;
                     switch (OverTimePeriod)
                     {
                         case DatePeriodEnum.PeriodWeek:
@@ -527,9 +527,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             }
             else
             {
-                // This cast unboxes, so it works only when the stored value is already a double.
-                // An int, long or float value in the box makes the cast throw.
-                groupValues = grp.Select(p => (double)p.Value);
+                // Converts int, long, float or double values to a double.
+                groupValues = grp.Select(p => Convert.ToDouble(p.Value));
             }
 
             double retVal;
@@ -576,16 +575,15 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             var log = caseView.Log;
             var column = log.GetColumn(DateAttributeName);
 
-            // Only Count takes this shortcut. RowCount falls through to the value query below, so
-            // it reads ValueColumnName and drops cases whose value is null, even though Aggregate
-            // then only counts the rows.
-            if (Function == EnumAggregateFunction.Count)
+            // Count and RowCount take this shortcut, since Aggregate only counts the rows and the
+            // value column is not read.
+            if (Function == EnumAggregateFunction.Count || Function == EnumAggregateFunction.RowCount)
             {
                 return caseView
                     .Rows
                     .Select(c => new { c, value = 1})
                     .Select(a => new {a, date = a.c.GetValue(DateAttributeName) as DateTime? })
-                    .Where(a => a.date.HasValue && a.date.Value > _minAllowedDate)
+                    .Where(a => a.date.HasValue && a.date.Value >= _minAllowedDate)
                     .Select(a => new ValueItem
                     {
                         Year = SubYearHelper.GetYear(a.date.Value, OverTimePeriod),
@@ -608,8 +606,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                     {
                         if (a.date.HasValue)
                         {
-                            // Same strict lower bound as in the count query.
-                            return a.date.Value > _minAllowedDate;
+                            // Same inclusive lower bound as in the count query.
+                            return a.date.Value >= _minAllowedDate;
                         }
                     }
 
@@ -632,7 +630,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             var log = caseView.Log;
             var column = log.GetColumn(DateAttributeName);
 
-            if (Function == EnumAggregateFunction.Count)
+            if (Function == EnumAggregateFunction.Count || Function == EnumAggregateFunction.RowCount)
             {
                 // The date is read from the first or last event of the named activity in each
                 // case. Cases with no such event give a null date and are skipped.
@@ -640,7 +638,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                     .Rows
                     .Select(c => new { c, value = 1 })
                     .Select(a => new { a, date = a.c.GetFirstOrLastEventAttributeValue(DateAttributeName, DateActivityName, ActivitySelectionType) as DateTime? })
-                    .Where(a => a.date.HasValue && a.date.Value > _minAllowedDate)
+                    .Where(a => a.date.HasValue && a.date.Value >= _minAllowedDate)
                     .Select(a => new ValueItem
                     {
                         Year = SubYearHelper.GetYear(a.date.Value, OverTimePeriod),
@@ -660,8 +658,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
                     {
                         if (a.date.HasValue)
                         {
-                            // Same strict lower bound as in the case-attribute query.
-                            return a.date.Value > _minAllowedDate;
+                            // Same inclusive lower bound as in the case-attribute query.
+                            return a.date.Value >= _minAllowedDate;
                         }
                     }
 
