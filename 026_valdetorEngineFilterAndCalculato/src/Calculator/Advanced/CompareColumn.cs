@@ -85,7 +85,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
 					// Relative difference against the compare value: 100 vs 90 gives 1 - 0.1 =
 					// 0.9; 100 vs 250 gives -0.5, clamped to 0.
 					double different = compare - row;
-					double relative = Math.Abs(different / compare);
+					double relative = different == 0 ? 0 : Math.Abs(different / compare);
 
 					result = 1 - relative;
 					if (result < 0)
