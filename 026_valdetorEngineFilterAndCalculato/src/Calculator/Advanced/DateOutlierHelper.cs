@@ -19,10 +19,17 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Advanced
             double lowerBound = q1 - 1.5 * iqr;
             double upperBound = q3 + 1.5 * iqr;
 
-            var lowerDate = new DateTime((long)lowerBound);
-            var upperDate = new DateTime((long)upperBound);
+            var lowerDate = ToDateClamped(lowerBound);
+            var upperDate = ToDateClamped(upperBound);
 
             return (lowerDate, upperDate);
+        }
+
+        private static DateTime ToDateClamped(double ticks)
+        {
+            if (ticks <= DateTime.MinValue.Ticks) return DateTime.MinValue;
+            if (ticks >= DateTime.MaxValue.Ticks) return DateTime.MaxValue;
+            return new DateTime((long)ticks);
         }
 
         private static double GetPercentile(List<double> sortedData, double percentile)
