@@ -269,7 +269,7 @@ public class CalculatorProcessDiscovery : CalculatorBase, ICalculator<DiscoveryO
     }
 
     /// <summary>
-    /// Conversion here runs only for the BPMN format. With Both, only the process tree is produced.
+    /// Conversion here runs for the BPMN and Both formats. Otherwise only the process tree is produced.
     /// </summary>
     private void DiscoverWithInductiveMinerV2(SuperCaseView caseView, DiscoveryOutput output)
     {
@@ -287,7 +287,7 @@ public class CalculatorProcessDiscovery : CalculatorBase, ICalculator<DiscoveryO
             output.ProcessTree = processTree;
 
             // Convert to BPMN if requested
-            if (OutputFormat == DiscoveryOutputFormat.BPMN)
+            if (OutputFormat == DiscoveryOutputFormat.BPMN || OutputFormat == DiscoveryOutputFormat.Both)
             {
                 try
                 {
