@@ -70,7 +70,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Hospital.ChairUsage
 
             int firstBinIndex = TimeToBinIndex(visitStart);
             // A visit at 08:10 lasting 20 minutes ends 08:30, so it covers bins 0 and 1 only.
-            int lastBinIndex = TimeToBinIndex(visitEnd); // exclusive
+            int lastBinIndex = (int)Math.Ceiling((visitEnd - StartTime).TotalMinutes / BinSize.TotalMinutes); // exclusive
 
             // Clamp to valid range
             firstBinIndex = Math.Max(firstBinIndex, 0);
