@@ -117,7 +117,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Info
                 resultTable.Rows.Add(newRow);
             }
 
-            var testTable = resultTable.AsEnumerable().OrderByDescending(r => r.Field<int>("RowCount")).CopyToDataTable();
+            var testTable = resultTable.Rows.Count == 0 ? resultTable.Clone() : resultTable.AsEnumerable().OrderByDescending(r => r.Field<int>("RowCount")).CopyToDataTable();
 
             ProgressEvent?.Invoke(100);
             return new CalculatorOutputBase("CalculatorFindTextInAttributes", null, testTable);
