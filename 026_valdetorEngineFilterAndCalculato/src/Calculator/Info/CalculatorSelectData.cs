@@ -30,7 +30,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Info
         /// Null means no row limit. Zero still yields one row, because the limit is checked only
         /// after a row has been added.
         /// </summary>
-        public int? MaxRows { get; set; } = 0;
+        public int? MaxRows { get; set; } = null;
 
         public SortColumn SortBy { get; set; }
 
