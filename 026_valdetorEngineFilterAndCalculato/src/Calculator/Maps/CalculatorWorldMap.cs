@@ -76,7 +76,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Maps
                     Country = CountryAttribute == null ? null : (string)(a.a.c.GetValue(CountryAttribute)),
                     State = StateAttribute == null ? null : (string)(a.a.c.GetValue(StateAttribute)),
                     City = CityAttribute == null ? null : (string)(a.a.c.GetValue(CityAttribute)),
-                    Latitude = a.a.latitude, Longitude = a.longitude});
+                    Latitude = (double)a.a.latitude, Longitude = (double)a.longitude});
             retVal.Locations.DataList = rows.ToList();
             // Points are merged only when latitude and longitude match exactly as doubles, so
             // 43.8977215 and 43.8977216 stay two separate locations.
