@@ -68,13 +68,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
 
         private void DirectlyFollowsNew(SuperCaseView caseView, SuperCaseView filteredCaseView, CalculatorMainDurationPairsReturn retVal)
         {
-            // The top-variant view is computed here but the pairs below are read from
-            // filteredCaseView's own matrix, not from this one.
+            // The pairs below are read from the top-variant view's matrix.
             var matrix = FilterTopVariants(filteredCaseView).DirectFollowMatrix;
 
-            if (filteredCaseView.DirectFollowMatrix != null)
+            if (matrix != null)
             {
-                var pairList = filteredCaseView.DirectFollowMatrix.GetFollowPairs();
+                var pairList = matrix.GetFollowPairs();
 
                 if (pairList != null)
                 {
