@@ -1,4 +1,5 @@
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
+using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
 using valdetor.Engine.FilterAndCalculator.Calculators.Durations;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
@@ -106,5 +107,38 @@ public class CalculatorTests
 
         var march = output.Tables[0].Rows[0];
         Assert.Equal(new object[] { 3.0, 3.0, 2.0, 1.0 }, new[] { "Create", "Approve", "Pay", "Reject" }.Select(a => march[a]));
+    }
+
+    [Fact]
+    public void ResourcePerformanceOfAnEventResourceAggregatesItsCases()
+    {
+        // Team is an event attribute: team A works on C1 (lead 2 days, two events) and C2 (lead 1 day).
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.AddColumn("Lead", TypeEnum.TimeSpan);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.AddColumn("Team", TypeEnum.String);
+        log.EventTable.FinishTableSetup(3);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        foreach (var (id, days, events) in new[] { ("C1", 2, 2), ("C2", 1, 1) })
+        {
+            var caseRow = log.GetNextCase();
+            caseRow.SetValue("CaseId", id);
+            caseRow.SetValue("Lead", TimeSpan.FromDays(days));
+            for (var i = 0; i < events; i++)
+            {
+                var eventRow = log.GetNextEventRowForACase(caseRow);
+                eventRow.SetValue("Activity", "Book");
+                eventRow.SetValue("Time", Day.AddHours(i));
+                eventRow.SetValue("Team", "A");
+            }
+        }
+        log.FinishTables();
+
+        var output = new CalculatorResourcePerformanceVsConformance { ResourceColumnName = "Team", PerformanceColumnName = "Lead", MinimumCaseCount = 1 }.Calculate(log.CaseView);
+
+        Assert.Equal(TimeSpan.FromDays(1.5), output.GroupInfos.Single().Performance);
     }
 }

@@ -204,7 +204,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
 						CaseCount = a.caseCount,
 						ConformanceCount = CalculateConformanceCount(a.aig.grp.ToArray(), this.ConformanceColumnName),
 						CaseView = CreateCaseViewFromEvents(caseTable, a.aig.grp.ToArray()),
-						Performance = CalculatePerformance(a.aig.grpArray, this.PerformanceAggregationMethod)
+						Performance = CalculatePerformance(a.aig.grpArray.DistinctBy(x => x.InternalCaseId).Select(e => e.Case).Where(c => c != null).ToArray(), this.PerformanceAggregationMethod)
 					}).ToList();
 				foreach (var group in groupInfos)
 				{
