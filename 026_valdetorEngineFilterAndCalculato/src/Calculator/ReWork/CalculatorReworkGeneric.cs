@@ -315,8 +315,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.ReWork
 
         private static TimeSpan CalculateAverageAddedTimePerRepetition(List<TimeSpan> onceDurations, List<TimeSpan> twiceDurations)
         {
-            // When no case has the activity exactly once or exactly twice, that mean falls back to
-            // zero.
+            // When no case has the activity exactly once, there is no baseline and no added time is
+            // estimated; when none has it exactly twice, that mean falls back to zero.
+            if (onceDurations.Count == 0)
+            {
+                return TimeSpan.Zero;
+            }
+
             var averageOnce = onceDurations.Count > 0
                 ? SuperStatistics.Mean(onceDurations.ToArray())
                 : TimeSpan.Zero;
