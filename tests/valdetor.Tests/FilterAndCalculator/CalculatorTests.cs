@@ -1,3 +1,4 @@
+using System.Data;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
 using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
@@ -140,5 +141,15 @@ public class CalculatorTests
         var output = new CalculatorResourcePerformanceVsConformance { ResourceColumnName = "Team", PerformanceColumnName = "Lead", MinimumCaseCount = 1 }.Calculate(log.CaseView);
 
         Assert.Equal(TimeSpan.FromDays(1.5), output.GroupInfos.Single().Performance);
+    }
+
+    [Fact]
+    public void EarlyPaymentsAverageTheEarlyPaymentsThatHaveADueDate()
+    {
+        var output = new CalculatorEarlyPayments().Calculate(Payables());
+
+        var values = output.Tables[0].Rows.Cast<DataRow>().ToDictionary(r => (string)r["Name"], r => r["Value"]);
+        Assert.Equal(2, values["Total number of invoices paid early"]);
+        Assert.Equal(TimeSpan.FromDays(3), values["Average number of days early"]);
     }
 }

@@ -105,7 +105,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
             // Get early payments with due dates
             var earlyPaymentsWithDueDate = casesWithEarlyPayment
                 .Select(row => new { row, dueDate = row.GetValue(_dueDate) as DateTime? })
-                .Select(a => new { a.row, dueDate = a.dueDate, invoicePaid = a.row.GetValue(_invoicePaidDate) as DateTime? });
+                .Select(a => new { a.row, dueDate = a.dueDate, invoicePaid = a.row.GetValue(_invoicePaidDate) as DateTime? })
+                .Where(a => a.dueDate.HasValue && a.invoicePaid.HasValue);
 
             // Calculate days early for each payment
             var daysEarly = earlyPaymentsWithDueDate
