@@ -2,6 +2,7 @@ using System.Data;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
 using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
+using valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable;
 using valdetor.Engine.FilterAndCalculator.Calculators.Durations;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.FilterAndCalculator.Calculators.Variants;
@@ -151,5 +152,46 @@ public class CalculatorTests
         var values = output.Tables[0].Rows.Cast<DataRow>().ToDictionary(r => (string)r["Name"], r => r["Value"]);
         Assert.Equal(2, values["Total number of invoices paid early"]);
         Assert.Equal(TimeSpan.FromDays(3), values["Average number of days early"]);
+    }
+
+    // Invoices I1 paid 2 days late, I2 paid 3 days early, I3 paid early without a due date, I4 unpaid.
+    private static SuperCaseView Payables()
+    {
+        var log = new SuperLog { ProcessName = "AccountsPayable" };
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.AddColumn("DueDate", TypeEnum.DateTime);
+        log.CaseTable.AddColumn("InvoicePaidDate", TypeEnum.DateTime);
+        log.CaseTable.AddColumn("PaymentTimeliness", TypeEnum.Int64);
+        log.CaseTable.AddColumn("Vendor", TypeEnum.String);
+        log.CaseTable.AddColumn("Currency", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(4);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(4);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        foreach (var (id, due, paid, timeliness) in new (string, int?, int?, long?)[] { ("I1", 10, 12, 2), ("I2", 10, 7, -3), ("I3", null, 5, -1), ("I4", 10, null, null) })
+        {
+            var caseRow = log.GetNextCase();
+            caseRow.SetValue("CaseId", id);
+            caseRow.SetValue("Vendor", "Acme");
+            caseRow.SetValue("Currency", "EUR");
+            if (due.HasValue) caseRow.SetValue("DueDate", Day.AddDays(due.Value));
+            if (paid.HasValue) caseRow.SetValue("InvoicePaidDate", Day.AddDays(paid.Value));
+            if (timeliness.HasValue) caseRow.SetValue("PaymentTimeliness", timeliness.Value);
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", "VendorInvoice");
+            eventRow.SetValue("Time", Day);
+        }
+        log.FinishTables();
+        return log.CaseView;
+    }
+
+    [Fact]
+    public void LatenessCountsThePaidInvoices()
+    {
+        var output = new CalculatorLateness().Calculate(Payables());
+
+        Assert.Equal(("Paid invoices", 3), ((string)output.Tables[0].Rows[0]["Name"], (int)output.Tables[0].Rows[0]["Value"]));
+        Assert.Equal(3, output.PaidInvoicesCaseView.Rows.Count);
     }
 }

@@ -117,7 +117,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
 			// hours.
 			var durations = withDueDateQuery.Select(p => TimeSpan.FromDays((double)p.GetValue(_paymentTimeliness))).ToArray();
 
-			AddRow(all, "Paid invoices", unpaidQuery.Count());
+			AddRow(all, "Paid invoices", count - unpaidQuery.Count());
 
 			AddRow(all, "Invoices paid late", withDueDateQuery.Count());
 			AddRow(all, "Average lateness", SuperStatistics.Mean(durations));
@@ -139,7 +139,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
 				OperatorName = "CalulcatorLateness",
 				Tables = new[] { all, histogramTable, lateStats, overTimeTable, vendorTable, currencyTable },
 				RemovedCaseView = new SuperCaseView(caseView.CaseTable, caseView.Rows.Except(allInvoicesWithDueDates)),
-				PaidInvoicesCaseView = new SuperCaseView(caseView.CaseTable, cases),
+				PaidInvoicesCaseView = new SuperCaseView(caseView.CaseTable, cases.Except(unpaidQuery)),
 				PaidLateCaseView = paidLateView,
 				LatestPaymentCaseRow = latestPaymentCase
 			};
