@@ -36,12 +36,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
 			if ( caseView.CaseTable.Log == null )
 				return result.AddErrorMessage( "Log is null" );
 
-			// _dueDate stays null until Calculate has run for an AccountsPayable log, so this
-			// check fails on a fresh instance.
-			if ( _dueDate == null )
+			// The due date name comes from the AccountsPayable process, whether or not Calculate
+			// has run yet.
+			string dueDate = _dueDate ?? ( caseView.Log.ProcessName == "AccountsPayable" ? AccountsPayableStandardAttributes.DueDate.Name : null );
+			if ( dueDate == null )
 				return result.AddErrorMessage( "DueDate is null" );
 
-			result.CheckForCaseColumn( caseView.CaseTable.Log, _dueDate );
+			result.CheckForCaseColumn( caseView.CaseTable.Log, dueDate );
 
 			result.CheckForActivity( caseView, AccountsPayableStandardActivities.PayInvoice.Name );
 
