@@ -48,8 +48,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsReceivable
 			WithPayments.Columns.Add("Value", typeof(int));
 			WithPayments.Columns.Add("Percent", typeof(double));
 
-			// all payments
-			var caseWithPayments = caseView.Rows.Where(c => c.Events.Where(e => e.Activity == AccountsReceivableStandardActivities.InvoicePaid.Name).Any());
+			// all invoices
+			var caseWithPayments = caseView.Rows.AsEnumerable();
 			// Denominator for every percentage row. All these queries are deferred LINQ, so each
 			// Count() re-runs its filters over caseView.Rows.
 			var allPaymentCount = caseWithPayments.Count();
