@@ -325,7 +325,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                 throw new ArgumentException($"AttributeName = [{AttributeName}] cannot be found");
             }
 
-            var type = TypeHelper.GetTypeEnum(AttributeName.GetType());
+            var type = TypeHelper.GetTypeEnum(category?.GetType() ?? AttributeName.GetType());
             if (column.DataType != type)
             {
                 throw new ArgumentException($"For category this data type was expected: {column.DataType}, but this type was passed in: {type}");
@@ -356,7 +356,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                 throw new ArgumentException($"AttributeName = [{AttributeName}] cannot be found");
             }
 
-            var type = TypeHelper.GetTypeEnum(AttributeName.GetType());
+            var type = TypeHelper.GetTypeEnum(category?.GetType() ?? AttributeName.GetType());
             if (column.DataType != type)
             {
                 throw new ArgumentException($"For category this data type was expected: {column.DataType}, but this type was passed in: {type}");
