@@ -119,6 +119,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
         {
             // Settings are copied field by field onto this instance; null or empty JSON leaves the
             // current settings unchanged.
+            if (string.IsNullOrEmpty(text))
+            {
+                return;
+            }
+
             var source = JsonConvert.DeserializeObject<CalculatorDebug>(text);
             if (source != null)
             {
