@@ -478,7 +478,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                         values = superCases
                             .Select((c) => new { c, value = c.GetValue(valueColumn.ColumnName) })
                             .Where((a) => a.value != null)
-                            .Select((a) => (double)a.value);
+                            .Select((a) => ((TimeSpan)a.value).TotalHours);
                     }
                     else
                     {
@@ -701,7 +701,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
             Random rnd = new Random();
 
             DateTime date = new DateTime(2019, 1, 1);
-            for (int i = 0; i < 1; i++)
+            for (int i = 0; i < 0; i++)
             {
                 double total;
                 double rand;
