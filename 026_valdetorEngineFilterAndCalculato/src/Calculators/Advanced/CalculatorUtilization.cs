@@ -70,7 +70,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                         // all lack one gets no row at all, not a row with zero.
                         foreach (var grp in caseView.GetAllEvents()
                             .Where(e => e.Case != null)
-                            .Select(e => new { e, category = ((SuperRow)e.Case).GetValue(attrName) as string ?? string.Empty })
+                            .Select(e => new { e, category = ((SuperRow)e.Case).GetValue(attrName)?.ToString() ?? string.Empty })
                             .Select(a => new { e = a.e, activityDuration = (object)((SuperRow)a.e).GetValue("ActivityDuration"), category = a.category })
                             .Where(a => a.activityDuration != null)
                             .Select(a => new { category = a.category, value = a.e })
@@ -90,11 +90,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                     else
                     {
                         // For event-level columns the value is read from the event itself. A
-                        // non-string value becomes a null category here, whereas the attribute
+                        // missing value becomes a null category here, whereas the attribute
                         // branch turns it into an empty string.
                         string attrName = AttributeName ?? string.Empty;
                         foreach (var grp in caseView.GetAllEvents()
-                            .Select(e => new { e, category = ((SuperRow)e).GetValue(attrName) as string })
+                            .Select(e => new { e, category = ((SuperRow)e).GetValue(attrName)?.ToString() })
                             .Select(a => new { e = a.e, activityDuration = (object)((SuperRow)a.e).GetValue("ActivityDuration"), category = a.category })
                             .Where(a => a.activityDuration != null)
                             .Select(a => new { category = a.category, value = a.e })
