@@ -57,9 +57,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators
             {
                 var actualDate = grp.Date;
                 // A case counts as active from the date of its first event to the date of its
-                // last, inclusive; this assumes events are in time order and each case has at
-                // least one event, as First throws on an empty list.
-                var casesWithEvent = caseView.Rows.Where(c => c.Events.First().Time.Date <= actualDate && c.Events.Last().Time.Date >= actualDate);
+                // last, inclusive; this assumes events are in time order, and cases without
+                // events are skipped.
+                var casesWithEvent = caseView.Rows.Where(c => c.Events.Any() && c.Events.First().Time.Date <= actualDate && c.Events.Last().Time.Date >= actualDate);
                 DataRow row = dataTable.NewRow();
                 row["Date"] = grp.Date;
                 // Each day rescans all cases, so cost grows with days times cases.
