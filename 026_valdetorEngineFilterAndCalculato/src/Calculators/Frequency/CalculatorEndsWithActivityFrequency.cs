@@ -28,9 +28,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Frequency
 
         public CalculatorOutputBase Calculate(model.Super.SuperCaseView caseView)
         {
-			// Every case is grouped, with no guard for empty event arrays; Last() would throw on a
+			// Cases with a null or empty event array are skipped; Last() would throw on a
 			// case without events.
 			var frequency = from c in caseView.Rows
+							where c.Events != null && c.Events.Any()
 							group c by c.Events.Last().Activity
 							into grp
 							select new ColumnFrequency { Value = grp.Key, Count = grp.Count() };
