@@ -45,8 +45,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Frequency
 
         public CalculatorOutputBase Calculate(model.Super.SuperCaseView caseView)
         {
-			// Every case is grouped; no check for empty event arrays is made here.
+			// Every case with at least one event is grouped; cases without events are skipped.
 			var frequency = from event_ in caseView.Rows
+							where event_.Events.Any()
 							group event_ by event_.Events.Last().GetValue(ColumnName)
 							into grp
 							select new ColumnFrequency { Value = grp.Key, Count = grp.Count() };

@@ -63,9 +63,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Frequency
         /// </returns>
         public CalculatorOutputBase Calculate(SuperCaseView caseView)
         {
-            // Cases are grouped by the chosen column's value on each case's first event. First()
-            // throws if any case in the view has no events.
-            var QueryResult = caseView.Rows.GroupBy(e => e.Events.First().GetValue(ColumnName))
+            // Cases are grouped by the chosen column's value on each case's first event. Cases
+            // without events are skipped, as First() would throw on them.
+            var QueryResult = caseView.Rows.Where(e => e.Events.Any()).GroupBy(e => e.Events.First().GetValue(ColumnName))
                 .Select(grp => new ColumnFrequency
                 {
                     Value = grp.Key,
