@@ -53,6 +53,15 @@ public class PivotAndSingleValueTests
     }
 
     [Fact]
+    public void PivotCalculatorCountsTheCasesPerCategory()
+    {
+        var table = new CalculatorPivotOneColumn("Region", EnumAggregateFunction.CASE_COUNT, null).Calculate(View()).Tables[0];
+
+        Assert.Equal(new object[] { "North", 2 }, new[] { table.Rows[0]["Category"], table.Rows[0]["Value"] });
+        Assert.Equal(new object[] { "South", 1 }, new[] { table.Rows[1]["Category"], table.Rows[1]["Value"] });
+    }
+
+    [Fact]
     public void PivotCalculatorRefusesToSumATextColumn()
     {
         var output = new CalculatorPivotOneColumn("Region", EnumAggregateFunction.SUM, "CaseId").Calculate(View());

@@ -218,12 +218,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
             }
 
             var data = GetData(categoryColumn, valueColumn, caseView);
+            var pivotTable = this.PivotData(categoryColumn, valueColumn, data, caseView);
             // Only a time-span value column carries the configured duration unit. Every other
             // column reports seconds.
             TimeSpanDurationTypeEnum durationAggregateType = TimeSpanDurationTypeEnum.Seconds;
             if (valueColumn.DataType == TypeEnum.TimeSpan)
                 durationAggregateType = this.TimespanAggregateDurationType;
-            var pivotTable = this.PivotData(categoryColumn, valueColumn, data, caseView);
             var result = new CalculatorPivotOutput()
             {
                 NumberOfColumns = 1,
@@ -269,6 +269,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
             SuperCaseView caseView)
         {
             var dt = new DataTable("PivotOneColumn");
+            // One unit is chosen for the whole table so that every category uses the same one.
+            if (valueColumn.DataType == TypeEnum.TimeSpan && AutomaticDurationCalculation)
+                TimespanAggregateDurationType = TimeSpanHelper.BestTimeSpanDurationType(data.Select(c => (object)c.Value).ToArray());
             var list = data.GroupBy(o => o.Category)
                 .Select(grp => new PivotOneColumn()
             {
@@ -467,17 +470,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
 
         /// <summary>
         /// For the count functions, only the number of values matters, so null values still count.
-        /// Otherwise, when the value column holds time spans and AutomaticDurationCalculation is
-        /// set, each call overwrites TimespanAggregateDurationType with the best unit for that
-        /// group's values.
+        /// Otherwise, the values are aggregated in the current TimespanAggregateDurationType.
         /// </summary>
         private double SafeAggregate(object[] values, SuperColumn valueColumn)
         {
             if (Function == EnumAggregateFunction.CASE_COUNT || Function == EnumAggregateFunction.EVENT_COUNT)
                 return( values.Length );
 
-            if (valueColumn.DataType == TypeEnum.TimeSpan && AutomaticDurationCalculation)
-                TimespanAggregateDurationType = TimeSpanHelper.BestTimeSpanDurationType(values.ToArray());
             return AggregateHelper.SafeAggregate(values, valueColumn.DataType, Function, TimespanAggregateDurationType);
         }
 
@@ -760,7 +759,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
                         }
                         else
                         {
-                            row[1] = (int) data.Value;
+                            row[1] = Convert.ToInt32(data.Value);
                         }
                     }
                     else if (dataTable.Columns[VALUE_COLUMN].DataType == typeof(TimeSpan))
