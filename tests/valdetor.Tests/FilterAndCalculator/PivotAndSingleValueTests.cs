@@ -71,6 +71,12 @@ public class PivotAndSingleValueTests
     }
 
     [Fact]
+    public void SingleValueCalculatorAveragesADateAttribute()
+    {
+        Assert.Equal(new DateTime(2024, 3, 1), new CalculatorAttributeAverage("Time").Calculate(View()).SingleValue);
+    }
+
+    [Fact]
     public void SingleValueCalculatorGivesTheMedianOfACaseAttribute()
     {
         Assert.Equal(10.0, (double)new CalculatorAttributeMedian("Amount").Calculate(View()).SingleValue);

@@ -153,7 +153,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             }
 
             // The result is boxed: a Timespan column gives whatever SuperStatistics.Mean returns,
-            // and every other type gives a double.
+            // a Datetime column with values gives a DateTime, and every other type gives a double.
             object mean = 0;
             if (attributeColumn.Source == SourceEnum.Case)
             {
@@ -181,13 +181,15 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                         var attributeValue = caseRows[i].GetValue(AttributeColumnName);
                         if (attributeValue != null)
                         {
-                            attributeValueSum = attributeValueSum + Convert.ToDouble(attributeValue);
+                            attributeValueSum = attributeValueSum + (attributeValue is DateTime dt ? dt.Ticks : Convert.ToDouble(attributeValue));
                             attributeCount++;
                         }
                     }
                     // With no non-null values the mean is 0 and not NaN; the same value also comes
                     // from real values that average to zero.
                     mean = attributeCount > 0 ? attributeValueSum / attributeCount : 0;
+                    if (attributeCount > 0 && attributeColumn.DataType == TypeEnum.DateTime)
+                        mean = new DateTime((long)(attributeValueSum / attributeCount));
                 }
             }
             else
@@ -216,11 +218,13 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                         var attributeValue = c.GetValue(AttributeColumnName);
                         if (attributeValue != null)
                         {
-                            attributeValueSum = attributeValueSum + Convert.ToDouble(attributeValue);
+                            attributeValueSum = attributeValueSum + (attributeValue is DateTime dt ? dt.Ticks : Convert.ToDouble(attributeValue));
                             attributeCount++;
                         }
                     }
                     mean = attributeCount > 0 ? attributeValueSum / attributeCount : 0;
+                    if (attributeCount > 0 && attributeColumn.DataType == TypeEnum.DateTime)
+                        mean = new DateTime((long)(attributeValueSum / attributeCount));
                 }
             }
 
