@@ -1,4 +1,6 @@
 using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Implementation.Repositories;
+using valdetor.DatabaseRepository.Implementation.Repositories.Enums;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Licensing;
 using valdetor.SecretsVault;
@@ -192,5 +194,35 @@ public class DatabaseRepositoryTests : IDisposable
         var database = db.AsSystem();
         Assert.Single(database.Tenants.GetAllTenants(), t => t.Name == DesktopSeedIdentity.TenantName);
         Assert.Equal("ADMINISTRATOR", database.GetUserAndRole(DesktopSeedIdentity.UserId).Role.NormalizedName);
+    }
+
+    [Fact]
+    public async Task LastExecutionOfAnAction_IsTheOneQueuedLast()
+    {
+        var tenant = await AddTenantAsync("Acme");
+        var project = db.AsSystem().Projects.AddProject(tenant.TenantId, "Process", "");
+        var action = new TblAction { ActionId = Guid.NewGuid(), ProjectId = project.ProjectId, ActionName = "Nightly" };
+        db.AsSystem().Actions.Add(action);
+        var queues = db.AsSystem().ActionExecutionQueues;
+        var finished = queues.AddToExecutionQueue(action);
+        queues.UpdateStatus(finished.ActionExecutionId, "Completed", DateTime.UtcNow, DateTime.UtcNow);
+        var running = queues.AddToExecutionQueue(action);
+
+        Assert.Equal(running.ActionExecutionId, db.AsSystem().ActionExecutionQueues.GetLastByAction(action.ActionId).ActionExecutionId);
+    }
+
+    [Fact]
+    public void CreatedAlarm_HasItsCreatedAction()
+    {
+        var alarm = db.AsSystem().Alarms.CreateAlarm(Guid.NewGuid(), "A1", "Approval", AlarmLevelEnum.Warning, AlarmStatusEnum.Active, "Ann");
+
+        var created = Assert.Single(db.AsSystem().Alarms.GetActionsForAlarms([alarm.AlarmId]));
+        Assert.Equal(AlarmActionTypeConstants.Created, created.ActionType);
+    }
+
+    [Fact]
+    public void ProjectWithoutRecommendations_HasNoLatestRecommendationDate()
+    {
+        Assert.Null(db.AsSystem().Recommendations.GetLatestRecommendationDate(Guid.NewGuid()));
     }
 }

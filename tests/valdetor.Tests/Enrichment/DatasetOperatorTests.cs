@@ -2,6 +2,7 @@ using valdetor.Engine.DatasetOperators;
 using valdetor.Engine.DatasetOperators.Activity;
 using valdetor.Engine.DatasetOperators.Attribute;
 using valdetor.Engine.Enrichment;
+using valdetor.Engine.Enrichment.Operators.Apps;
 using valdetor.Engine.Enrichment.Operators.Case.GroupByAttribute;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Model;
@@ -108,6 +109,31 @@ public class DatasetOperatorTests
     }
 
     [Fact]
+    public void AddTimeLoadedFromItsSettingsShiftsOnlyItsAttributes()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Due", TypeEnum.DateTime, false, SuperColumnType.Data, null, null, "Due", DisplayFormatEnum.DateAndTime);
+        log.CaseView.Rows[0].SetValue("Due", new DateTime(2024, 6, 1));
+        var times = log.CaseView.GetAllEvents().Select(e => e.GetValue("Time")).ToArray();
+        var op = new OperatorAddTime();
+        op.LoadSettingsFromText(new OperatorAddTime { AddValue = 2, AttributeNames = ["Due"] }.SaveSettingsToString());
+
+        Run(log, op);
+
+        Assert.Equal(new DateTime(2024, 6, 3), log.CaseView.Rows[0].GetValue("Due"));
+        Assert.Equal(times, log.CaseView.GetAllEvents().Select(e => e.GetValue("Time")));
+    }
+
+    [Fact]
+    public void ConvertToTextCopiesAnEventAttributeAsText()
+    {
+        var log = Run(EnrichmentNotebookTests.SmallLog(), new OperatorConvertToText { ColumnName = "Time", NewAttributeName = "TimeText" });
+
+        Assert.Equal(SourceEnum.Event, log.GetColumn("TimeText").Source);
+        Assert.Equal(new DateTime(2024, 5, 6, 1, 0, 0).ToString(), log.CaseView.GetAllEvents().First().GetValue("TimeText"));
+    }
+
+    [Fact]
     public void AccountsPayableStandardReportsWhatTheLogLacks()
     {
         var log = EnrichmentNotebookTests.SmallLog();
@@ -119,5 +145,41 @@ public class DatasetOperatorTests
         Assert.Contains("Doesn't contain ActivityName", info.Issues);
         Assert.Contains("Doesn't contain activity: VendorInvoice", info.Issues);
         Assert.DoesNotContain("Doesn't contain Vendor", info.Issues);
+    }
+
+    [Fact]
+    public void SimilarInvoiceNumbersFlagOnlyTheSimilarInvoicesOfTheBucket()
+    {
+        var log = valdetor.Tests.Actions.SmallLogs.ThreeCases();
+        foreach (var (name, type) in new[] { ("Invoice", TypeEnum.String), ("Vendor", TypeEnum.String), ("Amount", TypeEnum.Double), ("Date", TypeEnum.DateTime) })
+            log.CaseTable.AddColumnLater(name, type, false, SuperColumnType.Data, null, null, name, DisplayFormatEnum.Unknown);
+        var invoices = new[] { "INV-1001", "INV-1002", "XYZ-9999" };
+        for (var i = 0; i < 3; i++)
+        {
+            var c = log.CaseView.Rows[i];
+            c.SetValue("Invoice", invoices[i]);
+            c.SetValue("Vendor", "ACME Corp");
+            c.SetValue("Amount", 100d);
+            c.SetValue("Date", new DateTime(2024, 3, 1));
+        }
+
+        Run(log, new OperatorFindDuplicateInvoices { InvoiceNumberColumnName = "Invoice", VendorColumnName = "Vendor", InvoiceAmountColumnName = "Amount", InvoiceDateColumnName = "Date", UseSimilarInvoiceNumbers = true });
+
+        Assert.Equal(new object[] { "Similar Invoice Number", "Similar Invoice Number", null }, log.CaseView.Rows.Select(c => c.GetValue("InvDup_MatchType")));
+        Assert.Equal(2d, log.CaseView.Rows[0].GetValue("InvDup_GroupCount"));
+    }
+
+    [Fact]
+    public void SumOfEventValuesKeepsEveryDigit()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Quantity", TypeEnum.Int64, false, SuperColumnType.Data, null, null, "Quantity", DisplayFormatEnum.Number);
+        var events = log.CaseView.Rows[0].Events;
+        events[0].SetValue("Quantity", 123456789L);
+        events[1].SetValue("Quantity", 1L);
+
+        Run(log, new valdetor.Engine.Enrichment.Operators.Case.Math.OperatorSumEventsAtribute { EventAttributeName = "Quantity", NewAttributeName = "Total" });
+
+        Assert.Equal(123456790d, log.CaseView.Rows[0].GetValue("Total"));
     }
 }

@@ -53,12 +53,27 @@ public class PivotAndSingleValueTests
     }
 
     [Fact]
+    public void PivotCalculatorCountsTheCasesPerCategory()
+    {
+        var table = new CalculatorPivotOneColumn("Region", EnumAggregateFunction.CASE_COUNT, null).Calculate(View()).Tables[0];
+
+        Assert.Equal(new object[] { "North", 2 }, new[] { table.Rows[0]["Category"], table.Rows[0]["Value"] });
+        Assert.Equal(new object[] { "South", 1 }, new[] { table.Rows[1]["Category"], table.Rows[1]["Value"] });
+    }
+
+    [Fact]
     public void PivotCalculatorRefusesToSumATextColumn()
     {
         var output = new CalculatorPivotOneColumn("Region", EnumAggregateFunction.SUM, "CaseId").Calculate(View());
 
         Assert.False(output.Result.IsOk);
         Assert.Equal(0, output.Tables[0].Rows.Count);
+    }
+
+    [Fact]
+    public void SingleValueCalculatorAveragesADateAttribute()
+    {
+        Assert.Equal(new DateTime(2024, 3, 1), new CalculatorAttributeAverage("Time").Calculate(View()).SingleValue);
     }
 
     [Fact]
