@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.JSInterop;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews;
+using valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime;
 using valdetor.CalculatorViews.Advanced.DuplicateCases;
 using valdetor.CalculatorViews.Info;
 using valdetor.Engine.FilterAndCalculator.Calculators.Info;
@@ -15,6 +16,7 @@ using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
+using valdetor.Engine.SuperMath;
 using valdetor.Shared.Services;
 using valdetor.Super.Components;
 
@@ -159,6 +161,34 @@ public sealed class CalculatorViewTests : BunitContext
         Assert.Equal(1, ((CalculatorDuplicateCases)block.Calculator).MaxRows);
         investigation.MainNotebook.ExecuteAll();
         Assert.Equal(new[] { 3 }, ((OutputDuplicateCases)block.OutputData).FilteredRows!.Select(g => g.CaseCount));
+    }
+
+    [Fact]
+    public void Cases_by_category_over_time_editor_takes_a_case_count_without_a_value_column()
+    {
+        Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
+        Services.AddSingleton(sp => new ClipboardService(sp.GetRequiredService<IJSRuntime>()));
+        this.AddAuthorization();
+        var investigation = new ValdetorInvestigation("Invoices", InvoiceLog());
+        var block = new CalculatorBlock("Vendors", new CalculatorCasesByCategoryOverTime
+        {
+            CategoryColumnName = "Vendor", DateAttributeName = "Time", DateActivityName = "Book", Function = EnumAggregateFunction.CaseCount
+        });
+        investigation.AddBlock(block, false);
+
+        BaseBlock? updated = null;
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, typeof(CalculatorCasesByCategoryOverTimeEditor))
+            .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
+            .Add(x => x.ExistingBlock, block)
+            .Add(x => x.CaseView, investigation.MainNotebook.StartBlock.OutputCaseView)
+            .Add(x => x.OnUpdate, b => updated = b));
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Update")).Click();
+
+        cut.WaitForAssertion(() => Assert.Same(block, updated));
+        investigation.MainNotebook.ExecuteAll();
+        var march = block.OutputData.Tables[0].Rows[0];
+        Assert.Equal(new object[] { 3.0, 2.0, 1.0 }, new[] { "A", "B", "C" }.Select(v => march[v]));
     }
 
     [Fact]

@@ -8,9 +8,9 @@ namespace valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime {
     public CalculatorCasesByCategoryOverTimeValidator () {
       RuleFor(f => f.CategoryColumnName).NotNull().NotEmpty();
       RuleFor(f => f.DateAttributeName).NotNull().NotEmpty();
-      // The value column is needed only when the aggregate reads values; with Count it may stay
-      // empty.
-      RuleFor(f => f.ValueColumnName).NotNull().NotEmpty().When(f => f.Function != EnumAggregateFunction.Count);
+      // The value column is needed only when the aggregate reads values; with Count or CaseCount it
+      // may stay empty.
+      RuleFor(f => f.ValueColumnName).NotNull().NotEmpty().When(f => f.Function != EnumAggregateFunction.Count && f.Function != EnumAggregateFunction.CaseCount);
       RuleFor(f => f.MaxCategories).InclusiveBetween(1, 100);
       // The time period limit is checked only while the filter list is empty; with any filter set,
       // any value passes.
