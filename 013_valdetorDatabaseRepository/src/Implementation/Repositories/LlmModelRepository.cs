@@ -233,17 +233,37 @@ public class LlmModelRepository : RepositoryPermissioned<TblLlmModel>
 		// Only the old provider's pointers are cleared; the chosen provider's pointers are left as
 		// they are. Both provider rows are tracked, so these changes are saved with the model's
 		// edit.
-		currentProvider.DefaultSmallModelId = currentProvider.DefaultSmallModelId == movedModelId
-			? null
-			: currentProvider.DefaultSmallModelId;
-		currentProvider.DefaultLargeModelId = currentProvider.DefaultLargeModelId == movedModelId
-			? null
-			: currentProvider.DefaultLargeModelId;
-		currentProvider.DefaultThinkingModelId = currentProvider.DefaultThinkingModelId == movedModelId
-			? null
-			: currentProvider.DefaultThinkingModelId;
+		ClearDefaultsNaming(currentProvider, movedModelId);
 
 		existingModel.LlmProviderId = chosenProviderId;
+	}
+
+	/// <summary>
+	/// The providers that name the model as a small, large or thinking default.
+	/// </summary>
+	private IQueryable<TblLlmProvider> ProvidersNaming(Guid modelId)
+	{
+		return Context.TblLlmProviders
+			.Where(provider => provider.DefaultSmallModelId == modelId ||
+				provider.DefaultLargeModelId == modelId ||
+				provider.DefaultThinkingModelId == modelId);
+	}
+
+	/// <summary>
+	/// One provider can name the model in several slots, so each slot is checked separately, and
+	/// any other slot keeps its value.
+	/// </summary>
+	private static void ClearDefaultsNaming(TblLlmProvider provider, Guid modelId)
+	{
+		provider.DefaultSmallModelId = provider.DefaultSmallModelId == modelId
+			? null
+			: provider.DefaultSmallModelId;
+		provider.DefaultLargeModelId = provider.DefaultLargeModelId == modelId
+			? null
+			: provider.DefaultLargeModelId;
+		provider.DefaultThinkingModelId = provider.DefaultThinkingModelId == modelId
+			? null
+			: provider.DefaultThinkingModelId;
 	}
 
 	/// <summary>
@@ -261,25 +281,9 @@ public class LlmModelRepository : RepositoryPermissioned<TblLlmModel>
 
 		// Each provider that names the model as a small, large or thinking default is cleared in
 		// the same SaveChanges as the removal, so no provider is left pointing at a deleted row.
-		var providersUsingIt = await Context.TblLlmProviders
-			.Where(provider => provider.DefaultSmallModelId == modelId ||
-				provider.DefaultLargeModelId == modelId ||
-				provider.DefaultThinkingModelId == modelId)
-			.ToListAsync();
-
-		// One provider can name the model in several slots, so each slot is checked separately,
-		// and any other slot keeps its value.
-		foreach (var provider in providersUsingIt)
+		foreach (var provider in await ProvidersNaming(modelId).ToListAsync())
 		{
-			provider.DefaultSmallModelId = provider.DefaultSmallModelId == modelId
-				? null
-				: provider.DefaultSmallModelId;
-			provider.DefaultLargeModelId = provider.DefaultLargeModelId == modelId
-				? null
-				: provider.DefaultLargeModelId;
-			provider.DefaultThinkingModelId = provider.DefaultThinkingModelId == modelId
-				? null
-				: provider.DefaultThinkingModelId;
+			ClearDefaultsNaming(provider, modelId);
 		}
 
 		Context.TblLlmModels.Remove(model);
@@ -403,23 +407,10 @@ public class LlmModelRepository : RepositoryPermissioned<TblLlmModel>
 			return false;
 		}
 
-		var providersUsingIt = Context.TblLlmProviders
-			.Where(provider => provider.DefaultSmallModelId == modelId ||
-				provider.DefaultLargeModelId == modelId ||
-				provider.DefaultThinkingModelId == modelId)
-			.ToList();
-
-		foreach (var provider in providersUsingIt)
+		// As in DeleteAsync, the providers' defaults are cleared in the same save as the removal.
+		foreach (var provider in ProvidersNaming(modelId).ToList())
 		{
-			provider.DefaultSmallModelId = provider.DefaultSmallModelId == modelId
-				? null
-				: provider.DefaultSmallModelId;
-			provider.DefaultLargeModelId = provider.DefaultLargeModelId == modelId
-				? null
-				: provider.DefaultLargeModelId;
-			provider.DefaultThinkingModelId = provider.DefaultThinkingModelId == modelId
-				? null
-				: provider.DefaultThinkingModelId;
+			ClearDefaultsNaming(provider, modelId);
 		}
 
 		Context.TblLlmModels.Remove(model);
