@@ -64,6 +64,26 @@ namespace valdetor.Engine.Enrichment
         /// Alias for ClassificationLabel to make it clear this is a positive/negative case.
         /// </summary>
         public bool IsPositive => ClassificationLabel;
+
+        /// <summary>
+        /// Resizes the vectors to the lengths the schema declares, keeping their leading values, so
+        /// a placeholder row loads whatever the activity and feature counts are.
+        /// </summary>
+        public void FitVectorsTo(SchemaDefinition schemaDefinition)
+        {
+            ActivityOneHot = FitToSchema(ActivityOneHot, schemaDefinition, nameof(ActivityOneHot));
+            ActivityCounts = FitToSchema(ActivityCounts, schemaDefinition, nameof(ActivityCounts));
+            TimeSinceFirstOccurrence = FitToSchema(TimeSinceFirstOccurrence, schemaDefinition, nameof(TimeSinceFirstOccurrence));
+            NumericCaseFeatures = FitToSchema(NumericCaseFeatures, schemaDefinition, nameof(NumericCaseFeatures));
+            CategoricalCaseFeatures = FitToSchema(CategoricalCaseFeatures, schemaDefinition, nameof(CategoricalCaseFeatures));
+        }
+
+        private static float[] FitToSchema(float[] values, SchemaDefinition schemaDefinition, string columnName)
+        {
+            var resized = values;
+            Array.Resize(ref resized, ((VectorDataViewType)schemaDefinition[columnName].ColumnType).Size);
+            return resized;
+        }
     }
 
     /// <summary>

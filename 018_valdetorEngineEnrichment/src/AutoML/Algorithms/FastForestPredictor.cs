@@ -242,14 +242,7 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
                 // regressor model to serialize. Its vectors are sized to the schema so that
                 // loading succeeds for any activity count.
                 var dummy = CreateDummySample();
-                var activityCount = VectorSize(schemaDefinition, "ActivityOneHot");
-                dummy.ActivityOneHot = new float[activityCount];
-                dummy.ActivityOneHot[0] = 1;
-                dummy.ActivityCounts = new float[activityCount];
-                dummy.ActivityCounts[0] = 1;
-                dummy.TimeSinceFirstOccurrence = new float[activityCount];
-                dummy.NumericCaseFeatures = new float[VectorSize(schemaDefinition, "NumericCaseFeatures")];
-                dummy.CategoricalCaseFeatures = new float[VectorSize(schemaDefinition, "CategoricalCaseFeatures")];
+                dummy.FitVectorsTo(schemaDefinition);
                 samples = new List<ActivityPredictionSample> { dummy };
             }
 
@@ -268,11 +261,6 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
 
             var model = pipeline.Fit(dataView);
             return (model, dataView);
-        }
-
-        private static int VectorSize(SchemaDefinition schemaDefinition, string columnName)
-        {
-            return ((VectorDataViewType)schemaDefinition[columnName].ColumnType).Size;
         }
 
         private static void EvaluateModels(

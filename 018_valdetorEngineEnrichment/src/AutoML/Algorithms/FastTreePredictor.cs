@@ -267,11 +267,7 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
             if (samples.Count == 0)
             {
                 var dummy = CreateDummySample();
-                dummy.ActivityOneHot = ResizeToSchema(dummy.ActivityOneHot, schemaDefinition, nameof(ActivityPredictionSample.ActivityOneHot));
-                dummy.ActivityCounts = ResizeToSchema(dummy.ActivityCounts, schemaDefinition, nameof(ActivityPredictionSample.ActivityCounts));
-                dummy.TimeSinceFirstOccurrence = ResizeToSchema(dummy.TimeSinceFirstOccurrence, schemaDefinition, nameof(ActivityPredictionSample.TimeSinceFirstOccurrence));
-                dummy.NumericCaseFeatures = ResizeToSchema(dummy.NumericCaseFeatures, schemaDefinition, nameof(ActivityPredictionSample.NumericCaseFeatures));
-                dummy.CategoricalCaseFeatures = ResizeToSchema(dummy.CategoricalCaseFeatures, schemaDefinition, nameof(ActivityPredictionSample.CategoricalCaseFeatures));
+                dummy.FitVectorsTo(schemaDefinition);
                 samples = new List<ActivityPredictionSample> { dummy };
             }
 
@@ -290,13 +286,6 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
 
             var model = regressionPipeline.Fit(dataView);
             return (model, dataView);
-        }
-
-        private static float[] ResizeToSchema(float[] source, SchemaDefinition schemaDefinition, string column)
-        {
-            var resized = new float[((VectorDataViewType)schemaDefinition[column].ColumnType).Size];
-            Array.Copy(source, resized, Math.Min(source.Length, resized.Length));
-            return resized;
         }
 
         private static void EvaluateModels(

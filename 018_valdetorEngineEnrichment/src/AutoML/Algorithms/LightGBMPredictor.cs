@@ -304,11 +304,7 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
 			{
 				// Create dummy sample if no positive samples, with vectors sized to the schema
 				var dummy = CreateDummySample();
-				dummy.ActivityOneHot = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.ActivityOneHot), 1);
-				dummy.ActivityCounts = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.ActivityCounts), 1);
-				dummy.TimeSinceFirstOccurrence = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.TimeSinceFirstOccurrence), 0);
-				dummy.NumericCaseFeatures = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.NumericCaseFeatures), 0);
-				dummy.CategoricalCaseFeatures = CreateSizedVector(schemaDefinition, nameof(ActivityPredictionSample.CategoricalCaseFeatures), 0);
+				dummy.FitVectorsTo(schemaDefinition);
 				samplesToUse = new List<ActivityPredictionSample> { dummy };
 			}
 			else
@@ -443,17 +439,6 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
 			using var memoryStream = new MemoryStream();
 			mlContext.Model.Save(model, schema, memoryStream);
 			return memoryStream.ToArray();
-		}
-
-		/// <summary>
-		/// Creates a vector matching the schema column's size, with the first entry set.
-		/// </summary>
-		private static float[] CreateSizedVector(SchemaDefinition schemaDefinition, string column, float first)
-		{
-			int size = Math.Max(1, ((VectorDataViewType)schemaDefinition[column].ColumnType).Size);
-			var values = new float[size];
-			values[0] = first;
-			return values;
 		}
 
 		/// <summary>

@@ -276,11 +276,7 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
             if (samples.Count == 0)
             {
                 var dummySample = CreateDummySample();
-                dummySample.ActivityOneHot = FitToSchema(dummySample.ActivityOneHot, schemaDefinition, "ActivityOneHot");
-                dummySample.ActivityCounts = FitToSchema(dummySample.ActivityCounts, schemaDefinition, "ActivityCounts");
-                dummySample.TimeSinceFirstOccurrence = FitToSchema(dummySample.TimeSinceFirstOccurrence, schemaDefinition, "TimeSinceFirstOccurrence");
-                dummySample.NumericCaseFeatures = FitToSchema(dummySample.NumericCaseFeatures, schemaDefinition, "NumericCaseFeatures");
-                dummySample.CategoricalCaseFeatures = FitToSchema(dummySample.CategoricalCaseFeatures, schemaDefinition, "CategoricalCaseFeatures");
+                dummySample.FitVectorsTo(schemaDefinition);
                 samples = new List<ActivityPredictionSample> { dummySample };
             }
 
@@ -424,16 +420,6 @@ namespace valdetor.Engine.Enrichment.AutoML.Algorithms
                 ClassificationLabel = true,
                 TimeUntilTargetSeconds = 3600
             };
-        }
-
-        /// <summary>
-        /// Returns a copy of the values resized to the vector length declared for the column.
-        /// </summary>
-        private static float[] FitToSchema(float[] values, SchemaDefinition schemaDefinition, string columnName)
-        {
-            var resized = values;
-            Array.Resize(ref resized, ((VectorDataViewType)schemaDefinition[columnName].ColumnType).Size);
-            return resized;
         }
 
         #endregion
