@@ -204,7 +204,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
 						CaseCount = a.caseCount,
 						ConformanceCount = CalculateConformanceCount(a.aig.grp.ToArray(), this.ConformanceColumnName),
 						CaseView = CreateCaseViewFromEvents(caseTable, a.aig.grp.ToArray()),
-						Performance = CalculatePerformance(a.aig.grpArray.DistinctBy(x => x.InternalCaseId).Select(e => e.Case).Where(c => c != null).ToArray(), this.PerformanceAggregationMethod)
+						Performance = CalculatePerformance(a.aig.grpArray, this.PerformanceAggregationMethod)
 					}).ToList();
 				foreach (var group in groupInfos)
 				{
@@ -251,29 +251,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
 
 		TimeSpan CalculatePerformance(SuperEventRow[] grpArray, EnumAggregateFunction performanceAggregationMethod)
 		{
-			// Values that are not TimeSpan, including nulls, are skipped rather than counted as
-			// zero.
-			var timeSpanArray = grpArray.Select(grp => new { grp, duration = grp.GetValue(this.PerformanceColumnName) as TimeSpan? }).Where(a => a.duration.HasValue).Select(a => a.duration.Value).ToArray();
-
-			if (timeSpanArray != null)
-			{
-				// Any aggregation method not listed here falls through to TimeSpan.Zero.
-				switch (performanceAggregationMethod)
-				{
-					case EnumAggregateFunction.SUM:
-						return SuperStatistics.Sum(timeSpanArray);
-					case EnumAggregateFunction.MEAN:
-						return SuperStatistics.Mean(timeSpanArray);
-					case EnumAggregateFunction.MAXIMUM:
-						return SuperStatistics.Max(timeSpanArray);
-					case EnumAggregateFunction.MINIMUM:
-						return SuperStatistics.Min(timeSpanArray);
-					case EnumAggregateFunction.MEDIAN:
-						return SuperStatistics.Median(timeSpanArray);
-				} // switch
-			}
-
-			return TimeSpan.Zero;
+			// The performance column is a case column, so it is read once from each case of the
+			// events; events without a case row are dropped.
+			return CalculatePerformance(grpArray.DistinctBy(x => x.InternalCaseId).Select(e => e.Case).Where(c => c != null).ToArray(), performanceAggregationMethod);
 		} // method
 
 		TimeSpan CalculatePerformance(SuperCaseRow[] grpArray, EnumAggregateFunction performanceAggregationMethod)
