@@ -322,9 +322,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.ReWork
                 return TimeSpan.Zero;
             }
 
-            var averageOnce = onceDurations.Count > 0
-                ? SuperStatistics.Mean(onceDurations.ToArray())
-                : TimeSpan.Zero;
+            var averageOnce = SuperStatistics.Mean(onceDurations.ToArray());
 
             var averageTwice = twiceDurations.Count > 0
                 ? SuperStatistics.Mean(twiceDurations.ToArray())

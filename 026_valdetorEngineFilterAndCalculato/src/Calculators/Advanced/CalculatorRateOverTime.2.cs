@@ -698,29 +698,6 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
             }
             table.Columns.Add("Rate", typeof(double));
 
-            Random rnd = new Random();
-
-            DateTime date = new DateTime(2019, 1, 1);
-            for (int i = 0; i < 0; i++)
-            {
-                double total;
-                double rand;
-
-                if (Function == EnumAggregateFunction.COUNT)
-                {
-                    total = rnd.Next(12000, 13000);
-                    rand = (int)((double)total * GetSmallerRandomValue());
-                }
-                else
-                {
-                    total = (double)rnd.Next(20000, 30000);
-                    rand = (double)total * GetSmallerRandomValue();
-                }
-
-                AddOverTimeRow(table, $"{date.Date.Year}-{date.Date.Month:00}-{date.Date.Day:00}", date.Date, rand, total);
-                date = date.AddMonths(1);
-            }
-
             return table;
         }
 
