@@ -162,7 +162,12 @@ namespace valdetor.Engine.Enrichment
             }
 
             // Otherwise, consider cases with at least 2 events as completed
-            return caseView.Rows.Where(c => c.Events.Length > 1 && c.GetCaseDuration().TotalSeconds > 0).ToList();
+            return caseView.Rows.Where(IsCompletedByItsEvents).ToList();
+        }
+
+        private static bool IsCompletedByItsEvents(SuperCaseRow c)
+        {
+            return c.Events.Length > 1 && c.GetCaseDuration().TotalSeconds > 0;
         }
 
         private List<SuperCaseRow> GetRunningCases(SuperCaseView caseView)
@@ -177,7 +182,7 @@ namespace valdetor.Engine.Enrichment
             }
 
             // Otherwise, consider cases not counted as completed and without our prediction attribute
-            return caseView.Rows.Where(c => c.Events.Length > 0 && !(c.Events.Length > 1 && c.GetCaseDuration().TotalSeconds > 0) && c.GetValue(NewAttributeName) == null).ToList();
+            return caseView.Rows.Where(c => c.Events.Length > 0 && !IsCompletedByItsEvents(c) && c.GetValue(NewAttributeName) == null).ToList();
         }
 
         private Dictionary<(string activity, int position), RemainingTimeStatistics> BuildRemainingTimeStatistics(List<SuperCaseRow> completedCases)
