@@ -1862,13 +1862,12 @@ namespace valdetor.Studio.ActionSteps.Insights
                 foreach (var kvp in row)
                 {
                     var lowerKey = kvp.Key.ToLowerInvariant();
-                    // Any key containing "to", other than one containing "total", is read as the
-                    // target column, and keys are checked in dictionary order.
-                    if (lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "activity1" || lowerKey == "source")
+                    // Keys are checked in dictionary order.
+                    if (IsFromActivityKey(lowerKey))
                     {
                         fromActivity = kvp.Value?.ToString();
                     }
-                    else if ((lowerKey.Contains("to") && !lowerKey.Contains("total")) || lowerKey == "activity2" || lowerKey == "successor" || lowerKey == "target")
+                    else if (IsToActivityKey(lowerKey))
                     {
                         toActivity = kvp.Value?.ToString();
                     }
@@ -1904,6 +1903,20 @@ namespace valdetor.Studio.ActionSteps.Insights
                 directFollowsBlock.Title);
         }
 
+        /// <summary>
+        /// The columns of a direct-follows row: "From"/"To" or "Activity1"/"Activity2". Any key
+        /// containing "to", other than one containing "total", is read as the target column.
+        /// </summary>
+        private static bool IsFromActivityKey(string lowerKey)
+        {
+            return lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "activity1" || lowerKey == "source";
+        }
+
+        private static bool IsToActivityKey(string lowerKey)
+        {
+            return (lowerKey.Contains("to") && !lowerKey.Contains("total")) || lowerKey == "activity2" || lowerKey == "successor" || lowerKey == "target";
+        }
+
         private ExtractedMetric ExtractDecisionPoints(MetricSpec spec, InsightsSectionResult result)
         {
             // Decision points: activities that have multiple different outgoing paths
@@ -1924,11 +1937,11 @@ namespace valdetor.Studio.ActionSteps.Insights
                 foreach (var kvp in row)
                 {
                     var lowerKey = kvp.Key.ToLowerInvariant();
-                    if (lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "activity1" || lowerKey == "source")
+                    if (IsFromActivityKey(lowerKey))
                     {
                         fromActivity = kvp.Value?.ToString();
                     }
-                    else if ((lowerKey.Contains("to") && !lowerKey.Contains("total")) || lowerKey == "activity2" || lowerKey == "successor" || lowerKey == "target")
+                    else if (IsToActivityKey(lowerKey))
                     {
                         toActivity = kvp.Value?.ToString();
                     }
@@ -1976,11 +1989,11 @@ namespace valdetor.Studio.ActionSteps.Insights
                 foreach (var kvp in row)
                 {
                     var lowerKey = kvp.Key.ToLowerInvariant();
-                    if (lowerKey.Contains("from") || lowerKey == "activity" || lowerKey == "activity1" || lowerKey == "source")
+                    if (IsFromActivityKey(lowerKey))
                     {
                         fromActivity = kvp.Value?.ToString();
                     }
-                    else if ((lowerKey.Contains("to") && !lowerKey.Contains("total")) || lowerKey == "activity2" || lowerKey == "successor" || lowerKey == "target")
+                    else if (IsToActivityKey(lowerKey))
                     {
                         toActivity = kvp.Value?.ToString();
                     }
