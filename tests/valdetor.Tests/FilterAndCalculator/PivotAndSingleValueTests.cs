@@ -1,5 +1,7 @@
+using System.Data;
 using valdetor.Engine.FilterAndCalculator.Calculators.Pivot;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
+using valdetor.Engine.FilterAndCalculator.Calculators.Statistics;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
@@ -81,5 +83,14 @@ public class PivotAndSingleValueTests
     {
         Assert.Equal(10.0, (double)new CalculatorAttributeMedian("Amount").Calculate(View()).SingleValue);
         Assert.Equal(TimeSpan.FromHours(5), (TimeSpan)new CalculatorAttributeMedian("Wait").Calculate(View()).SingleValue);
+    }
+
+    [Fact]
+    public void AttributeStatisticsGiveTheStandardDeviationOfACaseAttribute()
+    {
+        var table = new CalculatorAttributeStatistics { AttributeColumnName = "Amount" }.Calculate(View()).Tables[0];
+
+        var row = table.Rows.Cast<DataRow>().Single(r => (string)r["Statistics"] == "Standard Deviation");
+        Assert.Equal(Math.Sqrt(175), (double)row["Value"], 6);
     }
 }

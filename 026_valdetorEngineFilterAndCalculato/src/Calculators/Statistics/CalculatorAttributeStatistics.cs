@@ -189,7 +189,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Statistics
                 AddRow(table, "Maximum", SuperStatistics.Max(valueArray));
                 AddRow(table, "Average", SuperStatistics.Mean(valueArray));
                 AddRow(table, "Median", SuperStatistics.Median(valueArray));
-                AddRow(table, "Standard Deviation", SuperStatistics.Mean(valueArray));
+                AddRow(table, "Standard Deviation", SuperStatistics.StandardDeviation(valueArray));
                 AddRow(table, "Sum", SuperStatistics.Sum(valueArray));
                 AddRow(table, "Skewness", SuperStatistics.Skewness(valueArray));
             }
