@@ -43,9 +43,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Unvarified
 				group c by c.CaseIdString into grp
 				select new ColumnFrequency() { Value = grp.Key, Count = grp.Count() });
 
-			// MaxGroups defaults to zero, so an unset limit makes any non-empty view return an
-			// empty array.
-			if (results.Count() > MaxGroups)
+			// MaxGroups defaults to zero, which is treated as no limit on the number of
+			// cases.
+			if (MaxGroups > 0 && results.Count() > MaxGroups)
 			{
 				return new VariantFrequency[0];
 			}
