@@ -29,7 +29,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Unvarified
 					MeanDuration = (
 						from p in grp
 						where p.EventCount > 0
-						select (p.Events.Last().Time - p.Events.First().Time).TotalSeconds).Average().SecondsToTimespanSafe()
+						select (p.Events.Last().Time - p.Events.First().Time).TotalSeconds).DefaultIfEmpty().Average().SecondsToTimespanSafe()
 				};
 
 			var total = groupsInLogView.Sum(p => p.CaseCount);
