@@ -6,6 +6,7 @@ using valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable;
 using valdetor.Engine.FilterAndCalculator.Calculators.Durations;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.FilterAndCalculator.Calculators.Variants;
+using valdetor.Engine.FilterAndCalculator.Calculators.WhatIf;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 
@@ -193,5 +194,30 @@ public class CalculatorTests
 
         Assert.Equal(("Paid invoices", 3), ((string)output.Tables[0].Rows[0]["Name"], (int)output.Tables[0].Rows[0]["Value"]));
         Assert.Equal(3, output.PaidInvoicesCaseView.Rows.Count);
+    }
+
+    [Fact]
+    public void ReworkWhatIfWithoutAnyReworkSavesNothing()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(1);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.AddColumn("Change", TypeEnum.Boolean);
+        log.EventTable.FinishTableSetup(1);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        var caseRow = log.GetNextCase();
+        caseRow.SetValue("CaseId", "PO1");
+        var eventRow = log.GetNextEventRowForACase(caseRow);
+        eventRow.SetValue("Activity", "Order");
+        eventRow.SetValue("Time", Day);
+        eventRow.SetValue("Change", false);
+        log.FinishTables();
+
+        var output = new CalculatorWhatIfRework().Calculate(log.CaseView);
+
+        Assert.Equal(0.0, output.AfterStats.EstimatedReworkCost);
+        Assert.Equal(0.0, output.Savings);
     }
 }

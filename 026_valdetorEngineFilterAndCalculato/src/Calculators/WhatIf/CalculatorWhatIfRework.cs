@@ -241,8 +241,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
                 sum += afterCount;
             }
 
-            // An empty table gives 0 / 0, which is NaN, and that carries into the after cost.
-            outputWhatIf.AfterStats.AverageReworkCount = sum / dataTable.Rows.Count;
+            // An empty table gives an average of zero, which carries into the after cost.
+            outputWhatIf.AfterStats.AverageReworkCount = dataTable.Rows.Count == 0 ? 0 : sum / dataTable.Rows.Count;
             foreach (DataRow dataRow in dataTable.Rows)
             {
                 dataRow[4] = outputWhatIf.AfterStats.AverageReworkCount;

@@ -428,8 +428,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
                 num += month.AverageWorkingCapital;
             }
 
-            // With no rows this divides zero by zero and gives NaN rather than throwing.
-            outputWhatIf.AfterStats.AverageWorkingCapital = num / (double)retVal.Rows.Count;
+            // With no rows the after average is zero, like the before average.
+            outputWhatIf.AfterStats.AverageWorkingCapital = retVal.Rows.Count == 0 ? 0 : num / (double)retVal.Rows.Count;
             foreach (DataRow row in retVal.Rows)
             {
                 row[4] = outputWhatIf.AfterStats.AverageWorkingCapital;
