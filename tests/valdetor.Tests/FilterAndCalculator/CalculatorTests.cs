@@ -220,4 +220,41 @@ public class CalculatorTests
         Assert.Equal(0.0, output.AfterStats.EstimatedReworkCost);
         Assert.Equal(0.0, output.Savings);
     }
+
+    [Fact]
+    public void WorkingCapitalWhatIfCountsAnInvoicePaidEarlyThatIsDueAfterTheWindow()
+    {
+        // Invoice I1 is paid on 20 February 2024 and due on 10 March; the window ends on 1 March, so
+        // its amount of 29 counts against the 10 days from 20 to 29 February.
+        var log = new SuperLog { ProcessName = "AccountsPayable" };
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.AddColumn("DueDate", TypeEnum.DateTime);
+        log.CaseTable.AddColumn("InvoicePaidDate", TypeEnum.DateTime);
+        log.CaseTable.AddColumn("PaymentTimeliness", TypeEnum.Int32);
+        log.CaseTable.AddColumn("Amount", TypeEnum.Double);
+        log.CaseTable.FinishTableSetup(1);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(1);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        var caseRow = log.GetNextCase();
+        caseRow.SetValue("CaseId", "I1");
+        caseRow.SetValue("DueDate", new DateTime(2024, 3, 10));
+        caseRow.SetValue("InvoicePaidDate", new DateTime(2024, 2, 20));
+        caseRow.SetValue("PaymentTimeliness", -19);
+        caseRow.SetValue("Amount", 29.0);
+        var eventRow = log.GetNextEventRowForACase(caseRow);
+        eventRow.SetValue("Activity", "VendorInvoice");
+        eventRow.SetValue("Time", new DateTime(2024, 3, 5));
+        log.FinishTables();
+
+        var output = new CalculatorWhatIfWorkingCapital
+        {
+            DueDateAttribute = "DueDate", InvoicePaidDateAttribute = "InvoicePaidDate", PaymentTimelinessAttribute = "PaymentTimeliness", TotalAmountValueBaseAttribute = "Amount"
+        }.Calculate(log.CaseView);
+
+        var february = output.Tables[0].Rows[11];
+        Assert.Equal(new DateTime(2024, 2, 1), february["Month"]);
+        Assert.Equal(-10.0, (double)february["WorkingCapitalBefore"], 6);
+    }
 }

@@ -230,8 +230,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
             // before the month that holds endTime; that month is not included.
             var startTime = endTime.AddMonths(-NumberOfMonth).YearMonth();
 
-            // Keeps invoices with a timeliness value and a due date that are due before endTime,
-            // paid after startTime and with a positive amount; only these can touch a day in the
+            // Keeps invoices with a timeliness value and a due date that are due or paid before
+            // endTime, paid after startTime and with a positive amount; only these can touch a day in the
             // window. The same filter runs for the before and after passes, so both see the same
             // invoices.
             var cases = caseView.Rows.Select(c => new
@@ -240,7 +240,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
                     dueDate = c.GetValue(DueDateAttribute)
                 })
                 .Where(a => a.c.GetValue(PaymentTimelinessAttribute) is not null && a.dueDate is not null &&
-                            a.dueDate < endTime &&
+                            (a.dueDate < endTime || a.c.GetValue(InvoicePaidDateAttribute) < endTime) &&
                             a.c.GetValue(InvoicePaidDateAttribute) > startTime &&
                             a.c.GetValue(TotalAmountValueBaseAttribute) > 0)
                 .Select(a => a.c).ToArray();
