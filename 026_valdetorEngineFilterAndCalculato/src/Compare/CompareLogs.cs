@@ -57,16 +57,17 @@ namespace valdetor.Engine.FilterAndCalculator.Compare
 			result.DifferentNumberOfEvents = !sameNumberOfEvents;
 			if (sameNumberOfEvents)
 			{
-				// Matching is one-way and does not consume matches. With equal counts, A,A against
-				// A,B still reports no difference.
+				// Each event of caseRow2 can match only one event of caseRow1.
+				var remaining = caseRow2.Events.Cast<SuperEventRow>().ToList();
 				foreach (var row in caseRow1.Events)
 				{
-					var e = FindSameEvent(row, caseRow2);
-					if (e == null)
+					var index = remaining.FindIndex(r => CompareEventValues(row, r));
+					if (index < 0)
 					{
 						result.DifferentEventValues = true;
 						return result;
 					}
+					remaining.RemoveAt(index);
 				}
 			}
 
