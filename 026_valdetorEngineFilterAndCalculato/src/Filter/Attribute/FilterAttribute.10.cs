@@ -79,9 +79,9 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                         foreach ( var evt in Case.Events )
                         {
                             var columnFromEvent = new eh<SuperCaseRow, string>( Case,
-                                (string)evt.GetValue( columnName ) ) {
+                                evt.GetValue( columnName )?.ToString() ) {
                                         compareValue =
-                                            (string)evt.GetValue( columnStringValue.Name )
+                                            evt.GetValue( columnStringValue.Name )?.ToString()
                                     };
                             caseValues.Add( columnFromEvent );
                         }
@@ -152,9 +152,9 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                         foreach ( var evt in Case.Events )
                         {
                             var columnFromEvent = new eh<SuperCaseRow, string>( Case,
-                                (string)evt.GetValue( columnName ) ) {
+                                evt.GetValue( columnName )?.ToString() ) {
                                         compareValue =
-                                            (string)evt.GetValue( columnStringValue.Name )
+                                            evt.GetValue( columnStringValue.Name )?.ToString()
                                     };
                             caseValues.Add( columnFromEvent );
                         }
@@ -226,9 +226,9 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                         foreach ( var evt in Case.Events )
                         {
                             var columnFromEvent = new eh<SuperCaseRow, string>( Case,
-                                (string)evt.GetValue( columnName ) ) {
+                                evt.GetValue( columnName )?.ToString() ) {
                                         compareValue =
-                                            (string)evt.GetValue( columnStringValue.Name )
+                                            evt.GetValue( columnStringValue.Name )?.ToString()
                                     };
                             caseValues.Add( columnFromEvent );
                         }
