@@ -1,4 +1,6 @@
 using valdetor.Engine.FilterAndCalculator;
+using valdetor.Engine.FilterAndCalculator.Filter;
+using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.FilterAndCalculator.Filter.Case;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.FilterAndCalculator.Filter.Time;
@@ -90,5 +92,16 @@ public class FilterTests
         Assert.True(result.HasError);
         Assert.Equal(ValidationAndSuggestionResultEnum.InvalidSettings, result.ValidationAndSuggestionResult);
         Assert.Equal("AttributeTimeName cannot be empty", result.ErrorMessage);
+    }
+
+    [Fact]
+    public void AttributeFilterIsOneOfSkipsCasesWithoutAValue()
+    {
+        var view = View();
+        view.Rows.Single(c => c.CaseIdString == "C2").SetValue("Region", (string)null);
+
+        var filter = new FilterAttribute { ColumnName = "Region", CompareMethod = CompareMethodEnum.IsOneOf, CompareArray = new[] { "NORTH" } };
+
+        Assert.Equal(new[] { "C3" }, Ids(filter.Filter(view)));
     }
 }

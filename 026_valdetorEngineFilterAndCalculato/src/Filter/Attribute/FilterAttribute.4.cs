@@ -68,7 +68,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                         .ToList();
                     // The list is scanned linearly for each row. Because null entries became "", a
                     // row with an empty value matches when the array held a null.
-                    return caseView.Rows.Where(c => uniqueLowerList.Contains(c.GetValue(ColumnName).ToLower()));
+                    return caseView.Rows.Where(c => c.GetValue(ColumnName) != null && uniqueLowerList.Contains(c.GetValue(ColumnName).ToLower()));
 
                 case CompareMethodEnum.BeginsWith:
                     {
