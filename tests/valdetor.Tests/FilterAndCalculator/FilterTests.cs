@@ -104,4 +104,29 @@ public class FilterTests
 
         Assert.Equal(new[] { "C3" }, Ids(filter.Filter(view)));
     }
+
+    [Fact]
+    public void CaseAttributeFilterKeepsTheCaseWhoseGuidEqualsTheChosenText()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.AddColumn("Ref", TypeEnum.Guid);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        foreach (var (caseId, reference) in new[] { ("C1", "11111111-1111-1111-1111-111111111111"), ("C2", "22222222-2222-2222-2222-222222222222") })
+        {
+            var caseRow = log.GetNextCase();
+            caseRow.SetValue("CaseId", caseId);
+            caseRow.SetValue("Ref", (object)Guid.Parse(reference));
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", "Create");
+            eventRow.SetValue("Time", Day);
+        }
+        log.FinishTables();
+
+        Assert.Equal(new[] { "C2" }, Ids(new FilterCaseAttribute("Ref", "22222222-2222-2222-2222-222222222222").Filter(log.CaseView)));
+    }
 }

@@ -144,7 +144,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Case
                 // Convert.ChangeType throws when the stored value cannot be converted to the
                 // column type, for example text on an integer column. The error surfaces from
                 // Filter, not from loading the settings.
-                var checkValue = Convert.ChangeType(CaseValue, type);
+                var checkValue = (type == typeof(Guid) && CaseValue is string guidText) ? (object)Guid.Parse(guidText) : Convert.ChangeType(CaseValue, type);
                 if (KeepSelected)
                 {
                     var valid = caseView.Rows.Where(c => c.GetValue(CaseColumnName) == checkValue);
