@@ -2,6 +2,7 @@ using valdetor.Engine.FilterAndCalculator;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.FilterAndCalculator.Filter.Case;
+using valdetor.Engine.FilterAndCalculator.Filter.Date;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.FilterAndCalculator.Filter.Time;
 using valdetor.Engine.FilterAndCalculator.Filter.Variant;
@@ -128,5 +129,14 @@ public class FilterTests
         log.FinishTables();
 
         Assert.Equal(new[] { "C2" }, Ids(new FilterCaseAttribute("Ref", "22222222-2222-2222-2222-222222222222").Filter(log.CaseView)));
+    }
+
+    [Fact]
+    public void DateFilterOnEventsKeepsTheEventsOfTheWholeEndDay()
+    {
+        var view = new FilterDate { FilterType = ETimeFilterType.Events, EndDateSelection = new DateSelection(Day) }.Filter(View());
+
+        Assert.Equal(new[] { "C1", "C2", "C3" }, Ids(view));
+        Assert.Equal(2, view.Rows.Single(c => c.CaseIdString == "C2").EventCount);
     }
 }

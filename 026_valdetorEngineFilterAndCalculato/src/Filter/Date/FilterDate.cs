@@ -688,7 +688,7 @@ public class FilterDate : IFilter
 			{
 				rows = from c in caseView.Rows
 					let time = c.GetValue( AttributeName ) as DateTime?
-					where time != null && time <= endDate
+					where time != null && time.Value.Date <= endDate
 					select c;
 			}
 			else
@@ -765,11 +765,11 @@ public class FilterDate : IFilter
 		}
 		else if ( UsedStartDate == null )
 		{
-			rows = caseView.GetAllEvents().Where( e => e.TimeRaw <= endDate );
+			rows = caseView.GetAllEvents().Where( e => e.TimeRaw.Date <= endDate );
 		}
 		else
 		{
-			rows = caseView.GetAllEvents().Where( e => e.TimeRaw >= startDate && e.TimeRaw <= endDate );
+			rows = caseView.GetAllEvents().Where( e => e.TimeRaw >= startDate && e.TimeRaw.Date <= endDate );
 		}
 
 		return caseView.CaseTable.Log.GenerateCaseViewFromEventRows( rows, false );
@@ -784,7 +784,7 @@ public class FilterDate : IFilter
 		}
 		else if ( UsedStartDate == null )
 		{
-			rows = from c in caseView.Rows where c.CalcCaseStartTime() <= endDate select c;
+			rows = from c in caseView.Rows where c.CalcCaseStartTime().Date <= endDate select c;
 		}
 		else
 		{
@@ -792,8 +792,8 @@ public class FilterDate : IFilter
 			// or when it starts before the range and ends after it, spanning the whole range.
 			rows = from c in caseView.Rows
 				where
-					c.CalcCaseEndTime() >= startDate && c.CalcCaseEndTime() <= endDate
-					|| c.CalcCaseStartTime() >= startDate && c.CalcCaseStartTime() <= endDate
+					c.CalcCaseEndTime() >= startDate && c.CalcCaseEndTime().Date <= endDate
+					|| c.CalcCaseStartTime() >= startDate && c.CalcCaseStartTime().Date <= endDate
 					|| c.CalcCaseStartTime() <= startDate && c.CalcCaseEndTime() >= endDate
 				select c;
 		}
