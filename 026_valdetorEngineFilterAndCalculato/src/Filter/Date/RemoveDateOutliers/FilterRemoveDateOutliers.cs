@@ -28,7 +28,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Date.RemoveDateOutliers
             // never shifts the bounds.
             var (rangeStart, rangeEnd) = DateRangeHelper.GetActiveDateRange(
                 caseView.GetAllEvents().Select(e => e.Time.Date).ToList(),
-                ActiveRangeMethodEnum.Threshold);
+                Method);
 
             if (FilterEvents)
             {
