@@ -55,8 +55,13 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Duration
 
             var count2 = MaxTimeSpan == null ? null : ModelToEnglishHelper.ShowValue(MaxTimeSpan);
 
-            // Only the Min/Max values are shown, so for single-value methods such as GreaterThan
-            // the CompareValue does not appear in the text.
+            // For single-value methods such as GreaterThan the CompareValue is shown in place of
+            // the Min/Max values.
+            if (CompareMethod != CompareMethodEnum.Between && CompareValue != null)
+            {
+                count1 = ModelToEnglishHelper.ShowValue(CompareValue);
+                count2 = null;
+            }
             var andString = count1 + (count1 != null && count2 != null ? " and " : null) + count2;
 
             return $"{notText} cases in which time between the {firstLast} {actName1} and the {firstLast2} {actName2} {operatorText} {andString}";
