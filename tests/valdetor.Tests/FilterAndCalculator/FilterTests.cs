@@ -54,6 +54,29 @@ public class FilterTests
 
     private static string[] Ids(SuperCaseView view) => view.Rows.Select(c => c.CaseIdString).ToArray();
 
+    // C0 has no events; C1 runs Create, Pay.
+    private static SuperCaseView ViewWithAnEmptyCase()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        log.GetNextCase().SetValue("CaseId", "C0");
+        var caseRow = log.GetNextCase();
+        caseRow.SetValue("CaseId", "C1");
+        foreach (var (activity, hour) in new[] { ("Create", 1), ("Pay", 2) })
+        {
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", activity);
+            eventRow.SetValue("Time", Day.AddHours(hour));
+        }
+        log.FinishTables();
+        return log.CaseView;
+    }
+
     [Fact]
     public void CaseAttributeFilterKeepsCasesWhoseAttributeContainsTheTextIgnoringCase()
     {
@@ -138,5 +161,11 @@ public class FilterTests
 
         Assert.Equal(new[] { "C1", "C2", "C3" }, Ids(view));
         Assert.Equal(2, view.Rows.Single(c => c.CaseIdString == "C2").EventCount);
+    }
+
+    [Fact]
+    public void Ends_with_filter_skips_a_case_that_has_no_events()
+    {
+        Assert.Equal(new[] { "C1" }, Ids(new FilterEndsWith { ColumnName = "Activity", ColumnValues = new[] { "Pay" } }.Filter(ViewWithAnEmptyCase())));
     }
 }

@@ -173,10 +173,10 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
             if (ColumnValues == null)
                 throw new ArgumentNullException($"{nameof(ColumnValues)} == null");
 
-            // Only the last event of each case is tested, so a case with no events makes Last()
-            // throw. A value that is not a string, or is missing, gives null and that case is
+            // Only the last event of each case is tested, and a case with no events is never
+            // selected. A value that is not a string, or is missing, gives null and that case is
             // never selected.
-            var selectedCases = caseView.Rows.Select(c => (c, lastActivity: c.Events.Last().GetValue(ColumnName) as string))
+            var selectedCases = caseView.Rows.Select(c => (c, lastActivity: c.Events.LastOrDefault()?.GetValue(ColumnName) as string))
                     .Where(a => a.lastActivity != null && ColumnValues.Contains(a.lastActivity))
                     .Select(a => a.c);
 

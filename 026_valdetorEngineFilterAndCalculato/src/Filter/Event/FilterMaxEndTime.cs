@@ -66,9 +66,9 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
             // rows are the same objects as in the source view.
             SuperCaseView resultView = new SuperCaseView(sourceView.CaseTable);
             // Keeps a case only when the time of the last event in its list is strictly before
-            // EndTime, so a case ending exactly at EndTime is dropped. Last() throws if any case
-            // has no events.
-            var query = sourceView.Rows.Where(c => c.Events.Last().Time < EndTime);
+            // EndTime, so a case ending exactly at EndTime is dropped. A case with no events is
+            // dropped too.
+            var query = sourceView.Rows.Where(c => c.EventCount > 0 && c.Events.Last().Time < EndTime);
 
             // ToArray runs the query once before the rows are added to the result.
             resultView.Rows.AddRange(query.ToArray());
