@@ -168,4 +168,13 @@ public class FilterTests
     {
         Assert.Equal(new[] { "C1" }, Ids(new FilterEndsWith { ColumnName = "Activity", ColumnValues = new[] { "Pay" } }.Filter(ViewWithAnEmptyCase())));
     }
+
+    [Fact]
+    public void Event_attribute_filter_loaded_from_its_settings_compares_the_text_by_value()
+    {
+        var filter = new FilterEventAttribute();
+        filter.LoadSettingsFromText("{\"EventColumnName\":\"Activity\",\"EventValue\":\"Approve\",\"KeepSelected\":true}");
+
+        Assert.Equal(new[] { "C1", "C2" }, Ids(filter.Filter(View())));
+    }
 }

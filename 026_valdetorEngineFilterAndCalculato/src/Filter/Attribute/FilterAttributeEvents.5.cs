@@ -23,7 +23,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
 
                     // Only this branch snapshots the events with ToArray first; the other branches
                     // enumerate GetAllEvents only when the result is enumerated.
-                    newCaseview = caseView.GetAllEvents().ToArray().Where(e => e.Case.GetValue(ColumnName) == CompareValue);
+                    newCaseview = caseView.GetAllEvents().ToArray().Where(e => object.Equals(e.Case.GetValue(ColumnName), CompareValue));
                     break;
 
                 case CompareMethodEnum.IsOneOf:

@@ -20,7 +20,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                     if ( CompareValue == null )
                         return caseView.GetAllEvents().Where( e => e.GetValue( ColumnName ) == null );
                     else
-                        return caseView.GetAllEvents().Where( e => ( e.GetValue( ColumnName ) != null ) && ( e.GetValue( ColumnName ) == CompareValue ) );
+                        return caseView.GetAllEvents().Where( e => ( e.GetValue( ColumnName ) != null ) && object.Equals( e.GetValue( ColumnName ), CompareValue ) );
                 case CompareMethodEnum.IsOneOf:
                     if ( ColumnName == null )
                         throw new ArgumentNullException( "ColumnName" );

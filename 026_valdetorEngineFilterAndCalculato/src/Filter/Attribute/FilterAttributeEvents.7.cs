@@ -27,7 +27,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
             {
                 case CompareMethodEnum.Equal:
                     // Case level comparison - apply to all events in the case
-                    rowValues = caseView.GetAllEvents().Where(e => ((SuperRow)e.Case).GetValue(ColumnName) == CompareValue);
+                    rowValues = caseView.GetAllEvents().Where(e => object.Equals(((SuperRow)e.Case).GetValue(ColumnName), CompareValue));
                     break;
                 case CompareMethodEnum.GreaterThan:
                     // GetValue is evaluated dynamically, so the operator is resolved at runtime

@@ -22,7 +22,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                             e => (object)e.GetValue(ColumnName) == null);
 
                     return caseView.GetAllEvents().Where(
-                            e => e.GetValue(ColumnName) == CompareValue);
+                            e => object.Equals(e.GetValue(ColumnName), CompareValue));
                 case CompareMethodEnum.GreaterThan:
                     // The null test runs first so events without a value are skipped instead of
                     // being compared.

@@ -99,7 +99,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
 										where
 											(from p in c.Events
 											 where
-												p.GetValue(this.EventColumnName) == EventValue
+												object.Equals(p.GetValue(this.EventColumnName), EventValue)
 											 select p).Any()
 										select c;
 
@@ -111,7 +111,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
 										where
 											!(from p in c.Events
 											  where
-												p.GetValue(this.EventColumnName) == EventValue
+												object.Equals(p.GetValue(this.EventColumnName), EventValue)
 											  select p).Any()
 										select c;
 
