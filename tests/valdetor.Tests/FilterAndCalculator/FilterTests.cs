@@ -177,4 +177,13 @@ public class FilterTests
 
         Assert.Equal(new[] { "C1", "C2" }, Ids(filter.Filter(View())));
     }
+
+    [Fact]
+    public void Removing_events_between_two_activities_keeps_a_case_whose_second_activity_never_comes()
+    {
+        var filter = new FilterEventsBeforeOrAfterActivity { ActivityName = "Create", ActivityName2 = "Pay", BeforeOrAfterSelection = BeforeOrAfterEnum.Between, RemoveEvents = true };
+
+        var c3 = filter.Filter(View()).Rows.Single(c => c.CaseIdString == "C3");
+        Assert.Equal(new[] { "Create", "Reject" }, c3.Events.Select(e => e.Activity).ToArray());
+    }
 }

@@ -228,7 +228,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
         /// This walks the case in order. Events after an ActivityName event are held in a buffer
         /// until ActivityName2 decides their fate. In keep mode the buffer is kept when
         /// ActivityName2 is reached. In remove mode it is dropped then. A buffer that is still open
-        /// when the case ends is never added.
+        /// when the case ends is added only in remove mode.
         /// </summary>
         private void BetweenProcessCaseRow(SuperCaseRow caseRow, List<SuperEventRow> eventList)
         {
@@ -253,6 +253,11 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
                 {
                     BetweenHandleOtherActivityEvent(eventList, caseEvent, ref firstActivityFound, ref temporaryEventList);
                 }
+            }
+
+            if ( RemoveEvents )
+            {
+                eventList.AddRange(temporaryEventList);
             }
         }
 
