@@ -186,4 +186,10 @@ public class FilterTests
         var c3 = filter.Filter(View()).Rows.Single(c => c.CaseIdString == "C3");
         Assert.Equal(new[] { "Create", "Reject" }, c3.Events.Select(e => e.Activity).ToArray());
     }
+
+    [Fact]
+    public void Starts_with_filter_skips_a_case_that_has_no_events()
+    {
+        Assert.Equal(new[] { "C1" }, Ids(new FilterStartsWith { ColumnName = "Activity", ColumnValues = new[] { "Create" } }.Filter(ViewWithAnEmptyCase())));
+    }
 }

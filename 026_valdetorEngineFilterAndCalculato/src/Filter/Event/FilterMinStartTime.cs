@@ -67,8 +67,8 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
             // in the source view.
             SuperCaseView resultView = new SuperCaseView(sourceView.CaseTable);
             // Keeps a case when its first event time is at or after StartTime, so equality counts
-            // as a match. First() throws if any case has no events.
-            var query = sourceView.Rows.Where(c => c.Events.First().Time >= StartTime);
+            // as a match. A case with no events is dropped.
+            var query = sourceView.Rows.Where(c => c.EventCount > 0 && c.Events.First().Time >= StartTime);
 
             resultView.Rows.AddRange(query.ToArray());
             return resultView;

@@ -100,7 +100,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Event
             var initialQuery = caseView.Rows.Select(c => new
             {
                 c,
-                firstActivity = c.Events.First().GetValue(ColumnName) as string
+                firstActivity = c.Events.FirstOrDefault()?.GetValue(ColumnName) as string
             }).Where(a => a.firstActivity != null && ColumnValues.Contains(a.firstActivity))
                 .Select(a => a.c);
 
