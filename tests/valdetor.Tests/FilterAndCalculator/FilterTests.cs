@@ -4,6 +4,7 @@ using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.FilterAndCalculator.Filter.Case;
 using valdetor.Engine.FilterAndCalculator.Filter.Date;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
+using valdetor.Engine.FilterAndCalculator.Filter.Logical;
 using valdetor.Engine.FilterAndCalculator.Filter.Time;
 using valdetor.Engine.FilterAndCalculator.Filter.Variant;
 using valdetor.Engine.Model;
@@ -191,5 +192,13 @@ public class FilterTests
     public void Starts_with_filter_skips_a_case_that_has_no_events()
     {
         Assert.Equal(new[] { "C1" }, Ids(new FilterStartsWith { ColumnName = "Activity", ColumnValues = new[] { "Create" } }.Filter(ViewWithAnEmptyCase())));
+    }
+
+    [Fact]
+    public void Or_filter_with_a_single_child_applies_that_child()
+    {
+        var filter = new FilterOr { FilterList = { new FilterMinStartTime(Day.AddHours(2)) } };
+
+        Assert.Equal(new[] { "C2", "C3" }, Ids(filter.Filter(View())));
     }
 }

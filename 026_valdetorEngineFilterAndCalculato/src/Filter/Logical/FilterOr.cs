@@ -35,9 +35,8 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Logical
 
 		public SuperCaseView Filter(SuperCaseView caseView)
 		{
-			// With fewer than two children nothing is filtered, so a single child filter is
-			// ignored rather than applied.
-			if (FilterList.Count < 2)
+			// With no children nothing is filtered; a single child filter is applied on its own.
+			if (FilterList.Count == 0)
 			{
 				return caseView;
 			}
