@@ -5,10 +5,12 @@ using valdetor.Engine.FilterAndCalculator.Filter.Case;
 using valdetor.Engine.FilterAndCalculator.Filter.Date;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.FilterAndCalculator.Filter.Logical;
+using valdetor.Engine.FilterAndCalculator.Filter.ProcessSpecific.AccountsPayable;
 using valdetor.Engine.FilterAndCalculator.Filter.Time;
 using valdetor.Engine.FilterAndCalculator.Filter.Variant;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
+using valdetor.Engine.Standards.AccountsPayable;
 
 namespace valdetor.Tests.FilterAndCalculator;
 
@@ -200,5 +202,31 @@ public class FilterTests
         var filter = new FilterOr { FilterList = { new FilterMinStartTime(Day.AddHours(2)) } };
 
         Assert.Equal(new[] { "C2", "C3" }, Ids(filter.Filter(View())));
+    }
+
+    [Fact]
+    public void Discount_date_filter_compares_the_payment_with_the_discount_date_column()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.AddColumn(AccountsPayableStandardAttributes.DiscountDate.Name, TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        // Both invoices are paid at hour 10; C1's discount date has passed by then, C2's has not.
+        foreach (var (caseId, discountHour) in new[] { ("C1", 5), ("C2", 15) })
+        {
+            var caseRow = log.GetNextCase();
+            caseRow.SetValue("CaseId", caseId);
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", AccountsPayableStandardActivities.PayInvoice.Name);
+            eventRow.SetValue("Time", Day.AddHours(10));
+            eventRow.SetValue(AccountsPayableStandardAttributes.DiscountDate.Name, Day.AddHours(discountHour));
+        }
+        log.FinishTables();
+
+        Assert.Equal(new[] { "C1" }, Ids(new FilterDiscountDate { SearchType = DeadlineSearchType.ActivityTimeGreaterThan }.Filter(log.CaseView)));
     }
 }

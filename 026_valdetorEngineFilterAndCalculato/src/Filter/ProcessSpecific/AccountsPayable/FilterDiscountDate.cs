@@ -42,7 +42,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.ProcessSpecific.AccountsPay
 			{
 				RemoveFilter = RemoveFilter,
 				ActivityName = AccountsPayableStandardActivities.PayInvoice.Name,
-				AttributeTimeName = AccountsPayableStandardAttributes.DiscountDate.EventName,
+				AttributeTimeName = AccountsPayableStandardAttributes.DiscountDate.Name,
 				SearchType = SearchType,
 			};
 
