@@ -156,7 +156,7 @@ namespace valdetor.Engine.FilterAndCalculator.Filter
 
             if (caseCountBefore == caseCountAfter)
             {
-                return 100;
+                return 0;
             }
 
             // The result is zero or negative when cases are removed. For example, 200 before and
