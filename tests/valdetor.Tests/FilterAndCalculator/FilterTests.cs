@@ -167,6 +167,14 @@ public class FilterTests
     }
 
     [Fact]
+    public void Deadline_filter_validation_accepts_a_date_column_of_the_events()
+    {
+        var result = new FilterDeadline { ActivityName = "Pay", AttributeTimeName = "Time" }.ValidateAndSuggest(View());
+
+        Assert.Equal(ValidationAndSuggestionResultEnum.Success, result.ValidationAndSuggestionResult);
+    }
+
+    [Fact]
     public void Ends_with_filter_skips_a_case_that_has_no_events()
     {
         Assert.Equal(new[] { "C1" }, Ids(new FilterEndsWith { ColumnName = "Activity", ColumnValues = new[] { "Pay" } }.Filter(ViewWithAnEmptyCase())));

@@ -113,11 +113,11 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Time
         }
 
         /// <summary>
-        /// Only visible DateTime columns of the case table are offered as candidates.
+        /// Only visible DateTime columns of the event table are offered as candidates.
         /// </summary>
         public static SuperColumn[] GetValidTimeColumns(SuperCaseView caseView)
         {
-            return caseView.CaseTable.ColumnList.Where(c => c.DataType == TypeEnum.DateTime && !c.Hidden).ToArray();
+            return caseView.CaseTable.Log.EventTable.ColumnList.Where(c => c.DataType == TypeEnum.DateTime && !c.Hidden).ToArray();
         }
 
         public SuperCaseView Filter(SuperCaseView caseView)
