@@ -237,4 +237,14 @@ public class FilterTests
 
         Assert.Equal(new[] { "C1" }, Ids(new FilterDiscountDate { SearchType = DeadlineSearchType.ActivityTimeGreaterThan }.Filter(log.CaseView)));
     }
+
+    [Fact]
+    public void Period_filter_on_completed_months_reaches_back_the_number_of_months_asked()
+    {
+        var view = View();
+        view.Log.FreezeCurrentDateTime = new DateTime(2024, 5, 10);
+        var filter = new FilterPeriod { PeriodType = FilterPeriodEnum.PeriodMonth, NumberOfPeriods = 3, OnlyCompletedPeriods = true, FilterType = ETimeFilterType.Intersecting };
+
+        Assert.Equal(new[] { "C1", "C2", "C3" }, Ids(filter.Filter(view)));
+    }
 }

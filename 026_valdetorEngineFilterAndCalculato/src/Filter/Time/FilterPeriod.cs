@@ -121,15 +121,14 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Time
                         if (y.Month != y.AddDays(1).Month)
                         {
                             endDate = y;
-                            startDate = thisMonthStart;
+                            startDate = thisMonthStart.AddMonths(-(NumberOfPeriods - 1));
                         }
                         else
                         {
-                            // Here NumberOfPeriods is not used: completed months always give
-                            // exactly one month, either this one on its last day or the previous
-                            // one.
+                            // Completed months end with the previous month, unless today is the
+                            // last day of this one, and reach back NumberOfPeriods months.
                             endDate = thisMonthStart.AddDays(-1);
-                            startDate = new DateTime(endDate.Year, endDate.Month, 1);
+                            startDate = new DateTime(endDate.Year, endDate.Month, 1).AddMonths(-(NumberOfPeriods - 1));
                         }
                     }
                     else
