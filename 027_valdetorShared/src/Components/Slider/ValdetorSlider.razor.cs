@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.Studio.ApplicationThemeManager;
@@ -82,7 +83,7 @@ namespace valdetor.Shared.Components.Slider
         /// </summary>
         protected override void OnParametersSet()
         {
-            HandleOnInputChanged(new ChangeEventArgs { Value = Value });
+            HandleOnInputChanged(new ChangeEventArgs { Value = Value.ToString(CultureInfo.InvariantCulture) });
         }
 
         private bool ContainsNegativeValues()
@@ -107,7 +108,7 @@ namespace valdetor.Shared.Components.Slider
         /// </summary>
         private async Task HandleOnValueChanged(ChangeEventArgs args)
         {
-            if (double.TryParse(args.Value?.ToString(), out var value))
+            if (double.TryParse(args.Value?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
             {
                 Value = value;
             }
@@ -121,7 +122,7 @@ namespace valdetor.Shared.Components.Slider
         /// </summary>
         private void HandleOnInputChanged(ChangeEventArgs args)
         {
-            if (double.TryParse(args.Value?.ToString(), out var value) && Formatter is not null)
+            if (double.TryParse(args.Value?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var value) && Formatter is not null)
             {
                 CurrentSliderValue = Formatter.FormatValue(value);
 
@@ -225,10 +226,10 @@ namespace valdetor.Shared.Components.Slider
             builder.AddAttribute(17, "id", Id);
             builder.AddAttribute(18, "class", "slider slider-thumb-color tw-w-full tw-appearance-none tw-bg-containerwrapper tw-rounded-lg tw-h-2 focus:tw-outline-none");
             builder.AddAttribute(19, "type", "range");
-            builder.AddAttribute(20, "min", MinValue);
-            builder.AddAttribute(21, "max", MaxValue);
-            builder.AddAttribute(22, "step", Step);
-            builder.AddAttribute(23, "value", Value);
+            builder.AddAttribute(20, "min", MinValue.ToString(CultureInfo.InvariantCulture));
+            builder.AddAttribute(21, "max", MaxValue.ToString(CultureInfo.InvariantCulture));
+            builder.AddAttribute(22, "step", Step.ToString(CultureInfo.InvariantCulture));
+            builder.AddAttribute(23, "value", Value.ToString(CultureInfo.InvariantCulture));
             // onchange commits to the parent, while oninput only restyles.
             builder.AddAttribute(24, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, HandleOnValueChanged));
             builder.AddAttribute(25, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, HandleOnInputChanged));
