@@ -136,10 +136,10 @@ namespace valdetor.Shared.Components.Slider
                         // MaxValue 10 gives 5/10*100/2+50 = 75%, so the fill spans 50% to 75%.
                         percentage = value / MaxValue * 100 / 2 + 50;
                         SliderThumbColor = PositiveColor;
-                        SliderBackgroundStyle = $"background: linear-gradient(90deg, #dbdff1 50%, {PositiveColor} 50% {percentage}%, #dbdff1 {percentage}%)";
+                        SliderBackgroundStyle = FormattableString.Invariant($"background: linear-gradient(90deg, #dbdff1 50%, {PositiveColor} 50% {percentage}%, #dbdff1 {percentage}%)");
                         // Anchors the label from the right at 50 - 25 = 25%, which matches the 75%
                         // fill end.
-                        SliderTooltipStyle = $"right: {50 - (value / MaxValue * 100 / 2)}%; color:{PositiveColor}";
+                        SliderTooltipStyle = FormattableString.Invariant($"right: {50 - (value / MaxValue * 100 / 2)}%; color:{PositiveColor}");
                         SliderTooltipClass = string.Empty;
                         SliderTooltipPositionClass = "tw-text-right";
                     }
@@ -150,8 +150,8 @@ namespace valdetor.Shared.Components.Slider
                         // gradient runs at 270deg.
                         percentage = value / MinValue * 100 / 2 + 50;
                         SliderThumbColor = NegativeColor;
-                        SliderBackgroundStyle = $"background: linear-gradient(270deg, #dbdff1 50%, {NegativeColor} 50% {percentage}%, #dbdff1 {percentage}%)";
-                        SliderTooltipStyle = $"left: {50 - (value / MinValue * 100 / 2)}%; color:{NegativeColor}";
+                        SliderBackgroundStyle = FormattableString.Invariant($"background: linear-gradient(270deg, #dbdff1 50%, {NegativeColor} 50% {percentage}%, #dbdff1 {percentage}%)");
+                        SliderTooltipStyle = FormattableString.Invariant($"left: {50 - (value / MinValue * 100 / 2)}%; color:{NegativeColor}");
                         SliderTooltipClass = string.Empty;
                         SliderTooltipPositionClass = "tw-text-left";
                     }
@@ -169,18 +169,18 @@ namespace valdetor.Shared.Components.Slider
                 {
                     // Percentage of MaxValue. A value of 30 with MaxValue 120 gives 25%.
                     var percent = value / MaxValue * 100;
-                    SliderBackgroundStyle = $"background: linear-gradient(90deg, #8676ff {percent}%, #dbdff1 {percent}%)";
+                    SliderBackgroundStyle = FormattableString.Invariant($"background: linear-gradient(90deg, #8676ff {percent}%, #dbdff1 {percent}%)");
 
                     // Past the halfway point the label is anchored from the right, so 80% gives
                     // right: 20%.
                     if (percent > 50)
                     {
-                        SliderTooltipStyle = $"right: {100 - percent}%";
+                        SliderTooltipStyle = FormattableString.Invariant($"right: {100 - percent}%");
                         SliderTooltipPositionClass = "tw-text-right";
                     }
                     else
                     {
-                        SliderTooltipStyle = $"left: {percent}%";
+                        SliderTooltipStyle = FormattableString.Invariant($"left: {percent}%");
                         SliderTooltipPositionClass = "tw-text-left";
                     }
 

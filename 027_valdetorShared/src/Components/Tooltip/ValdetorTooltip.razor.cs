@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
@@ -36,7 +37,7 @@ namespace valdetor.Shared.Components.Tooltip
         private string FormatTooltipPosition(double tooltipPosition)
         {
             // The value is used as given, in pixels, with no rounding or clamping.
-            return $"{tooltipPosition}px";
+            return tooltipPosition.ToString(CultureInfo.InvariantCulture) + "px";
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
