@@ -373,10 +373,10 @@ public static class GetFormatHelper
                         return MetricFormatExtensions.ToStringMetric(value, 0);
 
                     case EFormatTextFloating.A1:
-                        return MetricFormatExtensions.ToStringMetric(value, 0, GetCurrencySymbol(currencyCode));
+                        return MetricFormatExtensions.ToStringMetric(value, 1);
 
                     case EFormatTextFloating.AC:
-                        return MetricFormatExtensions.ToStringMetric(value, 1);
+                        return MetricFormatExtensions.ToStringMetric(value, 0, GetCurrencySymbol(currencyCode));
 
                     case EFormatTextFloating.A1C:
                         return MetricFormatExtensions.ToStringMetric(value, 1, GetCurrencySymbol(currencyCode));
@@ -507,10 +507,12 @@ public static class GetFormatHelper
         {
             if ((Enum.IsDefined(typeof(EFormatTextDateTime), formatValue)) || formatValue.ToString().Contains(','))
             {
-                // Only MMMDYYYY has a fixed pattern here; every other defined member passes the
-                // format text straight to ToString.
+                // ISODateTime, ISODate and MMMDYYYY have fixed patterns here; every other defined
+                // member passes the format text straight to ToString.
                 var text = formatValue switch
                 {
+                    EFormatTextDateTime.ISODateTime => value.ToString("yyyy-MM-dd HH:mm:ss"),
+                    EFormatTextDateTime.ISODate => value.ToString("yyyy-MM-dd"),
                     EFormatTextDateTime.MMMDYYYY => value.ToString("MMM d, yyyy", culture),
                     _ => value.ToString(format, culture)
                 };
