@@ -75,16 +75,17 @@ namespace valdetor.Shared.Services
                 // Global properties are pushed under the lock so they are attached to the next log
                 // event, and then reset afterwards. Concurrent logs between these two blocks can
                 // still pick them up.
+                var pushed = new List<IDisposable>();
                 using (GlobalLogContext.Lock())
                 {
-                    GlobalLogContext.PushProperty("VisibleError", true);
-                    GlobalLogContext.PushProperty("ValdetorSession", SessionData);
+                    pushed.Add(GlobalLogContext.PushProperty("VisibleError", true));
+                    pushed.Add(GlobalLogContext.PushProperty("ValdetorSession", SessionData));
 
                     if (ex != null)
                     {
-                        GlobalLogContext.PushProperty("ExceptionType", ex.GetType().Name);
-                        GlobalLogContext.PushProperty("StackTrace", ex.StackTrace);
-                        GlobalLogContext.PushProperty("InnerException", ex.InnerException?.Message);
+                        pushed.Add(GlobalLogContext.PushProperty("ExceptionType", ex.GetType().Name));
+                        pushed.Add(GlobalLogContext.PushProperty("StackTrace", ex.StackTrace));
+                        pushed.Add(GlobalLogContext.PushProperty("InnerException", ex.InnerException?.Message));
                     }
                 }
 
@@ -103,11 +104,10 @@ namespace valdetor.Shared.Services
                 // as visible errors for this session.
                 using (GlobalLogContext.Lock())
                 {
-                    GlobalLogContext.PushProperty("VisibleError", false);
-                    GlobalLogContext.PushProperty("ValdetorSession", null);
-                    GlobalLogContext.PushProperty("ExceptionType", null);
-                    GlobalLogContext.PushProperty("StackTrace", null);
-                    GlobalLogContext.PushProperty("InnerException", null);
+                    for (int i = pushed.Count - 1; i >= 0; i--)
+                    {
+                        pushed[i].Dispose();
+                    }
                 }
             }
             catch
