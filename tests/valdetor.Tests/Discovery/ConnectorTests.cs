@@ -64,6 +64,25 @@ public class SqliteConnectorTests
             File.Delete(file);
         }
     }
+
+    [Fact]
+    public void AQueryTheDatabaseRejectsLeavesNoConnectionOpen()
+    {
+        var file = Path.Combine(Path.GetTempPath(), $"connector-{Guid.NewGuid():N}.db");
+        try
+        {
+            using var connector = new ValdetorSQLiteConnector($"Data Source={file}");
+
+            Assert.ThrowsAny<System.Data.SQLite.SQLiteException>(() => connector.ExecuteReader("SELECT id FROM orders"));
+
+            Assert.False(connector.IsOpen());
+        }
+        finally
+        {
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+        }
+    }
 }
 
 public class PostgreSqlConnectorTests

@@ -368,12 +368,20 @@ public abstract class ValdetorTransformConnectorBase : IDisposable
 	public virtual System.Data.IDataReader ExecuteReader(string query)
 	{
 		OpenConnection();
-		ArgumentNullException.ThrowIfNull(Connection, "Connection");
+		try
+		{
+			ArgumentNullException.ThrowIfNull(Connection, "Connection");
 
-		var command = CreateCommand(query, Connection);
-		command.CommandTimeout = CommandTimeout;
-		var reader = command.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
-		return reader;
+			var command = CreateCommand(query, Connection);
+			command.CommandTimeout = CommandTimeout;
+			var reader = command.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+			return reader;
+		}
+		catch
+		{
+			CloseConnection();
+			throw;
+		}
 	}
 
 	public virtual async Task<System.Data.IDataReader> ExecuteReaderAsync(string query)
