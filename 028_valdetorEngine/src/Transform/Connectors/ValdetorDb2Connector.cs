@@ -70,18 +70,23 @@ Write DB2 SQL Queries
 
     protected override string CreateCopilotJoinInformation()
     {
-        // Joins SYSCAT.REFERENCES to SYSCAT.KEYCOLUSE on the constraint name, giving one row per
-        // key column. ORDER BY keeps each table's keys together.
+        // Joins SYSCAT.REFERENCES to SYSCAT.KEYCOLUSE for the foreign key and the parent key, giving
+        // one row per key column. ORDER BY keeps each table's keys together.
         string sql = @"SELECT 
     R.CONSTNAME AS ForeignKey,
     P.TABNAME AS ParentTable,
     P.COLNAME AS ParentColumnName,
     R.REFTABNAME AS ReferencedTable,
-    R.REFKEYNAME AS ReferencedColumnName
+    K.COLNAME AS ReferencedColumnName
 FROM 
     SYSCAT.REFERENCES AS R
 INNER JOIN 
     SYSCAT.KEYCOLUSE AS P ON R.CONSTNAME = P.CONSTNAME
+INNER JOIN 
+    SYSCAT.KEYCOLUSE AS K ON R.REFKEYNAME = K.CONSTNAME
+        AND R.REFTABSCHEMA = K.TABSCHEMA
+        AND R.REFTABNAME = K.TABNAME
+        AND P.COLSEQ = K.COLSEQ
 ORDER BY
     ParentTable, ForeignKey;";
 
