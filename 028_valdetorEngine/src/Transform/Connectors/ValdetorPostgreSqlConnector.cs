@@ -68,8 +68,8 @@ Write PostgreSQL Queries
 
     protected override string CreateCopilotJoinInformation()
     {
-        // contype 'f' selects foreign keys, and ANY(conkey) and ANY(confkey) match the constrained
-        // and referenced columns. The ::regclass casts print table names, schema-qualified when
+        // contype 'f' selects foreign keys, and the same subscript k of conkey and confkey pairs each
+        // constrained column with its referenced column. The ::regclass casts print table names, schema-qualified when
         // the schema is off the search_path. Because ReferencedTable precedes ParentTable in the
         // SELECT, the header reads
         // ForeignKey,ReferencedTable,ReferencedColumnName,ParentTable,ParentColumnName.
@@ -81,10 +81,12 @@ Write PostgreSQL Queries
     a.attname AS ParentColumnName
 FROM 
     pg_constraint AS c 
+CROSS JOIN 
+    generate_subscripts(c.conkey, 1) AS k
 JOIN 
-    pg_attribute AS a ON a.attnum = ANY(c.conkey) AND a.attrelid = c.conrelid
+    pg_attribute AS a ON a.attnum = c.conkey[k] AND a.attrelid = c.conrelid
 JOIN 
-    pg_attribute AS af ON af.attnum = ANY(c.confkey) AND af.attrelid = c.confrelid
+    pg_attribute AS af ON af.attnum = c.confkey[k] AND af.attrelid = c.confrelid
 WHERE 
     c.contype = 'f'
 ORDER BY
