@@ -83,6 +83,7 @@ JOIN
     pg_attribute AS a ON a.attnum = ANY(c.conkey) AND a.attrelid = c.conrelid
 JOIN 
     pg_attribute AS af ON af.attnum = ANY(c.confkey) AND af.attrelid = c.confrelid
+        AND EXISTS (SELECT 1 FROM generate_series(1, array_upper(c.conkey, 1)) AS k(n) WHERE c.conkey[k.n] = a.attnum AND c.confkey[k.n] = af.attnum)
 WHERE 
     c.contype = 'f'
 ORDER BY
