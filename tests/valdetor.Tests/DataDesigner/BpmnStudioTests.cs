@@ -119,4 +119,15 @@ public class BpmnStudioTests : BunitContext
         Assert.Equal(BpmnApprovalRepository.StatusApproved, (await Database.BpmnApprovals.GetByIdAsync(clicked.Value.row.BpmnApprovalId)).Status);
         Assert.Empty(await Database.BpmnApprovals.ListAwaitingMyActionAsync(tenant.TenantId, responsible));
     }
+
+    [Fact]
+    public void Approval_due_in_the_future_shows_its_due_time()
+    {
+        var due = DateTime.UtcNow.AddDays(3);
+        var row = new BpmnInboxRow { DiagramName = "Procure to pay", Status = "Pending", SubmittedAt = DateTime.UtcNow.AddDays(-10), DueAt = due };
+
+        var table = Render<BpmnApprovalTable>(p => p.Add(x => x.Rows, new List<BpmnInboxRow> { row }));
+
+        Assert.Contains(due.ToLocalTime().ToString("yyyy-MM-dd HH:mm"), table.Markup);
+    }
 }

@@ -269,10 +269,10 @@ namespace valdetor.BpmnStudio.Components.Editor
             // unchanged. Callers must pass UTC, or an Unspecified value meant as UTC, for the
             // relative text to be right.
             var local = utc.ToLocalTime();
-            // A time in the future gives a negative delta, which always takes the first branch. A
-            // due date ahead of now therefore shows "just now" until the date is more than a week
-            // old.
+            // A time in the future gives a negative delta. It is shown as an absolute local time,
+            // so a due date ahead of now shows that date.
             var delta = DateTime.Now - local;
+            if (delta < TimeSpan.Zero) return local.ToString("yyyy-MM-dd HH:mm");
             if (delta.TotalSeconds < 60) return "just now";
             // Each step truncates toward zero instead of rounding. A 90-minute gap fails the
             // minute test and prints "1 hr ago" from 1.5 hours.
