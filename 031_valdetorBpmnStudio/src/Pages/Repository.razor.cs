@@ -204,10 +204,10 @@ public class Repository : ComponentBase, IDisposable
                 columns.AddAttribute(79, "ChildContent", (RenderFragment)(cell =>
                 {
                     cell.OpenComponent<Tag>(80);
-                    cell.AddComponentParameter(81, "Color", (OneOf<TagColor, string>)"gold");
+                    cell.AddComponentParameter(81, "Color", (OneOf<TagColor, string>)(diagram.LifecycleState == "Published" ? "green" : "gold"));
                     cell.AddAttribute(82, "ChildContent", (RenderFragment)(tag =>
                     {
-                        tag.AddContent(83, L["Common.State.Draft"].Value);
+                        tag.AddContent(83, diagram.LifecycleState == "Draft" ? L["Common.State.Draft"].Value : diagram.LifecycleState);
                     }));
                     cell.CloseComponent();
                 }));
