@@ -77,8 +77,9 @@ namespace valdetor.Engine.SuperMath
 				index++;
 			}
 
-			// All-null input returns an empty result with CouldBeCalculated false.
-			if (yValueList.Count == 0)
+			// Fewer than two values, such as all-null input or a single value, return an empty
+			// result with CouldBeCalculated false.
+			if (yValueList.Count < 2)
 			{
 				return results;
 			}
