@@ -105,9 +105,9 @@ namespace valdetor.Engine.Model
                     {
                         if (item.FromCurrency != "EUR")
                         {
-                            // Divides by 1.18, not by the 1.2147 EUR entry above, so GBP becomes
-                            // 1.41 / 1.18 ≈ 1.1949 EUR.
-                            float fromValue = item.Rate / ((float)1.18);
+                            // Divides by the 1.2147 EUR entry above, so GBP becomes
+                            // 1.41 / 1.2147 ≈ 1.1608 EUR.
+                            float fromValue = item.Rate / ((float)1.2147);
                             CurrencyPair newPair = new CurrencyPair(item.FromCurrency, "EUR", fromValue, item.FromDescription);
                             newList.AddPair(newPair);
                         }

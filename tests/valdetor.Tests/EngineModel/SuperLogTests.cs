@@ -131,4 +131,12 @@ public class SuperLogTests
         Assert.Equal("Create|Check|Reject", log.CaseView.Rows[2].VariantFullString);
         Assert.Contains("Check", log.ActivityNames);
     }
+
+    [Fact]
+    public void Log_in_euros_converts_pounds_with_the_euro_rate_of_its_table()
+    {
+        var log = new SuperLog { BaseCurrency = "EUR" };
+
+        Assert.Equal(11.61f, log.CurrencyPairs.CalculateCurrency(10, "GBP", "EUR"));
+    }
 }
