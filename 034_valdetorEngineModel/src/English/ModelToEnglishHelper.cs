@@ -123,7 +123,7 @@ namespace valdetor.Engine.Model.English
                     result = int32Value.ToString();
                     break;
                 case Single singleValue:
-                    result = ShowDouble(singleValue);
+                    result = singleValue.ToString(System.Globalization.CultureInfo.CurrentCulture);
                     break;
                 case Double doubleValue:
                     result = ShowDouble(doubleValue);
