@@ -67,8 +67,22 @@ namespace valdetor.Engine.Model.Follows
 		/// </summary>
 		public string TimespanEventAttribute
 		{
-			get; set;
+			get
+			{
+				// If sparse matrix is active, delegate to it
+				return _sparseMatrix != null ? _sparseMatrix.TimespanEventAttribute : _timespanEventAttribute;
+			}
+			set
+			{
+				// If sparse matrix is active, delegate to it
+				if (_sparseMatrix != null)
+					_sparseMatrix.TimespanEventAttribute = value;
+				else
+					_timespanEventAttribute = value;
+			}
 		}
+
+		private string _timespanEventAttribute;
 
 		/// <summary>
 		/// Keys used in the cache-index map for the virtual start and end nodes; they are negative
@@ -350,7 +364,7 @@ namespace valdetor.Engine.Model.Follows
 		/// <param name="activityIndex"></param>
 		public int ActivityIndexToMatrixIndex(int activityIndex)
         {
-			return _activityCacheIndexToMatrixIndex[activityIndex];
+			return GetActivityCacheIndexToMatrixIndex()[activityIndex];
 		}
 
 		/// <summary>
@@ -359,7 +373,7 @@ namespace valdetor.Engine.Model.Follows
 		/// <param name="matrixIndex"></param>
 		public string MatrixIndexToActivity( int matrixIndex )
 		{
-			return _matrixIndexToActivity[matrixIndex];
+			return GetMatrixIndexToActivity()[matrixIndex];
 		}
 
 		/// <summary>

@@ -142,10 +142,13 @@ namespace valdetor.Engine.Model.Follows
                     var eventActivityCacheIndex = eventInner.ActivityCacheIndex;
 
                     // The duration is working-calendar time between consecutive events, not raw
-                    // elapsed time.
-                    var duration = WorkingCalendarCalculator.CalculateExactDuration(startFollowed.TimeRaw, eventInner.TimeRaw, log);
+                    // elapsed time. With TimespanEventAttribute set, its DateTime values are used
+                    // instead, and a pair where either event lacks one is skipped.
+                    var time1 = TimespanEventAttribute == null ? startFollowed.TimeRaw : startFollowed.GetValue(TimespanEventAttribute) as DateTime?;
+                    var time2 = TimespanEventAttribute == null ? eventInner.TimeRaw : eventInner.GetValue(TimespanEventAttribute) as DateTime?;
 
-                    AddTimeSpanToFollowPair(startFollowedIndex, eventActivityCacheIndex, duration, startFollowed, eventInner);
+                    if (time1 != null && time2 != null)
+                        AddTimeSpanToFollowPair(startFollowedIndex, eventActivityCacheIndex, WorkingCalendarCalculator.CalculateExactDuration(time1.Value, time2.Value, log), startFollowed, eventInner);
 
                     startFollowed = eventInner;
                     startFollowedIndex = eventActivityCacheIndex;
