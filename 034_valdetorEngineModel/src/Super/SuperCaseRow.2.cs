@@ -679,18 +679,18 @@ namespace valdetor.Engine.Model.Super
                     var sumList = Events.Where(p => (p.GetValue(columnName) != null) && (p.Activity == activityName));
                     if (sumList != null)
                     {
-                        // Each value is converted to int through dynamic before it is summed or
-                        // averaged.
-                        return sumList.Sum(p => { int value = (dynamic)p.GetValue(columnName); return value; });
+                        // Values are summed through dynamic, so the total keeps their numeric type.
+                        // Averages are taken over the values converted to double.
+                        return sumList.Aggregate<SuperEventRow, dynamic>(0, (acc, p) => acc + p.GetValue(columnName));
                     }
 
                     return null;
 
                 case EventSelectionType.Average:
                     var avgList = Events.Where(p => (p.GetValue(columnName) != null) && (p.Activity == activityName));
-                    if (avgList != null)
+                    if (avgList.Any())
                     {
-                        return avgList.Average(p => { int value = (dynamic)p.GetValue(columnName); return value; });
+                        return avgList.Average(p => Convert.ToDouble((object)p.GetValue(columnName)));
                     }
 
                     return null;

@@ -139,4 +139,16 @@ public class SuperLogTests
 
         Assert.Equal(11.61f, log.CurrencyPairs.CalculateCurrency(10, "GBP", "EUR"));
     }
+
+    [Fact]
+    public void Event_values_of_a_double_column_sum_and_average_into_the_case()
+    {
+        var log = ThreeCaseLog();
+        log.EventTable.AddColumnLater("Amount", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Amount", valdetor.Engine.Types.DisplayFormatEnum.Number);
+        var c1 = log.CaseView.Rows[0];
+        c1.Events.Single(e => e.Activity == "Pay").SetValue("Amount", 2.5);
+
+        Assert.Equal(2.5, c1.GetEventValueAsCaseValue("Amount", "Pay", EventSelectionType.Sum));
+        Assert.Equal(2.5, c1.GetEventValueAsCaseValue("Amount", "Pay", EventSelectionType.Average));
+    }
 }
