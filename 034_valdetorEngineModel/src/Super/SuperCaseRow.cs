@@ -387,6 +387,7 @@ public sealed partial class SuperCaseRow : SuperRow, IEquatable<SuperCaseRow>
 		_variantFullString = null;
 		_variantColapsedArray = null;
 		_variantColapsedFullString = null;
+		_variantRLE = null;
 		_isActivityRepeated = null;
 		_numberOfDistinctActivities = null;
 		_numberOfResources = null;

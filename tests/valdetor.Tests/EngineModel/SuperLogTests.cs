@@ -151,4 +151,15 @@ public class SuperLogTests
         Assert.Equal(2.5, c1.GetEventValueAsCaseValue("Amount", "Pay", EventSelectionType.Sum));
         Assert.Equal(2.5, c1.GetEventValueAsCaseValue("Amount", "Pay", EventSelectionType.Average));
     }
+
+    [Fact]
+    public void Run_length_variant_follows_the_case_after_an_activity_is_deleted()
+    {
+        var log = ThreeCaseLog();
+        Assert.Equal("Create|Approve|Pay", log.CaseView.Rows[0].VariantRLE);
+
+        log.DeleteActivity("Approve");
+
+        Assert.Equal("Create|Pay", log.CaseView.Rows[0].VariantRLE);
+    }
 }
