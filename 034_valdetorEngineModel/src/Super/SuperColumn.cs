@@ -361,12 +361,12 @@ namespace valdetor.Engine.Model.Super
                         StringArray = new int[Int32Array.Length];
                         for (int i = 0; i < Int32Array.Length; i++)
                         {
-                            // A null value formats as an empty string, which is looked up in the
-                            // cache like any other text.
+                            // A null value is stored as -1, the no-value index. Other values are
+                            // formatted and looked up in the cache like any other text.
                             string x = $"{Int32Array[i]}";
                             // String columns hold only indexes, so the parent table and its log's
                             // string cache must be set before a conversion to text.
-                            StringArray[i] = _table.Log.StringCache.FindIndexOrAdd(x);
+                            StringArray[i] = Int32Array[i] == null ? -1 : _table.Log.StringCache.FindIndexOrAdd(x);
                         }
                         DataType = TypeEnum.String;
                         Int32Array = null;
@@ -382,7 +382,7 @@ namespace valdetor.Engine.Model.Super
                         for (int i = 0; i < Int64Array.Length; i++)
                         {
                             string x = $"{Int64Array[i]}";
-                            StringArray[i] = _table.Log.StringCache.FindIndexOrAdd(x);
+                            StringArray[i] = Int64Array[i] == null ? -1 : _table.Log.StringCache.FindIndexOrAdd(x);
                         }
                         DataType = TypeEnum.String;
                         Int64Array = null;
