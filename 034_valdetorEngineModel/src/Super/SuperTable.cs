@@ -159,6 +159,10 @@ namespace valdetor.Engine.Model.Super
                 DerivedColumnNames = RemoveNulValues(derivedColumnNames), DerivedActivityNames = RemoveNulValues(derivedActivityNames),
                 DisplayName = displayName, DisplayFormat = displayFormat
             };
+            if (_columnList.Any(predicate: p => p.ColumnName == columnName))
+            {
+                throw new DuplicateNameException($"The column name: {columnName} already exists in the table. Hidden: {hidden}, Data Type: {dataType}");
+            }
             // Sized to the current RowCapacity and added to the lookup, so it can be read and
             // written at once.
             column.SetArrayLength(rows: RowCapacity);
@@ -336,6 +340,10 @@ namespace valdetor.Engine.Model.Super
         public void RenameColumn(string fromName, string toName)
         {
             var c = GetColumn(columnName: fromName);
+            if (_columnList.Any(predicate: p => p != c && p.ColumnName == toName))
+            {
+                throw new DuplicateNameException($"The column name: {toName} already exists in the table.");
+            }
             c.ColumnName = toName;
             BuildColumnLookup();
         }
