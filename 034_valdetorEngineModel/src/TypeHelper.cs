@@ -79,7 +79,7 @@ namespace valdetor.Engine.Model
 
         /// <summary>
         /// String is already nullable, so it maps to itself; TimeSpan maps to
-        /// Nullable&lt;TimeOnly&gt;, a different type from GetType.
+        /// Nullable&lt;TimeSpan&gt;, the nullable form of the type from GetType.
         /// </summary>
         public static Type GetNullableType(TypeEnum dataType)
         {
@@ -93,7 +93,7 @@ namespace valdetor.Engine.Model
                 TypeEnum.Int64 => typeof(Nullable<Int64>),
                 TypeEnum.Double => typeof(Nullable<Double>),
                 TypeEnum.Guid => typeof(Nullable<Guid>),
-                TypeEnum.TimeSpan => typeof(Nullable<TimeOnly>),
+                TypeEnum.TimeSpan => typeof(Nullable<TimeSpan>),
                 _ => throw new ArgumentException($"Unknown type {dataType}"),
             };
         }
