@@ -500,10 +500,10 @@ namespace valdetor.Engine.Parquet
             TimeZoneInfo? localTz = null;
             if (plan.IsLocalTime && !string.IsNullOrEmpty(plan.TimeZoneName))
             {
-                // An unknown time zone id silently falls back to treating timestamps as already
-                // UTC instead of failing the export.
+                // An unknown time zone id fails the export rather than treating local timestamps
+                // as already UTC.
                 try { localTz = TimeZoneInfo.FindSystemTimeZoneById(plan.TimeZoneName); }
-                catch (TimeZoneNotFoundException) { localTz = null; }
+                catch (TimeZoneNotFoundException ex) { throw new System.InvalidOperationException($"Time zone '{plan.TimeZoneName}' of the SuperLog is not known on this host; cannot convert local timestamps to UTC.", ex); }
             }
 
             int row = 0;
