@@ -58,10 +58,19 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceEndWith
             // the list is filled.
             Task.Run(async () =>
             {
-                SetValidActivityValues(caseView);
-                Loading = false;
-                await Task.Delay(1);
-                await InvokeAsync(StateHasChanged);
+                try
+                {
+                    SetValidActivityValues(caseView);
+                    Loading = false;
+                    await Task.Delay(1);
+                    await InvokeAsync(StateHasChanged);
+                }
+                catch (Exception ex)
+                {
+                    Loading = false;
+                    await InvokeAsync(() => RaiseException(ex));
+                    await InvokeAsync(StateHasChanged);
+                }
             });
         }
         public override void ValidateInputSettings()

@@ -71,14 +71,23 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRepeats
             // OnAfterRenderAsync.
             Task.Run(async () =>
             {
-                SetValidActivityValues(caseView);
-                // Loading is cleared only after Activities has been filled, so the checklist never
-                // shows as finished while still empty.
-                Loading = false;
-                await Task.Delay(1);
-                // InvokeAsync marshals the re-render back onto the renderer's dispatcher, because
-                // this code runs on a thread-pool thread.
-                await InvokeAsync(StateHasChanged);
+                try
+                {
+                    SetValidActivityValues(caseView);
+                    // Loading is cleared only after Activities has been filled, so the checklist never
+                    // shows as finished while still empty.
+                    Loading = false;
+                    await Task.Delay(1);
+                    // InvokeAsync marshals the re-render back onto the renderer's dispatcher, because
+                    // this code runs on a thread-pool thread.
+                    await InvokeAsync(StateHasChanged);
+                }
+                catch (Exception ex)
+                {
+                    Loading = false;
+                    await InvokeAsync(() => RaiseException(ex));
+                    await InvokeAsync(StateHasChanged);
+                }
             });
         }
 

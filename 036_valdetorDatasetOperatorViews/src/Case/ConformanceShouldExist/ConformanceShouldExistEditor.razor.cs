@@ -74,14 +74,23 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldExist
             // loading state; the UI refresh is marshalled back through InvokeAsync.
             _ = Task.Run(async () =>
             {
-                // Runs once per editor, after the first render; Activities is appended to, not
-                // cleared, so a second call would duplicate every entry.
-                SetValidActivityValues(caseView);
-                // Cleared only on success; if the calculation throws, the exception is discarded
-                // with the task and the checklist keeps showing as loading.
-                Loading = false;
-                await Task.Delay(1);
-                await InvokeAsync(StateHasChanged);
+                try
+                {
+                    // Runs once per editor, after the first render; Activities is appended to, not
+                    // cleared, so a second call would duplicate every entry.
+                    SetValidActivityValues(caseView);
+                    Loading = false;
+                    await Task.Delay(1);
+                    await InvokeAsync(StateHasChanged);
+                }
+                catch (Exception ex)
+                {
+                    // A failed calculation is shown as an error instead of a checklist that
+                    // keeps showing as loading.
+                    Loading = false;
+                    await InvokeAsync(() => RaiseException(ex));
+                    await InvokeAsync(StateHasChanged);
+                }
             });
         }
 

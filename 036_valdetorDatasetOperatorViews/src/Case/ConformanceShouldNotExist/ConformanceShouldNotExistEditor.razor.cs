@@ -104,13 +104,22 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
             // back through InvokeAsync.
             Task.Run(async () =>
             {
-                // Update list of valid activities
-                SetValidActivityValues(caseView);
-                // Loading is cleared only after Activities and SelectedActivities are filled, so
-                // the checklist never shows a partial list as loaded.
-                this.Loading = false;
-                await Task.Delay(1);
-                await InvokeAsync(StateHasChanged);
+                try
+                {
+                    // Update list of valid activities
+                    SetValidActivityValues(caseView);
+                    // Loading is cleared only after Activities and SelectedActivities are filled, so
+                    // the checklist never shows a partial list as loaded.
+                    this.Loading = false;
+                    await Task.Delay(1);
+                    await InvokeAsync(StateHasChanged);
+                }
+                catch (Exception exception)
+                {
+                    this.Loading = false;
+                    await InvokeAsync(() => RaiseException(exception));
+                    await InvokeAsync(StateHasChanged);
+                }
             });
         }
 
