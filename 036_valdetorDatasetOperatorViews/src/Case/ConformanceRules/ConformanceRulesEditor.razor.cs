@@ -485,10 +485,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRules
             // when the reorder service attaches to it.
             if (firstRender)
             {
-                if(!string.IsNullOrWhiteSpace(RuleGroupName))
-                {
-                    await ReorderService.Create(ContainerId);
-                }
+                await ReorderService.Create(ContainerId);
             }
         }
 
