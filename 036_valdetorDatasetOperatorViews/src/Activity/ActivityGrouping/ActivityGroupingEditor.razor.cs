@@ -119,22 +119,29 @@ public partial class ActivityGroupingEditor : ValdetorDatasetOperatorEditorBase
         var result = this.GetStats(table);
         if (result is not null)
         {
+            // Filled on local copies and then swapped in, so a render in progress never sees the
+            // collections change under it.
+            var activities = new List<ActivityInfo>(this.Activities);
+            var selectedActivities = new HashSet<ActivityInfo>(this.SelectedActivities, this.SelectedActivities.Comparer);
             foreach (var a in result)
             {
                 // Matches by activity name; a saved name no longer present in the dataset is
                 // simply not ticked and stays in Operator.Activities until the selection changes.
                 if (this.Operator.Activities != null && this.Operator.Activities.Length > 0 && this.Operator.Activities.Contains(a.Name))
                 {
-                    if (!this.SelectedActivities.Contains(a))
+                    if (!selectedActivities.Contains(a))
                     {
-                        this.SelectedActivities.Add(a);
+                        selectedActivities.Add(a);
                     }
                 }
 
                 // Every activity is listed whether selected or not, in the descending case-count
                 // order from GetStats.
-                this.Activities.Add(a);
+                activities.Add(a);
             }
+
+            this.SelectedActivities = selectedActivities;
+            this.Activities = activities;
         }
     }
 

@@ -92,18 +92,25 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceEndWith
             var stats = GetStats(data, caseView.Log.ActivityInfoList);
             if (stats != null)
             {
+                // Filled on local copies and then swapped in, so a render in progress never sees
+                // the collections change under it.
+                var activities = new List<ActivityInfo>(Activities);
+                var selectedActivities = new HashSet<ActivityInfo>(SelectedActivities, SelectedActivities.Comparer);
                 foreach (var stat in stats)
                 {
                     // Only activities already stored in the operator's ColumnValues start ticked,
                     // so reopening a saved rule restores its selection.
                     if (Operator.ColumnValues != null && Operator.ColumnValues.Length > 0 && Operator.ColumnValues.Contains(stat.Name))
                     {
-                        if(!SelectedActivities.Contains(stat))
-                            SelectedActivities.Add(stat);
+                        if(!selectedActivities.Contains(stat))
+                            selectedActivities.Add(stat);
                     }
 
-                    Activities.Add(stat);
+                    activities.Add(stat);
                 }
+
+                SelectedActivities = selectedActivities;
+                Activities = activities;
             }
         }
         private List<ActivityInfo> GetStats(DataTable data, SuperActivityInfoList activityInfos)

@@ -118,16 +118,23 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRepeats
             var stats = GetStats(dataTable);
             if (stats != null)
             {
+                // Filled on local copies and then swapped in, so a render in progress never sees
+                // the collections change under it.
+                var activities = new List<ActivityInfo>(Activities);
+                var selectedActivities = new HashSet<ActivityInfo>(SelectedActivities, SelectedActivities.Comparer);
                 foreach (var stat in stats)
                 {
-                    // The Contains check on SelectedActivities stops the same activity from being
+                    // The Contains check on selectedActivities stops the same activity from being
                     // added twice.
-                    if (Operator.ActivityNames != null && Operator.ActivityNames.Length > 0 && Operator.ActivityNames.Contains(stat.Name) && !SelectedActivities.Contains(stat))
+                    if (Operator.ActivityNames != null && Operator.ActivityNames.Length > 0 && Operator.ActivityNames.Contains(stat.Name) && !selectedActivities.Contains(stat))
                     {
-                        SelectedActivities.Add(stat);
+                        selectedActivities.Add(stat);
                     }
-                    Activities.Add(stat);
+                    activities.Add(stat);
                 }
+
+                SelectedActivities = selectedActivities;
+                Activities = activities;
             }
         }
 

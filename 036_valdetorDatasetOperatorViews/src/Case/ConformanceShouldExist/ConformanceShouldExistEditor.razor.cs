@@ -117,18 +117,25 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldExist
             List<ActivityInfo> aiItems = GetStats(data);
             if (aiItems != null)
             {
+                // Filled on local copies and then swapped in, so a render in progress never sees
+                // the collections change under it.
+                List<ActivityInfo> activities = new(Activities);
+                HashSet<ActivityInfo> selectedActivities = new(SelectedActivities, SelectedActivities.Comparer);
                 foreach (ActivityInfo item in aiItems)
                 {
                     // Preselects items whose name is already stored on the operator, so reopening
                     // the editor shows the saved choice. Stored names with no matching activity in
                     // the current data are not shown and are dropped on the next selection change.
-                    if (Operator.ActivityNames != null && Operator.ActivityNames.Length > 0 && Operator.ActivityNames.Contains(item.Name) && SelectedActivities.Contains(item) == false)
+                    if (Operator.ActivityNames != null && Operator.ActivityNames.Length > 0 && Operator.ActivityNames.Contains(item.Name) && selectedActivities.Contains(item) == false)
                     {
-                        SelectedActivities.Add(item);
+                        selectedActivities.Add(item);
                     }
 
-                    Activities.Add(item);
+                    activities.Add(item);
                 }
+
+                SelectedActivities = selectedActivities;
+                Activities = activities;
             }
         }
 

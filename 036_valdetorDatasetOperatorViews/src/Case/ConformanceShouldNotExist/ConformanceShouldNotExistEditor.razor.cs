@@ -155,6 +155,10 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
             // A null table gives no items, leaving the checklist empty rather than failing.
             if (items != null)
             {
+                // Filled on local copies and then swapped in, so a render in progress never sees
+                // the collections change under it.
+                List<ChecklistItem.ActivityInfo> activities = new List<ChecklistItem.ActivityInfo>(this.Activities);
+                HashSet<ChecklistItem.ActivityInfo> selectedActivities = new HashSet<ChecklistItem.ActivityInfo>(SelectedActivities, SelectedActivities.Comparer);
                 foreach (ChecklistItem.ActivityInfo item in items)
                 {
                     // Pre-selects items whose name is already stored in the operator, so reopening
@@ -164,12 +168,15 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
                         Operator.ActivityNames != null &&
                         Operator.ActivityNames.Length > 0 &&
                         Operator.ActivityNames.Contains(item.Name) &&
-                        !SelectedActivities.Contains(item))
+                        !selectedActivities.Contains(item))
                     {
-                        SelectedActivities.Add(item);
+                        selectedActivities.Add(item);
                     }
-                    this.Activities.Add(item);
+                    activities.Add(item);
                 }
+
+                SelectedActivities = selectedActivities;
+                this.Activities = activities;
             }
         }
 

@@ -120,17 +120,24 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceStartWith
 
             if (stats != null)
             {
+                // Filled on local copies and then swapped in, so a render in progress never sees
+                // the collections change under it.
+                var activities = new List<ActivityInfo>(Activities);
+                var selectedActivities = new HashSet<ActivityInfo>(SelectedActivities, SelectedActivities.Comparer);
                 foreach (var stat in stats)
                 {
                     // Only activities still offered by the case view get ticked again. A saved
                     // name that no longer appears in the result is not shown as selected.
                     if (Operator.ColumnValues != null && Operator.ColumnValues.Length > 0 && Operator.ColumnValues.Contains(stat.Name))
                     {
-                        if (!SelectedActivities.Contains(stat))
-                            SelectedActivities.Add(stat);
+                        if (!selectedActivities.Contains(stat))
+                            selectedActivities.Add(stat);
                     }
-                    Activities.Add(stat);
+                    activities.Add(stat);
                 }
+
+                SelectedActivities = selectedActivities;
+                Activities = activities;
             }
         }
 
