@@ -1,4 +1,5 @@
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.BlockViews;
@@ -7,6 +8,8 @@ using valdetor.DatasetOperatorViews;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Shared.Services;
+using valdetor.Studio.Blazor.FilterAndCalculatorComponents.ChecklistItem;
+using valdetor.Super.Components.Checklist;
 using valdetor.Super.Components.Select;
 using valdetor.Tests.Actions;
 
@@ -55,5 +58,22 @@ public sealed class DatasetOperatorEditorTests : BunitContext
         var block = Assert.Single(added);
         block.Operator.Execute(log, Guid.NewGuid(), new EnrichmentExecutionSettings());
         Assert.Equal(new[] { "C1", "C2", "C3" }, log.CaseView.Rows.Select(r => (string)r.GetValue("CaseId")).Order());
+    }
+
+    [Fact]
+    public async Task A_ticked_activity_stays_ticked_after_the_editor_renders_again()
+    {
+        var wrapper = Render<DatasetOperatorEditorWrapper>(p => p
+            .Add(x => x.OperatorType, typeof(OperatorConformanceShouldNotExist))
+            .Add(x => x.EditorType, typeof(valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist.ConformanceShouldNotExistEditor))
+            .Add(x => x.CaseView, SmallLogs.ThreeCases().CaseView)
+            .Add(x => x.SettingsViewState, ESettingsViewState.Add));
+        wrapper.WaitForAssertion(() => Assert.False(wrapper.FindComponent<SuperChecklistContainer<ActivityInfo>>().Instance.Loading));
+        var checklist = wrapper.FindComponent<SuperChecklistContainer<ActivityInfo>>();
+        checklist.WaitForAssertion(() => Assert.Equal(5, checklist.FindAll("input").Count));
+
+        await checklist.FindAll("input")[1].ChangeAsync(new ChangeEventArgs { Value = true });
+
+        Assert.True(checklist.FindAll("input")[1].HasAttribute("checked"));
     }
 }

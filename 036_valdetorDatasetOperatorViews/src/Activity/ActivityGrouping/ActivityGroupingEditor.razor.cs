@@ -212,6 +212,7 @@ public partial class ActivityGroupingEditor : ValdetorDatasetOperatorEditorBase
                 // Replaces the whole saved list with the names of the current selection; an empty
                 // selection gives an empty array, which the validator rejects.
                 this.Operator.Activities = args.Select(a => a.Name).ToArray();
+                this.SelectedActivities = new HashSet<ActivityInfo>(args);
                 // Raised and lowered around the save; the flag is set but not read in the shown
                 // code.
                 this.RefreshMasterActivity = true;

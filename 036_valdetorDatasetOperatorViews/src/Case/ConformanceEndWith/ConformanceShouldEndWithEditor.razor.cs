@@ -169,6 +169,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceEndWith
                 if (args != null)
                 {
                     Operator.ColumnValues = args.Select(a => a.Name).ToArray();
+                    SelectedActivities = new HashSet<ActivityInfo>(args);
                     SaveOperator();
                 }
             }

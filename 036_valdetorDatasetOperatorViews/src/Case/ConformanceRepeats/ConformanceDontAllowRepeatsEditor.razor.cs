@@ -195,6 +195,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRepeats
                 if (args != null)
                 {
                     Operator.ActivityNames = args.Select(a => a.Name).ToArray();
+                    SelectedActivities = new HashSet<ActivityInfo>(args);
                     SaveOperator();
                 }
             }

@@ -197,6 +197,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldExist
                 if (args != null)
                 {
                     Operator.ActivityNames = args.Select(a => a.Name).ToArray();
+                    SelectedActivities = new HashSet<ActivityInfo>(args);
                     SaveOperator();
                 }
             }

@@ -248,6 +248,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
                     // Stores only the names; the selection replaces the stored list entirely, and
                     // an empty selection leaves an empty array that the validator rejects.
                     this.Operator.ActivityNames = args.Select(a => a.Name).ToArray();
+                    this.SelectedActivities = new HashSet<ChecklistItem.ActivityInfo>(args);
                     SaveOperator();
                 }
             }

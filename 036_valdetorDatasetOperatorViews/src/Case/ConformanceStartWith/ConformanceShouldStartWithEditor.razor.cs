@@ -210,6 +210,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceStartWith
                     // The whole selection replaces ColumnValues, so un-ticking an item drops it.
                     // An empty selection stores an empty array, which the validator then rejects.
                     Operator.ColumnValues = args.Select(a => a.Name).ToArray();
+                    SelectedActivities = new HashSet<ActivityInfo>(args);
                     SaveOperator();
                 }
             }

@@ -235,6 +235,7 @@ namespace valdetor.FilterViews.Event.EndsWith
                 if (args != null)
                 {
                     Filter.ColumnValues = args.Select(a => a.Name).ToArray();
+                    SelectedActivities = new HashSet<ActivityInfo>(args);
                 }
             }
             catch (Exception e)

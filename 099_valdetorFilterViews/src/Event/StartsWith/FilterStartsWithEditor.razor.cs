@@ -203,7 +203,10 @@ namespace valdetor.FilterViews.Event.StartsWith
       {
         // A null selection leaves the stored values untouched rather than clearing them.
         if ( args != null )
+        {
           Filter.ColumnValues = args.Select( ( a ) => a.Name ).ToArray();
+          SelectedActivities = new HashSet<ActivityInfo>( args );
+        }
       }
       catch ( Exception ex )
       {
