@@ -76,4 +76,24 @@ public sealed class DatasetOperatorEditorTests : BunitContext
 
         Assert.True(checklist.FindAll("input")[1].HasAttribute("checked"));
     }
+
+    [Fact]
+    public async Task Reset_saves_the_recomputed_duration_limits_in_the_settings()
+    {
+        var log = SmallLogs.ThreeCases();
+        var wrapper = Render<DatasetOperatorEditorWrapper>(p => p
+            .Add(x => x.OperatorType, typeof(OperatorDurationCategorization))
+            .Add(x => x.EditorType, typeof(valdetor.DatasetOperatorViews.Case.DurationCategorization.DurationCategorizationEditor))
+            .Add(x => x.CaseView, log.CaseView)
+            .Add(x => x.SettingsViewState, ESettingsViewState.Add));
+        var select = wrapper.FindComponent<SuperSelect<string>>();
+        await wrapper.InvokeAsync(() => select.Instance.OnChange("~calc~CaseDuration"));
+        await wrapper.Find("#fastDuration").ChangeAsync(new ChangeEventArgs { Value = "1" });
+
+        await wrapper.FindAll("button").First(b => b.TextContent.Contains("Reset")).ClickAsync(new());
+
+        var saved = new OperatorDurationCategorization();
+        saved.LoadSettingsFromText(wrapper.Instance.Settings);
+        Assert.Equal(OperatorDurationCategorization.CalculateDefaultDurations(log, "~calc~CaseDuration").fast, saved.FastDuration);
+    }
 }

@@ -401,8 +401,16 @@ namespace valdetor.DatasetOperatorViews.Case.DurationCategorization
 
         private void HandleOnResetClicked()
         {
-            // Unlike the attribute change handler, this does not call SaveOperator.
-            SetDefaultDurationValues();
+            // Like the attribute change handler, this calls SaveOperator after the defaults are set.
+            try
+            {
+                SetDefaultDurationValues();
+                SaveOperator();
+            }
+            catch (Exception ex)
+            {
+                RaiseException(ex);
+            }
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
