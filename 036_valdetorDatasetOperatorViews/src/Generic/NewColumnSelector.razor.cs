@@ -183,8 +183,8 @@ namespace valdetor.DatasetOperatorViews.Generic
             builder.OpenComponent<SuperButton>(3);
             builder.AddComponentParameter(4, "ButtonSize", ButtonSize.Small);
             builder.AddComponentParameter(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenForm));
-            // Adding is blocked once the list holds two or more entries.
-            builder.AddComponentParameter(6, "Disabled", CurrentColumnList.Count > 1);
+            // In SingleMode, adding is blocked once the list holds two or more entries.
+            builder.AddComponentParameter(6, "Disabled", SingleMode && CurrentColumnList.Count > 1);
             builder.AddAttribute(7, "ChildContent", (RenderFragment)(content => content.AddContent(8, "Add New Column Info")));
             builder.CloseComponent();
             builder.CloseElement();
