@@ -393,6 +393,8 @@ public class PerformanceFilterCategoryEditor : ValdetorDatasetOperatorEditorBase
             SetDefaultDurationValues();
             SetHistogramData();
 
+            SaveOperator();
+
             await AutoGenerateTitle();
 
             RefreshHisogram = false;
