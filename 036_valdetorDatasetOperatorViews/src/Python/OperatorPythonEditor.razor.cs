@@ -425,7 +425,6 @@ namespace valdetor.DatasetOperatorViews.Python
                     // The names are stored back on every selection change so that a re-render
                     // keeps the dropdown's current selection.
                     builder.AddComponentParameter(30, "SelectedItemNamesChanged", EventCallback.Factory.Create<string[]>(this, value => SelectedColumnNames = value));
-                    builder.AddComponentReferenceCapture(31, value => ValdetorDropdownAttributesMultiRef = (ValdetorDropdownAttributesMulti)value);
                     builder.CloseComponent();
 
                     builder.OpenComponent<ValdetorDropdownAttributesMulti>(33);
@@ -434,6 +433,7 @@ namespace valdetor.DatasetOperatorViews.Python
                     builder.AddComponentParameter(36, "OnSelectedItemsChanged", EventCallback.Factory.Create<SuperColumn[]>(this, HandleChangeColumnsItemsChanged));
                     builder.AddComponentParameter(37, "SelectedItemNames", SelectedChangeColumnNames);
                     builder.AddComponentParameter(38, "SelectedItemNamesChanged", EventCallback.Factory.Create<string[]>(this, value => SelectedChangeColumnNames = value));
+                    builder.AddComponentReferenceCapture(39, value => ValdetorDropdownAttributesMultiRef = (ValdetorDropdownAttributesMulti)value);
                     builder.CloseComponent();
 
                     builder.OpenElement(40, "div");
