@@ -134,16 +134,21 @@ namespace valdetor.Engine.Standards.AccountsPayable
             log.EventTable.AddColumn( Double1, TypeEnum.Double, false );
             log.EventTable.AddColumn( Integer1, TypeEnum.Int32, false );
             log.EventTable.AddColumn( Long1, TypeEnum.Int64, false );
-            // These two columns keep their payables standard names, unlike the generic columns
-            // above.
+            // These columns keep their payables standard names, unlike the generic columns above.
+            log.EventTable.AddColumn( AccountsPayableStandardAttributes.Vendor.Name, TypeEnum.String, false );
+            log.EventTable.AddColumn( AccountsPayableStandardAttributes.DueDate.Name, TypeEnum.DateTime, false );
+            log.EventTable.AddColumn( AccountsPayableStandardAttributes.TotalAmountValue.Name, TypeEnum.Single, false );
+            log.EventTable.AddColumn( AccountsPayableStandardAttributes.Currency.Name, TypeEnum.String, false );
+            log.EventTable.AddColumn( AccountsPayableStandardAttributes.PaymentTerms.Name, TypeEnum.String, false );
+            log.EventTable.AddColumn( AccountsPayableStandardAttributes.DiscountRate.Name, TypeEnum.Single, false );
             log.EventTable.AddColumn( AccountsPayableStandardAttributes.CashDiscountAmount.Name, TypeEnum.Single, false );
             log.EventTable.AddColumn( AccountsPayableStandardAttributes.DiscountDate.Name, TypeEnum.DateTime, false );
 
             log.EventTable.FinishTableSetup( eventRowCount );
 
-            // The empty string leaves the fifth special column unassigned. The other special
-            // columns take the payables standard attribute names.
-            log.SetSpecialColumnNames( AccountsPayableStandardAttributes.InvoiceId.Name, AccountsPayableStandardAttributes.ActivityTime.Name, AccountsPayableStandardAttributes.ActivityName.Name, AccountsPayableStandardAttributes.Resource.Name, "", AccountsPayableStandardAttributes.ExpectedOrder.Name );
+            // The empty string leaves the fifth special column unassigned. The case column keeps
+            // its payables standard name; the event special columns take the generic names.
+            log.SetSpecialColumnNames( AccountsPayableStandardAttributes.InvoiceId.Name, ActivityTimeGeneric, ActivityNameGeneric, ResourceGeneric, "", ExpectedOrderGeneric );
 
 			return log;
 		}
@@ -155,13 +160,13 @@ namespace valdetor.Engine.Standards.AccountsPayable
 		private static void AddRow( SuperLog log, SuperCaseRow curCase, String activityName, DateTime? activityTime, String resource, String vendor, DateTime? dueDate, Single? totalAmountValue, String currency, String paymentTerms, Single? discountRate, Single? cashDiscountAmount, DateTime? discountDate )
 		{
 			var eventRow = log.GetNextEventRowForACase( curCase );
-			eventRow.SetValue( AccountsPayableStandardAttributes.ActivityName.Name, activityName );
-			eventRow.SetValue( AccountsPayableStandardAttributes.ActivityTime.Name, activityTime );
+			eventRow.SetValue( ActivityNameGeneric, activityName );
+			eventRow.SetValue( ActivityTimeGeneric, activityTime );
 			// Maps the activity name to its position in the standard sequence. This lets analysis
 			// compare the recorded order with the expected one.
 			var standardActivities = new AccountsPayableStandardActivities( );
-			eventRow.SetValue( AccountsPayableStandardAttributes.ExpectedOrder.Name, standardActivities.GetExpectedOrder( activityName ) );
-			eventRow.SetValue( AccountsPayableStandardAttributes.Resource.Name, resource );
+			eventRow.SetValue( ExpectedOrderGeneric, standardActivities.GetExpectedOrder( activityName ) );
+			eventRow.SetValue( ResourceGeneric, resource );
 			eventRow.SetValue( AccountsPayableStandardAttributes.Vendor.Name, vendor );
 			eventRow.SetValue( AccountsPayableStandardAttributes.DueDate.Name, dueDate );
 			eventRow.SetValue( AccountsPayableStandardAttributes.TotalAmountValue.Name, totalAmountValue );

@@ -148,6 +148,16 @@ public class DatasetOperatorTests
     }
 
     [Fact]
+    public void GenericAccountsPayableLogReadsTimeAndActivityFromItsGenericColumns()
+    {
+        var log = CreateGenericLogV1.CreateLog();
+
+        var first = log.CaseView.Rows[0].Events[0];
+        Assert.Equal(new DateTime(2020, 1, 1), first.GetValue(log.EventTable.TimeColumnName));
+        Assert.Equal(AccountsPayableStandardActivities.VendorInvoice.Name, first.GetValue(log.EventTable.ActivityColumnName));
+    }
+
+    [Fact]
     public void SimilarInvoiceNumbersFlagOnlyTheSimilarInvoicesOfTheBucket()
     {
         var log = valdetor.Tests.Actions.SmallLogs.ThreeCases();
