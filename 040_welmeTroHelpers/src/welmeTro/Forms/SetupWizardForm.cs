@@ -113,7 +113,8 @@ public class SetupWizardForm : Form
         // The logo ships inside the setup.
         using var stream = typeof(SetupWizardForm).Assembly.GetManifestResourceStream("welmeTro.Logo.png")
                            ?? throw new InvalidOperationException("The setup has no embedded logo; it was built wrongly.");
-        picLogo.Image = Image.FromStream(stream);
+        using var image = Image.FromStream(stream);
+        picLogo.Image = new Bitmap(image);
     }
 
     private async void OnShown(object sender, EventArgs e)
@@ -148,7 +149,7 @@ public class SetupWizardForm : Form
 
             // An update start goes straight to the install once the welcome screen has been filled
             // in, with the sign-in choices read from the existing installation.
-            if (_start == WizardStart.Update)
+            if (_start == WizardStart.Update && _chrome is { IsMet: true } && _availableVersion != null)
             {
                 StartInstall();
             }
