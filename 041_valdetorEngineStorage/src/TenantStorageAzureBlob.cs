@@ -76,17 +76,12 @@ namespace valdetor.Engine.Storage
             // Get a reference to the blob
             var blobClient = containerClient.GetBlobClient(filename);
 
-            // The blob is deleted and then uploaded in a second step, so a failed upload leaves no
-            // blob at all. Without the delete, Upload without overwrite would fail on an existing
-            // blob.
-            if (blobClient.Exists())
-            {
-                blobClient.Delete();
-            }
+            // The upload replaces an existing blob in a single step, so a failed upload leaves the
+            // previous content in place.
 
             // Upload the file to Azure Blob Storage
             using var memoryStream = new MemoryStream(bytes);
-            blobClient.Upload(memoryStream);
+            blobClient.Upload(memoryStream, overwrite: true);
         }
 
         public async Task SaveBytesAsync(string tenantName, string filename, byte[] bytes)
@@ -97,14 +92,9 @@ namespace valdetor.Engine.Storage
             // Get a reference to the blob
             var blobClient = containerClient.GetBlobClient(filename);
 
-            if (blobClient.Exists())
-            {
-                blobClient.Delete();
-            }
-
             // Upload the file to Azure Blob Storage
             using var memoryStream = new MemoryStream(bytes);
-            await blobClient.UploadAsync(memoryStream);
+            await blobClient.UploadAsync(memoryStream, overwrite: true);
         }
 
         public async Task SaveStreamAsync(string tenantName, string filename, Stream content, System.Threading.CancellationToken ct = default)
@@ -116,12 +106,7 @@ namespace valdetor.Engine.Storage
 
             // The content is uploaded from the stream's current position, and ownership of the
             // stream stays with the caller.
-            if (await blobClient.ExistsAsync(ct))
-            {
-                await blobClient.DeleteAsync(cancellationToken: ct);
-            }
-
-            await blobClient.UploadAsync(content, cancellationToken: ct);
+            await blobClient.UploadAsync(content, overwrite: true, cancellationToken: ct);
         }
 
         public Stream OpenReadStream(string tenantName, string filename)
