@@ -27,11 +27,19 @@ namespace valdetor.Types.Formatters.Number
         {
             // Convert.ToDecimal throws OverflowException for NaN, infinity, or values beyond the
             // decimal range.
+            if (float.IsNaN(value) || float.IsInfinity(value) || Math.Abs(value) >= (float)decimal.MaxValue)
+            {
+                return value.ToString();
+            }
             return FormatNumericToString(Convert.ToDecimal(value));
         }
 
         public override string Format(double value)
         {
+            if (double.IsNaN(value) || double.IsInfinity(value) || Math.Abs(value) >= (double)decimal.MaxValue)
+            {
+                return value.ToString();
+            }
             return FormatNumericToString(Convert.ToDecimal(value));
         }
 
