@@ -28,7 +28,7 @@ namespace valdetor.Types.Helpers
 
 			var joinedRows = from table1 in dt1.AsEnumerable()
 							 join table2 in dt2.AsEnumerable()
-							 on table1.Field<dynamic>(keyColumnName).ToString() equals table2.Field<dynamic>(keyColumnName).ToString()
+							 on table1.Field<dynamic>(keyColumnName)?.ToString() equals table2.Field<dynamic>(keyColumnName)?.ToString()
 							 select new { Table1 = table1, Table2 = table2 };
 
 			foreach (var joinedRow in joinedRows)
