@@ -14,7 +14,7 @@ namespace valdetor.Studio.ActionSteps.Insights
     public class ChartImageGenerator : IAsyncDisposable
     {
         private AmChartExportService _exportService;
-        private readonly object _initLock = new object();
+        private readonly SemaphoreSlim _initSemaphore = new SemaphoreSlim(1, 1);
         private bool _isInitialized;
 
         /// <summary>
@@ -27,16 +27,14 @@ namespace valdetor.Studio.ActionSteps.Insights
             if (_isInitialized)
                 return;
 
-            // The lock only guards the re-check; the await below runs outside it, so two
-            // concurrent callers can both pass here and each create an export service.
-            lock (_initLock)
+            // Concurrent callers wait here one at a time, so only the first creates an export
+            // service.
+            await _initSemaphore.WaitAsync();
+            try
             {
                 if (_isInitialized)
                     return;
-            }
 
-            try
-            {
                 Log.Information("[ChartImageGenerator] Initializing via valdetor.AMCharts library...");
 
                 _exportService = new AmChartExportService();
@@ -54,6 +52,10 @@ namespace valdetor.Studio.ActionSteps.Insights
                 // Rethrown so callers see the failure, unlike chart generation, which reports
                 // failures by returning null.
                 throw;
+            }
+            finally
+            {
+                _initSemaphore.Release();
             }
         }
 

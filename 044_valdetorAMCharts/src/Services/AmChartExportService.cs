@@ -11,7 +11,7 @@ public class AmChartExportService : IAsyncDisposable
     private IPlaywright? _playwright;
     private IBrowser? _browser;
     private bool _isInitialized;
-    private readonly object _initLock = new();
+    private readonly SemaphoreSlim _initSemaphore = new(1, 1);
 
     /// <summary>
     /// AmCharts license key - automatically included in all exported charts.
@@ -28,21 +28,26 @@ public class AmChartExportService : IAsyncDisposable
         if (_isInitialized)
             return;
 
-        lock (_initLock)
+        await _initSemaphore.WaitAsync();
+        try
         {
             if (_isInitialized)
                 return;
+
+            _playwright = await Playwright.CreateAsync();
+            _browser = await _playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions
+            {
+                Headless = true
+            });
+
+            // Set only after both Playwright and Chromium have started, so a failed launch leaves the
+            // service uninitialized.
+            _isInitialized = true;
         }
-
-        _playwright = await Playwright.CreateAsync();
-        _browser = await _playwright.Chromium.LaunchAsync(new BrowserTypeLaunchOptions
+        finally
         {
-            Headless = true
-        });
-
-        // Set only after both Playwright and Chromium have started, so a failed launch leaves the
-        // service uninitialized.
-        _isInitialized = true;
+            _initSemaphore.Release();
+        }
     }
 
     /// <summary>
