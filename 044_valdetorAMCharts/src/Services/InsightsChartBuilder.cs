@@ -90,7 +90,7 @@ public static class InsightsChartBuilder
             {
                 new
                 {
-                    // The "color" in the adapter names the data field set above, so both must be
+                    // The "color" in propertyFields names the data field set above, so both must be
                     // renamed together.
                     type = "ColumnSeries",
                     dataFields = new { valueY = "value", categoryX = "category" },
@@ -98,7 +98,7 @@ public static class InsightsChartBuilder
                     {
                         template = new
                         {
-                            adapter = new { fill = "color", stroke = "color" },
+                            propertyFields = new { fill = "color", stroke = "color" },
                             strokeOpacity = 0,
                             cornerRadiusTopLeft = 3,
                             cornerRadiusTopRight = 3,
@@ -174,7 +174,7 @@ public static class InsightsChartBuilder
                     {
                         template = new
                         {
-                            adapter = new { fill = "color", stroke = "color" },
+                            propertyFields = new { fill = "color", stroke = "color" },
                             strokeOpacity = 0,
                             cornerRadiusTopRight = 3,
                             cornerRadiusBottomRight = 3,
@@ -295,7 +295,7 @@ public static class InsightsChartBuilder
                     {
                         template = new
                         {
-                            adapter = new { fill = "color" },
+                            propertyFields = new { fill = "color" },
                             stroke = "#ffffff",
                             strokeWidth = 2,
                             tooltipText = "{category}: {value.percent.formatNumber('#.0')}%"
@@ -380,7 +380,7 @@ public static class InsightsChartBuilder
                     {
                         template = new
                         {
-                            adapter = new { fill = "color", stroke = "color" },
+                            propertyFields = new { fill = "color", stroke = "color" },
                             strokeOpacity = 0,
                             tooltipText = "{categoryX}: {valueY}"
                         }
