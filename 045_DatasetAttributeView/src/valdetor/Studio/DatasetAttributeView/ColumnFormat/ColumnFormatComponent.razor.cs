@@ -163,7 +163,10 @@ namespace valdetor.Studio.DatasetAttributeView.ColumnFormat
             foreach (var name in columnNames.Except(SelectedColumnNames))
             {
                 var column = CaseView.Log.GetColumn(name ?? "");
-                UpdateColumnList(column, ColumnListOperation.Add);
+                if (column != null)
+                {
+                    UpdateColumnList(column, ColumnListOperation.Add);
+                }
             }
             UpdateDisplaySettings();
         }
