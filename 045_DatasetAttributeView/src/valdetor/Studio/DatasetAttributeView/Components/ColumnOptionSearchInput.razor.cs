@@ -28,11 +28,11 @@ namespace valdetor.Studio.DatasetAttributeView.Components
                 {
                     // Each keystroke waits 500 ms before filtering. If a newer keystroke cancels
                     // the token during the wait, the delay throws OperationCanceledException,
-                    // which is caught below, and the continuation never runs.
-                    await Task.Delay(500, _tokenSource.Token).ContinueWith(
-                        async (_) => await OnSearch.InvokeAsync(
-                            ColumnOptions.Where(
-                                c => c.Contains(args, StringComparison.CurrentCultureIgnoreCase))), _tokenSource.Token);
+                    // which is caught below, and the search never runs.
+                    await Task.Delay(500, _tokenSource.Token);
+                    await OnSearch.InvokeAsync(
+                        ColumnOptions.Where(
+                            c => c.Contains(args, StringComparison.CurrentCultureIgnoreCase)));
                 }
                 catch (OperationCanceledException)
                 {
