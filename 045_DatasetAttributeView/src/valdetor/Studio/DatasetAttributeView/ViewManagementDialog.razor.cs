@@ -312,6 +312,7 @@ namespace valdetor.Studio.DatasetAttributeView
                 }
                 catch(Exception ex)
                 {
+                    await SavingStatus(false);
                     HandleException(ex);
                 }
             }
@@ -351,9 +352,9 @@ namespace valdetor.Studio.DatasetAttributeView
                     });
                 }
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                HandleException(ex);
+                throw;
             }
         }
 
@@ -367,13 +368,28 @@ namespace valdetor.Studio.DatasetAttributeView
                     // by name, as ViewList does, and need the previous key to find the entry.
                     var currentViewName = SelectedView.DataViewName;
 
-                    SelectedView.DataViewName = ViewName;
-                    SelectedView.Description = ViewDescription;
-                    SelectedView.ModifiedBy = UserId;
-                    SelectedView.ViewSettings = GetViewSettings();
+                    var currentDescription = SelectedView.Description;
+                    var currentModifiedBy = SelectedView.ModifiedBy;
+                    var currentViewSettings = SelectedView.ViewSettings;
+
+                    try
+                    {
+                        SelectedView.DataViewName = ViewName;
+                        SelectedView.Description = ViewDescription;
+                        SelectedView.ModifiedBy = UserId;
+                        SelectedView.ViewSettings = GetViewSettings();
 
 
-                    DbService?.Database.DatasetAttributeViews.Update(SelectedView);
+                        DbService?.Database.DatasetAttributeViews.Update(SelectedView);
+                    }
+                    catch
+                    {
+                        SelectedView.DataViewName = currentViewName;
+                        SelectedView.Description = currentDescription;
+                        SelectedView.ModifiedBy = currentModifiedBy;
+                        SelectedView.ViewSettings = currentViewSettings;
+                        throw;
+                    }
 
                     SessionBus?.Publish(new DatasetViewEditedEvent
                     {
@@ -383,9 +399,9 @@ namespace valdetor.Studio.DatasetAttributeView
                     });
                 }
             }
-            catch(Exception ex)
+            catch(Exception)
             {
-                HandleException(ex);
+                throw;
             }            
         }
 
@@ -444,12 +460,12 @@ namespace valdetor.Studio.DatasetAttributeView
                 validationMessages.Add("Name is Required");
             }
 
-            // A name clash is only checked when a view is selected. In Add mode any existing key
-            // counts as a clash. In Edit mode a clash only counts when the key belongs to a
-            // different view id, so keeping a view's own name passes.
-            if(string.IsNullOrEmpty(ViewName) == false && ViewList != null && SelectedView != null
+            // In Add mode, or when no view is selected, any existing key counts as a clash. In
+            // Edit mode a clash only counts when the key belongs to a different view id, so
+            // keeping a view's own name passes.
+            if(string.IsNullOrEmpty(ViewName) == false && ViewList != null
                 && ViewList.TryGetValue(ViewName, out var view) 
-                && (ManageMode == ViewManageMode.Add || view.DatasetAttributeViewId != SelectedView.DatasetAttributeViewId))
+                && (ManageMode == ViewManageMode.Add || SelectedView == null || view.DatasetAttributeViewId != SelectedView.DatasetAttributeViewId))
             {
                 validationMessages.Add("Name already exists.");
             }
