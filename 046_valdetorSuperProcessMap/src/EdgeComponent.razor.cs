@@ -315,6 +315,7 @@ namespace valdetor.Super.ProcessMap
         public void SetColor(string color)
         {
             Color = color;
+            EdgeColor = color;
             StateHasChanged();
         }
 
