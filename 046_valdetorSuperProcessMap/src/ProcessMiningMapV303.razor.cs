@@ -568,6 +568,7 @@ namespace valdetor.Super.ProcessMap
                     // Ports are recalculated only if some edge is still missing a port.
                     if (Edges.Any(x => x.InPort == null || x.OutPort == null))
                     {
+                        ResetNodesAndEdges();
                         await CalculateNodePorts();
                     }
                 }
@@ -782,12 +783,12 @@ namespace valdetor.Super.ProcessMap
                     var edges = connectionData.GroupBy(x => x.EdgeId);
                     RenderedEdgeCount = edges.Count();
                     var mergeEdge = edges.Select(x => new MergedEdge(x, connectionData, ThrowErrorException))?.ToList();
-                    // Each Calculate call is started but not awaited, so MergedEdges is assigned
-                    // below before any of these calculations has finished.
-                    mergeEdge?.ForEach(async x =>
+                    // Each Calculate call is awaited in turn, so MergedEdges is assigned below
+                    // only after all of these calculations have finished.
+                    foreach (var x in mergeEdge)
                     {
                         await x.Calculate();
-                    });
+                    }
 
                     MergedEdges = mergeEdge;
                 }
