@@ -14,7 +14,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
     /// Renders a dashboard block's output through a panel chosen by its data selector and rebuilds
     /// it whenever the block executes.
     /// </summary>
-    public class DashboardBlockDisplay : ValdetorViewBase
+    public class DashboardBlockDisplay : ValdetorViewBase, IDisposable
     {
         public DashboardBlock DashboardBlock { get; set; }
         public RenderFragment BlockDisplay { get; set; }
@@ -29,12 +29,8 @@ namespace valdetor.MiscellaneousViews.Dashboard
             {
                 if (ExistingBlock != null)
                 {
-                    // Rebuilds the panel each time the block executes; the handler captures this
-                    // view, so the block keeps a reference to it.
-                    ExistingBlock.ExecutedEvent += (block) =>
-                    {
-                        this.SetData();
-                    };
+                    // Rebuilds the panel each time the block executes; Dispose removes the handler.
+                    ExistingBlock.ExecutedEvent += this.OnBlockExecuted;
                 }
 
                 this.SetData();
@@ -43,6 +39,17 @@ namespace valdetor.MiscellaneousViews.Dashboard
             {
                 this.RaiseException(exception);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            this.SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= this.OnBlockExecuted;
         }
 
         private void SetData()

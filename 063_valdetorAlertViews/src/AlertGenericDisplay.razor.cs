@@ -8,7 +8,7 @@ using valdetor.Engine.Blocks;
 
 namespace valdetor.AlertViews
 {
-    public partial class AlertGenericDisplay : ValdetorViewBase
+    public partial class AlertGenericDisplay : ValdetorViewBase, IDisposable
     {
         /// <summary>
         /// Block instance of AlertBlock used to show alerts in html format.
@@ -37,10 +37,7 @@ namespace valdetor.AlertViews
                 if (ExistingBlock != null)
                 {
                     // Refreshes the messages and scores after every later run of the block.
-                    ExistingBlock.ExecutedEvent += (block) =>
-                    {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
                     // Fills the view straight away from the block's current state, before any run
                     // event arrives.
@@ -51,6 +48,17 @@ namespace valdetor.AlertViews
             {
                 RaiseException(e);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         private void SetData()

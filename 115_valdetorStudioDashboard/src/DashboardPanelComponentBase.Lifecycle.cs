@@ -7,8 +7,8 @@ namespace valdetor.Studio.Dashboard
     public abstract partial class DashboardPanelComponentBase
     {
         /// <summary>
-        /// Wires the panel's event handlers: the session's chart and panel refresh events (released
-        /// in Dispose) and its dashboard block's execution, which also seeds HasExecuted.
+        /// Wires the panel's event handlers, all released in Dispose: the session's chart and panel
+        /// refresh events and its dashboard block's execution, which also seeds HasExecuted.
         /// </summary>
         protected override void OnInitialized()
         {

@@ -74,10 +74,8 @@ namespace valdetor.Studio.Dashboard
             if (DashboardBlock != null)
             {
                 HasExecuted = DashboardBlock.HasExecuted;
-                // The handlers are lambdas, so they cannot be unsubscribed with -= and stay
-                // attached for the block's lifetime.
-                DashboardBlock.ExecutedEvent += async (x) => await DashboardBlock_ExecutedEvent(x);
-                DashboardBlock.ClearedEvent += async (x) => await DashboardBlock_ClearExecutedEvent(x);
+                DashboardBlock.ExecutedEvent += OnDashboardBlockExecuted;
+                DashboardBlock.ClearedEvent += OnDashboardBlockCleared;
                 
                 // Marshals the first refresh onto the renderer's synchronization context, since
                 // this may run outside it.
@@ -293,6 +291,11 @@ namespace valdetor.Studio.Dashboard
         public void Dispose()
         {
             Subscriptions?.ForEach(x => SessionBus?.Unsubscribe(x));
+            if (DashboardBlock != null)
+            {
+                DashboardBlock.ExecutedEvent -= OnDashboardBlockExecuted;
+                DashboardBlock.ClearedEvent -= OnDashboardBlockCleared;
+            }
         }
     }
 }

@@ -19,7 +19,7 @@ using System.Threading.Tasks;
 
 namespace valdetor.CalculatorViews.DataQuality
 {
-    public partial class CalculatorDuplicateEventsDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public partial class CalculatorDuplicateEventsDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         DataTable Data { get; set; }
 
@@ -44,10 +44,7 @@ namespace valdetor.CalculatorViews.DataQuality
                 {
                     // Reloads the tables each time the block runs again, so the grid follows the
                     // newest output without re-creating the component.
-                    ExistingBlock.ExecutedEvent += _ =>
-                    {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
 
                 DisplaySettings = new CalculatorDuplicateEventsDisplaySettings();
@@ -59,6 +56,19 @@ namespace valdetor.CalculatorViews.DataQuality
             // Keeps the markup on the loading indicator until the first render has loaded the
             // data.
             Ready = false;
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+            }
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)

@@ -16,7 +16,7 @@ using valdetor.Super.Components.Grid.SuperDataTable;
 
 namespace valdetor.CalculatorViews.DataQuality
 {
-    public partial class CalculatorTimestampQualityDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public partial class CalculatorTimestampQualityDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         private DataTable Data { get; set; }
 
@@ -35,7 +35,7 @@ namespace valdetor.CalculatorViews.DataQuality
                 {
                     // Re-read the results each time the block executes, so the grid and the table
                     // list follow the latest output.
-                    ExistingBlock.ExecutedEvent += (_) => { SetData(); };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
 
                 DisplaySettings = new CalculatorTimestampQualityDisplaySettings();
@@ -47,6 +47,19 @@ namespace valdetor.CalculatorViews.DataQuality
 
             // Markup shows only the loading component until the first render has loaded the data.
             Ready = false;
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+            }
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)

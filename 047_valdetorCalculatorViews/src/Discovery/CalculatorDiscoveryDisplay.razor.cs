@@ -70,16 +70,18 @@ namespace valdetor.CalculatorViews.Discovery
                 {
                     // After each execution of this block, Calculator and Output are read again
                     // from it.
-                    ExistingBlock.ExecutedEvent += async (BaseBlock block) =>
-                    {
-                        await SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
             }
             catch (Exception ex)
             {
                 RaiseException(ex);
             }
+        }
+
+        private async void OnBlockExecuted(BaseBlock block)
+        {
+            await SetData();
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -644,9 +646,10 @@ namespace valdetor.CalculatorViews.Discovery
 
         public void Dispose()
         {
-            // Only the SessionBus subscriptions are released here.
             if (SessionBus != null)
                 Subscriptions?.ForEach(x => SessionBus.Unsubscribe(x));
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
     }
 }

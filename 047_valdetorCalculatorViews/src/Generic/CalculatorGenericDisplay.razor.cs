@@ -11,7 +11,7 @@ using System.Text.Json;
 
 namespace valdetor.CalculatorViews.Generic
 {
-	public partial class CalculatorGenericDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+	public partial class CalculatorGenericDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
 	{
 		[Inject]
 		public ILogger<CalculatorGenericDisplay> Log { get; set; }
@@ -74,10 +74,20 @@ namespace valdetor.CalculatorViews.Generic
 			{
 				// Every later execution of the block reloads all tables, links, sort and
 				// formatters, so the view follows the newest output.
-				ExistingBlock.ExecutedEvent += block =>
-				{
-					SetData();
-				};
+				ExistingBlock.ExecutedEvent += OnBlockExecuted;
+			}
+		}
+
+		private void OnBlockExecuted(BaseBlock block)
+		{
+			SetData();
+		}
+
+		public void Dispose()
+		{
+			if (ExistingBlock != null)
+			{
+				ExistingBlock.ExecutedEvent -= OnBlockExecuted;
 			}
 		}
 		/// <summary>

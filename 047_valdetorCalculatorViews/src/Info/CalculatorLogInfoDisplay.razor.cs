@@ -18,7 +18,7 @@ using System.Linq;
 
 namespace valdetor.CalculatorViews.Info
 {
-    public partial class CalculatorLogInfoDisplay : ValdetorViewBase
+    public partial class CalculatorLogInfoDisplay : ValdetorViewBase, IDisposable
     {
         private string caseIdColumnName = "";
         private string activityColumnName = "";
@@ -51,14 +51,20 @@ namespace valdetor.CalculatorViews.Info
             if (ExistingBlock != null)
             {
                 // Refreshes the cached fields after each execution of the block.
-                ExistingBlock.ExecutedEvent += (block) =>
-                {
-                    SetData();
-                };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
             // Also fills them now, so output from an earlier run shows without waiting for an
             // execution.
             SetData();
+        }
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
         private void SetData()
         {

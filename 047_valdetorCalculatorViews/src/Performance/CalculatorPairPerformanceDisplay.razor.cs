@@ -22,7 +22,7 @@ using valdetor.Engine.SuperMath;
 
 namespace valdetor.CalculatorViews.Performance
 {
-    public partial class CalculatorPairPerformanceDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public partial class CalculatorPairPerformanceDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         public CalculatorPairPerformance Calculator { get; set; }
 
@@ -132,10 +132,7 @@ namespace valdetor.CalculatorViews.Performance
                     {
                         // SetData runs again every time the block executes. The handler is
                         // attached only on the first render.
-                        ExistingBlock.ExecutedEvent += (BaseBlock block) =>
-                        {
-                            SetData();
-                        };
+                        ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
                         SetValidHeatMapValueColumns();
 
@@ -170,6 +167,17 @@ namespace valdetor.CalculatorViews.Performance
                 await Task.Delay(1);
                 await InvokeAsync(StateHasChanged);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace valdetor.CalculatorViews.Pivot;
 /// chart. It keeps the view settings as JSON on the block and opens the matching cases when an
 /// element is clicked.
 /// </summary>
-public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
 {
     // Properties
     public TreeList TreeData { get; private set; }
@@ -75,10 +75,7 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
 
             if (ExistingBlock != null)
             {
-                ExistingBlock.ExecutedEvent += async (block) =>
-                {
-                    await HandleOnBlockExecuted(block);
-                };
+                ExistingBlock.ExecutedEvent += HandleOnBlockExecuted;
             }
 
             // SetData must precede SetChartType, which maps the loaded settings to ChartType.
@@ -94,7 +91,13 @@ public class CalculatorPivotTwoColumnsDisplay : ValdetorViewBase, ICalculatorDas
         }
     }
 
-    private async Task HandleOnBlockExecuted(BaseBlock block)
+    public void Dispose()
+    {
+        if (ExistingBlock != null)
+            ExistingBlock.ExecutedEvent -= HandleOnBlockExecuted;
+    }
+
+    private async void HandleOnBlockExecuted(BaseBlock block)
     {
         try
         {

@@ -15,7 +15,7 @@ namespace valdetor.CalculatorViews.ShowData
     /// Result view for a show-case-data block. It shows the case's own attribute values as a
     /// summary and its events as a grid, rebuilt from the block's CalculatorOutputCaseRow.
     /// </summary>
-    public class CalculatorShowCaseDataDisplay : ValdetorViewBase
+    public class CalculatorShowCaseDataDisplay : ValdetorViewBase, IDisposable
     {
         [Microsoft.AspNetCore.Components.Inject]
         private ILogger<CalculatorShowCaseDataDisplay> Log { get; set; }
@@ -80,12 +80,18 @@ namespace valdetor.CalculatorViews.ShowData
             {
                 // SetData runs again whenever the block executes, so the view follows the latest
                 // output.
-                this.ExistingBlock.ExecutedEvent += block => 
-                {
-                    this.SetData();
-                };
+                this.ExistingBlock.ExecutedEvent += this.OnBlockExecuted;
             }
             this.SetData();
+        }
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            this.SetData();
+        }
+        public void Dispose()
+        {
+            if (this.ExistingBlock != null)
+                this.ExistingBlock.ExecutedEvent -= this.OnBlockExecuted;
         }
         public void SetData()
         {

@@ -19,7 +19,7 @@ using valdetor.Studio.Blazor.SimpleComponents.Status;
 
 namespace valdetor.CalculatorViews.WorldMap
 {
-    public class CalculatorWorldMapDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorWorldMapDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         private Exception MapErrorException;
 
@@ -72,18 +72,25 @@ namespace valdetor.CalculatorViews.WorldMap
                 try
                 {
                     // The handler reloads saved settings and recalculates each time the block
-                    // executes. It is attached once per component instance and is never removed in
-                    // the shown code.
-                    ExistingBlock.ExecutedEvent += block =>
-                    {
-                        SetData();
-                    };
+                    // executes. It is attached once per component instance and removed in Dispose.
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
                 catch (Exception ex)
                 {
                     RaiseException(ex);
                 }
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         public void SetData()

@@ -13,14 +13,12 @@ using valdetor.Shared.Events;
 /// Full slider view for a filter block: shows the stored fraction band as a 0 to 100 percent range
 /// with a summary, and writes each slider change back to the block.
 /// </summary>
-public class FilterGenericSliderDisplay: ValdetorViewBase {
+public class FilterGenericSliderDisplay: ValdetorViewBase, IDisposable {
 		protected override void OnInitialized() {
 			try {
 				// Reloads the slider values whenever the block executes, so the display follows
 				// settings changed elsewhere.
-				ExistingBlock.ExecutedEvent += (block) => {
-					SetData();
-				};
+				ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
 				// Setting the data here first time.
 				SetData();
@@ -28,6 +26,15 @@ public class FilterGenericSliderDisplay: ValdetorViewBase {
 			catch (Exception ex) {
 				RaiseException(ex);
 			}
+		}
+
+		private void OnBlockExecuted(BaseBlock block) {
+			SetData();
+		}
+
+		public void Dispose() {
+			if (ExistingBlock != null)
+				ExistingBlock.ExecutedEvent -= OnBlockExecuted;
 		}
 
 		/// <summary>

@@ -12,13 +12,11 @@ namespace valdetor.FilterViews.Generic;
 /// Compact slider view with the same load, validate and publish cycle as the full view, but without
 /// the description and summary.
 /// </summary>
-public class FilterGenericSliderMiniDisplay: ValdetorViewBase {
+public class FilterGenericSliderMiniDisplay: ValdetorViewBase, IDisposable {
 		protected override void OnInitialized() {
 			try {
 				// Keeps the compact slider in step with the block after each execution.
-				ExistingBlock.ExecutedEvent += (block) => {
-					SetData();
-				};
+				ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
 				// Setting the data here first time.
 				SetData();
@@ -27,6 +25,15 @@ public class FilterGenericSliderMiniDisplay: ValdetorViewBase {
 				RaiseException(ex);
 
 			}
+		}
+
+		private void OnBlockExecuted(BaseBlock block) {
+			SetData();
+		}
+
+		public void Dispose() {
+			if (ExistingBlock != null)
+				ExistingBlock.ExecutedEvent -= OnBlockExecuted;
 		}
 
 		/// <summary>

@@ -15,7 +15,7 @@ namespace valdetor.CalculatorViews.AI.CausalAnalysis
     /// the remaining drivers, a driver table and a diagnostics section. It draws nothing until the
     /// first-render load has completed and output of the expected type is present.
     /// </summary>
-    public class CalculatorCausalAnalysisDisplay : ValdetorViewBase
+    public class CalculatorCausalAnalysisDisplay : ValdetorViewBase, IDisposable
     {
         private bool Ready { get; set; } = false;
         private CalculatorCausalAnalysisOutput Output { get; set; }
@@ -100,8 +100,8 @@ namespace valdetor.CalculatorViews.AI.CausalAnalysis
         }
 
         /// <summary>
-        /// Subscribes to block execution so the view reloads when the block runs again. Nothing
-        /// here unsubscribes.
+        /// Subscribes to block execution so the view reloads when the block runs again. Dispose
+        /// unsubscribes.
         /// </summary>
         protected override void OnInitialized()
         {
@@ -116,6 +116,12 @@ namespace valdetor.CalculatorViews.AI.CausalAnalysis
             {
                 RaiseException(ex);
             }
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= HandleOnBlockExecuted;
         }
 
         protected override void OnAfterRender(bool firstRender)

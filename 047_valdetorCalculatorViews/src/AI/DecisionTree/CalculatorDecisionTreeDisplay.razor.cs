@@ -22,7 +22,7 @@ using valdetor.SuperCharts;
 
 namespace valdetor.CalculatorViews.AI.DecisionTree
 {
-    public partial class CalculatorDecisionTreeDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public partial class CalculatorDecisionTreeDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         private const string CHART_TOOLTIP_COLUMNNAME_SUFFIX = "Tooltip";
         private const string CHART_BULLET_LABEL_COLUMNNAME_SUFFIX = "BulletLabel";
@@ -918,6 +918,14 @@ namespace valdetor.CalculatorViews.AI.DecisionTree
         private void HandleOnException(Exception ex)
         {
             RaiseException(ex);
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= HandleOnBlockExecuted;
+            }
         }
 
         private void HandleOnBlockExecuted(BaseBlock block)

@@ -21,7 +21,7 @@ using valdetor.Studio.Blazor.FilterAndCalculatorComponents;
 using valdetor.Studio.Blazor.Grid;
 using valdetor.Teams;
 
-public partial class CalculatorDuplicateCasesDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+public partial class CalculatorDuplicateCasesDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
 {
     #region Properties
 
@@ -62,10 +62,7 @@ public partial class CalculatorDuplicateCasesDisplay : ValdetorViewBase, ICalcul
             this.Formatter = new DefaultGridFormatter();
             if (this.ExistingBlock != null)
             {
-                this.ExistingBlock.ExecutedEvent += (run) =>
-                                                    {
-                                                        this.SetData();
-                                                    };
+                this.ExistingBlock.ExecutedEvent += this.OnBlockExecuted;
             }
 
             this.ValidLinkColumns = new List<string>();
@@ -78,6 +75,19 @@ public partial class CalculatorDuplicateCasesDisplay : ValdetorViewBase, ICalcul
         }
 
         this.Ready = false;
+    }
+
+    private void OnBlockExecuted(BaseBlock run)
+    {
+        this.SetData();
+    }
+
+    public void Dispose()
+    {
+        if (this.ExistingBlock != null)
+        {
+            this.ExistingBlock.ExecutedEvent -= this.OnBlockExecuted;
+        }
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)

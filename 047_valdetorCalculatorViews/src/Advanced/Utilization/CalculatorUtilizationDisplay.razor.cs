@@ -13,7 +13,7 @@ using valdetor.Types.Formatters;
 
 namespace valdetor.CalculatorViews.Advanced.Utilization
 {
-    public partial class CalculatorUtilizationDisplay
+    public partial class CalculatorUtilizationDisplay : IDisposable
     {
         public CalculatorUtilization Calculator { get; private set; }
 
@@ -51,7 +51,7 @@ namespace valdetor.CalculatorViews.Advanced.Utilization
                         {
                             // Each later run of the block reloads the table, but this handler does
                             // not request a re-render itself.
-                            ExistingBlock.ExecutedEvent += (block) => SetData();
+                            ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
                             SetData();
                             // Formatters and links are added only once here, so calling them again
@@ -72,6 +72,16 @@ namespace valdetor.CalculatorViews.Advanced.Utilization
                 });
             }
             return base.OnAfterRenderAsync(firstRender);
+        }
+
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+            }
         }
 
         private void SetData()

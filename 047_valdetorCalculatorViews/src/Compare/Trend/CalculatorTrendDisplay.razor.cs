@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 namespace valdetor.CalculatorViews.Compare.Trend
 {
     public partial class CalculatorTrendDisplay
-        : ValdetorViewBase, ICalculatorDashboardPanel
+        : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         private const string Group1ColumnName = "group1";
         private const string Group2ColumnName = "group2";
@@ -51,15 +51,25 @@ namespace valdetor.CalculatorViews.Compare.Trend
                 try
                 {
                     // Reloads Calculator and OutputData each time the block executes again.
-                    ExistingBlock.ExecutedEvent += (block) =>
-                    {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
                 catch (Exception error)
                 {
                     RaiseException(error);
                 }
+            }
+        }
+
+        private void OnBlockExecuted(valdetor.Engine.Blocks.BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
             }
         }
 

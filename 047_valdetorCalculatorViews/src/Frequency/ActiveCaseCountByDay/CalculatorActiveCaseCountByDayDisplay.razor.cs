@@ -13,7 +13,7 @@ namespace valdetor.CalculatorViews.Frequency.ActiveCaseCountByDay
     /// <summary>
     /// Display Active Case Count By Day.
     /// </summary>
-    public class CalculatorActiveCaseCountByDayDisplay: ValdetorViewBase
+    public class CalculatorActiveCaseCountByDayDisplay: ValdetorViewBase, IDisposable
     {
         private DataTable Data { get; set; }
 
@@ -25,12 +25,22 @@ namespace valdetor.CalculatorViews.Frequency.ActiveCaseCountByDay
 			if (ExistingBlock != null)
 			{
 				// Every execution of the block replaces Data with its first output table.
-				ExistingBlock.ExecutedEvent += (block) =>
-				{
-					SetData();
-				};
+				ExistingBlock.ExecutedEvent += OnBlockExecuted;
 			}
 			SetData();
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+			SetData();
+        }
+
+        public void Dispose()
+        {
+			if (ExistingBlock != null)
+			{
+				ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+			}
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace valdetor.CalculatorViews.Frequency.ActivityFrequency
     /// <summary>
     /// Display Activity Frequency.
     /// </summary>
-    public class CalculatorActivityFrequencyDisplay: ValdetorViewBase
+    public class CalculatorActivityFrequencyDisplay: ValdetorViewBase, IDisposable
     {
         private ValdetorPercentGridOptions Options { get; set; }
         private DataTable Data { get; set; }
@@ -27,14 +27,24 @@ namespace valdetor.CalculatorViews.Frequency.ActivityFrequency
 			// reloads the table so the grid shows the newest result.
 			if (ExistingBlock != null)
 			{
-				ExistingBlock.ExecutedEvent += (block) =>
-				{
-					SetData();
-				};
+				ExistingBlock.ExecutedEvent += OnBlockExecuted;
 			}
 			// Runs even without a block; the cast then yields null, the dereference throws and the
 			// error goes through RaiseException instead of escaping.
 			SetData();
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+			SetData();
+        }
+
+        public void Dispose()
+        {
+			if (ExistingBlock != null)
+			{
+				ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+			}
         }
 
         /// <summary>

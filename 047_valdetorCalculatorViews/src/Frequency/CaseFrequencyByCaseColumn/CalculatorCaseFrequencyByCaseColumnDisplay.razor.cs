@@ -29,9 +29,8 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByCaseColumn
             {
                 if (ExistingBlock != null)
                 {
-                    // The handler is attached with a lambda and Dispose is empty, so the
-                    // subscription lasts as long as the block does.
-                    ExistingBlock.ExecutedEvent += block => SetData();
+                    // Dispose removes the handler again.
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
 
                 // Loads once immediately so output from an earlier run appears before any new
@@ -84,8 +83,15 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByCaseColumn
 
         #endregion
 
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
         public void Dispose()
-        { }
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+            }
+        }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

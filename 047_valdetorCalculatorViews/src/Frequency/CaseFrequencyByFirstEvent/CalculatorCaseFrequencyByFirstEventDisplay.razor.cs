@@ -26,7 +26,7 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByFirstEvent
                 {
                     // The grid is refreshed after every execution of the block, so it always
                     // reflects the latest run.
-                    ExistingBlock.ExecutedEvent += (block) => { SetData(); };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
                 SetData();
             }
@@ -67,8 +67,17 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByFirstEvent
             RaiseException(ex);
         }
 
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
         public void Dispose()
         {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+            }
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace valdetor.CalculatorViews.Frequency.DurationFrequency
     /// Shows duration frequencies from the block's first output table as a percentage grid. It is
     /// not a dashboard panel, so the description is always rendered.
     /// </summary>
-    public class CalculatorDurationFrequencyDisplay : ValdetorViewBase
+    public class CalculatorDurationFrequencyDisplay : ValdetorViewBase, IDisposable
     {
         [Inject] private ILogger<CalculatorDurationFrequencyDisplay> Log { get; set; }
         private ValdetorPercentGridOptions Options { get; set; }
@@ -22,13 +22,23 @@ namespace valdetor.CalculatorViews.Frequency.DurationFrequency
         {
             if (ExistingBlock != null)
             {
-                ExistingBlock.ExecutedEvent += (block =>
-                {
-                    SetData();
-                });
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
 
             SetData();
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+            }
         }
 
         private void SetData()

@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 
 namespace valdetor.CalculatorViews.Performance.CaseStage;
 
-public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
 {
     private const string BlockDisplayClass = "tw-flex tw-items-between tw-justify-center tw-h-full tw-w-full tw-overflow-hidden";
 
@@ -77,16 +77,24 @@ public class CalculatorCaseStageDisplay : ValdetorViewBase, ICalculatorDashboard
             try
             {
                 // Each execution of the block reloads the data and alarms shown by this panel.
-                ExistingBlock.ExecutedEvent += (_) =>
-                {
-                    SetData();
-                };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
             catch (Exception ex)
             {
                 RaiseException(ex);
             }
         }
+    }
+
+    private void OnBlockExecuted(BaseBlock block)
+    {
+        SetData();
+    }
+
+    public void Dispose()
+    {
+        if (ExistingBlock != null)
+            ExistingBlock.ExecutedEvent -= OnBlockExecuted;
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)

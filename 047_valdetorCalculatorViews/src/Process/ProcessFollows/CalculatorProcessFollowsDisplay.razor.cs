@@ -65,10 +65,7 @@ namespace valdetor.CalculatorViews.Process.ProcessFollows
 				{
 					// SetData runs again after every execution of the block, so the map follows
 					// the latest output.
-					ExistingBlock.ExecutedEvent += async block =>
-					{
-						await SetData();
-					};
+					ExistingBlock.ExecutedEvent += OnBlockExecuted;
 					await SetData();
 				}
 			}
@@ -78,6 +75,10 @@ namespace valdetor.CalculatorViews.Process.ProcessFollows
 			}
 		}
 
+		private async void OnBlockExecuted(BaseBlock block)
+		{
+			await SetData();
+		}
 
 		protected override async Task OnAfterRenderAsync(bool firstRender)
 		{
@@ -449,7 +450,6 @@ namespace valdetor.CalculatorViews.Process.ProcessFollows
 
 		public void Dispose()
 		{
-			// Only the SessionBus subscriptions are released here.
 			if (SessionBus != null)
 			{
 				Subscriptions.ForEach(x =>
@@ -457,6 +457,8 @@ namespace valdetor.CalculatorViews.Process.ProcessFollows
 					SessionBus.Unsubscribe(x);
 				});
 			}
+			if (ExistingBlock != null)
+				ExistingBlock.ExecutedEvent -= OnBlockExecuted;
 		}
 
 		protected override void BuildRenderTree( Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder )

@@ -15,7 +15,7 @@ using Action = System.Action;
 
 namespace valdetor.CalculatorViews.Rework.Generic
 {
-    public partial class CalculatorReworkGenericDisplay
+    public partial class CalculatorReworkGenericDisplay : IDisposable
     {
         public CalculatorReworkGeneric Calculator { get; set; }
 
@@ -47,10 +47,7 @@ namespace valdetor.CalculatorViews.Rework.Generic
                 if (ExistingBlock != null)
                 {
                     //Trigger when execution finish
-                    ExistingBlock.ExecutedEvent += (block) =>
-                    {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
                     SetData();
                     // Sorts by total added time, largest first, so the costliest rework shows at
@@ -65,6 +62,17 @@ namespace valdetor.CalculatorViews.Rework.Generic
             {
                 this.RaiseException(ex);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         private void SetData()

@@ -20,7 +20,7 @@ using valdetor.Studio.ApplicationThemeManager;
 
 namespace valdetor.CalculatorViews.WhatIf.WorkingCapital;
 public class CalculatorWhatIfWorkingCapitalDisplay : ValdetorViewBase,
-    ICalculatorDashboardPanel
+    ICalculatorDashboardPanel, IDisposable
 {
     #region Params
     private CalculatorWorkingCapitalWhatIfOutput Output { get; set; }
@@ -92,11 +92,17 @@ public class CalculatorWhatIfWorkingCapitalDisplay : ValdetorViewBase,
             DynamicComponentsVisible = false;
             ExistingBlock.ExecutedEvent += Block_ExecutedEvent;
         }
+    }
 
-        async void Block_ExecutedEvent(BaseBlock block)
-        {
-            await SetData();
-        }
+    async void Block_ExecutedEvent(BaseBlock block)
+    {
+        await SetData();
+    }
+
+    public void Dispose()
+    {
+        if (ExistingBlock != null)
+            ExistingBlock.ExecutedEvent -= Block_ExecutedEvent;
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)

@@ -15,7 +15,7 @@ namespace valdetor.FilterViews.Attribute.Attribute
     /// <summary>
     /// Razor component class for displaying Filter block information
     /// </summary>
-    public class FilterAttributeDisplay : ValdetorViewBase
+    public class FilterAttributeDisplay : ValdetorViewBase, IDisposable
     {
         /// <summary>
         /// Rebuilds the selection state from the filter on the parent's output log; it returns
@@ -204,16 +204,24 @@ namespace valdetor.FilterViews.Attribute.Attribute
                 {
                     // Refreshes the selection state each time the block executes, such as after
                     // the notebook re-runs from this block.
-                    ExistingBlock.ExecutedEvent += (block) =>
-                    {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
             }
             catch (Exception ex)
             {
                 this.RaiseException(ex);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         /// <summary>

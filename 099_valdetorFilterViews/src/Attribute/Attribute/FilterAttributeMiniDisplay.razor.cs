@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 namespace valdetor.FilterViews.Attribute.Attribute
 {
     public class FilterAttributeMiniDisplay
-        : ValdetorViewBase
+        : ValdetorViewBase, IDisposable
     {
         private FilterBlock CurrentFilterBlock { get; set; }
         private FilterAttribute Filter { get; set; }
@@ -38,15 +38,23 @@ namespace valdetor.FilterViews.Attribute.Attribute
             {
                 // The block may run again after this view is created; reloading on each run keeps
                 // the shown selection in step with the block's filter.
-                ExistingBlock.ExecutedEvent += (block) =>
-                {
-                    SetData();
-                };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
             catch (System.Exception ex)
             {
                 RaiseException(ex);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)

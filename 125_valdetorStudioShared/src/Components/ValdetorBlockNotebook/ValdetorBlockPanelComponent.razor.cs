@@ -109,8 +109,8 @@ public class ValdetorBlockPanelComponent : ComponentBase, IDisposable
 
         // Running a block and clearing it both go through the same handler, which re-reads the
         // block's current state.
-        Block.ExecutedEvent += (async block => { await HandleBlockExecuted(); });
-        Block.ClearedEvent += (async block => { await HandleBlockExecuted();});
+        Block.ExecutedEvent += OnBlockExecuted;
+        Block.ClearedEvent += OnBlockExecuted;
 
         Id = Block.BlockId;
 
@@ -147,6 +147,11 @@ public class ValdetorBlockPanelComponent : ComponentBase, IDisposable
         // Registering with the dashboard lets Expand All and Collapse All reach this panel. This
         // needs the cascaded dashboard, so the panel cannot stand alone.
         NotebookDashboardComponent.Panels.Add(this);
+    }
+
+    private async void OnBlockExecuted(BaseBlock block)
+    {
+        await HandleBlockExecuted();
     }
 
     private async Task HandleBlockExecuted()
@@ -336,8 +341,12 @@ public class ValdetorBlockPanelComponent : ComponentBase, IDisposable
 
     public void Dispose()
     {
-        // Only session bus subscriptions are released here.
         Subscriptions.ForEach(x => { SessionBus.Unsubscribe(x); });
+        if (Block != null)
+        {
+            Block.ExecutedEvent -= OnBlockExecuted;
+            Block.ClearedEvent -= OnBlockExecuted;
+        }
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -17,7 +17,7 @@ namespace valdetor.Studio.Shared.Components.ValdetorBlockNotebook
     /// Footer for a block panel; calculator blocks get add-to-dashboard buttons, shown only to
     /// users passing the analysis management policy.
     /// </summary>
-    public class ValdetorBlockPanelFooterComponent : ComponentBase
+    public class ValdetorBlockPanelFooterComponent : ComponentBase, IDisposable
     {
         private const string AnalysisManagePolicy = "AnalysisManagePolicy";
 
@@ -64,15 +64,17 @@ namespace valdetor.Studio.Shared.Components.ValdetorBlockNotebook
                 // Check if we should show the "Add to Dashboard" button for custom panels
                 ShowAddToDashboardButton = ImplementsCalculatorPanel();
 
-                // The handler captures this component and is never removed from the block's event.
-                Block.ExecutedEvent += (block) =>
-                {
-                    HandleBlockExecuted();
-                };
+                Block.ExecutedEvent += HandleBlockExecuted;
             }
         }
 
-        private void HandleBlockExecuted()
+        public void Dispose()
+        {
+            if (Block != null)
+                Block.ExecutedEvent -= HandleBlockExecuted;
+        }
+
+        private void HandleBlockExecuted(BaseBlock block)
         {
             if (Block != null && Block is CalculatorBlock)
             {

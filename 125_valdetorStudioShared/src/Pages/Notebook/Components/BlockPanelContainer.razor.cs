@@ -179,8 +179,8 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
             // Execution and clearing both go through the same handler, which reads the block's
             // current flags again instead of trusting the event. A cleared block with no error
             // therefore shows the pending status.
-            Block.ExecutedEvent += async block => await HandleBlockExecuted();
-            Block.ClearedEvent += async block => await HandleBlockExecuted();
+            Block.ExecutedEvent += OnBlockExecuted;
+            Block.ClearedEvent += OnBlockExecuted;
             Id = Block.BlockId;
             HasExecuted = Block.HasExecuted;
             // A warning takes precedence over an error. HasError is also set for warnings, and
@@ -271,6 +271,11 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
                 result.Add(new DashboardRenderContentData(dashboardBlock, panel, body));
             }
             return result;
+        }
+
+        private async void OnBlockExecuted(BaseBlock block)
+        {
+            await HandleBlockExecuted();
         }
 
         /// <summary>
@@ -488,6 +493,11 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
         public void Dispose()
         {
             Subscriptions?.ForEach(x => SessionBus?.Unsubscribe(x));
+            if (Block != null)
+            {
+                Block.ExecutedEvent -= OnBlockExecuted;
+                Block.ClearedEvent -= OnBlockExecuted;
+            }
         }
 
         /// <summary>

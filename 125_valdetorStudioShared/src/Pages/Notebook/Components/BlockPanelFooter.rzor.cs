@@ -18,7 +18,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
 	/// Footer for a block panel; it renders nothing unless the block is a calculator, the panel is
 	/// open, and the panel is neither read only nor base knowledge.
 	/// </summary>
-	public class BlockPanelFooter : ComponentBase
+	public class BlockPanelFooter : ComponentBase, IDisposable
 	{
 		private const string DashboardIconMarkup =
 			"<svg class=\"tw-object-contain tw-h-3 tw-w-3\" viewBox=\"0 0 25 25\" fill=\"none\" xmlns=\"http://www.w3.org/2000/svg\">" +
@@ -103,20 +103,21 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
 				IsCalculatorOutputSingle = CheckCalculatorOutputIsSingle(Block);
 				IsCalculatorOutputDatatable = CheckCalculatorOutputIsDatatable(Block);
 				ShowAddToDashboardButton = ImplementsCalculatorPanel();
-				// The handler is a lambda attached with no matching removal, so it stays on the
-				// block after this component is gone.
-				Block.ExecutedEvent += block =>
-				{
-					HandleBlockExecuted();
-				};
+				Block.ExecutedEvent += HandleBlockExecuted;
 			}
+		}
+
+		public void Dispose()
+		{
+			if (Block != null)
+				Block.ExecutedEvent -= HandleBlockExecuted;
 		}
 
 		/// <summary>
 		/// Execution can change the output shape, so the single and datatable flags are recomputed;
 		/// the dashboard button flag is left as set in OnInitialized.
 		/// </summary>
-		private void HandleBlockExecuted()
+		private void HandleBlockExecuted(BaseBlock block)
 		{
 			if (Block is CalculatorBlock)
 			{

@@ -148,9 +148,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
 
             await SetBlockParameters(Block);
 
-            // Parameters are refreshed after each execution. Dispose only unsubscribes from
-            // SessionBus and never detaches this handler, so the block keeps a reference to this
-            // component.
+            // Parameters are refreshed after each execution. Dispose detaches this handler.
             Block.ExecutedEvent += Block_ExecutedEvent;
             var mapper = ValdetorViewFactory.GetMapper(Block.GetOperatorTypeName());
             BlockType = mapper.BlockType;
@@ -536,6 +534,8 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
         public void Dispose()
         {
             SessionBus?.Unsubscribe(this.SubscriptionId);
+            if (Block != null)
+                Block.ExecutedEvent -= Block_ExecutedEvent;
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

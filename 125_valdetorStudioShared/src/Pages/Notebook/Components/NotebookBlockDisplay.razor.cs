@@ -14,7 +14,7 @@ using valdetor.Services;
 
 namespace valdetor.Studio.Shared.Pages.Notebook.Components
 {
-    public partial class NotebookBlockDisplay : ComponentBase
+    public partial class NotebookBlockDisplay : ComponentBase, IDisposable
     {
         [CascadingParameter]
         public ValdetorApplicationState ApplicationState { get; set; }
@@ -104,15 +104,9 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
 				// Executing and clearing both lead to the same refresh, which picks the panel
 				// again from the block's current state, so a cleared block goes back to "Pending
 				// Execution".
-				Block.ExecutedEvent += async (block) =>
-				{
-					await HandleBlockExecuted();
-				};
+				Block.ExecutedEvent += OnBlockExecuted;
 
-				Block.ClearedEvent += async (block) =>
-				{
-					await HandleBlockExecuted();
-				};
+				Block.ClearedEvent += OnBlockExecuted;
 
 				// The checks run in a fixed order, so a block with both a warning and an error
 				// shows the warning panel, and the error panel appears only when there is no
@@ -143,6 +137,20 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
 				// Exceptions are logged rather than rethrown, so a failing block shows empty
 				// instead of breaking the whole notebook page.
 				Logger?.LogError(e, $"{this.GetType().Name}::{System.Reflection.MethodBase.GetCurrentMethod()}");
+			}
+		}
+
+		private async void OnBlockExecuted(valdetor.Engine.Blocks.BaseBlock block)
+		{
+			await HandleBlockExecuted();
+		}
+
+		public void Dispose()
+		{
+			if (Block != null)
+			{
+				Block.ExecutedEvent -= OnBlockExecuted;
+				Block.ClearedEvent -= OnBlockExecuted;
 			}
 		}
     
