@@ -17,7 +17,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 
 namespace valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory
 {
-    public class CalculatorCaseOutcomeByCategoryDisplay : valdetor.BlockViews.ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorCaseOutcomeByCategoryDisplay : valdetor.BlockViews.ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         /// <summary>
         /// Gets the calculator being displayed.
@@ -87,10 +87,7 @@ namespace valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory
                         {
                             // Every later execution of the block reloads Calculator, Output and
                             // Data from it, so the view follows re-runs without being recreated.
-                            this.ExistingBlock.ExecutedEvent += (block) => 
-                            {
-                                this.SetData(); 
-                            };
+                            this.ExistingBlock.ExecutedEvent += HandleOnBlockExecuted;
                             SetData();
                             IsLoading = false;
                             // Allow UI to render. 
@@ -105,6 +102,19 @@ namespace valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory
                 });
             }
             return base.OnAfterRenderAsync(firstRender);
+        }
+
+        private void HandleOnBlockExecuted(BaseBlock block)
+        {
+            this.SetData();
+        }
+
+        public void Dispose()
+        {
+            if (this.ExistingBlock != null)
+            {
+                this.ExistingBlock.ExecutedEvent -= HandleOnBlockExecuted;
+            }
         }
 
         private void SetData()
@@ -217,7 +227,7 @@ namespace valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory
                     // category filter compares values of the same type as the log column.
                     dynamic value = Convert.ChangeType(args.Item2["Category"], column.GetLanguageType());
                     // Total opens every case of the category. Category opens the filtered set. Any
-                    // other column leaves FilteredData as it was.
+                    // other column opens nothing.
                     if (args.Item1.ColumnName == "Total")
                     {
                         FilteredData = Calculator.GetCategoryData(this.ExistingBlock.OutputCaseView, value);
@@ -226,10 +236,14 @@ namespace valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory
                     {
                         FilteredData = Calculator.GetFilteredCategoryData(this.ExistingBlock.OutputCaseView, value);
                     }
+                    else
+                    {
+                        return;
+                    }
                 }
 
-                // The dialog is published even when no link column matched. It then shows whatever
-                // FilteredData already holds, possibly from an earlier click or null.
+                // The dialog is published only for a link column, or when the cell or row is
+                // missing, in which case it shows whatever FilteredData already holds.
                 SessionBus.Publish(new ShowDataDialogEvent()
                 {
                     CaseView = FilteredData,
