@@ -20,7 +20,7 @@ using valdetor.Super.Components.Grid.SuperDataTable;
 
 namespace valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime
 {
-    public class CalculatorCasesByCategoryOverTimeDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorCasesByCategoryOverTimeDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         private DataTable Data { get; set; }
         private DataTable NewGridData { get; set; }
@@ -51,12 +51,20 @@ namespace valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime
                 SetSupportedChartType();
                 if (ExistingBlock != null)
                 {
-                    ExistingBlock.ExecutedEvent += (block) => { HandleOnBlockExecuted(block); };
+                    ExistingBlock.ExecutedEvent += HandleOnBlockExecuted;
                 }
             }
             catch (Exception e)
             {
                 RaiseException(e);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= HandleOnBlockExecuted;
             }
         }
 
