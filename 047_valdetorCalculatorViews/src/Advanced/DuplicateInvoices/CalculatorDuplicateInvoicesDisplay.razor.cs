@@ -17,7 +17,7 @@ using global::valdetor.Types.Formatters.Number;
 
 namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
 {
-    public class CalculatorDuplicateInvoicesDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorDuplicateInvoicesDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         internal const string DuplicateTabName = "Duplicates";
         internal const string ResolvedTabName = "Resolved";
@@ -62,12 +62,8 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
                 {
                     CurrentTab = DuplicateTabName;
                     // This handler runs SetData again every time the block executes. It is
-                    // attached once per component instance and is never detached in the code shown
-                    // here.
-                    ExistingBlock.ExecutedEvent += async (BaseBlock block) =>
-                    {
-                        await SetData();
-                    };
+                    // attached once per component instance and detached at Dispose.
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
                     if (ExistingBlock?.OutputCaseView?.Log != null)
                     {
@@ -83,6 +79,19 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
             catch (Exception ex)
             {
                 RaiseException(ex);
+            }
+        }
+
+        private async void OnBlockExecuted(BaseBlock block)
+        {
+            await SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
             }
         }
 
@@ -210,7 +219,7 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
 
                     // TryAdd keeps only the first formatter for a given key, so a later column
                     // that produces the same key does not replace it.
-                    DuplicateFormatterList.TryAdd($"{superColumn.DataType}", formatter);
+                    DuplicateFormatterList.TryAdd(superColumn.ColumnName, formatter);
                     DuplicateColumns.Add(superColumn);
                 }
             }
@@ -302,7 +311,7 @@ namespace valdetor.CalculatorViews.Advanced.DuplicateInvoices
                     var displayFormat = valdetor.DisplayMapper.DisplayMapper.GetDisplayTypeFromEngineType(superColumn.DisplayFormat);
                     var formatter = GetFormatterForColumn(superColumn.ColumnName, displayFormat);
 
-                    ResolvedFormatterList.TryAdd($"{superColumn.DataType}", formatter);
+                    ResolvedFormatterList.TryAdd(superColumn.ColumnName, formatter);
                     ResolvedColumns.Add(superColumn);
                 }
             }
