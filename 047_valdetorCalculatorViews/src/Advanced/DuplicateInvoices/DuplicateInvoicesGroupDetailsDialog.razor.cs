@@ -171,7 +171,7 @@ public class DuplicateInvoicesGroupDetailsDialog : ComponentBase
     private void SetOrderedColumns(string[]? columnNames)
     {
         var sortedSuperColumns = new List<SuperColumn>();
-        var orderedColumns = columnNames?.Select(x => CaseView.Log.GetColumn(x)).ToList();
+        var orderedColumns = columnNames?.Select(x => CaseView.Log.GetColumn(x)).Where(c => c != null).ToList();
         // The table's columns appear in the enumeration order of this set, with these fixed names
         // first. Add ignores a name already present, so a fixed column that also comes from the
         // row table keeps its fixed place and is not shown twice. Items are only ever added here,
