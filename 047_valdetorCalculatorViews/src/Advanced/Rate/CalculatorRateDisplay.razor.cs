@@ -16,7 +16,7 @@ namespace valdetor.CalculatorViews.Advanced.Rate;
 /// Shows the rate calculator's first output table in a grid; it stays empty until the block has
 /// executed at least once.
 /// </summary>
-public class CalculatorRateDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+public class CalculatorRateDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
 {
 	public DataTable Data { get; private set; }
 
@@ -36,10 +36,7 @@ public class CalculatorRateDisplay : ValdetorViewBase, ICalculatorDashboardPanel
 			{
 				// Reloads the table whenever the block runs again, so the grid follows
 				// re-executions without a new render cycle starting it.
-				ExistingBlock.ExecutedEvent += delegate(valdetor.Engine.Blocks.BaseBlock block)
-				{
-					HandleOnBlockExecuted(block);
-				};
+				ExistingBlock.ExecutedEvent += HandleOnBlockExecuted;
 			}
 		}
 		catch (Exception exception)
@@ -83,11 +80,20 @@ public class CalculatorRateDisplay : ValdetorViewBase, ICalculatorDashboardPanel
 		}
 	}
 
+	public void Dispose()
+	{
+		if (ExistingBlock != null)
+		{
+			ExistingBlock.ExecutedEvent -= HandleOnBlockExecuted;
+		}
+	}
+
 	private void HandleOnBlockExecuted(valdetor.Engine.Blocks.BaseBlock block)
 	{
 		try
 		{
 			SetData();
+			_ = InvokeAsync(StateHasChanged);
 		}
 		catch (Exception exception)
 		{
