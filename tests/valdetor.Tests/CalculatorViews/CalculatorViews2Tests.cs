@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.JSInterop;
 using valdetor.BlockViews;
 using valdetor.CalculatorViews.Advanced.CaseOutcomeByCategory;
+using valdetor.CalculatorViews.Advanced.RateOverTime;
 using valdetor.CalculatorViews.Pivot;
 using valdetor.Super.Components.Button;
 using valdetor.SuperCharts;
@@ -18,10 +19,12 @@ using valdetor.Engine.SuperMath;
 using valdetor.Tests.Actions;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Calculators.Advanced;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
+using valdetor.Shared.Events;
 using valdetor.Shared.Services;
 using valdetor.Super.Components;
 
@@ -87,6 +90,30 @@ public sealed class CalculatorViews2Tests : BunitContext
         // Columns: Category, Percentage, Count, Total.
         Assert.Contains(rows, r => r[0] == "A" && r[2] == "2" && r[3] == "3");
         Assert.Contains(rows, r => r[0] == "B" && r[2] == "1" && r[3] == "2");
+    }
+
+    [Fact]
+    public void Rate_over_time_view_opens_the_paid_cases_of_a_clicked_week()
+    {
+        var investigation = new ValdetorInvestigation("Invoices", PaidLog());
+        var calculator = new CalculatorRateOverTime { DateAttributeName = "Time", DateActivityName = "Book", ActivitySelectionType = EventSelectionType.First, OverTimePeriod = DatePeriodEnum.PeriodWeek, Function = EnumAggregateFunction.Count };
+        calculator.AttributeFilter.ColumnName = "Paid";
+        calculator.AttributeFilter.CompareMethod = CompareMethodEnum.Equal;
+        calculator.AttributeFilter.CompareValue = "yes";
+        var block = new CalculatorBlock("Paid by week", calculator);
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+        ShowDataDialogEvent? shown = null;
+        Services.GetRequiredService<ISessionBus>().Subscribe<ShowDataDialogEvent>(e => shown = e);
+
+        var cut = Render<CalculatorRateOverTimeDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        // The chart names a week by its first day: I1 to I3 fall in the week of Monday 26 February.
+        var chart = cut.FindComponent<ValdetorMultiSeriesMultiTypeChart>();
+        cut.InvokeAsync(() => chart.Instance.OnDataSelected.InvokeAsync(new Dictionary<string, object> { ["PeriodName"] = "2/26/2024" }));
+
+        Assert.Equal(new[] { "I1", "I3" }, shown!.CaseView.Rows.Select(r => (string)r.GetValue("CaseId")));
+        Assert.Empty(Errors);
     }
 
     [Fact]

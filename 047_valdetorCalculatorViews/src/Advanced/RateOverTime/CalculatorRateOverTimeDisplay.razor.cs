@@ -19,7 +19,7 @@ using valdetor.Engine.Blocks;
 
 namespace valdetor.CalculatorViews.Advanced.RateOverTime
 {
-    public class CalculatorRateOverTimeDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorRateOverTimeDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         private const string CHART_TOOLTIP_COLUMNNAME_SUFFIX = "Tooltip";
 
@@ -57,10 +57,7 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
                 {
                     // Each new run of the block reloads the table and resets the chart, so the
                     // chart and its axis maximum follow the latest output.
-                    this.ExistingBlock.ExecutedEvent += (block) =>
-                    {
-                        this.HandleOnExecutedEvent();
-                    };
+                    this.ExistingBlock.ExecutedEvent += HandleOnExecutedEvent;
 
                     SetData();
                 }
@@ -71,7 +68,15 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
             }
         }
 
-        private void HandleOnExecutedEvent()
+        public void Dispose()
+        {
+            if (this.ExistingBlock != null)
+            {
+                this.ExistingBlock.ExecutedEvent -= HandleOnExecutedEvent;
+            }
+        }
+
+        private void HandleOnExecutedEvent(BaseBlock block)
         {
             try
             {
@@ -98,6 +103,8 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
             await InvokeAsync(() => StateHasChanged());
 
             ResetChartUI = false;
+
+            await InvokeAsync(() => StateHasChanged());
         }
 
         private void SetData()
@@ -233,11 +240,22 @@ namespace valdetor.CalculatorViews.Advanced.RateOverTime
 
                         if (Calculator.OverTimePeriod == DatePeriodEnum.PeriodWeek)
                         {
-                            // A weekly label must have the form year-week. A part that is not a
+                            // A label shown as a formatted date is matched to its row's start date.
+                            foreach (DataRow row in ChartData.Rows)
+                            {
+                                if (row.Field<string>("PeriodName") == categoryValue)
+                                {
+                                    outputValue = row.Field<DateTime>("PeriodDate");
+                                    isSuccess = true;
+                                    break;
+                                }
+                            }
+
+                            // Otherwise a weekly label must have the form year-week. A part that is not a
                             // number throws from Convert.ToInt32, and the outer catch reports it.
                             string[] splittedFormat = categoryValue.Split('-');
 
-                            if (splittedFormat != null && splittedFormat.Length == 2)
+                            if (!isSuccess && splittedFormat != null && splittedFormat.Length == 2)
                             {
                                 int year = Convert.ToInt32(splittedFormat[0]);
                                 int week = Convert.ToInt32(splittedFormat[1]);
