@@ -34,10 +34,7 @@ namespace valdetor.CalculatorViews.Advanced.ThreeWayMatch
             {
                 // Reloads the result data after each execution of the block so the panel shows the
                 // latest output.
-                ExistingBlock.ExecutedEvent += (block) =>
-                {
-                    SetData();
-                };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
             SetData();
             if (IsDisplayingOnDashboard)
@@ -50,6 +47,11 @@ namespace valdetor.CalculatorViews.Advanced.ThreeWayMatch
             {
                 SetDisplaySettings(ExistingBlock?.DisplaySettings);
             }
+        }
+
+        private void OnBlockExecuted(object block)
+        {
+            SetData();
         }
 
         public void SetData()
@@ -82,8 +84,8 @@ namespace valdetor.CalculatorViews.Advanced.ThreeWayMatch
                 DisplaySettings = new PanelSettings { PanelSizeX = 6, PanelSizeY = 6 };
 
             // Deserializing the JSON text "null" yields null, in which case nothing is written
-            // back or published.
-            if (DisplaySettings != null)
+            // back or published; nor is anything without a block.
+            if (DisplaySettings != null && ExistingBlock != null)
             {
                 // The resolved settings, defaults included, are written back to the block so that
                 // later reads see the same size.
@@ -95,6 +97,8 @@ namespace valdetor.CalculatorViews.Advanced.ThreeWayMatch
 
         public void Dispose()
         {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         public List<string> GetDashboardPanelDisplayTypes()
