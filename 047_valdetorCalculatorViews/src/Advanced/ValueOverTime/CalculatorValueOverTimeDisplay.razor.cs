@@ -19,7 +19,7 @@ using System.Threading.Tasks;
 
 namespace valdetor.CalculatorViews.Advanced.ValueOverTime
 {
-    public class CalculatorValueOverTimeDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorValueOverTimeDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         private CalculatorValueOverTime Calculator { get; set; }
 
@@ -55,13 +55,17 @@ namespace valdetor.CalculatorViews.Advanced.ValueOverTime
                 DisplaySettings = new CalculatorValueOverTimeDisplaySettings();
                 SetSupportedChartType();
                 if (ExistingBlock != null) {
-                    ExistingBlock.ExecutedEvent += (block) => {
-                        HandleOnBlockExecuted(block);
-                    };
+                    ExistingBlock.ExecutedEvent += HandleOnBlockExecuted;
                 }
             }
             catch (Exception ex) {
                 RaiseException(ex);
+            }
+        }
+
+        public void Dispose() {
+            if (ExistingBlock != null) {
+                ExistingBlock.ExecutedEvent -= HandleOnBlockExecuted;
             }
         }
 
