@@ -41,15 +41,17 @@ public partial class CalculatorBpmnDisplay : ValdetorViewBase, ICalculatorDashbo
         {
             // A new execution result reloads the diagram and error state through SetData.
             if (ExistingBlock != null)
-                ExistingBlock.ExecutedEvent += async (block) =>
-                {
-                    await SetData();
-                };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
         }
         catch (Exception exception)
         {
             RaiseException(exception);
         }
+    }
+
+    private async void OnBlockExecuted(BaseBlock block)
+    {
+        await SetData();
     }
 
     /// <summary>
@@ -97,6 +99,8 @@ public partial class CalculatorBpmnDisplay : ValdetorViewBase, ICalculatorDashbo
                 {
                     ErrorMessage = "Calculator execution failed";
                 }
+                CurrentXML = null;
+                await RefreshBpmnMap();
                 return;
             }
             // A null output gives a null XML, which clears CurrentXML and leads to the not-yet-run
@@ -355,8 +359,9 @@ public partial class CalculatorBpmnDisplay : ValdetorViewBase, ICalculatorDashbo
 
     public void Dispose()
     {
-        // Only the SessionBus subscriptions are released here.
         if (SessionBus != null)
             Subscriptions?.ForEach(x => SessionBus.Unsubscribe(x));
+        if (ExistingBlock != null)
+            ExistingBlock.ExecutedEvent -= OnBlockExecuted;
     }
 }
