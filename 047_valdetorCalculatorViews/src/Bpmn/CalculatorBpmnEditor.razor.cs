@@ -51,10 +51,9 @@ public partial class CalculatorBpmnEditor : ValdetorEditorBase
         {
             if (success)
             {
-                // Settings accepted as valid always leave the block diagram horizontal, whatever
-                // the orientation list offers.
+                // The orientation stays as SetDefaultValues set it: horizontal for a new block,
+                // the stored one when editing.
                 Calculator ??= new CalculatorBpmn();
-                Calculator.IsDiagramHorizontal = true;
                 // The dropdown binds to SelectedDiscoveryAlgorithm, not the calculator, so the
                 // choice is copied in only when a valid block is passed on.
                 Calculator.DiscoveryAlgorithm = SelectedDiscoveryAlgorithm;
@@ -94,7 +93,7 @@ public partial class CalculatorBpmnEditor : ValdetorEditorBase
             Calculator.BorderLabel = currentCalculator.BorderLabel;
             Calculator.Eta = currentCalculator.Eta;
             Calculator.Ebsilon = currentCalculator.Ebsilon;
-            Calculator.IsDiagramHorizontal = true;
+            Calculator.IsDiagramHorizontal = currentCalculator.IsDiagramHorizontal;
             Calculator.DiscoveryAlgorithm = currentCalculator.DiscoveryAlgorithm;
             // Keeps the dropdown showing the stored algorithm.
             SelectedDiscoveryAlgorithm = currentCalculator.DiscoveryAlgorithm;
