@@ -44,12 +44,11 @@ public partial class CalculatorDiscoveryEditor : ValdetorEditorBase
             if (success)
             {
                 // Calculator is null only before SetDefaultValues has run.
-                Calculator ??= new CalculatorProcessDiscovery();
+                Calculator ??= new CalculatorProcessDiscovery { IsDiagramHorizontal = true };
                 // Copying the selections again keeps the block in step with the dropdowns even if
                 // a change handler was skipped.
                 Calculator.Algorithm = SelectedAlgorithm;
                 Calculator.OutputFormat = SelectedOutputFormat;
-                Calculator.IsDiagramHorizontal = true;
 
                 var calculatorBlock = new CalculatorBlock
                 {
