@@ -35,13 +35,16 @@ namespace valdetor.CalculatorViews.Durations.CaseDurationAboveThresholdGroupByAt
             // results without being rebuilt.
             if (ExistingBlock != null)
             {
-                ExistingBlock.ExecutedEvent += (BaseBlock block) =>
-                {
-                    SetData();
-                };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
 
             SetData();
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+            InvokeAsync(StateHasChanged);
         }
 
         /// <summary>
@@ -59,7 +62,10 @@ namespace valdetor.CalculatorViews.Durations.CaseDurationAboveThresholdGroupByAt
 
         public void Dispose()
         {
-
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+            }
         }
     }
 }
