@@ -16,7 +16,7 @@ namespace valdetor.CalculatorViews.Durations
 	/// <summary>
 	/// Display Common Durations.
 	/// </summary>
-    public class CommonDurationsDisplay: ComponentBase
+    public class CommonDurationsDisplay: ComponentBase, IDisposable
 	{
         /// <summary>
         /// Block.
@@ -45,6 +45,8 @@ namespace valdetor.CalculatorViews.Durations
 
         private bool Error { get; set; }
 
+        private BaseBlock _subscribedBlock;
+
         /// <summary>
         /// Override base event handler.
         /// </summary>
@@ -57,10 +59,8 @@ namespace valdetor.CalculatorViews.Durations
 		        {
 			        // Every execution of the block rebuilds the stats and the table from its new
 			        // output.
-			        Block.ExecutedEvent += (block) =>
-			        {
-				        SetData();
-			        };
+			        _subscribedBlock = Block;
+			        Block.ExecutedEvent += OnBlockExecuted;
 		        }
 
 		        SetData();
@@ -72,6 +72,24 @@ namespace valdetor.CalculatorViews.Durations
 				// The callback is started but not awaited, since OnInitialized is synchronous.
 				OnException.InvokeAsync(ex);
 	        }
+        }
+
+        private void OnBlockExecuted(object block)
+        {
+	        _ = InvokeAsync(() =>
+	        {
+		        SetData();
+		        StateHasChanged();
+	        });
+        }
+
+        /// <summary>
+        /// Detach from the block.
+        /// </summary>
+        public void Dispose()
+        {
+	        if (_subscribedBlock != null)
+		        _subscribedBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         /// <summary>
