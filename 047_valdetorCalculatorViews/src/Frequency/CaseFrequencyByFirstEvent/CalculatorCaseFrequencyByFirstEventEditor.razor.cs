@@ -56,8 +56,8 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByFirstEvent
             Calculator = new CalculatorCaseFrequencyByFirstEvent();
             CalculatorValidator = new CalculatorCaseFrequencyByFirstEventValidator();
 
-            // EventColumns can be null here, so the sort is guarded, but the options loop in
-            // BuildRenderTree iterates it without a check.
+            // EventColumns can be null here, so the sort and the options loop in
+            // BuildRenderTree are both guarded.
             EventColumns = CalculatorCaseFrequencyByFirstEvent.GetValidEventColumns(caseView);
             if (EventColumns != null)
             {
@@ -142,7 +142,7 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByFirstEvent
             builder.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create<string>(this, HandleOnEventColumnNameChanged));
             builder.AddComponentParameter(6, "ChildContent", (RenderFragment)(optionsBuilder =>
             {
-                foreach (var eventColumn in EventColumns)
+                foreach (var eventColumn in EventColumns ?? Array.Empty<string>())
                 {
                     optionsBuilder.OpenElement(7, "option");
                     optionsBuilder.AddAttribute(8, "value", eventColumn);
