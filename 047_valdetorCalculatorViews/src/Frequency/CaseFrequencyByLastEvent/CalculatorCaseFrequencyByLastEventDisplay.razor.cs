@@ -25,10 +25,7 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByLastEvent
             {
                 if (ExistingBlock != null)
                 {
-                    ExistingBlock.ExecutedEvent += (block =>
-                    {
-                        SetData();
-                    });
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
 
                 SetData();
@@ -37,6 +34,11 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByLastEvent
             {
                 RaiseException(ex);
             }
+        }
+
+        private void OnBlockExecuted(object block)
+        {
+            SetData();
         }
 
         public void SetData()
@@ -73,6 +75,10 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByLastEvent
 
         public void Dispose()
         {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+            }
         }
 
         /// <summary>
