@@ -142,7 +142,7 @@ namespace valdetor.CalculatorViews.Frequency.CaseFrequencyByLastEvent
             builder.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create<string>(this, HandleOnEventColumnNameChanged));
             builder.AddAttribute(6, "ChildContent", (RenderFragment)(childBuilder =>
             {
-                foreach (var column in EventColumns)
+                foreach (var column in EventColumns ?? Array.Empty<string>())
                 {
                     childBuilder.OpenElement(7, "option");
                     childBuilder.AddAttribute(8, "value", column);
