@@ -12,7 +12,7 @@ namespace valdetor.CalculatorViews.Frequency.EventFrequencyByDay
     /// Shows the block's first output table as a column chart of counts per date. It can also act
     /// as a dashboard panel.
     /// </summary>
-    public class CalculatorEventFrequencyByDayDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorEventFrequencyByDayDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         private DataTable Data { get; set; }
 
@@ -24,13 +24,23 @@ namespace valdetor.CalculatorViews.Frequency.EventFrequencyByDay
             {
                 // Reloads the table after each execution of the block. The handler ignores its
                 // argument and reads ExistingBlock.
-                ExistingBlock.ExecutedEvent += (block =>
-                {
-                    SetData();
-                });
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
 
             SetData();
+        }
+
+        private void OnBlockExecuted(object block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+            }
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
