@@ -22,8 +22,8 @@ public partial class CalculatorEventFrequencyByEventColumnDisplay
             if (ExistingBlock != null)
             {
                 // Subscribing here makes each later run of the calculation rebuild the grid data
-                // and options; Dispose leaves the handler attached.
-                ExistingBlock.ExecutedEvent += block => SetData();
+                // and options; Dispose removes the handler.
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
             // Loads the current output immediately, since no executed event may follow.
             SetData();
@@ -32,6 +32,11 @@ public partial class CalculatorEventFrequencyByEventColumnDisplay
         {
             RaiseException (exception);
         }
+    }
+
+    private void OnBlockExecuted(BaseBlock block)
+    {
+        SetData();
     }
 
     /// <summary>
@@ -81,5 +86,10 @@ public partial class CalculatorEventFrequencyByEventColumnDisplay
     /// Cleanup when disposed
     /// </summary>
     public void Dispose()
-    { }
+    {
+        if (ExistingBlock != null)
+        {
+            ExistingBlock.ExecutedEvent -= OnBlockExecuted;
+        }
+    }
 }
