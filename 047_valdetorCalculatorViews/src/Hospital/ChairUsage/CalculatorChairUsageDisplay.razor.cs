@@ -30,7 +30,7 @@ namespace valdetor.CalculatorViews.Hospital.ChairUsage
     /// </summary>
     /// <seealso cref="ValdetorViewBase" />
     /// <seealso cref="ICalculatorDashboardPanel" />
-    public class CalculatorChairUsageDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorChairUsageDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         /// <summary>
         /// Multi-series multi-type chart.
@@ -117,12 +117,22 @@ namespace valdetor.CalculatorViews.Hospital.ChairUsage
         {
             if (ExistingBlock != null)
             {
-                // Every block execution reloads the view. The handler is attached once and never
-                // detached here.
-                ExistingBlock.ExecutedEvent += (block) =>
-                {
-                    SetData();
-                };
+                // Every block execution reloads the view. The handler is attached once and
+                // detached at Dispose.
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
+            }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
             }
         }
 
@@ -781,8 +791,8 @@ namespace valdetor.CalculatorViews.Hospital.ChairUsage
                 builder.AddComponentParameter(219, "Height", "100%");
                 builder.AddComponentParameter(220, "Width", "100%");
                 builder.AddComponentParameter(221, "ChartColors", Colors);
-                // The secondary axis values are formatted as percentages.
-                builder.AddComponentParameter(222, "AxisTwoNumberFormat", "#.%");
+                // The secondary axis values are formatted as whole numbers of chairs.
+                builder.AddComponentParameter(222, "AxisTwoNumberFormat", "#.");
                 builder.AddComponentReferenceCapture(223, value => MultiChart = (ValdetorMultiSeriesMultiTypeChart)value);
                 builder.CloseComponent();
             }
