@@ -10,6 +10,7 @@ using valdetor.Types.Formatters;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using System.Text.Json;
 
 namespace valdetor.CalculatorViews.Info
 {
@@ -35,7 +36,7 @@ namespace valdetor.CalculatorViews.Info
         public Dictionary<string, Type> ColumnMap { get; set; }
 
         /// <summary>
-        /// Uses the passed-in settings object as the working copy when one is given, otherwise
+        /// Uses a copy of the passed-in settings object as the working copy when one is given, otherwise
         /// starts empty. BuildBody calls Any() on DataColumnSettings, so that list must never be
         /// null.
         /// </summary>
@@ -44,7 +45,7 @@ namespace valdetor.CalculatorViews.Info
             DisplaySettings = new DataColumnDisplaySettings();
             if (ExistingDisplaySettings != null)
             {
-                DisplaySettings = ExistingDisplaySettings;
+                DisplaySettings = JsonSerializer.Deserialize<DataColumnDisplaySettings>(JsonSerializer.Serialize(ExistingDisplaySettings));
             }
         }
 

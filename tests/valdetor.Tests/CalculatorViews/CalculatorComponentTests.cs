@@ -1,10 +1,13 @@
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using valdetor.BlockViews;
+using valdetor.CalculatorViews.Info;
 using valdetor.CalculatorViews.Pivot.PivotOneRow;
 using valdetor.CalculatorViews.SingleValue;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.Model.Super;
 using valdetor.Super.Components;
+using valdetor.Super.Components.Grid.SuperDataTable;
 using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.CalculatorViews;
@@ -56,5 +59,21 @@ public class CalculatorComponentTests : BunitContext
         cut.FindAll("div.tw-flex-1.tw-cursor-pointer")[0].Click();
         Assert.Equal(new[] { "Activity", "Time" }, columns.Select(c => c.ColumnName));
         Assert.Equal(3, changes);
+    }
+
+    [Fact]
+    public void Column_format_dialog_edits_stay_off_the_block_settings_until_saved()
+    {
+        var existing = new DataColumnDisplaySettings();
+        existing.DataColumnSettings.Add(new SuperDataTableColumnFormatter { ColumnName = "Amount", DisplayName = "Amount" });
+        var cut = Render<CalculatorDataColumnFormatDialog>(p => p
+            .Add(x => x.ExistingDisplaySettings, existing)
+            .Add(x => x.ColumnMap, new Dictionary<string, Type> { ["Amount"] = typeof(double) }));
+
+        // The row is removed in the dialog, and Save is never pressed.
+        cut.Find("i.fa-trash").Click();
+        Assert.Empty(cut.FindAll("i.fa-trash"));
+
+        Assert.Equal("Amount", Assert.Single(existing.DataColumnSettings).ColumnName);
     }
 }

@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using System.Text.Json;
 using valdetor.BlockViews;
 using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
 using valdetor.Blazor.SimpleComponents.Dropdown.Text;
@@ -37,9 +38,9 @@ public class CalculatorDataColumnFormatDialog : ComponentBase
 
         if (ExistingDisplaySettings is not null)
         {
-            // The dialog edits the caller's settings object in place rather than a copy, so
-            // changes made here persist on it even if the dialog is closed without saving.
-            DisplaySettings = ExistingDisplaySettings;
+            // The dialog edits a copy of the caller's settings object, so changes made here are
+            // dropped if the dialog is closed without saving.
+            DisplaySettings = JsonSerializer.Deserialize<DataColumnDisplaySettings>(JsonSerializer.Serialize(ExistingDisplaySettings));
         }
     }
 
