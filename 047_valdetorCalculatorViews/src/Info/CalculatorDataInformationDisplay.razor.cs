@@ -15,7 +15,7 @@ namespace valdetor.CalculatorViews.Info
     /// Shows a calculator block's description and, when its output holds exactly one table, that
     /// table in a searchable, sortable, exportable grid.
     /// </summary>
-    public class CalculatorDataInformationDisplay : ValdetorViewBase
+    public class CalculatorDataInformationDisplay : ValdetorViewBase, IDisposable
     {
         public ValdetorGenericGridOptions Options
         {
@@ -45,7 +45,7 @@ namespace valdetor.CalculatorViews.Info
                     };
                     // Subscribing to the block's execution makes each new run reload and reformat
                     // the data.
-                    ExistingBlock.ExecutedEvent += ((BaseBlock block) => SetData());
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                     SetData();
                 }
             }
@@ -53,6 +53,14 @@ namespace valdetor.CalculatorViews.Info
 	        {
                 RaiseException(e);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         private void SetData()

@@ -21,7 +21,7 @@ using valdetor.Super.Components.Grid.SuperDataTable;
 namespace valdetor.CalculatorViews.Info.ShowData
 {
 
-    public class CalculatorShowDataDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorShowDataDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         private const string ExportIconMarkup = "<svg class=\"tw-stroke-current\" width=\"16\" height=\"16\" viewBox=\"0 0 20 20\" fill=\"none\" xmlns=\"http://www.w3.org/2000/svg\"><g clip-path=\"url(#clip0)\"><path d=\"M18.3334 1.6668H12.6667V0.333487C12.6667 0.236651 12.6247 0.144542 12.5512 0.0812215C12.4779 0.0179013 12.3803 -0.0105752 12.2849 0.0037607L1.52124 1.58657C1.03393 1.65833 0.666748 2.08364 0.666748 2.57598V17.4243C0.666748 17.9166 1.03393 18.3419 1.52124 18.4137L12.2849 19.9965C12.3012 19.999 12.3171 20.0001 12.3334 20.0001C12.4128 20.0001 12.4903 19.9717 12.5512 19.9191C12.6247 19.8558 12.6667 19.7636 12.6667 19.6668V18.3335H18.3334C18.8848 18.3335 19.3334 17.8849 19.3334 17.3335V2.6668C19.3334 2.11536 18.8848 1.6668 18.3334 1.6668ZM12.0001 2.00012V4.33344V5.66676V7.66675V9.00007V11.0001V12.3334V14.3334V15.6667V18V19.2808L1.61827 17.7542C1.45585 17.7303 1.33343 17.5885 1.33343 17.4243V2.57598C1.33343 2.41176 1.45581 2.27001 1.61827 2.24606L12.0001 0.719384V2.00012ZM12.6667 4.6668H14.3334V5.33348H12.6667V4.6668ZM12.6667 8.00011H14.3334V8.66679H12.6667V8.00011ZM12.6667 11.3335H14.3334V12.0001H12.6667V11.3335ZM12.6667 14.6668H14.3334V15.3335H12.6667V14.6668ZM18.6667 17.3335C18.6667 17.5172 18.5173 17.6668 18.3334 17.6668H12.6667V16.0001H16.6667C17.0342 16.0001 17.3334 15.7011 17.3334 15.3334V14.6667C17.3334 14.299 17.0343 14.0001 16.6667 14.0001H12.6667V12.6667H16.6667C17.0342 12.6667 17.3334 12.3678 17.3334 12.0001V11.3334C17.3334 10.9657 17.0343 10.6667 16.6667 10.6667H12.6667V9.33339H16.6667C17.0342 9.33339 17.3334 9.03441 17.3334 8.66671V8.00003C17.3334 7.63238 17.0343 7.33336 16.6667 7.33336H12.6667V6.00004H16.6667C17.0342 6.00004 17.3334 5.70105 17.3334 5.33336V4.66668C17.3334 4.29899 17.0343 4 16.6667 4H12.6667V2.33348H18.3334C18.5173 2.33348 18.6667 2.48305 18.6667 2.6668V17.3335ZM15.0001 15.3335V14.6668H16.6668L16.6671 15.3335H15.0001ZM15.0001 12.0001V11.3334H16.6668L16.6671 12.0001H15.0001ZM15.0001 8.66679V8.00011H16.6668L16.6671 8.66679H15.0001ZM15.0001 5.33348V4.6668H16.6668L16.6671 5.33348H15.0001Z\" fill=\"ApplicationTheme.GetHexColorFromName(SettingKeys.ThemeColors.PrimaryName)\"></path>\r\n                                                        <path d=\"M6.09777 10L4.07621 12.4548C3.95902 12.5969 3.97921 12.807 4.12144 12.924C4.18363 12.9751 4.25847 13 4.33304 13C4.42941 13 4.52476 12.9587 4.59054 12.8786L6.52944 10.5242L8.74288 13.212C8.80862 13.292 8.90401 13.3334 9.00038 13.3334C9.07491 13.3334 9.14979 13.3085 9.21198 13.2574C9.35424 13.1403 9.3744 12.9302 9.25721 12.7881L6.96116 10L9.25721 7.21194C9.3744 7.06983 9.3542 6.85972 9.21198 6.74273C9.0694 6.62569 8.85975 6.6462 8.74292 6.78812L6.52948 9.47584L4.59058 7.12147C4.47406 6.97937 4.26375 6.9589 4.12152 7.07604C3.97925 7.19308 3.9591 7.40319 4.07628 7.54526L6.09777 10Z\" fill=\"ApplicationTheme.GetHexColorFromName(SettingKeys.ThemeColors.PrimaryName)\"></path></g>\r\n                                                    <defs><clipPath id=\"clip0\"><rect width=\"20\" height=\"20\" fill=\"white\"></rect></clipPath></defs></svg>";
 
@@ -52,11 +52,16 @@ namespace valdetor.CalculatorViews.Info.ShowData
             {
                 // Reloads the tables every time the block executes, so the grid follows new
                 // results without the panel being recreated.
-                this.ExistingBlock.ExecutedEvent += (block) =>
-                {
-                    SetData();
-                };
+                this.ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)

@@ -15,7 +15,7 @@ using valdetor.Super.Components.Error;
 
 namespace valdetor.CalculatorViews.Performance.ResourcePerformanceVsConformance
 {
-    public partial class CalculatorResourcePerformanceVsConformanceDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public partial class CalculatorResourcePerformanceVsConformanceDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         protected override void OnInitialized()
         {
@@ -29,8 +29,16 @@ namespace valdetor.CalculatorViews.Performance.ResourcePerformanceVsConformance
             if (ExistingBlock != null)
             {
                 // Each execution of the block reloads the table, columns and formatters.
-                ExistingBlock.ExecutedEvent += (BaseBlock block) => { SetData(); };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)

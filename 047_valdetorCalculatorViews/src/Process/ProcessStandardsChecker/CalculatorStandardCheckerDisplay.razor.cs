@@ -12,7 +12,7 @@ namespace valdetor.CalculatorViews.Process.ProcessStandardsChecker {
     /// Shows the standard-check result for the block: missing mandatory, derived and recommended
     /// attributes, and missing activities.
     /// </summary>
-    public class CalculatorStandardCheckerDisplay : ValdetorViewBase, ICalculatorDashboardPanel {
+    public class CalculatorStandardCheckerDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable {
         public CalculatorStandardChecker StandardsChecker { get; set; }
         /// <summary>
         /// This property is static, so every instance renders the output last computed by any
@@ -25,9 +25,7 @@ namespace valdetor.CalculatorViews.Process.ProcessStandardsChecker {
                 // With no block, nothing is computed and the view shows "No data".
                 if (ExistingBlock != null) {
                     // Recalculates each time the block runs again.
-                    ExistingBlock.ExecutedEvent += (BaseBlock block) => {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
                     // Computes immediately as well, so a block that has already run shows its data
                     // without waiting for the next execution.
@@ -37,6 +35,13 @@ namespace valdetor.CalculatorViews.Process.ProcessStandardsChecker {
             catch (Exception ex) {
                 RaiseException(ex);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
+        public void Dispose() {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         private void SetData() {

@@ -16,7 +16,7 @@ using valdetor.Engine.Model.Super;
 
 namespace valdetor.CalculatorViews.Statistics.Histogram
 {
-    public class CalculatorHistogramDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorHistogramDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         #region Fields
 
@@ -79,10 +79,7 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
                     HistogramOutput = (ExistingBlock as CalculatorBlock)?.OutputData as CalculatorOutputHistogram;
 
                     // Hook into the block's event
-                    ExistingBlock.ExecutedEvent += (block) =>
-                    {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
                     SetData();
                 }
@@ -91,6 +88,14 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
             {
                 RaiseException(e, "Components/valdetor.CalculatorViews/Statistics/Histogram/CalculatorHistogramDisplay.razor.cs", "OnInitialized");
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         /// <summary>
