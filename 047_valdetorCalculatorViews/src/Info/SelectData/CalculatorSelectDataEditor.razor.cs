@@ -222,6 +222,8 @@ namespace valdetor.CalculatorViews.Info.SelectData
         /// </summary>
         protected override async void SetDefaultValues(SuperCaseView caseView)
         {
+            try
+            {
             AncestorBlocks = new Dictionary<Guid, BaseBlock>();
             ValidCalculatorBlocks = new List<BaseBlock>();
             ValidTables = new List<string>();
@@ -275,6 +277,11 @@ namespace valdetor.CalculatorViews.Info.SelectData
                     }
 
                     break;
+            }
+            }
+            catch (Exception ex)
+            {
+                RaiseException(ex);
             }
         }
 
