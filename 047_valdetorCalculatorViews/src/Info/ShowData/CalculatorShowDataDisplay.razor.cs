@@ -470,9 +470,9 @@ namespace valdetor.CalculatorViews.Info.ShowData
                     builder.AddComponentParameter(20, "SortOption", SortOrder);
                     builder.AddComponentParameter(21, "ExportButtonText", GetExportButtonText());
                     builder.AddComponentParameter(22, "ReturnExportTable", EnableDatatableReturn());
-                    // The names are matched exactly as written, so "Caseview", "CaseView" and
-                    // "caserow" are hidden, but "CaseRow" is not in this list.
-                    builder.AddComponentParameter(23, "HiddenColumns", new List<string> { "Caseview", "CaseView", "caserow" });
+                    // The names are matched exactly as written, so "Caseview", "CaseView",
+                    // "caserow" and "CaseRow" are hidden.
+                    builder.AddComponentParameter(23, "HiddenColumns", new List<string> { "Caseview", "CaseView", "caserow", "CaseRow" });
                     builder.AddComponentParameter(24, "ColumnFormatters", ColumnFormatters);
                     builder.AddComponentParameter(25, "LinkedColumnStyles", ValidLinkColumns);
                     builder.AddComponentParameter(26, "SelectionMode", GridSelectionMode.Cell);
