@@ -206,6 +206,7 @@ namespace valdetor.CalculatorViews.Info.ShowData
                     // Called after InitCalculatorCaseColumnNames, because that method fills
                     // CaseColumns. It also syncs SortCaseColumn with the dropdown.
                     HandleSortColumnChanged(CaseColumns?.FirstOrDefault());
+                    Calculator.SortBy.ColumnName ??= string.Empty;
                     Calculator.MaxRows = 1000;
                     Calculator.CustomExportSettings = new CustomExport();
                 }
@@ -270,7 +271,7 @@ namespace valdetor.CalculatorViews.Info.ShowData
                     .FirstOrDefault(x => x.ColumnName == caseView.CaseTable.CaseIdColumnName);
 
                 // CaseColumns is replaced even when firstColumn is null.
-                CaseColumns = new List<SuperColumn>() { firstColumn };
+                CaseColumns = firstColumn != null ? new List<SuperColumn>() { firstColumn } : new List<SuperColumn>();
                 if (firstColumn != null)
                 {
                     return [ firstColumn.ColumnName];
