@@ -163,6 +163,7 @@ public class CaseStageAlerts : ComponentBase
             // counts.
             if(caseStageData.Any())
             {
+                Empty = false;
                 HighCount = caseStageData.Sum(x => x.HighCount);
                 // MediumCount from the calculator output is shown as the warning count.
                 WarningCount = caseStageData.Sum(x => x.MediumCount);
