@@ -1,11 +1,15 @@
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.BlockViews;
 using valdetor.CalculatorViews.Info;
+using valdetor.CalculatorViews.Performance.CaseStage;
 using valdetor.CalculatorViews.Pivot.PivotOneRow;
 using valdetor.CalculatorViews.SingleValue;
+using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.Model.Super;
+using valdetor.Shared.Services;
 using valdetor.Super.Components;
 using valdetor.Super.Components.Grid.SuperDataTable;
 using valdetor.Tests.Actions;
@@ -75,5 +79,20 @@ public class CalculatorComponentTests : BunitContext
         Assert.Empty(cut.FindAll("i.fa-trash"));
 
         Assert.Equal("Amount", Assert.Single(existing.DataColumnSettings).ColumnName);
+    }
+
+    [Fact]
+    public void Case_stage_message_template_dialog_opens_and_inserts_a_template_variable()
+    {
+        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
+        string? sent = null;
+        var cut = Render<CaseStageMessageTemplateDialog>(p => p
+            .Add(x => x.Calculator, new CalculatorCaseStage { MessageTemplate = "Case closed" })
+            .Add(x => x.OnSubmit, t => sent = t));
+
+        cut.FindAll("div.tw-cursor-pointer").Single(d => d.TextContent == "UserName").Click();
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Send")).Click();
+
+        Assert.Equal("[UserName]Case closed", sent);
     }
 }

@@ -32,8 +32,8 @@ namespace valdetor.CalculatorViews.Performance.CaseStage
         [Parameter]
         public SuperCaseView CaseView { get; set; }
         public string Template { get; private set; }
-        public List<SuperColumn> DetailsAttribute { get; set; }
-        public List<string> TemplateVariables { get; set; }
+        public List<SuperColumn> DetailsAttribute { get; set; } = new();
+        public List<string> TemplateVariables { get; set; } = new() { "Recipient", "UserName" };
         public int CurrentPosition { get; private set; }
 
 
