@@ -122,15 +122,24 @@ namespace valdetor.CalculatorViews.Performance.CaseStage
             // Teams channels come from the tenant's "MicrosoftTeams" setting, stored as JSON. If
             // the setting is missing or blank, TeamsChannels stays an empty list, and choosing
             // Teams will show a warning.
-            var settings = await TenantSettingsHelper.GetTenantSettingAsync(TenantId, "MicrosoftTeams");
-            if (!string.IsNullOrWhiteSpace(settings?.SettingValue))
+            try
             {
-                var teamsSettings = JsonSerializer.Deserialize<TeamsTenantSetting>(settings.SettingValue);
-                if (teamsSettings is not null)
+                var settings = await TenantSettingsHelper.GetTenantSettingAsync(TenantId, "MicrosoftTeams");
+                if (!string.IsNullOrWhiteSpace(settings?.SettingValue))
                 {
-                    TeamsChannels = teamsSettings.Channels;
+                    var teamsSettings = JsonSerializer.Deserialize<TeamsTenantSetting>(settings.SettingValue);
+                    if (teamsSettings is not null)
+                    {
+                        TeamsChannels = teamsSettings.Channels;
+                    }
                 }
             }
+            catch (Exception ex)
+            {
+                MessageService.LogError("Unable to load Teams settings.", ex);
+            }
+
+            await InvokeAsync(StateHasChanged);
         }
 
         /// <summary>
