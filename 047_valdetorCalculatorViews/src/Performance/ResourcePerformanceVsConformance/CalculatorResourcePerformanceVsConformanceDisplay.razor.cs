@@ -139,6 +139,10 @@ namespace valdetor.CalculatorViews.Performance.ResourcePerformanceVsConformance
                 // them. A stored value other than "bubblechart" renders as the grid.
                 DisplaySettings = System.Text.Json.JsonSerializer.Deserialize<CalculatorResourcePerformanceVsConformanceDisplaySettings>(jsonSettings);
                 CurrentDisplay = DisplaySettings.DisplayType;
+                if (DisplaySettings?.Format is DisplayFormat savedFormat)
+                {
+                    SelectedTimeSpanFormat = savedFormat;
+                }
             }
             else
             {
@@ -334,9 +338,9 @@ namespace valdetor.CalculatorViews.Performance.ResourcePerformanceVsConformance
                     {
                         var titleValue = targetRow[XAxisColumn.ColumnName];
                         var titleSubValue = string.Empty;
-                        if (titleValue is not null)
+                        if (titleValue is TimeSpan titleSpan)
                         {
-                            titleSubValue = GenerateTitleValue((TimeSpan) titleValue);
+                            titleSubValue = GenerateTitleValue(titleSpan);
                         }
                         // The dialog title reads as "<resource> : <X caption> - <formatted
                         // duration>". For example, "R1 : Performance - 1d 02:30". When no
