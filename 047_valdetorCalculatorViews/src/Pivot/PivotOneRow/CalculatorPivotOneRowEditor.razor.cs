@@ -234,7 +234,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
                                 Calculator.SortOrder = EnumOrdering.Descending;
                             if (Calculator.SortOrder == EnumOrdering.SlopeAscending)
                                 Calculator.SortOrder = EnumOrdering.Ascending;
-                            Calculator.FilterList = sumBlock.FilterList;
+                            Calculator.FilterList = new SuperFilterList();
                             Calculator.MaxRows = sumBlock.MaxRows;
                             Calculator.AggregationSettingsList = sumBlock.AggregationSettingsList;
                             if (Calculator.AggregationSettingsList != null)
