@@ -29,6 +29,11 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
             FilteredItems = Items; // Initially display all items
         }
 
+        protected override void OnParametersSet()
+        {
+            OnSearch();
+        }
+
         public void OnSearch()
         {
             // Runs after every keystroke. Matches ignore case and are sorted by name, and null
