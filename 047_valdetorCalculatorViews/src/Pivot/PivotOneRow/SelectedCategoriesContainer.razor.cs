@@ -77,6 +77,9 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
         {
             // Items is a parameter, so a list created here is replaced the next time the parent
             // renders with a null Items.
+            if (PivotEditor.CurrentCategories == null)
+                return;
+
             if (Items == null)
                 Items = new List<SuperColumn>();
 
