@@ -47,6 +47,8 @@ namespace valdetor.CalculatorViews.Pivot
             {
                 SelectedFields.Add(ColumnAreaFieldName);
             }
+
+            CheckBoxDisabled = SelectedFields.Count() == 2;
         }
 
         private async Task HandleOnCheckboxChanged(ChangeEventArgs args, string fieldName)
