@@ -15,7 +15,7 @@ using valdetor.SuperCharts;
 
 namespace valdetor.CalculatorViews.Process.ProcessPerformance
 {
-    public partial class CalculatorProcessPerformanceMatrixDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public partial class CalculatorProcessPerformanceMatrixDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         internal CalculatorProcessPerformanceMatrixDisplaySettings DisplaySettings { get; private set; }
         private bool IsExportEnabled { get; set; }
@@ -54,10 +54,20 @@ namespace valdetor.CalculatorViews.Process.ProcessPerformance
             {
                 // Rebuilds the heat map data every time the block executes again, so the grid
                 // follows the latest calculation.
-                ExistingBlock.ExecutedEvent += (BaseBlock block) =>
-                {
-                    SetData();
-                };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
+            }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+            {
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
             }
         }
 
