@@ -7,11 +7,13 @@ using valdetor.BlockViews.CommonViews;
 using valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime;
 using valdetor.CalculatorViews.Advanced.DuplicateCases;
 using valdetor.CalculatorViews.Info;
+using valdetor.CalculatorViews.Process.ProcessStandardsChecker;
 using valdetor.Engine.FilterAndCalculator.Calculators.Info;
 using valdetor.CalculatorViews.Rework.Generic;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
+using valdetor.Engine.FilterAndCalculator.Calculator.Process;
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model;
@@ -197,5 +199,20 @@ public sealed class CalculatorViewTests : BunitContext
         var output = new CalculatorDuplicateCases { ColumnNames = ["Vendor", "Amount"] }.Calculate(InvoiceLog([("A1", "23"), ("A", "123"), ("A", "123")]).CaseView);
 
         Assert.Equal(new[] { 2 }, output.FilteredRows!.Select(g => g.CaseCount));
+    }
+
+    [Fact]
+    public void Standard_checker_view_of_a_block_that_has_not_run_shows_no_data_beside_one_that_has()
+    {
+        var investigation = new ValdetorInvestigation("Orders", valdetor.Tests.Actions.SmallLogs.ThreeCases());
+        var checkedBlock = new CalculatorBlock("Standards", new CalculatorStandardChecker());
+        investigation.AddBlock(checkedBlock, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var checkedView = Render<CalculatorStandardCheckerDisplay>(p => p.Add(x => x.ExistingBlock, checkedBlock));
+        var otherView = Render<CalculatorStandardCheckerDisplay>(p => p.Add(x => x.ExistingBlock, new CalculatorBlock("Standards", new CalculatorStandardChecker())));
+
+        Assert.Contains("Calculator Standard Output", checkedView.Markup);
+        Assert.Equal("<div>No data</div>", otherView.Markup.Trim());
     }
 }

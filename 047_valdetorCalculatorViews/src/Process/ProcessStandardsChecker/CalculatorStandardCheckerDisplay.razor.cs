@@ -15,10 +15,9 @@ namespace valdetor.CalculatorViews.Process.ProcessStandardsChecker {
     public class CalculatorStandardCheckerDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable {
         public CalculatorStandardChecker StandardsChecker { get; set; }
         /// <summary>
-        /// This property is static, so every instance renders the output last computed by any
-        /// instance.
+        /// Output last computed for this instance's block.
         /// </summary>
-        public static CalculatorStandardCheckerOutput StandardsCheckerOutput { get; private set; }
+        public CalculatorStandardCheckerOutput StandardsCheckerOutput { get; private set; }
 
         protected override void OnInitialized() {
             try {
