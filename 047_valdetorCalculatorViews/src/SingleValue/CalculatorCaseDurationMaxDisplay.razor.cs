@@ -37,13 +37,16 @@ namespace valdetor.CalculatorViews.SingleValue
                     builder.CloseComponent();
                 }
 
-                builder.OpenComponent<CommonSingleValueDisplay>(4);
-                // The id is built from the block id so each block's display element can be told
-                // apart.
-                builder.AddComponentParameter(5, "Id", $"block-display-{ExistingBlock.BlockId}");
-                builder.AddComponentParameter(6, "Title", "Max");
-                builder.AddComponentParameter(7, "Value", GetMaxValue());
-                builder.CloseComponent();
+                if ((ExistingBlock as CalculatorBlock)?.OutputData?.SingleValue != null)
+                {
+                    builder.OpenComponent<CommonSingleValueDisplay>(4);
+                    // The id is built from the block id so each block's display element can be told
+                    // apart.
+                    builder.AddComponentParameter(5, "Id", $"block-display-{ExistingBlock.BlockId}");
+                    builder.AddComponentParameter(6, "Title", "Max");
+                    builder.AddComponentParameter(7, "Value", GetMaxValue());
+                    builder.CloseComponent();
+                }
 
                 builder.CloseElement();
             }

@@ -10,6 +10,8 @@ using valdetor.CalculatorViews.Info;
 using valdetor.CalculatorViews.Process.ProcessStandardsChecker;
 using valdetor.Engine.FilterAndCalculator.Calculators.Info;
 using valdetor.CalculatorViews.Rework.Generic;
+using valdetor.CalculatorViews.SingleValue;
+using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
@@ -214,5 +216,15 @@ public sealed class CalculatorViewTests : BunitContext
 
         Assert.Contains("Calculator Standard Output", checkedView.Markup);
         Assert.Equal("<div>No data</div>", otherView.Markup.Trim());
+    }
+
+    [Fact]
+    public void Case_duration_max_view_of_a_block_that_has_not_run_leaves_out_the_value()
+    {
+        var block = new CalculatorBlock("Longest case", new CalculatorCaseDurationMax());
+
+        var cut = Render<CalculatorCaseDurationMaxDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        Assert.Empty(cut.FindAll($"#block-display-{block.BlockId}"));
     }
 }
