@@ -15,7 +15,8 @@ namespace valdetor.CalculatorViews.SingleValue
 		public TimeSpan GetMeanValue()
 		{
 			var block = this.ExistingBlock as CalculatorBlock;
-			return (TimeSpan)(block.OutputData.SingleValue);
+			var value = block?.OutputData?.SingleValue;
+			return value == null ? TimeSpan.Zero : (TimeSpan)value;
 		}
 
 		protected override void BuildRenderTree(RenderTreeBuilder builder)

@@ -227,4 +227,14 @@ public sealed class CalculatorViewTests : BunitContext
 
         Assert.Empty(cut.FindAll($"#block-display-{block.BlockId}"));
     }
+
+    [Fact]
+    public void Case_duration_mean_view_of_a_block_that_has_not_run_still_renders_its_tile()
+    {
+        var block = new CalculatorBlock("Average case", new CalculatorCaseDurationMean());
+
+        var cut = Render<CalculatorCaseDurationMeanDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        Assert.Single(cut.FindAll($"#block-display-{block.BlockId}"));
+    }
 }
