@@ -74,8 +74,8 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
                     };
                     CalculatorType = "CalculatorHistogram";
 
-                    // Read once at initialization; OnDataSelected uses this cached output for the
-                    // duration type even after the block re-executes.
+                    // Read at initialization and refreshed by SetData after each execution;
+                    // OnDataSelected uses this output for the duration type.
                     HistogramOutput = (ExistingBlock as CalculatorBlock)?.OutputData as CalculatorOutputHistogram;
 
                     // Hook into the block's event
@@ -111,6 +111,7 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
                 var calculatorBlock = ExistingBlock as CalculatorBlock;
 
                 Calculator = calculatorBlock.Calculator;
+                HistogramOutput = calculatorBlock.OutputData as CalculatorOutputHistogram;
                 if (calculatorBlock.OutputData != null)
                 {
                     if (calculatorBlock.OutputData.Tables != null)
