@@ -148,9 +148,9 @@ namespace valdetor.CalculatorViews
         public List<ValdetorViewMapper> Data { get; }
 
         /// <summary>
-        /// Fills the catalogue in a fixed order: the main list, then a run of single additions,
-        /// then the Procure-to-Pay group. Any ordering a consumer relies on comes from this
-        /// sequence, not from sorting.
+        /// Fills the catalogue in a fixed order: the main list, then a run of single additions
+        /// with the Procure-to-Pay group among them. Any ordering a consumer relies on comes from
+        /// this sequence, not from sorting.
         /// </summary>
         public ValdetorViewMapperList()
         {
@@ -910,10 +910,6 @@ namespace valdetor.CalculatorViews
                 ViewType = typeof(CalculatorSingleValueDisplay), 
                 EditorType = typeof(CalculatorGenericEditor)
             }));
-
-            // Calls the Procure-to-Pay group again. Each call runs AddRange, so the group's
-            // entries are appended once more at the end of Data.
-            AddProcureToPayCalculatorViews();
         }
 
         /// <summary>
