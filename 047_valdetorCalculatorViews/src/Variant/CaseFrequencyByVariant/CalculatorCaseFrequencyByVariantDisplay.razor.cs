@@ -17,7 +17,7 @@ namespace valdetor.CalculatorViews.Variant.CaseFrequencyByVariant
     /// The chosen view is stored as JSON in the block's DisplaySettings, and dashboards read it
     /// back through the ICalculatorDashboardPanel members.
     /// </summary>
-    public class CalculatorCaseFrequencyByVariantDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorCaseFrequencyByVariantDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         internal CalculatorCaseFrequencyByVariantDisplaySettings DisplaySettings { get; private set; }
 
@@ -39,11 +39,20 @@ namespace valdetor.CalculatorViews.Variant.CaseFrequencyByVariant
             if (ExistingBlock != null)
             {
                 // Re-reads output and settings each time the block executes again.
-                ExistingBlock.ExecutedEvent += (block) =>
-                {
-                    SetData();
-                };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+            _ = InvokeAsync(StateHasChanged);
+        }
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         /// <summary>
