@@ -23,11 +23,15 @@ public class WhatIfInput : ComponentBase
     /// <summary>
     /// The DOM change event fires on blur or Enter, not on each keystroke. Value is set locally
     /// before notifying, so the field keeps the parsed number even if the parent does not rebind.
-    /// Empty or non-numeric text makes Double.Parse throw, and then ValueChanged is not raised.
+    /// Empty or non-numeric text is ignored, and then ValueChanged is not raised.
     /// </summary>
     private async Task HandleOnValueChanged(ChangeEventArgs args)
     {
-        Value = Double.Parse(args.Value.ToString());
+        if (!Double.TryParse(args.Value?.ToString(), out var parsed))
+        {
+            return;
+        }
+        Value = parsed;
         await ValueChanged.InvokeAsync(Value);
     }
 

@@ -6,6 +6,7 @@ using valdetor.CalculatorViews.Info;
 using valdetor.CalculatorViews.Performance.CaseStage;
 using valdetor.CalculatorViews.Pivot.PivotOneRow;
 using valdetor.CalculatorViews.SingleValue;
+using valdetor.CalculatorViews.WhatIf;
 using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.Model.Super;
@@ -94,5 +95,19 @@ public class CalculatorComponentTests : BunitContext
         cut.FindAll("button").Single(b => b.TextContent.Contains("Send")).Click();
 
         Assert.Equal("[UserName]Case closed", sent);
+    }
+
+    [Fact]
+    public void What_if_input_passes_on_numbers_and_skips_a_cleared_field()
+    {
+        var values = new List<double>();
+        var cut = Render<WhatIfInput>(p => p
+            .Add(x => x.Value, 12.5)
+            .Add(x => x.ValueChanged, v => values.Add(v)));
+
+        cut.Find("input").Change("");
+        cut.Find("input").Change("20");
+
+        Assert.Equal(new[] { 20.0 }, values);
     }
 }
