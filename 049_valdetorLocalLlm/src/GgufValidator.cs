@@ -149,9 +149,13 @@ public static class GgufValidator
     private static string ReadGgufString(BinaryReader reader)
     {
         // A GGUF string is a 64-bit length followed by that many UTF-8 bytes, with no terminator.
-        // At most 1024 of those bytes are read here.
+        // At most 1024 of those bytes are kept here; the remainder is skipped.
         ulong length = reader.ReadUInt64();
         byte[] bytes = reader.ReadBytes((int)Math.Min(length, 1024)); // Safety limit
+        if (length > (ulong)bytes.Length)
+        {
+            reader.BaseStream.Seek((long)(length - (ulong)bytes.Length), SeekOrigin.Current);
+        }
         return System.Text.Encoding.UTF8.GetString(bytes);
     }
 

@@ -27,4 +27,30 @@ public class LocalLlmServiceTests
         Assert.False(new MemoryStats { AvailableBytes = MemoryStats.RequiredBytesForModel - 1 }.HasEnoughForModel);
         Assert.True(new MemoryStats { AvailableBytes = MemoryStats.RequiredBytesForModel }.HasEnoughForModel);
     }
+
+    [Fact]
+    public void A_long_metadata_string_does_not_hide_the_keys_after_it()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"gguf-{Guid.NewGuid()}.gguf");
+        using (var writer = new BinaryWriter(File.Create(path)))
+        {
+            void WriteString(string text) { writer.Write((ulong)text.Length); writer.Write(System.Text.Encoding.UTF8.GetBytes(text)); }
+            writer.Write("GGUF"u8.ToArray());
+            writer.Write(3u);
+            writer.Write(0UL);
+            writer.Write(2UL);
+            WriteString("general.description");
+            writer.Write(8u);
+            WriteString(new string('d', 2000));
+            WriteString("general.architecture");
+            writer.Write(8u);
+            WriteString("llama");
+        }
+
+        var result = GgufValidator.Validate(path);
+        File.Delete(path);
+
+        Assert.Equal("llama", result.Architecture);
+        Assert.True(result.IsSupported);
+    }
 }
