@@ -40,11 +40,30 @@ public class LocalLlmModelManager
 
         long bytesWritten = 0;
         FileMode fileMode = FileMode.Create;
+        // Bytes read from the stream to compare with a partial file; they start the new copy
+        // when that file is not resumed.
+        byte[] head = Array.Empty<byte>();
 
         // Resume: if a partial import exists, skip the bytes already written
         if (File.Exists(tempPath))
         {
             var existingSize = new FileInfo(tempPath).Length;
+            // A partial file that does not begin with the stream's first bytes belongs to another
+            // model, so it is not resumed.
+            if (existingSize > 0 && existingSize < totalSize)
+            {
+                head = new byte[(int)Math.Min(existingSize, 81920)];
+                head = head[..await ggufStream.ReadAtLeastAsync(head, head.Length, false, ct)];
+                var onDisk = new byte[head.Length];
+                await using (var partial = File.OpenRead(tempPath))
+                {
+                    await partial.ReadExactlyAsync(onDisk, ct);
+                }
+                if (!head.AsSpan().SequenceEqual(onDisk))
+                {
+                    existingSize = 0;
+                }
+            }
             // Resume only applies to a non-empty partial file shorter than totalSize. Otherwise
             // FileMode.Create truncates it and the copy restarts from zero.
             if (existingSize > 0 && existingSize < totalSize)
@@ -63,7 +82,7 @@ public class LocalLlmModelManager
                 {
                     // Can't seek: read and discard the bytes we already have
                     var skipBuffer = new byte[81920];
-                    long skipped = 0;
+                    long skipped = head.Length;
                     while (skipped < existingSize)
                     {
                         var toSkip = (int)Math.Min(skipBuffer.Length, existingSize - skipped);
@@ -79,10 +98,13 @@ public class LocalLlmModelManager
                 // totalSize.
                 _logger.LogInformation("Resuming import from {Percent:P0}", (double)bytesWritten / totalSize);
                 onProgress?.Invoke((double)bytesWritten / totalSize);
+                head = Array.Empty<byte>();
             }
         }
 
         await using var fileStream = new FileStream(tempPath, fileMode, FileAccess.Write, FileShare.None, 81920);
+        await fileStream.WriteAsync(head, ct);
+        bytesWritten += head.Length;
 
         var buffer = new byte[81920];
         int bytesRead;
@@ -125,7 +147,7 @@ public class LocalLlmModelManager
         if (File.Exists(filePath))
         {
             // Only the final model file is removed. A leftover ".import" file stays on disk and is
-            // picked up by the next import.
+            // resumed by the next import of the same file.
             File.Delete(filePath);
             _logger.LogInformation("Model file deleted");
         }

@@ -53,4 +53,19 @@ public class LocalLlmServiceTests
         Assert.Equal("llama", result.Architecture);
         Assert.True(result.IsSupported);
     }
+
+    [Fact]
+    public async Task A_partial_import_of_another_model_is_not_continued_by_the_next_import()
+    {
+        var config = new LocalLlmConfig { ModelDirectory = Path.Combine(Path.GetTempPath(), $"import-{Guid.NewGuid()}") };
+        var manager = new LocalLlmModelManager(config, NullLogger<LocalLlmModelManager>.Instance);
+        var first = Enumerable.Repeat((byte)1, 100).ToArray();
+        var second = Enumerable.Repeat((byte)2, 300).ToArray();
+
+        await manager.ImportFromGgufAsync(new MemoryStream(first[..40]), first.Length);
+        await manager.ImportFromGgufAsync(new MemoryStream(second), second.Length);
+
+        Assert.Equal(second, File.ReadAllBytes(config.ModelFilePath));
+        Directory.Delete(config.ModelDirectory, true);
+    }
 }
