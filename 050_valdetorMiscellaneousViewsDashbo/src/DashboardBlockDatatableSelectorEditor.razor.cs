@@ -140,9 +140,8 @@ public class DashboardBlockDatatableSelectorEditor : ValdetorEditorBase
                 Title = Block.Title;
                 Description = Block.Description;
 
-                // When editing existing settings, only the selector and its type are restored.
-                // Datatables and the row lists stay empty or null, so the grid section is not
-                // rendered.
+                // When editing existing settings, the selector and its type are restored, and the
+                // parent's tables are loaded so the grid section is rendered.
                 CurrentSelector = Block.DataSelector;
                 switch (CurrentSelector)
                 {
@@ -152,6 +151,17 @@ public class DashboardBlockDatatableSelectorEditor : ValdetorEditorBase
                     case SelectorMultiColumns:
                         SelectorType = EDataTableSelectorType.Multiple;
                         break;
+                }
+
+                if (ParentBlock.OutputData.TableCount > 0)
+                {
+                    Datatables = ParentBlock.OutputData.Tables;
+                    SelectedDatatable = ParentBlock.OutputData.GetFirstTable();
+                    if (CurrentSelector is SelectorSingleValueFromLabel existingSingle && existingSingle.TableIndex >= 0 && existingSingle.TableIndex < Datatables.Length)
+                        SelectedDatatable = Datatables[existingSingle.TableIndex];
+
+                    TableIndex = Array.IndexOf(Datatables, SelectedDatatable);
+                    SetTableList();
                 }
 
                 break;
