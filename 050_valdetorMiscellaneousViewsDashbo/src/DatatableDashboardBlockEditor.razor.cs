@@ -67,10 +67,13 @@ namespace valdetor.MiscellaneousViews.Dashboard
             {
                 // Get editor default values, generally in SetDefaultValues method
                 SetDefaultValues(EditorWrapper.CaseView);
-                // This runs after SetDefaultValues, so it replaces any single-value selector read
-                // from an existing block and switches to single-value mode.
-                SingleValueSelector = new SelectorSingleValueFromLabel();
-                IsSingleValue = true;
+                // This runs after SetDefaultValues, so it keeps any selector read from an existing
+                // block and otherwise starts in single-value mode with an empty selector.
+                IsSingleValue = MultiColumnsSelector == null;
+                if (IsSingleValue && SingleValueSelector == null)
+                {
+                    SingleValueSelector = new SelectorSingleValueFromLabel();
+                }
                 // Starting at step 2 skips the output-type step. Step 1 is shown only if
                 // ChangeWizardStep(1) is called.
                 CurrentStep = 2;

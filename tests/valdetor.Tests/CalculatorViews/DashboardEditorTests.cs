@@ -5,16 +5,19 @@ using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.Selectors;
+using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.MiscellaneousViews.Dashboard;
 using valdetor.Shared.Services;
+using valdetor.Super.Components;
 using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.CalculatorViews;
 
 /// <summary>
-/// The single-value dashboard editor as the notebook opens it under a calculator block: inside
-/// its editor wrapper, whose Create hands the new dashboard block to OnAdd.
+/// The dashboard editors as the notebook opens them under a calculator block: inside their editor
+/// wrapper, whose Create hands the new dashboard block to OnAdd and whose Update writes the edit
+/// back onto the existing block.
 /// </summary>
 public sealed class DashboardEditorTests : BunitContext
 {
@@ -23,6 +26,7 @@ public sealed class DashboardEditorTests : BunitContext
         Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
         Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
         Services.AddSingleton<ClipboardService>();
+        Services.AddSingleton(new SharedComponentData());
         Services.AddLogging();
         AddAuthorization();
         JSInterop.Mode = JSRuntimeMode.Loose;
@@ -50,5 +54,41 @@ public sealed class DashboardEditorTests : BunitContext
         var selector = Assert.IsType<SelectorSingleValue>(dashboard.DataSelector);
         Assert.False(string.IsNullOrEmpty(selector.DefaultPanelType));
         Assert.Equal(3, Convert.ToInt32(selector.Select(count).OutputValue));
+    }
+
+    private static CalculatorBlock Executed(object calculator)
+    {
+        var investigation = new ValdetorInvestigation("Purchases", SmallLogs.ThreeCases());
+        var block = new CalculatorBlock("Output", calculator);
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+        return block;
+    }
+
+    private void Update(Type editorType, DashboardBlock existing)
+    {
+        var updated = new List<BaseBlock>();
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, editorType)
+            .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
+            .Add(x => x.ExistingBlock, existing)
+            .Add(x => x.OnUpdate, b => updated.Add(b)));
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
+        cut.WaitForAssertion(() => Assert.Same(existing, Assert.Single(updated)));
+    }
+
+    [Fact]
+    public void Datatable_dashboard_editor_keeps_the_label_selector_of_a_block_it_updates()
+    {
+        var existing = new DashboardBlock
+        {
+            ParentBlock = Executed(new CalculatorActivityFrequency()),
+            DataSelector = new SelectorSingleValueFromLabel { LabelColumnName = "Activity", LabelName = "Pay", ValueColumnName = "Count" },
+            Title = "Paid"
+        };
+
+        Update(typeof(DatatableDashboardBlockEditor), existing);
+
+        Assert.Equal("Pay", Assert.IsType<SelectorSingleValueFromLabel>(existing.DataSelector).LabelName);
     }
 }
