@@ -9,7 +9,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
     using valdetor.BlockViews;
     using valdetor.Shared.Events;
     using Engine.Blocks;
-    public partial class ProcessMapDashboardBlockDisplay : ValdetorViewBase
+    public partial class ProcessMapDashboardBlockDisplay : ValdetorViewBase, IDisposable
     {
         public DashboardBlock DashboardBlock { get; set; }
 
@@ -23,10 +23,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
             {
                 if (this.ExistingBlock != null)
                 {
-                    ExistingBlock.ExecutedEvent += block =>
-                    {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
                 }
 
                 SetData();
@@ -35,6 +32,17 @@ namespace valdetor.MiscellaneousViews.Dashboard
             {
                 RaiseException(exception);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block)
+        {
+            SetData();
+        }
+
+        public void Dispose()
+        {
+            if (this.ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         private void SetData()
@@ -57,7 +65,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
         }
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
-            if (DashboardBlock != null && DashboardBlock.DataSelector != null)
+            if (DashboardBlock == null || DashboardBlock.DataSelector == null)
             {
                 __builder.AddMarkupContent(0, "<div class=\"tw-flex tw-h-full tw-w-full tw-items-center tw-justify-center\"><div class=\"tw-font-bold tw-text-secondary\">This panel no longer exists.</div></div>");
             }

@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews;
+using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.Selectors;
 using valdetor.Engine.FilterAndCalculator.Calculators;
@@ -17,7 +18,7 @@ namespace valdetor.Tests.CalculatorViews;
 /// <summary>
 /// The dashboard editors as the notebook opens them under a calculator block: inside their editor
 /// wrapper, whose Create hands the new dashboard block to OnAdd and whose Update writes the edit
-/// back onto the existing block.
+/// back onto the existing block; and a dashboard panel's view of its block.
 /// </summary>
 public sealed class DashboardEditorTests : BunitContext
 {
@@ -26,6 +27,7 @@ public sealed class DashboardEditorTests : BunitContext
         Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
         Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
         Services.AddSingleton<ClipboardService>();
+        Services.AddSingleton<ISessionBus>(new ComponentBus.ComponentBus());
         Services.AddSingleton(new SharedComponentData());
         Services.AddLogging();
         AddAuthorization();
@@ -90,5 +92,15 @@ public sealed class DashboardEditorTests : BunitContext
         Update(typeof(DatatableDashboardBlockEditor), existing);
 
         Assert.Equal("Pay", Assert.IsType<SelectorSingleValueFromLabel>(existing.DataSelector).LabelName);
+    }
+
+    [Fact]
+    public void Process_map_dashboard_panel_with_a_selector_does_not_say_it_no_longer_exists()
+    {
+        var cut = Render<ProcessMapDashboardBlockDisplay>(p => p
+            .Add(x => x.ExistingBlock, new DashboardBlock { DataSelector = new SelectorCaseView(), Title = "Flow" }));
+
+        Assert.DoesNotContain("This panel no longer exists.", cut.Markup);
+        Assert.Contains("Flow", cut.Markup);
     }
 }
