@@ -137,6 +137,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
             catch (Exception exception)
             {
                 this.Log.LogError(exception, $"{this.GetType().Name}::{System.Reflection.MethodInfo.GetCurrentMethod()}");
+                this.MessageService.ShowError(exception);
             }
         }
 
@@ -184,6 +185,7 @@ namespace valdetor.MiscellaneousViews.Dashboard
                     this.Title = this.Block.Title;
                     this.Description = this.Block.Description;
                     this.InitParameters();
+                    this.SetTimespanColumns(this.EventAttribute);
                     break;
             }
             this.GetOutput();
