@@ -79,12 +79,16 @@ namespace valdetor.MiscellaneousViews.Dashboard.SelectorDatatableComponents
 
         public bool TimespanFormat { get; private set; } = false;
 
-        protected override void OnInitialized()
+        protected override void OnParametersSet()
         {
             this.HasValidLabelColumn = IsFirstColumnValidLableColumn(CurrentDataTable);
             if (!this.HasValidLabelColumn)
             {
                 this.ErrorMessage = "A unique label column is required.";
+            }
+            else
+            {
+                this.ErrorMessage = null;
             }
         }
 
@@ -223,7 +227,7 @@ namespace valdetor.MiscellaneousViews.Dashboard.SelectorDatatableComponents
                 // type. A non-numeric value with the absolute option on throws a
                 // RuntimeBinderException, and the catch below turns that into an empty preview.
                 dynamic val = OutputValue.OutputValue;
-                if (DisplaySettings.CalculateAbsoluteValue)
+                if (DisplaySettings?.CalculateAbsoluteValue == true)
                 {
                     val = Math.Abs(val);
                 }
