@@ -135,9 +135,8 @@ namespace valdetor.MiscellaneousViews.Dashboard
             SingleValueSelector = new SelectorSingleValue();
             PreviewFormats = new Dictionary<string, string>();
             OutputValue = new SelectorOutput();
-            // A fresh settings object is created on every initialisation. Neither switch branch
-            // below reads display settings from an existing block, so the absolute value option
-            // always starts unchecked.
+            // A fresh settings object is created on every initialisation. The EditExisting branch
+            // below replaces it with the settings stored on the existing block.
             DisplaySettings = new SingleValuePanelDisplaySettings();
 
             // Only New and EditExisting assign ParentBlock. In any other state it stays null, and
@@ -169,6 +168,10 @@ namespace valdetor.MiscellaneousViews.Dashboard
                     SingleValueSelector.FormatText = existingSelector.FormatText;
                     SingleValueSelector.DefaultPanelType = existingSelector.DefaultPanelType;
                     SingleValueSelector.DefaultPanelSize = existingSelector.DefaultPanelSize;
+                    if (!string.IsNullOrEmpty(Block.DisplaySettings))
+                    {
+                        DisplaySettings = JsonSerializer.Deserialize<SingleValuePanelDisplaySettings>(Block.DisplaySettings) ?? new SingleValuePanelDisplaySettings();
+                    }
                     break;
             }
 

@@ -10,6 +10,7 @@ using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.MiscellaneousViews.Dashboard;
 using valdetor.Shared.Services;
+using valdetor.Studio.Dashboard.Panels.SingleValue;
 using valdetor.Super.Components;
 using valdetor.Tests.Actions;
 
@@ -102,5 +103,21 @@ public sealed class DashboardEditorTests : BunitContext
 
         Assert.DoesNotContain("This panel no longer exists.", cut.Markup);
         Assert.Contains("Flow", cut.Markup);
+    }
+
+    [Fact]
+    public void Single_value_dashboard_editor_keeps_the_absolute_value_option_of_a_block_it_updates()
+    {
+        var existing = new DashboardBlock
+        {
+            ParentBlock = Executed(new CalculatorCaseCount()),
+            DataSelector = new SelectorSingleValue { FormatText = "A" },
+            DisplaySettings = "{\"CalculateAbsoluteValue\":true}",
+            Title = "Cases"
+        };
+
+        Update(typeof(SingleValueDashboardBlockEditor), existing);
+
+        Assert.True(System.Text.Json.JsonSerializer.Deserialize<SingleValuePanelDisplaySettings>(existing.DisplaySettings)!.CalculateAbsoluteValue);
     }
 }
