@@ -95,13 +95,19 @@ namespace valdetor.Studio.Blazor.SimpleComponents.Button
                     RenderDisabledCss(true);
                     await Task.Delay(1);
                     StateHasChanged();
-                    await OnClick.InvokeAsync();
-                    // These steps are skipped if OnClick throws, so IsLoading and the disabled
-                    // styling stay set after an error.
-                    IsLoading = false;
-                    RenderDisabledCss(false);
-                    await Task.Delay(1);
-                    StateHasChanged();
+                    try
+                    {
+                        await OnClick.InvokeAsync();
+                    }
+                    finally
+                    {
+                        // These steps run even if OnClick throws, so IsLoading and the disabled
+                        // styling are reset after an error.
+                        IsLoading = false;
+                        RenderDisabledCss(false);
+                        await Task.Delay(1);
+                        StateHasChanged();
+                    }
                 }
             }
             catch (Exception ex)
