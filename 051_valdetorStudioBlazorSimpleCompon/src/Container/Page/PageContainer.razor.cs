@@ -72,10 +72,10 @@ namespace valdetor.Studio.Blazor.SimpleComponents.Container.Page
 
                 if (this.Items != null && this.PreviousItems != null)
                 {
-                    // Reset only when Items holds an element not in PreviousItems, or when
-                    // MaxCount changed.
+                    // Reset only when Items holds an element not in PreviousItems, when the
+                    // number of items changed, or when MaxCount changed.
                     var missingItems = Items.Except(PreviousItems);
-                    this.Reset = missingItems.Any() || PreviousMaxCount != MaxCount;
+                    this.Reset = missingItems.Any() || Items.Count != PreviousItems.Count || PreviousMaxCount != MaxCount;
                 }
             }
         }
