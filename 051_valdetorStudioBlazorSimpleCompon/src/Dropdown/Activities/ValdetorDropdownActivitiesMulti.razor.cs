@@ -120,6 +120,19 @@ public class ValdetorDropdownActivitiesMulti : ComponentBase
 		return hashSet;
 	}
 
+	private string[] ConvertToDisplayNames(string[] names)
+	{
+		if (names == null)
+		{
+			return null;
+		}
+		return names.Select((string name) =>
+		{
+			SuperActivityInfo info = (ValidActivityNames != null && ValidActivityNames.Contains(name)) ? Activities?.FirstOrDefault((SuperActivityInfo x) => x.ActivityName == name) : null;
+			return info?.DisplayName ?? name;
+		}).ToArray();
+	}
+
 	protected override void BuildRenderTree(RenderTreeBuilder builder)
 	{
 		builder.OpenComponent<ValdetorDropdownTextMulti>(0);
@@ -136,10 +149,10 @@ public class ValdetorDropdownActivitiesMulti : ComponentBase
 		{
 			DropdownValues = value;
 		}));
-		builder.AddComponentParameter(8, "SelectedItems", SelectedItemNames);
+		builder.AddComponentParameter(8, "SelectedItems", ConvertToDisplayNames(SelectedItemNames));
 		builder.AddComponentParameter(9, "SelectedItemsChanged", EventCallback.Factory.Create<string[]>(this, (string[] value) =>
 		{
-			SelectedItemNames = value;
+			SelectedItemNames = value == null ? null : ConvertToActivityNames(value).ToArray();
 		}));
 		builder.CloseComponent();
 	}
