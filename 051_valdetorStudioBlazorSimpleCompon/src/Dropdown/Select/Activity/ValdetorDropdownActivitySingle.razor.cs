@@ -56,7 +56,7 @@ namespace valdetor.Studio.Blazor.SimpleComponents.Dropdown.Select.Activity
 
         private void HandleSelectionChanged(string item)
         {
-            if (SelectedItem != null)
+            if (item != null)
                 OnSelectionChanged.InvokeAsync(item);
         }
     }
