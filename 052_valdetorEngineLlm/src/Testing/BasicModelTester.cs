@@ -245,7 +245,7 @@ namespace valdetor.Engine.Llm.Testing
 				result.OutputTokens = response.Usage.OutputTokens;
 				result.TotalTokens = response.Usage.TotalTokens;
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				result.Status = TestStatus.Failed;
 				result.ErrorMessage = ex.Message;
@@ -297,7 +297,7 @@ namespace valdetor.Engine.Llm.Testing
 				result.InputTokens = response.Usage.InputTokens;
 				result.OutputTokens = response.Usage.OutputTokens;
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				result.Status = TestStatus.Failed;
 				result.ErrorMessage = ex.Message;
@@ -353,7 +353,7 @@ namespace valdetor.Engine.Llm.Testing
 				result.InputTokens = response.Usage.InputTokens;
 				result.OutputTokens = response.Usage.OutputTokens;
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				result.Status = TestStatus.Failed;
 				result.ErrorMessage = ex.Message;
@@ -410,7 +410,7 @@ namespace valdetor.Engine.Llm.Testing
 				result.OutputTokens = response.Usage.OutputTokens;
 				result.TotalTokens = response.Usage.TotalTokens;
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				result.Status = TestStatus.Failed;
 				result.ErrorMessage = ex.Message;
@@ -481,7 +481,7 @@ namespace valdetor.Engine.Llm.Testing
 				result.InputTokens = response.Usage.InputTokens;
 				result.OutputTokens = response.Usage.OutputTokens;
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				// Check if this is a temperature restriction error
 				// Some models (like GPT-5 reasoning models) don't support temperature != 1.0
@@ -542,7 +542,7 @@ namespace valdetor.Engine.Llm.Testing
 				result.InputTokens = response.Usage.InputTokens;
 				result.OutputTokens = response.Usage.OutputTokens;
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				// Check if this is a top_p restriction error
 				// Some models (like GPT-5 reasoning models) don't support top_p != 1.0
@@ -636,7 +636,7 @@ namespace valdetor.Engine.Llm.Testing
 					result.Recommendation = "MaxTokens parameter may not be respected accurately";
 				}
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				result.Status = TestStatus.Failed;
 				result.ErrorMessage = ex.Message;
@@ -726,7 +726,7 @@ namespace valdetor.Engine.Llm.Testing
 					result.Recommendation = "JSON mode may not be supported or working correctly";
 				}
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				result.Status = TestStatus.Failed;
 				result.ErrorMessage = ex.Message;
@@ -829,7 +829,7 @@ namespace valdetor.Engine.Llm.Testing
 					result.Recommendation = "Disable 'SupportsToolCalling' in model configuration";
 				}
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				result.Status = TestStatus.Failed;
 				result.ErrorMessage = ex.Message;
@@ -905,7 +905,7 @@ namespace valdetor.Engine.Llm.Testing
 					result.Recommendation = "Disable 'SupportsVision' in model configuration";
 				}
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!(ex is OperationCanceledException) || !ct.IsCancellationRequested)
 			{
 				result.Status = TestStatus.Failed;
 				result.ErrorMessage = ex.Message;
