@@ -146,6 +146,7 @@ public class MddAgentPanel : ComponentBase, IDisposable
 	private bool _showSessionList = true;
 	private List<ChatSessionInfo> _sessionList = new();
 	private ElementReference _messagesContainerRef;
+	private ElementReference _chatInputRef;
 	private readonly Markdig.MarkdownPipeline _markdownPipeline = new Markdig.MarkdownPipelineBuilder()
 		.DisableHtml()
 		.UseAdvancedExtensions()
@@ -281,6 +282,14 @@ public class MddAgentPanel : ComponentBase, IDisposable
 	{
 		try
 		{
+			// Enter without Shift sends, so its default newline is suppressed in the browser.
+			if (firstRender)
+			{
+				await JSRuntime.InvokeVoidAsync("eval",
+					"if (!window.mddPreventEnterNewline) { window.mddPreventEnterNewline = function(el) { if (el && !el.mddEnterHooked) { el.mddEnterHooked = true; el.addEventListener('keydown', function(e) { if (e.key === 'Enter' && !e.shiftKey) e.preventDefault(); }); } }; }");
+				await JSRuntime.InvokeVoidAsync("mddPreventEnterNewline", _chatInputRef);
+			}
+
 			// Auto-start workflow on first render if workflow is configured
 			if (!_workflowAutoStartTriggered && _activeWorkflow != null && _activeWorkflow.CurrentGateIndex == 0 && _isInitialized)
 			{
@@ -634,6 +643,7 @@ public class MddAgentPanel : ComponentBase, IDisposable
 		// Tells the renderer that the oninput binder keeps "value" current, so re-renders do not
 		// overwrite what the user is typing.
 		builder.SetUpdatesAttributeName("value");
+		builder.AddElementReferenceCapture(358, reference => _chatInputRef = reference);
 		builder.CloseElement();
 
 		builder.OpenElement(315, "button");
