@@ -92,6 +92,7 @@ namespace valdetor.DataDesigner.Blazor.Components.Database
                     _noTenant = true;
                     return;
                 }
+                _noTenant = false;
                 var repo = new EtlDatasourceRepository(tenantDb);
                 // The whole list is replaced rather than merged, so rows deleted elsewhere
                 // disappear.

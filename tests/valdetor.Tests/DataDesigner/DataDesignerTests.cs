@@ -134,6 +134,19 @@ public class DataDesignerTests : BunitContext
         Assert.Null(Tabs.ActiveTab);
     }
 
+    [Fact]
+    public void Data_sources_show_once_a_tenant_is_selected_and_their_tab_activated()
+    {
+        State.SetTenant("");
+        var sources = Render<MddManageDataSources>();
+        Assert.Contains("No tenant selected.", sources.Markup);
+
+        State.SetTenant("acme");
+        Tabs.OpenSpecialTab("Data Sources", "datasources", MddTabType.DataSources);
+        sources.WaitForAssertion(() => Assert.Contains("Add Data Source", sources.Markup));
+        Assert.DoesNotContain("No tenant selected.", sources.Markup);
+    }
+
     /// <summary>A SQLite database in the tenant's Databases folder, a data source made by the dialog, the project pointed at it.</summary>
     private void ShopDatabaseAsProjectSource()
     {
