@@ -56,12 +56,12 @@ public class MddBuildDialog : ComponentBase
 
     /// <summary>
     /// The dialog stays mounted while it is closed, so every parameter update with IsOpen true
-    /// clears the state left by the previous run. This includes updates while a run is in progress,
-    /// which then shows a fresh, idle state.
+    /// clears the state left by the previous run. Updates while a run is in progress leave its
+    /// state untouched.
     /// </summary>
     protected override void OnParametersSet()
     {
-        if (IsOpen)
+        if (IsOpen && !_isBuilding)
         {
             _logLines.Clear();
             _errorLines.Clear();
@@ -215,14 +215,13 @@ public class MddBuildDialog : ComponentBase
         ConfigureFileDataSources(helper, project, transformProject);
 
         // The helper raises these events during RunTransformAsync, possibly on other threads. Each
-        // handler queues a render through InvokeAsync and does not await it. The try/catch keeps a
-        // failing log update from faulting the transform.
+        // handler queues the log update and a render through InvokeAsync and does not await it, so
+        // a failing log update cannot fault the transform.
         helper.Progress += message =>
         {
             try
             {
-                AddLog(message);
-                InvokeAsync(StateHasChanged);
+                InvokeAsync(() => { AddLog(message); StateHasChanged(); });
             }
             catch (Exception ex)
             {
@@ -234,8 +233,7 @@ public class MddBuildDialog : ComponentBase
         {
             try
             {
-                AddLog(message);
-                InvokeAsync(StateHasChanged);
+                InvokeAsync(() => { AddLog(message); StateHasChanged(); });
             }
             catch (Exception ex)
             {
@@ -249,9 +247,12 @@ public class MddBuildDialog : ComponentBase
         {
             try
             {
-                AddLog($"ERROR: {message}");
-                _errorLines.Add(message);
-                InvokeAsync(StateHasChanged);
+                InvokeAsync(() =>
+                {
+                    AddLog($"ERROR: {message}");
+                    _errorLines.Add(message);
+                    StateHasChanged();
+                });
             }
             catch (Exception ex)
             {
