@@ -60,6 +60,12 @@ public class MddCreateDatabaseDialog : ComponentBase
                 ? _name
                 : _name + ".db";
 
+            if (fileName != Path.GetFileName(fileName) || fileName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
+            {
+                _errorMessage = "Database name must be a plain file name.";
+                return;
+            }
+
             var dbPath = Path.Combine(databasesPath, fileName);
 
             if (File.Exists(dbPath))
