@@ -156,10 +156,12 @@ public class MddUploadDatabaseDialog : ComponentBase
         try
         {
             await using var readStream = file.OpenReadStream(MaxUploadSize);
-            // FileMode.Create truncates an existing file, which is how "Replace existing"
-            // overwrites.
-            await using var writeStream = new FileStream(targetPath, FileMode.Create);
-            await readStream.CopyToAsync(writeStream);
+            // The copy goes to a temporary file and is moved over the target only once complete,
+            // which is how "Replace existing" overwrites.
+            var tempPath = targetPath + ".tmp";
+            await using (var writeStream = new FileStream(tempPath, FileMode.Create))
+                await readStream.CopyToAsync(writeStream);
+            File.Move(tempPath, targetPath, true);
 
             var savedName = Path.GetFileName(targetPath);
             // Registration runs only after the copy completes; its own failures are logged and
