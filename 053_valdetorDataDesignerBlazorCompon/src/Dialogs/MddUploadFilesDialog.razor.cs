@@ -108,8 +108,17 @@ public class MddUploadFilesDialog : ComponentBase
 
             // 100 MB max file size
             await using var readStream = file.OpenReadStream(104857600);
-            await using var writeStream = new System.IO.FileStream(targetPath, System.IO.FileMode.Create);
-            await readStream.CopyToAsync(writeStream);
+            try
+            {
+                await using var writeStream = new System.IO.FileStream(targetPath, System.IO.FileMode.Create);
+                await readStream.CopyToAsync(writeStream);
+            }
+            catch
+            {
+                // Remove the partial file so the same name can be uploaded again.
+                System.IO.File.Delete(targetPath);
+                throw;
+            }
 
             _successMessage = $"Uploaded '{fileName}' to {Category}.";
             await OnUploaded.InvokeAsync();
