@@ -37,6 +37,7 @@ public class MddUploadProjectDialog : ComponentBase
     private string? _errorMessage = null;
     private string? _extractedSourceDir = null;
     private string? _extractedTempDir = null;
+    private bool _wasOpen = false;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -144,13 +145,12 @@ public class MddUploadProjectDialog : ComponentBase
     }
 
     /// <summary>
-    /// The reset runs on every parameter update while open, not only when the dialog opens, so a
-    /// parent re-render during an upload clears the messages and the typed name. It also deletes
-    /// any extracted preview.
+    /// The reset runs only when the dialog opens, so a parent re-render while open keeps the
+    /// messages and the typed name. On opening it also deletes any extracted preview.
     /// </summary>
     protected override void OnParametersSet()
     {
-        if (IsOpen)
+        if (IsOpen && !_wasOpen)
         {
             _extracting = false;
             _importing = false;
@@ -161,6 +161,7 @@ public class MddUploadProjectDialog : ComponentBase
             // Import button and name field disappear until a new file is read.
             CleanupTempDir();
         }
+        _wasOpen = IsOpen;
     }
 
     /// <summary>
