@@ -209,14 +209,14 @@ public class MddLayout : LayoutComponentBase, IDisposable
     }
 
     /// <summary>
-    /// Dirty tabs are saved before the project is closed, but the save is not awaited, so closing
-    /// goes on at once.
+    /// Dirty tabs are saved before the project is closed, and the save is awaited before closing
+    /// goes on.
     /// </summary>
-    private void CloseProject()
+    private async Task CloseProject()
     {
         if (TabService.HasDirtyTabs())
         {
-            _ = TabService.SaveAllAsync();
+            await TabService.SaveAllAsync();
         }
 
         TabService.CloseAllTabs();
@@ -321,7 +321,7 @@ public class MddLayout : LayoutComponentBase, IDisposable
     private async Task SaveAllTabs() => await TabService.SaveAllAsync();
 
     /// <summary>
-    /// Unlike CloseProject, this waits for the save to finish before closing the tabs.
+    /// Like CloseProject, this waits for the save to finish before closing the tabs.
     /// </summary>
     private async Task CloseAllTabs()
     {
@@ -381,7 +381,10 @@ public class MddLayout : LayoutComponentBase, IDisposable
     {
         // Cleared and unsubscribed here so that the static dialog state and the injected services
         // no longer hold a reference to this disposed layout.
-        MddDialogState.OnChanged = null;
+        if (MddDialogState.OnChanged?.Target == this)
+        {
+            MddDialogState.OnChanged = null;
+        }
         TabService.OnTabsChanged -= HandleTabsChanged;
         ProjectState.OnStateChanged -= HandleStateChanged;
     }
