@@ -36,6 +36,7 @@ namespace valdetor.DataDesigner.Blazor.Components.LocalModel
         private bool _isGenerating;
         private bool _disposed;
         private ElementReference _messagesRef;
+        private ElementReference _inputRef;
         private CancellationTokenSource? _cts;
 
         protected override async Task OnInitializedAsync()
@@ -72,6 +73,8 @@ namespace valdetor.DataDesigner.Blazor.Components.LocalModel
                 {
                     _llmService.LoadModel();
                 });
+
+                if (_disposed) return;
 
                 // Initialize DataDesignerContext
                 _context = new DataDesignerContext();
@@ -200,6 +203,21 @@ namespace valdetor.DataDesigner.Blazor.Components.LocalModel
                 _isGenerating = false;
                 await InvokeAsync(StateHasChanged);
                 await ScrollToBottom();
+            }
+        }
+
+        protected override async Task OnAfterRenderAsync(bool firstRender)
+        {
+            // Enter without Shift sends, so its default newline is suppressed in the browser.
+            if (firstRender)
+            {
+                try
+                {
+                    await JSRuntime.InvokeVoidAsync("eval",
+                        "if (!window.mddPreventEnterNewline) { window.mddPreventEnterNewline = function(el) { if (el && !el.mddEnterHooked) { el.mddEnterHooked = true; el.addEventListener('keydown', function(e) { if (e.key === 'Enter' && !e.shiftKey) e.preventDefault(); }); } }; }");
+                    await JSRuntime.InvokeVoidAsync("mddPreventEnterNewline", _inputRef);
+                }
+                catch { }
             }
         }
 
@@ -343,12 +361,13 @@ namespace valdetor.DataDesigner.Blazor.Components.LocalModel
             builder.AddAttribute(50, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
             builder.AddAttribute(51, "aria-label", "SQL question input");
             builder.AddAttribute(52, "value", BindConverter.FormatValue(_userInput));
-            // _userInput changes only when the textarea raises change, not on each keystroke.
-            // Until then the send button's disabled state reflects the last committed value.
-            builder.AddAttribute(53, "onchange", EventCallback.Factory.CreateBinder(this, value => _userInput = value, _userInput));
+            // _userInput changes when the textarea raises input, so it is current on each keystroke.
+            // The send button's disabled state reflects the current value.
+            builder.AddAttribute(53, "oninput", EventCallback.Factory.CreateBinder(this, value => _userInput = value, _userInput));
             // This tells the renderer that the element itself updates value, so a user edit is not
             // overwritten by a stale attribute on re-render.
             builder.SetUpdatesAttributeName("value");
+            builder.AddElementReferenceCapture(61, reference => _inputRef = reference);
             builder.CloseElement();
             builder.AddMarkupContent(54, "\r\n            ");
 
