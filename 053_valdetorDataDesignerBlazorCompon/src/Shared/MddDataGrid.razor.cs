@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -91,7 +92,7 @@ namespace valdetor.DataDesigner.Blazor.Components.Shared
                     __builder.OpenElement(23, "td");
                     // Cells never wrap, and values wider than 400px are cut off with an ellipsis.
                     __builder.AddAttribute(24, "class", "tw-px-2 tw-py-1 tw-text-neutral-200 tw-border-b tw-border-neutral-800 tw-whitespace-nowrap tw-max-w-[400px] tw-truncate");
-                    __builder.AddContent(25, row[col]?.ToString() ?? "NULL");
+                    __builder.AddContent(25, row[col] is DBNull ? "NULL" : row[col]?.ToString() ?? "NULL");
                     __builder.CloseElement();
                 }
 

@@ -14,6 +14,7 @@ using valdetor.DataDesigner.Blazor.Components.Database;
 using valdetor.DataDesigner.Blazor.Components.Dialogs;
 using valdetor.DataDesigner.Blazor.Components.Editors;
 using valdetor.DataDesigner.Blazor.Components.LocalModel;
+using valdetor.DataDesigner.Blazor.Components.Shared;
 using valdetor.DataDesigner.Blazor.Models;
 using valdetor.DataDesigner.Blazor.Services;
 using valdetor.Studio.Types;
@@ -145,6 +146,18 @@ public class DataDesignerTests : BunitContext
         Tabs.OpenSpecialTab("Data Sources", "datasources", MddTabType.DataSources);
         sources.WaitForAssertion(() => Assert.Contains("Add Data Source", sources.Markup));
         Assert.DoesNotContain("No tenant selected.", sources.Markup);
+    }
+
+    [Fact]
+    public void Data_grid_shows_a_database_null_as_NULL()
+    {
+        var table = new DataTable();
+        table.Columns.Add("name", typeof(string));
+        table.Rows.Add(DBNull.Value);
+
+        var grid = Render<MddDataGrid>(p => p.Add(x => x.Data, table));
+
+        Assert.Equal("NULL", grid.FindAll("tbody td")[1].TextContent);
     }
 
     /// <summary>A SQLite database in the tenant's Databases folder, a data source made by the dialog, the project pointed at it.</summary>
