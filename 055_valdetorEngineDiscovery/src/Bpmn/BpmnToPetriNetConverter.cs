@@ -335,6 +335,10 @@ public class BpmnToPetriNetConverter
         // Parse start/end events with flexible namespace
         foreach (var elem in doc.Descendants(ns + "startEvent"))
         {
+            // Start events inside an embedded sub-process do not start a run of the process.
+            if (elem.Ancestors(ns + "subProcess").Any())
+                continue;
+
             var id = elem.Attribute("id")?.Value;
             if (!string.IsNullOrEmpty(id))
             {

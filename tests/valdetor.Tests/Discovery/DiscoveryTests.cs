@@ -1,6 +1,8 @@
 using System.Xml.Linq;
 using valdetor.Engine.Discovery.AlphaMiner;
+using valdetor.Engine.Discovery.Bpmn;
 using valdetor.Engine.Discovery.InductiveMiner;
+using valdetor.Engine.Discovery.PetriNet;
 
 namespace valdetor.Tests.Discovery;
 
@@ -73,5 +75,37 @@ public class DiscoveryTests
         var plane = doc.Root.Element(BpmnDi + "BPMNDiagram")!.Element(BpmnDi + "BPMNPlane")!;
         Assert.Equal(flows.Count, plane.Elements(BpmnDi + "BPMNEdge").Count());
         Assert.Equal(process.Elements().Count() - flows.Count + 1, plane.Elements(BpmnDi + "BPMNShape").Count());
+    }
+
+    [Fact]
+    public void A_run_cannot_start_inside_an_embedded_sub_process()
+    {
+        const string xml = """
+            <definitions xmlns="http://www.omg.org/spec/BPMN/20100524/MODEL">
+              <process id="p">
+                <startEvent id="start"/>
+                <task id="ta" name="a"/>
+                <subProcess id="sub" name="s">
+                  <startEvent id="subStart"/>
+                  <task id="tx" name="x"/>
+                  <endEvent id="subEnd"/>
+                  <sequenceFlow id="f4" sourceRef="subStart" targetRef="tx"/>
+                  <sequenceFlow id="f5" sourceRef="tx" targetRef="subEnd"/>
+                </subProcess>
+                <task id="tb" name="b"/>
+                <endEvent id="end"/>
+                <sequenceFlow id="f1" sourceRef="start" targetRef="ta"/>
+                <sequenceFlow id="f2" sourceRef="ta" targetRef="sub"/>
+                <sequenceFlow id="f3" sourceRef="sub" targetRef="tb"/>
+                <sequenceFlow id="f6" sourceRef="tb" targetRef="end"/>
+              </process>
+            </definitions>
+            """;
+        var (net, initial, final) = new BpmnToPetriNetConverter().Convert(xml)!.Value;
+        var labels = PetriNetTokenReplay.BuildLabelToTransitionMap(net);
+        var rows = ProcessMapWorkerTests.BuildLog("asb", "x").CaseView.Rows;
+
+        Assert.True(new PetriNetTokenReplay().ReplayTrace(rows[0], net, initial, final, labels).IsFit);
+        Assert.False(new PetriNetTokenReplay().ReplayTrace(rows[1], net, initial, final, labels).IsFit);
     }
 }
