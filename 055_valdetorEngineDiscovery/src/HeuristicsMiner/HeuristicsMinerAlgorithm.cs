@@ -41,6 +41,7 @@ namespace valdetor.Engine.Discovery.HeuristicsMiner
 
             var directFollowCounts = new Dictionary<string, int>();
             var activityCounts = new Dictionary<string, int>();
+            var length2PatternCounts = new Dictionary<string, int>();
 
             foreach (var caseRow in caseView.Rows)
             {
@@ -64,6 +65,10 @@ namespace valdetor.Engine.Discovery.HeuristicsMiner
                         // itself contains "|" makes keys ambiguous.
                         var pairKey = activity + "|" + nextActivity;
                         directFollowCounts[pairKey] = directFollowCounts.GetValueOrDefault(pairKey) + 1;
+                        if (i < events.Length - 2 && events[i + 2].Activity == activity)
+                        {
+                            length2PatternCounts[pairKey] = length2PatternCounts.GetValueOrDefault(pairKey) + 1;
+                        }
                     }
                 }
             }
@@ -121,12 +126,9 @@ namespace valdetor.Engine.Discovery.HeuristicsMiner
                         var pairAB = a + "|" + b;
                         var pairBA = b + "|" + a;
 
-                        var countAB = directFollowCounts.GetValueOrDefault(pairAB);
-                        var countBA = directFollowCounts.GetValueOrDefault(pairBA);
-
-                        // This measure uses plain directly-follows counts, so any pair seen in
-                        // either direction scores at least 0.5 and meets the default threshold.
-                        var length2Loop = DependencyMeasures.CalculateLength2LoopMeasure(countAB, countBA);
+                        // This measure uses counts of the a-b-a and b-a-b return patterns.
+                        var length2Loop = DependencyMeasures.CalculateLength2LoopMeasure(
+                            length2PatternCounts.GetValueOrDefault(pairAB), length2PatternCounts.GetValueOrDefault(pairBA));
                         if (length2Loop >= settings.Length2LoopThreshold)
                         {
                             model.Length2Loops.Add(pairAB);

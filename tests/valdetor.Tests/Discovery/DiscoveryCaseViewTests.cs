@@ -35,4 +35,11 @@ public class DiscoveryCaseViewTests
         Assert.Equal(new[] { "a", "b", "c", "d" }, heuristics.Model.Activities);
         Assert.Equal("Seq(a,XOr(b,c),d)", InductiveMinerAlgorithm.CalculateFromCaseView(view).ToString());
     }
+
+    [Fact]
+    public void Heuristics_miner_marks_a_length_two_loop_only_where_the_log_goes_back()
+    {
+        Assert.Empty(HeuristicsMinerAlgorithm.Discover(ProcessMapWorkerTests.BuildLog("abd", "acd").CaseView).Length2Loops);
+        Assert.Equal(new[] { "a|b" }, HeuristicsMinerAlgorithm.Discover(ProcessMapWorkerTests.BuildLog("ababc", "abc").CaseView).Length2Loops);
+    }
 }
