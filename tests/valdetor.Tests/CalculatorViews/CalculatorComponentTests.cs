@@ -1,10 +1,18 @@
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using valdetor.BlockViews;
+using valdetor.CalculatorViews.Info;
+using valdetor.CalculatorViews.Performance.CaseStage;
 using valdetor.CalculatorViews.Pivot.PivotOneRow;
 using valdetor.CalculatorViews.SingleValue;
+using valdetor.CalculatorViews.WhatIf;
+using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.Model.Super;
+using valdetor.Shared.Services;
 using valdetor.Super.Components;
+using valdetor.Super.Components.Grid.SuperDataTable;
 using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.CalculatorViews;
@@ -56,5 +64,50 @@ public class CalculatorComponentTests : BunitContext
         cut.FindAll("div.tw-flex-1.tw-cursor-pointer")[0].Click();
         Assert.Equal(new[] { "Activity", "Time" }, columns.Select(c => c.ColumnName));
         Assert.Equal(3, changes);
+    }
+
+    [Fact]
+    public void Column_format_dialog_edits_stay_off_the_block_settings_until_saved()
+    {
+        var existing = new DataColumnDisplaySettings();
+        existing.DataColumnSettings.Add(new SuperDataTableColumnFormatter { ColumnName = "Amount", DisplayName = "Amount" });
+        var cut = Render<CalculatorDataColumnFormatDialog>(p => p
+            .Add(x => x.ExistingDisplaySettings, existing)
+            .Add(x => x.ColumnMap, new Dictionary<string, Type> { ["Amount"] = typeof(double) }));
+
+        // The row is removed in the dialog, and Save is never pressed.
+        cut.Find("i.fa-trash").Click();
+        Assert.Empty(cut.FindAll("i.fa-trash"));
+
+        Assert.Equal("Amount", Assert.Single(existing.DataColumnSettings).ColumnName);
+    }
+
+    [Fact]
+    public void Case_stage_message_template_dialog_opens_and_inserts_a_template_variable()
+    {
+        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
+        string? sent = null;
+        var cut = Render<CaseStageMessageTemplateDialog>(p => p
+            .Add(x => x.Calculator, new CalculatorCaseStage { MessageTemplate = "Case closed" })
+            .Add(x => x.OnSubmit, t => sent = t));
+
+        cut.FindAll("div.tw-cursor-pointer").Single(d => d.TextContent == "UserName").Click();
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Send")).Click();
+
+        Assert.Equal("[UserName]Case closed", sent);
+    }
+
+    [Fact]
+    public void What_if_input_passes_on_numbers_and_skips_a_cleared_field()
+    {
+        var values = new List<double>();
+        var cut = Render<WhatIfInput>(p => p
+            .Add(x => x.Value, 12.5)
+            .Add(x => x.ValueChanged, v => values.Add(v)));
+
+        cut.Find("input").Change("");
+        cut.Find("input").Change("20");
+
+        Assert.Equal(new[] { 20.0 }, values);
     }
 }

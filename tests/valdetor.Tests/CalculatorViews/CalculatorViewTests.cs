@@ -7,11 +7,15 @@ using valdetor.BlockViews.CommonViews;
 using valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime;
 using valdetor.CalculatorViews.Advanced.DuplicateCases;
 using valdetor.CalculatorViews.Info;
+using valdetor.CalculatorViews.Process.ProcessStandardsChecker;
 using valdetor.Engine.FilterAndCalculator.Calculators.Info;
 using valdetor.CalculatorViews.Rework.Generic;
+using valdetor.CalculatorViews.SingleValue;
+using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
+using valdetor.Engine.FilterAndCalculator.Calculator.Process;
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model;
@@ -197,5 +201,40 @@ public sealed class CalculatorViewTests : BunitContext
         var output = new CalculatorDuplicateCases { ColumnNames = ["Vendor", "Amount"] }.Calculate(InvoiceLog([("A1", "23"), ("A", "123"), ("A", "123")]).CaseView);
 
         Assert.Equal(new[] { 2 }, output.FilteredRows!.Select(g => g.CaseCount));
+    }
+
+    [Fact]
+    public void Standard_checker_view_of_a_block_that_has_not_run_shows_no_data_beside_one_that_has()
+    {
+        var investigation = new ValdetorInvestigation("Orders", valdetor.Tests.Actions.SmallLogs.ThreeCases());
+        var checkedBlock = new CalculatorBlock("Standards", new CalculatorStandardChecker());
+        investigation.AddBlock(checkedBlock, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var checkedView = Render<CalculatorStandardCheckerDisplay>(p => p.Add(x => x.ExistingBlock, checkedBlock));
+        var otherView = Render<CalculatorStandardCheckerDisplay>(p => p.Add(x => x.ExistingBlock, new CalculatorBlock("Standards", new CalculatorStandardChecker())));
+
+        Assert.Contains("Calculator Standard Output", checkedView.Markup);
+        Assert.Equal("<div>No data</div>", otherView.Markup.Trim());
+    }
+
+    [Fact]
+    public void Case_duration_max_view_of_a_block_that_has_not_run_leaves_out_the_value()
+    {
+        var block = new CalculatorBlock("Longest case", new CalculatorCaseDurationMax());
+
+        var cut = Render<CalculatorCaseDurationMaxDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        Assert.Empty(cut.FindAll($"#block-display-{block.BlockId}"));
+    }
+
+    [Fact]
+    public void Case_duration_mean_view_of_a_block_that_has_not_run_still_renders_its_tile()
+    {
+        var block = new CalculatorBlock("Average case", new CalculatorCaseDurationMean());
+
+        var cut = Render<CalculatorCaseDurationMeanDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        Assert.Single(cut.FindAll($"#block-display-{block.BlockId}"));
     }
 }

@@ -3,18 +3,23 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews;
+using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.Selectors;
+using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.MiscellaneousViews.Dashboard;
 using valdetor.Shared.Services;
+using valdetor.Studio.Dashboard.Panels.SingleValue;
+using valdetor.Super.Components;
 using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.CalculatorViews;
 
 /// <summary>
-/// The single-value dashboard editor as the notebook opens it under a calculator block: inside
-/// its editor wrapper, whose Create hands the new dashboard block to OnAdd.
+/// The dashboard editors as the notebook opens them under a calculator block: inside their editor
+/// wrapper, whose Create hands the new dashboard block to OnAdd and whose Update writes the edit
+/// back onto the existing block; and a dashboard panel's view of its block.
 /// </summary>
 public sealed class DashboardEditorTests : BunitContext
 {
@@ -23,6 +28,8 @@ public sealed class DashboardEditorTests : BunitContext
         Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
         Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
         Services.AddSingleton<ClipboardService>();
+        Services.AddSingleton<ISessionBus>(new ComponentBus.ComponentBus());
+        Services.AddSingleton(new SharedComponentData());
         Services.AddLogging();
         AddAuthorization();
         JSInterop.Mode = JSRuntimeMode.Loose;
@@ -50,5 +57,67 @@ public sealed class DashboardEditorTests : BunitContext
         var selector = Assert.IsType<SelectorSingleValue>(dashboard.DataSelector);
         Assert.False(string.IsNullOrEmpty(selector.DefaultPanelType));
         Assert.Equal(3, Convert.ToInt32(selector.Select(count).OutputValue));
+    }
+
+    private static CalculatorBlock Executed(object calculator)
+    {
+        var investigation = new ValdetorInvestigation("Purchases", SmallLogs.ThreeCases());
+        var block = new CalculatorBlock("Output", calculator);
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+        return block;
+    }
+
+    private void Update(Type editorType, DashboardBlock existing)
+    {
+        var updated = new List<BaseBlock>();
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, editorType)
+            .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
+            .Add(x => x.ExistingBlock, existing)
+            .Add(x => x.OnUpdate, b => updated.Add(b)));
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
+        cut.WaitForAssertion(() => Assert.Same(existing, Assert.Single(updated)));
+    }
+
+    [Fact]
+    public void Datatable_dashboard_editor_keeps_the_label_selector_of_a_block_it_updates()
+    {
+        var existing = new DashboardBlock
+        {
+            ParentBlock = Executed(new CalculatorActivityFrequency()),
+            DataSelector = new SelectorSingleValueFromLabel { LabelColumnName = "Activity", LabelName = "Pay", ValueColumnName = "Count" },
+            Title = "Paid"
+        };
+
+        Update(typeof(DatatableDashboardBlockEditor), existing);
+
+        Assert.Equal("Pay", Assert.IsType<SelectorSingleValueFromLabel>(existing.DataSelector).LabelName);
+    }
+
+    [Fact]
+    public void Process_map_dashboard_panel_with_a_selector_does_not_say_it_no_longer_exists()
+    {
+        var cut = Render<ProcessMapDashboardBlockDisplay>(p => p
+            .Add(x => x.ExistingBlock, new DashboardBlock { DataSelector = new SelectorCaseView(), Title = "Flow" }));
+
+        Assert.DoesNotContain("This panel no longer exists.", cut.Markup);
+        Assert.Contains("Flow", cut.Markup);
+    }
+
+    [Fact]
+    public void Single_value_dashboard_editor_keeps_the_absolute_value_option_of_a_block_it_updates()
+    {
+        var existing = new DashboardBlock
+        {
+            ParentBlock = Executed(new CalculatorCaseCount()),
+            DataSelector = new SelectorSingleValue { FormatText = "A" },
+            DisplaySettings = "{\"CalculateAbsoluteValue\":true}",
+            Title = "Cases"
+        };
+
+        Update(typeof(SingleValueDashboardBlockEditor), existing);
+
+        Assert.True(System.Text.Json.JsonSerializer.Deserialize<SingleValuePanelDisplaySettings>(existing.DisplaySettings)!.CalculateAbsoluteValue);
     }
 }

@@ -131,4 +131,35 @@ public class SuperLogTests
         Assert.Equal("Create|Check|Reject", log.CaseView.Rows[2].VariantFullString);
         Assert.Contains("Check", log.ActivityNames);
     }
+
+    [Fact]
+    public void Log_in_euros_converts_pounds_with_the_euro_rate_of_its_table()
+    {
+        var log = new SuperLog { BaseCurrency = "EUR" };
+
+        Assert.Equal(11.61f, log.CurrencyPairs.CalculateCurrency(10, "GBP", "EUR"));
+    }
+
+    [Fact]
+    public void Event_values_of_a_double_column_sum_and_average_into_the_case()
+    {
+        var log = ThreeCaseLog();
+        log.EventTable.AddColumnLater("Amount", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Amount", valdetor.Engine.Types.DisplayFormatEnum.Number);
+        var c1 = log.CaseView.Rows[0];
+        c1.Events.Single(e => e.Activity == "Pay").SetValue("Amount", 2.5);
+
+        Assert.Equal(2.5, c1.GetEventValueAsCaseValue("Amount", "Pay", EventSelectionType.Sum));
+        Assert.Equal(2.5, c1.GetEventValueAsCaseValue("Amount", "Pay", EventSelectionType.Average));
+    }
+
+    [Fact]
+    public void Run_length_variant_follows_the_case_after_an_activity_is_deleted()
+    {
+        var log = ThreeCaseLog();
+        Assert.Equal("Create|Approve|Pay", log.CaseView.Rows[0].VariantRLE);
+
+        log.DeleteActivity("Approve");
+
+        Assert.Equal("Create|Pay", log.CaseView.Rows[0].VariantRLE);
+    }
 }

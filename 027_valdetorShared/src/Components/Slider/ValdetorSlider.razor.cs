@@ -1,3 +1,4 @@
+using System.Globalization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using valdetor.Studio.ApplicationThemeManager;
@@ -82,7 +83,7 @@ namespace valdetor.Shared.Components.Slider
         /// </summary>
         protected override void OnParametersSet()
         {
-            HandleOnInputChanged(new ChangeEventArgs { Value = Value });
+            HandleOnInputChanged(new ChangeEventArgs { Value = Value.ToString(CultureInfo.InvariantCulture) });
         }
 
         private bool ContainsNegativeValues()
@@ -107,7 +108,7 @@ namespace valdetor.Shared.Components.Slider
         /// </summary>
         private async Task HandleOnValueChanged(ChangeEventArgs args)
         {
-            if (double.TryParse(args.Value?.ToString(), out var value))
+            if (double.TryParse(args.Value?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
             {
                 Value = value;
             }
@@ -121,7 +122,7 @@ namespace valdetor.Shared.Components.Slider
         /// </summary>
         private void HandleOnInputChanged(ChangeEventArgs args)
         {
-            if (double.TryParse(args.Value?.ToString(), out var value) && Formatter is not null)
+            if (double.TryParse(args.Value?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var value) && Formatter is not null)
             {
                 CurrentSliderValue = Formatter.FormatValue(value);
 
@@ -135,10 +136,10 @@ namespace valdetor.Shared.Components.Slider
                         // MaxValue 10 gives 5/10*100/2+50 = 75%, so the fill spans 50% to 75%.
                         percentage = value / MaxValue * 100 / 2 + 50;
                         SliderThumbColor = PositiveColor;
-                        SliderBackgroundStyle = $"background: linear-gradient(90deg, #dbdff1 50%, {PositiveColor} 50% {percentage}%, #dbdff1 {percentage}%)";
+                        SliderBackgroundStyle = FormattableString.Invariant($"background: linear-gradient(90deg, #dbdff1 50%, {PositiveColor} 50% {percentage}%, #dbdff1 {percentage}%)");
                         // Anchors the label from the right at 50 - 25 = 25%, which matches the 75%
                         // fill end.
-                        SliderTooltipStyle = $"right: {50 - (value / MaxValue * 100 / 2)}%; color:{PositiveColor}";
+                        SliderTooltipStyle = FormattableString.Invariant($"right: {50 - (value / MaxValue * 100 / 2)}%; color:{PositiveColor}");
                         SliderTooltipClass = string.Empty;
                         SliderTooltipPositionClass = "tw-text-right";
                     }
@@ -149,8 +150,8 @@ namespace valdetor.Shared.Components.Slider
                         // gradient runs at 270deg.
                         percentage = value / MinValue * 100 / 2 + 50;
                         SliderThumbColor = NegativeColor;
-                        SliderBackgroundStyle = $"background: linear-gradient(270deg, #dbdff1 50%, {NegativeColor} 50% {percentage}%, #dbdff1 {percentage}%)";
-                        SliderTooltipStyle = $"left: {50 - (value / MinValue * 100 / 2)}%; color:{NegativeColor}";
+                        SliderBackgroundStyle = FormattableString.Invariant($"background: linear-gradient(270deg, #dbdff1 50%, {NegativeColor} 50% {percentage}%, #dbdff1 {percentage}%)");
+                        SliderTooltipStyle = FormattableString.Invariant($"left: {50 - (value / MinValue * 100 / 2)}%; color:{NegativeColor}");
                         SliderTooltipClass = string.Empty;
                         SliderTooltipPositionClass = "tw-text-left";
                     }
@@ -168,18 +169,18 @@ namespace valdetor.Shared.Components.Slider
                 {
                     // Percentage of MaxValue. A value of 30 with MaxValue 120 gives 25%.
                     var percent = value / MaxValue * 100;
-                    SliderBackgroundStyle = $"background: linear-gradient(90deg, #8676ff {percent}%, #dbdff1 {percent}%)";
+                    SliderBackgroundStyle = FormattableString.Invariant($"background: linear-gradient(90deg, #8676ff {percent}%, #dbdff1 {percent}%)");
 
                     // Past the halfway point the label is anchored from the right, so 80% gives
                     // right: 20%.
                     if (percent > 50)
                     {
-                        SliderTooltipStyle = $"right: {100 - percent}%";
+                        SliderTooltipStyle = FormattableString.Invariant($"right: {100 - percent}%");
                         SliderTooltipPositionClass = "tw-text-right";
                     }
                     else
                     {
-                        SliderTooltipStyle = $"left: {percent}%";
+                        SliderTooltipStyle = FormattableString.Invariant($"left: {percent}%");
                         SliderTooltipPositionClass = "tw-text-left";
                     }
 
@@ -225,10 +226,10 @@ namespace valdetor.Shared.Components.Slider
             builder.AddAttribute(17, "id", Id);
             builder.AddAttribute(18, "class", "slider slider-thumb-color tw-w-full tw-appearance-none tw-bg-containerwrapper tw-rounded-lg tw-h-2 focus:tw-outline-none");
             builder.AddAttribute(19, "type", "range");
-            builder.AddAttribute(20, "min", MinValue);
-            builder.AddAttribute(21, "max", MaxValue);
-            builder.AddAttribute(22, "step", Step);
-            builder.AddAttribute(23, "value", Value);
+            builder.AddAttribute(20, "min", MinValue.ToString(CultureInfo.InvariantCulture));
+            builder.AddAttribute(21, "max", MaxValue.ToString(CultureInfo.InvariantCulture));
+            builder.AddAttribute(22, "step", Step.ToString(CultureInfo.InvariantCulture));
+            builder.AddAttribute(23, "value", Value.ToString(CultureInfo.InvariantCulture));
             // onchange commits to the parent, while oninput only restyles.
             builder.AddAttribute(24, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, HandleOnValueChanged));
             builder.AddAttribute(25, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, HandleOnInputChanged));

@@ -70,16 +70,25 @@ public partial class ActivityGroupingEditor : ValdetorDatasetOperatorEditorBase
     protected override void SetDefaultValuesOnAfterRender(SuperCaseView caseView)
     {
         // Runs off the render thread so computing activity stats does not block the UI;
-        // InvokeAsync marshals the re-render back to the dispatcher. Exceptions here are not
-        // routed to RaiseException.
+        // InvokeAsync marshals the re-render back to the dispatcher. Exceptions here are routed
+        // to RaiseException through InvokeAsync.
         Task.Run(async () =>
         {
-            this.SetValidActivityValues(caseView);
-            // Cleared only after both lists are filled, so the checklist leaves its loading state
-            // with complete data.
-            this.Loading = false;
-            await Task.Delay(1);
-            await InvokeAsync(StateHasChanged);
+            try
+            {
+                this.SetValidActivityValues(caseView);
+                // Cleared only after both lists are filled, so the checklist leaves its loading state
+                // with complete data.
+                this.Loading = false;
+                await Task.Delay(1);
+                await InvokeAsync(StateHasChanged);
+            }
+            catch (Exception ex)
+            {
+                this.Loading = false;
+                await InvokeAsync(() => this.RaiseException(ex));
+                await InvokeAsync(StateHasChanged);
+            }
         });
     }
 
@@ -110,22 +119,29 @@ public partial class ActivityGroupingEditor : ValdetorDatasetOperatorEditorBase
         var result = this.GetStats(table);
         if (result is not null)
         {
+            // Filled on local copies and then swapped in, so a render in progress never sees the
+            // collections change under it.
+            var activities = new List<ActivityInfo>(this.Activities);
+            var selectedActivities = new HashSet<ActivityInfo>(this.SelectedActivities, this.SelectedActivities.Comparer);
             foreach (var a in result)
             {
                 // Matches by activity name; a saved name no longer present in the dataset is
                 // simply not ticked and stays in Operator.Activities until the selection changes.
                 if (this.Operator.Activities != null && this.Operator.Activities.Length > 0 && this.Operator.Activities.Contains(a.Name))
                 {
-                    if (!this.SelectedActivities.Contains(a))
+                    if (!selectedActivities.Contains(a))
                     {
-                        this.SelectedActivities.Add(a);
+                        selectedActivities.Add(a);
                     }
                 }
 
                 // Every activity is listed whether selected or not, in the descending case-count
                 // order from GetStats.
-                this.Activities.Add(a);
+                activities.Add(a);
             }
+
+            this.SelectedActivities = selectedActivities;
+            this.Activities = activities;
         }
     }
 
@@ -196,6 +212,7 @@ public partial class ActivityGroupingEditor : ValdetorDatasetOperatorEditorBase
                 // Replaces the whole saved list with the names of the current selection; an empty
                 // selection gives an empty array, which the validator rejects.
                 this.Operator.Activities = args.Select(a => a.Name).ToArray();
+                this.SelectedActivities = new HashSet<ActivityInfo>(args);
                 // Raised and lowered around the save; the flag is set but not read in the shown
                 // code.
                 this.RefreshMasterActivity = true;

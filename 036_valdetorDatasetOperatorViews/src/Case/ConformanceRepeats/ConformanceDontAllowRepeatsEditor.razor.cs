@@ -71,14 +71,23 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRepeats
             // OnAfterRenderAsync.
             Task.Run(async () =>
             {
-                SetValidActivityValues(caseView);
-                // Loading is cleared only after Activities has been filled, so the checklist never
-                // shows as finished while still empty.
-                Loading = false;
-                await Task.Delay(1);
-                // InvokeAsync marshals the re-render back onto the renderer's dispatcher, because
-                // this code runs on a thread-pool thread.
-                await InvokeAsync(StateHasChanged);
+                try
+                {
+                    SetValidActivityValues(caseView);
+                    // Loading is cleared only after Activities has been filled, so the checklist never
+                    // shows as finished while still empty.
+                    Loading = false;
+                    await Task.Delay(1);
+                    // InvokeAsync marshals the re-render back onto the renderer's dispatcher, because
+                    // this code runs on a thread-pool thread.
+                    await InvokeAsync(StateHasChanged);
+                }
+                catch (Exception ex)
+                {
+                    Loading = false;
+                    await InvokeAsync(() => RaiseException(ex));
+                    await InvokeAsync(StateHasChanged);
+                }
             });
         }
 
@@ -109,16 +118,23 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRepeats
             var stats = GetStats(dataTable);
             if (stats != null)
             {
+                // Filled on local copies and then swapped in, so a render in progress never sees
+                // the collections change under it.
+                var activities = new List<ActivityInfo>(Activities);
+                var selectedActivities = new HashSet<ActivityInfo>(SelectedActivities, SelectedActivities.Comparer);
                 foreach (var stat in stats)
                 {
-                    // The Contains check on SelectedActivities stops the same activity from being
+                    // The Contains check on selectedActivities stops the same activity from being
                     // added twice.
-                    if (Operator.ActivityNames != null && Operator.ActivityNames.Length > 0 && Operator.ActivityNames.Contains(stat.Name) && !SelectedActivities.Contains(stat))
+                    if (Operator.ActivityNames != null && Operator.ActivityNames.Length > 0 && Operator.ActivityNames.Contains(stat.Name) && !selectedActivities.Contains(stat))
                     {
-                        SelectedActivities.Add(stat);
+                        selectedActivities.Add(stat);
                     }
-                    Activities.Add(stat);
+                    activities.Add(stat);
                 }
+
+                SelectedActivities = selectedActivities;
+                Activities = activities;
             }
         }
 
@@ -179,6 +195,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRepeats
                 if (args != null)
                 {
                     Operator.ActivityNames = args.Select(a => a.Name).ToArray();
+                    SelectedActivities = new HashSet<ActivityInfo>(args);
                     SaveOperator();
                 }
             }

@@ -74,14 +74,23 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldExist
             // loading state; the UI refresh is marshalled back through InvokeAsync.
             _ = Task.Run(async () =>
             {
-                // Runs once per editor, after the first render; Activities is appended to, not
-                // cleared, so a second call would duplicate every entry.
-                SetValidActivityValues(caseView);
-                // Cleared only on success; if the calculation throws, the exception is discarded
-                // with the task and the checklist keeps showing as loading.
-                Loading = false;
-                await Task.Delay(1);
-                await InvokeAsync(StateHasChanged);
+                try
+                {
+                    // Runs once per editor, after the first render; Activities is appended to, not
+                    // cleared, so a second call would duplicate every entry.
+                    SetValidActivityValues(caseView);
+                    Loading = false;
+                    await Task.Delay(1);
+                    await InvokeAsync(StateHasChanged);
+                }
+                catch (Exception ex)
+                {
+                    // A failed calculation is shown as an error instead of a checklist that
+                    // keeps showing as loading.
+                    Loading = false;
+                    await InvokeAsync(() => RaiseException(ex));
+                    await InvokeAsync(StateHasChanged);
+                }
             });
         }
 
@@ -108,18 +117,25 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldExist
             List<ActivityInfo> aiItems = GetStats(data);
             if (aiItems != null)
             {
+                // Filled on local copies and then swapped in, so a render in progress never sees
+                // the collections change under it.
+                List<ActivityInfo> activities = new(Activities);
+                HashSet<ActivityInfo> selectedActivities = new(SelectedActivities, SelectedActivities.Comparer);
                 foreach (ActivityInfo item in aiItems)
                 {
                     // Preselects items whose name is already stored on the operator, so reopening
                     // the editor shows the saved choice. Stored names with no matching activity in
                     // the current data are not shown and are dropped on the next selection change.
-                    if (Operator.ActivityNames != null && Operator.ActivityNames.Length > 0 && Operator.ActivityNames.Contains(item.Name) && SelectedActivities.Contains(item) == false)
+                    if (Operator.ActivityNames != null && Operator.ActivityNames.Length > 0 && Operator.ActivityNames.Contains(item.Name) && selectedActivities.Contains(item) == false)
                     {
-                        SelectedActivities.Add(item);
+                        selectedActivities.Add(item);
                     }
 
-                    Activities.Add(item);
+                    activities.Add(item);
                 }
+
+                SelectedActivities = selectedActivities;
+                Activities = activities;
             }
         }
 
@@ -181,6 +197,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldExist
                 if (args != null)
                 {
                     Operator.ActivityNames = args.Select(a => a.Name).ToArray();
+                    SelectedActivities = new HashSet<ActivityInfo>(args);
                     SaveOperator();
                 }
             }

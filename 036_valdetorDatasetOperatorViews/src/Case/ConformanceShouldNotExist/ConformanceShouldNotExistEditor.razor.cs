@@ -104,13 +104,22 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
             // back through InvokeAsync.
             Task.Run(async () =>
             {
-                // Update list of valid activities
-                SetValidActivityValues(caseView);
-                // Loading is cleared only after Activities and SelectedActivities are filled, so
-                // the checklist never shows a partial list as loaded.
-                this.Loading = false;
-                await Task.Delay(1);
-                await InvokeAsync(StateHasChanged);
+                try
+                {
+                    // Update list of valid activities
+                    SetValidActivityValues(caseView);
+                    // Loading is cleared only after Activities and SelectedActivities are filled, so
+                    // the checklist never shows a partial list as loaded.
+                    this.Loading = false;
+                    await Task.Delay(1);
+                    await InvokeAsync(StateHasChanged);
+                }
+                catch (Exception exception)
+                {
+                    this.Loading = false;
+                    await InvokeAsync(() => RaiseException(exception));
+                    await InvokeAsync(StateHasChanged);
+                }
             });
         }
 
@@ -146,6 +155,10 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
             // A null table gives no items, leaving the checklist empty rather than failing.
             if (items != null)
             {
+                // Filled on local copies and then swapped in, so a render in progress never sees
+                // the collections change under it.
+                List<ChecklistItem.ActivityInfo> activities = new List<ChecklistItem.ActivityInfo>(this.Activities);
+                HashSet<ChecklistItem.ActivityInfo> selectedActivities = new HashSet<ChecklistItem.ActivityInfo>(SelectedActivities, SelectedActivities.Comparer);
                 foreach (ChecklistItem.ActivityInfo item in items)
                 {
                     // Pre-selects items whose name is already stored in the operator, so reopening
@@ -155,12 +168,15 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
                         Operator.ActivityNames != null &&
                         Operator.ActivityNames.Length > 0 &&
                         Operator.ActivityNames.Contains(item.Name) &&
-                        !SelectedActivities.Contains(item))
+                        !selectedActivities.Contains(item))
                     {
-                        SelectedActivities.Add(item);
+                        selectedActivities.Add(item);
                     }
-                    this.Activities.Add(item);
+                    activities.Add(item);
                 }
+
+                SelectedActivities = selectedActivities;
+                this.Activities = activities;
             }
         }
 
@@ -232,6 +248,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
                     // Stores only the names; the selection replaces the stored list entirely, and
                     // an empty selection leaves an empty array that the validator rejects.
                     this.Operator.ActivityNames = args.Select(a => a.Name).ToArray();
+                    this.SelectedActivities = new HashSet<ChecklistItem.ActivityInfo>(args);
                     SaveOperator();
                 }
             }

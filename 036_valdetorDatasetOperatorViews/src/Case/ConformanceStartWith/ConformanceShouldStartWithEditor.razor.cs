@@ -77,13 +77,22 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceStartWith
             // loading state while the list is being built.
             Task.Run(async () =>
             {
-                // This runs on a thread-pool thread, so Activities and SelectedActivities are
-                // filled outside the renderer. The render that follows is marshalled back through
-                // InvokeAsync.
-                SetValidActivityValues(caseView);
-                this.Loading = false;
-                await Task.Delay(1);
-                await this.InvokeAsync(this.StateHasChanged);
+                try
+                {
+                    // This runs on a thread-pool thread, so Activities and SelectedActivities are
+                    // filled outside the renderer. The render that follows is marshalled back through
+                    // InvokeAsync.
+                    SetValidActivityValues(caseView);
+                    this.Loading = false;
+                    await Task.Delay(1);
+                    await this.InvokeAsync(this.StateHasChanged);
+                }
+                catch (Exception ex)
+                {
+                    this.Loading = false;
+                    await this.InvokeAsync(() => this.RaiseException(ex));
+                    await this.InvokeAsync(this.StateHasChanged);
+                }
             });
         }
 
@@ -111,17 +120,24 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceStartWith
 
             if (stats != null)
             {
+                // Filled on local copies and then swapped in, so a render in progress never sees
+                // the collections change under it.
+                var activities = new List<ActivityInfo>(Activities);
+                var selectedActivities = new HashSet<ActivityInfo>(SelectedActivities, SelectedActivities.Comparer);
                 foreach (var stat in stats)
                 {
                     // Only activities still offered by the case view get ticked again. A saved
                     // name that no longer appears in the result is not shown as selected.
                     if (Operator.ColumnValues != null && Operator.ColumnValues.Length > 0 && Operator.ColumnValues.Contains(stat.Name))
                     {
-                        if (!SelectedActivities.Contains(stat))
-                            SelectedActivities.Add(stat);
+                        if (!selectedActivities.Contains(stat))
+                            selectedActivities.Add(stat);
                     }
-                    Activities.Add(stat);
+                    activities.Add(stat);
                 }
+
+                SelectedActivities = selectedActivities;
+                Activities = activities;
             }
         }
 
@@ -194,6 +210,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceStartWith
                     // The whole selection replaces ColumnValues, so un-ticking an item drops it.
                     // An empty selection stores an empty array, which the validator then rejects.
                     Operator.ColumnValues = args.Select(a => a.Name).ToArray();
+                    SelectedActivities = new HashSet<ActivityInfo>(args);
                     SaveOperator();
                 }
             }

@@ -15,7 +15,7 @@ using valdetor.Super.Components.Error;
 
 namespace valdetor.CalculatorViews.Performance.ResourcePerformanceVsConformance
 {
-    public partial class CalculatorResourcePerformanceVsConformanceDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public partial class CalculatorResourcePerformanceVsConformanceDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         protected override void OnInitialized()
         {
@@ -29,8 +29,16 @@ namespace valdetor.CalculatorViews.Performance.ResourcePerformanceVsConformance
             if (ExistingBlock != null)
             {
                 // Each execution of the block reloads the table, columns and formatters.
-                ExistingBlock.ExecutedEvent += (BaseBlock block) => { SetData(); };
+                ExistingBlock.ExecutedEvent += OnBlockExecuted;
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
@@ -131,6 +139,10 @@ namespace valdetor.CalculatorViews.Performance.ResourcePerformanceVsConformance
                 // them. A stored value other than "bubblechart" renders as the grid.
                 DisplaySettings = System.Text.Json.JsonSerializer.Deserialize<CalculatorResourcePerformanceVsConformanceDisplaySettings>(jsonSettings);
                 CurrentDisplay = DisplaySettings.DisplayType;
+                if (DisplaySettings?.Format is DisplayFormat savedFormat)
+                {
+                    SelectedTimeSpanFormat = savedFormat;
+                }
             }
             else
             {
@@ -326,9 +338,9 @@ namespace valdetor.CalculatorViews.Performance.ResourcePerformanceVsConformance
                     {
                         var titleValue = targetRow[XAxisColumn.ColumnName];
                         var titleSubValue = string.Empty;
-                        if (titleValue is not null)
+                        if (titleValue is TimeSpan titleSpan)
                         {
-                            titleSubValue = GenerateTitleValue((TimeSpan) titleValue);
+                            titleSubValue = GenerateTitleValue(titleSpan);
                         }
                         // The dialog title reads as "<resource> : <X caption> - <formatted
                         // duration>". For example, "R1 : Performance - 1d 02:30". When no

@@ -12,22 +12,19 @@ namespace valdetor.CalculatorViews.Process.ProcessStandardsChecker {
     /// Shows the standard-check result for the block: missing mandatory, derived and recommended
     /// attributes, and missing activities.
     /// </summary>
-    public class CalculatorStandardCheckerDisplay : ValdetorViewBase, ICalculatorDashboardPanel {
+    public class CalculatorStandardCheckerDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable {
         public CalculatorStandardChecker StandardsChecker { get; set; }
         /// <summary>
-        /// This property is static, so every instance renders the output last computed by any
-        /// instance.
+        /// Output last computed for this instance's block.
         /// </summary>
-        public static CalculatorStandardCheckerOutput StandardsCheckerOutput { get; private set; }
+        public CalculatorStandardCheckerOutput StandardsCheckerOutput { get; private set; }
 
         protected override void OnInitialized() {
             try {
                 // With no block, nothing is computed and the view shows "No data".
                 if (ExistingBlock != null) {
                     // Recalculates each time the block runs again.
-                    ExistingBlock.ExecutedEvent += (BaseBlock block) => {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
                     // Computes immediately as well, so a block that has already run shows its data
                     // without waiting for the next execution.
@@ -37,6 +34,13 @@ namespace valdetor.CalculatorViews.Process.ProcessStandardsChecker {
             catch (Exception ex) {
                 RaiseException(ex);
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
+        public void Dispose() {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         private void SetData() {

@@ -16,7 +16,7 @@ using valdetor.Engine.Model.Super;
 
 namespace valdetor.CalculatorViews.Statistics.Histogram
 {
-    public class CalculatorHistogramDisplay : ValdetorViewBase, ICalculatorDashboardPanel
+    public class CalculatorHistogramDisplay : ValdetorViewBase, ICalculatorDashboardPanel, IDisposable
     {
         #region Fields
 
@@ -74,15 +74,12 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
                     };
                     CalculatorType = "CalculatorHistogram";
 
-                    // Read once at initialization; OnDataSelected uses this cached output for the
-                    // duration type even after the block re-executes.
+                    // Read at initialization and refreshed by SetData after each execution;
+                    // OnDataSelected uses this output for the duration type.
                     HistogramOutput = (ExistingBlock as CalculatorBlock)?.OutputData as CalculatorOutputHistogram;
 
                     // Hook into the block's event
-                    ExistingBlock.ExecutedEvent += (block) =>
-                    {
-                        SetData();
-                    };
+                    ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
                     SetData();
                 }
@@ -91,6 +88,14 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
             {
                 RaiseException(e, "Components/valdetor.CalculatorViews/Statistics/Histogram/CalculatorHistogramDisplay.razor.cs", "OnInitialized");
             }
+        }
+
+        private void OnBlockExecuted(BaseBlock block) => SetData();
+
+        public void Dispose()
+        {
+            if (ExistingBlock != null)
+                ExistingBlock.ExecutedEvent -= OnBlockExecuted;
         }
 
         /// <summary>
@@ -106,6 +111,7 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
                 var calculatorBlock = ExistingBlock as CalculatorBlock;
 
                 Calculator = calculatorBlock.Calculator;
+                HistogramOutput = calculatorBlock.OutputData as CalculatorOutputHistogram;
                 if (calculatorBlock.OutputData != null)
                 {
                     if (calculatorBlock.OutputData.Tables != null)
