@@ -11,6 +11,8 @@ using valdetor.CalculatorViews.Process.ProcessStandardsChecker;
 using valdetor.Engine.FilterAndCalculator.Calculators.Info;
 using valdetor.CalculatorViews.Rework.Generic;
 using valdetor.CalculatorViews.SingleValue;
+using valdetor.CalculatorViews.Statistics.Histogram;
+using valdetor.Engine.FilterAndCalculator.Calculators.Statistics;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
@@ -193,6 +195,28 @@ public sealed class CalculatorViewTests : BunitContext
         investigation.MainNotebook.ExecuteAll();
         var march = block.OutputData.Tables[0].Rows[0];
         Assert.Equal(new object[] { 3.0, 2.0, 1.0 }, new[] { "A", "B", "C" }.Select(v => march[v]));
+    }
+
+    [Fact]
+    public void Histogram_editor_takes_the_default_function_without_a_value_column()
+    {
+        Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
+        Services.AddSingleton(sp => new ClipboardService(sp.GetRequiredService<IJSRuntime>()));
+        this.AddAuthorization();
+        var investigation = new ValdetorInvestigation("Invoices", InvoiceLog());
+        var block = new CalculatorBlock("Durations", new CalculatorHistogram { ColumnName = "~calc~CaseDuration" });
+        investigation.AddBlock(block, false);
+
+        BaseBlock? updated = null;
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, typeof(CalculatorHistogramEditor))
+            .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
+            .Add(x => x.ExistingBlock, block)
+            .Add(x => x.CaseView, investigation.MainNotebook.StartBlock.OutputCaseView)
+            .Add(x => x.OnUpdate, b => updated = b));
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Update")).Click();
+
+        cut.WaitForAssertion(() => Assert.Same(block, updated));
     }
 
     [Fact]

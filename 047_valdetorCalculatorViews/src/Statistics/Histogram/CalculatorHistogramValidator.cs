@@ -12,8 +12,9 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
         public CalculatorHistogramValidator()
         {
             RuleFor(c => c.ColumnName).NotEmpty();
-            // The value attribute is required unless the function is Count, where it is not used.
-            RuleFor(f => f.ValueColumnName).Cascade(CascadeMode.Stop).NotNull().NotEmpty().When(f => f.Function != EnumAggregateFunction.Count);
+            // The value attribute is required only where the function reads values; the calculator
+            // counts cases or events, or takes no function, without one.
+            RuleFor(f => f.ValueColumnName).Cascade(CascadeMode.Stop).NotNull().NotEmpty().When(f => f.Function is not (EnumAggregateFunction.None or EnumAggregateFunction.Count or EnumAggregateFunction.CaseCount or EnumAggregateFunction.EventCount));
             // Equal minimum and maximum pass, despite the message saying greater; checked only in
             // Manual mode.
             RuleFor(c => c.MaxValue).GreaterThanOrEqualTo(c => c.MinValue).WithMessage("Max Value must be greater than Min Value").When(c => c.CalculationMode == CalculationModeEnum.Manual);
