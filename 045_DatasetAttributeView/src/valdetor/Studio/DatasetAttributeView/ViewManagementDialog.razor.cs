@@ -326,83 +326,68 @@ namespace valdetor.Studio.DatasetAttributeView
 
         private void CreateDataView()
         {
-            try
+            if (ViewName != null)
             {
-                if (ViewName != null)
+                var newView = new TblDatasetAttributeView
                 {
-                    var newView = new TblDatasetAttributeView
-                    {
-                        DatasetAttributeViewId = Guid.NewGuid(),
-                        DataViewName = ViewName,
-                        ViewType = (int)ViewType,
-                        Description = ViewDescription,
-                        DatasetId = DatasetId,
-                        ViewSettings = GetViewSettings(),
-                        CreatedBy = UserId,
-                        ModifiedBy = UserId,
-                    };
+                    DatasetAttributeViewId = Guid.NewGuid(),
+                    DataViewName = ViewName,
+                    ViewType = (int)ViewType,
+                    Description = ViewDescription,
+                    DatasetId = DatasetId,
+                    ViewSettings = GetViewSettings(),
+                    CreatedBy = UserId,
+                    ModifiedBy = UserId,
+                };
 
-                    DbService?.Database.DatasetAttributeViews.Add(newView);
+                DbService?.Database.DatasetAttributeViews.Add(newView);
 
-                    // Listeners receive only the new id and view type, not the name or settings.
-                    SessionBus?.Publish(new DatasetViewAddedEvent
-                    {
-                        DatasetViewId = newView.DatasetAttributeViewId,
-                        ViewType = newView.ViewType
-                    });
-                }
-            }
-            catch(Exception)
-            {
-                throw;
+                // Listeners receive only the new id and view type, not the name or settings.
+                SessionBus?.Publish(new DatasetViewAddedEvent
+                {
+                    DatasetViewId = newView.DatasetAttributeViewId,
+                    ViewType = newView.ViewType
+                });
             }
         }
 
         private void UpdateDataView()
         {
-            try
+            if(SelectedView != null && string.IsNullOrEmpty(ViewName) == false )
             {
-                if(SelectedView != null && string.IsNullOrEmpty(ViewName) == false )
+                // The old name is captured before it is overwritten. Listeners may key views
+                // by name, as ViewList does, and need the previous key to find the entry.
+                var currentViewName = SelectedView.DataViewName;
+
+                var currentDescription = SelectedView.Description;
+                var currentModifiedBy = SelectedView.ModifiedBy;
+                var currentViewSettings = SelectedView.ViewSettings;
+
+                try
                 {
-                    // The old name is captured before it is overwritten. Listeners may key views
-                    // by name, as ViewList does, and need the previous key to find the entry.
-                    var currentViewName = SelectedView.DataViewName;
+                    SelectedView.DataViewName = ViewName;
+                    SelectedView.Description = ViewDescription;
+                    SelectedView.ModifiedBy = UserId;
+                    SelectedView.ViewSettings = GetViewSettings();
 
-                    var currentDescription = SelectedView.Description;
-                    var currentModifiedBy = SelectedView.ModifiedBy;
-                    var currentViewSettings = SelectedView.ViewSettings;
-
-                    try
-                    {
-                        SelectedView.DataViewName = ViewName;
-                        SelectedView.Description = ViewDescription;
-                        SelectedView.ModifiedBy = UserId;
-                        SelectedView.ViewSettings = GetViewSettings();
-
-
-                        DbService?.Database.DatasetAttributeViews.Update(SelectedView);
-                    }
-                    catch
-                    {
-                        SelectedView.DataViewName = currentViewName;
-                        SelectedView.Description = currentDescription;
-                        SelectedView.ModifiedBy = currentModifiedBy;
-                        SelectedView.ViewSettings = currentViewSettings;
-                        throw;
-                    }
-
-                    SessionBus?.Publish(new DatasetViewEditedEvent
-                    {
-                        DatasetViewName = currentViewName,
-                        DatasetViewId = SelectedView.DatasetAttributeViewId,
-                        ViewType = SelectedView.ViewType
-                    });
+                    DbService?.Database.DatasetAttributeViews.Update(SelectedView);
                 }
+                catch
+                {
+                    SelectedView.DataViewName = currentViewName;
+                    SelectedView.Description = currentDescription;
+                    SelectedView.ModifiedBy = currentModifiedBy;
+                    SelectedView.ViewSettings = currentViewSettings;
+                    throw;
+                }
+
+                SessionBus?.Publish(new DatasetViewEditedEvent
+                {
+                    DatasetViewName = currentViewName,
+                    DatasetViewId = SelectedView.DatasetAttributeViewId,
+                    ViewType = SelectedView.ViewType
+                });
             }
-            catch(Exception)
-            {
-                throw;
-            }            
         }
 
         private async Task DeleteDataView()
