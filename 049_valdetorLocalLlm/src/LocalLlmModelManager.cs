@@ -48,9 +48,12 @@ public class LocalLlmModelManager
         if (File.Exists(tempPath))
         {
             var existingSize = new FileInfo(tempPath).Length;
+            // Resume only applies to a non-empty partial file shorter than totalSize. Otherwise
+            // FileMode.Create truncates it and the copy restarts from zero.
+            var resume = existingSize > 0 && existingSize < totalSize;
             // A partial file that does not begin with the stream's first bytes belongs to another
             // model, so it is not resumed.
-            if (existingSize > 0 && existingSize < totalSize)
+            if (resume)
             {
                 head = new byte[(int)Math.Min(existingSize, 81920)];
                 head = head[..await ggufStream.ReadAtLeastAsync(head, head.Length, false, ct)];
@@ -59,14 +62,9 @@ public class LocalLlmModelManager
                 {
                     await partial.ReadExactlyAsync(onDisk, ct);
                 }
-                if (!head.AsSpan().SequenceEqual(onDisk))
-                {
-                    existingSize = 0;
-                }
+                resume = head.AsSpan().SequenceEqual(onDisk);
             }
-            // Resume only applies to a non-empty partial file shorter than totalSize. Otherwise
-            // FileMode.Create truncates it and the copy restarts from zero.
-            if (existingSize > 0 && existingSize < totalSize)
+            if (resume)
             {
                 // Skip bytes already written from the incoming stream
                 bytesWritten = existingSize;
