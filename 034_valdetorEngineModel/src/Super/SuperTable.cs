@@ -152,21 +152,17 @@ namespace valdetor.Engine.Model.Super
         public SuperColumn AddColumnLater(string columnName, TypeEnum dataType, bool hidden, SuperColumnType columnType,
             SourceEnum source, string[] derivedColumnNames, string[] derivedActivityNames, string displayName, DisplayFormatEnum displayFormat)
         {
-            // SUPERTABLE COLUMN LIST
-            var column = new SuperColumn(columnName, dataType, this)
-            {
-                Hidden = hidden, ColumnType = columnType, Source = source,
-                DerivedColumnNames = RemoveNulValues(derivedColumnNames), DerivedActivityNames = RemoveNulValues(derivedActivityNames),
-                DisplayName = displayName, DisplayFormat = displayFormat
-            };
-            if (_columnList.Any(predicate: p => p.ColumnName == columnName))
-            {
-                throw new DuplicateNameException($"The column name: {columnName} already exists in the table. Hidden: {hidden}, Data Type: {dataType}");
-            }
+            // AddColumn refuses a duplicate name before anything is added.
+            var column = AddColumn(columnName, dataType, hidden);
+            column.ColumnType = columnType;
+            column.Source = source;
+            column.DerivedColumnNames = RemoveNulValues(derivedColumnNames);
+            column.DerivedActivityNames = RemoveNulValues(derivedActivityNames);
+            column.DisplayName = displayName;
+            column.DisplayFormat = displayFormat;
             // Sized to the current RowCapacity and added to the lookup, so it can be read and
             // written at once.
             column.SetArrayLength(rows: RowCapacity);
-            _columnList.Add(item: column);
             // rebuild the column lookup
             BuildColumnLookup();
             return column;
