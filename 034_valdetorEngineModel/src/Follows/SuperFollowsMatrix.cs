@@ -670,7 +670,6 @@ namespace valdetor.Engine.Model.Follows
 				CaseView = _sparseMatrix.CaseView;
 				WithStartAndEnd = _sparseMatrix.WithStartAndEnd;
 				ActivityNames = _sparseMatrix.ActivityNames;
-				TimespanEventAttribute = _sparseMatrix.TimespanEventAttribute;
 				return;
 			}
 
