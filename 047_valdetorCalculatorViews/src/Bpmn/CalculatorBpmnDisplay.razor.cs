@@ -99,8 +99,7 @@ public partial class CalculatorBpmnDisplay : ValdetorViewBase, ICalculatorDashbo
                 {
                     ErrorMessage = "Calculator execution failed";
                 }
-                CurrentXML = null;
-                await RefreshBpmnMap();
+                await SetBpmnXML(null);
                 return;
             }
             // A null output gives a null XML, which clears CurrentXML and leads to the not-yet-run

@@ -44,7 +44,7 @@ public partial class CalculatorDiscoveryEditor : ValdetorEditorBase
             if (success)
             {
                 // Calculator is null only before SetDefaultValues has run.
-                Calculator ??= new CalculatorProcessDiscovery { IsDiagramHorizontal = true };
+                Calculator ??= new CalculatorProcessDiscovery();
                 // Copying the selections again keeps the block in step with the dropdowns even if
                 // a change handler was skipped.
                 Calculator.Algorithm = SelectedAlgorithm;

@@ -24,11 +24,7 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
 
         public List<SuperColumn> FilteredItems { get; set; }
 
-        protected override void OnInitialized()
-        {
-            FilteredItems = Items; // Initially display all items
-        }
-
+        // Runs before the first render too, when the empty search text shows all items.
         protected override void OnParametersSet()
         {
             OnSearch();

@@ -74,10 +74,6 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
                     };
                     CalculatorType = "CalculatorHistogram";
 
-                    // Read at initialization and refreshed by SetData after each execution;
-                    // OnDataSelected uses this output for the duration type.
-                    HistogramOutput = (ExistingBlock as CalculatorBlock)?.OutputData as CalculatorOutputHistogram;
-
                     // Hook into the block's event
                     ExistingBlock.ExecutedEvent += OnBlockExecuted;
 
@@ -111,6 +107,7 @@ namespace valdetor.CalculatorViews.Statistics.Histogram
                 var calculatorBlock = ExistingBlock as CalculatorBlock;
 
                 Calculator = calculatorBlock.Calculator;
+                // OnDataSelected reads this output for the duration type.
                 HistogramOutput = calculatorBlock.OutputData as CalculatorOutputHistogram;
                 if (calculatorBlock.OutputData != null)
                 {
