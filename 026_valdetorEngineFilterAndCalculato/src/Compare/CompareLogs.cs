@@ -74,16 +74,6 @@ namespace valdetor.Engine.FilterAndCalculator.Compare
 			return result;
 		}
 
-		private static SuperEventRow FindSameEvent(SuperEventRow e1, SuperCaseRow caseRow)
-		{
-			foreach (var row in caseRow.Events)
-			{
-				if (CompareEventValues(e1, row))
-					return row;
-			}
-			return null;
-		}
-
 		/// <summary>
 		/// Compares the column values for the 2 event rows passed in.
 		/// </summary>

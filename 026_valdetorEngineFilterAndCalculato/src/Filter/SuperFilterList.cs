@@ -154,11 +154,6 @@ namespace valdetor.Engine.FilterAndCalculator.Filter
                 return 0;
             }
 
-            if (caseCountBefore == caseCountAfter)
-            {
-                return 0;
-            }
-
             // The result is zero or negative when cases are removed. For example, 200 before and
             // 150 after gives (150-200)/200*100 = -25.
             return ((double)(caseCountAfter - caseCountBefore) / (double)caseCountBefore) * 100;

@@ -237,11 +237,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
             var cases = caseView.Rows.Select(c => new
                 {
                     c,
-                    dueDate = c.GetValue(DueDateAttribute)
+                    dueDate = c.GetValue(DueDateAttribute),
+                    paidDate = c.GetValue(InvoicePaidDateAttribute)
                 })
                 .Where(a => a.c.GetValue(PaymentTimelinessAttribute) is not null && a.dueDate is not null &&
-                            (a.dueDate < endTime || a.c.GetValue(InvoicePaidDateAttribute) < endTime) &&
-                            a.c.GetValue(InvoicePaidDateAttribute) > startTime &&
+                            (a.dueDate < endTime || a.paidDate < endTime) &&
+                            a.paidDate > startTime &&
                             a.c.GetValue(TotalAmountValueBaseAttribute) > 0)
                 .Select(a => a.c).ToArray();
 
