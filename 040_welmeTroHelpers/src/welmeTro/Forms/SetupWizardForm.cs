@@ -90,6 +90,10 @@ public class SetupWizardForm : Form
 
     private bool IsUpdateMode => _existing != null;
 
+    // Both Chrome and a known available version are needed. This applies to repair and update as
+    // well as a fresh install.
+    private bool CanInstall => _chrome is { IsMet: true } && _availableVersion != null;
+
     private bool HasNewVersion
     {
         get
@@ -149,7 +153,7 @@ public class SetupWizardForm : Form
 
             // An update start goes straight to the install once the welcome screen has been filled
             // in, with the sign-in choices read from the existing installation.
-            if (_start == WizardStart.Update && _chrome is { IsMet: true } && _availableVersion != null)
+            if (_start == WizardStart.Update && CanInstall)
             {
                 StartInstall();
             }
@@ -249,9 +253,7 @@ public class SetupWizardForm : Form
         {
             case 1:
                 btnNext.Visible = true;
-                // Both Chrome and a known available version are needed. This applies to repair and
-                // update as well as a fresh install.
-                btnNext.Enabled = _chrome is { IsMet: true } && _availableVersion != null;
+                btnNext.Enabled = CanInstall;
                 btnNext.Text = !IsUpdateMode ? "Install Now" : HasNewVersion ? "Update Now" : "Repair";
                 btnCancel.Text = "Cancel";
                 btnCancel.Visible = true;
