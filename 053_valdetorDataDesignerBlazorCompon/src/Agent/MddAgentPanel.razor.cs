@@ -285,9 +285,7 @@ public class MddAgentPanel : ComponentBase, IDisposable
 			// Enter without Shift sends, so its default newline is suppressed in the browser.
 			if (firstRender)
 			{
-				await JSRuntime.InvokeVoidAsync("eval",
-					"if (!window.mddPreventEnterNewline) { window.mddPreventEnterNewline = function(el) { if (el && !el.mddEnterHooked) { el.mddEnterHooked = true; el.addEventListener('keydown', function(e) { if (e.key === 'Enter' && !e.shiftKey) e.preventDefault(); }); } }; }");
-				await JSRuntime.InvokeVoidAsync("mddPreventEnterNewline", _chatInputRef);
+				await JSRuntime.InvokeVoidAsync("mddKeyboardShortcuts.preventEnterNewline", _chatInputRef);
 			}
 
 			// Auto-start workflow on first render if workflow is configured

@@ -213,9 +213,7 @@ namespace valdetor.DataDesigner.Blazor.Components.LocalModel
             {
                 try
                 {
-                    await JSRuntime.InvokeVoidAsync("eval",
-                        "if (!window.mddPreventEnterNewline) { window.mddPreventEnterNewline = function(el) { if (el && !el.mddEnterHooked) { el.mddEnterHooked = true; el.addEventListener('keydown', function(e) { if (e.key === 'Enter' && !e.shiftKey) e.preventDefault(); }); } }; }");
-                    await JSRuntime.InvokeVoidAsync("mddPreventEnterNewline", _inputRef);
+                    await JSRuntime.InvokeVoidAsync("mddKeyboardShortcuts.preventEnterNewline", _inputRef);
                 }
                 catch { }
             }

@@ -14,6 +14,15 @@ window.mddKeyboardShortcuts = {
         document.addEventListener("keydown", this.handler);
     },
 
+    // Enter without Shift sends in the chat inputs, so its default newline is suppressed; each
+    // element is hooked once.
+    preventEnterNewline(el) {
+        if (el && !el.mddEnterHooked) {
+            el.mddEnterHooked = true;
+            el.addEventListener("keydown", e => { if (e.key === "Enter" && !e.shiftKey) e.preventDefault(); });
+        }
+    },
+
     dispose() {
         if (this.handler) {
             document.removeEventListener("keydown", this.handler);
