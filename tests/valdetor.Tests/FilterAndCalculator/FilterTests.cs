@@ -11,6 +11,7 @@ using valdetor.Engine.FilterAndCalculator.Filter.Variant;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Standards.AccountsPayable;
+using valdetor.Tests.Discovery;
 
 namespace valdetor.Tests.FilterAndCalculator;
 
@@ -58,28 +59,6 @@ public class FilterTests
     private static string[] Ids(SuperCaseView view) => view.Rows.Select(c => c.CaseIdString).ToArray();
 
     // C0 has no events; C1 runs Create, Pay.
-    private static SuperCaseView ViewWithAnEmptyCase()
-    {
-        var log = new SuperLog();
-        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
-        log.CaseTable.FinishTableSetup(2);
-        log.EventTable.AddColumn("Activity", TypeEnum.String);
-        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
-        log.EventTable.FinishTableSetup(2);
-        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
-        log.GetNextCase().SetValue("CaseId", "C0");
-        var caseRow = log.GetNextCase();
-        caseRow.SetValue("CaseId", "C1");
-        foreach (var (activity, hour) in new[] { ("Create", 1), ("Pay", 2) })
-        {
-            var eventRow = log.GetNextEventRowForACase(caseRow);
-            eventRow.SetValue("Activity", activity);
-            eventRow.SetValue("Time", Day.AddHours(hour));
-        }
-        log.FinishTables();
-        return log.CaseView;
-    }
-
     [Fact]
     public void CaseAttributeFilterKeepsCasesWhoseAttributeContainsTheTextIgnoringCase()
     {
@@ -177,7 +156,7 @@ public class FilterTests
     [Fact]
     public void Ends_with_filter_skips_a_case_that_has_no_events()
     {
-        Assert.Equal(new[] { "C1" }, Ids(new FilterEndsWith { ColumnName = "Activity", ColumnValues = new[] { "Pay" } }.Filter(ViewWithAnEmptyCase())));
+        Assert.Equal(new[] { "C1" }, Ids(new FilterEndsWith { ColumnName = "Activity", ColumnValues = new[] { "P" } }.Filter(ProcessMapWorkerTests.BuildLog("", "CP").CaseView)));
     }
 
     [Fact]
@@ -201,7 +180,7 @@ public class FilterTests
     [Fact]
     public void Starts_with_filter_skips_a_case_that_has_no_events()
     {
-        Assert.Equal(new[] { "C1" }, Ids(new FilterStartsWith { ColumnName = "Activity", ColumnValues = new[] { "Create" } }.Filter(ViewWithAnEmptyCase())));
+        Assert.Equal(new[] { "C1" }, Ids(new FilterStartsWith { ColumnName = "Activity", ColumnValues = new[] { "C" } }.Filter(ProcessMapWorkerTests.BuildLog("", "CP").CaseView)));
     }
 
     [Fact]
