@@ -34,9 +34,9 @@ public class FrameworkAlgorithm(ILog<string> log, SelectFunction<string> selectF
             // If there are no traces or all traces are empty
             activityOption.Add(null);
         }
-        else if (Log.Traces.Count() == 1 && Log.Traces.First().Count() == 1)
+        else if (Log.Traces.All(trace => trace.Count() == 1) && Log.Traces.Select(trace => trace.First()).Distinct().Count() == 1)
         {
-            // If there is only one trace and it contains only one event
+            // If every trace contains only one event and it is the same activity
             activityOption.Add(Log.Traces.First().First());
         }
 
@@ -52,7 +52,7 @@ public class FrameworkAlgorithm(ILog<string> log, SelectFunction<string> selectF
             if (!activityOption.Any())
             {
                 // Multiple activities, decision point split, create a loop with the option of each activity. 
-                List<ProcessTreeBaseNode> operands = new();
+                List<ProcessTreeBaseNode> operands = new() { new SilentActivityNode() };
                 foreach (var activity in Log.GetActivities())
                 {
                     // The literal "~tau~" marks a silent step; the same mapping is used for the

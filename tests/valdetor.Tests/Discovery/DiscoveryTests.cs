@@ -30,6 +30,13 @@ public class DiscoveryTests
     }
 
     [Fact]
+    public void InductiveMinerMakesALeafOfOneActivityAndAFlowerWithASilentDoPart()
+    {
+        Assert.Equal("a", InductiveMinerAlgorithm.CalculateFromCaseView(ProcessMapWorkerTests.BuildLog("a", "a").CaseView).ToString());
+        Assert.Equal("Loop(~inactive~,a,b,c)", Mine(Log("abc", "bca")).ToString());
+    }
+
+    [Fact]
     public void AlphaMinerFindsTheMaximalPlaces()
     {
         var result = AlphaMinerAlgorithm.Discover(Log("abcd", "acbd", "aed"));
