@@ -40,10 +40,9 @@ namespace valdetor.Engine.Discovery.InductiveMiner
 
                 endNodes.Add(trace.Last());
 
-                // For reference types default is null, so the first event of each trace gets no
-                // incoming edge; for value types default is not null and the first event would be
-                // linked from default.
+                // The first event of each trace has no previous event, so it gets no incoming edge.
                 TVertex previousVertex = default;
+                bool hasPrevious = false;
                 foreach (TVertex vertex in trace)
                 {
                     // create a vertex if it's not yet present in the dfg
@@ -52,7 +51,7 @@ namespace valdetor.Engine.Discovery.InductiveMiner
                         digraph.AddVertex(vertex);
                     }
 
-                    if (!(previousVertex is null))
+                    if (hasPrevious)
                     {
                         // an edge between the vertex and the previous vertex
                         if (digraph.TryGetEdge(previousVertex, vertex, out IEdge<TVertex> edge))
@@ -75,6 +74,7 @@ namespace valdetor.Engine.Discovery.InductiveMiner
                     }
 
                     previousVertex = vertex;
+                    hasPrevious = true;
                 }
             }
 
