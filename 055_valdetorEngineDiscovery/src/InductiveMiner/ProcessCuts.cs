@@ -273,7 +273,7 @@ namespace valdetor.Engine.Discovery.InductiveMiner
                 }
             }
 
-            IMutableBidirectionalGraph<AdjacencyGraph<string, IEdge<string>>, CondensedEdge<string, IEdge<string>, AdjacencyGraph<string, IEdge<string>>>> condensatedGraph = AlgorithmExtensions.CondensateStronglyConnected<string, IEdge<string>, AdjacencyGraph<string, IEdge<string>>>(reducedGraph);
+            IMutableBidirectionalGraph<AdjacencyGraph<string, IEdge<string>>, CondensedEdge<string, IEdge<string>, AdjacencyGraph<string, IEdge<string>>>> condensatedGraph = AlgorithmExtensions.CondensateWeaklyConnected<string, IEdge<string>, AdjacencyGraph<string, IEdge<string>>>(reducedGraph);
 
             List<ISet<string>> bodies = new List<ISet<string>>();
             foreach (var xxx in condensatedGraph.Vertices)

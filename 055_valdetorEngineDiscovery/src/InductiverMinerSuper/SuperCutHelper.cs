@@ -247,8 +247,8 @@ public class SuperCutHelper
                 otherVertices.AddEdge(edge);
             }
         }
-        // Condense the graph to get strongly connected components
-        var condensed = otherVertices.CondensateStronglyConnected<string, IEdge<string>, AdjacencyGraph<string, IEdge<string>>>();
+        // Condense the graph to get weakly connected components
+        var condensed = otherVertices.CondensateWeaklyConnected<string, IEdge<string>, AdjacencyGraph<string, IEdge<string>>>();
 
         // Initialize a list to collect components
         var components = new List<ISet<string>>();

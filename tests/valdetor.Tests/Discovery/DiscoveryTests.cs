@@ -37,6 +37,12 @@ public class DiscoveryTests
     }
 
     [Fact]
+    public void InductiveMinerKeepsAChainedRedoPartTogether()
+    {
+        Assert.Equal("Loop(a,Seq(b,c))", Mine(Log("a", "abca")).ToString());
+    }
+
+    [Fact]
     public void AlphaMinerFindsTheMaximalPlaces()
     {
         var result = AlphaMinerAlgorithm.Discover(Log("abcd", "acbd", "aed"));
