@@ -88,7 +88,7 @@ public static class ProcessTreeExtensions
     )
     {
         // A silent fragment adds nothing in series, so the other fragment is returned unchanged.
-        // Note that this also skips the gate wiring for a silent branch.
+        // A silent second branch between gates becomes a direct edge from the source to the targets.
         if (superBpmn1.IsSilentActivity() && !superBpmn2.IsSilentActivity())
         {
             return superBpmn2;
@@ -96,6 +96,10 @@ public static class ProcessTreeExtensions
 
         if (!superBpmn1.IsSilentActivity() && superBpmn2.IsSilentActivity())
         {
+            if (fromNode != null && toNodes != null)
+            {
+                superBpmn1.Edges.UnionWith(toNodes.Select(n => new SuperBpmn.Edge { From = fromNode, To = n }));
+            }
             return superBpmn1;
         }
 

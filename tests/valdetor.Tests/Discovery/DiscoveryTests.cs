@@ -43,6 +43,17 @@ public class DiscoveryTests
     }
 
     [Fact]
+    public void ALoopWithASilentRedoPartRepeatsInItsBpmn()
+    {
+        var tree = new OperatorNode { Operator = ProcessOperatorEnum.Loop, Operands = new ProcessTreeBaseNode[] { new ActivityNode { Activity = "a" }, new SilentActivityNode() } };
+        var xml = tree.ToSuperBpmn().ToBpmn20("Loop").ToXmlString();
+        var (net, initial, final) = new BpmnToPetriNetConverter().Convert(xml)!.Value;
+        var rows = ProcessMapWorkerTests.BuildLog("aa").CaseView.Rows;
+
+        Assert.True(new PetriNetTokenReplay().ReplayTrace(rows[0], net, initial, final, PetriNetTokenReplay.BuildLabelToTransitionMap(net)).IsFit);
+    }
+
+    [Fact]
     public void AlphaMinerFindsTheMaximalPlaces()
     {
         var result = AlphaMinerAlgorithm.Discover(Log("abcd", "acbd", "aed"));
