@@ -67,14 +67,31 @@ namespace valdetor.Engine.Discovery.InductiveMinerV2
                 // nothing in a partition, so it must become a silent node, not a visible activity.
                 if (activity == "~tau~")
                     return new SilentActivityNode();
-                return new ActivityNode { Activity = activity };
+                ProcessTreeBaseNode node = new ActivityNode { Activity = activity };
+                if (log.Traces.Any(trace => trace.Skip(1).Any()))
+                {
+                    node = new OperatorNode
+                    {
+                        Operator = ProcessOperatorEnum.Loop,
+                        Operands = new List<ProcessTreeBaseNode> { node, new SilentActivityNode() }
+                    };
+                }
+                if (log.Traces.Any(trace => !trace.Any()))
+                {
+                    node = new OperatorNode
+                    {
+                        Operator = ProcessOperatorEnum.XOr,
+                        Operands = new List<ProcessTreeBaseNode> { node, new SilentActivityNode() }
+                    };
+                }
+                return node;
             }
 
             // Check if log has exactly one activity across all traces
             if (IsSingleActivityLog(log, out var singleActivity))
             {
                 // This repeats the single-activity test above with its own scan of the traces, and
-                // returns the same kind of node when exactly one distinct activity appears.
+                // returns a plain activity node when exactly one distinct activity appears.
                 if (singleActivity == "~tau~")
                     return new SilentActivityNode();
                 return new ActivityNode { Activity = singleActivity };

@@ -19,6 +19,12 @@ public class DiscoveryCaseViewTests
     }
 
     [Fact]
+    public void InductiveMinerV2LoopsAnActivityThatRepeats()
+    {
+        Assert.Equal("Loop(a,~inactive~)", MineV2("a", "aa").ToString());
+    }
+
+    [Fact]
     public void InductiveMinerV2FallsBackToTheFlowerModel()
     {
         Assert.Equal("Loop(XOr(a,b,c),~inactive~)", MineV2("abc", "bca").ToString());
