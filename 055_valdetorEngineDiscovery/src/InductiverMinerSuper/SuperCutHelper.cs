@@ -123,6 +123,16 @@ public class SuperCutHelper
             components.Add(consistedComponent);
         }
 
+        // Map each activity to its strongly connected group in the closure graph.
+        var owner = new Dictionary<string, AdjacencyGraph<string, IEdge<string>>>();
+        foreach (var part in condensed.Vertices)
+        {
+            foreach (var v in part.Vertices)
+            {
+                owner[v] = part;
+            }
+        }
+
         // Impose an order on the components. (Sort "A" before "B" )
         components.Sort((a, b) =>
         {
@@ -130,12 +140,12 @@ public class SuperCutHelper
             {
                 foreach (var v2 in b)
                 {
-                    if (graph.ContainsEdge(v1, v2))
+                    if (condensed.ContainsEdge(owner[v1], owner[v2]))
                     {
                         return -1; // If so, A is considered "less" than B.
                     }
 
-                    if (graph.ContainsEdge(v2, v1))
+                    if (condensed.ContainsEdge(owner[v2], owner[v1]))
                     {
                         return 1; // If so, A is considered "more" than B.
                     }
@@ -177,16 +187,9 @@ public class SuperCutHelper
                 // side by side.
                 if (!superDfg.ContainsEdge(node1Name, node2Name) || !superDfg.ContainsEdge(node2Name, node1Name))
                 {
-                    if (superDfg.ContainsEdge(node1Name, node2Name))
-                    {
-                        // Only the one existing direction is copied, so a pair joined one way only
-                        // never forms a cycle on its own.
-                        graph.AddEdge(new Edge<string>(node1Name, node2Name));
-                    }
-                    else if (superDfg.ContainsEdge(node2Name, node1Name))
-                    {
-                        graph.AddEdge(new Edge<string>(node2Name, node1Name));
-                    }
+                    // Both directions are added, so the pair forms a cycle and lands in one group.
+                    graph.AddEdge(new Edge<string>(node1Name, node2Name));
+                    graph.AddEdge(new Edge<string>(node2Name, node1Name));
                 }
             }
         }
