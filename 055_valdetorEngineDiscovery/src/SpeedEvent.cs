@@ -174,10 +174,9 @@ namespace valdetor.Engine.Discovery
         public SpeedFollowPair AddFollowPair(int activityIndex1, int activityIndex2, SpeedFollowPair followPairItem)
         {
             var key = CreateKeyFromIntegers(activityIndex1, activityIndex2);
-            // If the key is already present, the stored pair is kept and the argument is still
-            // returned, so the result is not necessarily the stored instance.
-            _followPairs.TryAdd(key, followPairItem);
-            return followPairItem;
+            // If the key is already present, the stored pair is kept and returned instead of the
+            // argument, so the result is always the stored instance.
+            return _followPairs.GetOrAdd(key, followPairItem);
         }
     }
 }
