@@ -459,7 +459,7 @@ public class SuperBpmn
                 edge.From == startEvent && 
                 edge.To == endEvent)
             {
-                return false;
+                return true;
             }
         }
 
