@@ -79,6 +79,8 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
 
         private List<SuperColumn> DefaultColumns { get; set; }
 
+        private List<SuperDataTableLinkColumnStyle> CaseIdLinkStyles { get; set; }
+
         public bool SearchingGrid { get; private set; } = false;
 
         protected override async Task OnInitializedAsync()
@@ -101,7 +103,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             // OnDataSelected, which opens the case. Any LinkedColumnStyles passed in are replaced.
             if (DefaultColumns?.Any() == true)
             {
-                LinkedColumnStyles = new List<SuperDataTableLinkColumnStyle>()
+                LinkedColumnStyles = CaseIdLinkStyles = new List<SuperDataTableLinkColumnStyle>()
                 {
                     new SuperDataTableLinkColumnStyle{ColumnName = DefaultColumns.FirstOrDefault().ColumnName, StlyeCSS = "tw-underline tw-cursor-pointer"}
                 };
@@ -110,6 +112,14 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             // Sorting also builds CaseRows. The markup renders nothing until CaseRows is non-null,
             // so this call has to run during initialisation.
             await SetInitialColumnSort();
+        }
+
+        protected override void OnParametersSet()
+        {
+            if (CaseIdLinkStyles != null)
+            {
+                LinkedColumnStyles = CaseIdLinkStyles;
+            }
         }
 
         private void SetValidDisplayColumns()

@@ -79,6 +79,8 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
 
         private List<SuperColumn> DefaultColumns { get; set; }
 
+        private List<SuperDataTableLinkColumnStyle> FirstColumnLinkStyles { get; set; }
+
         public List<SuperEventRow> AllEventRows { get; private set; }
 
         public bool SearchingGrid { get; private set; }
@@ -102,7 +104,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
             // column.
             if (DefaultColumns?.Any() ?? false)
             {
-                LinkedColumnStyles = new List<SuperDataTableLinkColumnStyle>
+                LinkedColumnStyles = FirstColumnLinkStyles = new List<SuperDataTableLinkColumnStyle>
                 {
                     new SuperDataTableLinkColumnStyle
                     {
@@ -110,6 +112,14 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
                        StlyeCSS = "tw-underline tw-cursor-pointer"
                     }
                 };
+            }
+        }
+
+        protected override void OnParametersSet()
+        {
+            if (FirstColumnLinkStyles != null)
+            {
+                LinkedColumnStyles = FirstColumnLinkStyles;
             }
         }
 
