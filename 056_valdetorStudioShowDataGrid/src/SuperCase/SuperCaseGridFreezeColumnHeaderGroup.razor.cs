@@ -30,7 +30,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
 
         /// <summary>
         /// Seeds an unsorted state on the first column so rendering can read SortOrder without a
-        /// null check; Columns must be non-null here.
+        /// null check; the seeded column is null when Columns is null or empty.
         /// </summary>
         protected override void OnInitialized()
         {
@@ -38,7 +38,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
             {
                 CurrentSortedResult = new SuperGridSortResult
                 {
-                    Column = Columns.FirstOrDefault(),
+                    Column = Columns?.FirstOrDefault(),
                     SortOrder = GridSortOrder.None
                 };
             }
@@ -82,9 +82,9 @@ namespace valdetor.Studio.ShowDataGrid.SuperCase
 
         private bool CheckIfSortedColumn(SuperColumn column)
         {
-            // Assumes the sort result carries a column; an empty Columns list seeds a null column
-            // and this comparison then fails.
-            return CurrentSortedResult != null && column.ColumnName == CurrentSortedResult.Column.ColumnName;
+            // A sort result without a column, as seeded from a null or empty Columns list, matches
+            // no column.
+            return CurrentSortedResult != null && CurrentSortedResult.Column != null && column.ColumnName == CurrentSortedResult.Column.ColumnName;
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
