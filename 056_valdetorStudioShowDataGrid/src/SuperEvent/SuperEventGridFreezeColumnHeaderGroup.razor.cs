@@ -75,7 +75,7 @@ public class SuperEventGridFreezeColumnHeaderGroup : ComponentBase
     /// </summary>
     private bool CheckIfSortedColumn(SuperColumn column)
     {
-        return CurrentSortedResult != null && column.ColumnName == CurrentSortedResult.Column.ColumnName;
+        return CurrentSortedResult?.Column != null && column.ColumnName == CurrentSortedResult.Column.ColumnName;
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -101,7 +101,7 @@ public class SuperEventGridFreezeColumnHeaderGroup : ComponentBase
             builder.AddComponentParameter(11, "AllowSorting", true);
             // The same sort order goes to every header; IsSorted decides which header displays it.
             builder.AddComponentParameter(12, "IsSorted", CheckIfSortedColumn(column));
-            builder.AddComponentParameter(13, "SortOrder", CurrentSortedResult.SortOrder);
+            builder.AddComponentParameter(13, "SortOrder", CurrentSortedResult?.SortOrder ?? GridSortOrder.None);
             builder.AddComponentParameter(14, "ColumnName", GetColumnDisplayName(column));
             builder.CloseComponent();
             builder.CloseElement();
