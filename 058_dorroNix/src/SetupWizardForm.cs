@@ -189,11 +189,13 @@ namespace dorroNix
 		panelButtons.Visible = false;
 	}
 
-	private void buttonRecheck_Click(object sender, EventArgs e)
+	private async void buttonRecheck_Click(object sender, EventArgs e)
 	{
 		// Re-check prerequisites
 		if (CheckPrerequisites())
 		{
+			await DetectInstallationState();
+			await CheckAvailableVersion();
 			// Prerequisites now pass - show normal UI
 			panelPrerequisitesError.Visible = false;
 			// The bar is shown again before ShowScreen sets which buttons are visible.
@@ -1152,6 +1154,7 @@ namespace dorroNix
 			// This stays null until extraction is about to begin, so an early return skips the
 			// temp cleanup in finally.
 			string tempDir = null;
+			bool updateStopped = false;
 
 			try
 			{
@@ -1218,6 +1221,7 @@ namespace dorroNix
 				// Step 4: Take site offline and stop service if updating
 				if (_isUpdateMode)
 				{
+					updateStopped = true;
 					LogCopy("[  ] Stopping service for update...");
 					try
 					{
@@ -1483,6 +1487,7 @@ namespace dorroNix
 				// Step 11: Start service back up if we stopped it
 				if (_isUpdateMode)
 				{
+					updateStopped = false;
 					LogCopy("[  ] Starting service...");
 					try
 					{
@@ -1538,6 +1543,31 @@ namespace dorroNix
 			{
 				Log.Error(ex, "Error during file copy");
 				LogCopy($"[X] ERROR: {ex.Message}");
+				if (updateStopped)
+				{
+					try
+					{
+						WindowsServiceHelper.StartService("solvoVex", 30000);
+						LogCopy("[OK] Service started");
+					}
+					catch (Exception startEx)
+					{
+						LogCopy($"[!] Warning: Could not start service: {startEx.Message}");
+					}
+					try
+					{
+						var offlineFile = SiteMaintenanceHelper.GetAppOfflineFilename("cyraNex");
+						if (File.Exists(offlineFile))
+						{
+							File.Delete(offlineFile);
+							LogCopy("[OK] Site back online");
+						}
+					}
+					catch (Exception onlineEx)
+					{
+						LogCopy($"[!] Warning: Could not bring site online: {onlineEx.Message}");
+					}
+				}
 				MessageBox.Show($"Error during file copy: {ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			finally
@@ -1761,6 +1791,7 @@ namespace dorroNix
 			try
 			{
 				Log.Information("Finalizing configuration...");
+				bool iisStarted = false;
 
 				// 1. FIRST: Start IIS site (independent of service)
 				Log.Information("[  ] Starting IIS website...");
@@ -1768,8 +1799,8 @@ namespace dorroNix
 				{
 					// The pool is started before the site. A failure in either skips the rest of
 					// this block and only marks warnings.
-					IISInstallHelper.StartAppPool("cyraNexAppPool", progress);
-					IISInstallHelper.StartSite("cyraNex", progress);
+					var poolStarted = IISInstallHelper.StartAppPool("cyraNexAppPool", progress);
+					iisStarted = IISInstallHelper.StartSite("cyraNex", progress) && poolStarted;
 					Log.Information("[OK] IIS website started");
 				}
 				catch (Exception ex)
@@ -1873,8 +1904,8 @@ namespace dorroNix
 				}
 
 				// 5. Update completion screen with status
-				bool iisRunning = IISInstallHelper.SiteExists("cyraNex");
-				bool serviceRunning = WindowsServiceHelper.ServiceExists("solvoVex");
+				bool iisRunning = iisStarted && IISInstallHelper.SiteExists("cyraNex");
+				bool serviceRunning = WindowsServiceHelper.ServiceExists("solvoVex") && IsServiceRunning("solvoVex");
 				UpdateCompletionStatus(iisRunning, serviceRunning);
 
 				if (hasErrors)
@@ -1890,6 +1921,21 @@ namespace dorroNix
 			{
 				Log.Error(ex, "Error applying configuration");
 				MessageBox.Show($"Error: {ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+		}
+
+		private static bool IsServiceRunning(string serviceName)
+		{
+			try
+			{
+				using (var sc = new ServiceController(serviceName))
+				{
+					return sc.Status == ServiceControllerStatus.Running;
+				}
+			}
+			catch
+			{
+				return false;
 			}
 		}
 
