@@ -727,9 +727,9 @@ public static class IISInstallHelper
             // BindingInformation is "address:port:host". A binding with no host part yields 443
             // only if the port segment is missing; a non-numeric port makes int.Parse throw, and
             // the catch then returns null.
-            int port = bindingInfo.Length > 1 ? int.Parse(bindingInfo[1]) : 443;
+            int port = bindingInfo.Length > 1 ? int.Parse(bindingInfo[bindingInfo.Length > 2 ? bindingInfo.Length - 2 : 1]) : 443;
             // An empty hostname means the binding matches any host header.
-            string hostname = bindingInfo.Length > 2 ? bindingInfo[2] : "";
+            string hostname = bindingInfo.Length > 2 ? bindingInfo[bindingInfo.Length - 1] : "";
 
             return new HttpsBindingInfo
             {

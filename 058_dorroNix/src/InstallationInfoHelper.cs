@@ -126,8 +126,8 @@ namespace dorroNix
 						var rootVirtualDir = defaultApp.VirtualDirectories["/"];
 						if (rootVirtualDir != null)
 						{
-							info.IISPhysicalPath = rootVirtualDir.PhysicalPath;
-							info.IISPathExists = Directory.Exists(rootVirtualDir.PhysicalPath);
+							info.IISPhysicalPath = rootVirtualDir.PhysicalPath == null ? null : Environment.ExpandEnvironmentVariables(rootVirtualDir.PhysicalPath);
+							info.IISPathExists = Directory.Exists(info.IISPhysicalPath);
 						}
 
 						// Get app pool from application

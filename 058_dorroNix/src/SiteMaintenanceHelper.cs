@@ -39,7 +39,7 @@ namespace dorroNix
 				if ( vDir == null)
 					return false; // No virtual directory
 
-				var path = vDir.PhysicalPath;
+				var path = vDir.PhysicalPath == null ? null : Environment.ExpandEnvironmentVariables ( vDir.PhysicalPath );
 				// A configured path is not enough: the directory must also exist on disk, so a
 				// site whose folder was deleted counts as absent.
 				return !string.IsNullOrWhiteSpace ( path ) 
@@ -73,7 +73,7 @@ namespace dorroNix
 				if ( vDir == null)
 					throw new KeyNotFoundException ( $"Virtual directory not found for application root." );
 
-				return vDir.PhysicalPath;
+				return vDir.PhysicalPath == null ? null : Environment.ExpandEnvironmentVariables ( vDir.PhysicalPath );
 			}
 		}
 
@@ -163,6 +163,7 @@ namespace dorroNix
 			if (!stopped)
 			{
 				progress?.Report("Application pool did not stop in time.");
+				TryStartAppPool(appPoolName, progress);
 				return null;
 			}
 
@@ -170,7 +171,16 @@ namespace dorroNix
 
 			// This call waits three seconds more, so the pool stays stopped for at least that long
 			// after the file appears.
-			string targetFilePath = await TakeSiteOfflineByCopyingFileAsync(siteName, progress);
+			string targetFilePath;
+			try
+			{
+				targetFilePath = await TakeSiteOfflineByCopyingFileAsync(siteName, progress);
+			}
+			catch
+			{
+				TryStartAppPool(appPoolName, progress);
+				throw;
+			}
 
 			progress?.Report("Site taken offline.");
 
@@ -244,6 +254,23 @@ namespace dorroNix
 
 			progress?.Report($"Timed out waiting for application pool to reach state: {desiredState}");
 			return false;
+		}
+
+		private static void TryStartAppPool(string appPoolName, IProgress<string> progress)
+		{
+			try
+			{
+				using (var serverManager = new ServerManager())
+				{
+					var appPool = serverManager.ApplicationPools[appPoolName];
+					if (appPool != null && appPool.State != ObjectState.Started && appPool.State != ObjectState.Starting)
+						appPool.Start();
+				}
+			}
+			catch (Exception ex)
+			{
+				progress?.Report($"Could not restart application pool '{appPoolName}': {ex.Message}");
+			}
 		}
 
 
@@ -341,11 +368,13 @@ namespace dorroNix
 
 					var protocol = binding.Protocol;
 					var parts = binding.BindingInformation.Split(':');
-					// parts: [0] = IP address or '*', [1] = port, [2] = hostname (may be empty)
+					// parts: leading = IP address or '*' (IPv6 holds colons), next-to-last = port, last = hostname (may be empty)
+					if (parts.Length < 3)
+						continue;
 
-					var ip = parts[0];
-					var port = parts[1];
-					var hostname = parts[2];
+					var ip = string.Join(":", parts, 0, parts.Length - 2);
+					var port = parts[parts.Length - 2];
+					var hostname = parts[parts.Length - 1];
 
 					string url;
 

@@ -67,7 +67,7 @@ namespace valdetor.Installer
                     }
 
                     // Get the physical path and check if it exists
-                    string physicalPath = rootVirtualDir.PhysicalPath;
+                    string physicalPath = rootVirtualDir.PhysicalPath == null ? null : Environment.ExpandEnvironmentVariables(rootVirtualDir.PhysicalPath);
                     // Both the configured path and the folder on disk must be present; a site
                     // whose root folder was deleted still counts as missing.
                     return !string.IsNullOrWhiteSpace(physicalPath) && Directory.Exists(physicalPath);
@@ -124,13 +124,13 @@ namespace valdetor.Installer
                 var rootVirtualDir = rootApp.VirtualDirectories["/"];
                 if (rootVirtualDir == null)
                 {
-                    // The returned path is taken from the root virtual directory exactly as
-                    // configured and is not checked against the disk.
+                    // The returned path is taken from the root virtual directory with its
+                    // environment variables expanded and is not checked against the disk.
                     throw new KeyNotFoundException("Virtual directory not found for application root.");
                 }
 
                 // Return the physical path
-                return rootVirtualDir.PhysicalPath;
+                return rootVirtualDir.PhysicalPath == null ? null : Environment.ExpandEnvironmentVariables(rootVirtualDir.PhysicalPath);
             }
         }
 
@@ -231,7 +231,19 @@ namespace valdetor.Installer
             progress?.Report("Application pool stopped.");
 
             // Create app_offline.htm file
-            string targetFilePath = await WriteSiteOfflineFileAsync(siteName, progress);
+            string targetFilePath;
+            try
+            {
+                targetFilePath = await WriteSiteOfflineFileAsync(siteName, progress);
+            }
+            catch
+            {
+                using (ServerManager serverManager = new ServerManager())
+                {
+                    serverManager.ApplicationPools[appPoolName]?.Start();
+                }
+                throw;
+            }
             progress?.Report("Site taken offline.");
 
             // A fresh ServerManager is used because the earlier instance was disposed before the
