@@ -217,6 +217,8 @@ namespace dorroNix
 								process.Kill();
 								process.WaitForExit();
 								Log.Information($"Force killed process {processId} for service '{serviceName}'.");
+								// Allow a moment for SCM to update service status
+								Thread.Sleep(1000);
 							}
 							catch (Exception ex)
 							{
@@ -231,8 +233,8 @@ namespace dorroNix
 						}
 					}
 
-					// After a forced kill the cached status may still read not-stopped, which
-					// would make this return false even though the process has ended.
+					// The status is refreshed so that a forced kill is reflected in the result.
+					serviceController.Refresh();
 					return serviceController.Status == ServiceControllerStatus.Stopped;
 				}
 			}
