@@ -438,7 +438,7 @@ namespace dorroNix.cyraNex
             catch (Exception ex)
             {
                 progress?.Report("Error updating site: " + ex.Message);
-                return;
+                throw;
             }
             finally
             {
