@@ -95,7 +95,8 @@ public static class OfflineEgressPolicy
             return false;
         }
 
-        if (Uri.TryCreate(url, UriKind.Absolute, out uri))
+        if (Uri.TryCreate(url, UriKind.Absolute, out uri)
+            && (!string.IsNullOrEmpty(uri.Host) || url.Contains("://")))
         {
             return true;
         }
