@@ -71,8 +71,7 @@ namespace valdetor.Engine.IO.Csv
                 DetectedColumnType = TypeEnum.Unknown
             };
 
-            // This check does not trim, so a column of whitespace-only cells goes on to the type
-            // tests instead of returning Unknown.
+            // This check treats whitespace-only cells as empty, so such a column returns Unknown.
             if (IsAllNullOrEmpty(csvTable, column, testIndexes))
             {
                 return columnInfo;
@@ -330,7 +329,7 @@ namespace valdetor.Engine.IO.Csv
             {
                 index = testIndexes[i];
                 string text = csvTable.Rows[index][column.Ordinal] as string;
-                if (!String.IsNullOrEmpty(text))
+                if (!String.IsNullOrWhiteSpace(text))
                 {
                     return false;
                 }
