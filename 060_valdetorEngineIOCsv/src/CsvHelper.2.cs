@@ -319,10 +319,12 @@ namespace valdetor.Engine.IO.Csv
           var textValue = row[i] as string;
           if (!string.IsNullOrEmpty(textValue))
           {
-            // ConvertFromString also counts its own errors, so one bad value may add to ErrorCount
-            // both there and here.
+            // ConvertFromString counts its own errors and nulls; a failure it did not count is
+            // counted here, so each bad value adds to ErrorCount once.
+            var errorsBefore = columnInfos[i].ErrorCount;
+            var nullsBefore = columnInfos[i].NullCount;
             var result = ConvertFromString(textValue, columnInfos[i], cultureInfo);
-            if (result == null)
+            if (result == null && columnInfos[i].ErrorCount == errorsBefore && columnInfos[i].NullCount == nullsBefore)
             {
               columnInfos[i].ErrorCount++;
             }

@@ -61,6 +61,21 @@ public class ImportTests : IDisposable
     }
 
     [Fact]
+    public void VerifiedColumnCountsABadDateOnceAndABlankAsEmpty()
+    {
+        var table = new DataTable();
+        table.Columns.Add("Time");
+        table.Rows.Add("2024-01-05");
+        table.Rows.Add("soon");
+        table.Rows.Add("  ");
+        var info = new ColumnInfo { DesiredColumnType = valdetor.Engine.Model.TypeEnum.DateTime, ColumnFormat = "yyyy-MM-dd" };
+
+        CsvHelper.VerifyColumnTypes(table, new[] { info }, CultureInfo.InvariantCulture);
+
+        Assert.Equal((1, 1), (info.ErrorCount, info.NullCount));
+    }
+
+    [Fact]
     public void ExcelWorkbookBecomesALog()
     {
         string file = Path.Combine(dir, "orders.xlsx");
