@@ -100,7 +100,7 @@ namespace valdetor.Engine.IO.Csv
                         .ThenBy(p => ((DateTime)p[timestampColumnName]).Date)
                         .ThenBy(p => p[expectedOrderColumnName]);
                 else
-                    orderRows = typedDataTable.AsEnumerable().Where(p => p[timestampColumnName] != System.DBNull.Value)
+                    orderRows = typedDataTable.AsEnumerable().Where(p => p[timestampColumnName] != System.DBNull.Value && p[caseIdColumnName] != System.DBNull.Value)
                         .OrderBy(p => p[caseIdColumnName])
                         .ThenBy(p => p[timestampColumnName])
                         .ThenBy(p => p[expectedOrderColumnName]);

@@ -76,6 +76,23 @@ public class ImportTests : IDisposable
     }
 
     [Fact]
+    public void RowWithoutACaseIdMakesNoCaseWhenOrderedByAnExpectedOrder()
+    {
+        var table = new DataTable();
+        table.Columns.Add("Case");
+        table.Columns.Add("Time", typeof(DateTime));
+        table.Columns.Add("Activity");
+        table.Columns.Add("Order", typeof(int));
+        table.Rows.Add("A1", new DateTime(2024, 4, 3, 8, 0, 0), "Create", 1);
+        table.Rows.Add(DBNull.Value, new DateTime(2024, 4, 4), "Stray", 1);
+        table.Rows.Add("A1", new DateTime(2024, 4, 5, 9, 30, 0), "Approve", 2);
+
+        var log = new CsvHelper().ConvertLogDataToSuperLog(table, "Case", "Time", "Activity", "", "", "Order", false);
+
+        Assert.Equal(new[] { "A1" }, log.CaseView.Rows.Select(c => c.CaseIdString));
+    }
+
+    [Fact]
     public void ExcelWorkbookBecomesALog()
     {
         string file = Path.Combine(dir, "orders.xlsx");
