@@ -528,11 +528,8 @@ namespace valdetor.Engine.IO.Csv
                         for (var i = 0; i < reader.FieldsCount; i++)
                         {
                             string[] columnNames = csvTable.GetColumnNames();
-                            if (columnNames == null)
-                            {
-                                var colName = GetUniqueColumnName(reader[i], columnNames);
-                                csvTable.AddColumn(colName, TypeEnum.String, false);
-                            }
+                            var colName = GetUniqueColumnName(reader[i], columnNames);
+                            csvTable.AddColumn(colName, TypeEnum.String, false);
                         }
 
                         // Rows are preallocated for one million entries. The capacity doubles when

@@ -93,6 +93,15 @@ public class ImportTests : IDisposable
     }
 
     [Fact]
+    public void CsvLoadedAsAStringTableKeepsItsHeaderAndRows()
+    {
+        var table = new CsvHelper().LoadCsvToStringSuperTable(WriteCsv());
+
+        Assert.Equal(new[] { "Case", "Activity", "Time", "Amount" }, table.GetColumnNames());
+        Assert.Equal(3, table.RowCount);
+    }
+
+    [Fact]
     public void ExcelWorkbookBecomesALog()
     {
         string file = Path.Combine(dir, "orders.xlsx");
