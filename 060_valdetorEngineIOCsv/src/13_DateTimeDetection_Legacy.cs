@@ -214,9 +214,9 @@ namespace valdetor.Engine.IO.Csv
                     columnInfo.ColumnFormat = dateFormat;
                     return columnInfo;
                 }
-                // Strict "<": a format with exactly allowableErrors failures is not kept as a
+                // Inclusive "<=": a format with exactly allowableErrors failures is kept as a
                 // candidate.
-                if (errorCount < allowableErrors)
+                if (errorCount <= allowableErrors)
                 {
                     // Track formats with acceptable error rates
                     bestFormatScores[dateFormat] = errorCount;
@@ -232,7 +232,7 @@ namespace valdetor.Engine.IO.Csv
                     columnInfo.ColumnFormat = dateTimeFormat;
                     return columnInfo;
                 }
-                if (errorCount < allowableErrors)
+                if (errorCount <= allowableErrors)
                 {
                     // Track formats with acceptable error rates
                     bestFormatScores[dateTimeFormat] = errorCount;

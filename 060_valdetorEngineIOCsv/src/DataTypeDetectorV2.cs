@@ -508,9 +508,9 @@ namespace valdetor.Engine.IO.Csv
                     return format;
                 }
 
-                // Strict "<" excludes a format with exactly allowableErrors failures. With a
+                // Inclusive "<=" keeps a format with exactly allowableErrors failures. With a
                 // tolerance of 0 nothing is recorded, so only perfect matches count.
-                if (errorCount < allowableErrors)
+                if (errorCount <= allowableErrors)
                 {
                     errorCounts[format] = errorCount;
                 }
@@ -550,7 +550,7 @@ namespace valdetor.Engine.IO.Csv
             int allowableErrors)
         {
             int errorCount = DateTimeFormatErrorCount(values, format, cultureInfo, allowableErrors);
-            // This is inclusive, unlike the strict "<" used for best-fit candidates.
+            // This is inclusive, like the "<=" used for best-fit candidates.
             return errorCount <= allowableErrors;
         }
 

@@ -102,6 +102,20 @@ public class ImportTests : IDisposable
     }
 
     [Fact]
+    public void DateColumnWithOneBadValueWithinTheToleranceIsADate()
+    {
+        var table = new DataTable();
+        table.Columns.Add("Time");
+        table.Rows.Add("n/a");
+        for (int d = 1; d < 20; d++)
+            table.Rows.Add($"2024-01-{d:00}");
+
+        var info = DataTypeDetectorV2.DetectColumnType(table, table.Columns[0], DataTypeDetectorV2.GenerateAllIndexes(20), CultureInfo.InvariantCulture);
+
+        Assert.Equal(valdetor.Engine.Model.TypeEnum.DateTime, info.DetectedColumnType);
+    }
+
+    [Fact]
     public void ExcelWorkbookBecomesALog()
     {
         string file = Path.Combine(dir, "orders.xlsx");
