@@ -17,16 +17,20 @@ namespace valdetor.Actions
         private IActionLogStore _sqlActionLogStore;
 
         private static ActionLogGlobalService _instance;
+        private static readonly object _instanceLock = new object();
 
         public static ActionLogGlobalService Instance
         {
             get
             {
-                if (_instance == null)
+                lock (_instanceLock)
                 {
-                    _instance = new ActionLogGlobalService();
+                    if (_instance == null)
+                    {
+                        _instance = new ActionLogGlobalService();
+                    }
+                    return _instance;
                 }
-                return _instance;
             }
         }
 
