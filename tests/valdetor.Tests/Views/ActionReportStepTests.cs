@@ -125,6 +125,20 @@ public sealed class ActionReportStepTests : BunitContext
     }
 
     [Fact]
+    public async Task The_dashboard_report_editor_saves_the_dashboard_of_its_step_when_another_dashboard_has_the_same_name()
+    {
+        var (tenant, project) = await ProjectAsync();
+        foreach (var dashboard in new[] { AddDashboard(project.ProjectId, null), AddDashboard(project.ProjectId, null) })
+        {
+            var (wrapper, saved) = Editor<AiIntelligenceReportActionStep, AiIntelligenceReportEditor>(tenant.TenantId, project.ProjectId,
+                new AiIntelligenceReportActionStep { Subject = "Weekly", DashboardId = dashboard.DashboardId, ExternalEmails = new() { "a@example.test" } });
+            await wrapper.InvokeAsync(() => wrapper.Instance.ValidateActionStep());
+
+            Assert.Equal(dashboard.DashboardId, Assert.IsType<AiIntelligenceReportActionStep>(Assert.Single(saved)).DashboardId);
+        }
+    }
+
+    [Fact]
     public async Task The_auto_report_editor_refuses_a_model_that_is_gone_and_saves_the_chosen_one()
     {
         using var server = new OpenAiCompatibleServer();

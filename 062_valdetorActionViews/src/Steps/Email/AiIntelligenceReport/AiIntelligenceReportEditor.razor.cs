@@ -131,9 +131,20 @@ public class AiIntelligenceReportEditor : ActionStepsEditorBase
             .OrderBy(dashboard => dashboard.Name)
             .ToList();
 
-        DashboardDisplayNames = AvailableDashboards
-            .Select(dashboard => dashboard.Name ?? "(unnamed)")
-            .ToList();
+        DashboardDisplayNames = new List<string>();
+        foreach (var dashboard in AvailableDashboards)
+        {
+            var baseName = dashboard.Name ?? "(unnamed)";
+            var name = baseName;
+            var suffix = 2;
+            while (DashboardDisplayNames.Contains(name, StringComparer.Ordinal))
+            {
+                name = $"{baseName} #{suffix}";
+                suffix++;
+            }
+
+            DashboardDisplayNames.Add(name);
+        }
     }
 
     /// <summary>
@@ -228,8 +239,8 @@ public class AiIntelligenceReportEditor : ActionStepsEditorBase
 
         // A saved dashboard that is no longer an AI dashboard, or is no longer in the project,
         // leaves nothing selected.
-        var dashboard = AvailableDashboards.FirstOrDefault(d => d.DashboardId == Step.DashboardId);
-        SelectedDashboardName = dashboard?.Name;
+        var index = AvailableDashboards.FindIndex(d => d.DashboardId == Step.DashboardId);
+        SelectedDashboardName = index >= 0 ? DashboardDisplayNames[index] : null;
     }
 
     private Guid ResolveSelectedDashboardId()
@@ -239,11 +250,10 @@ public class AiIntelligenceReportEditor : ActionStepsEditorBase
             return Guid.Empty;
         }
 
-        // The lookup is by name, so when two dashboards share a name the first in name order wins.
-        // A dashboard with a null name, shown as "(unnamed)", never matches and resolves to an
-        // empty Guid.
-        var dashboard = AvailableDashboards.FirstOrDefault(d => string.Equals(d.Name, SelectedDashboardName, StringComparison.Ordinal));
-        return dashboard?.DashboardId ?? Guid.Empty;
+        // The lookup is by display name, which is unique per dashboard and shares its position in
+        // the list. A name that is no longer shown resolves to an empty Guid.
+        var index = DashboardDisplayNames.IndexOf(SelectedDashboardName);
+        return index >= 0 ? AvailableDashboards[index].DashboardId : Guid.Empty;
     }
 
     private List<Guid> ResolveSelectedUserIds()
