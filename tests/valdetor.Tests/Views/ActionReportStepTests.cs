@@ -162,6 +162,18 @@ public sealed class ActionReportStepTests : BunitContext
     }
 
     [Fact]
+    public async Task The_grc_editor_saves_english_when_the_language_choice_is_cleared()
+    {
+        var (tenant, project) = await ProjectAsync();
+        AddDataset(project.ProjectId);
+        var (wrapper, saved) = Editor<ActionStepGrcReport, ActionStepGrcReportEditor>(tenant.TenantId, project.ProjectId);
+        wrapper.FindComponent<ActionStepGrcReportEditor>().Instance.SelectedLanguage = null;
+        await wrapper.InvokeAsync(() => wrapper.Instance.ValidateActionStep());
+
+        Assert.Equal("en", Assert.IsType<ActionStepGrcReport>(Assert.Single(saved)).Language);
+    }
+
+    [Fact]
     public async Task The_grc_step_reports_the_violations_of_a_small_logs_control_column_with_its_case_list()
     {
         var (tenant, project) = await ProjectAsync();

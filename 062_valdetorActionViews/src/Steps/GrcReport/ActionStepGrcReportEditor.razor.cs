@@ -286,7 +286,7 @@ namespace valdetor.ActionViews.Steps.GrcReport
             ActionStep.DatasetId = selectedDataset.DatasetId;
 
             // Set language
-            if (LanguageCodes.TryGetValue(SelectedLanguage, out var langCode))
+            if (SelectedLanguage != null && LanguageCodes.TryGetValue(SelectedLanguage, out var langCode))
             {
                 ActionStep.Language = langCode;
             }

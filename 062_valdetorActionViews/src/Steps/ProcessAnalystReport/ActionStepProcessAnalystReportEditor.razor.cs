@@ -263,7 +263,7 @@ public partial class ActionStepProcessAnalystReportEditor : ActionStepsEditorBas
         ActionStep.DatasetId = selectedDataset.DatasetId;
 
         // Save language code
-        if (LanguageCodes.TryGetValue(SelectedLanguage, out var languageCode))
+        if (SelectedLanguage != null && LanguageCodes.TryGetValue(SelectedLanguage, out var languageCode))
         {
             ActionStep.Language = languageCode;
         }

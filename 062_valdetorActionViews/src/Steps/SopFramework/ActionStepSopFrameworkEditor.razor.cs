@@ -254,7 +254,7 @@ namespace valdetor.ActionViews.Steps.SopFramework
             }
 
             // Convert display language to ISO code
-            if (LanguageCodes.TryGetValue(SelectedLanguage, out var langCode))
+            if (SelectedLanguage != null && LanguageCodes.TryGetValue(SelectedLanguage, out var langCode))
             {
                 ActionStep.Language = langCode;
             }
