@@ -106,6 +106,19 @@ public sealed class ActionReportStepTests : BunitContext
     }
 
     [Fact]
+    public async Task The_grc_editor_saves_the_dataset_of_its_step_when_another_dataset_has_the_same_name()
+    {
+        var (tenant, project) = await ProjectAsync();
+        foreach (var dataset in new[] { AddDataset(project.ProjectId), AddDataset(project.ProjectId) })
+        {
+            var (wrapper, saved) = Editor<ActionStepGrcReport, ActionStepGrcReportEditor>(tenant.TenantId, project.ProjectId, new ActionStepGrcReport { DatasetId = dataset.DatasetId });
+            await wrapper.InvokeAsync(() => wrapper.Instance.ValidateActionStep());
+
+            Assert.Equal(dataset.DatasetId, Assert.IsType<ActionStepGrcReport>(Assert.Single(saved)).DatasetId);
+        }
+    }
+
+    [Fact]
     public async Task The_dashboard_report_editor_saves_its_dashboard_and_addresses_and_its_validator_refuses_a_step_without_them()
     {
         var (tenant, project) = await ProjectAsync();

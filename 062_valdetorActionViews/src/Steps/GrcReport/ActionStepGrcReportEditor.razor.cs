@@ -206,9 +206,13 @@ namespace valdetor.ActionViews.Steps.GrcReport
             foreach (var dataset in datasets.OrderBy(d => d.DatasetName))
             {
                 var displayName = dataset.DatasetName ?? "Unknown";
+                // A name already taken, by a dataset with the same name or another unnamed one,
+                // gets the dataset id appended, so each entry maps to its own dataset.
+                if (_datasetLookup.ContainsKey(displayName))
+                {
+                    displayName = $"{displayName} ({dataset.DatasetId})";
+                }
                 this.DatasetDisplayNames.Add(displayName);
-                // Keyed by name, so a later dataset with the same name replaces the earlier entry
-                // while the list shows the name twice. All unnamed datasets share "Unknown".
                 _datasetLookup[displayName] = dataset;
             }
 
@@ -245,9 +249,8 @@ namespace valdetor.ActionViews.Steps.GrcReport
         /// </summary>
         private string GetDatasetDisplayName(TblDataset dataset)
         {
-            // Must use the same "Unknown" fallback as LoadDatasets, or a stored dataset without a
-            // name would not match its lookup key.
-            return dataset.DatasetName ?? "Unknown";
+            // The dataset's key in the lookup, which may carry its id when its name was taken.
+            return _datasetLookup.FirstOrDefault(kvp => kvp.Value == dataset).Key ?? dataset.DatasetName ?? "Unknown";
         }
 
         /// <summary>

@@ -149,10 +149,13 @@ namespace valdetor.ActionViews.Steps.InsightsReport
             foreach (var dataset in enrichedDatasets.OrderBy(d => d.DatasetName))
             {
                 var displayName = dataset.DatasetName ?? "Unknown";
+                // A name already taken, by a dataset with the same name or another unnamed one,
+                // gets the dataset id appended, so each entry maps to its own dataset.
+                if (_datasetLookup.ContainsKey(displayName))
+                {
+                    displayName = $"{displayName} ({dataset.DatasetId})";
+                }
                 DatasetDisplayNames.Add(displayName);
-                // Two datasets with the same name, or several with no name, give repeated entries
-                // in the list, but only the last one stays in the lookup, so picking that name
-                // saves the dataset added last.
                 _datasetLookup[displayName] = dataset;
             }
 
@@ -185,12 +188,11 @@ namespace valdetor.ActionViews.Steps.InsightsReport
         }
 
         /// <summary>
-        /// The "Unknown" fallback must match the one in LoadDatasets, or a dataset without a name
-        /// could not be found in the lookup for pre-selection.
+        /// The dataset's key in the lookup, which may carry its id when its name was taken.
         /// </summary>
         private string GetDatasetDisplayName(TblDataset dataset)
         {
-            return dataset.DatasetName ?? "Unknown";
+            return _datasetLookup.FirstOrDefault(kvp => kvp.Value == dataset).Key ?? dataset.DatasetName ?? "Unknown";
         }
 
         public override void ValidateInputSettings()

@@ -188,6 +188,12 @@ public partial class ActionStepProcessAnalystReportEditor : ActionStepsEditorBas
         foreach (var dataset in datasets.OrderBy(d => d.DatasetName))
         {
             var displayName = dataset.DatasetName ?? "Unknown";
+            // A name already taken gets the dataset id appended, so each entry maps to its own
+            // dataset.
+            if (_datasetLookup.ContainsKey(displayName))
+            {
+                displayName = $"{displayName} ({dataset.DatasetId})";
+            }
             DatasetDisplayNames.Add(displayName);
             _datasetLookup[displayName] = dataset;
         }
@@ -222,9 +228,8 @@ public partial class ActionStepProcessAnalystReportEditor : ActionStepsEditorBas
     /// </summary>
     private string GetDatasetDisplayName(TblDataset dataset)
     {
-        // Must produce the same key as LoadDatasets, including the "Unknown" fallback, or the
-        // lookup in ValidateInputSettings fails.
-        return dataset.DatasetName ?? "Unknown";
+        // The dataset's key in the lookup, which may carry its id when its name was taken.
+        return _datasetLookup.FirstOrDefault(kvp => kvp.Value == dataset).Key ?? dataset.DatasetName ?? "Unknown";
     }
 
     /// <summary>

@@ -26,9 +26,9 @@ namespace valdetor.ActionViews.Steps.SopFramework
         public ActionStepSopFramework ActionStep { get; set; }
         public List<string> DatasetDisplayNames { get; set; } = new();
         /// <summary>
-        /// Keyed by display name. Two datasets with the same name, or several without a name
-        /// ("Unknown"), appear more than once in DatasetDisplayNames but share one entry here: the
-        /// later one in sorted order.
+        /// Keyed by display name. A name already taken, from two datasets with the same name or
+        /// several without a name ("Unknown"), gets the dataset id appended, so each entry in
+        /// DatasetDisplayNames maps to its own dataset.
         /// </summary>
         private Dictionary<string, TblDataset> _datasetLookup = new();
         public List<string> LanguageOptions { get; set; } = new List<string> { "English", "German", "French", "Spanish", "Italian", "Portuguese", "Dutch" };
@@ -168,6 +168,10 @@ namespace valdetor.ActionViews.Steps.SopFramework
             foreach (var dataset in datasets.OrderBy(d => d.DatasetName))
             {
                 var displayName = dataset.DatasetName ?? "Unknown";
+                if (_datasetLookup.ContainsKey(displayName))
+                {
+                    displayName = $"{displayName} ({dataset.DatasetId})";
+                }
                 DatasetDisplayNames.Add(displayName);
                 _datasetLookup[displayName] = dataset;
             }
@@ -196,7 +200,7 @@ namespace valdetor.ActionViews.Steps.SopFramework
 
         private string GetDatasetDisplayName(TblDataset dataset)
         {
-            return dataset.DatasetName ?? "Unknown";
+            return _datasetLookup.FirstOrDefault(kvp => kvp.Value == dataset).Key ?? dataset.DatasetName ?? "Unknown";
         }
 
         /// <summary>
