@@ -58,8 +58,8 @@ namespace valdetor.AutomatedActions.Helpers
             {
                 foreach (var actionTrigger in actionDto.ActionTriggers)
                 {
-                    // A trigger that fails to map is logged and dropped, so the action is still
-                    // returned, with fewer triggers than the DTO had.
+                    // A trigger that fails to map is logged and the error is rethrown, so no action
+                    // is returned with fewer triggers than the DTO had.
                     try
                     {
                         var tbl_actionTrigger = ActionMapper.Map(actionTrigger);
@@ -68,6 +68,7 @@ namespace valdetor.AutomatedActions.Helpers
                     catch (Exception error)
                     {
                         Log.Error(error, $"Couldn't map an action trigger DTO to tbl_trigger from '{actionTrigger}'");
+                        throw;
                     }
                 }
             }

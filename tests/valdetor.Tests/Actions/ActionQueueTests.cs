@@ -109,6 +109,24 @@ public sealed class ActionQueueTests : IDisposable
     }
 
     [Fact]
+    public async Task NewAction_WhoseTriggerCannotBeMade_IsRefused_NotSavedWithoutIt()
+    {
+        var tenant = await db.AsSystem().Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false);
+        projectId = db.AsSystem().Projects.AddProject(tenant.TenantId, "Process", "").ProjectId;
+
+        Assert.Throws<InvalidOperationException>(() => domain.Add(new AddActionDto
+        {
+            ProjectId = projectId,
+            ActionName = "Every week",
+            ActionSteps = new[] { new ActionStepDto { ActionStepNumber = 1, ActionStepType = "ActionStepValdetorError", ActionStepSettings = "{\"ErrorType\":\"Disabled\"}" } },
+            ActionTriggers = new[] { new ActionTriggerDto { ActionTriggerType = ActionTriggerType.WeeklyScheduler, Frequency = "Weekly", Settings = "{}", StartDate = DateTime.UtcNow } },
+        }));
+
+        Assert.Empty(db.AsSystem().Actions.GetForProject(projectId));
+    }
+
+    [Fact]
     public void UnknownAction_IsNotFound_AndCannotBeQueued()
     {
         Assert.Null(domain.Find(Guid.NewGuid()));
