@@ -148,11 +148,19 @@ public class BooleanSettingEditor : ComponentBase
         LoadSetting();
     }
 
+    private ISettingsDataSource _loadedDataSource;
+    private string _loadedSettingKey;
+
     protected override void OnParametersSet()
     {
-        // Reloading on every parameter set picks up a new DataSource or SettingKey, but it also
-        // replaces an unsaved selection whenever the parent re-renders.
-        LoadSetting();
+        // Reloading only when DataSource or SettingKey changes picks up a new source or key while
+        // keeping an unsaved selection when the parent re-renders.
+        if (!ReferenceEquals(DataSource, _loadedDataSource) || SettingKey != _loadedSettingKey)
+        {
+            _loadedDataSource = DataSource;
+            _loadedSettingKey = SettingKey;
+            LoadSetting();
+        }
     }
 
     private void LoadSetting()
