@@ -23,6 +23,7 @@ using valdetor.Studio.Helpers;
 using valdetor.Studio.Types;
 using Serilog;
 using Serilog.Context;
+using Serilog.Core.Enrichers;
 using Serilog.Events;
 using Serilog.Filters;
 
@@ -381,19 +382,20 @@ namespace valdetor.Blazor.Configuration
         {
             app.Use(async (context, next) =>
             {
+                IDisposable requestLogContext = null;
                 try
                 {
                     IPAddress externalIP = context.Connection.RemoteIpAddress;
                     IPAddress clientIP = GetRemoteHostIpAddressUsingXRealIp(context);
                     IPAddress xForwardedFor = GetRemoteHostIpAddressUsingXForwardedFor(context);
                     string userAgent = context.Request.Headers.UserAgent.ToString();
-                    // These properties go on the global log context, not a per-request scope, so
-                    // every later log event carries the values from the most recent request,
-                    // whichever request wrote it.
-                    GlobalLogContext.PushProperty("RemoteIP", externalIP);
-                    GlobalLogContext.PushProperty("X-Real-IP", clientIP);
-                    GlobalLogContext.PushProperty("X-Forwarded-For", xForwardedFor);
-                    GlobalLogContext.PushProperty("User-Agent", userAgent);
+                    // These properties go on the log context for this request only, so log events
+                    // written while handling it carry this request's values.
+                    requestLogContext = LogContext.Push(
+                        new PropertyEnricher("RemoteIP", externalIP),
+                        new PropertyEnricher("X-Real-IP", clientIP),
+                        new PropertyEnricher("X-Forwarded-For", xForwardedFor),
+                        new PropertyEnricher("User-Agent", userAgent));
                     Console.WriteLine($"X-Real-IP: {clientIP}, X-Forwarded-For: {xForwardedFor}, RemoteIP: {externalIP}");
                     Console.WriteLine("User-Agent: " + userAgent);
                 }
@@ -405,7 +407,10 @@ namespace valdetor.Blazor.Configuration
                 {
                     // Calling next in finally means a failure while reading addresses is logged
                     // but never stops the request from reaching the rest of the pipeline.
-                    await next.Invoke(context);
+                    using (requestLogContext)
+                    {
+                        await next.Invoke(context);
+                    }
                 }
             });
         }
