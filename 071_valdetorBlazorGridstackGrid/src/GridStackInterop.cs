@@ -18,6 +18,8 @@ public class GridStackInterop : IAsyncDisposable
 
     private readonly Lazy<Task<IJSObjectReference>> moduleTask;
 
+    private ElementReference? renderedContainer;
+
     public GridStackInterop(IJSRuntime jsRuntime, NavigationManager navigator, string productVersion,
         ElementReference gridContainer)
     {
@@ -37,6 +39,7 @@ public class GridStackInterop : IAsyncDisposable
     internal async Task RenderGrid(string value, ElementReference gridContainer, GridOptions options,
         DotNetObjectReference<GridStackGrid> objectReference)
     {
+        renderedContainer = gridContainer;
         try
         {
             IJSObjectReference jsObjectReference = await moduleTask.Value;
@@ -133,7 +136,7 @@ public class GridStackInterop : IAsyncDisposable
 
                 // The grid is disposed before the module, since this call still needs the module
                 // reference.
-                await module.InvokeVoidAsync("disposeGrid", GridContainer);
+                await module.InvokeVoidAsync("disposeGrid", renderedContainer ?? GridContainer);
                 await module.DisposeAsync();
             }
         }
