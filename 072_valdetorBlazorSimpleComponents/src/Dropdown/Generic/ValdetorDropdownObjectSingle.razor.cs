@@ -109,6 +109,10 @@ public partial class ValdetorDropdownObjectSingle<TItem> where TItem : notnull
                     new SuperSelectorDataItem(Guid.NewGuid(), DisplayNameFieldSelector(SelectedItem),SelectedItem)
                 };
             }
+            else
+            {
+                SelectedSelectorItems = null;
+            }
         }
         catch (Exception)
         {
@@ -121,9 +125,9 @@ public partial class ValdetorDropdownObjectSingle<TItem> where TItem : notnull
     {
         try
         {
-            // The selector's current list is mapped back to the original objects and reported to
-            // the host.
-            Items = SelectorItems?.Select(x => x.Item).Cast<TItem>().ToList();
+            // The selector's current list, without the (Blank) entry, is mapped back to the
+            // original objects and reported to the host.
+            Items = SelectorItems?.Where(x => x.Item != null).Select(x => x.Item).Cast<TItem>().ToList();
             await ItemsChanged.InvokeAsync(Items);
         }
         catch (Exception)
@@ -185,13 +189,11 @@ public partial class ValdetorDropdownObjectSingle<TItem> where TItem : notnull
             }
             //This piece of code updates the Selected Item
             bool selectedItemRender = true;
-            if (SelectedItem != null)
+            if (SelectedItem != null || CachedSelectedItem != null)
             {
-                // Changes to the selected item are detected by comparing ToString text. Two
-                // objects with the same text count as unchanged. A null SelectedItem never
-                // triggers an update, so clearing it from the parent leaves the shown selection in
-                // place.
-                selectedItemRender = string.Equals($"{SelectedItem}", $"{CachedSelectedItem}");
+                // Changes to the selected item are detected with the default equality of the item
+                // type. Clearing it from the parent also counts as a change.
+                selectedItemRender = EqualityComparer<TItem?>.Default.Equals(SelectedItem, CachedSelectedItem);
             }
             if (!selectedItemRender)
             {
