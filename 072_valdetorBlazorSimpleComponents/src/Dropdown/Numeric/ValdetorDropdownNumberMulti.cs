@@ -116,7 +116,7 @@ namespace valdetor.Blazor.SimpleComponents.Dropdown.Numeric
         async Task SetSelectorItems()
         {
             // Values are cast back to TItem from the selector items the dropdown returned.
-            this.Items = this.SelectorItems?.Select(x => x.Item)?.Cast<TItem>()?.ToList();
+            this.Items = this.SelectorItems?.Select(x => x.Item)?.OfType<TItem>()?.ToList();
             await this.ItemsChanged.InvokeAsync(this.Items);
         }
 
@@ -125,7 +125,7 @@ namespace valdetor.Blazor.SimpleComponents.Dropdown.Numeric
         {
             // Values are cast back to TItem before both callbacks fire, with the binding callback
             // first.
-            this.SelectedItems = this.SelectedSelectorItems?.Select(x => x.Item)?.Cast<TItem>()?.ToArray();
+            this.SelectedItems = this.SelectedSelectorItems?.Select(x => x.Item)?.OfType<TItem>()?.ToArray();
             await this.SelectedItemsChanged.InvokeAsync(this.SelectedItems);
             await this.OnSelectedItemsChanged.InvokeAsync(this.SelectedItems);
         }
