@@ -119,7 +119,7 @@ namespace valdetor.Blazor.SimpleComponents.Dropdown.Numeric
 
 		private async Task SetSelectorItems()
 		{
-			Items = SelectorItems?.Select(x => x.Item).Cast<TItem>().ToList();
+			Items = SelectorItems?.Select(x => x.Item).OfType<TItem>().ToList();
 			await ItemsChanged.InvokeAsync(Items);
 		}
 
