@@ -89,8 +89,8 @@ namespace valdetor.Blazor.SimpleComponents.Dropdown.Text
 
 		private async Task SetSelectorItems()
 		{
-			// A blank entry's null item is passed back as a null string in Items.
-			Items = SelectorItems?.Select(x => x.Item).Cast<string>()?.ToList();
+			// The blank entry added for AllowNulls is left out of Items, since SetItems adds it again.
+			Items = SelectorItems?.Where(x => !(AllowNulls && x.Item == null)).Select(x => x.Item).Cast<string>()?.ToList();
 			await ItemsChanged.InvokeAsync(Items);
 		}
 
