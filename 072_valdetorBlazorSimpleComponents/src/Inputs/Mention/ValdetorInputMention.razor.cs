@@ -108,7 +108,10 @@ namespace valdetor.Blazor.SimpleComponents.Inputs.Mention
                     // also appended.
                     if (CurrentMention != null)
                     {
-                        CurrentMention.SearchString += args.Key;
+                        if (args.Key?.Length == 1)
+                            CurrentMention.SearchString += args.Key;
+                        else if (args.Key == "Backspace" && !string.IsNullOrEmpty(CurrentMention.SearchString))
+                            CurrentMention.SearchString = CurrentMention.SearchString.Substring(0, CurrentMention.SearchString.Length - 1);
                         
                         if(CurrentTrigger != null)
                             await CurrentTrigger.OnQueryTextChanged.InvokeAsync(CurrentMention.SearchString);
