@@ -64,10 +64,11 @@ namespace valdetor.Blazor.SimpleComponents.Inputs
                     // "name" or "value" is replaced by the fixed value further down.
                     __builder.AddMultipleAttributes(6, AdditionalAttributes);
                     __builder.AddAttribute(7, "type", "radio");
-                    // Every instance uses the same group name, so two radio groups on one page
-                    // belong to one browser group and share a single selection.
-                    __builder.AddAttribute(8, "name", "item");
+                    // Every instance uses its own Id as the group name, so two radio groups on one
+                    // page keep separate selections.
+                    __builder.AddAttribute(8, "name", Id);
                     __builder.AddAttribute(9, "value", BindConverter.FormatValue(item));
+                    __builder.AddAttribute(9, "checked", EqualityComparer<TItem>.Default.Equals(item, Value));
                     // The binder converts the posted string back to TItem before the lambda runs,
                     // so Value always holds an enum member here.
                     __builder.AddAttribute(10, "onchange", EventCallback.Factory.CreateBinder(this, async __value =>
