@@ -108,11 +108,11 @@ namespace valdetor.Blazor.SimpleComponents.Uploader
                 if (args != null && args.File != null)
                 {
                     var extension = Path.GetExtension(args.File.Name).ToLowerInvariant();
-                    if (this.SupportedFileTypes != null)
+                    if (this.SupportedFileTypes != null && this.SupportedFileTypes.Count > 0)
                     {
-                        // An empty non-null list rejects every file here, even though GetFileTypes
-                        // reports "*" in the warning.
-                        if (!this.SupportedFileTypes.Select(x => x.ToLowerInvariant()).Contains(extension))
+                        // An empty list accepts every file, matching the "*" from GetFileTypes;
+                        // listed types are compared with a leading dot.
+                        if (!this.SupportedFileTypes.Select(x => (x.StartsWith(".") ? x : "." + x).ToLowerInvariant()).Contains(extension))
                         {
                             MessageService.ShowWarning($"Unsupported file type. Allowed types: {GetFileTypes()}, Current extension: {extension}");
                             return;
@@ -239,8 +239,9 @@ namespace valdetor.Blazor.SimpleComponents.Uploader
             }
             catch (Exception ex)
             {
-                // On any exception, IsUploadingFile is not reset here, so a failure mid-copy can
-                // leave the progress dialog shown.
+                // On any exception, IsUploadingFile is reset here so the progress dialog closes.
+                IsUploadingFile = false;
+                await InvokeAsync(StateHasChanged);
                 MessageService.ShowError("Unable to upload file.", ex);
             }
         }
@@ -274,6 +275,7 @@ namespace valdetor.Blazor.SimpleComponents.Uploader
             {
                 var fileInfo = selectedFiles.First();
                 this.FileName = fileInfo.FileOriginalName;
+                this.OriginalFileName = fileInfo.FileOriginalName;
             }
             IsUploadingFile = true;
             await InvokeAsync(StateHasChanged);
@@ -308,8 +310,7 @@ namespace valdetor.Blazor.SimpleComponents.Uploader
                     // The chunked uploader stores each file under BasePath/guid/name, so the
                     // result path adds the guid folder.
                     var resultFilePath = Path.Combine(BasePath, fileInfo.guid ?? "", file.FileFullName);
-                    // OriginalFileName is set only on the Native path, so here it holds whatever
-                    // an earlier Native upload left, or null.
+                    // OriginalFileName was set from the chosen file when the files were selected.
                     await this.OnFileUploaded.InvokeAsync((resultFilePath, this.OriginalFileName));
                 }
             }
@@ -364,6 +365,8 @@ namespace valdetor.Blazor.SimpleComponents.Uploader
             }
             catch (Exception ex)
             {
+                IsUploadingFile = false;
+                await InvokeAsync(StateHasChanged);
                 MessageService.ShowError("Unable to trigger file upload", ex);
             }
         }
