@@ -44,6 +44,7 @@ public class CaseFrequencyByVariantGrid : ComponentBase
     private double MaxPercent { get; set; } = 0.1;
     private DataTable Data { get; set; }
     private List<SuperDataTableLinkColumnStyle> ValidLinkColumns { get; set; }
+    private CalculatorVariantsOutput LoadedVariantsOutput { get; set; }
 
     private GridSortResult SortOption { get; set; }
 
@@ -118,6 +119,12 @@ public class CaseFrequencyByVariantGrid : ComponentBase
 
     protected override void OnParametersSet()
     {
+        if (!ReferenceEquals(VariantsOutput, LoadedVariantsOutput))
+        {
+            LoadedVariantsOutput = VariantsOutput;
+            InitializeDataTable();
+            SetData();
+        }
         // Max throws on an empty sequence, hence the length check; with no variants MaxPercent
         // keeps its default of 0.1.
         if (VariantsOutput != null && VariantsOutput.Variants != null && VariantsOutput.Variants.Length > 0)
