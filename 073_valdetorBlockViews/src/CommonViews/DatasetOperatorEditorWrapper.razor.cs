@@ -754,7 +754,7 @@ namespace valdetor.BlockViews.CommonViews {
                     builder.CloseElement();
 
                     // Auto title toggle.
-                    if (CurrentMapper.AutoTitleEnabled) {
+                    if (CurrentMapper?.AutoTitleEnabled == true) {
                         builder.OpenElement(19, "div");
                         builder.AddAttribute(20, "class", "tw-flex tw-flex-col tw-space-y-2 tw-pr-8");
                         builder.AddMarkupContent(21, "<label>Auto Generate Title</label>");
