@@ -609,7 +609,7 @@ namespace valdetor.BlockViews.CommonViews
                     builder.CloseComponent();
                     builder.CloseElement();
 
-                    if (CurrentMapper.AutoTitleEnabled)
+                    if (CurrentMapper?.AutoTitleEnabled == true)
                     {
                         builder.OpenElement(22, "div");
                         builder.AddAttribute(23, "class", "tw-flex tw-flex-col tw-space-y-2 tw-pr-8");
@@ -725,7 +725,7 @@ namespace valdetor.BlockViews.CommonViews
 
             // The help link needs both the server-wide setting and a documentation link from the
             // mapper. It opens in a new tab.
-            if (ShowHelpLink() && !string.IsNullOrEmpty(CurrentMapper.Documentation))
+            if (ShowHelpLink() && !string.IsNullOrEmpty(CurrentMapper?.Documentation))
             {
                 builder.OpenComponent<NavLink>(79);
                 builder.AddComponentParameter(80, "href", CurrentMapper.Documentation);
