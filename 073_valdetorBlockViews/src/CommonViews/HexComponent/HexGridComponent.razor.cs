@@ -88,12 +88,12 @@ namespace valdetor.BlockViews.CommonViews.HexComponent
 
         private string GetCellSpacerWidth()
         {
-            return $"{CellSpacerWidth}rem";
+            return FormattableString.Invariant($"{CellSpacerWidth}rem");
         }
 
         private string GetRowStartSpacerWidth()
         {
-            return $"{RowStartSpacerWidth}rem";
+            return FormattableString.Invariant($"{RowStartSpacerWidth}rem");
         }
     }
 }
