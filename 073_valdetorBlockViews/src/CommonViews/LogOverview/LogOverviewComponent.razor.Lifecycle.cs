@@ -724,9 +724,10 @@ namespace valdetor.BlockViews.CommonViews.LogOverview
                     if (column == null)
                     {
                         // The default case is reached for the case id, start time, resource and
-                        // attribute tabs. A missing column turns into an unhandled exception
-                        // inside an event callback.
-                        throw new Exception("Column " + tab + " not found in CaseView");
+                        // attribute tabs. A missing column shows No Data, and the loader is still
+                        // turned off below.
+                        CurrentOutputDatatable = null;
+                        break;
                     }
                     CurrentColumnSource = column.Source;
                     InitDefault(tab);
