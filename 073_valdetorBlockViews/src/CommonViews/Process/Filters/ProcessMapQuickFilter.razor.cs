@@ -532,6 +532,7 @@ namespace valdetor.BlockViews.CommonViews.Process.Filters
             if (ExistingFilter != null)
             {
                 await OnRemoveFilter.InvokeAsync(ExistingFilter);
+                IsExistingFilter = CheckIfExisting(SelectedFilter);
             }
         }
         /// <summary>
@@ -591,6 +592,7 @@ namespace valdetor.BlockViews.CommonViews.Process.Filters
                 if (filterBlock != null)
                 {
                     await OnAddFilter.InvokeAsync(filterBlock);
+                    IsExistingFilter = CheckIfExisting(SelectedFilter);
                 }
             }
         }
