@@ -226,14 +226,14 @@ namespace valdetor.BlockViews.CommonViews.Process
             switch (mode)
             {
                 case ProcessMapLayoutMode.Frequency:
-                    LabelText = $"{EdgeObject.CaseCount}";
+                    LabelText = $"{EdgeObject?.CaseCount}";
                     break;
                 case ProcessMapLayoutMode.Duration:
                     LabelText = FormatTimeSpanValue();
                     break;
             }
 
-            this.StateHasChanged();
+            this.InvokeAsync(() => StateHasChanged());
         }
 
         private string FormatTimeSpanValue()
@@ -299,7 +299,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                 Log = CaseView?.Log,
                 FirstActivityName = this.SourceNode?.DisplayName,
                 LastActivityName = this.TargetNode?.DisplayName,
-                DatasetId = CaseView.Log.DatasetId,
+                DatasetId = CaseView?.Log?.DatasetId ?? default,
                 ProcessMapId = ProcessMap?.ProcessMapContainerId
             });
         }
@@ -359,7 +359,7 @@ namespace valdetor.BlockViews.CommonViews.Process
             }
             if (isOutOfVisibleAreaLeft)
             {
-                left = elementViewport.ClientWidth - elementRect.Top + elementRect.Width; ;
+                left = elementViewport.ClientWidth - elementRect.Left + elementRect.Width; ;
             }
             if (isOutOfVisibleAreaRight)
             {
@@ -389,6 +389,11 @@ namespace valdetor.BlockViews.CommonViews.Process
             {
                 ProcessMap.OnMapLayoutChangedAction -= HandleMapLayoutChanged;
             }
+            if (LabelWrapper != null)
+            {
+                LabelWrapper.OnUpdateEdgeColor -= HandleUpdateEdgeColor;
+            }
+            Subscriptions?.ForEach(x => SessionBus.Unsubscribe(x));
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)

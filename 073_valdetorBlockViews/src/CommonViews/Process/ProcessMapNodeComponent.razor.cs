@@ -614,7 +614,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                 top = elementViewport.ClientHeight - elementRect.Top - (elementRect.Height / 2);
 
             if (leftOutOfBounds)
-                right = elementViewport.ClientWidth - elementRect.Top + elementRect.Width;
+                right = elementViewport.ClientWidth - elementRect.Left + elementRect.Width;
 
             if (rightOutOfBounds)
                 left = elementViewport.ClientWidth - elementRect.Left;
