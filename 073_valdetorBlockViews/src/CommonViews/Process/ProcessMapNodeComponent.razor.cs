@@ -198,7 +198,8 @@ namespace valdetor.BlockViews.CommonViews.Process
         /// </summary>
         private async Task HandleMapLayoutChanged(ProcessMapLayoutWorker layout)
         {
-            SetLabelText(layout.LayoutMode);
+            if (NodeObject != null)
+                await InvokeAsync(() => SetLabelText(layout.LayoutMode));
             await Task.Delay(1);
             await InvokeAsync(StateHasChanged);
         }
