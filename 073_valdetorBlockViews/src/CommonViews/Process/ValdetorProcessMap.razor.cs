@@ -1790,6 +1790,7 @@ namespace valdetor.BlockViews.CommonViews.Process
             ProcessMapSettings.RecordingCurrentFrame = 0;
 
             // Force-initialize simulation state (don't use StartFlowSimulation() which uses system time)
+            StopFlowSimulation();
             ProcessMapSettings.ShowFlowAnimation = true;
             // The timer is not started for recording. Each frame advances the state itself, so
             // _flowSimulationPlaying stays false.
@@ -2267,7 +2268,8 @@ namespace valdetor.BlockViews.CommonViews.Process
         {
             try
             {
-                // NoData is judged on the nodes and edges from before the slider change.
+                // NoData is judged first on the nodes and edges from before the slider change, and
+                // again on the new ones once the layout is recalculated.
                 CheckForValidData();
 
                 if (MapLayoutWorker != null)
@@ -2291,6 +2293,8 @@ namespace valdetor.BlockViews.CommonViews.Process
 
                     Nodes = MapNodesFromLayout(MapLayoutWorker.FinalLayout?.Nodes)?.ToList();
                     Edges = MapEdgesFromLayout(MapLayoutWorker.FinalLayout?.Edges, Nodes)?.ToList();
+
+                    CheckForValidData();
 
                     // The parent is notified only after the new nodes and edges are in place.
                     await EndProcessMapRefresh();
@@ -2333,6 +2337,8 @@ namespace valdetor.BlockViews.CommonViews.Process
 
                     Nodes = MapNodesFromLayout(MapLayoutWorker.FinalLayout?.Nodes)?.ToList();
                     Edges = MapEdgesFromLayout(MapLayoutWorker.FinalLayout?.Edges, Nodes)?.ToList();
+
+                    CheckForValidData();
 
                     await EndProcessMapRefresh();
 
