@@ -207,7 +207,11 @@ public partial class VariantClassificationPanel : ComponentBase
             UpdateDisplayVariants();
             // Notes are restored inside LoadSettingsFromOperator onto DisplayVariants. At that
             // point DisplayVariants is still empty on a first run. UpdateDisplayVariants carries
-            // over only notes that are already present on items.
+            // over only notes that are already present on items, so notes are applied again here.
+            if (InitialOperator != null)
+            {
+                RestoreVariantNotes(InitialOperator);
+            }
             UpdateFilteredList();
 
             PreparingVariants = false;
