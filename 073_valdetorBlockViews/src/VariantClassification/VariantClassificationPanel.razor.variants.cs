@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
@@ -504,7 +505,7 @@ public partial class VariantClassificationPanel
         // the display is rebuilt.
         ClassificationResult = null; // Clear old results
 
-        UpdateDisplayVariants();
+        InvokeAsync(UpdateDisplayVariants).GetAwaiter().GetResult();
     }
 
     public async Task RunConformanceAsync()
@@ -534,15 +535,18 @@ public partial class VariantClassificationPanel
 
         ClassificationResult = ClassificationService.CheckConformance(CaseView, CurrentModel, FitnessThreshold);
 
-        UpdateDisplayVariants();
-        UpdateFilteredList();
+        InvokeAsync(() =>
+        {
+            UpdateDisplayVariants();
+            UpdateFilteredList();
+        }).GetAwaiter().GetResult();
     }
 
     private async Task HandleThresholdChanged(ChangeEventArgs e)
     {
-        // Parsed with the current culture. A value the parser rejects leaves the threshold
+        // Parsed with the invariant culture. A value the parser rejects leaves the threshold
         // unchanged.
-        if (double.TryParse(e.Value?.ToString(), out var newThreshold))
+        if (double.TryParse(e.Value?.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var newThreshold))
         {
             FitnessThreshold = newThreshold;
 
