@@ -590,7 +590,7 @@ namespace valdetor.BlockViews.VariantClassification
             // Check start transition
             string firstActivity = events[0].Activity;
             string startTransition = CreateTransitionKey(START_NODE, firstActivity);
-            // The start check counts toward totalTransitions. The end check below does not.
+            // The start check counts toward totalTransitions, as do the inner and end checks.
             totalTransitions++;
             if (modelTransitions.Contains(startTransition))
             {
@@ -622,7 +622,8 @@ namespace valdetor.BlockViews.VariantClassification
             // Check end transition
             string lastActivity = events[events.Length - 1].Activity;
             string endTransition = CreateTransitionKey(lastActivity, END_NODE);
-            // Unlike the start and inner checks, totalTransitions is not incremented here.
+            // Like the start and inner checks, the end check counts toward totalTransitions.
+            totalTransitions++;
             if (modelTransitions.Contains(endTransition))
             {
                 matchingTransitions++;
@@ -633,7 +634,7 @@ namespace valdetor.BlockViews.VariantClassification
             }
 
             // Calculate fitness
-            int totalExpected = totalTransitions + matchingTransitions;
+            int totalExpected = totalTransitions;
             if (totalExpected == 0) return 1.0;
 
             return 1.0 - (double)mismatchingTransitions / totalExpected;
