@@ -132,10 +132,10 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
             builder.AddAttribute(5, "ChildContent", (RenderFragment)(content =>
             {
                 content.OpenElement(6, "svg");
-                content.AddAttribute(7, "width", TotalWidth);
-                content.AddAttribute(8, "height", TotalHeight);
+                content.AddAttribute(7, "width", FormattableString.Invariant($"{TotalWidth}"));
+                content.AddAttribute(8, "height", FormattableString.Invariant($"{TotalHeight}"));
                 content.AddAttribute(9, "style", "font-family: sans-serif; font-size: 12px;");
-                content.AddAttribute(10, "viewBox", $"0 0 {TotalWidth} {TotalHeight}");
+                content.AddAttribute(10, "viewBox", FormattableString.Invariant($"0 0 {TotalWidth} {TotalHeight}"));
 
                 // Arrow marker definition
                 content.OpenElement(11, "defs");
@@ -448,9 +448,10 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
         foreach (var operand in operands)
         {
             var (entry, exit) = BuildGraphFromTree(operand, graph, ref nodeIdCounter, nodeToMsagl, msaglToNodeInfo);
-            // An operand that returns neither entry nor exit nodes is a silent subtree. It is not
-            // wired in, but it is remembered so the gateway structure can add a skip path.
-            if (entry.Count > 0 || exit.Count > 0)
+            // An operand that returns neither entry nor exit nodes is a silent subtree. Outside a
+            // loop it is not wired in, but it is remembered so the gateway structure can add a skip
+            // path. A loop keeps it so that the do and redo positions stay in place.
+            if (entry.Count > 0 || exit.Count > 0 || opNode.Operator == ProcessOperatorEnum.Loop)
             {
                 operandResults.Add((operand, entry, exit));
             }
@@ -463,7 +464,7 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
 
         // If every operand was silent, the operator itself is silent and reports no nodes. Its
         // parent then treats it the same way, so silence propagates up the tree.
-        if (operandResults.Count == 0)
+        if (operandResults.All(r => r.entry.Count == 0 && r.exit.Count == 0))
         {
             return (new List<Node>(), new List<Node>());
         }
@@ -622,6 +623,17 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
             graph.Edges.Add(new Edge(exit, joinGateway));
         }
 
+        if (doChild.entry.Count == 0)
+        {
+            graph.Edges.Add(new Edge(splitGateway, joinGateway));
+        }
+
+        // A silent redo child loops straight back from join to split.
+        if (redoChild.node != null && redoChild.entry.Count == 0)
+        {
+            graph.Edges.Add(new Edge(joinGateway, splitGateway));
+        }
+
         // Loop back: join -> redo -> split
         if (redoChild.entry.Count > 0)
         {
@@ -681,8 +693,8 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
         // MSAGL curves are typically geometric primitives or compound curves
         if (curve is LineSegment lineSeg)
         {
-            sb.Append($"M {lineSeg.Start.X + xShift},{lineSeg.Start.Y + yShift} ");
-            sb.Append($"L {lineSeg.End.X + xShift},{lineSeg.End.Y + yShift}");
+            sb.Append(FormattableString.Invariant($"M {lineSeg.Start.X + xShift},{lineSeg.Start.Y + yShift} "));
+            sb.Append(FormattableString.Invariant($"L {lineSeg.End.X + xShift},{lineSeg.End.Y + yShift}"));
         }
         else if (curve is Curve compoundCurve)
         {
@@ -695,34 +707,34 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
             {
                 if (first)
                 {
-                    sb.Append($"M {segment.Start.X + xShift},{segment.Start.Y + yShift} ");
+                    sb.Append(FormattableString.Invariant($"M {segment.Start.X + xShift},{segment.Start.Y + yShift} "));
                     first = false;
                 }
 
                 if (segment is LineSegment seg)
                 {
-                    sb.Append($"L {seg.End.X + xShift},{seg.End.Y + yShift} ");
+                    sb.Append(FormattableString.Invariant($"L {seg.End.X + xShift},{seg.End.Y + yShift} "));
                 }
                 else if (segment is CubicBezierSegment bezierSeg)
                 {
                     // Convert cubic bezier to quadratic bezier for SVG
                     var controlX = (bezierSeg.Start.X + bezierSeg.End.X) / 2;
                     var controlY = (bezierSeg.Start.Y + bezierSeg.End.Y) / 2;
-                    sb.Append($"Q {controlX + xShift},{controlY + yShift} {bezierSeg.End.X + xShift},{bezierSeg.End.Y + yShift} ");
+                    sb.Append(FormattableString.Invariant($"Q {controlX + xShift},{controlY + yShift} {bezierSeg.End.X + xShift},{bezierSeg.End.Y + yShift} "));
                 }
                 else
                 {
                     // Segment kinds not handled above are drawn as a straight line to their end
                     // point.
-                    sb.Append($"L {segment.End.X + xShift},{segment.End.Y + yShift} ");
+                    sb.Append(FormattableString.Invariant($"L {segment.End.X + xShift},{segment.End.Y + yShift} "));
                 }
             }
         }
         else
         {
             // Fallback: simple line
-            sb.Append($"M {curve.Start.X + xShift},{curve.Start.Y + yShift} ");
-            sb.Append($"L {curve.End.X + xShift},{curve.End.Y + yShift}");
+            sb.Append(FormattableString.Invariant($"M {curve.Start.X + xShift},{curve.Start.Y + yShift} "));
+            sb.Append(FormattableString.Invariant($"L {curve.End.X + xShift},{curve.End.Y + yShift}"));
         }
 
         return sb.ToString();
@@ -765,7 +777,7 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
         var sb = new StringBuilder();
 
         // SVG header
-        sb.AppendLine($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {TotalWidth} {TotalHeight}\" style=\"font-family: sans-serif; font-size: 12px;\">");
+        sb.AppendLine(FormattableString.Invariant($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {TotalWidth} {TotalHeight}\" style=\"font-family: sans-serif; font-size: 12px;\">"));
 
         // Arrow marker definition
         sb.AppendLine("  <defs>");
@@ -811,8 +823,8 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
     {
         var sb = new StringBuilder();
         // Here the viewBox equals the output size, so the message is placed at the exact center.
-        sb.AppendLine($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {width} {height}\" style=\"font-family: sans-serif;\">");
-        sb.AppendLine($"  <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" fill=\"#6B7280\" font-size=\"14\">{SvgExportHelpers.EscapeXml(message)}</text>");
+        sb.AppendLine(FormattableString.Invariant($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {width} {height}\" style=\"font-family: sans-serif;\">"));
+        sb.AppendLine(FormattableString.Invariant($"  <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" fill=\"#6B7280\" font-size=\"14\">{SvgExportHelpers.EscapeXml(message)}</text>"));
         sb.AppendLine("</svg>");
         return sb.ToString();
     }
@@ -827,9 +839,9 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
         var textColor = SvgExportHelpers.GetContrastingTextColor(bgColor);
 
         // Render node group
-        sb.AppendLine($"  <g transform=\"translate({x},{y})\">");
-        sb.AppendLine($"    <rect width=\"{width}\" height=\"{height}\" rx=\"{cornerRadius}\" ry=\"{cornerRadius}\" fill=\"{bgColor}\" stroke=\"{strokeColor}\" stroke-width=\"{strokeWidth}\" />");
-        sb.AppendLine($"    <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"{textColor}\" font-size=\"{fontSize}\">{SvgExportHelpers.EscapeXml(displayLabel)}</text>");
+        sb.AppendLine(FormattableString.Invariant($"  <g transform=\"translate({x},{y})\">"));
+        sb.AppendLine(FormattableString.Invariant($"    <rect width=\"{width}\" height=\"{height}\" rx=\"{cornerRadius}\" ry=\"{cornerRadius}\" fill=\"{bgColor}\" stroke=\"{strokeColor}\" stroke-width=\"{strokeWidth}\" />"));
+        sb.AppendLine(FormattableString.Invariant($"    <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"{textColor}\" font-size=\"{fontSize}\">{SvgExportHelpers.EscapeXml(displayLabel)}</text>"));
 
         // Add tooltip as title element
         if (!string.IsNullOrEmpty(tooltip))
@@ -851,7 +863,7 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
         var tooltip = symbol == "X" ? "XOR Gateway (exclusive choice)" : "AND Gateway (parallel)";
 
         // Render gateway group
-        sb.AppendLine($"  <g transform=\"translate({x},{y})\">");
+        sb.AppendLine(FormattableString.Invariant($"  <g transform=\"translate({x},{y})\">"));
         sb.AppendLine($"    <polygon points=\"{points}\" fill=\"{fillColor}\" stroke=\"{strokeColor}\" stroke-width=\"2\" />");
         sb.AppendLine($"    <text x=\"{halfSize}\" y=\"{halfSize}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"{strokeColor}\" font-size=\"14\" font-weight=\"bold\">{symbol}</text>");
         sb.AppendLine($"    <title>{tooltip}</title>");
@@ -865,9 +877,9 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
         var strokeColor = fillColor;
 
         sb.AppendLine($"  <g>");
-        sb.AppendLine($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius}\" fill=\"{fillColor}\" stroke=\"{strokeColor}\" stroke-width=\"2\" />");
+        sb.AppendLine(FormattableString.Invariant($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius}\" fill=\"{fillColor}\" stroke=\"{strokeColor}\" stroke-width=\"2\" />"));
         if (!isStart)
-            sb.AppendLine($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius - 4}\" fill=\"none\" stroke=\"white\" stroke-width=\"2\" />");
+            sb.AppendLine(FormattableString.Invariant($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius - 4}\" fill=\"none\" stroke=\"white\" stroke-width=\"2\" />"));
         sb.AppendLine($"    <title>{label}</title>");
         sb.AppendLine("  </g>");
     }
