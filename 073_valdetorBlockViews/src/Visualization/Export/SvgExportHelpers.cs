@@ -127,15 +127,15 @@ namespace valdetor.BlockViews.Visualization.Export
             // The path starts just right of the top-left corner and runs clockwise. Each arc
             // (sweep flag 1) turns one corner with radius rx, so rx should not exceed half the
             // width or height.
-            return $"M {x + rx},{y} " +
-                   $"L {x + width - rx},{y} " +
-                   $"A {rx},{rx} 0 0 1 {x + width},{y + rx} " +
-                   $"L {x + width},{y + height - rx} " +
-                   $"A {rx},{rx} 0 0 1 {x + width - rx},{y + height} " +
-                   $"L {x + rx},{y + height} " +
-                   $"A {rx},{rx} 0 0 1 {x},{y + height - rx} " +
-                   $"L {x},{y + rx} " +
-                   $"A {rx},{rx} 0 0 1 {x + rx},{y} Z";
+            return FormattableString.Invariant($"M {x + rx},{y} ") +
+                   FormattableString.Invariant($"L {x + width - rx},{y} ") +
+                   FormattableString.Invariant($"A {rx},{rx} 0 0 1 {x + width},{y + rx} ") +
+                   FormattableString.Invariant($"L {x + width},{y + height - rx} ") +
+                   FormattableString.Invariant($"A {rx},{rx} 0 0 1 {x + width - rx},{y + height} ") +
+                   FormattableString.Invariant($"L {x + rx},{y + height} ") +
+                   FormattableString.Invariant($"A {rx},{rx} 0 0 1 {x},{y + height - rx} ") +
+                   FormattableString.Invariant($"L {x},{y + rx} ") +
+                   FormattableString.Invariant($"A {rx},{rx} 0 0 1 {x + rx},{y} Z");
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace valdetor.BlockViews.Visualization.Export
             // Both control points share midX, so the curve leaves and arrives horizontally.
             // Example: (0,0) to (100,50) uses controls (50,0) and (50,50).
             var midX = (x1 + x2) / 2;
-            return $"M {x1},{y1} C {midX},{y1} {midX},{y2} {x2},{y2}";
+            return FormattableString.Invariant($"M {x1},{y1} C {midX},{y1} {midX},{y2} {x2},{y2}");
         }
     }
 }
