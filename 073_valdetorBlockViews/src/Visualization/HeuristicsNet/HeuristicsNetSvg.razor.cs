@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Text;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -125,12 +126,12 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
         private void RenderGraph(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "svg");
-            builder.AddAttribute(1, "width", TotalWidth);
-            builder.AddAttribute(2, "height", TotalHeight);
+            builder.AddAttribute(1, "width", TotalWidth.ToString(CultureInfo.InvariantCulture));
+            builder.AddAttribute(2, "height", TotalHeight.ToString(CultureInfo.InvariantCulture));
             builder.AddAttribute(3, "style", "font-family: sans-serif; font-size: 11px;");
             // The viewBox covers exactly the computed layout size, so the pan/zoom container can
             // scale it.
-            builder.AddAttribute(4, "viewBox", "0 0 " + TotalWidth.ToString() + " " + TotalHeight.ToString());
+            builder.AddAttribute(4, "viewBox", "0 0 " + TotalWidth.ToString(CultureInfo.InvariantCulture) + " " + TotalHeight.ToString(CultureInfo.InvariantCulture));
 
             // Arrow marker definitions
             builder.OpenElement(5, "defs");
@@ -158,7 +159,7 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
                 builder.AddAttribute(17, "d", edge.PathData);
                 builder.AddAttribute(18, "fill", "none");
                 builder.AddAttribute(19, "stroke", edge.Color);
-                builder.AddAttribute(20, "stroke-width", edge.StrokeWidth);
+                builder.AddAttribute(20, "stroke-width", edge.StrokeWidth.ToString(CultureInfo.InvariantCulture));
                 builder.AddAttribute(21, "marker-end", "url(#" + edge.MarkerId + ")");
                 builder.CloseElement();
 
@@ -178,7 +179,7 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
                 builder.AddAttribute(24, "d", selfLoop.PathData);
                 builder.AddAttribute(25, "fill", "none");
                 builder.AddAttribute(26, "stroke", selfLoop.Color);
-                builder.AddAttribute(27, "stroke-width", selfLoop.StrokeWidth);
+                builder.AddAttribute(27, "stroke-width", selfLoop.StrokeWidth.ToString(CultureInfo.InvariantCulture));
                 builder.AddAttribute(28, "marker-end", "url(#" + selfLoop.MarkerId + ")");
                 builder.CloseElement();
             }
@@ -189,7 +190,7 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
                 // Each node is a group translated to its top-left corner. Its rectangle, label,
                 // dots and title all use coordinates relative to that corner.
                 builder.OpenElement(29, "g");
-                builder.AddAttribute(30, "transform", "translate(" + node.X.ToString() + "," + node.Y.ToString() + ")");
+                builder.AddAttribute(30, "transform", "translate(" + node.X.ToString(CultureInfo.InvariantCulture) + "," + node.Y.ToString(CultureInfo.InvariantCulture) + ")");
 
                 builder.OpenElement(31, "rect");
                 builder.AddAttribute(32, "width", NodeWidth);
@@ -283,8 +284,8 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
             return builder =>
             {
                 builder.OpenElement(0, "text");
-                builder.AddAttribute(1, "x", edge.LabelX.ToString());
-                builder.AddAttribute(2, "y", edge.LabelY.ToString());
+                builder.AddAttribute(1, "x", edge.LabelX.ToString(CultureInfo.InvariantCulture));
+                builder.AddAttribute(2, "y", edge.LabelY.ToString(CultureInfo.InvariantCulture));
                 builder.AddAttribute(3, "fill", "#6B7280");
                 builder.AddAttribute(4, "font-size", "9");
                 builder.AddAttribute(5, "text-anchor", "middle");
@@ -581,11 +582,11 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
                 // The bow is a quarter of the horizontal distance, capped at 20. For example,
                 // endpoints 60 apart bow by 15, and 200 apart bow by 20.
                 var offsetY = Math.Min(20, Math.Abs(x2 - x1) / 4);
-                return $"M {x1},{y1} Q {midX},{midY - offsetY} {x2},{y2}";
+                return FormattableString.Invariant($"M {x1},{y1} Q {midX},{midY - offsetY} {x2},{y2}");
             }
 
             // Other edges are drawn straight
-            return $"M {x1},{y1} L {x2},{y2}";
+            return FormattableString.Invariant($"M {x1},{y1} L {x2},{y2}");
         }
 
         /// <summary>
@@ -599,8 +600,8 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
             var arrowGap = 20.0;
 
             // Self-loop goes up and back down for horizontal flow
-            return $"M {centerX + arrowGap / 2},{topY} " +
-                   $"C {centerX + arrowGap},{topY - loopSize} {centerX - arrowGap},{topY - loopSize} {centerX - arrowGap / 2},{topY}";
+            return FormattableString.Invariant($"M {centerX + arrowGap / 2},{topY} ") +
+                   FormattableString.Invariant($"C {centerX + arrowGap},{topY - loopSize} {centerX - arrowGap},{topY - loopSize} {centerX - arrowGap / 2},{topY}");
         }
 
         /// <summary>
@@ -703,7 +704,7 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
             var sb = new StringBuilder();
 
             // SVG header with viewBox for scaling
-            sb.AppendLine($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {TotalWidth} {TotalHeight}\" style=\"font-family: sans-serif; font-size: 11px;\">");
+            sb.AppendLine(FormattableString.Invariant($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {TotalWidth} {TotalHeight}\" style=\"font-family: sans-serif; font-size: 11px;\">"));
 
             // Arrow marker definitions
             sb.AppendLine("  <defs>");
@@ -722,12 +723,12 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
             foreach (var edge in Edges)
             {
                 sb.AppendLine("  <g>");
-                sb.AppendLine($"    <path d=\"{edge.PathData}\" fill=\"none\" stroke=\"{edge.Color}\" stroke-width=\"{edge.StrokeWidth}\" marker-end=\"url(#{edge.MarkerId})\" />");
+                sb.AppendLine(FormattableString.Invariant($"    <path d=\"{edge.PathData}\" fill=\"none\" stroke=\"{edge.Color}\" stroke-width=\"{edge.StrokeWidth}\" marker-end=\"url(#{edge.MarkerId})\" />"));
 
                 // Edge dependency label
                 if (ShowEdgeLabels && edge.Dependency > 0.5)
                 {
-                    sb.AppendLine($"    <text x=\"{edge.LabelX}\" y=\"{edge.LabelY}\" fill=\"#6B7280\" font-size=\"9\" text-anchor=\"middle\">{edge.Dependency:F2}</text>");
+                    sb.AppendLine(FormattableString.Invariant($"    <text x=\"{edge.LabelX}\" y=\"{edge.LabelY}\" fill=\"#6B7280\" font-size=\"9\" text-anchor=\"middle\">{edge.Dependency.ToString("F2")}</text>"));
                 }
 
                 sb.AppendLine("  </g>");
@@ -736,7 +737,7 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
             // Draw self-loops
             foreach (var selfLoop in SelfLoops)
             {
-                sb.AppendLine($"  <path d=\"{selfLoop.PathData}\" fill=\"none\" stroke=\"{selfLoop.Color}\" stroke-width=\"{selfLoop.StrokeWidth}\" marker-end=\"url(#{selfLoop.MarkerId})\" />");
+                sb.AppendLine(FormattableString.Invariant($"  <path d=\"{selfLoop.PathData}\" fill=\"none\" stroke=\"{selfLoop.Color}\" stroke-width=\"{selfLoop.StrokeWidth}\" marker-end=\"url(#{selfLoop.MarkerId})\" />"));
             }
 
             // Draw nodes
@@ -746,7 +747,7 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
                 var displayLabel = TruncateLabel(node.Label);
 
                 // Node rectangle (top-left corner at position)
-                sb.AppendLine($"  <g transform=\"translate({node.X},{node.Y})\">");
+                sb.AppendLine(FormattableString.Invariant($"  <g transform=\"translate({node.X},{node.Y})\">"));
                 sb.AppendLine($"    <rect width=\"{NodeWidth}\" height=\"{NodeHeight}\" rx=\"4\" ry=\"4\" fill=\"{node.BackgroundColor}\" stroke=\"{node.BorderColor}\" stroke-width=\"{(node.IsStart || node.IsEnd ? 2 : 1)}\" />");
                 // Labels are XML-escaped here because this string is assembled by hand, whereas
                 // the live view adds text through the render tree.
@@ -784,8 +785,8 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
             var sb = new StringBuilder();
             // The viewBox equals the requested size, so the message stays centred without any
             // scaling.
-            sb.AppendLine($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {width} {height}\" style=\"font-family: sans-serif;\">");
-            sb.AppendLine($"  <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" fill=\"#6B7280\" font-size=\"14\">{SvgExportHelpers.EscapeXml(message)}</text>");
+            sb.AppendLine(FormattableString.Invariant($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {width} {height}\" style=\"font-family: sans-serif;\">"));
+            sb.AppendLine(FormattableString.Invariant($"  <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" fill=\"#6B7280\" font-size=\"14\">{SvgExportHelpers.EscapeXml(message)}</text>"));
             sb.AppendLine("</svg>");
             return sb.ToString();
         }
@@ -800,14 +801,14 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
             var title = isStart ? "Start" : "End";
 
             sb.AppendLine("  <g>");
-            sb.AppendLine($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius}\" fill=\"{color}\" stroke=\"{color}\" stroke-width=\"2\" />");
+            sb.AppendLine(FormattableString.Invariant($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius}\" fill=\"{color}\" stroke=\"{color}\" stroke-width=\"2\" />"));
 
             // Add inner circle for end event (bullseye design)
             if (!isStart)
             {
                 // The end event gets a white ring 4 units inside the edge, radius 11 for the
                 // default 15.
-                sb.AppendLine($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius - 4}\" fill=\"none\" stroke=\"white\" stroke-width=\"2\" />");
+                sb.AppendLine(FormattableString.Invariant($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius - 4}\" fill=\"none\" stroke=\"white\" stroke-width=\"2\" />"));
             }
 
             sb.AppendLine($"    <title>{title}</title>");
