@@ -296,8 +296,8 @@ public class ValdetorBpmn : ComponentBase, ISvgExportable
         }
 
         // Add padding to ensure all nodes are fully visible
-        var xShift = Math.Abs(minX) + Padding;
-        var yShift = Math.Abs(minY) + Padding;
+        var xShift = -minX + Padding;
+        var yShift = -minY + Padding;
 
         // Extract start/end event positions from MSAGL nodes
         var startBbox = startEvent.BoundaryCurve.BoundingBox;

@@ -420,8 +420,8 @@ namespace valdetor.BlockViews.Visualization.HeuristicsNet
             }
 
             // Calculate offset to move everything to positive coordinates with padding
-            var offsetX = Math.Abs(minX) + Padding;
-            var offsetY = Math.Abs(minY) + Padding;
+            var offsetX = -minX + Padding;
+            var offsetY = -minY + Padding;
 
             // Position dummy start event node (green)
             var msaglStartBounds = msaglStartNode.BoundaryCurve.BoundingBox;

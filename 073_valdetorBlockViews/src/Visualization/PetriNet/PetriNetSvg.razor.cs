@@ -243,11 +243,11 @@ namespace valdetor.BlockViews.Visualization.PetriNet
             }
 
             // Calculate offset to shift everything to positive coordinates with padding
-            double offsetX = Math.Abs(minX) + Padding;
+            double offsetX = -minX + Padding;
             // The offset moves the layout so its minimum edge lands at Padding. For example, minX
             // = -130 gives offsetX = 170, and the leftmost node edge is drawn at x = 40. Every
             // stored coordinate below uses this same offset, so arcs and nodes stay aligned.
-            double offsetY = Math.Abs(minY) + Padding;
+            double offsetY = -minY + Padding;
 
             // Create start event
             var startBounds = startNode.BoundaryCurve.BoundingBox;
@@ -337,7 +337,7 @@ namespace valdetor.BlockViews.Visualization.PetriNet
         private string CreateArcPath(double x1, double y1, double x2, double y2)
         {
             // Straight line between the two end points
-            return $"M {x1},{y1} L {x2},{y2}";
+            return FormattableString.Invariant($"M {x1},{y1} L {x2},{y2}");
         }
 
 
@@ -392,7 +392,7 @@ namespace valdetor.BlockViews.Visualization.PetriNet
             var sb = new StringBuilder();
             // The viewBox spans the layout extent while width and height come from the caller, so
             // the exported image scales the diagram to the requested size.
-            sb.AppendLine($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {TotalWidth} {TotalHeight}\" style=\"font-family: sans-serif; font-size: 11px;\">");
+            sb.AppendLine(FormattableString.Invariant($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {TotalWidth} {TotalHeight}\" style=\"font-family: sans-serif; font-size: 11px;\">"));
 
             // Defs
             sb.AppendLine("  <defs>");
@@ -412,13 +412,13 @@ namespace valdetor.BlockViews.Visualization.PetriNet
             // Render places (circles)
             foreach (var place in Places)
             {
-                sb.AppendLine($"  <g transform=\"translate({place.X},{place.Y})\">");
+                sb.AppendLine(FormattableString.Invariant($"  <g transform=\"translate({place.X},{place.Y})\">"));
                 sb.AppendLine($"    <circle cx=\"{PlaceRadius}\" cy=\"{PlaceRadius}\" r=\"{PlaceRadius}\" fill=\"white\" stroke=\"#9CA3AF\" stroke-width=\"2\" />");
                 if (place.IsStart)
                 {
                     // The token dot is one third of the place radius, which is about 6.67 for a
                     // radius of 20.
-                    sb.AppendLine($"    <circle cx=\"{PlaceRadius}\" cy=\"{PlaceRadius}\" r=\"{PlaceRadius / 3d}\" fill=\"#10B981\" />");
+                    sb.AppendLine(FormattableString.Invariant($"    <circle cx=\"{PlaceRadius}\" cy=\"{PlaceRadius}\" r=\"{PlaceRadius / 3d}\" fill=\"#10B981\" />"));
                 }
                 // Labels are escaped because place and activity names come from the mined data and
                 // may contain XML characters.
@@ -432,9 +432,9 @@ namespace valdetor.BlockViews.Visualization.PetriNet
                 // The visible text is truncated, but the title keeps the full label so it still
                 // shows on hover.
                 var label = TruncateLabel(transition.Label);
-                sb.AppendLine($"  <g transform=\"translate({transition.X},{transition.Y})\">");
+                sb.AppendLine(FormattableString.Invariant($"  <g transform=\"translate({transition.X},{transition.Y})\">"));
                 sb.AppendLine($"    <rect width=\"{TransitionWidth}\" height=\"{TransitionHeight}\" rx=\"3\" ry=\"3\" fill=\"{transition.FillColor}\" stroke=\"#9CA3AF\" stroke-width=\"1\" />");
-                sb.AppendLine($"    <text x=\"{TransitionWidth / 2d}\" y=\"{TransitionHeight / 2d}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"#000000\" font-size=\"10\">{SvgExportHelpers.EscapeXml(label)}</text>");
+                sb.AppendLine(FormattableString.Invariant($"    <text x=\"{TransitionWidth / 2d}\" y=\"{TransitionHeight / 2d}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"#000000\" font-size=\"10\">{SvgExportHelpers.EscapeXml(label)}</text>"));
                 sb.AppendLine($"    <title>{SvgExportHelpers.EscapeXml(transition.Label)}</title>");
                 sb.AppendLine("  </g>");
             }
@@ -454,8 +454,8 @@ namespace valdetor.BlockViews.Visualization.PetriNet
         private static string CreateEmptySvg(double width, double height, string message)
         {
             var sb = new StringBuilder();
-            sb.AppendLine($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {width} {height}\" style=\"font-family: sans-serif;\">");
-            sb.AppendLine($"  <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" fill=\"#6B7280\" font-size=\"14\">{SvgExportHelpers.EscapeXml(message)}</text>");
+            sb.AppendLine(FormattableString.Invariant($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {width} {height}\" style=\"font-family: sans-serif;\">"));
+            sb.AppendLine(FormattableString.Invariant($"  <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" fill=\"#6B7280\" font-size=\"14\">{SvgExportHelpers.EscapeXml(message)}</text>"));
             sb.AppendLine("</svg>");
             return sb.ToString();
         }
@@ -466,13 +466,13 @@ namespace valdetor.BlockViews.Visualization.PetriNet
             var label = isStart ? "Start" : "End";
 
             sb.AppendLine($"  <g>");
-            sb.AppendLine($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius}\" fill=\"{fillColor}\" stroke=\"{fillColor}\" stroke-width=\"2\" />");
+            sb.AppendLine(FormattableString.Invariant($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius}\" fill=\"{fillColor}\" stroke=\"{fillColor}\" stroke-width=\"2\" />"));
             if (!isStart)
             {
                 // The inner white ring is 4 units inside the outer circle, which gives a radius of
                 // 11 for a radius of 15. This double ring is what tells the end event apart from
                 // the start event.
-                sb.AppendLine($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius - 4}\" fill=\"none\" stroke=\"white\" stroke-width=\"2\" />");
+                sb.AppendLine(FormattableString.Invariant($"    <circle cx=\"{cx}\" cy=\"{cy}\" r=\"{radius - 4}\" fill=\"none\" stroke=\"white\" stroke-width=\"2\" />"));
             }
             sb.AppendLine($"    <title>{label}</title>");
             sb.AppendLine($"  </g>");
@@ -486,8 +486,8 @@ namespace valdetor.BlockViews.Visualization.PetriNet
             // The sequence numbers are fixed constants, which lets the Blazor diff match elements
             // across renders.
             builder.OpenElement(0, "text");
-            builder.AddAttribute(1, "x", (TransitionWidth / 2).ToString());
-            builder.AddAttribute(2, "y", (TransitionHeight / 2).ToString());
+            builder.AddAttribute(1, "x", FormattableString.Invariant($"{TransitionWidth / 2}"));
+            builder.AddAttribute(2, "y", FormattableString.Invariant($"{TransitionHeight / 2}"));
             builder.AddAttribute(3, "text-anchor", "middle");
             builder.AddAttribute(4, "dominant-baseline", "middle");
             builder.AddAttribute(5, "fill", "#000000");
