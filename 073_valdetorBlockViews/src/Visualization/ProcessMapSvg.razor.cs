@@ -102,7 +102,7 @@ namespace valdetor.BlockViews.Visualization
         /// <summary>
         /// Gets whether there are nodes to display.
         /// </summary>
-        private bool HasNodes => Layout?.Nodes != null && Layout.Nodes.Length > 0;
+        private bool HasNodes => VisibleNodes.Any();
 
         /// <summary>
         /// Gets the visible nodes.
@@ -123,16 +123,15 @@ namespace valdetor.BlockViews.Visualization
         {
             get
             {
-                // An empty node array falls back to a fixed 400-pixel width so the container still
-                // has a size; BuildRenderTree shows the empty message before this fallback would
-                // be drawn.
-                if (Layout?.Nodes == null || Layout.Nodes.Length == 0)
+                // An empty or fully hidden node array falls back to a fixed 400-pixel width so the
+                // container still has a size; BuildRenderTree shows the empty message before this
+                // fallback would be drawn.
+                if (Layout?.Nodes == null || !Layout.Nodes.Any(n => !n.Hidden))
                 {
                     return 400;
                 }
                 // Only visible nodes count toward the width, so a hidden node at the far right
-                // does not leave blank space. If every node is hidden, Max throws on the empty
-                // sequence.
+                // does not leave blank space.
                 var maxX = Layout.Nodes.Where(n => !n.Hidden).Max(n => n.X);
                 // The right edge is the left of the last column plus one node width plus padding
                 // on both sides. With the defaults and maxX = 3: 40 + 3*180 = 580, then 580 + 120
@@ -148,11 +147,11 @@ namespace valdetor.BlockViews.Visualization
         {
             get
             {
-                if (Layout?.Nodes == null || Layout.Nodes.Length == 0)
+                if (Layout?.Nodes == null || !Layout.Nodes.Any(n => !n.Hidden))
                 {
                     return 300;
                 }
-                // As with the width, if every node is hidden, Max throws on the empty sequence.
+                // As with the width, only visible nodes count toward the height.
                 var maxY = Layout.Nodes.Where(n => !n.Hidden).Max(n => n.Y);
                 // With the defaults and maxY = 2: 40 + 2*80 = 200, then 200 + 40 + 80 = 320
                 // pixels.
@@ -242,14 +241,14 @@ namespace valdetor.BlockViews.Visualization
             // Use straight line if aligned, otherwise bezier
             if (Math.Abs(y1 - y2) < 0.1)
             {
-                return $"M {x1},{y1} L {x2},{y2}";
+                return FormattableString.Invariant($"M {x1},{y1} L {x2},{y2}");
             }
 
             // Both control points share the x-midpoint, which gives an S-curve with horizontal
             // tangents at each end. For the same-column case x1 equals x2, so the curve
             // degenerates into a vertical line.
             var controlOffset = (x1 + x2) / 2;
-            return $"M {x1},{y1} C {controlOffset},{y1} {controlOffset},{y2} {x2},{y2}";
+            return FormattableString.Invariant($"M {x1},{y1} C {controlOffset},{y1} {controlOffset},{y2} {x2},{y2}");
         }
 
         /// <summary>
@@ -410,12 +409,12 @@ namespace valdetor.BlockViews.Visualization
         private void BuildMapContent(RenderTreeBuilder builder)
         {
             builder.OpenElement(6, "svg");
-            builder.AddAttribute(7, "width", CalculatedWidth);
-            builder.AddAttribute(8, "height", CalculatedHeight);
+            builder.AddAttribute(7, "width", FormattableString.Invariant($"{CalculatedWidth}"));
+            builder.AddAttribute(8, "height", FormattableString.Invariant($"{CalculatedHeight}"));
             builder.AddAttribute(9, "style", "font-family: sans-serif; font-size: 12px;");
             // The viewBox matches the pixel size, so one layout unit equals one pixel before any
             // pan or zoom.
-            builder.AddAttribute(10, "viewBox", $"0 0 {CalculatedWidth} {CalculatedHeight}");
+            builder.AddAttribute(10, "viewBox", FormattableString.Invariant($"0 0 {CalculatedWidth} {CalculatedHeight}"));
 
             builder.OpenElement(11, "defs");
             builder.OpenComponent<SvgArrowMarker>(12);
@@ -455,7 +454,7 @@ namespace valdetor.BlockViews.Visualization
                     var (labelX, labelY) = CalculateEdgeLabelPosition(sourceNode, targetNode);
                     // The count is an integer, so inserting it unencoded into markup cannot break
                     // the element.
-                    builder.AddContent(22, new MarkupString($@"<text x=""{labelX}"" y=""{labelY}"" text-anchor=""middle"" fill=""#6B7280"" font-size=""9"">{edge.CaseCount}</text>"));
+                    builder.AddContent(22, new MarkupString(FormattableString.Invariant($@"<text x=""{labelX}"" y=""{labelY}"" text-anchor=""middle"" fill=""#6B7280"" font-size=""9"">{edge.CaseCount}</text>")));
                 }
             }
 
@@ -530,7 +529,7 @@ namespace valdetor.BlockViews.Visualization
             var sb = new StringBuilder();
             // The requested width and height set the output size, while the viewBox keeps layout
             // coordinates, so the picture scales to fit.
-            sb.AppendLine($@"<svg xmlns=""http://www.w3.org/2000/svg"" width=""{width}"" height=""{height}"" viewBox=""0 0 {CalculatedWidth} {CalculatedHeight}"" style=""font-family: sans-serif; font-size: 12px;"">");
+            sb.AppendLine(FormattableString.Invariant($@"<svg xmlns=""http://www.w3.org/2000/svg"" width=""{width}"" height=""{height}"" viewBox=""0 0 {CalculatedWidth} {CalculatedHeight}"" style=""font-family: sans-serif; font-size: 12px;"">"));
 
             // Arrow marker definition
             sb.AppendLine(@"  <defs>");
@@ -557,12 +556,12 @@ namespace valdetor.BlockViews.Visualization
                         sb.AppendLine("  <g>");
                         // The colour comes from a caller function and is not encoded, so it is
                         // written into the attribute as given.
-                        sb.AppendLine($@"    <path d=""{pathData}"" stroke=""{strokeColor}"" stroke-width=""{strokeWidth}"" fill=""none"" marker-end=""url(#pm-arrow)"" />");
+                        sb.AppendLine(FormattableString.Invariant($@"    <path d=""{pathData}"" stroke=""{strokeColor}"" stroke-width=""{strokeWidth}"" fill=""none"" marker-end=""url(#pm-arrow)"" />"));
 
                         if (ShowEdgeLabels && edge.CaseCount > 0)
                         {
                             var (labelX, labelY) = CalculateEdgeLabelPosition(sourceNode, targetNode);
-                            sb.AppendLine($@"    <text x=""{labelX}"" y=""{labelY}"" text-anchor=""middle"" fill=""#6B7280"" font-size=""9"">{edge.CaseCount}</text>");
+                            sb.AppendLine(FormattableString.Invariant($@"    <text x=""{labelX}"" y=""{labelY}"" text-anchor=""middle"" fill=""#6B7280"" font-size=""9"">{edge.CaseCount}</text>"));
                         }
 
                         sb.AppendLine("  </g>");
@@ -601,9 +600,9 @@ namespace valdetor.BlockViews.Visualization
         private static string CreateEmptySvg(double width, double height, string message)
         {
             var sb = new StringBuilder();
-            sb.AppendLine($@"<svg xmlns=""http://www.w3.org/2000/svg"" width=""{width}"" height=""{height}"" viewBox=""0 0 {width} {height}"" style=""font-family: sans-serif;"">");
+            sb.AppendLine(FormattableString.Invariant($@"<svg xmlns=""http://www.w3.org/2000/svg"" width=""{width}"" height=""{height}"" viewBox=""0 0 {width} {height}"" style=""font-family: sans-serif;"">"));
             // The message is HTML-encoded because it is placed in text content.
-            sb.AppendLine($@"  <text x=""{width / 2}"" y=""{height / 2}"" text-anchor=""middle"" fill=""#6B7280"" font-size=""14"">{System.Web.HttpUtility.HtmlEncode(message)}</text>");
+            sb.AppendLine(FormattableString.Invariant($@"  <text x=""{width / 2}"" y=""{height / 2}"" text-anchor=""middle"" fill=""#6B7280"" font-size=""14"">{System.Web.HttpUtility.HtmlEncode(message)}</text>"));
             sb.AppendLine("</svg>");
             return sb.ToString();
         }
@@ -619,9 +618,9 @@ namespace valdetor.BlockViews.Visualization
                 : label;
             var textColor = SvgExportHelpers.GetContrastingTextColor(bgColor);
 
-            sb.AppendLine($@"  <g transform=""translate({x},{y})"">");
-            sb.AppendLine($@"    <rect width=""{width}"" height=""{height}"" rx=""4"" ry=""4"" fill=""{bgColor}"" stroke=""#9CA3AF"" stroke-width=""1"" />");
-            sb.AppendLine($@"    <text x=""{width / 2}"" y=""{height / 2}"" text-anchor=""middle"" dominant-baseline=""middle"" fill=""{textColor}"" font-size=""{11}"">{System.Web.HttpUtility.HtmlEncode(displayLabel)}</text>");
+            sb.AppendLine(FormattableString.Invariant($@"  <g transform=""translate({x},{y})"">"));
+            sb.AppendLine(FormattableString.Invariant($@"    <rect width=""{width}"" height=""{height}"" rx=""4"" ry=""4"" fill=""{bgColor}"" stroke=""#9CA3AF"" stroke-width=""1"" />"));
+            sb.AppendLine(FormattableString.Invariant($@"    <text x=""{width / 2}"" y=""{height / 2}"" text-anchor=""middle"" dominant-baseline=""middle"" fill=""{textColor}"" font-size=""{11}"">{System.Web.HttpUtility.HtmlEncode(displayLabel)}</text>"));
             if (!string.IsNullOrEmpty(tooltip))
             {
                 sb.AppendLine($@"    <title>{System.Web.HttpUtility.HtmlEncode(tooltip)}</title>");
@@ -635,14 +634,14 @@ namespace valdetor.BlockViews.Visualization
             var eventColor = isStart ? "#10B981" : "#EF4444";
 
             sb.AppendLine("  <g>");
-            sb.AppendLine($@"    <circle cx=""{cx}"" cy=""{cy}"" r=""{radius}"" fill=""{eventColor}"" stroke=""{eventColor}"" stroke-width=""2"" />");
+            sb.AppendLine(FormattableString.Invariant($@"    <circle cx=""{cx}"" cy=""{cy}"" r=""{radius}"" fill=""{eventColor}"" stroke=""{eventColor}"" stroke-width=""2"" />"));
 
             // Only end events get the inner white ring, which sets them apart from start events
             // apart from colour.
             if (!isStart)
             {
                 // Inner circle for end event (concentric styling)
-                sb.AppendLine($@"    <circle cx=""{cx}"" cy=""{cy}"" r=""{radius - 4}"" fill=""none"" stroke=""white"" stroke-width=""2"" />");
+                sb.AppendLine(FormattableString.Invariant($@"    <circle cx=""{cx}"" cy=""{cy}"" r=""{radius - 4}"" fill=""none"" stroke=""white"" stroke-width=""2"" />"));
             }
 
             if (!string.IsNullOrEmpty(label))
@@ -650,7 +649,7 @@ namespace valdetor.BlockViews.Visualization
                 // The label baseline sits below the circle by the radius, plus a 5-pixel gap, plus
                 // about one line of the 10-pixel font. With a radius of 15 it is 29 pixels below
                 // the centre.
-                sb.AppendLine($@"    <text x=""{cx}"" y=""{cy + radius + 5 + 9}"" text-anchor=""middle"" fill=""#6B7280"" font-size=""{10}"">{System.Web.HttpUtility.HtmlEncode(label)}</text>");
+                sb.AppendLine(FormattableString.Invariant($@"    <text x=""{cx}"" y=""{cy + radius + 5 + 9}"" text-anchor=""middle"" fill=""#6B7280"" font-size=""{10}"">{System.Web.HttpUtility.HtmlEncode(label)}</text>"));
             }
 
             if (!string.IsNullOrEmpty(tooltip))
