@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Microsoft.AspNetCore.Components;
@@ -310,7 +311,7 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                 var childCenterX = child.X;
                 var childTopY = child.Y;
 
-                var polylinePoints = $"{parentCenterX},{parentBottomY} {parentCenterX},{midY} {childCenterX},{midY} {childCenterX},{childTopY}";
+                var polylinePoints = FormattableString.Invariant($"{parentCenterX},{parentBottomY} {parentCenterX},{midY} {childCenterX},{midY} {childCenterX},{childTopY}");
 
                 connections.Add(new TreeConnection
                 {
@@ -326,7 +327,7 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                 var lastChild = node.Children.Last();
 
                 // Main horizontal line at midpoint
-                var polylinePoints = $"{parentCenterX},{parentBottomY} {parentCenterX},{midY}";
+                var polylinePoints = FormattableString.Invariant($"{parentCenterX},{parentBottomY} {parentCenterX},{midY}");
 
                 connections.Add(new TreeConnection
                 {
@@ -334,7 +335,7 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                 });
 
                 // Horizontal line connecting all children
-                var horizontalPoints = $"{firstChild.X},{midY} {lastChild.X},{midY}";
+                var horizontalPoints = FormattableString.Invariant($"{firstChild.X},{midY} {lastChild.X},{midY}");
 
                 connections.Add(new TreeConnection
                 {
@@ -345,7 +346,7 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                 foreach (var child in node.Children)
                 {
                     var childTopY = child.Y;
-                    var childPoints = $"{child.X},{midY} {child.X},{childTopY}";
+                    var childPoints = FormattableString.Invariant($"{child.X},{midY} {child.X},{childTopY}");
 
                     connections.Add(new TreeConnection
                     {
@@ -498,11 +499,11 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
             var sb = new StringBuilder();
 
             // SVG header
-            sb.AppendLine($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {Layout.TotalWidth} {Layout.TotalHeight}\" style=\"font-family: sans-serif; font-size: 12px;\">");
+            sb.AppendLine(FormattableString.Invariant($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {Layout.TotalWidth} {Layout.TotalHeight}\" style=\"font-family: sans-serif; font-size: 12px;\">"));
 
             // Draw start node connector line - straight line from start circle bottom to root
             // Start at bottom of start node (below arrow) and draw straight line to root
-            sb.AppendLine($"  <polyline points=\"{Layout.StartNodeX},{Layout.StartNodeY + 24} {Layout.StartNodeX},{Layout.RootNodeY}\" fill=\"none\" stroke=\"#9CA3AF\" stroke-width=\"2\" stroke-linecap=\"round\" stroke-linejoin=\"round\" />");
+            sb.AppendLine(FormattableString.Invariant($"  <polyline points=\"{Layout.StartNodeX},{Layout.StartNodeY + 24} {Layout.StartNodeX},{Layout.RootNodeY}\" fill=\"none\" stroke=\"#9CA3AF\" stroke-width=\"2\" stroke-linecap=\"round\" stroke-linejoin=\"round\" />"));
 
             // Draw tree connections
             foreach (var conn in Layout.Connections)
@@ -514,12 +515,12 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
             if (Layout.Nodes.LastOrDefault() != null)
             {
                 var lastY = Layout.Nodes.Max(n => n.Y + n.Height);
-                sb.AppendLine($"  <polyline points=\"{Layout.EndNodeX},{lastY} {Layout.EndNodeX},{Layout.EndNodeY}\" fill=\"none\" stroke=\"#9CA3AF\" stroke-width=\"2\" stroke-linecap=\"round\" stroke-linejoin=\"round\" />");
+                sb.AppendLine(FormattableString.Invariant($"  <polyline points=\"{Layout.EndNodeX},{lastY} {Layout.EndNodeX},{Layout.EndNodeY}\" fill=\"none\" stroke=\"#9CA3AF\" stroke-width=\"2\" stroke-linecap=\"round\" stroke-linejoin=\"round\" />"));
             }
 
             // Draw start node (circle with arrow) - positioned below center for bottom connection
-            sb.AppendLine($"  <circle cx=\"{Layout.StartNodeX}\" cy=\"{Layout.StartNodeY + 12}\" r=\"12\" fill=\"#374151\" />");
-            sb.AppendLine($"  <polygon points=\"{Layout.StartNodeX - 3},{Layout.StartNodeY + 9} {Layout.StartNodeX + 4},{Layout.StartNodeY + 12} {Layout.StartNodeX - 3},{Layout.StartNodeY + 15}\" fill=\"white\" />");
+            sb.AppendLine(FormattableString.Invariant($"  <circle cx=\"{Layout.StartNodeX}\" cy=\"{Layout.StartNodeY + 12}\" r=\"12\" fill=\"#374151\" />"));
+            sb.AppendLine(FormattableString.Invariant($"  <polygon points=\"{Layout.StartNodeX - 3},{Layout.StartNodeY + 9} {Layout.StartNodeX + 4},{Layout.StartNodeY + 12} {Layout.StartNodeX - 3},{Layout.StartNodeY + 15}\" fill=\"white\" />"));
             sb.AppendLine("  <title>Start</title>");
 
             // Draw nodes - vertically centered like in UI
@@ -535,8 +536,8 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                     var y = node.Y;
 
                     sb.AppendLine($"  <g>");
-                    sb.AppendLine($"    <rect x=\"{x}\" y=\"{y}\" width=\"{node.Width}\" height=\"{node.Height}\" rx=\"4\" ry=\"4\" fill=\"white\" stroke=\"{borderColor}\" stroke-width=\"2\" />");
-                    sb.AppendLine($"    <text x=\"{node.X}\" y=\"{node.Y + node.Height / 2}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"{textColor}\" font-size=\"12\" font-weight=\"bold\">{SvgExportHelpers.EscapeXml(node.Symbol)}</text>");
+                    sb.AppendLine(FormattableString.Invariant($"    <rect x=\"{x}\" y=\"{y}\" width=\"{node.Width}\" height=\"{node.Height}\" rx=\"4\" ry=\"4\" fill=\"white\" stroke=\"{borderColor}\" stroke-width=\"2\" />"));
+                    sb.AppendLine(FormattableString.Invariant($"    <text x=\"{node.X}\" y=\"{node.Y + node.Height / 2}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"{textColor}\" font-size=\"12\" font-weight=\"bold\">{SvgExportHelpers.EscapeXml(node.Symbol)}</text>"));
                     sb.AppendLine($"    <title>{SvgExportHelpers.EscapeXml(node.Tooltip)}</title>");
                     sb.AppendLine($"  </g>");
                 }
@@ -552,16 +553,16 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                     var displayName = TruncateActivityName(node.Label);
 
                     sb.AppendLine($"  <g>");
-                    sb.AppendLine($"    <rect x=\"{x}\" y=\"{y}\" width=\"{node.Width}\" height=\"{node.Height}\" rx=\"{node.Height / 2}\" ry=\"{node.Height / 2}\" fill=\"{bgColor}\" stroke=\"{"#9CA3AF"}\" stroke-width=\"1\" />");
-                    sb.AppendLine($"    <text x=\"{node.X}\" y=\"{node.Y + node.Height / 2}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"{textColor}\" font-size=\"11\" font-weight=\"500\">{SvgExportHelpers.EscapeXml(displayName)}</text>");
+                    sb.AppendLine(FormattableString.Invariant($"    <rect x=\"{x}\" y=\"{y}\" width=\"{node.Width}\" height=\"{node.Height}\" rx=\"{node.Height / 2}\" ry=\"{node.Height / 2}\" fill=\"{bgColor}\" stroke=\"{"#9CA3AF"}\" stroke-width=\"1\" />"));
+                    sb.AppendLine(FormattableString.Invariant($"    <text x=\"{node.X}\" y=\"{node.Y + node.Height / 2}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"{textColor}\" font-size=\"11\" font-weight=\"500\">{SvgExportHelpers.EscapeXml(displayName)}</text>"));
                     sb.AppendLine($"    <title>{SvgExportHelpers.EscapeXml(node.Tooltip)}</title>");
                     sb.AppendLine($"  </g>");
                 }
             }
 
             // Draw end node (filled circle with stop icon)
-            sb.AppendLine($"  <circle cx=\"{Layout.EndNodeX}\" cy=\"{Layout.EndNodeY + 12}\" r=\"12\" fill=\"#374151\" />");
-            sb.AppendLine($"  <rect x=\"{Layout.EndNodeX - 4}\" y=\"{Layout.EndNodeY + 8}\" width=\"8\" height=\"8\" fill=\"white\" />");
+            sb.AppendLine(FormattableString.Invariant($"  <circle cx=\"{Layout.EndNodeX}\" cy=\"{Layout.EndNodeY + 12}\" r=\"12\" fill=\"#374151\" />"));
+            sb.AppendLine(FormattableString.Invariant($"  <rect x=\"{Layout.EndNodeX - 4}\" y=\"{Layout.EndNodeY + 8}\" width=\"8\" height=\"8\" fill=\"white\" />"));
             sb.AppendLine("  <title>End</title>");
 
             sb.AppendLine("</svg>");
@@ -574,8 +575,8 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
             var sb = new StringBuilder();
             // The viewBox equals the given size, so the message is centered in the requested
             // canvas.
-            sb.AppendLine($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {width} {height}\" style=\"font-family: sans-serif;\">");
-            sb.AppendLine($"  <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" fill=\"{"#6B7280"}\" font-size=\"14\">{SvgExportHelpers.EscapeXml(message)}</text>");
+            sb.AppendLine(FormattableString.Invariant($"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"{width}\" height=\"{height}\" viewBox=\"0 0 {width} {height}\" style=\"font-family: sans-serif;\">"));
+            sb.AppendLine(FormattableString.Invariant($"  <text x=\"{width / 2}\" y=\"{height / 2}\" text-anchor=\"middle\" fill=\"{"#6B7280"}\" font-size=\"14\">{SvgExportHelpers.EscapeXml(message)}</text>"));
             sb.AppendLine("</svg>");
             return sb.ToString();
         }
@@ -630,16 +631,16 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                 __builder.AddAttribute(1, "class", "tw-w-full tw-overflow-x-auto tw-py-2");
                 __builder.OpenElement(2, "div");
                 __builder.AddAttribute(3, "class", "process-tree-container");
-                // Width and height use double.ToString(), which follows the current culture. A
-                // comma decimal separator would yield invalid CSS lengths.
-                __builder.AddAttribute(4, "style", "position: relative; width: " + Layout.TotalWidth.ToString() + "px; height: " + Layout.TotalHeight.ToString() + "px; min-width: " + Layout.TotalWidth.ToString() + "px;");
+                // Width and height are formatted with the invariant culture, so the CSS lengths
+                // always use a period decimal separator.
+                __builder.AddAttribute(4, "style", "position: relative; width: " + Layout.TotalWidth.ToString(CultureInfo.InvariantCulture) + "px; height: " + Layout.TotalHeight.ToString(CultureInfo.InvariantCulture) + "px; min-width: " + Layout.TotalWidth.ToString(CultureInfo.InvariantCulture) + "px;");
                 __builder.OpenElement(5, "svg");
                 __builder.AddAttribute(6, "class", "tree-connections");
                 __builder.AddAttribute(7, "style", "position: absolute; top: 0; left: 0; width: 100%; height: 100%; pointer-events: none; overflow: visible;");
                 __builder.OpenElement(8, "polyline");
                 // The connector starts one START_END_SIZE below the start marker's top, which is
                 // its bottom edge.
-                __builder.AddAttribute(9, "points", $"{Layout.StartNodeX},{Layout.StartNodeY + START_END_SIZE} {Layout.StartNodeX},{Layout.RootNodeY}");
+                __builder.AddAttribute(9, "points", FormattableString.Invariant($"{Layout.StartNodeX},{Layout.StartNodeY + START_END_SIZE} {Layout.StartNodeX},{Layout.RootNodeY}"));
                 __builder.AddAttribute(10, "fill", "none");
                 __builder.AddAttribute(11, "stroke", "#9CA3AF");
                 __builder.AddAttribute(12, "stroke-width", "2");
@@ -661,7 +662,7 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                 {
                     var lastY = Layout.Nodes.Max(n => n.Y + n.Height);
                     __builder.OpenElement(22, "polyline");
-                    __builder.AddAttribute(23, "points", $"{Layout.EndNodeX},{lastY} {Layout.EndNodeX},{Layout.EndNodeY}");
+                    __builder.AddAttribute(23, "points", FormattableString.Invariant($"{Layout.EndNodeX},{lastY} {Layout.EndNodeX},{Layout.EndNodeY}"));
                     __builder.AddAttribute(24, "fill", "none");
                     __builder.AddAttribute(25, "stroke", "#9CA3AF");
                     __builder.AddAttribute(26, "stroke-width", "2");
@@ -674,7 +675,7 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                 __builder.OpenElement(30, "div");
                 __builder.AddAttribute(31, "class", "tw-w-6 tw-h-6 tw-rounded-full tw-bg-gray-700 tw-flex tw-items-center tw-justify-center tw-text-white tw-shadow-md");
                 // Subtracting 12, half of the 24 px marker, centers it on StartNodeX.
-                __builder.AddAttribute(32, "style", "position: absolute; left: " + (Layout.StartNodeX - 12).ToString() + "px; top: " + Layout.StartNodeY.ToString() + "px;");
+                __builder.AddAttribute(32, "style", "position: absolute; left: " + (Layout.StartNodeX - 12).ToString(CultureInfo.InvariantCulture) + "px; top: " + Layout.StartNodeY.ToString(CultureInfo.InvariantCulture) + "px;");
                 __builder.AddAttribute(33, "title", "Start");
                 __builder.AddMarkupContent(34, "<i class=\"fas fa-play\" style=\"font-size: 8px;\"></i>");
                 __builder.CloseElement();
@@ -684,7 +685,7 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                     {
                         __builder.OpenElement(35, "div");
                         __builder.AddAttribute(36, "class", "tw-rounded tw-flex tw-items-center tw-justify-center tw-text-xs tw-font-bold tw-border-2 tw-bg-white tw-shadow-sm " + node.BorderClass);
-                        __builder.AddAttribute(37, "style", "position: absolute; left: " + (node.X - node.Width / 2).ToString() + "px; top: " + node.Y.ToString() + "px; width: " + node.Width.ToString() + "px; height: " + node.Height.ToString() + "px;");
+                        __builder.AddAttribute(37, "style", "position: absolute; left: " + (node.X - node.Width / 2).ToString(CultureInfo.InvariantCulture) + "px; top: " + node.Y.ToString(CultureInfo.InvariantCulture) + "px; width: " + node.Width.ToString(CultureInfo.InvariantCulture) + "px; height: " + node.Height.ToString(CultureInfo.InvariantCulture) + "px;");
                         __builder.AddAttribute(38, "title", node.Tooltip);
                         __builder.AddContent(39, node.Symbol);
                         __builder.CloseElement();
@@ -696,7 +697,7 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                         // min-width is used rather than width, so a pill can grow past its
                         // computed width to fit its text. Connectors still assume the computed
                         // center.
-                        __builder.AddAttribute(42, "style", "position: absolute; left: " + (node.X - node.Width / 2).ToString() + "px; top: " + node.Y.ToString() + "px; min-width: " + node.Width.ToString() + "px; height: " + node.Height.ToString() + "px; " + node.ColorStyle);
+                        __builder.AddAttribute(42, "style", "position: absolute; left: " + (node.X - node.Width / 2).ToString(CultureInfo.InvariantCulture) + "px; top: " + node.Y.ToString(CultureInfo.InvariantCulture) + "px; min-width: " + node.Width.ToString(CultureInfo.InvariantCulture) + "px; height: " + node.Height.ToString(CultureInfo.InvariantCulture) + "px; " + node.ColorStyle);
                         __builder.AddAttribute(43, "title", node.Tooltip);
                         // This shows the truncated name. The full name stays in the title tooltip.
                         __builder.AddContent(44, TruncateActivityName(node.Label));
@@ -706,7 +707,7 @@ namespace valdetor.BlockViews.Visualization.ProcessTree
                 __builder.OpenElement(45, "div");
                 __builder.AddAttribute(46, "class", "tw-w-6 tw-h-6 tw-rounded-full tw-bg-gray-700 tw-flex tw-items-center tw-justify-center tw-text-white tw-shadow-md");
                 // Subtracting 12, half of the 24 px marker, centers it on EndNodeX.
-                __builder.AddAttribute(47, "style", "position: absolute; left: " + (Layout.EndNodeX - 12).ToString() + "px; top: " + Layout.EndNodeY.ToString() + "px;");
+                __builder.AddAttribute(47, "style", "position: absolute; left: " + (Layout.EndNodeX - 12).ToString(CultureInfo.InvariantCulture) + "px; top: " + Layout.EndNodeY.ToString(CultureInfo.InvariantCulture) + "px;");
                 __builder.AddAttribute(48, "title", "End");
                 __builder.AddMarkupContent(49, "<i class=\"fas fa-stop\" style=\"font-size: 8px;\"></i>");
                 __builder.CloseElement();
