@@ -110,8 +110,8 @@ public class PanZoomSvgContainer : ComponentBase, IAsyncDisposable
             var styles = new List<string>();
             // Width and Height are optional; when both are null the style is empty and the content
             // sizes itself.
-            if (Width.HasValue) styles.Add($"width: {Width.Value}px");
-            if (Height.HasValue) styles.Add($"height: {Height.Value}px");
+            if (Width.HasValue) styles.Add(FormattableString.Invariant($"width: {Width.Value}px"));
+            if (Height.HasValue) styles.Add(FormattableString.Invariant($"height: {Height.Value}px"));
             return string.Join("; ", styles);
         }
     }

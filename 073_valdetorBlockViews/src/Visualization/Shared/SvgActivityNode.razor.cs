@@ -52,11 +52,11 @@ public class SvgActivityNode : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "g");
-        builder.AddAttribute(1, "transform", $"translate({X},{Y})");
+        builder.AddAttribute(1, "transform", System.FormattableString.Invariant($"translate({X},{Y})"));
 
         builder.OpenElement(2, "rect");
-        builder.AddAttribute(3, "width", Width);
-        builder.AddAttribute(4, "height", Height);
+        builder.AddAttribute(3, "width", System.FormattableString.Invariant($"{Width}"));
+        builder.AddAttribute(4, "height", System.FormattableString.Invariant($"{Height}"));
         builder.AddAttribute(5, "rx", CornerRadius);
         builder.AddAttribute(6, "ry", CornerRadius);
         builder.AddAttribute(7, "fill", ResolvedBackgroundColor);
@@ -67,8 +67,8 @@ public class SvgActivityNode : ComponentBase
         builder.OpenElement(11, "text");
         // The text is positioned relative to the group's translate, so Width/2 and Height/2 center
         // it in the rect.
-        builder.AddAttribute(12, "x", Width / 2);
-        builder.AddAttribute(13, "y", Height / 2);
+        builder.AddAttribute(12, "x", System.FormattableString.Invariant($"{Width / 2}"));
+        builder.AddAttribute(13, "y", System.FormattableString.Invariant($"{Height / 2}"));
         builder.AddAttribute(14, "text-anchor", "middle");
         builder.AddAttribute(15, "dominant-baseline", "middle");
         builder.AddAttribute(16, "fill", TextColor);

@@ -52,7 +52,7 @@ public class SvgEdge : ComponentBase
         builder.OpenElement(1, "path");
         builder.AddAttribute(2, "d", PathData);
         builder.AddAttribute(3, "stroke", ResolvedColor);
-        builder.AddAttribute(4, "stroke-width", StrokeWidth);
+        builder.AddAttribute(4, "stroke-width", FormattableString.Invariant($"{StrokeWidth}"));
         builder.AddAttribute(5, "fill", "none");
         // A null value makes Blazor omit the attribute, so no arrowhead appears; ArrowMarkerId
         // must match the id of an SvgArrowMarker rendered in the same SVG.
@@ -66,7 +66,7 @@ public class SvgEdge : ComponentBase
             // The label is written as raw markup, so Label is HTML-encoded to keep its characters
             // from being parsed as tags; the numeric and color attributes are inserted as they
             // are.
-            builder.AddContent(7, (MarkupString)$"<text x=\"{LabelX.Value}\" y=\"{LabelY.Value}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"{LabelColor}\" font-size=\"{LabelFontSize}\">{HttpUtility.HtmlEncode(Label)}</text>");
+            builder.AddContent(7, (MarkupString)FormattableString.Invariant($"<text x=\"{LabelX.Value}\" y=\"{LabelY.Value}\" text-anchor=\"middle\" dominant-baseline=\"middle\" fill=\"{LabelColor}\" font-size=\"{LabelFontSize}\">{HttpUtility.HtmlEncode(Label)}</text>"));
         }
 
         if (!string.IsNullOrEmpty(TooltipText))

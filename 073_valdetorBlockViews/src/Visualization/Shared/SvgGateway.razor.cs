@@ -67,10 +67,10 @@ public class SvgGateway : ComponentBase
         double half = Size / 2;
         // The diamond's vertices are the midpoints of each side of the Size box; for Size 30 they
         // are 15,0 30,15 15,30 0,15.
-        string points = $"{half},0 {Size},{half} {half},{Size} 0,{half}";
+        string points = FormattableString.Invariant($"{half},0 {Size},{half} {half},{Size} 0,{half}");
 
         builder.OpenElement(0, "g");
-        builder.AddAttribute(1, "transform", $"translate({X},{Y})");
+        builder.AddAttribute(1, "transform", FormattableString.Invariant($"translate({X},{Y})"));
 
         builder.OpenElement(2, "polygon");
         builder.AddAttribute(3, "points", points);
@@ -80,8 +80,8 @@ public class SvgGateway : ComponentBase
         builder.CloseElement();
 
         builder.OpenElement(8, "text");
-        builder.AddAttribute(9, "x", half);
-        builder.AddAttribute(10, "y", half);
+        builder.AddAttribute(9, "x", FormattableString.Invariant($"{half}"));
+        builder.AddAttribute(10, "y", FormattableString.Invariant($"{half}"));
         builder.AddAttribute(11, "text-anchor", "middle");
         builder.AddAttribute(12, "dominant-baseline", "middle");
         builder.AddAttribute(13, "fill", "#404040");

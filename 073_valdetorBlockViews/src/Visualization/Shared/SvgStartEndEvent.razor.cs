@@ -43,9 +43,9 @@ public class SvgStartEndEvent : ComponentBase
         builder.OpenElement(0, "g");
 
         builder.OpenElement(1, "circle");
-        builder.AddAttribute(2, "cx", CenterX);
-        builder.AddAttribute(3, "cy", CenterY);
-        builder.AddAttribute(4, "r", Radius);
+        builder.AddAttribute(2, "cx", FormattableString.Invariant($"{CenterX}"));
+        builder.AddAttribute(3, "cy", FormattableString.Invariant($"{CenterY}"));
+        builder.AddAttribute(4, "r", FormattableString.Invariant($"{Radius}"));
         builder.AddAttribute(5, "fill", EventColor);
         builder.AddAttribute(6, "stroke", EventColor);
         builder.AddAttribute(7, "stroke-width", "2");
@@ -54,11 +54,11 @@ public class SvgStartEndEvent : ComponentBase
         if (!IsStart)
         {
             builder.OpenElement(8, "circle");
-            builder.AddAttribute(9, "cx", CenterX);
-            builder.AddAttribute(10, "cy", CenterY);
+            builder.AddAttribute(9, "cx", FormattableString.Invariant($"{CenterX}"));
+            builder.AddAttribute(10, "cy", FormattableString.Invariant($"{CenterY}"));
             // The inner ring sits 4 units inside the outer edge; a Radius of 4 or less gives it
             // zero or negative radius.
-            builder.AddAttribute(11, "r", Radius - 4);
+            builder.AddAttribute(11, "r", FormattableString.Invariant($"{Radius - 4}"));
             builder.AddAttribute(12, "fill", "none");
             builder.AddAttribute(13, "stroke", "white");
             builder.AddAttribute(14, "stroke-width", "2");
@@ -69,7 +69,7 @@ public class SvgStartEndEvent : ComponentBase
         {
             // The label sits 14 units below the bottom of the circle and is HTML-encoded because
             // it is inserted as raw markup.
-            builder.AddContent(15, (MarkupString)$"<text x=\"{CenterX}\" y=\"{CenterY + Radius + 14}\" text-anchor=\"middle\" fill=\"#6B7280\" font-size=\"10\">{HttpUtility.HtmlEncode(DisplayLabel)}</text>");
+            builder.AddContent(15, (MarkupString)FormattableString.Invariant($"<text x=\"{CenterX}\" y=\"{CenterY + Radius + 14}\" text-anchor=\"middle\" fill=\"#6B7280\" font-size=\"10\">{HttpUtility.HtmlEncode(DisplayLabel)}</text>"));
         }
 
         if (!string.IsNullOrEmpty(TooltipText))
