@@ -226,7 +226,7 @@ namespace valdetor.Desktop.Common
                 MENUITEMINFO itemSeparator = new MENUITEMINFO();
                 itemSeparator.cbSize = (uint)Marshal.SizeOf(typeof(MENUITEMINFO));
                 itemSeparator.cch = 255;
-                itemSeparator.fMask = 0;
+                itemSeparator.fMask = 0x10;
                 itemSeparator.fType = MF_SEPARATOR;
                 
                 // Each insert goes by position at i and then advances it. Items therefore appear
