@@ -68,10 +68,9 @@ namespace valdetor.Email.Alert.Helpers
                         var valueType = selectorBlock.Output.OutputValue.GetType();
                         if (valueType == typeof(double) || valueType == typeof(float) || valueType == typeof(int) || valueType == typeof(long))
                         {
-                            // Unboxing with a cast to int only works when the boxed value is
-                            // already an int. For a double, float or long the cast throws
-                            // InvalidCastException.
-                            return (int)selectorBlock.Output.OutputValue;
+                            // The boxed value is converted to double first, so a double, float
+                            // or long is truncated to int just like an int value.
+                            return (int)Convert.ToDouble(selectorBlock.Output.OutputValue);
                         }
                         return 0;
                     }
