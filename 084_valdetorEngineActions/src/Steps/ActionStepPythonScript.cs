@@ -126,12 +126,17 @@ public class ActionStepPythonScript : ActionStepBase
 		
 			var pythonRunner = new PythonRunner(DockerImage);
 
-			// The script's output and its ErrorMessage are only logged. The step result stays
-			// successful even if the script itself failed.
+			// The script's output and its ErrorMessage are logged. A reported ErrorMessage fails
+			// the step.
 			_scriptResult = await pythonRunner.RunScriptAsync(scriptFullPath, result.WorkingDirectory);
 
 			Log.Information($"pythonRunner.RunScriptAsync finished - {_scriptResult.Stdout}, {_scriptResult.Stderr}, {_scriptResult.ErrorMessage}");
 			Log.Information($"Saved execution: {valdetorScriptData.ExecutionId}, MethodStopwatch: {methodStopwatch.ElapsedMilliseconds} ms");
+
+			if (!string.IsNullOrWhiteSpace(_scriptResult.ErrorMessage))
+			{
+				return stepResult.AddError(_scriptResult.ErrorMessage);
+			}
 		}
 		catch (Exception ex)
 		{
@@ -433,7 +438,7 @@ public class ActionStepPythonScript : ActionStepBase
 		    block_dir = get_block_directory(notebook_name, block_title)
 		    if not block_dir or 'not found' in block_dir:
 		        return None
-		    value_path = os.path.join(block_dir, 'Value.txt')
+		    value_path = os.path.join(block_dir, 'Value.txt').replace("\\", "/")
 		    try:
 		        with open(value_path, 'r', encoding='utf-8') as f:
 		            return f.read().strip()

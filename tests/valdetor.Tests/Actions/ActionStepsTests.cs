@@ -113,6 +113,16 @@ public class ActionStepsTests
     }
 
     [Fact]
+    public async Task PythonScriptStep_WhoseScriptRaises_Fails()
+    {
+        var step = new valdetor.Engine.Actions.Steps.ActionStepPythonScript { DockerImage = "LOCAL=python3", PythonScript = "raise ValueError('bad table')" };
+
+        var result = await step.Execute(ActionData(), Parameters);
+
+        Assert.True(result.HasError);
+    }
+
+    [Fact]
     public async Task SavePackage_WithoutATenant_IsAnError_AndUnknownStepTypesAreRefused()
     {
         var result = await new ActionStepSavePackage().Execute(ActionData(), "{}");
