@@ -242,14 +242,14 @@ namespace valdetor.Engine.Chatbot.OpenAI
             }
             else
             {
-                // A failed response with no body throws here instead of producing a failed run.
-                ArgumentNullException.ThrowIfNull(response.Content);
+                // A failed response with no body falls back to the transport error or status text.
+                var errorContent = response.Content ?? response.ErrorMessage ?? response.StatusDescription;
 
                 // Error occuring on OpenAI system.
                 var responseErrorRun = new CreateRunResponse()
                 {
                     status = "failed",
-                    last_error = response.Content,
+                    last_error = errorContent,
                 };
                 return responseErrorRun;
             }
@@ -301,9 +301,9 @@ namespace valdetor.Engine.Chatbot.OpenAI
             }
 
             var status = runResult.status;
-            // Any status other than failed or completed, such as queued or in progress, is
+            // Any status other than a final one, such as queued or in progress, is
             // reported as Processing for the caller to poll again.
-            if (status == "failed")
+            if (status == "failed" || status == "cancelled" || status == "expired" || status == "incomplete")
             {
                 result.Status = RunStatusEnum.Failed;
                 return result.SetErrorMessage($"Prompt failure: {runResult.last_error}");
