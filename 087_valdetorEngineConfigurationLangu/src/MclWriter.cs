@@ -223,8 +223,7 @@ namespace valdetor.Engine.ConfigurationLanguage
         /// <returns></returns>
         public static string SaveDashboardFull(ValdetorDashboard dashboard, ValdetorInvestigation[] valdetorInvestigations)
         {
-            // Only the dashboard is put into the output; the Investigations list stays empty
-            // whatever investigations are passed in.
+            // The dashboard and the investigations passed in are both put into the output.
             MclConfiguration mclConfig = new MclConfiguration(MclContentType.Dashboard)
             {
                 Investigations = []
@@ -233,6 +232,10 @@ namespace valdetor.Engine.ConfigurationLanguage
             // dashboards
             DashboardConfiguration dashboardConfig = DashboardToConfigFull(dashboard, valdetorInvestigations);
             mclConfig.Dashboards = new List<DashboardConfiguration> { dashboardConfig };
+            foreach (var investigation in valdetorInvestigations)
+            {
+                mclConfig.Investigations.Add(InvestigationToConfig(investigation));
+            }
 
             // get the MCL version of the dataset
             return SaveToText(mclConfig);

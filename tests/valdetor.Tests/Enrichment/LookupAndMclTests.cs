@@ -58,6 +58,17 @@ public class LookupAndMclTests
     }
 
     [Fact]
+    public void FullDashboardMclCarriesTheInvestigationsPassedIn()
+    {
+        var investigation = new valdetor.Engine.Blocks.ValdetorInvestigation("Purchases", EnrichmentNotebookTests.SmallLog());
+
+        var mcl = MclWriter.SaveDashboardFull(new valdetor.Engine.Blocks.ValdetorDashboard("Overview"), new[] { investigation });
+
+        var config = Newtonsoft.Json.JsonConvert.DeserializeObject<MclConfiguration>(mcl)!;
+        Assert.Equal("Purchases", Assert.Single(config.Investigations).Name);
+    }
+
+    [Fact]
     public void MclOfAnotherContentTypeIsRefusedAsAnEnrichmentNotebook()
     {
         var mcl = MclWriter.SaveToText(new MclConfiguration(MclContentType.Notebook));
