@@ -107,7 +107,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
                         {
                             foreach (var attribute in ChangeAttributes)
                             {
-                                if (postEvent.GetValue(attribute) != currentEvent.GetValue(attribute))
+                                if (!object.Equals(postEvent.GetValue(attribute), currentEvent.GetValue(attribute)))
                                 {
                                     different = true;
                                     break;
