@@ -122,23 +122,23 @@ namespace valdetor.Engine.DatasetOperators.Activity
 
 			foreach (var caseRow in list)
 			{
-				// The true value is read from the case row, not from each event, so it is the same
-				// for every event of a case; a false or null value skips the whole case.
+				// The true value is read from each event; events where it is false or null are
+				// skipped.
 				var attributeEvent = (AttributeActivityFirstOrLast == FirstOrLastEnum.First ? caseRow.Events
 						.Select(e => new
 						{
 							e,
-							trueValue = ((SuperRow)caseRow).GetValue(AttributeColumnName)
+							trueValue = ((SuperRow)e).GetValue(AttributeColumnName)
 						}).Where(c => c.e.Activity == AttributeActivityName && c.trueValue != null && (bool)c.trueValue)
 						.OrderBy(c => c.e.Time)
 						.Select(c => c.e).FirstOrDefault() : caseRow.Events
 						.Select(e => new
 						{
 							e,
-							trueValue = ((SuperRow)caseRow).GetValue(AttributeColumnName)
+							trueValue = ((SuperRow)e).GetValue(AttributeColumnName)
 						}).Where(c => c.e.Activity == AttributeActivityName && c.trueValue != null && (bool)c.trueValue)
 						.OrderBy(c => c.e.Time).Select(c => c.e).LastOrDefault());
-				// Null when the attribute is false or null for the case, and then no row is added.
+				// Null when no matching event has a true attribute, and then no row is added.
 				if (attributeEvent != null)
 				{
 					// The row is taken only once a source event is found, so unused reserved rows

@@ -192,4 +192,16 @@ public class DatasetOperatorTests
 
         Assert.Equal(123456790d, log.CaseView.Rows[0].GetValue("Total"));
     }
+
+    [Fact]
+    public void WhereTrueClonesTheEventWhoseOwnAttributeIsTrue()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Urgent", TypeEnum.Boolean, false, SuperColumnType.Data, null, null, "Urgent", DisplayFormatEnum.YesNo);
+        log.CaseView.Rows[0].Events[1].SetValue("Urgent", true);
+
+        log = Run(log, new OperatorAddActivityFromActivityAttributeWhereTrue { AttributeColumnName = "Urgent", AttributeActivityName = "Approve", NewActivityName = "Escalate" });
+
+        Assert.Equal(new[] { 1, 0 }, log.CaseView.Rows.Select(c => c.Events.Count(e => e.Activity == "Escalate")));
+    }
 }
