@@ -148,7 +148,7 @@ namespace valdetor.Engine.DatasetOperators.Activity
 
         public void LoadSettingsFromText(string text)
         {
-            var settings = Newtonsoft.Json.JsonConvert.DeserializeObject<OperatorAddMissedDeadlineActivity>(text);
+            var settings = Newtonsoft.Json.JsonConvert.DeserializeObject<OperatorAddBeforeDeadlineActivity>(text);
 
             if (settings != null)
             {
@@ -157,6 +157,10 @@ namespace valdetor.Engine.DatasetOperators.Activity
                 ExecutionActivityFirstOrLast = settings.ExecutionActivityFirstOrLast;
                 ExecutionActivityName = settings.ExecutionActivityName;
                 NewActivityName = settings.NewActivityName;
+                NewActivityDisplayName = settings.NewActivityDisplayName;
+                NewExpectedOrder = settings.NewExpectedOrder;
+                DeadlineActivityName = settings.DeadlineActivityName;
+                UseInVariantCalculation = settings.UseInVariantCalculation;
             }
         }
 
