@@ -218,9 +218,8 @@ namespace valdetor.Engine.DatasetOperators.Activity
 
         public void LoadSettingsFromText(string text)
         {
-            // Only these six settings are copied from the text. DesiredDeadlineActivityName,
-            // NewActivityDisplayName, NewExpectedOrder and UseInVariantCalculation keep their
-            // current values.
+            // Only these eight settings are copied from the text. NewActivityDisplayName and
+            // UseInVariantCalculation keep their current values.
             var settings = JsonConvert.DeserializeObject<OperatorAddMissedDeadlineActivity>(text);
             if (settings != null)
             {
@@ -230,6 +229,8 @@ namespace valdetor.Engine.DatasetOperators.Activity
                 ExecutionActivityName = settings.ExecutionActivityName;
                 NewActivityName = settings.NewActivityName;
                 UseCurrentDate = settings.UseCurrentDate;
+                DesiredDeadlineActivityName = settings.DesiredDeadlineActivityName;
+                NewExpectedOrder = settings.NewExpectedOrder;
             }
         }
 
