@@ -126,9 +126,9 @@ namespace valdetor.Engine.DatasetOperators.Activity
         }
       }
 
-      // Rows were reserved only when update events exist, so the shrink below runs only when no
-      // case matched.
-      if (anyCaseProcessed)
+      // Rows were reserved only when update events exist, so a matching case is always reached and
+      // the shrink below runs.
+      if (!anyCaseProcessed)
       {
         return log;
       }

@@ -8,6 +8,7 @@ using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Standards.AccountsPayable;
+using valdetor.Engine.Standards.ProcureToPay;
 using valdetor.Engine.SuperMath;
 using valdetor.Engine.Types;
 
@@ -203,5 +204,38 @@ public class DatasetOperatorTests
         log = Run(log, new OperatorAddActivityFromActivityAttributeWhereTrue { AttributeColumnName = "Urgent", AttributeActivityName = "Approve", NewActivityName = "Escalate" });
 
         Assert.Equal(new[] { 1, 0 }, log.CaseView.Rows.Select(c => c.Events.Count(e => e.Activity == "Escalate")));
+    }
+
+    [Fact]
+    public void PurchaseOrderLineUpdateOfPriceAndQuantityShowsBothChangesInItsCase()
+    {
+        var (cost, quantity) = (ProcureToPayStandardAttributes.ItemCost.EventName, ProcureToPayStandardAttributes.Quantity.EventName);
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(1);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.AddColumn(cost, TypeEnum.Double);
+        log.EventTable.AddColumn(quantity, TypeEnum.Double);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        var caseRow = log.GetNextCase();
+        caseRow.SetValue("CaseId", "PO1");
+        foreach (var (activity, hour, price) in new[] { (ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name, 1, 10d), (ProcureToPayStandardActivities.UpdatePurchaseOrderLine.Name, 2, 12d) })
+        {
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", activity);
+            eventRow.SetValue("Time", new DateTime(2024, 1, 1).AddHours(hour));
+            eventRow.SetValue(cost, price);
+            eventRow.SetValue(quantity, price / 2);
+        }
+        log.FinishTables();
+
+        log = Run(log, new OperatorAddPurchaseOrderLineActivitiesForUpdates());
+
+        var activities = log.CaseView.Rows[0].Events.Select(e => e.Activity).ToArray();
+        Assert.Equal(3, activities.Length);
+        Assert.Contains(ProcureToPayStandardActivities.UpdatePurchaseOrderPrice.Name, activities);
+        Assert.Contains(ProcureToPayStandardActivities.UpdatePurchaseOrderQuantity.Name, activities);
     }
 }
