@@ -58,12 +58,12 @@ namespace valdetor.Engine.DatasetOperators.Atribute
                 var activityList = caseRow.Events.Select(e => new { e, value = e.GetValue(AttributeName) })
                     .Where(c => c.e.Activity == ActivityOne
                         && c.value != null)
-                    .Select(c => (double) c.e.GetValue(AttributeName));
+                    .Select(c => Convert.ToDouble((object)c.value));
 
                 var activityList2 = caseRow.Events.Select(e => new { e, value = e.GetValue(AttributeName) })
                     .Where(c => c.e.Activity == ActivityTwo
                         && c.value != null)
-                    .Select(c => (double) c.e.GetValue(AttributeName));
+                    .Select(c => Convert.ToDouble((object)c.value));
 
                 // A case with no valued event on either activity is set to false.
                 if (activityList.Any() && activityList2.Any())
