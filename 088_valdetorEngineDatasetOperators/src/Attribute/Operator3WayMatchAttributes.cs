@@ -108,28 +108,28 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 // The branches are tested in order and each leaves the other difference columns
                 // unset for that case. For example, values 100, 90 and 90 give 10 in
                 // NewAttributeName1 and true in the flag.
-                if (latestValue1 != latestValue2 && latestValue2 == latestValue3)
+                if (!AreEqual(latestValue1.Value, latestValue2.Value) && AreEqual(latestValue2.Value, latestValue3.Value))
                 {
                     var diff1 = TruncatedDiff(Math.Abs(latestValue1.Value - latestValue2.Value));
 
                     caseRow.SetValue(NewAttributeName1, CastToType(diff1, valueCaseColumn.DataType));
                     caseRow.SetValue(NewAttributeNameBool, true);
                 }
-                else if (latestValue2 != latestValue3 && latestValue1 == latestValue3)
+                else if (!AreEqual(latestValue2.Value, latestValue3.Value) && AreEqual(latestValue1.Value, latestValue3.Value))
                 {
                     var diff2 = TruncatedDiff(Math.Abs(latestValue2.Value - latestValue3.Value));
 
                     caseRow.SetValue(NewAttributeName2, CastToType(diff2, valueCaseColumn.DataType));
                     caseRow.SetValue(NewAttributeNameBool, true);
                 }
-                else if (latestValue3 != latestValue2 && latestValue1 == latestValue2)
+                else if (!AreEqual(latestValue3.Value, latestValue2.Value) && AreEqual(latestValue1.Value, latestValue2.Value))
                 {
                     var diff3 = TruncatedDiff(Math.Abs(latestValue3.Value - latestValue2.Value));
 
                     caseRow.SetValue(NewAttributeName3, CastToType(diff3, valueCaseColumn.DataType));
                     caseRow.SetValue(NewAttributeNameBool, true);
                 }
-                else if (latestValue1 != latestValue2 && latestValue1 != latestValue3 && latestValue2 != latestValue3)
+                else if (!AreEqual(latestValue1.Value, latestValue2.Value) && !AreEqual(latestValue1.Value, latestValue3.Value) && !AreEqual(latestValue2.Value, latestValue3.Value))
                 {
                     var diff1 = Math.Abs(latestValue1.Value - latestValue2.Value);
                     var diff2 = Math.Abs(latestValue1.Value - latestValue3.Value);
@@ -158,9 +158,14 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             return diff < DifferenceThreshold ? 0 : diff;
         }
 
+        private static bool AreEqual(double a, double b)
+        {
+            return Math.Abs(a - b) < DifferenceThreshold;
+        }
+
         /// <summary>
-        /// Events whose value attribute is null are skipped. A value is used only if it is boxed as
-        /// a double, because unboxing any other numeric type to double throws InvalidCastException.
+        /// Events whose value attribute is null are skipped. Each value is converted to double,
+        /// whatever numeric type it is stored as.
         /// When an optional activity name is given, its events are merged with the main activity's
         /// events.
         /// </summary>
@@ -171,13 +176,13 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             {
                 relevantValues = caseRow.Events
                     .Where(e => (e.Activity == activityName || e.Activity == optionalActivityName) && e.GetValue(this.ValueAttributeName) != null)
-                    .Select(e => (double)e.GetValue(this.ValueAttributeName));
+                    .Select(e => Convert.ToDouble((object)e.GetValue(this.ValueAttributeName)));
             }
             else
             {
                 relevantValues = caseRow.Events
                     .Where(e => e.Activity == activityName && e.GetValue(this.ValueAttributeName) != null)
-                    .Select(e => (double)e.GetValue(this.ValueAttributeName));
+                    .Select(e => Convert.ToDouble((object)e.GetValue(this.ValueAttributeName)));
             }
 
             // The query is lazy, so Any() and the aggregate below each walk the events again.

@@ -238,4 +238,23 @@ public class DatasetOperatorTests
         Assert.Contains(ProcureToPayStandardActivities.UpdatePurchaseOrderPrice.Name, activities);
         Assert.Contains(ProcureToPayStandardActivities.UpdatePurchaseOrderQuantity.Name, activities);
     }
+
+    [Fact]
+    public void ThreeWayMatchTreatsValuesWithinTheThresholdAsEqual()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Amount", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Amount", DisplayFormatEnum.Number);
+        var events = log.CaseView.Rows[0].Events;
+        events[0].SetValue("Amount", 100.004);
+        events[1].SetValue("Amount", 100d);
+        events[2].SetValue("Amount", 100d);
+
+        Run(log, new Operator3WayMatchAttributes
+        {
+            Activity1 = "Create", Activity2 = "Approve", Activity3 = "Pay", ValueAttributeName = "Amount",
+            NewAttributeName1 = "Diff1", NewAttributeName2 = "Diff2", NewAttributeName3 = "Diff3", NewAttributeNameAll = "DiffAll", NewAttributeNameBool = "Mismatch",
+        });
+
+        Assert.Equal(false, log.CaseView.Rows[0].GetValue("Mismatch"));
+    }
 }
