@@ -258,7 +258,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         {
             // Returns true if any one of the five output names already exists as a column, even
             // when the others do not.
-            if (log.EventTable.ColumnList.Where(p => p.ColumnName == this.NewAttributeName1 || p.ColumnName == this.NewAttributeName2 || p.ColumnName == this.NewAttributeName3 || p.ColumnName == this.NewAttributeNameAll || p.ColumnName == this.NewAttributeNameBool).Any())
+            if (log.CaseTable.ColumnList.Where(p => p.ColumnName == this.NewAttributeName1 || p.ColumnName == this.NewAttributeName2 || p.ColumnName == this.NewAttributeName3 || p.ColumnName == this.NewAttributeNameAll || p.ColumnName == this.NewAttributeNameBool).Any())
                 return true;
             return false;
         }

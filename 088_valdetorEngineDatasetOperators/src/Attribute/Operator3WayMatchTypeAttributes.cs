@@ -312,11 +312,11 @@ namespace valdetor.Engine.DatasetOperators.Attribute
         }
 
         /// <summary>
-        /// Searches the event table although Execute adds these columns to the case table.
+        /// Searches the case table, where Execute adds these columns.
         /// </summary>
         public bool IsAlreadyCalculated(SuperLog log)
         {
-            if (log.EventTable.ColumnList.Where(p => p.ColumnName == NewAttributeNamePriceType
+            if (log.CaseTable.ColumnList.Where(p => p.ColumnName == NewAttributeNamePriceType
                || p.ColumnName == NewAttributeNameQuantityType
                || p.ColumnName == NewAttributeNamePriceDifference
                || p.ColumnName == NewAttributeNameQuantityDifference).Any())
