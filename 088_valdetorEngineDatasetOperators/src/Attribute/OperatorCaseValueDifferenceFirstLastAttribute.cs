@@ -75,7 +75,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             // Retrieve the values of the relevant events
             var relevantEvents = caseRow.Events
                 .Where(e => e.GetValue(ValueAttributeName) != null)
-                .Select(e => (double)e.GetValue(ValueAttributeName));
+                .Select(e => Convert.ToDouble(e.GetValue(ValueAttributeName)));
 
             // Check if there are any relevant events
             if (relevantEvents.Any())
