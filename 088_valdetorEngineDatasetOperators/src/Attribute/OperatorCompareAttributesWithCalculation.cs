@@ -192,7 +192,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             this.Operator2ColumnName = operatorData.Operator2ColumnName;
             this.ResultColumnName = operatorData.ResultColumnName;
             this.OperatorationType = operatorData.OperatorationType;
-            // SkipIfAnyValueIsZero is not loaded, so it stays true after loading settings.
+            this.SkipIfAnyValueIsZero = operatorData.SkipIfAnyValueIsZero;
             this.SetToZeroThreshold = operatorData.SetToZeroThreshold;
             this.NewAttributeName = operatorData.NewAttributeName;
         }
