@@ -73,9 +73,6 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 }
             }
 
-            // IsLocalTime is reused as the flag for "already done", so it is set even though no
-            // time was changed.
-            log.IsLocalTime = true;
             return log;
         }
 
@@ -143,8 +140,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public bool IsAlreadyCalculated(SuperLog log)
         {
-            // Any earlier step that set IsLocalTime also makes this operator count as done.
-            return log.IsLocalTime;
+            // The operator counts as done once its factor column exists.
+            return log.EventTable.HasColumn(this.NewAttributeName);
         }
 
         public void LoadSettingsFromText(string text)
