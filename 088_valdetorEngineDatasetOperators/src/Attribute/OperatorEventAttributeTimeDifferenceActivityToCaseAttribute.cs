@@ -167,9 +167,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             OperatorTimeDifferenceActivityToCaseAttribute settings = JsonConvert.DeserializeObject<OperatorTimeDifferenceActivityToCaseAttribute>(text);
             this.ActivityName = settings.ActivityName;
             // The saved settings use the property name AttributeName, but this class saves its own
-            // property as CaseAttributeName. The text written by SaveSettingsToString therefore
-            // does not use the same name for this field.
-            this.CaseAttributeName = settings.AttributeName;
+            // property as CaseAttributeName. Both names are read, with CaseAttributeName preferred.
+            var ownSettings = JsonConvert.DeserializeObject<OperatorEventAttributeTimeDifferenceActivityToCaseAttribute>(text);
+            this.CaseAttributeName = ownSettings?.CaseAttributeName ?? settings.AttributeName;
             this.DurationType = settings.DurationType;
             this.NewAttributeName = settings.NewAttributeName;
         }
