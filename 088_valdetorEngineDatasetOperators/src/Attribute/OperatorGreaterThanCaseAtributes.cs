@@ -56,7 +56,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 if (attribute1 != null && attribute2 != null)
                 {
                     if (isNumeric)
-                        row.SetValue(NewAttributeName, attribute1 > attribute2);
+                        row.SetValue(NewAttributeName, ((IComparable)attribute1).CompareTo(attribute2) > 0);
                     else
                         row.SetValue(NewAttributeName, false);
                 } else
