@@ -86,7 +86,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public Boolean IsAlreadyCalculated(SuperLog log)
         {
-            return log.CaseTable.HasColumn(NewAttributeName);
+            return log.EventTable.HasColumn(NewAttributeName);
         }
 
         public void LoadSettingsFromText(string text)
