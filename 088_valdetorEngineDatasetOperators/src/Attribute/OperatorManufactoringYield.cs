@@ -14,8 +14,11 @@ namespace valdetor.Engine.DatasetOperators.Attribute
     /// </summary>
     public class OperatorManufactoringYield : IEnrichmentOperator
     {
+        [JsonProperty]
         public String OrderedAttributeName { get; internal set; }
+        [JsonProperty]
         public String RejectedAttribute1 { get; internal set; }
+        [JsonProperty]
         public String RejectedAttribute2 { get; internal set; }
         public String NewAttributeName { get; set; }
 
@@ -56,14 +59,14 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 {
                     // Converting to long drops any fractional part of the ordered quantity and of
                     // the rejected sums.
-                    long value = (dynamic)orderedValue;//convert to int64
+                    long value = (long)(dynamic)orderedValue;//convert to int64
                     if (rejectedValue1 != null)
                     {
-                        value -= (dynamic)rejectedValue1;
+                        value -= (long)(dynamic)rejectedValue1;
                     }
                     if (rejectedValue2 != null)
                     {
-                        value -= (dynamic)rejectedValue2;
+                        value -= (long)(dynamic)rejectedValue2;
                     }
                     // Rejections above the ordered amount are clamped so that the yield never goes
                     // below zero; for example, 100 ordered with 70 and 40 rejected gives 0 and not

@@ -257,4 +257,21 @@ public class DatasetOperatorTests
 
         Assert.Equal(false, log.CaseView.Rows[0].GetValue("Mismatch"));
     }
+
+    [Fact]
+    public void YieldLoadedFromItsSettingsSubtractsTheSummedRejections()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Ordered", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Ordered", DisplayFormatEnum.Number);
+        log.EventTable.AddColumnLater("Rejected", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Rejected", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].SetValue("Ordered", 100d);
+        log.CaseView.Rows[0].Events[1].SetValue("Rejected", 5d);
+        log.CaseView.Rows[0].Events[2].SetValue("Rejected", 3d);
+        var op = new OperatorManufactoringYield();
+        op.LoadSettingsFromText("{ \"OrderedAttributeName\": \"Ordered\", \"RejectedAttribute1\": \"Rejected\", \"NewAttributeName\": \"Yield\" }");
+
+        Run(log, op);
+
+        Assert.Equal(new object[] { 0.92, null }, log.CaseView.Rows.Select(c => c.GetValue("Yield")));
+    }
 }
