@@ -23,6 +23,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
             this.ConditionFilter = new FilterAttribute();
         }
 
+        [JsonProperty]
         public ValdetorAttribute Attribute { get; internal set; }
 
         public FilterAttribute ConditionFilter { get; set; }
@@ -85,12 +86,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public void LoadSettingsFromText(string text)
         {
-            // Only Attribute and NewAttributeName are copied over; ConditionFilter keeps the value
-            // set by the constructor.
+            // Attribute, NewAttributeName and ConditionFilter are copied over from the saved settings.
             var operatorSettings = JsonConvert.DeserializeObject<OperatorSelectCaseAttributeOnCondition>(text);
 
             this.Attribute = operatorSettings.Attribute;
             this.NewAttributeName = operatorSettings.NewAttributeName;
+            this.ConditionFilter = operatorSettings.ConditionFilter;
         }
 
         public string SaveSettingsToString()
