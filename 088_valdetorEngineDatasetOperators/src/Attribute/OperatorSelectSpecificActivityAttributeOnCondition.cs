@@ -97,13 +97,14 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public void LoadSettingsFromText(string text)
         {
-            // These settings are read through OperatorSelectSpecificActivityAttribute, so
-            // ConditionFilter is never loaded from text and keeps its default.
-            var operatorSettings = JsonConvert.DeserializeObject<OperatorSelectSpecificActivityAttribute>(text);
+            // These settings are read through OperatorSelectSpecificActivityAttributeOnCondition, so
+            // ConditionFilter is loaded from text along with the other settings.
+            var operatorSettings = JsonConvert.DeserializeObject<OperatorSelectSpecificActivityAttributeOnCondition>(text);
 
             this.ActivityAttributeName = operatorSettings.ActivityAttributeName;
             this.ActivityFirstOrLast = operatorSettings.ActivityFirstOrLast;
             this.ActivityName = operatorSettings.ActivityName;
+            this.ConditionFilter = operatorSettings.ConditionFilter;
 
             this.NewAttributeName = operatorSettings.NewAttributeName;
         }
