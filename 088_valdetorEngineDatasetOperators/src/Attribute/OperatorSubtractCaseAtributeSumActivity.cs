@@ -58,8 +58,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 					{
 						// Subtracts in long and then narrows to int, so a difference outside the
 						// int range does not keep its value.
-						var a = (long)m;
-						var b = (long)s;
+						var a = Convert.ToInt64(m);
+						var b = Convert.ToInt64(s);
 						a = a - b;
 						c.SetValue(NewAttributeName, (int)a);
 					}
@@ -80,9 +80,17 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
 					if (m != null && s != null)
 					{
-						var a = (DateTime)m;
-						var b = (DateTime)s;
-						var d = a - b;
+						TimeSpan d;
+						if (m is TimeSpan)
+						{
+							d = (TimeSpan)m - (TimeSpan)s;
+						}
+						else
+						{
+							var a = (DateTime)m;
+							var b = (DateTime)s;
+							d = a - b;
+						}
 						c.SetValue(NewAttributeName, d);
 					}
 					else
@@ -100,8 +108,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
 					if (m != null && s != null)
 					{
-						var a = (double)m;
-						var b = (double)s;
+						var a = Convert.ToDouble(m);
+						var b = Convert.ToDouble(s);
 						a = a - b;
 						// Subtracts in double precision and stores the result as a float.
 						c.SetValue(NewAttributeName, (float)a);

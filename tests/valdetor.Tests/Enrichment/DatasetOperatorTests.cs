@@ -274,4 +274,18 @@ public class DatasetOperatorTests
 
         Assert.Equal(new object[] { 0.92, null }, log.CaseView.Rows.Select(c => c.GetValue("Yield")));
     }
+
+    [Fact]
+    public void SubtractingTheSummedIntegerActivityValuesFromACaseValue()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Ordered", TypeEnum.Int32, false, SuperColumnType.Data, null, null, "Ordered", DisplayFormatEnum.Number);
+        log.EventTable.AddColumnLater("Shipped", TypeEnum.Int32, false, SuperColumnType.Data, null, null, "Shipped", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].SetValue("Ordered", 10);
+        log.CaseView.Rows[0].Events[2].SetValue("Shipped", 4);
+
+        Run(log, new OperatorSubtractCaseAtributeSumActivity { ColumnName = "Ordered", MinusColumnName = "Shipped", MinusActivityName = "Pay", NewAttributeName = "Open" });
+
+        Assert.Equal(new object[] { 6, null }, log.CaseView.Rows.Select(c => c.GetValue("Open")));
+    }
 }
