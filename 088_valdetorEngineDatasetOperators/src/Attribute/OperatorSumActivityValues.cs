@@ -23,8 +23,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 		public string NewAttributeName { get; set; }
 
 		/// <summary>
-		/// Stored when a case has no non-null values for the activity. Its type is whatever the
-		/// JSON holds, so it may not match the column type.
+		/// Stored when a case has no non-null values for the activity, converted to the new
+		/// column's type.
 		/// </summary>
 		public dynamic DefaultValueIfActivityDoesNotExist { get; set; } = 0;
 
@@ -70,7 +70,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 					}
 					else
 					{
-						i.SetValue(NewAttributeName, DefaultValueIfActivityDoesNotExist);
+						i.SetValue(NewAttributeName, (int?)DefaultValueIfActivityDoesNotExist);
 					}
 				}
 			}
@@ -103,7 +103,7 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 					}
 					else
 					{
-						i.SetValue(NewAttributeName, DefaultValueIfActivityDoesNotExist);
+						i.SetValue(NewAttributeName, (float?)DefaultValueIfActivityDoesNotExist);
 					}
 				}
 			}
@@ -118,14 +118,15 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
 		public void LoadSettingsFromText(string text)
 		{
-			// DefaultValueIfActivityDoesNotExist is not copied here, so a loaded operator keeps
-			// its own current value, which starts at 0.
+			// DefaultValueIfActivityDoesNotExist is copied as the JSON holds it (a whole number
+			// arrives as a long); Execute converts it to the column type.
 			var s = JsonConvert.DeserializeObject<OperatorSumActivityValues>(text);
 
 			this.ColumnName = s.ColumnName;
 			this.ActivityName = s.ActivityName;
 			this.NewAttributeName = s.NewAttributeName;
 			this.NumberOfDecimals = s.NumberOfDecimals;
+			this.DefaultValueIfActivityDoesNotExist = s.DefaultValueIfActivityDoesNotExist;
 		}
 
 		public string SaveSettingsToString()

@@ -288,4 +288,18 @@ public class DatasetOperatorTests
 
         Assert.Equal(new object[] { 6, null }, log.CaseView.Rows.Select(c => c.GetValue("Open")));
     }
+
+    [Fact]
+    public void SumOfActivityValuesLoadedFromItsSettingsKeepsItsDefault()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Quantity", TypeEnum.Int32, false, SuperColumnType.Data, null, null, "Quantity", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].Events[2].SetValue("Quantity", 4);
+        var op = new OperatorSumActivityValues();
+        op.LoadSettingsFromText(new OperatorSumActivityValues { ColumnName = "Quantity", ActivityName = "Pay", NewAttributeName = "Paid", DefaultValueIfActivityDoesNotExist = 7 }.SaveSettingsToString());
+
+        Run(log, op);
+
+        Assert.Equal(new object[] { 4, 7 }, log.CaseView.Rows.Select(c => c.GetValue("Paid")));
+    }
 }
