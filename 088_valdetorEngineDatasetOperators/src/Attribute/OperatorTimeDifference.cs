@@ -176,13 +176,13 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public void LoadSettingsFromText(string text)
         {
-            // AllowFractionalPeriods is not copied below, so loading settings keeps its current
-            // value.
+            // AllowFractionalPeriods is copied below along with the other settings.
             var data = (OperatorTimeDifference) JsonConvert.DeserializeObject(text, typeof(OperatorTimeDifference));
 
             this.AttributeNameFirst = data.AttributeNameFirst;
             this.AttributeNameLast = data.AttributeNameLast;
             this.DurationType = data.DurationType;
+            this.AllowFractionalPeriods = data.AllowFractionalPeriods;
             this.NewAttributeName = data.NewAttributeName;
         }
 
