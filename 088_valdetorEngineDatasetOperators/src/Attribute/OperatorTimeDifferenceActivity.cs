@@ -139,20 +139,21 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public bool IsAlreadyCalculated(SuperLog log)
         {
-            // Checks the case table, although this operator writes its column to the event table.
-            return log.CaseTable.HasColumn(NewAttributeName);
+            // Checks the event table, where this operator writes its column.
+            return log.EventTable.HasColumn(NewAttributeName);
         }
 
         public void LoadSettingsFromText(string text)
         {
-            // ForceTimeDifference and OnlySpecificActivityName are not copied below, so loading
-            // keeps their current values.
+            // All settings, including ForceTimeDifference and OnlySpecificActivityName, are copied below.
             var data = (OperatorTimeDifferenceActivity) JsonConvert.DeserializeObject(text, typeof(OperatorTimeDifferenceActivity));
 
             this.ActivityAttributeNameFirst = data.ActivityAttributeNameFirst;
             this.ActivityAttributeNameLast = data.ActivityAttributeNameLast;
             this.DurationType = data.DurationType;
             this.NewAttributeName = data.NewAttributeName;
+            this.ForceTimeDifference = data.ForceTimeDifference;
+            this.OnlySpecificActivityName = data.OnlySpecificActivityName;
         }
 
         public string SaveSettingsToString()

@@ -122,8 +122,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public bool IsAlreadyCalculated(SuperLog log)
         {
-            // Checks the case table, although this operator writes its column to the event table.
-            return log.CaseTable.HasColumn(NewAttributeName);
+            // Checks the event table, where this operator writes its column.
+            return log.EventTable.HasColumn(NewAttributeName);
         }
 
         public void LoadSettingsFromText(string text)
