@@ -132,8 +132,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 (OperatorTimeDifferenceThisActivityToOtherActivity)
                     JsonConvert.DeserializeObject(text, typeof(OperatorTimeDifferenceThisActivityToOtherActivity));
 
-            // ThisActivityName is not copied below, so loading keeps its current value.
+            // ThisActivityName is copied below together with the other settings.
             this.ThisActivityAttributeName = data.ThisActivityAttributeName;
+            this.ThisActivityName = data.ThisActivityName;
             this.ActivityOtherAttributeName = data.ActivityOtherAttributeName;
             this.ActivityNameOther = data.ActivityNameOther;
             this.ActivityOtherType = data.ActivityOtherType;
