@@ -65,9 +65,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 // column left it.
                 if (numerator != null && denominator != null)
                 {
-                    // A zero or negative denominator and a zero numerator both give null rather
-                    // than 0, e.g. 0 of 5 is stored as null.
-                    if (denominator > 0 && numerator != 0)
+                    // A zero or negative denominator gives null rather than a percentage.
+                    if (denominator > 0)
                     {
                         double x = 100;
                         // The 100 is multiplied in as a double before dividing, so integer inputs

@@ -302,4 +302,18 @@ public class DatasetOperatorTests
 
         Assert.Equal(new object[] { 4, 7 }, log.CaseView.Rows.Select(c => c.GetValue("Paid")));
     }
+
+    [Fact]
+    public void PercentOfAZeroNumeratorIsZero()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Received", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Received", DisplayFormatEnum.Number);
+        log.CaseTable.AddColumnLater("Ordered", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Ordered", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].SetValue("Received", 0d);
+        log.CaseView.Rows[0].SetValue("Ordered", 5d);
+
+        Run(log, new OperatorCasePercentAttributes { NumeratorColumnName = "Received", DenominatorColumnName = "Ordered", NumberOfDecimals = 2, NewAttributeName = "ReceivedPercent" });
+
+        Assert.Equal(0d, (object)log.CaseView.Rows[0].GetValue("ReceivedPercent"));
+    }
 }
