@@ -156,7 +156,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
                 NewAttributeName = AccountsReceivableStandardAttributes.CashDiscountAmountBase.Name
             });
 
-            AccountsReceivableStandardAttributes.InvoiceCreateDate.RequiredAttributes = new string[] { AccountsReceivableStandardAttributes.CashDiscountAmount.Name };
+            AccountsReceivableStandardAttributes.InvoiceCreateDate.RequiredAttributes = new string[] { AccountsReceivableStandardAttributes.ActivityTime.Name };
             AccountsReceivableStandardAttributes.InvoiceCreateDate.RequiredActivities = new string[] { AccountsReceivableStandardActivities.CreateInvoice.Name };
 
             datasetOperatorNotebook.AddNewOperator(new OperatorSelectSpecificActivityAttribute()
