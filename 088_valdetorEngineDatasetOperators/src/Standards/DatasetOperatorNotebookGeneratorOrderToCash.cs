@@ -233,7 +233,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 			datasetOperatorNotebook.AddNewOperatorIfNotAlreadyThere(log, new OperatorCaseAttributeCompare()
 			{
 				ColumnName = OrderToCashStandardAttributes.TotalChanges.Name,
-				CompareMethod = CompareMethodEnum.NotEqual,
+				CompareMethod = CompareMethodEnum.Equal,
 				CompareValue = 0,
 				NewAttributeName = OrderToCashStandardAttributes.TouchlessSOLine.Name,
 			});
@@ -305,9 +305,9 @@ namespace valdetor.Engine.DatasetOperators.Standards
 
 			datasetOperatorNotebook.AddNewOperator(new OperatorTrueIfFullyDone
 			{
-				ExpectedCaseAttributeName = OrderToCashStandardAttributes.Quantity.Name,
+				ExpectedCaseAttributeName = OrderToCashStandardAttributes.TotalLineValueBase.Name,
 				ActivityNameToSum = OrderToCashStandardActivities.ClearInvoice.Name,
-				ActivityAttributeToSum = OrderToCashStandardAttributes.Quantity.EventName,
+				ActivityAttributeToSum = OrderToCashStandardAttributes.TotalLineValueBase.EventName,
 				NewAttributeName = OrderToCashStandardAttributes.IsFullyCleared.Name,
 			});
 
