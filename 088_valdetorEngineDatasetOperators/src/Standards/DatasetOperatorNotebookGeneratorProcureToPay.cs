@@ -540,7 +540,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
             // attribute named here is true.
             datasetOperatorNotebook.AddNewOperator(new OperatorLastActivityTimeIfAttributeTrue()
             {
-                AttributeName = ProcureToPayStandardAttributes.IsFullyReceived.Name,
+                AttributeName = ProcureToPayStandardAttributes.IsFullyCleared.Name,
                 ActivityName = ProcureToPayStandardActivities.ClearInvoice.Name,
                 NewAttributeName = ProcureToPayStandardAttributes.FullyClearedDate.Name
             });
