@@ -18,9 +18,9 @@ namespace valdetor.Engine.IO.Tables
 
 			try
 			{
-				// Writes only the data, without a schema, so a later read has to infer the column
-				// types from the data.
-				table.WriteXml(filename);
+				// Writes the data together with its schema, so a later read can rebuild the column
+				// types without inferring them.
+				table.WriteXml(filename, XmlWriteMode.WriteSchema);
 			}
 			catch (ArgumentException ex)
 			{

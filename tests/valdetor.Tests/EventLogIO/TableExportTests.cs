@@ -39,6 +39,22 @@ public class TableExportTests : IDisposable
     }
 
     [Fact]
+    public void TableSavedAsXmlIsReadBackWithItsRows()
+    {
+        var table = new DataTable("Orders");
+        table.Columns.Add("Case");
+        table.Columns.Add("Amount", typeof(int));
+        table.Rows.Add("c1", 7);
+        string file = Path.Combine(dir, "t.xml");
+
+        Assert.True(DataTableXmlHelper.WriteToXmlFile(table, file).Success);
+        var read = DataTableXmlHelper.ReadFromXml(file);
+
+        Assert.True(read.Success, read.ErrorMessage);
+        Assert.Equal(new object[] { "c1", 7 }, read.Table.Rows[0].ItemArray);
+    }
+
+    [Fact]
     public void DocumentationToExcelHasASheetPerFileCaseAttributesFirst()
     {
         Directory.CreateDirectory(Path.Combine(dir, "CaseAttributes"));
