@@ -39,7 +39,7 @@ namespace valdetor.Engine.Scheduler
 
 				// Unlike the other branch, an exact match on TimeOfDay is still returned, and the
 				// result keeps its seconds.
-				if (TimeOnly.FromTimeSpan(currentTimeLocal.TimeOfDay) <= TimeOfDay)
+				if (currentTimeLocal <= currentLast.Add(TimeOfDay.ToTimeSpan()))
 				{
 					return new DateTime(currentLast.Year, currentLast.Month, currentLast.Day, TimeOfDay.Hour,
 						TimeOfDay.Minute, TimeOfDay.Second);

@@ -51,6 +51,14 @@ public class SchedulerTests
     }
 
     [Fact]
+    public void LastDayJobLaterInTheDayStillRunsAtThisMonthsEnd()
+    {
+        var scheduler = new MonthlyScheduler { IncludeLastDayOfMonth = true, TimeOfDay = new TimeOnly(9, 0) };
+
+        Assert.Equal(new DateTime(2024, 5, 31, 9, 0, 0), scheduler.CalculateNextScheduledTime(Monday.AddHours(10)));
+    }
+
+    [Fact]
     public void MinuteJobOutsideItsWindowWaitsForTheNextStart()
     {
         var scheduler = new MinuteScheduler { IntervalMinutes = 30, StartTime = TimeSpan.FromHours(8), EndTime = TimeSpan.FromHours(17) };
