@@ -24,7 +24,7 @@ namespace valdetor.Engine.ScriptEngine
 
             Console.WriteLine( "Activity" );
             Console.WriteLine( "ActivityTime" );
-            if ( string.IsNullOrEmpty( eventTable.ResourceColumnName ) )
+            if ( !string.IsNullOrEmpty( eventTable.ResourceColumnName ) )
                 {
                 Console.WriteLine( "Resource" );
                 }
