@@ -64,8 +64,8 @@ namespace valdetor.Engine.ScriptEngine
         }
 
         /// <summary>
-        /// Per-row size multiplied by row count. A column with no rows throws, which aborts the
-        /// whole estimate, and the int product can overflow on very large columns.
+        /// Per-row size multiplied by row count. A column with no rows counts as zero bytes,
+        /// and the int product can overflow on very large columns.
         /// </summary>
         private static int  SizeofData(SuperColumn column)
         {
@@ -89,7 +89,7 @@ namespace valdetor.Engine.ScriptEngine
             len = column.GetRowCount();
             if (len == 0)
             {
-                throw (new ArgumentException("len == 0"));
+                return 0;
             }
             return (len * size);
             
