@@ -4,9 +4,12 @@ using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews;
 using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Filter;
+using valdetor.Engine.FilterAndCalculator.Filter.Activity;
 using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model.Calendar;
+using valdetor.FilterViews.Activity.ActivityMoreThan;
 using valdetor.FilterViews.Duration.CaseDuration;
 using valdetor.Shared.Services;
 using valdetor.Tests.Actions;
@@ -74,5 +77,40 @@ public sealed class FilterViews3Tests : BunitContext
         var filter = Assert.IsType<FilterCaseDuration>(((FilterBlock)Assert.Single(UpdateWorkingCalendarFilter(WorkingCalendar.CreateDefault()))).Filter);
         Assert.True(filter.UseWorkingCalendar);
         Assert.Empty(shownErrors);
+    }
+
+    // Opens the editor inside its wrapper on a block holding the filter, as the notebook's edit does.
+    private (IRenderedComponent<EditorWrapper> Cut, List<BaseBlock> Updated) EditFilter<TEditor>(IFilter filter)
+    {
+        var updated = new List<BaseBlock>();
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, typeof(TEditor))
+            .Add(x => x.OperatorType, filter.GetType())
+            .Add(x => x.CaseView, SmallLogs.ThreeCases().CaseView)
+            .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
+            .Add(x => x.ExistingBlock, new FilterBlock { Title = "Filter", Filter = filter })
+            .Add(x => x.OnUpdate, b => updated.Add(b)));
+        return (cut, updated);
+    }
+
+    private static IFilter PressUpdate(IRenderedComponent<EditorWrapper> cut, List<BaseBlock> updated)
+    {
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
+        cut.WaitForAssertion(() => Assert.Single(updated));
+        return ((FilterBlock)updated[0]).Filter;
+    }
+
+    [Fact]
+    public void Activity_more_than_editor_keeps_the_cases_it_kept_after_a_refused_update()
+    {
+        var (cut, updated) = EditFilter<FilterActivityMoreThanEditor>(new FilterActivityMoreThan("Approve", -1, keepSelected: true));
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
+        cut.WaitForAssertion(() => Assert.NotEmpty(shownErrors));
+        cut.WaitForAssertion(() => Assert.False(cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").HasAttribute("disabled")));
+        Assert.Empty(updated);
+
+        cut.Find("input[type=number]").Change("0");
+
+        Assert.True(Assert.IsType<FilterActivityMoreThan>(PressUpdate(cut, updated)).KeepSelected);
     }
 }

@@ -161,12 +161,13 @@ namespace valdetor.FilterViews.Activity.ActivityMoreThan
         {
             try
             {
-                // Restores the stored meaning of KeepSelected. Each call flips it, so running this
-                // twice without reloading saves the inverted value.
+                // Restores the stored meaning of KeepSelected. A failed run flips it back, so the
+                // editor keeps its inverted value for the next attempt.
                 Filter.KeepSelected = !Filter.KeepSelected;
                 var validationResult = FilterValidator.Validate(Filter);
                 if (!validationResult.IsValid)
                 {
+                    Filter.KeepSelected = !Filter.KeepSelected;
                     // Messages are replaced only on failure; earlier ones stay after a passing
                     // run.
                     ValidationErrorMessages = validationResult.Errors.Select(failure => failure.ErrorMessage).ToList();
