@@ -159,6 +159,8 @@ namespace valdetor.FilterViews.Attribute.Attribute
                     throw new ArgumentNullException("Filter is null.");
                 }
 
+                var previousColumnName = Filter.ColumnName;
+
                 if (items.FirstOrDefault() is SuperColumn column)
                 {
                     Filter.ColumnName = column.ColumnName;
@@ -166,6 +168,13 @@ namespace valdetor.FilterViews.Attribute.Attribute
                 else
                 {
                     Filter.ColumnName = null;
+                }
+
+                // Values picked for another column no longer apply.
+                if (previousColumnName != Filter.ColumnName)
+                {
+                    Filter.CompareArray = null;
+                    ValidValues = false;
                 }
 
                 // Null when nothing was chosen or CaseView is missing. The list then holds a
