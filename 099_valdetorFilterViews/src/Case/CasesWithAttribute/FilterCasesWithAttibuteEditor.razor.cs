@@ -203,6 +203,7 @@ namespace valdetor.FilterViews.Case.CasesWithAttribute
             {
                 Filter.KeepSelected = true;
             }
+            KeepSelected = Filter.KeepSelected.ToString();
         }
 
         public override void ValidateInputSettings()
