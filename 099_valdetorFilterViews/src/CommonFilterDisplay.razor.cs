@@ -77,7 +77,11 @@ public partial class CommonFilterDisplay : ComponentBase, IDisposable
 
     private void HandleBlockExecuted(valdetor.Engine.Blocks.BaseBlock block)
     {
-        SetData();
+        _ = InvokeAsync(() =>
+        {
+            SetData();
+            StateHasChanged();
+        });
     }
 
     /// <summary>
