@@ -11,6 +11,7 @@ using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Model.Calendar;
 using valdetor.FilterViews.Activity.ActivityMoreThan;
 using valdetor.FilterViews.Duration.CaseDuration;
+using valdetor.FilterViews.Duration.SameTimeActivities;
 using valdetor.Shared.Services;
 using valdetor.Tests.Actions;
 
@@ -112,5 +113,13 @@ public sealed class FilterViews3Tests : BunitContext
         cut.Find("input[type=number]").Change("0");
 
         Assert.True(Assert.IsType<FilterActivityMoreThan>(PressUpdate(cut, updated)).KeepSelected);
+    }
+
+    [Fact]
+    public void Same_time_activities_editor_keeps_the_remove_choice_of_the_filter_it_edits()
+    {
+        var (cut, updated) = EditFilter<FilterSameTimeActivitiesEditor>(new FilterSameTimeActivities { RemoveFilter = true });
+
+        Assert.True(Assert.IsType<FilterSameTimeActivities>(PressUpdate(cut, updated)).RemoveFilter);
     }
 }

@@ -75,11 +75,16 @@ namespace valdetor.FilterViews.Duration.SameTimeActivities
         }
 
         /// <summary>
-        /// caseView is not read; the only setting starts at the filter's own default.
+        /// caseView is not read; the only setting is copied from the existing block in edit mode,
+        /// else it starts at the filter's own default.
         /// </summary>
         protected override void SetDefaultValues(SuperCaseView caseView)
         {
             Filter = new FilterSameTimeActivities();
+            if (EditorWrapper.SettingsViewState == ESettingsViewState.Edit && (EditorWrapper.ExistingBlock as FilterBlock)?.Filter is FilterSameTimeActivities existing)
+            {
+                Filter.RemoveFilter = existing.RemoveFilter;
+            }
         }
 
         /// <summary>
