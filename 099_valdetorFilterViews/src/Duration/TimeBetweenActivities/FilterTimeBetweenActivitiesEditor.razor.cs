@@ -155,8 +155,8 @@ namespace valdetor.FilterViews.Duration.TimeBetweenActivities
             {
                 FilterValidator = new FilterTimeBetweenActivitiesValidator();
                 
-                // Stays null when GetActivities finds no table.
-                ActivityNames = GetActivities(caseView)?.ToList();
+                // Becomes an empty list when GetActivities finds no table.
+                ActivityNames = GetActivities(caseView)?.ToList() ?? new List<string>();
                 // The enum member with value 0 is left out of the unit list, so it can never be
                 // picked. SetCompareValues would reach its default branch for it.
                 AllDurationTypes = Enum.GetValues<TimeSpanDurationTypeEnum>().Where(ts => ts != 0).ToArray();
