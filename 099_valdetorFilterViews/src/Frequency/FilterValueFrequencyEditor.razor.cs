@@ -54,6 +54,9 @@ public class FilterValueFrequencyEditor : ValdetorFilterEditorBase {
 						if (frequency.ThresholdType == ThresholdTypeEnum.Percent) {
 							this.Filter.CompareThreshold = frequency.CompareThreshold * 100; // Multiply by 100 to display value in percentage UI
 						}
+						else {
+							this.Filter.CompareThreshold = frequency.CompareThreshold;
+						}
 						break;
 					}
 				}

@@ -8,10 +8,12 @@ using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Activity;
 using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
+using valdetor.Engine.FilterAndCalculator.Filter.Frequency;
 using valdetor.Engine.Model.Calendar;
 using valdetor.FilterViews.Activity.ActivityMoreThan;
 using valdetor.FilterViews.Duration.CaseDuration;
 using valdetor.FilterViews.Duration.SameTimeActivities;
+using valdetor.FilterViews.Frequency;
 using valdetor.Shared.Services;
 using valdetor.Tests.Actions;
 
@@ -121,5 +123,13 @@ public sealed class FilterViews3Tests : BunitContext
         var (cut, updated) = EditFilter<FilterSameTimeActivitiesEditor>(new FilterSameTimeActivities { RemoveFilter = true });
 
         Assert.True(Assert.IsType<FilterSameTimeActivities>(PressUpdate(cut, updated)).RemoveFilter);
+    }
+
+    [Fact]
+    public void Frequency_editor_keeps_the_count_threshold_of_the_filter_it_edits()
+    {
+        var (cut, updated) = EditFilter<FilterValueFrequencyEditor>(new FilterValueFrequency { ColumnName = "CaseId", ThresholdType = ThresholdTypeEnum.Count, CompareThreshold = 2 });
+
+        Assert.Equal(2, Assert.IsType<FilterValueFrequency>(PressUpdate(cut, updated)).CompareThreshold);
     }
 }
