@@ -579,10 +579,10 @@ public class ErpKnowledgeRepository : IDisposable
 
         using var cmd = _connection.CreateCommand();
         cmd.CommandText = @"
-            SELECT research_status, COUNT(*)
+            SELECT COALESCE(research_status, 'not_started') AS status, COUNT(*)
             FROM system
-            GROUP BY research_status
-            ORDER BY research_status";
+            GROUP BY status
+            ORDER BY status";
 
         using var reader = cmd.ExecuteReader();
 
