@@ -49,6 +49,14 @@ public class ScriptPlugin
         return absolutePath;
     }
 
+    private static bool IsInsideDirectory(string directoryPath, string filePath)
+    {
+        var root = Path.GetFullPath(directoryPath);
+        if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            root += Path.DirectorySeparatorChar;
+        return Path.GetFullPath(filePath).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+    }
+
     private static string CheckForUnbracketedReservedWords(string sql)
     {
         if (string.IsNullOrWhiteSpace(sql))
@@ -223,6 +231,8 @@ public class ScriptPlugin
             }
 
             var filePath = Path.Combine(directory.FullName, filename);
+            if (!IsInsideDirectory(directory.FullName, filePath))
+                return $"Error: Script file '{filename}' must be inside the {scriptType} folder.";
 
             if (!File.Exists(filePath))
                 return $"Error: Script file '{filename}' not found in {scriptType} folder.";
@@ -259,6 +269,8 @@ public class ScriptPlugin
         try
         {
             var filePath = Path.Combine(_context.ProjectHelper.ActivitiesDirectory.FullName, filename);
+            if (!IsInsideDirectory(_context.ProjectHelper.ActivitiesDirectory.FullName, filePath))
+                return $"Error: File '{filename}' must be inside the Activities folder.";
 
             if (File.Exists(filePath))
                 return $"Error: File '{filename}' already exists in Activities folder. Use edit_activity_script to modify it, or use a different name.";
@@ -296,6 +308,8 @@ public class ScriptPlugin
         try
         {
             var filePath = Path.Combine(_context.ProjectHelper.CaseAttributesDirectory.FullName, filename);
+            if (!IsInsideDirectory(_context.ProjectHelper.CaseAttributesDirectory.FullName, filePath))
+                return $"Error: File '{filename}' must be inside the CaseAttributes folder.";
 
             if (File.Exists(filePath))
                 return $"Error: File '{filename}' already exists in CaseAttributes folder. Use edit_case_attribute_script to modify it, or use a different name.";
@@ -328,6 +342,8 @@ public class ScriptPlugin
         try
         {
             var filePath = Path.Combine(_context.ProjectHelper.PlaygroundDirectory.FullName, filename);
+            if (!IsInsideDirectory(_context.ProjectHelper.PlaygroundDirectory.FullName, filePath))
+                return $"Error: File '{filename}' must be inside the Playground folder.";
 
             if (File.Exists(filePath))
                 return $"Error: File '{filename}' already exists in Playground folder. Use edit_playground_script to modify it, or use a different name.";
@@ -365,6 +381,8 @@ public class ScriptPlugin
         try
         {
             var filePath = Path.Combine(_context.ProjectHelper.ActivitiesDirectory.FullName, filename);
+            if (!IsInsideDirectory(_context.ProjectHelper.ActivitiesDirectory.FullName, filePath))
+                return $"Error: File '{filename}' must be inside the Activities folder.";
 
             if (!File.Exists(filePath))
                 return $"Error: File '{filename}' does not exist in Activities folder. Use write_activity_script to create a new file.";
@@ -402,6 +420,8 @@ public class ScriptPlugin
         try
         {
             var filePath = Path.Combine(_context.ProjectHelper.CaseAttributesDirectory.FullName, filename);
+            if (!IsInsideDirectory(_context.ProjectHelper.CaseAttributesDirectory.FullName, filePath))
+                return $"Error: File '{filename}' must be inside the CaseAttributes folder.";
 
             if (!File.Exists(filePath))
                 return $"Error: File '{filename}' does not exist in CaseAttributes folder. Use write_case_attribute_script to create a new file.";
@@ -434,6 +454,8 @@ public class ScriptPlugin
         try
         {
             var filePath = Path.Combine(_context.ProjectHelper.PlaygroundDirectory.FullName, filename);
+            if (!IsInsideDirectory(_context.ProjectHelper.PlaygroundDirectory.FullName, filePath))
+                return $"Error: File '{filename}' must be inside the Playground folder.";
 
             if (!File.Exists(filePath))
                 return $"Error: File '{filename}' does not exist in Playground folder. Use write_playground_script to create a new file.";
@@ -465,6 +487,8 @@ public class ScriptPlugin
         try
         {
             var filePath = Path.Combine(_context.ProjectHelper.ActivitiesDirectory.FullName, filename);
+            if (!IsInsideDirectory(_context.ProjectHelper.ActivitiesDirectory.FullName, filePath))
+                return $"Error: File '{filename}' must be inside the Activities folder.";
 
             if (!File.Exists(filePath))
                 return $"Error: File '{filename}' does not exist in Activities folder.";
@@ -496,6 +520,8 @@ public class ScriptPlugin
         try
         {
             var filePath = Path.Combine(_context.ProjectHelper.CaseAttributesDirectory.FullName, filename);
+            if (!IsInsideDirectory(_context.ProjectHelper.CaseAttributesDirectory.FullName, filePath))
+                return $"Error: File '{filename}' must be inside the CaseAttributes folder.";
 
             if (!File.Exists(filePath))
                 return $"Error: File '{filename}' does not exist in CaseAttributes folder.";
@@ -527,6 +553,8 @@ public class ScriptPlugin
         try
         {
             var filePath = Path.Combine(_context.ProjectHelper.PlaygroundDirectory.FullName, filename);
+            if (!IsInsideDirectory(_context.ProjectHelper.PlaygroundDirectory.FullName, filePath))
+                return $"Error: File '{filename}' must be inside the Playground folder.";
 
             if (!File.Exists(filePath))
                 return $"Error: File '{filename}' does not exist in Playground folder.";
