@@ -881,7 +881,7 @@ HAVING COUNT(DISTINCT [{safeColumnName}]) > 1";
         }
 
         // Check for mixed JOIN syntax
-        if (lowerQuery.Contains("join") && lowerQuery.Contains(","))
+        if (lowerQuery.Contains("join") && System.Text.RegularExpressions.Regex.IsMatch(lowerQuery, @"\bfrom\s+[\w\.\[\]]+(\s+(as\s+)?\w+)?\s*,"))
         {
             warnings.Add("Mixed JOIN and comma-separated tables detected. This may cause a Cartesian product. Use explicit JOIN syntax.");
         }
