@@ -396,6 +396,7 @@ public class WebProcessMiningContext : IProcessMiningContext
         // Tracked as a Filter with its FilterInstance, so RecalculateView will later apply the
         // filter again to the local view.
         _blockStack.Add(notebookBlock);
+        RecalculateView();
 
         return new BlockAddResult
         {
@@ -405,8 +406,8 @@ public class WebProcessMiningContext : IProcessMiningContext
             HasError = filterBlock.HasError,
             WarningMessage = filterBlock.WarningMessage,
             ErrorMessage = filterBlock.ErrorMessage,
-            CasesBefore = casesBefore,
-            CasesAfter = casesAfter
+            CasesBefore = notebookBlock.CasesBefore,
+            CasesAfter = notebookBlock.CasesAfter
         };
     }
 

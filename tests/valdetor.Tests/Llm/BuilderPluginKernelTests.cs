@@ -3,6 +3,7 @@ using Microsoft.SemanticKernel.ChatCompletion;
 using Microsoft.SemanticKernel.Connectors.OpenAI;
 using Stubs.OpenAiCompatible;
 using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.SemanticKernel.ProcessMining.Configuration;
 using valdetor.SemanticKernel.ProcessMining.Context;
 using valdetor.SemanticKernel.ProcessMining.Services;
@@ -96,6 +97,21 @@ public class BuilderPluginKernelTests
         Assert.False(modified.HasError, modified.ErrorMessage);
         Assert.Equal("Orders", block.Title);
         Assert.Equal(3, (int)block.OutputData.SingleValue);
+    }
+
+    [Fact]
+    public async Task A_filter_added_after_a_removed_one_narrows_the_view_by_itself_alone()
+    {
+        var log = ProcessMapWorkerTests.BuildLog("abc", "ac", "abbc");
+        var context = new WebProcessMiningContext(log, "orders");
+        context.InitializeNotebook(new ValdetorNotebook("orders", new BufferBlock { OutputCaseView = log.CaseView }));
+        var threeOrMore = await context.AddFilterBlockAsync(new FilterEventCountPerCase(3, int.MaxValue), "Event count >= 3", "{}");
+        Assert.True(context.RemoveBlock(threeOrMore.BlockId.ToString()));
+
+        var exactlyTwo = await context.AddFilterBlockAsync(new FilterEventCountPerCase(2, 2), "Event count: 2 to 2", "{}");
+
+        Assert.Equal((3, 1), (exactlyTwo.CasesBefore, exactlyTwo.CasesAfter));
+        Assert.Equal(1, context.CaseCount);
     }
 
     [Fact]
