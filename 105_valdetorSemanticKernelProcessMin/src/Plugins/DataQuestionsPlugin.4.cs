@@ -54,10 +54,10 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                 switch (outcomeType.ToLower())
                 {
                     case "long_duration":
-                        var durations = caseView.Rows.Select(c =>
+                        var durations = caseView.Rows.Where(c => c.Events.Length > 1).Select(c =>
                         {
-                            // Single-event cases count as 0 hours here, so they stay in the list
-                            // and pull the header median down.
+                            // Single-event cases are left out, so this median matches the one
+                            // used to score groups.
                             if (c.Events.Length <= 1) return 0.0;
                             var first = c.Events[0].Time;
                             var last = c.Events[c.Events.Length - 1].Time;
