@@ -159,9 +159,11 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                 // Buckets start at midnight of the earliest event's date and keep going until they
                 // pass the latest event, so the last bucket always contains maxTime. Week buckets
                 // run seven days from that date rather than aligning to a weekday. Month buckets
-                // start on the first event's day of month, so a log starting on the 15th uses
-                // 15th-to-15th spans labelled by the starting month.
+                // instead start on the first day of the earliest event's month, so each bucket
+                // spans the calendar month named by its label.
                 var current = minTime.Date;
+                if (period.ToLower() != "day" && period.ToLower() != "week")
+                    current = new DateTime(current.Year, current.Month, 1, 0, 0, 0, current.Kind);
                 while (current <= maxTime)
                 {
                     DateTime next;
