@@ -245,8 +245,8 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                     {
                         // The duration given to an activity is the gap since the previous event in
                         // the same case, in minutes. The first event of a case adds no duration,
-                        // so an activity seen only first has an average of 0 and passes the
-                        // short-duration test.
+                        // so an activity seen only first has no durations and is never a
+                        // candidate.
                         var previousDuration = (events[i].Time - events[i - 1].Time).TotalMinutes;
                         stats.durations.Add(previousDuration);
                         stats.predecessors.Add(events[i - 1].Activity);
@@ -267,7 +267,7 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                     var stats = a.Value;
                     var avgDuration = stats.durations.Count > 0 ? stats.durations.Average() : 0;
                     // Good automation candidate: short average duration (< 5 min), low predecessor count (< 3), high volume
-                    return avgDuration < 5 && stats.predecessors.Count <= 2 && stats.count > 100;
+                    return stats.durations.Count > 0 && avgDuration < 5 && stats.predecessors.Count <= 2 && stats.count > 100;
                 })
                 .OrderByDescending(a => a.Value.count)
                 .ToList();
