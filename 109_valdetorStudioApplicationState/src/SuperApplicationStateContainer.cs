@@ -146,10 +146,10 @@ namespace valdetor.Studio.ApplicationState
                 if (!UserProjectsCache.TryGetValue(projectId, out var project))
                 {
                     result = await ValdetorCache.GetProjectFromCacheOrLoad(userId, roleName, projectId, true, progressReporter);
+                    CurrentProject = result?.Project;
                     if (result != null)
                     {
                         UserProjectsCache[projectId] = result.Project;
-                        CurrentProject = result.Project;
                     }
                 }
                 else
@@ -163,10 +163,7 @@ namespace valdetor.Studio.ApplicationState
             else
             {
                 result = await ValdetorCache.GetProjectFromCacheOrLoad(userId, roleName, projectId, true, progressReporter);
-                if (result != null)
-                {
-                    CurrentProject = result.Project;
-                }
+                CurrentProject = result?.Project;
             }
 
             Log.Debug($"ValdetorCache.GetProjectFromCacheOrLoad - {stopwatch.ElapsedMilliseconds} ms");
