@@ -133,6 +133,9 @@ public class ValdetorBpmnEditorV2 : ComponentBase, IAsyncDisposable {
 			var content = await reader.ReadToEndAsync();
 
 			await Interop.LoadDiagramAsync(content, ContainerId, BuildOptions());
+			if (autoLayout) {
+				await Interop.AutoLayoutAsync(ContainerId);
+			}
 			ErrorMessage = string.Empty;
 			await InvokeAsync(StateHasChanged);
 		}
@@ -145,6 +148,9 @@ public class ValdetorBpmnEditorV2 : ComponentBase, IAsyncDisposable {
 	public async Task LoadDiagramAsync(string xmlContent, bool autoLayout = false) {
 		try {
 			await Interop.LoadDiagramAsync(xmlContent, ContainerId, BuildOptions());
+			if (autoLayout) {
+				await Interop.AutoLayoutAsync(ContainerId);
+			}
 			ErrorMessage = string.Empty;
 			await InvokeAsync(StateHasChanged);
 		}
