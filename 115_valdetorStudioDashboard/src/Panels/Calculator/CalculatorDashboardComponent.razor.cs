@@ -121,6 +121,8 @@ namespace valdetor.Studio.Dashboard.Panels.Calculator
 		{
 			// Update runs before the flag is raised, so the rebuilt fragment is what renders once
 			// the flag is cleared again.
+			ErrorState = false;
+			ErrorMessage = null;
 			Update();
 			// Two renders in a row: the first shows the refreshing status, the second puts the
 			// view back.
