@@ -63,4 +63,24 @@ public sealed class DashboardPanelTests : BunitContext
         Assert.Equal((1, 0), (added.Column, added.Row));
         Assert.Equal((1, 0), valdetor.Studio.Dashboard.DashboardHelper.FindEmptySpace([below], 2, 2));
     }
+
+    [Fact]
+    public void A_column_chart_panel_set_to_descending_hands_its_chart_a_descending_sort()
+    {
+        var investigation = new ValdetorInvestigation("Purchases", SmallLogs.ThreeCases());
+        var frequency = new CalculatorBlock("Activities", new valdetor.Engine.FilterAndCalculator.Calculators.CalculatorActivityFrequency());
+        var selector = new SelectorMultiColumns { ColumnNames = ["Activity", "Count"], SortColumnName = "Count", SortAscending = false, MaxRows = 10 };
+        var dashboard = new DashboardBlock { Title = "Activities", ParentBlock = frequency, DataSelector = selector };
+        investigation.AddBlock(frequency, false);
+        investigation.AddBlock(dashboard, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        // The settings reach the panel as the dashboard hands them over: the selector's saved JSON.
+        var panel = Render<valdetor.Studio.Dashboard.Panels.ColumnChart.ColumnChartDashboardComponent>(p => p
+            .Add(x => x.DashboardBlock, dashboard)
+            .Add(x => x.BlockSettings, Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(selector.SaveSettingsToString()))
+            .Add(x => x.DashboardPanel, new valdetor.Studio.Dashboard.Panels.ColumnChart.DashboardPanelBarChart { Title = "Activities" }));
+
+        Assert.Equal(valdetor.SuperCharts.SortOrder.Descending, panel.FindComponent<valdetor.SuperCharts.SingleSeriesChart>().Instance.SortOrder);
+    }
 }

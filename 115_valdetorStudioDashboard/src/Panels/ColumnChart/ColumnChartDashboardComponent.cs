@@ -163,7 +163,7 @@ namespace valdetor.Studio.Dashboard.Panels.ColumnChart
                 ErrorState = false;
 
                 // Check what the names are for the column headers
-                if (Data.Columns[0] != null)
+                if (Data.Columns.Count > 0)
                 {
                     Options.CategoryColumnName = Data.Columns[0].ColumnName;
                 }
@@ -174,7 +174,7 @@ namespace valdetor.Studio.Dashboard.Panels.ColumnChart
                     return;
                 }
 
-                if (Data.Columns[1] != null)
+                if (Data.Columns.Count > 1)
                 {
                     Options.ValueColumnName = Data.Columns[1].ColumnName;
                 }
@@ -193,7 +193,7 @@ namespace valdetor.Studio.Dashboard.Panels.ColumnChart
                         {
                             if (bool.TryParse(sortAscendingObj.ToString(), out var sort))
                             {
-                                Options.SortOrder = SortOrder.Ascending;
+                                Options.SortOrder = sort ? SortOrder.Ascending : SortOrder.Descending;
                             }
                             else
                             {
