@@ -52,7 +52,14 @@ namespace valdetor.Studio.Dashboard.Panels.Grid
 
         protected override void OnParametersSet()
         {
-            LoadComponentParameters();
+            try
+            {
+                LoadComponentParameters();
+            }
+            catch (System.Exception ex)
+            {
+                MessageService.LogError("Unable to load panel.", ex);
+            }
         }
 
         /// <summary>
