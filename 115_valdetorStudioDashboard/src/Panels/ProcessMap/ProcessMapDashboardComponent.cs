@@ -139,6 +139,7 @@ namespace valdetor.Studio.Dashboard.Panels.ProcessMap
             try
             {
 
+                ErrorState = false;
                 if (DashboardPanel != null)
                 {
                     Title = DashboardPanel.Title;
