@@ -9,6 +9,7 @@ using valdetor.Engine.Blocks.Selectors;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Shared.Services;
+using valdetor.Studio.Dashboard.Panels.Recommendation;
 using valdetor.Studio.Dashboard.Panels.SingleValue;
 using valdetor.Super.Components;
 using valdetor.Tests.Actions;
@@ -48,6 +49,24 @@ public sealed class DashboardPanelTests : BunitContext
 
         Assert.Equal("2", panel.Find("div.tw-text-3xl").TextContent.Trim());
         Assert.Contains("Open cases", panel.Markup);
+    }
+
+    [Fact]
+    public async Task A_recommendation_panel_shows_its_summary_again_after_a_refresh()
+    {
+        var panel = Render<RecommendationDashboardComponent>(p => p
+            .Add(x => x.DashboardPanel, new DashboardPanelRecommendation
+            {
+                Title = "Advice",
+                SizeX = 2,
+                SizeY = 1,
+                ExtraOptions = new Dictionary<string, object> { ["ProjectId"] = Guid.NewGuid(), ["MaxCount"] = 5, ["SortAscending"] = true }
+            }));
+        panel.WaitForAssertion(() => Assert.Contains(panel.Instance.PanelInstanceId, panel.Markup));
+
+        await panel.InvokeAsync(() => panel.Instance.RefreshPanel());
+
+        Assert.Contains(panel.Instance.PanelInstanceId, panel.Markup);
     }
 
     [Fact]

@@ -306,6 +306,7 @@ namespace valdetor.Studio.Dashboard.Panels.Recommendation
 			await Task.Delay(1);
 			await InvokeAsync(StateHasChanged);
 			Refresh = false;
+			await InvokeAsync(StateHasChanged);
 		}
 
         /// <summary>
