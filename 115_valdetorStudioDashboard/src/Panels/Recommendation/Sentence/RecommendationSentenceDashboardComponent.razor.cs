@@ -57,11 +57,15 @@ namespace valdetor.Studio.Dashboard.Panels.Recommendation.Sentence
 
         public override void LoadComponentParameters()
         {
-            // Without a MaxRows setting MaxCount stays 0, and LoadData then trims every non-empty
-            // result to nothing.
+            // Without a MaxRows setting MaxCount is unbounded, and LoadData then keeps every
+            // result.
             if (BlockSettings != null && BlockSettings.TryGetValue("MaxRows", out dynamic max))
             {
                 MaxCount = Convert.ToInt32(max);
+            }
+            else
+            {
+                MaxCount = int.MaxValue;
             }
             
             Title = DashboardPanel?.Title;
