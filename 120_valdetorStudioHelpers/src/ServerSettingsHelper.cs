@@ -94,8 +94,8 @@ namespace valdetor.Studio.Helpers
 			}
 			System.IO.Directory.CreateDirectory(logoFolderPath);
 			// The stored name is always "logo" plus the uploaded extension, e.g. "brand.PNG"
-			// becomes "logo.PNG". The extension is kept as given, so an upper-case one will not
-			// match ConvertLogoToBase64's lower-case cases and the logo then reads back as null.
+			// becomes "logo.PNG". The extension is kept as given; ConvertLogoToBase64 matches it
+			// without regard to case.
 			System.IO.File.WriteAllBytes(System.IO.Path.Combine(logoFolderPath, "logo" + System.IO.Path.GetExtension(fileName)), logoData);
 		}
 
@@ -258,7 +258,7 @@ namespace valdetor.Studio.Helpers
 
 		/// <summary>
 		/// Builds a data URI such as "data:image/png;base64,iVBOR..." for direct use as an image
-		/// source. The match is case-sensitive, so ".PNG" returns null.
+		/// source. The match ignores case, so ".PNG" is treated as ".png".
 		/// </summary>
 		private string ConvertLogoToBase64(byte[] imageData, string fileExtension)
 		{
@@ -271,7 +271,7 @@ namespace valdetor.Studio.Helpers
 				return null;
 			}
 			string mimeType;
-			switch (fileExtension)
+			switch (fileExtension.ToLowerInvariant())
 			{
 				case ".svg":
 					mimeType = "data:image/svg+xml;base64,";
