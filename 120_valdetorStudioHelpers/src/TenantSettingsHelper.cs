@@ -367,6 +367,7 @@ namespace valdetor.Studio.Helpers
 			EncryptTenantSetting(tenantSetting, tenant.AesEncryptionKey, tenant.AesEncryptionIv);
 
 			await valdetorDatabase.TenantSettings.UpdateTenantSettingAsync(TenantSettingTranslator.Translate(tenantSetting));
+			DecryptTenantSetting(tenantSetting, tenant.AesEncryptionKey, tenant.AesEncryptionIv);
 		}
 
 		private static void EncryptTenantSetting(TenantSetting tenantSetting, byte[] key, byte[] iv)

@@ -8,6 +8,7 @@ using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Helpers;
+using valdetor.Studio.SettingService.Settings;
 using valdetor.Studio.Shared.Pages.Settings;
 using valdetor.Tests.Database;
 
@@ -57,5 +58,24 @@ public class Pages1SettingsTests : BunitContext
 
         await cut.InvokeAsync(cut.Instance.HandleNewSettingCreateAsync);
         Assert.Equal(["Unable to create tenant setting. Tenant Key already exists: Support.Mailbox"], errors);
+    }
+
+    [Fact]
+    public async Task An_encrypted_setting_saved_twice_from_one_copy_reads_back_its_value()
+    {
+        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
+        var tenant = await db.AsSystem().Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false);
+        await TenantSettingsHelper.AddTenantSettingAsync(tenant.TenantId, new TenantSetting
+        {
+            SettingKey = "Support.Password", SettingName = "Support password", Category = "Support", SettingType = "String", IsEncrypted = true, SettingValue = "first"
+        });
+
+        var setting = (await TenantSettingsHelper.GetTenantSettingAsync(tenant.TenantId, "Support.Password"))!;
+        setting.SetValueAsString("second");
+        await TenantSettingsHelper.UpdateTenantSettingAsync(setting);
+        await TenantSettingsHelper.UpdateTenantSettingAsync(setting);
+
+        Assert.Equal("second", (await TenantSettingsHelper.GetTenantSettingAsync(tenant.TenantId, "Support.Password"))?.GetValueAsString());
     }
 }
