@@ -40,7 +40,7 @@ public class VaultHelper
             
             ValdetorStorageHelper.Initialize(StorageLocationType.AzureBlobStorage,blobStorageConnectionString);
             Log.Information("ValdetorStorageHelper initialized");
-            TenantStorageDirectory.BaseDirectory=ValdetorSecrets.Instance.GetSecretValue("LocalStorageDirectory");
+            TenantStorageDirectory.BaseDirectory=localDirectory;
         }
         else
         {
