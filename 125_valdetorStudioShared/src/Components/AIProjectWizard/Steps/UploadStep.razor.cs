@@ -71,6 +71,7 @@ namespace valdetor.Studio.Shared.Components.AIProjectWizard.Steps
             UploadError = null;
             StateHasChanged();
 
+            string? partialPath = null;
             try
             {
                 // Create temp directory
@@ -81,6 +82,7 @@ namespace valdetor.Studio.Shared.Components.AIProjectWizard.Steps
                 // Generate unique filename
                 var tempFileName = $"{Guid.NewGuid():N}.csv";
                 var tempFilePath = Path.Combine(tempDir, tempFileName);
+                partialPath = tempFilePath;
 
                 // Stream file to disk
                 const int bufferSize = 524_288; // 512KB buffer
@@ -104,13 +106,25 @@ namespace valdetor.Studio.Shared.Components.AIProjectWizard.Steps
                     }
 
                     // Notify parent of successful upload
+                    partialPath = null;
                     await OnFileUploaded.InvokeAsync((tempFilePath, file.Name, file.Size));
                 }
             }
             catch (Exception ex)
             {
                 // The localized message is formatted with the exception text; a partly written
-                // temp file stays on disk.
+                // temp file is removed.
+                if (partialPath != null && File.Exists(partialPath))
+                {
+                    try
+                    {
+                        File.Delete(partialPath);
+                    }
+                    catch
+                    {
+                        // Ignore cleanup errors
+                    }
+                }
                 UploadError = L["AIWizard.Upload.Error.UploadFailed", ex.Message];
             }
             finally
