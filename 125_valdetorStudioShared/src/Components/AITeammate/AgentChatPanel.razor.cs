@@ -127,6 +127,7 @@ namespace valdetor.Studio.Shared.Components.AITeammate
 		private bool _isOrchestratorInitialized;
 		private MarkdownPipeline _markdownPipeline;
 		private bool _isSending;
+		private bool _reinitializeAfterSend;
 		private string _currentAgentName = "AI Teammate"; // Current active agent
 		private string _selectedCapability = "Auto"; // User's selected capability/agent
 
@@ -351,12 +352,19 @@ namespace valdetor.Studio.Shared.Components.AITeammate
 			// Reinitialize orchestrator with new model
 			if (_context?.IsLogLoaded == true)
 			{
-				// Runs off the render thread so the dropdown closes at once. Until this finishes,
+				// While a send is running, the swap waits until the send finishes.
+				if (_isSending)
+				{
+					_reinitializeAfterSend = true;
+					return;
+				}
+
+				// Runs through InvokeAsync on the render thread. Until this finishes,
 				// the previous orchestrator stays in place; InitializeOrchestratorAsync disposes
 				// it only just before creating the replacement. Errors here would otherwise go
 				// unobserved, so they are logged and marshalled back through InvokeAsync before
 				// touching component state.
-				_ = Task.Run(async () =>
+				_ = InvokeAsync(async () =>
 				{
 					try
 					{
@@ -606,6 +614,11 @@ namespace valdetor.Studio.Shared.Components.AITeammate
 				// Always resets the sending state and the agent label, even after errors or an
 				// early return, so the UI never stays locked.
 				_isSending = false;
+				if (_reinitializeAfterSend)
+				{
+					_reinitializeAfterSend = false;
+					await InitializeOrchestratorAsync();
+				}
 				_currentAgentName = "AI Teammate";
 				await InvokeAsync(StateHasChanged);
 				await ScrollChatToBottom();
@@ -681,18 +694,21 @@ namespace valdetor.Studio.Shared.Components.AITeammate
 		{
 			Logger.LogInformation("Context changed: {ChangeType}", e.ChangeType);
 
-			switch (e.ChangeType)
+			InvokeAsync(() =>
 			{
-				case ContextChangeType.BlockAdded:
-					AppendLog("Notebook", $"Block added: {e.Block?.DisplayName}");
-					break;
-				case ContextChangeType.BlockRemoved:
-					AppendLog("Notebook", $"Block removed: {e.BlockId}");
-					break;
-				case ContextChangeType.BlocksCleared:
-					AppendLog("Notebook", "All blocks cleared");
-					break;
-			}
+				switch (e.ChangeType)
+				{
+					case ContextChangeType.BlockAdded:
+						AppendLog("Notebook", $"Block added: {e.Block?.DisplayName}");
+						break;
+					case ContextChangeType.BlockRemoved:
+						AppendLog("Notebook", $"Block removed: {e.BlockId}");
+						break;
+					case ContextChangeType.BlocksCleared:
+						AppendLog("Notebook", "All blocks cleared");
+						break;
+				}
+			});
 
 			// Sync with orchestrator
 			_orchestrator?.RefreshAgentContext();
