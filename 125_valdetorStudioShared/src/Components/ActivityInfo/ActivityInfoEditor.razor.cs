@@ -180,8 +180,7 @@ namespace valdetor.Studio.Shared.Components.ActivityInfo
                     {
                         // Copy field by field so edits stay off the shared list entry until Save
                         // writes them back; cancelling leaves the log untouched. ExpectedOrder is
-                        // not copied, so it keeps its default here and that default is what the
-                        // enrichment entry later receives.
+                        // copied as well so the enrichment entry later receives the stored order.
                         CurrentActivityInfo = new SuperActivityInfo {
                             ActivityName = ExistingActivityInfo.ActivityName,
                             Color = ExistingActivityInfo.Color,
@@ -191,7 +190,8 @@ namespace valdetor.Studio.Shared.Components.ActivityInfo
                             IsDerived = ExistingActivityInfo.IsDerived,
                             ConformanceSource = ExistingActivityInfo.ConformanceSource,
                             EstimatedCost = ExistingActivityInfo.EstimatedCost,
-                            EstimatedTime = ExistingActivityInfo.EstimatedTime
+                            EstimatedTime = ExistingActivityInfo.EstimatedTime,
+                            ExpectedOrder = ExistingActivityInfo.ExpectedOrder
                         };
                         // Keep the values from before editing so they can be compared later; both
                         // stay null when the activity had no info yet.
@@ -356,11 +356,11 @@ namespace valdetor.Studio.Shared.Components.ActivityInfo
                 if (args != null && args.Value != null)
                 {
                     double value;
-                    // The parse uses the current culture, unlike the cost field, which binds with
-                    // InvariantCulture. Text that does not parse, including an empty field, leaves
+                    // The parse uses InvariantCulture, like the cost field, matching what an HTML
+                    // number input sends. Text that does not parse, including an empty field, leaves
                     // the previous time unchanged, so the field cannot clear a time once it has
                     // been set.
-                    if (double.TryParse($"{args.Value}", out value))
+                    if (double.TryParse($"{args.Value}", NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out value))
                     {
                         CurrentEstimatedTime = value;
 

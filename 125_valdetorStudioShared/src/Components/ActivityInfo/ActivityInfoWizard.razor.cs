@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
@@ -757,7 +758,7 @@ public class ActivityInfoWizard : ComponentBase
             {
                 if (args.Value != null)
                 {
-                    if (double.TryParse($"{args.Value}", out var cost))
+                    if (double.TryParse($"{args.Value}", NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var cost))
                     {
                         activityObject.EstimatedCost = cost;
                         return;
@@ -782,7 +783,7 @@ public class ActivityInfoWizard : ComponentBase
             {
                 if (args.Value != null)
                 {
-                    if (double.TryParse($"{args.Value}", out var currentEstimatedTime))
+                    if (double.TryParse($"{args.Value}", NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var currentEstimatedTime))
                     {
                         // The typed number is only applied when it parses; a field left empty or
                         // unparseable keeps the previous estimate rather than clearing it.
