@@ -67,8 +67,6 @@ namespace valdetor.Studio.Shared.Components.Alerts
                 this.DashboardPanel = new DashboardPanelAlert();
 
                 this.Title = L["Alert.DefaultTitle"];
-
-                this.ValidateInputSettings();
             }
             catch (Exception error)
             {

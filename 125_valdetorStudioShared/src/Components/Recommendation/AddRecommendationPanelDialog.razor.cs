@@ -84,7 +84,6 @@ namespace valdetor.Studio.Shared.Components.Recommendation
                 Title = "Recommendations";
                 MaxCount = 4;
                 SetSortOrder(true);
-                ValidateInputSettings();
             }
             catch (Exception ex)
             {
