@@ -75,6 +75,7 @@ public class ChatBotFeedBack : ComponentBase
                     {
                         if (result.Success)
                         {
+                            ShowFeedBackDialog = false;
                             await OnChatbotFeedbackSubmitted.InvokeAsync(true);
                         }
                         else
