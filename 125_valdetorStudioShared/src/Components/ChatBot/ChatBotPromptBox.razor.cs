@@ -199,6 +199,7 @@ public class ChatBotPromptBox : ComponentBase
         }
         catch (Exception ex)
         {
+            Loading = false;
             ErrorMessage = L["ChatBot.PromptBox.ErrorGeneral"];
             Log?.LogError(ex, "Looks like we're unable to generate your request. Please try again or contact support@vendor.example");
         }
