@@ -133,11 +133,15 @@ namespace valdetor.Studio.Shared.Components.ChatBot
             if (PromptRecommendations != null)
             {
                 // SkipAmount is a 1-based position kept within 1..Count. Stopping at Count makes
-                // Next do nothing on the last prompt instead of running past the list.
+                // Next offer Load More on the last prompt instead of running past the list.
                 if (SkipAmount < PromptRecommendations.PromptSampleList!.Count())
                 {
                     SkipAmount++;
                     SetPrompt();
+                }
+                else
+                {
+                    ShowLoadMoreMessage = CaseView != null;
                 }
                 // The render is requested even when the position did not move, so the Loading
                 // change is shown after a load.
