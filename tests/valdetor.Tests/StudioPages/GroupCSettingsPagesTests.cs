@@ -1,4 +1,6 @@
 using Bunit;
+using valdetor.Studio.ApplicationThemeManager;
+using valdetor.Studio.Shared.Components.ColorPalette;
 using valdetor.Studio.Shared.Pages.Settings;
 using valdetor.Studio.Shared.Pages.Theme.Components;
 
@@ -24,5 +26,21 @@ public partial class SettingsPagesTests
 
         Assert.Contains("Company link", cut.Markup);
         Assert.Contains("https://www.vendor.example/privacy-policy/", cut.Markup);
+    }
+
+    [Fact]
+    public void A_colour_removed_in_the_palette_dialog_stays_in_the_palette_when_the_dialog_is_cancelled()
+    {
+        var palette = new SuperColorPalette { Name = "Warm" };
+        palette.Colors.Add(new SuperColor(Guid.NewGuid(), "#ff0000"));
+        palette.Colors.Add(new SuperColor(Guid.NewGuid(), "#00ff00"));
+        var closed = false;
+        var cut = Render<ColorPaletteDialog>(p => p.Add(x => x.ColorPalette, palette).Add(x => x.OnClose, () => closed = true));
+
+        cut.FindAll("svg").First(s => s.ClassList.Contains("hover:tw-text-danger")).Click();
+        cut.FindAll("button").First(b => b.TextContent.Contains("Cancel")).Click();
+
+        Assert.True(closed);
+        Assert.Equal(new[] { "#ff0000", "#00ff00" }, palette.Colors.Select(c => c.HexValue));
     }
 }

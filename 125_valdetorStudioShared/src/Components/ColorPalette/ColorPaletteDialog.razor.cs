@@ -75,6 +75,7 @@ namespace valdetor.Studio.Shared.Components.ColorPalette
                 // that copy.
                 CurrentColorPalette = ColorPalette with
                 {
+                    Colors = ColorPalette.Colors.Select(c => c with { }).ToList()
                 };
 
                 EditMode = true;
@@ -522,9 +523,9 @@ namespace valdetor.Studio.Shared.Components.ColorPalette
             }
 
             // A copy opened from the generator preview has an Id that is not in
-            // CurrentColorPalette.Colors, so no entry matches here and the palette stays as it
-            // was.
-            var color = CurrentColorPalette.Colors.FirstOrDefault(x => x.Id == ColorToEdit.Id);
+            // CurrentColorPalette.Colors, so it is matched in CurrentGeneratedPalette instead.
+            var color = CurrentColorPalette.Colors.FirstOrDefault(x => x.Id == ColorToEdit.Id)
+                ?? CurrentGeneratedPalette?.FirstOrDefault(x => x.Id == ColorToEdit.Id);
             if (color != null)
             {
                 color.HexValue = ColorToEdit.HexValue;
