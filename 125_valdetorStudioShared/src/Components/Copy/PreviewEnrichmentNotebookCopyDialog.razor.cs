@@ -53,10 +53,17 @@ public class PreviewEnrichmentNotebookCopyDialog : ComponentBase
 
         // The same Notebook instance is passed that the inputs write into, so the title and
         // description edits reach the handler.
-        await OnCreate.InvokeAsync(Notebook);
-        // Closing only after OnCreate completes keeps the dialog and its loading state visible
-        // until the create work is done.
-        await HandleOnClose();
+        try
+        {
+            await OnCreate.InvokeAsync(Notebook);
+            // Closing only after OnCreate completes keeps the dialog and its loading state visible
+            // until the create work is done.
+            await HandleOnClose();
+        }
+        finally
+        {
+            Loading = false;
+        }
     }
 
     /// <summary>
