@@ -219,7 +219,7 @@ namespace valdetor.Studio.Shared.Components.Dashboard
             var bodyFragment = GenerateErrorPanelContent(dashboardBlock, additionalMessage, isWarning);
 
             var panelTextColor = ApplicationTheme.GetHexColorFromName("headertext");
-            if (panel.ExtraOptions?.TryGetValue("PanelTextColor", out var textColor) == true && textColor != null)
+            if (panel?.ExtraOptions?.TryGetValue("PanelTextColor", out var textColor) == true && textColor != null)
             {
                 panelTextColor = $"{textColor}";
             }
