@@ -120,6 +120,10 @@ public partial class DashboardFilterDialog : ComponentBase
                 }
                 return filterBlock;
             }
+            if (blocks.Any())
+            {
+                return null;
+            }
             // The new block is flagged so that it is not saved to the database.
             FilterBlock newFilterBlock = new FilterBlock(CyraNexConstants.DashboardFiltersBlockName, new FilterAnd())
             {
