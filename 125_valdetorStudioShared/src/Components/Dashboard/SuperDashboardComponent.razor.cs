@@ -1021,7 +1021,7 @@ namespace valdetor.Studio.Shared.Components.Dashboard
         /// <returns></returns>
         private async Task UpdateDashboardPanel(UpdateDashboardPanelEvent panelEvent) {
             try {
-                if (panelEvent.DashboardId == panelEvent.DashboardId) {
+                if (panelEvent.DashboardId == Dashboard?.DashboardId) {
                     if (panelEvent.Panel is not DashboardPanelBase panelBase) {
                         return;
                     }
@@ -1286,6 +1286,14 @@ namespace valdetor.Studio.Shared.Components.Dashboard
 
                     var panel = DashboardPanelFactory.Instance.CreateDashboardPanel(dashboardBlock.DataSelector.DefaultPanelType);
                     ArgumentNullException.ThrowIfNull(panel, "panel");
+                    panel.SizeX = panel.DefaultSizeX;
+                    panel.SizeY = panel.DefaultSizeY;
+                    panel.Id = Guid.NewGuid();
+                    panel.DashboardId = Dashboard.DashboardId;
+                    panel.InputBlockId = dashboardBlock.BlockId;
+                    var errorTuple = DashboardHelper.FindEmptySpace(Dashboard.DashboardPanels, panel.SizeX, panel.SizeY);
+                    panel.Column = errorTuple.Item1;
+                    panel.Row = errorTuple.Item2;
 
                     DashboardPanelBase newablebasePanel = CreatePanelWithContent(panel, dashboardBlock);
                     Dashboard.AddDashboardPanel(newablebasePanel);
