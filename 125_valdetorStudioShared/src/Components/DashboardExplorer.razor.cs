@@ -211,7 +211,7 @@ namespace valdetor.Studio.Shared.Components
                 }
             }
 
-            AutoUpdateThumbnailList.Clear();
+            AutoUpdateThumbnailList?.Clear();
 
             var initialDashboard = DashboardList.FirstOrDefault();
             if (initialDashboard != null)
@@ -505,10 +505,11 @@ namespace valdetor.Studio.Shared.Components
                     if (SuperListOrdering.ShouldListBeReset(existingOrder))
                     {
                         existingOrder = SuperListOrdering.CreateListItems(existingOrder.Count()).ToList();
-                        for (int i = 0; i < DashboardList.Count(); i++)
+                        List<ValdetorDashboard> resetList = DashboardList;
+                        for (int i = 0; i < resetList.Count(); i++)
                         {
-                            DashboardList[i].DashboardOrder = existingOrder[i];
-                            ApplicationState.SaveDashboardAndPanels(DashboardList[i], false);
+                            resetList[i].DashboardOrder = existingOrder[i];
+                            ApplicationState.SaveDashboardAndPanels(resetList[i], false);
                         }
                     }
 
