@@ -1077,8 +1077,8 @@ namespace valdetor.Studio.Shared.Components
         }
 
         /// <summary>
-        /// Without a notebook, the first one in the list is shared. An empty list throws here, and
-        /// there is no catch in this method.
+        /// Without a notebook, the first one in the list is shared. An empty list shows an error
+        /// and no link is generated.
         /// </summary>
         private async Task ShowShareDialog(ValdetorEnrichmentNotebook notebook = null)
         {
@@ -1090,6 +1090,11 @@ namespace valdetor.Studio.Shared.Components
             else
             {
                 var enrichmentNotebook = CurrentEnrichment.NotebookList.FirstOrDefault();
+                if (enrichmentNotebook is null)
+                {
+                    MessageService.ShowError($"Cannot load notebook.");
+                    return;
+                }
                 ArgumentNullException.ThrowIfNull(enrichmentNotebook, nameof(enrichmentNotebook));
                 notebookId = enrichmentNotebook.EnrichmentNotebookId;
             }
