@@ -225,6 +225,17 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.ActivityInfo
 					ActivityName = activity,
 					Color = ColorTranslator.ToHtml(color)
 				});
+				if (existingInfo != null)
+				{
+					draggableItem.ActivityInfo.DisplayName = existingInfo.DisplayName;
+					draggableItem.ActivityInfo.Description = existingInfo.Description;
+					draggableItem.ActivityInfo.EstimatedCost = existingInfo.EstimatedCost;
+					draggableItem.ActivityInfo.EstimatedTime = existingInfo.EstimatedTime;
+					draggableItem.ActivityInfo.IsDerived = existingInfo.IsDerived;
+					draggableItem.ActivityInfo.ExpectedOrder = existingInfo.ExpectedOrder;
+					draggableItem.ActivityInfo.ConformanceIssueSeverity = existingInfo.ConformanceIssueSeverity;
+					draggableItem.ActivityInfo.ConformanceSource = existingInfo.ConformanceSource;
+				}
 				this.DraggableItemList.Add(draggableItem);
 			}
 
