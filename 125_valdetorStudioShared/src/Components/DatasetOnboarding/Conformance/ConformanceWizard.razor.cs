@@ -651,7 +651,8 @@ public partial class ConformanceWizard : ComponentBase, IDisposable
             foreach (var item in DraggableInputList!)
             {
                 // Groups without a stored block become new blocks appended in list order. A stored
-                // block gets its rules replaced wholesale and its title updated.
+                // block gets its rules replaced wholesale and its title updated. Every block's order
+                // is set from its position in the list.
                 var existingBlock = Notebook.Blocks!.FirstOrDefault(b => b.EnrichmentBlockId == item.Id);
                 if (existingBlock is null)
                 {
@@ -664,6 +665,7 @@ public partial class ConformanceWizard : ComponentBase, IDisposable
                         DateCreated = DateTime.UtcNow,
                     };
                     Notebook.AddLast(newBlock);
+                    newBlock.Order = DraggableInputList.IndexOf(item);
                 }
                 else
                 {
@@ -673,6 +675,7 @@ public partial class ConformanceWizard : ComponentBase, IDisposable
                     conformanceOperator!.ConformanceRules.Clear();
                     conformanceOperator!.ConformanceRules.AddRange(item.Rules!);
                     existingBlock.Title = item.GroupName;
+                    existingBlock.Order = DraggableInputList.IndexOf(item);
                 }
             }
             // A new notebook is attached to the enrichment only once, before it is saved.
