@@ -194,7 +194,7 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.Performance
 				this.HistogramData.Rows.Add(Math.Round( maxValue, 1), Math.Round( maxValue, 1), $"> {maxValue:0.0}", histogramBins.TooHighCount);
 			}
 
-			this.HistogramStats = new List<(string, double)>()
+			this.HistogramStats = histogramBins == null ? new List<(string, double)>() : new List<(string, double)>()
 			{
 				("Mean", Math.Round( histogramBins.Mean, 2 )),
 				("Stdev", Math.Round( histogramBins.Stdev, 2 )),
