@@ -1,3 +1,4 @@
+using System.Globalization;
 using Bunit;
 using jalleTia;
 using Microsoft.Extensions.Configuration;
@@ -6,6 +7,7 @@ using valdetor.Actions;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Enrichment;
+using valdetor.Engine.Enrichment.Operators.Activity;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Project;
 using valdetor.Shared.Services;
@@ -122,6 +124,35 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
         // Enabling saved the (still empty) completion rule into the engine's notebook.
         Assert.NotNull(created.Pipeline.Enrichment.FindNotebook("Engine Controlled")?.FindBlock("Case Completion"));
         Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task A_cost_typed_in_the_activity_costs_step_is_saved_as_typed_under_a_comma_culture()
+    {
+        var (source, created, state) = await SetUpAsync();
+        var enrichment = created.Pipeline!.Enrichment!;
+        var cut = Render<ActivityCostsStep>(p => p.AddCascadingValue(state)
+            .Add(x => x.DatasetId, source.DatasetId).Add(x => x.Enrichment, enrichment));
+        cut.WaitForAssertion(() => Assert.Contains("Enable", cut.Markup));
+        await cut.InvokeAsync(() => cut.Find("button").Click());
+        cut.WaitForState(() => cut.FindAll("input[type=number]").Count == 4);
+
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            // The browser sends a number input's value as invariant text; the first row is Approve.
+            cut.FindAll("input[type=number]")[0].Change("12.5");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        await cut.InvokeAsync(() => cut.Instance.SaveAsync());
+
+        var entries = ((OperatorSetActivityInformation)enrichment.FindNotebook("Engine Controlled")!.Blocks
+            .Single(b => b.Operator is OperatorSetActivityInformation).Operator).Entries;
+        Assert.Equal(12.5, entries.Single(e => e.ActivityName == "Approve").EstimatedCost);
     }
 
     [Fact]

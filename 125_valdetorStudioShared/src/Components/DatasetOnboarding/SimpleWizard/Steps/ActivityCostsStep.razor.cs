@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -307,12 +308,12 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.SimpleWizard.Steps
         }
 
         /// <summary>
-        /// Parsing uses the current culture. Unparsable input is ignored and the old value kept.
+        /// Parsing uses the invariant culture. Unparsable input is ignored and the old value kept.
         /// Negative numbers are accepted here, even though the input has a min of 0.
         /// </summary>
         private void SetActivityCost(ActivityCostInfo activity, ChangeEventArgs e)
         {
-            if (decimal.TryParse(e.Value?.ToString(), out var cost))
+            if (decimal.TryParse(e.Value?.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var cost))
             {
                 activity.Cost = cost;
                 HasChanges = true;
@@ -324,7 +325,7 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.SimpleWizard.Steps
         /// </summary>
         private void SetActivityTime(ActivityCostInfo activity, ChangeEventArgs e)
         {
-            if (decimal.TryParse(e.Value?.ToString(), out var time))
+            if (decimal.TryParse(e.Value?.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var time))
             {
                 activity.EstimatedTime = time;
                 HasChanges = true;
