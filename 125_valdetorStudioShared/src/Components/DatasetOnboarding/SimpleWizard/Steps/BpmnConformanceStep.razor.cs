@@ -465,6 +465,8 @@ public class BpmnConformanceStep : ComponentBase, IWizardStep
             var result = converter.Convert(UploadedBpmnXml);
             if (result == null)
             {
+                ConformanceResult = null;
+                DisplayVariants.Clear();
                 HasError = true;
                 ErrorMessage = "Failed to convert BPMN to Petri Net. Please check the BPMN format.";
                 return;
