@@ -156,6 +156,29 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
     }
 
     [Fact]
+    public async Task Saving_the_expected_order_step_twice_keeps_a_single_order_block()
+    {
+        var (source, created, state) = await SetUpAsync();
+        var enrichment = created.Pipeline!.Enrichment!;
+        // A dataset whose notebooks hold no expected order yet; the notebook the step creates
+        // records a stored user as its author.
+        enrichment.FindNotebook("Engine Controlled").Blocks.RemoveAll(b => b.Operator is OperatorDefineExpectedOrder);
+        state.DbService.Init(db.AsSystem().Users.AddUser(Guid.NewGuid(), 5, "Ann Analyst", "ann@example.test").UserId, db.ConnectionString);
+        var cut = Render<ExpectedOrderStep>(p => p.AddCascadingValue(state)
+            .Add(x => x.DatasetId, source.DatasetId).Add(x => x.Enrichment, enrichment));
+        cut.WaitForState(() => cut.Instance.HasValidData);
+        cut.Instance.IsEnabled = true;
+
+        var saved = new List<bool>();
+        await cut.InvokeAsync(async () => saved.Add(await cut.Instance.SaveAsync()));
+        await cut.InvokeAsync(async () => saved.Add(await cut.Instance.SaveAsync()));
+
+        Assert.Equal(new[] { true, true }, saved);
+        Assert.Single(enrichment.NotebookList.SelectMany(n => n.Blocks), b => b.Operator is OperatorDefineExpectedOrder);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
     public async Task The_case_closure_step_without_a_dataset_says_none_is_selected()
     {
         var (_, created, state) = await SetUpAsync();

@@ -390,6 +390,9 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.SimpleWizard.Steps
                         DateCreated = DateTime.UtcNow
                     };
                     notebook.AddFirst(block);
+                    ExistingNotebook = notebook;
+                    ExistingBlock = block;
+                    IsNew = false;
                 }
                 else
                 {
@@ -403,7 +406,7 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.SimpleWizard.Steps
                 }
 
                 // notebook is non-null here: the new path always assigns it, and IsNew is false
-                // only after LoadExistingConfiguration has set ExistingNotebook.
+                // only after ExistingNotebook has been set.
                 ApplicationState.SaveDatasetNotebook(notebook!);
                 IsConfigured = true;
                 // IsConfigured is set before OnSaved, so a parent re-rendering from the callback
