@@ -125,15 +125,15 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.SimpleWizard.Steps
                 HasChanges = false;
 
                 // Remove blocks from notebook
-                var notebook = Enrichment.FindNotebook("Performance")
-                                    ?? Enrichment.FindNotebook("Engine Controlled");
-                // Only one notebook is cleared: Performance when it exists, otherwise Engine
-                // Controlled. Every duration block in that notebook is removed, including Case
-                // Duration.
-                if (notebook != null)
+                foreach (var notebook in new[] { Enrichment.FindNotebook("Performance"), Enrichment.FindNotebook("Engine Controlled") })
                 {
-                    ClearPerformanceBlocks(notebook);
-                    ApplicationState.SaveDatasetNotebook(notebook);
+                    // Both the Performance and the Engine Controlled notebook are cleared. Every
+                    // duration block in them is removed, including Case Duration.
+                    if (notebook != null)
+                    {
+                        ClearPerformanceBlocks(notebook);
+                        ApplicationState.SaveDatasetNotebook(notebook);
+                    }
                 }
 
                 await OnSaved.InvokeAsync();
