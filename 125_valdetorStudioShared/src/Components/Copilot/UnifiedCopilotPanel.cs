@@ -252,7 +252,7 @@ namespace valdetor.Studio.Shared.Components.Copilot
                 builder.AddComponentParameter(28, "BaseKnowledgeReady", !_baseKnowledgeExecuting);
                 builder.AddComponentParameter(29, "CopilotTagLine", CopilotTagLine);
                 builder.AddComponentParameter(30, "UserPrompt", _userPrompt);
-                builder.AddComponentParameter(31, "UserPromptChanged", EventCallback.Factory.Create<string>(this, value => _userPrompt = value ?? string.Empty));
+                builder.AddComponentParameter(31, "UserPromptChanged", EventCallback.Factory.Create<string>(this, value => { if (!_sending) _userPrompt = value ?? string.Empty; }));
                 builder.AddComponentParameter(32, "OnSendMessage", EventCallback.Factory.Create(this, SendMessageAsync));
                 builder.AddComponentParameter(33, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
                 builder.AddComponentParameter(34, "OnClearChat", EventCallback.Factory.Create(this, ClearChat));

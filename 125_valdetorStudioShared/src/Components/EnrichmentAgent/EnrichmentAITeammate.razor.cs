@@ -642,8 +642,9 @@ public class EnrichmentAITeammate : ComponentBase, IDisposable
 		builder.AddAttribute(135, "rows", "2");
 		builder.AddAttribute(136, "value", BindConverter.FormatValue(UserInput));
 		// oninput updates UserInput on every keystroke, so the button's enabled state and an Enter
-		// press see the current text.
-		builder.AddAttribute(137, "oninput", EventCallback.Factory.CreateBinder(this, value => UserInput = value, UserInput));
+		// press see the current text. While a message is being sent it is ignored, so the newline
+		// that a sending Enter inserts does not bring the sent text back into the cleared box.
+		builder.AddAttribute(137, "oninput", EventCallback.Factory.CreateBinder(this, value => { if (!IsSending) UserInput = value; }, UserInput));
 		// This tells the renderer that the browser changes value itself, so re-renders reconcile
 		// it rather than overwrite the user's typing.
 		builder.SetUpdatesAttributeName("value");

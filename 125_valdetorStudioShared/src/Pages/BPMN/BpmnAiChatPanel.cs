@@ -123,7 +123,7 @@ namespace valdetor.Studio.Shared.Pages.BPMN
             builder.AddAttribute(15, "placeholder", "Describe the process");
             builder.AddAttribute(16, "disabled", _busy);
             builder.AddAttribute(17, "value", _input);
-            builder.AddAttribute(18, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _input = e.Value?.ToString() ?? string.Empty));
+            builder.AddAttribute(18, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => { if (!_busy) _input = e.Value?.ToString() ?? string.Empty; }));
             builder.AddAttribute(19, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, HandleKeyDown));
             builder.CloseElement();
             builder.OpenElement(20, "button");

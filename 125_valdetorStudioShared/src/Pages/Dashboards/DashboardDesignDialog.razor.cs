@@ -561,7 +561,7 @@ namespace valdetor.Studio.Shared.Pages.Dashboards {
             // value plus oninput with SetUpdatesAttributeName form a manual two-way binding;
             // without the last call the renderer would fight the browser's typed value.
             builder.AddAttribute(68, "value", BindConverter.FormatValue(UserPrompt));
-            builder.AddAttribute(69, "oninput", EventCallback.Factory.CreateBinder(this, value => UserPrompt = value, UserPrompt));
+            builder.AddAttribute(69, "oninput", EventCallback.Factory.CreateBinder(this, value => { if (!Sending) UserPrompt = value; }, UserPrompt));
             builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
 
