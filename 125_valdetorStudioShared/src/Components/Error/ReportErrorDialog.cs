@@ -71,7 +71,7 @@ namespace valdetor.Studio.Shared.Components.Error
 
         /// <summary>
         /// Errors during setup close the dialog straight away; with no ApplicationState,
-        /// ReportDetails stays null and rendering the inputs would fail on its members.
+        /// ReportDetails starts empty, without tenant name or user e-mail.
         /// </summary>
         protected override async Task OnInitializedAsync()
         {
@@ -84,6 +84,10 @@ namespace valdetor.Studio.Shared.Components.Error
                         TenantName = ApplicationState.GetCurrentTenantName(),
                         UserEmail = ApplicationState.GetCurrentUserEmail()
                     };
+                }
+                else
+                {
+                    ReportDetails = new ErrorReportDetails();
                 }
 
                 string path = "cyraNex";
