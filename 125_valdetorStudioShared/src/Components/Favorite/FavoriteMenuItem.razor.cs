@@ -41,10 +41,10 @@ namespace valdetor.Studio.Shared.Components.Favorite
         {
             if (firstRender)
             {
-                // The lookup goes by EntityId alone and runs after the first render. OnAfterRender
-                // does not re-render by itself, so StateHasChanged is needed to show the loaded
-                // state.
-                UserFavorite = FavoriteIO.GetFavoriteByEntity(EntityId);
+                // The lookup goes by EntityId among the current user's favorites and runs after the
+                // first render. OnAfterRender does not re-render by itself, so StateHasChanged is
+                // needed to show the loaded state.
+                UserFavorite = FavoriteIO.GetFavoriteByUserId(ApplicationState.GetCurrentUserId()).FirstOrDefault(x => x.EntityId == EntityId);
                 await Task.Delay(1);
                 await InvokeAsync(StateHasChanged);
             }
@@ -78,7 +78,11 @@ namespace valdetor.Studio.Shared.Components.Favorite
         {
             builder.OpenElement(1, "div");
             builder.AddAttribute(2, "class", "tw-flex tw-items-center tw-justify-between tw-px-4 tw-py-2 hover:tw-text-headertext-hover tw-group");
-            builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleOnToggleFavorite));
+            builder.AddAttribute(3, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async () =>
+            {
+                HandleOnToggleFavorite();
+                await FavoriteChanged.InvokeAsync(UserFavorite != null);
+            }));
             // The branches use distinct sequence numbers (4, 5 vs 6, 7), so the diff treats the
             // two contents as different.
             if (UserFavorite == null)
