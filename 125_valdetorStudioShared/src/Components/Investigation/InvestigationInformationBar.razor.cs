@@ -16,6 +16,7 @@ using valdetor.Shared.Services.Copy;
 using valdetor.Services.Thumbnails;
 using valdetor.DatabaseRepository;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.Extensions.Logging;
 
 namespace valdetor.Studio.Shared.Components.Investigation
 {
@@ -289,8 +290,8 @@ namespace valdetor.Studio.Shared.Components.Investigation
         /// <summary>
         /// Closing the filter notebook hides the dialog first, then queues every notebook of the
         /// investigation for execution and saves the investigation on a background thread. The save
-        /// is not awaited, so a failure inside it is not reported here and the dialog is already
-        /// gone before it finishes.
+        /// is not awaited; a failure inside it is logged, and the dialog is already gone before it
+        /// finishes.
         /// </summary>
         private void OnCloseInvestigationDialog()
         {
@@ -302,9 +303,12 @@ namespace valdetor.Studio.Shared.Components.Investigation
                 {
                     ExecutionQueue.Instance.AddToQueue(notebook);
                 }
-                // Task.Run keeps the save off the render thread; nothing observes the returned
-                // task.
-                Task.Run(() => ApplicationState.SaveInvestigation(CurrentInvestigation));
+                // Task.Run keeps the save off the render thread; the investigation is captured so a
+                // later bus event cannot change which one is saved, and a failure is logged.
+                var investigation = CurrentInvestigation;
+                Task.Run(() => ApplicationState.SaveInvestigation(investigation)).ContinueWith(
+                    t => Log.LogError(t.Exception, "Saving investigation {InvestigationId} failed.", investigation.InvestigationId),
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
         }
 
