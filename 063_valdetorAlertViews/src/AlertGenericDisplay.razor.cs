@@ -53,6 +53,7 @@ namespace valdetor.AlertViews
         private void OnBlockExecuted(BaseBlock block)
         {
             SetData();
+            _ = InvokeAsync(StateHasChanged);
         }
 
         public void Dispose()
@@ -89,6 +90,7 @@ namespace valdetor.AlertViews
                     {
                         if (Block.Output.AlertTriggered)
                         {
+                            AlertMessage = string.Empty;
                             AlertSubMessage = "Alert System Text: " + Block.Output.AlertSystemText;
                         }
                         else
