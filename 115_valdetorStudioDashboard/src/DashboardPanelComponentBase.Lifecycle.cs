@@ -12,6 +12,7 @@ namespace valdetor.Studio.Dashboard
         /// </summary>
         protected override void OnInitialized()
         {
+            Subscriptions?.ForEach(x => SessionBus.Unsubscribe(x));
             Subscriptions = new List<Guid>
             {
                 SessionBus.Subscribe<RefreshValdetorChartsEvents>(OnRefreshChartsEvent),

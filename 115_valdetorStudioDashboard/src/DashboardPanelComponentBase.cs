@@ -74,7 +74,9 @@ namespace valdetor.Studio.Dashboard
             if (DashboardBlock != null)
             {
                 HasExecuted = DashboardBlock.HasExecuted;
+                DashboardBlock.ExecutedEvent -= OnDashboardBlockExecuted;
                 DashboardBlock.ExecutedEvent += OnDashboardBlockExecuted;
+                DashboardBlock.ClearedEvent -= OnDashboardBlockCleared;
                 DashboardBlock.ClearedEvent += OnDashboardBlockCleared;
                 
                 // Marshals the first refresh onto the renderer's synchronization context, since
