@@ -122,8 +122,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public bool IsAlreadyCalculated(SuperLog log)
         {
-            // Checks the case table, although this operator writes its column to the event table.
-            return log.CaseTable.HasColumn(NewAttributeName);
+            // Checks the event table, where this operator writes its column.
+            return log.EventTable.HasColumn(NewAttributeName);
         }
 
         public void LoadSettingsFromText(string text)
@@ -132,8 +132,9 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 (OperatorTimeDifferenceThisActivityToOtherActivity)
                     JsonConvert.DeserializeObject(text, typeof(OperatorTimeDifferenceThisActivityToOtherActivity));
 
-            // ThisActivityName is not copied below, so loading keeps its current value.
+            // ThisActivityName is copied below together with the other settings.
             this.ThisActivityAttributeName = data.ThisActivityAttributeName;
+            this.ThisActivityName = data.ThisActivityName;
             this.ActivityOtherAttributeName = data.ActivityOtherAttributeName;
             this.ActivityNameOther = data.ActivityNameOther;
             this.ActivityOtherType = data.ActivityOtherType;

@@ -30,6 +30,30 @@ public class DiscoveryTests
     }
 
     [Fact]
+    public void InductiveMinerMakesALeafOfOneActivityAndAFlowerWithASilentDoPart()
+    {
+        Assert.Equal("a", InductiveMinerAlgorithm.CalculateFromCaseView(ProcessMapWorkerTests.BuildLog("a", "a").CaseView).ToString());
+        Assert.Equal("Loop(~inactive~,a,b,c)", Mine(Log("abc", "bca")).ToString());
+    }
+
+    [Fact]
+    public void InductiveMinerKeepsAChainedRedoPartTogether()
+    {
+        Assert.Equal("Loop(a,Seq(b,c))", Mine(Log("a", "abca")).ToString());
+    }
+
+    [Fact]
+    public void ALoopWithASilentRedoPartRepeatsInItsBpmn()
+    {
+        var tree = new OperatorNode { Operator = ProcessOperatorEnum.Loop, Operands = new ProcessTreeBaseNode[] { new ActivityNode { Activity = "a" }, new SilentActivityNode() } };
+        var xml = tree.ToSuperBpmn().ToBpmn20("Loop").ToXmlString();
+        var (net, initial, final) = new BpmnToPetriNetConverter().Convert(xml)!.Value;
+        var rows = ProcessMapWorkerTests.BuildLog("aa").CaseView.Rows;
+
+        Assert.True(new PetriNetTokenReplay().ReplayTrace(rows[0], net, initial, final, PetriNetTokenReplay.BuildLabelToTransitionMap(net)).IsFit);
+    }
+
+    [Fact]
     public void AlphaMinerFindsTheMaximalPlaces()
     {
         var result = AlphaMinerAlgorithm.Discover(Log("abcd", "acbd", "aed"));

@@ -8,6 +8,7 @@ using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.Standards.AccountsPayable;
+using valdetor.Engine.Standards.ProcureToPay;
 using valdetor.Engine.SuperMath;
 using valdetor.Engine.Types;
 
@@ -191,5 +192,128 @@ public class DatasetOperatorTests
         Run(log, new valdetor.Engine.Enrichment.Operators.Case.Math.OperatorSumEventsAtribute { EventAttributeName = "Quantity", NewAttributeName = "Total" });
 
         Assert.Equal(123456790d, log.CaseView.Rows[0].GetValue("Total"));
+    }
+
+    [Fact]
+    public void WhereTrueClonesTheEventWhoseOwnAttributeIsTrue()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Urgent", TypeEnum.Boolean, false, SuperColumnType.Data, null, null, "Urgent", DisplayFormatEnum.YesNo);
+        log.CaseView.Rows[0].Events[1].SetValue("Urgent", true);
+
+        log = Run(log, new OperatorAddActivityFromActivityAttributeWhereTrue { AttributeColumnName = "Urgent", AttributeActivityName = "Approve", NewActivityName = "Escalate" });
+
+        Assert.Equal(new[] { 1, 0 }, log.CaseView.Rows.Select(c => c.Events.Count(e => e.Activity == "Escalate")));
+    }
+
+    [Fact]
+    public void PurchaseOrderLineUpdateOfPriceAndQuantityShowsBothChangesInItsCase()
+    {
+        var (cost, quantity) = (ProcureToPayStandardAttributes.ItemCost.EventName, ProcureToPayStandardAttributes.Quantity.EventName);
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.FinishTableSetup(1);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.AddColumn(cost, TypeEnum.Double);
+        log.EventTable.AddColumn(quantity, TypeEnum.Double);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        var caseRow = log.GetNextCase();
+        caseRow.SetValue("CaseId", "PO1");
+        foreach (var (activity, hour, price) in new[] { (ProcureToPayStandardActivities.CreatePurchaseOrderLine.Name, 1, 10d), (ProcureToPayStandardActivities.UpdatePurchaseOrderLine.Name, 2, 12d) })
+        {
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", activity);
+            eventRow.SetValue("Time", new DateTime(2024, 1, 1).AddHours(hour));
+            eventRow.SetValue(cost, price);
+            eventRow.SetValue(quantity, price / 2);
+        }
+        log.FinishTables();
+
+        log = Run(log, new OperatorAddPurchaseOrderLineActivitiesForUpdates());
+
+        var activities = log.CaseView.Rows[0].Events.Select(e => e.Activity).ToArray();
+        Assert.Equal(3, activities.Length);
+        Assert.Contains(ProcureToPayStandardActivities.UpdatePurchaseOrderPrice.Name, activities);
+        Assert.Contains(ProcureToPayStandardActivities.UpdatePurchaseOrderQuantity.Name, activities);
+    }
+
+    [Fact]
+    public void ThreeWayMatchTreatsValuesWithinTheThresholdAsEqual()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Amount", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Amount", DisplayFormatEnum.Number);
+        var events = log.CaseView.Rows[0].Events;
+        events[0].SetValue("Amount", 100.004);
+        events[1].SetValue("Amount", 100d);
+        events[2].SetValue("Amount", 100d);
+
+        Run(log, new Operator3WayMatchAttributes
+        {
+            Activity1 = "Create", Activity2 = "Approve", Activity3 = "Pay", ValueAttributeName = "Amount",
+            NewAttributeName1 = "Diff1", NewAttributeName2 = "Diff2", NewAttributeName3 = "Diff3", NewAttributeNameAll = "DiffAll", NewAttributeNameBool = "Mismatch",
+        });
+
+        Assert.Equal(false, log.CaseView.Rows[0].GetValue("Mismatch"));
+    }
+
+    [Fact]
+    public void YieldLoadedFromItsSettingsSubtractsTheSummedRejections()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Ordered", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Ordered", DisplayFormatEnum.Number);
+        log.EventTable.AddColumnLater("Rejected", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Rejected", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].SetValue("Ordered", 100d);
+        log.CaseView.Rows[0].Events[1].SetValue("Rejected", 5d);
+        log.CaseView.Rows[0].Events[2].SetValue("Rejected", 3d);
+        var op = new OperatorManufactoringYield();
+        op.LoadSettingsFromText("{ \"OrderedAttributeName\": \"Ordered\", \"RejectedAttribute1\": \"Rejected\", \"NewAttributeName\": \"Yield\" }");
+
+        Run(log, op);
+
+        Assert.Equal(new object[] { 0.92, null }, log.CaseView.Rows.Select(c => c.GetValue("Yield")));
+    }
+
+    [Fact]
+    public void SubtractingTheSummedIntegerActivityValuesFromACaseValue()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Ordered", TypeEnum.Int32, false, SuperColumnType.Data, null, null, "Ordered", DisplayFormatEnum.Number);
+        log.EventTable.AddColumnLater("Shipped", TypeEnum.Int32, false, SuperColumnType.Data, null, null, "Shipped", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].SetValue("Ordered", 10);
+        log.CaseView.Rows[0].Events[2].SetValue("Shipped", 4);
+
+        Run(log, new OperatorSubtractCaseAtributeSumActivity { ColumnName = "Ordered", MinusColumnName = "Shipped", MinusActivityName = "Pay", NewAttributeName = "Open" });
+
+        Assert.Equal(new object[] { 6, null }, log.CaseView.Rows.Select(c => c.GetValue("Open")));
+    }
+
+    [Fact]
+    public void SumOfActivityValuesLoadedFromItsSettingsKeepsItsDefault()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Quantity", TypeEnum.Int32, false, SuperColumnType.Data, null, null, "Quantity", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].Events[2].SetValue("Quantity", 4);
+        var op = new OperatorSumActivityValues();
+        op.LoadSettingsFromText(new OperatorSumActivityValues { ColumnName = "Quantity", ActivityName = "Pay", NewAttributeName = "Paid", DefaultValueIfActivityDoesNotExist = 7 }.SaveSettingsToString());
+
+        Run(log, op);
+
+        Assert.Equal(new object[] { 4, 7 }, log.CaseView.Rows.Select(c => c.GetValue("Paid")));
+    }
+
+    [Fact]
+    public void PercentOfAZeroNumeratorIsZero()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Received", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Received", DisplayFormatEnum.Number);
+        log.CaseTable.AddColumnLater("Ordered", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Ordered", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].SetValue("Received", 0d);
+        log.CaseView.Rows[0].SetValue("Ordered", 5d);
+
+        Run(log, new OperatorCasePercentAttributes { NumeratorColumnName = "Received", DenominatorColumnName = "Ordered", NumberOfDecimals = 2, NewAttributeName = "ReceivedPercent" });
+
+        Assert.Equal(0d, (object)log.CaseView.Rows[0].GetValue("ReceivedPercent"));
     }
 }

@@ -61,6 +61,61 @@ public class ImportTests : IDisposable
     }
 
     [Fact]
+    public void VerifiedColumnCountsABadDateOnceAndABlankAsEmpty()
+    {
+        var table = new DataTable();
+        table.Columns.Add("Time");
+        table.Rows.Add("2024-01-05");
+        table.Rows.Add("soon");
+        table.Rows.Add("  ");
+        var info = new ColumnInfo { DesiredColumnType = valdetor.Engine.Model.TypeEnum.DateTime, ColumnFormat = "yyyy-MM-dd" };
+
+        CsvHelper.VerifyColumnTypes(table, new[] { info }, CultureInfo.InvariantCulture);
+
+        Assert.Equal((1, 1), (info.ErrorCount, info.NullCount));
+    }
+
+    [Fact]
+    public void RowWithoutACaseIdMakesNoCaseWhenOrderedByAnExpectedOrder()
+    {
+        var table = new DataTable();
+        table.Columns.Add("Case");
+        table.Columns.Add("Time", typeof(DateTime));
+        table.Columns.Add("Activity");
+        table.Columns.Add("Order", typeof(int));
+        table.Rows.Add("A1", new DateTime(2024, 4, 3, 8, 0, 0), "Create", 1);
+        table.Rows.Add(DBNull.Value, new DateTime(2024, 4, 4), "Stray", 1);
+        table.Rows.Add("A1", new DateTime(2024, 4, 5, 9, 30, 0), "Approve", 2);
+
+        var log = new CsvHelper().ConvertLogDataToSuperLog(table, "Case", "Time", "Activity", "", "", "Order", false);
+
+        Assert.Equal(new[] { "A1" }, log.CaseView.Rows.Select(c => c.CaseIdString));
+    }
+
+    [Fact]
+    public void CsvLoadedAsAStringTableKeepsItsHeaderAndRows()
+    {
+        var table = new CsvHelper().LoadCsvToStringSuperTable(WriteCsv());
+
+        Assert.Equal(new[] { "Case", "Activity", "Time", "Amount" }, table.GetColumnNames());
+        Assert.Equal(3, table.RowCount);
+    }
+
+    [Fact]
+    public void DateColumnWithOneBadValueWithinTheToleranceIsADate()
+    {
+        var table = new DataTable();
+        table.Columns.Add("Time");
+        table.Rows.Add("n/a");
+        for (int d = 1; d < 20; d++)
+            table.Rows.Add($"2024-01-{d:00}");
+
+        var info = DataTypeDetectorV2.DetectColumnType(table, table.Columns[0], DataTypeDetectorV2.GenerateAllIndexes(20), CultureInfo.InvariantCulture);
+
+        Assert.Equal(valdetor.Engine.Model.TypeEnum.DateTime, info.DetectedColumnType);
+    }
+
+    [Fact]
     public void ExcelWorkbookBecomesALog()
     {
         string file = Path.Combine(dir, "orders.xlsx");

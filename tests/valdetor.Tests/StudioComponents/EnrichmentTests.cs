@@ -1,3 +1,4 @@
+using System.Globalization;
 using Bunit;
 using jalleTia;
 using Microsoft.Extensions.Configuration;
@@ -6,6 +7,7 @@ using valdetor.Actions;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Enrichment;
+using valdetor.Engine.Enrichment.Operators.Activity;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Project;
 using valdetor.Shared.Services;
@@ -121,6 +123,58 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
         Assert.Equal(2, cut.Markup.Split("(50.0%)").Length - 1);
         // Enabling saved the (still empty) completion rule into the engine's notebook.
         Assert.NotNull(created.Pipeline.Enrichment.FindNotebook("Engine Controlled")?.FindBlock("Case Completion"));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task A_cost_typed_in_the_activity_costs_step_is_saved_as_typed_under_a_comma_culture()
+    {
+        var (source, created, state) = await SetUpAsync();
+        var enrichment = created.Pipeline!.Enrichment!;
+        var cut = Render<ActivityCostsStep>(p => p.AddCascadingValue(state)
+            .Add(x => x.DatasetId, source.DatasetId).Add(x => x.Enrichment, enrichment));
+        cut.WaitForAssertion(() => Assert.Contains("Enable", cut.Markup));
+        await cut.InvokeAsync(() => cut.Find("button").Click());
+        cut.WaitForState(() => cut.FindAll("input[type=number]").Count == 4);
+
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            // The browser sends a number input's value as invariant text; the first row is Approve.
+            cut.FindAll("input[type=number]")[0].Change("12.5");
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+        await cut.InvokeAsync(() => cut.Instance.SaveAsync());
+
+        var entries = ((OperatorSetActivityInformation)enrichment.FindNotebook("Engine Controlled")!.Blocks
+            .Single(b => b.Operator is OperatorSetActivityInformation).Operator).Entries;
+        Assert.Equal(12.5, entries.Single(e => e.ActivityName == "Approve").EstimatedCost);
+    }
+
+    [Fact]
+    public async Task Saving_the_expected_order_step_twice_keeps_a_single_order_block()
+    {
+        var (source, created, state) = await SetUpAsync();
+        var enrichment = created.Pipeline!.Enrichment!;
+        // A dataset whose notebooks hold no expected order yet; the notebook the step creates
+        // records a stored user as its author.
+        enrichment.FindNotebook("Engine Controlled").Blocks.RemoveAll(b => b.Operator is OperatorDefineExpectedOrder);
+        state.DbService.Init(db.AsSystem().Users.AddUser(Guid.NewGuid(), 5, "Ann Analyst", "ann@example.test").UserId, db.ConnectionString);
+        var cut = Render<ExpectedOrderStep>(p => p.AddCascadingValue(state)
+            .Add(x => x.DatasetId, source.DatasetId).Add(x => x.Enrichment, enrichment));
+        cut.WaitForState(() => cut.Instance.HasValidData);
+        cut.Instance.IsEnabled = true;
+
+        var saved = new List<bool>();
+        await cut.InvokeAsync(async () => saved.Add(await cut.Instance.SaveAsync()));
+        await cut.InvokeAsync(async () => saved.Add(await cut.Instance.SaveAsync()));
+
+        Assert.Equal(new[] { true, true }, saved);
+        Assert.Single(enrichment.NotebookList.SelectMany(n => n.Blocks), b => b.Operator is OperatorDefineExpectedOrder);
         Assert.Empty(errors);
     }
 

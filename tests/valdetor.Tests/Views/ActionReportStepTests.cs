@@ -106,6 +106,19 @@ public sealed class ActionReportStepTests : BunitContext
     }
 
     [Fact]
+    public async Task The_grc_editor_saves_the_dataset_of_its_step_when_another_dataset_has_the_same_name()
+    {
+        var (tenant, project) = await ProjectAsync();
+        foreach (var dataset in new[] { AddDataset(project.ProjectId), AddDataset(project.ProjectId) })
+        {
+            var (wrapper, saved) = Editor<ActionStepGrcReport, ActionStepGrcReportEditor>(tenant.TenantId, project.ProjectId, new ActionStepGrcReport { DatasetId = dataset.DatasetId });
+            await wrapper.InvokeAsync(() => wrapper.Instance.ValidateActionStep());
+
+            Assert.Equal(dataset.DatasetId, Assert.IsType<ActionStepGrcReport>(Assert.Single(saved)).DatasetId);
+        }
+    }
+
+    [Fact]
     public async Task The_dashboard_report_editor_saves_its_dashboard_and_addresses_and_its_validator_refuses_a_step_without_them()
     {
         var (tenant, project) = await ProjectAsync();
@@ -122,6 +135,20 @@ public sealed class ActionReportStepTests : BunitContext
         var refused = new AiIntelligenceReportValidator().Validate(new AiIntelligenceReportActionStep { Subject = "", ExternalEmails = new() { "not-an-address" } });
         Assert.Equal(new[] { "Subject is required.", "An AI Dashboard must be selected.", "'not-an-address' is not a valid email address." },
             refused.Errors.Select(e => e.ErrorMessage));
+    }
+
+    [Fact]
+    public async Task The_dashboard_report_editor_saves_the_dashboard_of_its_step_when_another_dashboard_has_the_same_name()
+    {
+        var (tenant, project) = await ProjectAsync();
+        foreach (var dashboard in new[] { AddDashboard(project.ProjectId, null), AddDashboard(project.ProjectId, null) })
+        {
+            var (wrapper, saved) = Editor<AiIntelligenceReportActionStep, AiIntelligenceReportEditor>(tenant.TenantId, project.ProjectId,
+                new AiIntelligenceReportActionStep { Subject = "Weekly", DashboardId = dashboard.DashboardId, ExternalEmails = new() { "a@example.test" } });
+            await wrapper.InvokeAsync(() => wrapper.Instance.ValidateActionStep());
+
+            Assert.Equal(dashboard.DashboardId, Assert.IsType<AiIntelligenceReportActionStep>(Assert.Single(saved)).DashboardId);
+        }
     }
 
     [Fact]
@@ -145,6 +172,18 @@ public sealed class ActionReportStepTests : BunitContext
         var step = Assert.IsType<ActionStepAIAutoReport>(Assert.Single(saved));
         Assert.Equal(("Monthly", "gpt-4o", "English"), (step.Subject, step.SelectedModelId, step.Language));
         Assert.Equal("Risks", Assert.Single(step.ExtraSectionInstructions).Title);
+    }
+
+    [Fact]
+    public async Task The_grc_editor_saves_english_when_the_language_choice_is_cleared()
+    {
+        var (tenant, project) = await ProjectAsync();
+        AddDataset(project.ProjectId);
+        var (wrapper, saved) = Editor<ActionStepGrcReport, ActionStepGrcReportEditor>(tenant.TenantId, project.ProjectId);
+        wrapper.FindComponent<ActionStepGrcReportEditor>().Instance.SelectedLanguage = null;
+        await wrapper.InvokeAsync(() => wrapper.Instance.ValidateActionStep());
+
+        Assert.Equal("en", Assert.IsType<ActionStepGrcReport>(Assert.Single(saved)).Language);
     }
 
     [Fact]

@@ -9,6 +9,7 @@ using valdetor.Engine.Blocks.Selectors;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Shared.Services;
+using valdetor.Studio.Dashboard.Panels.Recommendation;
 using valdetor.Studio.Dashboard.Panels.SingleValue;
 using valdetor.Super.Components;
 using valdetor.Tests.Actions;
@@ -51,6 +52,24 @@ public sealed class DashboardPanelTests : BunitContext
     }
 
     [Fact]
+    public async Task A_recommendation_panel_shows_its_summary_again_after_a_refresh()
+    {
+        var panel = Render<RecommendationDashboardComponent>(p => p
+            .Add(x => x.DashboardPanel, new DashboardPanelRecommendation
+            {
+                Title = "Advice",
+                SizeX = 2,
+                SizeY = 1,
+                ExtraOptions = new Dictionary<string, object> { ["ProjectId"] = Guid.NewGuid(), ["MaxCount"] = 5, ["SortAscending"] = true }
+            }));
+        panel.WaitForAssertion(() => Assert.Contains(panel.Instance.PanelInstanceId, panel.Markup));
+
+        await panel.InvokeAsync(() => panel.Instance.RefreshPanel());
+
+        Assert.Contains(panel.Instance.PanelInstanceId, panel.Markup);
+    }
+
+    [Fact]
     public void A_new_panel_is_placed_beside_a_panel_below_its_first_row_not_over_it()
     {
         var dashboard = new ValdetorDashboard("Operations");
@@ -62,5 +81,25 @@ public sealed class DashboardPanelTests : BunitContext
 
         Assert.Equal((1, 0), (added.Column, added.Row));
         Assert.Equal((1, 0), valdetor.Studio.Dashboard.DashboardHelper.FindEmptySpace([below], 2, 2));
+    }
+
+    [Fact]
+    public void A_column_chart_panel_set_to_descending_hands_its_chart_a_descending_sort()
+    {
+        var investigation = new ValdetorInvestigation("Purchases", SmallLogs.ThreeCases());
+        var frequency = new CalculatorBlock("Activities", new valdetor.Engine.FilterAndCalculator.Calculators.CalculatorActivityFrequency());
+        var selector = new SelectorMultiColumns { ColumnNames = ["Activity", "Count"], SortColumnName = "Count", SortAscending = false, MaxRows = 10 };
+        var dashboard = new DashboardBlock { Title = "Activities", ParentBlock = frequency, DataSelector = selector };
+        investigation.AddBlock(frequency, false);
+        investigation.AddBlock(dashboard, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        // The settings reach the panel as the dashboard hands them over: the selector's saved JSON.
+        var panel = Render<valdetor.Studio.Dashboard.Panels.ColumnChart.ColumnChartDashboardComponent>(p => p
+            .Add(x => x.DashboardBlock, dashboard)
+            .Add(x => x.BlockSettings, Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(selector.SaveSettingsToString()))
+            .Add(x => x.DashboardPanel, new valdetor.Studio.Dashboard.Panels.ColumnChart.DashboardPanelBarChart { Title = "Activities" }));
+
+        Assert.Equal(valdetor.SuperCharts.SortOrder.Descending, panel.FindComponent<valdetor.SuperCharts.SingleSeriesChart>().Instance.SortOrder);
     }
 }

@@ -198,7 +198,8 @@ namespace valdetor.BlockViews.CommonViews.Process
         /// </summary>
         private async Task HandleMapLayoutChanged(ProcessMapLayoutWorker layout)
         {
-            SetLabelText(layout.LayoutMode);
+            if (NodeObject != null)
+                await InvokeAsync(() => SetLabelText(layout.LayoutMode));
             await Task.Delay(1);
             await InvokeAsync(StateHasChanged);
         }
@@ -614,7 +615,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                 top = elementViewport.ClientHeight - elementRect.Top - (elementRect.Height / 2);
 
             if (leftOutOfBounds)
-                right = elementViewport.ClientWidth - elementRect.Top + elementRect.Width;
+                right = elementViewport.ClientWidth - elementRect.Left + elementRect.Width;
 
             if (rightOutOfBounds)
                 left = elementViewport.ClientWidth - elementRect.Left;
