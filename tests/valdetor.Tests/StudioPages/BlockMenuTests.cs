@@ -9,7 +9,7 @@ using valdetor.Studio.Shared.Pages.Notebook.Components;
 
 namespace valdetor.Tests.StudioPages;
 
-/// <summary>The block panel menu's data, export and add-value items on an analysis' calculator blocks.</summary>
+/// <summary>The block panel menu's edit, data, export and add-value items on an analysis' calculator blocks.</summary>
 public partial class NotebookPageTests
 {
     [Fact]
@@ -35,6 +35,7 @@ public partial class NotebookPageTests
             cut.FindAll("[id^=dropdown-trigger-]")[block].ParentElement!.Blur();
         }
 
+        Pick(0, "Edit");
         Pick(0, "Show data");
         Pick(1, "Export data");
         Pick(0, "Add single value");
@@ -43,7 +44,7 @@ public partial class NotebookPageTests
 
         Assert.Equal(3, shown?.CaseView.Rows.Count());
         cut.WaitForAssertion(() => Assert.StartsWith("Activities-", (string)download.Invocations["downloadExportFile"].Single().Arguments[0]!));
-        Assert.Equal(["SelectorSingleValue", "SelectorDatatable", "SelectorMultiColumns"], selectors);
+        Assert.Equal(["CalculatorCaseCount", "SelectorSingleValue", "SelectorDatatable", "SelectorMultiColumns"], selectors);
         Assert.Empty(errors);
     }
 }

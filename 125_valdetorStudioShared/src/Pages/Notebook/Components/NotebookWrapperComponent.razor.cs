@@ -1303,6 +1303,8 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 				case EBlockCommand.TemplateClone:
 					await CreateBlockTemplate(callbackHandler.baseBlock);
 					break;
+				// The block menu's Edit raises Rename; both open the block's editor.
+				case EBlockCommand.Rename:
 				case EBlockCommand.Settings:
 					CurrentBlock = callbackHandler.baseBlock;
 					SelectedMapperOperatorName = CurrentBlock.GetOperatorTypeName();
