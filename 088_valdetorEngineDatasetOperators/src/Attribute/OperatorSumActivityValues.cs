@@ -91,10 +91,10 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 					{
 						var r = g.Sum(p => p);
 						// With NumberOfDecimals set, the sum is rounded to that many places.
-						// Otherwise it is stored as a float.
+						// Either way it is stored as a float.
 						if (NumberOfDecimals != null)
 						{
-							i.SetValue(NewAttributeName, Rounding.Round(r, NumberOfDecimals.Value));
+							i.SetValue(NewAttributeName, (float)Rounding.Round(r, NumberOfDecimals.Value));
 						}
 						else
 						{

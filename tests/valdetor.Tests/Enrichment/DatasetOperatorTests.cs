@@ -304,6 +304,18 @@ public class DatasetOperatorTests
     }
 
     [Fact]
+    public void SumOfDoubleActivityValuesIsRoundedToItsDecimals()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Price", TypeEnum.Double, false, SuperColumnType.Data, null, null, "Price", DisplayFormatEnum.Number);
+        log.CaseView.Rows[0].Events[2].SetValue("Price", 1.234);
+
+        Run(log, new OperatorSumActivityValues { ColumnName = "Price", ActivityName = "Pay", NewAttributeName = "Paid", NumberOfDecimals = 2 });
+
+        Assert.Equal(1.23f, (object)log.CaseView.Rows[0].GetValue("Paid"));
+    }
+
+    [Fact]
     public void PercentOfAZeroNumeratorIsZero()
     {
         var log = EnrichmentNotebookTests.SmallLog();
