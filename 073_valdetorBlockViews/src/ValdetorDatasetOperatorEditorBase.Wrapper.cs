@@ -52,6 +52,28 @@ namespace valdetor.BlockViews
         protected void RaiseException(Exception exception) => DatasetOperatorEditorWrapper?.ShowErrorComponent(exception?.Message, exception);
 
         /// <summary>
+        /// Runs work on the thread pool, so the first render can show a loading state. A failure is
+        /// shown through RaiseException; either way done runs and the editor re-renders.
+        /// </summary>
+        protected void RunOffRenderThread(Action work, Action done)
+        {
+            _ = Task.Run(async () =>
+            {
+                try
+                {
+                    work();
+                }
+                catch (Exception ex)
+                {
+                    await InvokeAsync(() => RaiseException(ex));
+                }
+                done();
+                await Task.Delay(1);
+                await InvokeAsync(StateHasChanged);
+            });
+        }
+
+        /// <summary>
         /// As RaiseException, naming the method that failed in the message.
         /// </summary>
         protected void RaiseException(Exception exception, string file, string method) => DatasetOperatorEditorWrapper?.ShowErrorComponent($"{method}: {exception?.Message}", exception);

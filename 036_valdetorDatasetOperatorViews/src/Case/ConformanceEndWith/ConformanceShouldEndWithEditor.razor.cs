@@ -56,22 +56,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceEndWith
             // Activity statistics are built off the render thread, so the first render shows the
             // checklist in its loading state and the component re-renders through InvokeAsync once
             // the list is filled.
-            Task.Run(async () =>
-            {
-                try
-                {
-                    SetValidActivityValues(caseView);
-                    Loading = false;
-                    await Task.Delay(1);
-                    await InvokeAsync(StateHasChanged);
-                }
-                catch (Exception ex)
-                {
-                    Loading = false;
-                    await InvokeAsync(() => RaiseException(ex));
-                    await InvokeAsync(StateHasChanged);
-                }
-            });
+            RunOffRenderThread(() => SetValidActivityValues(caseView), () => Loading = false);
         }
         public override void ValidateInputSettings()
         {

@@ -68,27 +68,9 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceRepeats
         {
             SetValidSeverity();
             // This task is not awaited. Its exceptions never reach the catch in
-            // OnAfterRenderAsync.
-            Task.Run(async () =>
-            {
-                try
-                {
-                    SetValidActivityValues(caseView);
-                    // Loading is cleared only after Activities has been filled, so the checklist never
-                    // shows as finished while still empty.
-                    Loading = false;
-                    await Task.Delay(1);
-                    // InvokeAsync marshals the re-render back onto the renderer's dispatcher, because
-                    // this code runs on a thread-pool thread.
-                    await InvokeAsync(StateHasChanged);
-                }
-                catch (Exception ex)
-                {
-                    Loading = false;
-                    await InvokeAsync(() => RaiseException(ex));
-                    await InvokeAsync(StateHasChanged);
-                }
-            });
+            // OnAfterRenderAsync. Loading is cleared only after Activities has been filled, so the
+            // checklist never shows as finished while still empty.
+            RunOffRenderThread(() => SetValidActivityValues(caseView), () => Loading = false);
         }
 
         /// <summary>

@@ -72,26 +72,10 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldExist
 
             // The activity list is computed off the render thread so the panel can show its
             // loading state; the UI refresh is marshalled back through InvokeAsync.
-            _ = Task.Run(async () =>
-            {
-                try
-                {
-                    // Runs once per editor, after the first render; Activities is appended to, not
-                    // cleared, so a second call would duplicate every entry.
-                    SetValidActivityValues(caseView);
-                    Loading = false;
-                    await Task.Delay(1);
-                    await InvokeAsync(StateHasChanged);
-                }
-                catch (Exception ex)
-                {
-                    // A failed calculation is shown as an error instead of a checklist that
-                    // keeps showing as loading.
-                    Loading = false;
-                    await InvokeAsync(() => RaiseException(ex));
-                    await InvokeAsync(StateHasChanged);
-                }
-            });
+            // Runs once per editor, after the first render; Activities is appended to, not
+            // cleared, so a second call would duplicate every entry. A failed calculation is shown
+            // as an error instead of a checklist that keeps showing as loading.
+            RunOffRenderThread(() => SetValidActivityValues(caseView), () => Loading = false);
         }
 
         public override void ValidateInputSettings()
