@@ -1488,33 +1488,7 @@ namespace dorroNix
 				if (_isUpdateMode)
 				{
 					updateStopped = false;
-					LogCopy("[  ] Starting service...");
-					try
-					{
-						WindowsServiceHelper.StartService("solvoVex", 30000);
-						LogCopy("[OK] Service started");
-					}
-					catch (Exception ex)
-					{
-						LogCopy($"[!] Warning: Could not start service: {ex.Message}");
-					}
-
-					// Bring site back online
-					try
-					{
-						// Deleting app_offline.htm is what brings the site back. This only happens
-						// in update mode, because only update mode took it offline.
-						var offlineFile = SiteMaintenanceHelper.GetAppOfflineFilename("cyraNex");
-						if (File.Exists(offlineFile))
-						{
-							File.Delete(offlineFile);
-							LogCopy("[OK] Site back online");
-						}
-					}
-					catch (Exception ex)
-					{
-						LogCopy($"[!] Warning: Could not bring site online: {ex.Message}");
-					}
+					StartServiceAndBringSiteOnline();
 				}
 
 				UpdateProgress(100, "Complete", "");
@@ -1544,30 +1518,7 @@ namespace dorroNix
 				Log.Error(ex, "Error during file copy");
 				LogCopy($"[X] ERROR: {ex.Message}");
 				if (updateStopped)
-				{
-					try
-					{
-						WindowsServiceHelper.StartService("solvoVex", 30000);
-						LogCopy("[OK] Service started");
-					}
-					catch (Exception startEx)
-					{
-						LogCopy($"[!] Warning: Could not start service: {startEx.Message}");
-					}
-					try
-					{
-						var offlineFile = SiteMaintenanceHelper.GetAppOfflineFilename("cyraNex");
-						if (File.Exists(offlineFile))
-						{
-							File.Delete(offlineFile);
-							LogCopy("[OK] Site back online");
-						}
-					}
-					catch (Exception onlineEx)
-					{
-						LogCopy($"[!] Warning: Could not bring site online: {onlineEx.Message}");
-					}
-				}
+					StartServiceAndBringSiteOnline();
 				MessageBox.Show($"Error during file copy: {ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			finally
@@ -1928,14 +1879,43 @@ namespace dorroNix
 		{
 			try
 			{
-				using (var sc = new ServiceController(serviceName))
-				{
-					return sc.Status == ServiceControllerStatus.Running;
-				}
+				return WindowsServiceHelper.GetServiceStatus(serviceName) == ServiceControllerStatus.Running;
 			}
 			catch
 			{
 				return false;
+			}
+		}
+
+		/// <summary>
+		/// Starts the service again and deletes app_offline.htm, which is what brings the site back.
+		/// Only update mode took them down, so only update mode calls this.
+		/// </summary>
+		private void StartServiceAndBringSiteOnline()
+		{
+			LogCopy("[  ] Starting service...");
+			try
+			{
+				WindowsServiceHelper.StartService("solvoVex", 30000);
+				LogCopy("[OK] Service started");
+			}
+			catch (Exception ex)
+			{
+				LogCopy($"[!] Warning: Could not start service: {ex.Message}");
+			}
+
+			try
+			{
+				var offlineFile = SiteMaintenanceHelper.GetAppOfflineFilename("cyraNex");
+				if (File.Exists(offlineFile))
+				{
+					File.Delete(offlineFile);
+					LogCopy("[OK] Site back online");
+				}
+			}
+			catch (Exception ex)
+			{
+				LogCopy($"[!] Warning: Could not bring site online: {ex.Message}");
 			}
 		}
 
