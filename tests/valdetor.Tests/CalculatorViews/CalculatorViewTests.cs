@@ -172,26 +172,12 @@ public sealed class CalculatorViewTests : BunitContext
     [Fact]
     public void Cases_by_category_over_time_editor_takes_a_case_count_without_a_value_column()
     {
-        Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
-        Services.AddSingleton(sp => new ClipboardService(sp.GetRequiredService<IJSRuntime>()));
-        this.AddAuthorization();
-        var investigation = new ValdetorInvestigation("Invoices", InvoiceLog());
         var block = new CalculatorBlock("Vendors", new CalculatorCasesByCategoryOverTime
         {
             CategoryColumnName = "Vendor", DateAttributeName = "Time", DateActivityName = "Book", Function = EnumAggregateFunction.CaseCount
         });
-        investigation.AddBlock(block, false);
 
-        BaseBlock? updated = null;
-        var cut = Render<EditorWrapper>(p => p
-            .Add(x => x.EditorType, typeof(CalculatorCasesByCategoryOverTimeEditor))
-            .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
-            .Add(x => x.ExistingBlock, block)
-            .Add(x => x.CaseView, investigation.MainNotebook.StartBlock.OutputCaseView)
-            .Add(x => x.OnUpdate, b => updated = b));
-        cut.FindAll("button").Single(b => b.TextContent.Contains("Update")).Click();
-
-        cut.WaitForAssertion(() => Assert.Same(block, updated));
+        var investigation = UpdateInItsEditor(block, typeof(CalculatorCasesByCategoryOverTimeEditor));
         investigation.MainNotebook.ExecuteAll();
         var march = block.OutputData.Tables[0].Rows[0];
         Assert.Equal(new object[] { 3.0, 2.0, 1.0 }, new[] { "A", "B", "C" }.Select(v => march[v]));
@@ -200,16 +186,22 @@ public sealed class CalculatorViewTests : BunitContext
     [Fact]
     public void Histogram_editor_takes_the_default_function_without_a_value_column()
     {
+        UpdateInItsEditor(new CalculatorBlock("Durations", new CalculatorHistogram { ColumnName = "~calc~CaseDuration" }), typeof(CalculatorHistogramEditor));
+    }
+
+    // Adds the block to an investigation of the invoice log, opens it in its editor and presses
+    // Update; the editor must hand the block on.
+    private ValdetorInvestigation UpdateInItsEditor(CalculatorBlock block, Type editorType)
+    {
         Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
         Services.AddSingleton(sp => new ClipboardService(sp.GetRequiredService<IJSRuntime>()));
         this.AddAuthorization();
         var investigation = new ValdetorInvestigation("Invoices", InvoiceLog());
-        var block = new CalculatorBlock("Durations", new CalculatorHistogram { ColumnName = "~calc~CaseDuration" });
         investigation.AddBlock(block, false);
 
         BaseBlock? updated = null;
         var cut = Render<EditorWrapper>(p => p
-            .Add(x => x.EditorType, typeof(CalculatorHistogramEditor))
+            .Add(x => x.EditorType, editorType)
             .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
             .Add(x => x.ExistingBlock, block)
             .Add(x => x.CaseView, investigation.MainNotebook.StartBlock.OutputCaseView)
@@ -217,6 +209,7 @@ public sealed class CalculatorViewTests : BunitContext
         cut.FindAll("button").Single(b => b.TextContent.Contains("Update")).Click();
 
         cut.WaitForAssertion(() => Assert.Same(block, updated));
+        return investigation;
     }
 
     [Fact]
