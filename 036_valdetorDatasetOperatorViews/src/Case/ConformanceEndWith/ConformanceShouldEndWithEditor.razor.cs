@@ -110,7 +110,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceEndWith
                     {
                         Name = row.Field<string>("ActivityName"),
                         CaseCount = row.Field<long>("Count"),
-                        CasePercent = row.Field<double>("Percent") * 100.0,
+                        CasePercent = row.Field<double>("Percent"),
                     };
                     if (activityInfos != null)
                     {

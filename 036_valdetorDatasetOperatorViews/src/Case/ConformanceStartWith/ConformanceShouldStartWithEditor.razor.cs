@@ -156,7 +156,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceStartWith
                     {
                         Name = dr.Field<string>("ActivityName"),
                         CaseCount = dr.Field<Int64>("Count"),
-                        CasePercent = dr.Field<double>("Percent") * 100
+                        CasePercent = dr.Field<double>("Percent")
                     };
 
                     if (activityInfos != null)
