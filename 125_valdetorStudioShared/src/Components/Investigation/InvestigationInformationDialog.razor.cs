@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using valdetor.Engine.Blocks;
 using valdetor.Studio.Shared.Components.Tabs;
@@ -19,7 +20,7 @@ namespace valdetor.Studio.Shared.Components.Investigation
     /// Modal dialog component for displaying comprehensive investigation information including metadata, statistics, and notebook status.
     /// Provides a detailed overview of investigation details with tabs for general info, notebooks and base knowledge.
     /// </summary>
-    public class InvestigationInformationDialog : ComponentBase
+    public class InvestigationInformationDialog : ComponentBase, IDisposable
     {
         private const string GrayCardClass = "tw-bg-gray-50 tw-p-4 tw-rounded-lg";
         private const string WhiteCardClass = "tw-bg-white tw-p-4 tw-rounded-lg tw-border tw-border-gray-200";
@@ -44,6 +45,13 @@ namespace valdetor.Studio.Shared.Components.Investigation
         private IStringLocalizer<SharedResources> L { get; set; }
 
         private bool IsExecutingNotebooks { get; set; } = false;
+
+        private readonly CancellationTokenSource _disposeCts = new CancellationTokenSource();
+
+        public void Dispose()
+        {
+            _disposeCts.Cancel();
+        }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -555,18 +563,23 @@ namespace valdetor.Studio.Shared.Components.Investigation
                     }
 
                     // Poll until all notebooks are executed
-                    while (notExecutedNotebooks.Any(n => !n.IsExecuted))
+                    while (!_disposeCts.IsCancellationRequested && notExecutedNotebooks.Any(n => !n.IsExecuted))
                     {
                         // Polls every 500 ms. It reads IsExecuted on the same notebook objects
-                        // that were queued, so the loop ends only once every one of them reports
-                        // executed. Nothing here runs the notebooks; this only waits.
-                        await Task.Delay(500); // Check every 500ms
+                        // that were queued, so the loop ends once every one of them reports
+                        // executed or the dialog is disposed. Nothing here runs the notebooks;
+                        // this only waits.
+                        await Task.Delay(500, _disposeCts.Token); // Check every 500ms
                     }
 
                     // Clear executing state
                     IsExecutingNotebooks = false;
                     await InvokeAsync(StateHasChanged);
                 }
+            }
+            catch (OperationCanceledException)
+            {
+                // The dialog was disposed while waiting
             }
             catch
             {
