@@ -37,6 +37,8 @@ namespace valdetor.Studio.Shared.Components
 
         private Guid? PreviouslySelectedNotebook;
 
+        private Guid? _templateThumbnailSubscriptionId;
+
         [CascadingParameter] public required ValdetorApplicationState ApplicationState { get; set; }
 
         [Inject] public required NavigationManager Navigator { get; set; }
@@ -722,9 +724,9 @@ namespace valdetor.Studio.Shared.Components
                 ArgumentNullException.ThrowIfNull(notebook.NotebookDashboard);
                 String mclText = new MclNotebookWriter(DbService.Database).CreateNotebookMclJson(notebook.NotebookId);
                 ArgumentNullException.ThrowIfNull(mclText, nameof(mclText));
-                // The file is written as ASCII, so any non-ASCII character in the MCL text becomes
-                // '?' in the download.
-                byte[] rawData = Encoding.ASCII.GetBytes(mclText);
+                // The file is written as UTF-8, so every character in the MCL text is kept in the
+                // download.
+                byte[] rawData = Encoding.UTF8.GetBytes(mclText);
 
                 if (rawData != null)
                 {
@@ -935,7 +937,11 @@ namespace valdetor.Studio.Shared.Components
                 await Task.Delay(100);
 
                 // Subscribe to thumbnail ready event
-                SessionBus.Subscribe<valdetor.Shared.Events.NotebookThumbnailUpdateEvent>(OnTemplateThumbnailReady);
+                if (_templateThumbnailSubscriptionId.HasValue)
+                {
+                    SessionBus.Unsubscribe(_templateThumbnailSubscriptionId.Value);
+                }
+                _templateThumbnailSubscriptionId = SessionBus.Subscribe<valdetor.Shared.Events.NotebookThumbnailUpdateEvent>(OnTemplateThumbnailReady);
 
                 // Request thumbnail generation
                 SessionBus.Publish(new valdetor.Shared.Events.GenerateThumbnailEvent
@@ -1303,9 +1309,13 @@ namespace valdetor.Studio.Shared.Components
 
         public void Dispose()
         {
-            // Only the two subscriptions made in OnInitialized are released here; a SessionBus
-            // that is null makes this step do nothing.
+            // The two subscriptions made in OnInitialized and the template thumbnail subscription
+            // are released here; a SessionBus that is null makes this step do nothing.
             SubscriptionIds?.ForEach(x => SessionBus?.Unsubscribe(x));
+            if (_templateThumbnailSubscriptionId.HasValue)
+            {
+                SessionBus?.Unsubscribe(_templateThumbnailSubscriptionId.Value);
+            }
         }
 
         #endregion
