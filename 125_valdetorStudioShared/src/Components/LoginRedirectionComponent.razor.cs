@@ -18,7 +18,7 @@ public class LoginRedirectionComponent : ComponentBase
         // after signing in.
         if (ApplicationState != null && ApplicationState.CheckIfSharedLinkURL())
         {
-            Navigator?.NavigateTo(Navigator.BaseUri + "MicrosoftIdentity/Account/SignIn?PostUrl=" + Navigator.Uri , true);
+            Navigator?.NavigateTo(Navigator.BaseUri + "MicrosoftIdentity/Account/SignIn?PostUrl=" + System.Uri.EscapeDataString(Navigator.Uri) , true);
             return;
         }
 
