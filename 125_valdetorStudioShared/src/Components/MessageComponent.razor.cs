@@ -206,6 +206,7 @@ namespace valdetor.Studio.Shared.Components
                 await InvokeAsync(async () =>
                 {
                     await HandleCloseDialog();
+                    StateHasChanged();
                 });
             };
             // With AutoReset false the timer fires once. Without it, the close would repeat every
