@@ -89,13 +89,13 @@ public class DeleteAnalysisDialog : ComponentBase
                 // opens.
                 ArgumentNullException.ThrowIfNull(AnalysisToDelete);
 
-                // An app may hold several items that use this analysis. The items are reduced to
-                // one per AppId, so each app appears once in RelatedApps.
+                // An app may hold several items that use this analysis. All items are kept, and the
+                // apps are reduced to one per AppId, so each app appears once in RelatedApps.
                 RelatedAppItems = DbService.Database.MindizeApps.GetAppsItemsByEntityId(AnalysisId.Value)
-                    .DistinctBy(x => x.AppId).ToList();
-                // RelatedApps is sorted by name for display. RelatedAppItems keeps one item per
-                // app, so GetRelatedAppItems finds at most one item per app.
-                RelatedApps = RelatedAppItems.Select(x => x.App)
+                    .ToList();
+                // RelatedApps is sorted by name for display. RelatedAppItems keeps every item, so
+                // GetRelatedAppItems finds all items of each app.
+                RelatedApps = RelatedAppItems.DistinctBy(x => x.AppId).Select(x => x.App)
                     .OrderBy(app => app.Name).ToList();
 
                 // Panels with an empty InputBlockId read from no block. They are dropped before
