@@ -8,6 +8,8 @@ using valdetor.Shared.Enums;
 using valdetor.Shared.Events;
 using valdetor.Studio.Shared.Components;
 using valdetor.Studio.Shared.Components.Analysis;
+using valdetor.Studio.Shared.Components.Recommendation;
+using valdetor.DatabaseRepository.Models;
 using valdetor.Studio.Shared.Pages.Investigations;
 using valdetor.Studio.Shared.Pages.Notebook.Components;
 using valdetor.Studio.Shared.Pages.Notebook.Views;
@@ -124,5 +126,21 @@ public partial class NotebookPageTests
         Assert.True(saved);
         Assert.NotNull(state.DbService.Database.NotebookTemplates.FindTemplate("Payment review", state.GetCurrentTenantId(), true));
         Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void A_new_recommendation_with_neither_a_linked_analysis_nor_a_url_is_refused()
+    {
+        var submitted = false;
+        var cut = Render<AddRecommendationDialog>(p => p.AddCascadingValue(state).Add(x => x.IsShownDialog, true)
+            .Add(x => x.OnFormSubmit, ((TblRecommendation, string) _) => submitted = true));
+        // Once loaded, a new recommendation starts on linked analysis rather than on a URL.
+        cut.WaitForAssertion(() => Assert.False(cut.Find("#useExternal").HasAttribute("checked")));
+        cut.Find("#recommendationTitle").Change("Chase late invoices");
+
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
+
+        cut.WaitForAssertion(() => Assert.Equal(["Analysis selection is required"], errors));
+        Assert.False(submitted);
     }
 }

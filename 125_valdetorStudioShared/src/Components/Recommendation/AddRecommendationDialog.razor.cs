@@ -78,9 +78,9 @@ public class AddRecommendationDialog : ComponentBase
   {
     if (firstRender)
     {
-      // Loading runs on a pool thread, so the fields below are written off the renderer's context.
+      // Loading runs on the renderer's context, so the fields below are written where the renderer reads them.
       // The render after the load picks them up through InvokeAsync.
-      await Task.Run(async () =>
+      await InvokeAsync(async () =>
       {
         // Get existing links
         if (ViewType != "Add")
@@ -138,6 +138,7 @@ public class AddRecommendationDialog : ComponentBase
         }
         return;
       });
+      NotebookListReady = true;
 
       // The one-millisecond delay yields once before the dialog re-renders with the loaded links
       // and notebooks.
@@ -152,9 +153,13 @@ public class AddRecommendationDialog : ComponentBase
   public async void HandleFormSubmit()
   {
     // Validation runs before the action log starts, so a rejected submit leaves no log entry.
-    // TargetInvestigation is null only until the first-render load or an investigation pick sets
-    // it. While it is null, a submit with no linked analysis still passes this check.
-    if (!UseExternalUrl && TargetInvestigation != null && !LinkedAnalysis.Any())
+    // A submit before the first-render load finishes is ignored, since the switch and links are
+    // not yet known.
+    if (!NotebookListReady)
+    {
+      return;
+    }
+    if (!UseExternalUrl && !LinkedAnalysis.Any())
     {
       MessageService.ShowError(L["Recommendation.AnalysisSelectionRequired"]);
       return;
