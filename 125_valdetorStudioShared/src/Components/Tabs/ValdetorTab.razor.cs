@@ -89,6 +89,7 @@ namespace valdetor.Studio.Shared.Components.Tabs
             if (target != null)
             {
                 await ActivatePage(target);
+                StateHasChanged();
             }
         }
 
