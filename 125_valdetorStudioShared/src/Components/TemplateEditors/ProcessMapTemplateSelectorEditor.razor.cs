@@ -41,6 +41,7 @@ namespace valdetor.Studio.Shared.Components.TemplateEditors
         {
             Title = DashboardBlock.Title;
             Description = DashboardBlock.Description;
+            GetValidPanelTypes();
         }
         
         private void GetValidPanelTypes()
