@@ -217,44 +217,54 @@ public class ThemeEditorFlyout : ComponentBase
     {
         // The one-millisecond delay yields so that the saving state renders before the save runs.
         SavingSettings = true;
-        await Task.Delay(1);
-        await InvokeAsync(StateHasChanged);
-
-        // ToDictionary throws on a duplicate setting name, and that happens before anything is
-        // written.
-        var applicationColors = UIThemeSettings.ToDictionary(v => v.Name, v => v.GetHexColor());
-        // This reads the live palette, which already includes any edits accepted from the palette
-        // dialog.
-        var chartColors = ChartColors.Colors.Select(x => x.HexValue).ToList();
-
-        switch (saveTarget)
+        try
         {
-            case EThemeSettingsTarget.Project:
-                await SaveToProject(applicationColors, chartColors);
-                break;
-            case EThemeSettingsTarget.Tenant:
-                await SaveToTenant(applicationColors, chartColors);
-                break;
-            case EThemeSettingsTarget.Server:
-                SaveToServer(applicationColors, chartColors);
-                break;
-        }
+            await Task.Delay(1);
+            await InvokeAsync(StateHasChanged);
 
-        ApplicationState.ActionLogScoped.LogSimpleAction(
-            "Save",
-            applicationColors != null
-                ? JsonSerializer.Serialize(applicationColors)
-                : string.Empty,
-            $"{saveTarget}ApplicationColors");
-        ApplicationState.ActionLogScoped.LogSimpleAction(
-            "Save",
-            chartColors != null
-                ? JsonSerializer.Serialize(chartColors)
-                : string.Empty,
-            $"{saveTarget}ChartColors");
-        await UpdateUI(applicationColors, chartColors, $"{saveTarget}");
-        // This stays true if any step above throws, because no finally block resets it.
-        SavingSettings = false;
+            // ToDictionary throws on a duplicate setting name, and that happens before anything is
+            // written.
+            var applicationColors = UIThemeSettings.ToDictionary(v => v.Name, v => v.GetHexColor());
+            // This reads the live palette, which already includes any edits accepted from the palette
+            // dialog.
+            var chartColors = ChartColors.Colors.Select(x => x.HexValue).ToList();
+
+            switch (saveTarget)
+            {
+                case EThemeSettingsTarget.Project:
+                    await SaveToProject(applicationColors, chartColors);
+                    break;
+                case EThemeSettingsTarget.Tenant:
+                    await SaveToTenant(applicationColors, chartColors);
+                    break;
+                case EThemeSettingsTarget.Server:
+                    SaveToServer(applicationColors, chartColors);
+                    break;
+            }
+
+            ApplicationState.ActionLogScoped.LogSimpleAction(
+                "Save",
+                applicationColors != null
+                    ? JsonSerializer.Serialize(applicationColors)
+                    : string.Empty,
+                $"{saveTarget}ApplicationColors");
+            ApplicationState.ActionLogScoped.LogSimpleAction(
+                "Save",
+                chartColors != null
+                    ? JsonSerializer.Serialize(chartColors)
+                    : string.Empty,
+                $"{saveTarget}ChartColors");
+            await UpdateUI(applicationColors, chartColors, $"{saveTarget}");
+        }
+        catch (Exception exc)
+        {
+            MessageService.ShowError(exc);
+        }
+        finally
+        {
+            // This is reset whether or not any step above throws.
+            SavingSettings = false;
+        }
     }
 
     /// <summary>
