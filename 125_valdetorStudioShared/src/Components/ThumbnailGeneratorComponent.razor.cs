@@ -15,7 +15,7 @@ using valdetor.SuperLogging;
 
 namespace valdetor.Studio.Shared.Components
 {
-    public class ThumbnailGeneratorComponent : ComponentBase
+    public class ThumbnailGeneratorComponent : ComponentBase, IDisposable
     {
         #region Blazor Component Properties
 
@@ -65,6 +65,18 @@ namespace valdetor.Studio.Shared.Components
                         await Generate(args);
                     })
                 };
+            }
+        }
+
+        void IDisposable.Dispose()
+        {
+            if (SessionBus != null && Subscriptions != null)
+            {
+                foreach (var subscription in Subscriptions)
+                {
+                    SessionBus.Unsubscribe(subscription);
+                }
+                Subscriptions = null;
             }
         }
 
