@@ -44,8 +44,18 @@ namespace valdetor.Studio.Shared.Components.UserGroup
 
     public UserGroup[] SelectedUserGroups { get; set; }
 
-    protected override void OnInitialized()
+    private bool _selectionApplied;
+    private List<UserGroup> _appliedGroups;
+    private IEnumerable<string> _appliedSelectedGroups;
+
+    protected override void OnParametersSet()
     {
+      if (_selectionApplied && ReferenceEquals(Groups, _appliedGroups) && ReferenceEquals(SelectedGroups, _appliedSelectedGroups))
+        return;
+
+      _selectionApplied = true;
+      _appliedGroups = Groups;
+      _appliedSelectedGroups = SelectedGroups;
       // Mutates the caller's list in place, so groups with blank names are dropped for the parent
       // too.
       if (Groups != null)
@@ -73,6 +83,7 @@ namespace valdetor.Studio.Shared.Components.UserGroup
     {
       if (!HasGroup)
       {
+        SelectedUserGroups = userGroups?.ToArray();
         var ignoredGroups = userGroups?.Select(x => $"{x.Id}").ToList();
         await OnSelectionChanged.InvokeAsync(ignoredGroups);
       }
@@ -137,8 +148,8 @@ namespace valdetor.Studio.Shared.Components.UserGroup
       if (UserGroupDialogVisible)
       {
         builder.OpenComponent<UserGroupDialog>(23);
-        // Shows the selection computed in OnInitialized, which HandleSelectionChanged does not
-        // update.
+        // Shows the current selection, kept up to date by OnParametersSet and
+        // HandleSelectionChanged.
         builder.AddComponentParameter(24, "Groups", SelectedUserGroups?.ToList());
         builder.AddComponentParameter(25, "CloseDialog", EventCallback.Factory.Create(this, () =>
         {
