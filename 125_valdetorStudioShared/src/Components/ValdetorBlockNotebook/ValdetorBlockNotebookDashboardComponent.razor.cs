@@ -44,6 +44,8 @@ public class ValdetorBlockNotebookDashboardComponent : ComponentBase
 
     public string ContainerId { get; set; }
 
+    private bool _reorderWired;
+
     public ValdetorBlockPanelComponent PanelContent { get; set; }
 
     public List<ValdetorBlockPanelComponent> Panels { get; set; }
@@ -64,6 +66,13 @@ public class ValdetorBlockNotebookDashboardComponent : ComponentBase
         // With no notebook, a random GUID still gives a unique id, although BuildRenderTree then
         // renders nothing.
         ContainerId = $"notebook-block-panel-{Guid.NewGuid()}";
+    }
+
+    protected override void OnParametersSet()
+    {
+        // A notebook supplied after the first render takes over the container id.
+        if (Notebook is not null)
+            ContainerId = $"notebook-block-panel-{Notebook.NotebookId}";
     }
 
     /// <summary>
@@ -87,8 +96,9 @@ public class ValdetorBlockNotebookDashboardComponent : ComponentBase
     {
         // Reordering is wired once, after the container element exists in the DOM. Read-only
         // notebooks are never made reorderable.
-        if (firstRender)
+        if (!_reorderWired && Notebook is not null)
         {
+            _reorderWired = true;
             if (!ReadOnlyMode && !string.IsNullOrWhiteSpace(ContainerId))
                 await ReorderService.Create(ContainerId);
         }
