@@ -63,6 +63,9 @@ public class ValdetorBlockPanelComponent : ComponentBase, IDisposable
     [Inject]
     public required ValdetorViewFactory ValdetorViewFactory { get; set; }
 
+    [Inject]
+    private ILoggerFactory LoggerFactory { get; set; }
+
     public Logger<ValdetorBlockPanelComponent> Log { get; set; }
 
     public Type ViewType { get; set; }
@@ -96,6 +99,7 @@ public class ValdetorBlockPanelComponent : ComponentBase, IDisposable
 
     protected override void OnInitialized()
     {
+        Log ??= new Logger<ValdetorBlockPanelComponent>(LoggerFactory);
 
         // Error events on the session bus are for every entity; HandlePanelError keeps only those
         // for this block. The ids are kept so that Dispose can unsubscribe.
