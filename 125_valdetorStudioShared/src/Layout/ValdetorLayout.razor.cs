@@ -381,11 +381,11 @@ namespace valdetor.Studio.Shared.Layout
 			}
 
 			// Subscribe to project loading status changes
-			SessionBus.Subscribe<ProjectLoadStatusChangedEvent>((e) => HandleProjectLoadStatusChanged(e.Status));
-			SessionBus.Subscribe<ProjectLoadingStateChangedEvent>((e) => HandleProjectLoadingStateChanged(e.IsLoading));
+			Subscriptions.Add(SessionBus.Subscribe<ProjectLoadStatusChangedEvent>((e) => HandleProjectLoadStatusChanged(e.Status)));
+			Subscriptions.Add(SessionBus.Subscribe<ProjectLoadingStateChangedEvent>((e) => HandleProjectLoadingStateChanged(e.IsLoading)));
 
 			// Subscribe to base knowledge progress updates
-			SessionBus.Subscribe<valdetor.Studio.CoPilot.BaseKnowledgeProgressUpdatedEvent>((e) => HandleBaseKnowledgeProgressUpdated(e.Progress));
+			Subscriptions.Add(SessionBus.Subscribe<valdetor.Studio.CoPilot.BaseKnowledgeProgressUpdatedEvent>((e) => HandleBaseKnowledgeProgressUpdated(e.Progress)));
 		}
 
 		private async Task HandleExportImageDialogEvent(ExportImageDialogEvent x)
@@ -954,7 +954,7 @@ namespace valdetor.Studio.Shared.Layout
 				});
 			}
 
-			CurrentEditActivityInfoEvent = null;
+			CurrentEditEdgeInfoEvent = null;
 		}
 
 		/// <summary>

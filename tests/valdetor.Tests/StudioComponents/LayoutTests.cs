@@ -12,6 +12,11 @@ using valdetor.Studio.Shared.Components.Theme;
 using valdetor.Studio.Shared.Helpers;
 using valdetor.Studio.Shared.Layout;
 using valdetor.Actions;
+using valdetor.ComponentBus;
+using valdetor.Shared.Events;
+using valdetor.Studio.Shared.Components.ActivityInfo;
+using valdetor.Studio.Shared.Components.EdgeInfo;
+using Bunit.TestDoubles;
 
 namespace valdetor.Tests.StudioComponents;
 
@@ -68,5 +73,23 @@ public sealed class LayoutTests : BunitContext
 
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("nav")));
         Assert.Equal("the page", cut.Find("main #page").TextContent);
+    }
+
+    [Fact]
+    public async Task Closing_the_edge_editor_leaves_the_open_activity_editor_showing()
+    {
+        ComponentFactories.AddStub<ActivityInfoEditor>(p => b => b.AddMarkupContent(0, $"<p id='activity'>{p.Get(x => x.ActivityName)}</p>"));
+        ComponentFactories.AddStub<EdgeInfoEditor>();
+        var cut = RenderLayout();
+        var bus = Services.GetRequiredService<ISessionBus>();
+
+        bus.Publish(new EditActivityInfoEvent { ActivityName = "Approve" });
+        cut.WaitForAssertion(() => Assert.Equal("Approve", cut.Find("#activity").TextContent));
+        bus.Publish(new EditEdgeInfoEvent { FirstActivityName = "Approve", LastActivityName = "Pay" });
+        var edge = cut.WaitForComponent<Stub<EdgeInfoEditor>>();
+        await cut.InvokeAsync(() => edge.Instance.Parameters.Get(x => x.OnClose).InvokeAsync(false));
+
+        cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<Stub<EdgeInfoEditor>>()));
+        Assert.Equal("Approve", cut.Find("#activity").TextContent);
     }
 }
