@@ -243,9 +243,9 @@ public class ProcessNarrativeSection : ComponentBase
     // Opens a card container with its title; the caller closes it.
     private void OpenCard(RenderTreeBuilder builder, int sequence, string titleKey)
     {
+        builder.OpenElement(sequence, "div");
+        builder.AddAttribute(sequence, "class", CardClass);
         builder.OpenRegion(sequence);
-        builder.OpenElement(0, "div");
-        builder.AddAttribute(1, "class", CardClass);
         AddLocalizedElement(builder, 2, "h4", CardTitleClass, titleKey);
         builder.AddMarkupContent(3, "\r\n                ");
         builder.CloseRegion();
