@@ -416,11 +416,12 @@ namespace valdetor.Studio.Shared.Pages.AIStudio.Sections.Simulate
                 }).ToList();
 
                 // Select first dataset if available
-                if (AvailableDatasets.Any() && SelectedDatasetId == null)
+                if (AvailableDatasets.Any() && (SelectedDatasetId == null || !AvailableDatasets.Any(d => d.DatasetId == SelectedDatasetId)))
                 {
                     // The default is the first entry in query order. The selector sorts by name,
                     // so the default need not be the top row of the pop-up.
                     SelectedDatasetId = AvailableDatasets[0].DatasetId;
+                    CurrentCaseView = null;
                     // Loading is cleared before LoadDataset so the content moves to the
                     // DatasetLoading spinner rather than staying on the dataset-list spinner.
                     Loading = false;
