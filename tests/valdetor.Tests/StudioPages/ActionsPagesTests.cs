@@ -101,4 +101,15 @@ public class ActionsPagesTests : BunitContext
         Assert.Equal(dataset.DatasetId, saved.DatasetId);
         Assert.Equal(1, updates);
     }
+
+    [Fact]
+    public void The_actions_title_bar_offers_no_add_action_link_to_a_user_without_the_manage_actions_policy()
+    {
+        Services.AddLocalization();
+        AddAuthorization().SetAuthorized("Vic Viewer").SetPolicies("DashboardViewPolicy");
+
+        var cut = Render<ActionsTitleBar>();
+
+        Assert.DoesNotContain("Add new action", cut.Markup);
+    }
 }

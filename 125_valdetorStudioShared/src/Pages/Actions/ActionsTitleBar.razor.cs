@@ -82,17 +82,24 @@ namespace valdetor.Studio.Shared.Pages.Actions
 
 		private void BuildButtonContent(RenderTreeBuilder builder)
 		{
-			// Only users who satisfy "ManageActionsPolicy" get the refresh link; with no
-			// Unauthorized fragment, everyone else sees nothing in its place.
+			// Only users who satisfy "ManageActionsPolicy" get the refresh and add links; with no
+			// Unauthorized fragment, everyone else sees nothing in their place.
 			builder.OpenComponent<AuthorizeView>(5);
 			builder.AddComponentParameter(6, "Policy", "ManageActionsPolicy");
-			// The authentication state is ignored, because the refresh link looks the same for
+			// The authentication state is ignored, because the refresh and add links look the same for
 			// every authorized user.
-			builder.AddAttribute(7, "Authorized", new RenderFragment<AuthenticationState>(context => BuildRefreshButton));
+			builder.AddAttribute(7, "Authorized", new RenderFragment<AuthenticationState>(context => b =>
+			{
+				BuildRefreshButton(b);
+				BuildAddButton(b);
+			}));
 			builder.CloseComponent();
+		}
 
-			// The add link is built outside the AuthorizeView, so every user sees it, whether or
-			// not they pass the policy.
+		private void BuildAddButton(RenderTreeBuilder builder)
+		{
+			// The add link is built inside the AuthorizeView, so only users who pass the policy
+			// see it.
 			builder.OpenElement(18, "div");
 			builder.AddAttribute(19, "class", "tw-flex tw-items-center tw-space-x-4");
 			builder.OpenElement(20, "div");
