@@ -103,9 +103,8 @@ namespace valdetor.Studio.Shared.Pages.Actions.Components
             }
             else
             {
-                // Null categories never match any tab (they were mapped to ""), so steps without a
-                // category appear only under All or through search.
-                FilteredActionStepViews = ActionStepViews?.Where(x => x.Category == tabName)?.ToList();
+                // Steps with a null category are listed under the "" tab.
+                FilteredActionStepViews = ActionStepViews?.Where(x => (x.Category ?? "") == tabName)?.ToList();
             }
             // Yields once before re-rendering so the render happens after the current event or
             // initialization work has returned, rather than inside it.

@@ -78,9 +78,8 @@ public class ActionTriggerSelector : ComponentBase
         else
         {
             // The category match is exact and case-sensitive, unlike the tab check in
-            // IsCurrentTab. Items with a null category never match the "" tab, so that tab always
-            // shows the empty message.
-            FilteredActionTriggerViews = ActionTriggerViews?.Where(x => x.Category == tabName).ToList();
+            // IsCurrentTab. Items with a null category are listed under the "" tab.
+            FilteredActionTriggerViews = ActionTriggerViews?.Where(x => (x.Category ?? "") == tabName).ToList();
         }
 
         // The short yield lets the current event finish before the re-render.
