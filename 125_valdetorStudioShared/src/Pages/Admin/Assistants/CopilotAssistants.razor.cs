@@ -72,6 +72,9 @@ public class CopilotAssistants : ComponentBase
     protected string ErrorStack { get; set; } = null;
     protected string SuccessMessage { get; set; } = null;
 
+    private ErrorBoundary editDialogBoundary;
+    private ErrorBoundary deleteDialogBoundary;
+
     /// <summary>
     /// A new LocationReloader is built on each access. It holds only the IJSRuntime.
     /// </summary>
@@ -676,7 +679,8 @@ public class CopilotAssistants : ComponentBase
             ex,
             "Admin.Assistants.DialogError",
             "There was an error loading the assistant dialog: ",
-            () => { try { CloseAddEditDialog(); } catch { } })));
+            () => { try { CloseAddEditDialog(); } catch { } editDialogBoundary?.Recover(); })));
+        builder.AddComponentReferenceCapture(19, r => editDialogBoundary = (ErrorBoundary)r);
         builder.CloseComponent();
 
         builder.OpenComponent<ErrorBoundary>(16);
@@ -687,7 +691,8 @@ public class CopilotAssistants : ComponentBase
             ex,
             "Admin.Assistants.DeleteDialogError",
             "There was an error with the delete confirmation: ",
-            () => { try { CancelDelete(); } catch { } })));
+            () => { try { CancelDelete(); } catch { } deleteDialogBoundary?.Recover(); })));
+        builder.AddComponentReferenceCapture(20, r => deleteDialogBoundary = (ErrorBoundary)r);
         builder.CloseComponent();
     }
 
