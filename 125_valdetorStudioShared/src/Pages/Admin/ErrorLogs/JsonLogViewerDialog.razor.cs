@@ -59,6 +59,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.ErrorLogs
         private int ContextLines { get; set; } = 3;
         private string SearchText { get; set; } = string.Empty;
         private ElementReference LogContainer;
+        private string LoadedFilePath;
 
         /// <summary>
         /// FileName is null when FilePath is null, and the header then shows nothing after the
@@ -74,11 +75,12 @@ namespace valdetor.Studio.Shared.Pages.Admin.ErrorLogs
 
         protected override async Task OnParametersSetAsync()
         {
-            // The file is read only while AllEntries is empty, so later parameter updates do not
-            // reread it. A file that yields no entries is read again on every parameter update
-            // while the dialog is shown.
-            if (IsShown && !string.IsNullOrEmpty(FilePath) && AllEntries.Count == 0)
+            // The file is read while AllEntries is empty or when FilePath differs from the loaded
+            // path, so later parameter updates with the same path do not reread it. A file that
+            // yields no entries is read again on every parameter update while the dialog is shown.
+            if (IsShown && !string.IsNullOrEmpty(FilePath) && (AllEntries.Count == 0 || FilePath != LoadedFilePath))
             {
+                LoadedFilePath = FilePath;
                 await LoadLogFile();
             }
         }
