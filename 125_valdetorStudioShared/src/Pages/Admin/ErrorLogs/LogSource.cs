@@ -186,8 +186,8 @@ namespace valdetor.Studio.Shared.Pages.Admin.ErrorLogs
         /// </summary>
         /// <remarks>
         /// Two file shapes are in play: <c>foo_20260430.log</c> and
-        /// <c>foo_20260430_7900.log</c>. Strip any trailing numeric group
-        /// first, then take the last 8 chars of what's left as the date.
+        /// <c>foo_20260430_7900.log</c>. Strip a trailing numeric group that
+        /// follows the date first, then take the last 8 chars of what's left as the date.
         /// </remarks>
         public static bool TryParseFileDate(string fileName, out DateOnly date)
         {
@@ -200,11 +200,13 @@ namespace valdetor.Studio.Shared.Pages.Admin.ErrorLogs
             var stem = Path.GetFileNameWithoutExtension(fileName);
 
             var lastUnderscore = stem.LastIndexOf('_');
-            // The suffix is removed only when the underscore is not the first character and at
-            // least one character follows it. Without the length check, All would be true for the
-            // empty suffix after a trailing underscore, and that underscore would be stripped.
+            // The suffix is removed only when the underscore is not the first character, at
+            // least one character follows it, and eight digits come right before it. Without the
+            // length check, All would be true for the empty suffix after a trailing underscore,
+            // and that underscore would be stripped.
             // Example: "foo_20260430_7900" becomes "foo_20260430".
-            if (lastUnderscore > 0 && lastUnderscore < stem.Length - 1 && stem[(lastUnderscore + 1)..].All(char.IsDigit))
+            if (lastUnderscore > 0 && lastUnderscore < stem.Length - 1 && stem[(lastUnderscore + 1)..].All(char.IsDigit)
+                && lastUnderscore >= 8 && stem[(lastUnderscore - 8)..lastUnderscore].All(char.IsDigit))
                 stem = stem[..lastUnderscore];
 
             // This guard is what makes stem[^8..] safe; a shorter stem would throw from the range.
