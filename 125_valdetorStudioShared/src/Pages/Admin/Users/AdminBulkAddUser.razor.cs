@@ -531,6 +531,11 @@ namespace valdetor.Studio.Shared.Pages.Admin.Users
                         return (false, exceptionList);
                     }
                 }
+                else
+                {
+                    var valdetorUser = GetOrCreateValdetorUser(targetUser);
+                    AddUserToTenant(valdetorUser);
+                }
             }
             catch (Exception e)
             {
