@@ -31,6 +31,7 @@ public class AiInvestigationListPage : ComponentBase
 
     private AiInvestigationListReturn? _list;
     private bool _loading = true;
+    private string? _loadError;
 
     // Create dialog state
     private bool _showCreate;
@@ -66,7 +67,7 @@ public class AiInvestigationListPage : ComponentBase
         }
         catch (Exception ex)
         {
-            _createError = "Failed to load: " + ex.Message;
+            _loadError = "Failed to load: " + ex.Message;
         }
     }
 
@@ -74,8 +75,8 @@ public class AiInvestigationListPage : ComponentBase
     {
         _loading = true;
         // The finally block always clears the spinner, even when the call throws. With _list still
-        // null, the content area then falls through to the empty state instead of spinning
-        // forever.
+        // null, the content area then falls through to the error or empty state instead of
+        // spinning forever.
         try
         {
             // Only page 1 with a page size of 50 is requested, and no further pages are fetched
@@ -307,14 +308,21 @@ public class AiInvestigationListPage : ComponentBase
     {
         builder.OpenElement(10, "div");
         builder.AddAttribute(11, "class", "tw-grow tw-w-full tw-rounded-lg tw-bg-containerwrapper-alternate tw-shadow-inner tw-overflow-hidden tw-flex tw-flex-col");
-        // Loading is checked first. A null list after a failed load renders the same empty state
-        // as zero investigations.
+        // Loading is checked first. A null list after a failed initial load renders the load
+        // error instead of the empty state.
         if (_loading)
         {
             builder.AddMarkupContent(12,
                 "<div class=\"tw-h-full tw-flex tw-flex-col tw-items-center tw-justify-center tw-text-headertext-inactive tw-space-y-2\">" +
                 "<div class=\"tw-animate-spin tw-rounded-full tw-h-8 tw-w-8 tw-border-b-2 tw-border-primary\"></div>" +
                 "<div class=\"tw-text-sm\">Loading AI Investigations...</div></div>");
+        }
+        else if (_list == null && _loadError != null)
+        {
+            builder.OpenElement(180, "div");
+            builder.AddAttribute(181, "class", "tw-h-full tw-flex tw-items-center tw-justify-center tw-text-sm tw-text-danger tw-px-6");
+            builder.AddContent(182, _loadError);
+            builder.CloseElement();
         }
         else if (_list == null || _list.Investigations.Count == 0)
         {
