@@ -50,6 +50,7 @@ public class AiInvestigationPage : ComponentBase, IDisposable
 
     // Polling timer for reports + chat refresh.
     private System.Threading.Timer? _pollTimer;
+    private bool _disposed;
 
     // Set when a message is sent so the user message renders immediately,
     // and kept until the persisted history contains it.
@@ -706,6 +707,7 @@ public class AiInvestigationPage : ComponentBase, IDisposable
             await RefreshAsync();
             await LoadInputsAsync();
             await LoadAvailableDatasetsAsync();
+            if (_disposed) return;
             _pollTimer = new System.Threading.Timer(async _ =>
             {
                 await InvokeAsync(RefreshAsync);
@@ -954,6 +956,7 @@ public class AiInvestigationPage : ComponentBase, IDisposable
 
     public void Dispose()
     {
+        _disposed = true;
         _pollTimer?.Dispose();
     }
 }
