@@ -254,6 +254,7 @@ public class AiTeammateOld : ComponentBase, IDisposable
             }
 
             _currentDatasetId = datasetId;
+            _loadedLog = null;
             // A null dataset name shows as "Dataset" in the header and the chat panel.
             _currentDatasetName = dataset.DatasetName ?? "Dataset";
 
