@@ -771,7 +771,7 @@ public partial class AiTeammate : ComponentBase
         try
         {
             var configService = new SemanticKernelConfigurationService(DbService, Logger);
-            var llmResult = await configService.GetConfigurationAsync(_tenantId);
+            var llmResult = await configService.GetConfigurationAsync(_tenantId != Guid.Empty ? _tenantId : ApplicationState.GetCurrentTenantId());
 
             // A configuration error goes into both lists, so the next turn's history records the
             // failed reply.
