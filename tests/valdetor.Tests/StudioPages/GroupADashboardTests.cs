@@ -85,6 +85,64 @@ public class GroupADashboardTests : BunitContext
         Assert.Empty(errors);
     }
 
+    /// <summary>The services and application state of the first test, on a new tenant and project.</summary>
+    private ValdetorApplicationState StartOnProject(List<string> errors)
+    {
+        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
+        var database = db.AsSystem();
+        var tenant = database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false).GetAwaiter().GetResult();
+        var project = database.Projects.AddProject(tenant.TenantId, "Purchasing", "");
+        StartupHelpers.ConfigureServices(Services, new ConfigurationBuilder().Build());
+        Services.AddLogging();
+        Services.AddScoped<DashboardService>();
+        Services.AddSingleton<valdetor.BlockViews.ValdetorViewFactory>();
+        Services.AddScoped<ICopilotModelService, CopilotModelService>();
+        Services.AddScoped<ICopilotServiceFactory, CopilotServiceFactory>();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        AddAuthorization().SetAuthorized("Ann Analyst").SetPolicies("DashboardViewPolicy", "DashboardManagePolicy");
+        var messages = Services.GetRequiredService<MessageService>();
+        messages.OnShowError = e => errors.Add(e.text);
+        var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+        state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), new ActionLogScopedService()) { CurrentTenant = tenant };
+        state.ApplicationStateContainer.SetCurrentUser(database.Users.AddUser(Guid.NewGuid(), 1, "Ann Analyst", "ann@example.test"));
+        state.ApplicationStateContainer.SetProject(new ValdetorProject("acme") { ProjectId = project.ProjectId });
+        state.DbService = Services.GetRequiredService<ValdetorDbService>();
+        state.DbService.InitFullPermissions(db.ConnectionString);
+        state.MessageService = messages;
+        state.ActionLogScoped = Services.GetRequiredService<ActionLogScopedService>();
+        state.SessionBus = Services.GetRequiredService<ISessionBus>();
+        state.ServerSettingsHelper = (ServerSettingsHelper)RuntimeHelpers.GetUninitializedObject(typeof(ServerSettingsHelper));
+        return state;
+    }
+
+    private async Task AddDashboard(ValdetorApplicationState state, string name)
+    {
+        var add = Render<AddNewDashboardComponent>(p => p.AddCascadingValue(state).Add(x => x.ShowNewDashboardDialog, true));
+        add.Instance.DashboardName = name;
+        await add.InvokeAsync(add.Instance.HandleFormSubmit);
+    }
+
+    [Fact]
+    public async Task A_new_dashboard_is_added_after_dashboards_that_share_one_order_value()
+    {
+        var errors = new List<string>();
+        var state = StartOnProject(errors);
+        await AddDashboard(state, "Operations");
+        await AddDashboard(state, "Finance");
+        foreach (var dashboard in state.GetCurrentProjectDashboardsOrdered())
+        {
+            dashboard.DashboardOrder = 0;
+        }
+
+        await AddDashboard(state, "Sales");
+
+        Assert.Empty(errors);
+        var orders = state.GetCurrentProjectDashboardsOrdered().Select(d => d.DashboardOrder).ToList();
+        Assert.Equal(3, orders.Distinct().Count());
+        Assert.Equal("Sales", state.GetCurrentProjectDashboardsOrdered().Last().Name);
+    }
+
     [Fact]
     public void A_single_value_dashboard_block_keeps_its_panel_type_when_its_settings_are_saved_and_loaded()
     {

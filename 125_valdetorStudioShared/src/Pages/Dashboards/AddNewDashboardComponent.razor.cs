@@ -135,13 +135,15 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
 					var dashboardOrderList = this.ApplicationState.GetCurrentProjectDashboardsOrdered().Select(x => x.DashboardOrder).ToList();
 					var dashboards = this.ApplicationState.GetCurrentProjectDashboardsOrdered();
 					// When the existing order values need resetting, each current dashboard is
-					// saved with the value at its position in the order list, so the new
+					// saved with a fresh value appended after the ones already reassigned, so the new
 					// dashboard's order is computed from the stored values.
 					if (SuperListOrdering.ShouldListBeReset(dashboardOrderList))
 					{
+						dashboardOrderList.Clear();
 						for (int i = 0; i < dashboards.Count(); i++)
 						{
-							dashboards[i].DashboardOrder = dashboardOrderList[i];
+							dashboards[i].DashboardOrder = SuperListOrdering.AddLast(dashboardOrderList);
+							dashboardOrderList.Add(dashboards[i].DashboardOrder);
 							this.ApplicationState.SaveDashboardAndPanels(dashboards[i], false);
 						}
 						// The order list is read again after the saves so that AddLast works from
