@@ -144,6 +144,20 @@ public class GroupADashboardTests : BunitContext
     }
 
     [Fact]
+    public async Task The_dashboard_page_becomes_ready_while_it_keeps_checking_its_datasets()
+    {
+        var errors = new List<string>();
+        var state = StartOnProject(errors);
+        await AddDashboard(state, "Operations");
+        var dashboard = Assert.Single(state.GetCurrentProjectDashboardsOrdered());
+
+        var page = Render<Dashboard>(p => p.AddCascadingValue(state).Add(x => x.DashboardId, dashboard.DashboardId));
+
+        page.WaitForAssertion(() => Assert.True(page.Instance.Ready));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
     public void A_single_value_dashboard_block_keeps_its_panel_type_when_its_settings_are_saved_and_loaded()
     {
         var saved = new SelectorSingleValue { FormatText = "A", DefaultPanelType = "DashboardPanelSingleValue" };

@@ -491,15 +491,14 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
 				{
 					await CheckAllDatasetsIfChanged(CurrentDashboard);
 
-					// The timer is created just before StartDatasetUpdateTimer is awaited, so this
-					// await does not return until the timer is disposed. That happens when
-					// LoadDashboard runs again or when Dispose runs. Any code placed after this
-					// call in the same branch therefore runs only after polling stops.
+					// The timer is created just before StartDatasetUpdateTimer is started. The
+					// polling loop runs in the background until the timer is disposed, which
+					// happens when LoadDashboard runs again or when Dispose runs.
 					DatasetUpdateTimer = new PeriodicTimer(UpdateInterval);
-					await StartDatasetUpdateTimer(CurrentDashboard);
+					_ = StartDatasetUpdateTimer(CurrentDashboard);
 				}
 
-				// This runs only once polling has ended, or when no dashboard was matched. With a
+				// This runs once polling has started, or when no dashboard was matched. With a
 				// null dashboard, GetLastExtractionTime returns null, and the event still goes out
 				// with a null DashboardId.
 				var lastExtract = await GetLastExtractionTime(CurrentDashboard);
@@ -988,9 +987,9 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
 						page.OpenElement(61, "iframe");
 						page.AddAttribute(62, "class", "tw-w-full tw-flex-1 tw-border-0");
 						page.AddAttribute(63, "src", BuildAiDashboardIframeSrc(CurrentDashboard.DashboardId));
-						// The sandbox allows scripts and same-origin access, so the embedded page
-						// can run its own scripts against this origin.
-						page.AddAttribute(64, "sandbox", "allow-scripts allow-same-origin allow-forms allow-popups");
+						// The sandbox allows scripts but not same-origin access, so the embedded
+						// page runs its own scripts in an isolated origin.
+						page.AddAttribute(64, "sandbox", "allow-scripts allow-forms allow-popups");
 						page.AddAttribute(65, "referrerpolicy", "no-referrer");
 						page.AddAttribute(66, "title", CurrentDashboard.Name);
 						page.CloseElement();
