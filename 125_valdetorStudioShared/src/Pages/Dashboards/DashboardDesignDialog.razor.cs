@@ -616,9 +616,9 @@ namespace valdetor.Studio.Shared.Pages.Dashboards {
                     builder.OpenElement(102, "iframe");
                     builder.AddAttribute(103, "class", "tw-w-full tw-h-full tw-border-0");
                     builder.AddAttribute(104, "src", AiDashboardIframeSrc);
-                    // allow-scripts together with allow-same-origin lets the report's scripts run
-                    // with the app's origin.
-                    builder.AddAttribute(105, "sandbox", "allow-scripts allow-same-origin allow-forms allow-popups");
+                    // allow-scripts without allow-same-origin keeps the report's scripts in an
+                    // opaque origin, apart from the app's origin.
+                    builder.AddAttribute(105, "sandbox", "allow-scripts allow-forms allow-popups");
                     builder.AddAttribute(106, "referrerpolicy", "no-referrer");
                     builder.AddAttribute(107, "title", Dashboard?.Name ?? L["Dashboard.Design.Report"].Value);
                     builder.CloseElement();
