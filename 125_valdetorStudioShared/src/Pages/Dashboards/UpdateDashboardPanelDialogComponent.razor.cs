@@ -910,6 +910,7 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
 
             var notebookDashboardPanels = project.GetAllNotebooks()
                 .Select(x => x.NotebookDashboard)
+                .Where(x => x != null)
                 .SelectMany(x => x.DashboardPanels)
                 .Where(p => p.InputBlockId == inputBlockId)
                 .ToList();
