@@ -315,6 +315,8 @@ public class DatasetHistoryDialog : ComponentBase
         {
             Log.LogError(ex, $"{GetType().Name}::{MethodBase.GetCurrentMethod()}");
             this.MessageService.ShowError(ex);
+            Restoring = false;
+            StateHasChanged();
         }
     }
 
@@ -399,6 +401,8 @@ public class DatasetHistoryDialog : ComponentBase
         {
             Log.LogError(ex, $"{GetType().Name}::{MethodBase.GetCurrentMethod()}");
             this.MessageService.ShowError(ex);
+            CalculatingCompareResults = false;
+            StateHasChanged();
         }
     }
 
