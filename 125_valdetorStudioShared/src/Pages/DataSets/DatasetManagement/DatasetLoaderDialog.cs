@@ -59,11 +59,19 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 			StateHasChanged();
 		}
 
-		private void Load()
+		private async void Load()
 		{
-			// The task is discarded, so the click handler returns before loading ends and any
-			// exception thrown inside LoadAsync is not observed here.
-			LoadAsync();
+			// The click handler returns before loading ends; any exception thrown inside
+			// LoadAsync is caught here and shown in the text box.
+			try
+			{
+				await LoadAsync();
+			}
+			catch (Exception ex)
+			{
+				DebugText = ex.Message;
+				StateHasChanged();
+			}
 		}
 
 		protected override void BuildRenderTree(RenderTreeBuilder builder)
