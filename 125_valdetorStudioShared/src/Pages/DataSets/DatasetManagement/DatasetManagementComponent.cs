@@ -592,6 +592,9 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
 				}
 			catch (Exception exec)
 				{
+				SessionBus.Publish (new LoadingEvent { IsLoading = false });
+				await Task.Delay(1);
+				await InvokeAsync(StateHasChanged);
 				MessageService.ShowError(exec);
 				}
 			}
