@@ -688,6 +688,11 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
             }
             catch (Exception ex)
             {
+                SessionBus.Publish(new valdetor.Shared.Events.LoadingEvent
+                {
+                    IsLoading = false
+                });
+
                 MessageService.ShowError(ex);
             }
         }
