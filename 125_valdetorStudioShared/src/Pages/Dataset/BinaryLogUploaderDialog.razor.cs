@@ -137,6 +137,8 @@ namespace valdetor.Studio.Shared.Pages.Dataset
 				catch (Exception ex)
 				{
 					this.MessageService.ShowError(ex.Message);
+					this.ShowLoadingBinary = false;
+					this.StateHasChanged();
 				}
 			}
 		}
