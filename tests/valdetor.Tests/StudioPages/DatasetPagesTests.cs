@@ -11,6 +11,7 @@ using valdetor.Actions;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.IO.Csv;
 using valdetor.Engine.Project;
 using valdetor.Engine.Storage;
 using valdetor.Shared.Services;
@@ -18,6 +19,8 @@ using valdetor.Studio.ApplicationState;
 using valdetor.Studio.CoPilot.Services;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Shared.Helpers;
+using valdetor.Studio.Shared.Pages.Dataset;
+using valdetor.Studio.Shared.Pages.Dataset.DataGrid;
 using valdetor.Studio.Shared.Pages.Dataset.Wizard;
 using valdetor.Studio.Shared.Pages.DataSets.DatasetManagement;
 using valdetor.Studio.Shared.Pages.Project;
@@ -167,6 +170,24 @@ public partial class DatasetPagesTests : BunitContext, IAsyncLifetime
         {
             ValdetorCache.RemoveDatasetFromMemory(listed.DatasetId);
         }
+    }
+
+    [Fact]
+    public async Task The_uploader_opens_the_column_mapping_for_a_csv_file_named_in_capitals()
+    {
+        var (state, _) = await StartOnProjectAsync();
+        var path = Path.Combine(dir, "ORDERS.CSV");
+        File.WriteAllText(path, Log);
+        var encoding = valdetor.Engine.IO.Csv.CsvHelper.DetectEncodingEtc(path);
+        var settings = new CsvFileSettings(encoding);
+        var detected = await new valdetor.Engine.IO.Csv.CsvHelper().DetectColumnTypesFromCsvAsync(path, settings, CancellationToken.None, 10000);
+        settings.CsvColumns = detected.ColumnInfoList.Data;
+
+        var cut = Render<DatasetUploader>(p => p.AddCascadingValue(state).Add(x => x.FilePath, path).Add(x => x.OriginalFileName, "ORDERS.CSV")
+            .Add(x => x.CSVFileSettings, settings).Add(x => x.EncodingSettings, encoding).Add(x => x.DetectedColumnsResult, detected).Add(x => x.RenderInline, true));
+
+        cut.WaitForAssertion(() => cut.FindComponent<DatasetBuilderGrid>());
+        Assert.Empty(errors);
     }
 
     [Fact]

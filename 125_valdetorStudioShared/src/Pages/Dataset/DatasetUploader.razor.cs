@@ -141,10 +141,10 @@ public class DatasetUploader : ComponentBase
     {
         if (Ready)
         {
-            // The match is exact and case-sensitive, so ".CSV" or ".XES" fall through every case
-            // and only the processing indicator can render. An empty or missing FilePath leaves
+            // The match ignores case, so ".CSV" or ".XES" select the same uploader as their
+            // lower-case forms. An empty or missing FilePath leaves
             // FileExtension null, which also renders nothing here.
-            switch (FileExtension)
+            switch (FileExtension?.ToLowerInvariant())
             {
                 case ".csv":
                     if (RenderInline)
