@@ -1068,7 +1068,7 @@ public class LogUploadResultsDialog : ComponentBase, IDisposable
 				await tenantStorage.SaveBytesAsync(tenantName, fileName, returnArray);
 			}
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 			try
 			{
@@ -1089,7 +1089,9 @@ public class LogUploadResultsDialog : ComponentBase, IDisposable
 				MessageService.ShowError(rollbackException);
 			}
 
-			MessageService.ShowError(ex);
+			ShowProgressDialog = false;
+			CurrentLoadingStatus = null;
+			throw;
 		}
 
 		ShowProgressDialog = false;
@@ -1097,8 +1099,8 @@ public class LogUploadResultsDialog : ComponentBase, IDisposable
 		await Task.Delay(1);
 		await InvokeAsync(StateHasChanged);
 		Log.LogInformation("CSV_UPLOAD: SaveBinary END");
-		// The name depends only on the dataset id, so the same value is returned whether or not
-		// the write succeeded. Failures are shown through MessageService rather than thrown.
+		// The name depends only on the dataset id. A failed write is rethrown after the rollback
+		// attempt, so this is reached only when the write succeeded.
 		return Engine.Storage.DatasetStoragePathHelper.GetDatasetFilename(datasetId, ".mz6");
 	}
 
@@ -1147,7 +1149,7 @@ public class LogUploadResultsDialog : ComponentBase, IDisposable
 				await tenantStorage.SaveBytesAsync(tenantName, fileName, returnArray);
 			}
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 			try
 			{
@@ -1167,11 +1169,11 @@ public class LogUploadResultsDialog : ComponentBase, IDisposable
 				MessageService.ShowError(rollbackException);
 			}
 
-			MessageService.ShowError(ex);
+			throw;
 		}
 
 		Log.LogInformation("CSV_UPLOAD: SaveBinarySimple END");
-		// This returns the id-derived name whatever the outcome, as SaveBinary does.
+		// This returns the id-derived name, as SaveBinary does.
 		return Engine.Storage.DatasetStoragePathHelper.GetDatasetFilename(datasetId, ".mz6");
 	}
 
