@@ -158,9 +158,12 @@ namespace valdetor.Studio.Shared.Pages.Dataset
                     }
                     else
                     {
-                        // Only the first error from the upload result is shown. The overlay stays
-                        // visible because the return skips the reset below.
+                        // Only the first error from the upload result is shown. The overlay is
+                        // hidden here and the caller is told the upload was cancelled.
                         MessageService.ShowError($"Couldn't upload package. error: '{result.ErrorMessageList.FirstOrDefault()}'");
+                        ShowLoadingLog = false;
+                        await InvokeAsync(StateHasChanged);
+                        await OnCancel.InvokeAsync(true);
                         return;
                     }
 
