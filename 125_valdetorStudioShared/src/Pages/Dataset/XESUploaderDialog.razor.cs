@@ -178,6 +178,8 @@ namespace valdetor.Studio.Shared.Pages.Dataset
                 catch (Exception e)
                 {
                     MessageService.ShowError(e.Message);
+                    ShowLoadingXES = false;
+                    await InvokeAsync(StateHasChanged);
                 }
             }
         }
@@ -266,11 +268,9 @@ namespace valdetor.Studio.Shared.Pages.Dataset
 
             ArgumentNullException.ThrowIfNull(XesHelper, nameof(XesHelper));
 
-            // Column names are only listed once LoadedSuperLog exists. On the first call from
-            // OnAfterRenderAsync no log has been converted yet, so the result is just the existing
-            // description, or an empty string when there is none. Opening the editor after a
-            // conversion adds the detected column mapping.
-            if (LoadedSuperLog != null)
+            // The detected column names are listed as soon as column detection has run, so the
+            // first call from OnAfterRenderAsync already adds the detected column mapping.
+            if (XesHelper != null)
             {
                 if (!string.IsNullOrEmpty(XesHelper.CaseIdColumnName))
                 {
