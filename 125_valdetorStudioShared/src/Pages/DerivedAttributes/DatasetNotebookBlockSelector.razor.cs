@@ -137,10 +137,9 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                 {
                     foreach (var blockType in blockTypes)
                     {
-                        // Type tabs take every visible block of that type whatever its
-                        // ProcessName. Only the All and recommended tabs are limited to the
-                        // current process.
-                        var items = Blocks?.Where(x => x.BlockType == blockType).ToList();
+                        // Type tabs, like the All and recommended tabs, take only the visible
+                        // blocks of that type available to the current process.
+                        var items = QueryAllBlocks(Blocks)?.Where(x => x.BlockType == blockType).ToList();
 
                         if (items != null && items.Any())
                         {
