@@ -10,6 +10,7 @@ using valdetor.Engine.Enrichment;
 using valdetor.Engine.Enrichment.Operators.Activity;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Project;
+using valdetor.Shared.Enums;
 using valdetor.Shared.Services;
 using valdetor.SolutionIO.Helpers;
 using valdetor.Studio.ApplicationState;
@@ -102,10 +103,30 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
             .AddCascadingValue(state)
             .Add(x => x.Notebook, new ValdetorEnrichmentNotebook { Name = "Loose" }));
 
-        // The page stays on its loading view; the error goes to the message service.
+        // The error goes to the message service, and the page leaves its loading view.
         Assert.True(SpinWait.SpinUntil(() => errors.Count > 0, TimeSpan.FromSeconds(10)));
         Assert.Equal(["Unable to find the target dataset."], errors);
-        Assert.Contains("Loading...", cut.Markup);
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Loading...", cut.Markup));
+    }
+
+    [Fact]
+    public async Task A_block_added_after_an_insert_before_goes_to_the_end_of_the_notebook()
+    {
+        var (_, created, state) = await SetUpAsync();
+        Assert.True((await DatasetPipelineHelper.RunPipeLine(db.AsSystem(), created.DatasetPipelineId, Guid.NewGuid())).Success);
+        var notebook = created.Pipeline!.Enrichment!.FindNotebook("Before");
+        var cut = Render<DerivedAttributesNotebook>(p => p.AddCascadingValue(state).Add(x => x.Notebook, notebook));
+        EnrichmentBlock Block(string title) => new(new OperatorEventCount { NewAttributeName = title }) { Title = title };
+        var first = Block("First");
+        await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(first));
+        var list = cut.WaitForComponent<ValdetorDatasetNotebookComponent>();
+
+        await cut.InvokeAsync(() => list.Instance.OnCommandCallback.InvokeAsync((EOperatorBlockCommand.InsertBlockBefore, first)));
+        await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(Block("Second")));
+        await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(Block("Third")));
+
+        Assert.Equal(["Second", "First", "Third"], notebook.Blocks.Select(b => b.Title).Where(t => t is "First" or "Second" or "Third"));
+        Assert.Empty(errors);
     }
 
     [Fact]

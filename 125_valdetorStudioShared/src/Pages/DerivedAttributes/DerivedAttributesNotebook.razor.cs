@@ -200,7 +200,9 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
             }
             catch (Exception ex)
             {
+                IsLoading = false;
                 MessageService.ShowError(ex);
+                await InvokeAsync(StateHasChanged);
             }
         }
 
@@ -567,6 +569,8 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                 }
                 else
                     Notebook.AddLast(block);
+                TargetBlock = null;
+                InsertBefore = null;
                 ApplicationState.SaveDatasetNotebook(Notebook);
                 IsBlockEditorDialogVisible = false;
 
