@@ -4,6 +4,7 @@ using jalleTia;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.Actions;
+using valdetor.ComponentBus;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Enrichment;
@@ -11,6 +12,7 @@ using valdetor.Engine.Enrichment.Operators.Activity;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Project;
 using valdetor.Shared.Enums;
+using valdetor.Shared.Events;
 using valdetor.Shared.Services;
 using valdetor.SolutionIO.Helpers;
 using valdetor.Studio.ApplicationState;
@@ -126,6 +128,25 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
         await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(Block("Third")));
 
         Assert.Equal(["Second", "First", "Third"], notebook.Blocks.Select(b => b.Title).Where(t => t is "First" or "Second" or "Third"));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task The_enrichment_page_loads_its_notebook_once()
+    {
+        var (source, created, state) = await SetUpAsync();
+        state.ApplicationStateContainer.CurrentTenant = db.AsSystem().Tenants.GetTenantFromProjectId(source.ProjectId);
+        Assert.True((await DatasetPipelineHelper.RunPipeLine(db.AsSystem(), created.DatasetPipelineId, Guid.NewGuid())).Success);
+        var notebook = created.Pipeline!.Enrichment!.FindNotebook("Before");
+        // Each load of the notebook ends by publishing the page's sidebar.
+        var loads = 0;
+        Services.GetRequiredService<ISessionBus>().Subscribe<UpdateSidebarEvent>(_ => Interlocked.Increment(ref loads));
+
+        var cut = Render<LogEnricher>(p => p.AddCascadingValue(state).Add(x => x.NotebookId, notebook.EnrichmentNotebookId));
+        cut.WaitForAssertion(() => Assert.Equal(1, loads));
+        await Task.Delay(1000);
+
+        Assert.Equal(1, loads);
         Assert.Empty(errors);
     }
 

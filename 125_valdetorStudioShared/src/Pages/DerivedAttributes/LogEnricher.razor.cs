@@ -77,6 +77,8 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
 
         public bool NotebookLoading { get; set; }
 
+        private bool NotebookLoadInProgress { get; set; }
+
         public bool ShowCaseViewOnLoad { get; set; } = false;
 
         public bool IsFromShareLink { get; private set; } = false;
@@ -137,8 +139,9 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender || NotebookLoading)
+            if ((firstRender || NotebookLoading) && !NotebookLoadInProgress)
             {
+                NotebookLoadInProgress = true;
                 try
                 {
                     // Ensure the correct project is loaded for this session
@@ -232,6 +235,10 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                 catch (Exception e)
                 {
                     MessageService?.ShowError(e);
+                }
+                finally
+                {
+                    NotebookLoadInProgress = false;
                 }
             }
         }
