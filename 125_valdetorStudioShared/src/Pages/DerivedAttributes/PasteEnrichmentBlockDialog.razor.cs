@@ -230,7 +230,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
 
                     // In the direct paste path a built block moves on at once through OnNextStep
                     // and the dialog closes.
-                    var blockM = GenerateEnrichmentBlock(CopiedBlock);
+                    var blockM = DirectPaste ? GenerateEnrichmentBlock(CopiedBlock) : null;
 
                     if (blockM != null)
                     {
