@@ -245,4 +245,19 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
         Assert.Equal(("Vendor names", "!log.HasColumn(Vendor)"), (warned.BlockName, warned.WarningText));
         Assert.All(finished.Where(p => p != warned), p => Assert.Equal(EnrichmentBlockProgressStatus.Succeeded, p.Status));
     }
+
+    [Fact]
+    public async Task A_notebook_collapsed_and_expanded_again_makes_its_new_block_list_draggable()
+    {
+        var (_, created, _) = await SetUpAsync();
+        var cut = Render<ValdetorDatasetNotebookComponent>(p => p
+            .Add(x => x.Notebook, created.Pipeline!.Enrichment!.FindNotebook("Before")).Add(x => x.Collapsible, true));
+        Assert.True(SpinWait.SpinUntil(() => JSInterop.Invocations["createSortableElement"].Count == 1, TimeSpan.FromSeconds(10)));
+
+        cut.Find("svg.tw-cursor-pointer").Click();
+        cut.Find("svg.tw-cursor-pointer").Click();
+
+        // The service waits a moment for the element before it calls the script.
+        Assert.True(SpinWait.SpinUntil(() => JSInterop.Invocations["createSortableElement"].Count == 2, TimeSpan.FromSeconds(10)));
+    }
 }

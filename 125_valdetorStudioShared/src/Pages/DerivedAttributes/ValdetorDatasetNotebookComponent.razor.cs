@@ -30,6 +30,8 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
 
         public bool NotebookCollapsed { get; private set; } = false;
 
+        private bool _reattachReorder = false;
+
         public string? ContainerId { get; set; }
 
         [Parameter]
@@ -92,10 +94,12 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            // Drag reordering is attached once, after the first render. Only then does the element
-            // with id ContainerId exist in the DOM. Toggling ReadOnlyMode later neither adds nor
-            // removes it.
-            if (firstRender && !ReadOnlyMode && ReorderService != null && !string.IsNullOrWhiteSpace(ContainerId))
+            // Drag reordering is attached after the first render, and again after the notebook is
+            // expanded, because the element with id ContainerId is recreated then. Toggling
+            // ReadOnlyMode later neither adds nor removes it.
+            var reattach = _reattachReorder;
+            _reattachReorder = false;
+            if ((firstRender || reattach) && !ReadOnlyMode && ReorderService != null && !string.IsNullOrWhiteSpace(ContainerId))
             {
                 await ReorderService.Create(ContainerId);
             }
@@ -105,6 +109,8 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
         private async Task ToggleNotebook()
         {
             NotebookCollapsed = !NotebookCollapsed;
+            if (!NotebookCollapsed)
+                _reattachReorder = true;
             // Called from an onclick handler. InvokeAsync keeps the re-render on the renderer's
             // synchronization context.
             await InvokeAsync(() => StateHasChanged());
@@ -240,6 +246,7 @@ namespace valdetor.Studio.Shared.Pages.DerivedAttributes
                 // Each panel receives this component as a cascading value, so panels can reach the
                 // parent notebook without a parameter.
                 builder.OpenComponent<CascadingValue<ValdetorDatasetNotebookComponent>>(39);
+                builder.SetKey(block);
                 builder.AddComponentParameter(40, "Value", this);
                 builder.AddComponentParameter(41, "ChildContent", (RenderFragment)(child =>
                 {
