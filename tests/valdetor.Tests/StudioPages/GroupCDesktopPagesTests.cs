@@ -55,4 +55,27 @@ public class GroupCDesktopPagesTests : BunitContext
         Assert.Equal("http://localhost/", navigator.Uri);
         Assert.Contains(((BunitNavigationManager)navigator).History, h => h.Uri == "/" && h.Options.ForceLoad);
     }
+
+    [Fact]
+    public void On_the_desktop_profile_fixing_a_rejected_address_by_typing_enables_save_again()
+    {
+        var database = db.AsSystem();
+        Services.AddLogging();
+        Services.AddLocalization();
+        Services.AddScoped<MessageService>();
+        Services.AddSingleton(new ValdetorDbService(database));
+        Services.AddScoped<DesktopUserService>();
+        Services.AddScoped<ActionLogScopedService>();
+        var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+        state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), Services.GetRequiredService<ActionLogScopedService>());
+        state.ApplicationStateContainer.SetCurrentUser(database.Users.GetUserById(DesktopSeedIdentity.UserId));
+        var cut = Render<DesktopProfile>(p => p.AddCascadingValue(state));
+
+        cut.Find("input").Input("ada @example.org");
+        cut.FindAll("button").Last().Click();
+        Assert.Contains("Email cannot contain spaces", cut.Markup);
+
+        cut.Find("input").Input("ada@example.org");
+        Assert.False(cut.FindAll("button").Last().HasAttribute("disabled"));
+    }
 }

@@ -47,7 +47,7 @@ namespace valdetor.Studio.Shared.Pages.Desktop
 
 		/// <summary>
 		/// True only when the last ValidateEmail run left no error and the text has an '@' and a
-		/// '.'. Typing never clears ValidationError, because only ValidateEmail resets it.
+		/// '.'. Typing clears ValidationError, and ValidateEmail sets it again when a button runs it.
 		/// </summary>
 		private bool IsValidEmail => !string.IsNullOrWhiteSpace(Email) && Email.Contains('@') && Email.Contains('.') && string.IsNullOrEmpty(ValidationError);
 		/// <summary>
@@ -309,7 +309,7 @@ namespace valdetor.Studio.Shared.Pages.Desktop
 			builder.AddAttribute(49, "value", BindConverter.FormatValue(Email));
 			// The binder writes Email on every keystroke, so HasChanges and IsValidEmail are
 			// recomputed on each render.
-			builder.AddAttribute(50, "oninput", EventCallback.Factory.CreateBinder(this, value => Email = value, Email));
+			builder.AddAttribute(50, "oninput", EventCallback.Factory.CreateBinder(this, value => { Email = value; ValidationError = null; }, Email));
 			// Marks value as updated by the oninput handler, so the renderer treats the text
 			// already in the browser as current.
 			builder.SetUpdatesAttributeName("value");
