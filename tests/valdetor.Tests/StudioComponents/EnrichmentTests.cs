@@ -260,4 +260,24 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
         // The service waits a moment for the element before it calls the script.
         Assert.True(SpinWait.SpinUntil(() => JSInterop.Invocations["createSortableElement"].Count == 2, TimeSpan.FromSeconds(10)));
     }
+
+    [Fact]
+    public async Task Saving_the_easy_wizards_case_closure_step_twice_keeps_one_closure_rule()
+    {
+        var (_, created, state) = await SetUpAsync();
+        // The wizard works on the pipeline's target dataset, which a run stores.
+        Assert.True((await DatasetPipelineHelper.RunPipeLine(db.AsSystem(), created.DatasetPipelineId, Guid.NewGuid())).Success);
+        var target = db.AsSystem().Datasets.Get(created.TargetDatasetId);
+        // A new notebook records its creator, so the session runs as a stored user.
+        state.DbService.Init(DesktopSeedIdentity.UserId, db.ConnectionString);
+        var cut = Render<valdetor.Studio.Shared.Pages.EasyValdetor.Components.CaseClosureStep>(p => p.AddCascadingValue(state).Add(x => x.Dataset, target));
+        cut.WaitForAssertion(() => Assert.Contains("Approve", cut.Markup));
+
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Save and continue")).Click();
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Contains("Save and continue")).Click());
+
+        var enrichment = new DatasetPipelineIO(db.AsSystem()).LoadEnrichment(created.Pipeline!.Enrichment!.EnrichmentId);
+        Assert.Single(enrichment.FindNotebook("Case Closure")!.Blocks);
+        Assert.Empty(errors);
+    }
 }

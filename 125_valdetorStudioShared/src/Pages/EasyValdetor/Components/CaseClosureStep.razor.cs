@@ -465,6 +465,14 @@ public class CaseClosureStep : ComponentBase
         if (Dataset?.DatasetId != _lastDatasetId)
         {
             _lastDatasetId = Dataset?.DatasetId;
+            SelectedActivities.Clear();
+            ExistingBlock = null;
+            IsNew = false;
+            EventLog = null;
+            Notebook = null;
+            Enrichment = null;
+            EndingActivities = new();
+            TotalCaseCount = 0;
             if (Dataset != null)
             {
                 // Loading starts as true as well, so the loading view shows until the first load
@@ -853,12 +861,14 @@ public class CaseClosureStep : ComponentBase
                 // A new block is placed first in the notebook. When an existing block is reused,
                 // only its operator and title are replaced, so it keeps its position.
                 Notebook.AddFirst(block);
+                ExistingBlock = block;
             }
 
             // Add notebook to enrichment if new
             if (IsNew)
             {
                 Enrichment.AddNotebook(Notebook);
+                IsNew = false;
             }
 
             // Save the enrichment and notebook
