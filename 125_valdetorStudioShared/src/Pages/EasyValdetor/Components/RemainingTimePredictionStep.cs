@@ -268,6 +268,7 @@ public class RemainingTimePredictionStep : ComponentBase
         if (notebook == null)
         {
             IsNew = true;
+            ExistingBlock = null;
             // The new notebook is attached to the enrichment only in HandleSave (through IsNew),
             // so leaving the step without saving leaves the enrichment unchanged.
             Notebook = new ValdetorEnrichmentNotebook
@@ -286,6 +287,8 @@ public class RemainingTimePredictionStep : ComponentBase
         }
         else
         {
+            IsNew = false;
+            ExistingBlock = null;
             Notebook = notebook;
 
             // Find existing block
