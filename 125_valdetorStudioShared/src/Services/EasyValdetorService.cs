@@ -44,9 +44,11 @@ namespace valdetor.Studio.Shared.Services
 		/// <returns>The configuration, or null if not found</returns>
 		public EasyValdetorConfiguration GetConfiguration(Guid datasetId)
 		{
+			// A failed database read is passed on, so callers do not take it for a missing
+			// configuration and create a new one over the stored progress.
+			var record = _dbService.Database.EasyValdetors.GetByDatasetId(datasetId);
 			try
 			{
-				var record = _dbService.Database.EasyValdetors.GetByDatasetId(datasetId);
 				// A missing record, an empty JSON string and a deserialization failure all return
 				// null. Callers see no difference between them.
 				if (record == null || string.IsNullOrEmpty(record.ConfigurationJson))

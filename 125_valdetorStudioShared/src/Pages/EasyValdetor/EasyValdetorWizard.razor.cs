@@ -79,6 +79,8 @@ namespace valdetor.Studio.Shared.Pages.EasyValdetor
         /// </summary>
         public bool IsDatasetLocked => HasExistingConfiguration && SelectedDataset != null;
 
+        private bool _configurationLoadFailed;
+
         private void InitializeSteps()
         {
             Steps = new List<WizardStepDefinition>
@@ -249,6 +251,7 @@ namespace valdetor.Studio.Shared.Pages.EasyValdetor
                 return;
             }
 
+            _configurationLoadFailed = false;
             try
             {
                 Configuration = await EasyValdetorService.GetConfigurationAsync(SelectedDataset.DatasetId);
@@ -263,6 +266,7 @@ namespace valdetor.Studio.Shared.Pages.EasyValdetor
             catch (Exception ex)
             {
                 Logger.LogError(ex, "Error loading Easy valdetor configuration");
+                _configurationLoadFailed = true;
             }
         }
 
@@ -316,6 +320,12 @@ namespace valdetor.Studio.Shared.Pages.EasyValdetor
         {
             if (SelectedDataset == null)
             {
+                return;
+            }
+
+            if (_configurationLoadFailed)
+            {
+                MessageService.ShowError(L["EasyValdetor.Error.FailedToCreateSession"]);
                 return;
             }
 
@@ -428,7 +438,7 @@ namespace valdetor.Studio.Shared.Pages.EasyValdetor
         private async Task HandleSkipStep()
         {
             // Allow skipping any step between the welcome page and the summary
-            if (CurrentStep > 0 && CurrentStep < Steps.Count - 1)
+            if (CurrentStep > 0 && CurrentStep < Steps.Count - 1 && (CurrentStep != 1 || SelectedDataset != null))
             {
                 SkippedSteps.Add(CurrentStep);
                 await UpdateStepStatusInConfig(CurrentStep, "skipped");
