@@ -4,6 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 using jalleTia;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Studio.Shared.Pages.EasyValdetor;
+using valdetor.Studio.Shared.Services;
 
 namespace valdetor.Tests.StudioPages;
 
@@ -41,5 +42,23 @@ public partial class DatasetPagesTests
         cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Contains("Open data designer")).Click(), TimeSpan.FromSeconds(20));
 
         Assert.EndsWith("/mdd", Services.GetRequiredService<NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public async Task The_embedded_easy_valdetor_wizard_reopens_at_the_step_its_configuration_saved()
+    {
+        var (state, projectId) = await StartOnProjectAsync();
+        var dataset = state.DbService.Database.Datasets.Add(new TblDataset
+        {
+            DatasetId = Guid.NewGuid(), ProjectId = projectId, DatasetName = "Orders", DateCreated = DateTime.UtcNow,
+            CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", FormatVersion = 3, Source = "Csv", ProcessName = "Orders"
+        });
+        var configuration = EasyValdetorService.CreateNewConfiguration(dataset.DatasetId);
+        configuration.CurrentStep = 3;
+        await Services.GetRequiredService<EasyValdetorService>().SaveConfigurationAsync(projectId, configuration);
+
+        var cut = Render<EasyValdetorWizardEmbedded>(p => p.AddCascadingValue(state).Add(x => x.DatasetId, dataset.DatasetId));
+
+        cut.WaitForAssertion(() => Assert.Single(cut.FindComponents<valdetor.Studio.Shared.Pages.EasyValdetor.Components.PerformanceStep>()), TimeSpan.FromSeconds(20));
     }
 }

@@ -120,6 +120,7 @@ public partial class EasyValdetorWizardEmbedded : ComponentBase
             else
             {
                 // Restore progress from saved configuration
+                CurrentStep = Math.Clamp(Configuration.CurrentStep, 2, Steps.Count - 1);
                 RestoreCompletedStepsFromConfig();
                 Logger.LogInformation("Loaded existing configuration for dataset {DatasetId} at step {Step}", DatasetId, Configuration.CurrentStep);
             }
