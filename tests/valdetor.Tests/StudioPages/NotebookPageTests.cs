@@ -120,4 +120,19 @@ public partial class NotebookPageTests : BunitContext, IAsyncLifetime
         cut.WaitForAssertion(() => Assert.Equal("3", cut.FindComponent<valdetor.CalculatorViews.SingleValue.CaseCount.CalculatorCaseCountDisplay>().Find("div.tw-text-2xl").TextContent.Trim()));
         Assert.Empty(errors);
     }
+
+    [Fact]
+    public async Task Editing_an_investigations_description_keeps_it_on_the_operation_center()
+    {
+        var investigation = await LatePayments();
+        investigation.IsUsedForOperationCenter = true;
+
+        var cut = Render<EditInvestigationDialog>(p => p.AddCascadingValue(state).Add(x => x.Investigation, investigation));
+        cut.Find("textarea").Change("Paid after 30 days");
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
+
+        cut.WaitForAssertion(() => Assert.Equal("Paid after 30 days", state.DbService.Database.Investigations.Find(investigation.InvestigationId)!.InvestigationDescription));
+        Assert.True(state.DbService.Database.Investigations.Find(investigation.InvestigationId)!.IsUsedForOperationCenter);
+        Assert.Empty(errors);
+    }
 }

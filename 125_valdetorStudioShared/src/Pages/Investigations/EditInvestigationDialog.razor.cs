@@ -193,6 +193,8 @@ public class EditInvestigationDialog : ComponentBase
         this.EditInvestigationDescription = Investigation.Description;
         this.OriginalInvestigationDataset = this.Dataset;
         this.EditInvestigationDataset = this.Dataset;
+        this.OriginalValdetorOnlyInvestigation = Investigation.IsUsedForOperationCenter;
+        this.ValdetorOnlyInvestigation = Investigation.IsUsedForOperationCenter;
         this.Errors = [];
     }
 
@@ -263,8 +265,8 @@ public class EditInvestigationDialog : ComponentBase
             {
                 Investigation.Name = this.EditInvestigationName;
                 Investigation.Description = this.EditInvestigationDescription;
-                // Any saved edit always clears this flag, whatever its previous value.
-                Investigation.IsUsedForOperationCenter = false;
+                // The flag takes the value chosen in this dialog.
+                Investigation.IsUsedForOperationCenter = this.ValdetorOnlyInvestigation;
 
                 // A dataset change is detected by name, ignoring case, not by object or id.
                 this.DatasetChanged = !string.Equals(this.OriginalInvestigationDataset.DatasetName, this.EditInvestigationDataset.DatasetName, StringComparison.OrdinalIgnoreCase);
@@ -373,7 +375,7 @@ public class EditInvestigationDialog : ComponentBase
             // by a click here or on the button.
             body.AddComponentParameter(32, "readonly", true);
             body.AddComponentParameter(33, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { this.ShowChangeDatasetDialog = true; }));
-            body.AddComponentParameter(34, "Value", this.EditInvestigationDataset.DatasetName);
+            body.AddComponentParameter(34, "Value", this.EditInvestigationDataset?.DatasetName);
             body.AddComponentParameter(35, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { this.EditInvestigationDataset.DatasetName = value; }));
             body.CloseComponent();
 
