@@ -12,6 +12,7 @@ using valdetor.Engine.Project;
 using valdetor.Shared.Enums;
 using valdetor.Shared.Events;
 using valdetor.Shared.Services;
+using valdetor.Shared.Services.Sortable;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Helpers;
 using valdetor.Studio.Shared;
@@ -133,6 +134,26 @@ public partial class NotebookPageTests : BunitContext, IAsyncLifetime
 
         cut.WaitForAssertion(() => Assert.Equal("Paid after 30 days", state.DbService.Database.Investigations.Find(investigation.InvestigationId)!.InvestigationDescription));
         Assert.True(state.DbService.Database.Investigations.Find(investigation.InvestigationId)!.IsUsedForOperationCenter);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task An_investigation_dragged_from_the_top_to_the_bottom_is_saved_last()
+    {
+        foreach (var name in new[] { "Late payments", "Rework", "Returns" })
+        {
+            var create = Render<CreateInvestigationDialog>(p => p.AddCascadingValue(state).Add(x => x.ShowNewInvestigationDialog, true));
+            (create.Instance.DatasetName, create.Instance.InvestigationName) = ("orders", name);
+            await create.InvokeAsync(create.Instance.HandleFormSubmit);
+        }
+        var cut = Render<InvestigationIndex>(p => p.AddCascadingValue(state));
+        cut.WaitForAssertion(() => Assert.Equal(3, cut.Instance.InvestigationGrid.GridRows.Count));
+        var ids = cut.Instance.InvestigationGrid.GridRows.OrderBy(r => r.Order).Select(r => r.Id.ToString()).ToArray();
+
+        await cut.InvokeAsync(() => Services.GetRequiredService<ISessionBus>().Publish(new SortableJSEvent { DataId = ids[0], ListData = [ids[1], ids[2], ids[0]] }));
+
+        cut.WaitForAssertion(() => Assert.Equal([ids[1], ids[2], ids[0]],
+            ids.Select(id => state.DbService.Database.Investigations.Find(Guid.Parse(id))).OrderBy(i => i.InvestigationOrder).Select(i => i.InvestigationId.ToString())));
         Assert.Empty(errors);
     }
 }

@@ -281,16 +281,17 @@ namespace valdetor.Studio.Shared.Pages.Investigations
             }
 
             decimal? afterOrder = null;
-            // index is where DataId sits in args.ListData. Any index above zero makes the row at
-            // index - 1 in GridRows the one to insert after. An index of 0, or -1 when DataId is
-            // missing from ListData, means the row goes before the smallest order. ElementAt
-            // throws when index - 1 is past the end of GridRows, and HandleReorder reports that as
+            // index is where DataId sits in args.ListData. Any index above zero makes the row whose
+            // Id sits at index - 1 in ListData the one to insert after. An index of 0, or -1 when
+            // DataId is missing from ListData, means the row goes before the smallest order.
+            // Guid.Parse throws when that entry is not a Guid, and HandleReorder reports that as
             // an error.
-            int index = args.ListData.ToList().IndexOf(args.DataId);
+            var listData = args.ListData.ToList();
+            int index = listData.IndexOf(args.DataId);
 
             if (index > 0)
             {
-                afterOrder = InvestigationGrid?.GridRows?.ElementAt(index - 1)?.Order;
+                afterOrder = InvestigationGrid?.GridRows?.FirstOrDefault(x => x?.Id == Guid.Parse(listData[index - 1]))?.Order;
             }
 
             if (gridRow?.Folder != null)
@@ -334,14 +335,15 @@ namespace valdetor.Studio.Shared.Pages.Investigations
             }
 
             decimal? afterOrder = null;
-            // Same placement rule as for folder rows: a predecessor at index - 1 when index is
-            // above zero, otherwise before the smallest order. ElementAt throws when index - 1 is
-            // out of range, and HandleReorder reports it.
-            int index = args.ListData.ToList().IndexOf(args.DataId);
+            // Same placement rule as for folder rows: the row whose Id sits at index - 1 in
+            // ListData when index is above zero, otherwise before the smallest order. Guid.Parse
+            // throws when that entry is not a Guid, and HandleReorder reports it.
+            var listData = args.ListData.ToList();
+            int index = listData.IndexOf(args.DataId);
 
             if (index > 0)
             {
-                afterOrder = InvestigationGrid?.GridRows.ElementAt(index - 1).Order;
+                afterOrder = InvestigationGrid?.GridRows?.FirstOrDefault(x => x?.Id == Guid.Parse(listData[index - 1]))?.Order;
             }
 
             if (gridRow?.Investigation != null)
@@ -745,7 +747,7 @@ namespace valdetor.Studio.Shared.Pages.Investigations
                     // ExportDataService, the MCL is built but nothing is downloaded.
                     if (ExportDataService != null)
                     {
-                        var bytes = System.Text.Encoding.ASCII.GetBytes(mcl);
+                        var bytes = System.Text.Encoding.UTF8.GetBytes(mcl);
                         await ExportDataService.Download(bytes, investigationItem.InvestigationName + ".mcl");
                     }
                 }
