@@ -46,7 +46,7 @@ public class JobPackageIndex : ComponentBase
         // Initialize on start 
         _ = Directory.CreateDirectory(BasePath);
         // These are full paths, so the list trims them with Path.GetFileName. The list is filled
-        // only here.
+        // here and again after each upload.
         Files = Directory.GetFiles(BasePath);
     }
 
@@ -149,6 +149,7 @@ public class JobPackageIndex : ComponentBase
                 // is passed.
                 await selectedFile.OpenReadStream(MaxFileSize).CopyToAsync(fs);
                 MessageService?.ShowSuccess(L["JobPackage.UploadSuccess"]);
+                Files = Directory.GetFiles(BasePath);
 
             }
         }
