@@ -161,13 +161,11 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
         public bool RefreshingContent { get; private set; }
 
         /// <summary>
-        /// The parent gets this instance before subscriptions, ids and content are set up, so it
-        /// must not rely on those values inside OnPanelRendered.
+        /// The parent gets this instance from OnInitializedAsync, after subscriptions, ids and
+        /// content are set up here.
         /// </summary>
-        protected async override void OnInitialized()
+        protected override void OnInitialized()
         {
-            await OnPanelRendered.InvokeAsync(this);
-
             Subscriptions = new List<Guid>();
             // The bus delivers errors for every block; HandlePanelError only acts on events whose
             // EntityId matches this block.
@@ -224,6 +222,11 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
             {
                 DashboardBlockDisplays = GenerateRelatedPanels();
             }
+        }
+
+        protected override async Task OnInitializedAsync()
+        {
+            await OnPanelRendered.InvokeAsync(this);
         }
 
         /// <summary>
