@@ -117,6 +117,9 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
         // Track if we have an initialization error to prevent cascading failures
         private bool HasInitializationError { get; set; }
 
+        // Set in Dispose so a first render still awaiting its check starts no timer
+        private bool _disposed;
+
         protected override void OnInitialized()
         {
             try
@@ -157,6 +160,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
 
                 // Check if notebook's dataset has updates
                 await CheckDatasetUpdateAvailable();
+                if (_disposed) return;
 
                 // Start the timer to check for dataset updates periodically
                 DatasetUpdateTimer = new PeriodicTimer(this.UpdateInterval);
@@ -339,6 +343,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
         public void Dispose()
         {
             // Disposing the timer ends the StartDatasetUpdateTimer loop.
+            _disposed = true;
             DatasetUpdateTimer?.Dispose();
         }
     }
