@@ -8,6 +8,8 @@ using valdetor.ComponentBus;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Project;
 using valdetor.Shared.Enums;
 using valdetor.Shared.Events;
@@ -154,6 +156,24 @@ public partial class NotebookPageTests : BunitContext, IAsyncLifetime
 
         cut.WaitForAssertion(() => Assert.Equal([ids[1], ids[2], ids[0]],
             ids.Select(id => state.DbService.Database.Investigations.Find(Guid.Parse(id))).OrderBy(i => i.InvestigationOrder).Select(i => i.InvestigationId.ToString())));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task A_block_inserted_below_the_first_block_comes_right_after_it()
+    {
+        var notebook = (await LatePayments()).MainNotebook;
+        var first = new FilterBlock("Three events", new FilterEventCountPerCase(3, 3));
+        var last = new FilterBlock("Two events", new FilterEventCountPerCase(2, 2));
+        notebook.AddBlock(first, false);
+        notebook.AddBlock(last, false);
+        var cut = Render<NotebookWrapperComponent>(p => p.AddCascadingValue(state).Add(x => x.Notebook, notebook));
+
+        await cut.InvokeAsync(() => cut.Instance.CommandCallbackHandler((EBlockCommand.InsertDuplicateBlockBelow, first)));
+        var added = new FilterBlock("One event", new FilterEventCountPerCase(1, 1));
+        await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(added));
+
+        Assert.Equal([first, added, last], notebook.Blocks.Where(b => b is FilterBlock));
         Assert.Empty(errors);
     }
 }

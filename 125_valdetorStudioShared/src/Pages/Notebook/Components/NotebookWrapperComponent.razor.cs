@@ -569,7 +569,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 			{
 				ApplicationState.SaveNotebook(Notebook);
 				// Marks that the next display-settings callback should not save.
-				// SaveBlockDisplaySettings only clears this flag on its persisted path.
+				// SaveBlockDisplaySettings clears this flag when it skips that callback.
 				DisableCallbackSave = true;
 			}
 
@@ -615,11 +615,10 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 			else
 			{
 				// When TargetBlock is not found, IndexOf returns -1 and the index becomes 0, so
-				// the new block goes before the first block. An index of 0 stays at 0, so
-				// inserting "below" the first block also puts the new block before it.
+				// the new block goes before the first block.
 				var blockIndex = Array.IndexOf(Notebook.Blocks, TargetBlock);
-				// if the block is at the 0 position, maintain it at 0 so that it will be added at the top of the array otherwise shift it down by one
-				blockIndex = blockIndex == 0 ? 0 : blockIndex + 1;
+				// shift the index down by one so the new block goes after the target
+				blockIndex = blockIndex + 1;
 				var afterTargetBlock = Notebook.Blocks.ElementAtOrDefault(blockIndex);
 				if (afterTargetBlock is not null)
 				{
@@ -765,7 +764,7 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 					{
 						// Dashboard blocks that depend on the calculator lose their panels and
 						// database rows. This cascade happens only for persisted notebooks.
-						var dependentBlocks = this.Notebook.DashboardBlocks.Where(x => x.ParentBlock.BlockId == CurrentBlock.BlockId).ToList();
+						var dependentBlocks = this.Notebook.DashboardBlocks.Where(x => x.ParentBlock is not null && x.ParentBlock.BlockId == CurrentBlock.BlockId).ToList();
 						foreach (var block in dependentBlocks)
 						{
 							await ApplicationState.DeleteDashboardBlockPanels(block.BlockId);
@@ -1758,7 +1757,11 @@ public class NotebookWrapperComponent : ComponentBase, IDisposable
 			var block = Notebook.Blocks.FirstOrDefault(x => x.BlockId == args.BlockId);
 			// While DisableCallbackSave is set, incoming display settings are ignored, so the
 			// first callback after an add does not overwrite the block just saved.
-			if (block is not null && !DisableCallbackSave)
+			if (block is not null && DisableCallbackSave)
+			{
+				DisableCallbackSave = false;
+			}
+			else if (block is not null)
 			{
 				if (!string.Equals(block.DisplaySettings, args.DisplaySettings))
 				{
