@@ -74,7 +74,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook
                 if (Panel.ExtraOptions.TryGetValue("DefaultPanelType", out object panelType))
                     PanelType = panelType as string;
                 else
-                    PanelType = (Block as DashboardBlock)?.DataSelector.DefaultPanelType;
+                    PanelType = (Block as DashboardBlock)?.DataSelector?.DefaultPanelType;
 
 
 
