@@ -119,19 +119,19 @@ namespace valdetor.Studio.Shared.Pages.Notebook
 		{
 			if (relatedItem != null)
 			{
-				// Each field is only replaced when it already has a value, so a field that started
-				// null stays null after paging.
-				if (NotebookDialogParameters?.Notebook != null)
+				// Each field is replaced from the related item, whether or not it had a value
+				// before.
+				if (NotebookDialogParameters != null)
 				{
 					NotebookDialogParameters.Notebook = relatedItem.RelatedNotebook;
 				}
 
-				if (NotebookDialogParameters?.NavigateFromTitle != null)
+				if (NotebookDialogParameters != null)
 				{
 					NotebookDialogParameters.NavigateFromTitle = relatedItem.BlockTitle;
 				}
 
-				if (NotebookDialogParameters?.EntityLinks != null)
+				if (NotebookDialogParameters != null)
 				{
 					NotebookDialogParameters.EntityLinks = relatedItem.NavigationLinks;
 				}
