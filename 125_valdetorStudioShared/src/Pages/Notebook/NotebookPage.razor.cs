@@ -653,6 +653,12 @@ namespace valdetor.Studio.Shared.Pages.Notebook
 	            // so that it overrides the notebook's saved view.
 	            if (firstRender || CurrentNotebook == null || CurrentNotebook.NotebookId != NotebookId)
 	            {
+		            if (CurrentNotebook != null)
+		            {
+		                CurrentNotebook.OutputBlock.ExecutedEvent -= OutputBlock_ExecutedEvent;
+		                CurrentNotebook.OutputBlock.ClearedEvent -= OutputBlock_ExecutedEvent;
+		            }
+
 		            CurrentDashboard = null;
 		            CurrentNotebook = null;
 
@@ -805,6 +811,8 @@ namespace valdetor.Studio.Shared.Pages.Notebook
             {
                 // The investigation's main notebook also drives refreshes of this page when it
                 // executes or is cleared.
+                CurrentInvestigation.MainNotebook.OutputBlock.ExecutedEvent -= OutputBlock_ExecutedEvent;
+                CurrentInvestigation.MainNotebook.OutputBlock.ClearedEvent -= OutputBlock_ExecutedEvent;
                 CurrentInvestigation.MainNotebook.OutputBlock.ExecutedEvent += OutputBlock_ExecutedEvent;
                 CurrentInvestigation.MainNotebook.OutputBlock.ClearedEvent += OutputBlock_ExecutedEvent;
             }
@@ -903,8 +911,8 @@ namespace valdetor.Studio.Shared.Pages.Notebook
 
             if (CurrentInvestigation?.MainNotebook?.OutputBlock != null)
             {
-                CurrentInvestigation.MainNotebook.OutputBlock.ExecutedEvent -= InvestigationOutputBlock_ExecutedEvent;
-                CurrentInvestigation.MainNotebook.OutputBlock.ClearedEvent -= InvestigationOutputBlock_ExecutedEvent;
+                CurrentInvestigation.MainNotebook.OutputBlock.ExecutedEvent -= OutputBlock_ExecutedEvent;
+                CurrentInvestigation.MainNotebook.OutputBlock.ClearedEvent -= OutputBlock_ExecutedEvent;
             }
 
             SubscriptionId?.ForEach(x => SessionBus?.Unsubscribe(x));
