@@ -296,7 +296,7 @@ namespace valdetor.Studio.Shared.Pages.Prediction
 
         private async void OnRefreshTimerElapsed(object? sender, ElapsedEventArgs e)
         {
-            await LoadTrainings();
+            await InvokeAsync(LoadTrainings);
         }
 
         /// <summary>
