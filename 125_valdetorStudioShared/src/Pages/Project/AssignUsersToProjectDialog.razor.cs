@@ -303,11 +303,18 @@ namespace valdetor.Studio.Shared.Pages.Project
         /// <returns>A task representing the async operation.</returns>
         private async Task SetOwner(bool isOwner, ProjectPermission permission)
         {
-            // Use ProjectService for role update
-            await ProjectService.SetUserAsProjectOwnerAsync(ProjectId, permission.UserId, isOwner);
-            // The reload shows the owner flag as stored, not as the checkbox last showed it.
-            ProjectPermissions = await DbService.Database.ProjectPermissions.GetProjectPermissions(ProjectId);
-            HasChanges = true;
+            try
+            {
+                // Use ProjectService for role update
+                await ProjectService.SetUserAsProjectOwnerAsync(ProjectId, permission.UserId, isOwner);
+                // The reload shows the owner flag as stored, not as the checkbox last showed it.
+                ProjectPermissions = await DbService.Database.ProjectPermissions.GetProjectPermissions(ProjectId);
+                HasChanges = true;
+            }
+            catch (System.Exception ex)
+            {
+                MessageService.ShowError(ex);
+            }
         }
 
 
