@@ -56,9 +56,12 @@ namespace valdetor.Studio.Shared.Pages.Project
             if (firstRender)
             {
                 ProjectToDelete = await GetProject(ProjectId);
-                // A null here means GetProject already showed the error; the throw skips the lines
+                // A null here means GetProject already showed the error; the return skips the lines
                 // below, so Loading stays true and the dialog itself never renders.
-                ArgumentNullException.ThrowIfNull(ProjectToDelete, nameof(ProjectToDelete));
+                if (ProjectToDelete == null)
+                {
+                    return;
+                }
 
                 Loading = false;
                 StateHasChanged();
