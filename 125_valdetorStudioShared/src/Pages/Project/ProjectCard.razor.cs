@@ -248,7 +248,7 @@ namespace valdetor.Studio.Shared.Pages.Project
                     var buffer = new byte[imageFile.Size];
                     // Reading past 512000 bytes makes the stream throw. The catch below turns that
                     // into an error message instead of a saved thumbnail.
-                    await imageFile.OpenReadStream(512000).ReadAsync(buffer);
+                    await imageFile.OpenReadStream(512000).ReadExactlyAsync(buffer);
                     // The whole data URL is stored as the thumbnail and used as the img src later,
                     // so no separate file or URL is kept.
                     string base64Image = $"data:image/jpeg;base64,{Convert.ToBase64String(buffer)}";
