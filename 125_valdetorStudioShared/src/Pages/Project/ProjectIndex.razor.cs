@@ -225,7 +225,9 @@ namespace valdetor.Studio.Shared.Pages.Project
             }
             catch (Exception ex)
             {
+                Loading = false;
                 MessageService.ShowError(ex);
+                await InvokeAsync(StateHasChanged);
             }
         }
       
@@ -275,13 +277,20 @@ namespace valdetor.Studio.Shared.Pages.Project
         {
             // Opening a project requires a permission for the current user. Otherwise only a
             // message is shown and nothing is navigated.
-            if (project.HasPermission(ApplicationState.GetCurrentUserId()))
+            try
             {
-                await ApplicationState.LoadProjectWithAutoNavigation(project.ProjectId);
+                if (project.HasPermission(ApplicationState.GetCurrentUserId()))
+                {
+                    await ApplicationState.LoadProjectWithAutoNavigation(project.ProjectId);
+                }
+                else
+                {
+                    MessageService.ShowInformation("Permission required to view project.");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                MessageService.ShowInformation("Permission required to view project.");
+                MessageService.ShowError(ex);
             }
         }
 
