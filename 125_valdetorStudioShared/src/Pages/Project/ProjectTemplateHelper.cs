@@ -53,6 +53,7 @@ namespace valdetor.Studio.Shared.Pages.Project
         /// thumbnail, and entries live until ClearCache.
         /// </summary>
         private static readonly Dictionary<string, string?> _thumbnailCache = new();
+        private static readonly object _thumbnailCacheLock = new();
 
         /// <summary>
         /// Gets the thumbnail URL for a project template package.
@@ -64,6 +65,7 @@ namespace valdetor.Studio.Shared.Pages.Project
         public static string? GetLocalThumbnailUrl(string packageFilename)
         {
             // Check cache first
+            lock (_thumbnailCacheLock)
             if (_thumbnailCache.TryGetValue(packageFilename, out string? cachedResult))
             {
                 // A cached null is returned here too, so a package added after a miss shows no
@@ -80,7 +82,7 @@ namespace valdetor.Studio.Shared.Pages.Project
             if (!File.Exists(mpzPath))
             {
                 // A missing file is cached as null so later calls skip the disk check.
-                _thumbnailCache[packageFilename] = null;
+                lock (_thumbnailCacheLock) _thumbnailCache[packageFilename] = null;
                 return null;
             }
 
@@ -141,7 +143,7 @@ namespace valdetor.Studio.Shared.Pages.Project
             }
 
             // Cache the result (including null for packages without thumbnails)
-            _thumbnailCache[packageFilename] = thumbnailUrl;
+            lock (_thumbnailCacheLock) _thumbnailCache[packageFilename] = thumbnailUrl;
             return thumbnailUrl;
         }
 
@@ -293,7 +295,7 @@ namespace valdetor.Studio.Shared.Pages.Project
             _cacheTime = DateTime.MinValue;
             // Thumbnails are cleared together with package infos so that both reflect the same set
             // of files.
-            _thumbnailCache.Clear();
+            lock (_thumbnailCacheLock) _thumbnailCache.Clear();
         }
     }
 }
