@@ -253,7 +253,10 @@ namespace valdetor.Studio.Shared.Pages.Project
 
                 // Enter is only handled while editing in the result panel. Both values must exist
                 // before the rename goes to the service.
-                ArgumentNullException.ThrowIfNull(NewProject);
+                if (NewProject == null)
+                {
+                    return;
+                }
                 ArgumentNullException.ThrowIfNull(NewProjectName);
 
                 // The project's own id is excluded from the lookup, so pressing Enter without
@@ -311,11 +314,12 @@ namespace valdetor.Studio.Shared.Pages.Project
 
         private void CancelProjectNameEdit()
         {
-            // Cancelling is only reachable from the result panel, where NewProject is expected to
-            // be set. The throw makes a null project fail loudly instead of showing an empty name.
-            ArgumentNullException.ThrowIfNull(NewProject);
-
-            NewProjectName = NewProject.Name;
+            // Cancelling is only reachable from the result panel. After a failed import NewProject
+            // is null, so the shown name is left as it is.
+            if (NewProject != null)
+            {
+                NewProjectName = NewProject.Name;
+            }
             IsEditingProjectName = false;
         }
 
