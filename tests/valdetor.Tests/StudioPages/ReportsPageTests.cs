@@ -141,6 +141,20 @@ public class ReportsPageTests : BunitContext
         Assert.False(Directory.Exists(Path.Combine(dir, "storage", "acme", "Reports")));
     }
 
+    [Fact]
+    public async Task A_listed_report_whose_file_is_gone_shows_the_placeholder_instead_of_failing()
+    {
+        var (page, dataset, _) = await OpenAsync();
+        Generate(page, dataset.DatasetId, "PACU", 0);
+        Generate(page, dataset.DatasetId, "OtFlowTimeline", 1);
+        File.Delete(Directory.GetFiles(Path.Combine(dir, "storage"), "PACU_*.html", SearchOption.AllDirectories).Single());
+
+        await page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Contains("PACU Capacity Report")).Click());
+
+        page.WaitForAssertion(() => Assert.Contains("Select report", page.Markup));
+        Assert.Empty(page.FindAll("iframe"));
+    }
+
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);

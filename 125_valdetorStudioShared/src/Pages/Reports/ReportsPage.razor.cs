@@ -154,6 +154,11 @@ public partial class ReportsPage : ComponentBase
             var storage = valdetor.Engine.Storage.ValdetorStorageHelper.GetTenantStorage();
             _htmlContent = await storage.ReadAllTextAsync(tenantName, report.FilePath);
         }
+        catch (Exception ex)
+        {
+            Logger.LogError(ex, "Failed to load report {Path}", report.FilePath);
+            _htmlContent = null;
+        }
         finally
         {
             _isLoadingContent = false;
