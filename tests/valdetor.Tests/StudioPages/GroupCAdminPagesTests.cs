@@ -140,4 +140,29 @@ public class GroupCAdminPagesTests : BunitContext
             Directory.Delete(dir, true);
         }
     }
+
+    [Fact]
+    public void Secrets_with_a_repeated_name_are_refused_and_the_form_stays_for_correction()
+    {
+        Services.AddLogging();
+        Services.AddLocalization();
+        Services.AddScoped<MessageService>();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var errors = new List<string>();
+        Services.GetRequiredService<MessageService>().OnShowError = e => errors.Add(e.text);
+        var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+
+        var cut = Render<UserSecretsUploader>(p => p.AddCascadingValue(state));
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Add new secret")).Click();
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Add new secret")).Click();
+        for (var i = 0; i < 2; i++)
+        {
+            cut.FindAll("input[type=text]")[i].Change("SmtpPassword");
+            cut.FindAll("input[type=password]")[i].Change("s3cret");
+        }
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Submit")).Click();
+
+        Assert.Single(errors);
+        Assert.Equal(2, cut.FindAll("input[type=text]").Count);
+    }
 }

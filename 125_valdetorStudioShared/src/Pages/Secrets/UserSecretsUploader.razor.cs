@@ -77,11 +77,11 @@ public partial class UserSecretsUploader : ComponentBase
         try
         {
             // Set before any work so the markup swaps the entry form for the progress view; it is
-            // never reset.
+            // reset if the submit fails.
             Submitted = true;
 
             // Duplicate names make ToDictionary throw ArgumentException; the catch shows it as an
-            // error, but Submitted is already true, so the form stays hidden and nothing is saved.
+            // error and resets Submitted, so the form reappears for correction.
             UserSecretsPayload = new UserSecrets()
             {
                 AdditionalInfo = AdditinalInfo,
@@ -116,6 +116,8 @@ public partial class UserSecretsUploader : ComponentBase
         }
         catch(Exception error)
         {
+            Submitted = false;
+            SubmittingData = false;
             Log.LogError(error, $"{GetType().Name}::{System.Reflection.MethodBase.GetCurrentMethod()}");
             MessageService.ShowError(error);
         }
