@@ -29,8 +29,7 @@ public class BooleanSettingTypeComponent : BaseSettingTypeComponent
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        // Read-only mode differs only by the "Value" label. The checkbox below it is built the
-        // same way.
+        // Read-only mode adds the "Value" label and renders the checkbox below it disabled.
         if (TenantSettingAction == TenantSettingActions.View)
         {
             builder.OpenElement(0, "div");
@@ -38,6 +37,7 @@ public class BooleanSettingTypeComponent : BaseSettingTypeComponent
             builder.OpenElement(2, "input");
             builder.AddAttribute(3, "type", "checkbox");
             builder.AddAttribute(4, "aria-disabled", "true");
+            builder.AddAttribute(4, "disabled", true);
             builder.AddAttribute(5, "checked", BindConverter.FormatValue(BooleanValue));
             builder.AddAttribute(6, "onchange", EventCallback.Factory.CreateBinder(this, value => BooleanValue = value, BooleanValue));
             // This tells the renderer that the change event updates "checked". Its stored value
