@@ -34,6 +34,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
                 // ones from other panels. _pendingAction is what limits it to dialogs this panel
                 // opened.
                 _confirmSubscription = SessionBus.Subscribe<ConfirmationDialogOnConfirmedEvent>(async (message) => await HandleConfirmedAsync());
+                _showSubscription = SessionBus.Subscribe<ConfirmationDialogOnShowEvent>(async (message) => await HandleDialogShownAsync(message));
                 var apiKey = await ServerSettingsTableHelper.GetServerSettingValueAsync("BraveSearchApiKey");
                 // A whitespace-only stored value counts as not configured.
                 IsConfigured = !string.IsNullOrWhiteSpace(apiKey);
@@ -63,6 +64,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             // Set before publishing, so the pending action is in place when the confirmation comes
             // back.
             _pendingAction = "save";
+            _pendingTitle = "Save Web Search API Key";
             SessionBus.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = "Save Web Search API Key",
@@ -73,11 +75,22 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         private void HandleRemoveKeyClicked()
         {
             _pendingAction = "remove";
+            _pendingTitle = "Remove Web Search API Key";
             SessionBus.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = "Remove Web Search API Key",
                 Body = "Are you sure you want to remove the Brave Search API key? Web search will stop working."
             });
+        }
+
+        private Task HandleDialogShownAsync(ConfirmationDialogOnShowEvent message)
+        {
+            // A dialog opened elsewhere means this panel's earlier dialog was closed unanswered.
+            if (message.Title != _pendingTitle)
+            {
+                _pendingAction = null;
+            }
+            return Task.CompletedTask;
         }
 
         private async Task HandleConfirmedAsync()
@@ -173,6 +186,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private Guid? _confirmSubscription = null;
         private string? _pendingAction = null;
+        private Guid? _showSubscription = null;
+        private string? _pendingTitle = null;
 
         /// <summary>
         /// _confirmSubscription is null when initialization never reached Subscribe. In that case
@@ -182,6 +197,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         {
             if (_confirmSubscription != null)
                 SessionBus.Unsubscribe((Guid)_confirmSubscription);
+            if (_showSubscription != null)
+                SessionBus.Unsubscribe((Guid)_showSubscription);
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
