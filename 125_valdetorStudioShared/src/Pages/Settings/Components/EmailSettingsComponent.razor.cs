@@ -55,6 +55,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private bool TestDialogVisible { get; set; } = false;
 
+        private bool SaveConfirmationPending { get; set; } = false;
+
         protected override async Task OnInitializedAsync()
         {
             try
@@ -229,6 +231,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private void HandleOnSaveChangesClicked()
         {
+            SaveConfirmationPending = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent
             {
                 Title = "Email Setting",
@@ -238,6 +241,11 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!SaveConfirmationPending)
+            {
+                return;
+            }
+            SaveConfirmationPending = false;
             try
             {
                 switch (EmailType)

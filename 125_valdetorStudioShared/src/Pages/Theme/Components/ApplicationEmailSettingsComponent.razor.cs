@@ -22,6 +22,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         public List<SMTPEncryptionType> SMTPSecurityList { get; private set; } = new List<SMTPEncryptionType>();
         public SMTPServerSettings? SMTPSettings { get; set; }
         public Guid? Subscription { get; private set; }
+        private bool AwaitingConfirmation { get; set; }
         public bool TestingSmtp { get; private set; } = false;
         private bool TestDialogVisible { get; set; } = false;
 
@@ -29,9 +30,9 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         {
             try
             {
-                // Every confirmed confirmation dialog on the session bus triggers
-                // HandleApplyChanges, so saving relies on this page being the one that raised the
-                // dialog. The subscription is released in Dispose.
+                // Every confirmed confirmation dialog on the session bus reaches
+                // HandleApplyChanges, which saves only when this page raised the dialog. The
+                // subscription is released in Dispose.
                 this.Subscription = this.SessionBus.Subscribe<ConfirmationDialogOnConfirmedEvent>(async x =>
                 {
                     await HandleApplyChanges(x);
@@ -143,6 +144,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         /// </summary>
         private void HandleOnSaveChangesClicked()
         {
+            AwaitingConfirmation = true;
             this.SessionBus.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = "Server Email Setting",
@@ -152,6 +154,11 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             try
             {
                 switch (EmailType)
