@@ -28,6 +28,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         [Inject] public required ISessionBus SessionBus { get; set; }
         private Guid Subscription { get; set; }
+        private bool SaveConfirmationPending { get; set; }
 
         private Guid TenantId { get; set; }
 
@@ -37,8 +38,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         protected override void OnInitialized()
         {
-            // Every confirmed confirmation dialog on the session bus runs HandleApplyChanges, so
-            // any confirmation published in the session can trigger a save here; the subscription
+            // Every confirmed confirmation dialog on the session bus reaches HandleApplyChanges,
+            // which saves only when this component asked for that confirmation; the subscription
             // is released in Dispose.
             Subscription = SessionBus.Subscribe<ConfirmationDialogOnConfirmedEvent>( async x => await HandleApplyChanges(x));
         }
@@ -73,6 +74,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// </summary>
         private void HandleOnSaveChangesClicked()
         {
+            SaveConfirmationPending = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = "Execution In Background",
@@ -82,6 +84,12 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!SaveConfirmationPending)
+            {
+                return;
+            }
+            SaveConfirmationPending = false;
+
             // When the tenant has no stored setting yet, a default (false) is created, added, and
             // then read back so the update below works on the stored record.
             if (ExecuteInBackgroundSetting == null)
