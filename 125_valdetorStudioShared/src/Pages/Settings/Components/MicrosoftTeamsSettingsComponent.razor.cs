@@ -45,13 +45,15 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         public TenantSetting? TeamsSetting { get; private set; } = null;
 
+        private bool AwaitingConfirmation { get; set; }
+
 
         protected override async Task OnInitializedAsync()
         {
             try
             {
-                // Each confirmation on the session bus runs Submit. The Guid is kept so Dispose
-                // can unsubscribe.
+                // A confirmation on the session bus runs Submit only after this component asked
+                // for it. The Guid is kept so Dispose can unsubscribe.
                 Subscription = SessionBus.Subscribe<ConfirmationDialogOnConfirmedEvent>(async x => await HandleApplyChanges(x));
                 TenantId = ApplicationState.GetCurrentTenantId();
                 ChannelSettings = new TeamsTenantSetting();
@@ -85,6 +87,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         }
         private void HandleOnSaveChangesClicked()
         {
+            AwaitingConfirmation = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent
             {
                 Title = "Microsoft Teams Setting",
@@ -94,6 +97,11 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             await Submit();
         }
 
@@ -234,6 +242,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
                     else
                     {
                         await TenantSettingsHelper.DeleteSettingAsync(TenantId, "MicrosoftTeams");
+                        TeamsSetting = null;
                     }
                 }
                 else if (ChannelSettings.Channels.Any())
