@@ -34,6 +34,7 @@ public class NumberFormatComponent : ComponentBase, IDisposable
     private TenantSetting? TenantSetting { get; set; }
     private string? Description { get; set; }
     private Guid Subscription { get; set; }
+    private bool AwaitingConfirmation { get; set; }
     private Guid TenantId { get; set; }
 
     // Preview values
@@ -43,7 +44,7 @@ public class NumberFormatComponent : ComponentBase, IDisposable
 
     protected override void OnInitialized()
     {
-        // Any confirmed confirmation dialog on the session bus triggers a save here, whichever
+        // A confirmed confirmation dialog on the session bus triggers a save here only after this
         // screen showed it. The returned id must be kept so Dispose can unsubscribe; otherwise the
         // handler outlives the component and saves again on later confirms.
         Subscription = SessionBus.Subscribe<ConfirmationDialogOnConfirmedEvent>(async x => await HandleApplyChanges(x));
@@ -181,6 +182,7 @@ public class NumberFormatComponent : ComponentBase, IDisposable
     /// </summary>
     private void HandleOnSaveChangesClicked()
     {
+        AwaitingConfirmation = true;
         SessionBus.Publish(new ConfirmationDialogOnShowEvent
         {
             Title = "Number Format",
@@ -190,6 +192,11 @@ public class NumberFormatComponent : ComponentBase, IDisposable
 
     private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
     {
+        if (!AwaitingConfirmation)
+        {
+            return;
+        }
+        AwaitingConfirmation = false;
         // TenantSetting is set during first render, so a confirm that arrives before loading
         // finishes would dereference null.
         TenantSetting!.SettingValue = SelectedCultureCode;

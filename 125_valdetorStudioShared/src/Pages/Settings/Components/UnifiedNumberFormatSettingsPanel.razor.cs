@@ -92,6 +92,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// SessionBus subscription ID for confirmation dialogs
         /// </summary>
         private Guid Subscription { get; set; }
+        private bool AwaitingConfirmation { get; set; }
 
         /// <summary>
         /// List of culture options with display text
@@ -374,6 +375,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         private void HandleOnSaveChangesClicked()
         {
             var title = IsServerMode ? "Server Number Format Setting" : "Tenant Number Format Setting";
+            AwaitingConfirmation = true;
             var confirmEvent = new ConfirmationDialogOnShowEvent
             {
                 Title = title,
@@ -389,6 +391,11 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// </summary>
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             try
             {
                 var settingKey = "NumberFormat";
