@@ -61,9 +61,8 @@ public class RegionalSettingsPanel : ComponentBase
         builder.OpenElement(4, "button");
         builder.AddAttribute(5, "type", "button");
         builder.AddAttribute(6, "role", "tab");
-        // Passes a bool, so Blazor writes the attribute for true and omits it for false, rather
-        // than emitting aria-selected="false".
-        builder.AddAttribute(7, "aria-selected", ActiveTab == RegionalTab.TimeZone);
+        // Passes a string, so Blazor writes aria-selected="true" or aria-selected="false" explicitly.
+        builder.AddAttribute(7, "aria-selected", ActiveTab == RegionalTab.TimeZone ? "true" : "false");
         builder.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectTab(RegionalTab.TimeZone)));
         builder.AddAttribute(9, "class", GetTabClass(RegionalTab.TimeZone));
         builder.AddContent(10, L["Settings.TimeZone"].Value);
@@ -72,7 +71,7 @@ public class RegionalSettingsPanel : ComponentBase
         builder.OpenElement(12, "button");
         builder.AddAttribute(13, "type", "button");
         builder.AddAttribute(14, "role", "tab");
-        builder.AddAttribute(15, "aria-selected", ActiveTab == RegionalTab.Currency);
+        builder.AddAttribute(15, "aria-selected", ActiveTab == RegionalTab.Currency ? "true" : "false");
         builder.AddAttribute(16, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectTab(RegionalTab.Currency)));
         builder.AddAttribute(17, "class", GetTabClass(RegionalTab.Currency));
         builder.AddContent(18, L["Settings.Currency"].Value);
@@ -81,7 +80,7 @@ public class RegionalSettingsPanel : ComponentBase
         builder.OpenElement(20, "button");
         builder.AddAttribute(21, "type", "button");
         builder.AddAttribute(22, "role", "tab");
-        builder.AddAttribute(23, "aria-selected", ActiveTab == RegionalTab.NumberFormat);
+        builder.AddAttribute(23, "aria-selected", ActiveTab == RegionalTab.NumberFormat ? "true" : "false");
         builder.AddAttribute(24, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectTab(RegionalTab.NumberFormat)));
         builder.AddAttribute(25, "class", GetTabClass(RegionalTab.NumberFormat));
         builder.AddContent(26, L["Settings.NumberFormat"].Value);
@@ -90,7 +89,7 @@ public class RegionalSettingsPanel : ComponentBase
         builder.OpenElement(28, "button");
         builder.AddAttribute(29, "type", "button");
         builder.AddAttribute(30, "role", "tab");
-        builder.AddAttribute(31, "aria-selected", ActiveTab == RegionalTab.DateFormat);
+        builder.AddAttribute(31, "aria-selected", ActiveTab == RegionalTab.DateFormat ? "true" : "false");
         builder.AddAttribute(32, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => SelectTab(RegionalTab.DateFormat)));
         builder.AddAttribute(33, "class", GetTabClass(RegionalTab.DateFormat));
         builder.AddContent(34, L["Settings.DateFormat"].Value);
