@@ -32,6 +32,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private Guid Subscription { get; set; }
 
+        private bool AwaitingConfirmation { get; set; }
+
         public TblTenant CurrentTenant { get; private set; }
         public TenantSetting TenantSupportSetting { get; private set; }
 
@@ -83,6 +85,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             }
             // Nothing is stored here. Saving happens only when the confirmed event reaches
             // HandleApplyChanges.
+            AwaitingConfirmation = true;
             SessionBus?.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = "Support",
@@ -92,8 +95,10 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
-            // This is checked again because the confirm path can run without passing through the
-            // save button.
+            if (!AwaitingConfirmation) return;
+            AwaitingConfirmation = false;
+
+            // This is checked again because the value may change while the dialog is open.
             if (string.IsNullOrWhiteSpace(ChatEnabled))
             {
                 MessageService.ShowInformation("Please select a value.");
