@@ -22,6 +22,8 @@ public partial class TenantSecuritySettingsComponent : ComponentBase, IDisposabl
 
 	private Guid Subscription { get; set; }
 
+	private bool AwaitingConfirmation { get; set; }
+
 	private Guid TenantId { get; set; }
 
 	public bool EnableMfaByDefault { get; set; }
@@ -48,6 +50,7 @@ public partial class TenantSecuritySettingsComponent : ComponentBase, IDisposabl
 
 	private void HandleOnSaveChangesClicked()
 	{
+		AwaitingConfirmation = true;
 		SessionBus.Publish(new ConfirmationDialogOnShowEvent
 		{
 			Title = "Tenant Security Settings",
@@ -57,6 +60,11 @@ public partial class TenantSecuritySettingsComponent : ComponentBase, IDisposabl
 
 	private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
 	{
+		if (!AwaitingConfirmation)
+		{
+			return;
+		}
+		AwaitingConfirmation = false;
 		var serverSettingsHelper = new ServerSettingsHelper();
 		await serverSettingsHelper.SaveTenantMfaSettingAsync(TenantId, EnableMfaByDefault);
 
