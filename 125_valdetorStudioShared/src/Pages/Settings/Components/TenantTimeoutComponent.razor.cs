@@ -25,6 +25,7 @@ public partial class TenantTimeoutComponent : ComponentBase, IDisposable
     /// the component is gone.
     /// </summary>
     private Guid Subscription { get; set; }
+    private bool AwaitingConfirmation { get; set; }
     private Guid TenantId { get; set; }
     public int? TimeoutInterval { get; private set; }
 
@@ -32,6 +33,12 @@ public partial class TenantTimeoutComponent : ComponentBase, IDisposable
     {
         Subscription = SessionBus.Subscribe<ConfirmationDialogOnConfirmedEvent>(async x =>
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+
+            AwaitingConfirmation = false;
             await HandleApplyChanges(x);
         });
 
@@ -66,6 +73,7 @@ public partial class TenantTimeoutComponent : ComponentBase, IDisposable
         }
 
         // Nothing is saved here; HandleApplyChanges runs only when the confirmation event arrives.
+        AwaitingConfirmation = true;
         SessionBus.Publish(new ConfirmationDialogOnShowEvent
         {
             Title = "Tenant Timeout",
