@@ -26,14 +26,19 @@ public partial class TimeZoneComponent : ComponentBase, IDisposable
     private TimeZoneInfo? CurrentTimeZone { get; set; }
     private Guid Subscription { get; set; }
     private bool IsEditDialogShown { get; set; } = false;
+    private bool IsAwaitingConfirmation { get; set; } = false;
     public ReadOnlyCollection<TimeZoneInfo>? TimeZones { get; private set; }
 
     protected override void OnInitialized()
     {
-        // Any confirmation published on the session bus triggers a save here, including ones
-        // raised by other components.
+        // Only a confirmation following this component's own dialog request triggers a save here.
         Subscription = SessionBus!.Subscribe<ConfirmationDialogOnConfirmedEvent>(async x =>
         {
+            if (!IsAwaitingConfirmation)
+            {
+                return;
+            }
+            IsAwaitingConfirmation = false;
             await HandleApplyChanges(x);
         });
     }
@@ -55,6 +60,7 @@ public partial class TimeZoneComponent : ComponentBase, IDisposable
 
     private void HandleOnSaveChangesClicked()
     {
+        IsAwaitingConfirmation = true;
         SessionBus?.Publish(new ConfirmationDialogOnShowEvent
         {
             Title = "Time Zone Settings",
