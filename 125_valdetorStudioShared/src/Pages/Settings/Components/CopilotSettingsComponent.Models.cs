@@ -58,6 +58,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         protected string CurrentTestName { get; set; } = string.Empty;
 
         private Guid? Subscription { get; set; }
+        private bool AwaitingConfirmation { get; set; }
 
         protected override async Task OnInitializedAsync()
         {
@@ -101,6 +102,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private void HandleOnSaveModelClicked()
         {
+            AwaitingConfirmation = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent
             {
                 Title = "Copilot Model",
@@ -110,6 +112,11 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private async Task HandleApplyChanges()
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             try
             {
                 await DbService.Database.LlmModels.AddAsync(new TblLlmModel

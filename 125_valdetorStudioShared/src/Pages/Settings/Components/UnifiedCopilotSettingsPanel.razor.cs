@@ -51,6 +51,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private Guid? Subscription;
         private Guid? SuccessSubscription;
+        private bool AwaitingConfirmation;
 
         protected override async Task OnInitializedAsync()
         {
@@ -184,6 +185,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
                 return;
 
             // Show confirmation dialog for server mode
+            AwaitingConfirmation = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent
             {
                 Title = "Server Copilot Setting",
@@ -194,9 +196,10 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
             // This panel receives every confirmed dialog event on the session bus, not only its
-            // own. The mode check is the only guard shown here.
-            if (!IsServerMode)
+            // own. Only a confirmation that follows this panel's own dialog is applied.
+            if (!IsServerMode || !AwaitingConfirmation)
                 return;
+            AwaitingConfirmation = false;
 
             try
             {

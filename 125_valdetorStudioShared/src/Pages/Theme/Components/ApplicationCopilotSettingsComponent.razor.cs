@@ -26,6 +26,8 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 
         public Guid? Subscription { get; private set; }
 
+        private bool AwaitingConfirmation { get; set; }
+
         protected override void OnInitialized()
         {
             try
@@ -51,6 +53,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         {
             // Nothing is saved here. The change is applied only when the dialog publishes its
             // confirmed event, which reaches HandleApplyChanges.
+            AwaitingConfirmation = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent
             {
                 Title = "Server Copilot Setting",
@@ -60,6 +63,11 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             try
             {
                 // Only Enabled and OFF are acted on. Any other value leaves the server setting
