@@ -108,6 +108,7 @@ public partial class SettingsPagesTests : BunitContext, IAsyncLifetime
         Assert.DoesNotContain("Reset to default", cut.Markup);
 
         cut.Find("select").Change("EUR");
+        cut.FindAll("button").First(b => b.TextContent.Contains("Save changes")).Click();
         await cut.InvokeAsync(() => Services.GetRequiredService<ISessionBus>().Publish(new ConfirmationDialogOnConfirmedEvent()));
         var reread = Render<UnifiedCurrencySettingsPanel>(p => p.AddCascadingValue(state).Add(x => x.DataSource, server));
         reread.WaitForAssertion(() => Assert.Contains("Reset to default", reread.Markup));
@@ -115,6 +116,19 @@ public partial class SettingsPagesTests : BunitContext, IAsyncLifetime
 
         reread.FindAll("button").First(b => b.TextContent == "Reset to default").Click();
         Assert.DoesNotContain("Reset to default", reread.Markup);
+        Assert.Equal(SettingSource.Default, ServerSettingsTableHelper.GetServerSettingInfo("BaseCurrency").Source);
+    }
+
+    [Fact]
+    public async Task A_confirmation_the_currency_panel_did_not_ask_for_saves_nothing()
+    {
+        var state = State(null);
+        var cut = Render<UnifiedCurrencySettingsPanel>(p => p.AddCascadingValue(state).Add(x => x.DataSource, new ServerSettingsDataSource()));
+        cut.WaitForAssertion(() => cut.Find("select"));
+
+        cut.Find("select").Change("EUR");
+        await cut.InvokeAsync(() => Services.GetRequiredService<ISessionBus>().Publish(new ConfirmationDialogOnConfirmedEvent()));
+
         Assert.Equal(SettingSource.Default, ServerSettingsTableHelper.GetServerSettingInfo("BaseCurrency").Source);
     }
 

@@ -39,6 +39,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         private string Description { get; set; }
 
         private Guid Subscription { get; set; }
+        private bool AwaitingConfirmation { get; set; }
         private Guid TenantId { get; set; }
 
         /// <summary>
@@ -137,6 +138,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// </summary>
         private void HandleOnSaveChangesClicked()
         {
+            AwaitingConfirmation = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = "Base Currency",
@@ -151,6 +153,11 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// </summary>
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             TenantSetting.SettingValue = SelectedCurrencyCode;
             await TenantSettingsHelper.UpdateTenantSettingAsync(TenantSetting);
            

@@ -67,6 +67,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private Guid Subscription { get; set; }
 
+        private bool AwaitingConfirmation { get; set; }
+
         private string Description { get; set; } = string.Empty;
 
         /// <summary>
@@ -77,8 +79,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         protected override void OnInitialized()
         {
-            // The handler does not look at args, so every ConfirmationDialogOnConfirmedEvent
-            // published on this session bus runs the save while the panel is alive. The token is
+            // The handler does not look at args, so a ConfirmationDialogOnConfirmedEvent runs the
+            // save only after this panel has asked for the dialog. The token is
             // kept so that Dispose can remove the handler.
             Subscription = SessionBus.Subscribe<ConfirmationDialogOnConfirmedEvent>(async (args) => await HandleApplyChanges(args));
         }
@@ -190,6 +192,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         private void HandleOnSaveChangesClicked()
         {
             var scopeLabel = IsServerMode ? "Server Currency Setting" : "Tenant Currency Setting";
+            AwaitingConfirmation = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent
             {
                 Title = scopeLabel,
@@ -204,6 +207,12 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// </summary>
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
+
             try
             {
                 const string settingName = "BaseCurrency";
