@@ -60,6 +60,11 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// </summary>
         private System.Guid Subscription { get; set; }
 
+        /// <summary>
+        /// True while this panel's own confirmation dialog is pending.
+        /// </summary>
+        private bool AwaitingConfirmation { get; set; }
+
         #region Culture Selection State
 
         private List<CultureOption> CultureOptions { get; set; } = new List<CultureOption>();
@@ -126,8 +131,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         protected override void OnInitialized()
         {
             // The handler does not look at the event's contents. The saved value is whatever
-            // SelectedCultureCode holds when a confirmation arrives on the session bus while this
-            // panel is subscribed.
+            // SelectedCultureCode holds when a confirmation arrives on the session bus after this
+            // panel requested one.
             Subscription = SessionBus.Subscribe<ConfirmationDialogOnConfirmedEvent>(async x => await HandleApplyChanges(x));
         }
 
@@ -322,6 +327,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         private void HandleOnSaveChangesClicked()
         {
             var title = IsServerMode ? "Server Date Format Setting" : "Tenant Date Format Setting";
+            AwaitingConfirmation = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = title,
@@ -331,6 +337,11 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             try
             {
                 var settingKey = "DateTimeFormat";
