@@ -86,6 +86,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// </summary>
         private Guid TenantId { get; set; }
         private Guid Subscription { get; set; }
+        private bool AwaitingConfirmation { get; set; }
 
         /// <summary>
         /// Whether MFA is enabled by default for new users.
@@ -124,9 +125,9 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             // source Default. If Subscribe itself threw, Subscription stays Guid.Empty.
             try
             {
-                // Every ConfirmationDialogOnConfirmedEvent on the session bus runs
-                // HandleApplyChanges, and its payload is not read. The returned id is kept so
-                // Dispose can unsubscribe.
+                // Every ConfirmationDialogOnConfirmedEvent on the session bus reaches
+                // HandleApplyChanges, which saves only if this panel raised the dialog. The
+                // returned id is kept so Dispose can unsubscribe.
                 Subscription = SessionBus.Subscribe<valdetor.Shared.Events.ConfirmationDialogOnConfirmedEvent>(async x => await HandleApplyChanges(x));
                 await LoadSecurityState();
             }
@@ -224,6 +225,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             // Nothing is saved here. The save runs only when the confirmed event comes back
             // through the bus.
             var title = IsServerMode ? "Server Security Settings" : "Tenant Security Settings";
+            AwaitingConfirmation = true;
             SessionBus.Publish(new valdetor.Shared.Events.ConfirmationDialogOnShowEvent
             {
                 Title = title,
@@ -236,6 +238,11 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         /// </summary>
         private async Task HandleApplyChanges(valdetor.Shared.Events.ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             try
             {
                 var helper = new ServerSettingsHelper();

@@ -20,6 +20,8 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 
 		public Guid Subscription { get; private set; }
 
+		private bool AwaitingConfirmation { get; set; }
+
 		protected override void OnInitialized()
 		{
 			// Saving waits for the shared confirmation dialog. The id is kept so Dispose can
@@ -35,6 +37,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 		private void HandleOnSaveChangesClicked()
 		{
 			// This only asks for confirmation; HandleApplyChanges writes the value.
+			this.AwaitingConfirmation = true;
 			this.SessionBus.Publish(new ConfirmationDialogOnShowEvent
 			{
 				Title = "Security Settings",
@@ -44,6 +47,11 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 
 		private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
 		{
+			if (!this.AwaitingConfirmation)
+			{
+				return;
+			}
+			this.AwaitingConfirmation = false;
 			var helper = new ServerSettingsHelper();
 			helper.SaveServerMfaSetting(this.EnableMfaByDefault);
 			this.HasServerSetting = true;
