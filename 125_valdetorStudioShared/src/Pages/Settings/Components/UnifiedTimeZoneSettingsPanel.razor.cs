@@ -54,6 +54,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         private Guid TenantId { get; set; }
         private Guid Subscription { get; set; }
         private bool IsEditDialogShown { get; set; }
+        private bool IsAwaitingConfirmation { get; set; }
         private TimeZoneInfo NewTimeZone { get; set; }
 
         // Separate source property for HasCustomValue (defaults to server)
@@ -97,8 +98,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
         #region Lifecycle Methods
 
         /// <summary>
-        /// The handler ignores the event's contents, so every ConfirmationDialogOnConfirmedEvent
-        /// published on this session bus runs a save from this panel while it is subscribed. The
+        /// The handler ignores the event's contents, so it runs a save only while this panel has
+        /// requested a confirmation and its edit dialog is open. The
         /// returned key is kept so Dispose can remove exactly this subscription.
         /// </summary>
         protected override void OnInitialized()
@@ -108,6 +109,11 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             {
                 // Bus callbacks may arrive outside the renderer's context, which is why
                 // HandleApplyChanges re-renders through InvokeAsync.
+                if (!IsAwaitingConfirmation || !IsEditDialogShown)
+                {
+                    return;
+                }
+                IsAwaitingConfirmation = false;
                 await HandleApplyChanges(x);
             });
         }
@@ -236,6 +242,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             var settingType = IsServerMode ? "Server Time Zone Setting" : "Tenant Time Zone Setting";
             
             // Show the confirmation dialog
+            IsAwaitingConfirmation = true;
             SessionBus?.Publish(new ConfirmationDialogOnShowEvent
             {
                 Title = settingType,
@@ -578,7 +585,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
                     footerBuilder.OpenComponent<SuperButton>(101);
                     // Cancel hides the dialog but leaves NewTimeZone set, so a later Save with no
                     // new pick submits that earlier choice.
-                    footerBuilder.AddComponentParameter(102, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { IsEditDialogShown = false; }));
+                    footerBuilder.AddComponentParameter(102, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { IsEditDialogShown = false; IsAwaitingConfirmation = false; }));
                     footerBuilder.AddComponentParameter(103, "ButtonStyle", ButtonStyle.Outline);
                     footerBuilder.AddComponentParameter(104, "ButtonClassColor", "danger");
                     footerBuilder.AddAttribute(105, "ChildContent", (RenderFragment)(cancelBuilder =>
