@@ -28,6 +28,8 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private SettingSource CurrentSource { get; set; } = SettingSource.SystemDefault;
 
+        private bool awaitingConfirmation;
+
         #endregion
 
         #region Cascading Parameters
@@ -213,6 +215,7 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
             }
 
             var dialogTitle = IsServerMode ? "Server Timeout Setting" : "Tenant Timeout Setting";
+            awaitingConfirmation = true;
 
             SessionBus.Publish(new ConfirmationDialogOnShowEvent
             {
@@ -223,6 +226,9 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!awaitingConfirmation)
+                return;
+            awaitingConfirmation = false;
             try
             {
                 string successMessage;
