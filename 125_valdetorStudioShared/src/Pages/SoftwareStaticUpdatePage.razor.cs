@@ -17,7 +17,7 @@ using Microsoft.Extensions.Localization;
 namespace valdetor.Studio.Shared.Pages;
 
 
-[AllowAnonymous]
+[Authorize]
 [Layout(typeof(BlankLayout))]
 [Route("/updater")]
 public class SoftwareStaticUpdatePage : ComponentBase
