@@ -480,6 +480,26 @@ namespace valdetor.Studio.Shared.Pages.SystemInformation
             builder.CloseElement();
             builder.CloseElement();
 
+            if (ShowLoadedTenants)
+            {
+                builder.OpenElement(79, "div");
+                builder.AddAttribute(80, "class", "tw-max-w-screen-2xl tw-mx-auto tw-w-full tw-pt-4");
+                builder.OpenElement(81, "div");
+                builder.AddAttribute(82, "class", ActionButtonClass);
+                builder.AddAttribute(83, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => CloseShowTenantDialog(false)));
+                builder.AddMarkupContent(84, "<i class=\"fas fa-times tw-cursor-pointer group-hover:tw-text-white\"></i>");
+                builder.CloseElement();
+                builder.OpenElement(85, "ul");
+                foreach (var name in LoadedDatasets)
+                {
+                    builder.OpenElement(86, "li");
+                    builder.AddContent(87, name);
+                    builder.CloseElement();
+                }
+                builder.CloseElement();
+                builder.CloseElement();
+            }
+
             // Dataset grid
             builder.OpenElement(44, "div");
             builder.AddAttribute(45, "class", "tw-py-4 tw-w-full tw-max-w-screen-2xl tw-mx-auto tw-flex tw-h-full tw-items-center tw-justify-center tw-overflow-hidden");
