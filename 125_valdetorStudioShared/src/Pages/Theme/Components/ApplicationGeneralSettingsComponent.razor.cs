@@ -17,7 +17,7 @@ using valdetor.Super.Components.Button;
 
 namespace valdetor.Studio.Shared.Pages.Theme.Components
 {
-    public class ApplicationGeneralSettingsComponent : ComponentBase
+    public class ApplicationGeneralSettingsComponent : ComponentBase, IDisposable
     {
         [CascadingParameter]
         public required ValdetorApplicationState ApplicationState { get; set; }
@@ -49,6 +49,8 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         public Guid? Subscription { get; private set; }
 
         public bool SavingSettings { get; private set; }
+
+        private bool AwaitingConfirmation { get; set; }
 
         /// <summary>
         /// Held apart from ServerSettings and saved through its own helper calls, not through
@@ -89,6 +91,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         {
             // The title and body are localized at publish time. The dialog itself belongs to
             // whatever component handles ConfirmationDialogOnShowEvent.
+            AwaitingConfirmation = true;
             SessionBus?.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = L["Settings.General.SaveTitle"],
@@ -98,6 +101,11 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             // The flag is raised first so the Save button turns disabled and shows the spinner
             // before the synchronous save calls below run.
             SavingSettings = true;
