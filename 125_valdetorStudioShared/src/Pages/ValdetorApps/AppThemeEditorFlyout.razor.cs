@@ -581,9 +581,9 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
                     {
                         using var memoryStream = new MemoryStream();
 
-                        // The browser scales the image to fit within 250×250, keeping its aspect
-                        // ratio and its own content type.
-                        var resizedImageFile = await file.RequestImageFileAsync(file.ContentType, 250, 250);
+                        // The browser scales a raster image to fit within 250×250, keeping its aspect
+                        // ratio and its own content type; an SVG file is kept as uploaded.
+                        var resizedImageFile = fileType == ".svg" ? file : await file.RequestImageFileAsync(file.ContentType, 250, 250);
 
                         // The resized image may be at most 512000 bytes (500 KiB). A larger stream
                         // throws and lands in the catch.

@@ -174,12 +174,13 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
 
                 var tenantLogoPath = tenantName.ToLowerInvariant();
 
-                // The image is resized to fit within 500×500 in its own content type, and the read
-                // stream is capped at 512000 bytes; a larger result throws while copying and is
-                // reported by the catch below.
+                // A raster image is resized to fit within 500×500 in its own content type (an SVG
+                // file is kept as uploaded), and the read stream is capped at 512000 bytes; a
+                // larger result throws while copying and is reported by the catch below.
                 using (var memoryStream = new MemoryStream())
                 {
-                    using Stream logo = (await file.RequestImageFileAsync(file.ContentType, 500, 500)).OpenReadStream(maxAllowedSize: 512000);
+                    var image = fileExtension == ".svg" ? file : await file.RequestImageFileAsync(file.ContentType, 500, 500);
+                    using Stream logo = image.OpenReadStream(maxAllowedSize: 512000);
                     await logo.CopyToAsync(memoryStream);
                     memoryStream.Seek(0, SeekOrigin.Begin);
 

@@ -238,10 +238,10 @@ namespace valdetor.Studio.Shared.Pages.Settings.Components
                     var fileName = "logo" + extension;
                     using var memoryStream = new MemoryStream();
 
-                    // The browser scales the image to fit within 500 × 500 pixels, keeping its
+                    // The browser scales a raster image to fit within 500 × 500 pixels, keeping its
                     // aspect ratio, before any bytes are sent. The requested format is the
-                    // uploaded file's own content type.
-                    var resizedImage = await file.RequestImageFileAsync(file.ContentType, 500, 500);
+                    // uploaded file's own content type. An SVG file is kept as uploaded.
+                    var resizedImage = extension == ".svg" ? file : await file.RequestImageFileAsync(file.ContentType, 500, 500);
                     // The resized image must fit in 512,000 bytes (500 × 1024). A larger result
                     // makes the read throw, which ends in the catch block as an upload error. This
                     // cap is separate from the 5 MB limit on the original file.

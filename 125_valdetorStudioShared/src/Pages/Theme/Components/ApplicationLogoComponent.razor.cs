@@ -122,15 +122,17 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 						return;
 					}
 
-					// Blazor scales the image to fit within 500x500, keeping the aspect ratio and
-					// the original content type.
-					var resizedImageFile = await args.File.RequestImageFileAsync(args.File.ContentType, 500, 500);
+					// Blazor scales raster images to fit within 500x500, keeping the aspect ratio and
+					// the original content type; SVG files are kept as uploaded.
+					var resizedImageFile = String.Equals(extension, ".svg", StringComparison.OrdinalIgnoreCase)
+						? args.File
+						: await args.File.RequestImageFileAsync(args.File.ContentType, 500, 500);
 					// The stored name is always "logo" plus the uploaded extension; for example,
 					// "Brand.svg" gives "logo.svg".
 					var logoFileName = "logo" + Path.GetExtension(args.File.Name);
 					using (var memoryStream = new MemoryStream())
 					{
-						// If the resized output is over 512000 bytes, the read throws and the
+						// If the image to save is over 512000 bytes, the read throws and the
 						// catch reports an upload error.
 						await using Stream stream = resizedImageFile.OpenReadStream(maxAllowedSize: 512000);
 						await stream.CopyToAsync(memoryStream);
