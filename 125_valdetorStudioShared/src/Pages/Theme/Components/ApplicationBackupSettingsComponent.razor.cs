@@ -26,6 +26,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
     public class ApplicationBackupSettingsComponent : ComponentBase, IDisposable
     {
         private Guid? _confirmSaveSubscription;
+        private bool _awaitingConfirmation;
 
         /// <summary>
         /// Last launch failure reported by the scheduler, if any. Shown as a warning banner
@@ -83,8 +84,8 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 
         protected override void OnInitialized()
         {
-            // The bus delivers every confirmation in the session, so any confirmed dialog while
-            // this page is alive triggers a save. The subscription id is kept so Dispose can
+            // The bus delivers every confirmation in the session; only the one following this
+            // page's own dialog triggers a save. The subscription id is kept so Dispose can
             // remove the handler.
             _confirmSaveSubscription = SessionBus?.Subscribe<ConfirmationDialogOnConfirmedEvent>(async _ => await HandleApplyChangesAsync());
             Settings = ServerSettingsHelper.GetBackupSettings();
@@ -114,6 +115,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 
         protected void HandleSaveClicked()
         {
+            _awaitingConfirmation = true;
             SessionBus?.Publish(new ConfirmationDialogOnShowEvent
             {
                 Title = L["AppManager.Backup"],
@@ -123,6 +125,11 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
 
         private async Task HandleApplyChangesAsync()
         {
+            if (!_awaitingConfirmation)
+            {
+                return;
+            }
+            _awaitingConfirmation = false;
             try
             {
                 SavingSettings = true;

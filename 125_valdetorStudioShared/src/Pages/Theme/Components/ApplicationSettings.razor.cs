@@ -40,6 +40,8 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         /// </summary>
         public Guid Subscription { get; private set; }
 
+        private bool AwaitingConfirmation { get; set; }
+
         protected override void OnInitialized()
         {
             // Subscribing here means the handler stays registered on the session bus until Dispose
@@ -60,6 +62,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         /// </summary>
         private void HandleOnSaveChangesClicked()
         {
+            AwaitingConfirmation = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = L["Settings.Advanced.Title"],
@@ -74,6 +77,11 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         /// </summary>
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!AwaitingConfirmation)
+            {
+                return;
+            }
+            AwaitingConfirmation = false;
             // Save settings to server params
             _serverSettingsHelper.SaveAdvanceUploaderDisabled(DisableAdvancedUploader);
 

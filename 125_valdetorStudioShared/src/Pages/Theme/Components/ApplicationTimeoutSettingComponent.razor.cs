@@ -44,6 +44,8 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         /// </summary>
         public Guid Subscription { get; private set; }
 
+        private bool _awaitingOwnConfirmation;
+
         /// <summary>
         /// The value is in minutes. Null passes validation and is saved as null.
         /// </summary>
@@ -54,8 +56,8 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
             try
             {
                 // The subscription is made before the load, so it stays active even if reading the
-                // setting throws. Any ConfirmationDialogOnConfirmedEvent on the session bus runs
-                // the save.
+                // setting throws. A ConfirmationDialogOnConfirmedEvent runs the save only after
+                // this component has opened its own dialog.
                 Subscription = SessionBus.Subscribe<ConfirmationDialogOnConfirmedEvent>(async x => await HandleApplyChanges(x));
                 TimeoutInterval = ServerSettingsHelper.GetApplicationTimeoutInterval();
             }
@@ -87,6 +89,7 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
                 }
             }
 
+            _awaitingOwnConfirmation = true;
             SessionBus.Publish(new ConfirmationDialogOnShowEvent()
             {
                 Title = L["Settings.Timeout.SaveTitle"],
@@ -100,6 +103,12 @@ namespace valdetor.Studio.Shared.Pages.Theme.Components
         /// </summary>
         private async Task HandleApplyChanges(ConfirmationDialogOnConfirmedEvent args)
         {
+            if (!_awaitingOwnConfirmation)
+            {
+                return;
+            }
+
+            _awaitingOwnConfirmation = false;
             ServerSettingsHelper.SaveApplicationTimeoutInterval(TimeoutInterval);
 
             // Checks that a current tenant is present, since "is object" means not null.
