@@ -133,8 +133,11 @@ public class RenderUIComponent : ComponentBase, IDisposable
         Ready = true;
         await Task.Delay(1);
         await InvokeAsync(StateHasChanged);
-        UIUpdateTimer = new PeriodicTimer(UpdateInterval);
-        await StartUIUpdateTimer();
+        if (UIUpdateTimer == null)
+        {
+            UIUpdateTimer = new PeriodicTimer(UpdateInterval);
+            await StartUIUpdateTimer();
+        }
     }
 
     private async Task StartUIUpdateTimer()
