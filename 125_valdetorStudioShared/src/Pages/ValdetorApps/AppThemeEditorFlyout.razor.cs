@@ -127,6 +127,8 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
         private async Task InitSettings()
         {
             // Load Data Here
+            RemoveLogo = false;
+            AppLogoBase64 = string.Empty;
             SetAcceptableFileType();
             LoadCustomColors();
             LoadUIColors();
@@ -542,10 +544,12 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
                     case "custom":
                         HasCustomColorChanges = false;
                         ApplicationTheme.LoadCustomApplicationColors(colors);
+                        AppCustomThemeSettings = ApplicationThemeManager.ApplicationTheme.CustomApplicationColors;
                         break;
                     case "ui":
                         HasUIColorChanges = false;
                         ApplicationTheme.UpdateApplicationColorList(colors);
+                        UIThemeSettings = ApplicationThemeManager.ApplicationTheme.ApplicationColors;
                         break;
                 }
 
