@@ -121,7 +121,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps.Components
         private string GetCategoryCount(TblApp app)
         {
             var categoryCount = app.TblAppItemCategories.Count;
-            if ( categoryCount == 1 )
+            if ( categoryCount == 0 )
             {
                 return "None";
             }
@@ -131,7 +131,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps.Components
         private string GetCategoryItemCount(TblApp app, TblAppItemCategory category)
         {
             var count = app.TblAppItems.Count(x => x.AppItemCategoryId == category.AppItemCategoryId);
-            if ( count == 1 )
+            if ( count == 0 )
             {
                 return "None";
             }
