@@ -428,6 +428,13 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps.Components
                         }
                     }
                 }
+                else
+                {
+                    foreach (var item in GetCategoryItems(CurrentCategory))
+                    {
+                        await MoveItemToTopLevel(item);
+                    }
+                }
             }
 
 
