@@ -251,7 +251,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
                 else
                 {
                     // In create mode only the app and its categories are written. Items in the DTO
-                    // are not saved, and categories marked deleted are still added.
+                    // are not saved, and categories marked deleted are skipped.
                     var tenantId = ApplicationState.GetCurrentTenantId();
                     var tblValdetorApp = DbService.Database.MindizeApps.AddApp(tenantId, valdetorApp.Title, valdetorApp.Description);
 
@@ -264,7 +264,10 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
                     {
                         foreach (var category in valdetorApp.Categories)
                         {
-                            await DbService.Database.MindizeApps.AddAppCategoryAsync(tblValdetorApp.AppId, category.Title, category.Description, category.Order);
+                            if (!category.IsDeleted)
+                            {
+                                await DbService.Database.MindizeApps.AddAppCategoryAsync(tblValdetorApp.AppId, category.Title, category.Description, category.Order);
+                            }
                         }
                     }
                 }
