@@ -227,6 +227,9 @@ public partial class ValdetorAppHeader : ComponentBase, IDisposable
         catch (Exception exception)
         {
             MessageService.LogError("Error updating dataset.", exception);
+            DatasetUpdating = false;
+            ShowUpdateDataset = false;
+            await InvokeAsync(StateHasChanged);
         }
     }
 
