@@ -105,6 +105,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
                 if (TopLevelItems.Any())
                 {
                     IsOpened = true;
+                    StateHasChanged();
                     return;
                 }
 
