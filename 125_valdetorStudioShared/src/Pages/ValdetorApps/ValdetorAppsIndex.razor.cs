@@ -419,7 +419,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
         private async Task HandleUpdateAppEditorDialog()
         {
             CloseAppEditorDialog();
-            await GetApps();
+            await GetApps(ShowingAllApps);
         }
 
         #endregion
