@@ -59,7 +59,7 @@ namespace valdetor.Studio.Shared.Services
                 }
 
                 // Filter out invalid IDs
-                var finalOrder = blockIds.Where(id => existingBlockIds.Contains(id)).ToList();
+                var finalOrder = blockIds.Where(id => existingBlockIds.Contains(id)).Distinct().ToList();
 
                 // If there are missing blocks not in the reorder list, append them at the end
                 var missingBlockIds = existingBlockIds.Except(finalOrder).ToList();
@@ -179,10 +179,10 @@ namespace valdetor.Studio.Shared.Services
                 }
                 else if (insertAfterBlockId.HasValue)
                 {
-                    newParentId = insertAfterBlockId.Value;
+                    newParentId = insertAfterBlockId.Value == blockId ? block.ParentId : insertAfterBlockId.Value;
                     // When insertAfterBlockId is not in the notebook, FindIndex returns -1 and the
                     // reported position becomes 0.
-                    newPosition = orderedBlocks.FindIndex(b => b.BlockId == insertAfterBlockId.Value) + 1;
+                    newPosition = orderedBlocks.FindIndex(b => b.BlockId == newParentId) + 1;
                 }
                 else
                 {

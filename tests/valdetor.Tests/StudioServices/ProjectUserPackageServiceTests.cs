@@ -188,4 +188,32 @@ public sealed class ProjectUserPackageServiceTests : IDisposable
         Assert.Null(service.CreateNotebook(investigationId, "Analysis", null, null, null));
         Assert.Null(service.CreateBlock(notebook.NotebookId, 1, "FilterD", "D", null, "{}", Guid.NewGuid(), null));
     }
+
+    [Fact]
+    public async Task A_repeated_block_in_a_reorder_or_a_move_after_itself_keeps_the_notebook_chain()
+    {
+        var tenantId = (await Tenant()).TenantId;
+        var project = Projects().CreateProjectWithResult(tenantId, "Reorder", "", DesktopSeedIdentity.UserId).Project!;
+        var investigationId = Guid.NewGuid();
+        _dbService.Database.Investigations.Add(new TblInvestigation
+        {
+            InvestigationId = investigationId, ProjectId = project.ProjectId, InvestigationName = "I", InvestigationDescription = "",
+            DatasetId = _dbService.Database.Datasets.Add(new TblDataset
+            {
+                DatasetId = Guid.NewGuid(), ProjectId = project.ProjectId, DatasetName = "D", DateCreated = DateTime.UtcNow,
+                CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", Source = "Csv"
+            }).DatasetId
+        });
+        var notebooks = new NotebookService(_dbService, NullLogger<NotebookService>.Instance);
+        var notebook = notebooks.CreateNotebook(investigationId, "Analysis", null, null, DesktopSeedIdentity.UserId)!;
+        var a = notebooks.CreateBlock(notebook.NotebookId, 1, "FilterA", "A", null, "{}", null, null)!;
+        var b = notebooks.CreateBlock(notebook.NotebookId, 1, "FilterB", "B", null, "{}", a.BlockId, null)!;
+        var reorder = new BlockReorderService(_dbService);
+
+        reorder.ReorderBlocks(notebook.NotebookId, new List<Guid> { b.BlockId, a.BlockId, b.BlockId }, null);
+        reorder.MoveBlock(a.BlockId, null, a.BlockId, null);
+
+        var parents = notebooks.GetNotebookBlocks(notebook.NotebookId).ToDictionary(x => x.BlockTitle, x => x.ParentId);
+        Assert.Equal(new[] { investigationId, b.BlockId }, new[] { parents["B"], parents["A"] });
+    }
 }
