@@ -47,8 +47,9 @@ namespace valdetor.Studio.Shared.Services.ChatBot
                 // other methods on this instance until one of them replaces it.
                 client.DefaultRequestHeaders.Authorization = GetAuthorizationHeader(tenant);
 
-                // Headers added here pile up on the shared client, so every call adds another
-                // X-product-name value to later requests.
+                // The header is replaced on the shared client, so later requests carry a single
+                // X-product-name value.
+                client.DefaultRequestHeaders.Remove("X-product-name");
                 client.DefaultRequestHeaders.Add("X-product-name", CyraNexStaticInfo.IsDesktop ? "Desktop" : "Enterprise");
 
                 var response = await client.PostAsJsonAsync($"ChatBot/ExecuteChatBotBlockQuery", blockQueryRequest);
@@ -241,7 +242,7 @@ namespace valdetor.Studio.Shared.Services.ChatBot
                         return (
                             block,
                             null,
-                            validationResult.ChangedList?.Any() == false ? null : string.Join("\r\n", validationResult.ChangedList),
+                            validationResult.ChangedList?.Any() != true ? null : string.Join("\r\n", validationResult.ChangedList),
                             block != null,
                             validationResult.ValidationAndSuggestionResult.ToString().ToUpper());
                     }
@@ -249,7 +250,7 @@ namespace valdetor.Studio.Shared.Services.ChatBot
                     {
                         return (null,
                                 validationResult.ErrorMessage,
-                                validationResult.ChangedList?.Any() == false ? null : string.Join("\r\n", validationResult.ChangedList),
+                                validationResult.ChangedList?.Any() != true ? null : string.Join("\r\n", validationResult.ChangedList),
                                 false,
                                 validationResult.ValidationAndSuggestionResult.ToString().ToUpper());
                     }
