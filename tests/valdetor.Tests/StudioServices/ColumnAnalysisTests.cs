@@ -78,6 +78,17 @@ public sealed class ColumnAnalysisTests : IDisposable
         Assert.Equal("CSV file not found", missing.ErrorMessage);
     }
 
+    [Fact]
+    public async Task The_activity_falls_back_to_a_column_other_than_the_named_case_column()
+    {
+        var csv = "Note,CaseId,When\nOpen,C1,2024-03-01 08:00:00\nClose,C2,2024-03-01 09:00:00\n";
+        var analysis = await _services.GetRequiredService<CsvAnalysisService>().AnalyzeCsvAsync(Csv(csv), CancellationToken.None);
+
+        var selection = await _services.GetRequiredService<ColumnSelectionService>().SelectColumnsAsync(analysis.Columns, analysis.SampleRows);
+
+        Assert.Equal(("CaseId", "Note", "When"), (selection.CaseIdColumn, selection.ActivityColumn, selection.TimestampColumn));
+    }
+
     public void Dispose()
     {
         _services.Dispose();

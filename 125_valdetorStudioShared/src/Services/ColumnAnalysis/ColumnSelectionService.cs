@@ -99,6 +99,13 @@ namespace valdetor.Studio.Shared.Services.ColumnAnalysis
 			// Heuristics run when the LLM result was null, invalid or still left gaps; they too
 			// fill only empty fields.
 			var heuristicResult = SelectColumnsWithHeuristics(columns);
+			if (string.IsNullOrEmpty(exactMatchResult.ActivityColumn) &&
+			    !string.IsNullOrEmpty(exactMatchResult.CaseIdColumn) &&
+			    string.Equals(heuristicResult.ActivityColumn, exactMatchResult.CaseIdColumn, StringComparison.OrdinalIgnoreCase))
+			{
+				heuristicResult.ActivityColumn = columns.FirstOrDefault(c => c.IsString &&
+					!string.Equals(c.Name, exactMatchResult.CaseIdColumn, StringComparison.OrdinalIgnoreCase))?.Name;
+			}
 			MergeResults(exactMatchResult, heuristicResult);
 
 			_logger.LogInformation(
@@ -152,7 +159,8 @@ namespace valdetor.Studio.Shared.Services.ColumnAnalysis
 			}
 
 			// Check that selected columns exist in the CSV
-			var columnNames = columns.ToDictionary(c => c.Name, c => c, StringComparer.OrdinalIgnoreCase);
+			var columnNames = columns.GroupBy(c => c.Name, StringComparer.OrdinalIgnoreCase)
+				.ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
 			if (!columnNames.ContainsKey(result.CaseIdColumn) ||
 			    !columnNames.ContainsKey(result.ActivityColumn) ||
