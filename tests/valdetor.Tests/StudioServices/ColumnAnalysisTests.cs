@@ -89,6 +89,15 @@ public sealed class ColumnAnalysisTests : IDisposable
         Assert.Equal(("CaseId", "Note", "When"), (selection.CaseIdColumn, selection.ActivityColumn, selection.TimestampColumn));
     }
 
+    [Fact]
+    public async Task A_log_with_a_time_column_but_no_text_column_is_not_valid_for_process_mining()
+    {
+        var analysis = await _services.GetRequiredService<CsvAnalysisService>().AnalyzeCsvAsync(Csv("Amount,When\n1,2024-03-01 08:00:00\n2,2024-03-02 08:00:00\n"), CancellationToken.None);
+
+        Assert.False(analysis.IsValidForProcessMining);
+        Assert.Contains("No text columns", analysis.ValidationErrorMessage);
+    }
+
     public void Dispose()
     {
         _services.Dispose();

@@ -48,7 +48,7 @@ namespace valdetor.Studio.Shared.Services.ColumnAnalysis
 		/// <summary>
 		/// Whether the CSV has sufficient columns to proceed with process mining
 		/// </summary>
-		public bool IsValidForProcessMining => HasDateTimeColumns;
+		public bool IsValidForProcessMining => HasDateTimeColumns && HasStringColumns;
 
 		/// <summary>
 		/// User-friendly error message if not valid for process mining
