@@ -754,14 +754,14 @@ public class DatasetUploadService
 
     private static string GetCompressedFilePath(Guid datasetId, string path)
     {
-        var directoryPath = Path.GetDirectoryName(path) ?? throw new($"couldn't get directory path from '{path}'");
+        var directoryPath = path;
 
         return Path.Combine(directoryPath, DatasetStoragePathHelper.GetOriginalFilenameEncrypted(datasetId));
     }
 
     private static string GetConvertedFilePath(Guid datasetId, string path)
     {
-        var directoryPath = Path.GetDirectoryName(path) ?? throw new($"couldn't get directory path from '{path}'");
+        var directoryPath = path;
 
         return Path.Combine(directoryPath, DatasetStoragePathHelper.GetDatasetFilename(datasetId, ".mz6"));
     }
