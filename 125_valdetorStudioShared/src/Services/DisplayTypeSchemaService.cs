@@ -45,9 +45,12 @@ namespace valdetor.Studio.Shared.Services
             }
 
             // Check cache first
-            if (_cachedDisplayTypes.Value.TryGetValue(operatorName, out var cached))
+            lock (_cachedDisplayTypes.Value)
             {
-                return cached;
+                if (_cachedDisplayTypes.Value.TryGetValue(operatorName, out var cached))
+                {
+                    return cached;
+                }
             }
 
             // Find the view mapper for this operator
@@ -65,7 +68,10 @@ namespace valdetor.Studio.Shared.Services
             var displayTypes = DiscoverDisplayTypesForMapper(mapper);
 
             // Cache the result
-            _cachedDisplayTypes.Value[operatorName] = displayTypes;
+            lock (_cachedDisplayTypes.Value)
+            {
+                _cachedDisplayTypes.Value[operatorName] = displayTypes;
+            }
 
             return displayTypes;
         }
