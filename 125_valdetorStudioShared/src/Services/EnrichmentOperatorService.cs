@@ -258,9 +258,9 @@ public class EnrichmentOperatorService
             return "EnrichmentAttributes";
         if (ns.Contains("Activity", StringComparison.OrdinalIgnoreCase))
             return "EnrichmentActivities";
-        // This test ignores case, so "AI" matches inside any namespace word with those two letters
-        // next to each other, such as "Details" or "Chain".
-        if (ns.Contains("AI", StringComparison.OrdinalIgnoreCase))
+        // This test is case-sensitive, so only capital "AI" matches, not the lowercase letters
+        // inside words such as "Details" or "Chain".
+        if (ns.Contains("AI", StringComparison.Ordinal))
             return "EnrichmentAI";
         if (ns.Contains("Python", StringComparison.OrdinalIgnoreCase))
             return "EnrichmentPython";
