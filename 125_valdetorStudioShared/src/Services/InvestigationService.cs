@@ -1045,10 +1045,9 @@ namespace valdetor.Studio.Shared.Services
 				{
 					// Get the Analysis notebook
 					var notebook = _dbService.Database.Notebooks.GetAll(existingInvestigation.InvestigationId)
-						?.FirstOrDefault(n => n.Name == "Analysis" ||
-											n.Name != "~~MAIN~~");
+						?.FirstOrDefault(n => n.Name == "Analysis");
 
-					// Runs only when the investigation holds nothing but the main notebook (or no
+					// Runs only when the investigation holds no notebook named Analysis (or no
 					// notebooks at all). The Analysis notebook is then created on this call, so
 					// repeated calls return the same investigation.
 					notebook ??= CreateAnalysisNotebook(existingInvestigation.InvestigationId, userId);
