@@ -1,4 +1,6 @@
+using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
@@ -96,5 +98,18 @@ public sealed class MigrationPreScanTests : IDisposable
             report.Failures.Select(f => (f.DatasetId, f.TenantName, f.Reason)).OrderBy(f => f.TenantName));
         Assert.Contains(DatasetStoragePathHelper.GetLegacyDatasetPath(missing), report.Failures.Single(f => f.DatasetId == missing).Detail.Replace('\\', '/'));
         await services.DisposeAsync();
+    }
+
+    [Fact]
+    public async Task A_request_that_fails_after_passing_the_gate_runs_once_and_keeps_its_error()
+    {
+        var calls = 0;
+        var gate = new MigrationGateMiddleware(_ => { calls++; throw new InvalidOperationException("page failed"); },
+            new MemoryCache(new MemoryCacheOptions()), new MigrationModeSettings(), new MigrationSweepCompletionSettings());
+        var context = new DefaultHttpContext();
+        context.Request.Path = "/css/site.css";
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => gate.InvokeAsync(context, null!));
+        Assert.Equal(1, calls);
     }
 }

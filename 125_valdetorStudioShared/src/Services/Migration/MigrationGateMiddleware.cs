@@ -129,6 +129,7 @@ namespace valdetor.Studio.Shared.Services.Migration
         {
             // Any exception while evaluating the gate falls through to the catch below, which lets
             // the request continue, so a database outage never turns into a redirect loop.
+            var forwarded = false;
             try
             {
                 // 1. Bypass for the gate's own polling endpoints + framework assets.
@@ -136,6 +137,7 @@ namespace valdetor.Studio.Shared.Services.Migration
                 {
                     // Allow-listed paths skip every DB and cache lookup, including the gate page
                     // itself, which would otherwise redirect to itself.
+                    forwarded = true;
                     await _next(context);
                     return;
                 }
@@ -146,6 +148,7 @@ namespace valdetor.Studio.Shared.Services.Migration
                 {
                     // Once the flag is latched it is never cleared in this process, so a later
                     // rise in v=1 rows does not bring the gate back until a restart.
+                    forwarded = true;
                     await _next(context);
                     return;
                 }
@@ -160,6 +163,7 @@ namespace valdetor.Studio.Shared.Services.Migration
                 // falls through to the conversion probe in step 5.
                 if (cachedMode == MigrationMode.Background)
                 {
+                    forwarded = true;
                     await _next(context);
                     return;
                 }
@@ -175,6 +179,7 @@ namespace valdetor.Studio.Shared.Services.Migration
                     var mode = await _modeSettings.GetModeAsync(db);
                     if (mode == MigrationMode.Background)
                     {
+                        forwarded = true;
                         await _next(context);
                         return;
                     }
@@ -191,6 +196,7 @@ namespace valdetor.Studio.Shared.Services.Migration
                     // Latching here has the same effect as MarkConverted: every later request in
                     // this process takes the step 2 fast path.
                     GlobalConvertedConfirmed = true;
+                    forwarded = true;
                     await _next(context);
                     return;
                 }
@@ -198,7 +204,7 @@ namespace valdetor.Studio.Shared.Services.Migration
                 // 6. Still in flight → keep users out until the conversion completes.
                 context.Response.Redirect(GatePath);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!forwarded)
             {
                 // The request is passed on even when the redirect path failed part way, so a gate
                 // error shows up as normal access rather than a blocked user.
