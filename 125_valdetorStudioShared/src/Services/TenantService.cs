@@ -168,6 +168,12 @@ namespace valdetor.Studio.Shared.Services
                     await DbService.Database.Tenants.UpdateTenantAsync(addedTenant);
                 }
 
+                // Set timezone tenant setting if provided
+                if (!string.IsNullOrEmpty(timeZoneId))
+                {
+                    await UpdateTenantTimeZoneSetting(addedTenant.TenantId, timeZoneId);
+                }
+
                 // Create blob storage container for the tenant
                 bool containerCreated = false;
                 try

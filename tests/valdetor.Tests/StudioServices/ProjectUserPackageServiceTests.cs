@@ -216,4 +216,15 @@ public sealed class ProjectUserPackageServiceTests : IDisposable
         var parents = notebooks.GetNotebookBlocks(notebook.NotebookId).ToDictionary(x => x.BlockTitle, x => x.ParentId);
         Assert.Equal(new[] { investigationId, b.BlockId }, new[] { parents["B"], parents["A"] });
     }
+
+    [Fact]
+    public async Task A_tenant_created_with_a_time_zone_stores_it_as_its_main_time_zone()
+    {
+        var service = new TenantService(NullLogger<TenantService>.Instance, _dbService, Packages());
+
+        var result = await service.CreateTenant("zoned", "Zoned", "", 10, 10, null, "UTC");
+
+        Assert.True(result.IsSuccess, result.ErrorMessage);
+        Assert.Equal("UTC", _dbService.Database.TenantSettings.GetTenantSetting(result.Tenant!.TenantId, "MainTimeZone")?.SettingValue);
+    }
 }
