@@ -372,7 +372,7 @@ namespace valdetor.Studio.Shared
                 if (this.CheckAllowAnonymousUrl())
                 {
                     var redirectUri = this.Navigator.Uri.Replace("&allowAnonymous=true", String.Empty, StringComparison.OrdinalIgnoreCase);
-                    redirectUri = this.Navigator.Uri.Replace("?allowAnonymous=true", String.Empty, StringComparison.OrdinalIgnoreCase);
+                    redirectUri = redirectUri.Replace("?allowAnonymous=true", String.Empty, StringComparison.OrdinalIgnoreCase);
                     this.Navigator.NavigateTo(redirectUri, false, false);
                     return;
                 }
@@ -805,8 +805,8 @@ namespace valdetor.Studio.Shared
                 fullLocation = this.Navigator.BaseUri + context.TargetLocation;
             }
 
-            // Mode is derived from the target, but CheckIfAppPage reads the current URI, which
-            // here is still the page being left.
+            // Mode is derived from the target, not from the current URI, which here is still the
+            // page being left.
             this.SetAppMode(context.TargetLocation);
 
             this.CurrentLocationURL = fullLocation;
@@ -822,8 +822,11 @@ namespace valdetor.Studio.Shared
 
         private void SetAppMode(string targetLocation)
         {
+            var targetPath = this.Navigator.ToAbsoluteUri(targetLocation).AbsolutePath;
             // Any target containing "appmode" anywhere, ignoring case, switches app mode on.
-            if (targetLocation.Contains("appmode", StringComparison.OrdinalIgnoreCase) || this.CheckIfAppPage())
+            if (targetLocation.Contains("appmode", StringComparison.OrdinalIgnoreCase)
+                || string.Equals(targetPath, "/app", StringComparison.OrdinalIgnoreCase)
+                || targetPath.StartsWith("/app/", StringComparison.OrdinalIgnoreCase))
             {
                 this.ValdetorAppMode = true;
             }
@@ -872,7 +875,7 @@ namespace valdetor.Studio.Shared
                     this.registration = this.Navigator.RegisterLocationChangingHandler(OnLocationChanging);
 
                     string key = "ClientLatency";
-                    Serilog.Context.GlobalLogContext.PushProperty(key, $"{LatencyTestResults?.Latency?.TotalMilliseconds} ms");
+                    LogContext.PushProperty(key, $"{LatencyTestResults?.Latency?.TotalMilliseconds} ms");
 
                     // Silence error in RDP mode
                     if (CyraNexStaticInfo.IsDesktop && JSRuntime != null) { await JSRuntime.InvokeVoidAsync("disableContextMenu"); }
@@ -995,7 +998,7 @@ namespace valdetor.Studio.Shared
                         this.Log.LogInformation($"DEBUG APPSTATE: Total user claims: {user?.Claims?.Count() ?? 0}");
                         foreach (var claim in user?.Claims ?? Enumerable.Empty<Claim>())
                         {
-                            this.Log.LogInformation($"DEBUG APPSTATE: Claim - Type: {claim.Type}, Value: {claim.Value}");
+                            this.Log.LogInformation($"DEBUG APPSTATE: Claim - Type: {claim.Type}");
                         }
 
                         var preselectedTenantClaim = user?.FindFirst("PreselectedTenant");
@@ -3601,6 +3604,7 @@ namespace valdetor.Studio.Shared
             }
 
             this.registration?.Dispose();
+            this.DisposeApplicationTimeoutTimer();
             this.SubscriptionIds?.ForEach(x => SessionBus.Unsubscribe(x));
             this.ServerSubscriptionIds?.ForEach(x => ServerBus.Unsubscribe(x));
             this.ActionLogScoped.LogSimpleAction("Logout", "Session Disposed", "Site");
@@ -3630,7 +3634,14 @@ namespace valdetor.Studio.Shared
             await Task.Yield();
             await InvokeAsync(StateHasChanged);
 
-            await LoadProject(projectId, false);
+            try
+            {
+                await LoadProject(projectId, false);
+            }
+            finally
+            {
+                this.IsProjectLoading = false;
+            }
         }
 
         /// <summary>
@@ -3827,12 +3838,19 @@ namespace valdetor.Studio.Shared
 
         /// <summary>
         /// Timer callbacks must return void, so this is async void and any exception from
-        /// UpdateUITick is not observed by a caller. The callback fires immediately (due time zero)
+        /// UpdateUITick is caught and logged here. The callback fires immediately (due time zero)
         /// and then every UIRefreshIntervalSeconds.
         /// </summary>
         private async void ApplicationTimeoutTimerElapsed(object? state)
         {
-            await UpdateUITick();
+            try
+            {
+                await UpdateUITick();
+            }
+            catch (Exception ex)
+            {
+                this.Log.LogError(ex, "Application timeout tick failed.");
+            }
         }
 
         /// <summary>
