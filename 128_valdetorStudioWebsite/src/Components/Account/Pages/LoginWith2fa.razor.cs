@@ -318,11 +318,11 @@ namespace valdetor.Studio.Website.Components.Account.Pages
             public string? TwoFactorCode { get; set; }
 
             /// <summary>
-            /// Defaults to true, so the checkbox starts ticked and the browser is remembered unless
-            /// the user clears it.
+            /// Defaults to false, so the checkbox starts clear and the browser is remembered only
+            /// when the user ticks it.
             /// </summary>
             [Display(Name = "Remember this machine" )]
-            public bool RememberMachine { get; set; } = true;
+            public bool RememberMachine { get; set; } = false;
         }
     }
 }
