@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
 using System.Text.Json;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Studio.Types;
@@ -87,5 +88,28 @@ public class WebsiteDatasetAndActionApiTests
         // An action of another project is not run through this project's route.
         Assert.Equal(HttpStatusCode.NotFound, (await client.PostAsync($"api/{host.TenantId}/{other.ProjectId}/Action/{actionId}/execute", null)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"api/{host.TenantId}/{project.ProjectId}/ActionExecution/lastaction/{Guid.NewGuid()}")).StatusCode);
+    }
+
+    [Fact]
+    public async Task AnActionUpdateOfATriggerWithoutTypeOrStartDateKeepsBoth()
+    {
+        await using var host = await WebsiteHost.StartAsync();
+        var project = host.Db.AsSystem().Projects.AddProject(host.TenantId, "Process", "");
+        var client = host.Authorized();
+        var api = $"api/{host.TenantId}/{project.ProjectId}/Action";
+        var created = await Json(await client.PostAsJsonAsync(api, new
+        {
+            name = "Nightly",
+            steps = new[] { new { stepType = "Python", settings = "{}" } },
+            triggers = new[] { new { triggerType = "MinuteScheduler", frequency = "Minutely", settings = "{\"IntervalMinutes\":5}", startDate = "2024-03-01" } }
+        }));
+        var triggerId = created.GetProperty("triggers")[0].GetProperty("triggerId").GetGuid();
+
+        var updated = await client.PutAsJsonAsync($"{api}/{created.GetProperty("actionId").GetGuid()}",
+            new { triggers = new[] { new { triggerId, frequency = "Minutely", settings = "{\"IntervalMinutes\":10}" } } });
+
+        Assert.True(updated.IsSuccessStatusCode, await updated.Content.ReadAsStringAsync());
+        var trigger = Assert.Single((await Json(updated)).GetProperty("triggers").EnumerateArray());
+        Assert.Equal(("MinuteScheduler", "2024-03-01"), (trigger.GetProperty("triggerType").GetString(), trigger.GetProperty("startDate").GetString()));
     }
 }

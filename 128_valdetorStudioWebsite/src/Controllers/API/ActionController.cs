@@ -286,11 +286,13 @@ namespace valdetor.Studio.Website.Controllers.API
                         ActionTriggerId = t.TriggerId ?? Guid.Empty,
                         ActionTriggerType = Enum.TryParse<ActionTriggerType>(t.TriggerType, true, out var triggerType)
                             ? triggerType
-                            : ActionTriggerType.Scheduled,
+                            : existingAction.ActionTriggers?.FirstOrDefault(e => e.ActionTriggerId == t.TriggerId)?.ActionTriggerType ?? ActionTriggerType.Scheduled,
                         Settings = t.Settings,
                         Frequency = t.Frequency,
                         EventName = t.EventName,
-                        StartDate = t.StartDate?.ToDateTime(TimeOnly.MinValue) ?? DateTime.UtcNow
+                        StartDate = t.StartDate?.ToDateTime(TimeOnly.MinValue)
+                            ?? existingAction.ActionTriggers?.FirstOrDefault(e => e.ActionTriggerId == t.TriggerId)?.StartDate
+                            ?? DateTime.UtcNow
                     }).ToArray() ?? existingAction.ActionTriggers
                 };
 
