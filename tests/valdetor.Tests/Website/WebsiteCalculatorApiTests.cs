@@ -7,6 +7,10 @@ using Microsoft.Extensions.DependencyInjection;
 using valdetor.Studio.Website.Pages.Render;
 using valdetor.Studio.Shared.Services;
 using valdetor.Studio.Types;
+using valdetor.Engine.FilterAndCalculator.Filter;
+using valdetor.Studio.Website.Controllers.API.Calculators.Dto;
+using valdetor.Studio.Website.Controllers.API.Calculators.Mapping;
+using valdetor.Studio.Website.Controllers.API.Filters.Dto;
 
 namespace valdetor.Tests.Website;
 
@@ -94,5 +98,18 @@ public class WebsiteCalculatorApiTests
             CyraNexStaticInfo.LocalStorageDirectory = storage;
             Directory.Delete(dir, true);
         }
+    }
+
+    [Fact]
+    public void ARateOverTimeFilterOnAListOfValuesKeepsThemWhenItsConfigurationIsReadBack()
+    {
+        var configuration = new RateOverTimeDto
+        {
+            AttributeFilter = new FilterAttributeDto { ColumnName = "Region", CompareMethod = CompareMethodEnum.IsOneOf, CompareArray = new object[] { "North", "South" } }
+        }.ToRateOverTimeConfiguration();
+
+        var read = CalculatorMappers.FromRateOverTimeConfiguration(configuration);
+
+        Assert.Equal(new object[] { "North", "South" }, read.AttributeFilter!.CompareArray);
     }
 }

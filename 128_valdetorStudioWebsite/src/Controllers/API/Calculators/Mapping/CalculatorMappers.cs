@@ -265,14 +265,16 @@ namespace valdetor.Studio.Website.Controllers.API.Calculators.Mapping
 			// back.
 			if (filter != null && !string.IsNullOrEmpty(filter.ColumnName))
 			{
-				// Only part of the filter comes back. CompareArray, LowerValue and UpperValue are
-				// not copied to the DTO, so a read followed by a write through this pair drops
-				// them.
+				// CompareArray, LowerValue and UpperValue are copied to the DTO as well, so a read
+				// followed by a write through this pair keeps them.
 				attributeFilterDto = new FilterAttributeDto
 				{
 					ColumnName = filter.ColumnName ?? string.Empty,
 					CompareMethod = filter.CompareMethod,
 					CompareValue = filter.CompareValue,
+					CompareArray = filter.CompareArray,
+					LowerValue = filter.LowerValue,
+					UpperValue = filter.UpperValue,
 					TimeSpanUnits = filter.TimeSpanUnits,
 					ActivityNameIfEventAttribute = filter.ActivityNameIfEventAttribute,
 					RemoveFilter = filter.RemoveFilter
