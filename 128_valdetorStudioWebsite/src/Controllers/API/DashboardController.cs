@@ -1084,7 +1084,7 @@ namespace valdetor.Studio.Website.Controllers.API
                         Log.Information("API: Creating SelectorSingleValueFromLabel. CalculatorTitle={CalculatorTitle} LabelName={LabelName}",
                             calculatorTblBlock.BlockTitle, svSettings.LabelName);
                     }
-                    else if (!string.IsNullOrEmpty(request.Settings) && request.Settings.Contains("columnNames"))
+                    else if (!string.IsNullOrEmpty(request.Settings) && request.Settings.Contains("columnNames", StringComparison.OrdinalIgnoreCase))
                     {
                         // Accept both PascalCase and camelCase for the ColumnNames array.
                         selectorOperator = "SelectorMultiColumns";
