@@ -507,6 +507,12 @@ namespace valdetor.Studio.Website.Controllers.API
 				return null;
 			}
 
+			if (projectName == "." || projectName == ".." || projectName.IndexOfAny(new[] { '/', '\\' }) >= 0 || Path.IsPathRooted(projectName))
+			{
+				Log.Warning($"Invalid Data Designer project name: {projectName}");
+				return null;
+			}
+
 			// Storage folders are located by tenant name, not by id, so the tenant row must be
 			// loaded first.
 			var storageHelper = new TenantStorageHelper(CyraNexStaticInfo.LocalStorageDirectory, tenant.Name);
