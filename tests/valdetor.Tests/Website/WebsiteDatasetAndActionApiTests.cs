@@ -112,4 +112,37 @@ public class WebsiteDatasetAndActionApiTests
         var trigger = Assert.Single((await Json(updated)).GetProperty("triggers").EnumerateArray());
         Assert.Equal(("MinuteScheduler", "2024-03-01"), (trigger.GetProperty("triggerType").GetString(), trigger.GetProperty("startDate").GetString()));
     }
+
+    [Fact]
+    public async Task ACsvUpdateThatCannotBeLoadedIsReportedAsUnprocessable()
+    {
+        var dir = Directory.CreateTempSubdirectory("w128upd").FullName;
+        var storage = CyraNexStaticInfo.LocalStorageDirectory;
+        await using var host = await WebsiteHost.StartAsync();
+        try
+        {
+            CyraNexStaticInfo.LocalStorageDirectory = dir;
+            valdetor.Engine.Storage.ValdetorStorageHelper.Initialize(valdetor.Engine.Storage.StorageLocationType.FileStorage, Path.Combine(dir, "storage"));
+            valdetor.Studio.Shared.Services.DatasetUploadService.Initialize(Path.Combine(dir, "upload"));
+            var project = host.Db.AsSystem().Projects.AddProject(host.TenantId, "Process", "");
+            var client = host.Authorized();
+            var api = $"api/{host.TenantId}/{project.ProjectId}/Dataset";
+            var csv = "Case,Activity,Start,Time,Resource\nA1,Create,2024-04-03 07:00,2024-04-03 08:00,Ann\n";
+            var datasetId = (await Json(await client.PostAsync($"{api}/csv", CsvForm("orders.csv", csv)))).GetProperty("datasetId").GetGuid();
+
+            // The new file lacks the dataset's case column.
+            var update = new MultipartFormDataContent();
+            var file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("Order,Activity,Start,Time,Resource\nA1,Create,2024-04-03 07:00,2024-04-03 08:00,Ann\n"));
+            file.Headers.ContentType = new MediaTypeHeaderValue("text/csv");
+            update.Add(file, "file", "orders.csv");
+            var updated = await client.PutAsync($"{api}/{datasetId}/csv", update);
+
+            Assert.Equal(HttpStatusCode.UnprocessableEntity, updated.StatusCode);
+        }
+        finally
+        {
+            CyraNexStaticInfo.LocalStorageDirectory = storage;
+            Directory.Delete(dir, true);
+        }
+    }
 }

@@ -432,6 +432,8 @@ namespace valdetor.Studio.Website.Controllers.API
 					return StatusCode(499, "Client Closed Request");
 
 				var result = await _datasetUploadService.UpdateFromCsv(tenantId, projectId, datasetId, stream, new FileDescritption(file.FileName, fileExtension, file.Length), cultureInfo);
+				if (!result.Success)
+					return UnprocessableEntity(MapDatasetLoadResultToApiReturn<UpdateDatasetFromCsvReturn>(result, HttpStatusCode.UnprocessableEntity));
 				Log.Information($"{this.GetType().Name}::{MethodBase.GetCurrentMethod()}. Successfully updated dataset '{dataset.DatasetName}'");
 				var apiResult = MapDatasetLoadResultToApiReturn<UpdateDatasetFromCsvReturn>(result, HttpStatusCode.OK);
 				return Ok(apiResult);
@@ -565,6 +567,7 @@ namespace valdetor.Studio.Website.Controllers.API
 				else
 				{
 					Log.Error($"Error calling UpdateFromBinary: tenantId: {tenantId}, ProjectId: {projectId},  '{dataset.DatasetName}', Error: {result.GetFullErrorMessage()}");
+					return UnprocessableEntity(MapDatasetLoadResultToApiReturn<UpdateDatasetFromBinaryReturn>(result, HttpStatusCode.UnprocessableEntity));
 				}
 
 				var apiResult = MapDatasetLoadResultToApiReturn<UpdateDatasetFromBinaryReturn>(result, HttpStatusCode.OK);
