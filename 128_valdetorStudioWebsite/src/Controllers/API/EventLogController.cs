@@ -670,21 +670,27 @@ namespace valdetor.Studio.Website.Controllers.API
         {
             try
             {
-                // Get the last case row (sorted by time)
-                if (caseView.Rows.Count > 0)
+                // Scan every case row, since a case that starts earlier can finish later
+                DateTime? maxTime = null;
+                for (int i = 0; i < caseView.Rows.Count; i++)
                 {
-                    // This mirrors GetMinTimestamp and is the latest time only when the last row's
-                    // last event is the latest one. Unlike that method, it does not check for a
-                    // time column.
-                    var lastCase = caseView.Rows[caseView.Rows.Count - 1];
-                    var lastEvent = lastCase.Events?.LastOrDefault();
-                    if (lastEvent != null)
+                    // Unlike GetMinTimestamp, this does not check for a time column.
+                    var events = caseView.Rows[i].Events;
+                    if (events == null)
                     {
-                        return lastEvent.Time;
+                        continue;
+                    }
+                    foreach (var ev in events)
+                    {
+                        DateTime? t = ev.Time;
+                        if (t.HasValue && (maxTime == null || t.Value > maxTime.Value))
+                        {
+                            maxTime = t;
+                        }
                     }
                 }
 
-                return null;
+                return maxTime;
             }
             catch
             {
