@@ -297,14 +297,21 @@ namespace valdetor.Studio.Website
 						await CopilotAssistantsSyncService.UpdateMelletraCopilotAssistantsAsync(dbService);
 						Log.Information($"Configure: Copilot assistant sync complete");
 					}, syncCts.Token);
-					if (syncTask.Wait(syncTimeout))
+					try
 					{
-						Log.Information($"Configure: Desktop startup sync completed");
-						syncSucceeded = true;
+						if (syncTask.Wait(syncTimeout))
+						{
+							Log.Information($"Configure: Desktop startup sync completed");
+							syncSucceeded = true;
+						}
+						else
+						{
+							Log.Warning($"Configure: Desktop startup sync timed out after {{Timeout}}s - will try offline package", syncTimeout.TotalSeconds);
+						}
 					}
-					else
+					catch (AggregateException syncEx)
 					{
-						Log.Warning($"Configure: Desktop startup sync timed out after {{Timeout}}s - will try offline package", syncTimeout.TotalSeconds);
+						Log.Warning(syncEx, $"Configure: Desktop startup sync failed - will try offline package");
 					}
 				}
 
@@ -693,6 +700,8 @@ namespace valdetor.Studio.Website
 							catch (Exception ex)
 							{
 								Log.Error(ex, "Error mapping Azure AD user {Email} to valdetor database", authenticatedUserEmail);
+								context.Fail("Unable to verify the user account. Please try again later.");
+								return Task.CompletedTask;
 							}
 						}
 					}
