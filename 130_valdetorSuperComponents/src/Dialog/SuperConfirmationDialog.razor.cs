@@ -101,6 +101,11 @@ namespace valdetor.Super.Components.Dialog
         /// </summary>
         public async Task HandleOnConfirmClick()
         {
+            if (IsDisabled)
+            {
+                return;
+            }
+
             IsDisabled = true;
             IsLoading = true;
             // Yields once so the handler goes async before rendering, which lets the disabled

@@ -62,4 +62,20 @@ public class SuperDialogTests : BunitContext
         cut.FindAll("button")[0].Click();
         cut.WaitForAssertion(() => Assert.Equal(1, cancelled));
     }
+
+    [Fact]
+    public async Task Confirmation_dialog_runs_the_confirm_action_once_for_a_quick_double_click()
+    {
+        var confirmed = 0;
+        var cut = Render<SuperConfirmationDialog>(p => p
+            .Add(x => x.IsDialogShown, true)
+            .Add(x => x.OnConfirmClick, () => confirmed++));
+
+        // The second click arrives before the disabled state has rendered.
+        var first = cut.InvokeAsync(cut.Instance.HandleOnConfirmClick);
+        var second = cut.InvokeAsync(cut.Instance.HandleOnConfirmClick);
+        await Task.WhenAll(first, second);
+
+        Assert.Equal(1, confirmed);
+    }
 }
