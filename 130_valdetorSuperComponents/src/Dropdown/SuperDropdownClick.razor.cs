@@ -48,6 +48,11 @@ namespace valdetor.Super.Components.Dropdown
         {
             DropdownVisible = false;
             SelectionMenuActive = false;
+            _ = InvokeAsync(async () =>
+            {
+                await OnMenuToggled.InvokeAsync(DropdownVisible);
+                StateHasChanged();
+            });
         }
 
         public async Task HandleOnMenuToggled()
@@ -122,7 +127,7 @@ namespace valdetor.Super.Components.Dropdown
             // A tabindex of -1 makes the div focusable, which lets onblur fire when focus moves
             // away.
             builder.AddAttribute(2, "tabindex", "-1");
-            builder.AddAttribute(3, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, () => { DropdownVisible = SelectionMenuActive; }));
+            builder.AddAttribute(3, "onblur", EventCallback.Factory.Create<FocusEventArgs>(this, HandleOnBlur));
 
             builder.OpenElement(4, "div");
             builder.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, HandleOnMenuToggled));

@@ -1,4 +1,5 @@
 using Bunit;
+using valdetor.Super.Components.Dropdown;
 using valdetor.Super.Components.Selector;
 
 namespace valdetor.Tests.Components;
@@ -59,5 +60,23 @@ public class SuperDropdownSelectorTests : BunitContext
         cut.FindAll($"#{cut.Instance.ListId} .tw-select-none").Last(o => o.TextContent.Trim() == "Gamma").Click();
 
         Assert.Equal(new[] { Alpha, Gamma }, cut.Instance.SelectedItems);
+    }
+
+    [Fact]
+    public void Click_dropdown_closes_its_menu_when_an_item_is_picked()
+    {
+        var toggled = new List<bool>();
+        var cut = Render<SuperDropdownClick>(p => p
+            .Add(x => x.MenuContainerId, "menu")
+            .Add(x => x.OnMenuToggled, (bool open) => toggled.Add(open))
+            .Add(x => x.DropdownToggleTemplate, "<span class=\"toggle\">Columns</span>")
+            .AddChildContent<SuperDropdownItem>(item => item.AddChildContent("Region")));
+
+        cut.Find("span.toggle").ParentElement!.Click();
+        Assert.DoesNotContain("tw-hidden", cut.Find("#menu").ClassName);
+        cut.Find("#menu .tw-cursor-pointer").Click();
+
+        Assert.Contains("tw-hidden", cut.Find("#menu").ClassName);
+        Assert.Equal(new[] { true, false }, toggled);
     }
 }
