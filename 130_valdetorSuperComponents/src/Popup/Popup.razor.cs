@@ -36,22 +36,22 @@ namespace valdetor.Super.Components.Popup
 
                 if (Position?.Left != null)
                 {
-                    style.Append($"left:{Position.Left}px;");
+                    style.Append(FormattableString.Invariant($"left:{Position.Left}px;"));
                 }
 
                 if (Position?.Top != null)
                 {
-                    style.Append($"top:{Position.Top}px;");
+                    style.Append(FormattableString.Invariant($"top:{Position.Top}px;"));
                 }
 
                 if (Position?.Right != null)
                 {
-                    style.Append($"right:{Position.Right}px;");
+                    style.Append(FormattableString.Invariant($"right:{Position.Right}px;"));
                 }
 
                 if (Position?.Bottom != null)
                 {
-                    style.Append($"bottom:{Position.Bottom}px;");
+                    style.Append(FormattableString.Invariant($"bottom:{Position.Bottom}px;"));
                 }
 
                 return style.ToString();
