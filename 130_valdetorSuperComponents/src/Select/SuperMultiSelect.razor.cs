@@ -13,6 +13,8 @@ namespace valdetor.Super.Components.Select
     {
         private Task<IJSObjectReference>? _jsModule;
 
+        private IJSObjectReference? _selectizeRef;
+
         [Inject] public required IJSRuntime JSRuntime { get; set; }
 
         [Parameter] public List<TItem> Data { get; set; }
@@ -102,7 +104,7 @@ namespace valdetor.Super.Components.Select
             {
                 ObjectRef = DotNetObjectReference.Create(this);
                 // Field names are passed by position, in the order label, value, sort, search.
-                var module = await (await JSModule).InvokeAsync<IJSObjectReference>(
+                var module = _selectizeRef = await (await JSModule).InvokeAsync<IJSObjectReference>(
                       "searchSelect", "#" + Id, new[] { LabelField, ValueField, SortField, SearchField }, Values, ObjectRef, AddBlankOption, BlankOptionLabel, null);
                 Selectize = new Selectize(module);
             }
@@ -184,9 +186,14 @@ namespace valdetor.Super.Components.Select
                     await Selectize.Destroy();
                 }
 
-                if (JSModule is not null)
+                if (_selectizeRef is not null)
                 {
-                    JSModule.Dispose();
+                    await _selectizeRef.DisposeAsync();
+                }
+
+                if (_jsModule is not null)
+                {
+                    await (await _jsModule).DisposeAsync();
                 }
 
                 ObjectRef?.Dispose();
