@@ -144,10 +144,10 @@ namespace valdetor.Super.Components.Select
         }
 
         [JSInvokable]
-        public string? LoadData(string text)
+        public async Task<string?> LoadData(string text)
         {
             if (Data.Any())
-                return JsonSerializer.Serialize(FilterDataAsync(text));
+                return JsonSerializer.Serialize(await FilterDataAsync(text));
 
             return null;
         }

@@ -190,7 +190,7 @@ namespace valdetor.Super.Components.Select
         {
             if (Data.Any())
             {
-                var data = FilterDataAsync(text);
+                var data = await FilterDataAsync(text);
                 return await Task.FromResult(JsonSerializer.Serialize(data));
             }
             return null;

@@ -159,4 +159,16 @@ public class ComponentLibraryTests : BunitContext
         await cut.InvokeAsync(() => select.Instance.ValueChanged.InvokeAsync("Pay"));
         Assert.Equal("Pay", chosen);
     }
+
+    [Fact]
+    public async Task Selects_hand_their_script_the_items_a_search_finds()
+    {
+        var data = new List<string> { "Approve", "Pay" };
+        Func<string, Task<List<string>>> search = text => Task.FromResult(data.Where(a => a.StartsWith(text)).ToList());
+        var single = Render<valdetor.Super.Components.Select.SuperSelect<string>>(p => p.Add(x => x.Data, data).Add(x => x.SearchFunction, search));
+        var multiple = Render<valdetor.Super.Components.Select.SuperMultiSelect<string>>(p => p.Add(x => x.Data, data).Add(x => x.SearchFunction, search));
+
+        Assert.Equal("[\"Pay\"]", await single.Instance.LoadData("Pa"));
+        Assert.Equal("[\"Pay\"]", await multiple.Instance.LoadData("Pa"));
+    }
 }
