@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Microsoft.AspNetCore.Components.Rendering;
+using System.Globalization;
 
 namespace valdetor.Super.Components.Slider
 {
@@ -134,7 +135,7 @@ namespace valdetor.Super.Components.Slider
         [JSInvokable]
         public async Task OnValueChange(string id, string value)
         {
-            if (double.TryParse(value, out var newValue))
+            if (double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var newValue))
             {
                 if (id == Id1)
                 {
