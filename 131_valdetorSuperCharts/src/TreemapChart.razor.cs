@@ -111,7 +111,9 @@ namespace valdetor.SuperCharts
         {
             try
             {
-                // With no data the component shows only the error text, and the chart is never
+                ErrorState = false;
+
+                // With no data the component shows only the error text, and the chart is not
                 // rendered.
                 if (Data == null)
                 {
