@@ -214,8 +214,9 @@ namespace valdetor.SuperCharts
         /// </summary>
         private void PadData()
         {
-            if (this.Data != null && this.Data.Rows.Count > 0)
+            if (this.Data != null && this.Data.Rows.Count > 0 && this.Data.Columns[0].DataType == typeof(DateTime))
             {
+                this.Data = this.Data.Copy();
                 var preBlankRow = this.Data.NewRow();
                 var postBlankRow = this.Data.NewRow();
                 // The first and last rows are taken before sorting, so "one month before" is
@@ -230,9 +231,9 @@ namespace valdetor.SuperCharts
                 this.Data.Rows.Add(preBlankRow);
                 this.Data.Rows.Add(postBlankRow);
                 var dataView = this.Data.DefaultView;
-                // The sort uses a column literally named "Month", whatever CategoryColumnName
-                // says. An empty table skips padding entirely.
-                dataView.Sort = "Month ASC";
+                // The sort uses CategoryColumnName. An empty table, or one whose first column is
+                // not a DateTime, skips padding entirely.
+                dataView.Sort = this.CategoryColumnName + " ASC";
                 this.Data = dataView.ToTable();
             }
         }

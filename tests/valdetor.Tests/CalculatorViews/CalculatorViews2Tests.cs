@@ -212,4 +212,23 @@ public sealed class CalculatorViews2Tests : BunitContext
         locked.Find("button").Click();
         Assert.Equal(2, reported.Count);
     }
+
+    [Fact]
+    public void Compare_chart_draws_a_date_category_of_any_name_and_leaves_the_callers_table_as_it_was()
+    {
+        var data = new DataTable();
+        data.Columns.Add("Period", typeof(DateTime));
+        data.Columns.Add("Count", typeof(double));
+        data.Rows.Add(new DateTime(2024, 1, 1), 3.0);
+        data.Rows.Add(new DateTime(2024, 2, 1), 1.0);
+
+        var cut = Render<ValdetorTwoSeriesCompareChart>(p => p
+            .Add(x => x.Data, data)
+            .Add(x => x.CategoryColumnName, "Period")
+            .Add(x => x.ValueColumnSettings, new List<(string, ValdetorChartType, string)> { ("Count", ValdetorChartType.Line, "#111111") }));
+
+        Assert.DoesNotContain("Unable to load chart", cut.Markup);
+        Assert.Single(JSInterop.Invocations, i => i.Identifier == "createXYChart");
+        Assert.Equal(2, data.Rows.Count);
+    }
 }
