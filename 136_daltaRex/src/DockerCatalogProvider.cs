@@ -22,6 +22,7 @@ namespace daltaRex
     {
         private static readonly string CatalogRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "valdetor", "docker-catalog");
         private static readonly string CatalogFile = Path.Combine(CatalogRoot, "docker-catalog.json");
+        private static readonly HttpClient TarHttpClient = new HttpClient { Timeout = TimeSpan.FromMinutes(30) };
 
         // The top-level docker-catalog.json document.
         private sealed class DockerCatalogFile
@@ -131,7 +132,7 @@ namespace daltaRex
             if (entry.TarUrl.StartsWith("http://", StringComparison.OrdinalIgnoreCase)
                 || entry.TarUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
-                using var httpClient = new HttpClient { Timeout = TimeSpan.FromMinutes(30) };
+                var httpClient = TarHttpClient;
                 // ResponseHeadersRead returns once the headers arrive, so the archive is streamed
                 // to the caller rather than buffered in memory.
                 var response = httpClient.GetAsync(entry.TarUrl, HttpCompletionOption.ResponseHeadersRead)
