@@ -123,9 +123,10 @@ namespace daltaRex
 
 		private static void RemoveSelectedRows( DataGridView grid )
 		{
-			// The selection is copied first because removing rows while enumerating SelectedRows
-			// changes it. The uncommitted new row cannot be removed, so it is excluded.
-			foreach ( var row in grid.SelectedRows.Cast<DataGridViewRow>().Where( r => !r.IsNewRow ).ToList() )
+			// The selection is copied first because removing rows while enumerating the selection
+			// changes it. Rows holding a selected cell count as selected. The uncommitted new row
+			// cannot be removed, so it is excluded.
+			foreach ( var row in grid.SelectedCells.Cast<DataGridViewCell>().Select( c => c.OwningRow ).Concat( grid.SelectedRows.Cast<DataGridViewRow>() ).Distinct().Where( r => r != null && !r.IsNewRow ).ToList() )
 			{
 				grid.Rows.Remove( row );
 			}
