@@ -404,6 +404,8 @@ namespace daltaRex
             string upper = accountName.ToUpperInvariant();
             return upper.Contains("LOCALSYSTEM") ||
                    upper.Contains("LOCAL SYSTEM") ||
+                   upper.Contains("LOCALSERVICE") || upper.Contains("LOCAL SERVICE") ||
+                   upper.Contains("NETWORKSERVICE") || upper.Contains("NETWORK SERVICE") ||
                    upper.Contains(@"NT AUTHORITY\SYSTEM") ||
                    upper.Contains(@"NT AUTHORITY\LOCAL SERVICE") ||
                    upper.Contains(@"NT AUTHORITY\NETWORK SERVICE") ||
