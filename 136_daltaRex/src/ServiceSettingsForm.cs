@@ -340,9 +340,16 @@ namespace daltaRex
                     if (UpdateWindowsServiceCredentials(_serviceName, username, password))
                     {
                         // Restart service
-                        valdetor.Installer.WindowsServiceHelper.StartService(_serviceName, 30000);
-                        MessageBox.Show(this, "Windows Service account updated successfully.",
-                            "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        if (valdetor.Installer.WindowsServiceHelper.StartService(_serviceName, 30000))
+                        {
+                            MessageBox.Show(this, "Windows Service account updated successfully.",
+                                "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                        }
+                        else
+                        {
+                            MessageBox.Show(this, "Windows Service account was updated, but the service could not be started. Check the logs for details.",
+                                "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        }
                     }
                     else
                     {
