@@ -185,8 +185,9 @@ namespace galviZa
                 Log.Warning(ex, "Database backup failed during startup - continuing");
             }
 
-            // Run these check in the background.
-            _ = Task.Run(ClearCache);
+            // The cache check runs on the UI thread because it uses WebView2; the version check
+            // runs in the background.
+            _ = ClearCache();
             // This runs on the thread pool, which is why the update dialog is shown through
             // Invoke.
             _ = Task.Run(CheckForNewVersionAsync);
@@ -270,6 +271,7 @@ namespace galviZa
                     if (webViewMain.CoreWebView2 != null && webViewMain.CoreWebView2.Profile != null)
                     {
                         await webViewMain.CoreWebView2.Profile.ClearBrowsingDataAsync();
+                        File.WriteAllText(versionFile, Application.ProductVersion);
                     }
                 }
             }
@@ -561,7 +563,8 @@ namespace galviZa
         private void buttonRefresh_Click(object sender, EventArgs e)
         {
             webViewMain.Stop();
-            webViewMain.Source = new Uri(textBoxUrl.Text);
+            if (Uri.TryCreate(textBoxUrl.Text, UriKind.Absolute, out var uri))
+                webViewMain.Source = uri;
         }
 
         private void buttonBack_Click(object sender, EventArgs e)
@@ -590,6 +593,7 @@ namespace galviZa
             if (e.HttpStatusCode == 200)
             {
                 pictureBoxLoading.Visible = false;
+                webViewMain.CoreWebView2.NewWindowRequested -= CoreWebView2_NewWindowRequested;
                 webViewMain.CoreWebView2.NewWindowRequested += CoreWebView2_NewWindowRequested;
             }
         }
