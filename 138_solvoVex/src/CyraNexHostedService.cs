@@ -22,8 +22,8 @@ namespace solvoVex
         private static ValdetorDbService _dbService;
 
         /// <summary>
-        /// Startup runs to completion here and then blocks this thread until the token is
-        /// cancelled, so the returned task only completes once startup is cancelled.
+        /// Startup runs to completion here and then returns; the host keeps the process
+        /// running until it is stopped, so the returned task completes once startup finishes.
         /// </summary>
         public Task StartAsync(CancellationToken cancellationToken)
         {
@@ -176,12 +176,6 @@ namespace solvoVex
 				_backgroundService.Start();
 
 				Log.Information("===== VALDETOR ENTERPRISE WINDOWS SERVICE STARTED SUCCESSFULLY =====");
-
-				// Keep service running until cancellation
-				while (!cancellationToken.IsCancellationRequested)
-				{
-					Thread.Sleep(1000);
-				}
 			}
 			catch (Exception ex)
 			{

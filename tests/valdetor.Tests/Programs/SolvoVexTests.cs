@@ -39,4 +39,17 @@ public class SolvoVexTests
         Assert.Contains("Unable to load vault name", output);
         Assert.DoesNotContain("SERVICE STARTED", output);
     }
+
+    [Fact]
+    public void Console_EndsItsServicesStart_SoTheHostReportsItStarted()
+    {
+        using var run = new ProgramRun("138_solvoVex", "solvoVex");
+        run.Secrets.AddOrUpdateSecret("Enterprise:OfflineMode", "true");
+
+        var process = run.Start("--console");
+        Assert.True(run.WaitFor("Application started", TimeSpan.FromMinutes(1)), run.Text());
+        ProgramRun.Interrupt(process);
+
+        Assert.True(process.WaitForExit(TimeSpan.FromSeconds(30)), run.Text());
+    }
 }
