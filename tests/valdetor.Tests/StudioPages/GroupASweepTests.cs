@@ -143,4 +143,20 @@ public partial class NotebookPageTests
         cut.WaitForAssertion(() => Assert.Equal(["Analysis selection is required"], errors));
         Assert.False(submitted);
     }
+
+    [Fact]
+    public void Two_recommendation_panels_created_from_one_dialog_are_distinct()
+    {
+        var dashboardId = Guid.NewGuid();
+        var published = new List<DashboardPanelBase>();
+        Services.GetRequiredService<ISessionBus>().Subscribe<AddCustomDashboardPanelEvent>(e => published.Add(e.DashboardPanel));
+        var cut = Render<AddRecommendationPanelDialog>(p => p.AddCascadingValue(state).Add(x => x.DashboardId, dashboardId));
+
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
+        cut.Find("#templateTitle").Change("Open items");
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
+
+        Assert.Equal(["Recommendations", "Open items"], published.Select(p => p.Title));
+        Assert.NotEqual(published[0].Id, published[1].Id);
+    }
 }

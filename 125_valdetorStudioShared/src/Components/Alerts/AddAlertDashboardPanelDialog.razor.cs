@@ -106,11 +106,12 @@ namespace valdetor.Studio.Shared.Components.Alerts
 
         /// <summary>
         /// Every field is filled before publishing so subscribers receive a complete panel. Each
-        /// call gives the same DashboardPanel instance a fresh Id. New panels take a 2×2 size.
+        /// call fills in a new DashboardPanel instance with a fresh Id. New panels take a 2×2 size.
         /// Description stays null when the field was never edited.
         /// </summary>
         public void HandleCreatePanel()
         {
+            this.DashboardPanel = new DashboardPanelAlert();
             this.DashboardPanel.Id = Guid.NewGuid();
             this.DashboardPanel.Title = this.Title;
             this.DashboardPanel.Description = this.Description;

@@ -70,7 +70,7 @@ namespace valdetor.Studio.Shared.Components.Recommendation
         #region protected_methods
 
         /// <summary>
-        /// Creates the panel object once, so HandleCreatePanel fills in the same instance on every
+        /// Creates an initial panel object. HandleCreatePanel fills in a new instance on every
         /// call. The defaults give a non-empty title, 4 items and ascending order.
         /// </summary>
         protected override void OnInitialized()
@@ -154,8 +154,9 @@ namespace valdetor.Studio.Shared.Components.Recommendation
         /// </summary>
         public void HandleCreatePanel()
         {
-            // A new Id on each call, so two creates from the same dialog give two distinct panels
-            // even though the object is reused.
+            // A new object and Id on each call, so two creates from the same dialog give two
+            // distinct panels.
+            DashboardPanel = new DashboardPanelRecommendation();
             DashboardPanel.Id = Guid.NewGuid();
             DashboardPanel.Title = Title;
             DashboardPanel.Description = Description;
