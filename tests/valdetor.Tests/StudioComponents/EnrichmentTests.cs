@@ -4,12 +4,15 @@ using jalleTia;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.Actions;
+using valdetor.ComponentBus;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.Enrichment.Operators.Activity;
 using valdetor.Engine.EnrichmentAPI;
 using valdetor.Engine.Project;
+using valdetor.Shared.Enums;
+using valdetor.Shared.Events;
 using valdetor.Shared.Services;
 using valdetor.SolutionIO.Helpers;
 using valdetor.Studio.ApplicationState;
@@ -102,10 +105,49 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
             .AddCascadingValue(state)
             .Add(x => x.Notebook, new ValdetorEnrichmentNotebook { Name = "Loose" }));
 
-        // The page stays on its loading view; the error goes to the message service.
+        // The error goes to the message service, and the page leaves its loading view.
         Assert.True(SpinWait.SpinUntil(() => errors.Count > 0, TimeSpan.FromSeconds(10)));
         Assert.Equal(["Unable to find the target dataset."], errors);
-        Assert.Contains("Loading...", cut.Markup);
+        cut.WaitForAssertion(() => Assert.DoesNotContain("Loading...", cut.Markup));
+    }
+
+    [Fact]
+    public async Task A_block_added_after_an_insert_before_goes_to_the_end_of_the_notebook()
+    {
+        var (_, created, state) = await SetUpAsync();
+        Assert.True((await DatasetPipelineHelper.RunPipeLine(db.AsSystem(), created.DatasetPipelineId, Guid.NewGuid())).Success);
+        var notebook = created.Pipeline!.Enrichment!.FindNotebook("Before");
+        var cut = Render<DerivedAttributesNotebook>(p => p.AddCascadingValue(state).Add(x => x.Notebook, notebook));
+        EnrichmentBlock Block(string title) => new(new OperatorEventCount { NewAttributeName = title }) { Title = title };
+        var first = Block("First");
+        await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(first));
+        var list = cut.WaitForComponent<ValdetorDatasetNotebookComponent>();
+
+        await cut.InvokeAsync(() => list.Instance.OnCommandCallback.InvokeAsync((EOperatorBlockCommand.InsertBlockBefore, first)));
+        await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(Block("Second")));
+        await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(Block("Third")));
+
+        Assert.Equal(["Second", "First", "Third"], notebook.Blocks.Select(b => b.Title).Where(t => t is "First" or "Second" or "Third"));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task The_enrichment_page_loads_its_notebook_once()
+    {
+        var (source, created, state) = await SetUpAsync();
+        state.ApplicationStateContainer.CurrentTenant = db.AsSystem().Tenants.GetTenantFromProjectId(source.ProjectId);
+        Assert.True((await DatasetPipelineHelper.RunPipeLine(db.AsSystem(), created.DatasetPipelineId, Guid.NewGuid())).Success);
+        var notebook = created.Pipeline!.Enrichment!.FindNotebook("Before");
+        // Each load of the notebook ends by publishing the page's sidebar.
+        var loads = 0;
+        Services.GetRequiredService<ISessionBus>().Subscribe<UpdateSidebarEvent>(_ => Interlocked.Increment(ref loads));
+
+        var cut = Render<LogEnricher>(p => p.AddCascadingValue(state).Add(x => x.NotebookId, notebook.EnrichmentNotebookId));
+        cut.WaitForAssertion(() => Assert.Equal(1, loads));
+        await Task.Delay(1000);
+
+        Assert.Equal(1, loads);
+        Assert.Empty(errors);
     }
 
     [Fact]
@@ -202,5 +244,40 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
         var warned = Assert.Single(finished, p => p.Status == EnrichmentBlockProgressStatus.Warning);
         Assert.Equal(("Vendor names", "!log.HasColumn(Vendor)"), (warned.BlockName, warned.WarningText));
         Assert.All(finished.Where(p => p != warned), p => Assert.Equal(EnrichmentBlockProgressStatus.Succeeded, p.Status));
+    }
+
+    [Fact]
+    public async Task A_notebook_collapsed_and_expanded_again_makes_its_new_block_list_draggable()
+    {
+        var (_, created, _) = await SetUpAsync();
+        var cut = Render<ValdetorDatasetNotebookComponent>(p => p
+            .Add(x => x.Notebook, created.Pipeline!.Enrichment!.FindNotebook("Before")).Add(x => x.Collapsible, true));
+        Assert.True(SpinWait.SpinUntil(() => JSInterop.Invocations["createSortableElement"].Count == 1, TimeSpan.FromSeconds(10)));
+
+        cut.Find("svg.tw-cursor-pointer").Click();
+        cut.Find("svg.tw-cursor-pointer").Click();
+
+        // The service waits a moment for the element before it calls the script.
+        Assert.True(SpinWait.SpinUntil(() => JSInterop.Invocations["createSortableElement"].Count == 2, TimeSpan.FromSeconds(10)));
+    }
+
+    [Fact]
+    public async Task Saving_the_easy_wizards_case_closure_step_twice_keeps_one_closure_rule()
+    {
+        var (_, created, state) = await SetUpAsync();
+        // The wizard works on the pipeline's target dataset, which a run stores.
+        Assert.True((await DatasetPipelineHelper.RunPipeLine(db.AsSystem(), created.DatasetPipelineId, Guid.NewGuid())).Success);
+        var target = db.AsSystem().Datasets.Get(created.TargetDatasetId);
+        // A new notebook records its creator, so the session runs as a stored user.
+        state.DbService.Init(DesktopSeedIdentity.UserId, db.ConnectionString);
+        var cut = Render<valdetor.Studio.Shared.Pages.EasyValdetor.Components.CaseClosureStep>(p => p.AddCascadingValue(state).Add(x => x.Dataset, target));
+        cut.WaitForAssertion(() => Assert.Contains("Approve", cut.Markup));
+
+        cut.FindAll("button").Single(b => b.TextContent.Contains("Save and continue")).Click();
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(b => b.TextContent.Contains("Save and continue")).Click());
+
+        var enrichment = new DatasetPipelineIO(db.AsSystem()).LoadEnrichment(created.Pipeline!.Enrichment!.EnrichmentId);
+        Assert.Single(enrichment.FindNotebook("Case Closure")!.Blocks);
+        Assert.Empty(errors);
     }
 }

@@ -8,10 +8,13 @@ using valdetor.ComponentBus;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.DatabaseRepository.Models;
+using valdetor.Engine.Blocks;
+using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.Project;
 using valdetor.Shared.Enums;
 using valdetor.Shared.Events;
 using valdetor.Shared.Services;
+using valdetor.Shared.Services.Sortable;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Helpers;
 using valdetor.Studio.Shared;
@@ -118,6 +121,59 @@ public partial class NotebookPageTests : BunitContext, IAsyncLifetime
         // A single-value view starts collapsed under its header; its caret opens it.
         cut.WaitForAssertion(() => cut.Find("i.fa-caret-right").Click());
         cut.WaitForAssertion(() => Assert.Equal("3", cut.FindComponent<valdetor.CalculatorViews.SingleValue.CaseCount.CalculatorCaseCountDisplay>().Find("div.tw-text-2xl").TextContent.Trim()));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task Editing_an_investigations_description_keeps_it_on_the_operation_center()
+    {
+        var investigation = await LatePayments();
+        investigation.IsUsedForOperationCenter = true;
+
+        var cut = Render<EditInvestigationDialog>(p => p.AddCascadingValue(state).Add(x => x.Investigation, investigation));
+        cut.Find("textarea").Change("Paid after 30 days");
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
+
+        cut.WaitForAssertion(() => Assert.Equal("Paid after 30 days", state.DbService.Database.Investigations.Find(investigation.InvestigationId)!.InvestigationDescription));
+        Assert.True(state.DbService.Database.Investigations.Find(investigation.InvestigationId)!.IsUsedForOperationCenter);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task An_investigation_dragged_from_the_top_to_the_bottom_is_saved_last()
+    {
+        foreach (var name in new[] { "Late payments", "Rework", "Returns" })
+        {
+            var create = Render<CreateInvestigationDialog>(p => p.AddCascadingValue(state).Add(x => x.ShowNewInvestigationDialog, true));
+            (create.Instance.DatasetName, create.Instance.InvestigationName) = ("orders", name);
+            await create.InvokeAsync(create.Instance.HandleFormSubmit);
+        }
+        var cut = Render<InvestigationIndex>(p => p.AddCascadingValue(state));
+        cut.WaitForAssertion(() => Assert.Equal(3, cut.Instance.InvestigationGrid.GridRows.Count));
+        var ids = cut.Instance.InvestigationGrid.GridRows.OrderBy(r => r.Order).Select(r => r.Id.ToString()).ToArray();
+
+        await cut.InvokeAsync(() => Services.GetRequiredService<ISessionBus>().Publish(new SortableJSEvent { DataId = ids[0], ListData = [ids[1], ids[2], ids[0]] }));
+
+        cut.WaitForAssertion(() => Assert.Equal([ids[1], ids[2], ids[0]],
+            ids.Select(id => state.DbService.Database.Investigations.Find(Guid.Parse(id))).OrderBy(i => i.InvestigationOrder).Select(i => i.InvestigationId.ToString())));
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public async Task A_block_inserted_below_the_first_block_comes_right_after_it()
+    {
+        var notebook = (await LatePayments()).MainNotebook;
+        var first = new FilterBlock("Three events", new FilterEventCountPerCase(3, 3));
+        var last = new FilterBlock("Two events", new FilterEventCountPerCase(2, 2));
+        notebook.AddBlock(first, false);
+        notebook.AddBlock(last, false);
+        var cut = Render<NotebookWrapperComponent>(p => p.AddCascadingValue(state).Add(x => x.Notebook, notebook));
+
+        await cut.InvokeAsync(() => cut.Instance.CommandCallbackHandler((EBlockCommand.InsertDuplicateBlockBelow, first)));
+        var added = new FilterBlock("One event", new FilterEventCountPerCase(1, 1));
+        await cut.InvokeAsync(() => cut.Instance.AddBlockToNotebook(added));
+
+        Assert.Equal([first, added, last], notebook.Blocks.Where(b => b is FilterBlock));
         Assert.Empty(errors);
     }
 }
