@@ -45,35 +45,9 @@ public class GroupADashboardTests : BunitContext
     [Fact]
     public async Task The_dashboards_page_opens_its_block_list_when_the_empty_dashboard_is_clicked()
     {
-        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
-        var database = db.AsSystem();
-        var tenant = database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
-            false, false, false, false, false, 10, 10, false).GetAwaiter().GetResult();
-        var project = database.Projects.AddProject(tenant.TenantId, "Purchasing", "");
-        StartupHelpers.ConfigureServices(Services, new ConfigurationBuilder().Build());
-        Services.AddLogging();
-        Services.AddScoped<DashboardService>();
-        Services.AddSingleton<valdetor.BlockViews.ValdetorViewFactory>();
-        Services.AddScoped<ICopilotModelService, CopilotModelService>(); // the dashboard's copilot panel, as Program registers it
-        Services.AddScoped<ICopilotServiceFactory, CopilotServiceFactory>();
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        AddAuthorization().SetAuthorized("Ann Analyst").SetPolicies("DashboardViewPolicy", "DashboardManagePolicy");
         var errors = new List<string>();
-        var messages = Services.GetRequiredService<MessageService>();
-        messages.OnShowError = e => errors.Add(e.text);
-        var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
-        state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), new ActionLogScopedService()) { CurrentTenant = tenant };
-        state.ApplicationStateContainer.SetCurrentUser(database.Users.AddUser(Guid.NewGuid(), 1, "Ann Analyst", "ann@example.test"));
-        state.ApplicationStateContainer.SetProject(new ValdetorProject("acme") { ProjectId = project.ProjectId });
-        state.DbService = Services.GetRequiredService<ValdetorDbService>();
-        state.DbService.InitFullPermissions(db.ConnectionString);
-        state.MessageService = messages;
-        state.ActionLogScoped = Services.GetRequiredService<ActionLogScopedService>();
-        state.SessionBus = Services.GetRequiredService<ISessionBus>();
-        state.ServerSettingsHelper = (ServerSettingsHelper)RuntimeHelpers.GetUninitializedObject(typeof(ServerSettingsHelper));
-        var add = Render<AddNewDashboardComponent>(p => p.AddCascadingValue(state).Add(x => x.ShowNewDashboardDialog, true));
-        add.Instance.DashboardName = "Operations";
-        await add.InvokeAsync(add.Instance.HandleFormSubmit);
+        var state = StartOnProject(errors);
+        await AddDashboard(state, "Operations");
         var dashboard = Assert.Single(state.GetCurrentProjectDashboardsOrdered());
 
         var page = Render<Dashboard>(p => p.AddCascadingValue(state).Add(x => x.DashboardId, dashboard.DashboardId));
@@ -85,7 +59,7 @@ public class GroupADashboardTests : BunitContext
         Assert.Empty(errors);
     }
 
-    /// <summary>The services and application state of the first test, on a new tenant and project.</summary>
+    /// <summary>The services and application state of the dashboard tests, on a new tenant and project.</summary>
     private ValdetorApplicationState StartOnProject(List<string> errors)
     {
         ValdetorDatabase.StaticConnectionString = db.ConnectionString;
@@ -97,7 +71,7 @@ public class GroupADashboardTests : BunitContext
         Services.AddLogging();
         Services.AddScoped<DashboardService>();
         Services.AddSingleton<valdetor.BlockViews.ValdetorViewFactory>();
-        Services.AddScoped<ICopilotModelService, CopilotModelService>();
+        Services.AddScoped<ICopilotModelService, CopilotModelService>(); // the dashboard's copilot panel, as Program registers it
         Services.AddScoped<ICopilotServiceFactory, CopilotServiceFactory>();
         JSInterop.Mode = JSRuntimeMode.Loose;
         AddAuthorization().SetAuthorized("Ann Analyst").SetPolicies("DashboardViewPolicy", "DashboardManagePolicy");

@@ -161,11 +161,11 @@ public sealed class ProjectUserPackageServiceTests : IDisposable
         Assert.Equal(new[] { "EMPTY_FILE", "DISALLOWED_EXTENSION", "INVALID_ZIP" }, new[] { empty.ErrorCode, text.ErrorCode, notZip.ErrorCode });
     }
 
-    [Fact]
-    public async Task A_block_inserted_after_another_takes_its_place_in_the_notebook_chain()
+    /// <summary>An investigation on a new dataset of a new project, for the notebook tests.</summary>
+    private async Task<Guid> NewInvestigation(string projectName)
     {
         var tenantId = (await Tenant()).TenantId;
-        var project = Projects().CreateProjectWithResult(tenantId, "Chain", "", DesktopSeedIdentity.UserId).Project!;
+        var project = Projects().CreateProjectWithResult(tenantId, projectName, "", DesktopSeedIdentity.UserId).Project!;
         var investigationId = Guid.NewGuid();
         _dbService.Database.Investigations.Add(new TblInvestigation
         {
@@ -176,6 +176,13 @@ public sealed class ProjectUserPackageServiceTests : IDisposable
                 CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", Source = "Csv"
             }).DatasetId
         });
+        return investigationId;
+    }
+
+    [Fact]
+    public async Task A_block_inserted_after_another_takes_its_place_in_the_notebook_chain()
+    {
+        var investigationId = await NewInvestigation("Chain");
         var service = new NotebookService(_dbService, NullLogger<NotebookService>.Instance);
 
         var notebook = service.CreateNotebook(investigationId, "Analysis", null, null, DesktopSeedIdentity.UserId)!;
@@ -192,18 +199,7 @@ public sealed class ProjectUserPackageServiceTests : IDisposable
     [Fact]
     public async Task A_repeated_block_in_a_reorder_or_a_move_after_itself_keeps_the_notebook_chain()
     {
-        var tenantId = (await Tenant()).TenantId;
-        var project = Projects().CreateProjectWithResult(tenantId, "Reorder", "", DesktopSeedIdentity.UserId).Project!;
-        var investigationId = Guid.NewGuid();
-        _dbService.Database.Investigations.Add(new TblInvestigation
-        {
-            InvestigationId = investigationId, ProjectId = project.ProjectId, InvestigationName = "I", InvestigationDescription = "",
-            DatasetId = _dbService.Database.Datasets.Add(new TblDataset
-            {
-                DatasetId = Guid.NewGuid(), ProjectId = project.ProjectId, DatasetName = "D", DateCreated = DateTime.UtcNow,
-                CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", Source = "Csv"
-            }).DatasetId
-        });
+        var investigationId = await NewInvestigation("Reorder");
         var notebooks = new NotebookService(_dbService, NullLogger<NotebookService>.Instance);
         var notebook = notebooks.CreateNotebook(investigationId, "Analysis", null, null, DesktopSeedIdentity.UserId)!;
         var a = notebooks.CreateBlock(notebook.NotebookId, 1, "FilterA", "A", null, "{}", null, null)!;

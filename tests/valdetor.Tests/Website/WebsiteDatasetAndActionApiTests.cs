@@ -31,7 +31,7 @@ public class WebsiteDatasetAndActionApiTests
     }
 
     [Fact]
-    public async Task TheDatasetApiTakesACsvLogAndListsItAndRefusesAFileOfAnotherType()
+    public async Task TheDatasetApiTakesACsvLogAndListsItAndRefusesAFileOfAnotherTypeOrAnUpdateItCannotLoad()
     {
         var dir = Directory.CreateTempSubdirectory("w128csv").FullName;
         var storage = CyraNexStaticInfo.LocalStorageDirectory;
@@ -59,6 +59,14 @@ public class WebsiteDatasetAndActionApiTests
             // The upload's dataset and the one its enrichment pipeline made from it.
             Assert.Equal(new[] { "Orders", "Orders - Enriched" }, items.Select(i => i.GetProperty("datasetName").GetString()).OrderBy(n => n));
             Assert.Equal("Orders", items.Single(i => i.GetProperty("datasetId").GetGuid() == load.GetProperty("datasetId").GetGuid()).GetProperty("datasetName").GetString());
+
+            // An update whose file lacks the dataset's case column cannot be loaded.
+            var update = new MultipartFormDataContent();
+            var file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("Order,Activity,Start,Time,Resource\nA1,Create,2024-04-03 07:00,2024-04-03 08:00,Ann\n"));
+            file.Headers.ContentType = new MediaTypeHeaderValue("text/csv");
+            update.Add(file, "file", "orders.csv");
+            var updated = await client.PutAsync($"api/{host.TenantId}/{project.ProjectId}/Dataset/{load.GetProperty("datasetId").GetGuid()}/csv", update);
+            Assert.Equal(HttpStatusCode.UnprocessableEntity, updated.StatusCode);
         }
         finally
         {
@@ -111,38 +119,5 @@ public class WebsiteDatasetAndActionApiTests
         Assert.True(updated.IsSuccessStatusCode, await updated.Content.ReadAsStringAsync());
         var trigger = Assert.Single((await Json(updated)).GetProperty("triggers").EnumerateArray());
         Assert.Equal(("MinuteScheduler", "2024-03-01"), (trigger.GetProperty("triggerType").GetString(), trigger.GetProperty("startDate").GetString()));
-    }
-
-    [Fact]
-    public async Task ACsvUpdateThatCannotBeLoadedIsReportedAsUnprocessable()
-    {
-        var dir = Directory.CreateTempSubdirectory("w128upd").FullName;
-        var storage = CyraNexStaticInfo.LocalStorageDirectory;
-        await using var host = await WebsiteHost.StartAsync();
-        try
-        {
-            CyraNexStaticInfo.LocalStorageDirectory = dir;
-            valdetor.Engine.Storage.ValdetorStorageHelper.Initialize(valdetor.Engine.Storage.StorageLocationType.FileStorage, Path.Combine(dir, "storage"));
-            valdetor.Studio.Shared.Services.DatasetUploadService.Initialize(Path.Combine(dir, "upload"));
-            var project = host.Db.AsSystem().Projects.AddProject(host.TenantId, "Process", "");
-            var client = host.Authorized();
-            var api = $"api/{host.TenantId}/{project.ProjectId}/Dataset";
-            var csv = "Case,Activity,Start,Time,Resource\nA1,Create,2024-04-03 07:00,2024-04-03 08:00,Ann\n";
-            var datasetId = (await Json(await client.PostAsync($"{api}/csv", CsvForm("orders.csv", csv)))).GetProperty("datasetId").GetGuid();
-
-            // The new file lacks the dataset's case column.
-            var update = new MultipartFormDataContent();
-            var file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("Order,Activity,Start,Time,Resource\nA1,Create,2024-04-03 07:00,2024-04-03 08:00,Ann\n"));
-            file.Headers.ContentType = new MediaTypeHeaderValue("text/csv");
-            update.Add(file, "file", "orders.csv");
-            var updated = await client.PutAsync($"{api}/{datasetId}/csv", update);
-
-            Assert.Equal(HttpStatusCode.UnprocessableEntity, updated.StatusCode);
-        }
-        finally
-        {
-            CyraNexStaticInfo.LocalStorageDirectory = storage;
-            Directory.Delete(dir, true);
-        }
     }
 }
