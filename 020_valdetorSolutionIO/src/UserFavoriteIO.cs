@@ -54,11 +54,11 @@ namespace valdetor.SolutionIO
         }
 
         /// <summary>
-        /// Returns one favorite for the entity, or null; the user is not part of the lookup.
+        /// Returns the user's favorite for the entity, or null.
         /// </summary>
-        public UserFavorite? GetFavoriteByEntity(Guid entityId)
+        public UserFavorite? GetFavoriteByEntity(Guid userId, Guid entityId)
         {
-            TblUserFavorite? result = _db.UserFavorites.GetByEntityId(entityId);
+            TblUserFavorite? result = _db.UserFavorites.GetByEntityId(userId, entityId);
 
             if (result == null) 
             {

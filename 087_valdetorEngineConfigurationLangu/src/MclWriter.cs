@@ -230,7 +230,7 @@ namespace valdetor.Engine.ConfigurationLanguage
             };
 
             // dashboards
-            DashboardConfiguration dashboardConfig = DashboardToConfigFull(dashboard, valdetorInvestigations);
+            DashboardConfiguration dashboardConfig = DashboardToConfig(dashboard);
             mclConfig.Dashboards = new List<DashboardConfiguration> { dashboardConfig };
             foreach (var investigation in valdetorInvestigations)
             {
@@ -502,31 +502,6 @@ namespace valdetor.Engine.ConfigurationLanguage
             {
                 var panelConfig = PanelToConfig(panel);
                 result.Panels.Add(panelConfig);
-            }
-
-            return result;
-        }
-
-        private static DashboardConfiguration DashboardToConfigFull(ValdetorDashboard dashboard, ValdetorInvestigation[] valdetorInvestigations)
-        {
-            var result = new DashboardConfiguration
-            {
-                Id = dashboard.DashboardId,
-                Description = dashboard.Description,
-                IsNotebookDashboard = dashboard.IsNotebookDashboard,
-                Name = dashboard.Name,
-                Panels = new List<DashboardPanelConfiguration>()
-            };
-
-            foreach (var panel in dashboard.DashboardPanels)
-            {
-                var panelConfig = PanelToConfig(panel);
-                result.Panels.Add(panelConfig);
-            }
-
-            foreach (var investigation in valdetorInvestigations)
-            {
-                InvestigationToConfig(investigation);
             }
 
             return result;

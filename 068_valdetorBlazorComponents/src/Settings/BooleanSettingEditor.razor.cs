@@ -143,18 +143,14 @@ public class BooleanSettingEditor : ComponentBase
         builder.CloseElement();
     }
 
-    protected override void OnInitialized()
-    {
-        LoadSetting();
-    }
-
     private ISettingsDataSource _loadedDataSource;
     private string _loadedSettingKey;
 
     protected override void OnParametersSet()
     {
-        // Reloading only when DataSource or SettingKey changes picks up a new source or key while
-        // keeping an unsaved selection when the parent re-renders.
+        // The first set loads the setting. Reloading only when DataSource or SettingKey changes
+        // picks up a new source or key while keeping an unsaved selection when the parent
+        // re-renders.
         if (!ReferenceEquals(DataSource, _loadedDataSource) || SettingKey != _loadedSettingKey)
         {
             _loadedDataSource = DataSource;

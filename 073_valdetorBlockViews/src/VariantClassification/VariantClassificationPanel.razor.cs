@@ -205,9 +205,8 @@ public partial class VariantClassificationPanel : ComponentBase
 
             // Build display list
             UpdateDisplayVariants();
-            // Notes are restored inside LoadSettingsFromOperator onto DisplayVariants. At that
-            // point DisplayVariants is still empty on a first run. UpdateDisplayVariants carries
-            // over only notes that are already present on items, so notes are applied again here.
+            // Notes are restored onto DisplayVariants, so only now that the display list is
+            // built; UpdateDisplayVariants carries over only notes already present on items.
             if (InitialOperator != null)
             {
                 RestoreVariantNotes(InitialOperator);
@@ -446,10 +445,8 @@ public partial class VariantClassificationPanel : ComponentBase
         // 5. Restore or rebuild model
         RestoreModel(ops);
 
-        // 6. Restore variant notes
-        RestoreVariantNotes(ops);
-
-        // 7. Restore activity rules
+        // 6. Restore activity rules (the variant notes are restored once the display list
+        // exists, after UpdateDisplayVariants)
         RestoreActivityRules(ops);
     }
 

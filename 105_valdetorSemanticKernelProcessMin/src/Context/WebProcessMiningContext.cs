@@ -375,9 +375,6 @@ public class WebProcessMiningContext : IProcessMiningContext
             await _persistBlockCallback(filterBlock);
         }
 
-        // Update our view to point to after this block
-        _activeCaseView = _notebook.OutputBlock?.OutputCaseView;
-
         // Also add to our local tracking
         var casesAfter = filterBlock.OutputCaseView?.Rows.Count ?? 0;
         var notebookBlock = new NotebookBlock
@@ -393,8 +390,8 @@ public class WebProcessMiningContext : IProcessMiningContext
             CasesBefore = casesBefore,
             CasesAfter = casesAfter
         };
-        // Tracked as a Filter with its FilterInstance, so RecalculateView will later apply the
-        // filter again to the local view.
+        // Tracked as a Filter with its FilterInstance, so RecalculateView applies the filter
+        // again to the local view, sets the view to after this block and chains the counts.
         _blockStack.Add(notebookBlock);
         RecalculateView();
 

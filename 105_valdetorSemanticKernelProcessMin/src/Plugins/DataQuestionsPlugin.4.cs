@@ -49,6 +49,8 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
 
                 // Calculate outcome threshold based on type
                 string outcomeDescription = "";
+                // The long-duration median, set once here and used again to score the groups.
+                double medianDuration = 0;
                 // Matching is case-insensitive. An unknown type returns before any report text is
                 // built.
                 switch (outcomeType.ToLower())
@@ -56,9 +58,7 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                     case "long_duration":
                         var durations = caseView.Rows.Where(c => c.Events.Length > 1).Select(c =>
                         {
-                            // Single-event cases are left out, so this median matches the one
-                            // used to score groups.
-                            if (c.Events.Length <= 1) return 0.0;
+                            // Single-event cases are left out of the median.
                             var first = c.Events[0].Time;
                             var last = c.Events[c.Events.Length - 1].Time;
                             return (last - first).TotalHours;
@@ -69,7 +69,7 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
 
                         // Index Count/2 takes the upper middle value for even counts. For
                         // durations 1, 2, 5, 9 it picks 5, not the average 3.5.
-                        double medianDuration = durations[durations.Count / 2];
+                        medianDuration = durations[durations.Count / 2];
                         outcomeDescription = $"Cases with duration > {FormatHours(medianDuration)} (above median)";
                         break;
 
@@ -122,23 +122,14 @@ namespace valdetor.SemanticKernel.ProcessMining.Plugins
                             switch (outcomeType.ToLower())
                             {
                                 case "long_duration":
-                                    // This threshold leaves out single-event cases, which
-                                    // therefore can never count as long in the group rate.
-                                    var medianDur = caseView.Rows
-                                        .Where(c => c.Events.Length > 1)
-                                        .Select(c => (c.Events[c.Events.Length - 1].Time - c.Events[0].Time).TotalHours)
-                                        .OrderBy(d => d).ToList();
-                                    if (medianDur.Count > 0)
-                                    {
-                                        double median = medianDur[medianDur.Count / 2];
-                                        // This is the share of the group strictly above the
-                                        // median, as a percentage. For example, 4 of 5 cases gives
-                                        // 80.
-                                        outcomeRate = (double)casesInGroup.Count(c =>
-                                            c.Events.Length > 1 &&
-                                            (c.Events[c.Events.Length - 1].Time - c.Events[0].Time).TotalHours > median)
-                                            / casesInGroup.Count * 100;
-                                    }
+                                    // The median leaves out single-event cases, which therefore
+                                    // can never count as long in the group rate. This is the share
+                                    // of the group strictly above the median, as a percentage. For
+                                    // example, 4 of 5 cases gives 80.
+                                    outcomeRate = (double)casesInGroup.Count(c =>
+                                        c.Events.Length > 1 &&
+                                        (c.Events[c.Events.Length - 1].Time - c.Events[0].Time).TotalHours > medianDuration)
+                                        / casesInGroup.Count * 100;
                                     break;
 
                                 case "has_rework":

@@ -34,13 +34,12 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 		}
 
 		/// <summary>
-		/// Gets a user favorite by entity ID.
+		/// Gets a user's favorite by entity ID.
 		/// </summary>
-		public TblUserFavorite GetByEntityId(Guid entityId)
+		public TblUserFavorite GetByEntityId(Guid userId, Guid entityId)
 		{
-			// Returns the first row holding the entity, or null when none does; the user is not
-			// part of the match.
-			return Context.TblUserFavorites.FirstOrDefault(f => f.EntityId == entityId);
+			// Returns the user's row holding the entity, or null when none does.
+			return Context.TblUserFavorites.FirstOrDefault(f => f.UserId == userId && f.EntityId == entityId);
 		}
 
 		/// <summary>

@@ -66,9 +66,11 @@ public class CaseFrequencyByVariantGrid : ComponentBase
             }
         };
         // The table schema must exist before SetData fills rows, since SetData returns early when
-        // Data is null.
+        // Data is null. The output is noted as loaded, so the first OnParametersSet does not
+        // build the same table again.
         InitializeDataTable();
         SetData();
+        LoadedVariantsOutput = VariantsOutput;
     }
 
     /// <summary>Add variants from VariantsOutput to the Data DataTable</summary>

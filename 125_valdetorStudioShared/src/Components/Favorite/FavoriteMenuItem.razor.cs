@@ -44,7 +44,7 @@ namespace valdetor.Studio.Shared.Components.Favorite
                 // The lookup goes by EntityId among the current user's favorites and runs after the
                 // first render. OnAfterRender does not re-render by itself, so StateHasChanged is
                 // needed to show the loaded state.
-                UserFavorite = FavoriteIO.GetFavoriteByUserId(ApplicationState.GetCurrentUserId()).FirstOrDefault(x => x.EntityId == EntityId);
+                UserFavorite = FavoriteIO.GetFavoriteByEntity(ApplicationState.GetCurrentUserId(), EntityId);
                 await Task.Delay(1);
                 await InvokeAsync(StateHasChanged);
             }
