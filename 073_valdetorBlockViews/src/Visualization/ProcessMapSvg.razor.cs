@@ -126,13 +126,13 @@ namespace valdetor.BlockViews.Visualization
                 // An empty or fully hidden node array falls back to a fixed 400-pixel width so the
                 // container still has a size; BuildRenderTree shows the empty message before this
                 // fallback would be drawn.
-                if (Layout?.Nodes == null || !Layout.Nodes.Any(n => !n.Hidden))
+                if (!HasNodes)
                 {
                     return 400;
                 }
                 // Only visible nodes count toward the width, so a hidden node at the far right
                 // does not leave blank space.
-                var maxX = Layout.Nodes.Where(n => !n.Hidden).Max(n => n.X);
+                var maxX = VisibleNodes.Max(n => n.X);
                 // The right edge is the left of the last column plus one node width plus padding
                 // on both sides. With the defaults and maxX = 3: 40 + 3*180 = 580, then 580 + 120
                 // + 80 = 780 pixels.
@@ -147,12 +147,12 @@ namespace valdetor.BlockViews.Visualization
         {
             get
             {
-                if (Layout?.Nodes == null || !Layout.Nodes.Any(n => !n.Hidden))
+                if (!HasNodes)
                 {
                     return 300;
                 }
                 // As with the width, only visible nodes count toward the height.
-                var maxY = Layout.Nodes.Where(n => !n.Hidden).Max(n => n.Y);
+                var maxY = VisibleNodes.Max(n => n.Y);
                 // With the defaults and maxY = 2: 40 + 2*80 = 200, then 200 + 40 + 80 = 320
                 // pixels.
                 return ScaleY(maxY) + NodeHeight + Padding * 2;

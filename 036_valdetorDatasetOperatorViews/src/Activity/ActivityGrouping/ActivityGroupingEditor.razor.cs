@@ -70,26 +70,9 @@ public partial class ActivityGroupingEditor : ValdetorDatasetOperatorEditorBase
     protected override void SetDefaultValuesOnAfterRender(SuperCaseView caseView)
     {
         // Runs off the render thread so computing activity stats does not block the UI;
-        // InvokeAsync marshals the re-render back to the dispatcher. Exceptions here are routed
-        // to RaiseException through InvokeAsync.
-        Task.Run(async () =>
-        {
-            try
-            {
-                this.SetValidActivityValues(caseView);
-                // Cleared only after both lists are filled, so the checklist leaves its loading state
-                // with complete data.
-                this.Loading = false;
-                await Task.Delay(1);
-                await InvokeAsync(StateHasChanged);
-            }
-            catch (Exception ex)
-            {
-                this.Loading = false;
-                await InvokeAsync(() => this.RaiseException(ex));
-                await InvokeAsync(StateHasChanged);
-            }
-        });
+        // InvokeAsync marshals the re-render back to the dispatcher. Loading is cleared only after
+        // both lists are filled, so the checklist leaves its loading state with complete data.
+        RunOffRenderThread(() => SetValidActivityValues(caseView), () => Loading = false);
     }
 
     /// <summary>

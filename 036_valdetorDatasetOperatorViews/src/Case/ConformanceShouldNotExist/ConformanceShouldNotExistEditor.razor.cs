@@ -101,26 +101,9 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceShouldNotExist
             SetValidSeverity();
 
             // The activity calculation runs off the render thread, and the UI update is marshalled
-            // back through InvokeAsync.
-            Task.Run(async () =>
-            {
-                try
-                {
-                    // Update list of valid activities
-                    SetValidActivityValues(caseView);
-                    // Loading is cleared only after Activities and SelectedActivities are filled, so
-                    // the checklist never shows a partial list as loaded.
-                    this.Loading = false;
-                    await Task.Delay(1);
-                    await InvokeAsync(StateHasChanged);
-                }
-                catch (Exception exception)
-                {
-                    this.Loading = false;
-                    await InvokeAsync(() => RaiseException(exception));
-                    await InvokeAsync(StateHasChanged);
-                }
-            });
+            // back through InvokeAsync. Loading is cleared only after Activities and
+            // SelectedActivities are filled, so the checklist never shows a partial list as loaded.
+            RunOffRenderThread(() => SetValidActivityValues(caseView), () => Loading = false);
         }
 
         /// <summary>

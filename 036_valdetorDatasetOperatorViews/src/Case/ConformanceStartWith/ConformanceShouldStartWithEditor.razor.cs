@@ -75,25 +75,7 @@ namespace valdetor.DatasetOperatorViews.Case.ConformanceStartWith
 
             // The activity query is not awaited, so the first render completes and shows the
             // loading state while the list is being built.
-            Task.Run(async () =>
-            {
-                try
-                {
-                    // This runs on a thread-pool thread, so Activities and SelectedActivities are
-                    // filled outside the renderer. The render that follows is marshalled back through
-                    // InvokeAsync.
-                    SetValidActivityValues(caseView);
-                    this.Loading = false;
-                    await Task.Delay(1);
-                    await this.InvokeAsync(this.StateHasChanged);
-                }
-                catch (Exception ex)
-                {
-                    this.Loading = false;
-                    await this.InvokeAsync(() => this.RaiseException(ex));
-                    await this.InvokeAsync(this.StateHasChanged);
-                }
-            });
+            RunOffRenderThread(() => SetValidActivityValues(caseView), () => Loading = false);
         }
 
         public override void ValidateInputSettings()

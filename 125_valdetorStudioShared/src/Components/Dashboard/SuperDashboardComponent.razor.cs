@@ -1208,66 +1208,64 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                     Log?.LogError(errorMessage);
                     MessageService?.ShowError(errorMessage);
                 }
-                else if (!dashboardBlock.HasError) {
+                else {
                     var panel = DashboardPanelFactory.Instance.CreateDashboardPanel(dashboardBlock.DataSelector.DefaultPanelType);
                     ArgumentNullException.ThrowIfNull(panel, "panel");
-                    PanelSettings settings;
+                    // A block with an error gets a panel of the panel type's default size, with
+                    // no title, settings or options of its own.
+                    panel.SizeX = panel.DefaultSizeX;
+                    panel.SizeY = panel.DefaultSizeY;
 
-                    if (!string.IsNullOrEmpty(dashboardBlock.DisplaySettings)) {
-                        // Malformed JSON throws here, and the outer catch reports it, so the panel
-                        // is not added.
-                        settings = JsonConvert.DeserializeObject<PanelSettings>(dashboardBlock.DisplaySettings);
-                        if (settings != null) {
-                            // A stored size of zero or less falls back to the panel type's
-                            // default. For example, {"PanelSizeX":0,"PanelSizeY":4} gives the
-                            // default width and a height of 4.
-                            panel.SizeX = settings.PanelSizeX > 0 ? settings.PanelSizeX : panel.DefaultSizeX;
-                            panel.SizeY = settings.PanelSizeY > 0 ? settings.PanelSizeY : panel.DefaultSizeY;
+                    if (!dashboardBlock.HasError) {
+                        if (!string.IsNullOrEmpty(dashboardBlock.DisplaySettings)) {
+                            // Malformed JSON throws here, and the outer catch reports it, so the
+                            // panel is not added.
+                            PanelSettings settings = JsonConvert.DeserializeObject<PanelSettings>(dashboardBlock.DisplaySettings);
+                            if (settings != null) {
+                                // A stored size of zero or less falls back to the panel type's
+                                // default. For example, {"PanelSizeX":0,"PanelSizeY":4} gives the
+                                // default width and a height of 4.
+                                panel.SizeX = settings.PanelSizeX > 0 ? settings.PanelSizeX : panel.DefaultSizeX;
+                                panel.SizeY = settings.PanelSizeY > 0 ? settings.PanelSizeY : panel.DefaultSizeY;
+                            }
                         }
-                        else {
-                            panel.SizeX = panel.DefaultSizeX;
-                            panel.SizeY = panel.DefaultSizeY;
+
+                        panel.Title = dashboardBlock.Title;
+                        panel.Description = dashboardBlock.Description;
+                        panel.CreatedByUserDisplayName = ApplicationState.GetCurrentUserDisplayName();
+                        panel.CreatedByUserId = ApplicationState.GetCurrentUserId();
+
+                        // The block's saved operator settings are loaded into its selector, so the
+                        // FormatText and PanelDataReversed values read below reflect the saved
+                        // settings.
+                        dashboardBlock.DataSelector.LoadSettingsFromText(dashboardBlock.SaveOperatorSettingsToString());
+                        // Each matching selector type replaces ExtraOptions instead of merging into
+                        // it. A null FormatText becomes "" for the label and multi-column selectors
+                        // only.
+                        if (dashboardBlock.DataSelector is SelectorSingleValue selectorValue) {
+                            panel.ExtraOptions = new Dictionary<string, object>() {
+                                {"FormatText", selectorValue.FormatText}
+                            };
                         }
-                    }
-                    else {
-                        panel.SizeX = panel.DefaultSizeX;
-                        panel.SizeY = panel.DefaultSizeY;
+                        if (dashboardBlock.DataSelector is SelectorSingleValueFromLabel selectorValueFromLabel) {
+                            panel.ExtraOptions = new Dictionary<string, object>() {
+                                {"FormatText", selectorValueFromLabel.FormatText ?? ""}
+                            };
+                        }
+                        if (dashboardBlock.DataSelector is SelectorMultiColumns selectorMultiColumns) {
+                            panel.ExtraOptions = new Dictionary<string, object>() {
+                                {
+                                    "FormatText", selectorMultiColumns.FormatText ?? "" 
+                                },
+                                {
+                                    "Reversed", selectorMultiColumns.PanelDataReversed
+                                }
+                            };
+                        }
                     }
 
                     panel.Id = Guid.NewGuid();
-                    panel.Title = dashboardBlock.Title;
-                    panel.Description = dashboardBlock.Description;
                     panel.DashboardId = Dashboard.DashboardId;
-                    panel.CreatedByUserDisplayName = ApplicationState.GetCurrentUserDisplayName();
-                    panel.CreatedByUserId = ApplicationState.GetCurrentUserId();
-
-                    // The block's saved operator settings are loaded into its selector, so the
-                    // FormatText and PanelDataReversed values read below reflect the saved
-                    // settings.
-                    dashboardBlock.DataSelector.LoadSettingsFromText(dashboardBlock.SaveOperatorSettingsToString());
-                    // Each matching selector type replaces ExtraOptions instead of merging into
-                    // it. A null FormatText becomes "" for the label and multi-column selectors
-                    // only.
-                    if (dashboardBlock.DataSelector is SelectorSingleValue selectorValue) {
-                        panel.ExtraOptions = new Dictionary<string, object>() {
-                            {"FormatText", selectorValue.FormatText}
-                        };
-                    }
-                    if (dashboardBlock.DataSelector is SelectorSingleValueFromLabel selectorValueFromLabel) {
-                        panel.ExtraOptions = new Dictionary<string, object>() {
-                            {"FormatText", selectorValueFromLabel.FormatText ?? ""}
-                        };
-                    }
-                    if (dashboardBlock.DataSelector is SelectorMultiColumns selectorMultiColumns) {
-                        panel.ExtraOptions = new Dictionary<string, object>() {
-                            {
-                                "FormatText", selectorMultiColumns.FormatText ?? "" 
-                            },
-                            {
-                                "Reversed", selectorMultiColumns.PanelDataReversed
-                            }
-                        };
-                    }
                     panel.InputBlockId = dashboardBlock.BlockId;
 
                     // Placement is computed after sizing because the free space depends on the
@@ -1277,23 +1275,6 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                     int row = tuple.Item2;
                     panel.Column = column;
                     panel.Row = row;
-
-                    DashboardPanelBase newablebasePanel = CreatePanelWithContent(panel, dashboardBlock);
-                    Dashboard.AddDashboardPanel(newablebasePanel);
-                    await SavePanelsToDatabase(new List<DashboardPanelBase> { newablebasePanel });
-                }
-                else {
-
-                    var panel = DashboardPanelFactory.Instance.CreateDashboardPanel(dashboardBlock.DataSelector.DefaultPanelType);
-                    ArgumentNullException.ThrowIfNull(panel, "panel");
-                    panel.SizeX = panel.DefaultSizeX;
-                    panel.SizeY = panel.DefaultSizeY;
-                    panel.Id = Guid.NewGuid();
-                    panel.DashboardId = Dashboard.DashboardId;
-                    panel.InputBlockId = dashboardBlock.BlockId;
-                    var errorTuple = DashboardHelper.FindEmptySpace(Dashboard.DashboardPanels, panel.SizeX, panel.SizeY);
-                    panel.Column = errorTuple.Item1;
-                    panel.Row = errorTuple.Item2;
 
                     DashboardPanelBase newablebasePanel = CreatePanelWithContent(panel, dashboardBlock);
                     Dashboard.AddDashboardPanel(newablebasePanel);

@@ -135,20 +135,16 @@ namespace valdetor.Studio.Shared.Pages.Dashboards
 					var dashboardOrderList = this.ApplicationState.GetCurrentProjectDashboardsOrdered().Select(x => x.DashboardOrder).ToList();
 					var dashboards = this.ApplicationState.GetCurrentProjectDashboardsOrdered();
 					// When the existing order values need resetting, each current dashboard is
-					// saved with a fresh value appended after the ones already reassigned, so the new
+					// saved with a fresh value (0, 10000, 20000, ...) in its place, so the new
 					// dashboard's order is computed from the stored values.
 					if (SuperListOrdering.ShouldListBeReset(dashboardOrderList))
 					{
-						dashboardOrderList.Clear();
+						dashboardOrderList = SuperListOrdering.CreateListItems(dashboards.Count()).ToList();
 						for (int i = 0; i < dashboards.Count(); i++)
 						{
-							dashboards[i].DashboardOrder = SuperListOrdering.AddLast(dashboardOrderList);
-							dashboardOrderList.Add(dashboards[i].DashboardOrder);
+							dashboards[i].DashboardOrder = dashboardOrderList[i];
 							this.ApplicationState.SaveDashboardAndPanels(dashboards[i], false);
 						}
-						// The order list is read again after the saves so that AddLast works from
-						// the stored values and not from the earlier snapshot.
-						dashboardOrderList = this.ApplicationState.GetCurrentProjectDashboardsOrdered().Select(x => x.DashboardOrder).ToList();
 					}
 					// The new dashboard is given the order that puts it after every existing
 					// dashboard in the current project.

@@ -270,6 +270,25 @@ namespace valdetor.Studio.Shared.Pages.Investigations
             }
         }
 
+        /// <summary>
+        /// The placement rule of both reorders. index is where DataId sits in args.ListData. Any
+        /// index above zero makes the row whose Id sits at index - 1 in ListData the one to insert
+        /// after, and its order is returned. An index of 0, or -1 when DataId is missing from
+        /// ListData, gives null: the row goes before the smallest order. Guid.Parse throws when
+        /// that entry is not a Guid, and HandleReorder reports that as an error.
+        /// </summary>
+        private decimal? GetPredecessorOrder(SortableJSEvent args)
+        {
+            var listData = args.ListData.ToList();
+            int index = listData.IndexOf(args.DataId);
+
+            if (index > 0)
+            {
+                return InvestigationGrid?.GridRows?.FirstOrDefault(x => x?.Id == Guid.Parse(listData[index - 1]))?.Order;
+            }
+            return null;
+        }
+
         private async Task ReorderFolderRow(SortableJSEvent args, IEnumerable<decimal> currentRowOrders, InvestigationGridRow gridRow)
         {
             // When SuperListOrdering reports that the current orders need resetting, every row is
@@ -280,19 +299,7 @@ namespace valdetor.Studio.Shared.Pages.Investigations
                 ResetGridRowOrder();
             }
 
-            decimal? afterOrder = null;
-            // index is where DataId sits in args.ListData. Any index above zero makes the row whose
-            // Id sits at index - 1 in ListData the one to insert after. An index of 0, or -1 when
-            // DataId is missing from ListData, means the row goes before the smallest order.
-            // Guid.Parse throws when that entry is not a Guid, and HandleReorder reports that as
-            // an error.
-            var listData = args.ListData.ToList();
-            int index = listData.IndexOf(args.DataId);
-
-            if (index > 0)
-            {
-                afterOrder = InvestigationGrid?.GridRows?.FirstOrDefault(x => x?.Id == Guid.Parse(listData[index - 1]))?.Order;
-            }
+            decimal? afterOrder = GetPredecessorOrder(args);
 
             if (gridRow?.Folder != null)
             {
@@ -334,17 +341,7 @@ namespace valdetor.Studio.Shared.Pages.Investigations
                 ResetGridRowOrder();
             }
 
-            decimal? afterOrder = null;
-            // Same placement rule as for folder rows: the row whose Id sits at index - 1 in
-            // ListData when index is above zero, otherwise before the smallest order. Guid.Parse
-            // throws when that entry is not a Guid, and HandleReorder reports it.
-            var listData = args.ListData.ToList();
-            int index = listData.IndexOf(args.DataId);
-
-            if (index > 0)
-            {
-                afterOrder = InvestigationGrid?.GridRows?.FirstOrDefault(x => x?.Id == Guid.Parse(listData[index - 1]))?.Order;
-            }
+            decimal? afterOrder = GetPredecessorOrder(args);
 
             if (gridRow?.Investigation != null)
             {

@@ -124,15 +124,7 @@ namespace valdetor.Studio.Shared.Pages.Notebook
 				if (NotebookDialogParameters != null)
 				{
 					NotebookDialogParameters.Notebook = relatedItem.RelatedNotebook;
-				}
-
-				if (NotebookDialogParameters != null)
-				{
 					NotebookDialogParameters.NavigateFromTitle = relatedItem.BlockTitle;
-				}
-
-				if (NotebookDialogParameters != null)
-				{
 					NotebookDialogParameters.EntityLinks = relatedItem.NavigationLinks;
 				}
 

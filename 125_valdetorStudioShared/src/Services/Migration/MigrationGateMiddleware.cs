@@ -129,88 +129,89 @@ namespace valdetor.Studio.Shared.Services.Migration
         {
             // Any exception while evaluating the gate falls through to the catch below, which lets
             // the request continue, so a database outage never turns into a redirect loop.
-            var forwarded = false;
             try
             {
-                // 1. Bypass for the gate's own polling endpoints + framework assets.
-                if (ShouldBypass(context))
+                if (!await ShouldPassAsync(context, db))
                 {
-                    // Allow-listed paths skip every DB and cache lookup, including the gate page
-                    // itself, which would otherwise redirect to itself.
-                    forwarded = true;
-                    await _next(context);
+                    // 6. Still in flight → keep users out until the conversion completes.
+                    context.Response.Redirect(GatePath);
                     return;
                 }
-
-                // 2. Fast path: users who hit any URL AFTER the sweep has declared the
-                //    project universe converted. One bool read, no DB, no allocation.
-                if (GlobalConvertedConfirmed)
-                {
-                    // Once the flag is latched it is never cleared in this process, so a later
-                    // rise in v=1 rows does not bring the gate back until a restart.
-                    forwarded = true;
-                    await _next(context);
-                    return;
-                }
-
-                // 3. Mode is Background → conversion in progress on Admin2's page;
-                //    let the user through, Admin2 will flip the flag when the sweep
-                //    reports completion. We watch the cached mode (no DB hit) — this
-                //    matches the business logic: while the mode stays "Background",
-                //    operator has asked to skip.
-                var cachedMode = _modeSettings.PeekCachedMode();
-                // Only a cached Background value releases here; a cached Locked or Unset value
-                // falls through to the conversion probe in step 5.
-                if (cachedMode == MigrationMode.Background)
-                {
-                    forwarded = true;
-                    await _next(context);
-                    return;
-                }
-
-                // 4. No cached mode → the user hasn't visited Admin2 yet. Read the
-                //    persisted setting (cached after the first call so the next request
-                //    in this process is a memory hit). This is the "server restart
-                //    while mode is still Background" path.
-                if (!cachedMode.HasValue)
-                {
-                    // GetModeAsync returns Unset without caching when the read throws, so after a
-                    // DB error this branch runs again on the next request.
-                    var mode = await _modeSettings.GetModeAsync(db);
-                    if (mode == MigrationMode.Background)
-                    {
-                        forwarded = true;
-                        await _next(context);
-                        return;
-                    }
-                }
-
-                // 5. Is the server converted? If so, latch the global confirmation in
-                //    memory (so step 2 fires for every subsequent request on this
-                //    process) and release the gate. The persisted completion flag is
-                //    the cure for the "some projects remain v=1 but the migration is
-                //    done" scenario — without it we'd keep redirecting forever on a
-                //    leftover project that no one can fix.
-                if (await IsServerConvertedAsync(db))
-                {
-                    // Latching here has the same effect as MarkConverted: every later request in
-                    // this process takes the step 2 fast path.
-                    GlobalConvertedConfirmed = true;
-                    forwarded = true;
-                    await _next(context);
-                    return;
-                }
-
-                // 6. Still in flight → keep users out until the conversion completes.
-                context.Response.Redirect(GatePath);
             }
-            catch (Exception ex) when (!forwarded)
+            catch (Exception ex)
             {
                 // The request is passed on even when the redirect path failed part way, so a gate
                 // error shows up as normal access rather than a blocked user.
                 Log.Error(ex, "MigrationGateMiddleware: failed to evaluate gate, allowing request through");
-                await _next(context);
             }
+            // Passed on outside the try, so an error further down the pipeline is not taken for
+            // a gate error and the request is not run a second time.
+            await _next(context);
+        }
+
+        /// <summary>Steps 1 to 5 of the gate: true when the request may pass.</summary>
+        private async Task<bool> ShouldPassAsync(HttpContext context, ValdetorContext db)
+        {
+            // 1. Bypass for the gate's own polling endpoints + framework assets.
+            if (ShouldBypass(context))
+            {
+                // Allow-listed paths skip every DB and cache lookup, including the gate page
+                // itself, which would otherwise redirect to itself.
+                return true;
+            }
+
+            // 2. Fast path: users who hit any URL AFTER the sweep has declared the
+            //    project universe converted. One bool read, no DB, no allocation.
+            if (GlobalConvertedConfirmed)
+            {
+                // Once the flag is latched it is never cleared in this process, so a later
+                // rise in v=1 rows does not bring the gate back until a restart.
+                return true;
+            }
+
+            // 3. Mode is Background → conversion in progress on Admin2's page;
+            //    let the user through, Admin2 will flip the flag when the sweep
+            //    reports completion. We watch the cached mode (no DB hit) — this
+            //    matches the business logic: while the mode stays "Background",
+            //    operator has asked to skip.
+            var cachedMode = _modeSettings.PeekCachedMode();
+            // Only a cached Background value releases here; a cached Locked or Unset value
+            // falls through to the conversion probe in step 5.
+            if (cachedMode == MigrationMode.Background)
+            {
+                return true;
+            }
+
+            // 4. No cached mode → the user hasn't visited Admin2 yet. Read the
+            //    persisted setting (cached after the first call so the next request
+            //    in this process is a memory hit). This is the "server restart
+            //    while mode is still Background" path.
+            if (!cachedMode.HasValue)
+            {
+                // GetModeAsync returns Unset without caching when the read throws, so after a
+                // DB error this branch runs again on the next request.
+                var mode = await _modeSettings.GetModeAsync(db);
+                if (mode == MigrationMode.Background)
+                {
+                    return true;
+                }
+            }
+
+            // 5. Is the server converted? If so, latch the global confirmation in
+            //    memory (so step 2 fires for every subsequent request on this
+            //    process) and release the gate. The persisted completion flag is
+            //    the cure for the "some projects remain v=1 but the migration is
+            //    done" scenario — without it we'd keep redirecting forever on a
+            //    leftover project that no one can fix.
+            if (await IsServerConvertedAsync(db))
+            {
+                // Latching here has the same effect as MarkConverted: every later request in
+                // this process takes the step 2 fast path.
+                GlobalConvertedConfirmed = true;
+                return true;
+            }
+
+            return false;
         }
 
         /// <summary>

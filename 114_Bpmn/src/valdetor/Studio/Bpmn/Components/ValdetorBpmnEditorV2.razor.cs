@@ -124,24 +124,20 @@ public class ValdetorBpmnEditorV2 : ComponentBase, IAsyncDisposable {
 
 	/// <summary>Loads a .bpmn file chosen via InputFile.</summary>
 	public async Task LoadDiagramAsync(InputFileChangeEventArgs e, bool autoLayout = false) {
+		string content;
 		try {
 			var file = e.File;
 			// Files over 10 MB (10 × 1024 × 1024 bytes) make OpenReadStream throw, which shows the
 			// load error.
 			using var stream = file.OpenReadStream(maxAllowedSize: 1024 * 1024 * 10);
 			using var reader = new StreamReader(stream);
-			var content = await reader.ReadToEndAsync();
-
-			await Interop.LoadDiagramAsync(content, ContainerId, BuildOptions());
-			if (autoLayout) {
-				await Interop.AutoLayoutAsync(ContainerId);
-			}
-			ErrorMessage = string.Empty;
-			await InvokeAsync(StateHasChanged);
+			content = await reader.ReadToEndAsync();
 		}
 		catch (Exception ex) {
 			await HandleExceptionAsync(ex, "An error occurred while loading the BPMN diagram.");
+			return;
 		}
+		await LoadDiagramAsync(content, autoLayout);
 	}
 
 	/// <summary>Loads BPMN XML given as a string.</summary>
