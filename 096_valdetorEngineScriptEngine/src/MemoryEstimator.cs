@@ -87,10 +87,6 @@ namespace valdetor.Engine.ScriptEngine
                     throw (new ArgumentException("Unknown data type"));
             }
             len = column.GetRowCount();
-            if (len == 0)
-            {
-                return 0;
-            }
             return (len * size);
             
         }

@@ -407,8 +407,6 @@ namespace daltaRex
                    upper.Contains("LOCALSERVICE") || upper.Contains("LOCAL SERVICE") ||
                    upper.Contains("NETWORKSERVICE") || upper.Contains("NETWORK SERVICE") ||
                    upper.Contains(@"NT AUTHORITY\SYSTEM") ||
-                   upper.Contains(@"NT AUTHORITY\LOCAL SERVICE") ||
-                   upper.Contains(@"NT AUTHORITY\NETWORK SERVICE") ||
                    upper.Contains("APPLICATIONPOOLIDENTITY") ||
                    upper.Contains("APPLICATION POOL IDENTITY");
         }

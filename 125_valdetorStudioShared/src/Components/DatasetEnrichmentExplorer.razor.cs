@@ -1095,7 +1095,6 @@ namespace valdetor.Studio.Shared.Components
                     MessageService.ShowError($"Cannot load notebook.");
                     return;
                 }
-                ArgumentNullException.ThrowIfNull(enrichmentNotebook, nameof(enrichmentNotebook));
                 notebookId = enrichmentNotebook.EnrichmentNotebookId;
             }
 
