@@ -22,8 +22,8 @@ public sealed class ActionQueueTests : IDisposable
         domain = new ActionDomainService(dbService);
     }
 
-    // An action that runs every five minutes.
-    private async Task<Guid> AddActionAsync()
+    // An action that runs every five minutes, or on the trigger given.
+    private async Task<Guid> AddActionAsync(ActionTriggerDto? trigger = null)
     {
         var tenant = await db.AsSystem().Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
             false, false, false, false, false, 10, 10, false);
@@ -33,7 +33,7 @@ public sealed class ActionQueueTests : IDisposable
             ProjectId = projectId,
             ActionName = "Every five minutes",
             ActionSteps = new[] { new ActionStepDto { ActionStepNumber = 1, ActionStepType = "ActionStepValdetorError", ActionStepSettings = "{\"ErrorType\":\"Disabled\"}" } },
-            ActionTriggers = new[] { new ActionTriggerDto { ActionTriggerType = ActionTriggerType.MinuteScheduler, Frequency = "Minutely", Settings = "{\"IntervalMinutes\":5}", StartDate = DateTime.UtcNow } },
+            ActionTriggers = new[] { trigger ?? new ActionTriggerDto { ActionTriggerType = ActionTriggerType.MinuteScheduler, Frequency = "Minutely", Settings = "{\"IntervalMinutes\":5}", StartDate = DateTime.UtcNow } },
         });
     }
 
@@ -111,17 +111,8 @@ public sealed class ActionQueueTests : IDisposable
     [Fact]
     public async Task NewAction_WhoseTriggerCannotBeMade_IsRefused_NotSavedWithoutIt()
     {
-        var tenant = await db.AsSystem().Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
-            false, false, false, false, false, 10, 10, false);
-        projectId = db.AsSystem().Projects.AddProject(tenant.TenantId, "Process", "").ProjectId;
-
-        Assert.Throws<InvalidOperationException>(() => domain.Add(new AddActionDto
-        {
-            ProjectId = projectId,
-            ActionName = "Every week",
-            ActionSteps = new[] { new ActionStepDto { ActionStepNumber = 1, ActionStepType = "ActionStepValdetorError", ActionStepSettings = "{\"ErrorType\":\"Disabled\"}" } },
-            ActionTriggers = new[] { new ActionTriggerDto { ActionTriggerType = ActionTriggerType.WeeklyScheduler, Frequency = "Weekly", Settings = "{}", StartDate = DateTime.UtcNow } },
-        }));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => AddActionAsync(
+            new ActionTriggerDto { ActionTriggerType = ActionTriggerType.WeeklyScheduler, Frequency = "Weekly", Settings = "{}", StartDate = DateTime.UtcNow }));
 
         Assert.Empty(db.AsSystem().Actions.GetForProject(projectId));
     }

@@ -58,7 +58,6 @@ public class FilterTests
 
     private static string[] Ids(SuperCaseView view) => view.Rows.Select(c => c.CaseIdString).ToArray();
 
-    // C0 has no events; C1 runs Create, Pay.
     [Fact]
     public void CaseAttributeFilterKeepsCasesWhoseAttributeContainsTheTextIgnoringCase()
     {

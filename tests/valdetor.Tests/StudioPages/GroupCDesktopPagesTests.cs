@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.Actions;
 using valdetor.DatabaseRepository;
+using valdetor.DatabaseRepository.Implementation;
 using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
 using valdetor.Studio.Shared;
@@ -26,20 +27,27 @@ public class GroupCDesktopPagesTests : BunitContext
         db.Dispose();
     }
 
-    [Fact]
-    public void The_seeded_desktop_user_stays_on_setup_a_malformed_email_shows_its_message_and_a_good_one_saves_and_goes_home()
+    /// <summary>The desktop pages' services, and an application state whose user is the seeded desktop user.</summary>
+    private ValdetorApplicationState SeededDesktopUser(ValdetorDatabase database)
     {
-        var database = db.AsSystem();
         Services.AddLogging();
         Services.AddLocalization();
         Services.AddScoped<MessageService>();
         Services.AddSingleton(new ValdetorDbService(database));
         Services.AddScoped<DesktopUserService>();
         Services.AddScoped<ActionLogScopedService>();
-        JSInterop.Mode = JSRuntimeMode.Loose;
         var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
         state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), Services.GetRequiredService<ActionLogScopedService>());
         state.ApplicationStateContainer.SetCurrentUser(database.Users.GetUserById(DesktopSeedIdentity.UserId));
+        return state;
+    }
+
+    [Fact]
+    public void The_seeded_desktop_user_stays_on_setup_a_malformed_email_shows_its_message_and_a_good_one_saves_and_goes_home()
+    {
+        var database = db.AsSystem();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var state = SeededDesktopUser(database);
         var navigator = Services.GetRequiredService<NavigationManager>();
 
         var cut = Render<DesktopEmailSetup>(p => p.AddCascadingValue(state));
@@ -60,15 +68,7 @@ public class GroupCDesktopPagesTests : BunitContext
     public void On_the_desktop_profile_fixing_a_rejected_address_by_typing_enables_save_again()
     {
         var database = db.AsSystem();
-        Services.AddLogging();
-        Services.AddLocalization();
-        Services.AddScoped<MessageService>();
-        Services.AddSingleton(new ValdetorDbService(database));
-        Services.AddScoped<DesktopUserService>();
-        Services.AddScoped<ActionLogScopedService>();
-        var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
-        state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), Services.GetRequiredService<ActionLogScopedService>());
-        state.ApplicationStateContainer.SetCurrentUser(database.Users.GetUserById(DesktopSeedIdentity.UserId));
+        var state = SeededDesktopUser(database);
         var cut = Render<DesktopProfile>(p => p.AddCascadingValue(state));
 
         cut.Find("input").Input("ada @example.org");

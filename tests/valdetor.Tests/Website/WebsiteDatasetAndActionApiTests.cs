@@ -61,11 +61,8 @@ public class WebsiteDatasetAndActionApiTests
             Assert.Equal("Orders", items.Single(i => i.GetProperty("datasetId").GetGuid() == load.GetProperty("datasetId").GetGuid()).GetProperty("datasetName").GetString());
 
             // An update whose file lacks the dataset's case column cannot be loaded.
-            var update = new MultipartFormDataContent();
-            var file = new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("Order,Activity,Start,Time,Resource\nA1,Create,2024-04-03 07:00,2024-04-03 08:00,Ann\n"));
-            file.Headers.ContentType = new MediaTypeHeaderValue("text/csv");
-            update.Add(file, "file", "orders.csv");
-            var updated = await client.PutAsync($"api/{host.TenantId}/{project.ProjectId}/Dataset/{load.GetProperty("datasetId").GetGuid()}/csv", update);
+            var updated = await client.PutAsync($"api/{host.TenantId}/{project.ProjectId}/Dataset/{load.GetProperty("datasetId").GetGuid()}/csv",
+                CsvForm("orders.csv", "Order,Activity,Start,Time,Resource\nA1,Create,2024-04-03 07:00,2024-04-03 08:00,Ann\n"));
             Assert.Equal(HttpStatusCode.UnprocessableEntity, updated.StatusCode);
         }
         finally
