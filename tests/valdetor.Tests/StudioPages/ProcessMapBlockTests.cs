@@ -4,7 +4,7 @@ using valdetor.Tests.Actions;
 namespace valdetor.Tests.StudioPages;
 
 /// <summary>The analysis notebook's process map block: the share of cases each node shows.</summary>
-public sealed class GroupAProcessMapTests
+public sealed class ProcessMapBlockTests
 {
     [Fact]
     public void A_node_holds_its_share_of_the_cases_as_a_fraction_the_map_shows_as_a_percentage()

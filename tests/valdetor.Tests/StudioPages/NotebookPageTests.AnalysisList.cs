@@ -19,7 +19,7 @@ using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.StudioPages;
 
-/// <summary>Group A sweep: the analysis list's switching, Edit and Save as template, and the analysis' data overview.</summary>
+/// <summary>The analysis list's switching, Edit and Save as template, and the analysis' data overview.</summary>
 public partial class NotebookPageTests
 {
     private async Task<ValdetorInvestigation> LatePayments()

@@ -13,9 +13,9 @@ namespace valdetor.Tests.StudioPages;
 /// site's start registers them: the layout renders them once, so they follow the project and the tabs themselves.
 /// </summary>
 [Collection("DatasetPipelineStatics")]
-public class GroupBMddTests : BunitContext
+public class MddWorkspaceBarsTests : BunitContext
 {
-    public GroupBMddTests()
+    public MddWorkspaceBarsTests()
     {
         Services.AddScoped<MddProjectState>();
         Services.AddScoped<MddTabService>();

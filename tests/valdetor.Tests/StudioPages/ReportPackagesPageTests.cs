@@ -25,12 +25,12 @@ namespace valdetor.Tests.StudioPages;
 /// dialogs, the package they store in the tenant's storage, and the files its viewer frame asks for.
 /// </summary>
 [Collection("DatasetPipelineStatics")]
-public class GroupBReportPackagesTests : BunitContext
+public class ReportPackagesPageTests : BunitContext
 {
     private readonly string dir = Directory.CreateTempSubdirectory("valdetor-report-packages-").FullName;
     private readonly SqliteTestDatabase db = new();
 
-    public GroupBReportPackagesTests()
+    public ReportPackagesPageTests()
     {
         ValdetorDatabase.StaticConnectionString = db.ConnectionString;
         ValdetorStorageHelper.Initialize(StorageLocationType.FileStorage, Path.Combine(dir, "storage"));

@@ -16,7 +16,7 @@ namespace valdetor.Tests.StudioPages;
 
 /// <summary>The settings page that adds a tenant setting, over the database the helpers open.</summary>
 [Collection("DatasetPipelineStatics")]
-public class Pages1SettingsTests : BunitContext
+public class AddSettingPageTests : BunitContext
 {
     private readonly SqliteTestDatabase db = new();
 

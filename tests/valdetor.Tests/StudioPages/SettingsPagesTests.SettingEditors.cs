@@ -6,7 +6,7 @@ using valdetor.Studio.Shared.Pages.Theme.Components;
 
 namespace valdetor.Tests.StudioPages;
 
-/// <summary>The settings pages of group C, over the same start's services, database and vault.</summary>
+/// <summary>More settings pages, over the same start's services, database and vault.</summary>
 public partial class SettingsPagesTests
 {
     [Fact]

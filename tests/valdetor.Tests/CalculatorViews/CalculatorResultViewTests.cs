@@ -30,11 +30,11 @@ using valdetor.Super.Components;
 
 namespace valdetor.Tests.CalculatorViews;
 
-public sealed class CalculatorViews2Tests : BunitContext
+public sealed class CalculatorResultViewTests : BunitContext
 {
     private readonly List<string> Errors = new();
 
-    public CalculatorViews2Tests()
+    public CalculatorResultViewTests()
     {
         Services.AddSingleton<ISessionBus>(new ComponentBus.ComponentBus());
         Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance) { OnShowError = x => Errors.Add(x.text + x.ex) });

@@ -18,9 +18,9 @@ using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.CalculatorViews;
 
-public sealed class FilterViews2Tests : BunitContext
+public sealed class FilterSelectionAndDisplayTests : BunitContext
 {
-    public FilterViews2Tests()
+    public FilterSelectionAndDisplayTests()
     {
         Services.AddSingleton<ISessionBus>(new ComponentBus.ComponentBus());
         Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));

@@ -19,11 +19,11 @@ using valdetor.Tests.Actions;
 
 namespace valdetor.Tests.CalculatorViews;
 
-public sealed class FilterViews3Tests : BunitContext
+public sealed class FilterEditorSettingsTests : BunitContext
 {
     private readonly List<string> shownErrors = new();
 
-    public FilterViews3Tests()
+    public FilterEditorSettingsTests()
     {
         Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance) { OnShowErrors = x => shownErrors.AddRange(x), OnShowError = x => shownErrors.Add(x.text + x.ex) });
         Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));

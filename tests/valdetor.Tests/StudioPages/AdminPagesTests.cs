@@ -17,9 +17,9 @@ using valdetor.Tests.Database;
 
 namespace valdetor.Tests.StudioPages;
 
-/// <summary>The admin pages of group C over the seeded Desktop tenant in the SQLite database the start makes.</summary>
+/// <summary>The admin pages over the seeded Desktop tenant in the SQLite database the start makes.</summary>
 [Collection("DatasetPipelineStatics")]
-public class GroupCAdminPagesTests : BunitContext
+public class AdminPagesTests : BunitContext
 {
     private readonly SqliteTestDatabase db = new();
 

@@ -15,9 +15,9 @@ using valdetor.Tests.Desktop;
 
 namespace valdetor.Tests.StudioPages;
 
-/// <summary>Group A's apps and small routes: the hex demo over the site's web root, and the apps page's dialogs.</summary>
+/// <summary>The apps page and a small route: the hex demo over the site's web root, and the apps page's dialogs.</summary>
 [Collection("DatasetPipelineStatics")]
-public class GroupAAppsTests : BunitContext
+public class AppsPageTests : BunitContext
 {
     private readonly SqliteTestDatabase db = new();
 

@@ -17,7 +17,7 @@ namespace valdetor.Tests.StudioPages;
 
 /// <summary>The Desktop first-start page over the seeded Desktop user in the SQLite database the start makes.</summary>
 [Collection("DatasetPipelineStatics")]
-public class GroupCDesktopPagesTests : BunitContext
+public class DesktopPagesTests : BunitContext
 {
     private readonly SqliteTestDatabase db = new();
 

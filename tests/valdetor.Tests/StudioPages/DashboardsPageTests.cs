@@ -28,11 +28,11 @@ using valdetor.Tests.Website;
 namespace valdetor.Tests.StudioPages;
 
 /// <summary>
-/// Group A dashboards: the dashboards page adds a block panel from its empty dashboard, a dashboard block keeps its
+/// The dashboards page adds a block panel from its empty dashboard, a dashboard block keeps its
 /// panel type when saved, and the dashboard render page draws a panel's block.
 /// </summary>
 [Collection("DatasetPipelineStatics")]
-public class GroupADashboardTests : BunitContext
+public class DashboardsPageTests : BunitContext
 {
     private readonly SqliteTestDatabase db = new();
 

@@ -19,7 +19,7 @@ namespace valdetor.Tests.StudioPages;
 /// The BPMN studio's repository page (where /bpmn/approvals lands) over the site's services on a SQLite database:
 /// a diagram submitted for review with the signed-in user as Responsible is approved there.
 /// </summary>
-public class GroupBBpmnApprovalTests : BunitContext
+public class BpmnApprovalTests : BunitContext
 {
     private readonly SqliteTestDatabase db = new();
 
