@@ -21,7 +21,7 @@ public static class EnrichmentMetadataSerializer
             DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull,
         };
 
-        // -------------------------------------------------------------- Task 5.1
+        // --------------------------------------------------------------
         // Engine log-level metadata. Replaces LogInfo.txt.
         public static string SerializeLogInfo(SuperLog log)
         {
@@ -58,7 +58,7 @@ public static class EnrichmentMetadataSerializer
             return root.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 5.2
+        // --------------------------------------------------------------
         // List of activity info entries (one per activity in ActivityInfoList). Replaces ActivityInfo.txt.
         public static string SerializeActivityInfoList(SuperLog log)
         {
@@ -99,7 +99,7 @@ public static class EnrichmentMetadataSerializer
             return root.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 5.3
+        // --------------------------------------------------------------
         // SetProcessMetadata — last operator wins. Replaces ProcessInfo.txt.
         public static string SerializeProcessInfo(ValdetorEnrichment enrichment)
         {
@@ -129,7 +129,7 @@ public static class EnrichmentMetadataSerializer
             }.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 5.4
+        // --------------------------------------------------------------
         // SetActivityInformation — last operator wins. Replaces ActivityCosts.txt.
         public static string SerializeActivityCosts(ValdetorEnrichment enrichment)
         {
@@ -173,7 +173,7 @@ public static class EnrichmentMetadataSerializer
             }.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 5.5
+        // --------------------------------------------------------------
         // OperatorDurationBetweenActivities — ALL operators preserved. Replaces Performance.txt.
         public static string SerializePerformance(ValdetorEnrichment enrichment)
         {
@@ -227,7 +227,7 @@ public static class EnrichmentMetadataSerializer
             }.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 6.3
+        // --------------------------------------------------------------
         // Reconstruct "Performance.txt" from the in-memory Case table's boolean derived attributes
         // when no resolved enrichment is in scope. Each derived bool column gives back one record,
         // carrying its first and second activity names from DerivedActivityNames when present.
@@ -296,7 +296,7 @@ public static class EnrichmentMetadataSerializer
             }.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 6.4
+        // --------------------------------------------------------------
         // Tag GUID-typed case-table and event-table columns by name, so the reader can convert
         // these names' non-null string values back to parsed Guid.
         public static string SerializeGuidColumnsFromLog(
@@ -351,7 +351,7 @@ public static class EnrichmentMetadataSerializer
             }
         }
 
-        // -------------------------------------------------------------- Task 5.6
+        // --------------------------------------------------------------
         // Enrichment block tree (notebooks > blocks). Replaces EnrichmentTree.json.
         // Per-block operator_settings is preserved as a nested JSON object when parseable;
         // falls back to the raw string when parsing fails so the operator can still be restored.
@@ -446,7 +446,7 @@ public static class EnrichmentMetadataSerializer
             }.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 5.7
+        // --------------------------------------------------------------
         // Dependent activity edges. ActivityName1/2 + per-edge metadata so the colored conformance
         // overlay can be reconstructed without re-running dependency discovery.
         public static string SerializeEdges(SuperLog log)
@@ -488,7 +488,7 @@ public static class EnrichmentMetadataSerializer
             }.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 5.8
+        // --------------------------------------------------------------
         // Conformance issue rule lookup. Each entry describes the rule that flagged it, severity,
         // and the source. Reconstructs the SuperConformanceIssueList.
         public static string SerializeConformanceIssues(SuperLog log)
@@ -529,7 +529,7 @@ public static class EnrichmentMetadataSerializer
             }.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 5.9
+        // --------------------------------------------------------------
         // WorkingCalendar serialized inline, together with the log's use-by-default flag.
         public static string SerializeWorkingCalendar(SuperLog log)
         {
@@ -548,7 +548,7 @@ public static class EnrichmentMetadataSerializer
             }.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 5.10a
+        // --------------------------------------------------------------
         // Per-log timing / ordering settings. Replaces FreezeTime.txt + UseDateOnlySorting + OrderEventAlgorithm.
         public static string SerializeFreezeTime(SuperLog log)
         {
@@ -566,7 +566,7 @@ public static class EnrichmentMetadataSerializer
             return root.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 6.7
+        // --------------------------------------------------------------
         // Build the JSON the reader needs to restore case-table and event-table column names
         // that don't follow the legacy column-name conventions. Columns playing a canonical role
         // (CaseId, ActivityName, ActivityTime, Resource, ActivityStartTime, ExpectedOrder)
@@ -707,7 +707,7 @@ public static class EnrichmentMetadataSerializer
             return arr;
         }
 
-        // -------------------------------------------------------------- Task 6.8
+        // --------------------------------------------------------------
         // Per-case → conformance-issue mapping, so conformance cohort filters can be restored.
         //
         // Format: one entry per (case, issue) tuple, read from log.ConformanceIssueTable.
@@ -777,7 +777,7 @@ public static class EnrichmentMetadataSerializer
             }.ToJsonString(WriteOptions);
         }
 
-        // -------------------------------------------------------------- Task 6.9
+        // --------------------------------------------------------------
         // Original row counts so the reader can verify reconstruction integrity.
         public static string SerializeRowCounts(int events, int cases)
         {
