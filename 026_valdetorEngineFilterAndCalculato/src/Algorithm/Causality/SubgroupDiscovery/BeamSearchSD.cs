@@ -8,12 +8,12 @@ using System.Threading;
 namespace valdetor.Engine.FilterAndCalculator.Algorithm.Causality.SubgroupDiscovery;
 
 /// <summary>
-/// Level-wise beam search for subgroup discovery over the bitmap case index (spec §3.3,
-/// Task 4.5). From the seed predicates (single-literal subgroups, ranked by WRAcc) the
+/// Level-wise beam search for subgroup discovery over the bitmap case index.
+/// From the seed predicates (single-literal subgroups, ranked by WRAcc) the
 /// search expands one predicate at a time, keeping the best <c>BeamWidth</c> subgroups
 /// per depth level.
 ///
-/// Bounded enumeration (Task 4.4): a subgroup is only expanded while its optimistic WRAcc
+/// Bounded enumeration: a subgroup is only expanded while its optimistic WRAcc
 /// upper bound can still beat the weakest incumbent of a full beam; below that bound the
 /// whole branch is pruned — nothing it could produce would survive. Expansion is
 /// column-distinct so every generated rule has unique literals.

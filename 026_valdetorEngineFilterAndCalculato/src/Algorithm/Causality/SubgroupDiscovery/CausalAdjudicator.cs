@@ -7,7 +7,7 @@ using System.Linq;
 namespace valdetor.Engine.FilterAndCalculator.Algorithm.Causality.SubgroupDiscovery;
 
 /// <summary>
-/// One rule after adjudication: the surviving subgroup, its final badge (spec §3.5,
+/// One rule after adjudication: the surviving subgroup, its final badge (a
 /// four-way verdict derived from structural + adjusted signals), the raw structural
 /// signal, and the propensity-adjustment diagnostics.
 /// </summary>
@@ -20,8 +20,8 @@ public sealed record AdjudicatedRule
 }
 
 /// <summary>
-/// Layers subgroup discovery's own adjusted causal signal on top of /analyze (spec
-/// §3.5, Task 4.7). For each subgroup from <see cref="BeamSearchSD"/>:
+/// Layers subgroup discovery's own adjusted causal signal on top of /analyze.
+/// For each subgroup from <see cref="BeamSearchSD"/>:
 /// the structural signal comes from <see cref="BayesianStructuralSignal"/> (Layer 1),
 /// the adjusted effect from propensity scores over the residual case covariates (the
 /// subgroup's own literal columns are withheld — they define the treatment). Badge verdict:
@@ -114,7 +114,7 @@ public sealed class CausalAdjudicator
     }
 
     /// <summary>
-    /// Mixed-signal arbitration (Task 4.11 dignity): when Layers 1 and 2 contradict —
+    /// Mixed-signal arbitration: when Layers 1 and 2 contradict —
     /// e.g. a structurally plausible subgroup that the adjustment treats as spurious —
     /// the verdict is "LikelyCausal" or "Associated", surfaced as such, never guessed at
     /// or hidden. When BOTH signals are absent (no logical path AND no measurable adjusted

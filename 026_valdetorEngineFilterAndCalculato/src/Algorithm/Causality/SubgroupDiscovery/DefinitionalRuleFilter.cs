@@ -59,7 +59,7 @@ public sealed class DefinitionalRuleFilter
 
     /// <summary>
     /// Removes definitional rules and reports how many were withheld so the engine can
-    /// explain the suppression (a visible gap, never a silent one — cf. §6.4 reconciliation).
+    /// explain the suppression (a visible gap, never a silent one).
     /// </summary>
     public List<DriverRule> Filter(
         IReadOnlyList<DriverRule> rules,

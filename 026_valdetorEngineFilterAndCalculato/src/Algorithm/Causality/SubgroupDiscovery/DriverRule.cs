@@ -41,8 +41,8 @@ namespace valdetor.Engine.FilterAndCalculator.Algorithm.Causality.SubgroupDiscov
         /// <summary>
         /// Weighted relative accuracy: coverage * (rate_in_rule - baseline).
         /// Monotone in the tradeoff between how often the rule fires and how
-        /// much it improves over the null. Declared as the primary quality
-        /// objective by the plan (Combiner §3.1 / Step 51 of the plan).
+        /// much it improves over the null. This is the primary quality
+        /// objective of the beam search.
         /// </summary>
         public required double WRAcc { get; init; }
 

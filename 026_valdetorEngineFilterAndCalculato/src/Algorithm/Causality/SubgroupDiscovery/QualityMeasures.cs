@@ -10,8 +10,8 @@ namespace valdetor.Engine.FilterAndCalculator.Algorithm.Causality.SubgroupDiscov
         /// <summary>
         /// Weighted relative accuracy = coverage * (rate_in_rule - baseline),
         /// where coverage = inRuleCases / totalCases. Returns 0 when either
-        /// denominator is zero. This is the primary beam-search objective per
-        /// the plan (Combiner section 3.1). Higher is better; unlike lift
+        /// denominator is zero. This is the primary beam-search objective.
+        /// Higher is better; unlike lift
         /// this is bounded and stable when rule coverage is low.
         ///
         /// WRAcc in [-1, 1]: positive when the rule concentrates outcome-

@@ -1,8 +1,8 @@
 namespace valdetor.Engine.FilterAndCalculator.Algorithm.Causality.SubgroupDiscovery
 {
     /// <summary>
-    /// Tuning knobs for the SubgroupDiscoveryController. All defaults mirror
-    /// the reference values from the plan's Part 3 §Algorithmic details so a
+    /// Tuning knobs for the SubgroupDiscoveryController. All defaults are
+    /// the reference values of the algorithm so a
     /// caller who just wants the reference behaviour can construct this
     /// class without overriding anything.
     /// </summary>
