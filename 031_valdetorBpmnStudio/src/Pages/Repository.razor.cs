@@ -28,11 +28,11 @@ namespace valdetor.BpmnStudio.Pages;
 /// filter chips yet — the repository is small enough that we just show
 /// everything.
 ///
-/// Wave 1.5 Slice Y: Create, Open, Delete all wired to the repository.
+/// Create, Open, Delete all wired to the repository.
 /// Delete refuses Published diagrams (the repository method returns false
 /// in that case, and the UI shows a generic alert).
 ///
-/// Slice L UI redesign: Ant Design Table, Button, Modal, Form, Skeleton,
+/// UI built from Ant Design Table, Button, Modal, Form, Skeleton,
 /// Empty, Alert.
 /// </summary>
 [Authorize]
@@ -493,8 +493,7 @@ public class Repository : ComponentBase, IDisposable
 
             // Minimal valid BPMN 2.0 XML — diagram-js needs at least one shape
             // to render. The repository creates a V1 revision with this XML in
-            // the same transaction as the diagram (Wave 1.5 Slice N convenience
-            // method), so the canonical CurrentRevisionId is set atomically.
+            // the same transaction as the diagram, so the canonical CurrentRevisionId is set atomically.
             const string EmptyDiagramXml = """
                 <?xml version="1.0" encoding="UTF-8"?>
                 <bpmn:definitions xmlns:bpmn="http://www.omg.org/spec/BPMN/20100524/MODEL"
