@@ -3,7 +3,7 @@ using System;
 namespace valdetor.DatabaseRepository.Implementation
 {
     /// <summary>
-    /// How the DatabaseRepository layer reads and writes a tenant's <see cref="AiChoice"/> (§8.16.2a) — as text, and in
+    /// How the DatabaseRepository layer reads and writes a tenant's <see cref="AiChoice"/> — as text, and in
     /// exactly one place. The strings, not the enum's member names, are what the column stores: if the enum's members
     /// are ever renamed, the database still holds <see cref="ValdetorAi"/> and <see cref="OwnModels"/> and must be
     /// migrated.
@@ -11,7 +11,7 @@ namespace valdetor.DatabaseRepository.Implementation
     public static class AiChoiceText
     {
         /// <summary>
-        /// The <c>SettingName</c> the choice is stored under (§8.16.2a).
+        /// The <c>SettingName</c> the choice is stored under.
         /// </summary>
         public const string SettingKey = "AiChoice";
 
@@ -38,7 +38,7 @@ namespace valdetor.DatabaseRepository.Implementation
 
         /// <summary>
         /// Reads a stored value back. Deliberately unforgiving: a value that is present and unrecognised is refused,
-        /// because this setting drives an access decision (§8.0.9), so one written by a newer release must not be quietly
+        /// because this setting drives an access decision, so one written by a newer release must not be quietly
         /// read as something else.
         /// </summary>
         public static AiChoice Parse(string stored, string whose) => stored switch
@@ -53,7 +53,7 @@ namespace valdetor.DatabaseRepository.Implementation
     }
 
     /// <summary>
-    /// Whether this server is the hosted SaaS offering; set once at deployment (§8.16.2a).
+    /// Whether this server is the hosted SaaS offering; set once at deployment.
     /// </summary>
     public static class AiServerHosting
     {

@@ -1,7 +1,7 @@
 namespace valdetor.DatabaseRepository.Implementation
 {
     /// <summary>
-    /// A tenant's chosen AI mode, read together with where the choice came from (§8.16.2a). Without the origin, "never
+    /// A tenant's chosen AI mode, read together with where the choice came from. Without the origin, "never
     /// chosen" and "deliberately switched off" render identically.
     /// </summary>
     public sealed record TenantAiChoice(AiChoice Choice, AiChoiceOrigin Origin)

@@ -6,8 +6,7 @@ namespace valdetor.DatabaseRepository.Models;
 /// <summary>
 /// An "AI→BPMN from files" investigation: valdetor-next provisions the per-investigation identity
 /// (this row, schema <c>bpmai</c>) and the shared SalesAIAgents sandbox for an external agent
-/// (desktop daemon today, a cloud runtime later). This NEVER drives a localhost server. See
-/// bpmn-ai-investigations-alignment-note-2026-06-20.md §2/§4.
+/// (desktop daemon today, a cloud runtime later). This NEVER drives a localhost server.
 /// </summary>
 public partial class TblBpmnAiInvestigation
 {

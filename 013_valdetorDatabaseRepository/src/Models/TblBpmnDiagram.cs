@@ -6,7 +6,7 @@ namespace valdetor.DatabaseRepository.Models;
 /// <summary>
 /// Tenant-scoped BPMN process diagram with version history and a draft→review→published
 /// lifecycle. <c>CurrentRevisionNumber</c> is the mutable head; every save snapshots a new row
-/// in TblBpmnDiagramRevision. See bpmn-native-v1-plan.md §3.
+/// in TblBpmnDiagramRevision.
 /// </summary>
 public partial class TblBpmnDiagram
 {
@@ -50,7 +50,7 @@ public partial class TblBpmnDiagram
     public int? ReapprovalCadenceDays { get; set; }
 
     /// <summary>
-    /// BPMS projects spec C4: owning project. Required; drop-and-recreate per locked decision 8.
+    /// The owning project. Required.
     /// </summary>
     public Guid ProjectId { get; set; }
 

@@ -66,7 +66,7 @@ public partial class TblCentralAgentSession
     public DateTime DateModified { get; set; }
 
     /// <summary>
-    /// Retained for the LicenseEmail backfill (plan v1.1 §4.4 / L16) -- unrelated to the composite LicenseKey.
+    /// Retained for the LicenseEmail backfill -- unrelated to the composite LicenseKey.
     /// </summary>
     public string? LicenseEmail { get; set; }
 

@@ -35,7 +35,7 @@ public class TblProject
     public string Thumbnail { get; set; }
 
     /// <summary>
-    /// Case identifier / segmentation format generation (Studio.unification.md Section 3.5):
+    /// Case identifier / segmentation format generation:
     /// 0 = v7.4 and earlier (standard CaseId→Activity columns, CaseId ASC default ordering),
     /// 1 = v7.5 onward (P3 format), 2 = v8.0-beta2+ (A3 format, introduces Adapter concept).
     /// </summary>

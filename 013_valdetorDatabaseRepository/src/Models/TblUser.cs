@@ -61,7 +61,7 @@ public partial class TblUser
     public bool IsServiceAccount { get; set; }
 
     /// <summary>
-    /// The tenant a service account was enrolled onto, when it was enrolled by package (§6.7.2) —
+    /// The tenant a service account was enrolled onto, when it was enrolled by package —
     /// the tenant whose entity-property key grants it access, which no central policy could express. Null for an
     /// ordinary central user.
     /// </summary>
@@ -254,7 +254,7 @@ public partial class TblUser
     public virtual ICollection<TblUserSetting> TblUserSettings { get; set; } = new List<TblUserSetting>();
 
     /// <summary>
-    /// The tenants this user can sign into, each with the role they hold there (§6.1).
+    /// The tenants this user can sign into, each with the role they hold there.
     /// </summary>
     public virtual ICollection<TblUserTenant> TblUserTenants { get; set; } = new List<TblUserTenant>();
 }

@@ -3,7 +3,7 @@ using System;
 namespace valdetor.DatabaseRepository.Models;
 
 /// <summary>
-/// The dispatch log (§6.9 decision D3): one row per (report, week, recipient) the weekly sender emailed.
+/// The dispatch log: one row per (report, week, recipient) the weekly sender emailed.
 /// The UNIQUE(ReportKey, WeekStart, Recipient) constraint is the idempotency lock — if the
 /// same week is dispatched twice, or two central instances race, the second insert fails and that email
 /// is not sent again. Sample:

@@ -3,7 +3,7 @@ using System;
 namespace valdetor.DatabaseRepository.Models;
 
 /// <summary>
-/// The durable recipients for a standing weekly report (§6.9 decision 2). The set grows through the weekly
+/// The durable recipients for a standing weekly report. The set grows through the weekly
 /// download link itself and must survive a service restart and an IIS AppPool recycle. ReportKey names the
 /// report ("cost-central") so one table serves every future weekly report. The UNIQUE(ReportKey, Email)
 /// constraint makes adding someone already present a no-op. Sample:

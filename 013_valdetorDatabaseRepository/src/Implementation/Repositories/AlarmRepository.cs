@@ -299,7 +299,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 			return resultList.ToArray();
 		}
 
-		#region Bulk Operations for Performance (US-006)
+		#region Bulk Operations for Performance
 
 		/// <summary>
 		/// Creates multiple alarms in bulk for better performance than individual CreateAlarm calls

@@ -13,7 +13,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
     {
         /// <summary>
         /// Retry cap for the MAX+1 seq allocation under contention. Two writers
-        /// racing the same session previously PK-violated (BUG-0043 write-write
+        /// racing the same session previously PK-violated (a write-write
         /// race) and silently dropped their message. We now optimistically read
         /// MAX(seq), try the insert, and retry on unique-key conflict up to this
         /// many times with a tiny jittered backoff. 32 is plenty for the

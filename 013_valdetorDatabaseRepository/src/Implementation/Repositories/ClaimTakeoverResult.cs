@@ -7,7 +7,7 @@ using Serilog;
 namespace valdetor.DatabaseRepository.Implementation.Repositories
 {
 	/// <summary>
-	/// Outcome of the Phase 5a deploy-lifecycle takeover (<see cref="CentralAgentLifecycleRepository.TryClaimTakeoverOwnership"/>).
+	/// Outcome of the deploy-lifecycle takeover (<see cref="CentralAgentLifecycleRepository.TryClaimTakeoverOwnership"/>).
 	/// Distinct codes let AutoUpgradeService branch precisely and emit a good log line:
 	///   TakenOver — caller now owns the probe; proceed with the replacement.
 	///   NoRow     — atom gone (probe deleted via DELETE /Probes/{id}, removing the
