@@ -34,9 +34,6 @@ namespace valdetor.Studio.Shared.Models
 
         public Guid UserId { get; set; } = Guid.Empty;
 
-        /// <summary>
-        /// @userStory(US-699)
-        /// </summary>
         public ValdetorNotebook? Notebook { get; set; } = null;
     }
 }

@@ -1,7 +1,7 @@
 namespace valdetor.Studio.Shared.Services.SubProcessDetection
 {
     /// <summary>
-    /// Categorises the kind of follow-up action a user can take. DatasetHealth-v3 §6.
+    /// Categorises the kind of follow-up action a user can take.
     /// Each kind maps to a distinct UI affordance (navigation, dialog, etc.) in the
     /// DatasetHealthPage.razor for executing the actual fix.
     /// </summary>
