@@ -9,7 +9,7 @@ using Serilog;
 namespace valdetor.DatabaseRepository.Implementation.Repositories
 {
     /// <summary>
-    /// Repository for AI BPMN Investigation persistence (PBI-858).
+    /// Repository for AI BPMN Investigation persistence.
     /// The core job table (tbl_bpmn_ai_investigation), its supporting-file inputs
     /// (tbl_bpmn_ai_investigation_input), and its generated BPMN diagram outputs
     /// (tbl_bpmn_ai_investigation_output).
@@ -56,7 +56,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         /// <summary>
         /// Lists every AI investigation job that is currently 'running', across all projects and
         /// tenants. Used by the shutdown / preview-release recovery scan to find jobs whose worker
-        /// tasks were killed by a worker-pod recycle (PBI-858).
+        /// tasks were killed by a worker-pod recycle.
         /// </summary>
         /// <returns>All AI investigation jobs with 'running' last status</returns>
         public async Task<List<TblBpmnAiInvestigation>> ListActiveAsync()
@@ -327,7 +327,6 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         /// Counts how many supporting-file inputs an AI investigation job has. Used by the widget to
         /// heal a transient last-wins write race on the JSON merge-patch endpoint by retrying the
         /// whole attach round-trip until the actual DB row count matches the expected desired set.
-        /// PBI-858.
         /// </summary>
         /// <param name="bpmnAiInvestigationId">The AI investigation job id</param>
         /// <returns>The number of input rows attached to the job</returns>
@@ -343,8 +342,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         /// <summary>
         /// Removes every input row on a given AI investigation job that references a given supporting
         /// file. Called when the operator removes one supporting file from an AI investigation's
-        /// attachment list so the saved attachment set matches the UI (PBI-859 supporting-files
-        /// subobject save).
+        /// attachment list so the saved attachment set matches the UI.
         /// </summary>
         /// <param name="bpmnAiInvestigationId">The AI investigation job id</param>
         /// <param name="supportingFileId">The supporting file id to unlink</param>
@@ -378,7 +376,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         /// <summary>
         /// Counts how many AI investigation input rows reference a given supporting file. Used by
         /// the delete preview endpoint so the dialog can warn the operator before they confirm the
-        /// delete (PBI-859 supporting-files subobject save).
+        /// delete.
         /// </summary>
         /// <param name="supportingFileId">The supporting file id</param>
         /// <returns>The number of input rows</returns>
@@ -402,7 +400,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         /// Returns whether an AI investigation job exists for a tenant, without loading it. Used by the
         /// worker's llm-proxy token-usage endpoint to authenticate the calling pod via its per-process
         /// ServicePrincipal JWT. The tenant check stops a pod of one tenant writing usage into another
-        /// tenant's job (PBI-858).
+        /// tenant's job.
         /// </summary>
         /// <param name="bpmnAiInvestigationId">The AI investigation job id</param>
         /// <param name="tenantId">The tenant id from the verified ServicePrincipal JWT</param>
@@ -420,7 +418,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         /// <summary>
         /// Returns whether an AI investigation job has any diagram output that belongs to the given
         /// tenant (a tbl_bpmn_diagram row linked through tbl_bpmn_ai_investigation_output), without
-        /// loading rows (PBI-858).
+        /// loading rows.
         /// </summary>
         /// <param name="bpmnAiInvestigationId">The AI investigation job id</param>
         /// <param name="tenantId">The tenant id (defensive cross-tenant fence)</param>
@@ -475,7 +473,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
         /// </summary>
         /// <param name="bpmnAiInvestigationId">The AI investigation job id</param>
         /// <param name="bpmnDiagramId">The newly generated diagram id</param>
-        /// <param name="sourceArtifactId">For Compare-to-Report widgets, the diagram ID of the artifact they were compared against. PBI-858.</param>
+        /// <param name="sourceArtifactId">For Compare-to-Report widgets, the diagram ID of the artifact they were compared against.</param>
         /// <returns>The saved output link, or null on failure</returns>
         public async Task<TblBpmnAiInvestigationOutput> AddOutputAsync(Guid bpmnAiInvestigationId, Guid bpmnDiagramId, Guid? sourceArtifactId = null)
         {
