@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace valdetor.Api.Dto.Usage;
 
 /// <summary>
-/// A tenant's pooled usage history over a period per 001-admin-region-accounting-spec.md Section 7.2.1,
+/// A tenant's pooled usage history over a period,
 /// returned by GET /api/usage/history.
 /// </summary>
 public sealed record UsageHistoryDto

@@ -3,7 +3,7 @@ using System;
 namespace valdetor.Api.Dto.Usage;
 
 /// <summary>
-/// One usage entry in the pooled summary per 001-admin-region-accounting-spec.md Section 7.2.1.
+/// One usage entry in the pooled summary.
 /// A grant, an adjustment, or a usage charge, distinguished by Kind.
 /// </summary>
 public sealed record UsageHistoryEntryDto

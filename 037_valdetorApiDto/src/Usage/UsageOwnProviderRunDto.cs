@@ -3,7 +3,7 @@ using System;
 namespace valdetor.Api.Dto.Usage;
 
 /// <summary>
-/// One run the tenant's audit logged on its own licensed provider per CM 001 Section 7.2.1. Logged
+/// One run the tenant's audit logged on its own licensed provider. Logged
 /// for transparency only; never merged into the pooled Entries and never charges the shared pool.
 /// </summary>
 public sealed record UsageOwnProviderRunDto

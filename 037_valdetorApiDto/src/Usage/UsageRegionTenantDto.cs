@@ -3,8 +3,7 @@ using System;
 namespace valdetor.Api.Dto.Usage;
 
 /// <summary>
-/// The region-targeted tenant-creation success response per
-/// 001-admin-region-accounting-spec.md Section 7.2.6.1 (spec-specified shape).
+/// The region-targeted tenant-creation success response.
 /// </summary>
 public sealed record UsageRegionTenantDto
 {

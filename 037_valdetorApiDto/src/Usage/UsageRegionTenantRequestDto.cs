@@ -4,8 +4,7 @@ namespace valdetor.Api.Dto.Usage;
 
 /// <summary>
 /// A request to create a tenant in a region of a partitioned system, optionally with the first
-/// administrator invite per 001-admin-region-accounting-spec.md Section 7.2.6.1 (spec-specified
-/// shape).
+/// administrator invite.
 /// </summary>
 public sealed record UsageRegionTenantRequestDto
 {
@@ -16,7 +15,7 @@ public sealed record UsageRegionTenantRequestDto
     public string? TenantName { get; init; }
 
     /// <summary>
-    /// Whether the tenant's agent runs on its own licensed provider per CM 001 Section 7.2.1.
+    /// Whether the tenant's agent runs on its own licensed provider.
     /// </summary>
     public bool? AgentRunsOnOwnProvider { get; init; }
 
