@@ -10,7 +10,7 @@ using Serilog;
 namespace valdetor.DatabaseRepository.Implementation.Repositories;
 
 /// <summary>
-/// BPMN-model repository (v2.5.2, BPMN-011).
+/// BPMN-model repository (v2.5.2).
 /// </summary>
 /// <remarks>
 /// Backs both the always-visible canned models and the opt-in
@@ -436,7 +436,7 @@ public class BpmnDiagramRepository
                 return false;
             }
 
-            // BPMN-011/012 (v2.5.2) — only Draft → Published. Unpublish
+            // Since v2.5.2, only Draft → Published. Unpublish
             // (Published → Draft) returns the model to its working
             // state; re-publish stamps a fresh PublishedAt. Other
             // transitions (Archived, Submitted) are out of scope for
@@ -471,7 +471,7 @@ public class BpmnDiagramRepository
     /// <summary>
     /// Convenience: flips a Published diagram back to Draft, clearing
     /// <see cref="TblBpmnDiagram.PublishedAt"/>. The user-facing "Unpublish"
-    /// action (v1.1, per BPMN-012) — the picker checkmark disappears from
+    /// action (v1.1) — the picker checkmark disappears from
     /// that model and Model Overview hides it from the quality rollup,
     /// while the row itself stays in the catalog as an editable Draft.
     /// </summary>
@@ -546,7 +546,7 @@ public class BpmnDiagramRepository
     /// the duplicate never bumps the source's revision and vice versa.
     /// </summary>
     /// <remarks>
-    /// Used by the BPMN-007/008 duplicate path. The new name is
+    /// Used by the duplicate path. The new name is
     /// "&lt;source&gt; (Copy)".
     /// </remarks>
     /// <param name="sourceBpmnDiagramId">Diagram to duplicate.</param>
