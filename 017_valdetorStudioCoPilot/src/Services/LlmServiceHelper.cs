@@ -13,7 +13,7 @@ namespace valdetor.Studio.CoPilot.Services
 {
     /// <summary>
     /// Helper service to create or get the appropriate LLM service based on configuration.
-    /// Implements Smart Fallback Logic (LOCAL-044):
+    /// Implements Smart Fallback Logic:
     /// 1. If local models are configured and active, use LocalByom mode
     /// 2. Otherwise, fall back to Cloud mode using valdetor license
     /// </summary>
@@ -25,7 +25,7 @@ namespace valdetor.Studio.CoPilot.Services
         /// </summary>
         /// <param name="dbConnectionString">Database connection string</param>
         /// <param name="tenantId">Tenant ID</param>
-        /// <param name="specificModelId">Optional ModelId to use instead of the default model (LOCAL-047)</param>
+        /// <param name="specificModelId">Optional ModelId to use instead of the default model</param>
         /// <returns>Configured LLM service instance along with mode information</returns>
         public static async Task<LlmServiceResult> CreateServiceAsync(string dbConnectionString, Guid tenantId, string specificModelId = null)
         {
@@ -75,7 +75,7 @@ namespace valdetor.Studio.CoPilot.Services
         /// <param name="database">Database connection</param>
         /// <param name="tenantId">Tenant ID</param>
         /// <param name="activeModels">Active models for this tenant</param>
-        /// <param name="specificModelId">Optional ModelId to use (LOCAL-047) - if null, uses default model</param>
+        /// <param name="specificModelId">Optional ModelId to use - if null, uses default model</param>
         /// <returns>LLM service result with instance</returns>
         private static async Task<LlmServiceResult> CreateLocalServiceAsync(ValdetorDatabase database, Guid tenantId, List<TblLlmModel> activeModels, string specificModelId = null)
         {
@@ -108,7 +108,7 @@ namespace valdetor.Studio.CoPilot.Services
                 // used instead.
                 if (!string.IsNullOrWhiteSpace(specificModelId))
                 {
-                    // LOCAL-047: Use specifically requested model (from Custom Action override)
+                    // Use specifically requested model (from Custom Action override)
                     var requestedModel = activeModels.FirstOrDefault(m => m.ModelId == specificModelId);
                     if (requestedModel == null)
                     {
@@ -153,7 +153,7 @@ namespace valdetor.Studio.CoPilot.Services
                 // Add all providers
                 foreach (var provider in providers)
                 {
-                    // LOCAL-046: Populate default OpenAI-compatible BaseUrls for cloud providers
+                    // Populate default OpenAI-compatible BaseUrls for cloud providers
                     var baseUrl = provider.BaseUrl;
                     // The built-in URLs are used only when the stored BaseUrl is blank, so an
                     // explicit BaseUrl always takes priority. The null result for other types is
@@ -188,7 +188,7 @@ namespace valdetor.Studio.CoPilot.Services
                     if (providerLookup.ContainsKey(model.LlmProviderId))
                     {
                         // Resolve capability limits: use explicit values if set, otherwise include defaults for known models
-                        // LOCAL-053: Models discovered before LOCAL-052 may not have token fields populated
+                        // Models discovered by older releases may not have token fields populated
                         int maxContext = model.MaxContextTokens ?? 0;
                         int maxOutput = model.MaxOutputTokens ?? 0;
                         // A stored token limit of 0 is treated the same as a missing one. Each
@@ -260,7 +260,7 @@ namespace valdetor.Studio.CoPilot.Services
         /// Creates an LLM service using valdetor Cloud via the built-in valdetor proxy.
         /// Used when no local models are configured (Smart Fallback mode).
         /// </summary>
-        /// <param name="specificModelId">Optional ModelId to use (LOCAL-051) - if null, uses default model</param>
+        /// <param name="specificModelId">Optional ModelId to use - if null, uses default model</param>
         /// <returns>LLM service result with instance</returns>
         private static async Task<LlmServiceResult> CreateCloudServiceAsync(string specificModelId = null)
         {
@@ -309,7 +309,7 @@ namespace valdetor.Studio.CoPilot.Services
                 LLMModel defaultModel;
                 if (!string.IsNullOrWhiteSpace(specificModelId))
                 {
-                    // LOCAL-051: Use specifically requested model (from Custom Action override)
+                    // Use specifically requested model (from Custom Action override)
                     var requestedModel = discoveredModels.FirstOrDefault(m => m.ModelId == specificModelId);
                     if (requestedModel == null)
                     {
@@ -353,7 +353,7 @@ namespace valdetor.Studio.CoPilot.Services
                 // Add all discovered models
                 foreach (var model in discoveredModels)
                 {
-                    // LOCAL-053: Resolve capability limits with fallback to known defaults
+                    // Resolve capability limits with fallback to known defaults
                     int maxContext = model.Capabilities?.MaxContextTokens ?? 0;
                     int maxOutput = model.Capabilities?.MaxOutputTokens ?? 0;
                     // The same per-field rule applies here. For example, a discovered model with
@@ -433,8 +433,8 @@ namespace valdetor.Studio.CoPilot.Services
                 "AZURE" => ProviderType.AzureOpenAI,
                 "LMSTUDIO" => ProviderType.OpenAI, // LM Studio uses OpenAI-compatible API
                 "ANTHROPIC" => ProviderType.Anthropic,
-                "OPENROUTER" => ProviderType.OpenAI, // LOCAL-046: routes through OpenAI connector with custom BaseUrl
-                "GOOGLE" => ProviderType.OpenAI, // LOCAL-046: Gemini via OpenAI-compatible endpoint
+                "OPENROUTER" => ProviderType.OpenAI, // routes through OpenAI connector with custom BaseUrl
+                "GOOGLE" => ProviderType.OpenAI, // Gemini via OpenAI-compatible endpoint
                 "OTHER" => ProviderType.OpenAI, // Default to OpenAI-compatible
                 _ => ProviderType.OpenAI // Safe fallback
             };
@@ -442,7 +442,7 @@ namespace valdetor.Studio.CoPilot.Services
     }
 
     /// <summary>
-    /// Result from LLM service creation helper (LOCAL-044)
+    /// Result from LLM service creation helper
     /// </summary>
     public class LlmServiceResult
     {
