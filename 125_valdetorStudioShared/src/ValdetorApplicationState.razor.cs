@@ -1036,7 +1036,7 @@ namespace valdetor.Studio.Shared
 
                                 // Google and mobile domain redirection are not necessary - allow normal tenant setup flow
                                 // Desktop. 
-                                // if the user email is the default desktop email have them fill out their intial details. source: UT-1001
+                                // if the user email is the default desktop email have them fill out their intial details.
                                 if (CyraNexStaticInfo.IsDesktop)
                                 {
                                     // On desktop, the built-in default account is sent to setup
@@ -1074,7 +1074,7 @@ namespace valdetor.Studio.Shared
                             await this.LoadTenant(tenant.TenantId);
                             // Google and mobile domain redirection are not necessary - allow normal tenant setup flow
                             // Desktop.
-                            // if the user email is the default desktop email have them fill out their intial details. source: UT-1001
+                            // if the user email is the default desktop email have them fill out their intial details.
                             if (CyraNexStaticInfo.IsDesktop)
                             {
                                 if (string.Equals(this.ApplicationStateContainer.CurrentUser?.Emails, "desktopuser@desktop.example", StringComparison.OrdinalIgnoreCase))

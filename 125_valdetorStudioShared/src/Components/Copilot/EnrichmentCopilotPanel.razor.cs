@@ -98,7 +98,7 @@ namespace valdetor.Studio.Shared.Components.Copilot
                     builder.AppendLine($"{row[0]}");
                 }
 
-                // BL-6534 - Per-operator-type context dispatch (only fire for matching type)
+                // Per-operator-type context dispatch (only fire for matching type)
                 if (Operator is valdetor.Engine.Enrichment.Operators.Python.OperatorPython oPython)
                 {
                     var pythonContext = valdetor.Engine.Enrichment.Operators.Python.OperatorPython.GetDataInfo(

@@ -193,7 +193,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
             DatasetToRecreateBaseKnowledge = null;
         }
 
-        #region ROL-3882 Enrichment Modal Actions
+        #region Enrichment Modal Actions
 
         /// <summary>
         /// Navigate to the enrichment page for the dataset's enrichment notebook.
@@ -381,7 +381,7 @@ namespace valdetor.Studio.Shared.Pages.DataSets.DatasetManagement
         #endregion
         private void HandleOnDatasetPipelineClick()
         {
-            // ROL-3844: Dataset Source navigates to the Pipeline Queue dashboard.
+            // Dataset Source navigates to the Pipeline Queue dashboard.
             NavManager.NavigateTo("admin/pipeline-queue", false, false);
         }
 
