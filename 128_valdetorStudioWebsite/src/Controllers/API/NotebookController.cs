@@ -171,7 +171,7 @@ public class NotebookController : PublicApiControllerBase
        ///
        /// Requires Name (unique within investigation).
        /// Description, NotebookType, and CreatedBy are optional.
-       /// API-6: Supports special chars, auto-refreshes project cache.
+       /// Supports special chars, auto-refreshes project cache.
        /// </summary>
        /// <param name="tenantId">GUID of tenant.</param>
        /// <param name="projectId">GUID of project.</param>
@@ -204,7 +204,7 @@ public class NotebookController : PublicApiControllerBase
                 });
             }
 
-            // API-6: Load project for cache refresh after notebook create
+            // Load project for cache refresh after notebook create
             var project = await ValdetorCache.LoadProjectForApi(projectId, User);
             if (project == null)
             {
@@ -214,7 +214,7 @@ public class NotebookController : PublicApiControllerBase
             // Get current user ID from claims
             Guid? userId = User.GetValdetorUserId();
 
-            // API-6: Use NotebookService to create the notebook (properly handles special chars)
+            // Use NotebookService to create the notebook (properly handles special chars)
             var notebook = _notebookService.CreateNotebook(
                 investigationId: investigationId,
                 name: request.Name,
@@ -234,7 +234,7 @@ public class NotebookController : PublicApiControllerBase
 
             Log.Information($"Notebook {notebook.NotebookId} created in investigation {investigationId} by user {userId}");
 
-            // API-6: Add notebook to the in-memory cache
+            // Add notebook to the in-memory cache
             if (project != null)
             {
                 // Failures while patching the cache are logged and swallowed, so the caller still
@@ -300,7 +300,7 @@ public class NotebookController : PublicApiControllerBase
     /// POST /api/{tenantId}/{projectId}/notebook/investigation/{investigationId}/from-template
     ///
     /// Templates provide pre-configured notebook structures without requiring solution files.
-    /// API-6 FIX: Now completes cache update like the regular CreateNotebook endpoint.
+    /// Completes the cache update like the regular CreateNotebook endpoint.
     /// </summary>
     /// <param name="tenantId">GUID of tenant.</param>
     /// <param name="projectId">GUID of project.</param>
@@ -333,7 +333,7 @@ public class NotebookController : PublicApiControllerBase
                 });
             }
 
-            // API-6 FIX: Load project for cache refresh after notebook create
+            // Load project for cache refresh after notebook create
             var project = await ValdetorCache.LoadProjectForApi(projectId, User);
             if (project == null)
             {
@@ -370,7 +370,7 @@ public class NotebookController : PublicApiControllerBase
             var notebook = result.Notebook!;
             Log.Information($"Notebook {notebook.NotebookId} created from template '{result.TemplateName}' in investigation {investigationId} by user {userId}");
 
-            // API-6 FIX: Add notebook to the in-memory cache (same as regular CreateNotebook endpoint)
+            // Add notebook to the in-memory cache (same as regular CreateNotebook endpoint)
             if (project != null)
             {
                 try
@@ -635,7 +635,7 @@ public class NotebookController : PublicApiControllerBase
        ///
        /// Updates the notebook's Name and Description.
        /// Name must remain unique within the parent investigation.
-       /// API-6: Supports special chars, optimistic lock, auto-refreshes project cache.
+       /// Supports special chars, optimistic lock, auto-refreshes project cache.
        /// </summary>
        /// <param name="tenantId">GUID of tenant.</param>
        /// <param name="projectId">GUID of project.</param>
@@ -657,7 +657,7 @@ public class NotebookController : PublicApiControllerBase
 
         try
         {
-            // API-6: Get notebook to verify it exists and belongs to this project
+            // Get notebook to verify it exists and belongs to this project
             var notebook = _notebookService.FindNotebookById(notebookId);
             if (notebook == null)
             {
@@ -679,7 +679,7 @@ public class NotebookController : PublicApiControllerBase
                 });
             }
 
-            // API-6: Optimistic lock - reject if notebook was modified (if DateModified provided)
+            // Optimistic lock - reject if notebook was modified (if DateModified provided)
             if (request.DateModified.HasValue && notebook.DateModified != request.DateModified.Value)
             {
                 Log.Warning($"API: Optimistic lock conflict for notebook {notebookId}. " +
@@ -696,7 +696,7 @@ public class NotebookController : PublicApiControllerBase
                 });
             }
 
-            // API-6: Load project for cache refresh after notebook update
+            // Load project for cache refresh after notebook update
             var project = await ValdetorCache.LoadProjectForApi(projectId, User);
             if (project == null)
             {
@@ -719,7 +719,7 @@ public class NotebookController : PublicApiControllerBase
             }
             notebook.ModifiedBy = currentUserId;
 
-            // API-6: Use service to update (handles special chars and creates proper data model)
+            // Use service to update (handles special chars and creates proper data model)
             var success = _notebookService.UpdateNotebook(notebook);
             if (!success)
             {
@@ -765,7 +765,7 @@ public class NotebookController : PublicApiControllerBase
        /// DELETE /api/{tenantId}/{projectId}/notebook/{notebookId}
        ///
        /// This will cascade delete all blocks within the notebook.
-       /// API-6: Supports special chars, auto-refreshes project cache.
+       /// Supports special chars, auto-refreshes project cache.
        /// </summary>
        /// <param name="tenantId">GUID of tenant.</param>
        /// <param name="projectId">GUID of project.</param>
@@ -785,7 +785,7 @@ public class NotebookController : PublicApiControllerBase
 
         try
         {
-            // API-6: Get notebook to verify it exists and belongs to this project
+            // Get notebook to verify it exists and belongs to this project
             var notebook = _notebookService.FindNotebookById(notebookId);
             if (notebook == null)
             {
@@ -807,14 +807,14 @@ public class NotebookController : PublicApiControllerBase
                 });
             }
 
-            // API-6: Load project for cache refresh after notebook delete
+            // Load project for cache refresh after notebook delete
             var project = await ValdetorCache.LoadProjectForApi(projectId, User);
             if (project == null)
             {
                 Log.Warning($"API: Failed to load project {projectId} for notebook deletion {notebookId}");
             }
 
-            // API-6: Use service to delete notebook (cascades to blocks, handles properly)
+            // Use service to delete notebook (cascades to blocks, handles properly)
             var success = _notebookService.DeleteNotebook(notebookId);
             if (!success)
             {
@@ -825,7 +825,7 @@ public class NotebookController : PublicApiControllerBase
                 });
             }
 
-            // API-6: Remove notebook from the in-memory cache
+            // Remove notebook from the in-memory cache
             if (project != null)
             {
                 // Find the notebook in the project and remove from investigation's notebook list
@@ -881,7 +881,7 @@ public class NotebookController : PublicApiControllerBase
 
         try
         {
-            // API-6: Verify source notebook exists and belongs to this project
+            // Verify source notebook exists and belongs to this project
             var sourceNotebook = _notebookService.FindNotebookById(notebookId);
             if (sourceNotebook == null)
             {
@@ -902,7 +902,7 @@ public class NotebookController : PublicApiControllerBase
                 });
             }
 
-            // API-6: Load project for cache refresh after notebook copy
+            // Load project for cache refresh after notebook copy
             var project = await ValdetorCache.LoadProjectForApi(projectId, User);
             if (project == null)
             {
@@ -1179,7 +1179,7 @@ public class NotebookController : PublicApiControllerBase
     /// Creates a new block in the notebook.
     /// POST /api/{tenantId}/{projectId}/notebook/{notebookId}/blocks
     ///
-    /// API-10 FIX: Now refreshes project cache after block creation,
+    /// Refreshes the project cache after block creation,
     /// ensuring the block appears immediately in UI.
     /// </summary>
     /// <param name="tenantId">GUID of tenant.</param>
@@ -1224,7 +1224,7 @@ public class NotebookController : PublicApiControllerBase
                 });
             }
 
-            // API-10 FIX: Load project BEFORE creating block
+            // Load project BEFORE creating block
             var project = await ValdetorCache.LoadProjectForApi(projectId, User);
             if (project == null)
             {
@@ -1264,7 +1264,7 @@ public class NotebookController : PublicApiControllerBase
                 return BadRequest("Failed to create block. Please check the input parameters.");
             }
 
-            // API-10 FIX: Add block to in-memory notebook
+            // Add block to in-memory notebook
             if (project != null)
             {
                 // Cache update failures are swallowed so the client still gets 201; the database
