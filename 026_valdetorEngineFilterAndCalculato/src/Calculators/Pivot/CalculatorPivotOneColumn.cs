@@ -271,7 +271,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
             var dt = new DataTable("PivotOneColumn");
             // One unit is chosen for the whole table so that every category uses the same one.
             if (valueColumn.DataType == TypeEnum.TimeSpan && AutomaticDurationCalculation)
-                TimespanAggregateDurationType = TimeSpanHelper.BestTimeSpanDurationType(data.Select(c => (object)c.Value).ToArray());
+                TimespanAggregateDurationType = TimeSpanHelper.BestTimeSpanDurationType(data.Select(c => c.Value).ToArray());
             var list = data.GroupBy(o => o.Category)
                 .Select(grp => new PivotOneColumn()
             {
@@ -464,7 +464,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
 
         private double SafeAggregate(PivotOneColumn[] dataArray, SuperColumn valueColumn)
         {
-            var data = dataArray.Select(c => (object)c.Value);
+            var data = dataArray.Select(c => c.Value);
             return SafeAggregate(data.ToArray(), valueColumn);
         }
 
@@ -645,8 +645,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
                 {
                     if (dataPoint[VALUE_COLUMN] != DBNull.Value)
                     {
-                        var num = Convert.ToDouble(dataPoint[VALUE_COLUMN]);
-                        if (num != 0.0 && Math.Sign(num) != Math.Sign(denominator))
+                        var value = Convert.ToDouble(dataPoint[VALUE_COLUMN]);
+                        if (value != 0.0 && Math.Sign(value) != Math.Sign(denominator))
                         {
                             return false;
                         }
@@ -736,52 +736,52 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
                 }
             }
 
-            var list2 = new List<double>();
-            var num3 = 0;
+            var otherValues = new List<double>();
+            var categoryCount = 0;
             // The list is ordered only by value here, but LINQ ordering is stable, so categories
             // with equal values keep the ascending-category order set in PivotData. The first
             // MaxCategories items become rows; every later item with a non-null value goes into
-            // list2 for the "Other" row.
+            // otherValues for the "Other" row.
             foreach (var data in primaryOrderedList)
             {
-                if (num3 < this.MaxCategories)
+                if (categoryCount < this.MaxCategories)
                 {
                     var row = dataTable.NewRow();
-                    if ((object) data.Category != null)
+                    if (data.Category != null)
                     {
-                        row[0] = data.Category;
+                        row[CATEGORY_COLUMN] = data.Category;
                     }
                     if (dataTable.Columns[VALUE_COLUMN].DataType == typeof (int))
                     {
                         if (data.Value == null)
                         {
-                            row[1] = DBNull.Value;
+                            row[VALUE_COLUMN] = DBNull.Value;
                         }
                         else
                         {
-                            row[1] = Convert.ToInt32(data.Value);
+                            row[VALUE_COLUMN] = Convert.ToInt32(data.Value);
                         }
                     }
                     else if (dataTable.Columns[VALUE_COLUMN].DataType == typeof(TimeSpan))
                     {
                         if (data.Value == null)
                         {
-                            row[1] = DBNull.Value;
+                            row[VALUE_COLUMN] = DBNull.Value;
                         }
                         else
                         {
-                            row[1] = ((TimeSpan)data.Value).TotalHours;
+                            row[VALUE_COLUMN] = ((TimeSpan)data.Value).TotalHours;
                         }
                     }
                     else
                     {
                         if (data.Value == null)
                         {
-                            row[1] = DBNull.Value;
+                            row[VALUE_COLUMN] = DBNull.Value;
                         }
                         else
                         {
-                            row[1] = (double)data.Value;
+                            row[VALUE_COLUMN] = (double)data.Value;
                         }
                     }
 
@@ -791,10 +791,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
                 {
                     // Only values beyond the limit are kept for "Other". Rows that were shown are
                     // never part of it.
-                    list2.Add((double)data.Value);
+                    otherValues.Add((double)data.Value);
                 }
 
-                num3++;
+                categoryCount++;
             }
 
             // The percent column is added only after all rows are filled, and "Other" is added
@@ -808,12 +808,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
             // keeps PERCENT_COLUMN equal to 2.
             if (dataTable.Columns.Count == 3)
             {
-                foreach (DataRow dataRow3 in dataTable.Rows)
+                foreach (DataRow tableRow in dataTable.Rows)
                 {
-                    if (dataRow3[VALUE_COLUMN] != DBNull.Value)
+                    if (tableRow[VALUE_COLUMN] != DBNull.Value)
                     {
-                        var value = Convert.ToDouble(dataRow3[VALUE_COLUMN]);
-                        dataRow3[PERCENT_COLUMN] = CalculatePercent(value, countSum);
+                        var value = Convert.ToDouble(tableRow[VALUE_COLUMN]);
+                        tableRow[PERCENT_COLUMN] = CalculatePercent(value, countSum);
                     }
                 }
             }
@@ -821,36 +821,36 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Pivot
             // "Other" is added only when enabled and at least one category fell beyond
             // MaxCategories. For example, with 25 categories and the default limit, the table has
             // 20 rows and one "Other" row built from the remaining 5.
-            if (this.CalculateOther && list2.Count > 0)
+            if (this.CalculateOther && otherValues.Count > 0)
             {
                 var dataRow = dataTable.NewRow();
-                dataRow[0] = (object) "Other";
+                dataRow[CATEGORY_COLUMN] = "Other";
                 switch (this.Function)
                 {
                     case EnumAggregateFunction.CASE_COUNT:
-                        dataRow[VALUE_COLUMN] = list2.Sum();
+                        dataRow[VALUE_COLUMN] = otherValues.Sum();
                         break;
                     case EnumAggregateFunction.EVENT_COUNT:
-                        dataRow[VALUE_COLUMN] = list2.Sum();
+                        dataRow[VALUE_COLUMN] = otherValues.Sum();
                         break;
                     case EnumAggregateFunction.SUM:
-                        dataRow[VALUE_COLUMN] = list2.Sum();
+                        dataRow[VALUE_COLUMN] = otherValues.Sum();
                         break;
                     // This is the plain mean of the per-category results, not weighted by how many
                     // records each category had. For example, categories with averages 10 (from 1
                     // record) and 20 (from 9 records) give an "Other" of 15. MEDIAN and MAX/MIN
                     // likewise work on category results, not on the raw records.
                     case EnumAggregateFunction.AVERAGE:
-                        dataRow[VALUE_COLUMN] = list2.Average();
+                        dataRow[VALUE_COLUMN] = otherValues.Average();
                         break;
                     case EnumAggregateFunction.MEDIAN:
-                        dataRow[VALUE_COLUMN] = SuperStatistics.Median(list2);
+                        dataRow[VALUE_COLUMN] = SuperStatistics.Median(otherValues);
                         break;
                     case EnumAggregateFunction.MAX:
-                        dataRow[VALUE_COLUMN] = list2.Max();
+                        dataRow[VALUE_COLUMN] = otherValues.Max();
                         break;
                     case EnumAggregateFunction.MIN:
-                        dataRow[VALUE_COLUMN] = list2.Min();
+                        dataRow[VALUE_COLUMN] = otherValues.Min();
                         break;
                 }
 
