@@ -489,8 +489,8 @@ namespace valdetor.Engine.Enrichment
                 return log;
             }
 
-            var list = new List<TimeSpan>();
-            var list2 = new List<SuperCaseRow>();
+            var durations = new List<TimeSpan>();
+            var measuredCases = new List<SuperCaseRow>();
 
             log.CaseTable.AddColumnLater(NewAttributeName, TypeEnum.TimeSpan, false, SuperColumnType.Calculated,
                 new string[] { "ActivityTime" }, new string[] { FirstActivityName, SecondActivityName }, NewAttributeName,
@@ -532,19 +532,19 @@ namespace valdetor.Engine.Enrichment
                     var sla = WorkingCalendarCalculator.CalculateDuration(
                         firstActivityRow.TimeRaw, secondActivityRow.TimeRaw, log, UseWorkingCalendar);
                     caseRow.SetValue(NewAttributeName, sla);
-                    // The two lists are filled together: list holds only the durations that were
-                    // actually computed and feeds the median and MAD, and list2 holds the cases
+                    // The two lists are filled together: durations holds only the durations that were
+                    // actually computed and feeds the median and MAD, and measuredCases holds the cases
                     // that receive a category.
-                    list.Add(sla);
-                    list2.Add(caseRow);
+                    durations.Add(sla);
+                    measuredCases.Add(caseRow);
                 }
                 // Otherwise we leave this case alone
             }
 
             // When no case has both events, both lists are empty; what Median and MAD return for
             // an empty list decides whether this step throws.
-            var median = SuperMath.SuperStatistics.Median(list);
-            var mad = SuperMath.SuperStatistics.MAD(list);
+            var median = SuperMath.SuperStatistics.Median(durations);
+            var mad = SuperMath.SuperStatistics.MAD(durations);
 
             var ranges = new List<NamedDurationRange>();
 
@@ -568,12 +568,13 @@ namespace valdetor.Engine.Enrichment
 
             foreach (var range in ranges)
             {
-                // The duration is read back from the case rather than taken from list, so it has
+                // The duration is read back from the case rather than taken from durations, so it has
                 // to be stored by SetValue first. When MAD is zero, the Normal and Slow bands are
                 // empty and every duration at or above the median is labeled Extreme.
-                foreach (var caseRow in from c in from c in (from c in list2 select new { c, duration = c.GetValue(NewAttributeName) as TimeSpan? })
-                                        where (c.duration.HasValue && (c.duration ?? TimeSpan.Zero) >= range.LowerRange && (c.duration ?? TimeSpan.Zero) < range.UpperRange)
-                                        select c select c.c)
+                foreach (var caseRow in from c in measuredCases
+                                        let duration = c.GetValue(NewAttributeName) as TimeSpan?
+                                        where duration.HasValue && duration.Value >= range.LowerRange && duration.Value < range.UpperRange
+                                        select c)
                 {
                     caseRow.SetValue(newCategoryColumnName, range.Name);
                 }
