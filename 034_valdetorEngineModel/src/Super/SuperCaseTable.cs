@@ -24,9 +24,7 @@ namespace valdetor.Engine.Model.Super
         {
             get
             {
-                List<SuperColumn> list1 = _columnList;
-                List<SuperColumn> list2 = _calculatedColumnList;
-                int capacity = list1.Count + list2.Count;
+                int capacity = _columnList.Count + _calculatedColumnList.Count;
                 List<SuperColumn> columns = new List<SuperColumn>(capacity);
                 // SetCount sizes the list before AsSpan so the span covers all slots; without it
                 // the span would be empty and CopyTo would throw.
@@ -34,13 +32,13 @@ namespace valdetor.Engine.Model.Super
                 Span<SuperColumn> destination = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(columns);
                 int offset = 0;
 
-                Span<SuperColumn> l1 = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(list1);
-                l1.CopyTo(destination.Slice(offset, l1.Length));
-                offset += l1.Length;
+                Span<SuperColumn> storedColumns = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(_columnList);
+                storedColumns.CopyTo(destination.Slice(offset, storedColumns.Length));
+                offset += storedColumns.Length;
 
-                Span<SuperColumn> l2 = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(list2);
-                l2.CopyTo(destination.Slice(offset, l2.Length));
-                offset += l2.Length;
+                Span<SuperColumn> calculatedColumns = System.Runtime.InteropServices.CollectionsMarshal.AsSpan(_calculatedColumnList);
+                calculatedColumns.CopyTo(destination.Slice(offset, calculatedColumns.Length));
+                offset += calculatedColumns.Length;
 
                 return new ReadOnlyCollection<SuperColumn>(columns);
             }
