@@ -67,28 +67,28 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
 		public CalculatorMissedPaymentsOutput Calculate(SuperCaseView caseView)
 		{
 			SuperLog superLog = caseView.CaseTable.Log;
-			DataTable dataTable = new DataTable();
-			dataTable.Columns.Add("Name", typeof(string));
-			dataTable.Columns.Add("Value", typeof(object));
+			DataTable summaryTable = new DataTable();
+			summaryTable.Columns.Add("Name", typeof(string));
+			summaryTable.Columns.Add("Value", typeof(object));
 			// A case counts as paid when any of its events is the pay-invoice activity, and cases
 			// without one are left out of every table.
-			IEnumerable<SuperCaseRow> source = caseView.Rows.Where((SuperCaseRow c) => c.Events.Where((SuperEventRow p) => p.Activity == _payInvoiceActivityName).Any());
-			AddRow(dataTable, "Invoices paid", source.Count());
+			IEnumerable<SuperCaseRow> paidCases = caseView.Rows.Where((SuperCaseRow c) => c.Events.Where((SuperEventRow p) => p.Activity == _payInvoiceActivityName).Any());
+			AddRow(summaryTable, "Invoices paid", paidCases.Count());
 			// A case is late if any pay-invoice event is after its own due date. The comparison is
 			// dynamic, so a due value that is not comparable with a DateTime fails at run time.
-			IEnumerable<SuperCaseRow> source2 = source.Where((SuperCaseRow c) => c.Events.Where((SuperEventRow p) => p.Activity == _payInvoiceActivityName && p.Time > (dynamic)p.GetValue(_dueDateColumnName)).Any());
-			AddRow(dataTable, "Late payments", source2.Count());
+			IEnumerable<SuperCaseRow> lateCases = paidCases.Where((SuperCaseRow c) => c.Events.Where((SuperEventRow p) => p.Activity == _payInvoiceActivityName && p.Time > (dynamic)p.GetValue(_dueDateColumnName)).Any());
+			AddRow(summaryTable, "Late payments", lateCases.Count());
 			// Value comes from the first pay-invoice event only, with a missing cost read as 0.0.
 			// For example, two late cases costing 100 and 250 total 350.
-			double sum = source2.Sum((SuperCaseRow p) => (double)(dynamic)(p.Events.Where((SuperEventRow e) => e.Activity == _payInvoiceActivityName).FirstOrDefault()?.GetValue(_costColumnName) ?? ((object)0.0)));
-			AddRow(dataTable, "Total value", sum);
-			DataTable dataTable2 = new DataTable();
-			dataTable2.Columns.Add("Vendor", typeof(string));
-			dataTable2.Columns.Add("Total Cost", typeof(double));
-			dataTable2.Columns.Add("Counts", typeof(int));
+			double sum = lateCases.Sum((SuperCaseRow p) => (double)(dynamic)(p.Events.Where((SuperEventRow e) => e.Activity == _payInvoiceActivityName).FirstOrDefault()?.GetValue(_costColumnName) ?? 0.0));
+			AddRow(summaryTable, "Total value", sum);
+			DataTable vendorTable = new DataTable();
+			vendorTable.Columns.Add("Vendor", typeof(string));
+			vendorTable.Columns.Add("Total Cost", typeof(double));
+			vendorTable.Columns.Add("Counts", typeof(int));
 			// Vendor comes from the first pay-invoice event, and a null vendor is grouped under
 			// the "Unknown" label. Rows are ordered by late value, highest first.
-			foreach (var item3 in from grp in source2.GroupBy(delegate(SuperCaseRow c)
+			foreach (var vendorTotal in from grp in lateCases.GroupBy(delegate(SuperCaseRow c)
 			{
 				SuperEventRow superEventRow = c.Events.Where((SuperEventRow p) => p.Activity == _payInvoiceActivityName).FirstOrDefault();
 				return (superEventRow == null) ? null : superEventRow.GetValue(_vendorColumnName);
@@ -96,53 +96,51 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
 			select new
 			{
 				Vendor = grp.Key?.ToString() ?? "Unknown",
-				Sum = grp.Sum((SuperCaseRow p) => (double)(dynamic)(p.Events.Where((SuperEventRow e) => e.Activity == _payInvoiceActivityName).FirstOrDefault()?.GetValue(_costColumnName) ?? ((object)0.0))),
+				Sum = grp.Sum((SuperCaseRow p) => (double)(dynamic)(p.Events.Where((SuperEventRow e) => e.Activity == _payInvoiceActivityName).FirstOrDefault()?.GetValue(_costColumnName) ?? 0.0)),
 				Count = grp.Count()
 			} into p
 			orderby p.Sum descending
 			select p)
 			{
-				DataRow dataRow = dataTable2.NewRow();
-				dataRow[0] = item3.Vendor;
-				dataRow[1] = item3.Sum;
-				dataRow[2] = item3.Count;
-				dataTable2.Rows.Add(dataRow);
+				DataRow vendorRow = vendorTable.NewRow();
+				vendorRow[0] = vendorTotal.Vendor;
+				vendorRow[1] = vendorTotal.Sum;
+				vendorRow[2] = vendorTotal.Count;
+				vendorTable.Rows.Add(vendorRow);
 			}
 			// Every pay-invoice event of a late case is counted, not just the late one, so a case
 			// paid twice can add to two months.
-			IEnumerable<(int, int, int)> source3 = from grp in from e in source2.SelectMany((SuperCaseRow p) => p.Events)
+			IEnumerable<(int, int, int)> paymentsPerMonth = from e in lateCases.SelectMany((SuperCaseRow p) => p.Events)
 					where e.Activity == _payInvoiceActivityName
-					select e into e
-					group e by (e.Time.Year, e.Time.Month)
-				select (grp.Key.Year, grp.Key.Month, grp.Count());
-			DataTable dataTable3 = new DataTable();
-			dataTable3.Columns.Add("Month", typeof(string));
-			dataTable3.Columns.Add("Count", typeof(int));
+					group e by (e.Time.Year, e.Time.Month) into grp
+					select (grp.Key.Year, grp.Key.Month, grp.Count());
+			DataTable monthTable = new DataTable();
+			monthTable.Columns.Add("Month", typeof(string));
+			monthTable.Columns.Add("Count", typeof(int));
 			// Newest month first. A 2024-03 key becomes "2024-03" through the two-digit month
 			// format.
-			foreach (var item4 in from p in source3.OrderByDescending(((int Year, int Month, int Count) p) => p.Year).ThenByDescending<(int Year, int Month, int Count), int>(((int Year, int Month, int Count) p) => p.Month)
+			foreach (var month in from p in paymentsPerMonth.OrderByDescending(((int Year, int Month, int Count) p) => p.Year).ThenByDescending<(int Year, int Month, int Count), int>(((int Year, int Month, int Count) p) => p.Month)
 			select new { p.Year, p.Month, p.Count })
 			{
-				DataRow dataRow2 = dataTable3.NewRow();
-				dataRow2[0] = $"{item4.Year}-{item4.Month:00}";
-				dataRow2[1] = item4.Count;
-				dataTable3.Rows.Add(dataRow2);
+				DataRow monthRow = monthTable.NewRow();
+				monthRow[0] = $"{month.Year}-{month.Month:00}";
+				monthRow[1] = month.Count;
+				monthTable.Rows.Add(monthRow);
 			}
 			// Consumers read these tables by position: summary, vendors, months.
 			DataTable[] tables = new DataTable[3]
 			{
-				dataTable,
-				dataTable2,
-				dataTable3
+				summaryTable,
+				vendorTable,
+				monthTable
 			};
-			CalculatorMissedPaymentsOutput calculatorMissedPaymentsOutput = new CalculatorMissedPaymentsOutput();
-			calculatorMissedPaymentsOutput.OperatorName = "CalculatorMissedPayments";
-			calculatorMissedPaymentsOutput.Tables = tables;
+			CalculatorMissedPaymentsOutput output = new CalculatorMissedPaymentsOutput();
+			output.OperatorName = "CalculatorMissedPayments";
+			output.Tables = tables;
 			// Both views wrap the lazy queries, so they re-run against the case rows each time
 			// they are enumerated.
-			calculatorMissedPaymentsOutput.LatePaymentCaseView = new SuperCaseView(superLog.CaseTable, source2);
-			calculatorMissedPaymentsOutput.AllInvoicesCaseView = new SuperCaseView(superLog.CaseTable, source);
-			CalculatorMissedPaymentsOutput ret = calculatorMissedPaymentsOutput;
+			output.LatePaymentCaseView = new SuperCaseView(superLog.CaseTable, lateCases);
+			output.AllInvoicesCaseView = new SuperCaseView(superLog.CaseTable, paidCases);
 			// A failing progress handler is logged and swallowed, so it never loses the computed
 			// result.
 			try
@@ -153,7 +151,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
 			{
 				Log.Error(ex, ex.Message ?? "");
 			}
-			return ret;
+			return output;
 		}
 
 		private static void AddRow(DataTable table, string name, dynamic dynValue)
