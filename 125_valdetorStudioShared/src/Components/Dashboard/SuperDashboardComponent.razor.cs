@@ -613,23 +613,23 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                     if (!Dashboard.DashboardPanels.Any((panel) => panel.Id == panel.Id)) {
                        continue;
                     }
-                    Dictionary<string, object> dictionary = new Dictionary<string, object>();
+                    Dictionary<string, object> extraParameters = new Dictionary<string, object>();
                     // Alert panels get every alert block in the project under the "Alerts" key.
                     // The generator takes this from the extra dictionary.
                     if (panel.GetDisplayComponentType() == typeof(AlertDashboardComponent)) {
                         List<AlertBlock> alertBlocks = GetAlertBlocks();
-                        dictionary.Add("Alerts", alertBlocks);
+                        extraParameters.Add("Alerts", alertBlocks);
                     }
 
                     if (panel.InputBlockId != Guid.Empty) {
                         ValdetorNotebook valdetorNotebook = ApplicationState.GetCurrentProject().FindParentNotebook(panel.InputBlockId);
                         if (project.FindBlockById(panel.InputBlockId) is DashboardBlock dashboardBlock) {
-                            panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, Dashboard, DashboardType, valdetorNotebook, dashboardBlock, null, false, false, dictionary);
+                            panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, Dashboard, DashboardType, valdetorNotebook, dashboardBlock, null, false, false, extraParameters);
                         }
                     } else {
                         // The last flag marks the panel as custom, the same flag
                         // CreatePanelWithContent passes as customPanel.
-                        panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, Dashboard, DashboardType, null, null, null, false, true, dictionary);
+                        panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, Dashboard, DashboardType, null, null, null, false, true, extraParameters);
                     }
 
                     await SuperDashboardRef.UpdatePanelContent(panel.Id, panel.Content);
@@ -658,15 +658,13 @@ namespace valdetor.Studio.Shared.Components.Dashboard
             if (eventArgs.DashboardId == Dashboard?.DashboardId) {
                 int sizeX = eventArgs.DashboardPanel.SizeX;
                 int sizeY = eventArgs.DashboardPanel.SizeY;
-                (int Column, int Row) tuple = DashboardHelper.FindEmptySpace(Dashboard.DashboardPanels, sizeX, sizeY);
-                int item = tuple.Column;
-                int item2 = tuple.Row;
-                eventArgs.DashboardPanel.Column = item;
-                eventArgs.DashboardPanel.Row = item2;
-                DashboardPanelBase newablePanel = CreatePanelWithContent(eventArgs.DashboardPanel, null, customPanel: true);
-                Dashboard.AddDashboardPanel(newablePanel);
+                (int Column, int Row) emptySpace = DashboardHelper.FindEmptySpace(Dashboard.DashboardPanels, sizeX, sizeY);
+                eventArgs.DashboardPanel.Column = emptySpace.Column;
+                eventArgs.DashboardPanel.Row = emptySpace.Row;
+                DashboardPanelBase createdPanel = CreatePanelWithContent(eventArgs.DashboardPanel, null, customPanel: true);
+                Dashboard.AddDashboardPanel(createdPanel);
                 List<DashboardPanelBase> newPanels = new List<DashboardPanelBase>();
-                newPanels.Add(newablePanel);
+                newPanels.Add(createdPanel);
                 // The save is fire-and-forget, so the grid update below can run before the
                 // database write completes.
                 await SavePanelsToDatabase(newPanels);
@@ -801,21 +799,21 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                 }
 
                 foreach (DashboardPanelBase panel in Dashboard.DashboardPanels) {
-                    Dictionary<string, object> dictionary = new Dictionary<string, object>();
+                    Dictionary<string, object> extraParameters = new Dictionary<string, object>();
                     if (panel.GetDisplayComponentType() == typeof(AlertDashboardComponent)) {
                         List<AlertBlock> alertBlocks = GetAlertBlocks();
-                        dictionary.Add("Alerts", alertBlocks);
+                        extraParameters.Add("Alerts", alertBlocks);
                     }
 
                     if (panel.InputBlockId != Guid.Empty) {
                         ValdetorNotebook valdetorNotebook = ApplicationState.GetCurrentProject().FindParentNotebook(panel.InputBlockId);
                         if (project.FindBlockById(panel.InputBlockId) is DashboardBlock dashboardBlock) {
-                            panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, Dashboard, DashboardType, valdetorNotebook, dashboardBlock, null, false, false, dictionary);
+                            panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, Dashboard, DashboardType, valdetorNotebook, dashboardBlock, null, false, false, extraParameters);
                         }
                     } else {
                         // A panel without an input block is generated as a custom panel; the final
                         // flag is true.
-                        panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, Dashboard, DashboardType, null, null, null, false, true, dictionary);
+                        panel.Content = DashboardContentGenerator.GeneratePanelContent(panel, Dashboard, DashboardType, null, null, null, false, true, extraParameters);
                     }
                 }
 
@@ -841,10 +839,10 @@ namespace valdetor.Studio.Shared.Components.Dashboard
 
             if (blocks.Any()) {
                 // Except compares notebooks with the default equality of ValdetorNotebook.
-                var adit = ApplicationState.GetCurrentProject().GetAllNotebooksForBlocks(blocks).Except(alertNotebooks).ToList();
-                foreach (var item in adit) {
-                    if (!item.IsExecuted) {
-                        ExecutionQueue.Instance.AddOrMoveToFrontOfQueue(item);
+                var notebooks = ApplicationState.GetCurrentProject().GetAllNotebooksForBlocks(blocks).Except(alertNotebooks).ToList();
+                foreach (var notebook in notebooks) {
+                    if (!notebook.IsExecuted) {
+                        ExecutionQueue.Instance.AddOrMoveToFrontOfQueue(notebook);
                     }
                 }
             }
@@ -1029,15 +1027,15 @@ namespace valdetor.Studio.Shared.Components.Dashboard
                     if (panelBase.InputBlockId != Guid.Empty) {
                         inputBlock = ApplicationState?.GetCurrentProject()?.FindBlockById(panelBase.InputBlockId);
                     }
-                    DashboardPanelBase newablebasePanel = null;
+                    DashboardPanelBase createdPanel = null;
                     if (inputBlock is DashboardBlock dashboardBlock) {
-                        newablebasePanel = CreatePanelWithContent(panelBase, dashboardBlock);
+                        createdPanel = CreatePanelWithContent(panelBase, dashboardBlock);
                     } else {
-                        newablebasePanel = CreatePanelWithContent(panelBase, null, customPanel: true);
+                        createdPanel = CreatePanelWithContent(panelBase, null, customPanel: true);
                     }
                     // HandleOnDashboardPanelsChanged is async void, so the refresh event below is
                     // published before the save has finished.
-                    HandleOnDashboardPanelsChanged(new List<DashboardPanelBase> { newablebasePanel });
+                    HandleOnDashboardPanelsChanged(new List<DashboardPanelBase> { createdPanel });
                     // CreatePanelWithContent returns the instance it was given, so panelBase
                     // already carries the new content.
                     SessionBus.Publish(new RefreshDashboardPanelEvent() { Panel = panelBase });
@@ -1270,15 +1268,13 @@ namespace valdetor.Studio.Shared.Components.Dashboard
 
                     // Placement is computed after sizing because the free space depends on the
                     // panel's size.
-                    var tuple = DashboardHelper.FindEmptySpace(Dashboard.DashboardPanels, panel.SizeX, panel.SizeY);
-                    int column = tuple.Item1;
-                    int row = tuple.Item2;
-                    panel.Column = column;
-                    panel.Row = row;
+                    var emptySpace = DashboardHelper.FindEmptySpace(Dashboard.DashboardPanels, panel.SizeX, panel.SizeY);
+                    panel.Column = emptySpace.Column;
+                    panel.Row = emptySpace.Row;
 
-                    DashboardPanelBase newablebasePanel = CreatePanelWithContent(panel, dashboardBlock);
-                    Dashboard.AddDashboardPanel(newablebasePanel);
-                    await SavePanelsToDatabase(new List<DashboardPanelBase> { newablebasePanel });
+                    DashboardPanelBase createdPanel = CreatePanelWithContent(panel, dashboardBlock);
+                    Dashboard.AddDashboardPanel(createdPanel);
+                    await SavePanelsToDatabase(new List<DashboardPanelBase> { createdPanel });
                 }
             } catch (Exception ex) {
                 MessageService?.ShowError(ex);
