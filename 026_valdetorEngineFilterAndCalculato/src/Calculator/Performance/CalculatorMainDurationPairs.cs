@@ -150,15 +150,15 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Performance
                 {
                     var row = table.NewRow();
 
-                    var text = pair.Activity1;
-                    var text2 = pair.Activity2;
+                    var firstActivity = pair.Activity1;
+                    var secondActivity = pair.Activity2;
 
                     // The combined label is the two activity names joined with a hyphen. It can be
                     // ambiguous when a name itself contains a hyphen.
-                    row["Activity Pair"] = text + "-" + text2;
+                    row["Activity Pair"] = firstActivity + "-" + secondActivity;
 
-                    row["Activity1"] = text;
-                    row["Activity2"] = text2;
+                    row["Activity1"] = firstActivity;
+                    row["Activity2"] = secondActivity;
                     row[CountColumnName] = pair.EdgeCount;
                     row[CaseCountColumnName] = pairCaseCount;
                     row[CasePercentColumnName] = percent;
