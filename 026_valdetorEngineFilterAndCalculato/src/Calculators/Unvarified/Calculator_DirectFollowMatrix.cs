@@ -60,8 +60,7 @@ public class Calculator_DirectFollowMatrix: CalculatorBase, ICalculator<DirectFo
                     int toIndex = ret.ActivityNameToArrayIndex(rows[i].Activity);
                     var pair = new DirectFollowPair(rows[i - 1], rows[i], fromIndex, toIndex);
                     list.Add(pair);
-                    var item1 = ret.GetMatrixItem(fromIndex, toIndex);
-                    item1.FollowPairsList.Add(pair);
+                    ret.GetMatrixItem(fromIndex, toIndex).FollowPairsList.Add(pair);
                 }
             }
         }
