@@ -32,46 +32,46 @@ namespace valdetor.Engine.Enrichment
 			{
 				throw new EnrichmentErrorException("NewAttributeName == null");
 			}
-			List<string> list = new List<string>();
+			List<string> booleanColumns = new List<string>();
 			TypeEnum typeEnum = TypeEnum.Boolean;
-			foreach (string value in AttributeNames)
+			foreach (string attributeName in AttributeNames)
 			{
 				// Names that are missing or not Boolean are skipped silently rather than failing
 				// the run.
-				if (log.CaseTable.HasColumn(value) && log.CaseTable.GetColumn(value).DataType == TypeEnum.Boolean)
+				if (log.CaseTable.HasColumn(attributeName) && log.CaseTable.GetColumn(attributeName).DataType == TypeEnum.Boolean)
 				{
-					list.Add(value);
+					booleanColumns.Add(attributeName);
 				}
 			}
 			// With no usable source column, no new column is added and the log comes back
 			// unchanged.
-			if (!list.Any())
+			if (!booleanColumns.Any())
 			{
 				return log;
 			}
 			log.CaseTable.AddColumnLater(NewAttributeName, typeEnum, false, SuperColumnType.Derived, AttributeNames, null, NewAttributeName, valdetor.Engine.Types.DisplayFormatEnum.Unknown);
 			foreach (SuperCaseRow row in log.CaseView.Rows)
 			{
-				// The flag stays true only while every source value on the row is null; such rows
+				// allNull stays true only while every source value on the row is null; such rows
 				// keep no value in the new column.
-				bool flag = true;
-				bool value2 = false;
-				foreach (string item in list)
+				bool allNull = true;
+				bool anyTrue = false;
+				foreach (string columnName in booleanColumns)
 				{
-					if (row.GetValue(item) != null)
+					if (row.GetValue(columnName) != null)
 					{
-						flag = false;
-						if ((bool)row.GetValue(item))
+						allNull = false;
+						if ((bool)row.GetValue(columnName))
 						{
-							value2 = true;
+							anyTrue = true;
 						}
 					}
 				}
 				// One non-null false gives false, one true anywhere gives true, so null counts as
 				// unknown rather than false.
-				if (!flag)
+				if (!allNull)
 				{
-					row.SetValue(NewAttributeName, value2);
+					row.SetValue(NewAttributeName, anyTrue);
 				}
 			}
 			return log;
