@@ -51,34 +51,34 @@ public class OperatorTwoActivityChanges : IEnrichmentOperator
 			return log;
 		}
 		_ = log.CaseView;
-		IEnumerable<string> enumerable;
+		IEnumerable<string> columnNames;
 		if (EventColumnNames != null)
 		{
 			// The activity and time columns are never compared, and names missing from the event
 			// table are dropped.
-			enumerable = Enumerable.Where(EventColumnNames, (string p) => p != log.EventTable.ActivityColumnName && p != log.EventTable.TimeColumnName && p != log.EventTable.StartTimeColumnName && log.EventTable.HasColumn(p));
+			columnNames = Enumerable.Where(EventColumnNames, (string p) => p != log.EventTable.ActivityColumnName && p != log.EventTable.TimeColumnName && p != log.EventTable.StartTimeColumnName && log.EventTable.HasColumn(p));
 		}
 		else
 		{
-			IEnumerable<SuperColumn> enumerable2 = Enumerable.Where(log.EventTable.ColumnList, (SuperColumn e) => !e.Hidden && !e.IsCalculated && !e.IsDerived && e.ColumnName != null && e.ColumnName != log.EventTable.ActivityColumnName && e.ColumnName != log.EventTable.TimeColumnName && e.ColumnName != log.EventTable.StartTimeColumnName);
-			enumerable = Enumerable.Select(enumerable2, (SuperColumn p) => p.ColumnName);
+			IEnumerable<SuperColumn> eventColumns = Enumerable.Where(log.EventTable.ColumnList, (SuperColumn e) => !e.Hidden && !e.IsCalculated && !e.IsDerived && e.ColumnName != null && e.ColumnName != log.EventTable.ActivityColumnName && e.ColumnName != log.EventTable.TimeColumnName && e.ColumnName != log.EventTable.StartTimeColumnName);
+			columnNames = Enumerable.Select(eventColumns, (SuperColumn p) => p.ColumnName);
 		}
-		if (Enumerable.Count(enumerable) == 0)
+		if (Enumerable.Count(columnNames) == 0)
 		{
 			return log;
 		}
-		foreach (string eventColumnName in enumerable)
+		foreach (string eventColumnName in columnNames)
 		{
-			string text = eventColumnName + "-Change";
+			string changeColumnName = eventColumnName + "-Change";
 			try
 			{
 				// An existing "-Change" column is skipped, so running again never overwrites or
 				// duplicates a column or its inserted events.
-				if (eventColumnName == null || log.CaseTable.HasColumn(text))
+				if (eventColumnName == null || log.CaseTable.HasColumn(changeColumnName))
 				{
 					continue;
 				}
-				log.CaseTable.AddColumnLater(text, TypeEnum.String, false, SuperColumnType.Calculated, null, null, text, DisplayFormatEnum.Unknown);
+				log.CaseTable.AddColumnLater(changeColumnName, TypeEnum.String, false, SuperColumnType.Calculated, null, null, changeColumnName, DisplayFormatEnum.Unknown);
 				foreach (SuperCaseRow row in log.CaseView.Rows)
 				{
 					dynamic eventValue = row.GetEventValue(eventColumnName, Activity1, Activity1Selection);
@@ -89,7 +89,7 @@ public class OperatorTwoActivityChanges : IEnrichmentOperator
 					}
 					// The flag is written only when both activities give a value; a case missing
 					// either one keeps the column empty instead of false.
-					row.SetValue(text, eventValue != eventValue2);
+					row.SetValue(changeColumnName, eventValue != eventValue2);
 					if (CreateActivities && eventValue != eventValue2)
 					{
 						SuperEventRow firstOrLastEvent = row.GetFirstOrLastEvent(Activity2, Activity2Selection);
@@ -97,13 +97,13 @@ public class OperatorTwoActivityChanges : IEnrichmentOperator
 						// GetEventValue, so a null result stops the whole column here and is
 						// logged below.
 						System.ArgumentNullException.ThrowIfNull(firstOrLastEvent, "secondEvent");
-						AddNewEventRow(log, row, firstOrLastEvent, text);
+						AddNewEventRow(log, row, firstOrLastEvent, changeColumnName);
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				Log.Error(ex, "Error creating changes for columns: " + text);
+				Log.Error(ex, "Error creating changes for columns: " + changeColumnName);
 			}
 		}
 		// The case view is rebuilt only after all inserts, so the loop above still walks the old
