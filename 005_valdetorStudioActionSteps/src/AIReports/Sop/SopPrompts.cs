@@ -109,10 +109,10 @@ Focus on:
                     // wrong-typed values, this empties the whole result.
                     foreach (var item in objectivesEl.EnumerateArray())
                     {
-                        var obj = item.GetString();
-                        if (!string.IsNullOrEmpty(obj))
+                        var objective = item.GetString();
+                        if (!string.IsNullOrEmpty(objective))
                         {
-                            objectives.Add(obj);
+                            objectives.Add(objective);
                         }
                     }
                 }
