@@ -536,7 +536,7 @@ public class DataGridEmailActionStep : ActionStepBase, IActionStepEmail
     {
         try
         {
-            var dictionary = new Dictionary<string, string>()
+            var linkParameters = new Dictionary<string, string>()
             {
                 {"analysisId", $"{notebookId}" },
                 {"tenantId", $"{tenantInfo.Id}" },
@@ -546,7 +546,7 @@ public class DataGridEmailActionStep : ActionStepBase, IActionStepEmail
                     BaseUrl,
                     "analysis",
                     ETinyUrlSourceType.Analyst,
-                    dictionary
+                    linkParameters
                     );
             return link;
         }
@@ -581,19 +581,19 @@ public class DataGridEmailActionStep : ActionStepBase, IActionStepEmail
     /// </summary>
     public override void LoadSettings(string jsonText)
     {
-        var obj = JsonConvert.DeserializeObject<DataGridEmailActionStep>(jsonText);
+        var loaded = JsonConvert.DeserializeObject<DataGridEmailActionStep>(jsonText);
 
-        if (obj != null)
+        if (loaded != null)
         {
-            Subject = obj.Subject;
-            Body = obj.Body;
-            EmailUserIds = obj.EmailUserIds;
-            TableSelectors = obj.TableSelectors;
-            AttachExcelFiles = obj.AttachExcelFiles;
-            AttachCSVFiles = obj.AttachCSVFiles;
-            Title = obj.Title;
-            SubTitle = obj.SubTitle;
-            Description = obj.Description;
+            Subject = loaded.Subject;
+            Body = loaded.Body;
+            EmailUserIds = loaded.EmailUserIds;
+            TableSelectors = loaded.TableSelectors;
+            AttachExcelFiles = loaded.AttachExcelFiles;
+            AttachCSVFiles = loaded.AttachCSVFiles;
+            Title = loaded.Title;
+            SubTitle = loaded.SubTitle;
+            Description = loaded.Description;
         }
     }
 
