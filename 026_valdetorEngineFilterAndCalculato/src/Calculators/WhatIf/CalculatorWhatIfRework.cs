@@ -161,7 +161,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
 
             // When no order has rework, both counts are zero and this double division gives NaN
             // instead of throwing.
-            whatifOutput.BeforeStats.ReworksPerPO = (double)whatifOutput.BeforeStats.TotalReworkCount / (double)reworkCount;
+            whatifOutput.BeforeStats.ReworksPerPO = (double)whatifOutput.BeforeStats.TotalReworkCount / reworkCount;
 
             // Months without rework get no row, so they do not lower the averages.
             var resultArray = reworkEvents.GroupBy(e => e.Time.YearMonth()).Select(grp => new ReworkMonth
@@ -182,9 +182,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
 
             double sum = 0;
             // Column 1 holds the before count as an int, set by both fill paths.
-            foreach (DataRow DataRow in dataTable.Rows)
+            foreach (DataRow dataRow in dataTable.Rows)
             {
-                sum += (int)DataRow[1];
+                sum += (int)dataRow[1];
             }
 
             retVal.BeforeStats.AverageReworkCount = sum / dataTable.Rows.Count;
@@ -213,8 +213,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
                 newRow[0] = date;
                 // Each month varies by at most 2.5% either side of 2000, so values stay within
                 // about 1950 to 2050.
-                double num = averageCount + (int)((rand.NextDouble() - .5) * 0.05 * averageCount);
-                newRow[1] = (int)num;
+                var monthlyCount = averageCount + (int)((rand.NextDouble() - .5) * 0.05 * averageCount);
+                newRow[1] = monthlyCount;
                 dataTable.Rows.Add(newRow);
                 date = date.AddMonths(1);
             }
