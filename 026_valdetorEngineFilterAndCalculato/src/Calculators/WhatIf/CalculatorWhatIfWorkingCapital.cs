@@ -254,11 +254,11 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
             // first-of-month, so e.g. 12 months back from 1 March gives 1 March of the prior year
             // and 365 or 366 slots.
             var workingCapitals = new WorkingCapitalDay[(int)(endTime - startTime).TotalDays];
-            var time0 = startTime;
+            var date = startTime;
             for (var time = 0; time < workingCapitals.Length; time++)
             {
-                workingCapitals[time] = new WorkingCapitalDay() { Date = time0 };
-                time0 = time0.AddDays(1);
+                workingCapitals[time] = new WorkingCapitalDay() { Date = date };
+                date = date.AddDays(1);
             }
 
             foreach (var item in cases)
@@ -289,33 +289,33 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
             }
             if (invotiePaidDate > dueDate)
             {
-                DateTime dateTime;
+                DateTime overdueFrom;
                 if (dueDate > startTime)
                 {
-                    dateTime = dueDate;
+                    overdueFrom = dueDate;
                 }
                 else
                 {
-                    dateTime = startTime;
+                    overdueFrom = startTime;
                 }
 
                 // Day index from startTime; the interval runs from the later of due date and
                 // startTime up to the day before the earlier of paid date and endTime, so every
                 // index stays inside workingCapitals.
-                var from = (int)(dateTime - startTime).TotalDays;
-                DateTime dateTime2;
+                var from = (int)(overdueFrom - startTime).TotalDays;
+                DateTime overdueUntil;
                 if (invotiePaidDate > endTime)
                 {
-                    dateTime2 = endTime;
+                    overdueUntil = endTime;
                 }
                 else
                 {
-                    dateTime2 = invotiePaidDate;
+                    overdueUntil = invotiePaidDate;
                 }
 
                 // Minus one because the paid day itself carries no balance: due on the 10th, paid
                 // on the 13th touches the slots for the 10th, 11th and 12th only.
-                var to = (int)(dateTime2 - startTime).TotalDays - 1;
+                var to = (int)(overdueUntil - startTime).TotalDays - 1;
                 // When the due date is at or after endTime, from is past to and the loop adds
                 // nothing.
                 for (var day = from; day <= to; day++)
@@ -342,39 +342,39 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
                 // date contributes nothing.
                 if (invotiePaidDate < dueDate)
                 {
-                    DateTime dateTime3;
+                    DateTime earlyFrom;
                     if (invotiePaidDate > startTime)
                     {
-                        dateTime3 = invotiePaidDate;
+                        earlyFrom = invotiePaidDate;
                     }
                     else
                     {
-                        dateTime3 = startTime;
+                        earlyFrom = startTime;
                     }
 
-                    var from2 = (int)(dateTime3 - startTime).TotalDays;
-                    DateTime dateTime4;
+                    var from = (int)(earlyFrom - startTime).TotalDays;
+                    DateTime earlyUntil;
                     if (dueDate > endTime)
                     {
-                        dateTime4 = endTime;
+                        earlyUntil = endTime;
                     }
                     else
                     {
-                        dateTime4 = dueDate;
+                        earlyUntil = dueDate;
                     }
 
-                    var to2 = (int)(dateTime4 - startTime).TotalDays - 1;
-                    for (var day2 = from2; day2 <= to2; day2++)
+                    var to = (int)(earlyUntil - startTime).TotalDays - 1;
+                    for (var day = from; day <= to; day++)
                     {
                         if (PaidLateIsBad)
                         {
-                            var workingCapitalDay2 = workingCapitalDays[day2];
-                            workingCapitalDay2.WorkingCapital += (double)item.GetValue(TotalAmountValueBaseAttribute);
+                            var workingCapitalDay = workingCapitalDays[day];
+                            workingCapitalDay.WorkingCapital += (double)item.GetValue(TotalAmountValueBaseAttribute);
                         }
                         else
                         {
-                            var workingCapitalDay2 = workingCapitalDays[day2];
-                            workingCapitalDay2.WorkingCapital -= (double)item.GetValue(TotalAmountValueBaseAttribute);
+                            var workingCapitalDay = workingCapitalDays[day];
+                            workingCapitalDay.WorkingCapital -= (double)item.GetValue(TotalAmountValueBaseAttribute);
                         }
                     }
                 }
@@ -393,16 +393,16 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
 
                 // Mean of the monthly values in column 1, copied into every row's column 2 so the
                 // table carries a flat average line next to the monthly series.
-                double num = 0.0;
+                double total = 0.0;
                 foreach (DataRow row in dataTable.Rows)
                 {
-                    num += (double)row[1];
+                    total += (double)row[1];
                 }
 
-                retVal.BeforeStats.AverageWorkingCapital = num / (double)dataTable.Rows.Count;
-                foreach (DataRow row2 in dataTable.Rows)
+                retVal.BeforeStats.AverageWorkingCapital = total / dataTable.Rows.Count;
+                foreach (DataRow row in dataTable.Rows)
                 {
-                    row2[2] = retVal.BeforeStats.AverageWorkingCapital;
+                    row[2] = retVal.BeforeStats.AverageWorkingCapital;
                 }
             }
             catch (Exception ex)
@@ -420,18 +420,18 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.WhatIf
             var byMonth = this.CalculateWorkingCapitalForPastMonths(caseView, out var averageLateDays, true);
             outputWhatIf.AfterStats.AverageLateDays = outputWhatIf.BeforeStats.AverageLateDays + this.IncreaseLateDays;
 
-            var num = 0.0;
-            var retVal = outputWhatIf.GetFirstTable();
+            var total = 0.0;
+            var table = outputWhatIf.GetFirstTable();
             for (var i = 0; i < byMonth.Length; i++)
             {
                 var month = byMonth[i];
-                retVal.Rows[i][3] = month.AverageWorkingCapital;
-                num += month.AverageWorkingCapital;
+                table.Rows[i][3] = month.AverageWorkingCapital;
+                total += month.AverageWorkingCapital;
             }
 
             // With no rows the after average is zero, like the before average.
-            outputWhatIf.AfterStats.AverageWorkingCapital = retVal.Rows.Count == 0 ? 0 : num / (double)retVal.Rows.Count;
-            foreach (DataRow row in retVal.Rows)
+            outputWhatIf.AfterStats.AverageWorkingCapital = table.Rows.Count == 0 ? 0 : total / table.Rows.Count;
+            foreach (DataRow row in table.Rows)
             {
                 row[4] = outputWhatIf.AfterStats.AverageWorkingCapital;
             }
