@@ -93,44 +93,37 @@ namespace valdetor.Engine.Model
 
         public bool CanBeGuid(string text)
         {
-            Guid guid;
-            return Guid.TryParse(text, out guid);
+            return Guid.TryParse(text, out _);
         }
 
         public bool CanBeTimeSpan(string text)
         {
-            TimeSpan timeSpan;
-            return TimeSpan.TryParse(text, Culture, out timeSpan);
+            return TimeSpan.TryParse(text, Culture, out _);
         }
 
         public bool CanBeDateTime(string text)
         {
-            DateTime dateTime;
-            return DateTime.TryParse(text, UsedDateTimeFormatInfo, UsedDateTimeStyles, out dateTime);
+            return DateTime.TryParse(text, UsedDateTimeFormatInfo, UsedDateTimeStyles, out _);
         }
 
         public bool CanBeLong(string text)
         {
-            long num;
-            return long.TryParse(text, IntNumberStyles, UsedNumberFormatInfo, out num);
+            return long.TryParse(text, IntNumberStyles, UsedNumberFormatInfo, out _);
         }
 
         public bool CanBeInt(string text)
         {
-            int num;
-            return int.TryParse(text, IntNumberStyles, UsedNumberFormatInfo, out num);
+            return int.TryParse(text, IntNumberStyles, UsedNumberFormatInfo, out _);
         }
 
         public bool CanBeFloat(string text)
         {
-            float num;
-            return float.TryParse(text, FloatNumberStyles, UsedNumberFormatInfo, out num);
+            return float.TryParse(text, FloatNumberStyles, UsedNumberFormatInfo, out _);
         }
 
         public bool CanBeDouble(string text)
         {
-            double num;
-            return double.TryParse(text, FloatNumberStyles, UsedNumberFormatInfo, out num);
+            return double.TryParse(text, FloatNumberStyles, UsedNumberFormatInfo, out _);
         }
 
         public bool CanBeBoolean(string text)
@@ -140,8 +133,7 @@ namespace valdetor.Engine.Model
             {
                 return true;
             }
-            bool flag;
-            return bool.TryParse(text, out flag);
+            return bool.TryParse(text, out _);
         }
     }
 }
