@@ -20,8 +20,8 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Activity
 					return Convert.ToDouble(reader.Value) != 0;
 				case JsonToken.String:
 					var text = ((string)reader.Value)?.Trim();
-					if (bool.TryParse(text, out var flag))
-						return flag;
+					if (bool.TryParse(text, out var keep))
+						return keep;
 					if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var number))
 						return number != 0;
 					throw new JsonSerializationException($"'{text}' is no keep/remove setting");
