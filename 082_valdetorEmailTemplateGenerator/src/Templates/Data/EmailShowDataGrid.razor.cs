@@ -71,10 +71,10 @@ namespace valdetor.Email.TemplateGenerator.Templates.Data
             {
                 if (row is not null && !string.IsNullOrWhiteSpace(columnName))
                 {
-                    var obj = row.Field<object>(columnName);
-                    if (obj is string)
+                    var cellValue = row.Field<object>(columnName);
+                    if (cellValue is string)
                     {
-                        var textValue = $"{obj}";
+                        var textValue = $"{cellValue}";
                         if (textValue.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                         {
                             return true;
@@ -108,11 +108,11 @@ namespace valdetor.Email.TemplateGenerator.Templates.Data
                         // The column is looked up again to read its caption, since ColumnNames
                         // holds only the display name.
                         var col = Model.Table.Columns.OfType<DataColumn>().FirstOrDefault(x => x.ColumnName == columnName);
-                        var obj = row.Field<object>(columnName);
+                        var cellValue = row.Field<object>(columnName);
 
-                        if (obj is string)
+                        if (cellValue is string)
                         {
-                            var textValue = $"{obj}";
+                            var textValue = $"{cellValue}";
                             if (textValue.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                             {
                                 if (string.IsNullOrWhiteSpace(col?.Caption))
@@ -126,7 +126,7 @@ namespace valdetor.Email.TemplateGenerator.Templates.Data
                             }
                         }
 
-                        return obj;
+                        return cellValue;
                     }
                 }
 
