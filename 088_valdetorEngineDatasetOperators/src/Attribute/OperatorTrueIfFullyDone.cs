@@ -100,12 +100,12 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public void LoadSettingsFromText(string text)
         {
-            var obj = JsonConvert.DeserializeObject<OperatorTrueIfFullyDone>(text);
+            var loaded = JsonConvert.DeserializeObject<OperatorTrueIfFullyDone>(text);
 
-            ExpectedCaseAttributeName = obj.ExpectedCaseAttributeName;
-            ActivityNameToSum = obj.ActivityNameToSum;
-            ActivityAttributeToSum = obj.ActivityAttributeToSum;
-            NewAttributeName = obj.NewAttributeName;
+            ExpectedCaseAttributeName = loaded.ExpectedCaseAttributeName;
+            ActivityNameToSum = loaded.ActivityNameToSum;
+            ActivityAttributeToSum = loaded.ActivityAttributeToSum;
+            NewAttributeName = loaded.NewAttributeName;
         }
 
         public string SaveSettingsToString()

@@ -134,14 +134,14 @@ namespace valdetor.Engine.DatasetOperators.Attribute
 
         public void LoadSettingsFromText(string text)
         {
-            var obj = JsonConvert.DeserializeObject<OperatorUpdateCategorization>(text);
+            var loaded = JsonConvert.DeserializeObject<OperatorUpdateCategorization>(text);
             // If the text deserializes to null, the current settings stay as they are.
-            if (obj != null)
+            if (loaded != null)
             {
-                ActivityNames = obj.ActivityNames;
-                IsChangeAttributeName = obj.IsChangeAttributeName;
-                NewAttributeName = obj.NewAttributeName;
-                UpdateActivityNames = obj.UpdateActivityNames;
+                ActivityNames = loaded.ActivityNames;
+                IsChangeAttributeName = loaded.IsChangeAttributeName;
+                NewAttributeName = loaded.NewAttributeName;
+                UpdateActivityNames = loaded.UpdateActivityNames;
             }
         }
 
