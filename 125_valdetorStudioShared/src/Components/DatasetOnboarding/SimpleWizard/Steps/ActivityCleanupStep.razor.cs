@@ -418,16 +418,16 @@ public partial class ActivityCleanupStep : ComponentBase, IWizardStep
                         if (percentProp.ValueKind == JsonValueKind.Number)
                         {
                             // A number is truncated toward zero, e.g. 12.7 becomes 12.
-                            stutterPercent = percentProp.TryGetInt32(out var num) ? num : (int)percentProp.GetDouble();
+                            stutterPercent = percentProp.TryGetInt32(out var wholePercent) ? wholePercent : (int)percentProp.GetDouble();
                         }
                         else if (percentProp.ValueKind == JsonValueKind.String)
                         {
                             // Parse string like "12%" or "12"
-                            var str = percentProp.GetString()?.Replace("%", "").Trim();
+                            var percentText = percentProp.GetString()?.Replace("%", "").Trim();
                             // "12%" or " 12 " gives 12. "12.5%" or any non-integer text fails, and
                             // TryParse leaves 0. Zero means unknown, and the UI shows the
                             // percentage only when it is above 0.
-                            int.TryParse(str, out stutterPercent);
+                            int.TryParse(percentText, out stutterPercent);
                         }
                     }
 
@@ -847,7 +847,7 @@ public partial class ActivityCleanupStep : ComponentBase, IWizardStep
 
         if (analysis.TryGetProperty("count", out var count))
         {
-            result.Count = count.TryGetInt32(out var num) ? num : 0;
+            result.Count = count.TryGetInt32(out var countValue) ? countValue : 0;
         }
 
         if (analysis.TryGetProperty("summary", out var summary))
