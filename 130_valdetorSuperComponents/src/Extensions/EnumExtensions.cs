@@ -24,14 +24,14 @@ namespace valdetor.Super.Components.Extensions
             var attribute = member?.GetCustomAttribute<DisplayAttribute>();
             // Reads DisplayAttribute.Description. An unset or empty description also falls back to
             // the member name.
-            string str = attribute?.GetDescription();
+            string description = attribute?.GetDescription();
 
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(description))
             {
-                str = enumValue.ToString();
+                description = enumValue.ToString();
             }
 
-            return str;
+            return description;
         }
 
         /// <summary>
@@ -55,14 +55,14 @@ namespace valdetor.Super.Components.Extensions
             var attribute = member?.GetCustomAttribute<DisplayAttribute>();
             // A DisplayAttribute without Name yields null here, which falls back to the member
             // name.
-            var str = attribute?.GetName();
+            var name = attribute?.GetName();
 
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(name))
             {
-                str = enumValue.ToString();
+                name = enumValue.ToString();
             }
 
-            return str;
+            return name;
         }
 
     }
