@@ -560,20 +560,20 @@ namespace valdetor.Engine.Enrichment.Operators.Python
                 case TypeEnum.Single:
                     // NaN is treated as a missing value, so a NaN written by the script clears the
                     // cell.
-                    var value = Convert.ToSingle(tableValue);
-                    if (float.IsNaN(value))
+                    var singleValue = Convert.ToSingle(tableValue);
+                    if (float.IsNaN(singleValue))
                     {
                         return null;
                     }
-                    return value;
+                    return singleValue;
 
                 case TypeEnum.Double:
-                    var value2 = Convert.ToDouble(tableValue);
-                    if (double.IsNaN(value2))
+                    var doubleValue = Convert.ToDouble(tableValue);
+                    if (double.IsNaN(doubleValue))
                     {
                         return null;
                     }
-                    return value2;
+                    return doubleValue;
 
                 case TypeEnum.DateTime:
                     return Convert.ToDateTime(tableValue);
