@@ -129,9 +129,9 @@ public class TblApiKeyRepository : RepositoryPermissioned<TblTenant>
 
 	public TblApiKey[] GetAll(Guid tenantId)
 	{
-		TblApiKey[] array = ApiKeys.AsNoTracking().Where((TblApiKey p) => p.TenantId == tenantId).ToArray();
-		HideKey(array);
-		return array;
+		TblApiKey[] keys = ApiKeys.AsNoTracking().Where((TblApiKey p) => p.TenantId == tenantId).ToArray();
+		HideKey(keys);
+		return keys;
 	}
 
 	public async Task<TblApiKey> FindByKeyAsync(string key)
@@ -183,9 +183,9 @@ public class TblApiKeyRepository : RepositoryPermissioned<TblTenant>
 
 	public TblApiKey[] GetAllGlobalKeys()
 	{
-		TblApiKey[] array = ApiKeys.AsNoTracking().Where((TblApiKey p) => p.TenantId == GLOBAL_TENANT_ID).ToArray();
-		HideKey(array);
-		return array;
+		TblApiKey[] keys = ApiKeys.AsNoTracking().Where((TblApiKey p) => p.TenantId == GLOBAL_TENANT_ID).ToArray();
+		HideKey(keys);
+		return keys;
 	}
 
 	public bool IsGlobalKey(Guid tenantId)
@@ -214,24 +214,24 @@ public class TblApiKeyRepository : RepositoryPermissioned<TblTenant>
 
 	private string GenerateServerApiKey()
 	{
-		string text = KeyGenerator.GenerateApiKey("mz_sk_", 48);
+		string key = KeyGenerator.GenerateApiKey("mz_sk_", 48);
 		// On a collision a new key is drawn until one is unused; each attempt costs one database
 		// query.
-		if (HasDuplicateAPISecret(text))
+		if (HasDuplicateAPISecret(key))
 		{
 			return GenerateServerApiKey();
 		}
-		return text;
+		return key;
 	}
 
 	private string GenerateTenantApiKey()
 	{
-		string text = KeyGenerator.GenerateApiKey("mz_tk_", 48);
-		if (HasDuplicateAPISecret(text))
+		string key = KeyGenerator.GenerateApiKey("mz_tk_", 48);
+		if (HasDuplicateAPISecret(key))
 		{
 			return GenerateTenantApiKey();
 		}
-		return text;
+		return key;
 	}
 
 	private bool HasDuplicateAPISecret(string key)
