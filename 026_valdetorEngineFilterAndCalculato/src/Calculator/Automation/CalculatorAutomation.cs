@@ -66,10 +66,10 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Automation
                         Activity = grp.Key,
                         Count = grp.Count()
                     };
-            var array = query.ToArray();
+            var activityCounts = query.ToArray();
             var items = new List<AutomationActivityInfo>();
             
-            foreach (var x in array)
+            foreach (var x in activityCounts)
             {
                 var p = new AutomationActivityInfo()
                 {
