@@ -66,12 +66,11 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Advanced
 
             EnumerableRowCollection<DataRow>
                 enumerableRowCollection = calculatorOutput.Tables[0].AsEnumerable();
-            var source = enumerableRowCollection.Select(p => p.Field<long>("Count"));
-            var array = source.ToArray();
-            if (array.Length == 0)
+            var dailyCounts = enumerableRowCollection.Select(p => p.Field<long>("Count")).ToArray();
+            if (dailyCounts.Length == 0)
                 return sourceView;
 
-            var mean = SuperStatistics.Mean(array.Select(v => (double)v));
+            var mean = SuperStatistics.Mean(dailyCounts.Select(v => (double)v));
             // Both thresholds are multiples of the mean daily event count. With a mean of 200 and
             // a StartFactor of 0.1, the first day with more than 20 events becomes the start.
             var startThreshold = mean * StartFactor;
