@@ -97,15 +97,15 @@ namespace valdetor.Engine.FilterAndCalculator.ProcessMap
                 throw new ArgumentNullException("caseQuery == null");
             }
 
-            var array = caseQuery.ToArray();
-            if (array == null)
+            var caseArray = caseQuery.ToArray();
+            if (caseArray == null)
             {
                 throw new ArgumentNullException("caseArray == null");
             }
 
             // A case that passes through the pair more than once still appears only once in the
             // view.
-            var distinctCases = array.DistinctBy(p => p.InternalCaseId);
+            var distinctCases = caseArray.DistinctBy(p => p.InternalCaseId);
             if (distinctCases == null)
             {
                 throw new ArgumentNullException("distinctCases == null");
