@@ -508,9 +508,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
 		{
 			// Returns the mean amount of late-paid invoices. Invoices without an amount are left
 			// out.
-			var array = paidLateQuery.Where(c => c.GetValue(_totalAmountValue) != null).Select(c => (double)(c.GetValue(_totalAmountValue))).ToArray();
+			var amounts = paidLateQuery.Where(c => c.GetValue(_totalAmountValue) != null).Select(c => (double)(c.GetValue(_totalAmountValue))).ToArray();
 
-			var average = array.Mean();
+			var average = amounts.Mean();
 			return average;
 		}
 
