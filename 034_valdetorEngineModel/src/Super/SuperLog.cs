@@ -289,8 +289,8 @@ namespace valdetor.Engine.Model.Super
                 {
                     if (eventsByCase.TryGetValue(caseRow, out var list))
                     {
-                        var array = list.ToArray();
-                        caseRow.AttachEventsBatch(array, 0, array.Length);
+                        var caseEvents = list.ToArray();
+                        caseRow.AttachEventsBatch(caseEvents, 0, caseEvents.Length);
                     }
                 }
             }
@@ -568,9 +568,9 @@ namespace valdetor.Engine.Model.Super
                 var caseRow = new SuperCaseRow(CaseTable, caseIndex);
                 caseRow.SetCachedInternalCaseId(caseIndex);
                 var events = eventsByCase[caseIndex];
-                var array = (sortEvents ? events.OrderBy(e => e.TimeRaw) : (IEnumerable<SuperEventRow>)events)
+                var caseEvents = (sortEvents ? events.OrderBy(e => e.TimeRaw) : (IEnumerable<SuperEventRow>)events)
                     .Select(e => new SuperEventRow(EventTable, e.RowIndex, caseRow)).ToArray();
-                caseRow.AttachEventsBatch(array, 0, array.Length);
+                caseRow.AttachEventsBatch(caseEvents, 0, caseEvents.Length);
                 var original = caseIndex < _cases.Count && _cases[caseIndex].RowIndex == caseIndex ? _cases[caseIndex] : _cases.FirstOrDefault(c => c.RowIndex == caseIndex);
                 if (original != null)
                 {
