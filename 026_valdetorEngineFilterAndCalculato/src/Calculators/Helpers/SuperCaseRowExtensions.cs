@@ -61,16 +61,16 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Helpers
                 throw new ArgumentException($"Invalid {_activityName}");
             }
 
-            var str = evt.GetValue(_columnName);
+            var columnDate = evt.GetValue(_columnName);
 
-            if (str == null)
+            if (columnDate == null)
             {
                 throw new ArgumentException($"Invalid value for {_columnName}");
             }
 
             // Positive when the activity happens after the attribute's date; the next method
             // returns the opposite sign.
-            return evt.Time.Date - str.Date;
+            return evt.Time.Date - columnDate.Date;
         }
         public static TimeSpan DateDurationBetweenColumnAndActivity(this SuperCaseRow caseRow, string _columnName, string _activityName)
         {
@@ -81,14 +81,14 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Helpers
                 throw new ArgumentException($"Invalid {_activityName}");
             }
 
-            var str = evt.GetValue(_columnName);
+            var columnDate = evt.GetValue(_columnName);
 
-            if (str == null)
+            if (columnDate == null)
             {
                 throw new ArgumentException($"Invalid value for {_columnName}");
             }
 
-            return str.Date - evt.Time.Date;
+            return columnDate.Date - evt.Time.Date;
         }
 
         /// <summary>
