@@ -533,19 +533,19 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Maps
         /// </summary>
         public void LoadSettingsFromText(string text)
         {
-            var item = JsonConvert.DeserializeObject<CalculatorWorldMap>(text);
-            if (item != null)
+            var loaded = JsonConvert.DeserializeObject<CalculatorWorldMap>(text);
+            if (loaded != null)
             {
-                this.NameAttribute = item.NameAttribute;
-                this.CountryAttribute = item.CountryAttribute;
-                this.StateAttribute = item.StateAttribute;
-                this.CityAttribute = item.CityAttribute;
-                this.LatitudeAttribute = item.LatitudeAttribute;
-                this.LongitudeAttribute = item.LongitudeAttribute;
-                this.ValueAttribute = item.ValueAttribute;
-                this.Function = item.Function;
-                this.TimespanAggregateDurationType = item.TimespanAggregateDurationType;
-                this.SelectedMapLevel = item.SelectedMapLevel;
+                this.NameAttribute = loaded.NameAttribute;
+                this.CountryAttribute = loaded.CountryAttribute;
+                this.StateAttribute = loaded.StateAttribute;
+                this.CityAttribute = loaded.CityAttribute;
+                this.LatitudeAttribute = loaded.LatitudeAttribute;
+                this.LongitudeAttribute = loaded.LongitudeAttribute;
+                this.ValueAttribute = loaded.ValueAttribute;
+                this.Function = loaded.Function;
+                this.TimespanAggregateDurationType = loaded.TimespanAggregateDurationType;
+                this.SelectedMapLevel = loaded.SelectedMapLevel;
             }
         }
 

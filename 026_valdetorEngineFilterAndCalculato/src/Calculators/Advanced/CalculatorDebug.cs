@@ -124,14 +124,14 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.Advanced
                 return;
             }
 
-            var source = JsonConvert.DeserializeObject<CalculatorDebug>(text);
-            if (source != null)
+            var loaded = JsonConvert.DeserializeObject<CalculatorDebug>(text);
+            if (loaded != null)
             {
-                this.ExecutionSeconds = source.ExecutionSeconds;
-                this.HasError = source.HasError;
-                this.ErrorMessage = source.ErrorMessage;
-                this.HasWarning = source.HasWarning;
-                this.WarningMessage = source.WarningMessage;
+                this.ExecutionSeconds = loaded.ExecutionSeconds;
+                this.HasError = loaded.HasError;
+                this.ErrorMessage = loaded.ErrorMessage;
+                this.HasWarning = loaded.HasWarning;
+                this.WarningMessage = loaded.WarningMessage;
             }
         }
 
