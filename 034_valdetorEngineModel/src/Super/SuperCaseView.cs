@@ -398,25 +398,18 @@ namespace valdetor.Engine.Model.Super
 
         public object[] GetDistinctValues(string columnName)
         {
-            var returnList = GetFrequencies(columnName);
+            var frequencies = GetFrequencies(columnName);
             // Values that are not strings become null through the as cast. This overload then
             // drops them along with real nulls.
-            var returnList2 = returnList.List.Select(f => new { f, value = f.Value as string });
-            var returnList3 = returnList2.Where(a => a.value != null);
-            var returnList4 = returnList3.Select(a => a.value);
-            var returnArray = returnList4.ToArray();
-            return returnArray;
+            return frequencies.List.Select(f => f.Value as string).Where(value => value != null).ToArray();
         }
 
         public object[] GetDistinctValuesAllowingNull(string columnName)
         {
-            var returnList = GetFrequencies(columnName);
-            var returnList2 = returnList.List.Select(f => new { f, value = f.Value as string });
+            var frequencies = GetFrequencies(columnName);
             // Non-string values show up as null here, next to genuine null values, so the result
             // can hold several nulls.
-            var returnList3 = returnList2.Select(a => a.value);
-            var returnArray = returnList3.ToArray();
-            return returnArray;
+            return frequencies.List.Select(f => f.Value as string).ToArray();
         }
 
         public SuperAttributeCountList GetCaseFrequencies(string columnName)
