@@ -49,8 +49,8 @@ namespace valdetor.Engine.Enrichment
 			{
 				throw new EnrichmentErrorException("NewAttributeName is empty");
 			}
-			SuperColumn superColumn = log.EventTable.GetColumn(EventColumnName);
-			if (superColumn == null)
+			SuperColumn eventColumn = log.EventTable.GetColumn(EventColumnName);
+			if (eventColumn == null)
 			{
 				throw new ArgumentException("Column: " + EventColumnName + " is not a valid event column");
 			}
@@ -59,22 +59,22 @@ namespace valdetor.Engine.Enrichment
 			{
 				type = SuperColumnType.Derived;
 			}
-			SuperColumn superColumn2;
+			SuperColumn caseColumn;
 			// An existing case column is reused, so a rerun writes over its values and keeps its
 			// type, which may differ from the event column's.
 			if (!log.CaseTable.HasColumn(NewAttributeName))
 			{
-				superColumn2 = log.CaseTable.AddColumnLater(NewAttributeName, superColumn.DataType, false, type, new string[1] { EventColumnName }, CaseRepresentativeActivityNames, NewAttributeName, superColumn.DisplayFormat);
-				if (superColumn2 != null)
+				caseColumn = log.CaseTable.AddColumnLater(NewAttributeName, eventColumn.DataType, false, type, new string[1] { EventColumnName }, CaseRepresentativeActivityNames, NewAttributeName, eventColumn.DisplayFormat);
+				if (caseColumn != null)
 				{
-					superColumn2.DisplayFormat = superColumn.DisplayFormat;
+					caseColumn.DisplayFormat = eventColumn.DisplayFormat;
 				}
 			}
 			else
 			{
-				superColumn2 = log.CaseTable.GetColumn(NewAttributeName);
+				caseColumn = log.CaseTable.GetColumn(NewAttributeName);
 			}
-			if (superColumn2 == null)
+			if (caseColumn == null)
 			{
 				return log;
 			}
@@ -87,24 +87,24 @@ namespace valdetor.Engine.Enrichment
 			}
 			foreach (SuperCaseRow row in superCaseView.Rows)
 			{
-				dynamic obj = row.GetEventValueAsCaseValue(EventColumnName, CaseRepresentativeActivityNames, CaseRepresentativeEventSelection);
+				dynamic eventValue = row.GetEventValueAsCaseValue(EventColumnName, CaseRepresentativeActivityNames, CaseRepresentativeEventSelection);
 				// The fallback is used only when the chosen activities and selection give null,
 				// and it takes the latest non-null value of the column.
-				if (obj == null && SelectLatestEventIfSpecificsAreNull)
+				if (eventValue == null && SelectLatestEventIfSpecificsAreNull)
 				{
-					obj = row.GetLatestEventValueNotNull(EventColumnName);
+					eventValue = row.GetLatestEventValueNotNull(EventColumnName);
 				}
-				if (obj == null)
+				if (eventValue == null)
 				{
 					continue;
 				}
-				var typ = obj.GetType();
-				var typeEnum = TypeHelper.GetTypeEnum(typ);
+				var valueType = eventValue.GetType();
+				var typeEnum = TypeHelper.GetTypeEnum(valueType);
 				// Values that already match the column type are stored as they are; others go
 				// through a text round trip.
-				if (typeEnum != superColumn2.DataType)
+				if (typeEnum != caseColumn.DataType)
 				{
-					dynamic newValue = ConvertValue(obj, superColumn2.DataType);
+					dynamic newValue = ConvertValue(eventValue, caseColumn.DataType);
 					// A value that cannot be converted is dropped, which leaves that case's
 					// earlier value in place.
 					if (newValue != null)
@@ -114,7 +114,7 @@ namespace valdetor.Engine.Enrichment
 				}
 				else
 				{
-					row.SetValue(NewAttributeName, obj);
+					row.SetValue(NewAttributeName, eventValue);
 				}
 			}
 			return log;
@@ -131,39 +131,39 @@ namespace valdetor.Engine.Enrichment
 				case TypeEnum.String:
 					return $"{newValue}";
 				case TypeEnum.Int64:
-					if (long.TryParse($"{newValue}", out var result3))
+					if (long.TryParse($"{newValue}", out var longValue))
 					{
-						return result3;
+						return longValue;
 					}
 					break;
 				case TypeEnum.Int32:
-					if (int.TryParse($"{newValue}", out var result2))
+					if (int.TryParse($"{newValue}", out var intValue))
 					{
-						return result2;
+						return intValue;
 					}
 					break;
 				case TypeEnum.DateTime:
-					if (DateTime.TryParse($"{newValue}", out var result4))
+					if (DateTime.TryParse($"{newValue}", out var dateValue))
 					{
-						return result4;
+						return dateValue;
 					}
 					break;
 				case TypeEnum.Boolean:
-					if (bool.TryParse($"{newValue}", out var result6))
+					if (bool.TryParse($"{newValue}", out var boolValue))
 					{
-						return result6;
+						return boolValue;
 					}
 					break;
 				case TypeEnum.Single:
-					if (float.TryParse($"{newValue}", out var result5))
+					if (float.TryParse($"{newValue}", out var floatValue))
 					{
-						return result5;
+						return floatValue;
 					}
 					break;
 				case TypeEnum.Double:
-					if (double.TryParse($"{newValue}", out var result))
+					if (double.TryParse($"{newValue}", out var doubleValue))
 					{
-						return result;
+						return doubleValue;
 					}
 					break;
 			}
