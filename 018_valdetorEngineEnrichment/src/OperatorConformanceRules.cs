@@ -145,10 +145,10 @@ namespace valdetor.Engine.Enrichment
 
             foreach (var c in log.CaseView.Rows)
             {
-                var ruleList2 = TestRules(c, orderedRuleList);
-                if (ruleList2.Length > 0)
+                var triggeredRules = TestRules(c, orderedRuleList);
+                if (triggeredRules.Length > 0)
                 {
-                    foreach (var rule in ruleList2)
+                    foreach (var rule in triggeredRules)
                     {
                         // Rules with no Key, or whose issue was not added, keep id 0 and are
                         // skipped here, though their columns are still set below.
