@@ -145,9 +145,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Variants
             var sortedArray = sorted.Take( MaxVariants ).ToArray();
             // Fills in the remaining statistics only for the rows that will be shown.
             CalculateTheRest( sortedArray );
-            var table2 = FillTable( caseView, sortedArray );
+            var filledTable = FillTable( caseView, sortedArray );
             // The filled table replaces the empty one created at the start.
-            result.Tables = new[] { table2 };
+            result.Tables = new[] { filledTable };
 
             // A failing progress handler is logged so it cannot discard an already finished
             // result.
