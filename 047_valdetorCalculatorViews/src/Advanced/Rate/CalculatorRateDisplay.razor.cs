@@ -74,9 +74,9 @@ public class CalculatorRateDisplay : ValdetorViewBase, ICalculatorDashboardPanel
 			await Task.Delay(1);
 			await InvokeAsync(StateHasChanged);
 		}
-		catch (Exception exception2)
+		catch (Exception exception)
 		{
-			base.RaiseException(exception2);
+			base.RaiseException(exception);
 		}
 	}
 
