@@ -204,9 +204,9 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
 					builder.AddAttribute(3, "IsWarning", isWarning);
 					builder.CloseComponent();
 				}
-				catch (Exception exception2)
+				catch (Exception renderError)
 				{
-					MessageService?.ShowError(exception2);
+					MessageService?.ShowError(renderError);
 				}
 			};
 		}
@@ -318,9 +318,9 @@ namespace valdetor.Studio.Shared.Pages.Notebook.Components
 				// title stamps, so it uses the updated values.
 				Notebook.ExecuteFromBlock(block);
 			}
-			catch (Exception exception2)
+			catch (Exception exception)
 			{
-				MessageService?.ShowError(exception2);
+				MessageService?.ShowError(exception);
 			}
 		}
 
