@@ -110,7 +110,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
 			}
 			// Every pay-invoice event of a late case is counted, not just the late one, so a case
 			// paid twice can add to two months.
-			IEnumerable<(int, int, int)> paymentsPerMonth = from e in lateCases.SelectMany((SuperCaseRow p) => p.Events)
+			IEnumerable<(int, int, int)> lateCaseEventsPerMonth = from e in lateCases.SelectMany((SuperCaseRow p) => p.Events)
 					where e.Activity == _payInvoiceActivityName
 					group e by (e.Time.Year, e.Time.Month) into grp
 					select (grp.Key.Year, grp.Key.Month, grp.Count());
@@ -119,7 +119,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable
 			monthTable.Columns.Add("Count", typeof(int));
 			// Newest month first. A 2024-03 key becomes "2024-03" through the two-digit month
 			// format.
-			foreach (var month in from p in paymentsPerMonth.OrderByDescending(((int Year, int Month, int Count) p) => p.Year).ThenByDescending<(int Year, int Month, int Count), int>(((int Year, int Month, int Count) p) => p.Month)
+			foreach (var month in from p in lateCaseEventsPerMonth.OrderByDescending(((int Year, int Month, int Count) p) => p.Year).ThenByDescending<(int Year, int Month, int Count), int>(((int Year, int Month, int Count) p) => p.Month)
 			select new { p.Year, p.Month, p.Count })
 			{
 				DataRow monthRow = monthTable.NewRow();
