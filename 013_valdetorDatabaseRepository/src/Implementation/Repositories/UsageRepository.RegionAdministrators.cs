@@ -1,5 +1,3 @@
-#pragma warning disable CS0105 // The using directive appeared previously in this file
-
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using System.Runtime.CompilerServices;
