@@ -495,7 +495,7 @@ public class MddHome : ComponentBase, IDisposable
     /// wasteful.
     /// </summary>
     private static readonly MarkdownPipeline _markdownPipeline =
-        new MarkdownPipelineBuilder().UseAdvancedExtensions().Build();
+        new MarkdownPipelineBuilder().UseAdvancedExtensions().DisableHtml().Build();
 
     private static string RenderMarkdown(string markdown)
     {
@@ -666,8 +666,8 @@ public class MddHome : ComponentBase, IDisposable
             builder.AddAttribute(20, "class", "tw-flex-1 tw-overflow-auto tw-p-6");
             builder.OpenElement(21, "div");
             builder.AddAttribute(22, "class", "tw-prose tw-prose-invert tw-prose-sm tw-max-w-none tw-text-neutral-200");
-            // The Markdig output is inserted as raw markup. Any HTML written in the file is
-            // rendered as it stands.
+            // The Markdig output is inserted as raw markup. The pipeline escapes any HTML written in
+            // the file, so it shows as text.
             builder.AddContent(23, new MarkupString(RenderMarkdown(file.Content ?? "")));
             builder.CloseElement();
             builder.CloseElement();

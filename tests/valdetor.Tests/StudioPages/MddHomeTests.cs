@@ -41,4 +41,19 @@ public class MddHomeTests : BunitContext
         Assert.Equal("SELECT id FROM orders", tab.ProjectFile!.Content);
         Assert.True(tab.HasChanges);
     }
+
+    [Fact]
+    public void The_markdown_preview_shows_html_in_the_file_as_text()
+    {
+        var path = Path.Combine(Directory.CreateTempSubdirectory("mdd-file-").FullName, "notes.md");
+        File.WriteAllText(path, "# Notes\n\nSee <u>orders</u> first.");
+        Services.GetRequiredService<MddTabService>().OpenFileTab(new MddProjectFile { FileInfo = new FileInfo(path), Content = File.ReadAllText(path), HasLoaded = true });
+
+        var home = Render<MddHome>();
+        home.FindAll("button").First(b => b.TextContent == "Preview").Click();
+
+        Assert.Equal("Notes", home.Find(".tw-prose h1").TextContent);
+        Assert.Empty(home.FindAll("u"));
+        Assert.Contains("See <u>orders</u> first.", home.Find(".tw-prose p").TextContent);
+    }
 }
