@@ -20,6 +20,12 @@ public class ValdetorUIAuthenticationHandler : AuthenticationHandler<ValdetorUIA
     {
         await Task.Delay(0);
 
+        // Only a request that the site's own sign-in has authenticated passes.
+        if (Context.User.Identity?.IsAuthenticated != true)
+        {
+            return Microsoft.AspNetCore.Authentication.AuthenticateResult.NoResult();
+        }
+
         var analysisUser = new ClaimsPrincipal(new GenericIdentity(ValdetorUIAuthenticationSchema));
         return Microsoft.AspNetCore.Authentication.AuthenticateResult.Success(new Microsoft.AspNetCore.Authentication.AuthenticationTicket(analysisUser, ValdetorUIAuthenticationSchema));
     }

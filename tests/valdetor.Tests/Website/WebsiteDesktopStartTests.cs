@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using valdetor.Authorization;
 using valdetor.Blazor.Configuration;
 using valdetor.Studio.Types;
 using valdetor.Studio.Website;
@@ -12,8 +13,8 @@ using valdetor.Studio.Website;
 namespace valdetor.Tests.Website;
 
 /// <summary>
-/// What the Desktop start joins behind the licence check: its cookie sign-in at the login path, and a session for each
-/// Blazor circuit that the pages inject.
+/// What the Desktop start joins behind the licence check: its cookie sign-in at the login path (which the viewer gate
+/// then lets through), and a session for each Blazor circuit that the pages inject.
 /// </summary>
 // One at a time: these set the static Desktop mode.
 [Collection("DatasetPipelineStatics")]
@@ -47,6 +48,36 @@ public class WebsiteDesktopStartTests
             Assert.Equal("projects", await (await client.SendAsync(signedIn)).Content.ReadAsStringAsync());
             // Without a return URL the login goes to the site's root.
             Assert.Equal("/", (await client.GetAsync("login")).Headers.Location!.OriginalString);
+        }
+        finally
+        {
+            (CyraNexStaticInfo.IsDesktop, CyraNexStaticInfo.AuthenticationMethod) = (wasDesktop, method);
+        }
+    }
+
+    [Fact]
+    public async Task TheViewerGateLetsOnlyASignedInUserThrough()
+    {
+        var (wasDesktop, method) = (CyraNexStaticInfo.IsDesktop, CyraNexStaticInfo.AuthenticationMethod);
+        CyraNexStaticInfo.IsDesktop = true;
+        try
+        {
+            var builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseTestServer();
+            ConfigurationStartupHelper.ConfigureAuthenticationMode(builder, "tests.");
+            await using var app = builder.Build();
+            app.UseAuthentication();
+            app.UseMiddleware<ValdetorUIAuthenticationMiddleware>();
+            ConfigurationStartupHelper.MapDesktopLogin(app);
+            app.MapGet("/viewer", () => "viewer");
+            await app.StartAsync();
+            var client = app.GetTestClient();
+
+            Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("viewer")).StatusCode);
+            var login = await client.GetAsync("login?ReturnUrl=/viewer");
+            var signedIn = new HttpRequestMessage(HttpMethod.Get, "viewer");
+            signedIn.Headers.Add("Cookie", login.Headers.GetValues("Set-Cookie").Select(cookie => cookie.Split(';')[0]));
+            Assert.Equal("viewer", await (await client.SendAsync(signedIn)).Content.ReadAsStringAsync());
         }
         finally
         {
