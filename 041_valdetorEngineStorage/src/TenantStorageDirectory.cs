@@ -52,7 +52,7 @@ namespace valdetor.Engine.Storage
         /// <summary>
         /// Throws if the given path does not resolve to the root directory or a location beneath it.
         /// </summary>
-        private static void EnsureWithinDirectory(string rootDirectory, string path)
+        internal static void EnsureWithinDirectory(string rootDirectory, string path)
         {
             // An empty root or path is resolved as the current directory, so both sides are
             // compared as absolute paths after "." and ".." segments are collapsed.

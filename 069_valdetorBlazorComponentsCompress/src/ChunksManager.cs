@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using valdetor.SuperLogging;
 using Microsoft.AspNetCore.Http;
 using valdetor.Actions;
+using valdetor.Engine.Storage;
 
 namespace valdetor.Blazor.Components.CompressedFileUpload.ServerAPI
 {
@@ -74,8 +75,10 @@ namespace valdetor.Blazor.Components.CompressedFileUpload.ServerAPI
                 throw exception;
             }
 
-            // Write chunk file to the chunk directory with compression flag as filename suffix
+            // Write chunk file to the chunk directory with compression flag as filename suffix; the
+            // directory must lie inside the storage folder
             var chunkDir = new DirectoryInfo(Path.Combine(headerFileBasePath, headerFileGuid));
+            TenantStorageDirectory.EnsureWithinDirectory(TenantStorageDirectory.BaseDirectory, chunkDir.FullName);
             chunkDir.Create();
 
             File.WriteAllBytes(Path.Combine(chunkDir.FullName, chunkNumber.ToString("00000000") + (isCompressed ? "C" : "N")),
@@ -100,13 +103,14 @@ namespace valdetor.Blazor.Components.CompressedFileUpload.ServerAPI
             if (string.IsNullOrEmpty(headerFileBasePath))
                 throw new ArgumentException("Missing required header: x-Base-Path");
 
-            // Get all file chunks in folder with fileGuid
+            // Get all file chunks in folder with fileGuid, which must lie inside the storage folder
             var chunkDir = new DirectoryInfo(Path.Combine(headerFileBasePath, headerFileGuid));
+            TenantStorageDirectory.EnsureWithinDirectory(TenantStorageDirectory.BaseDirectory, chunkDir.FullName);
             var chunkFiles = chunkDir.GetFiles().ToList();
             chunkFiles.Sort((a, b) => a.Name.CompareTo(b.Name));
 
-            // Create the file target output file
-            var targetFile = Path.Combine(chunkDir.FullName, headerFileName);
+            // Create the file target output file in the chunk directory
+            var targetFile = Path.Combine(chunkDir.FullName, Path.GetFileName(headerFileName));
 
             var actionLogItems = actionLogScoped?.StartLogAction("Upload", "JoinChunks", "File", Guid.Parse(headerFileGuid), headerFileName);
             using (var targetStream = new FileStream(targetFile, FileMode.Create, FileAccess.Write))
