@@ -500,7 +500,7 @@ public class SetupWizardForm : Form
 				var updateHelper = new UpdateHelper();
 				// Update mode covers both update and repair. The same helper runs whether or not a
 				// newer version exists.
-				await updateHelper.UpdateAsync(_installPath, progress, progressPercent);
+				await updateHelper.UpdateAsync(_installPath, progress, progressPercent, _cancellationTokenSource.Token);
 			}
 			else
 			{
@@ -511,7 +511,8 @@ public class SetupWizardForm : Form
 					_createDesktopShortcut,
 					_createStartMenuShortcuts,
 					progress,
-					progressPercent);
+					progressPercent,
+					_cancellationTokenSource.Token);
 			}
 
 			_installationComplete = true;

@@ -10,7 +10,7 @@ namespace torvoVan.Helpers
     /// </summary>
     public static class CubeImageHelper
     {
-        public static async Task PlaceAsync(string sourceDir, IProgress<string>? progress, IProgress<int>? downloadProgress)
+        public static async Task PlaceAsync(string sourceDir, IProgress<string>? progress, IProgress<int>? downloadProgress, CancellationToken cancellationToken = default)
         {
             var (image, problem) = DesktopCubeImage.ReadInstalled(sourceDir);
             if (image == null)
@@ -29,7 +29,7 @@ namespace torvoVan.Helpers
                     if (await DownloadHelper.DownloadFileAsync(address.ToString(), path, downloadProgress, cancellationToken) == null)
                         throw new OperationCanceledException(cancellationToken);
                 },
-                CancellationToken.None);
+                cancellationToken);
 
             Log.Information(result);
             progress?.Report(result);

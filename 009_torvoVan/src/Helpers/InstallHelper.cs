@@ -18,7 +18,8 @@ namespace torvoVan.Helpers
             bool createDesktopShortcut,
             bool createStartMenuShortcuts,
             IProgress<string> progress,
-            IProgress<int> downloadProgress)
+            IProgress<int> downloadProgress,
+            CancellationToken cancellationToken = default)
         {
             try
             {
@@ -33,7 +34,7 @@ namespace torvoVan.Helpers
 
                 // The package goes to a fixed download path, so the file from an earlier run is
                 // replaced.
-                await VersionChecker.DownloadPackageAsync(packagePath, downloadProgress);
+                await VersionChecker.DownloadPackageAsync(packagePath, downloadProgress, cancellationToken);
                 Log.Information($"Downloaded package to: {packagePath}");
 
                 // Step 3: Extract package
@@ -46,7 +47,7 @@ namespace torvoVan.Helpers
                 Log.Information($"Extracted package to: {extractPath}");
 
                 // Step 4: Copy files
-                await PlaceImageThenCopyFilesAsync(extractPath, installPath, progress, downloadProgress);
+                await PlaceImageThenCopyFilesAsync(extractPath, installPath, progress, downloadProgress, cancellationToken);
 
                 // Step 5: Detect version
                 var installedVersion = new InstallationDetector().GetVersionFromPath(installPath);
@@ -107,7 +108,8 @@ namespace torvoVan.Helpers
             string extractPath,
             string installPath,
             IProgress<string> progress,
-            IProgress<int> downloadProgress)
+            IProgress<int> downloadProgress,
+            CancellationToken cancellationToken = default)
         {
             // The downloaded ZIP may have all content in a subfolder
             var sourceDir = extractPath;
@@ -123,7 +125,7 @@ namespace torvoVan.Helpers
             }
 
             // Phase A: place the cube image.
-            await CubeImageHelper.PlaceAsync(sourceDir, progress, downloadProgress);
+            await CubeImageHelper.PlaceAsync(sourceDir, progress, downloadProgress, cancellationToken);
 
             // Phase B: copy the bulk of the installation.
             progress?.Report("Installing files...");

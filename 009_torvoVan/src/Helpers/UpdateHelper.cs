@@ -39,7 +39,7 @@ namespace torvoVan.Helpers
         /// <param name="progress">Progress reporter for update status</param>
         /// <param name="downloadProgress">Progress reporter for download percentage</param>
         /// <returns>True if update was successful</returns>
-        public async Task<bool> UpdateAsync(string installPath, IProgress<string> progress, IProgress<int> downloadProgress)
+        public async Task<bool> UpdateAsync(string installPath, IProgress<string> progress, IProgress<int> downloadProgress, CancellationToken cancellationToken = default)
         {
             try
             {
@@ -59,7 +59,7 @@ namespace torvoVan.Helpers
                 // Step 2: Download update package
                 progress?.Report("Downloading update...");
                 var packagePath = VersionChecker.GetPackageDownloadPath();
-                await VersionChecker.DownloadPackageAsync(packagePath, downloadProgress);
+                await VersionChecker.DownloadPackageAsync(packagePath, downloadProgress, cancellationToken);
                 Log.Information($"Downloaded update to: {packagePath}");
 
                 // Step 3: Extract to temp location
@@ -74,7 +74,7 @@ namespace torvoVan.Helpers
                 Log.Information("Files updated successfully");
 
                 // Step 4.5: Transfer cube image to installation
-                await CubeImageHelper.PlaceAsync(installPath, progress, downloadProgress);
+                await CubeImageHelper.PlaceAsync(installPath, progress, downloadProgress, cancellationToken);
 
                 // Step 5: Update registry with new version
                 progress?.Report("Updating registration...");

@@ -103,7 +103,7 @@ namespace torvoVan.Helpers
         /// <summary>
         /// Download the package zip file (supports both online and offline mode)
         /// </summary>
-        public static async Task DownloadPackageAsync(string savePath, IProgress<int>? progress = null)
+        public static async Task DownloadPackageAsync(string savePath, IProgress<int>? progress = null, CancellationToken cancellationToken = default)
         {
             // In offline mode, copy from local path
             if (Program.IsOfflineMode && Program.OfflineZipPath != null)
@@ -122,7 +122,9 @@ namespace torvoVan.Helpers
                 return;
             }
 
-            await DownloadHelper.DownloadFileAsync(PackageZipUrl, savePath, progress);
+            // A cancelled download gives no file, so the install stops here as cancelled.
+            if (await DownloadHelper.DownloadFileAsync(PackageZipUrl, savePath, progress, cancellationToken) == null)
+                throw new OperationCanceledException(cancellationToken);
             Log.Information($"Downloaded package to {savePath}");
         }
 
