@@ -143,6 +143,33 @@ public class DashboardsPageTests : BunitContext
     }
 
     [Fact]
+    public async Task A_panel_is_not_made_on_a_calculator_of_another_project()
+    {
+        await using var host = await WebsiteHost.StartAsync(services => services.AddScoped<NotebookService>().AddScoped<DashboardService>());
+        var database = host.Db.AsSystem();
+        var project = database.Projects.AddProject(host.TenantId, "Shipping", "");
+        var other = database.Projects.AddProject(host.TenantId, "Billing", "");
+        var dataset = database.Datasets.Add(new DatabaseRepository.Models.TblDataset { DatasetId = Guid.NewGuid(), ProjectId = other.ProjectId, DatasetName = "D",
+            DateCreated = DateTime.UtcNow, CaseIdColumnName = "Case", ActivityColumnName = "Activity", TimeColumnName = "Time", Source = "Csv" });
+        var investigation = database.Investigations.Add(new DatabaseRepository.Models.TblInvestigation { InvestigationId = Guid.NewGuid(), ProjectId = other.ProjectId,
+            DatasetId = dataset.DatasetId, InvestigationName = "Bills", InvestigationDescription = "" });
+        var notebook = database.Notebooks.Add(new DatabaseRepository.Models.TblNotebook { NotebookId = Guid.NewGuid(), InvestigationId = investigation.InvestigationId,
+            Name = "Counts", NotebookOrder = 1, LastViewTime = DateTime.UtcNow });
+        var block = database.Blocks.Add(new DatabaseRepository.Models.TblBlock { BlockId = Guid.NewGuid(), NotebookId = notebook.NotebookId, ParentId = investigation.InvestigationId,
+            BlocktypeId = DatabaseRepository.Models.TblBlock.Calculator, BlockTitle = "Bills", BlockDescription = "", BlockOperatorName = "CalculatorCaseCount", BlockSettings = "{}" })!;
+        var client = host.Authorized();
+        var api = $"api/{host.TenantId}/{project.ProjectId}";
+        var dashboardId = JsonDocument.Parse(await (await client.PostAsJsonAsync($"{api}/Dashboard", new { name = "Ops" })).Content.ReadAsStringAsync())
+            .RootElement.GetProperty("dashboardId").GetGuid();
+
+        var refused = await client.PostAsJsonAsync($"{api}/Dashboard/{dashboardId}/panels", new { title = "Bills", panelType = "DashboardPanelCalculator", blockId = block.BlockId });
+
+        Assert.Equal(System.Net.HttpStatusCode.BadRequest, refused.StatusCode);
+        // No selector block is made in the other project's notebook.
+        Assert.Single(host.Db.AsSystem().Blocks.GetNotebookBlocks(notebook.NotebookId));
+    }
+
+    [Fact]
     public async Task The_dashboard_render_page_draws_a_panel_made_on_a_calculator()
     {
         var dir = Directory.CreateTempSubdirectory("w41dash").FullName;

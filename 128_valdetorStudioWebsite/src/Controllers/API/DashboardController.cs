@@ -1040,7 +1040,8 @@ namespace valdetor.Studio.Website.Controllers.API
 
                 var calculatorBlockId = request.BlockId.Value;
                 var calculatorTblBlock = _dbService.Database.Blocks.Find(calculatorBlockId);
-                if (calculatorTblBlock == null)
+                // A block of another project is answered as one that does not exist
+                if (calculatorTblBlock == null || _dbService.Database.Investigations.FindByBlock(calculatorBlockId)?.ProjectId != projectId)
                 {
                     return BadRequest(Build400("Block not found", $"Block '{request.BlockId}' does not exist.", "BLOCK_NOT_FOUND"));
                 }
