@@ -153,7 +153,7 @@ public class UrlController : PublicApiControllerBase
                         return BadRequest(new ErrorResponse("entityId is required for dashboard type"));
                     }
                     var dashboardExists = _dbService.Database.Dashboards.Find(entityId.Value);
-                    if (dashboardExists == null)
+                    if (dashboardExists == null || !_dbService.Database.Projects.IsProjectInTenant(tenantId, dashboardExists.ProjectId))
                     {
                         _logger.LogWarning("Dashboard not found: {DashboardId}", entityId);
                         return NotFound(new ErrorResponse($"Dashboard not found with ID '{entityId}'"));
@@ -167,7 +167,7 @@ public class UrlController : PublicApiControllerBase
                         return BadRequest(new ErrorResponse("entityId is required for analysis type"));
                     }
                     var notebookExists = _dbService.Database.Notebooks.Find(entityId.Value);
-                    if (notebookExists == null)
+                    if (notebookExists == null || !_dbService.Database.Projects.IsProjectInTenant(tenantId, _dbService.Database.Investigations.FindFromNotebook(entityId.Value)?.ProjectId ?? Guid.Empty))
                     {
                         _logger.LogWarning("Notebook/Analysis not found: {NotebookId}", entityId);
                         return NotFound(new ErrorResponse($"Notebook/Analysis not found with ID '{entityId}'"));
@@ -186,7 +186,7 @@ public class UrlController : PublicApiControllerBase
                         return BadRequest(new ErrorResponse("parentId (notebook/analysis ID) is required for block type"));
                     }
                     var blockExists = _dbService.Database.Blocks.Find(entityId.Value);
-                    if (blockExists == null)
+                    if (blockExists == null || !_dbService.Database.Projects.IsProjectInTenant(tenantId, _dbService.Database.Investigations.FindByBlock(entityId.Value)?.ProjectId ?? Guid.Empty))
                     {
                         _logger.LogWarning("Block not found: {BlockId}", entityId);
                         return NotFound(new ErrorResponse($"Block not found with ID '{entityId}'"));
@@ -201,7 +201,7 @@ public class UrlController : PublicApiControllerBase
                         return BadRequest(new ErrorResponse("entityId is required for enrichment type"));
                     }
                     var notebook = _dbService.Database.EnrichmentNotebooks.Get(entityId.Value);
-                    if (notebook == null)
+                    if (notebook == null || _dbService.Database.Enrichments.GetEnrichment(notebook.EnrichmentId)?.TenantId != tenantId)
                     {
                         _logger.LogWarning("Enrichment notebook not found: {EnrichmentNotebookId}", entityId);
                         return NotFound(new ErrorResponse($"Enrichment notebook not found with ID '{entityId}'"));
@@ -225,7 +225,7 @@ public class UrlController : PublicApiControllerBase
                         return BadRequest(new ErrorResponse("parentId (investigation ID) is required for case type"));
                     }
                     var investigationExists = _dbService.Database.Investigations.Find(parentId.Value);
-                    if (investigationExists == null)
+                    if (investigationExists == null || !_dbService.Database.Projects.IsProjectInTenant(tenantId, investigationExists.ProjectId))
                     {
                         _logger.LogWarning("Investigation not found for case: {InvestigationId}", parentId);
                         return NotFound(new ErrorResponse($"Investigation not found with ID '{parentId}'"));
@@ -241,7 +241,7 @@ public class UrlController : PublicApiControllerBase
                         return BadRequest(new ErrorResponse("entityId (investigation ID) is required for investigation type"));
                     }
                     var investigationExists = _dbService.Database.Investigations.Find(entityId.Value);
-                    if (investigationExists == null)
+                    if (investigationExists == null || !_dbService.Database.Projects.IsProjectInTenant(tenantId, investigationExists.ProjectId))
                     {
                         _logger.LogWarning("Investigation not found: {InvestigationId}", entityId);
                         return NotFound(new ErrorResponse($"Investigation not found with ID '{entityId}'"));
@@ -295,7 +295,7 @@ public class UrlController : PublicApiControllerBase
                             .FirstOrDefault();
                     }
 
-                    if (firstDashboard == null)
+                    if (firstDashboard == null || !_dbService.Database.Projects.IsProjectInTenant(tenantId, parentId.Value))
                     {
                         _logger.LogWarning("Project {ProjectId} has no dashboards", parentId);
                         return NotFound(new ErrorResponse($"Project '{parentId}' has no dashboards to open"));
