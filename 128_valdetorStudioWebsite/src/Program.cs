@@ -871,12 +871,12 @@ namespace valdetor.Studio.Website
 		app.Use(async (context, next) =>
 		{
 			var requestUri = $"{context.Request.Scheme}://{context.Request.Host}{context.Request.PathBase}";
-			CyraNexStaticInfo.WebBaseUri = requestUri;
 			Log.Information($"BaseUri: {requestUri}");
 
 			var refinedUrl = UrlHelper.RefineUrl(requestUri);
 
-			// Outside Desktop mode, keep the CyraNexBaseUrl secret in line with the request URL
+			// Outside Desktop mode, the CyraNexBaseUrl secret takes the request URL only while none is stored;
+			// a stored one is kept, and the web base URI is taken from it, whatever host a request names
 			if (!isDesktop)
 			{
 				var existingBaseUrl = ValdetorSecrets.Instance.GetSecret("CyraNexBaseUrl");
@@ -885,13 +885,18 @@ namespace valdetor.Studio.Website
 					ValdetorSecrets.Instance.AddSecret("CyraNexBaseUrl", refinedUrl);
 					Log.Information("Added CyraNexBaseUrl secret: {StudioBaseUrl}", refinedUrl);
 				}
-				else if (existingBaseUrl.SecretValue != refinedUrl)
+				else if (string.IsNullOrWhiteSpace(existingBaseUrl.SecretValue))
 				{
-					// Update the secret value when the stored value doesn't match
+					// Fill in the secret value when the stored value is blank
 					ValdetorSecrets.Instance.UpdateSecret("CyraNexBaseUrl", refinedUrl);
 					Log.Information("Updated CyraNexBaseUrl secret: {StudioBaseUrl}", refinedUrl);
 				}
+				else
+				{
+					requestUri = existingBaseUrl.SecretValue.TrimEnd('/');
+				}
 			}
+			CyraNexStaticInfo.WebBaseUri = requestUri;
 
 			await next();
 		});
