@@ -39,6 +39,29 @@ public class LookupAndMclTests
     }
 
     [Fact]
+    public void RangeCategoryLabelsADateTimeAttributeByItsTicks()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.CaseTable.AddColumnLater("Due", TypeEnum.DateTime, false, SuperColumnType.Data, null, null, "Due", DisplayFormatEnum.ShortDate);
+        log.CaseView.Rows[0].SetValue("Due", new DateTime(2024, 1, 10));
+        log.CaseView.Rows[1].SetValue("Due", new DateTime(2024, 3, 10));
+        var op = new OperatorCaseRangeCategory
+        {
+            AttributeName = "Due",
+            NewAttributeName = "Quarter part",
+            CategoryList =
+            [
+                new CategoryRangeItem { Name = "Early", CompareMethod1 = CompareMethodEnum.LessThan, Value1 = new DateTime(2024, 2, 1).Ticks },
+                new CategoryRangeItem { Name = "Late", CompareMethod1 = CompareMethodEnum.GreaterThanOrEqual, Value1 = new DateTime(2024, 2, 1).Ticks },
+            ],
+        };
+
+        op.Execute(log, Guid.Empty, new EnrichmentExecutionSettings());
+
+        Assert.Equal(new object[] { "Early", "Late" }, log.CaseView.Rows.Select(c => c.GetValue("Quarter part")));
+    }
+
+    [Fact]
     public void EnrichmentNotebookWrittenAsMclIsReadBackAndRun()
     {
         var notebook = new ValdetorEnrichmentNotebook { Name = "Prepare" };

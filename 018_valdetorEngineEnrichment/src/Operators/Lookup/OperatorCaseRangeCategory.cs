@@ -95,8 +95,9 @@ namespace valdetor.Engine.Enrichment.Operators.Lookup
                 if ( value != null)
                 {
                     // The value is passed as a dynamic object to a double parameter, so the
-                    // conversion to double happens at run time.
-                    dynamic stringValue = CategoryText(value);
+                    // conversion to double happens at run time. A date-time has no such
+                    // conversion and is compared by its ticks.
+                    dynamic stringValue = CategoryText(value is DateTime dateTime ? dateTime.Ticks : value);
                     caseRow.SetValue(NewAttributeName, stringValue);
                 }
             }
