@@ -1,4 +1,5 @@
 using System.Data;
+using valdetor.Engine.FilterAndCalculator.Calculator.AI;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
 using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
@@ -7,6 +8,8 @@ using valdetor.Engine.FilterAndCalculator.Calculators.Durations;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.FilterAndCalculator.Calculators.Variants;
 using valdetor.Engine.FilterAndCalculator.Calculators.WhatIf;
+using valdetor.Engine.FilterAndCalculator.Filter;
+using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 
@@ -256,5 +259,36 @@ public class CalculatorTests
         var february = output.Tables[0].Rows[11];
         Assert.Equal(new DateTime(2024, 2, 1), february["Month"]);
         Assert.Equal(-10.0, (double)february["WorkingCapitalBefore"], 6);
+    }
+
+    [Fact]
+    public void DecisionTreeCausalColumnsTakeTheOutcomeFromTheFilteredCases()
+    {
+        var log = new SuperLog();
+        foreach (var name in new[] { "CaseId", "A", "B", "C" })
+            log.CaseTable.AddColumn(name, TypeEnum.String);
+        log.CaseTable.FinishTableSetup(6);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(6);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        // B decides the outcome; A and C only lean towards it.
+        var rows = new[] { ("a1", "b1", "c1"), ("a1", "b1", "c2"), ("a2", "b1", "c1"), ("a2", "b2", "c2"), ("a2", "b2", "c2"), ("a1", "b2", "c2") };
+        for (int i = 0; i < rows.Length; i++)
+        {
+            var caseRow = log.GetNextCase();
+            caseRow.SetValue("CaseId", "C" + i);
+            caseRow.SetValue("A", rows[i].Item1);
+            caseRow.SetValue("B", rows[i].Item2);
+            caseRow.SetValue("C", rows[i].Item3);
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", "Create");
+            eventRow.SetValue("Time", Day.AddHours(i));
+        }
+        log.FinishTables();
+        var calculator = new CalculatorDecisionTree();
+        calculator.FilterList.Add(new FilterAttribute { ColumnName = "B", CompareMethod = CompareMethodEnum.Equal, CompareValue = "b1" });
+
+        Assert.Contains("B", calculator.GetCausalColumnNames(log.CaseView));
     }
 }

@@ -887,9 +887,12 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
             // apply all filters if needed
             SuperCaseView filteredCaseView;
 
+            // As in Calculate: with prior filters the incoming view is the filtered result and
+            // BeforeCaseView the population; without them the FilterList filters the incoming view.
             if (NumberOfFilters > 0)
             {
-                filteredCaseView = BeforeCaseView;
+                filteredCaseView = caseView;
+                caseView = BeforeCaseView ?? caseView;
             }
             else
             {
@@ -898,7 +901,7 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.AI
 
             var caseIds = new HashSet<string>();
 
-            foreach (var caseRow in caseView.Rows)
+            foreach (var caseRow in filteredCaseView.Rows)
             {
                 caseIds.Add(caseRow.CaseIdString);
             }
