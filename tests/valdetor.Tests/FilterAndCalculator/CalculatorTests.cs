@@ -1,6 +1,7 @@
 using System.Data;
 using valdetor.Engine.FilterAndCalculator.Calculator.AI;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
+using valdetor.Engine.FilterAndCalculator.Calculator.Hospital.ChairUsage;
 using valdetor.Engine.FilterAndCalculator.Calculator.Performance;
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
 using valdetor.Engine.FilterAndCalculator.Calculators.AccountsPayable;
@@ -290,5 +291,44 @@ public class CalculatorTests
         calculator.FilterList.Add(new FilterAttribute { ColumnName = "B", CompareMethod = CompareMethodEnum.Equal, CompareValue = "b1" });
 
         Assert.Contains("B", calculator.GetCausalColumnNames(log.CaseView));
+    }
+
+    // One visit of an hour, booked and treated at the same time.
+    private static SuperCaseView ChairView(DateTime start)
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.AddColumn("APPOINTMENT_TIME", TypeEnum.DateTime);
+        log.CaseTable.AddColumn("SCHEDULED_DURATION_MINUTES", TypeEnum.Int32);
+        log.CaseTable.AddColumn("CHECKIN_TIME", TypeEnum.DateTime);
+        log.CaseTable.AddColumn("CHECKOUT_TIME", TypeEnum.DateTime);
+        log.CaseTable.FinishTableSetup(1);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(1);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        var caseRow = log.GetNextCase();
+        caseRow.SetValue("CaseId", "V1");
+        caseRow.SetValue("APPOINTMENT_TIME", start);
+        caseRow.SetValue("SCHEDULED_DURATION_MINUTES", 60);
+        caseRow.SetValue("CHECKIN_TIME", start);
+        caseRow.SetValue("CHECKOUT_TIME", start.AddHours(1));
+        var eventRow = log.GetNextEventRowForACase(caseRow);
+        eventRow.SetValue("Activity", "Treatment");
+        eventRow.SetValue("Time", start);
+        log.FinishTables();
+        return log.CaseView;
+    }
+
+    [Fact]
+    public void ChairUsageWithoutCapacityGroupsInfersThemAgainForEachCaseView()
+    {
+        var calculator = new CalculatorChairUsage();
+        calculator.Calculate(ChairView(Day.AddHours(9)));
+
+        var second = calculator.Calculate(ChairView(Day.AddDays(1).AddHours(13)));
+
+        Assert.Equal(TimeSpan.FromHours(13), Assert.Single(second.CapacityGroups).StartTime);
+        Assert.Null(calculator.CapacityGroups);
     }
 }

@@ -300,7 +300,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Hospital.ChairUsage
 
             bool autoChairCountInSingleGroup = false;
 
-            if (CapacityGroups == null)
+            List<CapacityGroup> capacityGroups = CapacityGroups;
+
+            if (capacityGroups == null)
             {
                 // If no capacity groups are provided, we create a single group covering the whole day
                 DateTime scheduledStartMin = scheduledVisits.Any() ? scheduledVisits.Min(x => x.StartTime) : DateTime.MaxValue;
@@ -318,17 +320,16 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Hospital.ChairUsage
                     NumberOfChairs = 0
                 };
 
-                // The inferred group is stored on the property, not in a local. A second Calculate
-                // on the same instance finds CapacityGroups non-null and reuses this group,
-                // including its chair count, instead of inferring a new one. SaveSettingsToString
-                // also writes it out.
-                CapacityGroups = [wholeDayCapacity];
+                // The inferred group is kept in the local, not on the property, so a second
+                // Calculate on the same instance infers its own range and chair count, and
+                // SaveSettingsToString does not write it out.
+                capacityGroups = [wholeDayCapacity];
                 autoChairCountInSingleGroup = true;
             }
 
             // Initialize the bins
             var chairBins = new UtilizationBins();
-            chairBins.Initialize(BinSize, CapacityGroups.Min(g => g.StartTime), CapacityGroups.Max(g => g.EndTime));
+            chairBins.Initialize(BinSize, capacityGroups.Min(g => g.StartTime), capacityGroups.Max(g => g.EndTime));
 
             foreach (var visit in scheduledVisits)
             {
@@ -349,16 +350,16 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.Hospital.ChairUsage
                 // capacity is 7 and actual use may exceed it. This must run after the scheduled
                 // visits are added and before FillCapacity.
                 var inferredMax = chairBins.Bins.Max(b => b.Scheduled);
-                CapacityGroups[0].NumberOfChairs = inferredMax;
+                capacityGroups[0].NumberOfChairs = inferredMax;
             }
 
             if (autoChairCountInSingleGroup)
-                CapacityGroups[0].NumberOfChairs = chairBins.Bins.Max(b => b.Scheduled);
+                capacityGroups[0].NumberOfChairs = chairBins.Bins.Max(b => b.Scheduled);
 
-            chairBins.FillCapacity(CapacityGroups);
+            chairBins.FillCapacity(capacityGroups);
 
             output.ChairBins = chairBins;
-            output.CapacityGroups = CapacityGroups;
+            output.CapacityGroups = capacityGroups;
 
             output.ScheduledUtilization = chairBins.CalculateScheduledUtilization();
             output.ActualUtilization = chairBins.CalculateActualUtilization();
