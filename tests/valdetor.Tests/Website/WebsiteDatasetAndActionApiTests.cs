@@ -96,6 +96,25 @@ public class WebsiteDatasetAndActionApiTests
     }
 
     [Fact]
+    public async Task TheActionExecutionApiDoesNotShowTheRunsOfAnotherProjectsAction()
+    {
+        await using var host = await WebsiteHost.StartAsync();
+        var database = host.Db.AsSystem();
+        var project = database.Projects.AddProject(host.TenantId, "Process", "");
+        var other = database.Projects.AddProject(host.TenantId, "Other", "");
+        var actionId = database.Actions.Add(new TblAction { ActionId = Guid.NewGuid(), ProjectId = project.ProjectId, ActionName = "Nightly", DateCreated = DateTime.UtcNow });
+        var client = host.Authorized();
+        var run = await Json(await client.PostAsync($"api/{host.TenantId}/{project.ProjectId}/Action/{actionId}/execute", null));
+        var api = $"api/{host.TenantId}/{other.ProjectId}/ActionExecution";
+
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{api}/action/{actionId}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{api}/lastaction/{actionId}")).StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync($"{api}/{run.GetProperty("actionExecutionId").GetGuid()}")).StatusCode);
+        // Through its own project's route the run is found.
+        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync($"api/{host.TenantId}/{project.ProjectId}/ActionExecution/{run.GetProperty("actionExecutionId").GetGuid()}")).StatusCode);
+    }
+
+    [Fact]
     public async Task AnActionUpdateOfATriggerWithoutTypeOrStartDateKeepsBoth()
     {
         await using var host = await WebsiteHost.StartAsync();

@@ -70,6 +70,7 @@ namespace valdetor.Studio.Website.Controllers.API
     /// <returns>a sucess status with a list of execution results.</returns>
     /// <response code="200">Returns the list of the executions of the specified action.</response>
     /// <response code="401">The user is not authorized to access the project</response>
+    /// <response code="404">The action was not found in the project.</response>
     /// <response code="500">If an internal server error occurs during processing.</response>
     [HttpGet("action/{actionId}")]
     public ActionResult<ActionExecutionsReturn> GetActionExecutions([FromRoute] Guid tenantId, [FromRoute] Guid projectId, [FromRoute] Guid actionId)
@@ -78,6 +79,12 @@ namespace valdetor.Studio.Website.Controllers.API
       if (!authorization.IsAuthorized)
       {
         return Unauthorized(authorization.ErrorMessage);
+      }
+
+      var foundAction = _dbService.Database.Actions.Find(actionId);
+      if (foundAction == null || foundAction.ProjectId != projectId)
+      {
+        return NotFound(new { Reason = "Can't find action", ActionId = actionId });
       }
 
       var actions = new List<ActionExecutionItem>();
@@ -123,7 +130,7 @@ namespace valdetor.Studio.Website.Controllers.API
       }
 
       var result = _dbService.Database.ActionExecutionQueues.GetLastByAction(actionId);
-      if (result == null)
+      if (result == null || _dbService.Database.Actions.Find(actionId)?.ProjectId != projectId)
       {
         var reason = new
         {
@@ -166,7 +173,7 @@ namespace valdetor.Studio.Website.Controllers.API
 
       var execution = _dbService.Database.ActionExecutionQueues.GetByExecutionId(executionId);
 
-      if (execution == null)
+      if (execution == null || _dbService.Database.Actions.Find(execution.ActionId)?.ProjectId != projectId)
       {
         var reason = new
         {
@@ -216,7 +223,7 @@ namespace valdetor.Studio.Website.Controllers.API
 
       // Get the execution
       var execution = _dbService.Database.ActionExecutionQueues.GetByExecutionId(executionId);
-      if (execution == null)
+      if (execution == null || _dbService.Database.Actions.Find(execution.ActionId)?.ProjectId != projectId)
       {
         return NotFound(new { Reason = "Execution not found", ExecutionId = executionId });
       }
