@@ -88,6 +88,27 @@ public class WebsiteApiTests
         }
     }
 
+    [Fact]
+    public async Task AnAppItemTakesOnlyACategoryOfItsOwnApp()
+    {
+        await using var host = await WebsiteHost.StartAsync();
+        var client = host.Authorized();
+        var api = $"api/{host.TenantId}/App";
+        var app = (await Json(await client.PostAsJsonAsync(api, new { name = "Sales", description = "", thumbnail = "" }))).GetProperty("appId").GetGuid();
+        var otherApp = (await Json(await client.PostAsJsonAsync(api, new { name = "Purchasing", description = "", thumbnail = "" }))).GetProperty("appId").GetGuid();
+        var category = (await Json(await client.PostAsJsonAsync($"{api}/{app}/categories", new { title = "Reports" }))).GetProperty("appItemCategoryId").GetGuid();
+        var otherCategory = (await Json(await client.PostAsJsonAsync($"{api}/{otherApp}/categories", new { title = "Reports" }))).GetProperty("appItemCategoryId").GetGuid();
+        var item = (await Json(await client.PostAsJsonAsync($"{api}/{app}/items", new { title = "Orders", entityType = 1, entityId = Guid.NewGuid() }))).GetProperty("appItemId").GetGuid();
+
+        var created = await client.PostAsJsonAsync($"{api}/{app}/items", new { title = "Invoices", entityType = 1, entityId = Guid.NewGuid(), appItemCategoryId = otherCategory });
+        var moved = await client.PutAsJsonAsync($"{api}/{app}/items/{item}", new { title = "Orders", appItemCategoryId = otherCategory });
+        var filed = await client.PutAsJsonAsync($"{api}/{app}/items/{item}", new { title = "Orders", appItemCategoryId = category });
+
+        Assert.Equal(HttpStatusCode.NotFound, created.StatusCode);
+        Assert.Equal(HttpStatusCode.NotFound, moved.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, filed.StatusCode);
+    }
+
     private static StringContent Message(string text, string conversation = "conv-1")
         => new(JsonSerializer.Serialize(new
         {

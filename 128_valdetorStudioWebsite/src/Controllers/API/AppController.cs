@@ -552,9 +552,16 @@ public class AppController : PublicApiControllerBase
 
     try
     {
-      if (await GetTenantAppWithMenuAsync(tenantId, appId) is null)
+      TblApp? app = await GetTenantAppWithMenuAsync(tenantId, appId);
+      if (app is null)
       {
         return NotFound(new { message = "App not found", appId });
+      }
+
+      // A category given in the request must be one of this app's categories.
+      if (request.AppItemCategoryId.HasValue && !app.TblAppItemCategories.Any(c => c.AppItemCategoryId == request.AppItemCategoryId))
+      {
+        return NotFound(new { message = "Category not found", categoryId = request.AppItemCategoryId });
       }
 
       // As with categories, the item is added whether or not a user id was found.
@@ -608,8 +615,13 @@ public class AppController : PublicApiControllerBase
         return NotFound(new { message = "Item not found", itemId });
       }
 
-      // The category id comes from the request body and is passed through unchanged. It is not
-      // checked against this app's categories.
+      // The category id comes from the request body. When given, it must be one of this app's
+      // categories; a category of another app gives 404.
+      if (request.AppItemCategoryId.HasValue && !app.TblAppItemCategories.Any(c => c.AppItemCategoryId == request.AppItemCategoryId))
+      {
+        return NotFound(new { message = "Category not found", categoryId = request.AppItemCategoryId });
+      }
+
       _dbService.Database.MindizeApps.UpdateAppItem(itemId, request.AppItemCategoryId, request.Title, request.Description, request.ItemOrder);
 
       return Ok(new
