@@ -138,7 +138,7 @@ namespace valdetor.Studio.Shared.Pages.Chat
                 using var doc = JsonDocument.Parse(responseBody);
                 var root = doc.RootElement;
 
-                if (root.TryGetProperty("connected", out var connected) && connected.GetBoolean())
+                if (root.TryGetProperty("success", out var connected) && connected.GetBoolean())
                 {
                     _isConnected = true;
                     _connectedTenantName = root.TryGetProperty("tenantName", out var tn)
@@ -238,11 +238,11 @@ namespace valdetor.Studio.Shared.Pages.Chat
                     ? textProp.GetString() ?? "No response"
                     : "Unexpected response format";
 
-                var agent = root.TryGetProperty("agent", out var agentProp)
+                var agent = root.TryGetProperty("agentName", out var agentProp)
                     ? agentProp.GetString()
                     : null;
 
-                var html = root.TryGetProperty("html", out var htmlProp)
+                var html = root.TryGetProperty("responseHtml", out var htmlProp)
                     ? htmlProp.GetString()
                     : null;
 
