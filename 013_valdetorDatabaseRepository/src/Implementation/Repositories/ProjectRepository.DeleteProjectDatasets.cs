@@ -237,6 +237,13 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                             .Where(n => n.ProjectId == projectId)
                             .ExecuteDeleteAsync();
 
+                        // Gateway jobs are found through investigations, so their ids are read
+                        // before the investigations are deleted.
+                        var gatewayJobIds = await Context.TblGatewayJobs
+                            .Where(j => Context.TblInvestigations.Any(i => i.ProjectId == projectId && i.InvestigationId == j.InvestigationId))
+                            .Select(j => j.GatewayJobId)
+                            .ToListAsync();
+
                         // References between investigations are nulled first, so deleting the set
                         // in one statement does not trip links from one investigation to another.
                         await Context.TblInvestigations
@@ -295,13 +302,6 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                             .Where(a => a.ProjectId == projectId)
                             .ExecuteDeleteAsync();
 
-                        // Gateway jobs are found through investigations, but investigations were
-                        // already deleted above. At this point the subquery can only match rows
-                        // that still exist.
-                        var gatewayJobIds = Context.TblGatewayJobs
-                            .Where(j => Context.TblInvestigations.Any(i => i.ProjectId == projectId && i.InvestigationId == j.InvestigationId))
-                            .Select(j => j.GatewayJobId);
-
                         await Context.TblGatewayJobAttributes
                             .Where(a => Context.TblGatewayJobs.Any(j => gatewayJobIds.Contains(j.GatewayJobId) && j.GatewayJobId == a.GatewayJobId))
                             .ExecuteDeleteAsync();
@@ -311,7 +311,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
                             .ExecuteDeleteAsync();
 
                         await Context.TblGatewayJobs
-                            .Where(j => Context.TblInvestigations.Any(i => i.ProjectId == projectId && i.InvestigationId == j.InvestigationId))
+                            .Where(j => gatewayJobIds.Contains(j.GatewayJobId))
                             .ExecuteDeleteAsync();
 
                         await tx.CommitAsync();
