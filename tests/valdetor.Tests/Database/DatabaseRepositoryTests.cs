@@ -225,4 +225,30 @@ public class DatabaseRepositoryTests : IDisposable
     {
         Assert.Null(db.AsSystem().Recommendations.GetLatestRecommendationDate(Guid.NewGuid()));
     }
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task DeletedProject_TakesItsDatasetsAndTheirPipelines(bool cascade)
+    {
+        var tenant = await AddTenantAsync("Acme");
+        var project = db.AsSystem().Projects.AddProject(tenant.TenantId, "Process", "");
+        var dataset = db.AsSystem().Datasets.Add(new TblDataset { DatasetId = Guid.NewGuid(), DatasetName = "orders", ProjectId = project.ProjectId, DateCreated = DateTime.UtcNow });
+        db.AsSystem().Investigations.Add(new TblInvestigation { InvestigationId = Guid.NewGuid(), ProjectId = project.ProjectId, InvestigationName = "I", DatasetId = dataset.DatasetId });
+        var pipeline = new TblDatasetPipeline { DatasetPipelineId = Guid.NewGuid(), TenantId = tenant.TenantId, TargetDatasetId = dataset.DatasetId, CreatedDate = DateTime.UtcNow };
+        using (var context = db.AsSystem().CreateCentralFunnelContext())
+        {
+            context.Add(pipeline);
+            context.Add(new TblDatasetPipelineQueue { DatasetPipelineId = pipeline.DatasetPipelineId, CreatedDate = DateTime.UtcNow, ExecutionId = Guid.NewGuid() });
+            context.SaveChanges();
+        }
+
+        var projects = db.AsSystem().Projects;
+        await (cascade ? projects.DeleteCascadeAsync(project.ProjectId) : projects.DeleteProjectAsync(project.ProjectId));
+
+        Assert.Null(db.AsSystem().Projects.GetById(project.ProjectId));
+        using var read = db.AsSystem().CreateCentralFunnelContext();
+        Assert.False(read.TblDatasets.Any(d => d.DatasetId == dataset.DatasetId));
+        Assert.False(read.TblDatasetPipelines.Any(p => p.DatasetPipelineId == pipeline.DatasetPipelineId));
+        Assert.False(read.TblDatasetPipelineQueues.Any(q => q.DatasetPipelineId == pipeline.DatasetPipelineId));
+    }
 }
