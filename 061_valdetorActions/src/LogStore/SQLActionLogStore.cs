@@ -27,9 +27,9 @@ namespace valdetor.Actions.LogStore
 
 		public async Task<IEnumerable<TblActionlog>> GetRangeByTenantAsync(DateTime startDate, DateTime endDate, string tenantName)
 		{
-			// Only the calendar dates of the range are used and the time of day is dropped. The
-			// tenant name is not passed to the query.
-			return await _database.ActionLogs.GetAllWithinDateRangeAsync(DateOnly.FromDateTime(startDate), DateOnly.FromDateTime(endDate));
+			// Only the calendar dates of the range are used and the time of day is dropped. Only
+			// the named tenant's rows are returned.
+			return await _database.ActionLogs.GetAllWithinDateRangeAsync(DateOnly.FromDateTime(startDate), DateOnly.FromDateTime(endDate), tenantName);
 		}
 
 		public void SaveAll(IEnumerable<TblActionlog> actionLog)
