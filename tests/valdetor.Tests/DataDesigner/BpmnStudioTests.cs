@@ -1,8 +1,11 @@
 using System.Security.Claims;
+using System.Text.Json;
 using AntDesign;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.JSInterop;
 using valdetor.BpmnStudio.Components.Editor;
+using valdetor.BpmnStudio.Components.Shared;
 using valdetor.BpmnStudio.Services;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
@@ -14,7 +17,8 @@ namespace valdetor.Tests.DataDesigner;
 
 /// <summary>
 /// The BPMN studio's tab strip and approval table over BpmnTabService and BpmnSessionService,
-/// registered scoped as the web site's start registers them, on a SQLite database.
+/// registered scoped as the web site's start registers them, on a SQLite database; and the
+/// editor's properties panel over its host.
 /// </summary>
 public class BpmnStudioTests : BunitContext
 {
@@ -118,6 +122,57 @@ public class BpmnStudioTests : BunitContext
 
         Assert.Equal(BpmnApprovalRepository.StatusApproved, (await Database.BpmnApprovals.GetByIdAsync(clicked.Value.row.BpmnApprovalId)).Status);
         Assert.Empty(await Database.BpmnApprovals.ListAwaitingMyActionAsync(tenant.TenantId, responsible));
+    }
+
+    /// <summary>
+    /// The editor bundle as the host sees it: create succeeds at once, and each element lookup
+    /// waits until the test answers it with the element's JSON.
+    /// </summary>
+    private sealed class HeldBpmnBundle : IJSRuntime
+    {
+        private readonly Dictionary<string, TaskCompletionSource<string>> lookups = new();
+
+        public TaskCompletionSource<string> Lookup(string elementId)
+        {
+            if (!lookups.TryGetValue(elementId, out var lookup))
+            {
+                lookups[elementId] = lookup = new TaskCompletionSource<string>();
+            }
+            return lookup;
+        }
+
+        public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) => InvokeAsync<TValue>(identifier, CancellationToken.None, args);
+
+        public async ValueTask<TValue> InvokeAsync<TValue>(string identifier, CancellationToken cancellationToken, object?[]? args)
+        {
+            var json = identifier switch
+            {
+                "valdetorBpmnHost.create" => "{\"ok\":true}",
+                "valdetorBpmnHost.getElement" => await Lookup((string)args![1]!).Task,
+                _ => null
+            };
+            return json is null ? default! : JsonSerializer.Deserialize<TValue>(json, JsonSerializerOptions.Web)!;
+        }
+    }
+
+    private static string Element(string id, string name) =>
+        $"{{\"ok\":true,\"value\":{{\"id\":\"{id}\",\"type\":\"bpmn:task\",\"name\":\"{name}\",\"supported\":true}}}}";
+
+    [Fact]
+    public async Task Properties_panel_keeps_the_element_selected_last_when_an_earlier_lookup_answers_late()
+    {
+        var bundle = new HeldBpmnBundle();
+        Services.AddSingleton<IJSRuntime>(bundle);
+        var host = Render<BpmnEditorHost>();
+        var panel = Render<BpmnPropertiesPanel>(p => p.Add(x => x.Host, host.Instance).Add(x => x.SelectedIds, new[] { "Task_A" }));
+
+        panel.Render(p => p.Add(x => x.SelectedIds, new[] { "Task_B" }));
+        await panel.InvokeAsync(() => bundle.Lookup("Task_B").SetResult(Element("Task_B", "Ship order")));
+        panel.WaitForAssertion(() => Assert.Equal("Task_B", panel.Find(".bpmn-properties-id").TextContent));
+        await panel.InvokeAsync(() => bundle.Lookup("Task_A").SetResult(Element("Task_A", "Check order")));
+
+        Assert.Equal("Task_B", panel.Find(".bpmn-properties-id").TextContent);
+        Assert.Equal("Ship order", panel.Find("input").GetAttribute("value"));
     }
 
     [Fact]

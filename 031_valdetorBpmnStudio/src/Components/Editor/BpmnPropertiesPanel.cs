@@ -209,8 +209,14 @@ public class BpmnPropertiesPanel : ComponentBase, IAsyncDisposable
         _loading = true;
         try
         {
-            _element = await Host.GetElementAsync(newId);
-            _nameDraft = _element?.Name ?? "";
+            var element = await Host.GetElementAsync(newId);
+            // A selection that changed while the fetch ran has taken over the panel; this late
+            // result is dropped so it cannot replace that element or its draft.
+            if (newId == _loadedElementId)
+            {
+                _element = element;
+                _nameDraft = element?.Name ?? "";
+            }
         }
         finally
         {
@@ -243,8 +249,12 @@ public class BpmnPropertiesPanel : ComponentBase, IAsyncDisposable
         }
 
         // The loaded id stays the same, so a refresh reloads the same element and overwrites any
-        // unsaved draft with the host's name.
-        _element = await Host.GetElementAsync(_loadedElementId);
+        // unsaved draft with the host's name. A selection that changed while the fetch ran keeps
+        // the panel, and this late result is dropped.
+        var elementId = _loadedElementId;
+        var element = await Host.GetElementAsync(elementId);
+        if (elementId != _loadedElementId) return;
+        _element = element;
         _nameDraft = _element?.Name ?? "";
         StateHasChanged();
     }
@@ -314,14 +324,20 @@ public class BpmnPropertiesPanel : ComponentBase, IAsyncDisposable
         StateHasChanged();
         try
         {
+            var elementId = _element.Id;
             // An empty name is sent as null so the element's name is cleared rather than set to an
             // empty string.
-            await Host.SetElementNameAsync(_element.Id, string.IsNullOrEmpty(newName) ? null : newName);
-            // Re-fetch so the panel reflects whatever the diagram actually has.
-            _element = await Host.GetElementAsync(_element.Id);
-            // The draft takes the host's value, not the typed one, so any normalisation the host
-            // applies shows up in the field.
-            _nameDraft = _element?.Name ?? "";
+            await Host.SetElementNameAsync(elementId, string.IsNullOrEmpty(newName) ? null : newName);
+            // Re-fetch so the panel reflects whatever the diagram actually has, unless the
+            // selection changed or was cleared during the save; the panel then keeps that one.
+            var element = await Host.GetElementAsync(elementId);
+            if (elementId == _loadedElementId)
+            {
+                _element = element;
+                // The draft takes the host's value, not the typed one, so any normalisation the
+                // host applies shows up in the field.
+                _nameDraft = _element?.Name ?? "";
+            }
         }
         finally
         {
