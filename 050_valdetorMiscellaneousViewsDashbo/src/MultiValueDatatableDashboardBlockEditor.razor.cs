@@ -589,11 +589,13 @@ namespace valdetor.MiscellaneousViews.Dashboard
                 // A null column name is stored as an empty string, so the list never holds null.
                 MultiColumnSelector.ColumnNames = columns.Select(x => x.ColumnName ?? "").ToList();
 
-                // This only fills the sort dropdown when nothing was chosen. An existing sort
-                // column is kept even if it is no longer among the selected columns.
+                // This only fills the sort column when nothing was chosen, in the dropdown and in
+                // the selector alike. An existing sort column is kept even if it is no longer
+                // among the selected columns.
                 if (SortColumn == null)
                 {
                     SortColumn = columns.FirstOrDefault();
+                    MultiColumnSelector.SortColumnName = SortColumn?.ColumnName;
                 }
                 await GenerateOutput();
                 // Flipping ResetSortColumnNames replaces the sort dropdown with a loading

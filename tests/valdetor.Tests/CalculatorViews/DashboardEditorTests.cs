@@ -1,8 +1,10 @@
+using System.Data;
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews;
+using valdetor.Blazor.SimpleComponents.Dropdown.Generic;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.Blocks.Selectors;
@@ -93,6 +95,29 @@ public sealed class DashboardEditorTests : BunitContext
         Update(typeof(DatatableDashboardBlockEditor), existing);
 
         Assert.Equal("Pay", Assert.IsType<SelectorSingleValueFromLabel>(existing.DataSelector).LabelName);
+    }
+
+    [Fact]
+    public async Task Multi_value_dashboard_editor_sorts_a_new_block_by_the_first_column_picked()
+    {
+        var frequency = Executed(new CalculatorActivityFrequency());
+        var added = new List<BaseBlock>();
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, typeof(MultiValueDatatableDashboardBlockEditor))
+            .Add(x => x.SettingsViewState, ESettingsViewState.Add)
+            .Add(x => x.ParentBlock, frequency)
+            .Add(x => x.CaseView, frequency.OutputCaseView)
+            .Add(x => x.OnAdd, b => added.Add(b)));
+
+        // The table's first column is Activity; only Count and Percent are picked.
+        cut.WaitForState(() => cut.FindComponents<ValdetorDropdownObjectMulti<DataColumn>>().Count == 1);
+        var columns = cut.FindComponent<ValdetorDropdownObjectMulti<DataColumn>>();
+        var table = frequency.OutputData.GetFirstTable();
+        await cut.InvokeAsync(() => columns.Instance.OnSelectedItemsChanged.InvokeAsync([table.Columns["Count"]!, table.Columns["Percent"]!]));
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Create").Click();
+        cut.WaitForAssertion(() => Assert.Single(added));
+
+        Assert.Equal("Count", Assert.IsType<SelectorMultiColumns>(Assert.IsType<DashboardBlock>(added[0]).DataSelector).SortColumnName);
     }
 
     [Fact]
