@@ -184,6 +184,23 @@ public sealed class CalculatorViewTests : BunitContext
     }
 
     [Fact]
+    public void Cases_by_category_over_time_editor_starts_new_settings_with_a_category_limit_its_input_offers()
+    {
+        Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
+        Services.AddSingleton(sp => new ClipboardService(sp.GetRequiredService<IJSRuntime>()));
+        this.AddAuthorization();
+        var investigation = new ValdetorInvestigation("Invoices", InvoiceLog());
+
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, typeof(CalculatorCasesByCategoryOverTimeEditor))
+            .Add(x => x.SettingsViewState, ESettingsViewState.Add)
+            .Add(x => x.CaseView, investigation.MainNotebook.StartBlock.OutputCaseView));
+
+        // The Max Categories input offers 1 to 20; new settings start at the calculator's own limit.
+        cut.WaitForAssertion(() => Assert.Equal("10", cut.Find("input[max='20']").GetAttribute("value")));
+    }
+
+    [Fact]
     public void Histogram_editor_takes_the_default_function_without_a_value_column()
     {
         UpdateInItsEditor(new CalculatorBlock("Durations", new CalculatorHistogram { ColumnName = "~calc~CaseDuration" }), typeof(CalculatorHistogramEditor));

@@ -181,7 +181,7 @@ namespace valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime
                         // New settings start with categories ordered descending. HideMaxTimePeriod
                         // is set true above, so the period limit input is hidden until the filter
                         // list changes.
-                        Calculator.MaxCategories = 100;
+                        Calculator.MaxCategories = 10;
                         Calculator.CategoryOrdering = EnumOrdering.Descending;
                         break;
 
