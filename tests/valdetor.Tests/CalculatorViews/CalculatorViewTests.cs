@@ -6,6 +6,7 @@ using valdetor.BlockViews;
 using valdetor.BlockViews.CommonViews;
 using valdetor.CalculatorViews.Advanced.CasesByCategoryOverTime;
 using valdetor.CalculatorViews.Advanced.DuplicateCases;
+using valdetor.CalculatorViews.Hospital.ChairUsage;
 using valdetor.CalculatorViews.Info;
 using valdetor.CalculatorViews.Process.ProcessStandardsChecker;
 using valdetor.Engine.FilterAndCalculator.Calculators.Info;
@@ -17,6 +18,7 @@ using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculator.Advanced;
+using valdetor.Engine.FilterAndCalculator.Calculator.Hospital.ChairUsage;
 using valdetor.Engine.FilterAndCalculator.Calculator.Process;
 using valdetor.Engine.FilterAndCalculator.Calculator.ReWork;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
@@ -198,6 +200,26 @@ public sealed class CalculatorViewTests : BunitContext
 
         // The Max Categories input offers 1 to 20; new settings start at the calculator's own limit.
         cut.WaitForAssertion(() => Assert.Equal("10", cut.Find("input[max='20']").GetAttribute("value")));
+    }
+
+    [Fact]
+    public void Chair_usage_editor_offers_the_zones_of_the_saved_zone_column()
+    {
+        Services.AddSingleton(new ValdetorViewFactory(Array.Empty<IValdetorViewMapperList>()));
+        Services.AddSingleton(sp => new ClipboardService(sp.GetRequiredService<IJSRuntime>()));
+        this.AddAuthorization();
+        var investigation = new ValdetorInvestigation("Invoices", InvoiceLog());
+        // The invoice log has no scheduled-time column; its vendors stand in for the zones.
+        var block = new CalculatorBlock("Chairs", new CalculatorChairUsage { ZoneColumnName = "Vendor", SelectedZone = "B", ScheduledTimeColumnName = null });
+        investigation.AddBlock(block, false);
+
+        var cut = Render<EditorWrapper>(p => p
+            .Add(x => x.EditorType, typeof(CalculatorChairUsageEditor))
+            .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
+            .Add(x => x.ExistingBlock, block)
+            .Add(x => x.CaseView, investigation.MainNotebook.StartBlock.OutputCaseView));
+
+        Assert.Equal(new[] { "A", "B", "C" }, cut.FindComponent<CalculatorChairUsageEditor>().Instance.ValidZones.OrderBy(z => z));
     }
 
     [Fact]

@@ -87,6 +87,7 @@ public partial class CalculatorChairUsageEditor : ValdetorCalculatorEditorBase
 					// calculator only in ValidateInputSettings.
 					SelectedDay = calc.SelectedDay ?? DateTime.UtcNow;
 					Calculator.ZoneColumnName = calc.ZoneColumnName;
+					ValidZones = CalculatorChairUsage.GetValidZoneNames(caseView, Calculator.ZoneColumnName).ToList();
 					Calculator.AppointmentDateTimeColumnName  = calc.AppointmentDateTimeColumnName;
 					Calculator.ScheduledTimeColumnName = calc.ScheduledTimeColumnName;
 					
