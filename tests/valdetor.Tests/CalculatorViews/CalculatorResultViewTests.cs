@@ -154,6 +154,26 @@ public sealed class CalculatorResultViewTests : BunitContext
     }
 
     [Fact]
+    public void Trend_view_publishes_a_display_format_chosen_after_it_has_loaded()
+    {
+        var investigation = new ValdetorInvestigation("Cases", SmallLogs.ThreeCases());
+        var block = new CalculatorBlock("Trend", new CalculatorTrend());
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+        var published = new List<UpdateDisplaySettings>();
+        Services.GetRequiredService<ISessionBus>().Subscribe<UpdateDisplaySettings>(published.Add);
+
+        var cut = Render<CalculatorTrendDisplay>(p => p.Add(x => x.ExistingBlock, block));
+        cut.WaitForAssertion(() => Assert.True(cut.Instance.Ready));
+        // Loading the view publishes nothing; a format other than the default is then chosen.
+        var format = cut.FindAll("select")[1].QuerySelectorAll("option").Select(o => o.GetAttribute("value")).First(v => v != "F");
+        cut.FindAll("select")[1].Change(format);
+
+        cut.WaitForAssertion(() => Assert.Contains(published, e => e.BlockId == block.BlockId
+            && System.Text.Json.JsonSerializer.Deserialize<CalculatorTrendDisplaySettings>(e.DisplaySettings)!.DisplayFormat == format));
+    }
+
+    [Fact]
     public void Pair_performance_view_shows_the_time_between_activity_pairs()
     {
         var investigation = new ValdetorInvestigation("Cases", SmallLogs.ThreeCases());

@@ -292,8 +292,8 @@ namespace valdetor.CalculatorViews.Compare.Trend
                 CurrentFormat = $"{EFormatTextFloating.F}";
             }
 
-            UpdateCurrentDisplaySettings();
             Ready = true;
+            UpdateCurrentDisplaySettings();
 
             await Task.Delay(1);
             await InvokeAsync(StateHasChanged);
@@ -316,8 +316,8 @@ namespace valdetor.CalculatorViews.Compare.Trend
                 CurrentDisplay = TrendDisplayType.Grid;
             }
 
-            UpdateCurrentDisplaySettings();
             Ready = true;
+            UpdateCurrentDisplaySettings();
 
             await Task.Delay(1);
             await InvokeAsync(StateHasChanged);
