@@ -244,7 +244,7 @@ namespace valdetor.Engine.Model.Super
         }
 
         /// <summary>
-        /// Retrieves all unique activity names from events in the log.
+        /// Retrieves all unique activity names from the events of this view's cases.
         /// The result is cached on the view.
         /// Uses fast column-based extraction when possible to avoid expensive event materialization.
         /// </summary>
@@ -272,16 +272,18 @@ namespace valdetor.Engine.Model.Super
                 // Extract unique string IDs from the column (only non -1 values are valid)
                 var uniqueActivityIds = new HashSet<int>();
                 // Clamped to both the table row count and the array length, so a string array
-                // longer or shorter than the table is never read past either end. This reads every
-                // event in the log's event table, not only the events of this view's cases, so a
-                // filtered view lists the activities of the whole log.
+                // longer or shorter than the table is never read past either end. Only the events
+                // of this view's cases are read, so a filtered view lists only its own activities.
                 int limit = Math.Min(Log.EventTable.RowCount, activityStringIds.Length);
-                for (int i = 0; i < limit; i++)
+                foreach (var caseRow in Rows)
                 {
-                    int stringId = activityStringIds[i];
-                    if (stringId >= 0) // StringCache convention: -1 = empty/no value, >=0 = valid string ID
+                    foreach (int i in caseRow.EventRowIndexes)
                     {
-                        uniqueActivityIds.Add(stringId);
+                        int stringId = i < limit ? activityStringIds[i] : -1;
+                        if (stringId >= 0) // StringCache convention: -1 = empty/no value, >=0 = valid string ID
+                        {
+                            uniqueActivityIds.Add(stringId);
+                        }
                     }
                 }
 

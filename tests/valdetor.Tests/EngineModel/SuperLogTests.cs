@@ -153,6 +153,15 @@ public class SuperLogTests
     }
 
     [Fact]
+    public void View_of_some_cases_lists_only_the_activities_of_those_cases()
+    {
+        var log = ThreeCaseLog();
+        var view = new SuperCaseView(log.CaseTable, log.CaseView.Rows.Take(2));
+
+        Assert.Equal(new[] { "Approve", "Create", "Pay" }, view.GetAllActivities().OrderBy(a => a));
+    }
+
+    [Fact]
     public void Run_length_variant_follows_the_case_after_an_activity_is_deleted()
     {
         var log = ThreeCaseLog();
