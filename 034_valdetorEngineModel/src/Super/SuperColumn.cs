@@ -4,6 +4,7 @@ using valdetor.Types;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace valdetor.Engine.Model.Super
@@ -261,6 +262,26 @@ namespace valdetor.Engine.Model.Super
             switch (DataType)
             {
                 case TypeEnum.String:
+                    {
+                        if (StringArray == null)
+                            throw new ArgumentNullException("StringArray");
+                        if (_table == null)
+                            throw new ArgumentNullException("_table");
+                        SingleArray = new float?[StringArray.Length];
+                        for (int i = 0; i < StringArray.Length; i++)
+                        {
+                            // Text is read through the log's string cache and parsed with the
+                            // invariant culture. Empty text or text that is not a number stays null.
+                            string x = _table.Log.StringCache.GetText(StringArray[i]);
+                            if (float.TryParse(x, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float value))
+                            {
+                                SingleArray[i] = value;
+                            }
+                        }
+                        DataType = TypeEnum.Single;
+                        StringArray = null;
+                        return true;
+                    }
                 case TypeEnum.Int32:
                     {
                         if (Int32Array == null)
