@@ -595,7 +595,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 		};
 
 		/// <summary>
-		/// Stores an integer but is shown with the date format.
+		/// Stores a whole number of days and is shown as a number.
 		/// </summary>
 		public static readonly ValdetorAttribute InvoiceDateToDueDate = new ValdetorAttribute()
 		{
@@ -604,7 +604,7 @@ namespace valdetor.Engine.Standards.AccountsReceivable
 			Type = AttributeType.CaseAttribute,
 			IsDerived = true,
 			DataType = TypeEnum.Int32,
-			DisplayFormat = DisplayFormatEnum.ShortDate
+			DisplayFormat = DisplayFormatEnum.Number
 		};
 
 		public static readonly ValdetorAttribute TotalPaidAmount = new ValdetorAttribute()
