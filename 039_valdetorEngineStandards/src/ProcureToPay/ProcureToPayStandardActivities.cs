@@ -120,8 +120,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             };
 
         /// <summary>
-        /// Its required attribute is the Currency event column, the same one
-        /// UpdatePurchaseOrderCurrency uses.
+        /// Its required attribute is the Vendor event column.
         /// </summary>
         public static readonly ValdetorActivity UpdatePurchaseOrderVendor =
             new ValdetorActivity
@@ -130,7 +129,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
                 DisplayName = "Update PO Vendor",
                 ExpectedOrder = 13,
                 IsCalculated = true,
-                RequiredAttributes = new string[] { ProcureToPayStandardAttributes.Currency.EventName }
+                RequiredAttributes = new string[] { ProcureToPayStandardAttributes.Vendor.EventName }
             };
 
         public static readonly ValdetorActivity UpdatePurchaseOrderExpectedDelivery =

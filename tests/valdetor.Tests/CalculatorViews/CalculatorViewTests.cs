@@ -275,6 +275,21 @@ public sealed class CalculatorViewTests : BunitContext
     }
 
     [Fact]
+    public void Standard_checker_view_of_a_purchase_log_shows_the_vendor_change_is_calculated_from_the_vendor_column()
+    {
+        var log = valdetor.Tests.Actions.SmallLogs.ThreeCases();
+        log.ProcessName = "ProcureToPay";
+        var investigation = new ValdetorInvestigation("Orders", log);
+        var block = new CalculatorBlock("Standards", new CalculatorStandardChecker());
+        investigation.AddBlock(block, false);
+        investigation.MainNotebook.ExecuteAll();
+
+        var cut = Render<CalculatorStandardCheckerDisplay>(p => p.Add(x => x.ExistingBlock, block));
+
+        Assert.Contains("Name: UpdatePurchaseOrderVendor: Calculated based on [Vendor_Activity]", cut.Markup);
+    }
+
+    [Fact]
     public void Case_duration_max_view_of_a_block_that_has_not_run_leaves_out_the_value()
     {
         var block = new CalculatorBlock("Longest case", new CalculatorCaseDurationMax());
