@@ -1187,8 +1187,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
         };
 
         /// <summary>
-        /// Money-typed percentages displayed with Time1, unlike the DeliveryTimelinessPercent
-        /// fields, which use Percent.
+        /// Ratios displayed as percentages, like the DeliveryTimelinessPercent fields.
         /// </summary>
         public static readonly ValdetorAttribute PercentDaysToExpectedDeliveryChangeFirst= new ValdetorAttribute()
         {
@@ -1197,7 +1196,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.TimeSpan
+            DisplayFormat = DisplayFormatEnum.Percentage
         };
 
         public static readonly ValdetorAttribute PercentDaysToExpectedDeliveryChangeLast= new ValdetorAttribute()
@@ -1207,7 +1206,7 @@ namespace valdetor.Engine.Standards.ProcureToPay
             DataType = TypeEnum.Double,
             Type = AttributeType.CaseAttribute,
             IsDerived = true,
-            DisplayFormat = DisplayFormatEnum.TimeSpan
+            DisplayFormat = DisplayFormatEnum.Percentage
         };
 
         public static readonly ValdetorAttribute DeliveryTimelinessPercentOfActualFirst= new ValdetorAttribute()
