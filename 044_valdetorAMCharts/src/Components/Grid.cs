@@ -13,7 +13,7 @@ namespace valdetor.AMCharts.Components
         public bool? Disabled { get; set; }
         public string? Stroke { get; set; }
         public int? StrokeWidth { get; set; }
-        public int? StrokeOpacity { get; set; }
+        public double? StrokeOpacity { get; set; }
         public bool Above { get; set; } = false;
     }
 }
