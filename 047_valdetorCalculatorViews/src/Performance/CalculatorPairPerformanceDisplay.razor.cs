@@ -147,12 +147,12 @@ namespace valdetor.CalculatorViews.Performance
                             SetDisplaySettings(ExistingBlock?.DisplaySettings);
                         }
 
-                        // Formatters depend on CurrentDisplay, so display settings must be applied
-                        // before this call.
-                        SetFormatters();
                         // SetData reads CalculationType for the matrix, so it has to run after the
                         // settings are loaded.
                         SetData();
+                        // Formatters depend on CurrentDisplay and, for the matrix grid, on the
+                        // MatrixData that SetData builds, so this call comes after both.
+                        SetFormatters();
                     }
                     catch (Exception exp)
                     {
