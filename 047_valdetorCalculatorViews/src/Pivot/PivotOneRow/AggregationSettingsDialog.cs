@@ -457,10 +457,10 @@ namespace valdetor.CalculatorViews.Pivot.PivotOneRow
             }
             else
             {
-                alreadyContains = Settings.Any(x =>
+                alreadyContains = Settings?.Any(x =>
                 {
                     return x.AggregateColumnName == this.CurrentAggregationSetting?.AggregateColumnName;
-                });
+                }) == true;
             }
 
             if (!alreadyContains)
