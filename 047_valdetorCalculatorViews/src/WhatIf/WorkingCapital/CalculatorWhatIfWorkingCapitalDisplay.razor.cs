@@ -97,6 +97,8 @@ public class CalculatorWhatIfWorkingCapitalDisplay : ValdetorViewBase,
     async void Block_ExecutedEvent(BaseBlock block)
     {
         await SetData();
+        IsLoading = false;
+        await InvokeAsync(StateHasChanged);
     }
 
     public void Dispose()
