@@ -1,7 +1,9 @@
 using System.Data;
+using valdetor.Engine.FilterAndCalculator.Calculator.PivotOneRow;
 using valdetor.Engine.FilterAndCalculator.Calculators.Pivot;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
 using valdetor.Engine.FilterAndCalculator.Calculators.Statistics;
+using valdetor.Engine.Helpers;
 using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Engine.SuperMath;
@@ -70,6 +72,22 @@ public class PivotAndSingleValueTests
 
         Assert.False(output.Result.IsOk);
         Assert.Equal(0, output.Tables[0].Rows.Count);
+    }
+
+    [Fact]
+    public void PivotOneRowKeepsOnlyMaxRowsWhenNoSortColumnIsSet()
+    {
+        var calculator = new CalculatorPivotOneRow
+        {
+            CategoryColumnNames = new[] { "Region" },
+            AggregationSettingsList = new List<AggregationSettings> { new() { AggregateFunction = EnumAggregateFunction.Count, AggregateColumnName = "Cases" } },
+            MaxRows = 1
+        };
+
+        var table = calculator.Calculate(View()).Tables[0];
+
+        Assert.Equal(1, table.Rows.Count);
+        Assert.Equal("North", table.Rows[0]["Region"]);
     }
 
     [Fact]

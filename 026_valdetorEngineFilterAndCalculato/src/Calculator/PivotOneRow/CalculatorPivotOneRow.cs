@@ -288,23 +288,23 @@ namespace valdetor.Engine.FilterAndCalculator.Calculator.PivotOneRow
                     else
                         dataTable.DefaultView.Sort = sortColumn.ColumnName + " ASC";
                 }
-
-                // Apply MaxRows limit
-                if (MaxRows != null && MaxRows < dataTable.Rows.Count)
-                {
-                    // Clone copies the schema only, including the Hidden extended property; rows
-                    // are imported in view order.
-                    var limitedTable = dataTable.Clone();
-                    for (int i = 0; i < MaxRows; i++)
-                    {
-                        limitedTable.ImportRow(dataTable.DefaultView[i].Row);
-                    }
-
-                    dataTable = limitedTable;
-                }
-                else
-                    dataTable = dataTable.DefaultView.ToTable();
             }
+
+            // Apply MaxRows limit
+            if (MaxRows != null && MaxRows < dataTable.Rows.Count)
+            {
+                // Clone copies the schema only, including the Hidden extended property; rows
+                // are imported in view order.
+                var limitedTable = dataTable.Clone();
+                for (int i = 0; i < MaxRows; i++)
+                {
+                    limitedTable.ImportRow(dataTable.DefaultView[i].Row);
+                }
+
+                dataTable = limitedTable;
+            }
+            else
+                dataTable = dataTable.DefaultView.ToTable();
 
 
             return dataTable;
