@@ -91,6 +91,15 @@ public class PivotAndSingleValueTests
     }
 
     [Fact]
+    public void TwoColumnPivotCountsGiveEachSubCategoryItsShareOfTheParent()
+    {
+        var output = new CalculatorPivotTwoColumns("Region", "CaseId", null, EnumAggregateFunction.Count).Calculate(View());
+
+        var north = output.PivotArray!.Single(l => (string)l.Category == "North");
+        Assert.Equal(new[] { 0.5, 0.5 }, north.SubLayers!.Select(s => s.GroupPercentage).ToArray());
+    }
+
+    [Fact]
     public void SingleValueCalculatorAveragesADateAttribute()
     {
         Assert.Equal(new DateTime(2024, 3, 1), new CalculatorAttributeAverage("Time").Calculate(View()).SingleValue);

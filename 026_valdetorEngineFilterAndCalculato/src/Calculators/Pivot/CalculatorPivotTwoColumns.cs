@@ -744,7 +744,7 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 							{
 								if (subLayer.Value != null)
 								{
-									subLayer.GroupPercentage = ((double)subLayer.Value / total);
+									subLayer.GroupPercentage = (Convert.ToDouble(subLayer.Value) / total);
 								}
 							}
 							break;
