@@ -100,6 +100,16 @@ public class PivotAndSingleValueTests
     }
 
     [Fact]
+    public void TwoColumnPivotSplitsADateCategoryByTheSecondColumn()
+    {
+        var output = new CalculatorPivotTwoColumns("Time", "Region", null, EnumAggregateFunction.Count).Calculate(View());
+
+        var layer = Assert.Single(output.PivotArray!);
+        Assert.Equal(new DateTime(2024, 3, 1), layer.Category);
+        Assert.Equal(new object[] { "North", "South" }, layer.SubLayers!.Select(s => s.Category).ToArray());
+    }
+
+    [Fact]
     public void SingleValueCalculatorAveragesADateAttribute()
     {
         Assert.Equal(new DateTime(2024, 3, 1), new CalculatorAttributeAverage("Time").Calculate(View()).SingleValue);

@@ -609,8 +609,8 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 
 	/// <summary>
 	/// DBNull only matches DBNull. Non-null values are compared by the category's runtime type, and
-	/// only string, int, long and bool can match. Any other type, such as DateTime, returns false,
-	/// so those parents get an empty sub-layer array.
+	/// only string, int, long, bool and DateTime can match. Any other type returns false, so those
+	/// parents get an empty sub-layer array.
 	/// </summary>
 	private bool CompareObjectValue(object rowValue, object category)
 	{
@@ -654,6 +654,11 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 		if (category.GetType() == typeof(bool))
 		{
 			return ((bool)rowValue == (bool)category);
+		}
+
+		if (category.GetType() == typeof(DateTime))
+		{
+			return ((DateTime)rowValue == (DateTime)category);
 		}
 
 		return false;
