@@ -136,6 +136,33 @@ public class FilterTests
     }
 
     [Fact]
+    public void CaseDateBetweenFilterKeepsTheWholeDayOfALowerBoundThatHasATime()
+    {
+        var log = new SuperLog();
+        log.CaseTable.AddColumn("CaseId", TypeEnum.String);
+        log.CaseTable.AddColumn("Due", TypeEnum.DateTime);
+        log.CaseTable.FinishTableSetup(2);
+        log.EventTable.AddColumn("Activity", TypeEnum.String);
+        log.EventTable.AddColumn("Time", TypeEnum.DateTime);
+        log.EventTable.FinishTableSetup(2);
+        log.SetSpecialColumnNames("CaseId", "Time", "Activity", "", "", "");
+        foreach (var (caseId, due) in new[] { ("C1", Day.AddHours(8)), ("C2", Day.AddDays(1).AddHours(9)), ("C3", Day.AddHours(-2)) })
+        {
+            var caseRow = log.GetNextCase();
+            caseRow.SetValue("CaseId", caseId);
+            caseRow.SetValue("Due", due);
+            var eventRow = log.GetNextEventRowForACase(caseRow);
+            eventRow.SetValue("Activity", "Create");
+            eventRow.SetValue("Time", Day);
+        }
+        log.FinishTables();
+
+        var filter = new FilterAttribute { ColumnName = "Due", CompareMethod = CompareMethodEnum.Between, LowerValue = Day.AddHours(10), UpperValue = Day.AddDays(1) };
+
+        Assert.Equal(new[] { "C1", "C2" }, Ids(filter.Filter(log.CaseView)));
+    }
+
+    [Fact]
     public void DateFilterOnEventsKeepsTheEventsOfTheWholeEndDay()
     {
         var view = new FilterDate { FilterType = ETimeFilterType.Events, EndDateSelection = new DateSelection(Day) }.Filter(View());

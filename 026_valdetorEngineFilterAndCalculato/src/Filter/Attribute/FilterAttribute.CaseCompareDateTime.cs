@@ -74,12 +74,11 @@ namespace valdetor.Engine.FilterAndCalculator.Filter.Attribute
                     break;
 
                 case CompareMethodEnum.Between:
-                    // Only the row value is cut to its day. The bounds are used as given, so an
-                    // upper bound at midnight still takes in that whole day, but a lower bound
-                    // with a time after midnight excludes rows on its own day.
+                    // The row value and both bounds are cut to their day, so both bound days are
+                    // taken in whole, whatever time of day the bounds carry.
                     results = caseView.Rows.Select(c => new { c = c, value = ((SuperRow)c).GetValue(ColumnName) })
                         .Where(a => a.value != null)
-                        .Where(a => ((DateTime)a.value).Date >= (DateTime)LowerValue && ((DateTime)a.value).Date <= (DateTime)UpperValue).Select(a => a.c);
+                        .Where(a => ((DateTime)a.value).Date >= ((DateTime)LowerValue).Date && ((DateTime)a.value).Date <= ((DateTime)UpperValue).Date).Select(a => a.c);
                     break;
 
                 default:
