@@ -71,18 +71,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 
 				// Datasets with their pipelines (queue rows first) and other child rows, after the
 				// investigations and easy valdetors that point at them.
-				var datasetIds = Context.TblDatasets.Where(d => d.ProjectId == projectId).Select(d => d.DatasetId);
-				var pipelineIds = Context.TblDatasetPipelines.Where(p => datasetIds.Contains(p.TargetDatasetId)).Select(p => p.DatasetPipelineId);
-				await Context.TblDatasetPipelineQueues.Where(q => pipelineIds.Contains(q.DatasetPipelineId)).ExecuteDeleteAsync();
-				await Context.TblDatasetPipelines.Where(p => datasetIds.Contains(p.TargetDatasetId)).ExecuteDeleteAsync();
-				await Context.TblDatasetSelectors.Where(s => datasetIds.Contains(s.DatasetId)).ExecuteDeleteAsync();
-				await Context.TblDatasetActivityInfos.Where(a => datasetIds.Contains(a.DatasetId)).ExecuteDeleteAsync();
-				await Context.TblDatasetAttributeViews.Where(a => datasetIds.Contains(a.DatasetId)).ExecuteDeleteAsync();
-				await Context.TblDatasetEdgeInfos.Where(e => datasetIds.Contains(e.DatasetId)).ExecuteDeleteAsync();
-				await Context.TblDatasetUserActivities.Where(u => datasetIds.Contains(u.DatasetId)).ExecuteDeleteAsync();
-				await Context.TblDatasetVariantInfos.Where(v => datasetIds.Contains(v.DatasetId)).ExecuteDeleteAsync();
-				await Context.TblGatewayJobUpdateDatasets.Where(g => datasetIds.Contains(g.DatasetId)).ExecuteDeleteAsync();
-				await Context.TblDatasets.Where(d => d.ProjectId == projectId).ExecuteDeleteAsync();
+				await DeleteDatasetsAndPipelinesAsync(projectId);
 
 				// Core project
 				await Context.TblProjects.Where(p => p.ProjectId == projectId).ExecuteDeleteAsync();

@@ -55,27 +55,7 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 					await Context.TblInvestigations.Where(i => i.ProjectId == projectId).ExecuteDeleteAsync();
 
 					// 5. Datasets and their pipelines
-					var datasetIds = Context.TblDatasets.Where(d => d.ProjectId == projectId).Select(d => d.DatasetId);
-					// Pipelines are found through their target dataset only; pipelines that merely
-					// read from these datasets are left in place.
-					var pipelineIds = Context.TblDatasetPipelines
-						.Where(p => datasetIds.Contains(p.TargetDatasetId))
-						.Select(p => p.DatasetPipelineId);
-
-					// Queue entries point at pipelines, so they must go before the pipelines, and
-					// pipelines before datasets.
-					await Context.TblDatasetPipelineQueues
-						.Where(q => pipelineIds.Contains(q.DatasetPipelineId))
-						.ExecuteDeleteAsync();
-					await Context.TblDatasetPipelines.Where(p => datasetIds.Contains(p.TargetDatasetId)).ExecuteDeleteAsync();
-					await Context.TblDatasetSelectors.Where(s => datasetIds.Contains(s.DatasetId)).ExecuteDeleteAsync();
-					await Context.TblDatasetActivityInfos.Where(a => datasetIds.Contains(a.DatasetId)).ExecuteDeleteAsync();
-					await Context.TblDatasetAttributeViews.Where(a => datasetIds.Contains(a.DatasetId)).ExecuteDeleteAsync();
-					await Context.TblDatasetEdgeInfos.Where(e => datasetIds.Contains(e.DatasetId)).ExecuteDeleteAsync();
-					await Context.TblDatasetUserActivities.Where(u => datasetIds.Contains(u.DatasetId)).ExecuteDeleteAsync();
-					await Context.TblDatasetVariantInfos.Where(v => datasetIds.Contains(v.DatasetId)).ExecuteDeleteAsync();
-					await Context.TblGatewayJobUpdateDatasets.Where(g => datasetIds.Contains(g.DatasetId)).ExecuteDeleteAsync();
-					await Context.TblDatasets.Where(d => d.ProjectId == projectId).ExecuteDeleteAsync();
+					await DeleteDatasetsAndPipelinesAsync(projectId);
 
 					// 6. Dashboards
 					var dashboardIds = Context.TblDashboards.Where(d => d.ProjectId == projectId).Select(d => d.DashboardId);
@@ -125,6 +105,35 @@ namespace valdetor.DatabaseRepository.Implementation.Repositories
 					throw;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Deletes the project's datasets with their pipelines (queue rows first) and their other child
+		/// rows. Runs inside the caller's transaction.
+		/// </summary>
+		private async Task DeleteDatasetsAndPipelinesAsync(Guid projectId)
+		{
+			var datasetIds = Context.TblDatasets.Where(d => d.ProjectId == projectId).Select(d => d.DatasetId);
+			// Pipelines are found through their target dataset only; pipelines that merely
+			// read from these datasets are left in place.
+			var pipelineIds = Context.TblDatasetPipelines
+				.Where(p => datasetIds.Contains(p.TargetDatasetId))
+				.Select(p => p.DatasetPipelineId);
+
+			// Queue entries point at pipelines, so they must go before the pipelines, and
+			// pipelines before datasets.
+			await Context.TblDatasetPipelineQueues
+				.Where(q => pipelineIds.Contains(q.DatasetPipelineId))
+				.ExecuteDeleteAsync();
+			await Context.TblDatasetPipelines.Where(p => datasetIds.Contains(p.TargetDatasetId)).ExecuteDeleteAsync();
+			await Context.TblDatasetSelectors.Where(s => datasetIds.Contains(s.DatasetId)).ExecuteDeleteAsync();
+			await Context.TblDatasetActivityInfos.Where(a => datasetIds.Contains(a.DatasetId)).ExecuteDeleteAsync();
+			await Context.TblDatasetAttributeViews.Where(a => datasetIds.Contains(a.DatasetId)).ExecuteDeleteAsync();
+			await Context.TblDatasetEdgeInfos.Where(e => datasetIds.Contains(e.DatasetId)).ExecuteDeleteAsync();
+			await Context.TblDatasetUserActivities.Where(u => datasetIds.Contains(u.DatasetId)).ExecuteDeleteAsync();
+			await Context.TblDatasetVariantInfos.Where(v => datasetIds.Contains(v.DatasetId)).ExecuteDeleteAsync();
+			await Context.TblGatewayJobUpdateDatasets.Where(g => datasetIds.Contains(g.DatasetId)).ExecuteDeleteAsync();
+			await Context.TblDatasets.Where(d => d.ProjectId == projectId).ExecuteDeleteAsync();
 		}
 	}
 }
