@@ -56,4 +56,14 @@ public sealed class ProcessMapViewTests : BunitContext
             output.TopMissingTransitions.Select(t => (t.FromActivity, t.ToActivity)).Order());
         Assert.False(output.TraceDetails.Single(t => t.CaseId == "C3").IsPerfectFit);
     }
+
+    [Fact]
+    public async Task The_variant_panel_keeps_its_variants_when_clearing_after_select_all()
+    {
+        var cut = Render<ValdetorProcessMapVariantSelectionPanel>(p => p.Add(x => x.CaseView, SmallLogs.ThreeCases().CaseView));
+        cut.WaitForAssertion(() => Assert.Same(cut.Instance.VariantItems, cut.Instance.FilteredVariantItems));
+        await cut.InvokeAsync(cut.Instance.SelectAll);
+        await cut.InvokeAsync(() => cut.Instance.ClearAll());
+        Assert.Equal(2, cut.Instance.VariantItems.Count);
+    }
 }

@@ -395,7 +395,7 @@ namespace valdetor.BlockViews.CommonViews.Process
                 return;
             }
 
-            this.SelectedItems = this.FilteredVariantItems;
+            this.SelectedItems = this.FilteredVariantItems.ToList();
             await this.SetFilteredItemsFromVariants(SelectedItems);
         }
 
