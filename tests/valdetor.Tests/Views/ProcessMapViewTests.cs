@@ -1,9 +1,11 @@
 using Bunit;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.Actions;
 using valdetor.BlockViews.CommonViews.Process;
 using valdetor.ComponentBus;
+using valdetor.Engine.FilterAndCalculator.Calculators;
 using valdetor.Engine.FilterAndCalculator.Calculators.Conformance;
 using valdetor.Shared.Services;
 using valdetor.Super.Components;
@@ -65,5 +67,17 @@ public sealed class ProcessMapViewTests : BunitContext
         await cut.InvokeAsync(cut.Instance.SelectAll);
         await cut.InvokeAsync(() => cut.Instance.ClearAll());
         Assert.Equal(2, cut.Instance.VariantItems.Count);
+    }
+
+    [Fact]
+    public async Task A_shift_click_in_a_filtered_variant_list_selects_the_shown_range()
+    {
+        var cut = Render<ValdetorProcessMapVariantSelectionPanel>();
+        cut.WaitForAssertion(() => Assert.Null(cut.Instance.FilteredVariantItems));
+        VariantInfo a = new(), b = new(), c = new();
+        (cut.Instance.VariantItems, cut.Instance.FilteredVariantItems) = ([a, b, c], [b, c]);
+        await cut.InvokeAsync(() => cut.Instance.Select(new MouseEventArgs(), b));
+        await cut.InvokeAsync(() => cut.Instance.Select(new MouseEventArgs { ShiftKey = true }, c));
+        Assert.Equal(new[] { b, c }, cut.Instance.SelectedItems);
     }
 }

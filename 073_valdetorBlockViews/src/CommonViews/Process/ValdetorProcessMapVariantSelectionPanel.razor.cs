@@ -275,19 +275,19 @@ namespace valdetor.BlockViews.CommonViews.Process
 
                 if (e.ShiftKey && item != null)
                 {
-                    // Indexes are positions in VariantItems. Example: with indexes 2 and 4
-                    // selected, clicking 7 selects 2..7, clicking 0 selects 0..4, and clicking 3
-                    // selects 3..4.
-                    var targetIndex = VariantItems.IndexOf(item);
+                    // Indexes are positions in FilteredVariantItems, the list shown. Example: with
+                    // indexes 2 and 4 selected, clicking 7 selects 2..7, clicking 0 selects 0..4,
+                    // and clicking 3 selects 3..4.
+                    var targetIndex = FilteredVariantItems.IndexOf(item);
 
                     if (SelectedItems.Any())
                     {
                         var minIndex = SelectedItems
-                            .Select(x => VariantItems.IndexOf(x))
+                            .Select(x => FilteredVariantItems.IndexOf(x))
                             .Min();
 
                         var maxIndex = SelectedItems
-                            .Select(x => VariantItems.IndexOf(x))
+                            .Select(x => FilteredVariantItems.IndexOf(x))
                             .Max();
 
                         SelectedItems.Clear();
