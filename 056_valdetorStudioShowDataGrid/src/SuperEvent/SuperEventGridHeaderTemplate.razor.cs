@@ -248,7 +248,6 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
             // OpenIconSvg leaves its div and svg open. The two CloseElement calls below close
             // them, so the paths end up inside the svg.
             OpenIconSvg(builder);
-            builder.CloseRegion();
 
             builder.OpenRegion(1);
             AddIconPaths(builder, CalculatedIconPaths);
@@ -256,6 +255,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
 
             builder.CloseElement();
             builder.CloseElement();
+            builder.CloseRegion();
         }
 
         private static void RenderEnrichmentIcon(RenderTreeBuilder builder)
@@ -264,7 +264,6 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
             // The div and svg opened here are closed by the last two CloseElement calls. The g
             // group and the defs must be added between those calls.
             OpenIconSvg(builder);
-            builder.CloseRegion();
 
             builder.OpenElement(1, "g");
             // The clip-path refers to the clip0 id that is defined by the defs markup added after
@@ -279,6 +278,7 @@ namespace valdetor.Studio.ShowDataGrid.SuperEvent
 
             builder.CloseElement();
             builder.CloseElement();
+            builder.CloseRegion();
         }
 
         private void RenderSortIcon(RenderTreeBuilder builder)

@@ -2,9 +2,11 @@ using Bunit;
 using Bunit.TestDoubles;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
+using valdetor.Engine.Model;
 using valdetor.Engine.Model.Super;
 using valdetor.Shared.Services;
 using valdetor.Studio.ShowDataGrid.SuperCase;
+using valdetor.Studio.ShowDataGrid.SuperEvent;
 using valdetor.Super.Components;
 using valdetor.Tests.Actions;
 
@@ -45,5 +47,13 @@ public sealed class DataGridTests : BunitContext
         grid.Instance.SearchText = " ";
         await grid.InvokeAsync(grid.Instance.SearchGrid);
         Assert.Equal(3, CaseIds(grid).Length);
+    }
+
+    [Fact]
+    public void An_event_grid_header_draws_the_calculated_icon_paths_inside_its_svg()
+    {
+        var column = new SuperColumn { ColumnName = "~calc~X", ColumnType = SuperColumnType.Calculated };
+        var header = Render<SuperEventGridHeaderTemplate>(p => p.Add(x => x.Column, column).Add(x => x.ColumnName, "X"));
+        Assert.Equal(10, header.FindAll("svg path").Count);
     }
 }
