@@ -98,8 +98,8 @@ namespace valdetor.Engine.ScriptEngine
 
         /// <summary>
         /// Loading order: the derived cache is tried first, then the plain cache, then the source
-        /// file by extension. Cache names come from the file name alone, so two sources with the
-        /// same name in different folders share one cache entry.
+        /// file by extension. Cache names come from the file name and a hash of its full path, so
+        /// two sources with the same name in different folders keep their own cache entries.
         /// </summary>
         public static SuperLog LoadData(string filename,
             bool useBinaryfile = true,
@@ -139,7 +139,7 @@ namespace valdetor.Engine.ScriptEngine
                 if (useBinaryfile)
                 {
 
-                    var name = Path.GetFileNameWithoutExtension(filename);
+                    var name = Path.GetFileNameWithoutExtension(filename) + "-" + Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(Path.GetFullPath(filename))), 0, 8);
 
                     cacheFilename = Path.Combine(CacheDir, name + ".mz6");
                     cacheFilenameDerived = Path.Combine(CacheDir, name + "-derived.mz6");

@@ -6,6 +6,8 @@ using valdetor.Engine.IO.Csv;
 using valdetor.Engine.IO.Excel;
 using valdetor.Engine.IO.SQLite;
 using valdetor.Engine.Model.Super;
+using valdetor.Engine.ScriptEngine;
+using valdetor.IO.Binary;
 
 namespace valdetor.Tests.EventLogIO;
 
@@ -153,5 +155,21 @@ public class ImportTests : IDisposable
         var log = new CsvHelper().ConvertLogDataToSuperLog(table, "case", "time", "activity", "", "", "", false);
 
         AssertLog(log);
+    }
+
+    [Fact]
+    public void CachedLoadsOfSameNamedFilesInTwoFoldersEachReadTheirOwnFile()
+    {
+        DataIO.CacheDir = Path.Combine(dir, "Cache");
+        var (key, iv) = (BinaryHelper.GetRandomKey(), BinaryHelper.GetRandomIv());
+        SuperLog Load(string folder, string csv)
+        {
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(dir, folder)).FullName, "orders.csv");
+            File.WriteAllText(file, csv);
+            return DataIO.LoadData(file, true, "Case", "Time", "Activity", "", "", "", key: key, iv: iv);
+        }
+
+        Load("a", Csv);
+        Assert.Equal(new[] { "C9" }, Load("b", "Case,Activity,Time\nC9,Create,2024-04-13 10:00\n").CaseView.Rows.Select(c => c.CaseIdString));
     }
 }
