@@ -82,9 +82,8 @@ namespace valdetor.Engine.DatasetOperators.Attribute
                 object deadline = null;
                 if (DeadlineActivityFirstOrLast == FirstOrLastEnum.First)
                 {
-                    // Both branches read the latest non-null event value, so this setting does not
-                    // change which deadline is read.
-                    deadline = sCase.GetLatestEventValueNotNull(DeadlineActivityAttributeName);
+                    // First reads the earliest non-null event value, Last the latest.
+                    deadline = sCase.Events.Select(p => p.GetValue(DeadlineActivityAttributeName)).FirstOrDefault(v => v != null);
                 }
                 else
                 {

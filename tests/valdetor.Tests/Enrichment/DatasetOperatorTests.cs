@@ -328,4 +328,18 @@ public class DatasetOperatorTests
 
         Assert.Equal(0d, (object)log.CaseView.Rows[0].GetValue("ReceivedPercent"));
     }
+
+    [Fact]
+    public void DeadlineLatenessSetToFirstMeasuresFromTheFirstDeadline()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Due", TypeEnum.DateTime, false, SuperColumnType.Data, null, null, "Due", DisplayFormatEnum.DateAndTime);
+        var events = log.CaseView.Rows[0].Events;
+        events[0].SetValue("Due", events[2].TimeRaw.AddDays(-2));
+        events[1].SetValue("Due", events[2].TimeRaw);
+
+        Run(log, new OperatorDeadlineLatenessAttribute { DeadlineActivityFirstOrLast = FirstOrLastEnum.First, DeadlineActivityName = "Create", DeadlineActivityAttributeName = "Due", ExecutionActivityName = "Pay", NewAttributeName = "Late" });
+
+        Assert.Equal(2d, Convert.ToDouble(log.CaseView.Rows[0].GetValue("Late")));
+    }
 }
