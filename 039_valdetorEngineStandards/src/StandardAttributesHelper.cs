@@ -2,6 +2,7 @@ using valdetor.Engine.Standards.AccountsPayable;
 using valdetor.Engine.Standards.AccountsReceivable;
 using valdetor.Engine.Standards.OrderToCash;
 using valdetor.Engine.Standards.ProcureToPay;
+using valdetor.Engine.Standards.ServiceTickets;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,8 +13,8 @@ namespace valdetor.Engine.Standards
     public abstract class StandardAttributesHelper
     {
         /// <summary>
-        /// Only four standards are mapped here; every other name, including ServiceTickets and
-        /// Generic, returns null, and the reflection lookups below then throw on the null type.
+        /// Only five standards are mapped here; every other name, including Generic, returns null,
+        /// and the reflection lookups below then throw on the null type.
         /// </summary>
         public static Type GetTypeFromProcessName(string processname)
         {
@@ -30,6 +31,9 @@ namespace valdetor.Engine.Standards
 
                 case StandardNames.OrderToCash:
                     return typeof(OrderToCashStandardAttributes);
+
+                case StandardNames.ServiceTickets:
+                    return typeof(ServiceTicketsStandardAttributes);
 
                 default:
                     return null;

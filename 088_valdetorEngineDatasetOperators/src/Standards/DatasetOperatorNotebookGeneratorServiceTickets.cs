@@ -43,7 +43,7 @@ namespace valdetor.Engine.DatasetOperators.Standards
 
       datasetOperatorNotebook.AddNewOperator(new OperatorConvertColumnsToProperDataTypeIfPossible()
       {
-        ProcessName = StandardNames.ProcureToPay,
+        ProcessName = StandardNames.ServiceTickets,
         StandardAttributes = new ServiceTicketsStandardAttributes()
       });
       // Hiding runs after type conversion and before display names are set, and it adds several

@@ -342,4 +342,16 @@ public class DatasetOperatorTests
 
         Assert.Equal(2d, Convert.ToDouble(log.CaseView.Rows[0].GetValue("Late")));
     }
+
+    [Fact]
+    public void ServiceTicketNotebookConvertsByTheServiceTicketAttributes()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Quantity", TypeEnum.String, false, SuperColumnType.Data, null, null, "Quantity", DisplayFormatEnum.Text);
+        var notebook = new valdetor.Engine.DatasetOperators.Standards.DatasetOperatorNotebookGeneratorServiceTickets().GetNotebook(log);
+
+        Run(log, notebook.Blocks.Single(b => b.Operator is OperatorConvertColumnsToProperDataTypeIfPossible).Operator);
+
+        Assert.Equal(TypeEnum.String, log.GetColumn("Quantity").DataType);
+    }
 }
