@@ -230,6 +230,18 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
     }
 
     [Fact]
+    public async Task The_process_information_step_stays_off_over_a_legacy_notebook_it_was_disabled_in()
+    {
+        var (_, created, state) = await SetUpAsync();
+        // Disabling the step removes the metadata blocks and leaves the legacy notebook.
+        created.Pipeline!.Enrichment!.AddNotebook(new ValdetorEnrichmentNotebook { Name = "Process Information" });
+        var cut = Render<ProcessInformationStep>(p => p.AddCascadingValue(state).Add(x => x.Enrichment, created.Pipeline.Enrichment));
+
+        cut.WaitForAssertion(() => Assert.Contains("No dataset selected.", cut.Markup));
+        Assert.False(cut.Instance.IsEnabled);
+    }
+
+    [Fact]
     public async Task A_block_that_warns_is_reported_as_a_warning_with_its_text_and_the_run_succeeds()
     {
         var (_, created, _) = await SetUpAsync();

@@ -584,11 +584,11 @@ namespace valdetor.Studio.Shared.Components.DatasetOnboarding.SimpleWizard.Steps
                 {
                     // The legacy notebook is adopted even when it holds no metadata block. Later
                     // saves then write into this notebook, adding a block there if needed, not
-                    // into "Engine Controlled".
+                    // into "Engine Controlled". The step is enabled only while a metadata block is
+                    // there, since DisableFeature removes them and leaves the notebook.
                     ExistingNotebook = legacyNotebook;
                     IsNew = false;
-                    IsEnabled = true;
-                    IsConfigured = true;
+                    IsEnabled = IsConfigured = legacyNotebook . Blocks?.Any ( b => b . Operator is OperatorSetProcessMetadata ) == true ;
 
                     var block = legacyNotebook . Blocks?.FirstOrDefault ( b => b . Operator is OperatorSetProcessMetadata ) ;
                     var operatorToLoad = block?.Operator as OperatorSetProcessMetadata;
