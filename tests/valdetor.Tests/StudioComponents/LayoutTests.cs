@@ -92,4 +92,17 @@ public sealed class LayoutTests : BunitContext
         cut.WaitForAssertion(() => Assert.Empty(cut.FindComponents<Stub<EdgeInfoEditor>>()));
         Assert.Equal("Approve", cut.Find("#activity").TextContent);
     }
+
+    [Fact]
+    public void Cancelling_the_edge_editor_on_a_new_edge_leaves_the_log_without_it()
+    {
+        var log = new valdetor.Engine.Model.Super.SuperLog();
+        var cut = Render<EdgeInfoEditor>(p => p.AddCascadingValue(SignedIn()).Add(x => x.Log, log)
+            .Add(x => x.FirstActivityName, "Approve").Add(x => x.LastActivityName, "Pay"));
+
+        cut.Find("textarea").Change("late payment");
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Cancel").Click();
+
+        Assert.Empty(log.EdgeInfoList.GetList());
+    }
 }

@@ -135,10 +135,8 @@ public class EdgeInfoEditor : ComponentBase
                         ActivityName1 = FirstActivityName,
                         ActivityName2 = LastActivityName
                     };
-                    // The new object is added to the log right away, so edits on this path change
-                    // the log's entry directly. Save then finds this same object and copies its
-                    // fields onto itself.
-                    Log.EdgeInfoList.AddEdgeInfo(CurrentEdgeInfo);
+                    // The new object stays out of the log until Save adds it, so closing without
+                    // saving leaves no entry behind.
                 }
                 else
                 {
