@@ -32,6 +32,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.Execution
         private List<CalculatorExecutionDto> Executions { get; set; } = new();
         private List<CalculatorExecutionDto> FilteredExecutions { get; set; } = new();
         private bool Loading { get; set; } = false;
+        private int LoadCount { get; set; }
         private string ErrorMessage { get; set; }
 
         // Filter parameters
@@ -87,6 +88,7 @@ namespace valdetor.Studio.Shared.Pages.Admin.Execution
             // button show while the query runs.
             Loading = true;
             ErrorMessage = null;
+            var load = ++LoadCount;
             StateHasChanged();
 
             try
@@ -126,11 +128,14 @@ namespace valdetor.Studio.Shared.Pages.Admin.Execution
                 // the name formatting are done.
                 using (var database = new ValdetorDatabase(null))
                 {
-                    Executions = await database.ActionLogs.GetCalculatorExecutionsAsync(
+                    var executions = await database.ActionLogs.GetCalculatorExecutionsAsync(
                         fromDate: startDate,
                         toDate: endDate,
                         outcome: string.IsNullOrEmpty(SelectedOutcome) ? null : SelectedOutcome
                     );
+                    // A load started while this query ran has newer filters, so its rows win.
+                    if (load != LoadCount) return;
+                    Executions = executions;
 
                     System.Console.WriteLine($"Retrieved {Executions.Count} executions from database");
 
@@ -167,8 +172,9 @@ namespace valdetor.Studio.Shared.Pages.Admin.Execution
             }
             finally
             {
-                // Runs on success and on failure, so the spinner never stays up after a load.
-                Loading = false;
+                // Runs on success and on failure. Only the latest load takes the spinner down,
+                // so it stays up while that load is still running.
+                if (load == LoadCount) Loading = false;
                 StateHasChanged();
             }
         }
