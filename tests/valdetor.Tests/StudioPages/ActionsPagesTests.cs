@@ -112,4 +112,32 @@ public class ActionsPagesTests : BunitContext
 
         Assert.DoesNotContain("Add new action", cut.Markup);
     }
+
+    [Fact]
+    public async Task With_run_all_analyses_ticked_the_actions_saved_dataset_is_still_returned()
+    {
+        var database = db.AsSystem();
+        var tenant = await database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
+            false, false, false, false, false, 10, 10, false);
+        var dataset = database.Datasets.Add(new TblDataset
+        {
+            DatasetId = Guid.NewGuid(), ProjectId = database.Projects.AddProject(tenant.TenantId, "Process", "").ProjectId, DatasetName = "Orders", DateCreated = DateTime.UtcNow,
+            CaseIdColumnName = "CaseId", ActivityColumnName = "Activity", TimeColumnName = "Time", Source = "Pipeline"
+        });
+        Services.AddLocalization();
+        Services.AddSingleton(new ValdetorDbService(database));
+        Services.AddScoped<MessageService>();
+        Services.AddScoped<ActionDomainService>();
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var action = new valdetor.AutomatedActions.Models.GetActionDto
+        {
+            ActionId = Guid.NewGuid(), ProjectId = Guid.NewGuid(), ActionName = "Weekly", ActionSteps = [], ActionTriggers = [],
+            ActionEntities = [new() { EntityId = dataset.DatasetId, EntityType = "Dataset" }]
+        };
+
+        var cut = Render<ActionsDataComponent>(p => p.Add(x => x.Action, action));
+        cut.Find("input[type=checkbox]").Change(true);
+
+        Assert.Equal(["ProjectAllNotebooks", "Dataset"], cut.Instance.GetData().Select(e => e.EntityType));
+    }
 }

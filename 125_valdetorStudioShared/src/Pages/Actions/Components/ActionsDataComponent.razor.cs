@@ -338,9 +338,9 @@ public partial class ActionsDataComponent : BaseActionComponent
     }
 
     /// <summary>
-    /// When ExecuteAllNotebooksInProject is set, only one ProjectAllNotebooks entity is returned and
-    /// any listed analyses, dashboards and datasets are not returned, even though they stay in the
-    /// lists on screen.
+    /// When ExecuteAllNotebooksInProject is set, one ProjectAllNotebooks entity takes the place of the
+    /// listed analyses, which are not returned even though they stay in the list on screen; listed
+    /// dashboards and datasets are returned either way.
     /// </summary>
     public List<ActionEntityDto> GetData()
     {
@@ -356,10 +356,8 @@ public partial class ActionsDataComponent : BaseActionComponent
                 EntityId = projectId,
                 EntityType = $"{EActionEntityType.ProjectAllNotebooks}"
             });
-            return actionEntities;
         }
-
-        if (AnalysisData != null)
+        else if (AnalysisData != null)
         {
             foreach (var analysisData in AnalysisData)
             {
