@@ -91,6 +91,24 @@ public class CopilotPanelTests : BunitContext
         Assert.Empty(server.Requests);
     }
 
+    [Fact]
+    public async Task An_agent_log_entry_added_off_the_renderers_thread_waits_for_the_renderers_turn()
+    {
+        var entries = new List<valdetor.SemanticKernel.ProcessMining.Agents.AgentLogEntry>();
+        var cut = Render<AgentLogPanel>(p => p.Add(x => x.LogEntries, entries).Add(x => x.Collapsed, false));
+
+        // While the renderer is busy (as when it reads the list), the entry must not go in yet.
+        await cut.InvokeAsync(() =>
+        {
+            var agent = new Thread(() => cut.Instance.AddEntry(new() { Category = "Agent", Message = "found 3 cases" }));
+            agent.Start();
+            agent.Join();
+            Assert.Empty(entries);
+        });
+
+        cut.WaitForAssertion(() => Assert.Contains("found 3 cases", cut.Markup));
+    }
+
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);

@@ -54,12 +54,13 @@ public class AgentLogPanel : ComponentBase
     /// </summary>
     public void AddEntry( AgentLogEntry entry )
     {
-        // AddEntry may be called off the renderer's thread, so the render and scroll are sent
-        // through InvokeAsync. That task is not awaited: AddEntry returns before the display
-        // updates.
-        LogEntries.Add( entry );
+        // AddEntry may be called off the renderer's thread, so the add, render and scroll are
+        // sent through InvokeAsync, where no render can be reading the list. That task is not
+        // awaited: off that thread, AddEntry returns before the entry is in the list and the
+        // display updates.
         InvokeAsync( async () =>
         {
+            LogEntries.Add( entry );
             StateHasChanged();
             await ScrollToBottomAsync();
         } );
