@@ -74,7 +74,8 @@ namespace valdetor.FilterViews.Date
                         StartDateSelection = filterDate.StartDateSelection,
                         EndDateSelection = filterDate.EndDateSelection,
                         AttributeName = filterDate.AttributeName,
-                        FilterType = filterDate.FilterType
+                        FilterType = filterDate.FilterType,
+                        RemoveFilter = filterDate.RemoveFilter
                     };
                     EditMode = true;
 

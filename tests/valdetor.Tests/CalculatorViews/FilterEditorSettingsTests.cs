@@ -6,11 +6,13 @@ using valdetor.BlockViews.CommonViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Activity;
+using valdetor.Engine.FilterAndCalculator.Filter.Date;
 using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.FilterAndCalculator.Filter.Frequency;
 using valdetor.Engine.Model.Calendar;
 using valdetor.FilterViews.Activity.ActivityMoreThan;
+using valdetor.FilterViews.Date;
 using valdetor.FilterViews.Duration.CaseDuration;
 using valdetor.FilterViews.Duration.SameTimeActivities;
 using valdetor.FilterViews.Frequency;
@@ -131,5 +133,17 @@ public sealed class FilterEditorSettingsTests : BunitContext
         var (cut, updated) = EditFilter<FilterValueFrequencyEditor>(new FilterValueFrequency { ColumnName = "CaseId", ThresholdType = ThresholdTypeEnum.Count, CompareThreshold = 2 });
 
         Assert.Equal(2, Assert.IsType<FilterValueFrequency>(PressUpdate(cut, updated)).CompareThreshold);
+    }
+
+    [Fact]
+    public void Date_dialog_keeps_the_remove_choice_of_the_filter_it_edits()
+    {
+        var block = new FilterBlock { Title = "Dates", Filter = new FilterDate { StartDateSelection = new DateSelection(new DateTime(2024, 3, 1)), EndDateSelection = new DateSelection(new DateTime(2024, 3, 2)), RemoveFilter = true } };
+        FilterBlock? updated = null;
+        var cut = Render<FilterDateSimpleDialog>(p => p.Add(x => x.CaseView, SmallLogs.ThreeCases().CaseView).Add(x => x.ExistingFilter, block).Add(x => x.OnUpdate, b => updated = b));
+
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
+
+        Assert.True(Assert.IsType<FilterDate>(updated!.Filter).RemoveFilter);
     }
 }
