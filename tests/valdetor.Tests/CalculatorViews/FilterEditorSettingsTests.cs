@@ -10,12 +10,14 @@ using valdetor.Engine.FilterAndCalculator.Filter.Date;
 using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.FilterAndCalculator.Filter.Frequency;
+using valdetor.Engine.FilterAndCalculator.Filter.Time;
 using valdetor.Engine.Model.Calendar;
 using valdetor.FilterViews.Activity.ActivityMoreThan;
 using valdetor.FilterViews.Date;
 using valdetor.FilterViews.Duration.CaseDuration;
 using valdetor.FilterViews.Duration.SameTimeActivities;
 using valdetor.FilterViews.Frequency;
+using valdetor.FilterViews.Time.RemoveActivityIfSimilarTime;
 using valdetor.Shared.Services;
 using valdetor.Tests.Actions;
 
@@ -145,5 +147,14 @@ public sealed class FilterEditorSettingsTests : BunitContext
         cut.FindAll("button").Single(b => b.TextContent.Trim() == "Update").Click();
 
         Assert.True(Assert.IsType<FilterDate>(updated!.Filter).RemoveFilter);
+    }
+
+    [Fact]
+    public void Similar_time_editor_reads_the_typed_threshold_in_the_days_it_shows()
+    {
+        var (cut, updated) = EditFilter<FilterRemoveActivityIfSimilarTimeEditor>(new FilterRemoveActivityIfSimilarTime { ActivityToRemove = "Pay", ActivityToCompareTo = "Approve" });
+        cut.Find("#SearchText").Change("2");
+
+        Assert.Equal(TimeSpan.FromDays(2), Assert.IsType<FilterRemoveActivityIfSimilarTime>(PressUpdate(cut, updated)).DurationThreshold);
     }
 }

@@ -16,7 +16,7 @@ namespace valdetor.FilterViews.Time.RemoveActivityIfSimilarTime
 {
     /// <summary>
     /// Editor for FilterRemoveActivityIfSimilarTime: two activity dropdowns that exclude each
-    /// other's choice, plus a numeric threshold held in seconds.
+    /// other's choice, plus a numeric threshold in days.
     /// </summary>
     public class FilterRemoveActivityIfSimilarTimeEditor : ValdetorFilterEditorBase
     {
@@ -43,8 +43,8 @@ namespace valdetor.FilterViews.Time.RemoveActivityIfSimilarTime
         public TimeSpanDurationTypeEnum TimeSpanUnit { get; set; }
 
         /// <summary>
-        /// Threshold as a raw number of seconds. It is converted with TimeSpan.FromSeconds no
-        /// matter which unit is shown, so 86400 means one day.
+        /// Threshold as a number of days, the one unit shown; it is converted with
+        /// TimeSpan.FromDays, so 2 means two days.
         /// </summary>
         public double DurationThreshold { get; set; }
         #region Protected Methods
@@ -103,8 +103,8 @@ namespace valdetor.FilterViews.Time.RemoveActivityIfSimilarTime
                 // unfiltered. They narrow only once a dropdown changes.
                 SetValidActivities(caseView);
                 GetTimeUnits();
-                // Day is the only unit GetTimeUnits offers. It affects only the label, since the
-                // threshold is stored in seconds.
+                // Day is the only unit GetTimeUnits offers, so the threshold is typed and shown
+                // in days.
                 TimeSpanUnit = TimeSpanDurationTypeEnum.Day;
 
 
@@ -122,9 +122,9 @@ namespace valdetor.FilterViews.Time.RemoveActivityIfSimilarTime
                         // reached.
                         var filter = (EditorWrapper.ExistingBlock as Engine.Blocks.FilterBlock).Filter as Engine.FilterAndCalculator.Filter.Time.FilterRemoveActivityIfSimilarTime;
                         Filter.DurationThreshold = filter.DurationThreshold;
-                        // Copies the stored threshold back into the input box in seconds, e.g. a
-                        // 2-day threshold shows as 172800.
-                        DurationThreshold = Filter.DurationThreshold.TotalSeconds;
+                        // Copies the stored threshold back into the input box in days, e.g. a
+                        // 2-day threshold shows as 2.
+                        DurationThreshold = Filter.DurationThreshold.TotalDays;
                         Filter.ActivityToCompareTo = filter?.ActivityToCompareTo;
                         Filter.ActivityToRemove = filter?.ActivityToRemove ?? string.Empty;
                         break;
@@ -222,9 +222,9 @@ namespace valdetor.FilterViews.Time.RemoveActivityIfSimilarTime
         public void HandleTimeSpanChanged(TimeSpanDurationTypeEnum timespanType)
         {
             TimeSpanUnit = timespanType;
-            // Recomputes the stored threshold from DurationThreshold, treating it as seconds
-            // whatever timespanType is.
-            Filter.DurationThreshold = TimeSpan.FromSeconds(DurationThreshold);
+            // Recomputes the stored threshold from DurationThreshold, read in days, the one
+            // unit offered.
+            Filter.DurationThreshold = TimeSpan.FromDays(DurationThreshold);
 
         }
 
@@ -274,7 +274,7 @@ namespace valdetor.FilterViews.Time.RemoveActivityIfSimilarTime
             builder.AddAttribute(17, "class", "tw-bg-background tw-text-bodytext tw-rounded-lg focus:tw-ring-0 focus:tw-border-containerwrapper  tw-w-full tw-p-2 placeholder:tw-text-bodytext/50");
             builder.AddAttribute(18, "id", "SearchText");
             builder.AddAttribute(19, "placeholder", "Enter a numeric value");
-            // Displays seconds. Because the event is onchange, the value is committed only when
+            // Displays days. Because the event is onchange, the value is committed only when
             // the field loses focus or Enter is pressed.
             builder.AddAttribute(20, "value", DurationThreshold);
             builder.AddAttribute(21, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, args => HandleTimeValueChanged(args)));
