@@ -11,13 +11,16 @@ using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.FilterAndCalculator.Filter.Frequency;
 using valdetor.Engine.FilterAndCalculator.Filter.Time;
+using valdetor.Engine.FilterAndCalculator.Filter.Variant;
 using valdetor.Engine.Model.Calendar;
+using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
 using valdetor.FilterViews.Activity.ActivityMoreThan;
 using valdetor.FilterViews.Date;
 using valdetor.FilterViews.Duration.CaseDuration;
 using valdetor.FilterViews.Duration.SameTimeActivities;
 using valdetor.FilterViews.Frequency;
 using valdetor.FilterViews.Time.RemoveActivityIfSimilarTime;
+using valdetor.FilterViews.Variant.TopVariants;
 using valdetor.Shared.Services;
 using valdetor.Tests.Actions;
 
@@ -156,5 +159,16 @@ public sealed class FilterEditorSettingsTests : BunitContext
         cut.Find("#SearchText").Change("2");
 
         Assert.Equal(TimeSpan.FromDays(2), Assert.IsType<FilterRemoveActivityIfSimilarTime>(PressUpdate(cut, updated)).DurationThreshold);
+    }
+
+    [Fact]
+    public async Task Top_variants_editor_starts_count_mode_at_one_variant()
+    {
+        var (cut, updated) = EditFilter<FilterTopVariantsEditor>(new FilterTopVariants { FilterMode = FilterTopVariantsModeEnum.VariantPercent, ThresholdValue = 0.5 });
+        cut.WaitForState(() => cut.FindComponents<ValdetorDropdownEnumSingle<FilterTopVariantsModeEnum>>().Count == 1);
+        var modes = cut.FindComponent<ValdetorDropdownEnumSingle<FilterTopVariantsModeEnum>>();
+        await cut.InvokeAsync(() => modes.Instance.OnSelectedItemChanged.InvokeAsync(FilterTopVariantsModeEnum.VariantCount));
+
+        Assert.Equal(1, Assert.IsType<FilterTopVariants>(PressUpdate(cut, updated)).ThresholdValue);
     }
 }

@@ -244,7 +244,6 @@ namespace valdetor.FilterViews.Variant.TopVariants
         {
             ArgumentNullException.ThrowIfNull(Filter, nameof(Filter));
             Filter.ThresholdValue = (result == FilterTopVariantsModeEnum.VariantCount) ? (MaxVariants == 0 ? 0 : 1) : 0.0d;
-            Filter.ThresholdValue = 0;
             Filter.FilterMode = result;
             // While Reset is true the percent input is left out of the render tree. The next
             // render after Reset returns to false creates it again, so it starts from the current
