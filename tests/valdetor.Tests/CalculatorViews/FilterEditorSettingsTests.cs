@@ -6,15 +6,20 @@ using valdetor.BlockViews.CommonViews;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Filter;
 using valdetor.Engine.FilterAndCalculator.Filter.Activity;
+using valdetor.Engine.FilterAndCalculator.Filter.Attribute;
 using valdetor.Engine.FilterAndCalculator.Filter.Date;
 using valdetor.Engine.FilterAndCalculator.Filter.Duration;
 using valdetor.Engine.FilterAndCalculator.Filter.Event;
 using valdetor.Engine.FilterAndCalculator.Filter.Frequency;
 using valdetor.Engine.FilterAndCalculator.Filter.Time;
 using valdetor.Engine.FilterAndCalculator.Filter.Variant;
+using valdetor.Engine.Model;
 using valdetor.Engine.Model.Calendar;
+using valdetor.Engine.Model.Super;
+using valdetor.Engine.Types;
 using valdetor.Blazor.SimpleComponents.Dropdown.Enum;
 using valdetor.FilterViews.Activity.ActivityMoreThan;
+using valdetor.FilterViews.Attribute.AttributeEvents;
 using valdetor.FilterViews.Date;
 using valdetor.FilterViews.Duration.CaseDuration;
 using valdetor.FilterViews.Duration.SameTimeActivities;
@@ -90,13 +95,13 @@ public sealed class FilterEditorSettingsTests : BunitContext
     }
 
     // Opens the editor inside its wrapper on a block holding the filter, as the notebook's edit does.
-    private (IRenderedComponent<EditorWrapper> Cut, List<BaseBlock> Updated) EditFilter<TEditor>(IFilter filter)
+    private (IRenderedComponent<EditorWrapper> Cut, List<BaseBlock> Updated) EditFilter<TEditor>(IFilter filter, SuperLog? log = null)
     {
         var updated = new List<BaseBlock>();
         var cut = Render<EditorWrapper>(p => p
             .Add(x => x.EditorType, typeof(TEditor))
             .Add(x => x.OperatorType, filter.GetType())
-            .Add(x => x.CaseView, SmallLogs.ThreeCases().CaseView)
+            .Add(x => x.CaseView, (log ?? SmallLogs.ThreeCases()).CaseView)
             .Add(x => x.SettingsViewState, ESettingsViewState.Edit)
             .Add(x => x.ExistingBlock, new FilterBlock { Title = "Filter", Filter = filter })
             .Add(x => x.OnUpdate, b => updated.Add(b)));
@@ -170,5 +175,15 @@ public sealed class FilterEditorSettingsTests : BunitContext
         await cut.InvokeAsync(() => modes.Instance.OnSelectedItemChanged.InvokeAsync(FilterTopVariantsModeEnum.VariantCount));
 
         Assert.Equal(1, Assert.IsType<FilterTopVariants>(PressUpdate(cut, updated)).ThresholdValue);
+    }
+
+    [Fact]
+    public void Attribute_events_editor_keeps_the_saved_value_of_a_bool_column()
+    {
+        var log = SmallLogs.ThreeCases();
+        log.EventTable.AddColumnLater("Urgent", TypeEnum.Boolean, false, SuperColumnType.Data, null, null, "Urgent", DisplayFormatEnum.YesNo);
+        var (cut, updated) = EditFilter<FilterAttributeEventsEditor>(new FilterAttributeEvents { ColumnName = "Urgent", CompareMethod = CompareMethodEnum.Equal, CompareValue = true }, log);
+
+        Assert.Equal(true, Assert.IsType<FilterAttributeEvents>(PressUpdate(cut, updated)).CompareValue);
     }
 }

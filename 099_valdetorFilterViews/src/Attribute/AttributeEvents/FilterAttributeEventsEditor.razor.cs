@@ -446,11 +446,15 @@ public class FilterAttributeEventsEditor : ValdetorFilterEditorBase
 
                         break;
                     // Bool columns only allow AreEqual. CompareMethodChanged then clears any value
-                    // set so far.
+                    // set so far, except when reopening a saved filter, whose value is kept.
                     case TypeEnum.Boolean:
                         AllCompareMethods = AllCompareMethods.Where(x => x == CompareMethodEnum.Equal).ToList();
                         Filter.CompareMethod = CompareMethodEnum.Equal;
-                        CompareMethodChanged();
+                        if (!firstRenderEdit)
+                        {
+                            CompareMethodChanged();
+                        }
+
                         break;
                     case TypeEnum.TimeSpan:
                         // None is not offered as a duration unit.
