@@ -23,6 +23,7 @@ using valdetor.FilterViews.Attribute.AttributeEvents;
 using valdetor.FilterViews.Date;
 using valdetor.FilterViews.Duration.CaseDuration;
 using valdetor.FilterViews.Duration.SameTimeActivities;
+using valdetor.FilterViews.Event.EventsBeforeOrAfterActivity;
 using valdetor.FilterViews.Frequency;
 using valdetor.FilterViews.Time.RemoveActivityIfSimilarTime;
 using valdetor.FilterViews.Variant.TopVariants;
@@ -185,5 +186,13 @@ public sealed class FilterEditorSettingsTests : BunitContext
         var (cut, updated) = EditFilter<FilterAttributeEventsEditor>(new FilterAttributeEvents { ColumnName = "Urgent", CompareMethod = CompareMethodEnum.Equal, CompareValue = true }, log);
 
         Assert.Equal(true, Assert.IsType<FilterAttributeEvents>(PressUpdate(cut, updated)).CompareValue);
+    }
+
+    [Fact]
+    public void Before_or_after_summary_follows_the_selection_of_the_block_it_summarises()
+    {
+        var block = new FilterBlock { Title = "Between", Filter = new FilterEventsBeforeOrAfterActivity { ActivityName = "Approve", ActivityName2 = "Pay", BeforeOrAfterSelection = BeforeOrAfterEnum.Between } };
+
+        Assert.Equal("Pay", new FilterEventsBeforeOrAfterActivityEditor().GetParameters(block)["Second Activity Name"]);
     }
 }

@@ -86,7 +86,7 @@ namespace valdetor.FilterViews.Event.EventsBeforeOrAfterActivity
                 var filter = (block as FilterBlock)?.Filter as FilterEventsBeforeOrAfterActivity;
                 if (filter != null)
                 {
-                    switch (Filter.BeforeOrAfterSelection)
+                    switch (filter.BeforeOrAfterSelection)
                     {
                         case BeforeOrAfterEnum.AfterFirstOccurrenceOfActivity:
                         case BeforeOrAfterEnum.After:
