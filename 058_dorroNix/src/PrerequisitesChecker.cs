@@ -253,13 +253,11 @@ After installation, restart this setup.";
 				string[] registryPaths = new string[]
 				{
 					@"SOFTWARE\dotnet\Setup\InstalledVersions\x64\sharedfx\Microsoft.AspNetCore.App",
-					@"SOFTWARE\dotnet\Setup\InstalledVersions\x64\sharedfx\Microsoft.NETCore.App",
 					@"SOFTWARE\WOW6432Node\dotnet\Setup\InstalledVersions\x64\sharedfx\Microsoft.AspNetCore.App"
 				};
 
-				// The paths are tried in order, and any path that cannot be read is skipped. A
-				// Microsoft.NETCore.App 8.x entry alone is enough to pass, even without the
-				// ASP.NET Core shared framework.
+				// The paths are tried in order, and any path that cannot be read is skipped. Only the
+				// ASP.NET Core shared framework counts; the base .NET runtime alone does not pass.
 				foreach (var regPath in registryPaths)
 				{
 					try

@@ -47,8 +47,9 @@ internal static class DesktopProgram
             UseShellExecute = false,
             WorkingDirectory = Path.GetDirectoryName(exePath)!,
         };
-        // A home of its own, so the Mono registry and the program's per-user folders start empty.
+        // A home of its own, so the Mono registry (the machine's too, in home/registry) and the program's per-user folders start empty.
         info.Environment["HOME"] = home;
+        info.Environment["MONO_REGISTRY_PATH"] = Path.Combine(home, "registry");
         using var process = Process.Start(info)!;
         if (stdin != null) process.StandardInput.Write(stdin);
         process.StandardInput.Close();

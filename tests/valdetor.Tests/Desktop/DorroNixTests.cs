@@ -16,6 +16,18 @@ public class DorroNixTests
         Assert.Contains("All Passed: False", output);
     }
 
+    /// <summary>The base .NET 8 runtime alone, without the ASP.NET Core shared framework, fails the .NET check.</summary>
+    [Fact]
+    public void TheBaseRuntimeAloneFailsTheDotNetCheck()
+    {
+        var exe = DesktopProgram.CopyBuild("058_dorroNix", "dorroNix.exe");
+        var key = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(exe)!, "home", "registry", "LocalMachine",
+            "software", "dotnet", "setup", "installedversions", "x64", "sharedfx", "microsoft.netcore.app")).FullName;
+        File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"8.0.11\" type=\"int\">1</value></values>");
+
+        Assert.Contains("[FAIL] .NET 8.0 Runtime", DesktopProgram.Run(exe, "--test-prerequisites", 15, stdin: "x"));
+    }
+
     /// <summary>--info opens the diagnostic window (the IIS stand-in finds no IIS, and says so in the window).</summary>
     [Fact]
     public void InfoOpensTheDiagnosticWindow()
