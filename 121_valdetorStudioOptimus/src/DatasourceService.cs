@@ -95,6 +95,7 @@ public class DatasourceService : valdetor.Gateway.Models.IDatasourceService
         }
         catch (Exception e)
         {
+            response.IsSuccess = false;
             response.Message = e.Message;
             Logger.LogError(e, e.Message);
             this.ActionLogScoped.OutcomeError(actionLog, e);
@@ -168,6 +169,7 @@ public class DatasourceService : valdetor.Gateway.Models.IDatasourceService
         }
         catch (Exception e)
         {
+            response.IsSuccess = false;
             response.Message = e.Message;
             Logger.LogError(e, e.Message);
             this.ActionLogScoped.OutcomeError(actionLog, e);
@@ -205,6 +207,7 @@ public class DatasourceService : valdetor.Gateway.Models.IDatasourceService
         }
         catch (Exception e)
         {
+            response.IsSuccess = false;
             response.Message = e.Message;
             Logger.LogError(e, e.Message);
             this.ActionLogScoped.OutcomeError(actionLog, e);
@@ -251,6 +254,7 @@ public class DatasourceService : valdetor.Gateway.Models.IDatasourceService
         }
         catch (Exception e)
         {
+            response.IsSuccess = false;
             response.Message = e.Message;
             Logger.LogError(e, e.Message);
             this.ActionLogScoped.OutcomeError(actionLog, e);

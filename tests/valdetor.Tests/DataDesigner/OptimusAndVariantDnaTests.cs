@@ -52,6 +52,9 @@ public class OptimusAndVariantDnaTests : BunitContext
         Assert.False(again.IsSuccess);
         Assert.Equal("Datasource name already exists. Please choose a different one.", again.Message);
         Assert.False((await optimus.AddDatasourceAsync(new AddDatasourceRequest { CreatedBy = Guid.NewGuid() })).IsSuccess);
+        request.DatasourceName = "CRM";
+        request.DatasourceSettings = null;
+        Assert.False((await optimus.AddDatasourceAsync(request)).IsSuccess);
     }
 
     [Fact]
