@@ -282,10 +282,10 @@ public class TenantSetting
     /// </summary>
     public void SetValueAsDateTimeRange(DateTimeRange value)
     {
-        // The type is recorded as DateTime, not DateTimeRange, so a reader choosing a getter from
-        // SettingType will pick GetValueAsDateTime for this value.
+        // The type is recorded as DateTimeRange, so a reader choosing a getter from SettingType
+        // picks GetValueAsDateTimeRange for this value.
         SettingValue = JsonSerializer.Serialize(value);
-        SettingType = TenantSettingTypes.DateTime;
+        SettingType = TenantSettingTypes.DateTimeRange;
     }
 
     /// <summary>

@@ -78,4 +78,12 @@ public class AddSettingPageTests : BunitContext
 
         Assert.Equal("second", (await TenantSettingsHelper.GetTenantSettingAsync(tenant.TenantId, "Support.Password"))?.GetValueAsString());
     }
+
+    [Fact]
+    public void A_date_range_value_is_recorded_as_a_date_range()
+    {
+        var setting = new TenantSetting();
+        setting.SetValueAsDateTimeRange(new DateTimeRange { StartDate = new DateTime(2024, 1, 1), EndDate = new DateTime(2024, 2, 1) });
+        Assert.Equal(TenantSettingTypes.DateTimeRange, setting.SettingType);
+    }
 }
