@@ -36,11 +36,9 @@ public class ActionsPagesTests : BunitContext
         db.Dispose();
     }
 
-    [Fact]
-    public async Task The_actions_page_saves_a_named_action_with_the_step_added_in_its_step_dialog_and_refuses_one_without_steps()
+    /// <summary>A tenant with one project that holds the dataset "Orders - Enriched".</summary>
+    private static async Task<(TblTenant, TblProject, TblDataset)> AddTenantWithDatasetAsync(ValdetorDatabase database)
     {
-        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
-        var database = db.AsSystem();
         var tenant = await database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
             false, false, false, false, false, 10, 10, false);
         var project = database.Projects.AddProject(tenant.TenantId, "Process", "");
@@ -49,6 +47,15 @@ public class ActionsPagesTests : BunitContext
             DatasetId = Guid.NewGuid(), ProjectId = project.ProjectId, DatasetName = "Orders - Enriched", DateCreated = DateTime.UtcNow,
             CaseIdColumnName = "CaseId", ActivityColumnName = "Activity", TimeColumnName = "Time", Source = "Pipeline"
         });
+        return (tenant, project, dataset);
+    }
+
+    [Fact]
+    public async Task The_actions_page_saves_a_named_action_with_the_step_added_in_its_step_dialog_and_refuses_one_without_steps()
+    {
+        ValdetorDatabase.StaticConnectionString = db.ConnectionString;
+        var database = db.AsSystem();
+        var (tenant, project, dataset) = await AddTenantWithDatasetAsync(database);
         Services.AddLogging();
         Services.AddLocalization();
         Services.AddSingleton(new ValdetorDbService(database));
@@ -117,13 +124,7 @@ public class ActionsPagesTests : BunitContext
     public async Task With_run_all_analyses_ticked_the_actions_saved_dataset_is_still_returned()
     {
         var database = db.AsSystem();
-        var tenant = await database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
-            false, false, false, false, false, 10, 10, false);
-        var dataset = database.Datasets.Add(new TblDataset
-        {
-            DatasetId = Guid.NewGuid(), ProjectId = database.Projects.AddProject(tenant.TenantId, "Process", "").ProjectId, DatasetName = "Orders", DateCreated = DateTime.UtcNow,
-            CaseIdColumnName = "CaseId", ActivityColumnName = "Activity", TimeColumnName = "Time", Source = "Pipeline"
-        });
+        var (_, _, dataset) = await AddTenantWithDatasetAsync(database);
         Services.AddLocalization();
         Services.AddSingleton(new ValdetorDbService(database));
         Services.AddScoped<MessageService>();
