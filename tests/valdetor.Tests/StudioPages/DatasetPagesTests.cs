@@ -206,4 +206,27 @@ public partial class DatasetPagesTests : BunitContext, IAsyncLifetime
         Assert.Contains("Upload CSV", cut.Markup);
         Assert.Empty(errors);
     }
+
+    [Fact]
+    public async Task The_download_dialog_writes_the_columns_picked_for_anonymizing_with_numbered_values()
+    {
+        var (state, projectId) = await StartOnProjectAsync();
+        var tenant = state.ApplicationStateContainer.CurrentTenant;
+        var dataset = Services.GetRequiredService<ValdetorDbService>().Database.Datasets.Add(new TblDataset
+            { DatasetId = Guid.NewGuid(), ProjectId = projectId, DatasetName = "orders", OriginalFileName = "orders.csv", DateCreated = DateTime.UtcNow, FormatVersion = 3 });
+        await ValdetorStorageHelper.SaveDatasetBytesEncryptedAsync(tenant.Name, projectId, dataset.DatasetId, valdetor.Tests.Actions.SmallLogs.ThreeCases(), tenant.AesEncryptionKey);
+        var module = JSInterop.SetupModule("./_content/valdetor/Studio.ExportData/js/exportDataService.js");
+        module.SetupVoid("downloadExportFile", _ => true).SetVoidResult();
+
+        var cut = Render<DatasetDownloadDialog>(p => p.AddCascadingValue(state).Add(x => x.Visible, true).Add(x => x.Dataset, dataset));
+        cut.WaitForAssertion(() => cut.Find("#anonymizeDataset").Change(true));
+        cut.WaitForAssertion(() => cut.FindAll("li").Single(li => li.TextContent.Trim() == "CaseId").QuerySelector("input")!.Change(true));
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Download").Click();
+
+        cut.WaitForAssertion(() => Assert.Single(module.Invocations["downloadExportFile"]));
+        var csv = System.Text.Encoding.UTF8.GetString(((MemoryStream)((Microsoft.JSInterop.DotNetStreamReference)module.Invocations["downloadExportFile"][0].Arguments[1]!).Stream).ToArray());
+        Assert.Contains("CaseId 0001", csv);
+        Assert.DoesNotContain("C1", csv);
+        ValdetorCache.RemoveDatasetFromMemory(dataset.DatasetId);
+    }
 }

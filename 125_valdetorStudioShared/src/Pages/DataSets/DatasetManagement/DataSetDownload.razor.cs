@@ -178,7 +178,9 @@ public class DatasetDownloadDialog : ComponentBase, IDisposable
         var fileStorage = ValdetorStorageHelper.GetTenantStorage();
         var fileName =
             DatasetStoragePathHelper.GetEncryptedDatasetOriginalPath(dataset.ProjectId, dataset.DatasetId);
-        if (fileStorage.FileExists(tenant.Name, fileName))
+        // The stored original holds the raw values, so an anonymized download is written from the
+        // loaded log instead.
+        if (!DownloadDatasetAnonymize && fileStorage.FileExists(tenant.Name, fileName))
         {
             var encryptedBytes = await fileStorage.ReadAllBytesAsync(tenant.Name, fileName);
             fileBytes = CompressAndEncryptHelper.UnpackArray(
@@ -188,6 +190,13 @@ public class DatasetDownloadDialog : ComponentBase, IDisposable
         else
         {
             var superLog = await DatasetReadHelper.LoadSuperLogAsync(tenant, dataset);
+            if (DownloadDatasetAnonymize)
+            {
+                foreach (var columnName in DownloadDatasetColumnsToAnonymize)
+                {
+                    superLog.AnonymizeColumn(columnName);
+                }
+            }
             var csv = new CsvHelper();
             var cancellationToken = _cancellationTokenSource?.Token ?? CancellationToken.None;
             fileBytes = await csv.WriteToCsvMemoryArrayAsync(superLog.CaseView, cancellationToken);
