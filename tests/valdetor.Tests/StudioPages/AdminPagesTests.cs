@@ -7,6 +7,7 @@ using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Models;
 using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
+using valdetor.Studio.ExportData;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Shared.Pages.Admin.ActionLogs;
 using valdetor.Studio.Shared.Pages.Admin.Users;
@@ -164,5 +165,40 @@ public class AdminPagesTests : BunitContext
 
         Assert.Single(errors);
         Assert.Equal(2, cut.FindAll("input[type=text]").Count);
+    }
+
+    [Fact]
+    public void The_system_information_page_hands_the_zipped_error_logs_to_the_browser()
+    {
+        var logs = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "valdetor", Guid.NewGuid().ToString()));
+        try
+        {
+            File.WriteAllText(Path.Combine(logs.FullName, "error.log"), "boom");
+            var database = db.AsSystem();
+            var tenant = database.Tenants.GetAllTenants().Single(t => t.Name == DesktopSeedIdentity.TenantName);
+            Services.AddLogging();
+            Services.AddLocalization();
+            Services.AddScoped<MessageService>();
+            Services.AddScoped<ActionLogScopedService>();
+            Services.AddSingleton(new ValdetorDbService(database));
+            Services.AddScoped<valdetor.Studio.Shared.Services.DatasetService>();
+            Services.AddSingleton(new ExportDataService(new ExportDataJsInterop(JSInterop.JSRuntime)));
+            var module = JSInterop.SetupModule("./_content/valdetor/Studio.ExportData/js/exportDataService.js");
+            module.SetupVoid("downloadExportFile", _ => true).SetVoidResult();
+            var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+            state.ApplicationStateContainer = new SuperApplicationStateContainer(new ValdetorDbService(database), Services.GetRequiredService<ActionLogScopedService>()) { CurrentTenant = tenant };
+            state.ApplicationStateContainer.SetProject(new valdetor.Engine.Project.ValdetorProject("Purchasing") { ProjectId = database.Projects.AddProject(tenant.TenantId, "Purchasing", "").ProjectId });
+
+            var cut = Render<valdetor.Studio.Shared.Pages.SystemInformation.SystemInformation>(p => p.AddCascadingValue(state));
+            cut.Find("i.fa-file-archive").ParentElement!.Click();
+
+            cut.WaitForAssertion(() => Assert.Single(module.Invocations["downloadExportFile"]));
+            var zip = new System.IO.Compression.ZipArchive(new MemoryStream(((MemoryStream)((Microsoft.JSInterop.DotNetStreamReference)module.Invocations["downloadExportFile"][0].Arguments[1]!).Stream).ToArray()));
+            Assert.Equal("boom", new StreamReader(zip.GetEntry($"{logs.Name}/error.log")!.Open()).ReadToEnd());
+        }
+        finally
+        {
+            logs.Delete(true);
+        }
     }
 }

@@ -25,6 +25,7 @@ using valdetor.Studio.TenantCache;
 using valdetor.Super.Components.Grid;
 using valdetor.Super.Components.Status;
 using valdetor.Shared.Services;
+using valdetor.Studio.ExportData;
 
 namespace valdetor.Studio.Shared.Pages.SystemInformation
 {
@@ -56,6 +57,9 @@ namespace valdetor.Studio.Shared.Pages.SystemInformation
 
         [Inject]
         public required IJSRuntime JSRuntime { get; set; }
+
+        [Inject]
+        public required ExportDataService ExportDataService { get; set; }
 
         [Inject]
         public required IStringLocalizer<SharedResources> L { get; set; }
@@ -274,6 +278,8 @@ namespace valdetor.Studio.Shared.Pages.SystemInformation
                 var directories = GetLogDirectories(logDir, tempDir);
                 CopyLogsToTemp(directories, logTempDir);
                 ZipLogsInTemp(logTempDir, fileDir);
+                // Sent before the finally block deletes the zip.
+                await ExportDataService.DownloadFileAsync(new FileInfo(fileDir));
             }
             catch (Exception ex)
             {
