@@ -979,8 +979,8 @@ public class DatasetBuilderGrid : ComponentBase, IDisposable
 
     /// <summary>
     /// Returns true when the Next button must be disabled, not when the selection is valid. Case
-    /// id, activity and end time are required; start time and resource are optional. This runs on
-    /// every render of the grid content.
+    /// id, activity, end time and a valid name are required; start time and resource are
+    /// optional. This runs on every render of the grid content.
     /// </summary>
     public bool VerifyRequiredColumnsSelected()
     {
@@ -1011,15 +1011,16 @@ public class DatasetBuilderGrid : ComponentBase, IDisposable
                 disable = true;
             }
 
+            // A reupload's name always passes, so this stops only a new dataset's invalid name.
+            if(ValidName == false)
+            {
+                stringBuilder.AppendLine(HasValidNameErrorMessage);
+                disable = true;
+            }
+
             // DisabledTitle is written only on this reupload path.
             if (IsReupload)
             {
-                if(ValidName == false)
-                {
-                    stringBuilder.AppendLine(HasValidNameErrorMessage);
-                    disable = true;
-                }
-
                 if (disable)
                 {
                     DisabledTitle = stringBuilder.ToString();
