@@ -103,6 +103,23 @@ public partial class NotebookPageTests
     }
 
     [Fact]
+    public async Task Copying_an_analysis_saves_the_copy_under_the_name_typed_in_the_dialog()
+    {
+        var investigation = await LatePayments();
+        var analysis = NewAnalysis(investigation, "Order flow");
+        ValdetorNotebook? copy = null;
+        var cut = Render<valdetor.Studio.Shared.Pages.Notebook.CopyNotebookComponent>(p => p.AddCascadingValue(state).Add(x => x.DatasetId, dataset.DatasetId)
+            .Add(x => x.NotebookToCopy, analysis).Add(x => x.OnSaved, (ValdetorNotebook n) => copy = n));
+
+        cut.Find("input").Change("Order flow review");
+        cut.Instance.SelectedInvestigationId = investigation.InvestigationId.ToString();
+        cut.FindAll("button").Single(b => b.TextContent.Trim() == "Create Analysis").Click();
+
+        Assert.Equal("Order flow review", state.DbService.Database.Notebooks.Find(copy!.NotebookId).Name);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
     public async Task Save_as_template_gets_its_dashboard_thumbnail_answer_and_stores_the_template()
     {
         ValdetorStorageHelper.Initialize(StorageLocationType.FileStorage, Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));

@@ -51,9 +51,11 @@ namespace valdetor.Studio.Shared.Pages.Notebook
             ValdetorInvestigation investigation = Investigations.FirstOrDefault(x => x.InvestigationId == investigationId);
             if (investigation != null)
             {
-                // NewAnalysisName is not passed here, so an edited name in the input is not part
-                // of the copy.
+                // The name in the input, made unique within the investigation, replaces the
+                // generated one; a blank input keeps the generated name.
+                var name = string.IsNullOrWhiteSpace(NewAnalysisName) ? null : investigation.CreateNewUniqueNotebookName(NewAnalysisName);
                 ValdetorNotebook notebook = investigation.CopyNotebookHere(NotebookToCopy, ApplicationState.GetCurrentUserId(), ApplicationState.GetCurrentUserDisplayName());
+                notebook.Name = name ?? notebook.Name;
                 // The investigation is saved before the copy is queued and before OnSaved is
                 // raised.
                 ApplicationState.SaveInvestigation(investigation);
