@@ -13,7 +13,7 @@ namespace valdetor.Studio.Shared.Pages;
 
 [Authorize(Policy = "LoggedInPolicy")]
 [Route("/")]
-public class Home : ComponentBase
+public class Home : ComponentBase, IDisposable
 {
     [Inject] public required IStringLocalizer<SharedResources> L { get; set; }
 
@@ -71,7 +71,11 @@ public class Home : ComponentBase
         await InvokeAsync(StateHasChanged);
     }
 
-    
+    public void Dispose()
+    {
+        if (SubscriptionId.HasValue)
+            SessionBus?.Unsubscribe(SubscriptionId.Value);
+    }
 
     #endregion
 

@@ -1,3 +1,4 @@
+using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.ComponentBus;
@@ -5,6 +6,7 @@ using valdetor.ComponentBus.Extensions;
 using valdetor.Shared.Events;
 using valdetor.Shared.Services;
 using valdetor.Shared.Services.Sortable;
+using valdetor.Studio.Shared.Pages;
 
 namespace valdetor.Tests.SharedBus;
 
@@ -94,6 +96,21 @@ public class SessionBusTests
     }
 
     [Fact]
+    public async Task TheHomePageLeavesNoSubscriptionOnceDisposed()
+    {
+        await using var browser = new BunitContext();
+        var bus = new TrackingBus();
+        browser.Services.AddLocalization();
+        browser.Services.AddSingleton<ISessionBus>(bus);
+        browser.Render<Home>();
+        Assert.Single(bus.Live);
+
+        await browser.DisposeComponentsAsync();
+
+        Assert.Empty(bus.Live);
+    }
+
+    [Fact]
     public void TheServerBusReachesEverySession()
     {
         using var first = Services.CreateScope();
@@ -105,5 +122,13 @@ public class SessionBusTests
         Services.GetRequiredService<IServerBus>().Publish(new UserMessageEvent { Message = "restart" });
 
         Assert.Equal(new[] { "first:restart", "second:restart" }, messages);
+    }
+
+    private sealed class TrackingBus : ISessionBus
+    {
+        public HashSet<Guid> Live { get; } = [];
+        public void Publish<T>(T eventData) { }
+        public Guid Subscribe<T>(Action<T> handler) { var id = Guid.NewGuid(); Live.Add(id); return id; }
+        public void Unsubscribe(Guid subscriptionId) => Live.Remove(subscriptionId);
     }
 }
