@@ -4,9 +4,13 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using valdetor.Actions;
+using valdetor.ComponentBus;
 using valdetor.DatabaseRepository;
+using valdetor.Shared.Events;
 using valdetor.Shared.Services;
 using valdetor.Studio.ApplicationState;
+using valdetor.Studio.ExportData;
+using valdetor.Studio.Helpers;
 using valdetor.Studio.Shared;
 using valdetor.Studio.Shared.Pages.HexDemo;
 using valdetor.Studio.Shared.Pages.ValdetorApps;
@@ -15,7 +19,7 @@ using valdetor.Tests.Desktop;
 
 namespace valdetor.Tests.StudioPages;
 
-/// <summary>The apps page and a small route: the hex demo over the site's web root, and the apps page's dialogs.</summary>
+/// <summary>The apps page and a small route: the hex demo over the site's web root, the apps page's dialogs, and the app layout's header and theme flyout.</summary>
 [Collection("DatasetPipelineStatics")]
 public class AppsPageTests : BunitContext
 {
@@ -61,5 +65,32 @@ public class AppsPageTests : BunitContext
         cut.WaitForAssertion(() => Assert.True(cut.Instance.Ready));
         Assert.Contains(">Users<", cut.Markup);
         Assert.DoesNotContain("LabelText", cut.Markup);
+    }
+
+    [Fact]
+    public async Task The_app_header_and_theme_flyout_no_longer_react_once_disposed()
+    {
+        Services.AddLogging();
+        Services.AddLocalization();
+        Services.AddScoped<MessageService>();
+        Services.AddScoped<ISessionBus, ComponentBus.ComponentBus>();
+        Services.AddSingleton<ClipboardService>();
+        Services.AddSingleton(new ExportDataJsInterop(JSInterop.JSRuntime));
+        Services.AddSingleton((ServerSettingsHelper)RuntimeHelpers.GetUninitializedObject(typeof(ServerSettingsHelper)));
+        Services.AddSingleton(new ValdetorDbService(db.AsSystem()));
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var notices = new List<string>();
+        Services.GetRequiredService<MessageService>().OnShowInformation = notices.Add;
+        var state = (ValdetorApplicationState)RuntimeHelpers.GetUninitializedObject(typeof(ValdetorApplicationState));
+        var header = Render<ValdetorAppHeader>(p => p.AddCascadingValue(state)).Instance;
+        Render<AppThemeEditorFlyout>(p => p.AddCascadingValue(state));
+
+        await DisposeComponentsAsync();
+        // With no current app item, an event without a dashboard id is the current item's, which a live header shows.
+        Services.GetRequiredService<ISessionBus>().Publish(new DashboardsLastDatasetExtractionEvent { ExtractionDate = DateTime.Today });
+        await state.TriggerAppThemeFlyout();
+
+        Assert.Null(header.LastExtractionDateTime);
+        Assert.Empty(notices);
     }
 }

@@ -28,7 +28,7 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
     /// A flyout panel for editing an app's logo, shell colours, UI colours and chart colours. Edits
     /// apply to the live theme at once, but reach the settings database only through Save.
     /// </summary>
-    public class AppThemeEditorFlyout : ComponentBase
+    public class AppThemeEditorFlyout : ComponentBase, IDisposable
     {
         [CascadingParameter]
         public required ValdetorApplicationState ApplicationState { get; set; }
@@ -117,6 +117,11 @@ namespace valdetor.Studio.Shared.Pages.ValdetorApps
             // Data is loaded when this event fires, not at init, so it reflects the app that is
             // current at that moment.
             ApplicationState.OnTriggerAppThemeFlyout += OpenAppThemeEditorFlyout;
+        }
+
+        public void Dispose()
+        {
+            ApplicationState.OnTriggerAppThemeFlyout -= OpenAppThemeEditorFlyout;
         }
 
 

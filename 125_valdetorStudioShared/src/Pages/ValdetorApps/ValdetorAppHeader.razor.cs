@@ -236,5 +236,6 @@ public partial class ValdetorAppHeader : ComponentBase, IDisposable
     public void Dispose()
     {
         ApplicationState.OnAppItemLoaded -= ApplicationState_OnAppItemLoaded;
+        SubscriptionIds?.ForEach(x => SessionBus.Unsubscribe(x));
     }
 }
