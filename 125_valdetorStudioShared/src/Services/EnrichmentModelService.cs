@@ -85,16 +85,21 @@ namespace valdetor.Studio.Shared.Services
 
             var projectDir = TenantStorageDirectory.GetProjectDirectory(tenant.Name, projectId);
 
-            // If the block already had a model, clear its folder and reuse the existing model row.
+            // If the block already had a model, set its folder aside and reuse the existing model row.
+            string? previousDir = null;
             if (existingModelId.HasValue)
             {
                 var oldDir = EnrichmentExecutionSettings.GetEnrichmentModelDirectory(projectDir, existingModelId.Value);
                 if (Directory.Exists(oldDir))
                 {
-                    // On re-upload the previous model files are deleted before the new zip
-                    // arrives, so a failure after this point leaves the block with an empty or
-                    // partial model folder.
-                    Directory.Delete(oldDir, recursive: true);
+                    // On re-upload the previous model files are moved aside until the new zip is
+                    // extracted, and put back if the copy or extraction fails.
+                    previousDir = oldDir + ".previous";
+                    if (Directory.Exists(previousDir))
+                    {
+                        Directory.Delete(previousDir, recursive: true);
+                    }
+                    Directory.Move(oldDir, previousDir);
                 }
             }
 
@@ -121,24 +126,39 @@ namespace valdetor.Studio.Shared.Services
             }
             else
             {
-                // Re-upload reuses the existing model row and id; the folder was just cleared.
+                // Re-upload reuses the existing model row and id; the old folder was set aside.
                 newModelId = existingModelId.Value;
             }
 
             var modelDir = EnrichmentExecutionSettings.GetEnrichmentModelDirectory(projectDir, newModelId);
             Directory.CreateDirectory(modelDir);
 
-            // Persist the raw zip first, then unzip into the same directory.
-            var zipPath = Path.Combine(modelDir, "model.zip");
-            // The upload is written to disk before extraction because ZipFile.OpenRead needs a
-            // file path.
-            await using (var diskStream = File.Create(zipPath))
+            int fileCount;
+            try
             {
-                await zipStream.CopyToAsync(diskStream, cancellationToken);
-            }
+                // Persist the raw zip first, then unzip into the same directory.
+                var zipPath = Path.Combine(modelDir, "model.zip");
+                // The upload is written to disk before extraction because ZipFile.OpenRead needs a
+                // file path.
+                await using (var diskStream = File.Create(zipPath))
+                {
+                    await zipStream.CopyToAsync(diskStream, cancellationToken);
+                }
 
-            // The archive file itself stays in the folder next to the extracted files.
-            var fileCount = ExtractAndCount(zipPath, modelDir);
+                // The archive file itself stays in the folder next to the extracted files.
+                fileCount = ExtractAndCount(zipPath, modelDir);
+            }
+            catch when (previousDir != null)
+            {
+                // The partial new folder is dropped and the previous model goes back in its place.
+                Directory.Delete(modelDir, recursive: true);
+                Directory.Move(previousDir, modelDir);
+                throw;
+            }
+            if (previousDir != null)
+            {
+                Directory.Delete(previousDir, recursive: true);
+            }
 
             // Remove leftover input/output files from the model folder.
             RemoveStrayInputFiles(modelDir);
@@ -221,8 +241,8 @@ namespace valdetor.Studio.Shared.Services
                 // differs only in case from the model folder is still let through.
                 if (!destinationPath.StartsWith(destinationRoot, StringComparison.OrdinalIgnoreCase))
                 {
-                    // Extraction stops at the first bad entry, leaving files from earlier entries
-                    // on disk and the upload failing with an exception.
+                    // Extraction stops at the first bad entry and the upload fails with an
+                    // exception; a first upload leaves the files from earlier entries on disk.
                     throw new InvalidOperationException(
                         $"Zip entry escapes the model directory: {entry.FullName}");
                 }

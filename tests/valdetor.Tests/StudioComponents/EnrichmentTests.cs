@@ -292,4 +292,27 @@ public sealed class EnrichmentTests : BunitContext, IAsyncLifetime
         Assert.Single(enrichment.FindNotebook("Case Closure")!.Blocks);
         Assert.Empty(errors);
     }
+
+    [Fact]
+    public async Task A_model_re_upload_whose_archive_is_bad_keeps_the_blocks_previous_model()
+    {
+        var (source, created, _) = await SetUpAsync();
+        var notebook = created.Pipeline!.Enrichment!.NotebookList.First(n => n.Blocks.Any(b => b.EnrichmentBlockId != null));
+        var blockId = notebook.Blocks.First(b => b.EnrichmentBlockId != null).EnrichmentBlockId!.Value;
+        var tenant = db.AsSystem().Tenants.GetTenantFromProjectId(source.ProjectId);
+        var service = Services.GetRequiredService<EnrichmentModelService>();
+        var zip = new MemoryStream();
+        using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+        using (var writer = new StreamWriter(archive.CreateEntry("model.bin").Open()))
+            writer.Write("first model");
+        zip.Position = 0;
+        var first = await service.UploadModelAsync(tenant.TenantId, source.ProjectId, notebook.EnrichmentNotebookId, blockId, zip, "model.zip", null);
+
+        await Assert.ThrowsAnyAsync<InvalidDataException>(() => service.UploadModelAsync(tenant.TenantId, source.ProjectId,
+            notebook.EnrichmentNotebookId, blockId, new MemoryStream("not a zip"u8.ToArray()), "model.zip", null));
+
+        var modelDir = EnrichmentExecutionSettings.GetEnrichmentModelDirectory(
+            valdetor.Engine.Storage.TenantStorageDirectory.GetProjectDirectory(tenant.Name, source.ProjectId), first.EnrichmentModelId!.Value);
+        Assert.Equal("first model", File.ReadAllText(Path.Combine(modelDir, "model.bin")));
+    }
 }
