@@ -112,4 +112,20 @@ public class WebsiteCalculatorApiTests
 
         Assert.Equal(new object[] { "North", "South" }, read.AttributeFilter!.CompareArray);
     }
+
+    [Fact]
+    public void ATimeBetweenPairsResultLeavesThe95thPercentileEmptyRatherThanGivingTheMaximum()
+    {
+        var table = new System.Data.DataTable();
+        table.Columns.Add("Median Duration", typeof(TimeSpan));
+        table.Columns.Add("Max Duration", typeof(TimeSpan));
+        table.Rows.Add(TimeSpan.FromHours(1), TimeSpan.FromDays(30));
+
+        var pair = Assert.Single(CalculatorOutputMappers.ToMainDurationPairsOutput(
+            new valdetor.Engine.FilterAndCalculator.Calculator.Performance.CalculatorMainDurationPairsOutput { Tables = new[] { table } },
+            new CalculatorOutputMappers.OutputEnvelope(Guid.NewGuid(), DateTime.UtcNow, false, null, false, null)).Pairs);
+
+        Assert.NotNull(pair.MedianDuration);
+        Assert.Null(pair.P95Duration);
+    }
 }

@@ -250,7 +250,6 @@ public static class CalculatorOutputMappers
             var caseCountColumn = FindColumn(table, "CaseCount");
             var meanColumn = FindColumn(table, "Mean Duration");
             var medianColumn = FindColumn(table, "Median Duration");
-            var maxColumn = FindColumn(table, "Max Duration");
 
             foreach (DataRow row in table.Rows)
             {
@@ -261,7 +260,9 @@ public static class CalculatorOutputMappers
                     CaseCount = caseCountColumn is not null ? SafeLong(row[caseCountColumn]) : 0,
                     MeanDuration = FormatDurationCell(row, meanColumn),
                     MedianDuration = FormatDurationCell(row, medianColumn),
-                    P95Duration = FormatDurationCell(row, maxColumn),
+                    // The calculator's table holds no percentile column, and its maximum is no
+                    // 95th percentile, so this stays null.
+                    P95Duration = null,
                 });
             }
         }
