@@ -247,7 +247,20 @@ namespace valdetor.Studio.Website.Bot
             var disconnected = _apiKeyResolver.Disconnect(conversationId);
             _conversationStore.Remove(conversationId);
 
-            if (disconnected)
+            // The Teams organization's link is not this channel's to remove; while it exists,
+            // later messages still reach its tenant, and the reply says so.
+            var teamsTenantId = turnContext.Activity.Conversation?.TenantId;
+            var orgLink = string.IsNullOrEmpty(teamsTenantId) ? null : _apiKeyResolver.ResolveByTeamsTenantId(teamsTenantId);
+
+            if (orgLink?.IsLinked == true)
+            {
+                await turnContext.SendActivityAsync(
+                    MessageFactory.Text(
+                        $"This channel stays connected to tenant **{orgLink.TenantName}** through your Teams organization's link, " +
+                        "which disconnect does not remove."),
+                    cancellationToken);
+            }
+            else if (disconnected)
             {
                 await turnContext.SendActivityAsync(
                     MessageFactory.Text("Disconnected from valdetor tenant. Use **connect <api-key>** to reconnect."),

@@ -109,16 +109,16 @@ public class WebsiteApiTests
         Assert.Equal(HttpStatusCode.OK, filed.StatusCode);
     }
 
-    private static StringContent Message(string text, string conversation = "conv-1")
+    private static StringContent Message(string text, string conversation = "conv-1", string? teamsTenant = null)
         => new(JsonSerializer.Serialize(new
         {
             type = "message", id = Guid.NewGuid().ToString(), text, channelId = "msteams",
-            conversation = new { id = conversation }, from = new { id = "user-1" }, recipient = new { id = "bot-1" }
+            conversation = new { id = conversation, tenantId = teamsTenant }, from = new { id = "user-1" }, recipient = new { id = "bot-1" }
         }), System.Text.Encoding.UTF8, "application/json");
 
-    private static async Task<string[]> Replies(HttpClient client, string text)
+    private static async Task<string[]> Replies(HttpClient client, string text, string? teamsTenant = null)
     {
-        var response = await client.PostAsync("api/messages", Message(text));
+        var response = await client.PostAsync("api/messages", Message(text, teamsTenant: teamsTenant));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         return (await Json(response)).GetProperty("activities").EnumerateArray()
             .Where(a => a.GetProperty("type").GetString() == "message")
@@ -139,5 +139,14 @@ public class WebsiteApiTests
         Assert.StartsWith("Disconnected", Assert.Single(await Replies(host.Client, "disconnect")));
         Assert.StartsWith("This channel is not connected to any tenant", Assert.Single(await Replies(host.Client, "disconnect")));
         Assert.Equal(HttpStatusCode.BadRequest, (await host.Client.PostAsync("api/messages", new StringContent("{}", System.Text.Encoding.UTF8, "application/json"))).StatusCode);
+    }
+
+    [Fact]
+    public async Task TheBotSaysAChannelLinkedThroughItsTeamsOrganizationStaysConnectedAfterDisconnect()
+    {
+        await using var host = await WebsiteHost.StartAsync();
+        await host.Services.GetRequiredService<valdetor.Studio.Website.Bot.BotApiKeyResolver>().ConfigureTeamsOrgAsync("org-1", host.ApiKey, "admin");
+
+        Assert.StartsWith("This channel stays connected to tenant **valdetor-desktop**", Assert.Single(await Replies(host.Client, "disconnect", "org-1")));
     }
 }
