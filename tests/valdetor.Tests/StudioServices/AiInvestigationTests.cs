@@ -33,17 +33,19 @@ public sealed class AiInvestigationTests : IDisposable
         db.Dispose();
     }
 
-    private async Task<(IAiInvestigationService, Guid, Guid)> StartAsync()
+    private async Task<(IAiInvestigationService, Guid, Guid)> StartAsync(int ports = 1)
     {
         var database = db.AsSystem();
         var tenant = await database.Tenants.AddTenantAsync("acme", "acme", "test tenant", new byte[16], new byte[32],
             false, false, false, false, false, 10, 10, false);
         var project = database.Projects.AddProject(tenant.TenantId, "Orders", "");
-        var agentPort = AgentOrchestratorServer.FreePort().ToString();
+        var agentPort = AgentOrchestratorServer.FreePort();
+        // A range of more ports starts at a free port whose next ports are free too.
+        while (ports > 1 && !Enumerable.Range(agentPort + 1, ports - 1).All(IsFree)) agentPort = AgentOrchestratorServer.FreePort();
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["AiInvestigation:OrchestratorUrl"] = orchestrator.BaseUrl, ["AiInvestigation:AgentHostname"] = "127.0.0.1",
-            ["AiInvestigation:OpenAiKey"] = "local-key", ["AiInvestigation:PortRangeStart"] = agentPort, ["AiInvestigation:PortRangeEnd"] = agentPort
+            ["AiInvestigation:OpenAiKey"] = "local-key", ["AiInvestigation:PortRangeStart"] = agentPort.ToString(), ["AiInvestigation:PortRangeEnd"] = (agentPort + ports - 1).ToString()
         }).Build();
         var services = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(configuration)
             .AddDbContext<ValdetorContext>(o => o.UseSqlite(db.ConnectionString))
@@ -60,6 +62,12 @@ public sealed class AiInvestigationTests : IDisposable
         services.AddScoped<IAiInvestigationService, AiInvestigationService>();
         var service = services.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<IAiInvestigationService>();
         return (service, tenant.TenantId, project.ProjectId);
+    }
+
+    private static bool IsFree(int port)
+    {
+        try { var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port); listener.Start(); listener.Stop(); return true; }
+        catch (System.Net.Sockets.SocketException) { return false; }
     }
 
     [Fact]
@@ -99,5 +107,25 @@ public sealed class AiInvestigationTests : IDisposable
         Assert.Equal("inactive", (await service.GetStatusAsync(tenantId, projectId, created.AiInvestigationId))!.State);
         Assert.Empty((await service.GetHistoryAsync(tenantId, projectId, created.AiInvestigationId))!.Messages);
         Assert.Empty(llm.Requests);
+    }
+
+    [Fact]
+    public async Task Two_running_investigations_whose_ids_fold_onto_one_port_each_answer_their_own_messages()
+    {
+        var (service, tenantId, projectId) = await StartAsync(ports: 2);
+        var ids = new List<Guid>();
+        for (var i = 0; i < 3; i++)
+            ids.Add((await service.CreateAsync(tenantId, projectId, Guid.NewGuid(), new CreateAiInvestigationRequest { Name = "Late orders", Inputs = new() }))!.AiInvestigationId);
+        // Of three ids, two fold onto the same of the two ports.
+        var pair = ids.GroupBy(id => Math.Abs(id.GetHashCode()) % 2).First(g => g.Count() > 1).Take(2).ToArray();
+
+        foreach (var id in pair)
+        {
+            await service.StartAsync(tenantId, projectId, id);
+            await service.SendMessageAsync(tenantId, projectId, id, new ChatMessageRequest { Content = $"About {id}" });
+        }
+
+        foreach (var id in pair)
+            Assert.Equal(new[] { $"About {id}" }, (await service.GetHistoryAsync(tenantId, projectId, id))!.Messages.Where(m => m.Role == "user").Select(m => m.Content));
     }
 }

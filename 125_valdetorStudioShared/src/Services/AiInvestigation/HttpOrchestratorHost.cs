@@ -27,6 +27,10 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
         private readonly int _portStart;
         private readonly int _portEnd;
 
+        // Host ports handed out in this process, by investigation, so two running investigations
+        // never share one.
+        private static readonly Dictionary<Guid, int> _ports = new();
+
         public HttpOrchestratorHost(
             IHttpClientFactory httpFactory,
             IConfiguration config,
@@ -52,7 +56,7 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
         public async Task<AgentEndpoint> StartAsync(Guid aiInvestigationId, CancellationToken ct = default)
         {
             var containerName = ContainerName(aiInvestigationId);
-            // The port comes from the id hash, so two investigations can map to the same port; the
+            // The port starts at the id hash and moves on past ports other investigations hold; the
             // default range of 19001 to 19099 gives 99 slots.
             var port = ChoosePort(aiInvestigationId);
             var body = new
@@ -104,6 +108,8 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
             var name = ContainerName(aiInvestigationId);
             var req = new HttpRequestMessage(HttpMethod.Delete, $"{_orchestratorUrl}/containers/{name}");
             var resp = await _http.SendAsync(req, ct);
+            if (resp.IsSuccessStatusCode)
+                lock (_ports) _ports.Remove(aiInvestigationId);
             return resp.IsSuccessStatusCode;
         }
 
@@ -147,8 +153,9 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
         private static string ContainerName(Guid id) => $"ai-{id.ToString("N")[..12]}";
 
         /// <summary>
-        /// Deterministic port assignment so the same aiInvestigationId always
-        /// maps to the same host port within the configured range.
+        /// Port assignment within the configured range: the same aiInvestigationId keeps its host
+        /// port until it is stopped, and a new one takes the first port from its hash slot on that
+        /// no other investigation holds (its hash slot when all are held).
         /// </summary>
         private int ChoosePort(Guid id)
         {
@@ -156,6 +163,15 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
             // Math.Abs throws OverflowException when the hash equals int.MinValue. The remainder
             // assumes end is at least start; with end below start the range is zero or negative.
             var hash = Math.Abs(id.GetHashCode());
+            lock (_ports)
+            {
+                if (_ports.TryGetValue(id, out var held)) return held;
+                for (var i = 0; i < range; i++)
+                {
+                    var port = _portStart + (hash % range + i) % range;
+                    if (!_ports.ContainsValue(port)) return _ports[id] = port;
+                }
+            }
             return _portStart + (hash % range);
         }
     }

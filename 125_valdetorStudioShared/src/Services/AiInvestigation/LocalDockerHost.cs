@@ -33,6 +33,10 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
         // on the first StartAsync call.
         private static int _orphanSweepFired;
 
+        // Host ports handed out in this process, by investigation, so two running investigations
+        // never share one.
+        private static readonly Dictionary<Guid, int> _ports = new();
+
         public LocalDockerHost(
             IHttpClientFactory httpFactory,
             IConfiguration config,
@@ -130,8 +134,8 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
             else
                 env.Add("CLAUDE_MODEL=" + _agentModel);
 
-            // The host port comes from the id hash and is not checked, so a port clash with
-            // another container makes create or start fail.
+            // The host port is not checked against containers outside this process, so a clash
+            // with one of those makes create or start fail.
             var create = await _docker.Containers.CreateContainerAsync(new CreateContainerParameters
             {
                 Image = _agentImage,
@@ -198,6 +202,7 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
             if (existing == null)
             {
                 // A container that is already gone counts as stopped, so repeated calls succeed.
+                lock (_ports) _ports.Remove(aiInvestigationId);
                 return true;
             }
 
@@ -221,6 +226,7 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
                     existing.ID,
                     new ContainerRemoveParameters { Force = true },
                     ct);
+                lock (_ports) _ports.Remove(aiInvestigationId);
                 return true;
             }
             catch (Exception ex)
@@ -341,10 +347,24 @@ namespace valdetor.Studio.Shared.Services.AiInvestigation
 
         private static string ContainerName(Guid id) => $"ai-{id.ToString("N")[..12]}";
 
+        /// <summary>
+        /// The same aiInvestigationId keeps its host port until it is stopped; a new one takes the
+        /// first port from its hash slot on that no other investigation holds (its hash slot when
+        /// all are held).
+        /// </summary>
         private int ChoosePort(Guid id)
         {
             var range = _portEnd - _portStart + 1;
             var hash = Math.Abs(id.GetHashCode());
+            lock (_ports)
+            {
+                if (_ports.TryGetValue(id, out var held)) return held;
+                for (var i = 0; i < range; i++)
+                {
+                    var port = _portStart + (hash % range + i) % range;
+                    if (!_ports.ContainsValue(port)) return _ports[id] = port;
+                }
+            }
             return _portStart + (hash % range);
         }
     }
