@@ -173,6 +173,7 @@ namespace valdetor.Super.Components.Grid
 
 		private SuperDataGridCellTemplate<TItem> CurrentCell { get; set; }
 		private List<SuperDataGridColumn<TItem>> Columns { get; set; }
+		private ICollection<TItem> shownItems;
 
 		protected override void OnInitialized()
 		{
@@ -186,6 +187,18 @@ namespace valdetor.Super.Components.Grid
 				// With no selection mode, highlighting is turned off no matter what value the
 				// parent passed in.
 				HighlightSelected = false;
+			}
+		}
+
+		protected override void OnParametersSet()
+		{
+			// A new Items collection from the parent, such as items loaded after the first render,
+			// replaces the shown rows. The same collection passed again keeps the current filter
+			// and sort.
+			if (!ReferenceEquals(shownItems, Items))
+			{
+				shownItems = Items;
+				CurrentItems = Items;
 			}
 		}
 

@@ -91,4 +91,15 @@ public class SuperDataGridTests : BunitContext
         cut.WaitForAssertion(() => Assert.Equal(new[] { "gamma", "beta", "alpha" }, FirstColumn(cut)));
         Assert.Equal(new[] { ESuperDataGridSortOrder.Ascending, ESuperDataGridSortOrder.Descending }, orders);
     }
+
+    [Fact]
+    public void Items_loaded_after_the_first_render_are_shown()
+    {
+        var cut = Render<SuperDataGrid<Row>>(p => p.Add(x => x.GridDataType, ESuperDataGridType.Object).Add(x => x.ChildContent, Columns));
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("table")));
+
+        cut.Render(p => p.Add(x => x.Items, Rows));
+
+        cut.WaitForAssertion(() => Assert.Equal(new[] { "beta", "alpha", "gamma" }, FirstColumn(cut)));
+    }
 }
