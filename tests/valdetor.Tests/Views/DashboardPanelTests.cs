@@ -70,6 +70,20 @@ public sealed class DashboardPanelTests : BunitContext
     }
 
     [Fact]
+    public void A_note_panel_whose_options_cannot_be_read_shows_an_error()
+    {
+        AddAuthorization();
+        var panel = Render<valdetor.Studio.Dashboard.Panels.Note.DashboardNoteComponent>(p => p
+            .Add(x => x.DashboardPanel, new valdetor.Studio.Dashboard.Panels.Note.DashboardPanelDashboardNote
+            {
+                Title = "Notes",
+                ExtraOptions = new Dictionary<string, object> { ["PanelTextSize"] = "large" }
+            }));
+
+        Assert.True(panel.HasComponent<valdetor.Studio.Blazor.SimpleComponents.Error.GeneralErrorComponent>());
+    }
+
+    [Fact]
     public void A_new_panel_is_placed_beside_a_panel_below_its_first_row_not_over_it()
     {
         var dashboard = new ValdetorDashboard("Operations");

@@ -45,11 +45,11 @@ namespace valdetor.Studio.Dashboard.Panels.Note
             // reason the render has no pending-execution state.
             Data = DashboardPanel?.ExtraOptions;
 
-            LoadComponentParameters();
-
-            // LoadData runs last and sets the final ErrorState purely from whether Data is
-            // present.
+            // LoadData sets ErrorState from whether Data is present, so it runs first and an
+            // error from reading the options is kept.
             LoadData();
+
+            LoadComponentParameters();
 
             SetColors();
         }
