@@ -75,13 +75,14 @@ namespace valdetor.Studio.DashboardComponents.PivotSummaryGrid
                 }
                 else
                 {
+                    DisplayFormatter = null;
                     if (ComponentData != null)
                     {
                         DisplayFormatter = valdetor.Types.Formatters.DisplayFormatterFactory.CreateFormatter(valdetor.Types.Formatters.DisplayFormat.AutoByDataType, new valdetor.Types.Formatters.DisplayFormatterOption() { Culture = new System.Globalization.CultureInfo(ComponentData.BrowserLocal) }, clrType);
                     }
                 }
-                // DisplayFormatter is a property shared across calls. When ComponentData is null
-                // it keeps whatever formatter was set by an earlier call.
+                // DisplayFormatter is a property shared across calls, so each call sets it again.
+                // Without ComponentData an ordinary cell has none and shows the plain value.
                 if (DisplayFormatter == null)
                 {
                     return $"{value}";

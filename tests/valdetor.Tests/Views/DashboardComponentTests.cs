@@ -1,9 +1,12 @@
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
 using valdetor.ComponentBus;
 using valdetor.Engine.Blocks;
 using valdetor.Engine.FilterAndCalculator.Calculators.Pivot;
 using valdetor.Engine.FilterAndCalculator.Calculators.SingleValue;
+using valdetor.Engine.Model;
+using valdetor.Shared.Services;
 using valdetor.Studio.DashboardComponents.Display.SingleNumber;
 using valdetor.Studio.DashboardComponents.PivotSummaryGrid;
 using valdetor.Tests.Actions;
@@ -41,5 +44,17 @@ public sealed class DashboardComponentTests : BunitContext
 
         grid.WaitForAssertion(() => Assert.Single(grid.FindAll("table")));
         Assert.Equal(new[] { false, false }, directions);
+    }
+
+    [Fact]
+    public void A_pivot_row_after_a_percent_category_shows_its_value_plainly()
+    {
+        Services.AddSingleton(new MessageService(NullLogger<MessageService>.Instance));
+        PivotLayer Layer(string category, double value) => new() { Category = category, CategoryType = TypeEnum.String, Value = value, ValueType = TypeEnum.Double };
+        var rows = Render<ValdetorPivotLayeredRow>(p => p.Add(x => x.PivotLayers, [Layer("Percent late", 0.25), Layer("Cases", 2)]).Add(x => x.Layer, 1));
+
+        // The rows render without their table, so the cells are read from their spans in order.
+        var cells = rows.FindAll("span").Select(s => s.TextContent).ToList();
+        Assert.Equal("2", cells[cells.IndexOf("Cases") + 1]);
     }
 }
