@@ -144,7 +144,7 @@ namespace valdetor.Email.ActionSteps
 
         /// <summary>
         /// Fills Body with the generated alert HTML and sets NoAlertsTriggered when the alert data
-        /// is null, has no item list, or the list is empty.
+        /// is null, has no item list, or the list is empty. Null alert data leaves Body as it is.
         /// </summary>
         private void GenerateEmailContent(ValdetorActionData valdetorActiontData, string title, string subtitle, string subject, string emailBodyText, int importanceScore, TenantInfo tenantInfo)
         {
@@ -175,10 +175,11 @@ namespace valdetor.Email.ActionSteps
 
             var templateGenerator = new EmailTemplateGenerator(baseUrl: BaseUrl, isValdetorSass: CyraNexStaticInfo.IsValdetorSass, productVersion: CyraNexStaticInfo.ProductVersion, tenantInfo.DisplayName, colors: applicationColors);
 
-            // Checked only after the NoAlertsTriggered flag is set, so a null result from
-            // CreateAlertBody throws here even when SendIfNoAlertsTriggered is false and the
-            // caller would have returned early.
-            ArgumentNullException.ThrowIfNull(alerts);
+            // A null result from CreateAlertBody means no alert fired. NoAlertsTriggered is set
+            // above, so there is no alert email to generate and Execute either returns early or
+            // sends the no-alerts notice.
+            if (alerts == null)
+                return;
 
             var emailResult = templateGenerator.GenerateAlertsEmail(model: alerts, title: title, subtitle: subtitle, subject: subject, bodyText: emailBodyText);
 

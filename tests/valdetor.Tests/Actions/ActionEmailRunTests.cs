@@ -1,3 +1,4 @@
+using System.Text.Json;
 using SmtpListener;
 using valdetor.AutomatedActions;
 using valdetor.AutomatedActions.Models;
@@ -6,6 +7,8 @@ using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
 using valdetor.Email;
 using valdetor.Email.ActionSteps;
+using valdetor.Engine.Actions;
+using valdetor.Engine.Actions.Models;
 using valdetor.Studio.Helpers;
 using valdetor.Tests.Database;
 
@@ -61,6 +64,23 @@ public sealed class ActionEmailRunTests : IDisposable
         Assert.Equal([DesktopSeedIdentity.UserEmail], mail.To);
         Assert.Contains("Subject: Late cases", mail.Data);
         Assert.Equal("Success", Assert.Single(await db.AsSystem().ActionExecutionLogs.GetLogs(item.ActionExecutionId)).Result);
+    }
+
+    [Fact]
+    public async Task An_alert_email_step_whose_alert_did_not_fire_finishes_without_error()
+    {
+        var result = await RunAlertStep(new AlertEmailActionStep { Subject = "Alerts", EmailUserIds = [DesktopSeedIdentity.UserId] }, 2);
+
+        Assert.False(result.HasError, result.GetCombinedErrorMessage());
+    }
+
+    // The alert of AlertTests watches two cases; it fires when the threshold is below two.
+    private async Task<ActionStepExecuteResult> RunAlertStep(AlertEmailActionStep step, int threshold)
+    {
+        var tenant = db.AsSystem().Tenants.GetTenantByName(DesktopSeedIdentity.TenantName);
+        var owner = new UserDto { UserId = DesktopSeedIdentity.UserId, RoleName = "Admin", DisplayName = "Owner", Email = DesktopSeedIdentity.UserEmail, Disabled = false };
+        var data = new ValdetorActionData { NotebookList = [AlertTests.RunAlert(threshold, 80)], UserList = [owner] };
+        return await step.Execute(data, JsonSerializer.Serialize(new ExecutionParameters { TenantInfo = new TenantInfo { Id = tenant.TenantId, Name = tenant.Name }, BaseUrl = ActionRunner.BaseUrl }));
     }
 
     public void Dispose()

@@ -12,7 +12,7 @@ namespace valdetor.Tests.Actions;
 public class AlertTests
 {
     // The alert watches the cases with three events (C1, C2) and fires when more than threshold remain.
-    private static ValdetorNotebook RunAlert(int threshold, int importance)
+    internal static ValdetorNotebook RunAlert(int threshold, int importance)
     {
         var investigation = new ValdetorInvestigation("Purchases", SmallLogs.ThreeCases());
         var alert = new AlertBlock("Too many long cases", new AlertOperatorCaseCount { CompareMethod = CompareMethodEnum.GreaterThan, CaseCountThreshold = threshold })
