@@ -152,14 +152,16 @@ namespace valdetor.Email.ActionSteps
 
             var alerts = AlertsGenerator.CreateAlertBody(valdetorActiontData.NotebookList, importanceScore, baseUrl: BaseUrl, tenantInfo.Id, tenantInfo.Name);
 
-            // NoAlertsTriggered is only ever set to true, never reset, so once a run finds no
-            // alerts every later Execute on the same instance reports none as well.
+            // NoAlertsTriggered is set on every run, so a run that finds alerts after one that
+            // found none sends them.
             if (alerts == null)
                 NoAlertsTriggered = true;
             else if (alerts.Data?.AlertItems == null)
                 NoAlertsTriggered = true;
             else if (!alerts.Data.AlertItems.Any())
                 NoAlertsTriggered = true;
+            else
+                NoAlertsTriggered = false;
 
             Dictionary<string, string> applicationColors = null;
 

@@ -74,6 +74,25 @@ public sealed class ActionEmailRunTests : IDisposable
         Assert.False(result.HasError, result.GetCombinedErrorMessage());
     }
 
+    [Fact]
+    public async Task An_alert_email_step_mails_the_alert_of_a_run_after_one_where_none_fired()
+    {
+        using var listener = new LocalSmtpListener();
+        var tenant = db.AsSystem().Tenants.GetTenantByName(DesktopSeedIdentity.TenantName);
+        await new ServerSettingsHelper().SaveSMTPEmailSettings(new SMTPServerSettings
+        {
+            ServerAddress = listener.Host, Port = listener.Port, EncryptionType = SMTPEncryptionType.None,
+            Username = "alerts@valdetor.test", Password = "secret", FromAddress = "alerts@valdetor.test",
+        }, tenant.TenantId);
+        var step = new AlertEmailActionStep { Subject = "Alerts", EmailUserIds = [DesktopSeedIdentity.UserId] };
+        await RunAlertStep(step, 2);
+
+        var result = await RunAlertStep(step, 1);
+
+        Assert.False(result.HasError, result.GetCombinedErrorMessage());
+        Assert.True(listener.WaitFor(1, TimeSpan.FromSeconds(5)));
+    }
+
     // The alert of AlertTests watches two cases; it fires when the threshold is below two.
     private async Task<ActionStepExecuteResult> RunAlertStep(AlertEmailActionStep step, int threshold)
     {
