@@ -110,6 +110,14 @@ public class PivotAndSingleValueTests
     }
 
     [Fact]
+    public void TwoColumnPivotRefusesTheMaxOfADateValue()
+    {
+        var output = new CalculatorPivotTwoColumns("Region", null, "Time", EnumAggregateFunction.Max).Calculate(View());
+
+        Assert.False(output.Result.IsOk);
+    }
+
+    [Fact]
     public void SingleValueCalculatorAveragesADateAttribute()
     {
         Assert.Equal(new DateTime(2024, 3, 1), new CalculatorAttributeAverage("Time").Calculate(View()).SingleValue);

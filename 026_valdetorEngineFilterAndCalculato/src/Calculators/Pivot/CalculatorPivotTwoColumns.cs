@@ -208,11 +208,11 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
             // throws instead of returning a result.
             ArgumentNullException.ThrowIfNull(valueColumn, nameof(valueColumn));
 
+            // No aggregation handles a DateTime value, so a date value column is refused here.
             switch (valueColumn.DataType)
             {
                 case TypeEnum.Int64:
                 case TypeEnum.Double:
-                case TypeEnum.DateTime:
                 case TypeEnum.TimeSpan:
                     break;
 
@@ -1320,13 +1320,12 @@ public class CalculatorPivotTwoColumns : CalculatorBase, ICalculator<CalculatorP
 	/// <returns>Array of valid value columns.</returns>
 	public static SuperColumn[] GetValidValueColums(SuperCaseView caseView)
 	{
-		// Boolean is not a valid value type, and neither is the case-ID column.
+		// Boolean and DateTime are not valid value types, and neither is the case-ID column.
 		var log = caseView.Log;
 		return log.GetAllColumns().Where(
 		column =>
 		{
 			if (column.DataType == TypeEnum.Int64 ||
-				column.DataType == TypeEnum.DateTime ||
 				column.DataType == TypeEnum.Double ||
 				column.DataType == TypeEnum.Double ||
 				column.DataType == TypeEnum.TimeSpan)
