@@ -124,6 +124,12 @@ public class PivotAndSingleValueTests
     }
 
     [Fact]
+    public void SingleValueCalculatorGivesAnErrorForTheAverageOfText()
+    {
+        Assert.False(new CalculatorAttributeAverage("Region").Calculate(View()).Result.IsOk);
+    }
+
+    [Fact]
     public void SingleValueCalculatorGivesTheMedianOfACaseAttribute()
     {
         Assert.Equal(10.0, (double)new CalculatorAttributeMedian("Amount").Calculate(View()).SingleValue);

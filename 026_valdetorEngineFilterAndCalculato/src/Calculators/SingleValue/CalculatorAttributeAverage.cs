@@ -130,8 +130,8 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
             System.ArgumentNullException.ThrowIfNull(attributeColumn, "column");
             switch (attributeColumn.DataType)
             {
-                // These types go on to be averaged; any other type returns an error output instead
-                // of throwing.
+                // These types go on to be averaged; any other type, and String text that is not a
+                // number, returns an error output instead of throwing.
                 case TypeEnum.String:
                 case TypeEnum.Boolean:
                 case TypeEnum.DateTime:
@@ -181,6 +181,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                         var attributeValue = caseRows[i].GetValue(AttributeColumnName);
                         if (attributeValue != null)
                         {
+                            // Text that is not a number cannot be averaged, so it gives an error output too.
+                            if (attributeValue is string text && !double.TryParse(text, out _))
+                                return new CalculatorOutputBase(calculatorName) { Result = new CalculatorResult(BlockResultTypeEnum.Error).AddErrorMessage($"{calculatorName} - cannot average column '{AttributeColumnName}': '{text}' is not a number") };
                             attributeValueSum = attributeValueSum + (attributeValue is DateTime dt ? dt.Ticks : Convert.ToDouble(attributeValue));
                             attributeCount++;
                         }
@@ -218,6 +221,9 @@ namespace valdetor.Engine.FilterAndCalculator.Calculators.SingleValue
                         var attributeValue = c.GetValue(AttributeColumnName);
                         if (attributeValue != null)
                         {
+                            // Text that is not a number cannot be averaged, so it gives an error output too.
+                            if (attributeValue is string text && !double.TryParse(text, out _))
+                                return new CalculatorOutputBase(calculatorName) { Result = new CalculatorResult(BlockResultTypeEnum.Error).AddErrorMessage($"{calculatorName} - cannot average column '{AttributeColumnName}': '{text}' is not a number") };
                             attributeValueSum = attributeValueSum + (attributeValue is DateTime dt ? dt.Ticks : Convert.ToDouble(attributeValue));
                             attributeCount++;
                         }
