@@ -86,10 +86,10 @@ public static class MlStudioModelScorer
             }
             case MlStudioTaskType.MultiClass:
             {
-                var scores = predictions.GetColumn<VBuffer<float>>("Score").ToArray();
+                var scores = predictions.GetColumn<float[]>("Score").ToArray();
                 for (int i = 0; i < results.Length; i++)
                 {
-                    var slots = scores[i].DenseValues().ToArray();
+                    var slots = scores[i];
                     if (slots.Length == 0)
                     {
                         results[i] = new MlStudioScoredRow();

@@ -4,8 +4,9 @@ namespace valdetor.Tests.Enrichment;
 
 public class MlStudioModelScorerTests
 {
-    // The label is "Late" when the delay is above 0.5 and the region is not "Quiet", with noise.
-    private static MlStudioDataset Table(int rows, int seed)
+    // The label is "Late" when the delay is above 0.5 and the region is not "Quiet", with noise;
+    // a multi-class table labels a delay below 0.3 "Early".
+    private static MlStudioDataset Table(int rows, int seed, MlStudioTaskType task = MlStudioTaskType.Binary)
     {
         var random = new Random(seed);
         var list = new List<MlStudioRow>();
@@ -17,12 +18,12 @@ public class MlStudioModelScorerTests
             {
                 Numeric = [x],
                 Categorical = [region],
-                Label = region != "Quiet" && x + (random.NextDouble() - 0.5) * 0.2 > 0.5 ? "Late" : "OnTime",
+                Label = region != "Quiet" && x + (random.NextDouble() - 0.5) * 0.2 > 0.5 ? "Late" : task == MlStudioTaskType.MultiClass && x < 0.3 ? "Early" : "OnTime",
             });
         }
         return new MlStudioDataset
         {
-            Task = MlStudioTaskType.Binary,
+            Task = task,
             TargetName = "Outcome",
             NumericColumns = [new MlStudioFeatureColumn { Name = "Delay", IsNumeric = true }],
             CategoricalColumns = [new MlStudioFeatureColumn { Name = "Region", IsNumeric = false }],
@@ -30,7 +31,7 @@ public class MlStudioModelScorerTests
         };
     }
 
-    private static MlStudioResult Train() => MlStudioAutoMl.Run(Table(120, 3),
+    private static MlStudioResult Train(MlStudioTaskType task = MlStudioTaskType.Binary) => MlStudioAutoMl.Run(Table(120, 3, task),
         new MlStudioOptions { TimeBudget = TimeSpan.FromSeconds(1), PerFamilyTimeBudget = TimeSpan.FromSeconds(1), CvFolds = 2, GridIterations = 10, CheckpointLadder = [10] },
         null, CancellationToken.None);
 
@@ -48,6 +49,17 @@ public class MlStudioModelScorerTests
         var hits = scored.Zip(fresh.Rows).Count(p => p.First.PredictedLabel == p.Second.Label);
         Assert.True(hits >= 48, $"{hits} of 60 predicted right");
         Assert.All(scored, s => Assert.InRange(s.Confidence, 0.0, 1.0));
+    }
+
+    [Fact]
+    public void MultiClassModelPredictsTheClassesOfItsRows()
+    {
+        var trained = Train(MlStudioTaskType.MultiClass);
+        Assert.True(trained.Success, trained.ErrorMessage);
+
+        var scored = MlStudioModelScorer.Score(MlStudioTaskType.MultiClass, trained.ModelBytes!, trained.FeaturizationSpec!, Table(60, 11, MlStudioTaskType.MultiClass));
+
+        Assert.True(scored.Select(s => s.PredictedLabel).Distinct().Count() > 1);
     }
 
     [Fact]
