@@ -96,9 +96,9 @@ public static class MlStudioModelScorer
                         continue;
                     }
                     int best = Array.IndexOf(slots, slots.Max());
-                    // Slot s stands for key s + 1; zero-based class ids were stored as the key
-                    // itself, one-based ids as key - 1.
-                    int classId = spec.UsesZeroBasedClassIds ? best + 1 : best;
+                    // Slot s stands for key s + 1, and loading stored each class id as key id + 1,
+                    // so slot s is zero-based id s, or one-based id s, which is class s - 1.
+                    int classId = spec.UsesZeroBasedClassIds ? best : best - 1;
                     bool known = classId >= 0 && classId < spec.ClassNames.Count;
                     results[i] = new MlStudioScoredRow
                     {

@@ -57,9 +57,13 @@ public class MlStudioModelScorerTests
         var trained = Train(MlStudioTaskType.MultiClass);
         Assert.True(trained.Success, trained.ErrorMessage);
 
-        var scored = MlStudioModelScorer.Score(MlStudioTaskType.MultiClass, trained.ModelBytes!, trained.FeaturizationSpec!, Table(60, 11, MlStudioTaskType.MultiClass));
+        var fresh = Table(60, 11, MlStudioTaskType.MultiClass);
 
-        Assert.True(scored.Select(s => s.PredictedLabel).Distinct().Count() > 1);
+        var scored = MlStudioModelScorer.Score(MlStudioTaskType.MultiClass, trained.ModelBytes!, trained.FeaturizationSpec!, fresh);
+
+        Assert.Equal(["Early", "Late", "OnTime"], scored.Select(s => s.PredictedLabel).Distinct().Order());
+        var hits = scored.Zip(fresh.Rows).Count(p => p.First.PredictedLabel == p.Second.Label);
+        Assert.True(hits >= 48, $"{hits} of 60 predicted right");
     }
 
     [Fact]
