@@ -287,8 +287,8 @@ public static class MlStudioScorer
         dataset.Rows.Select(r => new MlRow
         {
             Features = EncodeRow(r, enc, dataset),
-            // ML.NET KeyType: uint, 0 = missing, so label key = index+1
-            MultiLabel = classMap[r.Label] + 1,
+            // ML.NET KeyType: loading stores the 0-based index as key index+1 (0 = missing)
+            MultiLabel = classMap[r.Label],
         }).ToList();
 
     private static (List<MlRow> rows, List<int> indexMap) BuildRegressionRows(

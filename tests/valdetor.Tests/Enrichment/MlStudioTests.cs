@@ -51,6 +51,26 @@ public class MlStudioTests
     }
 
     [Fact]
+    public void MultiClassScoringPredictsEachClassOfTheTable()
+    {
+        var table = Table(200);
+        var dataset = new MlStudioDataset
+        {
+            Task = MlStudioTaskType.MultiClass,
+            TargetName = table.TargetName,
+            NumericColumns = table.NumericColumns,
+            CategoricalColumns = table.CategoricalColumns,
+            Rows = table.Rows.Select(r => new MlStudioRow { Numeric = r.Numeric, Categorical = r.Categorical, Label = r.Numeric[0] < 0.3 ? "Early" : r.Label }).ToList(),
+        };
+
+        var scored = MlStudioScorer.ScoreAll(dataset);
+
+        Assert.Equal(["Early", "Late", "OnTime"], scored.Select(s => s.PredictedLabel).Distinct().Order());
+        var hits = scored.Zip(dataset.Rows).Count(p => p.First.PredictedLabel == p.Second.Label);
+        Assert.True(hits >= 170, $"{hits} of 200 predicted right");
+    }
+
+    [Fact]
     public void QuickEvaluationWithoutFeaturesIsSkippedWithItsReason()
     {
         var evaluation = MlStudioAutoMl.EvaluateQuick(Table(40, withFeatures: false), new MlStudioOptions(), CancellationToken.None);
