@@ -187,6 +187,8 @@ namespace valdetor.Engine.Enrichment
         {
             var med = SuperMath.SuperStatistics.Median(durationList);
             var mad = SuperMath.SuperStatistics.MAD(durationList);
+            // A MAD of 0 would leave Normal empty; one tick keeps the median itself Normal.
+            if (mad == TimeSpan.Zero) mad = TimeSpan.FromTicks(1);
             var result = new List<NamedRange<TimeSpan>>() { };
             NamedRange<TimeSpan> normal = new NamedRange<TimeSpan>("Normal", med - mad, med + mad);
             result.Add(normal);
@@ -208,6 +210,9 @@ namespace valdetor.Engine.Enrichment
         {
             var med = SuperMath.SuperStatistics.Median(durationList);
             var mad = SuperMath.SuperStatistics.MAD(durationList);
+            // A MAD of 0 would leave Normal empty; the smallest step above the median keeps the
+            // median itself Normal.
+            if (mad == 0) mad = Math.BitIncrement(med) - med;
             var result = new List<NamedRange<double>>() { };
             // Each band includes its lower bound and excludes its upper bound, so a value exactly
             // at med - mad is Normal and one exactly at med + mad is Slow.
@@ -217,8 +222,8 @@ namespace valdetor.Engine.Enrichment
             result.Add(fast);
             NamedRange<double> slow = new NamedRange<double>( "Slow", med + mad, med + 2 * mad);
             result.Add(slow);
-            // When MAD is 0, the Normal and Slow bands are empty, so every value equal to the
-            // median falls into Extreme.
+            // When MAD is 0, values equal to the median are Normal and, in practice, every larger
+            // value is Extreme.
             NamedRange<double> extreme = new NamedRange<double>( "Extreme", med  + 2 * mad, double.MaxValue);
             result.Add(extreme);
             return result;

@@ -1,5 +1,7 @@
 using valdetor.Engine.Enrichment;
 using valdetor.Engine.EnrichmentAPI;
+using valdetor.Engine.Model;
+using valdetor.Engine.Types;
 using valdetor.SemanticKernel.Enrichment.Context;
 using valdetor.SemanticKernel.Enrichment.Plugins;
 
@@ -45,5 +47,20 @@ public class ActivityAndValueOperatorTests
         Assert.Equal("NewActivityName is empty", enrichment.ExecuteResults[0].ErrorText);
         Assert.Equal("!log.HasColumn(Region)", enrichment.ExecuteResults[1].WarningText);
         Assert.Contains(log.CaseView.GetAllEvents(), e => e.Activity == "Approve");
+    }
+
+    [Fact]
+    public void RangeCategoriesLabelTheMedianNormalWhenMostValuesAreEqual()
+    {
+        var log = EnrichmentNotebookTests.SmallLog();
+        log.EventTable.AddColumnLater("Amount", TypeEnum.Double, false, SuperColumnType.Calculated, null, null, "Amount", DisplayFormatEnum.Number);
+        var events = log.CaseView.GetAllEvents().ToList();
+        double[] amounts = [5, 5, 5, 1, 9];
+        for (int i = 0; i < events.Count; i++)
+            events[i].SetValue("Amount", amounts[i]);
+
+        new OperatorAttributeRangeCategories { AttributeName = "Amount", NewAttributeName = "Band" }.Execute(log, Guid.Empty, new EnrichmentExecutionSettings());
+
+        Assert.Equal(new[] { "Normal", "Normal", "Normal", "Fast", "Extreme" }, events.Select(e => e.GetValue("Band")));
     }
 }
