@@ -5,6 +5,7 @@ using valdetor.AutomatedActions.Models;
 using valdetor.AutomatedActions.Runner;
 using valdetor.DatabaseRepository;
 using valdetor.DatabaseRepository.Implementation;
+using valdetor.DatabaseRepository.Models;
 using valdetor.Email;
 using valdetor.Email.ActionSteps;
 using valdetor.Engine.Actions;
@@ -36,12 +37,7 @@ public sealed class ActionEmailRunTests : IDisposable
     public async Task An_action_with_an_email_step_mails_the_chosen_user_through_the_tenants_smtp_server()
     {
         using var listener = new LocalSmtpListener();
-        var tenant = db.AsSystem().Tenants.GetTenantByName(DesktopSeedIdentity.TenantName);
-        await new ServerSettingsHelper().SaveSMTPEmailSettings(new SMTPServerSettings
-        {
-            ServerAddress = listener.Host, Port = listener.Port, EncryptionType = SMTPEncryptionType.None,
-            Username = "alerts@valdetor.test", Password = "secret", FromAddress = "alerts@valdetor.test",
-        }, tenant.TenantId);
+        var tenant = await SaveSmtpSettingsAsync(listener);
         var dbService = new ValdetorDbService();
         dbService.InitFullPermissions(db.ConnectionString);
         var domain = new ActionDomainService(dbService);
@@ -78,12 +74,7 @@ public sealed class ActionEmailRunTests : IDisposable
     public async Task An_alert_email_step_mails_the_alert_of_a_run_after_one_where_none_fired()
     {
         using var listener = new LocalSmtpListener();
-        var tenant = db.AsSystem().Tenants.GetTenantByName(DesktopSeedIdentity.TenantName);
-        await new ServerSettingsHelper().SaveSMTPEmailSettings(new SMTPServerSettings
-        {
-            ServerAddress = listener.Host, Port = listener.Port, EncryptionType = SMTPEncryptionType.None,
-            Username = "alerts@valdetor.test", Password = "secret", FromAddress = "alerts@valdetor.test",
-        }, tenant.TenantId);
+        await SaveSmtpSettingsAsync(listener);
         var step = new AlertEmailActionStep { Subject = "Alerts", EmailUserIds = [DesktopSeedIdentity.UserId] };
         await RunAlertStep(step, 2);
 
@@ -91,6 +82,18 @@ public sealed class ActionEmailRunTests : IDisposable
 
         Assert.False(result.HasError, result.GetCombinedErrorMessage());
         Assert.True(listener.WaitFor(1, TimeSpan.FromSeconds(5)));
+    }
+
+    // The desktop tenant mails through the test's local listener.
+    private async Task<TblTenant> SaveSmtpSettingsAsync(LocalSmtpListener listener)
+    {
+        var tenant = db.AsSystem().Tenants.GetTenantByName(DesktopSeedIdentity.TenantName);
+        await new ServerSettingsHelper().SaveSMTPEmailSettings(new SMTPServerSettings
+        {
+            ServerAddress = listener.Host, Port = listener.Port, EncryptionType = SMTPEncryptionType.None,
+            Username = "alerts@valdetor.test", Password = "secret", FromAddress = "alerts@valdetor.test",
+        }, tenant.TenantId);
+        return tenant;
     }
 
     // The alert of AlertTests watches two cases; it fires when the threshold is below two.
